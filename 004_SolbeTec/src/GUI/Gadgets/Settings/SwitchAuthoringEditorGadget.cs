@@ -1,0 +1,181 @@
+using Core.CoreOS.FileAPI;
+using System.Diagnostics;
+using SolbeTec.Core.Utils;
+using SolbeTec.Core.Utils.Preferences;
+using SolbeTec.FileAPI;
+using SolbeTec.GUI.Gadgets;
+using SolbeTec.GUI.Layout;
+using SolbeTec.GUI.Styles;
+using SolbeTec.Plugins;
+using SolbeTec.Resources;
+using SolbeTec.User;
+
+namespace SolbeTec.GUI.Gadgets.Settings
+{
+    /// <summary>
+    /// Settings gadget interface for Switch
+    /// </summary>
+    [SettingsGadget(ePrefType._SwitchAuthoringEditorGadget)]
+    public class SwitchAuthoringEditorGadget : Grid, ISettingsGadget
+    {
+        //! demangle settings gadget input interface
+        public ref WeakEventStruct<InputValueChanged> OnValueChanged => ref m_backing_OnValueChanged;
+
+        public ref WeakEventStruct<InputValueChanged> OnForceSave => ref m_backing_OnForceSave;
+
+        private WeakEventStruct<InputValueChanged> m_backing_OnValueChanged = new WeakEventStruct<InputValueChanged>();
+
+        private WeakEventStruct<InputValueChanged> m_backing_OnForceSave = new WeakEventStruct<InputValueChanged>();
+
+        /// <summary>
+        /// Pref object ready for loading/saving
+        /// </summary>
+        private Preference m_pref;
+
+        /// <summary>
+        /// Cast to GMSwitchOptions on each use; for any other type onOpen does nothing and
+        /// GetSettings returns the bare file name.
+        /// </summary>
+        GMOptionsBase mSwitchOptionsId;
+
+        //! demangle settings gadget input interface
+        public virtual void Initialise(Preference _pref, GMOptionsBase _optionsResourceID)
+        {
+            m_pref = _pref;
+            mSwitchOptionsId = _optionsResourceID;
+            OnRender.DoEveryTime((RenderCallback)this.RenderContent);
+            OnLayoutCreated.DoEveryTime((EmptyCallback)this.onLayoutCreated);
+
+            StyleName = "settings_switch_authoring_editor";
+            // Non-Windows hosts get a layout without the open button, so onOpen can only be
+            // reached on Windows.
+            if (Core.CoreOS.System.Platform.OSType != Core.CoreOS.System.eOSType.Windows)
+            {
+                AddLayout(Layout.LayoutManager.RetrieveLayout(Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch_authoring_editor_invalid_platform")));
+            }
+            else
+            {
+                AddLayout(Layout.LayoutManager.RetrieveLayout(Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch_authoring_editor")));
+            }
+            LayoutCreated();
+        }
+
+        void onLayoutCreated()
+        {
+            Button openbtn = FindGadget<Button>("open");
+            if(openbtn != null)
+            {
+                openbtn.OnButtonClick.DoEveryTime(onOpen);
+            }
+        }
+
+        void onOpen()
+        {
+            var options = mSwitchOptionsId as Resources.GMSwitchOptions;
+            if (options == null)
+            {
+                return;
+            }
+
+            string nmet = options.GetConfigFilePath("application.nmeta");
+            string aetool = RalvoVel.Combine(PreferencesManager.Get<string>("machine.Platform Settings.Switch.sdk_dir"), "Tools", "AuthoringEditor", "AuthoringEditor.exe");
+
+            // The project's nmeta is seeded only when missing, so an existing file is never
+            // overwritten.
+            if (!FileIO.CheckFileExists(nmet))
+            {
+                bool valid_option = true;
+                //No nmeta file, then check whether the explicit default nmeta file exists
+                string some_nmeta = options.option_switch_project_nmeta;
+                // A configured nmeta that does not exist falls back to the bundled default, which
+                // ships with an icon.bmp beside it.
+                if (!FileIO.CheckFileExists(some_nmeta))
+                {
+                    //!!! Hard Coded - our default nmeta file
+                    some_nmeta = MacroExpansion.Expand(RalvoVel.Combine("${base_options_dir}", "switch", "runner_default.nmeta"));
+                    valid_option = false;
+                }
+
+                var dest = nmet;
+                if (valid_option)
+                {
+                    // The nmeta files are revised before their referenced save files are listed,
+                    // so the list reflects the revised content.
+                    options.adapter<GMSwitchOptionsAdapter>().ReviseNMetaFiles();
+                    System.Collections.Generic.List<string> nsoFileList = options.GetNMetaSaveFiles(MacroExpansion.Expand(some_nmeta));
+                    FileSystem.CopyFile(some_nmeta, dest).wait();
+                    var dstDir = RalvoVel.GetDirectoryName(dest);
+                    var srcDir = RalvoVel.GetDirectoryName(some_nmeta);
+                    foreach (var nsoFile in nsoFileList)
+                    {
+                        // !!! Another way to differentiate hashfilename during export
+                        var nsoFileExported = RalvoVel.Combine(dstDir, RalvoVel.GetFileName(nsoFile));
+                        FileIO.CopyFile(RalvoVel.Combine(srcDir, RalvoVel.GetFileName(nsoFile)), nsoFileExported);
+                    }
+                }
+                else
+                {
+                    // The default nmeta refers to an icon.bmp in its own folder, so that icon is
+                    // copied next to the new file.
+                    FileSystem.CopyFile(some_nmeta, dest).wait();
+                    string src = RalvoVel.Combine(RalvoVel.GetDirectoryName(some_nmeta), "icon.bmp");
+                    string dst = RalvoVel.Combine(RalvoVel.GetDirectoryName(dest), "icon.bmp");
+                    FileSystem.CopyFile(src, dst).wait();
+                }
+                // The option now points at the project copy, so later opens use it instead of the
+                // source.
+                options.option_switch_project_nmeta = nmet;
+            }
+
+            // The editor is checked after seeding, so a missing SDK still leaves the nmeta copy in
+            // place.
+            if (-1 == FileSystem.FileExists(aetool).wait())
+            {
+                // Open the preferences to the custom preference. Ideally this should be the Loc Value
+                Command.execute("open_prefs_tree", "machine.Platform Settings.Switch.sdk_dir");
+                //Show Warning Dialog regarding tools not found
+                MessageDialog.ShowWarning("switch_tool_error", "switch_auth_editor_not_exist");
+                return;
+            }
+
+            Process p = new Process();
+            // Expanded only here; the copy steps above used the unexpanded path.
+            nmet = MacroExpansion.Expand(nmet);
+            p.StartInfo = new ProcessStartInfo
+            {
+                FileName = aetool,
+                Arguments = "\"" + nmet + "\"",
+                RedirectStandardOutput = false,
+                RedirectStandardError = false,
+                WindowStyle = ProcessWindowStyle.Normal,
+                UseShellExecute = false,
+                CreateNoWindow = false,
+                WorkingDirectory = RalvoVel.GetDirectoryName(aetool)
+            };
+            // Started without waiting or disposal, so the editor runs on its own beside the IDE.
+            p.Start();
+        }
+
+        public object GetSettings()
+        {
+            var options = mSwitchOptionsId as Resources.GMSwitchOptions;
+            if (options == null)
+            {
+                return "application.nmeta";
+            }
+            return options.GetConfigFilePath("application.nmeta");
+        }
+
+        /// <summary>
+        /// Apply the settings to the environment
+        /// </summary>
+        private void ApplySettings()
+        {
+        }
+
+        //! demangle settings gadget input interface
+        public void UpdateValue(Preference _pref)
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using SolbeTec.Inspector;
+
+namespace SolbeTec.Resources;
+
+/// <summary>
+/// Empty placeholder kept so stored settings still map to a type.
+/// </summary>
+[DeprecatedOption]
+public class GMXBoxOneOptionsAdapter : GMOptionsAdapter
+{
+    public GMXBoxOneOptionsAdapter( ResourceBase _res )
+        : base( _res )
+    {
+    }
+}

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading;
+
+namespace SolbeTec.Core.Utils;
+
+/// <summary>
+/// Named per-object fields kept in an immutable linked list. New fields are prepended by an atomic
+/// swap, so a reader's list never changes under it.
+/// </summary>
+public class GMFieldList
+{
+	private sealed class ExtensionFieldListHead<TField>
+	{
+		public readonly string FieldName;
+
+		public readonly TField ExtensionField;
+
+		public readonly ExtensionFieldListHead<TField> Previous;
+
+		public ExtensionFieldListHead(string fieldName, TField value, ExtensionFieldListHead<TField> link)
+		{
+			FieldName = fieldName;
+			ExtensionField = value;
+			Previous = link;
+		}
+	}
+
+	private ExtensionFieldListHead<object> List;
+
+	public GMFieldList()
+	{
+		List = null;
+	}
+
+	/// <summary>
+	/// If another thread adds the same name first, both callers get the one stored object, and the
+	/// instance made here is discarded.
+	/// </summary>
+	public TFieldType NeedObject<TFieldType>(string fieldName) where TFieldType : class, new()
+	{
+		object obj = Lookup(fieldName);
+		if (obj != null)
+		{
+			return (TFieldType)obj;
+		}
+		TFieldType initialValue = new TFieldType();
+		GMInterlocked.UpdateObject(ref List, delegate(ExtensionFieldListHead<object> oldList)
+		{
+			// The check runs against the list being replaced, not the earlier lookup, so a
+			// concurrent add of the same name wins and no duplicate is linked.
+			return (LookupFieldNameInSpecificList(fieldName, oldList) != null) ? oldList : new ExtensionFieldListHead<object>(fieldName, initialValue, oldList);
+		});
+		object obj2 = Lookup(fieldName);
+		if (obj2 != null)
+		{
+			return (TFieldType)obj2;
+		}
+		throw new Exception("Expected field to be present as we just added it?");
+	}
+
+	/// <summary>
+	/// Never creates a field; returns null when it is absent.
+	/// </summary>
+	public TFieldType CanDoWithoutObject<TFieldType > (string fieldName) where TFieldType : class, new ()
+	{
+		object obj = Lookup(fieldName);
+		if (obj == null)
+		{
+			return null;
+		}
+		return (TFieldType)obj;
+	}
+
+	private object Lookup(string fieldName)
+	{
+		return LookupFieldNameInSpecificList(fieldName, List);
+	}
+
+	private static object LookupFieldNameInSpecificList(string fieldName, ExtensionFieldListHead<object> list)
+	{
+		while (list != null)
+		{
+			// The newest field is found first; names are compared ordinally.
+			if (list.FieldName == fieldName)
+			{
+				return list.ExtensionField;
+			}
+			list = list.Previous;
+		}
+		return null;
+	}
+}
+/// <summary>
+/// Copy-on-write helpers: each builds a new collection and swaps it in atomically.
+/// </summary>
+public static class GMInterlocked
+{
+	public static void InsertAtEnd<T>(ref ReadOnlyCollection<T> theCollectionVariable, T newItem)
+	{
+		UpdateObject(ref theCollectionVariable, delegate(ReadOnlyCollection<T> originalList)
+		{
+			int num = ((originalList != null) ? originalList.Count : 0);
+			T[] array = new T[num + 1];
+			originalList?.CopyTo(array, 0);
+			array[num] = newItem;
+			return Array.AsReadOnly(array);
+		});
+	}
+
+	public static void InsertAtStart<T>(ref ReadOnlyCollection<T> theCollectionVariable, T newItem)
+	{
+		UpdateObject(ref theCollectionVariable, delegate(ReadOnlyCollection<T> originalList)
+		{
+			T[] array = new T[((originalList == null) ? 0 : originalList.Count) + 1];
+			originalList?.CopyTo(array, 1);
+			array[0] = newItem;
+			return Array.AsReadOnly(array);
+		});
+	}
+
+	public static void RemoveWhere<T>(ref ReadOnlyCollection<T> theCollectionVariable, Func<T, bool> shouldRemove)
+	{
+		UpdateObject(ref theCollectionVariable, delegate(ReadOnlyCollection<T> originalList)
+		{
+			if (originalList == null)
+			{
+				return null;
+			}
+			ReadOnlyCollection<T> readOnlyCollection = Array.AsReadOnly(originalList.Where((T listener) => !shouldRemove(listener)).ToArray());
+			if (readOnlyCollection.Count == originalList.Count)
+			{
+				return originalList;
+			}
+			// Removing nothing keeps the same instance, so no swap happens; an emptied collection
+			// becomes null.
+			return (readOnlyCollection.Count != 0) ? readOnlyCollection : null;
+		});
+	}
+
+	/// <summary>
+	/// Retries until the compare-exchange finds the value the replacement was built from, so
+	/// makeReplacementObject may run several times. Returning the same instance ends the loop
+	/// without a write.
+	/// </summary>
+	public static void UpdateObject<T>(ref T objectPointer, Func<T, T> makeReplacementObject) where T : class
+	{
+		T val;
+		T val2;
+		do
+		{
+			val = objectPointer;
+			val2 = makeReplacementObject(val);
+		}
+		while (val2 != val && Interlocked.CompareExchange(ref objectPointer, val2, val) != val);
+	}
+}

@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using System.IO;
+using SolbeTec.Core.Utils;
+
+namespace SolbeTec
+{
+	/// <summary>
+	/// Class used to manage associate files with documents (e.g. DnD layout for given GML file)
+	/// </summary>
+	public class DnDManager
+	{
+		/// <summary>
+		/// Layout file path is the document path plus ".dnd". Example: "obj.gml" gives
+		/// "obj.gml.dnd". A null document gives null.
+		/// </summary>
+		private static string GetLayoutSavePath(string _document)
+		{
+			if(_document == null)
+			{
+				return null;
+			}
+
+			return _document + ".dnd";
+		}
+
+		/// <summary>
+		/// Gets the associated files with the document being moved (if any)
+		/// </summary>
+		/// <param name="_currentFile">the current (pre-move) path of the file</param>
+		/// <param name="_newFile">the target (post-move) path for the file being moved, or null if it's being deleted</param>
+		/// <returns>associated files, mapped from their current (pre-move) path to the target path, or null if the document is being deleted</returns>
+		public static IDictionary<string, string> GetAssociatedFiles(string _currentFile, string _newFile)
+		{
+			// Holds at most one entry, the layout file. A null _currentFile returns an empty map,
+			// not null.
+			IDictionary<string, string> fileMap = new Dictionary<string, string>(1);
+			if (_currentFile == null)
+			{
+				return fileMap;
+			}
+
+			string dndFile = GetLayoutSavePath(_currentFile);
+			// The existence test uses the path as given, while the map key is the macro-expanded
+			// form.
+			if(File.Exists(dndFile))
+			{
+				// A null or empty _newFile marks a delete: the layout file is mapped to null
+				// instead of a new path.
+				fileMap.Add(MacroExpansion.Expand(dndFile), string.IsNullOrEmpty(_newFile) ? null : GetLayoutSavePath(_newFile));
+			}
+
+			return fileMap;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace SolbeTec
+{
+  /// <summary>
+  /// Takes no arguments and returns nothing.
+  /// </summary>
+  public delegate void EmptyCallback();
+}

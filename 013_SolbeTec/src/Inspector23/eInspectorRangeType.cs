@@ -1,0 +1,11 @@
+namespace SolbeTec.Inspector23
+{
+    /// <summary>
+    /// Selects whether range values are integral or fractional.
+    /// </summary>
+    public enum eInspectorRangeType
+    {
+        Integer,
+        Float
+    }
+}

@@ -1,0 +1,7 @@
+namespace SolbeTec.Inspector23LTS22
+{
+    /// <summary>
+    /// Represents the logic to accept input for the current object on the channel.
+    /// </summary>
+    public delegate bool InspectableInputAcceptor(object _value);
+}

@@ -1,0 +1,11 @@
+namespace SolbeTec.Inspector23LTS22
+{
+    /// <summary>
+    /// Selects whether range values are integral or fractional.
+    /// </summary>
+    public enum eInspectorRangeType
+    {
+        Integer,
+        Float
+    }
+}

@@ -1,0 +1,7 @@
+using HtmlAgilityPack;
+using SolbeTec.Inspector;
+using SolbeTec.MVC;
+
+namespace SolbeTec.MVCFormat
+{
+}

@@ -1,0 +1,8 @@
+namespace SolbeTec.MVCFormat
+{
+    public enum eAnimCurveType
+    {
+        Linear,
+        CentripetalCatmullRom
+    }
+}

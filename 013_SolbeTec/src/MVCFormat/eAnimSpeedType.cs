@@ -1,0 +1,8 @@
+namespace SolbeTec.MVCFormat
+{
+    public enum eAnimSpeedType
+    {
+        FramesPerSecond,
+        FramesPerGameFrame
+    }
+}

@@ -1,0 +1,9 @@
+namespace SolbeTec.MVCFormat
+{
+    public enum eBboxMode
+    {
+        Automatic,
+        FullImage,
+        Manual
+    }
+}

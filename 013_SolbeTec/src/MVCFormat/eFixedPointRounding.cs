@@ -1,0 +1,9 @@
+namespace SolbeTec.MVCFormat
+{
+    public enum eFixedPointRounding
+    {
+        Floor,
+        Round,
+        Ceil
+    }
+}

@@ -1,0 +1,9 @@
+namespace SolbeTec.MVCFormat
+{
+    public enum eFontHinting
+    {
+        Normal,
+        Mono,
+        Light
+    }
+}

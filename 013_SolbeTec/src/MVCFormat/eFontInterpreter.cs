@@ -1,0 +1,8 @@
+namespace SolbeTec.MVCFormat
+{
+    public enum eFontInterpreter
+    {
+        TrueType40,
+        TrueType35
+    }
+}

@@ -1,0 +1,8 @@
+namespace SolbeTec.MVCFormat
+{
+    public enum eGMSoundBitDepth
+    {
+        _8bit,
+        _16bit
+    }
+}

@@ -1,0 +1,10 @@
+namespace SolbeTec.MVCFormat
+{
+    public enum eGMSoundCompression
+    {
+        Uncompressed,
+        Compressed,
+        DecompressOnLoad,
+        CompressedAndStreamed
+    }
+}

@@ -1,0 +1,9 @@
+namespace SolbeTec.MVCFormat
+{
+    public enum eGMSoundType
+    {
+        Mono,
+        Stereo,
+        _3D
+    }
+}

@@ -1,0 +1,10 @@
+namespace SolbeTec.MVCFormat
+{
+    public enum eLayerBlendType
+    {
+        Normal,
+        Add,
+        Subtract,
+        Multiply
+    }
+}

@@ -1,0 +1,9 @@
+namespace SolbeTec.MVCFormat
+{
+    public enum eSequencePlayback
+    {
+        Normal,
+        Loop,
+        PingPong
+    }
+}

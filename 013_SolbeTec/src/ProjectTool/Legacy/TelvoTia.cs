@@ -1,0 +1,202 @@
+using System;
+using System.IO;
+using Hjg.Pngcs;
+using Hjg.Pngcs.Chunks;
+using SolbeTec.Resources;
+
+namespace ProjectTool.Legacy
+{
+    /// <summary>
+    /// Image held as 4 bytes per pixel in B, G, R, A order, rows top to bottom with no padding; a
+    /// 3x2 image takes 24 bytes.
+    /// </summary>
+    public class TelvoTia {
+
+        public int Width 
+        { 
+            get {
+                    // Zero when no PNG was read, since mImageInfo is then unset.
+                    if (mImageInfo == null) { return 0; };
+                    return mImageInfo.Cols;
+            } 
+        }
+
+        public int Height
+        {
+            get
+            {
+                    if (mImageInfo == null) { return 0; };
+                    return mImageInfo.Rows;
+                }
+        }
+
+        public byte[] Pixels => mPixels;
+
+        public static readonly byte[] PNG_ID_SIGNATURE = new byte[] 
+            { 
+                0x89,
+                (byte)'P',
+                (byte)'N',
+                (byte)'G',
+                0x0D,
+                0x0A,
+                0x1A,
+                0x0A 
+            };
+
+        ImageInfo mImageInfo;
+        byte[] mPixels;
+
+        public TelvoTia(Stream _baseStream)
+        {
+            // Peeks at the header and seeks back so the PNG reader starts at the signature; the
+            // stream must be seekable.
+            long lPosition = _baseStream.Position;
+            byte[] lHeader = new byte[11];
+            _baseStream.Read(lHeader, 0, 11);
+            _baseStream.Seek(lPosition, SeekOrigin.Begin);
+
+
+            if (SigMatch(lHeader, PNG_ID_SIGNATURE))
+            {
+                ReadPNG(_baseStream);
+            }
+            else
+            {
+                // Nothing is decoded here, so Width and Height stay 0 and Pixels stays null.
+                Console.WriteLine("UnknownFileFormat");
+            }
+        }
+
+        public TelvoTia(int _width, int _height)
+        {
+            // Always 8 bits per channel with alpha, matching the 4-byte pixel layout.
+            mImageInfo = new ImageInfo(_width, _height, 8, true);
+            mPixels = new byte[mImageInfo.Rows * _width * 4];
+        }
+
+        static bool SigMatch(byte[] _header, byte [] _sig, int _offset = 0)
+        {
+            // Compares only as many bytes as the signature has, starting at _offset; _header must
+            // hold at least that many.
+            for (int i = _sig.Length, j = 0; j < i; ++j)
+                if (_header[j + _offset] != _sig[j])
+                    return false;
+            return true;
+        }
+
+        void ReadPNG(Stream _baseStream)
+        {
+            PngReader lPNGReader;
+            lPNGReader = new PngReader(_baseStream);
+            // Unpacked mode gives one byte per sample even for depths below 8, which the
+            // per-column indexing below relies on.
+            lPNGReader.SetUnpackedMode(true);
+            // The caller owns the stream and may keep using it afterwards.
+            lPNGReader.ShouldCloseStream = false;
+            ImageInfo lInfo = lPNGReader.ImgInfo;
+            int lStride = lInfo.Cols * 4;
+            bool lHasAlpha = lInfo.Alpha;
+            int lOutIdx = 0;
+            ChunksList lChunks = lPNGReader.GetChunksList();
+            PngChunkPLTE lPlet = (PngChunkPLTE)lChunks.GetById1(ChunkHelper.PLTE);
+            PngChunkTRNS lTrns = (PngChunkTRNS)lChunks.GetById1(ChunkHelper.tRNS);
+            // Palette alpha applies only to indexed images; indices past its length stay opaque.
+            int[] lPres = (null != lTrns && true == lInfo.Indexed) ? lTrns.GetPalletteAlpha() : null;
+            int lPlets = null != lPlet ? lPlet.GetNentries() : 0;
+            
+            // Create output buffers.
+            mImageInfo = new ImageInfo(lInfo.Cols, lInfo.Rows, 8, true);
+            mPixels = new byte[lInfo.Rows * lStride];
+            
+            // Read scanlines and fill uncompressed pixel buffer.
+            for (int lRow = 0; lRow < lInfo.Rows; ++lRow)
+            {
+                ImageLine lLine = lPNGReader.ReadRowByte(lRow);
+                byte[] lScanline = lLine.ScanlineB;
+                int lScanIdx = 0;
+                for (int lCol = 0; lCol < lInfo.Cols; ++lCol)
+                {
+                    if (true == lInfo.Greyscale)
+                    {
+                        // Scales the sample to 0-255 by bit depth: a 2-bit sample of 2 becomes
+                        // 255*2/3 = 170. The depth is capped at 8.
+                        byte lG = (byte)((255.0 * lScanline[lScanIdx++]) / ((1 << Math.Min(lInfo.BitDepth, 8)) - 1));
+                        mPixels[lOutIdx    ] = lG;
+                        mPixels[lOutIdx + 1] = lG;
+                        mPixels[lOutIdx + 2] = lG;
+                        mPixels[lOutIdx + 3] = (true == lHasAlpha ? lLine.ScanlineB[lScanIdx++] : (byte) 255);
+                    }
+                    else if (true == lInfo.Indexed)
+                    {
+                        byte lIndex = lScanline[lScanIdx++];
+                        // Indices past the palette's end become black.
+                        int lColour = (lIndex < lPlets ? lPlet.GetEntry(lIndex) : 0);
+                        mPixels[lOutIdx + 2] = (byte)((lColour >> 16) & 0xFF);
+                        mPixels[lOutIdx + 1] = (byte)((lColour >>  8) & 0xFF);
+                        mPixels[lOutIdx    ] = (byte)((lColour >>  0) & 0xFF);
+                        mPixels[lOutIdx + 3] = (null == lPres || lIndex >= lPres.Length ? (byte) 255 : (byte)(lPres[lIndex]));
+                    }
+                    else
+                    {
+                        // Samples arrive as R, G, B and are stored reversed.
+                        mPixels[lOutIdx + 2] = lScanline[lScanIdx++];
+                        mPixels[lOutIdx + 1] = lScanline[lScanIdx++];
+                        mPixels[lOutIdx    ] = lScanline[lScanIdx++];
+                        mPixels[lOutIdx + 3] = (true == lHasAlpha ? lLine.ScanlineB[lScanIdx++] : (byte) 255);
+                    }
+                    lOutIdx += 4;
+                }
+            }
+            lPNGReader.End();
+        }
+
+        byte getpixel(int x, int y, int channel) {
+            if (x >= 0 && y >= 0 && x < Width && y < Height) {
+                // Offset example: x=2, y=1, channel 3 in a 10-pixel-wide image gives 40+8+3 = 51.
+                // Coordinates outside the image yield 0.
+                return mPixels[y * 4 * Width + 4 * x + channel];
+            }
+            return 0;
+        }
+
+        public void SavePNG(string _filename)
+        {
+            using (FileStream lFileStream = FileIO.NewFileStream(_filename, FileMode.Create))
+            {
+                SavePNG(lFileStream);
+            }
+        }
+
+        public void SavePNG(Stream _stream)
+        {
+            PngWriter lPNGWriter = new PngWriter(_stream, mImageInfo);
+            // The caller closes the stream; the filename overload does so through its using block.
+            lPNGWriter.ShouldCloseStream = false;
+            int lStride = Width * 4;
+            byte[] lTmp = new byte[lStride];
+            for (int j = 0; j < Height; ++j)
+            {
+                int lIdx = 0;
+                int lSrcIdx = j * lStride;
+                for (int i = 0; i < Width; ++i)
+                {
+                    // Swaps each pixel back to R, G, B, A for the writer; lTmp is reused for every
+                    // row.
+                    lTmp[lIdx + 2] = mPixels[lSrcIdx++];
+                    lTmp[lIdx + 1] = mPixels[lSrcIdx++];
+                    lTmp[lIdx    ] = mPixels[lSrcIdx++];
+                    lTmp[lIdx + 3] = mPixels[lSrcIdx++];
+                    lIdx += 4;
+                }
+                lPNGWriter.WriteRowByte(lTmp, j);
+            }
+            lPNGWriter.End();
+        }
+
+        public static TelvoTia FromStream(Stream _stream)
+        {
+            return new TelvoTia(_stream);
+        }
+    }
+}

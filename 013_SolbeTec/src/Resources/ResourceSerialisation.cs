@@ -1,0 +1,8 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
+
+
+namespace SolbeTec.Resources
+{
+}

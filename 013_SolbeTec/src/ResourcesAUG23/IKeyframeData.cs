@@ -1,0 +1,14 @@
+namespace SolbeTec.ResourcesAUG23
+{
+    /// <summary>
+    /// The value of one channel within a keyframe.
+    /// </summary>
+    public interface IKeyframeData : IJSONSerialise, IChangeable
+    {
+        IKeyframeData Clone();
+
+        void PostDeserialise(GMProject _project, ResourceBase _parent);
+
+        ResourceBase GetResource();
+    }
+}

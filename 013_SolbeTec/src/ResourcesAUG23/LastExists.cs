@@ -1,0 +1,12 @@
+namespace SolbeTec.ResourcesAUG23
+{
+    /// <summary>
+    /// A three-state answer, so Probably covers cases where existence is unknown.
+    /// </summary>
+    public enum LastExists
+    {
+        No,
+        Yes,
+        Probably
+    }
+}

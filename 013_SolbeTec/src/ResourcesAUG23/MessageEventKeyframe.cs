@@ -1,0 +1,207 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
+using SolbeTec.Inspector23;
+
+namespace SolbeTec.ResourcesAUG23
+{
+    /// <summary>
+    /// Keyframe holding a list of message event names, passed up to Owner like the other keyframes.
+    /// </summary>
+    [DataContract]
+    public class MessageEventKeyframe : IKeyframeData, IChangeable
+    {
+        [DataMember, JsonProperty(Order = -10540)]
+        public string resourceType
+        {
+            get
+            {
+                return GetType().Name;
+            }
+            set
+            {
+                // do nothing as resource type is the code generating class type
+            }
+        }
+        [DataMember, JsonProperty(Order = -10539)]
+        public string resourceVersion
+        {
+            get
+            {
+                return version.ToString();
+            }
+        }
+        public SerialiseVersion loadedVersion { get; set; }
+
+        /// <summary>
+        /// Null and empty are kept distinct; the clone keeps a null list as null.
+        /// </summary>
+        [DataMember]
+        public List<string> Events { get; set; }
+
+        private SerialiseVersion version = new SerialiseVersion(1, 0);
+        private readonly Dictionary<string, List<ChangedEventCallback>> watchedProperties = new Dictionary<string, List<ChangedEventCallback>>();
+
+        /// <summary>
+        /// The clone gets its own copy of the list, so adding to one does not change the other.
+        /// </summary>
+        public IKeyframeData Clone()
+        {
+            return new MessageEventKeyframe
+            {
+                Events = Events == null ? null : new List<string>(Events)
+            };
+        }
+
+        /// <summary>
+        /// Nothing here links to an asset, so there is nothing to resolve after loading.
+        /// </summary>
+        public void PostDeserialise(GMProject _project, ResourceBase _parent)
+        {
+        }
+
+        public ResourceBase GetResource()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Uses the shared default settings, so the output matches what Verify compares against.
+        /// </summary>
+        public virtual string Serialise()
+        {
+            return JsonConvert.SerializeObject(this, JSONSerialiseInfo.DefaultSettings);
+        }
+
+        public virtual object Deserialise(string _object)
+        {
+            return JsonConvert.DeserializeObject(_object, JSONSerialiseInfo.DefaultSettings);
+        }
+
+        /// <summary>
+        /// Populate this object from a string
+        /// </summary>
+        /// <param name="_object"></param>
+        /// <returns></returns>
+        public virtual bool Populate(string _object)
+        {
+            // Errors are shown to the user and reported as false; fields already filled in stay
+            // filled.
+            try
+            {
+                JsonConvert.PopulateObject(_object, this, JSONSerialiseInfo.DefaultSettings);
+            }
+            catch (Exception e)
+            {
+                MessageIO.ShowError(e.Message);
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// There is no version-specific change yet; the JSON is only rewritten with the current
+        /// defaults.
+        /// </summary>
+        public virtual string Upgrade(string _object)
+        {
+            JObject jtemp = JObject.Parse(_object);
+
+            // write out again with the latest defaults
+            return JsonConvert.SerializeObject(jtemp, JSONSerialiseInfo.DefaultSettings);
+        }
+
+        /// <summary>
+        /// True only for an exact text match with a fresh serialisation.
+        /// </summary>
+        public virtual bool Verify(string _object)
+        {
+            string obj = this.Serialise();
+            return _object == obj;
+        }
+
+        /// <summary>
+        /// Not saved, not shown and not undone; whoever loads the keyframe must set it.
+        /// </summary>
+        [InspectableIgnore]
+        [UndoDisable]
+        [IgnoreDataMember]
+        public IChangeable Owner { get; set; }
+
+        bool IChangeable.EventsSuppressed { get; set; }
+
+        void IChangeable.PreUndo()
+        {
+            Owner?.PreUndo();
+        }
+
+        /// <summary>
+        /// Undo and redo return this object itself; the owner handles the real work.
+        /// </summary>
+        object IChangeable.Undo()
+        {
+            return this;
+        }
+
+        void IChangeable.PostUndo()
+        {
+            Owner?.PostUndo();
+        }
+
+        void IChangeable.PreRedo()
+        {
+            Owner?.PreRedo();
+        }
+
+        object IChangeable.Redo()
+        {
+            return this;
+        }
+
+        void IChangeable.PostRedo()
+        {
+            Owner?.PostRedo();
+        }
+
+        /// <summary>
+        /// A null command is ignored rather than sent up.
+        /// </summary>
+        void IChangeable.StoreUndoCommand(IUndoCommand _cmd)
+        {
+            if (_cmd == null)
+            {
+                return;
+            }
+            Owner?.StoreUndoCommand(_cmd);
+        }
+
+        /// <summary>
+        /// Watchers on this keyframe are told first, then the owner is told with the same
+        /// arguments.
+        /// </summary>
+        public void Throw_Change([CallerMemberName] string _property = null, object _object = null, bool _setDirty = true)
+        {
+            // Without an explicit object, this keyframe is reported as the one that changed.
+            if (_object == null)
+            {
+                _object = this;
+            }
+            Changeable.ThrowChangeIn(watchedProperties, _property, _object);
+            Owner?.Throw_Change(_property, _object, _setDirty);
+        }
+
+        void IChangeable.StartWatchingForChange(ChangedEventCallback _callback, string _property)
+        {
+            Changeable.StartWatchingForChangeIn(watchedProperties, _callback, _property);
+        }
+
+        void IChangeable.StopWatchingForChange(ChangedEventCallback _callback, string _property)
+        {
+            Changeable.StopWatchingForChangeIn(watchedProperties, _callback, _property);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SolbeTec.ResourcesAUG23
+{
+    /// <summary>
+    /// Callback with no arguments, raised for modifier events.
+    /// </summary>
+    public delegate void ModifierCallback();
+}

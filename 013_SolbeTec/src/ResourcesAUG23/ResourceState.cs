@@ -1,0 +1,16 @@
+namespace SolbeTec.ResourcesAUG23
+{
+    /// <summary>
+    /// Lifecycle phase of a resource. Undoing and Redoing mark when undo is running.
+    /// </summary>
+    public enum ResourceState
+    {
+        Created,
+        Deserialising,
+        Serialising,
+        Destroyed,
+        Active,
+        Undoing,
+        Redoing
+    }
+}

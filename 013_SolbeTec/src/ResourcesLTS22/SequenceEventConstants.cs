@@ -1,0 +1,40 @@
+namespace SolbeTec.ResourcesLTS22
+{
+    /// <summary>
+    ///     Provides indexes into the lists of event names
+    /// </summary>
+    public static class SequenceEventConstants
+    {
+        /// <summary>
+        /// These indexes must stay in step with the order of EventNames below; each constant is the
+        /// position of its string in that array.
+        /// </summary>
+        public const int create             =  0;
+        public const int destroy            =  1;
+        public const int clean_up           =  2;
+        public const int step               =  3;
+        public const int begin_step         =  4;
+        public const int end_step           =  5;
+        public const int async_system       =  6;
+        public const int broadcast_message  =  7;
+
+        private const string str_create            = "event_create";
+        private const string str_destroy           = "event_destroy";
+        private const string str_clean_up          = "event_clean_up";
+        private const string str_step              = "event_step";
+        private const string str_begin_step        = "event_step_begin";
+        private const string str_end_step          = "event_step_end";
+        private const string str_async_system      = "event_async_system";
+        private const string str_broadcast_message = "event_broadcast_message";
+
+        /// <summary>
+        /// Order matters: EventNames[create] must give str_create and so on, so any new event needs
+        /// its constant and its entry added at the same position.
+        /// </summary>
+        public static readonly string[] EventNames = {
+			str_create, str_destroy, str_clean_up, 
+			str_step, str_begin_step, str_end_step, 
+            str_async_system, str_broadcast_message
+		};
+    }
+}

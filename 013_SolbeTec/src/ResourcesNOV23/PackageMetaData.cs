@@ -1,0 +1,21 @@
+using System.Runtime.Serialization;
+namespace SolbeTec.ResourcesNOV23;
+
+/// <summary>
+/// Package description, stored in a file named by Filename. Property names are the JSON keys.
+/// </summary>
+[DataContract]
+class PackageMetaData
+{
+    public const string Filename = "metadata.json";
+    [DataMember]
+    public string package_id { get; set; }
+    [DataMember]
+    public string display_name { get; set; }
+    [DataMember]
+    public string version { get; set; }
+    [DataMember]
+    public string package_type { get; set; }
+    [DataMember]
+    public string ide_version { get; set; }
+}

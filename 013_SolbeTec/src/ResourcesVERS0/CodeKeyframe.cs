@@ -1,0 +1,28 @@
+using System.Runtime.Serialization;
+
+using SolbeTec.ResourcesVERS0.FastSerialisation;
+
+namespace SolbeTec.ResourcesVERS0
+{
+	/// <summary>
+	/// Keyframe whose only data is the linked script asset held by the base class.
+	/// </summary>
+	[DataContract]
+	public class CodeKeyframe : AssetKeyframe
+	{
+		public CodeKeyframe()
+			: base()
+		{
+		}
+
+		public CodeKeyframe(GMScript _script)
+			: base(_script)
+		{
+		}
+
+		public override IKeyframeData Clone()
+		{
+			return new CodeKeyframe(this.Id as GMScript);
+		}
+	}
+}

@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using SolbeTec.ResourcesVERS0.FastSerialisation;
+
+namespace SolbeTec.ResourcesVERS0
+{
+    /// <summary>
+    /// Parameter track with boolean keyframes.
+    /// </summary>
+    [DataContract]
+    public class GMBoolTrack : GMParameterTrack
+    {
+        private KeyframeStore<BoolKeyframe> mKeyframes = new KeyframeStore<BoolKeyframe>();
+        [DataMember]
+        public KeyframeStore<BoolKeyframe> keyframes { get => GetValue(mKeyframes); set => SetValueAndAlwaysThrowChange(value, ref mKeyframes); }
+
+        public GMBoolTrack()
+        {
+            name = "variable";
+        }
+
+        public override void PostDeserialise(GMProject _project)
+        {
+            base.PostDeserialise(_project);
+
+            IReadOnlyList<IKeyframe> keyframes = this.keyframes.GetKeyframes();
+
+            if (keyframes != null)
+            {
+                foreach (var keyframe in keyframes)
+                {
+                    // Keyframes are restored after base, so parent links and reference patches
+                    // already exist.
+                    keyframe.PostDeserialise(_project, this);
+                }
+            }
+        }
+
+        protected override void SetIChangeableOwners()
+        {
+            base.SetIChangeableOwners();
+            // The store reports its changes through this track.
+            if (keyframes != null) keyframes.Owner = this;
+        }
+    }
+}

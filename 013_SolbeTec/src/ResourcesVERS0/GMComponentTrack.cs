@@ -1,0 +1,12 @@
+using System.Runtime.Serialization;
+
+namespace SolbeTec.ResourcesVERS0
+{
+    /// <summary>
+    /// Adds no members; it exists as a distinct type in the track hierarchy.
+    /// </summary>
+    [DataContract]
+    public class GMComponentTrack : GMBaseTrack
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using System.Diagnostics;
+using System.Runtime.Serialization;
+
+namespace SolbeTec.ResourcesVERS0
+{
+	[DataContract]
+	[DebuggerDisplay("{DebugBrowserSummary,nq}")]
+	public class GMProjectConfig
+	{
+		[DebuggerBrowsable(DebuggerBrowsableState.RootHidden)]
+		internal string DebugBrowserSummary => $"{name}: {children.DebugBrowserSummary}";
+		
+		[DataMember]
+		public string							name		= "Default";
+		[DataMember]
+		public ResourceList<GMProjectConfig>	children	= new();
+	}
+}

@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace SolbeTec.ResourcesVERS0
+{
+	/// <summary>
+	/// Serialised vector shape: a bounding box, triangulation and baking flags, and its style
+	/// groups. Every setter goes through the base change tracking, so each edit is reported for
+	/// undo/redo.
+	/// </summary>
+	[DataContract]
+	public class GMShape : ResourceBase
+	{
+        private float mMinX;
+        private float mMinY;
+        private float mMaxX;
+        private float mMaxY;
+        private bool mTriangulated;
+        private bool mBaked;
+        private List<GMStyleGroup> mStyleGroups;
+
+        [ DataMember]
+        public float minX { get { return GetValue<float>(mMinX); } set { SetValueAndThrowChange<float>(value, ref mMinX); } }
+        [ DataMember]
+        public float minY { get { return GetValue<float>(mMinY); } set { SetValueAndThrowChange<float>(value, ref mMinY); } }
+        [ DataMember]
+        public float maxX { get { return GetValue<float>(mMaxX); } set { SetValueAndThrowChange<float>(value, ref mMaxX); } }
+        [ DataMember]
+        public float maxY { get { return GetValue<float>(mMaxY); } set { SetValueAndThrowChange<float>(value, ref mMaxY); } }
+        [ DataMember]
+        public bool triangulated { get { return GetValue<bool>(mTriangulated); } set { SetValueAndThrowChange<bool>(value, ref mTriangulated); } }
+        [ DataMember]
+        public bool baked { get { return GetValue<bool>(mBaked); } set { SetValueAndThrowChange<bool>(value, ref mBaked); } }
+        [ DataMember]
+        public List<GMStyleGroup> styleGroups { get { return GetValue<List<GMStyleGroup>>(mStyleGroups); } set { SetValueAndThrowChange<List<GMStyleGroup>>(value, ref mStyleGroups); } }
+        #region ResourceBase
+
+        /// <summary>
+        /// A shape has no path of its own; this always returns an empty string.
+        /// </summary>
+        public override string GetPath( string _name = null )
+        {
+            return string.Empty;
+        }
+
+        #endregion
+	}
+}

@@ -1,0 +1,24 @@
+using SolbeTec.ResourcesVERS0.YYAL.Interfaces;
+
+namespace SolbeTec.ResourcesVERS0.YYAL.Stubs;
+
+/// <summary>
+/// Do-nothing emitter; free and set-bus report 0, the code the native versions treat as success.
+/// </summary>
+internal class StubAudioEmitter : IAudioEmitter
+{
+    public int CreateEmitter()
+    {
+        return -1;
+    }
+
+    public int FreeEmitter(int emitterHandle)
+    {
+        return 0;
+    }
+
+    public int SetBus(int emitterHandle, int busHandle)
+    {
+        return 0;
+    }
+}

@@ -1,0 +1,64 @@
+using System.Windows;
+using System.IO;
+using GMTool;
+using Core.Phys;
+using Core.CoreOS;
+using SolbeTec.TextEditor;
+
+namespace SolbeTec
+{
+	/// <summary>
+	/// Class used to keep track of all opened code views and provide an interface into their functionality
+	/// </summary>
+	public class TextEditorManager
+	{
+		internal static GMLDef ms_GMLDef;
+		private static GMLDef m_gml14Def;
+
+		/// <summary>
+		/// Creates code definitions for the editor - need to do this before any code instances are created
+		/// </summary>
+		public static void Initialise()
+		{
+			// Built only on the first call; later calls keep the existing definition. CodeDef
+			// returns null until this has run.
+			if( ms_GMLDef == null ) {
+				string featherParser = "";
+				// ReadAllText throws if the keyword file is missing, and ms_GMLDef then stays
+				// null.
+				string gmlFeatherDocs = File.ReadAllText( Path.Combine( GMTool.GMTool.ProgramPath, "Formats", "keywords_gml.txt" ) );
+				ms_GMLDef = new GMLDef( featherParser, gmlFeatherDocs );
+			}
+		}
+
+		/// <summary>
+		/// Returns just access to code definition for dependents for now
+		/// </summary>
+		public static FendaRen.Config.CodeDefinition CodeDef
+		{
+			get
+			{
+				return ms_GMLDef;
+			}
+		}
+
+		/// <summary>
+		/// Returns the code definition for the oldstyle GML scripts, if this does not exist then
+		/// it is loaded and returned
+		/// </summary>
+		public static FendaRen.Config.CodeDefinition GML14Def
+		{
+			get
+			{
+				// Loaded on first access, separately from ms_GMLDef, so it reads the keyword file
+				// a second time. It adds the "fnames14" definitions as its first argument.
+				if( m_gml14Def == null ) {
+					string gmlFeatherDocs = File.ReadAllText( Path.Combine( GMTool.GMTool.ProgramPath, "Formats", "keywords_gml.txt" ) );
+					m_gml14Def = new GMLDef( File.ReadAllText( Path.Combine( GMTool.GMTool.ProgramPath, "Formats", "fnames14" ) ), gmlFeatherDocs );
+				}
+
+				return m_gml14Def;
+			}
+		}
+	}
+}

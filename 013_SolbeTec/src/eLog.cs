@@ -1,0 +1,15 @@
+namespace SolbeTec
+{
+  /// <summary>
+  /// Values run 0 to 5 in declaration order. Reordering the entries changes their numbers.
+  /// </summary>
+  public enum eLog
+  {
+    Developer,
+    Default,
+    Verbose,
+    Critical,
+    Userlevel,
+    PluginDev
+  }
+}

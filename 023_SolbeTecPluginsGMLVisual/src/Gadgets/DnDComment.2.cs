@@ -1,0 +1,26 @@
+using SolbeTec.Core.Events;
+using static SolbeTec.Core.Utils.Language;
+using SolbeTec.GUI;
+using SolbeTec.GUI.Gadgets;
+using SolbeTec.GUI.Controls;
+using SolbeTec.GUI.Styles;
+using SolbeTec.Plugins.GMLVisual.Resources;
+using SolbeTec.Plugins.GMLVisual.Utils;
+using SolbeTec.Plugins.GMLVisual.Gadgets.Toolbox.SettingsTypes;
+using SolbeTec.Core.Utils;
+using SolbeTec.DnD.Definitions;
+using SolbeTec.DnD.Styling;
+using SolbeTec.Plugins.GMLVisual.Gadgets.Toolbox;
+using SolbeTec.Core;
+using Event = SolbeTec.Core.Event;
+using SolbeTec.Graphics;
+
+namespace SolbeTec.Plugins.GMLVisual.Gadgets
+{
+    /// <summary>
+    /// Signature for handlers told that a comment's text changed, given the comment and its new
+    /// text.
+    /// </summary>
+    public delegate void CommentChanged(DnDComment _comment, string _text);
+
+}

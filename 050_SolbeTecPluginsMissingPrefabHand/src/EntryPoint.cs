@@ -1,0 +1,46 @@
+using CorePlugins;
+using CorePlugins.Attributes;
+using System.Collections.Generic;
+
+namespace SolbeTec.Plugins.MissingPrefabHandler
+{
+    public class EntryPoint: IPlugin
+    {
+        /// <summary>
+        /// Builds a fresh list on every call, so the host receives only this one command;
+        /// MissingPrefabHandling is created through its type when the start screen signals ready.
+        /// </summary>
+        public void Initialise(out List<PluginFunction> pluginCommands)
+        {
+            pluginCommands = new List<PluginFunction>();
+
+            pluginCommands.Add(new PluginFunction("missing_prefab_handling", "start_screen_ready", "Commands to handle missing prefabs", "create", typeof(MissingPrefabHandling)));
+        }
+
+        public void Unload()
+        {
+        }
+
+        public string Name 
+        {
+            get
+            {
+                return "MissingPrefabHandler";
+            }
+        }
+
+        /// <summary>
+        /// When set, this plugin is only available on builds which
+        /// have this flag set to active.
+        /// </summary>
+        public string FeatureFlag
+        {
+            get
+            {
+                // Empty string means no feature flag applies, so the plugin is offered on every
+                // build.
+                return "";
+            }
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using SolbeTec.Core;
+using SolbeTec.GUI.Gadgets;
+using SolbeTec.GUI.TransitionLayout;
+
+namespace SolbeTec.Plugins.AIAssistant
+{
+	/// <summary>
+	/// A page in the assistant's content area that can be switched on and off and supplies its own
+	/// header menu.
+	/// </summary>
+	internal interface IAIAsstContentPanel
+	{
+		void SetActive( bool active );
+		ContextMenu HeaderMenu { get; }
+	}
+}
