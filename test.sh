@@ -1,0 +1,29 @@
+#!/usr/bin/env bash
+# Builds every project of the solution and runs every test, then prints the totals as one line:
+# "tests: N passed, N failed". Test suites that `dotnet test` can't run (e.g. under Mono) have a
+# tests/<Part>.Tests/run.sh that writes "PASSED FAILED" to TestResults/<name>.counts.
+set -uo pipefail
+cd "$(dirname "$0")"
+rm -rf TestResults
+mkdir -p TestResults
+status=0
+dotnet build SolbeTec.sln -c Debug -nologo -v q || exit 1
+dotnet test SolbeTec.sln --no-build -nologo --logger trx --results-directory TestResults || status=1
+for s in tests/*/run.sh; do
+  [ -e "$s" ] || continue
+  bash "$s" || status=1
+done
+python3 - <<'PY'
+import glob, re
+p = f = 0
+for t in glob.glob("TestResults/**/*.trx", recursive=True):
+    m = re.search(r'<Counters [^>]*', open(t, encoding="utf-8").read())
+    if m:
+        c = dict(re.findall(r'(\w+)="(\d+)"', m.group(0)))
+        p += int(c.get("passed", 0)); f += int(c.get("failed", 0)) + int(c.get("error", 0)) + int(c.get("timeout", 0))
+for c in glob.glob("TestResults/*.counts"):
+    a, b = open(c).read().split()[:2]
+    p += int(a); f += int(b)
+print(f"tests: {p} passed, {f} failed")
+PY
+exit $status
