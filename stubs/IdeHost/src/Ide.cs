@@ -1,0 +1,189 @@
+// Stands in for the IDE shell's start (headless): registers the plugins folder with CorePlugins,
+// loads the loader bundles, hands what the loaders load to the shell (commands, modules, hotkeys),
+// loads the startup bundles, raises ide_loaded, then runs typed commands.
+using CorePlugins;
+using CorePlugins.Loading;
+using HotkeyPluginLoader;
+using SolbeTec.KeyboardShortcuts;
+using SolbeTec.Plugins;
+using SolbeTec.Plugins.Attributes;
+using SystemAndResourceEditorPluginLoader;
+
+namespace IdeHost;
+
+public class Ide
+{
+    private readonly TextWriter m_out;
+    private readonly List<ResourceEditor> m_plugins = new();
+
+    public Ide(TextWriter output)
+    {
+        m_out = output;
+    }
+
+    /// <summary>
+    /// The plugins initialised so far (system and resource editor plugins).
+    /// </summary>
+    public IReadOnlyList<ResourceEditor> Plugins => m_plugins;
+
+    public void Start(string pluginsDirectory)
+    {
+        var user = new SignInService();
+        CorePlugins.CorePlugins.UpdateFeatureFlags(user.FeatureFlags.ToList(), new List<string>(), user.IsInternalDeveloper);
+
+        if (!CorePlugins.CorePlugins.AddDiscoveryDirectory(pluginsDirectory))
+            m_out.WriteLine($"Plugins folder not found: {pluginsDirectory}");
+        CorePlugins.CorePlugins.RefreshAvailablePlugins();
+
+        foreach (var bundle in BundlesOfType(PluginLoaderManager.LoaderLoaderType))
+            CorePlugins.CorePlugins.LoadPluginBundle(bundle).HandleError(CorePlugins.CorePlugins.ErrorQueue.Enqueue);
+        HookLoaders();
+
+        foreach (var bundle in BundlesOfType("startup"))
+            CorePlugins.CorePlugins.LoadPluginBundle(bundle).HandleError(CorePlugins.CorePlugins.ErrorQueue.Enqueue);
+
+        ReportErrors();
+        foreach (var bundle in CorePlugins.CorePlugins.Bundles.Where(b => b.IsLoaded))
+            m_out.WriteLine($"Loaded bundle {bundle}");
+
+        Command.execute("ide_loaded");
+    }
+
+    private static IEnumerable<GmBundle> BundlesOfType(string type)
+    {
+        return CorePlugins.CorePlugins.Bundles.Where(b => b.Plugins.Count > 0 && b.Plugins.All(p => p.Type == type)).ToList();
+    }
+
+    private void HookLoaders()
+    {
+        foreach (var loader in PluginLoaderManager.PluginLoaders)
+        {
+            switch (loader)
+            {
+                case SystemPluginLoader system:
+                    system.OnSystemLoaded += AddPlugin;
+                    break;
+                case ResourceEditorPluginLoader editor:
+                    editor.OnResourceEditorLoaded += AddPlugin;
+                    break;
+                case HotkeyPluginLoader.HotkeyPluginLoader hotkeys:
+                    hotkeys.OnHotkeyFilesLoaded += files =>
+                    {
+                        foreach (var file in files.Files)
+                            KeyboardShortcutManager.LoadHotkeyFile(file);
+                    };
+                    break;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Puts a loaded plugin's functions in the command table and its modules' hooked methods in
+    /// the module manager.
+    /// </summary>
+    private void AddPlugin(ResourceEditor plugin)
+    {
+        m_plugins.Add(plugin);
+        foreach (var command in plugin.PluginCommands)
+        {
+            var f = command.Function;
+            Command.add(new Function(f.function, f.method, f.description, f.category, f.type), null);
+        }
+
+        foreach (var container in plugin.PluginCommandContainers)
+        {
+            PluginManager.ResourceEditorManager.AddModuleFunctions(container.ModuleType,
+                container.Commands.Select(c => new Function(c.Function.function, c.Function.method, c.Function.description, c.Function.category, c.Function.type)
+                {
+                    method = new MethodContainer(c.Method)
+                }));
+        }
+    }
+
+    public void ReportErrors()
+    {
+        while (CorePlugins.CorePlugins.ErrorQueue.TryDequeue(out var error))
+            m_out.WriteLine($"Error: {error}");
+    }
+
+    /// <summary>
+    /// Runs one typed line: a command name and its arguments, ":key KEYS" to press a hotkey or
+    /// ":hotkeys" to list the hotkeys bound.
+    /// Returns false for ":quit".
+    /// </summary>
+    public bool RunLine(string line)
+    {
+        var words = Split(line);
+        if (words.Count == 0)
+            return true;
+
+        var name = words[0];
+        var args = words.Skip(1).Cast<object>().ToArray();
+        if (name == ":quit")
+            return false;
+
+        try
+        {
+            if (name == ":hotkeys")
+            {
+                foreach (var (hotkey, keys) in KeyboardShortcutManager.Hotkeys)
+                    m_out.WriteLine($"{keys}: {hotkey}");
+            }
+            else if (name == ":key")
+            {
+                var keys = string.Join(" ", words.Skip(1));
+                if (KeyboardShortcutManager.Press(keys) == 0)
+                    m_out.WriteLine($"No shortcut ran for {keys}");
+            }
+            else if (!Command.IsKnown(name))
+            {
+                m_out.WriteLine($"Unknown command: {name}");
+            }
+            else
+            {
+                var result = Command.execute(name, args);
+                if (result is string or ValueType)
+                    m_out.WriteLine(result);
+            }
+        }
+        catch (Exception e)
+        {
+            m_out.WriteLine($"Command {name} failed: {(e.InnerException ?? e).Message}");
+        }
+
+        ReportErrors();
+        Command.execute("ide_tick");
+        return true;
+    }
+
+    public void Run(TextReader input)
+    {
+        string? line;
+        while ((line = input.ReadLine()) != null && RunLine(line))
+        {
+        }
+
+        foreach (var plugin in m_plugins)
+            plugin.PluginInterface.Unload();
+    }
+
+    private static List<string> Split(string line)
+    {
+        var words = new List<string>();
+        var current = new System.Text.StringBuilder();
+        bool quoted = false, any = false;
+        foreach (var c in line)
+        {
+            if (c == '"') { quoted = !quoted; any = true; }
+            else if (char.IsWhiteSpace(c) && !quoted)
+            {
+                if (any) words.Add(current.ToString());
+                current.Clear();
+                any = false;
+            }
+            else { current.Append(c); any = true; }
+        }
+        if (any) words.Add(current.ToString());
+        return words;
+    }
+}

@@ -1,0 +1,66 @@
+// Stands in for the IDE shell's command table (SolbeTec.Plugins.Command): plugins add functions
+// under a command or event name, and execute runs every function and active module method
+// registered under that name.
+using SolbeTec.Plugins.Attributes;
+
+namespace SolbeTec.Plugins
+{
+    public static class Command
+    {
+        private class Entry
+        {
+            public long Id;
+            public Function Function;
+            public object Target;
+        }
+
+        private static long s_nextId = 1;
+        private static readonly List<Entry> s_entries = new();
+
+        /// <summary>
+        /// Adds a function under its name; returns the id that remove takes.
+        /// </summary>
+        public static long add(Function function, object target)
+        {
+            var entry = new Entry { Id = s_nextId++, Function = function, Target = target };
+            s_entries.Add(entry);
+            return entry.Id;
+        }
+
+        public static bool remove(long id)
+        {
+            return s_entries.RemoveAll(e => e.Id == id) > 0;
+        }
+
+        /// <summary>
+        /// Whether anything answers to the name: a function in the table or a method of a module type.
+        /// </summary>
+        public static bool IsKnown(string name)
+        {
+            return s_entries.Any(e => e.Function.name == name) || PluginManager.ResourceEditorManager.Handles(name);
+        }
+
+        /// <summary>
+        /// Runs every function added under the name ("create" ones create their module with the
+        /// arguments as its Params), then the methods of active modules hooked to it. Returns the
+        /// last result.
+        /// </summary>
+        public static object execute(string name, params object[] args)
+        {
+            args ??= Array.Empty<object>();
+            object result = null;
+            // A copy, so a function may add or remove commands while running.
+            foreach (var entry in s_entries.Where(e => e.Function.name == name).ToList())
+            {
+                var function = entry.Function;
+                if (function.category == "create" && function.type != null)
+                    result = PluginManager.ResourceEditorManager.CreateModule(function.type, args);
+                else if (function.method != null)
+                    result = function.method.Invoke(entry.Target, args);
+            }
+
+            var hooked = PluginManager.ResourceEditorManager.Execute(name, args);
+            return hooked ?? result;
+        }
+    }
+}

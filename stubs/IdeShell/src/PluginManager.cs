@@ -1,0 +1,95 @@
+// Stands in for the IDE shell's plugin manager (SolbeTec.Plugins.PluginManager) and its module
+// manager: creates "create" modules, keeps the active ones and runs their hooked methods.
+using CorePlugins.Attributes;
+using SolbeTec.GUI;
+using SolbeTec.Plugins.Attributes;
+
+namespace SolbeTec.Plugins
+{
+    public static class PluginManager
+    {
+        public static ResourceEditorManager ResourceEditorManager { get; } = new ResourceEditorManager();
+        public static WindowManager WindowManager { get; } = new WindowManager();
+    }
+
+    public class ResourceEditorManager
+    {
+        private readonly Dictionary<Type, List<object>> m_activeModules = new();
+        private readonly Dictionary<Type, List<Function>> m_moduleFunctions = new();
+
+        /// <summary>
+        /// Records a module type's methods that answer to commands and events (its PluginFunctions).
+        /// </summary>
+        public void AddModuleFunctions(Type moduleType, IEnumerable<Function> functions)
+        {
+            if (!m_moduleFunctions.TryGetValue(moduleType, out var list))
+                m_moduleFunctions[moduleType] = list = new List<Function>();
+            list.AddRange(functions);
+        }
+
+        public void RemoveModuleType(Type moduleType)
+        {
+            m_moduleFunctions.Remove(moduleType);
+            m_activeModules.Remove(moduleType);
+        }
+
+        public IReadOnlyList<object> GetActiveModules(Type moduleType)
+        {
+            return m_activeModules.TryGetValue(moduleType, out var list) ? list.ToList() : new List<object>();
+        }
+
+        public void ActivateModule(Type moduleType, object module)
+        {
+            if (!m_activeModules.TryGetValue(moduleType, out var list))
+                m_activeModules[moduleType] = list = new List<object>();
+            if (!list.Contains(module))
+                list.Add(module);
+        }
+
+        /// <summary>
+        /// Takes the module out of the active ones: its methods no longer answer commands or events.
+        /// </summary>
+        public void DeactivateModule(Type moduleType, object module)
+        {
+            if (m_activeModules.TryGetValue(moduleType, out var list))
+                list.Remove(module);
+        }
+
+        /// <summary>
+        /// Creates the module, makes it active and hands it its package (the command's arguments
+        /// as Params).
+        /// </summary>
+        public object CreateModule(Type moduleType, object[] args)
+        {
+            var module = Activator.CreateInstance(moduleType);
+            ActivateModule(moduleType, module);
+            if (module is IProvideIDE provider)
+                provider.Initialise(new ModulePackage { WindowManager = PluginManager.WindowManager, Params = args });
+            return module;
+        }
+
+        internal bool Handles(string name)
+        {
+            return m_moduleFunctions.Values.Any(list => list.Any(f => f.name == name));
+        }
+
+        internal object Execute(string name, object[] args)
+        {
+            object result = null;
+            foreach (var (type, functions) in m_moduleFunctions.ToList())
+            {
+                foreach (var function in functions.Where(f => f.name == name && f.method != null))
+                {
+                    if (function.method.Method.IsStatic)
+                    {
+                        result = function.method.Invoke(null, args);
+                        continue;
+                    }
+                    foreach (var module in GetActiveModules(type))
+                        result = function.method.Invoke(module, args);
+                }
+            }
+            return result;
+        }
+    }
+}
