@@ -271,7 +271,7 @@ namespace CorePlugins
             }
 
             return PluginLoading.LoadPluginBundle(bundle, dryRun)
-                .OnSuccess(ok =>
+                .OnSuccess<Ok>(ok =>
                 {
                     // A dry run reports the result but does not raise the loaded event.
                     if (!dryRun)

@@ -68,7 +68,7 @@ public class PluginDependencyGraph
                 };
             })
             .OfType<(GmPlugin plugin, LoaderData data)>()
-            .OrderBy(pair => pair.plugin.Version)
+            .OrderBy(pair => pair.plugin.Version, SemVersion.SortOrderComparer)
             .ToList();
             
         return bundles.SelectMany(bundle => bundle.Plugins)

@@ -1,4 +1,5 @@
 using System.Collections;
+using CorePlugins.Utils;
 
 namespace CorePlugins.ErrorHandling
 {

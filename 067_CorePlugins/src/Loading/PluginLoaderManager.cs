@@ -41,7 +41,7 @@ namespace CorePlugins.Loading
                 pluginLoaders;
 
             var applicablePluginLoader = depencencyPlugins
-                .OrderBy(item => item.Plugin.Version)
+                .OrderBy(item => item.Plugin.Version, Semver.SemVersion.SortOrderComparer)
                 .Reverse()
                 .ToList()
                 .FirstOrDefault(item => item.Loaders.Any(loader => loader.SupportsPluginType(plugin)));

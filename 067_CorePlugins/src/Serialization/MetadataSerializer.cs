@@ -136,7 +136,7 @@ public static class MetadataSerializer
         return null;
     }
 
-    public abstract class FileSerializationError : CorePlugins.ErrorHandling.Error
+    public abstract class FileSerializationError : global::CorePlugins.ErrorHandling.Error
     {
         public string Path { get; }
     

@@ -1,0 +1,15 @@
+using System.Collections;
+
+namespace CorePlugins.Utils
+{
+    /// <summary>
+    /// A first-in first-out queue of messages (CorePlugins.ErrorQueue) that the host reads and empties.
+    /// </summary>
+    public interface IMessageQueue<TMessage> : IEnumerable<TMessage>, ICollection
+    {
+        bool WriteErrorsToLog { get; set; }
+        void Enqueue(TMessage message);
+        TMessage Dequeue();
+        bool TryDequeue(out TMessage message);
+    }
+}
