@@ -87,13 +87,13 @@ public class Ide
         foreach (var command in plugin.PluginCommands)
         {
             var f = command.Function;
-            Command.add(new Function(f.function, f.method, f.description, f.category, f.type), null);
+            Command.add(new Function(f.function, f.method, f.description, f.category, f.pType as Type), null);
         }
 
         foreach (var container in plugin.PluginCommandContainers)
         {
             PluginManager.ResourceEditorManager.AddModuleFunctions(container.ModuleType,
-                container.Commands.Select(c => new Function(c.Function.function, c.Function.method, c.Function.description, c.Function.category, c.Function.type)
+                container.Commands.Select(c => new Function(c.Function.function, c.Function.method, c.Function.description, c.Function.category, c.Function.pType as Type)
                 {
                     method = new MethodContainer(c.Method)
                 }));
