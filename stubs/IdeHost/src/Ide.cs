@@ -26,13 +26,17 @@ public class Ide
     /// </summary>
     public IReadOnlyList<ResourceEditor> Plugins => m_plugins;
 
-    public void Start(string pluginsDirectory)
+    public void Start(params string[] pluginsDirectories)
     {
         var user = new SignInService();
         CorePlugins.CorePlugins.UpdateFeatureFlags(user.FeatureFlags.ToList(), new List<string>(), user.IsInternalDeveloper);
 
-        if (!CorePlugins.CorePlugins.AddDiscoveryDirectory(pluginsDirectory))
-            m_out.WriteLine($"Plugins folder not found: {pluginsDirectory}");
+        foreach (var directory in pluginsDirectories)
+        {
+            if (!CorePlugins.CorePlugins.AddDiscoveryDirectory(directory))
+                m_out.WriteLine($"Plugins folder not found: {directory}");
+        }
+        CorePlugins.CorePlugins.OnBundleLoaded += bundle => m_out.WriteLine($"Loaded bundle {bundle}");
         CorePlugins.CorePlugins.RefreshAvailablePlugins();
 
         foreach (var bundle in BundlesOfType(PluginLoaderManager.LoaderLoaderType))
@@ -43,8 +47,6 @@ public class Ide
             CorePlugins.CorePlugins.LoadPluginBundle(bundle).HandleError(CorePlugins.CorePlugins.ErrorQueue.Enqueue);
 
         ReportErrors();
-        foreach (var bundle in CorePlugins.CorePlugins.Bundles.Where(b => b.IsLoaded))
-            m_out.WriteLine($"Loaded bundle {bundle}");
 
         Command.execute("ide_loaded");
     }

@@ -1,7 +1,7 @@
 // The IDE's start stand-in (headless).
-//   IdeHost [PLUGINS_DIR]   loads the plugin bundles (default: the Plugins folder beside the
-//                           program), then runs commands typed on standard input
-//   IdeHost sign FILE...    signs .gmplugin files
+//   IdeHost [PLUGINS_DIR...]  loads the plugin bundles found in the folders (default: the Plugins
+//                             folder beside the program), then runs commands typed on standard input
+//   IdeHost sign FILE...      signs .gmplugin files
 namespace IdeHost;
 
 public static class Program
@@ -18,9 +18,9 @@ public static class Program
             return 0;
         }
 
-        var pluginsDirectory = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "Plugins");
+        var pluginsDirectories = args.Length > 0 ? args : new[] { Path.Combine(AppContext.BaseDirectory, "Plugins") };
         var ide = new Ide(Console.Out);
-        ide.Start(pluginsDirectory);
+        ide.Start(pluginsDirectories);
         ide.Run(Console.In);
         return 0;
     }

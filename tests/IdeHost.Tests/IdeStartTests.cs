@@ -1,0 +1,135 @@
+using System.Text.RegularExpressions;
+using IdeHost;
+
+namespace IdeHost.Tests;
+
+/// <summary>
+/// Starts the IDE once (its state is static, as in the program) on the shipped Plugins folder plus
+/// a folder of test bundles: a tampered copy of MemoryInfo's metadata, and startup lists that
+/// exercise the loaders' rules.
+/// </summary>
+public sealed class StartedIde : IDisposable
+{
+    public readonly StringWriter Output = new();
+    public readonly Ide Ide;
+    private readonly string m_testBundles = Directory.CreateTempSubdirectory("idehost-tests").FullName;
+    private readonly TextWriter m_console = Console.Out;
+
+    public StartedIde()
+    {
+        var shipped = Path.Combine(AppContext.BaseDirectory, "Plugins");
+
+        // Changed after signing: must be refused.
+        var tampered = File.ReadAllText(Path.Combine(shipped, "MemoryInfo", "MemoryInfo.gmplugin"))
+            .Replace("Shows the memory", "Shows no memory");
+        Write("Tampered/MemoryInfo.gmplugin", tampered, sign: false);
+
+        Write("OrderA.gmplugin", Hotkeys("OrderA", "order_a", "order_b"));
+        Write("OrderB.gmplugin", Hotkeys("OrderB", "order_b", null));
+        Write("OrderStartup.gmplugin", Startup("OrderStartup", "OrderA", "OrderB"));
+        Write("Lonely.gmplugin", Hotkeys("Lonely", "lonely", "ghost"));
+        Write("LonelyStartup.gmplugin", Startup("LonelyStartup", "Lonely"));
+        // MemoryInfo's assembly under another plugin_name.
+        var dll = Path.Combine(shipped, "MemoryInfo", "SolbeTec.Plugins.MemoryInfo.dll").Replace("\\", "/");
+        Write("Mismatch.gmplugin", $$"""
+            { "name": "Mismatch", "bundle_version": "1.0.0", "author": "tests", "plugins": [
+              { "plugin_name": "NotMemoryInfo", "plugin_version": "1.0.0", "type": "system", "plugin_data": {},
+                "required_assemblies": [ { "assembly_name": "SolbeTec.Plugins.MemoryInfo", "version": "1.0.0", "path": "{{dll}}" } ] } ] }
+            """);
+        Write("MismatchStartup.gmplugin", Startup("MismatchStartup", "Mismatch"));
+
+        Console.SetOut(Output);
+        Ide = new Ide(Output);
+        Ide.Start(shipped, m_testBundles);
+    }
+
+    private static string Hotkeys(string bundle, string plugin, string? dependsOn) => $$"""
+        { "name": "{{bundle}}", "bundle_version": "1.0.0", "author": "tests", "plugins": [
+          { "plugin_name": "{{plugin}}", "plugin_version": "1.0.0", "type": "hotkey", "plugin_data": { "files": [] },
+            "dependencies": [ {{(dependsOn is null ? "" : $$"""{ "dependency_name": "{{dependsOn}}", "version": ">=1.0.0" }""")}} ] } ] }
+        """;
+
+    private static string Startup(string bundle, params string[] names) => $$"""
+        { "name": "{{bundle}}", "bundle_version": "1.0.0", "author": "tests", "plugins": [
+          { "plugin_name": "{{bundle}}", "plugin_version": "1.0.0", "type": "startup",
+            "plugin_data": [ {{string.Join(", ", names.Select(n => $"\"{n}\""))}} ] } ] }
+        """;
+
+    private void Write(string relativePath, string json, bool sign = true)
+    {
+        var path = Path.Combine(m_testBundles, relativePath);
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllText(path, json);
+        if (sign)
+            BundleSigning.SignFile(path);
+    }
+
+    public string Run(string line)
+    {
+        Output.GetStringBuilder().Clear();
+        Ide.RunLine(line);
+        return Output.ToString();
+    }
+
+    public void Dispose()
+    {
+        Console.SetOut(m_console);
+        Directory.Delete(m_testBundles, true);
+    }
+}
+
+[CollectionDefinition("started IDE", DisableParallelization = true)]
+public class StartedIdeCollection : ICollectionFixture<StartedIde> { }
+
+[Collection("started IDE")]
+public class IdeStartTests(StartedIde ide)
+{
+    private readonly string m_startOutput = ide.Output.ToString();
+
+    [Fact]
+    public void StartLoadsTheShippedBundlesAndMemoryInfoShowsTheMemoryInUse()
+    {
+        foreach (var bundle in new[] { "StartupPluginLoader", "SystemAndResourceEditorPluginLoader", "LanguagePluginLoader", "HotkeyPluginLoader", "Startup", "MemoryInfo", "WorkspaceChainHotkeys" })
+            Assert.Contains($"Loaded bundle {bundle} 1.0.0", m_startOutput);
+
+        var output = ide.Run("run_memory_info");
+
+        var total = Regex.Match(output, @"Total memory in use: ([\d,]+) bytes");
+        var resident = Regex.Match(output, @"Private memory size: ([\d,]+) bytes");
+        Assert.True(total.Success && resident.Success, output);
+        Assert.True(long.Parse(total.Groups[1].Value.Replace(",", "")) > 0);
+        Assert.True(long.Parse(resident.Groups[1].Value.Replace(",", "")) > 0);
+    }
+
+    [Fact]
+    public void TamperedMetadataIsRefused()
+    {
+        Assert.Matches(@"Error: .*Tampered.MemoryInfo\.gmplugin' was invalid - Bundle has a bad signature", m_startOutput);
+        Assert.DoesNotContain(CorePlugins.CorePlugins.Bundles, b => b.MetadataPath.Contains("Tampered"));
+    }
+
+    [Fact]
+    public void UnknownCommandIsReported()
+    {
+        Assert.Equal("Unknown command: no_such_command", ide.Run("no_such_command \"an arg\"").Trim());
+    }
+
+    [Fact]
+    public void StartupLoadsDependenciesFirst()
+    {
+        var b = m_startOutput.IndexOf("Loaded bundle OrderB ");
+        var a = m_startOutput.IndexOf("Loaded bundle OrderA ");
+        Assert.True(b >= 0 && a > b, m_startOutput);
+        Assert.Contains("Loaded bundle OrderStartup ", m_startOutput);
+    }
+
+    [Theory]
+    [InlineData("Lonely", "Could not find a plugin to satisfy the dependency ghost for plugin lonely")]
+    [InlineData("Mismatch", "No IPlugin attributes were found for the name NotMemoryInfo")]
+    public void StartupRefusesABundleItsLoaderCannotLoad(string bundle, string error)
+    {
+        Assert.Contains($"Error: {error}", m_startOutput);
+        Assert.DoesNotContain($"Loaded bundle {bundle} ", m_startOutput);
+        Assert.DoesNotContain($"Loaded bundle {bundle}Startup ", m_startOutput);
+    }
+}
