@@ -21,11 +21,6 @@ public class Ide
         m_out = output;
     }
 
-    /// <summary>
-    /// The plugins initialised so far (system and resource editor plugins).
-    /// </summary>
-    public IReadOnlyList<ResourceEditor> Plugins => m_plugins;
-
     public void Start(params string[] pluginsDirectories)
     {
         var user = new SignInService();
