@@ -41,11 +41,11 @@ public class FilesetReplicator : IDisposable
 
     private static void CopyDirectory(string sourceDir, string destinationDir, FilterFunc filter)
     {
-        // The filter is asked about the source root each time, not about dirPath, so folder names
-        // are never seen by it.
+        // Folders are listed parents first, so a folder whose parent was rejected (not created) is
+        // skipped with it.
         foreach (string dirPath in Directory.GetDirectories(sourceDir, "*", SearchOption.AllDirectories))
         {
-            if (filter(PathKind.Folder, sourceDir))
+            if (filter(PathKind.Folder, dirPath) && Directory.Exists(Path.GetDirectoryName(dirPath.Replace(sourceDir, destinationDir))))
             {
                 // Paths are mapped by plain text replacement of the source prefix, which also
                 // replaces any later occurrence of that text.
@@ -53,11 +53,10 @@ public class FilesetReplicator : IDisposable
             }
         }
 
-        // Files are filtered only by their own path, so a file inside a rejected folder is still
-        // copied and its folder created by File.Copy's caller requirements.
+        // A file is copied when the filter takes it and its folder was not rejected.
         foreach (string filePath in Directory.GetFiles(sourceDir, "*.*", SearchOption.AllDirectories))
         {
-            if (filter(PathKind.File, filePath))
+            if (filter(PathKind.File, filePath) && Directory.Exists(Path.GetDirectoryName(filePath.Replace(sourceDir, destinationDir))))
             {
                 File.Copy(filePath, filePath.Replace(sourceDir, destinationDir), true);
             }
