@@ -9,8 +9,7 @@ using SysUtil = gmutils.SysUtil;
 using System.Net.Http.Headers;
 using System.Net.Http;
 
-using NDesk.Options;
-using NDesk;
+using Mono.Options;
 
 namespace gmpm.PackageClients
 {
@@ -379,7 +378,7 @@ namespace gmpm.PackageClients
         {
             // Parse uri, we only need the host and **not** the protocol specification
             var uri = new Uri(registry);
-            var host = uri.Host;
+            var host = uri.Authority;
 
             return SysUtil.RunShellCommandGetOutput(Environment.CurrentDirectory,
                 $"{NPMPath} set //{host}/:_authToken {authToken}", false);

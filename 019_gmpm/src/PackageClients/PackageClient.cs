@@ -1,4 +1,3 @@
-using gmpm.Project;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
