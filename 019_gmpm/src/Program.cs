@@ -532,10 +532,10 @@ class Program
                     //Typically like: -packagename test or just "testparam" (then {TESTPARAM} in file)
                     for (int i = 2; i < packageEntryStrings.Length; ++i)
                     {
-                        // A token starting with "-" takes the next token as its value, so it must
-                        // not be the last token on the line. Example: "a.json src -packagename
-                        // test flag" gives params "-packagename test" and "flag".
-                        if (packageEntryStrings[i].StartsWith("-"))
+                        // A token starting with "-" takes the next token as its value, when there is
+                        // one. Example: "a.json src -packagename test flag" gives params
+                        // "-packagename test" and "flag".
+                        if (packageEntryStrings[i].StartsWith("-") && i + 1 < packageEntryStrings.Length)
                         {
                             packageEntry.packageParams.Add($"{packageEntryStrings[i]} {packageEntryStrings[i + 1]}");
                             ++i;

@@ -347,6 +347,11 @@ namespace gmpm.PackageClients
         /// </summary>
         private async Task<int> NPMInstall(string installDir, string registry, bool ignoreScripts, string gmToken = null, string deviceId = null, string email = null)
         {
+            if (!IsShellSafe(registry))
+            {
+                Log.WriteError("Refusing to run npm with unsafe registry '{0}'", registry);
+                return 1;
+            }
             string opts = ignoreScripts ? " --ignore-scripts" : string.Empty;
             if (!string.IsNullOrEmpty(gmToken) || !string.IsNullOrEmpty(deviceId) || !string.IsNullOrEmpty(email))
             {
@@ -360,11 +365,21 @@ namespace gmpm.PackageClients
 
 		private async Task<int> NPMPublish(string packagePath, string registry)
 		{
+			if (!IsShellSafe(registry))
+			{
+				Log.WriteError("Refusing to run npm with unsafe registry '{0}'", registry);
+				return 1;
+			}
 			return await SysUtil.RunShellCommandAsync(packagePath, NPMPath + " publish --registry " + registry, true);
 		}
 
 		private async Task<int> NPMUnpublish(string packageName, string registry, string versionOrTag, bool force)
 		{
+			if (!IsShellSafe(packageName) || !IsShellSafe(registry) || !IsShellSafe(versionOrTag))
+			{
+				Log.WriteError("Refusing to run npm unpublish with unsafe arguments for package '{0}'", packageName);
+				return 1;
+			}
 			//Uses the shell at present because the unpublish command needs confirmation
 			return await SysUtil.RunShellCommandAsync(Environment.CurrentDirectory, $"{NPMPath} unpublish {packageName}@{versionOrTag} --registry {registry} {(force?"--force":"")}", true);
 		}
@@ -379,6 +394,12 @@ namespace gmpm.PackageClients
             // Parse uri, we only need the host and **not** the protocol specification
             var uri = new Uri(registry);
             var host = uri.Authority;
+
+            if (!IsShellSafe(authToken))
+            {
+                Log.WriteError("Refusing to store an auth token containing unsafe characters");
+                return (1, string.Empty);
+            }
 
             return SysUtil.RunShellCommandGetOutput(Environment.CurrentDirectory,
                 $"{NPMPath} set //{host}/:_authToken {authToken}", false);
@@ -819,7 +840,8 @@ namespace gmpm.PackageClients
                         foreach (var pair in dependencies)
                         {
                             var arr = pair.Key;
-                            DeleteAllPackageFiles(installPath, arr[0], arr[1], deleteDependencies: true);
+                            if (arr.Length > 1)
+                                DeleteAllPackageFiles(installPath, arr[0], arr[1], deleteDependencies: true);
                         }
                     }
                 }
@@ -1175,7 +1197,7 @@ namespace gmpm.PackageClients
                                             packages.Add(pv);
                                         }
                                     }
-                                    catch(ArgumentException ae)
+                                    catch(FormatException ae)
                                     {
                                         Console.WriteLine($"Invalid version for package {pair.Key} {localVersion.ToString()} : {ae.Message}");
                                     }
@@ -1305,6 +1327,13 @@ namespace gmpm.PackageClients
         internal override int Shutdown()
         {
             return 0;
+        }
+
+        static readonly Regex UnsafeShellCharacters = new Regex(@"[\s""'`$;&|<>()^%]");
+
+        static bool IsShellSafe(string value)
+        {
+            return string.IsNullOrEmpty(value) || !UnsafeShellCharacters.IsMatch(value);
         }
     }
 }
