@@ -65,6 +65,7 @@ namespace GMTool.Commands
         /// <returns>True if the user request was completely matched</returns>
         public bool Parse(string[] _params)
         {
+            mArgument = null;
             // The first token is skipped before the command path is matched.
             mCommand = GMTool.FindCommand(_params?.Skip(1).ToArray(),
                 GMTool.PrimaryCommands);
@@ -129,6 +130,7 @@ namespace GMTool.Commands
         /// <returns>True if the user request was completely matched</returns>
         public bool Parse(string[] _params)
         {
+            mArgument = null;
             mCommand = GMTool.FindCommand(_params?.Skip(1).ToArray(),
                 GMTool.PrimaryCommands);
 
