@@ -1,0 +1,47 @@
+// Stand-in for the Feather GML engine: the runtime hooks its host (the language server) plugs into,
+// and its settings.
+namespace DalroMex.Feather
+{
+    public interface IFeatherSettings
+    {
+        bool CompactTooltips { get; }
+        int MaxStructFieldCount { get; }
+    }
+
+    public interface IFeatherRuntime
+    {
+        FeatherProject Project { get; }
+        IFeatherSettings Settings { get; }
+        bool IsEnabled { get; }
+        bool IsLspEnvironment { get; }
+    }
+
+    public static class FeatherRuntime
+    {
+        private static IFeatherRuntime runtime;
+
+        public static void Initialize(IFeatherRuntime host) => runtime = host;
+
+        public static FeatherProject Project => runtime?.Project;
+
+        public static IFeatherSettings Settings => runtime?.Settings ?? Config.FeatherSettings.Default;
+    }
+}
+
+namespace DalroMex.Feather.Config
+{
+    /// <summary>The client's "Feather" settings block.</summary>
+    public sealed class FeatherSettings : IFeatherSettings
+    {
+        public static readonly FeatherSettings Default = new();
+
+        public object LintRule { get; set; }
+        public object NamingRule { get; set; }
+        public int MaxStackDepth { get; set; } = 64;
+        public bool UseStrictTypes { get; set; }
+        public bool IgnoreRoomInstances { get; set; }
+        public bool CompactTooltips { get; set; }
+        /// <summary>How many fields a struct's hover lists; negative for all.</summary>
+        public int MaxStructFieldCount { get; set; } = 10;
+    }
+}
