@@ -14,6 +14,7 @@ namespace DalroMex.Feather
         IFeatherSettings Settings { get; }
         bool IsEnabled { get; }
         bool IsLspEnvironment { get; }
+        void ParseContext(ResourceContext context);
     }
 
     public static class FeatherRuntime
@@ -23,6 +24,9 @@ namespace DalroMex.Feather
         public static void Initialize(IFeatherRuntime host) => runtime = host;
 
         public static FeatherProject Project => runtime?.Project;
+
+        /// <summary>Asks the host to re-parse a context (after its text changed).</summary>
+        public static void ParseContext(ResourceContext context) => runtime?.ParseContext(context);
 
         public static IFeatherSettings Settings => runtime?.Settings ?? Config.FeatherSettings.Default;
     }

@@ -6,6 +6,7 @@ using Feather.Logic;
 using BrivaVel.Visitors;
 using DalroMex.Feather.GML;
 using DalroMex.Feather.GML.LanguageSpec;
+using static DalroMex.Feather.LanguageSpec;
 using DalroMex.Feather.GML.Lexer;
 using DalroMex.Feather.GML.Parser.Expressions;
 using DalroMex.Feather.GML.Parser.Expressions.Statements;
@@ -426,6 +427,7 @@ namespace BrivaVel.Handlers
                 case TokenType.Subtraction:
                 case TokenType.Multiplication:
                 case TokenType.Division:
+                case TokenType.Div:
                 case TokenType.Modulo:
                 case TokenType.BitwiseXOr:
                 case TokenType.BitwiseAnd:

@@ -1,15 +1,15 @@
 using System.Collections;
 using System.Diagnostics;
 using Feather.Logic;
-using OddlySpecific.Feather;
-using OddlySpecific.Feather.GML;
-using OddlySpecific.Feather.GML.Lexer;
-using OddlySpecific.Feather.GML.Parser;
-using OddlySpecific.Feather.GML.Parser.Expressions;
-using OddlySpecific.Feather.GML.Parser.Expressions.Statements;
-using OddlySpecific.Feather.GML.Parser.Visitors;
-using OddlySpecific.Feather.GUI.Intellisense;
-using OddlySpecific.Feather.Rule.Compiler;
+using DalroMex.Feather;
+using DalroMex.Feather.GML;
+using DalroMex.Feather.GML.Lexer;
+using DalroMex.Feather.GML.Parser;
+using DalroMex.Feather.GML.Parser.Expressions;
+using DalroMex.Feather.GML.Parser.Expressions.Statements;
+using DalroMex.Feather.GML.Parser.Visitors;
+using DalroMex.Feather.GUI.Intellisense;
+using DalroMex.Feather.Rule.Compiler;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 using SolbeTec.Resources;
 using Range = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
@@ -795,7 +795,7 @@ internal sealed class ContextualSemanticTokensVisitor : SemanticTokensVisitorBas
                 }
                 else
                 {
-                    tokenType = this.SelfContext.Type == ContextType.Enum ? SemanticTokenType.EnumMember : SemanticTokenType.Property;
+                    tokenType = this.SelfContext.Type == ContextType.Enumeration ? SemanticTokenType.EnumMember : SemanticTokenType.Property;
                     modifier = null;
                 }
 
@@ -1285,7 +1285,7 @@ internal sealed class ContextualSemanticTokensVisitor : SemanticTokensVisitorBas
             // The left identifier's name is offered as the declaration name, so a function literal
             // on the right is looked up under it. It is cleared again right after the right side
             // is visited.
-            case TokenType.Equal:
+            case TokenType.EqualsSign:
                 if (expression.Left is IdentifierExpression idExpr)
                 {
                     this.currentVarDeclIdent = idExpr.Value;
@@ -1311,42 +1311,43 @@ internal sealed class ContextualSemanticTokensVisitor : SemanticTokensVisitorBas
                 break;
             case TokenType.PlusEquals:
             case TokenType.MinusEquals:
-            case TokenType.StarEquals:
-            case TokenType.SlashEquals:
+            case TokenType.MultiplyEquals:
+            case TokenType.DivideEquals:
             case TokenType.ModuloEquals:
-            case TokenType.LeftshiftEquals:
-            case TokenType.RightshiftEquals:
-            case TokenType.AsperandEquals:
-            case TokenType.CaretEquals:
-            case TokenType.AmpersandEquals:
-            case TokenType.NullishEquals:
+            case TokenType.BitShiftLeftEquals:
+            case TokenType.BitShiftRightEquals:
+            case TokenType.BitwiseOrEquals:
+            case TokenType.BitwiseXOrEquals:
+            case TokenType.BitwiseAndEquals:
+            case TokenType.NullCoalesceEquals:
                 expression.Left.Accept<GmlType>(this);
                 expression.Right.Accept<GmlType>(this);
                 break;
-            case TokenType.BoolAnd:
-            case TokenType.BoolOr:
-            case TokenType.BoolXor:
-            case TokenType.Less:
-            case TokenType.LessEquals:
-            case TokenType.EqualsEquals:
-            case TokenType.NotEquals:
-            case TokenType.GreaterEquals:
-            case TokenType.Greater:
+            case TokenType.And:
+            case TokenType.Or:
+            case TokenType.Xor:
+            case TokenType.LessThan:
+            case TokenType.LessThanOrEqualTo:
+            case TokenType.EqualTo:
+            case TokenType.NotEqualTo:
+            case TokenType.GreaterThanOrEqualTo:
+            case TokenType.GreaterThan:
                 expression.Left.Accept<GmlType>(this);
                 expression.Right.Accept<GmlType>(this);
                 resultType = GmlType.Bool;
                 break;
-            case TokenType.Ampersand:
-            case TokenType.Shiftleft:
-            case TokenType.Shiftright:
-            case TokenType.Caret:
-            case TokenType.Asperand:
-            case TokenType.Minus:
-            case TokenType.Plus:
-            case TokenType.Slash:
-            case TokenType.Star:
+            case TokenType.BitwiseAnd:
+            case TokenType.BitShiftLeft:
+            case TokenType.BitShiftRight:
+            case TokenType.BitwiseXOr:
+            case TokenType.BitwiseOr:
+            case TokenType.Subtraction:
+            case TokenType.Addition:
+            case TokenType.Division:
+            case TokenType.Multiplication:
             case TokenType.Modulo:
             case TokenType.Div:
+            case TokenType.NullCoalesce:
                 {
                     GmlType leftType = expression.Left.Accept<GmlType>(this);
                     GmlType rightType2 = expression.Right.Accept<GmlType>(this) ?? eGmlType.Undefined;
@@ -1513,7 +1514,7 @@ internal sealed class ContextualSemanticTokensVisitor : SemanticTokensVisitorBas
     {
         GmlType result = expression.Right.Accept<GmlType>(this);
 
-        if (expression.Operation == TokenType.Minus && expression.Right is NumberExpression)
+        if (expression.Operation == TokenType.Subtraction && expression.Right is NumberExpression)
         {
             result = GmlType.ArgumentIdentity;
         }

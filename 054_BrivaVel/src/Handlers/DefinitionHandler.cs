@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using Feather.Logic;
 using BrivaVel.Services;
 using DalroMex.Feather;
-using DalroMex.Feather.GML.Json;
-using DalroMex.Feather.GML.Language;
 using DalroMex.Feather.GML.Lexer;
 using DalroMex.Feather.Rule.Compiler;
 using OmniSharp.Extensions.LanguageServer.Protocol.Client.Capabilities;
@@ -114,7 +112,7 @@ namespace BrivaVel.Handlers
             ResourceContext? constructWrapper = null;
             // Narrows the scope from the file to the innermost context at the cursor, and reports
             // any enclosing construct, which for an object event is the object.
-            ContextUtility.ResolveContextAtPosition(nullableContext, line, column, ref oldScope, out constructWrapper, out var constructParent);
+            ContextUtility.ResolveContextAtPosition(nullableContext, line, column, out oldScope, out constructWrapper, out var constructParent);
             var variable = ContextUtility.ResolveVariableFromPath(text, oldScope, constructWrapper, constructParent);
             if (variable.Item1 is not null)
             {

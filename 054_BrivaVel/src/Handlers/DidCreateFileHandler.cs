@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using BrivaVel.Services;
 using MediatR;
-using DalroMex.Feather.GML.Json;
 using DalroMex.Feather.GML.Parser;
 using DalroMex.Feather.Rule.Compiler;
 using OmniSharp.Extensions.LanguageServer.Protocol;

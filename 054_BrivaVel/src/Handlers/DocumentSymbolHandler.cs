@@ -197,7 +197,7 @@ namespace BrivaVel.Handlers
 			return new DocumentSymbol
 			{
 					Name = name,
-					Kind = resourceContext.Type == ContextType.Enum ? SymbolKind.Enum : SymbolKind.Function,
+					Kind = resourceContext.Type == ContextType.Enumeration ? SymbolKind.Enum : SymbolKind.Function,
 					Deprecated = resourceContext.Meta.Documentation.Deprecated,
 					Range = resourceContext.DeclarationToken.ToRange(),
 					SelectionRange = resourceContext.DeclarationToken.ToRange()

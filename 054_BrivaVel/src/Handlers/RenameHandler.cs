@@ -56,15 +56,15 @@ public sealed class RenameHandler : RenameHandlerBase
     context.GetExpressionAtPosition(line, column + 1, out string path, out _, out _);
     // Replaces context with the innermost scope at the cursor, along with the declared and
     // inferred type stubs needed to resolve member paths.
-    ContextUtility.ResolveContextAtPosition(context, line, column, out context, out string memberDeclarationTypeStub, out string memberInferTypeStub);
+    ContextUtility.ResolveContextAtPosition(context, line, column, out context, out var memberDeclarationTypeStub, out var memberInferTypeStub);
 
-    GmlVariable? variable = ContextUtility.ResolveVariableFromPath(path, context, memberDeclarationTypeStub, memberInferTypeStub).Node;
+    GmlVariable? variable = ContextUtility.ResolveVariableFromPath(path, context, memberDeclarationTypeStub, memberInferTypeStub).variable;
     if (variable == null) { return new WorkspaceEdit(); }
 
     RewriteVisitor rewriter = new RenameIdentifierRewriter(variable, request.NewName, null);
     // Staging collects the rewrites across the project and applies nothing here, since the client
     // applies the returned edit.
-    RewriteCommitter rewriteResult = Feather.Logic.RewriteEngine.Stage(rewriter, null);
+    Feather.Logic.RewriteStage rewriteResult = Feather.Logic.RewriteEngine.Stage(rewriter, null);
 
     return rewriteResult.ToWorkspaceEdit();
   }

@@ -1,0 +1,78 @@
+// Stand-in for the Feather GML engine: the part of a parsed project that reads the 013 resource
+// model (SolbeTec.Resources). Not built until that model builds (see Feather.csproj).
+using DalroMex.Feather.Rule.Compiler;
+using Feather.Logic;
+using SolbeTec.Resources;
+
+namespace DalroMex.Feather;
+
+public sealed partial class FeatherProject
+{
+    /// <summary>The project this was read from.</summary>
+    public GMProject GMProject { get; private set; }
+
+    /// <summary>Parsed prefab (package) projects the project links to.</summary>
+    public List<FeatherProject> Prefabs { get; } = new();
+
+    public Dictionary<string, GMExtensionFunctionContext> ExtensionFunctions { get; } = new();
+
+    public Dictionary<string, GMExtensionConstant> ExtensionConstants { get; } = new();
+
+    /// <summary>
+    /// Reads a project: one context per script and per object event (under its object's context,
+    /// named "object_eventShortName"), extension functions and constants, the asset names; then
+    /// parses every script. Texts come from the document handlers (open buffer first, then disk).
+    /// </summary>
+    public static Task<FeatherProject> FromGMProject(GMProject gmProject) => Task.Run(() =>
+    {
+        var project = new FeatherProject(resource => DocumentHandler.ResolveFor(resource)?.GetContents()) { GMProject = gmProject };
+        ProjectAssetCache.Rebuild(gmProject);
+
+        foreach (ResourceBase resource in gmProject.GetNamedResources().Values)
+        {
+            switch (resource)
+            {
+                case GMScript script:
+                    project.AddScript(ContextType.Script, script, script.name);
+                    break;
+                case GMObject gmObject:
+                    ResourceContext objectContext = project.AddObject(gmObject, gmObject.name);
+                    foreach (GMEvent gmEvent in gmObject.eventList)
+                        project.AddScript(ContextType.Event, gmEvent, $"{gmObject.name}_{EventNames.GetShortName(gmEvent, out _, out _)}", objectContext);
+                    break;
+                case GMExtension extension:
+                    foreach (GMExtensionFile file in extension.files)
+                    {
+                        foreach (GMExtensionFunction function in file.functions)
+                            project.ExtensionFunctions[function.name] = new GMExtensionFunctionContext(function);
+                        foreach (GMExtensionConstant constant in file.constants)
+                            project.ExtensionConstants[constant.name] = constant;
+                    }
+                    break;
+            }
+        }
+
+        project.ParseAll(true, CancellationToken.None);
+        return project;
+    });
+}
+
+/// <summary>An extension's function as Feather sees it: its declared argument and return types.</summary>
+public sealed class GMExtensionFunctionContext
+{
+    public GMExtensionFunction Function { get; }
+    /// <summary>The function's doc comment; extensions carry none here.</summary>
+    public JsDoc Documentation => null;
+    public List<GmlCompositeType> Parameters { get; }
+    public GmlType ReturnType { get; }
+    /// <summary>An argCount of -1 marks a function with any number of arguments.</summary>
+    public bool IsVarArg => Function.argCount == -1;
+
+    public GMExtensionFunctionContext(GMExtensionFunction function)
+    {
+        Function = function;
+        // extension argument and return kinds: 1 = string, 2 = real
+        Parameters = function.args.Select(a => (GmlCompositeType)(a == 1 ? GmlType.String : GmlType.Real)).ToList();
+        ReturnType = function.returnType == 1 ? GmlType.String : GmlType.Real;
+    }
+}

@@ -1,0 +1,89 @@
+// Stand-in for the Feather GML engine: asset-name lookups, event naming and document access
+// against the 013 resource model (SolbeTec.Resources). Not built until that model builds (see Feather.csproj).
+using DalroMex.Feather;
+using SolbeTec.Resources;
+
+namespace Feather.Logic
+{
+    /// <summary>The open project's assets by name.</summary>
+    public static class ProjectAssetCache
+    {
+        private static Dictionary<string, ResourceBase> assets = new();
+
+        public static void Rebuild(GMProject project) => assets = new Dictionary<string, ResourceBase>(project.GetNamedResources());
+
+        public static bool TryGetValue(string name, out ResourceBase resource) => assets.TryGetValue(name ?? "", out resource);
+
+        public static bool Exists(string name) => assets.ContainsKey(name ?? "");
+    }
+
+    public static class EventNames
+    {
+        private static readonly string[] Kinds = ["Create", "Destroy", "Alarm", "Step", "Collision", "Keyboard", "Mouse", "Other", "Draw", "KeyPress", "KeyRelease", "Trigger", "CleanUp", "Gesture", "PreCreate"];
+
+        /// <summary>The short name of an event, as in its code file: "Create_0", "Alarm_3", "Collision_o_wall".</summary>
+        public static string GetShortName(GMEvent gmEvent, out string kind, out string number)
+        {
+            kind = gmEvent.eventType >= 0 && gmEvent.eventType < Kinds.Length ? Kinds[gmEvent.eventType] : "Event" + gmEvent.eventType;
+            number = gmEvent.collisionObjectId?.name ?? gmEvent.eventNum.ToString();
+            return kind + "_" + number;
+        }
+    }
+}
+
+namespace DalroMex.Feather
+{
+    /// <summary>A document on disk: the resource's code file.</summary>
+    public sealed class InactiveDocumentHandler : DocumentHandler
+    {
+        private readonly string path;
+
+        private InactiveDocumentHandler(string path) => this.path = path;
+
+        public override string Path => path;
+        public override string GetContents() => File.Exists(path) ? File.ReadAllText(path) : "";
+        public override void SetContents(string contents) => File.WriteAllText(path, contents);
+
+        public static DocumentHandler TryCreate(ResourceBase resource)
+        {
+            string path = resource switch
+            {
+                GMEvent gmEvent => FileIO.PathCombine(FileIO.FolderName(gmEvent.project.pathToYYP), gmEvent.GetDirectory(), gmEvent.GetCodePath()),
+                GMScript script => System.IO.Path.ChangeExtension(script.GetHostedFilePath(), ".gml"),
+                _ => null,
+            };
+            return path == null ? null : new InactiveDocumentHandler(path);
+        }
+    }
+
+    /// <summary>
+    /// A document open in the editor: its text is the editor's buffer. The host registers the open
+    /// buffers (Open/Close) as the client opens and closes them.
+    /// </summary>
+    public sealed class ActiveDocumentHandler : DocumentHandler
+    {
+        private static readonly Dictionary<ResourceBase, (string Path, Func<string> Read, Action<string> Write)> Open = new();
+        private readonly (string Path, Func<string> Read, Action<string> Write) buffer;
+
+        private ActiveDocumentHandler((string, Func<string>, Action<string>) buffer) => this.buffer = buffer;
+
+        public override string Path => buffer.Path;
+        public override string GetContents() => buffer.Read();
+        public override void SetContents(string contents) => buffer.Write(contents);
+
+        public static void OpenBuffer(ResourceBase resource, string path, Func<string> read, Action<string> write)
+        {
+            lock (Open) Open[resource] = (path, read, write);
+        }
+
+        public static void CloseBuffer(ResourceBase resource)
+        {
+            lock (Open) Open.Remove(resource);
+        }
+
+        public static DocumentHandler TryCreate(ResourceBase resource)
+        {
+            lock (Open) return Open.TryGetValue(resource, out var buffer) ? new ActiveDocumentHandler(buffer) : null;
+        }
+    }
+}
