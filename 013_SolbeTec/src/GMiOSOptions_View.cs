@@ -1,12 +1,9 @@
 using System;
 using SolbeTec.Core;
 using SolbeTec.Core.UniqueID;
-using SolbeTec.Core.Semaphores;
 using SolbeTec.Core.Utils;
 using SolbeTec.Resources;
 using SolbeTec.MVC;
-using SolbeTec.MVCDisplay;
-using SolbeTec.MVCDisplayFormat;
 
 namespace SolbeTec
 {

@@ -1,6 +1,3 @@
-using Core.CoreOS.Priority;
-using Core.Formats.IO;
-using Core.Phys;
 using HtmlAgilityPack;
 using SolbeTec.Core.Utils;
 namespace SolbeTec

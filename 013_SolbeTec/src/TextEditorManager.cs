@@ -1,7 +1,6 @@
 using System.Windows;
 using System.IO;
 using GMTool;
-using Core.Phys;
 using Core.CoreOS;
 using SolbeTec.TextEditor;
 

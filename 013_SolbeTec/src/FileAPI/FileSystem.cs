@@ -24,7 +24,7 @@ namespace SolbeTec.FileAPI
 		public const int PRIORITY_LOW			= 999;
 
 		static private IFileSystem ms_FileSystem = null;
-        private static readonly ResourcesJUN23.CaseInsensitiveIO caseInsensitiveFinder = new ResourcesJUN23.CaseInsensitiveIO(new ResourcesJUN23.SystemIOAdapter());
+        private static readonly Resources.CaseInsensitiveIO caseInsensitiveFinder = new Resources.CaseInsensitiveIO(new Resources.SystemIOAdapter());
 
 		/// <summary>
 		/// Normalises a path for the host OS. Null, empty or whitespace-only input gives "", and so

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Core.CoreOS.FileAPI;
-using GameMaker.Networking.SourceControl;
 using SolbeTec.Core.Utils;
 
 

@@ -12,7 +12,7 @@ namespace GMSCLibrary23 {
     /// Marks parameters that reference parent data in models, which are not filled through
     /// serialisation, but are set after the object is deserialised
     /// </summary>
-    [AttributeUsage(AttributeTargets.Constructor|AttributeTargets.Property)]
+    [AttributeUsage(AttributeTargets.Constructor|AttributeTargets.Property|AttributeTargets.Class)]
     public sealed class GMSCParentNodeAttribute : System.Attribute { }
 
     /// <summary>
@@ -21,7 +21,7 @@ namespace GMSCLibrary23 {
     /// type (or file) tag and an object that depends on the tag.
     /// To handle this the type needs to implement <see cref="GMSerialisationInterface.INotifyCreated"/>
     /// </summary>
-    [AttributeUsage(AttributeTargets.Constructor|AttributeTargets.Property)]
+    [AttributeUsage(AttributeTargets.Constructor|AttributeTargets.Property|AttributeTargets.Class)]
     public sealed class GMSCNotifyCreatedAttribute : System.Attribute { }
 
     /// <summary>
@@ -35,13 +35,13 @@ namespace GMSCLibrary23 {
     /// Marks attributes as a type tag for the GMSC framework - these are used
     /// to identify objects when walking through nested definitions
     /// </summary>
-    [AttributeUsage(AttributeTargets.Class)]
+    [AttributeUsage(AttributeTargets.Class|AttributeTargets.Property)]
     public sealed class GMSCTypeTagAttribute : System.Attribute { }
 
     /// <summary>
     /// Tags attributes that can be stepped through when walking a file
     /// </summary>
-    [AttributeUsage(AttributeTargets.Constructor|AttributeTargets.Property)]
+    [AttributeUsage(AttributeTargets.Constructor|AttributeTargets.Property|AttributeTargets.Class)]
     public sealed class GMSCStepThroughAttribute : System.Attribute { }
     
     /// <summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace SolbeTec.Inspector23
+namespace SolbeTec.Inspector
 {
     /// <summary>
     /// Represents a callback to add a new member to the array

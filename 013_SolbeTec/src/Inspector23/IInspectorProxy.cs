@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace SolbeTec.Inspector23
+namespace SolbeTec.Inspector
 {
     public interface IInspectorProxy
     {

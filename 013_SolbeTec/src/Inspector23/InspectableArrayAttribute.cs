@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 
-namespace SolbeTec.Inspector23
+namespace SolbeTec.Inspector
 {
     /// <summary>
     /// Marks an array that can be resized in the inspector, using static add and remove methods

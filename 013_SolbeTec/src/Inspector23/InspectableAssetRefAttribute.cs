@@ -1,7 +1,7 @@
 using System;
 
 
-namespace SolbeTec.Inspector23
+namespace SolbeTec.Inspector
 {
     /// <summary>
     /// Marks a property that refers to a project resource of ResourceType.

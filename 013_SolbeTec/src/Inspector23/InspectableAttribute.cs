@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 
-namespace SolbeTec.Inspector23
+namespace SolbeTec.Inspector
 {
     [AttributeUsage(AttributeTargets.Enum)]
     public class InspectorFlagDefaultAttribute : Attribute
@@ -68,6 +68,12 @@ namespace SolbeTec.Inspector23
 
         public bool WideField { get; set; }
 
+        public string DisplayName { get; set; }
+
+        public bool IgnoreDatabinding { get; set; }
+
+        public bool AllowNullInCollection { get; set; } = true;
+
         public bool FieldInsert { get; set; }
 
         public bool Ignore { get; set; } = false;
@@ -97,6 +103,9 @@ namespace SolbeTec.Inspector23
             FieldName = _attrib.FieldName;
             FieldInsert = _attrib.FieldInsert;
             WideField = _attrib.WideField;
+            DisplayName = _attrib.DisplayName;
+            IgnoreDatabinding = _attrib.IgnoreDatabinding;
+            AllowNullInCollection = _attrib.AllowNullInCollection;
             IsLocalised = _attrib.IsLocalised;
             Ignore = _attrib.Ignore;
             Category = _attrib.Category;

@@ -1,4 +1,4 @@
-namespace SolbeTec.Inspector23
+namespace SolbeTec.Inspector
 {
     /// <summary>
     /// A button that calls the method named by Method, listed with order 25.

@@ -1,4 +1,4 @@
-namespace SolbeTec.Inspector23
+namespace SolbeTec.Inspector
 {
     /// <summary>
     /// An array shown without add or remove; only reordering can be turned off.

@@ -1,6 +1,6 @@
 using System;
 
-namespace SolbeTec.Inspector23
+namespace SolbeTec.Inspector
 {
     /// <summary>
     /// FillLayout is false unless it is set in the attribute usage.

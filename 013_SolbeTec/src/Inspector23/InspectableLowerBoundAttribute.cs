@@ -1,4 +1,4 @@
-namespace SolbeTec.Inspector23
+namespace SolbeTec.Inspector
 {
     /// <summary>
     /// The default is float.MinValue, which leaves the value unbounded below.

@@ -1,7 +1,7 @@
 using System;
 
 
-namespace SolbeTec.Inspector23
+namespace SolbeTec.Inspector
 {
     /// <summary>
     /// Range is useful when we want to limit the value between a min and a max, while in inspector it will be represented by a slider. 
@@ -32,7 +32,7 @@ namespace SolbeTec.Inspector23
                 if (m_customLayout == CustomLayout)
                 {
                     string layout;
-                    if (value == eInspectorRangeType.Int)
+                    if (value == eInspectorRangeType.Integer)
                         layout = Slider ? "Inspector_Range_Int" : "Inspector_Int32";
                     else
                         layout = Slider ? "Inspector_Range_Float" : "Inspector_Single";

@@ -1,4 +1,4 @@
-namespace SolbeTec.Inspector23
+namespace SolbeTec.Inspector
 {
     /// <summary>
     /// Always read-only, whatever the attached member allows.

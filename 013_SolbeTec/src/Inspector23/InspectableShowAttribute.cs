@@ -1,4 +1,4 @@
-namespace SolbeTec.Inspector23
+namespace SolbeTec.Inspector
 {
     /// <summary>
     /// Sets Ignore to true just as InspectableIgnoreAttribute does.

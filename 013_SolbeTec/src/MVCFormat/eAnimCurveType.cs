@@ -3,6 +3,7 @@ namespace SolbeTec.MVCFormat
     public enum eAnimCurveType
     {
         Linear,
-        CentripetalCatmullRom
+        CentripetalCatmullRom,
+        Bezier2D
     }
 }

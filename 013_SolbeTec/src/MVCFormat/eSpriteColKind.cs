@@ -10,6 +10,8 @@ namespace SolbeTec.MVCFormat
         Ellipse = 2,
         Diamond = 3,
         PrecisePerFrame = 4,
-        RectangleRotation = 5
+        RectangleRotation = 5,
+        SpineMesh = 6,
+        NoCollision = 7
     }
 }

@@ -4,9 +4,9 @@ using System.Runtime.Serialization;
 using GMSCLibrary23;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	[DataContract]
 	public class AnimCurveKeyframe : IKeyframeData, IJSONSerialise, ISerialise, IChangeable
@@ -216,7 +216,7 @@ namespace SolbeTec.ResourcesVERS0
 		#endregion
 		#region IChangeable
 		
-		[Inspector23.InspectableIgnore]
+		[Inspector.InspectableIgnore]
 		[UndoDisable]
 		[IgnoreDataMember]
 		public IChangeable Owner { get; set; }

@@ -1,8 +1,8 @@
 using System.Runtime.Serialization;
 
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Text keyframe. The linked asset is the font, and the remaining fields hold the text and its

@@ -1,9 +1,9 @@
 using System.Runtime.Serialization;
 
-using SolbeTec.ResourcesVERS0.FastSerialisation;
-using SolbeTec.ResourcesVERS0.YYAL.Data;
+using SolbeTec.Resources.FastSerialisation;
+using SolbeTec.Resources.YYAL.Data;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Curve keyframe that also carries an audio effect parameter.

@@ -3,10 +3,11 @@ using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using SolbeTec.ResourcesVERS0.FastSerialisation;
-using SolbeTec.ResourcesVERS0.YYAL.Data;
+using SolbeTec.Resources.FastSerialisation;
+using SolbeTec.Resources.YYAL.Data;
+using SolbeTec.MVC.Sequences;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Keyframe that points at a sound asset and also stores how that sound is played.
@@ -46,7 +47,7 @@ namespace SolbeTec.ResourcesVERS0
 
 			// Runs after base.Upgrade, so a base step that reads "id" sees the old layout on these
 			// files.
-			if (loadedVersion == null && jObject.ContainsKey("sound"))
+			if (loadedVersion is null && jObject.ContainsKey("sound"))
 			{
 				jObject["id"] = jObject["sound"];
 				jObject.Property("sound").Remove();

@@ -1,6 +1,6 @@
 using System;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Wraps path-taking delegates so every path argument is resolved to its on-disk case before

@@ -3,7 +3,7 @@ using System.Linq;
 
 // This works under the assumption that no GM project has "a.png" and "A.png" under the same folder
 // GM isn't case sensitive so it's safe to assume
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Resolves a path against the disk one component at a time, taking each entry's real letter

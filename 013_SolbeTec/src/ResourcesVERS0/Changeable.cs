@@ -3,7 +3,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Helpers for setting properties with undo records, owner tracking and change callbacks keyed
@@ -115,7 +115,7 @@ namespace SolbeTec.ResourcesVERS0
             }
         }
 
-        public static void ThrowChangeIn(Dictionary<string, List<ChangedEventCallback>> _events, [System.Runtime.CompilerServices.CallerMemberName] string _property = null, object _object = null)
+        public static void ThrowChangeIn(IDictionary<string, List<ChangedEventCallback>> _events, [System.Runtime.CompilerServices.CallerMemberName] string _property = null, object _object = null)
         {
             if (_property == null)
                 return;
@@ -140,7 +140,7 @@ namespace SolbeTec.ResourcesVERS0
             }
         }
 
-        public static void StartWatchingForChangeIn(Dictionary<string, List<ChangedEventCallback>> _events, ChangedEventCallback _callback, string _property = null)
+        public static void StartWatchingForChangeIn(IDictionary<string, List<ChangedEventCallback>> _events, ChangedEventCallback _callback, string _property = null)
         {
             // null is the same as using Wildcard as a parameter
             if (string.IsNullOrWhiteSpace(_property))
@@ -161,7 +161,7 @@ namespace SolbeTec.ResourcesVERS0
             _events[_property] = events;
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void StopWatchingForChangeIn(Dictionary<string, List<ChangedEventCallback>> _events, ChangedEventCallback _callback, string _property = null)
+        public static void StopWatchingForChangeIn(IDictionary<string, List<ChangedEventCallback>> _events, ChangedEventCallback _callback, string _property = null)
         {
             if (string.IsNullOrWhiteSpace(_property))
                 _property = Wildcard;

@@ -1,6 +1,7 @@
 using System.Runtime.Serialization;
+using SolbeTec.MVC.Sequences;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// The clipping-mask track is a component track; the Mask and Subject tracks below are group

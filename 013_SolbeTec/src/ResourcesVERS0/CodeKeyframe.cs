@@ -1,8 +1,8 @@
 using System.Runtime.Serialization;
 
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Keyframe whose only data is the linked script asset held by the base class.

@@ -1,6 +1,6 @@
 using System;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// The IUndoCommand class used by IUndoRedo

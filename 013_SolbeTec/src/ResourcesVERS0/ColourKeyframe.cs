@@ -3,9 +3,9 @@ using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Curve keyframe holding a packed colour value.
@@ -75,7 +75,7 @@ namespace SolbeTec.ResourcesVERS0
 			base.PostDeserialise(_project, _parent);
 
 			// Must run only once per load. Running it again would scale the values a second time.
-			if (loadedVersion == null && this.AnimCurve != null)
+			if (loadedVersion is null && this.AnimCurve != null)
 			{
 				foreach (GMAnimCurveChannel channel in this.AnimCurve.channels)
 				{

@@ -8,7 +8,7 @@ using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Writes a resource as a name/path/link stub; on reading it only records the reference for

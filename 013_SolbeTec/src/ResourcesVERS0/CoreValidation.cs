@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     public static class CoreValidation
     {

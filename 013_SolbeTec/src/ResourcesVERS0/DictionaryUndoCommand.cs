@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     [DataContract]
     public class DictionarySetUndoCommand<T, U> : IUndoRedoCommand, IJSONSerialiseGeneric

@@ -6,9 +6,9 @@ using GMSCLibrary23;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Track modifier that marks a track as disabled. It has no data of its own.

@@ -1,10 +1,10 @@
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Describes a document to open for a resource, with the display name, its arguments and an
     /// optional icon.
     /// </summary>
-    public sealed record DocumentLink(ResourceBase Resource, string Path, string Name, string NameArguments, bool IsDocumentVisualized, string IconPath = null)
+    public sealed record DocumentLink(ResourceBase Resource, string Path, string Name, string NameArguments = null, bool IsDocumentVisualized = false, string IconPath = null)
     {
 
     }

@@ -1,4 +1,4 @@
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// A dummy resource that we can host random files in our project with.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 { 
 	/// <summary>
 	/// Every file operation forwards to a replaceable handler. Calling any of them before

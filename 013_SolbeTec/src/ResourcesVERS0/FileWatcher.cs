@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace SolbeTec.ResourcesVERS0;
+namespace SolbeTec.Resources;
 
 /// <summary>
 /// Watcher events arrive on FileSystemWatcher threads and are only queued there. Tick raises the

@@ -2,7 +2,7 @@ using GMSCLibrary23;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Contains all Amazon Fire related options

@@ -2,10 +2,11 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 
-using SolbeTec.ResourcesVERS0.YYAL.Data;
-using SolbeTec.ResourcesVERS0.YYAL.Enums;
+using SolbeTec.Resources.YYAL.Data;
+using SolbeTec.Resources.YYAL.Enums;
+using SolbeTec.Resources.YYAL;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     [SuppressMessage("ReSharper", "InconsistentNaming")]
     [DataContract]
@@ -16,7 +17,7 @@ namespace SolbeTec.ResourcesVERS0
         /// The backend is static, so every instance shares whichever object was created last;
         /// constructing a new effect replaces it for all existing effects.
         /// </summary>
-        private static SolbeTec.ResourcesVERS0.YYAL.Interfaces.IAudioEffect Backend;
+        private static SolbeTec.Resources.YYAL.Interfaces.IAudioEffect Backend;
 
         /// <summary>
         /// Only the type is a data member; parameters and handle are rebuilt from it by the typed
@@ -53,7 +54,7 @@ namespace SolbeTec.ResourcesVERS0
         {
             // The concrete backend type comes from YYALStubSwitch, so this line decides which
             // IAudioEffect implementation receives the calls below.
-            Backend = (SolbeTec.ResourcesVERS0.YYAL.Interfaces.IAudioEffect)Activator.CreateInstance(YYALStubSwitch.GetType(typeof(SolbeTec.ResourcesVERS0.YYAL.Interfaces.IAudioEffect)));
+            Backend = (SolbeTec.Resources.YYAL.Interfaces.IAudioEffect)Activator.CreateInstance(YYALStubSwitch.GetType(typeof(SolbeTec.Resources.YYAL.Interfaces.IAudioEffect)));
             Type    = effectType;
 
             // Parameters must be built before the effect is created, because their current values

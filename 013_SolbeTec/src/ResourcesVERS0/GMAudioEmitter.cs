@@ -2,14 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Resources.FastSerialisation;
 
 using Newtonsoft.Json;
 
-using SolbeTec.ResourcesVERS0.YYAL.Enums;
-using SolbeTec.ResourcesVERS0.YYAL.Data;
+using SolbeTec.Resources.YYAL.Enums;
+using SolbeTec.Resources.YYAL.Data;
+using SolbeTec.Resources.YYAL;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     [DataContract]
     public class GMAudioEmitter : ResourceBase

@@ -2,13 +2,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.CompilerServices;
-using SolbeTec.Inspector23;
+using SolbeTec.Inspector;
 using Newtonsoft.Json;
 using GMSCLibrary23;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Resources.FastSerialisation;
 using System;
+using SolbeTec.MVC.Sequences;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Base for every timeline track: owns child tracks, events and type-keyed modifiers, and acts

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Adds no members; it exists as a distinct type in the track hierarchy.

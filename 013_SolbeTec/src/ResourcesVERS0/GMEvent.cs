@@ -1,13 +1,11 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using GMSCJsonLibrary;
 using GMSCLibrary23;
-using GMSCLibrary23.Util;
-using GMTool.Resources;
 using Newtonsoft.Json;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Resources.FastSerialisation;
+using SolbeTec.GMX;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// The GMEvent class defines a resource event, which is normally attached to a GMObject. It stores only limited
@@ -26,7 +24,7 @@ namespace SolbeTec.ResourcesVERS0
 		private GMObject mCollisionObject;
 
 		[DataMember]
-		[Inspector23.InspectableIgnore]
+		[Inspector.InspectableIgnore]
 		public bool isDnD
 		{
 			get => GetValue(mIsDnD);
@@ -34,7 +32,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.InspectableIgnore]
+		[Inspector.InspectableIgnore]
 		public int eventNum
 		{
 			get => GetValue(mEventNum);
@@ -42,7 +40,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.InspectableIgnore]
+		[Inspector.InspectableIgnore]
 		public int eventType
 		{
 			get => GetValue(mEventType);
@@ -50,7 +48,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.InspectableReadOnly]
+		[Inspector.InspectableReadOnly]
 		[JsonConverter(typeof(ResourceLinkConverter))]
 		[GMSCSymbolicLink(typeof(ResourceSymbolicLink))]
 		public GMObject collisionObjectId

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime;
 using System.Runtime.Serialization;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Allows you to set external configs for the extension

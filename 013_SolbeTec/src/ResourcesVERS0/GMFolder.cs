@@ -1,9 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using GMSCLibrary23.Util;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Defines a property folder. Unlike other resources, this serves only as a container and not as a final part of

@@ -1,13 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using GMSCJsonLibrary;
 using GMSCLibrary23;
-using GMSCLibrary23.Util;
 using Newtonsoft.Json;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Resources.FastSerialisation;
+using SolbeTec.MVCFormat;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Defines a Font resource
@@ -41,7 +40,7 @@ namespace SolbeTec.ResourcesVERS0
 		private int mSDFSpread = 8; // default to 8
 		
 		[DataMember]
-		[Inspector23.Inspectable("fonteditor_options_hintingalg", "fonteditor_options_hintingalg_tooltip",
+		[Inspector.Inspectable("fonteditor_options_hintingalg", "fonteditor_options_hintingalg_tooltip",
 			Category = "Inspector_Category_FontOptions", Order = 400,
 			AutoExpand = false)]
 		public eFontHinting hinting
@@ -51,7 +50,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.Inspectable("fonteditor_options_glyphop", "fonteditor_options_glyphop_tooltip",
+		[Inspector.Inspectable("fonteditor_options_glyphop", "fonteditor_options_glyphop_tooltip",
 			Category = "Inspector_Category_FontOptions", Order = 410)]
 		public eGlyphOperations glyphOperations
 		{
@@ -60,7 +59,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.Inspectable("fonteditor_options_intepreter", "fonteditor_options_intepreter_tooltip",
+		[Inspector.Inspectable("fonteditor_options_intepreter", "fonteditor_options_intepreter_tooltip",
 			Category = "Inspector_Category_FontOptions", Order = 420)]
 		public eFontInterpreter interpreter
 		{
@@ -69,7 +68,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.Inspectable("fonteditor_options_conversion", "fonteditor_options_conversion_tooltip",
+		[Inspector.Inspectable("fonteditor_options_conversion", "fonteditor_options_conversion_tooltip",
 			Category = "Inspector_Category_FontOptions", Order = 430)]
 		public eFixedPointRounding pointRounding
 		{
@@ -78,7 +77,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.Inspectable("fonteditor_options_apply_kerning", "fonteditor_options_apply_kerning_tooltip",
+		[Inspector.Inspectable("fonteditor_options_apply_kerning", "fonteditor_options_apply_kerning_tooltip",
 			Category = "Inspector_Category_FontOptions", Order = 440)]
 		public eApplyKerning applyKerning
 		{
@@ -87,7 +86,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.Inspectable("fonteditor_font", null,
+		[Inspector.Inspectable("fonteditor_font", null,
 			Category = "Inspector_Category_Properties", Order = 100, CustomLayout = "Inspector_FontName")]
 		public string fontName
 		{
@@ -96,7 +95,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.Inspectable("fonteditor_stylename", null,
+		[Inspector.Inspectable("fonteditor_stylename", null,
 			Category = "Inspector_Category_Presets", Order = 200, CustomLayout = "Inspector_FontStyle")]
 		public string styleName
 		{
@@ -118,7 +117,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.Inspectable("fonteditor_size", null,
+		[Inspector.Inspectable("fonteditor_size", null,
 			Category = "Inspector_Category_Presets", Order = 210)]
 		public float size
 		{
@@ -127,7 +126,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.InspectableIgnore]
+		[Inspector.InspectableIgnore]
 		[UndoDisable]
 		public bool bold
 		{
@@ -136,7 +135,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.InspectableIgnore]
+		[Inspector.InspectableIgnore]
 		[UndoDisable]
 		public bool italic
 		{
@@ -145,7 +144,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.InspectableIgnore]
+		[Inspector.InspectableIgnore]
 		public int charset
 		{
 			get => GetValue(mCharset);
@@ -153,7 +152,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.Inspectable("fonteditor_render_mode", null,
+		[Inspector.Inspectable("fonteditor_render_mode", null,
 			Category = "Inspector_Category_Presets", Order = 220)]
 		public eAntiAliasMode AntiAlias
 		{
@@ -162,7 +161,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.InspectableIgnore]
+		[Inspector.InspectableIgnore]
 		public int first
 		{
 			get => GetValue(mFirst);
@@ -170,7 +169,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.InspectableIgnore]
+		[Inspector.InspectableIgnore]
 		public int last
 		{
 			get => GetValue(mLast);
@@ -185,7 +184,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.Inspectable("fonteditor_includettf", "fonteditor_includettf_tooltip",
+		[Inspector.Inspectable("fonteditor_includettf", "fonteditor_includettf_tooltip",
 			Category = "Inspector_Category_Properties", Order = 120,
 			CustomLayout = "Inspector_FontIncludeTTF")]
 		public bool includeTTF
@@ -202,7 +201,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.Inspectable("SpriteEditor_TextureGroup", null,
+		[Inspector.Inspectable("SpriteEditor_TextureGroup", null,
 			Category = "Inspector_Category_Properties", Order = 110,
 			CustomLayout = "Inspector_TexGroupGadget")]
 		[JsonConverter(typeof(ResourceLinkConverter))]
@@ -214,7 +213,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.InspectableIgnore]
+		[Inspector.InspectableIgnore]
 		public int ascenderOffset
 		{
 			get => GetValue(mAscenderOffset);
@@ -222,7 +221,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.InspectableIgnore]
+		[Inspector.InspectableIgnore]
 		public int ascender
 		{
 			get => GetValue(mAscender);
@@ -230,7 +229,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.InspectableIgnore]
+		[Inspector.InspectableIgnore]
 		public int lineHeight
 		{
 			get => GetValue(mLineHeight);
@@ -238,7 +237,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.Inspectable("fonteditor_enablesdf", "fonteditor_enablesdf_tooltip",
+		[Inspector.Inspectable("fonteditor_enablesdf", "fonteditor_enablesdf_tooltip",
 			Category = "Inspector_Category_Properties", Order = 140)]
 		[UndoDisable]
 		public bool usesSDF
@@ -257,7 +256,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.Inspectable("fonteditor_sdfspread", "fonteditor_sdfspread_tooltip",
+		[Inspector.Inspectable("fonteditor_sdfspread", "fonteditor_sdfspread_tooltip",
 			Category = "Inspector_Category_Properties", Order = 160)]
 		[UndoDisable]
 		public int sdfSpread
@@ -301,7 +300,7 @@ namespace SolbeTec.ResourcesVERS0
 		private ResourceList<KerningPair> mKerningPairs = new ResourceList<KerningPair>();
 
 		[DataMember]
-		[Inspector23.InspectableIgnore]
+		[Inspector.InspectableIgnore]
 		[UndoDisable]
 		public ResourceList<KerningPair> kerningPairs
 		{
@@ -312,7 +311,7 @@ namespace SolbeTec.ResourcesVERS0
 		private ResourceList<FontRange> mRanges = new ResourceList<FontRange>();
 
 		[DataMember]
-		[Inspector23.Inspectable("", null,
+		[Inspector.Inspectable("", null,
 			Category = "Inspector_Category_Glyphs", Order = 300,
 			CustomLayout = "Inspector_FontGlyphRange",
 			AutoExpand = false,
@@ -325,7 +324,7 @@ namespace SolbeTec.ResourcesVERS0
 		
 		
 		[DataMember]
-		[Inspector23.InspectableIgnore]
+		[Inspector.InspectableIgnore]
 		[UndoDisable]
 		public bool regenerateBitmap
 		{
@@ -334,7 +333,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.InspectableIgnore]
+		[Inspector.InspectableIgnore]
 		[UndoDisable]
 		public bool canGenerateBitmap
 		{
@@ -343,7 +342,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 
 		[DataMember]
-		[Inspector23.InspectableIgnore]
+		[Inspector.InspectableIgnore]
 		[UndoDisable]
 		public bool maintainGms1Font
 		{

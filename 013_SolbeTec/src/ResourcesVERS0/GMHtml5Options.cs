@@ -1,6 +1,6 @@
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
-	using SolbeTec.Inspector23;
+	using SolbeTec.Inspector;
 	using System.Runtime.Serialization;
 	using System.Collections.Generic;
 	/// <summary>

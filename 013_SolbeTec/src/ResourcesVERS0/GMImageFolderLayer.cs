@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using SolbeTec.Inspector23;
+using SolbeTec.Inspector;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// A layer that holds other layers, including further folders, so layers can nest to any depth.

@@ -1,8 +1,9 @@
 using System;
 using System.Runtime.Serialization;
-using SolbeTec.Inspector23;
+using SolbeTec.Inspector;
+using SolbeTec.MVCFormat;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// A single image layer with visibility, lock state, blend mode, opacity and a display name.
@@ -12,7 +13,7 @@ namespace SolbeTec.ResourcesVERS0
 	{
         private bool mVisible = true;
         private bool mIsLocked = false;
-        private eLayerBlendType mBlendMode = eLayerBlendType.NORMAL;
+        private eLayerBlendType mBlendMode = eLayerBlendType.Normal;
         private float mOpacity = 100; // NOTE! Stored as a percentage [0%..100%]
         private string mDisplayName = String.Empty;
 

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using GMSCJsonLibrary;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Defines a really weird "includedfile" resource. In GMS1, this actually represented a texture, complete with
@@ -12,7 +11,7 @@ namespace SolbeTec.ResourcesVERS0
 	/// type from a resource "type" of includedfile.
 	/// </summary>
 	[DataContract]
-	[Inspector23.InspectableClass]
+	[Inspector.InspectableClass]
 	public class GMIncludedFile : ResourceBase, IProvideText
 	{
 		/// <summary>
@@ -22,7 +21,7 @@ namespace SolbeTec.ResourcesVERS0
 		private string mFilePath = "";
 
 		[DataMember]
-		[Inspector23.Inspectable("", null,
+		[Inspector.Inspectable("", null,
 			Category = "Inspector_Category_Properties", Order = 100, CustomLayout = "Inspector_IncludedFile")]
 		public long CopyToMask
 		{

@@ -5,17 +5,16 @@ using System.Runtime.Serialization;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using GMSCLibrary23;
-using GMSCJsonLibrary;
-using SolbeTec.ResourcesVERS0;
-using SolbeTec.Inspector23;
+using SolbeTec.Resources;
+using SolbeTec.Inspector;
 
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Maps channel index to keyframe data for one keyframe.
 	/// </summary>
-	[DataContract][GMSCLibrary.GMSCStepThrough]
+	[DataContract][GMSCLibrary23.GMSCStepThrough]
 	public class ChannelValueCollection<T> : ResourceDictionary<int, T> where T : IKeyframeData
 	{
 		public ChannelValueCollection()

@@ -1,7 +1,6 @@
 using System.Runtime.Serialization;
-using GMSCJsonLibrary;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// The GMMoment allows us to make use of moments in a GMS2 timeline. We just store some basic information and the

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 
 using Newtonsoft.Json;
-using SolbeTec.Inspector23;
+using SolbeTec.Inspector;
 using System.Runtime.Serialization;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Holds information about what overriden properties there are on an object
@@ -19,7 +19,7 @@ namespace SolbeTec.ResourcesVERS0
         /// propertyId is saved as a link to the GMObjectProperty resource, not as a copy of it.
         /// </summary>
         [DataMember, InspectableIgnore]
-        [JsonConverter(typeof(ResourceLinkConverter))][GMSCLibrary23.GMSCSymbolicLink(typeof(SolbeTec.ResourcesVERS0.FastSerialisation.ResourceSymbolicLink))]
+        [JsonConverter(typeof(ResourceLinkConverter))][GMSCLibrary23.GMSCSymbolicLink(typeof(SolbeTec.Resources.FastSerialisation.ResourceSymbolicLink))]
         public GMObjectProperty propertyId
         {
             get { return GetValue<GMObjectProperty>(mProperty, "propertyId"); }
@@ -64,7 +64,7 @@ namespace SolbeTec.ResourcesVERS0
         //Pointer back to the object we are overriding this variable in
         private GMObject mObject;
         [DataMember, InspectableIgnore]
-        [JsonConverter(typeof(ResourceLinkConverter))][GMSCLibrary23.GMSCSymbolicLink(typeof(SolbeTec.ResourcesVERS0.FastSerialisation.ResourceSymbolicLink))]
+        [JsonConverter(typeof(ResourceLinkConverter))][GMSCLibrary23.GMSCSymbolicLink(typeof(SolbeTec.Resources.FastSerialisation.ResourceSymbolicLink))]
         public GMObject objectId
         {
             get { return GetValue<GMObject>(mObject, "objectId"); }

@@ -1,13 +1,13 @@
 using System;
 using System.Linq;
 using GMSCLibrary23;
-using SolbeTec.Inspector23;
+using SolbeTec.Inspector;
 using Newtonsoft.Json;
 using System.Reflection;
 using System.Runtime.Serialization;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     // Contains all properties for a GMPSEmitter
     [DataContract]

@@ -1,7 +1,7 @@
 using System.Runtime.Serialization;
-using SolbeTec.Inspector23;
+using SolbeTec.Inspector;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	[DataContract]
 	[InspectableClass]

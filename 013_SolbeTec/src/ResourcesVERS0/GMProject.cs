@@ -15,13 +15,11 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SolbeTec.Resources;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
-using LicenseInfoModuleCall;
-using SolbeTec.GUI;
+using SolbeTec.Resources.FastSerialisation;
 using System.Linq.Expressions;
 using GMSCLibrary23;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	[DataContract]
 	public class GMProject : ResourceBase, IResourceContainer
@@ -445,7 +443,7 @@ namespace SolbeTec.ResourcesVERS0
             // afterwards with the .resource_order file.
             // If we can't find the resource_order file we'll stick with AtoZFoldersFirst
             // to ensure we have something that makes sense.
-            if (loadedVersion != null && loadedVersion < "1.3")
+            if (loadedVersion is not null && loadedVersion < "1.3")
             {
                 BuildResourceOrder(this, ContainerSorting.AtoZFoldersFirst);
             }

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Runtime.Serialization;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	[DataContract]
 	[DebuggerDisplay("{DebugBrowserSummary,nq}")]

@@ -1,45 +1,17 @@
 using SolbeTec;
-using SolbeTec.Elements.PublishSettings;
 using System;
 using System.Windows;
 using SolbeTec.Core;
-using SolbeTec.GML.AST;
-using SolbeTec.GML;
-using SolbeTec.Scene;
-using SolbeTec.YAML;
 using SolbeTec.Resources;
 using System.Runtime.Serialization;
-using SolbeTec.IO;
-using SolbeTec.Server.Model.Redirection;
-using SolbeTec.Settings;
-using SolbeTec.WAD;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SolbeTec.Resources.Workarounds;
-using SolbeTec.GML.Tab;
-using SolbeTec.Utils.Save;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
-using SolbeTec.Server;
-using SolbeTec.Utils;
-using SolbeTec.Other;
-using SolbeTec.GML.PH5;
-using SolbeTec.GML.PH5.Lexer;
-using SolbeTec.GML.PH5.Parser;
-using SolbeTec.GML.PH5.CParser;
-using Antlr4.Runtime;
-using SolbeTec.Dialog;
-using SolbeTec.Plugin;
-using PluginInternal;
-using SolbeTec.WAD.Output;
-using SolbeTec.Utils.WPF;
-using SolbeTec.GML.Debug;
-using SolbeTec.GML.Tab.DebuggerPanel;
-using SolbeTec.NativeLibs;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     [System.Runtime.Serialization.DataContract]
-    public class GMProxyFile : SolbeTec.ResourcesVERS0.ResourceBase
+    public class GMProxyFile : SolbeTec.Resources.ResourceBase
 	{
 		public GMProxyFile()
 		{
@@ -47,7 +19,7 @@ namespace SolbeTec.ResourcesVERS0
 
 		private long mTargetMask = -1L;
 		[System.Runtime.Serialization.DataMember()]
-		[SolbeTec.Inspector23.InspectableIgnore()]
+		[SolbeTec.Inspector.InspectableIgnore()]
 		public long TargetMask
 		{
 			get

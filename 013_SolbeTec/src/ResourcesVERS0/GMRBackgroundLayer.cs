@@ -2,10 +2,10 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using GMSCLibrary23;
-using static SolbeTec.ResourceExtensions;
-using SolbeTec.Inspector23;
+using SolbeTec.Inspector;
+using SolbeTec.MVCFormat;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Represents a background layer.

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
-using SolbeTec.Inspector23;
+using SolbeTec.Inspector;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// The types available in GMEffectProp.
@@ -93,7 +93,7 @@ namespace SolbeTec.ResourcesVERS0
         /// The IChangeReporter above it will set itself as the owner of this object at creation. 
         /// This allows for the changes to be relayed up.
         /// </summary>
-        [Inspector23.InspectableIgnore, UndoDisable, IgnoreDataMember]
+        [Inspector.InspectableIgnore, UndoDisable, IgnoreDataMember]
         public IChangeable Owner { get; set; }
         /// <summary>
         /// Undo and redo return this object itself and only hand the pre and post steps to the

@@ -3,11 +3,9 @@ using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using GMSCLibrary23;
-using GMSCJsonLibrary31;
-using static SolbeTec.ResourceExtensions;
-using SolbeTec.Inspector23;
+using SolbeTec.Inspector;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// A drawing of a sprite or portion of a sprite at a specific depth. This is how they are stored in a data.win room. Not to be confused with "GMLayerGraphicElement". "GMLayerGraphicElement" is for the layerView.

@@ -4,14 +4,13 @@ using System.Linq;
 using System.Runtime.Serialization;
 
 using SolbeTec;
-using SolbeTec.Inspector23;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Inspector;
+using SolbeTec.Resources.FastSerialisation;
 
 using Newtonsoft.Json;
 using GMSCLibrary23;
-using SolbeTec.UndoSystem;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// A room instance that places one object on an instance layer. Settings marked CanInherit read

@@ -4,9 +4,9 @@ using System.Linq;
 using System.Runtime.Serialization;
 
 using SolbeTec;
-using SolbeTec.Inspector23;
+using SolbeTec.Inspector;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// A room layer that holds placed instances and passes inheritance, loading, deletion and

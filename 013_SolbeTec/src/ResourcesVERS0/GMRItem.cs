@@ -2,12 +2,12 @@ using System.Reflection;
 using System.Runtime.Serialization;
 
 using SolbeTec;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Resources.FastSerialisation;
 
 using Newtonsoft.Json;
 using GMSCLibrary23;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Base for anything placed on a room layer: position, freezing, and a link to the parent
@@ -102,7 +102,7 @@ namespace SolbeTec.ResourcesVERS0
 
         [DataMember]
         [CanInherit]
-        [Inspector23.Inspectable("CanvasItem_Position", FieldName = "Inspector_Field_X", Category = "Inspector_Category_Properties", Order = 100)]
+        [Inspector.Inspectable("CanvasItem_Position", FieldName = "Inspector_Field_X", Category = "Inspector_Category_Properties", Order = 100)]
         public float x
         {
             // Same read-through rule as the instance settings: the parent is used only when the
@@ -118,7 +118,7 @@ namespace SolbeTec.ResourcesVERS0
 
         [DataMember]
         [CanInherit]
-        [Inspector23.Inspectable("CanvasItem_Position", FieldName = "Inspector_Field_Y", Category = "Inspector_Category_Properties", Order = 110)]
+        [Inspector.Inspectable("CanvasItem_Position", FieldName = "Inspector_Field_Y", Category = "Inspector_Category_Properties", Order = 110)]
         public float y
         {
             get { return inheritItemSettings && inheritedItem != null ? inheritedItem.y : GetValue<float>(mY, "y"); }

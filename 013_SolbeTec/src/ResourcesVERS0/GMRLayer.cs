@@ -5,9 +5,9 @@ using System.Data;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
-using SolbeTec.Inspector23;
+using SolbeTec.Inspector;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     [DataContract]
     public class GMRLayer : ResourceBase, IResourceContainer

@@ -4,10 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using SolbeTec.Core;
-using SolbeTec.Inspector23;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Inspector;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
   /// <summary>
   /// A particle system placed in a room layer; inheritable settings follow the matching item on the
@@ -42,12 +42,12 @@ namespace SolbeTec.ResourcesVERS0
 	  {
 		if (this.inheritedPS != null)
 		  this.BreakInheritance();
-		this.DeleteOnNullId<GMParticleSystem>(value);
+		this.DeleteOnNullId(value);
 		// The previous reference is kept so the listener can move from the old resource to the new
 		// one.
 		GMParticleSystem old = this.mParticleSystem;
 		this.UpdateResourceReference<GMParticleSystem>(value, ref this.mParticleSystem, "particleSystemId");
-		this.SetReferencedResourceListener((IChangeable) old, (IChangeable) this.mParticleSystem, new ChangedEventCallback(this.PSChanged));
+		this.SetReferencedResourceListener(old, this.mParticleSystem, new ChangedEventCallback(this.PSChanged));
 	  }
 	}
 
@@ -183,14 +183,14 @@ namespace SolbeTec.ResourcesVERS0
 	{
 	  base.PostDeserialise(_project);
 	  // Listener setup starts from null because nothing was attached before loading.
-	  this.SetReferencedResourceListener((IChangeable) null, (IChangeable) this.mParticleSystem, new ChangedEventCallback(this.PSChanged));
+	  this.SetReferencedResourceListener(null, this.mParticleSystem, new ChangedEventCallback(this.PSChanged));
 	  this.parent?.m_refPatchList.AddRange((IEnumerable<ResourceBase.SIdRefProp>) this.m_refPatchList);
 	}
 
 	public override void PostImport(GMProject _project)
 	{
 	  base.PostImport(_project);
-	  this.DeleteOnNullId<GMParticleSystem>(this.particleSystemId);
+	  this.DeleteOnNullId(this.particleSystemId);
 	}
   }
 }

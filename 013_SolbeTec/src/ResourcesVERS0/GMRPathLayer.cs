@@ -2,10 +2,10 @@ using GMSCLibrary23;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using SolbeTec.Inspector23;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Inspector;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
   /// <summary>
   /// A layer that shows one path resource; path and colour can be inherited from the parent layer.

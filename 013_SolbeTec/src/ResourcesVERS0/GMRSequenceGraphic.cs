@@ -4,10 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using SolbeTec.Core;
-using SolbeTec.Inspector23;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Inspector;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
   /// <summary>
   /// A placed animation sequence; inheritable settings follow the matching item on the inherited
@@ -43,7 +43,7 @@ namespace SolbeTec.ResourcesVERS0
 		GMSequence sequence = this.mSequence;
 		if (this.inheritedSequence != null)
 		  this.BreakInheritance();
-		this.DeleteOnNullId<GMSequence>(value);
+		this.DeleteOnNullId(value);
 		this.UpdateResourceReference<GMSequence>(value, ref this.mSequence, nameof (sequenceId));
 		this.SetListener(sequence);
 	  }
@@ -52,7 +52,7 @@ namespace SolbeTec.ResourcesVERS0
 	private void SetListener(GMSequence old)
 	{
 	  // Only "name" changes on the referenced sequence are watched.
-	  this.SetReferencedResourceListener((IChangeable) old, (IChangeable) this.mSequence, new ChangedEventCallback(this.SequenceChanged), "name");
+	  this.SetReferencedResourceListener(old, this.mSequence, new ChangedEventCallback(this.SequenceChanged), "name");
 	}
 
 	private void SequenceChanged(object _sender, string _property)
@@ -174,7 +174,7 @@ namespace SolbeTec.ResourcesVERS0
 	public override void PostImport(GMProject _project)
 	{
 	  base.PostImport(_project);
-	  this.DeleteOnNullId<GMSequence>(this.sequenceId);
+	  this.DeleteOnNullId(this.sequenceId);
 	}
   }
 }

@@ -3,10 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using GMSCLibrary23;
-using SolbeTec.Inspector23;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Inspector;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// This class represents the information required to add sprites to a .GMR room file.

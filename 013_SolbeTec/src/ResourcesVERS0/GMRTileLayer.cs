@@ -3,10 +3,10 @@ using System.Runtime.Serialization;
 using GMSCLibrary23;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SolbeTec.Inspector23;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Inspector;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// This class represents the information required to create a instance layer of tiles in a room.

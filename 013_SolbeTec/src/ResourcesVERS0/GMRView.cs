@@ -3,12 +3,12 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.CompilerServices;
-using SolbeTec.Inspector23;
+using SolbeTec.Inspector;
 using GMSCLibrary23;
 using Newtonsoft.Json;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Camera view settings for a room. Each value can come from the matching view in the parent

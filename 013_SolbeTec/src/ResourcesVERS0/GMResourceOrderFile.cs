@@ -5,10 +5,10 @@ using System.Collections.Immutable;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.Serialization;
-using GMSCLibrary;
+using GMSCLibrary23;
 using SolbeTec.Resources;
 
-namespace SolbeTec.ResourcesVERS0;
+namespace SolbeTec.Resources;
 
 [DataContract][GMSCFileRoot]
 public class GMResourceOrderFile {

@@ -5,10 +5,10 @@ using System.Linq;
 using System.Runtime.Serialization;
 using GMSCLibrary23;
 using Newtonsoft.Json;
-using SolbeTec.Inspector23;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Inspector;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Editor model of a room. Settings, views, layers, creation code and creation order can each
@@ -52,7 +52,7 @@ namespace SolbeTec.ResourcesVERS0
         
         [DataMember]
         [JsonConverter(typeof(ResourceLinkConverter))]
-        [GMSCSymbolicLink(typeof(SolbeTec.ResourcesVERS0.FastSerialisation.ResourceSymbolicLink))]
+        [GMSCSymbolicLink(typeof(SolbeTec.Resources.FastSerialisation.ResourceSymbolicLink))]
         public GMRoom parentRoom
         {
             get { return Changeable.GetValue(mParentRoom); }
@@ -284,7 +284,7 @@ namespace SolbeTec.ResourcesVERS0
         [InspectableIgnore]
         [CanInherit]
         [JsonConverter(typeof(ResourceLinkConverter))]
-        [GMSCSymbolicLink(typeof(SolbeTec.ResourcesVERS0.FastSerialisation.ResourceSymbolicLink))]
+        [GMSCSymbolicLink(typeof(SolbeTec.Resources.FastSerialisation.ResourceSymbolicLink))]
         public GMSequence sequenceId
         {
             get { return Changeable.GetValue(mSequence); }

@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using JsonConverterAttribute = Newtonsoft.Json.JsonConverterAttribute;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	[DataContract]
 	[DebuggerDisplay("{DebugBrowserSummary,nq}")]

@@ -1,13 +1,12 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using GMSCLibrary;
+using GMSCLibrary23;
 using System.Runtime.Serialization;
-using SolbeTec.Inspector23;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
-using static GMSCLibrary.GmscPrivate;
+using SolbeTec.Inspector;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0;
+namespace SolbeTec.Resources;
 
 /// <summary>
 /// Script asset whose code lives in scripts/&lt;name&gt;/&lt;name&gt;.gml, or .js for an ECMA

@@ -2,16 +2,16 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Resources.FastSerialisation;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using SolbeTec.Resources;
+using SolbeTec.MVCFormat;
 
-using YYProject.Serialisation;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// A sequence owns its tracks as sub-resources, and it can either stand alone under "sequences"
@@ -93,7 +93,7 @@ namespace SolbeTec.ResourcesVERS0
         //================================================
 
         [DataMember]
-        [SolbeTec.Inspector23.Inspectable("Inspector_TimeUnits", Category = "Inspector_Category_Properties",
+        [SolbeTec.Inspector.Inspectable("Inspector_TimeUnits", Category = "Inspector_Category_Properties",
                             Order                                            = 10, AutoExpand                 = true)]
         public eSequenceTimeUnits timeUnits
         {
@@ -121,7 +121,7 @@ namespace SolbeTec.ResourcesVERS0
         }
 
         [DataMember]
-        [SolbeTec.Inspector23.Inspectable("Inspector_SpeedFPS", Category = "Inspector_Category_Properties", Order = 20)]
+        [SolbeTec.Inspector.Inspectable("Inspector_SpeedFPS", Category = "Inspector_Category_Properties", Order = 20)]
         public float playbackSpeed
         {
             get
@@ -191,7 +191,7 @@ namespace SolbeTec.ResourcesVERS0
         }
 
         [DataMember]
-        [SolbeTec.Inspector23.InspectableLowerBound(LocalisedName = "Inspector_LengthFrames",
+        [SolbeTec.Inspector.InspectableLowerBound(LocalisedName = "Inspector_LengthFrames",
                                       LowerBound                    = 0, Category = "Inspector_Category_Properties",
                                       Order                         = 30)]
         public float length
@@ -283,7 +283,7 @@ namespace SolbeTec.ResourcesVERS0
         }
 
         [DataMember]
-        [SolbeTec.Inspector23.Inspectable("SequenceCanvas_BackdropEnabled", CustomLayout = "Inspector_Boolean_FW",
+        [SolbeTec.Inspector.Inspectable("SequenceCanvas_BackdropEnabled", CustomLayout = "Inspector_Boolean_FW",
                             Category = "Inspector_Category_CanvasFrame", Order           = 40)]
         public bool showBackdrop
         {
@@ -298,7 +298,7 @@ namespace SolbeTec.ResourcesVERS0
         }
 
         [DataMember]
-        [SolbeTec.Inspector23.Inspectable("SequenceCanvas_BackdropImageRefEnabled", CustomLayout = "Inspector_Boolean_FW",
+        [SolbeTec.Inspector.Inspectable("SequenceCanvas_BackdropImageRefEnabled", CustomLayout = "Inspector_Boolean_FW",
                             Category = "Inspector_Category_CanvasFrame", Order           = 90)]
         public bool showBackdropImage
         {
@@ -313,7 +313,7 @@ namespace SolbeTec.ResourcesVERS0
         }
 
         [DataMember]
-        [SolbeTec.Inspector23.Inspectable("Inspector_BackdropImage", CustomLayout = "Inspector_ImageFileBrowser",
+        [SolbeTec.Inspector.Inspectable("Inspector_BackdropImage", CustomLayout = "Inspector_ImageFileBrowser",
                             Category = "Inspector_Category_CanvasFrame", Order   = 100)]
         public string backdropImagePath
         {
@@ -328,7 +328,7 @@ namespace SolbeTec.ResourcesVERS0
         }
 
         [DataMember]
-        [SolbeTec.Inspector23.InspectableRange(LocalisedName = "Inspector_Opacity", Category = "Inspector_Category_CanvasFrame",
+        [SolbeTec.Inspector.InspectableRange(LocalisedName = "Inspector_Opacity", Category = "Inspector_Category_CanvasFrame",
                                   MinRange                     = 0, MaxRange = 1, StepIncrement = 0.1f,
                                   Order                        = 110)]
         public float backdropImageOpacity
@@ -344,7 +344,7 @@ namespace SolbeTec.ResourcesVERS0
         }
 
         [DataMember]
-        [SolbeTec.Inspector23.InspectableLowerBound(LocalisedName = "Inspector_BackdropSize", Category = "Inspector_Category_CanvasFrame",
+        [SolbeTec.Inspector.InspectableLowerBound(LocalisedName = "Inspector_BackdropSize", Category = "Inspector_Category_CanvasFrame",
                                       FieldName                     = "Inspector_Field_Width", LowerBound = 1, AutoExpand = true,
                                       Order                         = 50)]
         public int backdropWidth
@@ -360,7 +360,7 @@ namespace SolbeTec.ResourcesVERS0
         }
 
         [DataMember]
-        [SolbeTec.Inspector23.InspectableLowerBound(LocalisedName = "Inspector_BackdropSize", Category = "Inspector_Category_CanvasFrame",
+        [SolbeTec.Inspector.InspectableLowerBound(LocalisedName = "Inspector_BackdropSize", Category = "Inspector_Category_CanvasFrame",
                                       FieldName                     = "Inspector_Field_Height", LowerBound = 1, AutoExpand = true,
                                       Order                         = 60)]
         public int backdropHeight
@@ -376,7 +376,7 @@ namespace SolbeTec.ResourcesVERS0
         }
 
         [DataMember]
-        [SolbeTec.Inspector23.Inspectable("Inspector_Offset", Category = "Inspector_Category_CanvasFrame",
+        [SolbeTec.Inspector.Inspectable("Inspector_Offset", Category = "Inspector_Category_CanvasFrame",
                             FieldName   = "Inspector_Field_X", Order     = 120)]
         public float backdropXOffset
         {
@@ -391,7 +391,7 @@ namespace SolbeTec.ResourcesVERS0
         }
 
         [DataMember]
-        [SolbeTec.Inspector23.Inspectable("Inspector_Offset", Category = "Inspector_Category_CanvasFrame",
+        [SolbeTec.Inspector.Inspectable("Inspector_Offset", Category = "Inspector_Category_CanvasFrame",
                             FieldName   = "Inspector_Field_Y", Order     = 130)]
         public float backdropYOffset
         {
@@ -406,7 +406,7 @@ namespace SolbeTec.ResourcesVERS0
         }
 
         [DataMember]
-        [SolbeTec.Inspector23.Inspectable("Inspector_Origin", Category = "Inspector_Category_CanvasFrame",
+        [SolbeTec.Inspector.Inspectable("Inspector_Origin", Category = "Inspector_Category_CanvasFrame",
                             FieldName   = "Inspector_Field_X", Order     = 70)]
         public int xorigin
         {
@@ -421,7 +421,7 @@ namespace SolbeTec.ResourcesVERS0
         }
 
         [DataMember]
-        [SolbeTec.Inspector23.Inspectable("Inspector_Origin", Category = "Inspector_Category_CanvasFrame",
+        [SolbeTec.Inspector.Inspectable("Inspector_Origin", Category = "Inspector_Category_CanvasFrame",
                             FieldName   = "Inspector_Field_Y", Order     = 80)]
         public int yorigin
         {

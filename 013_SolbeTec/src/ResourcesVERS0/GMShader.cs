@@ -1,12 +1,12 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using GMSCLibrary;
+using GMSCLibrary23;
 using System.Runtime.Serialization;
-using SolbeTec.Inspector23;
-using static GMSCLibrary.GmscPrivate;
+using SolbeTec.Inspector;
+using SolbeTec.MVCFormat;
 
-namespace SolbeTec.ResourcesVERS0;
+namespace SolbeTec.Resources;
 
 /// <summary>
 /// Shader asset with two files, shaders/&lt;name&gt;/&lt;name&gt;.vsh and .fsh; new shaders default

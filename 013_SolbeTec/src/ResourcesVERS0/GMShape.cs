@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Serialised vector shape: a bounding box, triangulation and baking flags, and its style

@@ -1,15 +1,14 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using GMSCLibrary;
 using GMSCLibrary23;
 using System.Linq;
 using System.Runtime.Serialization;
-using SolbeTec.Inspector23;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
-using static GMSCLibrary.GmscPrivate;
+using SolbeTec.Inspector;
+using SolbeTec.Resources.FastSerialisation;
+using SolbeTec.MVCFormat;
 
-namespace SolbeTec.ResourcesVERS0;
+namespace SolbeTec.Resources;
 
 /// <summary>
 /// Sound asset; the audio file is sounds/&lt;name&gt;/&lt;name&gt;&lt;ext&gt;, where the extension

@@ -1,7 +1,8 @@
 using System.Runtime.Serialization;
-using SolbeTec.Inspector23;
+using SolbeTec.Inspector;
+using SolbeTec.MVCFormat;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Vector sprite image whose geometry is held in shape; it is serialised but hidden from the

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// One piece of a shape: point, line and triangle index lists, plus the integer fill and line

@@ -1,15 +1,12 @@
-using GMSCLibrary;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using GMSCLibrary23;
 using System.Runtime.Serialization;
-using SolbeTec.Abstractions;
-using SolbeTec.Inspector23;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
-using static GMSCLibrary.GmscPrivate;
+using SolbeTec.Inspector;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0;
+namespace SolbeTec.Resources;
 
 /// <summary>
 /// Texture group config, stored in the texturegroups folder and named only by its group name.

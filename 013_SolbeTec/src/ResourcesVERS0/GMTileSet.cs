@@ -2,15 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using XmlSerialization;
-using SolbeTec.Inspector23;
+using SolbeTec.Inspector;
 using GMSCLibrary23;
 using Newtonsoft.Json;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Resources.FastSerialisation;
 
-using static SolbeTec.ResourcesVERS0.GMDisplayName;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Tileset resource. Auto-tile sets and tile animations are sub-resources held in its own

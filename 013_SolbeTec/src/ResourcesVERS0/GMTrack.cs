@@ -5,11 +5,12 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using GMSCLibrary23;
 using Newtonsoft.Json;
-using SolbeTec.Inspector23;
-using SolbeTec.ResourcesVERS0.FastSerialisation;
-using SolbeTec.ResourcesVERS0.YYAL.Data;
+using SolbeTec.Inspector;
+using SolbeTec.Resources.FastSerialisation;
+using SolbeTec.Resources.YYAL.Data;
+using SolbeTec.MVC.Sequences;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Track playing audio; its child effect tracks decide the layout of its own Bus.

@@ -2,12 +2,10 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Runtime.Serialization;
-using SolbeTec.Inspector22;
-using SolbeTec.Inspector23;
-using SolbeTec.ProjectManagement;
+using SolbeTec.Inspector;
 using SolbeTec.Resources;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Settings for one console target. Every public option is serialised under its exact property

@@ -2,10 +2,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.ComponentModel;
 using System.Runtime.Serialization;
-using SolbeTec.Exceptions;
-using SolbeTec.Inspector23;
+using SolbeTec.Inspector;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Settings for building to Apple phones and tablets. Each property goes through the base

@@ -1,7 +1,7 @@
-using SolbeTec.ResourcesVERS0.YYAL.Data;
-using SolbeTec.ResourcesVERS0.YYAL.Enums;
+using SolbeTec.Resources.YYAL.Data;
+using SolbeTec.Resources.YYAL.Enums;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     public interface IHasAudioParam
     {

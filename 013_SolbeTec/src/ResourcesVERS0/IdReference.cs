@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Runtime.Serialization;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 
     /// <summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Sends messages to whichever handlers are currently assigned. Each one can be swapped on its
@@ -92,4 +92,4 @@ namespace SolbeTec.ResourcesVERS0
             };
         }
     } // end of MessageIO class
-}  // end of namespace SolbeTec.ResourcesVERS0
+}  // end of namespace SolbeTec.Resources

@@ -1,6 +1,5 @@
 using System.IO.Compression;
 using System.Runtime.Serialization.Json;
-using GMSCLibrary.QoL;
 using Newtonsoft.Json;
 using ProjectTool;
 using SolbeTec;
@@ -11,7 +10,7 @@ using SolbeTec.Plugins.MiscPlugins.MarketplacePackage;
 using JobResultCallback = SolbeTec.Plugins.MiscPlugins.MarketplacePackage.JobResultCallback;
 using Monitor = System.Threading.Monitor;
 
-namespace SolbeTec.ResourcesVERS0;
+namespace SolbeTec.Resources;
 
 /// <summary>
 /// Exports one package at a time per instance. Temp paths and the export project are held in

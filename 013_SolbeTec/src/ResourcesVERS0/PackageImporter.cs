@@ -3,18 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using SolbeTec.Core;
-using SolbeTec.Core.FileIO;
 using SolbeTec.Core.Utils;
-using ProjectResources;
 using SolbeTec.FileAPI;
 using System.Xml;
-using SolbeTec.Core.ExceptionHandling;
 using System.Text.RegularExpressions;
-using ProjectResources.MiscTypes;
 using SolbeTec.Plugins.MiscPlugins.MarketplacePackage;
-using SolbeTec.Core.Analytics;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     class PackageImporter
     {

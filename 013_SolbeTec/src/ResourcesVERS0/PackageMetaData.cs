@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace SolbeTec.ResourcesVERS0;
+namespace SolbeTec.Resources;
 
 /// <summary>
 /// Written as metadata.json in the package root; property names become JSON keys.

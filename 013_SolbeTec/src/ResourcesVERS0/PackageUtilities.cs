@@ -2,7 +2,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using Newtonsoft.Json;
 
-namespace SolbeTec.ResourcesVERS0;
+namespace SolbeTec.Resources;
 
 /// <summary>
 /// Member names are the JSON keys themselves. All are nullable, so a missing key stays null instead

@@ -23,7 +23,7 @@ using SolbeTec.FileAPI;
     * Each resource model is converted to its new resource type, the files belonging to it are copied into the new
     * project folder, folders and parents are fixed up, and the converted project is then saved to disk.
 */
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     public static class ProjectConversion
     {

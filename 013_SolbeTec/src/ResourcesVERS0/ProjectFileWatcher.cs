@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Watches the project folder and collects changed or deleted files for each resource. Tick
@@ -135,7 +136,7 @@ namespace SolbeTec.ResourcesVERS0
             // flatten all the resources and put them in a list
             AddResource(Project);
             // If a path is already registered, the resource added first keeps it.
-            foreach (var resource in _project.GetProjectResources())
+            foreach (var resource in _project.GetProjectResources(ContainerSorting.None, true))
             {
                 AddResource(resource);
             }
@@ -550,4 +551,4 @@ namespace SolbeTec.ResourcesVERS0
         }
 
     } // end of ProjectFileWatcher class
-}  // end of Namespace SolbeTec.ResourcesVERS0
+}  // end of Namespace SolbeTec.Resources

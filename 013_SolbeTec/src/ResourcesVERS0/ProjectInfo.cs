@@ -1,11 +1,9 @@
-using FileIO;
-using GMTool.Type;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Additional extension class to resource versioning
@@ -113,8 +111,8 @@ namespace SolbeTec.ResourcesVERS0
         public static void RenameProjectPath(GMProject _project, string _newName)
         {
             string _path = GetProjectPath(_project);
-            string projectDir = FileIO.FileIO.FolderName(_path);
-            string newPath = FileIO.FileIO.PathCombine(projectDir, _newName + ".yyp");
+            string projectDir = FileIO.FolderName(_path);
+            string newPath = FileIO.PathCombine(projectDir, _newName + ".yyp");
             if (ProjectPaths.Remove(_project))
                 AddProjectPath(_project, newPath);
         }
@@ -296,12 +294,12 @@ namespace SolbeTec.ResourcesVERS0
                     // The watcher is restarted inside the save callback so it only begins once
                     // this save has finished, and the save does not report itself as an outside
                     // change.
-                    FileIO.FileIO.RequestProjectSave(_success =>
+                    FileIO.RequestProjectSave(_success =>
                     {
                         //  restart project file watcher, as if we reloaded, this may not have happened due to startup/load lockouts in effect...
 
                         ProjectInfo.Current.Watcher.Enabled = EnableFileWatcher;
-                        project.Watcher.StartWatching(project, FileIO.FileIO.FolderName(_path));
+                        project.Watcher.StartWatching(project, FileIO.FolderName(_path));
 
                         project.Watcher.ProcessPendingResources();
                     });
@@ -363,7 +361,7 @@ namespace SolbeTec.ResourcesVERS0
                         CompleteProject(current);
 
                         //  resave changed assets after deserialisation
-                        FileIO.FileIO.RequestProjectSave(null);
+                        FileIO.RequestProjectSave(null);
                     },
                         _onUpdate,
                         FailProject

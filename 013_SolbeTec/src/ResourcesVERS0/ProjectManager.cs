@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SolbeTec.Inspector23;
-using SolbeTec.ResourcesVERS0.EventResources;
+using SolbeTec.Inspector;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     public class ProjectManager
     {

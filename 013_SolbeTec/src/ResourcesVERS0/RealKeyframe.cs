@@ -3,9 +3,9 @@ using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using SolbeTec.ResourcesVERS0.FastSerialisation;
+using SolbeTec.Resources.FastSerialisation;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Curve keyframe holding a single float.
@@ -64,7 +64,7 @@ namespace SolbeTec.ResourcesVERS0
 
 			// Files with no loaded version stored the value as "real". It is renamed to match the
 			// RealValue property.
-			if (loadedVersion == null && j.ContainsKey("real"))
+			if (loadedVersion is null && j.ContainsKey("real"))
 			{
 				j["RealValue"] = j["real"];
 				j.Property("real").Remove();

@@ -1,7 +1,7 @@
 using System.Collections.Concurrent;
 using System.Linq.Expressions;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     public static class ResourceActivator
     {

@@ -6,9 +6,9 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
-using GMSCLibrary;
+using GMSCLibrary23;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	/// <summary>
 	/// Abstract base for every project asset. Subclasses expose resource links through properties
@@ -58,7 +58,7 @@ namespace SolbeTec.ResourcesVERS0
 
 
 	    [DataMember(Name = "%Name")] 
-	    [SolbeTec.Inspector23.Inspectable(CustomLayout="Inspector_AssetInfoPanel", Sticky=true, Order=0, AllowCoalesce=false)]
+	    [SolbeTec.Inspector.Inspectable(CustomLayout="Inspector_AssetInfoPanel", Sticky=true, Order=0, AllowCoalesce=false)]
 	    public virtual string name
 	    {
 		    get { return GetValue(mName); }
@@ -171,7 +171,7 @@ namespace SolbeTec.ResourcesVERS0
 	    public int sortOrder { get; set; } = 0;
 	    
 	    [DataMember]
-	    [SolbeTec.Inspector23.InspectableIgnore]
+	    [SolbeTec.Inspector.InspectableIgnore]
 	    [Newtonsoft.Json.JsonConverter(typeof(ResourceLinkConverter))]
 	    [GMSCSymbolicLink(typeof(FastSerialisation.FolderSymbolicLink))]
 	    public ResourceBase parent 
@@ -216,7 +216,7 @@ namespace SolbeTec.ResourcesVERS0
 
 	    public bool HasConfigValues => ConfigValues != null && ConfigValues.Any();
 	    
-	    [SolbeTec.Inspector23.InspectableIgnore]
+	    [SolbeTec.Inspector.InspectableIgnore]
 	    public string config
 	    {
 		    get
@@ -235,7 +235,7 @@ namespace SolbeTec.ResourcesVERS0
 		    }
 	    }		
 	    
-	    [SolbeTec.Inspector23.InspectableIgnore]
+	    [SolbeTec.Inspector.InspectableIgnore]
 	    public GMProject project
 	    {
 		    get
@@ -276,7 +276,7 @@ namespace SolbeTec.ResourcesVERS0
 		    }
 	    }
 	    
-	    [SolbeTec.Inspector23.InspectableIgnore]
+	    [SolbeTec.Inspector.InspectableIgnore]
 	    [UndoDisable]
 	    [IgnoreDataMember]
 	    public IChangeable Owner { get { return parent; } set { } }
@@ -361,7 +361,7 @@ namespace SolbeTec.ResourcesVERS0
 		    return NameMustBeUnique();
 	    }
 
-	    [SolbeTec.Inspector23.InspectableIgnore]
+	    [SolbeTec.Inspector.InspectableIgnore]
 	    public string path => FindPathFor(this);
 
 	    internal static string FindPathFor(IResourcePathSource pathSource)
@@ -411,7 +411,7 @@ namespace SolbeTec.ResourcesVERS0
 	    }
 	    
 		[DataMember] 
-	    [SolbeTec.Inspector23.InspectableIgnore]
+	    [SolbeTec.Inspector.InspectableIgnore]
 	    public List<string> tags 
 	    { 
 		    get { return GetValue(mTags); }
@@ -916,13 +916,13 @@ namespace SolbeTec.ResourcesVERS0
 		    }
 	    }
 
-	    [SolbeTec.Inspector23.InspectableIgnore]
+	    [SolbeTec.Inspector.InspectableIgnore]
 	    public bool isDirty { get; internal set; } = true;
 	    
-	    [SolbeTec.Inspector23.InspectableIgnore]
+	    [SolbeTec.Inspector.InspectableIgnore]
 	    public bool isModified => needsRefresh || hasDisappearedFromDisk;
 	    
-		[SolbeTec.Inspector23.InspectableIgnore]
+		[SolbeTec.Inspector.InspectableIgnore]
 		public bool needsRefresh 
 		{
 			[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -956,7 +956,7 @@ namespace SolbeTec.ResourcesVERS0
 		}
 		
 
-		[SolbeTec.Inspector23.InspectableIgnore]
+		[SolbeTec.Inspector.InspectableIgnore]
 		public bool hasDisappearedFromDisk 
 		{
 			[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -1006,7 +1006,7 @@ namespace SolbeTec.ResourcesVERS0
 		public event RestoreEventCallback OnRestored;
 		public event RefreshEventCallback OnRefreshed;
 		public event RefreshPendingCallback OnPendingRefresh;
-		[SolbeTec.Inspector23.InspectableIgnore]
+		[SolbeTec.Inspector.InspectableIgnore]
 		public List<string> modifiedFiles = new List<string>();
 
 		private void HookIdRefDeleteCallback(ResourceBase resCurr, ResourceBase resNew, string _propertyName)

@@ -3,8 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using static SolbeTec.Resources.Changeable;
+using SolbeTec.MVCFormat;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     public class ResourceEditorMetaData
     {
@@ -431,12 +433,12 @@ namespace SolbeTec.ResourcesVERS0
             // Types with no adapter type registered return no adapter rather than throwing.
             if (null == adapterType)
                 return null;
-            return ResourceActivator.CreateInstance(adapterType, _resource) as ResourceAdapter;
+            return ResourceActivator.CreateInstance(adapterType, new object[] { _resource }) as ResourceAdapter;
         }
     }
 }
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     [System.Runtime.Serialization.DataContract]
     public class GMAIChat : ResourceBase
@@ -470,25 +472,25 @@ namespace SolbeTec.ResourcesVERS0
         public string displayName
         {
             get => GetValue(mDisplayName);
-            set => SetValueAndThrowChangeIn(value, ref mDisplayName);
+            set => SetValueAndThrowChangeIn(value, ref mDisplayName, this);
         }
         [System.Runtime.Serialization.DataMember]
         public string creationTime
         {
             get => GetValue(mCreationTime);
-            set => SetValueAndThrowChangeIn(value, ref mCreationTime);
+            set => SetValueAndThrowChangeIn(value, ref mCreationTime, this);
         }
         [System.Runtime.Serialization.DataMember]
         public string author
         {
             get => GetValue(mAuthor);
-            set => SetValueAndThrowChangeIn(value, ref mAuthor);
+            set => SetValueAndThrowChangeIn(value, ref mAuthor, this);
         }
         [System.Runtime.Serialization.DataMember]
         public string lastModified
         {
             get => GetValue(mLastModified);
-            set => SetValueAndThrowChangeIn(value, ref mLastModified);
+            set => SetValueAndThrowChangeIn(value, ref mLastModified, this);
         }
         public DateTime lastModifiedDT
         {
@@ -733,7 +735,7 @@ namespace SolbeTec.ResourcesVERS0
         public string timestamp
         {
             get => GetValue(mTimestamp);
-            set => SetValueAndThrowChangeIn(value, ref mTimestamp);
+            set => SetValueAndThrowChangeIn(value, ref mTimestamp, this);
         }
         public DateTime dateTime
         {
@@ -752,35 +754,35 @@ namespace SolbeTec.ResourcesVERS0
         public string assistant
         {
             get => GetValue(mAssistant);
-            set => SetValueAndThrowChangeIn(value, ref mAssistant);
+            set => SetValueAndThrowChangeIn(value, ref mAssistant, this);
         }
         [System.Runtime.Serialization.DataMember]
         public int aiLevel
         {
             get => GetValue(mAILevel);
-            set => SetValueAndThrowChangeIn(value, ref mAILevel);
+            set => SetValueAndThrowChangeIn(value, ref mAILevel, this);
         }
         [System.Runtime.Serialization.DataMember]
         public string query
         {
             get => GetValue(mQuery);
-            set => SetValueAndThrowChangeIn(value, ref mQuery);
+            set => SetValueAndThrowChangeIn(value, ref mQuery, this);
         }
         [System.Runtime.Serialization.DataMember]
         public string response
         {
             get => GetValue(mResponse);
-            set => SetValueAndThrowChangeIn(value, ref mResponse);
+            set => SetValueAndThrowChangeIn(value, ref mResponse, this);
         }
         [System.Runtime.Serialization.DataMember]
         public eResponseFlag responseFlag
         {
             get => GetValue(mResponseFlag);
-            set => SetValueAndThrowChangeIn(value, ref mResponseFlag);
+            set => SetValueAndThrowChangeIn(value, ref mResponseFlag, this);
         }
         public bool IsFlagged => responseFlag != eResponseFlag.None;
 
-        [SolbeTec.Inspector23.InspectableIgnore]
+        [SolbeTec.Inspector.InspectableIgnore]
         [UndoDisable]
         [System.Runtime.Serialization.IgnoreDataMember]
         public IChangeable Owner { get; set; }
@@ -844,10 +846,10 @@ namespace SolbeTec.ResourcesVERS0
     }
 }
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     [System.Runtime.Serialization.DataContract]
-    [SolbeTec.Inspector23.InspectableClass]
+    [SolbeTec.Inspector.InspectableClass]
     public class GMAnimCurve : ResourceBase
     {
         eAnimCurveType mFunction;
@@ -877,20 +879,20 @@ namespace SolbeTec.ResourcesVERS0
         }
 
         [System.Runtime.Serialization.DataMember]
-        [SolbeTec.Inspector23.Inspectable("AnimCurve_CurveType", Category = "Inspector_Category_Properties", Order = 100)]
+        [SolbeTec.Inspector.Inspectable("AnimCurve_CurveType", Category = "Inspector_Category_Properties", Order = 100)]
         public eAnimCurveType function
         {
             get => GetValue(mFunction);
-            set => SetValueAndThrowChangeIn(value, ref mFunction);
+            set => SetValueAndThrowChangeIn(value, ref mFunction, this);
         }
 
         ResourceList<GMAnimCurveChannel> mChannels = new ResourceList<GMAnimCurveChannel>();
         [System.Runtime.Serialization.DataMember]
-        [SolbeTec.Inspector23.Inspectable("{AnimCurve_CurveChannels}", Category = "Inspector_Category_Channels", CustomLayout = "Inspector_AnimCurve_Channels", AllowCoalesce = false, Order = 200)]
+        [SolbeTec.Inspector.Inspectable("{AnimCurve_CurveChannels}", Category = "Inspector_Category_Channels", CustomLayout = "Inspector_AnimCurve_Channels", AllowCoalesce = false, Order = 200)]
         public ResourceList<GMAnimCurveChannel> channels
         {
             get => GetValue(mChannels);
-            set => SetValueAndAlwaysThrowChangeIn(value, ref mChannels);
+            set => SetValueAndAlwaysThrowChangeIn(value, ref mChannels, this);
         }
 
         public override string GetPath(string _name = null)
@@ -1048,7 +1050,7 @@ namespace SolbeTec.ResourcesVERS0
     }
 }
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     [System.Runtime.Serialization.DataContract]
     public class GMAnimCurveChannel : ResourceBase
@@ -1067,13 +1069,13 @@ namespace SolbeTec.ResourcesVERS0
         public uint colour
         {
             get => GetValue(mColour);
-            set => SetValueAndThrowChangeIn(value, ref mColour);
+            set => SetValueAndThrowChangeIn(value, ref mColour, this);
         }
         [System.Runtime.Serialization.DataMember]
         public bool visible
         {
             get => GetValue(mVisible);
-            set => SetValueAndThrowChangeIn(value, ref mVisible);
+            set => SetValueAndThrowChangeIn(value, ref mVisible, this);
         }
 
         /// <summary>
@@ -1093,7 +1095,7 @@ namespace SolbeTec.ResourcesVERS0
         public ResourceList<CurvePoint> points
         {
             get => GetValue(mPoints);
-            set => SetValueAndAlwaysThrowChangeIn(value, ref mPoints);
+            set => SetValueAndAlwaysThrowChangeIn(value, ref mPoints, this);
         }
 
         public CurvePoint GetPoint(int _ptIndex)

@@ -1,7 +1,7 @@
 using System;
 
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	public static class SequenceConsts
 	{

@@ -1,4 +1,4 @@
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Purpose: Exposing the SequenceEvents

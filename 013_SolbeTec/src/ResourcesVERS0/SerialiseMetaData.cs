@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	public class SerialiseMetaData
 	{

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	#region VERSIONING
 

@@ -1,7 +1,7 @@
 using System.IO;
 using System.Linq;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 
     public sealed class SystemIOAdapter : ISystemIO

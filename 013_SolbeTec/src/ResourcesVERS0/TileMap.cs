@@ -1,12 +1,12 @@
 using System.Runtime.Serialization;
 using System.Runtime.CompilerServices;
 using System;
-using GMSCLibrary;
-using SolbeTec.Inspector23;
-using SolbeTec.ResourcesVERS0.Compression.RLE;
+using GMSCLibrary23;
+using SolbeTec.Inspector;
+using SolbeTec.Resources.Compression.RLE;
 
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	#region ** TileMap Resource
 

@@ -1,7 +1,8 @@
 using System.Collections.Generic;
+using SolbeTec.MVC.Sequences;
 
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	public static class TrackNames
 	{

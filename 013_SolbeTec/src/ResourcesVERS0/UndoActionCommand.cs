@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
 	public class UndoActionCommand : IUndoRedoCommand
 	{

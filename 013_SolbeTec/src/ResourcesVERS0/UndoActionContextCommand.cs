@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Like UndoActionCommand but it can accept optional contextual information when un/redoing.

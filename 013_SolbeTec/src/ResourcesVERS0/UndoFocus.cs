@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Pairs a command name with the resources it concerns.

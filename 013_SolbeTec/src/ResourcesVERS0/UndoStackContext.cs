@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Stack holds the newest command first. Index is the count of leading entries that are

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace SolbeTec.ResourcesVERS0
+namespace SolbeTec.Resources
 {
     /// <summary>
     /// Purpose: A serialisable 3d vector struct for serialising in python as well

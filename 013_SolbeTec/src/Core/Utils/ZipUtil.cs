@@ -193,7 +193,7 @@ public static class ZipUtil
 			// If it is a file:
 			// Create containing directory:
 			Directory.CreateDirectory(Path.GetDirectoryName(fileDestinationPath));
-			entry.ExtractToFile(fileDestinationPath, overwrite: overwrite);
+			System.IO.Compression.ZipFileExtensions.ExtractToFile(entry, fileDestinationPath, overwrite: overwrite);
 		}
 	}
 

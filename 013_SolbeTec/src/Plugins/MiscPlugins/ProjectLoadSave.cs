@@ -10,7 +10,6 @@ using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.FileAPI;
 using Newtonsoft.Json;
 using SolbeTec.Core;
-using SolbeTec.Base.Options;
 
 namespace SolbeTec.Plugins.MiscPlugins
 {

@@ -1,4 +1,4 @@
-namespace SolbeTec.ResourcesVERS0.DebugBrowser;
+namespace SolbeTec.Resources.DebugBrowser;
 
 public static class Summary
 {

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace SolbeTec.ResourcesVERS0.FastSerialisation;
+namespace SolbeTec.Resources.FastSerialisation;
 
 [DataContract // needed for hashing
 ]

@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
-using SolbeTec.ResourcesVERS0.YYAL.Interfaces;
+using SolbeTec.Resources.YYAL.Interfaces;
 
-namespace SolbeTec.ResourcesVERS0.YYAL;
+namespace SolbeTec.Resources.YYAL;
 
 /// <summary>
 /// Native bus backend; every call goes through yyal.dll, which must be loadable when this type is

@@ -1,8 +1,8 @@
 using System.Runtime.InteropServices;
-using SolbeTec.ResourcesVERS0.YYAL.Enums;
-using SolbeTec.ResourcesVERS0.YYAL.Interfaces;
+using SolbeTec.Resources.YYAL.Enums;
+using SolbeTec.Resources.YYAL.Interfaces;
 
-namespace SolbeTec.ResourcesVERS0.YYAL;
+namespace SolbeTec.Resources.YYAL;
 
 /// <summary>
 /// Native effect backend; the enum's integer value is sent as the effect type, so enum values must

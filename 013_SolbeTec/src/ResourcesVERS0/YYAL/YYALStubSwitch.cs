@@ -1,7 +1,7 @@
-using SolbeTec.ResourcesVERS0.YYAL.Interfaces;
-using SolbeTec.ResourcesVERS0.YYAL.Stubs;
+using SolbeTec.Resources.YYAL.Interfaces;
+using SolbeTec.Resources.YYAL.Stubs;
 
-namespace SolbeTec.ResourcesVERS0.YYAL;
+namespace SolbeTec.Resources.YYAL;
 
 /// <summary>
 /// Chooses stub or native backends for every later construction; changing UseStubs does not affect

@@ -4,7 +4,6 @@ using System.Text;
 using Core.CoreOS.FileAPI;
 using SolbeTec.Core.Utils;
 using SolbeTec.FileAPI;
-using SolbeTec.User.Marketplace;
 using System.Security.Cryptography;
 using System.Xml;
 using System.Linq;

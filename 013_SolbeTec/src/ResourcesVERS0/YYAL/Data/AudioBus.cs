@@ -1,8 +1,8 @@
 using System.Runtime.Serialization;
-using SolbeTec.ResourcesVERS0.YYAL.Enums;
-using SolbeTec.ResourcesVERS0.YYAL.Interfaces;
+using SolbeTec.Resources.YYAL.Enums;
+using SolbeTec.Resources.YYAL.Interfaces;
 
-namespace SolbeTec.ResourcesVERS0.YYAL.Data;
+namespace SolbeTec.Resources.YYAL.Data;
 
 /// <summary>
 /// Owns one backend bus handle for its lifetime and frees it in the finalizer.

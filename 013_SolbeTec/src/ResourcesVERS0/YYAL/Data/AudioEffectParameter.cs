@@ -1,7 +1,7 @@
 using System.Runtime.Serialization;
-using SolbeTec.ResourcesVERS0.YYAL.Enums;
+using SolbeTec.Resources.YYAL.Enums;
 
-namespace SolbeTec.ResourcesVERS0.YYAL.Data;
+namespace SolbeTec.Resources.YYAL.Data;
 
 /// <summary>
 /// One tunable setting of an effect; values are stored as double whatever the declared type.

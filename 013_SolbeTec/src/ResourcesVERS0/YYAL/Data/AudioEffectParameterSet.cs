@@ -1,6 +1,6 @@
-using SolbeTec.ResourcesVERS0.YYAL.Enums;
+using SolbeTec.Resources.YYAL.Enums;
 
-namespace SolbeTec.ResourcesVERS0.YYAL.Data;
+namespace SolbeTec.Resources.YYAL.Data;
 
 /// <summary>
 /// Fixed parameter tables per effect type; the array position of each entry is its native parameter

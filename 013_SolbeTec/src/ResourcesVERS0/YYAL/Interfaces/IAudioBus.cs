@@ -1,4 +1,4 @@
-namespace SolbeTec.ResourcesVERS0.YYAL.Interfaces;
+namespace SolbeTec.Resources.YYAL.Interfaces;
 
 /// <summary>
 /// Backends are chosen at run time by YYALStubSwitch and created through a parameterless

@@ -1,6 +1,6 @@
-using SolbeTec.ResourcesVERS0.YYAL.Interfaces;
+using SolbeTec.Resources.YYAL.Interfaces;
 
-namespace SolbeTec.ResourcesVERS0.YYAL.Stubs;
+namespace SolbeTec.Resources.YYAL.Stubs;
 
 /// <summary>
 /// Do-nothing bus used when the stub switch is on; every handle it returns is -1, so no real bus

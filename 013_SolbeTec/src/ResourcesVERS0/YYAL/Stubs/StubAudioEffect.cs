@@ -1,7 +1,7 @@
-using SolbeTec.ResourcesVERS0.YYAL.Enums;
-using SolbeTec.ResourcesVERS0.YYAL.Interfaces;
+using SolbeTec.Resources.YYAL.Enums;
+using SolbeTec.Resources.YYAL.Interfaces;
 
-namespace SolbeTec.ResourcesVERS0.YYAL.Stubs;
+namespace SolbeTec.Resources.YYAL.Stubs;
 
 /// <summary>
 /// Do-nothing effect backend; every handle it creates is -1.

@@ -1,6 +1,6 @@
-using SolbeTec.ResourcesVERS0.YYAL.Interfaces;
+using SolbeTec.Resources.YYAL.Interfaces;
 
-namespace SolbeTec.ResourcesVERS0.YYAL.Stubs;
+namespace SolbeTec.Resources.YYAL.Stubs;
 
 /// <summary>
 /// Do-nothing emitter; free and set-bus report 0, the code the native versions treat as success.

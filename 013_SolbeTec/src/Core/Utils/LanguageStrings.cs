@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+
+namespace SolbeTec.Core.Utils
+{
+    /// <summary>
+    /// The localised strings (no file declares the class; written from its callers). A key with no
+    /// string for the current language stands for itself; arguments fill its {0}, {1}... places.
+    /// </summary>
+    public static class Language
+    {
+        private static readonly Dictionary<string, string> ms_strings = new Dictionary<string, string>();
+
+        public static string GetString(string _key, params object[] _args)
+        {
+            string text;
+            lock (ms_strings)
+            {
+                if (_key == null || !ms_strings.TryGetValue(_key, out text)) text = _key ?? string.Empty;
+            }
+            return (_args == null || _args.Length == 0) ? text : string.Format(text, _args);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace SolbeTec.Core.Utils
+{
+    /// <summary>A 2D point of a curve (control point or computed point).</summary>
+    public struct point
+    {
+        public float x;
+        public float y;
+
+        public point(float _x, float _y)
+        {
+            x = _x;
+            y = _y;
+        }
+
+        public static point operator *(double _s, point _p) => new point((float)(_s * _p.x), (float)(_s * _p.y));
+        public static point operator +(point _a, point _b) => new point(_a.x + _b.x, _a.y + _b.y);
+    }
+}

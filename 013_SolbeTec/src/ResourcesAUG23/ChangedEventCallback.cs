@@ -1,7 +1,0 @@
-namespace SolbeTec.ResourcesAUG23
-{
-    /// <summary>
-    /// Used for notification of a change.
-    /// </summary>
-    public delegate void ChangedEventCallback(object _sender, string _property);
-}

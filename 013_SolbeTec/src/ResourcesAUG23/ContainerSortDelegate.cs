@@ -1,9 +1,0 @@
-using System.Collections.Generic;
-
-namespace SolbeTec.ResourcesAUG23
-{
-    /// <summary>
-    /// Takes resources and returns them reordered. It may also filter them.
-    /// </summary>
-    public delegate IEnumerable<ResourceBase> ContainerSortDelegate(IEnumerable<ResourceBase> _in);
-}

@@ -1,7 +1,0 @@
-namespace SolbeTec.ResourcesAUG23
-{
-    /// <summary>
-    /// Context menu handler that receives both the context and the focused item.
-    /// </summary>
-    public delegate void ContextAction(object _context, object _focus);
-}

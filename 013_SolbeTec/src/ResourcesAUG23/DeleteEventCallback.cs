@@ -1,7 +1,0 @@
-namespace SolbeTec.ResourcesAUG23
-{
-    /// <summary>
-    /// Provides a callback used to contain information about model deletion.
-    /// </summary>
-    public delegate void DeleteEventCallback(object _sender);
-}

@@ -1,7 +1,0 @@
-namespace SolbeTec.ResourcesAUG23
-{
-    /// <summary>
-    /// Represents a callback to denote that the resource has been refreshed.
-    /// </summary>
-    public delegate void RefreshEventCallback(object _sender);
-}

@@ -1,0 +1,173 @@
+using System;
+
+// Enums and small value types of the model that no version of it declares, written from their
+// callers (member names as the callers use them; values follow the .yy files, which store them as numbers).
+namespace SolbeTec.Resources
+{
+    /// <summary>Checks a proposed name for a resource (the name validator of its metadata).</summary>
+    public delegate bool ValidateResourceName(ResourceBase _resource, string _newName, bool _broadcast);
+
+    public enum eDefaultScriptType
+    {
+        GML = 0,
+        GMLVisual = 1,
+        UndefinedType = 2,
+    }
+
+    /// <summary>The platforms a texture or audio group targets, stored as one 64-bit flag value.</summary>
+    [Flags]
+    public enum eTargetPlatforms : long
+    {
+        None = 0,
+        Windows = 1L << 0,
+        MacOS = 1L << 1,
+        IOS = 1L << 2,
+        Android = 1L << 3,
+        Linux = 1L << 4,
+        Windows8 = 1L << 5,
+        Windows10 = 1L << 6,
+        CurrentTarget = 1L << 62,
+        AllPlatforms = -1L,
+    }
+
+    public enum eExtensionOptionType
+    {
+        Boolean = 0,
+        Number = 1,
+        String = 2,
+    }
+
+    public enum eSequenceTimeUnits
+    {
+        Time = 0,
+        Frames = 1,
+    }
+
+    public enum eGMConversionMode
+    {
+        Automatic = 0,
+        Manual = 1,
+    }
+
+    public enum eApplyKerning
+    {
+        Off = 0,
+        On = 1,
+    }
+
+    public enum ePSysDrawOrder
+    {
+        OldToNew = 0,
+        NewToOld = 1,
+    }
+
+    public enum ePSysEmitMode
+    {
+        Stream = 0,
+        Burst = 1,
+    }
+
+    public enum ePSysDistribution
+    {
+        Linear = 0,
+        Gaussian = 1,
+        InvGaussian = 2,
+    }
+
+    public enum ePSysEmitterShape
+    {
+        Rectangle = 0,
+        Ellipse = 1,
+        Diamond = 2,
+        Line = 3,
+    }
+
+    /// <summary>The built-in particle textures; None means the emitter uses a sprite.</summary>
+    public enum ePSysTexture
+    {
+        None = -1,
+        Pixel = 0,
+        Disk,
+        Square,
+        Line,
+        Star,
+        Circle,
+        Ring,
+        Sphere,
+        Flare,
+        Spark,
+        Explosion,
+        Cloud,
+        Smoke,
+        Snow,
+    }
+
+    /// <summary>Keys of the localised strings the model's inspector attributes name.</summary>
+    public static class GMD_Strings
+    {
+        public const string CanvasItem_Scale = "CanvasItem_Scale";
+        public const string GraphicProperties_AnimationSpeed = "GraphicProperties_AnimationSpeed";
+        public const string GraphicProperties_FrameIndex = "GraphicProperties_FrameIndex";
+        public const string Inspector_AssetRefFW = "Inspector_AssetRefFW";
+        public const string Inspector_Category_Properties = "Inspector_Category_Properties";
+        public const string Inspector_Category_View = "Inspector_Category_View";
+        public const string Inspector_Category_Viewport = "Inspector_Category_Viewport";
+        public const string Inspector_Field_X = "Inspector_Field_X";
+        public const string Inspector_Field_Y = "Inspector_Field_Y";
+        public const string Inspector_Offset = "Inspector_Offset";
+        public const string InstanceProperties_Rotation = "InstanceProperties_Rotation";
+        public const string RoomProperties_Colour = "RoomProperties_Colour";
+    }
+
+    /// <summary>One point of a path.</summary>
+    public class PathPoint
+    {
+        public float x { get; set; }
+        public float y { get; set; }
+        public float speed { get; set; } = 100.0f;
+    }
+
+    /// <summary>One rendered glyph of a font.</summary>
+    public class Glyph
+    {
+        public int character { get; set; }
+        public int h { get; set; }
+        public int offset { get; set; }
+        public int shift { get; set; }
+        public int w { get; set; }
+        public int x { get; set; }
+        public int y { get; set; }
+    }
+
+    /// <summary>The spacing change between two characters of a font.</summary>
+    public class KerningPair
+    {
+        public int amount { get; set; }
+        public int first { get; set; }
+        public int second { get; set; }
+    }
+
+    /// <summary>A range of characters a font renders.</summary>
+    public class FontRange
+    {
+        public int lower { get; set; }
+        public int upper { get; set; }
+    }
+}
+
+namespace SolbeTec.Resources
+{
+    /// <summary>A fill style of a vector sprite's style group.</summary>
+    public class FillStyleData
+    {
+        public int type { get; set; }
+        public uint colour { get; set; }
+    }
+
+    /// <summary>A line style of a vector sprite's style group.</summary>
+    public class LineStyleData
+    {
+        public float width { get; set; }
+        public uint colour { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SolbeTec.Resources
+{
+    /// <summary>
+    /// Callback with no arguments, raised for modifier events.
+    /// </summary>
+    public delegate void ModifierCallback();
+}

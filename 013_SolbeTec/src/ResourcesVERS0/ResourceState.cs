@@ -1,0 +1,18 @@
+namespace SolbeTec.Resources
+{
+    /// <summary>
+    /// Lifecycle phase of a resource. Undoing and Redoing mark when undo is running.
+    /// </summary>
+    public enum ResourceState
+    {
+        Created,
+        Deserialising,
+        Serialising,
+        Destroyed,
+        Active,
+        Undoing,
+        Redoing,
+        Uninitialised,
+        New
+    }
+}
