@@ -7,7 +7,7 @@ namespace SolbeTec.FileAPI
 {
     /// <summary>
     /// The IAsyncQueue the local file system runs its requests on (written from its callers): queued
-    /// requests run on a worker in priority order (lowest value first, so PRIORITY_HIGH = -999 runs
+    /// requests run on its workers in priority order (lowest value first, so PRIORITY_HIGH = -999 runs
     /// before PRIORITY_NORMAL = 0); finished requests wait until DispatchCompletedRequests reports
     /// them on the calling thread.
     /// </summary>
@@ -18,11 +18,14 @@ namespace SolbeTec.FileAPI
         private readonly object m_lock = new object();
         private readonly SemaphoreSlim m_signal = new SemaphoreSlim(0);
         private readonly CancellationTokenSource m_stop = new CancellationTokenSource();
-        private readonly Task m_worker;
+        private readonly Task[] m_workers;
 
-        public AsyncQueue()
+        /// <summary>Starts _workers workers, so up to that many requests run at once.</summary>
+        public AsyncQueue(int _workers = 1)
         {
-            m_worker = Task.Run(Run);
+            m_workers = new Task[System.Math.Max(1, _workers)];
+            for (int i = 0; i < m_workers.Length; i++)
+                m_workers[i] = Task.Run(Run);
         }
 
         private async Task Run()

@@ -5,14 +5,14 @@ namespace SolbeTec.Resources
     /// </summary>
     public enum ResourceState
     {
+        Uninitialised,
+        New,
         Created,
         Deserialising,
         Serialising,
         Destroyed,
         Active,
         Undoing,
-        Redoing,
-        Uninitialised,
-        New
+        Redoing
     }
 }
