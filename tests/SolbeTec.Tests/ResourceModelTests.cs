@@ -1,0 +1,179 @@
+using System;
+using System.IO;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using SolbeTec.Resources;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SolbeTec.Tests;
+
+/// <summary>
+/// The resource model's jobs, through its own code: a project made, filled, saved as .yyp/.yy JSON
+/// by the model's serialisers and loaded back; load errors; name rules, links and undo.
+/// </summary>
+public class ResourceModelTests : IDisposable
+{
+    private readonly string m_dir = Path.Combine(Path.GetTempPath(), "solbetec_" + Guid.NewGuid().ToString("N"));
+    private readonly System.Collections.Generic.List<GMProject> m_loaded = new();
+    private string Yyp => Path.Combine(m_dir, "Demo.yyp");
+
+    public ResourceModelTests()
+    {
+        FileIO.SetDefaultFileFunctions();
+        MessageIO.SetDefaultMessageFunctions();
+        ResourceInfo.FindAllResources();
+        GMProject.LicenseModules = new AllOptionsList();
+        Directory.CreateDirectory(m_dir);
+    }
+
+    public void Dispose()
+    {
+        foreach (var p in m_loaded) ProjectInfo.CloseProject(p);
+        Directory.Delete(m_dir, true);
+    }
+
+    /// <summary>A new project with a folder holding a script, a sprite, an object using it and a room, saved.</summary>
+    private void CreateAndSaveProject()
+    {
+        var proj = new GMProject { name = "Demo" };
+        ProjectInfo.AddProject(proj);
+        ProjectInfo.AddProjectPath(proj, Yyp);
+        var folder = new GMFolder { name = "Scripts" };
+        Assert.True(proj.AddResource(folder) && proj.AddResourceToStorage(folder));
+        var script = new GMScript { name = "scr_hello" };
+        Assert.True(folder.AddResource(script) && proj.AddResourceToStorage(script));
+        var sprite = new GMSprite { name = "spr_player", width = 32, height = 48 };
+        Assert.True(proj.AddResource(sprite) && proj.AddResourceToStorage(sprite));
+        var obj = new GMObject { name = "obj_player", spriteId = sprite, solid = true, visible = false };
+        Assert.True(proj.AddResource(obj) && proj.AddResourceToStorage(obj));
+        var room = new GMRoom { name = "rm_start" };
+        room.roomSettings.Width = 640;
+        Assert.True(proj.AddResource(room) && proj.AddResourceToStorage(room));
+        Save(proj);
+        ProjectInfo.CloseProject(proj);
+    }
+
+    private static void Save(GMProject _proj)
+    {
+        bool? ok = null;
+        _proj.FullSave(_ => ok = true, (_, _) => { }, _ => ok = false);
+        SpinWait.SpinUntil(() => ok.HasValue, 10000);
+        Assert.True(ok);
+    }
+
+    /// <summary>
+    /// Loads the project and, as the IDE host does when the load asks for a project save, saves it,
+    /// which makes its resources active (renames and undo apply to active resources only).
+    /// </summary>
+    private GMProject Load(bool _activate = true)
+    {
+        GMProject loaded = null;
+        bool done = false;
+        Assert.True(ProjectInfo.LoadProject(Yyp, false, r => { loaded = r as GMProject; done = true; }, (_, _) => { }, _ => done = true));
+        SpinWait.SpinUntil(() => done, 10000);
+        Assert.NotNull(loaded);
+        m_loaded.Add(loaded);
+        if (_activate) Save(loaded);
+        return loaded;
+    }
+
+    private static T Find<T>(GMProject _proj, string _name) where T : ResourceBase => _proj.FindResourceByName(_name, typeof(T)) as T;
+
+    [Fact]
+    public void NewProject_SavedAndLoadedBack_HasTheSameResourcesAndValues()
+    {
+        CreateAndSaveProject();
+
+        // The files are the model's JSON: the .yyp lists every resource, each .yy names its type.
+        JObject yyp = JObject.Parse(File.ReadAllText(Yyp));
+        Assert.Equal("GMProject", (string)yyp["resourceType"]);
+        Assert.Equal(4, ((JArray)yyp["resources"]).Count);
+        Assert.Equal("Scripts", (string)yyp["Folders"][0]["name"]);
+        JObject objYy = JObject.Parse(File.ReadAllText(Path.Combine(m_dir, "objects/obj_player/obj_player.yy")));
+        Assert.Equal("GMObject", (string)objYy["resourceType"]);
+        Assert.Equal("sprites/spr_player/spr_player.yy", (string)objYy["spriteId"]["path"]);
+
+        GMProject loaded = Load();
+        var script = Find<GMScript>(loaded, "scr_hello");
+        var sprite = Find<GMSprite>(loaded, "spr_player");
+        var obj = Find<GMObject>(loaded, "obj_player");
+        var room = Find<GMRoom>(loaded, "rm_start");
+        Assert.Equal("Scripts", script.parent.name);
+        Assert.IsType<GMFolder>(script.parent);
+        Assert.Equal((32, 48), (sprite.width, sprite.height));
+        Assert.Same(sprite, obj.spriteId);
+        Assert.True(obj.solid);
+        Assert.False(obj.visible);
+        Assert.Equal(640, room.roomSettings.Width);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void Load_WithAResourceFileMissingOrMalformed_ReportsThatFile(bool _malformed)
+    {
+        CreateAndSaveProject();
+        string roomFile = Path.Combine(m_dir, "rooms/rm_start/rm_start.yy");
+        if (_malformed) File.WriteAllText(roomFile, "{ \"resourceType\": \"GMRoom\", broken");
+        else File.Delete(roomFile);
+
+        GMProject loaded = Load(false);
+
+        Assert.Null(Find<GMRoom>(loaded, "rm_start"));
+        Assert.NotNull(Find<GMObject>(loaded, "obj_player"));
+        Assert.Equal(new[] { "rooms/rm_start/rm_start.yy" }, _malformed ? loaded.ErroredResources : loaded.MissingResources);
+        Assert.Empty(_malformed ? loaded.MissingResources : loaded.ErroredResources);
+    }
+
+    [Theory]
+    [InlineData("spr_hero", true)]
+    [InlineData("_hero2", true)]
+    [InlineData("2hero", false)]
+    [InlineData("spr hero", false)]
+    [InlineData("spr-hero", false)]
+    [InlineData("obj_player", false)]
+    public void Rename_FollowsTheNameRules(string _newName, bool _accepted)
+    {
+        CreateAndSaveProject();
+        var sprite = Find<GMSprite>(Load(), "spr_player");
+
+        sprite.name = _newName;
+
+        Assert.Equal(_accepted ? _newName : "spr_player", sprite.name);
+        Assert.Equal(_accepted, Directory.Exists(Path.Combine(m_dir, "sprites", _newName)));
+    }
+
+    [Fact]
+    public void RenamedResource_IsFollowedByTheLinksToIt()
+    {
+        CreateAndSaveProject();
+        GMProject loaded = Load();
+        Find<GMSprite>(loaded, "spr_player").name = "spr_hero";
+        Save(loaded);
+        ProjectInfo.CloseProject(loaded);
+
+        JObject objYy = JObject.Parse(File.ReadAllText(Path.Combine(m_dir, "objects/obj_player/obj_player.yy")));
+        Assert.Equal("spr_hero", (string)objYy["spriteId"]["name"]);
+        Assert.Equal("sprites/spr_hero/spr_hero.yy", (string)objYy["spriteId"]["path"]);
+        GMProject reloaded = Load();
+        Assert.Same(Find<GMSprite>(reloaded, "spr_hero"), Find<GMObject>(reloaded, "obj_player").spriteId);
+        Assert.Same(Find<GMSprite>(reloaded, "spr_hero"), reloaded.ResolveResourceLink(new ResourceLinkTarget { name = "spr_hero", path = "sprites/spr_hero/spr_hero.yy" }));
+    }
+
+    [Fact]
+    public void PropertyChange_IsUndoneAndRedone()
+    {
+        CreateAndSaveProject();
+        GMProject loaded = Load();
+        loaded.ProjectUndo.IsActive = true;
+        var obj = Find<GMObject>(loaded, "obj_player");
+
+        obj.solid = false;
+        Assert.True(loaded.ProjectUndo.CanUndo(obj));
+        loaded.ProjectUndo.Undo(obj);
+        Assert.True(obj.solid);
+        loaded.ProjectUndo.Redo(obj);
+        Assert.False(obj.solid);
+    }
+}
