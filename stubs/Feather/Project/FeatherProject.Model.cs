@@ -40,14 +40,13 @@ public sealed partial class FeatherProject
                     foreach (GMEvent gmEvent in gmObject.eventList)
                         project.AddScript(ContextType.Event, gmEvent, $"{gmObject.name}_{EventNames.GetShortName(gmEvent, out _, out _)}", objectContext);
                     break;
-                case GMExtension extension:
-                    foreach (GMExtensionFile file in extension.files)
-                    {
-                        foreach (GMExtensionFunction function in file.functions)
-                            project.ExtensionFunctions[function.name] = new GMExtensionFunctionContext(function);
-                        foreach (GMExtensionConstant constant in file.constants)
-                            project.ExtensionConstants[constant.name] = constant;
-                    }
+                // the model's GMExtension lists no files: its functions and constants are read
+                // where they stand among the project's named resources
+                case GMExtensionFunction function:
+                    project.ExtensionFunctions[function.name] = new GMExtensionFunctionContext(function);
+                    break;
+                case GMExtensionConstant constant:
+                    project.ExtensionConstants[constant.name] = constant;
                     break;
             }
         }

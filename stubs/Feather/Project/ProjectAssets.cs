@@ -1,4 +1,4 @@
-// Stand-in for the Feather GML engine: asset-name lookups, event naming and document access
+// Stand-in for the Feather GML engine: asset-name lookups and document access
 // against the 013 resource model (SolbeTec.Resources). Not built until that model builds (see Feather.csproj).
 using DalroMex.Feather;
 using SolbeTec.Resources;
@@ -17,18 +17,6 @@ namespace Feather.Logic
         public static bool Exists(string name) => assets.ContainsKey(name ?? "");
     }
 
-    public static class EventNames
-    {
-        private static readonly string[] Kinds = ["Create", "Destroy", "Alarm", "Step", "Collision", "Keyboard", "Mouse", "Other", "Draw", "KeyPress", "KeyRelease", "Trigger", "CleanUp", "Gesture", "PreCreate"];
-
-        /// <summary>The short name of an event, as in its code file: "Create_0", "Alarm_3", "Collision_o_wall".</summary>
-        public static string GetShortName(GMEvent gmEvent, out string kind, out string number)
-        {
-            kind = gmEvent.eventType >= 0 && gmEvent.eventType < Kinds.Length ? Kinds[gmEvent.eventType] : "Event" + gmEvent.eventType;
-            number = gmEvent.collisionObjectId?.name ?? gmEvent.eventNum.ToString();
-            return kind + "_" + number;
-        }
-    }
 }
 
 namespace DalroMex.Feather
@@ -48,7 +36,7 @@ namespace DalroMex.Feather
         {
             string path = resource switch
             {
-                GMEvent gmEvent => FileIO.PathCombine(FileIO.FolderName(gmEvent.project.pathToYYP), gmEvent.GetDirectory(), gmEvent.GetCodePath()),
+                GMEvent gmEvent => FileIO.PathCombine(FileIO.FolderName(ProjectInfo.GetProjectPath(gmEvent.project)), gmEvent.GetDirectory(), gmEvent.GetCodePath()),
                 GMScript script => System.IO.Path.ChangeExtension(script.GetHostedFilePath(), ".gml"),
                 _ => null,
             };
