@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using Feather.Logic;
-using BrivaVel.Visitors;
 using DalroMex.Feather.GML;
 using DalroMex.Feather.GML.LanguageSpec;
 using static DalroMex.Feather.LanguageSpec;

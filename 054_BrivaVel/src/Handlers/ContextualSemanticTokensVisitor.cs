@@ -60,7 +60,7 @@ internal sealed class ContextualSemanticTokensVisitor : SemanticTokensVisitorBas
     public override GmlType Visit (ScriptExpression expression)
     {
         this.contextStack.Clear();
-        if ((this.Context.Container as SolbeTec.Resources.GMEvent) is { eventType: GMEvent.EventType.CollisionWithObject, collisionObjectId: not null } gmEvent
+        if ((this.Context.Container as SolbeTec.Resources.GMEvent) is { eventType: SolbeTec.GMX.EventToString.CollisionEvent, collisionObjectId: not null } gmEvent
             && this.Context.Project.Contexts.TryGetObject(gmEvent.collisionObjectId, out ResourceContext collidesWithContext))
         {
             this.contextStack.Push(collidesWithContext);
@@ -201,7 +201,7 @@ internal sealed class ContextualSemanticTokensVisitor : SemanticTokensVisitorBas
             if (this.SelfContext.ParentContext is not null)
             {
                 ResourceContext parentSelfContext = this.SelfContext.ParentContext;
-                if (parentSelfContext.Container is GMEvent {eventType: GMEvent.EventType.Create} && this.Context.Project.Contexts.TryGetObjectFromEvent(parentSelfContext, out ResourceContext parentSelfContextFromEvent))
+                if (parentSelfContext.Container is GMEvent {eventType: 0} && this.Context.Project.Contexts.TryGetObjectFromEvent(parentSelfContext, out ResourceContext parentSelfContextFromEvent))
                 {
                     this.contextStack.Push(parentSelfContextFromEvent);
                 }

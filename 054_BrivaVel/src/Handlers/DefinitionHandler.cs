@@ -78,7 +78,7 @@ namespace BrivaVel.Handlers
             // the cursor.
             if (Tokenizer.IsKeyword(text))
             {
-                return LocationOrLocationLinks.From(new[]
+                return LocationOrLocationLinks.From(new LocationOrLocationLink[]
                     {
                         new LocationLink
                         {
@@ -97,7 +97,7 @@ namespace BrivaVel.Handlers
                 int lineNumber = macro.NameToken.Line - 1;
                 int columnNumber = macro.NameToken.Column - 1;
 
-                return LocationOrLocationLinks.From(new[]
+                return LocationOrLocationLinks.From(new LocationOrLocationLink[]
                     {
                         new LocationLink
                         {
@@ -184,7 +184,7 @@ namespace BrivaVel.Handlers
                             {
                                 TargetUri = variable.Item1.Type.Context.Meta.Documentation.Url.Trim(),
                             };
-                            return LocationOrLocationLinks.From(new[] { item });
+                            return LocationOrLocationLinks.From(new LocationOrLocationLink[] { item });
                         }
                     }
 
@@ -198,7 +198,7 @@ namespace BrivaVel.Handlers
                     };
                 }
 
-                return LocationOrLocationLinks.From(new[] { item });
+                return LocationOrLocationLinks.From(new LocationOrLocationLink[] { item });
             }
 
             return EmptyLinks;

@@ -12,7 +12,6 @@ using DalroMex.Feather.Rule;
 using System;
 using DalroMex.Feather;
 using Feather.Logic;
-using LanguageServer;
 using MediatR;
 using Newtonsoft.Json.Linq;
 using OmniSharp.Extensions.LanguageServer.Protocol;
@@ -20,9 +19,7 @@ using OmniSharp.Extensions.LanguageServer.Protocol.Client.Capabilities;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 using OmniSharp.Extensions.LanguageServer.Protocol.Server;
 using OmniSharp.Extensions.LanguageServer.Protocol.Workspace;
-using Utilities;
 using SolbeTec.Resources;
-using SolbeTec.Resources.Prefabs;
 using SolbeTec.Resources.YYPSerialiser;
 using BrivaVel.Services;
 
@@ -165,7 +162,7 @@ public sealed class ExecuteCommandHandler : ExecuteCommandHandlerBase
             });
         }
 
-        var duplicationItems = new List<GMProject.DuplicationItem>();
+        var duplicationItems = new List<DuplicationItem>();
         foreach (var (possibleOriginalResourceId, targetFolderPath) in wireDuplicationItems)
         {
             var packageName = possibleOriginalResourceId.PackageIdAndVersionLink;
@@ -182,7 +179,7 @@ public sealed class ExecuteCommandHandler : ExecuteCommandHandlerBase
                 throw new Exception($"Unable to discover '{name}' from prefab '{packageName}'");
             }
 
-            duplicationItems.Add(new GMProject.DuplicationItem(resourceBase, targetFolderPath));
+            duplicationItems.Add(new DuplicationItem(resourceBase, targetFolderPath));
         }
 
         // Keys are resources inside packages and values are resources already in the user's

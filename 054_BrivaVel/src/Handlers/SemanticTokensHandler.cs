@@ -18,6 +18,7 @@ using DalroMex.Feather;
 using DalroMex.Feather.Rule.Compiler;
 using SolbeTec.Plugins.Feather.Utility;
 using SolbeTec.Resources;
+using Range = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
 
 namespace BrivaVel.Handlers;
 

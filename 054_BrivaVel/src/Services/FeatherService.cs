@@ -3,7 +3,6 @@ using MediatR;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Newtonsoft.Json.Schema;
 using Newtonsoft.Json.Serialization;
 using DalroMex.Feather;
 using DalroMex.Feather.Config;
@@ -30,11 +29,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using SolbeTec;
 using SolbeTec.Core.Utils;
-using SolbeTec.MessageIO;
-using SolbeTec.MessageIO.Backup;
-using SolbeTec.MessageIO.ErrorChecker.Output;
-using SolbeTec.MessageIO.ErrorChecker.Utility;
 using SolbeTec.Resources;
+using SolbeTec.MVCFormat;
 using Range = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
 
 namespace BrivaVel.Services
@@ -187,7 +183,7 @@ namespace BrivaVel.Services
                 }
                 catch (Exception e)
                 {
-                    Log.WriteLine(eLog.Error, "BgThreadMain :: JOB EXCEPTION - " + e.Message + "\r\n" + e.StackTrace);
+                    Log.WriteLine(eLog.Critical, "BgThreadMain :: JOB EXCEPTION - " + e.Message + "\r\n" + e.StackTrace);
                 }
             }
 

@@ -9,12 +9,14 @@ using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 using OmniSharp.Extensions.LanguageServer.Protocol.Server;
 using OmniSharp.Extensions.LanguageServer.Protocol.Window;
 using OmniSharp.Extensions.LanguageServer.Protocol.Workspace;
+using BrivaVel.Utility;
+using SolbeTec;
 using SolbeTec.Core.Utils;
+using SolbeTec.GMX;
 using SolbeTec.FileAPI;
 using SolbeTec.Resources;
 using SolbeTec.Resources.YYPSerialiser;
 using SolbeTec.Resources.YYPSerialiser.ExceptionTypes;
-using SolbeTec.Resources.YYPSerialiser.IO;
 using FileIO = SolbeTec.Resources.FileIO;
 
 namespace BrivaVel.Services;
@@ -39,8 +41,8 @@ public sealed class GMProjectService
         }
     }
 
-    public WeakEventStruct<Action> OnProjectLoaded = new();
-    public WeakEventStruct<Action> OnProjectClosed = new();
+    public WeakEvent<Action> OnProjectLoaded = new();
+    public WeakEvent<Action> OnProjectClosed = new();
 
     private readonly Dictionary<ResourceBase, DocumentBuffer> documents;
     private readonly Dictionary<string, ResourceBase> uriCache;
@@ -58,8 +60,7 @@ public sealed class GMProjectService
         // The project is loaded read-only from the server's side: every write, copy, move, delete
         // and stream hook is replaced so it reports success or returns null without touching disk.
         FileIO.SetDefaultFileFunctions();
-        FileIO.onRequestProjectSave = (_, _) => { };
-        FileIO.onWriteAllLines = delegate { return true; };
+        FileIO.onRequestProjectSave = _ => { };
         FileIO.onWriteTextFile = (_, _) => true;
         FileIO.onWriteDataFile = (_, _) => true;
         FileIO.onCopyFile = (_, _) => true;
@@ -113,7 +114,7 @@ public sealed class GMProjectService
                                          && (aggregateException.IsInternalUpgradeSituation() || aggregateException.IsVersionChangeNeededSituation());
             if (!isKnownBlankException)
             {
-                Log.WriteLine(eLog.ALWAYS, "AddWorkspace EXCEPTION: " + exception);
+                Log.WriteLine(eLog.Critical, "AddWorkspace EXCEPTION: " + exception);
                 server.LogInfo("AddWorkspace ERROR; " + workspacePath);
                 server.Window.ShowError($"""
                                          Unable to load the project directory '{workspacePath}'.
@@ -1000,7 +1001,7 @@ public sealed class GMProjectService
         var pre = res.parent as IResourceContainer;
 
         // Storage, project and parent entries are removed before the resource is deleted.
-        prj.RemoveResourceFromStorage(_res, selectParent: false);
+        prj.RemoveResourceFromStorage(_res);
         prj.RemoveResource(_res);
         pre?.RemoveResource(_res);
         res.Delete();

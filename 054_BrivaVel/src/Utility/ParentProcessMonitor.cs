@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
+using SolbeTec;
 using SolbeTec.Core.Utils;
 
 namespace BrivaVel.Utility;
@@ -118,7 +119,7 @@ internal static class ParentProcessMonitor {
                     ppid = getppid();
                 } while (ppid == ParentProcessId);
 
-                Log.WriteLine(eLog.Info, $"[GMLServer] PPID migrated {ppid} != {ParentProcessId}; Assuming parent process has exited. Terminating.");
+                Log.WriteLine(eLog.Default, $"[GMLServer] PPID migrated {ppid} != {ParentProcessId}; Assuming parent process has exited. Terminating.");
                 Environment.Exit(0);
             }, TaskCreationOptions.LongRunning);
         }

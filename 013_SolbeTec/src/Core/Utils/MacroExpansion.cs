@@ -329,6 +329,13 @@ namespace SolbeTec.Core.Utils
 			}
 		}
 		//
+		/// <summary>Defines (or redefines) a macro, e.g. project_dir when a project opens.</summary>
+		public static void SetMacro(string _macro, string _def)
+		{
+			if (ms_macros == null) Initialise();
+			ms_macros.add(_macro, _def);
+		}
+		//
 		public static string Expand(string _text)
 		{
 			// Before Initialise, paths pass through untouched.

@@ -1,0 +1,84 @@
+using System.Reflection;
+
+namespace SolbeTec.Resources
+{
+    /// <summary>
+    /// Resource-model types the language server names and the 013 model does not hold (yet),
+    /// written from the server's callers.
+    /// </summary>
+    public class GMRUIContainer : ResourceBase
+    {
+        public ResourceList<ResourceBase> children { get; set; } = new();
+    }
+
+    /// <summary>A UI room (folder "roomui"): a container of instances with creation code.</summary>
+    public class GMRoomUI : GMRUIContainer
+    {
+        public override string GetDirectory(string _name = null) => FileIO.PathCombine("roomui", _name ?? name ?? string.Empty);
+    }
+
+    /// <summary>A resource to copy into the current project, and the folder path to put it in.</summary>
+    public sealed record DuplicationItem(ResourceBase Resource, string TargetFolderPath);
+
+    public static class DuplicationExtensions
+    {
+        extension(GMProject project)
+        {
+            /// <summary>
+            /// Copies each item's resource (from another project) into this project under its target
+            /// folder; references of the copies to a key of replacementMap are pointed at its value.
+            /// </summary>
+            public List<ResourceBase> DuplicateInto(IEnumerable<DuplicationItem> items, Action<ResourceBase> onDuplicated, IReadOnlyDictionary<ResourceBase, ResourceBase> replacementMap)
+            {
+                var copies = new List<ResourceBase>();
+                foreach (DuplicationItem item in items)
+                {
+                    ResourceBase copy = item.Resource.Duplicate();
+                    copy.name = item.Resource.name;
+                    copy.project = project;
+                    if (replacementMap != null)
+                        foreach (PropertyInfo property in copy.GetType().GetProperties().Where(p => p.CanWrite && typeof(ResourceBase).IsAssignableFrom(p.PropertyType)))
+                            if (property.GetValue(copy) is ResourceBase target && replacementMap.TryGetValue(target, out ResourceBase replacement))
+                                property.SetValue(copy, replacement);
+                    IResourceContainer folder = project.FindResourceByName(item.TargetFolderPath ?? "", typeof(GMFolder)) as GMFolder as IResourceContainer ?? project;
+                    folder.AddResource(copy);
+                    if (!project.StorageContains(copy))
+                        project.AddResourceToStorage(copy, true);
+                    onDuplicated?.Invoke(copy);
+                    copies.Add(copy);
+                }
+                return copies;
+            }
+        }
+    }
+}
+
+namespace SolbeTec
+{
+    /// <summary>The macros of the open project (the part of the tool's DefaultMacros the server calls).</summary>
+    public static class DefaultMacros
+    {
+        /// <summary>Defines project_dir, project_name and project_full_filename from the .yyp path.</summary>
+        public static void SetProjectFileNameMacros(string yypPath)
+        {
+            string fullPath = Path.GetFullPath(yypPath);
+            SolbeTec.Core.Utils.MacroExpansion.SetMacro("project_dir", Path.GetDirectoryName(fullPath));
+            SolbeTec.Core.Utils.MacroExpansion.SetMacro("project_name", Path.GetFileNameWithoutExtension(fullPath));
+            SolbeTec.Core.Utils.MacroExpansion.SetMacro("project_full_filename", fullPath);
+        }
+    }
+}
+
+namespace SolbeTec.Core.Utils
+{
+    public static class ColourHelper
+    {
+        /// <summary>A colour from hue (degrees), saturation and value (0 to 1).</summary>
+        public static Colour HsvToRgb(float hue, float saturation, float value)
+        {
+            float c = value * saturation, h = (hue % 360 + 360) % 360 / 60f, x = c * (1 - Math.Abs(h % 2 - 1)), m = value - c;
+            (float r, float g, float b) = (int)h switch { 0 => (c, x, 0f), 1 => (x, c, 0f), 2 => (0f, c, x), 3 => (0f, x, c), 4 => (x, 0f, c), _ => (c, 0f, x) };
+            return new Colour((int)Math.Round((r + m) * 255), (int)Math.Round((g + m) * 255), (int)Math.Round((b + m) * 255), 255);
+        }
+    }
+}
