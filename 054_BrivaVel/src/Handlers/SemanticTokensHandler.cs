@@ -152,7 +152,8 @@ public sealed class SemanticTokensHandler : SemanticTokensHandlerBase
     {
       Pattern = "**/*.gml"
     }),
-    Legend = new SemanticTokensLegend
+    // a client that declares no semantic tokens gets the default legend
+    Legend = capability is null ? new SemanticTokensLegend() : new SemanticTokensLegend
     {
       TokenModifiers = capability.TokenModifiers,
       TokenTypes = capability.TokenTypes,

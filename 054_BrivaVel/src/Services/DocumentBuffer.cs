@@ -16,12 +16,19 @@ public sealed class DocumentBuffer
     /// <summary>The document's file path.</summary>
     public string Path { get; }
 
+    /// <summary>Raised when Feather rewrote the text (quick fix, JSDoc header): the client must be told.</summary>
+    public static event Action<DocumentBuffer> Rewritten;
+
     public DocumentBuffer(ResourceBase resource, string content)
     {
         Resource = resource;
         Content = content ?? "";
         Path = InactiveDocumentHandler.TryCreate(resource)?.Path;
-        ActiveDocumentHandler.OpenBuffer(resource, Path, () => Content, text => Content = text);
+        ActiveDocumentHandler.OpenBuffer(resource, Path, () => Content, text =>
+        {
+            Content = text;
+            Rewritten?.Invoke(this);
+        });
     }
 
     /// <summary>Applies one change: the whole text when range is null, else the text replacing the range (zero-based lines and UTF-16 columns).</summary>

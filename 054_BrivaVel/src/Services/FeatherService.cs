@@ -680,6 +680,11 @@ namespace BrivaVel.Services
             {
                 path = FileIO.PathCombine(ev.GetDirectory() ?? "", ev.GetCodePath() ?? "");
             }
+            else if (context.Container is GMScript script)
+            {
+                // a script's diagnostics belong to its code file, not its .yy
+                path = FileIO.PathCombine(script.GetDirectory() ?? "", script.GetScriptPath() ?? "");
+            }
             else
             {
                 path = context.Container.path;

@@ -83,6 +83,21 @@ public sealed class GMProjectService
         ProjectInfo.Init(clientConfig.PrefabLibraryPath);
         GMProject.LicenseModules = new ClientOptionsList(clientConfig);
         OnProjectClosed.DoEveryTime(FileCache.Clear);
+        DocumentBuffer.Rewritten += buffer =>
+        {
+            // the open document's new text goes to the client, and is parsed again
+            server.Workspace.ApplyWorkspaceEdit(new ApplyWorkspaceEditParams
+            {
+                Edit = new WorkspaceEdit
+                {
+                    Changes = new Dictionary<DocumentUri, IEnumerable<TextEdit>>
+                    {
+                        [DocumentUri.FromFileSystemPath(buffer.Path)] = [new TextEdit { Range = new(0, 0, int.MaxValue, int.MaxValue), NewText = buffer.Content }]
+                    }
+                }
+            });
+            buffer.Resource.Throw_Change("document");
+        };
 
         if (clientConfig.InitializationParameters.WorkspaceFolders is not null)
             foreach (var folder in clientConfig.InitializationParameters.WorkspaceFolders)
@@ -171,7 +186,11 @@ public sealed class GMProjectService
                 return;
 
             if (res is not null)
+            {
                 documents.Remove(res);
+                // Feather reads the file on disk again
+                ActiveDocumentHandler.CloseBuffer(res);
+            }
         });
     }
 
@@ -615,6 +634,8 @@ public sealed class GMProjectService
                 asset = Service.LoadAdditionalResources(ProjectInfo.Current, [fileIdAndContent], ProjectInfo.PrefabCentralPaths, serialiserSettings).Single().Item2;
 
                 asset.PostDeserialise(ProjectInfo.Current);
+                // PostDeserialise links it to its parent: unlinked fully, so the add below links it again
+                asset.parent?.RemoveReference(asset);
                 asset.parent = null;
                 // A deserialised asset whose name differs from its folder is discarded and
                 // replaced by a blank instance.

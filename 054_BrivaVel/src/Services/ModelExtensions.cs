@@ -12,7 +12,7 @@ namespace SolbeTec.Resources;
 /// </summary>
 public static class ModelExtensions
 {
-    private static readonly Dictionary<GMProject, List<GMProject>> forcedPrefabs = new();
+    private static readonly Dictionary<GMProject, ResourceList<GMProject>> forcedPrefabs = new();
     private static string prefabLibraryPath;
     private static bool leniencyMode;
 
@@ -71,30 +71,22 @@ public static class ModelExtensions
         /// <summary>The package link ("id@version") of a prefab project; null for a user's project.</summary>
         public string PackageIdAndVersionLink => null;
 
-        /// <summary>Prefab projects the client asked to keep linked (NotifyPrefabChanged).</summary>
+        /// <summary>Prefab projects the client asked to keep linked (NotifyPrefabChanged); watchable for changes.</summary>
         public ResourceList<GMProject> ForcedPrefabProjectReferences
         {
             get
             {
                 lock (forcedPrefabs)
-                    return new ResourceList<GMProject>(forcedPrefabs.GetValueOrDefault(project) ?? new List<GMProject>());
+                {
+                    if (!forcedPrefabs.TryGetValue(project, out var list)) forcedPrefabs[project] = list = new ResourceList<GMProject>();
+                    return list;
+                }
             }
         }
 
-        public void AddForcedPrefabReference(GMProject prefab)
-        {
-            lock (forcedPrefabs)
-            {
-                if (!forcedPrefabs.TryGetValue(project, out var list)) forcedPrefabs[project] = list = new List<GMProject>();
-                list.Add(prefab);
-            }
-        }
+        public void AddForcedPrefabReference(GMProject prefab) => project.ForcedPrefabProjectReferences.Add(prefab);
 
-        public void RemoveForcedPrefabReference(GMProject prefab)
-        {
-            lock (forcedPrefabs)
-                forcedPrefabs.GetValueOrDefault(project)?.Remove(prefab);
-        }
+        public void RemoveForcedPrefabReference(GMProject prefab) => project.ForcedPrefabProjectReferences.Remove(prefab);
     }
 
     extension(GMObject gmObject)

@@ -33,9 +33,10 @@ namespace SolbeTec.Resources
                 var copies = new List<ResourceBase>();
                 foreach (DuplicationItem item in items)
                 {
-                    ResourceBase copy = item.Resource.Duplicate();
+                    ResourceBase copy = item.Resource.Duplicate(true);
                     copy.name = item.Resource.name;
                     copy.project = project;
+                    copy.PostDuplicate(item.Resource);
                     if (replacementMap != null)
                         foreach (PropertyInfo property in copy.GetType().GetProperties().Where(p => p.CanWrite && typeof(ResourceBase).IsAssignableFrom(p.PropertyType)))
                             if (property.GetValue(copy) is ResourceBase target && replacementMap.TryGetValue(target, out ResourceBase replacement))

@@ -68,7 +68,7 @@ namespace SolbeTec.Resources.YYPSerialiser
                 string typeName = JObject.Parse(File.ReadAllText(path)).Value<string>("resourceType");
                 Type type = typeof(GMProject).Assembly.GetType("SolbeTec.Resources." + typeName)
                             ?? throw new InvalidDataException($"'{path}' holds an unknown resource type '{typeName}'.");
-                var resource = (ResourceBase)typeof(ResourceBase).GetMethod(nameof(ResourceBase.Deserialise))!.MakeGenericMethod(type).Invoke(null, [path]);
+                var resource = (ResourceBase)typeof(ResourceBase).GetMethods().First(m => m.Name == nameof(ResourceBase.Deserialise) && m.IsGenericMethodDefinition).MakeGenericMethod(type).Invoke(null, [path]);
                 yield return (file.Id, resource ?? throw new InvalidDataException($"'{path}' could not be read."));
             }
         }

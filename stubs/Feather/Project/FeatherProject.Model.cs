@@ -28,17 +28,21 @@ public sealed partial class FeatherProject
         var project = new FeatherProject(resource => DocumentHandler.ResolveFor(resource)?.GetContents()) { GMProject = gmProject };
         ProjectAssetCache.Rebuild(gmProject);
 
-        foreach (ResourceBase resource in gmProject.GetNamedResources().Values)
+        // a context is parsed again when its resource's text changes (the host raises "document")
+        void Watch(ResourceContext context)
+            => context.Container.StartWatchingForChange((_, _) => { if (!project.closed) FeatherRuntime.ParseContext(context); }, "document");
+
+        void Add(ResourceBase resource)
         {
             switch (resource)
             {
                 case GMScript script:
-                    project.AddScript(ContextType.Script, script, script.name);
+                    Watch(project.AddScript(ContextType.Script, script, script.name));
                     break;
                 case GMObject gmObject:
                     ResourceContext objectContext = project.AddObject(gmObject, gmObject.name);
                     foreach (GMEvent gmEvent in gmObject.eventList)
-                        project.AddScript(ContextType.Event, gmEvent, $"{gmObject.name}_{EventNames.GetShortName(gmEvent, out _, out _)}", objectContext);
+                        Watch(project.AddScript(ContextType.Event, gmEvent, $"{gmObject.name}_{EventNames.GetShortName(gmEvent, out _, out _)}", objectContext));
                     break;
                 // the model's GMExtension lists no files: its functions and constants are read
                 // where they stand among the project's named resources
@@ -50,6 +54,24 @@ public sealed partial class FeatherProject
                     break;
             }
         }
+
+        foreach (ResourceBase resource in gmProject.GetNamedResources().Values.ToList())
+            Add(resource);
+
+        // resources that come and go while the project is open (files created / deleted)
+        gmProject.OnResourceAdded += resource =>
+        {
+            if (project.closed) return;
+            ProjectAssetCache.Rebuild(gmProject);
+            Add(resource);
+            if (project.Contexts[resource] is { } context) project.ParseSingle(context, true, CancellationToken.None);
+        };
+        gmProject.OnResourceRemoved += resource =>
+        {
+            if (project.closed) return;
+            ProjectAssetCache.Rebuild(gmProject);
+            project.RemoveResource(resource);
+        };
 
         project.ParseAll(true, CancellationToken.None);
         return project;

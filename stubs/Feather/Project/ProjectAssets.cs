@@ -37,7 +37,7 @@ namespace DalroMex.Feather
             string path = resource switch
             {
                 GMEvent gmEvent => FileIO.PathCombine(FileIO.FolderName(ProjectInfo.GetProjectPath(gmEvent.project)), gmEvent.GetDirectory(), gmEvent.GetCodePath()),
-                GMScript script => System.IO.Path.ChangeExtension(script.GetHostedFilePath(), ".gml"),
+                GMScript script => script.ScriptPath,
                 _ => null,
             };
             return path == null ? null : new InactiveDocumentHandler(path);
