@@ -98,6 +98,17 @@ public sealed class LspServer : IDisposable
     /// <summary>Diagnostics the server pushes for a document, the next time it does.</summary>
     public JArray Diagnostics(string uri) => (JArray)WaitFor("textDocument/publishDiagnostics", p => (string)p["uri"] == uri)?["diagnostics"];
 
+    /// <summary>The names (and start lines) of a document's symbols.</summary>
+    public string[] Symbols(string uri) => Request("textDocument/documentSymbol", new { textDocument = new { uri } })["result"].Select(s => $"{s["name"]}@{s["range"]["start"]["line"]}").ToArray();
+
+    /// <summary>Asks again (background work) until the answer is the expected one, or gives the last answer.</summary>
+    public static T Eventually<T>(Func<T> ask, Func<T, bool> done)
+    {
+        T answer = ask();
+        for (int i = 0; i < 50 && !done(answer); i++, Thread.Sleep(100)) answer = ask();
+        return answer;
+    }
+
     private void Send(JObject message)
     {
         byte[] body = Encoding.UTF8.GetBytes(message.ToString(Newtonsoft.Json.Formatting.None));
