@@ -1,14 +1,53 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using SolbeTec.Core.Utils;
 
-namespace SolbeTec
+namespace SolbeTec.DnD
 {
 	/// <summary>
 	/// Class used to manage associate files with documents (e.g. DnD layout for given GML file)
 	/// </summary>
 	public class DnDManager
 	{
+		private static readonly List<DnDLibrary> s_libraries = new List<DnDLibrary>();
+
+		/// <summary>
+		/// Loads the action libraries for the visual editors: the library file given, or every
+		/// library file (*.json) in the folder given. A file that can't be read is logged and skipped.
+		/// </summary>
+		public static void LoadLibraries(string _path)
+		{
+			IEnumerable<string> files = Directory.Exists(_path) ? Directory.GetFiles(_path, "*.json").OrderBy(_f => _f, StringComparer.Ordinal) : new[] { _path };
+			foreach (string file in files)
+			{
+				try
+				{
+					DnDLibrary library = DnDLibrary.Load(file);
+					lock (s_libraries)
+					{
+						s_libraries.Add(library);
+					}
+				}
+				catch (Exception e)
+				{
+					Log.WriteLine(eLog.Error, "Failed to load DnD library " + file + " - " + e.Message);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The libraries loaded for the mode's editor, in the order they were loaded.
+		/// </summary>
+		public static IList<DnDLibrary> GetLibraries(eDnDMode _mode)
+		{
+			lock (s_libraries)
+			{
+				return s_libraries.Where(_l => _l.Mode == _mode).ToList();
+			}
+		}
+
 		/// <summary>
 		/// Layout file path is the document path plus ".dnd". Example: "obj.gml" gives
 		/// "obj.gml.dnd". A null document gives null.

@@ -1,4 +1,4 @@
-namespace SolbeTec
+namespace SolbeTec.Core.Utils
 {
     /// <summary>
     /// A class for helling with console logging updates

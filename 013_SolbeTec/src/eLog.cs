@@ -1,7 +1,7 @@
-namespace SolbeTec
+namespace SolbeTec.Core.Utils
 {
   /// <summary>
-  /// Values run 0 to 5 in declaration order. Reordering the entries changes their numbers.
+  /// Values run 0 to 6 in declaration order. Reordering the entries changes their numbers.
   /// </summary>
   public enum eLog
   {
@@ -10,6 +10,7 @@ namespace SolbeTec
     Verbose,
     Critical,
     Userlevel,
-    PluginDev
+    PluginDev,
+    Error
   }
 }

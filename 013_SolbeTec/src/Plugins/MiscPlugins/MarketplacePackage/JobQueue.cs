@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SolbeTec.Core.Utils;
 
 namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
 {
