@@ -8,6 +8,7 @@ using CorePlugins;
 using CorePlugins.PluginData;
 
 using SolbeTec.Core.Utils;
+using Log = SolbeTec.Core.Utils.Log;
 
 namespace GMLVisualLibPluginLoader
 {
@@ -31,7 +32,7 @@ namespace GMLVisualLibPluginLoader
             }
             catch(Exception exception)
             {
-                Log.WriteLine(eLog.error, $"Error creating GMLVisualLibData from Json - {exception.Message}");
+                Log.WriteLine(eLog.Error, $"Error creating GMLVisualLibData from Json - {exception.Message}");
                 return false;
             }
 
@@ -74,7 +75,7 @@ namespace GMLVisualLibPluginLoader
             }
             catch (Exception exception)
             {
-                Log.WriteLine(eLog.error, $"Error deserializing GMLVisualLibData from Json - {exception.Message}");
+                Log.WriteLine(eLog.Error, $"Error deserializing GMLVisualLibData from Json - {exception.Message}");
             }
 
             // Parse errors are logged and swallowed here, so TryFromJsonDocument still returns

@@ -1,9 +1,12 @@
 // Stands in for the IDE shell's start (headless): registers the plugins folder with CorePlugins,
-// loads the loader bundles, hands what the loaders load to the shell (commands, modules, hotkeys),
-// loads the startup bundles, raises ide_loaded, then runs typed commands.
+// loads the loader bundles, hands what the loaders load to the shell (commands, modules, hotkeys,
+// skins), loads the startup bundles, raises ide_loaded, then runs typed commands.
 using CorePlugins;
 using CorePlugins.Loading;
 using HotkeyPluginLoader;
+using LayoutPluginLoader;
+using SolbeTec.DnD;
+using SolbeTec.GUI;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins;
 using SolbeTec.Plugins.Attributes;
@@ -15,6 +18,7 @@ public class Ide
 {
     private readonly TextWriter m_out;
     private readonly List<ResourceEditor> m_plugins = new();
+    private readonly List<string> m_skins = new();
 
     public Ide(TextWriter output)
     {
@@ -44,6 +48,8 @@ public class Ide
         ReportErrors();
 
         Command.execute("ide_loaded");
+        WindowManager.IDELoaded = true;
+        WindowManager.OnIDELoaded.Throw();
     }
 
     private static IEnumerable<GmBundle> BundlesOfType(string type)
@@ -69,6 +75,9 @@ public class Ide
                         foreach (var file in files.Files)
                             KeyboardShortcutManager.LoadHotkeyFile(file);
                     };
+                    break;
+                case GuiPluginLoader gui:
+                    gui.OnLayoutPluginLoaded += files => m_skins.AddRange(files.Skins);
                     break;
             }
         }
@@ -104,8 +113,9 @@ public class Ide
     }
 
     /// <summary>
-    /// Runs one typed line: a command name and its arguments, ":key KEYS" to press a hotkey or
-    /// ":hotkeys" to list the hotkeys bound.
+    /// Runs one typed line: a command name and its arguments, ":key KEYS" to press a hotkey,
+    /// ":hotkeys" to list the hotkeys bound, ":skins" the skins and ":libraries" the visual
+    /// editors' action libraries.
     /// Returns false for ":quit".
     /// </summary>
     public bool RunLine(string line)
@@ -125,6 +135,17 @@ public class Ide
             {
                 foreach (var (hotkey, keys) in KeyboardShortcutManager.Hotkeys)
                     m_out.WriteLine($"{keys}: {hotkey}");
+            }
+            else if (name == ":skins")
+            {
+                foreach (var skin in m_skins)
+                    m_out.WriteLine($"{Path.GetFileName(Path.TrimEndingDirectorySeparator(skin))}: {skin}");
+            }
+            else if (name == ":libraries")
+            {
+                foreach (var mode in Enum.GetValues<eDnDMode>())
+                    foreach (var library in DnDManager.GetLibraries(mode))
+                        m_out.WriteLine($"{mode} {library.Name}: {string.Join(", ", library.Sections.SelectMany(s => s.Actions).Select(a => a.QualifiedName))}");
             }
             else if (name == ":key")
             {
