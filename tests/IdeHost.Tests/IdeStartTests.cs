@@ -38,6 +38,16 @@ public sealed class StartedIde : IDisposable
             """);
         Write("MismatchStartup.gmplugin", Startup("MismatchStartup", "Mismatch"));
 
+        // A skin folder and visual action libraries, each shipped by a bundle beside it.
+        Write("Skins/Light/layout.json", "{}", sign: false);
+        Write("Skins/Skins.gmplugin", Bundle("Skins", "gui", """{ "skins": [ "Light" ] }"""));
+        Write("Libs/common.json", """{ "name": "Lib", "sections": [ { "name": "Common", "actions": [ { "name": "Function" }, { "name": "Return" } ] } ] }""", sign: false);
+        Write("Libs/shader.json", """{ "name": "ShaderLib", "mode": "SHADER", "sections": [ { "name": "Maths", "actions": [ { "name": "Mix" } ] } ] }""", sign: false);
+        Write("Libs/Libs.gmplugin", Bundle("Libs", "gmlvisuallib", """{ "libs": [ "common.json", "shader.json" ] }"""));
+        Write("BadSkin.gmplugin", Bundle("BadSkin", "gui", """{ "skins": [ "NoSuchSkin" ] }"""));
+        Write("ContentStartup.gmplugin", Startup("ContentStartup", "Skins", "Libs"));
+        Write("BadSkinStartup.gmplugin", Startup("BadSkinStartup", "BadSkin"));
+
         Console.SetOut(Output);
         Ide = new Ide(Output);
         Ide.Start(shipped, m_testBundles);
@@ -47,6 +57,11 @@ public sealed class StartedIde : IDisposable
         { "name": "{{bundle}}", "bundle_version": "1.0.0", "author": "tests", "plugins": [
           { "plugin_name": "{{plugin}}", "plugin_version": "1.0.0", "type": "hotkey", "plugin_data": { "files": [] },
             "dependencies": [ {{(dependsOn is null ? "" : $$"""{ "dependency_name": "{{dependsOn}}", "version": ">=1.0.0" }""")}} ] } ] }
+        """;
+
+    private static string Bundle(string bundle, string type, string data) => $$"""
+        { "name": "{{bundle}}", "bundle_version": "1.0.0", "author": "tests", "plugins": [
+          { "plugin_name": "{{bundle}}", "plugin_version": "1.0.0", "type": "{{type}}", "plugin_data": {{data}} } ] }
         """;
 
     private static string Startup(string bundle, params string[] names) => $$"""
@@ -89,7 +104,7 @@ public class IdeStartTests(StartedIde ide)
     [Fact]
     public void StartLoadsTheShippedBundlesAndMemoryInfoShowsTheMemoryInUse()
     {
-        foreach (var bundle in new[] { "StartupPluginLoader", "SystemAndResourceEditorPluginLoader", "LanguagePluginLoader", "HotkeyPluginLoader", "Startup", "MemoryInfo", "WorkspaceChainHotkeys" })
+        foreach (var bundle in new[] { "StartupPluginLoader", "SystemAndResourceEditorPluginLoader", "LanguagePluginLoader", "HotkeyPluginLoader", "LayoutPluginLoader", "GMLVisualLibPluginLoader", "Startup", "MemoryInfo", "WorkspaceChainHotkeys" })
             Assert.Contains($"Loaded bundle {bundle} 1.0.0", m_startOutput);
 
         var output = ide.Run("run_memory_info");
@@ -123,7 +138,17 @@ public class IdeStartTests(StartedIde ide)
         Assert.Contains("Loaded bundle OrderStartup ", m_startOutput);
     }
 
+    [Fact]
+    public void SkinsAndActionLibrariesReachTheShellAndTheVisualEditors()
+    {
+        Assert.Matches(@"^Light: .*Skins.Light\s*$", ide.Run(":skins"));
+        // The libraries are handed to the DnD manager once the IDE has loaded.
+        Assert.Equal("NORMAL Lib: Lib.Common.Function, Lib.Common.Return\nSHADER ShaderLib: ShaderLib.Maths.Mix",
+            ide.Run(":libraries").Trim().ReplaceLineEndings("\n"));
+    }
+
     [Theory]
+    [InlineData("BadSkin", "Plugin layout data file does not exist")]
     [InlineData("Lonely", "Could not find a plugin to satisfy the dependency ghost for plugin lonely")]
     [InlineData("Mismatch", "No IPlugin attributes were found for the name NotMemoryInfo")]
     public void StartupRefusesABundleItsLoaderCannotLoad(string bundle, string error)
