@@ -7,7 +7,8 @@ namespace WeldeNix.CodeLib
         /// <summary>
         /// Brings the destination folder up to date with the source: each file of the source (and its
         /// subfolders) that the destination lacks, or holds with an older last-write time, is copied
-        /// over with its time. Files only in the destination stay.
+        /// over with its time. Times within two seconds count as equal, since file systems keep
+        /// them at different precisions (FAT to two seconds). Files only in the destination stay.
         /// </summary>
         public static void SynchronizeTwoFolders(string folderA, string folderB, TextBoxLogger logger)
         {
@@ -19,7 +20,7 @@ namespace WeldeNix.CodeLib
                 string rel = file.Substring(src.Length);
                 string target = Path.Combine(dest, rel);
                 bool exists = File.Exists(target);
-                if (exists && File.GetLastWriteTimeUtc(target) >= File.GetLastWriteTimeUtc(file)) continue;
+                if (exists && File.GetLastWriteTimeUtc(file) <= File.GetLastWriteTimeUtc(target).AddSeconds(2)) continue;
 
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(file, target, true);
