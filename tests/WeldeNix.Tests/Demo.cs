@@ -66,12 +66,14 @@ namespace WeldeNix.Tests
         /// <summary>Clicks the button and closes the message box it may show.</summary>
         public static void Click(Form1 form, string button)
         {
+            var before = new System.Collections.Generic.List<Form>();
+            foreach (Form open in Application.OpenForms) before.Add(open);
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += delegate
             {
                 foreach (Form open in Application.OpenForms)
                 {
-                    if (open != form) { timer.Stop(); open.Close(); return; }
+                    if (!before.Contains(open)) { timer.Stop(); open.Close(); return; }
                 }
             };
             timer.Start();

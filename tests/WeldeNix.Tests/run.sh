@@ -12,7 +12,7 @@ dotnet build "$proj" -c Debug -nologo -v q || exit 1
 packages=$(dotnet msbuild "$proj" -nologo -getProperty:NuGetPackageRoot)
 runner="${packages%/}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 # MONO_IOMAP=all: the form joins project paths that carry backslashes.
-MONO_IOMAP=all xvfb-run -a mono "$runner" tests/WeldeNix.Tests/bin/Debug/net48/WeldeNix.Tests.dll \
+MONO_IOMAP=all xvfb-run -a timeout 900 mono "$runner" tests/WeldeNix.Tests/bin/Debug/net48/WeldeNix.Tests.dll \
   -noshadow -parallel none -xml "$xml"
 rc=$?
 python3 - "$xml" > TestResults/weldenix.counts <<'PY' || exit 1

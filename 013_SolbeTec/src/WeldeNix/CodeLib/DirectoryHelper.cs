@@ -24,7 +24,6 @@ namespace WeldeNix.CodeLib
 
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(file, target, true);
-                File.SetLastWriteTimeUtc(target, File.GetLastWriteTimeUtc(file));
                 logger.WriteLine((exists ? "updated: " : "new: ") + rel);
                 copied++;
             }
