@@ -28,7 +28,7 @@ namespace SolbeTec.Resources
             ResourceLinkTarget target = new ResourceLinkTarget()
             {
                 name = res.name,
-                path = FileIO.ResourceReferencePath(res.GetHostedFilePath()),
+                path = res.LinkPath(),
                 link = res.link
             };
 
@@ -113,7 +113,7 @@ namespace SolbeTec.Resources
                     .Select(res => new ResourceLinkTarget
                     {
                         name = res.name,
-                        path = res.GetHostedFilePath(),
+                        path = res.LinkPath(),
                         
                     }).ToList();
 

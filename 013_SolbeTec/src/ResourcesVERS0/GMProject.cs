@@ -22,7 +22,7 @@ using GMSCLibrary23;
 namespace SolbeTec.Resources
 {
 	[DataContract]
-	public class GMProject : ResourceBase, IResourceContainer
+	public partial class GMProject : ResourceBase, IResourceContainer
 	{
         public const string DataFilesDir = "datafiles";
         public const string DefaultConfigName = "Default";
@@ -1879,6 +1879,7 @@ namespace SolbeTec.Resources
 
             lock (PatchupReferences)
             {
+                RecordLink(_source, _name, _path);
                 Dictionary<string, List<ResourceLocator>> nameList = null;
                 if (!PatchupReferences.TryGetValue(_path, out nameList))
                 {
