@@ -30,6 +30,7 @@ namespace SolbeTec.Resources
 		public static Func<string, string> onReadTextFile;
 		public static Func<string, string[]> onReadAllLines;
 		public static Func<string, string, bool> onWriteTextFile;
+		public static Func<string, IEnumerable<string>, bool> onWriteAllLines;
 
 		public static Func<string, byte[]> onReadDataFile;
 		public static Func<string, byte[], bool> onWriteDataFile;
@@ -244,6 +245,8 @@ namespace SolbeTec.Resources
 			{
 				try { return File.ReadAllLines(_path); } catch (Exception e) { Console.WriteLine(e); return null; }
 			};
+
+			onWriteAllLines = (_path, _lines) => onWriteTextFile(_path, string.Join(Environment.NewLine, _lines) + Environment.NewLine);
 
 			onWriteTextFile = (_path, _data) =>
 			{

@@ -10,6 +10,15 @@ namespace SolbeTec.Core.Utils
     {
         private static readonly Dictionary<string, string> ms_strings = new Dictionary<string, string>();
 
+        /// <summary>Starts with no localised strings: every key stands for itself.</summary>
+        public static void Initialise()
+        {
+            lock (ms_strings)
+            {
+                ms_strings.Clear();
+            }
+        }
+
         public static string GetString(string _key, params object[] _args)
         {
             string text;
