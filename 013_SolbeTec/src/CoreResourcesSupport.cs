@@ -2,6 +2,12 @@ namespace SolbeTec
 {
     using System;
     using System.Threading;
+    // The five model versions this switch was written for stand as the one model (SolbeTec.Resources).
+    using ResourcesLTS22 = SolbeTec.Resources;
+    using ResourcesJUN23 = SolbeTec.Resources;
+    using ResourcesAUG23 = SolbeTec.Resources;
+    using ResourcesNOV23 = SolbeTec.Resources;
+    using ResourcesVERS0 = SolbeTec.Resources;
 
     /// <summary>
     /// Routes setup, lookup, load and save to one of several format-specific resource namespaces,
@@ -93,7 +99,7 @@ namespace SolbeTec
         /// Blocks until FullSave reports success or failure, polling every millisecond. Failure
         /// also ends the wait, so the returned project does not show whether the save succeeded.
         /// </summary>
-        static public ResourcesLTS22.GMProject SaveProject(ResourcesLTS22.GMProject _project)
+        static public ResourcesLTS22.GMProject SaveProjectLTS22(ResourcesLTS22.GMProject _project)
         {
             Console.Write("Saving...");
             bool isSaved = false;
@@ -121,7 +127,7 @@ namespace SolbeTec
             return _project;
         }
 
-        static public ResourcesJUN23.GMProject SaveProject(ResourcesJUN23.GMProject _project)
+        static public ResourcesJUN23.GMProject SaveProjectJUN23(ResourcesJUN23.GMProject _project)
         {
             Console.Write("Saving...");
             bool isSaved = false;
@@ -148,7 +154,7 @@ namespace SolbeTec
             return _project;
         }
 
-        static public ResourcesAUG23.GMProject SaveProject(ResourcesAUG23.GMProject _project)
+        static public ResourcesAUG23.GMProject SaveProjectAUG23(ResourcesAUG23.GMProject _project)
         {
             Console.Write("Saving...");
             bool isSaved = false;
@@ -175,7 +181,7 @@ namespace SolbeTec
             return _project;
         }
 
-        static public ResourcesNOV23.GMProject SaveProject(ResourcesNOV23.GMProject _project)
+        static public ResourcesNOV23.GMProject SaveProjectNOV23(ResourcesNOV23.GMProject _project)
         {
             Console.Write("Saving...");
             bool isSaved = false;
@@ -204,7 +210,7 @@ namespace SolbeTec
             return _project;
         }
 
-        static public ResourcesVERS0.GMProject SaveProject(ResourcesVERS0.GMProject _project)
+        static public ResourcesVERS0.GMProject SaveProjectVERS0(ResourcesVERS0.GMProject _project)
         {
             Console.Write("Saving...");
             bool isSaved = false;

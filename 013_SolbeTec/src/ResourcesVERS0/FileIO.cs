@@ -8,7 +8,7 @@ namespace SolbeTec.Resources
 	/// Every file operation forwards to a replaceable handler. Calling any of them before
 	/// SetDefaultFileFunctions or a host assigns the handlers throws NullReferenceException.
 	/// </summary>
-	public static class FileIO
+	public static partial class FileIO
 	{
 		
 		public delegate string PlatformSafePathDelegate(string _path);

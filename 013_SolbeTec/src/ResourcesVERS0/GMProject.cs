@@ -22,7 +22,7 @@ using GMSCLibrary23;
 namespace SolbeTec.Resources
 {
 	[DataContract]
-	public class GMProject : ResourceBase, IResourceContainer
+	public partial class GMProject : ResourceBase, IResourceContainer
 	{
         public const string DataFilesDir = "datafiles";
         public const string DefaultConfigName = "Default";

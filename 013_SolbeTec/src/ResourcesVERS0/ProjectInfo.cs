@@ -8,7 +8,7 @@ namespace SolbeTec.Resources
     /// <summary>
     /// Additional extension class to resource versioning
     /// </summary>
-    public static class ProjectInfo
+    public static partial class ProjectInfo
     {
         /// <summary>
         /// Storage for GMProjects that have been loaded

@@ -20,7 +20,7 @@ namespace SolbeTec.Resources
 	[GMSCParentNode]
 	[DataContract]
 	[DebuggerDisplay("{DebugBrowserSummary,nq}")]
-	public abstract class ResourceBase : IChangeable, IJSONSerialise, ISerialise, IResourcePathSource
+	public abstract partial class ResourceBase : IChangeable, IJSONSerialise, ISerialise, IResourcePathSource
 	{
 		[DebuggerBrowsable(DebuggerBrowsableState.RootHidden)]
 		public string DebugBrowserSummary =>

@@ -13,6 +13,8 @@ namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
             YYMPS,
             YYMP,
             GMEZ,
+            YYMPPS,
+            Console,
         }
 
         public string PackageName
