@@ -93,12 +93,6 @@ namespace SolbeTec.Resources
             }
         }
 
-        /// <summary>Stores a resource in the project; a new resource takes the next place in its list.</summary>
-        public bool AddResourceToStorage(ResourceBase _resource, bool _isNewResource, bool _explicit)
-        {
-            return AddResourceToStorage(_resource, _isNewResource);
-        }
-
         /// <summary>Saves the whole project, reporting through the parameters' callbacks.</summary>
         public void FullSave(SaveParameters _parameters)
         {
@@ -121,6 +115,7 @@ namespace SolbeTec.Resources
         public static void Init(string _prefabLibraryPath)
         {
             PrefabLibraryPath = _prefabLibraryPath;
+            PrefabCentralPaths = new Prefabs.PrefabCentralPaths(_prefabLibraryPath);
         }
 
         /// <summary>
@@ -131,28 +126,22 @@ namespace SolbeTec.Resources
         public static Task LoadProjectOnTask(string fileName, bool versioned, SerialiserSettings settings, bool keepOpen,
             ResourceBase.OnLoadSuccess onLoadSuccess, ResourceBase.OnProgressBarUpdate onProgress, ResourceBase.OnLoadFailed onLoadFailed)
         {
-            var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-            void Finish(Action _callback)
+            // The project's links into prefab libraries are resolved as the settings say before the callbacks run.
+            return Task.Run(async () =>
             {
-                try { _callback(); done.TrySetResult(); }
-                catch (Exception e) { done.TrySetException(e); }
-            }
-
-            if (!FileIO.CheckFileExists(fileName))
-            {
-                Finish(() => onLoadFailed?.Invoke(new ResourceBaseLoadFailed(null, new FileNotFoundException("Project file not found: " + fileName, fileName))));
-                return done.Task;
-            }
-
-            bool started = LoadProject(fileName, versioned,
-                _res => Finish(() => onLoadSuccess?.Invoke(new ResourceBaseLoadSuccess(_res))),
-                (_res, _progress) => onProgress?.Invoke(_progress),
-                _res => Finish(() => onLoadFailed?.Invoke(new ResourceBaseLoadFailed(_res, new InvalidDataException("Failed to load project: " + fileName)))));
-            if (!started)
-            {
-                Finish(() => onLoadFailed?.Invoke(new ResourceBaseLoadFailed(null, new InvalidOperationException("Could not start loading project: " + fileName))));
-            }
-            return done.Task;
+                GMProject project;
+                try
+                {
+                    project = await LoadProjectWithPrefabs(fileName, versioned, settings ?? new SerialiserSettings()).ConfigureAwait(false);
+                }
+                catch (Exception e)
+                {
+                    onLoadFailed?.Invoke(new ResourceBaseLoadFailed(null, e));
+                    return;
+                }
+                onProgress?.Invoke(1.0f);
+                onLoadSuccess?.Invoke(new ResourceBaseLoadSuccess(project));
+            });
         }
     }
 }

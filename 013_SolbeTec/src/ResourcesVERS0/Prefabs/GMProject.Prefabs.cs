@@ -175,6 +175,28 @@ namespace SolbeTec.Resources
         }
     }
 
+    public partial class GMProject
+    {
+        /// <summary>Marks the resources that are ghosts: those with a yy.ghost.origin beside their file naming the prefab resource they came from.</summary>
+        internal void ReadGhostOrigins()
+        {
+            foreach (var res in resources.Select(_w => _w.id).Where(_r => _r != null && _r.HasOwnDirectory()))
+            {
+                string origin = FileIO.PathCombine(pathToProjectFolder, res.GetDirectory(), "yy.ghost.origin");
+                if (!FileIO.CheckFileExists(origin)) continue;
+                try
+                {
+                    var json = Newtonsoft.Json.Linq.JObject.Parse(FileIO.ReadTextFile(origin));
+                    res.ResourceGhostInfo = new ResourceGhostInfo(SerialiserFileId.InPrefab((string)json["packageIdAndVersion"], (string)json["path"]), (string)json["name"]);
+                }
+                catch (Newtonsoft.Json.JsonException e)
+                {
+                    MessageIO.ShowWarning($"Unreadable {origin}: {e.Message}");
+                }
+            }
+        }
+    }
+
     public abstract partial class ResourceBase
     {
         /// <summary>The path a link to this resource is written with: its file's path, prefixed with its library when it lives in a linked prefab library.</summary>
@@ -238,7 +260,16 @@ namespace SolbeTec.Resources
             GMProject project = await done.Task.ConfigureAwait(false);
             // The loader hands the project over before it clears its loading state; libraries load after that.
             SpinWait.SpinUntil(() => Loading == null, 10000);
-            project.ResolvePrefabLinks(_settings, _search ?? new PrefabSearchPaths(PrefabCentralPaths, project.LocalPrefabsPath));
+            try
+            {
+                project.ResolvePrefabLinks(_settings, _search ?? new PrefabSearchPaths(PrefabCentralPaths, project.LocalPrefabsPath));
+            }
+            catch
+            {
+                CloseProject(project);
+                throw;
+            }
+            project.ReadGhostOrigins();
             return project;
         }
 
