@@ -187,13 +187,13 @@ namespace SolbeTec.Plugins.PrefabPlugin
             }
         }
 
-        /// <summary>Every record of a tree that is a link (a "name" and a "path" and nothing else).</summary>
+        /// <summary>Every record of a tree that is a link (a "name" and a "path", and at most a "link" besides).</summary>
         internal static IEnumerable<GMRecord> Records(GMNode _node)
         {
             switch (_node)
             {
                 case GMRecord r:
-                    if (r.Fields.Count == 2 && r["name"] is GMString && r["path"] is GMString) yield return r;
+                    if (r["name"] is GMString && r["path"] is GMString && r.Fields.All(_f => _f.Key is "name" or "path" or "link")) yield return r;
                     foreach (var f in r.Fields)
                         foreach (var inner in Records(f.Value)) yield return inner;
                     break;
@@ -255,7 +255,7 @@ namespace SolbeTec.Plugins.PrefabPlugin
                 if (tree is GMRecord root)
                 {
                     if (root["%Name"] is GMString) root["%Name"] = GMString.Of(identity.NewLink.name);
-                    if (root["name"] is GMString && !(root.Fields.Count == 2)) root["name"] = GMString.Of(identity.NewLink.name);
+                    if (root["name"] is GMString && root["path"] == null) root["name"] = GMString.Of(identity.NewLink.name);
                 }
 
                 byte[] image = tree.ToUtf8JsonFileImage();

@@ -56,7 +56,7 @@ namespace SolbeTec.Resources.YYPSerialiser.LinkSwizzle
         {
             foreach (var (file, json) in Files)
                 foreach (var obj in (json as JContainer)?.DescendantsAndSelf().OfType<JObject>() ?? Enumerable.Empty<JObject>())
-                    if (obj.Count == 2 && obj["name"]?.Type == JTokenType.String && obj["path"]?.Type == JTokenType.String)
+                    if (obj["name"]?.Type == JTokenType.String && obj["path"]?.Type == JTokenType.String && obj.Properties().All(_p => _p.Name is "name" or "path" or "link"))
                         yield return (file, obj);
         }
 
