@@ -56,18 +56,6 @@ namespace SolbeTec.Resources
 
     public partial class GMProject
     {
-        /// <summary>The project's .yyp path (null when none is set).</summary>
-        public string pathToYYP => ProjectInfo.GetProjectPath(this);
-
-        /// <summary>The folder that holds the .yyp.</summary>
-        public string pathToProjectFolder => string.IsNullOrEmpty(pathToYYP) ? pathToYYP : FileIO.FolderName(pathToYYP);
-
-        /// <summary>Points the project at a .yyp path: the path it is saved to and its files are read from.</summary>
-        public void SerialiserSetpathToYYP(string _path)
-        {
-            ProjectInfo.AddProjectPath(this, _path);
-        }
-
         /// <summary>
         /// Copies the files of the project's resources, options, included files and emitters from the project folder
         /// _srcDir into this project's folder, as SaveAs does, so a save to a new place finds them there.
@@ -93,12 +81,6 @@ namespace SolbeTec.Resources
             }
         }
 
-        /// <summary>Stores a resource in the project; a new resource takes the next place in its list.</summary>
-        public bool AddResourceToStorage(ResourceBase _resource, bool _isNewResource, bool _explicit)
-        {
-            return AddResourceToStorage(_resource, _isNewResource);
-        }
-
         /// <summary>Saves the whole project, reporting through the parameters' callbacks.</summary>
         public void FullSave(SaveParameters _parameters)
         {
@@ -114,13 +96,10 @@ namespace SolbeTec.Resources
         /// <summary>True when the model runs inside a tool that edits projects as the IDE does.</summary>
         public static bool IsIDE { get; set; }
 
-        /// <summary>The central prefab libraries folder given to Init.</summary>
-        public static string PrefabLibraryPath { get; private set; }
-
         /// <summary>Sets the central prefab libraries folder the loads look in.</summary>
         public static void Init(string _prefabLibraryPath)
         {
-            PrefabLibraryPath = _prefabLibraryPath;
+            PrefabCentralPaths = new Prefabs.PrefabCentralPaths(_prefabLibraryPath);
         }
 
         /// <summary>
