@@ -62,12 +62,12 @@ public class CommandAndFileTests
     }
 
     [Theory]
-    [InlineData("pkg@1.0.0", true)]
-    [InlineData("missing@1.0.0", false)]
+    [InlineData("com.pkg-1.0.0", true)]
+    [InlineData("com.missing-1.0.0", false)]
     public void NotifyPrefabChanged_LinksTheLibrarysPackageAndRefreshesTheTokens(string package, bool found)
     {
         string library = Path.Combine(Path.GetTempPath(), "brivavel_lib_" + Guid.NewGuid().ToString("N"));
-        LspServer.WriteProject(Directory.CreateDirectory(Path.Combine(library, "pkg-1.0.0")).FullName, "pkg-1.0.0", ("scr_prefab", "function prefab_fn() {}\n"));
+        LspServer.WriteProject(Directory.CreateDirectory(Path.Combine(library, "com.pkg-1.0.0")).FullName, "com.pkg-1.0.0", ("scr_prefab", "function prefab_fn() {}\n"));
         using var server = new LspServer(library);
 
         server.Command("NotifyPrefabChanged", package);

@@ -183,7 +183,7 @@ namespace BrivaVel.Services
                 }
                 catch (Exception e)
                 {
-                    Log.WriteLine(eLog.Critical, "BgThreadMain :: JOB EXCEPTION - " + e.Message + "\r\n" + e.StackTrace);
+                    Log.WriteLine(eLog.Error, "BgThreadMain :: JOB EXCEPTION - " + e.Message + "\r\n" + e.StackTrace);
                 }
             }
 

@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using SolbeTec.Core.Utils;
 using SolbeTec.GMX;
-using SolbeTec.Resources.YYPSerialiser;
 
 namespace SolbeTec.Resources;
 
@@ -12,81 +11,20 @@ namespace SolbeTec.Resources;
 /// </summary>
 public static class ModelExtensions
 {
-    private static readonly Dictionary<GMProject, ResourceList<GMProject>> forcedPrefabs = new();
-    private static string prefabLibraryPath;
     private static bool leniencyMode;
 
     extension(ProjectInfo)
     {
-        /// <summary>Lets the loader accept files from newer or older model versions.</summary>
+        /// <summary>The developer leniency flag the server sets before a load (this model's loader reads none: it is lenient already).</summary>
         public static bool SerialiserDeveloperLeniencyMode { get => leniencyMode; set => leniencyMode = value; }
-
-        /// <summary>Where the shared prefab packages live (the client's PrefabLibraryPath).</summary>
-        public static PrefabCentralPaths PrefabCentralPaths => new(prefabLibraryPath ?? "");
-
-        /// <summary>Sets up the model for use: the prefab library folder.</summary>
-        public static void Init(string prefabLibraryPath)
-        {
-            ModelExtensions.prefabLibraryPath = prefabLibraryPath;
-        }
-
-        /// <summary>
-        /// Loads a project (ProjectInfo.LoadProject) and completes when its success or failure
-        /// callback has run.
-        /// </summary>
-        public static Task LoadProjectOnTask(string path, bool setActive, SerialiserSettings settings, bool readOnly,
-            Action<ResourceBaseLoadSuccess> onSuccess, Action<float> onUpdate, Action<ResourceBaseLoadFailed> onFailed)
-        {
-            var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-            void Fail(Exception e)
-            {
-                try { onFailed?.Invoke(new ResourceBaseLoadFailed(null, e)); done.TrySetResult(); }
-                catch (Exception thrown) { done.TrySetException(thrown); }
-            }
-            bool started = ProjectInfo.LoadProject(path, setActive, project =>
-            {
-                try { onSuccess?.Invoke(new ResourceBaseLoadSuccess(project)); done.TrySetResult(); }
-                catch (Exception thrown) { done.TrySetException(thrown); }
-            }, (_, percentage) => onUpdate?.Invoke(percentage), _ => Fail(new Exception($"Unable to load the project '{path}'.")));
-            if (!started)
-                Fail(new Exception($"Unable to read the project '{path}'."));
-            return done.Task;
-        }
     }
 
     extension(GMProject project)
     {
-        /// <summary>The full path of the project's .yyp file.</summary>
-        public string pathToYYP => ProjectInfo.GetProjectPath(project);
-
-        /// <summary>The folder holding the .yyp file.</summary>
-        public string pathToProjectFolder => FileIO.FolderName(project.pathToYYP);
-
         /// <summary>The folder resource paths are relative to: the project folder.</summary>
         public string pathToResourceFolder => project.pathToProjectFolder;
 
-        /// <summary>The project's own prefab folder.</summary>
-        public string LocalPrefabsPath => FileIO.PathCombine(project.pathToProjectFolder, "prefabs");
-
-        /// <summary>The package link ("id@version") of a prefab project; null for a user's project.</summary>
-        public string PackageIdAndVersionLink => null;
-
-        /// <summary>Prefab projects the client asked to keep linked (NotifyPrefabChanged); watchable for changes.</summary>
-        public ResourceList<GMProject> ForcedPrefabProjectReferences
-        {
-            get
-            {
-                lock (forcedPrefabs)
-                {
-                    if (!forcedPrefabs.TryGetValue(project, out var list)) forcedPrefabs[project] = list = new ResourceList<GMProject>();
-                    return list;
-                }
-            }
-        }
-
-        public void AddForcedPrefabReference(GMProject prefab) => project.ForcedPrefabProjectReferences.Add(prefab);
-
-        public void RemoveForcedPrefabReference(GMProject prefab) => project.ForcedPrefabProjectReferences.Remove(prefab);
+        public void RemoveForcedPrefabReference(ResourceBase prefab) => project.ForcedPrefabProjectReferences.Remove(prefab);
     }
 
     extension(GMObject gmObject)
@@ -147,15 +85,4 @@ public static class CoreResourcesUtility
         ResourceBase resource = project.FindResourceByName(name, type);
         return resource != null && (type == null || type.IsInstanceOfType(resource)) ? resource : null;
     }
-}
-
-public sealed class ResourceBaseLoadSuccess(ResourceBase resource)
-{
-    public ResourceBase Resource { get; } = resource;
-}
-
-public sealed class ResourceBaseLoadFailed(ResourceBase resource, Exception serialiseException)
-{
-    public ResourceBase Resource { get; } = resource;
-    public Exception SerialiseException { get; } = serialiseException;
 }

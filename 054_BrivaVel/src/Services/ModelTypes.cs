@@ -54,7 +54,7 @@ namespace SolbeTec.Resources
     }
 }
 
-namespace SolbeTec
+namespace SolbeTec.Core.Utils
 {
     /// <summary>The macros of the open project (the part of the tool's DefaultMacros the server calls).</summary>
     public static class DefaultMacros
@@ -63,15 +63,12 @@ namespace SolbeTec
         public static void SetProjectFileNameMacros(string yypPath)
         {
             string fullPath = Path.GetFullPath(yypPath);
-            SolbeTec.Core.Utils.MacroExpansion.SetMacro("project_dir", Path.GetDirectoryName(fullPath));
-            SolbeTec.Core.Utils.MacroExpansion.SetMacro("project_name", Path.GetFileNameWithoutExtension(fullPath));
-            SolbeTec.Core.Utils.MacroExpansion.SetMacro("project_full_filename", fullPath);
+            MacroExpansion.SetMacro("project_dir", Path.GetDirectoryName(fullPath));
+            MacroExpansion.SetMacro("project_name", Path.GetFileNameWithoutExtension(fullPath));
+            MacroExpansion.SetMacro("project_full_filename", fullPath);
         }
     }
-}
 
-namespace SolbeTec.Core.Utils
-{
     public static class ColourHelper
     {
         /// <summary>A colour from hue (degrees), saturation and value (0 to 1).</summary>

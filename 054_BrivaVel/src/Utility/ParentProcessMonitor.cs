@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using SolbeTec;
 using SolbeTec.Core.Utils;
 
 namespace BrivaVel.Utility;
