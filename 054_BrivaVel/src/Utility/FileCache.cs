@@ -10,11 +10,6 @@ public static class FileCache
 {
     private static readonly Dictionary<ResourceBase, (string Path, string Content)> pending = new();
 
-    public static void Set(ResourceBase resource, string path, string content)
-    {
-        lock (pending) pending[resource] = (path, content);
-    }
-
     public static void Remove(ResourceBase resource)
     {
         lock (pending) pending.Remove(resource);
