@@ -4,6 +4,7 @@ using BrivaVel.Utility;
 using DalroMex.Feather.Config;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using OmniSharp.Extensions.LanguageServer.Protocol.Workspace;
 using OmniSharp.Extensions.LanguageServer.Server;
 
 namespace BrivaVel;
@@ -19,6 +20,7 @@ public static class Program
         // the protocol owns stdout; anything else printed goes to stderr
         Stream output = Console.OpenStandardOutput();
         Console.SetOut(Console.Error);
+        FeatherService feather = null;
 
         var server = await LanguageServer.From(options => options
             .WithInput(Console.OpenStandardInput())
@@ -44,8 +46,15 @@ public static class Program
                 config.Feather ??= new FeatherSettings();
                 config.InitializationParameters = request;
                 // Feather first: it subscribes to the project service's OnProjectLoaded
-                server.GetRequiredService<FeatherService>().Initialize(server, config);
+                feather = server.GetRequiredService<FeatherService>();
+                feather.Initialize(server, config);
                 await server.GetRequiredService<GMProjectService>().Initialize(server, config);
+            })
+            .OnDidChangeConfiguration(async (request, cancellationToken) =>
+            {
+                // the client's settings changed (the same keys as its initialization options)
+                if (feather != null && (request.Settings as JToken)?.ToObject<ClientConfiguration>() is { } config)
+                    await feather.OnConfigChanged(config).ConfigureAwait(false);
             })).ConfigureAwait(false);
 
         ParentProcessMonitor.Initialize();

@@ -22,6 +22,18 @@ public class LanguageServerTests
     }
 
     [Fact]
+    public void ConfigurationChange_ThatNeedsARebuild_AnalysesTheProjectAgain()
+    {
+        using var server = new LspServer();
+        string a = server.Script("scr_a");
+        Assert.NotNull(server.Diagnostics(a));
+
+        server.Notify("workspace/didChangeConfiguration", new { settings = new { Feather = new { UseStrictTypes = true } } });
+
+        Assert.NotNull(server.Diagnostics(a));
+    }
+
+    [Fact]
     public void OpenChangeClose_TheOpenBufferIsParsedAndAClosedOneIgnoresChanges()
     {
         using var server = new LspServer();
