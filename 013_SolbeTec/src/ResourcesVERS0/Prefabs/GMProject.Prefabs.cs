@@ -132,6 +132,7 @@ namespace SolbeTec.Resources
             {
                 PrefabLink.TryParse(key, out string pkg, out string rel);
                 GMProject lib = LinkedPrefabProjects.FirstOrDefault(_p => _p.PackageIdAndVersionLink == pkg);
+                IReadOnlyList<Exception> libraryFailures = null;
                 if (lib == null)
                 {
                     try
@@ -141,7 +142,7 @@ namespace SolbeTec.Resources
                     }
                     catch (YYPSerialiserLoadingAggregateException e)
                     {
-                        failures.AddRange(e.Exceptions);
+                        libraryFailures = e.Exceptions;
                     }
                 }
                 foreach (var pair in PatchupReferences[key])
@@ -159,9 +160,8 @@ namespace SolbeTec.Resources
                         var message = new LookupFailDecisionMessage(link, referrer != null ? SerialiserFileId.Of(referrer) : SerialiserFileId.RelPathInUsersGame(pathToYYP));
                         if (_settings.ShouldThrow(message))
                         {
-                            failures.Add(lib == null
-                                ? new PrefabLocatorException(pkg)
-                                : new PrefabLocatorException(pkg, $"Cannot find {link.UIString} in prefab library '{pkg}'"));
+                            if (libraryFailures != null) failures.AddRange(libraryFailures);
+                            else failures.Add(new PrefabLocatorException(pkg, $"Cannot find {link.UIString} in prefab library '{pkg}'"));
                         }
                     }
                 }

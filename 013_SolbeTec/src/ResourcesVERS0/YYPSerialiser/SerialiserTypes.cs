@@ -125,7 +125,7 @@ namespace SolbeTec.Resources.YYPSerialiser.ExceptionTypes
         public IReadOnlyList<Exception> Exceptions { get; }
 
         public YYPSerialiserLoadingAggregateException(string _message, IReadOnlyList<Exception> _exceptions)
-            : base(_message + ": " + string.Join("; ", System.Linq.Enumerable.Select(_exceptions, _e => _e.Message)), _exceptions)
+            : base(_message, _exceptions)
         {
             Exceptions = _exceptions;
         }
