@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using GMTool;
 using ProjectTool.Commands;
@@ -33,5 +34,7 @@ namespace SolbeTec {
         public static string MarketplaceCertificateFile = "";
         public static string MarketplaceCertificatePassword = "";
         public static string PublisherName = "";
+        public static string PackageIcon = "";
+        public static List<string> AdditionalFiles = new List<string>();
     }
 }

@@ -1,6 +1,6 @@
 using ProjectTool.Commands;
 using System.IO;
-using SolbeTec.ResourcesVERS0;
+using SolbeTec.Resources;
 
 namespace ProjectTool
 {

@@ -29,7 +29,7 @@ public class Program
     /// </summary>
     public static readonly Dictionary<string, ICommand> PrimaryCommands = new Dictionary<string, ICommand>(StringComparer.OrdinalIgnoreCase)
     {
-        {"CLI", new CLICommand()},
+        {"CLI", new ProjectTool.Commands.CLICommand()},
         {"SCRIPT", new ScriptCommand()},
         {"HELP", new HelpCommand()},
         {"DEFAULTS", new DefaultsCommand()},

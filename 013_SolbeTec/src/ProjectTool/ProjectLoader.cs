@@ -18,6 +18,7 @@ using ProjectTool.Commands;
 using SharpCompress.Archives;
 using SharpCompress.Archives.SevenZip;
 using SharpCompress.Common;
+using SharpCompress.Readers;
 
 namespace ProjectTool
 {
@@ -124,7 +125,7 @@ namespace ProjectTool
 
                     Directory.CreateDirectory(targetDir);
                     
-                    var gmzarchive = SevenZipArchive.OpenArchive(_path);
+                    var gmzarchive = SevenZipArchive.Open(_path);
                     gmzarchive.ExtractAllEntries().WriteAllToDirectory(targetDir, new ExtractionOptions()
                     {
                         ExtractFullPath = true
@@ -167,7 +168,7 @@ namespace ProjectTool
                     // NB: For .yyz, the ArchiveFactory class successfully determines the right underlying archive type for us
                     // under the hood, rather than us just predicting it.   Trying to read them directly using WinRAR, archiver,
                     // etc. gets various different type results, so I'm fairly confident this is required.
-                    using (var archive = ArchiveFactory.OpenArchive(_path, null))
+                    using (var archive = ArchiveFactory.Open(_path, null))
                     {
 
                         archive.WriteToDirectory(targetDir,
@@ -194,7 +195,7 @@ namespace ProjectTool
                     pi = new PackageInfo(RalvoVel.GetFileNameWithoutExtension(_path), _path, null);
                     pi.FromMarketplace = false;
                     pi.PackageType = MarketplacePackageModule.PackageTypeFromFilename(_path);
-                    if (PackageInfo.ePackageType.INVALID == pi.PackageType)
+                    if (PackageInfo.ePackageType.Unknown == pi.PackageType)
                     {
                         if (isZipFile)
                         {
@@ -427,7 +428,8 @@ namespace ProjectTool
 					// Keeps the original file name for naming intermediate folders while _path
 					// moves to each new copy.
 					string tmpPath = _path;
-					for(int i = 0; i < count; i++)
+					// Stops once a load has reached the target format, which is the project kept.
+					for(int i = 0; i < count && Project?.Format().FormatName() != _format; i++)
                     {
                         IProjectFormat projFmt = ProjectFormats[i];
 
@@ -598,6 +600,7 @@ namespace ProjectTool
             {
                 try
                 {
+                    if (string.IsNullOrWhiteSpace(_path)) _path = Project.GetPath();
                     success = ConvertVersionedProject(_path, _path);
                 }
                 catch(Exception ex)

@@ -3,9 +3,9 @@ using System.IO;
 using System.IO.Compression;
 using System.Threading;
 using SolbeTec.Plugins.MiscPlugins.MarketplacePackage;
-using SolbeTec.ResourcesAUG23;
-using GMProject = SolbeTec.ResourcesAUG23.GMProject;
-using ResourceBase = SolbeTec.ResourcesAUG23.ResourceBase;
+using SolbeTec.Resources;
+using GMProject = SolbeTec.Resources.GMProject;
+using ResourceBase = SolbeTec.Resources.ResourceBase;
 using PackageInfo = SolbeTec.Plugins.MiscPlugins.MarketplacePackage.PackageInfo;
 
 namespace ProjectTool {
@@ -80,20 +80,20 @@ namespace ProjectTool {
     }
 
     public class JUN23Project : IProject {
-        readonly SolbeTec.ResourcesJUN23.GMProject mProject;
+        readonly SolbeTec.Resources.GMProject mProject;
         readonly JUN23Format mFormat;
-        public JUN23Project(JUN23Format _format, SolbeTec.ResourcesJUN23.GMProject _project) {
+        public JUN23Project(JUN23Format _format, SolbeTec.Resources.GMProject _project) {
             this.mProject = _project;
             this.mFormat = _format;
         }
-        public string GetPath() => SolbeTec.ResourcesJUN23.ProjectInfo.GetProjectPath(mProject);
+        public string GetPath() => SolbeTec.Resources.ProjectInfo.GetProjectPath(mProject);
         public bool IsValid() => mProject != null;
         public bool Close() {
-            if (SolbeTec.ResourcesJUN23.ProjectInfo.Current != null) {
+            if (SolbeTec.Resources.ProjectInfo.Current != null) {
                 mProject.Watcher.StopWatching();
-                SolbeTec.ResourcesJUN23.ProjectInfo.CloseProject(mProject);
-                SolbeTec.ResourcesJUN23.ProjectInfo.Current.Delete();
-                SolbeTec.ResourcesJUN23.ProjectInfo.Current = null;
+                SolbeTec.Resources.ProjectInfo.CloseProject(mProject);
+                SolbeTec.Resources.ProjectInfo.Current.Delete();
+                SolbeTec.Resources.ProjectInfo.Current = null;
                 return true;
             }
             return false;
@@ -107,7 +107,7 @@ namespace ProjectTool {
             if (!string.IsNullOrWhiteSpace(_path) && _path != GetPath()) {
                 string baseName = Path.GetFileNameWithoutExtension(_path);
                 this.mProject.SaveAs(Path.GetDirectoryName(_path), null);
-                SolbeTec.ResourcesJUN23.ProjectInfo.ChangeProjectPath(mProject, _path);
+                SolbeTec.Resources.ProjectInfo.ChangeProjectPath(mProject, _path);
                 if (!string.Equals(baseName, mProject.name, StringComparison.OrdinalIgnoreCase)) {
                     var orderFile = Path.Combine(Path.GetDirectoryName(_path), mProject.name + ".resource_order");
                     if (File.Exists(orderFile)) {
@@ -118,15 +118,15 @@ namespace ProjectTool {
             }
             Console.Write("Saving...");
             this.mProject.FullSave(
-                (SolbeTec.ResourcesJUN23.ResourceBase _res) => {
+                (SolbeTec.Resources.ResourceBase _res) => {
                     Console.WriteLine("Success");
                     isSaved = true;
                     success = true;
                 },
-                (SolbeTec.ResourcesJUN23.ResourceBase _res, float _progress) => {
+                (SolbeTec.Resources.ResourceBase _res, float _progress) => {
                     Console.Write(".");
                 },
-                (SolbeTec.ResourcesJUN23.ResourceBase _res) => {
+                (SolbeTec.Resources.ResourceBase _res) => {
                     Console.WriteLine("Failed");
                     isSaved = true;
                 }
@@ -139,6 +139,6 @@ namespace ProjectTool {
         public IProjectFormat Format() {
             return mFormat;
         }
-        public SolbeTec.ResourcesJUN23.GMProject Project() { return mProject; }
+        public SolbeTec.Resources.GMProject Project() { return mProject; }
     }
 }

@@ -4,29 +4,29 @@ using System.Linq;
 using System.Reflection;
 using System.IO;
 using SolbeTec.Plugins.MiscPlugins.MarketplacePackage;
-using SolbeTec.ResourcesAUG23;
+using SolbeTec.Resources;
 using PackageInfo = SolbeTec.Plugins.MiscPlugins.MarketplacePackage.PackageInfo;
-using ResourceBase = SolbeTec.ResourcesAUG23.ResourceBase;
+using ResourceBase = SolbeTec.Resources.ResourceBase;
 
 namespace ProjectTool {
     public class AUG23Project : IProject {
-        readonly SolbeTec.ResourcesAUG23.GMProject mProject;
+        readonly SolbeTec.Resources.GMProject mProject;
         readonly AUG23Format mFormat;
-        public AUG23Project(AUG23Format _format, SolbeTec.ResourcesAUG23.GMProject _project) {
+        public AUG23Project(AUG23Format _format, SolbeTec.Resources.GMProject _project) {
             this.mProject = _project;
             this.mFormat = _format;
         }
-        public string GetPath() => SolbeTec.ResourcesAUG23.ProjectInfo.GetProjectPath(mProject);
+        public string GetPath() => SolbeTec.Resources.ProjectInfo.GetProjectPath(mProject);
         public bool IsValid() => mProject != null;
         /// <summary>
         /// Returns false and does nothing when no project is current.
         /// </summary>
         public bool Close() {
-            if (SolbeTec.ResourcesAUG23.ProjectInfo.Current != null) {
+            if (SolbeTec.Resources.ProjectInfo.Current != null) {
                 mProject.Watcher.StopWatching();
-                SolbeTec.ResourcesAUG23.ProjectInfo.CloseProject(mProject);
-                SolbeTec.ResourcesAUG23.ProjectInfo.Current.Delete();
-                SolbeTec.ResourcesAUG23.ProjectInfo.Current = null;
+                SolbeTec.Resources.ProjectInfo.CloseProject(mProject);
+                SolbeTec.Resources.ProjectInfo.Current.Delete();
+                SolbeTec.Resources.ProjectInfo.Current = null;
                 return true;
             }
             return false;
@@ -39,7 +39,7 @@ namespace ProjectTool {
             if (!string.IsNullOrWhiteSpace(_path) && _path != GetPath()) {
                 string baseName = Path.GetFileNameWithoutExtension(_path);
                 this.mProject.SaveAs(Path.GetDirectoryName(_path), null);
-                SolbeTec.ResourcesAUG23.ProjectInfo.ChangeProjectPath(mProject, _path);
+                SolbeTec.Resources.ProjectInfo.ChangeProjectPath(mProject, _path);
                 // Removes the old resource_order file at the new location when the name changes,
                 // so it is not left beside the renamed project.
                 if (!string.Equals(baseName, mProject.name, StringComparison.OrdinalIgnoreCase)) {
@@ -105,12 +105,12 @@ namespace ProjectTool {
         }
 
         public override IProject LoadYYP(string _path) {
-            SolbeTec.ResourcesAUG23.GMProject project = null;
+            SolbeTec.Resources.GMProject project = null;
             bool isLoaded = false;
             Console.Write("Loading...");
             // Waits only if LoadProject accepted the request; a failed start returns null without
             // waiting.
-            if (SolbeTec.ResourcesAUG23.ProjectInfo.LoadProject(_path, true,
+            if (SolbeTec.Resources.ProjectInfo.LoadProject(_path, true,
                     (ResourceBase _res) => {
                         Console.WriteLine("Success");
                         project = _res as GMProject;
@@ -145,9 +145,9 @@ namespace ProjectTool {
             var defAudGroup = new GMAudioGroup() { name = "audiogroup_default" };
             project.AddResource(defAudGroup);
             project.AddResourceToStorage(defAudGroup, true);
-            SolbeTec.ResourcesAUG23.ProjectInfo.AddProject(project);
-            SolbeTec.ResourcesAUG23.ProjectInfo.AddProjectPath(project, _path);
-            SolbeTec.ResourcesAUG23.ProjectInfo.SetProjectAsCurrent(project);
+            SolbeTec.Resources.ProjectInfo.AddProject(project);
+            SolbeTec.Resources.ProjectInfo.AddProjectPath(project, _path);
+            SolbeTec.Resources.ProjectInfo.SetProjectAsCurrent(project);
             return new AUG23Project(this, project);
         }
         public override IProject Import(PackageInfo _pInfo, string _filepath) {
@@ -166,14 +166,14 @@ namespace ProjectTool {
             importer.ImportPackage(_pInfo, true, null, _filepath, true);
             SolbeTec.IDE.CloseMVCProject();
             SolbeTec.FileAPI.FileSystem.Quit();
-            return new AUG23Project(this, SolbeTec.ResourcesAUG23.ProjectInfo.Current);
+            return new AUG23Project(this, SolbeTec.Resources.ProjectInfo.Current);
         }
         public override bool Save(IProject _project, string _path) {
             return (_project as AUG23Project)?.Save(_path) ?? false;
         }
         public override bool Export(IProject _project, string _path, ProjectExportDetails _details) {
             PackageExporter packageCompiler = new PackageExporter();
-            packageCompiler.SelectResources(_details);
+            packageCompiler.SelectResources(_details.includedFolders, _details.includes, _details.excludes);
 
             switch (_details.packageType) {
                 case ProjectExportDetails.ExportType.Package:

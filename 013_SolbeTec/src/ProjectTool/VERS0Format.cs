@@ -7,7 +7,7 @@ using SolbeTec.Core.Utils;
 using SolbeTec.FileAPI;
 using SolbeTec.MVC;
 using SolbeTec.Plugins.MiscPlugins.MarketplacePackage;
-using SolbeTec.ResourcesVERS0;
+using SolbeTec.Resources;
 
 namespace ProjectTool
 {
@@ -48,13 +48,13 @@ namespace ProjectTool
             Language.DiscoverLanguages(Path.Combine(GMTool.GMTool.ProgramPath ?? string.Empty, "Formats"));
             Language.Select("English");
 
-            var importer = new SolbeTec.ResourcesVERS0.PackageImporter();
+            var importer = new SolbeTec.Resources.PackageImporter();
 			importer.ImportPackage(_pInfo, true, null, _filepath, true);
 			IDE.CloseMVCProject();
 			FileSystem.Quit();
 			// The importer leaves its result in ProjectInfo.Current, so the project is read from
 			// there.
-			return new VERS0Project(this, SolbeTec.ResourcesVERS0.ProjectInfo.Current);
+			return new VERS0Project(this, SolbeTec.Resources.ProjectInfo.Current);
 		}
 
 		public bool Export(IProject _project, string _path, ProjectExportDetails _details)
@@ -118,7 +118,7 @@ namespace ProjectTool
 			GMProject project = null;
 			bool isLoaded = false;
 			Console.Write("Loading...");
-			if (SolbeTec.ResourcesVERS0.ProjectInfo.LoadProject(_path, true
+			if (SolbeTec.Resources.ProjectInfo.LoadProject(_path, true
 					, delegate(ResourceBase _res) { Console.WriteLine("Success"); project = _res as GMProject; isLoaded = true; }
 					, delegate (ResourceBase _res, float _progress) { Console.Write("."); }
 					, delegate (ResourceBase _res) { Console.WriteLine("Failed"); isLoaded = true; })
@@ -171,8 +171,8 @@ namespace ProjectTool
             // This runs on every call so a DowngradeMode change after the first setup still
             // applies.
             JSONSerialiseInfo.Downgrade = DowngradeMode;
-            JSONSerialiseInfo.DefaultSettings.ContractResolver = new SolbeTec.ResourcesVERS0.OrderedContractResolver();
-            JSONSerialiseInfo.DefaultSerialiser.ContractResolver = new SolbeTec.ResourcesVERS0.OrderedContractResolver();
+            JSONSerialiseInfo.DefaultSettings.ContractResolver = new SolbeTec.Resources.OrderedContractResolver();
+            JSONSerialiseInfo.DefaultSerialiser.ContractResolver = new SolbeTec.Resources.OrderedContractResolver();
 		}
 
         public class AllOptionsList : ILicenseModulesSource

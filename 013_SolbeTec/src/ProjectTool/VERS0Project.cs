@@ -1,4 +1,4 @@
-using SolbeTec.ResourcesVERS0;
+using SolbeTec.Resources;
 
 namespace ProjectTool
 {

@@ -133,12 +133,12 @@ public class VERSFormat : IProjectFormat
     {
         PackageExporter exportPackage = new PackageExporter();
 
-        exportPackage.SelectResources(_details);
+        exportPackage.SelectResources(_details.includedFolders, _details.includes, _details.excludes);
 
         switch (_details.packageType)
         {
-        case ProjectExportDetails.ExportType.Unreal:
-        case ProjectExportDetails.ExportType.Unity:
+        case ProjectExportDetails.ExportType.Package:
+        case ProjectExportDetails.ExportType.Prefab:
             // Asset package types always get the .yymps extension, whatever extension was passed
             // in.
             _path = Path.ChangeExtension(_path, ".yymps");
@@ -147,7 +147,7 @@ public class VERSFormat : IProjectFormat
             return true;
 
         case ProjectExportDetails.ExportType.Archive:
-        case ProjectExportDetails.ExportType.Base64:
+        case ProjectExportDetails.ExportType.Project:
             {
                 // Saves into a sibling "yyp" folder first, so "out/game.zip" is saved as
                 // "out/yyp/game.yyp". The whole "out/yyp" folder is then zipped and deleted,
@@ -192,7 +192,7 @@ public class VERSFormat : IProjectFormat
     }
     public bool CanSave() { return true; }
     public bool CanImport(PackageInfo _pInfo) {
-        return _pInfo?.PackageType != PackageInfo.ePackageType.UNKNOWN; // not unknown format
+        return _pInfo?.PackageType != PackageInfo.ePackageType.Unknown; // not unknown format
     }
 
     public bool CanLoad(string _filepath)

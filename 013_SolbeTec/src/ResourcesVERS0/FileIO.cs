@@ -64,12 +64,12 @@ namespace SolbeTec.Resources
 		public static Func<string, FileMode, FileAccess, FileShare, FileStream> onNewFileStreamFull;
 
 
-		public static bool CheckFileExists(string _path)
+		public static bool CheckFileExists(this string _path)
 		{
 			return onFileExists(_path);
 		}
 
-		public static bool CheckFolderExists(string _path)
+		public static bool CheckFolderExists(this string _path)
 		{
 			return onFolderExists(_path);
 		}
@@ -119,12 +119,12 @@ namespace SolbeTec.Resources
 			return onMoveFolder(_from, _to);
 		}
 
-		public static bool DeleteFile(string _path)
+		public static bool DeleteFile(this string _path)
 		{
 			return onDeleteFile(_path);
 		}
 
-		public static bool DeleteFolder(string _path)
+		public static bool DeleteFolder(this string _path)
 		{
 			return onDeleteFolder(_path);
 		}
@@ -139,7 +139,7 @@ namespace SolbeTec.Resources
 			return onPlatformSafePath(_path);
 		}
 
-		public static string FolderName(string _path)
+		public static string FolderName(this string _path)
 		{
 			return onFolderName(_path);
 		}
@@ -149,22 +149,22 @@ namespace SolbeTec.Resources
 			return onChangeExtension(_path, _extension);
 		}
 
-		public static string GetExtension(string _path)
+		public static string GetExtension(this string _path)
 		{
 			return onGetExtension(_path);
 		}
 
-		public static string GetFileName(string _path)
+		public static string GetFileName(this string _path)
 		{
 			return onGetFileName(_path);
 		}
 
-		public static List<string> GetFileNamesFromFolder(string _path)
+		public static List<string> GetFileNamesFromFolder(this string _path)
 		{
 			return onGetFileNamesFromFolder(_path);
 		}
 
-		public static List<string> GetFolderNamesFromFolder(string _path)
+		public static List<string> GetFolderNamesFromFolder(this string _path)
 		{
 			return onGetFolderNamesFromFolder(_path);
 		}

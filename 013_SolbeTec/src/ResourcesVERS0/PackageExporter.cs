@@ -1,4 +1,5 @@
 using System.IO.Compression;
+using Core.CoreOS.FileAPI;
 using System.Runtime.Serialization.Json;
 using Newtonsoft.Json;
 using ProjectTool;
@@ -16,7 +17,7 @@ namespace SolbeTec.Resources;
 /// Exports one package at a time per instance. Temp paths and the export project are held in
 /// fields, and the create call blocks until the job queue finishes.
 /// </summary>
-public class PackageExporter
+public partial class PackageExporter
 {
     public enum ePackageType
     {
@@ -76,7 +77,7 @@ public class PackageExporter
     public void SelectAllResources()
     {
         m_resourcesSet =
-            ProjectInfo.Current.GetProjectResources(_in => _in.Where(_resId => _resId != ProjectInfo.Current))
+            ProjectInfo.Current.GetProjectResources(_in => _in.Where(_resId => _resId != ProjectInfo.Current), false)
                 .ToHashSet();
         m_resourcesSet = m_resourcesSet.Concat(ProjectInfo.Current.Folders).ToHashSet();
         m_resourcesSet = m_resourcesSet.Concat(ProjectInfo.Current.TextureGroups).ToHashSet();
@@ -97,7 +98,7 @@ public class PackageExporter
 
         m_resourcesSet = ProjectInfo.Current.GetProjectResources(_in =>
                 _in.Where(_resId => (_include.Count == 0 || _include.Contains(_resId.name, StringComparer.OrdinalIgnoreCase))
-                                    && !_exclude.Contains(_resId.name, StringComparer.OrdinalIgnoreCase)))
+                                    && !_exclude.Contains(_resId.name, StringComparer.OrdinalIgnoreCase)), false)
             .ToHashSet();
 
         if (0 != _folders.Count)
@@ -370,13 +371,13 @@ public class PackageExporter
             return;
         }
 
-        if (FileSystem.FileExists(signRes).wait() != eFileAccess.Success)
+        if (FileSystem.FileExists(signRes).wait() != FileError.OK)
         {
             _result.Invoke(false, new ErrorResult("Marketplace_Package_CertFileMissing", signRes));
             return;
         }
 
-        manifest.CreateManifest(m_pkgDir, signRes, keyphrase, _result);
+        manifest.CreateManifest(m_pkgDir, signRes, keyphrase, _result, null);
     }
 
     /// <summary>
@@ -394,13 +395,13 @@ public class PackageExporter
             packageSavePath = m_localPackageSavePath;
             string savePath = Path.GetDirectoryName(packageSavePath);
 
-            if (FileSystem.DirectoryExists(savePath).wait() != eFileAccess.Success) {
+            if (FileSystem.DirectoryExists(savePath).wait() != FileError.OK) {
                 FileSystem.CreateDirectory(savePath).wait();
             }
         }
         else
         {
-            if (FileSystem.DirectoryExists(exportDirLocation ?? "").wait() != eFileAccess.Success)
+            if (FileSystem.DirectoryExists(exportDirLocation ?? "").wait() != FileError.OK)
             {
                 FileSystem.CreateDirectory(exportDirLocation).wait();
             }
@@ -421,7 +422,7 @@ public class PackageExporter
             //And copy the .yy to a match file in the output folder
             string projSrc = RalvoVel.Combine(m_pkgDir, kPackageFile);
             string projDst = RalvoVel.Combine(exportDirLocation, fileName + "_assetpackage.yy");
-            FileSystem.DeleteFile(projDst).wait();
+            FileSystem.DeleteFile(projDst, null, null, 0, null).wait();
             FileSystem.CopyFile(projSrc, projDst).wait();
         }
 

@@ -7,9 +7,9 @@ namespace ProjectTool.Commands
 {
     public class CLICommand : GMTool.Commands.CLICommand
     {
-        public override bool Execute()
+        public override async Task<bool> Execute()
         {
-            var retVal = base.Execute();
+            var retVal = await base.Execute();
 
             // Runs only after the base command has finished, then deletes the whole CONVROOT tree
             // recursively; any CLEANUP value other than TRUE, in any case, keeps it.

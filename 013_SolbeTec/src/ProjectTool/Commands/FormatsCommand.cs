@@ -30,7 +30,7 @@ namespace ProjectTool.Commands
         public Dictionary<string, ICommand>? Commands => null;
         public Dictionary<string, CommandArg>? Args => null;
 
-        public bool Execute()
+        public async Task<bool> Execute()
         {
             Console.WriteLine("ProjectTool Formats:");
             Console.WriteLine("Read: {0}", ReadFormats);

@@ -41,7 +41,7 @@ namespace ProjectTool.Commands
         public Dictionary<string, ICommand>? Commands => null;
         public Dictionary<string, CommandArg>? Args => mArgs;
 
-        public bool Execute()
+        public async Task<bool> Execute()
         {
             try
             {

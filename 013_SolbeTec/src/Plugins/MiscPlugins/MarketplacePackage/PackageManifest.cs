@@ -48,9 +48,9 @@ namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
             FileError res = FileSystem.ReadXML(xmlFile, (_o, _d) =>
             {
                 xmlDoc = _o as XmlDocument;
-            }).wait();
+            }, null).wait();
 
-            if (res != FileError.Success)
+            if (res != FileError.OK)
             {
                 Log.WriteLine(eLog.Default, "Error reading manifest file:{0}", xmlFile);
             
@@ -66,9 +66,9 @@ namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
                             res = FileSystem.ReadXML(xmlFile, (_o, _d) =>
                             {
                                 xmlDoc = _o as XmlDocument;
-                            }).wait();
+                            }, null).wait();
 
-                            if (res == FileError.Success)
+                            if (res == FileError.OK)
                             {
                                 // Allow invalid gmx md5s when manually loading this way, as migration may cause these to differ.
                                 m_allowInvalidGmxMd5 = true;
@@ -76,9 +76,9 @@ namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
                             }
                         }
                     }
-                }).wait();
+                }, null).wait();
 
-                if (res != FileError.Success)
+                if (res != FileError.OK)
                 {
                     if(_bAllowMissingManifest)
                     {
@@ -168,7 +168,7 @@ namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
                 FileSystem.ReadText(_pemFile, (_res, _ud) =>
                 {
                     m_pemText = _res as string;
-                }).wait();
+                }, null).wait();
 
                 if(m_pemText == null)
                 {
@@ -279,7 +279,7 @@ namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
             if (!string.IsNullOrWhiteSpace(_pemText))
             {
                 string pemPublicKey;
-                string signature = MarketplaceSigning.SignRSA_SHA1(_pemText, sb.ToString(), _passphrase, out pemPublicKey);
+                string signature = ProjectTool.Commands.Signing.SigningCommands.Manifest.SignRSA_SHA1(_pemText, sb.ToString(), _passphrase, out pemPublicKey);
                 if (string.IsNullOrEmpty(signature))
                 {
                     _result(false, "Marketplace_Package_SigningError");
@@ -317,7 +317,7 @@ namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
                 sb.AppendFormat("{0}\r\n", file.md5);
             }
 
-            return MarketplaceSigning.VerifySignature(sb.ToString(), _signature, _publicKey);
+            return ProjectTool.Commands.Signing.SigningCommands.Manifest.VerifySignature(sb.ToString(), _signature, _publicKey);
         }
 
         private void VerifyMd5(JobResultCallback _result)

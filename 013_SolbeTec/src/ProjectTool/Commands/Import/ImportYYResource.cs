@@ -11,10 +11,10 @@ using SolbeTec.Core.Utils;
 using SolbeTec.FileAPI;
 using FileAPI = SolbeTec.FileAPI;
 using Resources = SolbeTec.Resources;
-using ResourcesLTS22 = SolbeTec.ResourcesLTS22;
-using ResourcesJUN23 = SolbeTec.ResourcesJUN23;
-using ResourcesAUG23 = SolbeTec.ResourcesAUG23;
-using ResourcesNOV23 = SolbeTec.ResourcesNOV23;
+using ResourcesLTS22 = SolbeTec.Resources;
+using ResourcesJUN23 = SolbeTec.Resources;
+using ResourcesAUG23 = SolbeTec.Resources;
+using ResourcesNOV23 = SolbeTec.Resources;
 
 namespace ProjectTool.Commands.Import
 {

@@ -63,8 +63,9 @@ namespace ProjectTool.Commands.Project
                 Console.WriteLine("No project loaded to save");
                 return Task.FromResult(false);
             }
-            string destProject = dest;
             bool isDestYYZ = (".YYZ" == Path.GetExtension(dest).ToUpper());
+            // A .yyz is zipped from a copy saved in a "yyp" folder beside it, as EXPORT does.
+            string destProject = isDestYYZ ? Path.Combine(Path.GetDirectoryName(dest) ?? "", "yyp", Path.GetFileNameWithoutExtension(dest) + ".yyp") : dest;
             bool ret = ProjectLoader.Save(destProject, forceFormat);
             if (ret && isDestYYZ)
             {
@@ -76,12 +77,13 @@ namespace ProjectTool.Commands.Project
                     return Task.FromResult(true);
                 }
                 // Perform compression:
-                if (File.Exists(destProject))
+                if (File.Exists(dest))
                 {
-                    File.Delete(destProject);
+                    File.Delete(dest);
                 }
-                Console.WriteLine("Compressing YYZ at: " + destProject);
-                ZipUtil.CompressDirectory(Path.GetDirectoryName(destProject), destProject);
+                Console.WriteLine("Compressing YYZ at: " + dest);
+                ZipUtil.CompressDirectory(Path.GetDirectoryName(destProject), dest);
+                Directory.Delete(Path.GetDirectoryName(destProject), true);
             }
 
             // A failed cleanup is only reported. It never changes the result returned below.

@@ -51,7 +51,7 @@ namespace ProjectTool.Commands.Signing
         public Dictionary<string, ICommand>? Commands => null;
         public Dictionary<string, CommandArg>? Args => mArgs;
 
-        public bool Execute()
+        public async Task<bool> Execute()
         {
             bool success = false;
             // None of these is mandatory here; any exception they lead to below is reported and
