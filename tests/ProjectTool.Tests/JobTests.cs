@@ -185,4 +185,35 @@ public class JobTests : TempDirTest
         Assert.Contains("Md5 mismatch for file scripts/scr_a/scr_a.gml", output);
         Assert.Equal(1, Tool.Run("SIGNING", "VALIDATE").code);
     }
+    [Theory]
+    [InlineData("Package", "Demo.yymps", "metadata.json")]
+    [InlineData("Prefab", "Demo.yymps", "metadata.json")]
+    [InlineData("Project", "Demo.yyz", "Demo.yyp")]
+    [InlineData("Zip", "Demo.zip", "Demo.yyp")]
+    public void ExportWritesEachPackageType(string _type, string _file, string _entry)
+    {
+        string yyp = Tool.NewProject(P("v"));
+        var (code, output) = Tool.Run("EXPORT", "SOURCE=" + yyp, "DESTINATION=" + P("out", "Demo.yymps"), "PACKAGETYPE=" + _type,
+            "PACKAGEID=com.test.demo", "PACKAGENAME=Demo", "PACKAGEVERSION=1.0.0");
+        Assert.True(code == 0, output);
+        using var zip = ZipFile.OpenRead(P("out", _file));
+        Assert.Contains(_entry, zip.Entries.Select(_e => _e.FullName));
+        Assert.Contains("scripts/scr_hello/scr_hello.gml", zip.Entries.Select(_e => _e.FullName.Replace('\\', '/')));
+    }
+
+    [Fact]
+    public void AnExportedPackageSignedWithACertificateValidates_ExportWithoutDestinationFails()
+    {
+        string yyp = Tool.NewProject(P("v"));
+        Assert.Equal(0, Tool.Run("SIGNING", "CREATE", "CERTIFICATEPATH=" + P("cert.pem"), "CERTIFICATEPASSWORD=pw").code);
+        var (code, output) = Tool.Run("EXPORT", "SOURCE=" + yyp, "DESTINATION=" + P("Demo.yymps"), "PACKAGETYPE=Package", "PACKAGEID=com.test.demo",
+            "PACKAGENAME=Demo", "PACKAGEVERSION=1.0.0", "CERTIFICATEPATH=" + P("cert.pem"), "CERTIFICATEPASSWORD=pw");
+        Assert.True(code == 0, output);
+        (code, output) = Tool.Run("SIGNING", "VALIDATE", "SOURCE=" + P("Demo.yymps"));
+        Assert.True(code == 0, output);
+        (code, output) = Tool.Run("EXPORT", "SOURCE=" + yyp, "PACKAGETYPE=Package");
+        Assert.Equal(1, code);
+        Assert.Contains("Missing Argument: DESTINATION", output);
+    }
+
 }
