@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using System.Collections.Generic;
 using System.Reflection;
 using SolbeTec.Core;
-using SolbeTec.Core.UniqueID;
 using SolbeTec.Core.Utils;
 using SolbeTec.MVC;
 using SolbeTec.Resources;

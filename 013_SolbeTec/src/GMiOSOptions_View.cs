@@ -1,6 +1,5 @@
 using System;
 using SolbeTec.Core;
-using SolbeTec.Core.UniqueID;
 using SolbeTec.Core.Utils;
 using SolbeTec.Resources;
 using SolbeTec.MVC;

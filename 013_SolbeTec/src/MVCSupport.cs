@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using SolbeTec;
 using SolbeTec.Core.Utils;
-using SolbeTec.Core.Extensions;
 using SolbeTec.MVC;
-using SolbeTec.GMLParserLibrary;
 using SolbeTec.Plugins.MiscPlugins;
 
 namespace SolbeTec

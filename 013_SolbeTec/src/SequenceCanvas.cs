@@ -34,4 +34,9 @@ namespace SolbeTec {
     public class ImageRef {
        
     }
+    /// <summary>
+    /// The editor window a sequence tag or extension works in
+    /// </summary>
+    public interface IWindowInterface {
+    }
 }

@@ -2,18 +2,13 @@ using System;
 using System.Linq;
 using System.Runtime;
 using System.Xml;
-using CoreResources.Helpers;
 using SolbeTec.Core;
 
-using SolbeTec.Core.Compression;
 using SolbeTec.Core.Utils;
 using SolbeTec.Resources;
-using SolbeTec.Sprites;
-using SolbeTec.Background;
 using SolbeTec.MVC;
 using SolbeTec.MVCFormat;
 
-using SolbeTec.Display;
 using Resource = SolbeTec.Resources.Resource;
 using System.Reflection.Emit;
 

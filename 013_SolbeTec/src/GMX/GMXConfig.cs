@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Xml;
-using GMTool;
 using SolbeTec;
 using Core.CoreOS;
 using Core.CoreOS.FileAPI;

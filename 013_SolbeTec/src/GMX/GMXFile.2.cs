@@ -1,5 +1,4 @@
 using Core.CoreOS.FileAPI;
-using GMTool;
 using SharpCompress.Archives;
 using SharpCompress.Archives.Zip;
 using SharpCompress.Common.Zip;
@@ -14,7 +13,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Json;
 using System.Text;
-using TextEditorManager;
 using SolbeTec;
 using SolbeTec.Core.Utils;
 using SolbeTec.FileAPI;

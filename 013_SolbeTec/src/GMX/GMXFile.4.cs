@@ -1,6 +1,5 @@
 using System.Xml;
 using SolbeTec.MVCFormat;
-using SolbeTec.GMLParserLibrary;
 
 namespace SolbeTec.GMX
 {

@@ -3,15 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using SharpCompress.Archives.Rar;
 using SolbeTec.Core.Utils;
-using SolbeTec.Core.ServiceLocation;
-using SolbeTec.MacroServices;
-using SolbeTec.MacroServices.Api;
-using SolbeTec.Ide.Core.ModalDialog;
-using SolbeTec.ErrorHandling;
 using System.Reflection.Emit;
-using SolbeTec.GMLParserLibrary;
-using SolbeTec.Core.Settings;
-using EvdaRen_Code_Analysis;
 
 namespace SolbeTec.GMX
 {

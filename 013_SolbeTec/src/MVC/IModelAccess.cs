@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GMSCLibrary.CoreServices;
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.MVC

@@ -5,9 +5,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Threading;
-using SolbeTec.Core.Logging;
 using SolbeTec.Core.Utils;
-using SolbeTec.Models;
 using SolbeTec.Resources;
 
 namespace SolbeTec.MVC

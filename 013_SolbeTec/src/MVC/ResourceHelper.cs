@@ -4,11 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.IO;
-using Core.FileAPI;
-using Core.Logging;
 using Core.CoreOS.FileAPI;
-using Core.CoreOS.FileSystem;
-using Core.Events;
 using SolbeTec;
 using SolbeTec.Core;
 using SolbeTec.Core.Utils;
@@ -16,8 +12,6 @@ using SolbeTec.FileAPI;
 using SolbeTec.MVC;
 using SolbeTec.MVCFormat;
 using SolbeTec.Resources;
-using SolbeTec.Views;
-using GameMaker.Dock;
 
 namespace SolbeTec.MVC
 {

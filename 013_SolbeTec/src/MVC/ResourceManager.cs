@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using Core.CoreOS;
-using Core.CoreOS.Reflection;
 using SolbeTec;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.FileAPI;

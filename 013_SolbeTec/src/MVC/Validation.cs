@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
-using SolbeTec.TextEditor;
 
 
 namespace SolbeTec.MVC

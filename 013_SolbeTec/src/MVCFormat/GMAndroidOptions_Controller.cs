@@ -2,18 +2,13 @@ using System;
 
 namespace SolbeTec.MVCFormat
 {
-    using CommandQueue;
     using MVC;
-    using Core.Output;
     using Core.Utils;
-    using IO;
     using Inspector;
-    using CompilerUtils;
     
 
     using SolbeTec.Resources;
     #region // $DependentRes
-	using SolbeTec.Garbage;
 	using SolbeTec.MVCFormat;
 #endregion
     

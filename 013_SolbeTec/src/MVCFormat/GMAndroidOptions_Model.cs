@@ -1,11 +1,9 @@
 using Core;
 using Core.CoreOS.FileAPI;
-using GMCommon.Common;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using SolbeTec;
-using SolbeTec.Core.Consts;
 using SolbeTec.Core.Utils;
 using SolbeTec.FileAPI;
 using SolbeTec.MVC;

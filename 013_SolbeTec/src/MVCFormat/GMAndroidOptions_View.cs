@@ -2,16 +2,12 @@ using System;
 
 namespace SolbeTec.MVCFormat
 {
-    using CommandQueue;
     using MVC;
-    using Core.Output;
     using Core.Utils;
-    using IO;
     
 
     using SolbeTec.Resources;
     #region // $DependentRes
-	using SolbeTec.Garbage;
 	using SolbeTec.MVCFormat;
 #endregion
     

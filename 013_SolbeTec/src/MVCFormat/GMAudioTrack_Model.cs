@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using System.Reflection;
 using SolbeTec.Inspector;
 using SolbeTec.MVC;
-using SolbeTec.MVC.Generated;
 using SolbeTec.MVC.Sequences;
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using SolbeTec.Serialization;
 using SolbeTec.MVC;
 
 namespace SolbeTec.MVCFormat

@@ -6,8 +6,6 @@ using System.Runtime.Serialization;
 
 using SolbeTec.Core.Utils;
 using SolbeTec.MVC.Sequences;
-using SolbeTec.References;
-using SolbeTec.Serialization;
 using SolbeTec.MVC;
 using SolbeTec.Inspector;
 using SolbeTec.Resources;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using SolbeTec.MVC;
 using SolbeTec.MVC.Sequences;
-using SolbeTec.Resources;
 using SolbeTec.Inspector;
 
 namespace SolbeTec.MVCFormat

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using SolbeTec.MVC;
 using SolbeTec.MVC.Sequences;
-using SolbeTec.Resources;
 
 namespace SolbeTec.MVCFormat
 {

@@ -1,15 +1,8 @@
 using System;
 using SolbeTec;
 using SolbeTec.MVC;
-using SolbeTec.Sequences;
 using SolbeTec.MVC.Sequences;
-using SolbeTec.Resources;
-using SolbeTec.Preferences;
 using SolbeTec.Inspector;
-using SolbeTec.UI.Extension;
-using SolbeTec.Extensibility;
-using SolbeTec.Animation;
-using SolbeTec.Utils;
 using Newtonsoft.Json;
 
 namespace SolbeTec.MVCFormat
@@ -121,7 +114,7 @@ namespace SolbeTec.MVCFormat
 		/// <summary>
 		/// Gets the dope sheet key for a dope sheet
 		/// </summary>
-		public override SolbeTec.Sequences.SequenceDopeSheetKey getDopeSheetKey(SequenceDopeSheet dopesheet, IKeyframe keyframe)
+		public override SolbeTec.SequenceDopeSheetKey getDopeSheetKey(SequenceDopeSheet dopesheet, IKeyframe keyframe)
 		{
 			// This forwards to the model, which always returns null.
 			return objectModel.getDopeSheetKey(dopesheet, keyframe);

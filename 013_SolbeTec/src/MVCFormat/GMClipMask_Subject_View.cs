@@ -1,7 +1,5 @@
 using System;
 using SolbeTec.MVC;
-using System.Windows.Forms;
-using SolbeTec.Preferences;
 
 namespace SolbeTec.MVCFormat
 {

@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using SolbeTec.Resources;
 using SolbeTec.Core.Utils;
 using SolbeTec.MVC;
-using SolbeTec.CommandQueue;
 using SolbeTec.Inspector;
 using System.Reflection;
 

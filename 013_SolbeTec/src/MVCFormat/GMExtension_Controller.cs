@@ -4,10 +4,7 @@ using SolbeTec.Core;
 using SolbeTec.Resources;
 using SolbeTec.Inspector;
 using Newtonsoft.Json;
-using GameMaker;
 using SolbeTec;
-using GameMaker.Sprites;
-using GameMaker.Sounds;
 
 namespace SolbeTec.MVCFormat
 {

@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using SolbeTec.Core;
 using SolbeTec.Resources;
 using SolbeTec.Inspector;
-using GameMaker;
-using GameMaker.TimelineProject;
 using Newtonsoft.Json;
-using GameMaker.Sprites;
-using GameMaker.Sounds;
 
 namespace SolbeTec.MVCFormat
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.Serialization;
 using SolbeTec.MVC;
-using SolbeTec.ResourceTree;
 using System.Runtime.CompilerServices;
 
 namespace SolbeTec.MVCFormat

@@ -5,10 +5,8 @@ using System.IO;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-using GameMaker.Plugin;
 using SolbeTec.Resources;
 
-using SolbeTec.GlyphParsing;
 
 
 namespace SolbeTec.MVCFormat

@@ -1,7 +1,6 @@
 namespace SolbeTec.MVCFormat;
 using System;
 
-using Core.Attributes;
 using SolbeTec.Inspector;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Core.Utils;

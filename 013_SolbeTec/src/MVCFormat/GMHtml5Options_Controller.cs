@@ -1,7 +1,6 @@
 namespace SolbeTec.MVCFormat;
 using System;
 
-using Core.Attributes;
 using SolbeTec.Inspector;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Core.Utils;
@@ -12,7 +11,7 @@ using SolbeTec.Core.Utils;
 /// assignment is dropped without an exception, so callers cannot tell from the setter whether the
 /// write happened.
 /// </summary>
-[Inspectable("GMHtml5Options", local: false, globalkey: 973)]
+[Inspectable("GMHtml5Options", _order: 973, IsLocalised = false)]
 public class GMHtml5Options_Controller : GMOptionsBase_Controller {
 
     /// <summary>
@@ -46,7 +45,7 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     /// The preference key puts this under the browser General group; the sort index of int.MaxValue
     /// is used on every option here, so their relative order is left to the preferences layer.
     /// </summary>
-    [Inspectable("option_html5_browser_title", "Inspector_Tooltip_option_html5_browser_title", local: false, globalkey: 1002)]
+    [Inspectable("option_html5_browser_title", "Inspector_Tooltip_option_html5_browser_title", _order: 1002, IsLocalised = false)]
     [Prefs("game.HTML5.General.browser_title", sort_index: 2147483647,  "Title for Browser", "ggs_html5_browser_title", ePrefType.text_string)]
     public string option_html5_browser_title {
         get => objectModel.option_html5_browser_title;
@@ -59,7 +58,7 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     /// Registered as a children preference, so the version is shown as a group of nested fields
     /// rather than as one text value.
     /// </summary>
-    [Inspectable("option_html5_version", "Inspector_Tooltip_option_html5_version", local: false, globalkey: 1013)]
+    [Inspectable("option_html5_version", "Inspector_Tooltip_option_html5_version", _order: 1013, IsLocalised = false)]
     [Prefs("game.HTML5.General.version", sort_index: 2147483647,  "Version", "ggs_version", ePrefType.children)]
     public BuildVersion option_html5_version {
         get => objectModel.option_html5_version;
@@ -68,14 +67,14 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
         set { if (!objectModel.locked) { objectModel.option_html5_version = value; } }
     }
 
-    [Inspectable("option_html5_foldername", "Inspector_Tooltip_option_html5_foldername", local: false, globalkey: 1024)]
+    [Inspectable("option_html5_foldername", "Inspector_Tooltip_option_html5_foldername", _order: 1024, IsLocalised = false)]
     [Prefs("game.HTML5.General.folder_name", sort_index: 2147483647,  "Name of Folder", "ggs_foldername", ePrefType.text_string)]
     public string option_html5_foldername {
         get => objectModel.option_html5_foldername;
         set { if (!objectModel.locked) { objectModel.option_html5_foldername = value; } }
     }
 
-    [Inspectable("option_html5_outputname", "Inspector_Tooltip_option_html5_outputname", local: false, globalkey: 1035)]
+    [Inspectable("option_html5_outputname", "Inspector_Tooltip_option_html5_outputname", _order: 1035, IsLocalised = false)]
     [Prefs("game.HTML5.General.output_name", sort_index: 2147483647,  "Output Name", "ggs_outputname", ePrefType.text_string)]
     public string option_html5_outputname {
         get => objectModel.option_html5_outputname;
@@ -86,7 +85,7 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     /// Preference of type image_path with the default file name splash.png; the two -1 arguments
     /// are passed as given.
     /// </summary>
-    [Inspectable("option_html5_splash_png", "Inspector_Tooltip_option_html5_splash_png", local: false, globalkey: 1046)]
+    [Inspectable("option_html5_splash_png", "Inspector_Tooltip_option_html5_splash_png", _order: 1046, IsLocalised = false)]
     [Prefs("game.HTML5.Images.splash", sort_index: 2147483647,  "Splash Screen", "ggs_splash_screen", ePrefType.image_path, -1, -1, "splash.png")]
     public string option_html5_splash_png {
         get => objectModel.option_html5_splash_png;
@@ -98,21 +97,21 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     /// Only switches the splash screen on or off; the image itself comes from
     /// option_html5_splash_png.
     /// </summary>
-    [Inspectable("option_html5_usesplash", "Inspector_Tooltip_option_html5_usesplash", local: false, globalkey: 1057)]
+    [Inspectable("option_html5_usesplash", "Inspector_Tooltip_option_html5_usesplash", _order: 1057, IsLocalised = false)]
     [Prefs("game.HTML5.Images.use_splash", sort_index: 2147483647,  "Use Splash Screen", "ggs_use_splash_screen", ePrefType.boolean)]
     public bool option_html5_usesplash {
         get => objectModel.option_html5_usesplash;
         set { if (!objectModel.locked) { objectModel.option_html5_usesplash = value; } }
     }
 
-    [Inspectable("option_html5_outputdebugtoconsole", "Inspector_Tooltip_option_html5_outputdebugtoconsole", local: false, globalkey: 1068)]
+    [Inspectable("option_html5_outputdebugtoconsole", "Inspector_Tooltip_option_html5_outputdebugtoconsole", _order: 1068, IsLocalised = false)]
     [Prefs("game.HTML5.General.Options.output_debug_to_console", sort_index: 2147483647, "Output Debug to Console", "ggs_output_debug_to_console", ePrefType.boolean)]
     public bool option_html5_outputdebugtoconsole {
         get => objectModel.option_html5_outputdebugtoconsole;
         set { if (!objectModel.locked) { objectModel.option_html5_outputdebugtoconsole = value; } }
     }
 
-    [Inspectable("option_html5_display_cursor", "Inspector_Tooltip_option_html5_display_cursor", local: false, globalkey: 1079)]
+    [Inspectable("option_html5_display_cursor", "Inspector_Tooltip_option_html5_display_cursor", _order: 1079, IsLocalised = false)]
     [Prefs("game.HTML5.General.Options.display_cursor", sort_index: 2147483647,  "Display Cursor", "ggs_display_cursor", ePrefType.boolean)]
     public bool option_html5_display_cursor {
         get => objectModel.option_html5_display_cursor;
@@ -122,7 +121,7 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     /// <summary>
     /// The escaped quotes keep the quotation marks in the displayed label.
     /// </summary>
-    [Inspectable("option_html5_localrunalert", "Inspector_Tooltip_option_html5_localrunalert", local: false, globalkey: 1090)]
+    [Inspectable("option_html5_localrunalert", "Inspector_Tooltip_option_html5_localrunalert", _order: 1090, IsLocalised = false)]
     [Prefs("game.HTML5.General.Options.outside_server_error", sort_index: 2147483647,  "Display \"Running outside server\" alert", "ggs_display_outside_server_alert", ePrefType.boolean)]
     public bool option_html5_localrunalert {
         get => objectModel.option_html5_localrunalert;
@@ -133,7 +132,7 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     /// Uses the html5index preference type, so the editor picks an included file to use as
     /// index.html instead of accepting free text.
     /// </summary>
-    [Inspectable("option_html5_index", "Inspector_Tooltip_option_html5_index", local: false, globalkey: 1101)]
+    [Inspectable("option_html5_index", "Inspector_Tooltip_option_html5_index", _order: 1101, IsLocalised = false)]
     [Prefs("game.HTML5.General.Advanced.index", sort_index: 2147483647,  "Included File as index.html", "ggs_included_file_as_index.html", ePrefType.html5index)]
     public string option_html5_index {
         get => objectModel.option_html5_index;
@@ -143,7 +142,7 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     /// <summary>
     /// Uses the html5loading preference type, which selects the loading bar extension.
     /// </summary>
-    [Inspectable("option_html5_loadingbar", "Inspector_Tooltip_option_html5_loadingbar", local: false, globalkey: 1112)]
+    [Inspectable("option_html5_loadingbar", "Inspector_Tooltip_option_html5_loadingbar", _order: 1112, IsLocalised = false)]
     [Prefs("game.HTML5.General.Advanced.loading_bar", sort_index: 2147483647,  "Loading Bar Extension", "ggs_loading_bar_extension", ePrefType.html5loading)]
     public string option_html5_loadingbar {
         get => objectModel.option_html5_loadingbar;
@@ -153,7 +152,7 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     /// <summary>
     /// Multiline text, so the prepended script may span several lines.
     /// </summary>
-    [Inspectable("option_html5_jsprepend", "Inspector_Tooltip_option_html5_jsprepend", local: false, globalkey: 1123)]
+    [Inspectable("option_html5_jsprepend", "Inspector_Tooltip_option_html5_jsprepend", _order: 1123, IsLocalised = false)]
     [Prefs("game.HTML5.General.Advanced.prepend_js", sort_index: 2147483647,  "Prepend output .js with", "ggs_prepend_js", ePrefType.text_multiline)]
     public string option_html5_jsprepend {
         get => objectModel.option_html5_jsprepend;
@@ -165,7 +164,7 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     /// Default file fav.ico, limited to the ico extension; the remaining arguments are passed to
     /// Prefs as given.
     /// </summary>
-    [Inspectable("option_html5_icon", "Inspector_Tooltip_option_html5_icon", local: false, globalkey: 1134)] 
+    [Inspectable("option_html5_icon", "Inspector_Tooltip_option_html5_icon", _order: 1134, IsLocalised = false)] 
     [Prefs("game.HTML5.Images.icon", sort_index: 2147483647,  "Icon", "ggs_icon", ePrefType.image_path, -1, -1, "fav.ico", "ico", false, "icon")]
     public string option_html5_icon {
         get => objectModel.option_html5_icon;
@@ -173,35 +172,35 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     }
 
     /* Global Graphics Options */
-    [Inspectable("option_html5_allow_fullscreen", "Inspector_Tooltip_option_html5_allow_fullscreen", local: false, globalkey: 1145)] 
+    [Inspectable("option_html5_allow_fullscreen", "Inspector_Tooltip_option_html5_allow_fullscreen", _order: 1145, IsLocalised = false)] 
     [Prefs("game.HTML5.Graphics.Options.allow_fullscreen", sort_index: 2147483647,  "Allow Fullscreen", "ggs_allow_fullscreen", ePrefType.boolean)]
     public bool option_html5_allow_fullscreen {
         get => objectModel.option_html5_allow_fullscreen;
         set { if (!objectModel.locked) { objectModel.option_html5_allow_fullscreen = value; } }
     }
 
-    [Inspectable("option_html5_interpolate_pixels", "Inspector_Tooltip_option_html5_interpolate_pixels", local: false, globalkey: 1156)] 
+    [Inspectable("option_html5_interpolate_pixels", "Inspector_Tooltip_option_html5_interpolate_pixels", _order: 1156, IsLocalised = false)] 
     [Prefs("game.HTML5.Graphics.Options.interpolate_pixels", sort_index: 2147483647,  "Interpolate colour between pixels", "ggs_interpolate_pixels", ePrefType.boolean)]
     public bool option_html5_interpolate_pixels {
         get => objectModel.option_html5_interpolate_pixels;
         set { if (!objectModel.locked) { objectModel.option_html5_interpolate_pixels = value; } }
     }
 
-    [Inspectable("option_html5_centregame", "Inspector_Tooltip_option_html5_centregame", local: false, globalkey: 1167)] 
+    [Inspectable("option_html5_centregame", "Inspector_Tooltip_option_html5_centregame", _order: 1167, IsLocalised = false)] 
     [Prefs("game.HTML5.Graphics.Options.centre_game", sort_index: 2147483647,  "Centre game in browser window", "ggs_centre_game_in_browser", ePrefType.boolean)]
     public bool option_html5_centregame {
         get => objectModel.option_html5_centregame;
         set { if (!objectModel.locked) { objectModel.option_html5_centregame = value; } }
     }
 
-    [Inspectable("option_html5_usebuiltinparticles", "Inspector_Tooltip_option_html5_usebuiltinparticles", local: false, globalkey: 1178)] 
+    [Inspectable("option_html5_usebuiltinparticles", "Inspector_Tooltip_option_html5_usebuiltinparticles", _order: 1178, IsLocalised = false)] 
     [Prefs("game.HTML5.Graphics.Options.use_builtin_particles", sort_index: 2147483647,  "Use Built-in Particles", "ggs_use_builtin_particles", ePrefType.boolean)]
     public bool option_html5_usebuiltinparticles {
         get => objectModel.option_html5_usebuiltinparticles;
         set { if (!objectModel.locked) { objectModel.option_html5_usebuiltinparticles = value; } }
     }
 
-    [Inspectable("option_html5_usebuiltinfont", "Inspector_Tooltip_option_html5_usebuiltinfont", local: false, globalkey: 1189)] 
+    [Inspectable("option_html5_usebuiltinfont", "Inspector_Tooltip_option_html5_usebuiltinfont", _order: 1189, IsLocalised = false)] 
     [Prefs("game.HTML5.Graphics.Options.use_builtin_font", sort_index: 2147483647,  "Use Built-in Font", "ggs_use_builtin_font", ePrefType.boolean)]
     public bool option_html5_usebuiltinfont {
         get => objectModel.option_html5_usebuiltinfont;
@@ -212,7 +211,7 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     /// Stored as an int index into the radio group, in this order: 0 disabled, 1 required, 2
     /// autodetect. Reordering the label keys would change what saved values mean.
     /// </summary>
-    [Inspectable("option_html5_webgl", "Inspector_Tooltip_option_html5_webgl", local: false, globalkey: 1200)] 
+    [Inspectable("option_html5_webgl", "Inspector_Tooltip_option_html5_webgl", _order: 1200, IsLocalised = false)] 
     [Prefs("game.HTML5.Graphics.Options.webgl", sort_index: 2147483647,  "WebGL", "ggs_webgl", ePrefType.radio_group, "ggs_webgl_disabled", "ggs_webgl_required", "ggs_webgl_autodetect")]
     public int option_html5_webgl {
         get => objectModel.option_html5_webgl;
@@ -223,7 +222,7 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     /// Radio group index: 0 keeps the aspect ratio, 1 uses full scale. The stored int relies on
     /// this order.
     /// </summary>
-    [Inspectable("option_html5_scale", "Inspector_Tooltip_option_html5_scale", local: false, globalkey: 1211)] 
+    [Inspectable("option_html5_scale", "Inspector_Tooltip_option_html5_scale", _order: 1211, IsLocalised = false)] 
     [Prefs("game.HTML5.Graphics.Options.scale", sort_index: 2147483647,  "Scaling", "ggs_scaling", ePrefType.radio_group, "ggs_graphics_scale_keepaspectratio", "ggs_graphics_scale_fullscale")]
     public int option_html5_scale {
         get => objectModel.option_html5_scale;
@@ -234,7 +233,7 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     /// Stored as the chosen size string, for example "2048x2048". The first argument, "html5", is
     /// the target platform name for the gadget, and the rest are the sizes it offers.
     /// </summary>
-    [Inspectable("option_html5_texture_page", "Inspector_Tooltip_option_html5_texture_page", local: false, globalkey: 1222)] 
+    [Inspectable("option_html5_texture_page", "Inspector_Tooltip_option_html5_texture_page", _order: 1222, IsLocalised = false)] 
     [Prefs("game.HTML5.Graphics.Options.texture_page", sort_index: 2147483647,  "Texture Page Size", "ggs_texturepage_size", ePrefType.texture_page_gadget, "html5", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192")]
     public string option_html5_texture_page {
         get => objectModel.option_html5_texture_page;
@@ -245,7 +244,7 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     /// An extension checkbox that refers to an extension package by id and gives links for
     /// obtaining it; the flag itself is only a bool on the model.
     /// </summary>
-    [Inspectable("option_html5_use_facebook", "Inspector_Tooltip_option_html5_use_facebook", local: false, globalkey: 1233)] 
+    [Inspectable("option_html5_use_facebook", "Inspector_Tooltip_option_html5_use_facebook", _order: 1233, IsLocalised = false)] 
     [Prefs("game.HTML5.Social.Facebook.use_facebook", sort_index: 2147483647,  "Use Facebook", "ggs_use_facebook", 
         ePrefType.extension_checkbox, "ggs_use_facebook_extension", "com.zenlarel.facebookextension2", "com.zenlarel.facebookextension2", 
         "https://assetstag.vendor.example/assets/259/facebook-as-extension", "https://marketplace.vendor.example/redirect/studio_fba")
@@ -258,14 +257,14 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     /// <summary>
     /// Only meaningful when option_html5_use_facebook is set; the setter does not check this.
     /// </summary>
-    [Inspectable("option_html5_facebook_id", "Inspector_Tooltip_option_html5_facebook_id", local: false, globalkey: 1244)] 
+    [Inspectable("option_html5_facebook_id", "Inspector_Tooltip_option_html5_facebook_id", _order: 1244, IsLocalised = false)] 
     [Prefs("game.HTML5.Social.Facebook.facebook_id", sort_index: 2147483647,  "Facebook App Id", "ggs_facebook_id", ePrefType.text_string)]
     public string option_html5_facebook_id {
         get => objectModel.option_html5_facebook_id;
         set { if (!objectModel.locked) { objectModel.option_html5_facebook_id = value; } }
     }
 
-    [Inspectable("option_html5_facebook_app_display_name", "Inspector_Tooltip_option_html5_facebook_app_display_name", local: false, globalkey: 1255)] 
+    [Inspectable("option_html5_facebook_app_display_name", "Inspector_Tooltip_option_html5_facebook_app_display_name", _order: 1255, IsLocalised = false)] 
     [Prefs("game.HTML5.Social.Facebook.facebook_app_display_name", sort_index: 2147483647,  "Facebook Display Name", "ggs_facebook_app_name", ePrefType.text_string)]
     public string option_html5_facebook_app_display_name {
         get => objectModel.option_html5_facebook_app_display_name;
@@ -275,14 +274,14 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     /// <summary>
     /// Enables Flurry analytics; option_html5_flurry_id supplies the id and is not checked here.
     /// </summary>
-    [Inspectable("option_html5_flurry_enable", "Inspector_Tooltip_option_html5_flurry_enable", local: false, globalkey: 1266)] 
+    [Inspectable("option_html5_flurry_enable", "Inspector_Tooltip_option_html5_flurry_enable", _order: 1266, IsLocalised = false)] 
     [Prefs("game.HTML5.Analytics.Flurry.enable", sort_index: 2147483647,  "Enable Flurry Analytics", "ggs_enable_flurry", ePrefType.boolean)]
     public bool option_html5_flurry_enable {
         get => objectModel.option_html5_flurry_enable;
         set { if (!objectModel.locked) { objectModel.option_html5_flurry_enable = value; } }
     }
 
-    [Inspectable("option_html5_flurry_id", "Inspector_Tooltip_option_html5_flurry_id", local: false, globalkey: 1277)] 
+    [Inspectable("option_html5_flurry_id", "Inspector_Tooltip_option_html5_flurry_id", _order: 1277, IsLocalised = false)] 
     [Prefs("game.HTML5.Analytics.Flurry.id", sort_index: 2147483647,  "Flurry Id", "ggs_flurry_id", ePrefType.text_string)]
     public string option_html5_flurry_id {
         get => objectModel.option_html5_flurry_id;
@@ -293,14 +292,14 @@ public class GMHtml5Options_Controller : GMOptionsBase_Controller {
     /// Enables Google Analytics; option_html5_google_tracking_id supplies the id and is not checked
     /// here.
     /// </summary>
-    [Inspectable("option_html5_google_analytics_enable", "Inspector_Tooltip_option_html5_google_analytics_enable", local: false, globalkey: 1288)] 
+    [Inspectable("option_html5_google_analytics_enable", "Inspector_Tooltip_option_html5_google_analytics_enable", _order: 1288, IsLocalised = false)] 
     [Prefs("game.HTML5.Analytics.Google.enable", sort_index: 2147483647,  "Enable Google Analytics", "ggs_enable_google_analytics", ePrefType.boolean)]
     public bool option_html5_google_analytics_enable {
         get => objectModel.option_html5_google_analytics_enable;
         set { if (!objectModel.locked) { objectModel.option_html5_google_analytics_enable = value; } }
     }
 
-    [Inspectable("option_html5_google_tracking_id", "Inspector_Tooltip_option_html5_google_tracking_id", local: false, globalkey: 1299)] 
+    [Inspectable("option_html5_google_tracking_id", "Inspector_Tooltip_option_html5_google_tracking_id", _order: 1299, IsLocalised = false)] 
     [Prefs("game.HTML5.Analytics.Google.id", sort_index: 2147483647,  "Google Analytics Id", "ggs_google_analytics_id", ePrefType.text_string)]
     public string option_html5_google_tracking_id {
         get => objectModel.option_html5_google_tracking_id;

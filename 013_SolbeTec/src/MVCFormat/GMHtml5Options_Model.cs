@@ -9,11 +9,7 @@ namespace SolbeTec.MVCFormat
 	using SolbeTec.MVC;
 	using SolbeTec.MVCFormat;
 
-	using Core.CoreOS.VMIO;
-	using Core.CoreOS.FileAPI;
 	using SolbeTec.Core;
-	using SolbeTec.Core.Errors;
-	using SolbeTec.Core.Logging;
 	using SolbeTec.Core.Utils;
 	using SolbeTec.FileAPI;
 

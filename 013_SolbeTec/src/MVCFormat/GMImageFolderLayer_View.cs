@@ -1,10 +1,5 @@
 using System;
 using System.Collections.Generic;
-using YYTexturePacker;
-using SolbeTec.CustomControlHost;
-using System.Windows.Controls;
-using SolbeTec.Executors;
-using SolbeTec.Exceptions;
 using SolbeTec.Resources;
 
 using SolbeTec.Inspector;

@@ -1,4 +1,3 @@
-using SolbeTec.EventSystem;
 using SolbeTec.MVC;
 using SolbeTec.Core;
 using SolbeTec.Inspector;

@@ -1,7 +1,5 @@
-using SolbeTec.EventSystem;
 using SolbeTec.MVC;
 using SolbeTec.Core;
-using SolbeTec.Core.Graph;
 using SolbeTec.Core.Utils;
 using System;
 using System.Runtime.Serialization;

@@ -1,7 +1,5 @@
-using SolbeTec.EventSystem;
 using SolbeTec.MVC;
 using SolbeTec.Core;
-using SolbeTec.Core.CoreException;
 using SolbeTec.MVCFormat;
 
 using System;

@@ -4,7 +4,6 @@ using SolbeTec.Core;
 using SolbeTec.Core.Utils;
 using SolbeTec.Inspector;
 using SolbeTec.MVC;
-using SolbeTec.Preferences;
 using SolbeTec.Core.Utils.Preferences;
 
 namespace SolbeTec.MVCFormat

@@ -1,21 +1,15 @@
 using System;
 using System.Runtime.Serialization;
 
-using GameMaker.Project;
 
 using Core.CoreOS.FileAPI;
-using GameMaker.Exporters;
 
 using SolbeTec.Core;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Inspector;
 using SolbeTec.FileAPI;
-using SolbeTec.Generic.Types;
 using SolbeTec.MVC;
-using SolbeTec.Services.ProjectVersion;
-using SolbeTec.Services.ProjectModel;
-using SolbeTec.Utils;
 
 namespace SolbeTec.MVCFormat
 {

@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using SolbeTec.Core.Utils;
 using SolbeTec.FileAPI;
-using SolbeTec.Generic;
 using SolbeTec.MVC;
 using SolbeTec.MVCFormat;
 using SystemCollections = System.Collections;

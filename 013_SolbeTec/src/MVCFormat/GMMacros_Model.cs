@@ -4,8 +4,6 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
 using Core.CoreOS.FileAPI;
-using GameMaker.Project;
-using RascalMessageAPI;
 using SolbeTec.Core;
 using SolbeTec.Core.Utils;
 using SolbeTec.Inspector;

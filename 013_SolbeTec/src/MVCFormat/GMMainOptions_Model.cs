@@ -1,4 +1,3 @@
-using GMSmallCore.Project.Definitions.Write;
 using System;
 using System.Collections.Generic;
 using System.Runtime;

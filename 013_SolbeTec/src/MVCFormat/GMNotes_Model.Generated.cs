@@ -8,19 +8,13 @@ namespace SolbeTec.MVCFormat
     using System.Threading.Channels;
     using System.Collections.Generic;
     using SolbeTec.Core.Utils;
-    using SolbeTec.Core.Utils.Voltron;
     using System.ComponentModel.DataAnnotations;
-    using SolbeTec.JSON;
     using SolbeTec.MVC;
     using SolbeTec.Inspector;
-    using SolbeTec.ErrorChecker;
     using SolbeTec.Core.Utils.Preferences;
-    using SolbeTec.Core.Utils.Collections;
     using System.Runtime.Serialization;
     using System.Xml.Serialization;
-    using SolbeTec.GMGraphics;
     using SolbeTec.Resources;
-    using ProjectToolLib.Config;
 
     /// <summary>
     /// DataContract means only members marked DataMember, here name, are serialised by this class.

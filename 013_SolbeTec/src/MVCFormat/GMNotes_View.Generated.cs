@@ -5,18 +5,12 @@ namespace SolbeTec.MVCFormat
     using System.Text.Json;
     using System.Threading.Channels;
     using SolbeTec.Core.Utils;
-    using SolbeTec.Core.Utils.Voltron;
     using System.ComponentModel.DataAnnotations;
-    using SolbeTec.JSON;
     using SolbeTec.MVC;
     using SolbeTec.Inspector;
-    using SolbeTec.ErrorChecker;
     using SolbeTec.Core.Utils.Preferences;
-    using SolbeTec.Core.Utils.Collections;
     using System.Xml.Serialization;
-    using SolbeTec.GMGraphics;
     using SolbeTec.Resources;
-    using ProjectToolLib.Config;
 
  /// <summary>
  /// View class for GMNotes controller.

@@ -1,16 +1,10 @@
 using SolbeTec.MVC;
 using SolbeTec.Core;
 using SolbeTec.Core.Utils;
-using SolbeTec.Core.Utils.Folders;
-using SolbeTec.Core.Types;
 using SolbeTec.Resources;
 using System;
 using SolbeTec.Inspector;
 using SolbeTec.Core.Utils.Preferences;
-using SolbeTec.Cloneable;
-using ZenlaRel.GameMaker.PropertyXML;
-using ZenlaRel.GameMaker.PropertyXML.Metadata;
-using ZenlaRel.GameMaker.PropertyXML.Values;
 
 namespace SolbeTec.MVCFormat
 {

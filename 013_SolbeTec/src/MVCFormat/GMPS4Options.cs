@@ -36,42 +36,42 @@ namespace SolbeTec.MVCFormat {
         /// dropped silently, with no exception. A caller that sets a value and reads it back gets
         /// the old value, so check locked first if the change must take effect.
         /// </summary>
-        [Inspectable("option_ps4_version", displayName: "Inspector_Tooltip_option_ps4_version")]
+        [Inspectable("option_ps4_version", _localiseddescription: "Inspector_Tooltip_option_ps4_version")]
         [Prefs("game.PlayStation 4.General.Product Information.version", theLocationCodes: int.MaxValue, theComplexTitle: "ggs_version", theTitle: "", thePrefsType: ePrefType.children, options: new object[] { 4 })]
         public BuildVersion option_ps4_version { get { return objectModel.option_ps4_version; } set { if (!objectModel.locked) { objectModel.option_ps4_version = value; } } }
-        [Inspectable("option_ps4_package_id", displayName: "Inspector_Tooltip_option_ps4_package_id")]
+        [Inspectable("option_ps4_package_id", _localiseddescription: "Inspector_Tooltip_option_ps4_package_id")]
         [Prefs("game.PlayStation 4.General.Product Information.content_id", theLocationCodes: int.MaxValue, theComplexTitle:"Package Content ID", theTitle: "ggs_content_id", thePrefsType: ePrefType.text_string)]
         public string option_ps4_package_id { get { return objectModel.option_ps4_package_id; } set { if (!objectModel.locked) { objectModel.option_ps4_package_id = value; } } }
-        [Inspectable("option_ps4_passcode", displayName: "Inspector_Tooltip_option_ps4_passcode")]
+        [Inspectable("option_ps4_passcode", _localiseddescription: "Inspector_Tooltip_option_ps4_passcode")]
         [Prefs("game.PlayStation 4.General.Product Information.passcode", theLocationCodes: int.MaxValue, theComplexTitle: "Passcode", theTitle: "ggs_passcode", thePrefsType: ePrefType.text_string)]
         public string option_ps4_passcode { get { return objectModel.option_ps4_passcode; } set { if (!objectModel.locked) { objectModel.option_ps4_passcode = value; } } }
-        [Inspectable("option_ps4_nptitleid", displayName: "Inspector_Tooltip_option_ps4_nptitleid")]
+        [Inspectable("option_ps4_nptitleid", _localiseddescription: "Inspector_Tooltip_option_ps4_nptitleid")]
         [Prefs("game.PlayStation 4.General.Product Information.title_id", theLocationCodes: int.MaxValue, theComplexTitle: "NpTitleId", theTitle:"", thePrefsType: ePrefType.text_string)]
         public string option_ps4_nptitleid { get { return objectModel.option_ps4_nptitleid; } set { if (!objectModel.locked) { objectModel.option_ps4_nptitleid = value; } } }
         /// <summary>
         /// The title secret and passcode are held as plain strings, with no transform or masking
         /// here, so any formatting or validation has to happen where they are consumed.
         /// </summary>
-        [Inspectable("option_ps4_nptitlesecret", displayName: "Inspector_Tooltip_option_ps4_nptitlesecret")]
+        [Inspectable("option_ps4_nptitlesecret", _localiseddescription: "Inspector_Tooltip_option_ps4_nptitlesecret")]
         [Prefs("game.PlayStation 4.General.Product Information.title_secret", theLocationCodes: int.MaxValue, theComplexTitle: "NpTitleSecret", theTitle: "", thePrefsType: ePrefType.text_string)]
         public string option_ps4_nptitlesecret { get { return objectModel.option_ps4_nptitlesecret; } set { if (!objectModel.locked) { objectModel.option_ps4_nptitlesecret = value; } } }
         /// <summary>
         /// The ps4_* prefs types below use their own editors, not a text box, so these values go
         /// through that gadget's handling instead of free text entry.
         /// </summary>
-        [Inspectable("option_ps4_paramsfo", displayName: "Inspector_Tooltip_option_ps4_paramsfo")]
+        [Inspectable("option_ps4_paramsfo", _localiseddescription: "Inspector_Tooltip_option_ps4_paramsfo")]
         [Prefs("game.PlayStation 4.General.Product Information.param_sfo", theLocationCodes: int.MaxValue, theComplexTitle: "PARAM.SFO", theTitle: "", thePrefsType: ePrefType.ps4_param_sfo)]
         public string option_ps4_paramsfo { get { return objectModel.option_ps4_paramsfo; } set { if (!objectModel.locked) { objectModel.option_ps4_paramsfo = value; } } }
-        [Inspectable("option_ps4_nptitledat", displayName: "Inspector_Tooltip_option_ps4_nptitledat")]
+        [Inspectable("option_ps4_nptitledat", _localiseddescription: "Inspector_Tooltip_option_ps4_nptitledat")]
         [Prefs("game.PlayStation 4.General.Product Information.np_title_dat", theLocationCodes: int.MaxValue, theComplexTitle: "nptitle.dat", theTitle: "", thePrefsType: ePrefType.ps4_np_titledat)]
         public string option_ps4_nptitledat { get { return objectModel.option_ps4_nptitledat; } set { if (!objectModel.locked) { objectModel.option_ps4_nptitledat = value; } } }
-        [Inspectable("option_ps4_trophyedit", displayName: "Inspector_Tooltip_option_ps4_trophyedit")]
+        [Inspectable("option_ps4_trophyedit", _localiseddescription: "Inspector_Tooltip_option_ps4_trophyedit")]
         [Prefs("game.PlayStation 4.General.Product Information.trophy_edit", theLocationCodes: int.MaxValue, theComplexTitle: "Trophy Editor", theTitle: "", thePrefsType: ePrefType.ps4_trophy_edit)]
         public string option_ps4_trophyedit { get { return objectModel.option_ps4_trophyedit; } set { if (!objectModel.locked) { objectModel.option_ps4_trophyedit = value; } } }
-        [Inspectable("option_ps4_shareparam", displayName: "Inspector_Tooltip_option_ps4_shareparam")]
+        [Inspectable("option_ps4_shareparam", _localiseddescription: "Inspector_Tooltip_option_ps4_shareparam")]
         [Prefs("game.PlayStation 4.General.Product Information.share_param", theLocationCodes: int.MaxValue, theComplexTitle: "Share Param", theTitle: "", thePrefsType: ePrefType.ps4_share_param)]
         public string option_ps4_shareparam { get { return objectModel.option_ps4_shareparam; } set { if (!objectModel.locked) { objectModel.option_ps4_shareparam = value; } } }
-        [Inspectable("option_ps4_pronunciation", displayName: "Inspector_Tooltip_option_ps4_pronunciation")]
+        [Inspectable("option_ps4_pronunciation", _localiseddescription: "Inspector_Tooltip_option_ps4_pronunciation")]
         [Prefs("game.PlayStation 4.General.Product Information.pronunciation", theLocationCodes: int.MaxValue, theComplexTitle: "Voice Recognition", theTitle: "", thePrefsType: ePrefType.ps4_voice_recognition)]
         public string option_ps4_pronunciation { get { return objectModel.option_ps4_pronunciation; } set { if (!objectModel.locked) { objectModel.option_ps4_pronunciation = value; } } }
 
@@ -79,7 +79,7 @@ namespace SolbeTec.MVCFormat {
         /// The image options are read as width, height, then the target file path in the package:
         /// 1920 by 1080 written to sce_sys\pic1.png. The images below follow the same order.
         /// </summary>
-        [Inspectable("option_ps4_splash_screen", displayName: "Inspector_Tooltip_option_ps4_splash_screen")]
+        [Inspectable("option_ps4_splash_screen", _localiseddescription: "Inspector_Tooltip_option_ps4_splash_screen")]
         [Prefs("game.PlayStation 4.Images.splash_screen", theLocationCodes: int.MaxValue, theComplexTitle: "Splash Screen", theTitle: "ggs_splash_screen", thePrefsType: ePrefType.image_path, options: new object[]{1920, 1080, @"sce_sys\pic1.png"})]
         public string option_ps4_splash_screen { get { return objectModel.option_ps4_splash_screen; } set { if (!objectModel.locked) { objectModel.option_ps4_splash_screen = value; } } }
         /// <summary>
@@ -87,23 +87,23 @@ namespace SolbeTec.MVCFormat {
         /// "icon". The icon and share overlay entries use the same shape, unlike the three-item
         /// screen images.
         /// </summary>
-        [Inspectable("option_ps4_save_data_icon", displayName: "Inspector_Tooltip_option_ps4_save_data_icon")]
+        [Inspectable("option_ps4_save_data_icon", _localiseddescription: "Inspector_Tooltip_option_ps4_save_data_icon")]
         [Prefs("game.PlayStation 4.Images.save_data_icon", theLocationCodes: int.MaxValue, theComplexTitle: "Save Data Icon", theTitle: "ggs_save_data_icon", thePrefsType: ePrefType.image_path, options: new object[]{228, 128, @"sce_sys\save_data.png", "", false, "icon"})]
         public string option_ps4_save_data_icon { get { return objectModel.option_ps4_save_data_icon; } set { if (!objectModel.locked) { objectModel.option_ps4_save_data_icon = value; } } }
-        [Inspectable("option_ps4_trophy_screen", displayName: "Inspector_Tooltip_option_ps4_trophy_screen")]
+        [Inspectable("option_ps4_trophy_screen", _localiseddescription: "Inspector_Tooltip_option_ps4_trophy_screen")]
         [Prefs("game.PlayStation 4.Images.trophy_screen", theLocationCodes: int.MaxValue, theComplexTitle: "Trophy Screen", theTitle: "ggs_trophy_screen", thePrefsType: ePrefType.image_path, options: new object[]{1920, 1080, @"sce_sys\pic0.png"})]
         public string option_ps4_trophy_screen { get { return objectModel.option_ps4_trophy_screen; } set { if (!objectModel.locked) { objectModel.option_ps4_trophy_screen = value; } } }
-        [Inspectable("option_ps4_interpolate_pixels", displayName: "Inspector_Tooltip_option_ps4_interpolate_pixels")]
+        [Inspectable("option_ps4_interpolate_pixels", _localiseddescription: "Inspector_Tooltip_option_ps4_interpolate_pixels")]
         [Prefs("game.PlayStation 4.Graphics.Options.interpolate_pixels", theLocationCodes: int.MaxValue, theComplexTitle: "Interpolate colours between pixels", theTitle: "ggs_interpolate_pixels", thePrefsType: ePrefType.boolean)]
         public bool option_ps4_interpolate_pixels { get { return objectModel.option_ps4_interpolate_pixels; } set { if (!objectModel.locked) { objectModel.option_ps4_interpolate_pixels = value; } } }
-        [Inspectable("option_ps4_display_cursor", displayName: "Inspector_Tooltip_option_ps4_display_cursor")]
+        [Inspectable("option_ps4_display_cursor", _localiseddescription: "Inspector_Tooltip_option_ps4_display_cursor")]
         [Prefs("game.PlayStation 4.Graphics.Options.display_cursor", theLocationCodes: int.MaxValue, theComplexTitle: "Display Cursor when Touchpad active", theTitle: "ggs_display_cursor_when_touchpad_active", thePrefsType: ePrefType.boolean)]
         public bool option_ps4_display_cursor { get { return objectModel.option_ps4_display_cursor; } set { if (!objectModel.locked) { objectModel.option_ps4_display_cursor = value; } } }
         /// <summary>
         /// A radio group stores the index of the chosen entry, so 0 is keep aspect ratio and 1 is
         /// full scale. Reordering the option strings would change what saved values mean.
         /// </summary>
-        [Inspectable("option_ps4_scale", displayName: "Inspector_Tooltip_option_ps4_scale")]
+        [Inspectable("option_ps4_scale", _localiseddescription: "Inspector_Tooltip_option_ps4_scale")]
         [Prefs("game.PlayStation 4.Graphics.Options.scale", theLocationCodes: int.MaxValue, theComplexTitle: "Scaling", theTitle: "ggs_scaling", thePrefsType: ePrefType.radio_group, options: new object[]{ "ggs_graphics_scale_keepaspectratio", "ggs_graphics_scale_fullscale" })]
         public int option_ps4_scale { get { return objectModel.option_ps4_scale; } set { if (!objectModel.locked) { objectModel.option_ps4_scale = value; } } }
         /// <summary>
@@ -111,7 +111,7 @@ namespace SolbeTec.MVCFormat {
         /// 16384x16384, each side double the one before. The property holds the chosen text, not a
         /// number.
         /// </summary>
-        [Inspectable("option_ps4_texture_page", displayName: "Inspector_Tooltip_option_ps4_texture_page")]
+        [Inspectable("option_ps4_texture_page", _localiseddescription: "Inspector_Tooltip_option_ps4_texture_page")]
         [Prefs("game.PlayStation 4.Graphics.Options.texture_page", theLocationCodes: int.MaxValue, theComplexTitle: "Texture Page Size", theTitle: "ggs_texturepage_size", thePrefsType: ePrefType.texture_page_gadget, options: new object[]{ "ps4", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192", "16384x16384" })]
         public string option_ps4_texture_page { get { return objectModel.option_ps4_texture_page; } set { if (!objectModel.locked) { objectModel.option_ps4_texture_page = value; } } }
         /// <summary>
@@ -119,13 +119,13 @@ namespace SolbeTec.MVCFormat {
         /// allows a negative value, so code reading this must not treat it as a size without
         /// checking the sign. The setter itself does no range check.
         /// </summary>
-        [Inspectable("option_ps4_max_display_width", displayName: "Inspector_Tooltip_option_ps4_max_display_width")]
+        [Inspectable("option_ps4_max_display_width", _localiseddescription: "Inspector_Tooltip_option_ps4_max_display_width")]
         [Prefs("game.PlayStation 4.Graphics.max_display_width", theLocationCodes: int.MaxValue, theComplexTitle: "", theTitle: "ggs_ps4_max_display_width", thePrefsType: ePrefType.text_int, options: new object[]{-1, 65536, @"tooltip:ggs_ps4_max_display_tooltip"})]
         public int option_ps4_max_display_width { get { return objectModel.option_ps4_max_display_width; } set { if (!objectModel.locked) { objectModel.option_ps4_max_display_width = value; } } }
         /// <summary>
         /// Same bounds and tooltip as the width, and the two are usually read as a pair.
         /// </summary>
-        [Inspectable("option_ps4_max_display_height", displayName: "Inspector_Tooltip_option_ps4_max_display_height")]
+        [Inspectable("option_ps4_max_display_height", _localiseddescription: "Inspector_Tooltip_option_ps4_max_display_height")]
         [Prefs("game.PlayStation 4.Graphics.max_display_height", theLocationCodes: int.MaxValue, theComplexTitle: "", theTitle: "ggs_ps4_max_display_height", thePrefsType: ePrefType.text_int, options: new object[]{-1, 65536, @"tooltip:ggs_ps4_max_display_tooltip"})]
         public int option_ps4_max_display_height { get { return objectModel.option_ps4_max_display_height; } set { if (!objectModel.locked) { objectModel.option_ps4_max_display_height = value; } } }
 
@@ -133,7 +133,7 @@ namespace SolbeTec.MVCFormat {
         /// 512 by 512 written to sce_sys\icon0.png, with the same extra three options as the save
         /// data icon.
         /// </summary>
-        [Inspectable("option_ps4_icon", displayName: "Inspector_Tooltip_option_ps4_icon")]
+        [Inspectable("option_ps4_icon", _localiseddescription: "Inspector_Tooltip_option_ps4_icon")]
         [Prefs("game.PlayStation 4.Images.icon", theLocationCodes: int.MaxValue, theComplexTitle: "Icon", theTitle: "ggs_icon", thePrefsType: ePrefType.image_path, options: new object[]{512, 512, @"sce_sys\icon0.png", "", false, "icon"})]
         public string option_ps4_icon { get { return objectModel.option_ps4_icon; } set { if (!objectModel.locked) { objectModel.option_ps4_icon = value; } } }
         /// <summary>
@@ -141,7 +141,7 @@ namespace SolbeTec.MVCFormat {
         /// handling for this image has to accept -1. It also sets no theComplexTitle, unlike most
         /// entries.
         /// </summary>
-        [Inspectable("option_ps4_shareoverlay_image", displayName: "Inspector_Tooltip_option_ps4_shareoverlay_image")]
+        [Inspectable("option_ps4_shareoverlay_image", _localiseddescription: "Inspector_Tooltip_option_ps4_shareoverlay_image")]
         [Prefs("game.PlayStation 4.Images.shareoverlay_image", theLocationCodes: int.MaxValue, theTitle: "ggs_share_overlay", thePrefsType: ePrefType.image_path, options: new object[]{-1, -1, @"sce_sys\shareoverlayimage.png", "", false, "icon"})]
         public string option_ps4_shareoverlay_image { get { return objectModel.option_ps4_shareoverlay_image; } set { if (!objectModel.locked) { objectModel.option_ps4_shareoverlay_image = value; } } }
 
@@ -149,26 +149,26 @@ namespace SolbeTec.MVCFormat {
         /// The debug file entries are free text paths (text_path). Nothing here checks that the
         /// file exists, so a missing or mistyped path reaches whatever reads it unchanged.
         /// </summary>
-        [Inspectable("option_ps4_nptitledat_file", displayName: "Inspector_Tooltip_option_ps4_nptitledat_file")]
+        [Inspectable("option_ps4_nptitledat_file", _localiseddescription: "Inspector_Tooltip_option_ps4_nptitledat_file")]
         [Prefs("game.PlayStation 4.debug.Files.nptitledat", theLocationCodes: int.MaxValue, theComplexTitle: "nptitle.dat path", theTitle: "", thePrefsType: ePrefType.text_path)]
         public string option_ps4_nptitledat_file { get { return objectModel.option_ps4_nptitledat_file; } set { if (!objectModel.locked) { objectModel.option_ps4_nptitledat_file = value; } } }
-        [Inspectable("option_ps4_paramsfo_file", displayName: "Inspector_Tooltip_option_ps4_paramsfo_file")]
+        [Inspectable("option_ps4_paramsfo_file", _localiseddescription: "Inspector_Tooltip_option_ps4_paramsfo_file")]
         [Prefs("game.PlayStation 4.debug.Files.paramsfo", theLocationCodes: int.MaxValue, theComplexTitle: "param.sfo path", theTitle: "", thePrefsType: ePrefType.text_path)]
         public string option_ps4_paramsfo_file { get { return objectModel.option_ps4_paramsfo_file; } set { if (!objectModel.locked) { objectModel.option_ps4_paramsfo_file = value; } } }
-        [Inspectable("option_ps4_trophy00trp_file", displayName: "Inspector_Tooltip_option_ps4_trophy00trp_file")]
+        [Inspectable("option_ps4_trophy00trp_file", _localiseddescription: "Inspector_Tooltip_option_ps4_trophy00trp_file")]
         [Prefs("game.PlayStation 4.debug.Files.trophy00trp", theLocationCodes: int.MaxValue, theComplexTitle: "trophy00.trp path", theTitle: "", thePrefsType: ePrefType.text_path)]
         public string option_ps4_trophy00trp_file { get { return objectModel.option_ps4_trophy00trp_file; } set { if (!objectModel.locked) { objectModel.option_ps4_trophy00trp_file = value; } } }
-        [Inspectable("option_ps4_shareparam_file", displayName: "Inspector_Tooltip_option_ps4_shareparam_file")]
+        [Inspectable("option_ps4_shareparam_file", _localiseddescription: "Inspector_Tooltip_option_ps4_shareparam_file")]
         [Prefs("game.PlayStation 4.debug.Files.shareparamjson", theLocationCodes: int.MaxValue, theComplexTitle: "shareparam.json path", theTitle: "", thePrefsType: ePrefType.text_path)]
         public string option_ps4_shareparam_file { get { return objectModel.option_ps4_shareparam_file; } set { if (!objectModel.locked) { objectModel.option_ps4_shareparam_file = value; } } }
         /// <summary>
         /// The key reads "prnuncationxml" and is matched as written, so correcting its spelling
         /// would stop saved values from loading.
         /// </summary>
-        [Inspectable("option_ps4_pronunciation_file", displayName: "Inspector_Tooltip_option_ps4_pronunciation_file")]
+        [Inspectable("option_ps4_pronunciation_file", _localiseddescription: "Inspector_Tooltip_option_ps4_pronunciation_file")]
         [Prefs("game.PlayStation 4.debug.Files.prnuncationxml", theLocationCodes: int.MaxValue, theComplexTitle: "pronunciation.xml path", theTitle: "", thePrefsType: ePrefType.text_path)]
         public string option_ps4_pronunciation_file { get { return objectModel.option_ps4_pronunciation_file; } set { if (!objectModel.locked) { objectModel.option_ps4_pronunciation_file = value; } } }
-        [Inspectable("option_ps4_pronunciation_sig", displayName: "Inspector_Tooltip_option_ps4_pronunciation_sig")]
+        [Inspectable("option_ps4_pronunciation_sig", _localiseddescription: "Inspector_Tooltip_option_ps4_pronunciation_sig")]
         [Prefs("game.PlayStation 4.debug.Files.pronunciationsig", theLocationCodes: int.MaxValue, theComplexTitle: "pronunciation.sig path", theTitle: "", thePrefsType: ePrefType.text_path)]
         public string option_ps4_pronunciation_sig { get { return objectModel.option_ps4_pronunciation_sig; } set { if (!objectModel.locked) { objectModel.option_ps4_pronunciation_sig = value; } } }
 
@@ -177,10 +177,10 @@ namespace SolbeTec.MVCFormat {
         /// the Neo pair below allows up to 3800, so the two groups must not be swapped or share a
         /// limit.
         /// </summary>
-        [Inspectable("option_ps4_onion", displayName: "Inspector_Tooltip_option_ps4_onion")]
+        [Inspectable("option_ps4_onion", _localiseddescription: "Inspector_Tooltip_option_ps4_onion")]
         [Prefs("game.PlayStation 4.General.Base_Unit_Memory.base_onion", theLocationCodes: int.MaxValue, theTitle: "ggs_onion", thePrefsType: ePrefType.text_int, options: new object[]{100, 3300, @"tooltip:ggs_ps4_onion_memory_tooltip"})]
         public int option_ps4_onion { get { return objectModel.option_ps4_onion; } set { if (!objectModel.locked) { objectModel.option_ps4_onion = value; } } }
-        [Inspectable("option_ps4_garlic", displayName: "Inspector_Tooltip_option_ps4_garlic")]
+        [Inspectable("option_ps4_garlic", _localiseddescription: "Inspector_Tooltip_option_ps4_garlic")]
         [Prefs("game.PlayStation 4.General.Base_Unit_Memory.base_garlic", theLocationCodes: int.MaxValue, theTitle: "ggs_garlic", thePrefsType: ePrefType.text_int, options: new object[]{100, 3300, @"tooltip:ggs_ps4_garlic_memory_tooltip"})]
         public int option_ps4_garlic { get { return objectModel.option_ps4_garlic; } set { if (!objectModel.locked) { objectModel.option_ps4_garlic = value; } } }
         /// <summary>
@@ -188,10 +188,10 @@ namespace SolbeTec.MVCFormat {
         /// differs only in its key and upper bound, so the settings page tells them apart by their
         /// group.
         /// </summary>
-        [Inspectable("option_ps4_neo_onion", displayName: "Inspector_Tooltip_option_ps4_neo_onion")]
+        [Inspectable("option_ps4_neo_onion", _localiseddescription: "Inspector_Tooltip_option_ps4_neo_onion")]
         [Prefs("game.PlayStation 4.General.Neo_Memory.neo_onion", theLocationCodes: int.MaxValue, theTitle: "ggs_onion", thePrefsType: ePrefType.text_int, options: new object[]{100, 3800, @"tooltip:ggs_ps4_onion_memory_tooltip"})]
         public int option_ps4_neo_onion { get { return objectModel.option_ps4_neo_onion; } set { if (!objectModel.locked) { objectModel.option_ps4_neo_onion = value; } } }
-        [Inspectable("option_ps4_neo_garlic", displayName: "Inspector_Tooltip_option_ps4_neo_garlic")]
+        [Inspectable("option_ps4_neo_garlic", _localiseddescription: "Inspector_Tooltip_option_ps4_neo_garlic")]
         [Prefs("game.PlayStation 4.General.Neo_Memory.neo_garlic", theLocationCodes: int.MaxValue, theTitle: "ggs_garlic", thePrefsType: ePrefType.text_int, options: new object[]{100, 3800, @"tooltip:ggs_ps4_garlic_memory_tooltip"})]
         public int option_ps4_neo_garlic { get { return objectModel.option_ps4_neo_garlic; } set { if (!objectModel.locked) { objectModel.option_ps4_neo_garlic = value; } } }
 

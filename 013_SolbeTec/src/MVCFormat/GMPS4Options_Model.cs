@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Core.CoreOS.FileAPI;
-using Core.CoreOS.FileAPI.FileData;
 using SolbeTec.MVC;
 
 

@@ -3,7 +3,6 @@ using SolbeTec.Inspector;
 using SolbeTec.MVC;
 using SolbeTec.MVC.Sequences;
 using SolbeTec.MVCFormat;
-using CoreResources;
 
 namespace SolbeTec.MVCFormat
 {

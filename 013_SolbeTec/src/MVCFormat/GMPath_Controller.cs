@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing.Design;
-using SolbeTec.Controls;
 using SolbeTec.Inspector;
 using SolbeTec.MVC;
 namespace SolbeTec.MVCFormat

@@ -2,7 +2,6 @@
 
 using System;
 using System.Collections.Generic;
-using SolbeTec.Controls;
 using SolbeTec.Inspector;
 using SolbeTec.MVC;
 

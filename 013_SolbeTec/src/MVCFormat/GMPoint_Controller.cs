@@ -1,6 +1,5 @@
 using System;
 using System.Drawing.Design;
-using SolbeTec.Controls;
 using SolbeTec.Inspector;
 using SolbeTec.MVC;
 namespace SolbeTec.MVCFormat

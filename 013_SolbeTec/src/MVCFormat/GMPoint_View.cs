@@ -1,7 +1,6 @@
 #region Using
 
 using System;
-using SolbeTec.Controls;
 using SolbeTec.Inspector;
 using SolbeTec.MVC;
 

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using SolbeTec.MVC;
 using SolbeTec.Resources;
-using SolbeTec.Json;
 using SolbeTec.Inspector;
 using System.Reflection;
 using SolbeTec.Core.Utils;
-using SolbeTec.Core.Platforms;
 using System.Runtime.Serialization;
 
 namespace SolbeTec.MVCFormat

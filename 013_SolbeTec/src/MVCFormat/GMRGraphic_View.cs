@@ -1,9 +1,5 @@
 using System;
 using SolbeTec.Core.Utils;
-using SolbeTec.Data.GMLists;
-using SolbeTec.Data.Rooms;
-using SolbeTec.Generics;
-using SolbeTec.Media;
 using SolbeTec.MVC;
 using SolbeTec.Resources;
 

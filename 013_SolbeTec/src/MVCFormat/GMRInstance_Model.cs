@@ -4,18 +4,12 @@ namespace SolbeTec.MVCFormat
 {
     using System;
 
-    using GameMakerStudio;
-    using GameMakerStudio.Utils;
     using SolbeTec.FileAPI;
     using SolbeTec.MVC;
     using SolbeTec.Resources;
 
-    using NORVIROGameMakerLib.Utils;
-    using NORVIROGameMakerLib.Resources;
-    using NORVIROGameMakerLib.FileAPI;
 
     using SolbeTec.Core.Utils;
-    using SolbeTec.Core.Utils.FileSystem;
 
     using System.Collections.Generic;
     using System.IO;

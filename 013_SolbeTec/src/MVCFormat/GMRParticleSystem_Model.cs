@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.Serialization;
-using SolbeTec.Core.ProjectUpgrade;
 using SolbeTec.Core.Utils;
 using SolbeTec.MVC;
 

@@ -4,7 +4,6 @@ using SolbeTec.MVC;
 using SolbeTec.Resources;
 
 using SolbeTec.Inspector;
-using SolbeTec.Core.Logging;
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.MVCFormat

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Igor.Compiler;
-using Igor.Compiler.ObjDefinitions;
 using SolbeTec.Inspector;
 using SolbeTec.MVC;
 using SolbeTec.Resources;

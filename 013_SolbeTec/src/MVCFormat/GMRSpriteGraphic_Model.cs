@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using SolbeTec.Core.Utils;
-using SolbeTec.Data.Room.Graphics;
-using SolbeTec.Data.Rooms;
-using SolbeTec.GM;
-using SolbeTec.Generics;
 using SolbeTec.MVC;
 using SolbeTec.Resources;
 

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using SolbeTec.MVC;
-using SolbeTec.Resources;
 using System.Reflection;
 using SolbeTec.Inspector;
-using SolbeTec.Core.Logging;
 
 
 namespace SolbeTec.MVCFormat

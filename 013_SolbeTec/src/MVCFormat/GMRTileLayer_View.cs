@@ -1,10 +1,8 @@
 using System;
 
 using SolbeTec.MVC;
-using SolbeTec.Resources;
 
 using SolbeTec.Inspector;
-using SolbeTec.Core.Logging;
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.MVCFormat

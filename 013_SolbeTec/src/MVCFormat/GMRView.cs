@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using CoreResources;
 using SolbeTec.MVC;
 using SolbeTec.Inspector;
-using ProjectCommon;
-using GameMaker;
-using ProjectToolLib.Extensions;
 
 namespace SolbeTec.MVCFormat
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 
-using SolbeTec.Serialization;
 using SolbeTec;
 using SolbeTec.Core.Utils;
 using SolbeTec.MVC;

@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using SolbeTec.Inspector;
 using SolbeTec.MVC;
-using SolbeTec.MVC.Configs;
 using SolbeTec.MVC.Sequences;
 
 // ------------------------------ VIEW ---------------------------------------
@@ -54,11 +53,8 @@ namespace SolbeTec.MVCFormat
 	using System.Reflection;
 	using SolbeTec;
 	using SolbeTec.Core;
-	using SolbeTec.Json;
 	using SolbeTec.Inspector;
 	using SolbeTec.MVC;
-	using SolbeTec.MVC.MVCUtils;
-	using SolbeTec.MVC.Configs;
 	using SolbeTec.MVC.Sequences;
 
 	[DataContract]
@@ -211,8 +207,6 @@ namespace SolbeTec.MVCFormat
 	using System.Collections.Generic;
 	using SolbeTec.Core;
 	using SolbeTec.MVC;
-	using SolbeTec.MVC.MVCUtils;
-	using SolbeTec.MVC.Configs;
 
 	using SolbeTec.MVC.Sequences;
 
@@ -300,11 +294,8 @@ namespace SolbeTec.MVCFormat
 	using System.Reflection;
 	using SolbeTec;
 	using SolbeTec.Core;
-	using SolbeTec.Json;
 	using SolbeTec.Inspector;
 	using SolbeTec.MVC;
-	using SolbeTec.MVC.MVCUtils;
-	using SolbeTec.MVC.Configs;
 	using SolbeTec.MVC.Sequences;
 
 	[DataContract]
@@ -438,8 +429,6 @@ namespace SolbeTec.MVCFormat
 	using System.Collections.Generic;
 	using SolbeTec.Core;
 	using SolbeTec.MVC;
-	using SolbeTec.MVC.MVCUtils;
-	using SolbeTec.MVC.Configs;
 
 	using SolbeTec.MVC.Sequences;
 
@@ -528,11 +517,8 @@ namespace SolbeTec.MVCFormat
 	using SolbeTec;
 	using SolbeTec.Core;
 	using SolbeTec.Core.Utils;
-	using SolbeTec.Json;
 	using SolbeTec.Inspector;
 	using SolbeTec.MVC;
-	using SolbeTec.MVC.MVCUtils;
-	using SolbeTec.MVC.Configs;
 	using SolbeTec.MVC.Sequences;
 
 	[DataContract]
@@ -728,8 +714,6 @@ namespace SolbeTec.MVCFormat
 	using SolbeTec.Core;
 	using SolbeTec.Core.Utils;
 	using SolbeTec.MVC;
-	using SolbeTec.MVC.MVCUtils;
-	using SolbeTec.MVC.Configs;
 
 	using SolbeTec.MVC.Sequences;
 

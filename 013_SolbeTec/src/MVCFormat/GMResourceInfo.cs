@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SolbeTec.Core.Utils;
-using SolbeTec.Generic;
 using SolbeTec.Inspector;
-using SolbeTec.Json;
 using SolbeTec.MVC;
 using SolbeTec.Resources;
 

@@ -6,7 +6,6 @@ using System.IO;
 using Newtonsoft.Json.Linq;
 using SolbeTec.MVC;
 using SolbeTec.Core;
-using SolbeTec.Setup;
 using SolbeTec;
 
 namespace SolbeTec.MVCFormat

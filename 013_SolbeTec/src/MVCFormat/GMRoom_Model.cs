@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using SolbeTec.MVC;
-using SolbeTec.MVC.v2_0;
 using SolbeTec.FileAPI;
 using SolbeTec.Core.Utils;
 

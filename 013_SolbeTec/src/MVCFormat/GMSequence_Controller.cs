@@ -4,9 +4,6 @@ using SolbeTec.Inspector;
 using SolbeTec.MVC;
 using SolbeTec.Core;
 using SolbeTec.Core.Utils;
-using PropertyGrid = SolbeTec.GUI.PropertyGrid;
-using PropertyWrapper = SolbeTec.Inspector.InspectableProperty;
-using SelectionItem = SolbeTec.Inspector.CustomizableSelectable.Item;
 
 namespace SolbeTec.MVCFormat
 {

@@ -1,9 +1,6 @@
 using System;
 using SolbeTec.Inspector;
 using SolbeTec.MVC;
-using PropertyGrid = SolbeTec.GUI.PropertyGrid;
-using PropertyWrapper = SolbeTec.Inspector.InspectableProperty;
-using SelectionItem = SolbeTec.Inspector.CustomizableSelectable.Item;
 
 namespace SolbeTec.MVCFormat
 {

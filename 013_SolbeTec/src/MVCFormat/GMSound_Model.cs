@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.Serialization;
-using SolbeTec.IO;
 using SolbeTec.MVC;
 using SolbeTec.Resources;
 
@@ -460,7 +459,7 @@ namespace SolbeTec.MVCFormat
 		/// group. Guid.Empty means no group has been assigned.
 		/// </summary>
 		[DataMember]
-		[Configurable]
+		[Configurable("audioGroupGuid")]
 		public Guid audioGroupGuid
 		{
 			get

@@ -3,7 +3,6 @@ using System;
 using SolbeTec.Resources;
 using SolbeTec;
 using SolbeTec.MVC;
-using SolbeTec.Variables;
 using SolbeTec.Inspector;
 
 namespace SolbeTec.MVCFormat

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using GameMaker.IO;
 using SolbeTec;
 using SolbeTec.Core;
 using SolbeTec.MVC;
-using SolbeTec.Variables;
 using System.Runtime.Serialization;
 
 namespace SolbeTec.MVCFormat

@@ -6,11 +6,8 @@ using SolbeTec;
 using SolbeTec.Core;
 using SolbeTec.MVC;
 using SolbeTec.Inspector;
-using SolbeTec.Variables;
 using SolbeTec.Resources;
 using System.Runtime.Serialization;
-using GameMaker.IO;
-using YYProject.XML;
 
 /// 
 /// WARNING: THIS IS AN MVC 1.1 MODEL

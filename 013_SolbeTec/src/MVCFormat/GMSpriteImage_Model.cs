@@ -4,11 +4,9 @@ using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
-using GameMaker.IO;
 using SolbeTec;
 using SolbeTec.Core;
 using SolbeTec.MVC;
-using SolbeTec.Variables;
 
 namespace SolbeTec.MVCFormat
 {

@@ -2,7 +2,6 @@ using System;
 
 using SolbeTec;
 using SolbeTec.MVC;
-using SolbeTec.Variables;
 using SolbeTec.Core;
 
 namespace SolbeTec.MVCFormat

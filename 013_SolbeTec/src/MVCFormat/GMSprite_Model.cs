@@ -8,16 +8,10 @@ using System.Collections;
 
 using Core.CoreOS.FileAPI;
 using SolbeTec.FileAPI;
-using SolbeTec.MVCFormat.GMS.Assets;
-using SolbeTec.FileAPI.Commands;
 using SolbeTec.MVC;
-using SolbeTec.MVC.Events;
 using SolbeTec.MVC.Sequences;
-using SolbeTec.ProjectTool.EventPipeline;
 using SolbeTec.GMX;
-using SolbeTec.Resources;
 using SolbeTec.Core.Utils;
-using CoreResources;
 
 namespace SolbeTec.MVCFormat
 {

@@ -2,7 +2,6 @@ using System;
 using SolbeTec.Inspector;
 
 using SolbeTec.MVC;
-using GMConfig = SolbeTec.MVC.GMConfig;
 
 namespace SolbeTec.MVCFormat
 {

@@ -4,10 +4,8 @@ using System.Reflection;
 
 
 using System.Runtime.Serialization;
-using SolbeTec.Serialization;
 
 using SolbeTec.MVC;
-using GMConfig = SolbeTec.MVC.GMConfig;
 
 namespace SolbeTec.MVCFormat
 {

@@ -1,6 +1,5 @@
 using System;
 using SolbeTec.MVC;
-using GMConfig = SolbeTec.MVC.GMConfig;
 
 namespace SolbeTec.MVCFormat
 {

@@ -1,4 +1,3 @@
-using GameMaker.Sequences;
 using SolbeTec.MVC;
 using SolbeTec.MVC.Sequences;
 namespace SolbeTec.MVCFormat

@@ -1,6 +1,4 @@
 using System;
-using SolbeTec.Core.Models;
-using SolbeTec.Core.RPCModels;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Inspector;

@@ -1,10 +1,7 @@
 namespace SolbeTec.MVCFormat
 {
-    using SolbeTec.CodeGeneration;
     using SolbeTec.Inspector;
-    using SolbeTec.Log;
     using SolbeTec.MVC;
-    using SolbeTec.Serialization;
     using global::System;
     using global::System.Collections;
     using global::System.Collections.Generic;

@@ -2,10 +2,8 @@ using SolbeTec.MVCFormat;
 using SolbeTec.MVC;
 using System;
 using System.Collections.Generic;
-using SolbeTec.Events;
 using SolbeTec.Inspector;
 using System.Runtime.Serialization;
-using SolbeTec.GUISystem;
 
 namespace SolbeTec.MVCFormat
 {

@@ -1,16 +1,10 @@
-using GameMakerStudio.CloudGames;
 using SolbeTec.Core;
 using SolbeTec.Core.Utils;
 using SolbeTec.Inspector;
 using SolbeTec.MVC;
-using SolbeTec.ProjectStructure;
-using SolbeTec.Support.Utils;
-using SolbeTec.Utils;
 using System;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
-using SolbeTec.Inspector.CustomProperties;
-using SolbeTec.Inspector.CustomProperties.ScreenConfig;
 
 namespace SolbeTec.MVCFormat
 {
@@ -19,7 +13,7 @@ namespace SolbeTec.MVCFormat
 	/// with the two frozen-check attributes, and only then the write to the model. A new property
 	/// added here needs both attributes and the matching name string to behave like its neighbours.
 	/// </summary>
-	[Inspectable(nameKey = "GMRSpriteGraphic", order = 1872, IsLocalised = false)]
+	[Inspectable(LocalisedName = "GMRSpriteGraphic", Order = 1872, IsLocalised = false)]
 	public class GMRSpriteGraphic_Controller : GMRItem_Controller
 	{
 		/// <summary>
@@ -54,7 +48,7 @@ namespace SolbeTec.MVCFormat
 		#region zzAccessors
 		#region ReadWrite
 		#region parentItem
-		[Inspectable(nameKey = "parentItem", tooltipKey = "Inspector_Tooltip_parentItem", order = 1901, IsLocalised = false)]
+		[Inspectable(LocalisedName = "parentItem", LocalisedDescription = "Inspector_Tooltip_parentItem", Order = 1901, IsLocalised = false)]
 		public GMRSpriteGraphic_View parentItem
 		{
 			get
@@ -73,7 +67,7 @@ namespace SolbeTec.MVCFormat
 		}
 		#endregion
 		#region sprView
-		[Inspectable(nameKey = "sprView", tooltipKey = "Inspector_Tooltip_sprView", order = 1913, IsLocalised = false)]
+		[Inspectable(LocalisedName = "sprView", LocalisedDescription = "Inspector_Tooltip_sprView", Order = 1913, IsLocalised = false)]
 		[LocalisedRoomItemOwnerLayerFrozenCheck(LocaliseErrorMessage = "Validation_ItemOwnerLayerFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemOwnerLayerFrozenConfirm")]
 		[LocalisedRoomItemFrozenCheck(LocaliseErrorMessage = "Validation_ItemFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemFrozenConfirm")]
 		public GMSprite_View sprView
@@ -96,7 +90,7 @@ namespace SolbeTec.MVCFormat
 		}
 		#endregion
 		#region spriteId
-		[Inspectable(nameKey = "spriteId", tooltipKey = "Inspector_Tooltip_spriteId", order = 1923, IsLocalised = false)]
+		[Inspectable(LocalisedName = "spriteId", LocalisedDescription = "Inspector_Tooltip_spriteId", Order = 1923, IsLocalised = false)]
 		public Guid spriteId
 		{
 			get
@@ -112,7 +106,7 @@ namespace SolbeTec.MVCFormat
 		}
 		#endregion
 		#region headPosition
-		[Inspectable(nameKey = "headPosition", tooltipKey = "Inspector_Tooltip_headPosition", order = 1935, IsLocalised = false)]
+		[Inspectable(LocalisedName = "headPosition", LocalisedDescription = "Inspector_Tooltip_headPosition", Order = 1935, IsLocalised = false)]
 		[LocalisedRoomItemOwnerLayerFrozenCheck(LocaliseErrorMessage = "Validation_ItemOwnerLayerFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemOwnerLayerFrozenConfirm")]
 		[LocalisedRoomItemFrozenCheck(LocaliseErrorMessage = "Validation_ItemFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemFrozenConfirm")]
 		public float headPosition
@@ -130,7 +124,7 @@ namespace SolbeTec.MVCFormat
 		}
 		#endregion
 		#region colour
-		[Inspectable(nameKey = "colour", tooltipKey = "Inspector_Tooltip_colour", order = 1947, IsLocalised = false)]
+		[Inspectable(LocalisedName = "colour", LocalisedDescription = "Inspector_Tooltip_colour", Order = 1947, IsLocalised = false)]
 		[LocalisedRoomItemOwnerLayerFrozenCheck(LocaliseErrorMessage = "Validation_ItemOwnerLayerFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemOwnerLayerFrozenConfirm")]
 		[LocalisedRoomItemFrozenCheck(LocaliseErrorMessage = "Validation_ItemFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemFrozenConfirm")]
 		public Colour colour
@@ -148,7 +142,7 @@ namespace SolbeTec.MVCFormat
 		}
 		#endregion
 		#region rotation
-		[Inspectable(nameKey = "rotation", tooltipKey = "Inspector_Tooltip_rotation", order = 1959, IsLocalised = false)]
+		[Inspectable(LocalisedName = "rotation", LocalisedDescription = "Inspector_Tooltip_rotation", Order = 1959, IsLocalised = false)]
 		[LocalisedRoomItemOwnerLayerFrozenCheck(LocaliseErrorMessage = "Validation_ItemOwnerLayerFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemOwnerLayerFrozenConfirm")]
 		[LocalisedRoomItemFrozenCheck(LocaliseErrorMessage = "Validation_ItemFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemFrozenConfirm")]
 		public float rotation
@@ -168,7 +162,7 @@ namespace SolbeTec.MVCFormat
 		}
 		#endregion
 		#region scaleX
-		[Inspectable(nameKey = "scaleX", tooltipKey = "Inspector_Tooltip_scaleX", order = 1971, IsLocalised = false)]
+		[Inspectable(LocalisedName = "scaleX", LocalisedDescription = "Inspector_Tooltip_scaleX", Order = 1971, IsLocalised = false)]
 		[LocalisedRoomItemOwnerLayerFrozenCheck(LocaliseErrorMessage = "Validation_ItemOwnerLayerFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemOwnerLayerFrozenConfirm")]
 		[LocalisedRoomItemFrozenCheck(LocaliseErrorMessage = "Validation_ItemFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemFrozenConfirm")]
 		public float scaleX
@@ -188,7 +182,7 @@ namespace SolbeTec.MVCFormat
 		}
 		#endregion
 		#region scaleY
-		[Inspectable(nameKey = "scaleY", tooltipKey = "Inspector_Tooltip_scaleY", order = 1983, IsLocalised = false)]
+		[Inspectable(LocalisedName = "scaleY", LocalisedDescription = "Inspector_Tooltip_scaleY", Order = 1983, IsLocalised = false)]
 		[LocalisedRoomItemOwnerLayerFrozenCheck(LocaliseErrorMessage = "Validation_ItemOwnerLayerFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemOwnerLayerFrozenConfirm")]
 		[LocalisedRoomItemFrozenCheck(LocaliseErrorMessage = "Validation_ItemFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemFrozenConfirm")]
 		public float scaleY
@@ -206,7 +200,7 @@ namespace SolbeTec.MVCFormat
 		}
 		#endregion
 		#region flipX
-		[Inspectable(nameKey = "flipX", tooltipKey = "Inspector_Tooltip_flipX", order = 1995, IsLocalised = false)]
+		[Inspectable(LocalisedName = "flipX", LocalisedDescription = "Inspector_Tooltip_flipX", Order = 1995, IsLocalised = false)]
 		[LocalisedRoomItemOwnerLayerFrozenCheck(LocaliseErrorMessage = "Validation_ItemOwnerLayerFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemOwnerLayerFrozenConfirm")]
 		[LocalisedRoomItemFrozenCheck(LocaliseErrorMessage = "Validation_ItemFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemFrozenConfirm")]
 		public bool flipX
@@ -224,7 +218,7 @@ namespace SolbeTec.MVCFormat
 		}
 		#endregion
 		#region flipY
-		[Inspectable(nameKey = "flipY", tooltipKey = "Inspector_Tooltip_flipY", order = 2007, IsLocalised = false)]
+		[Inspectable(LocalisedName = "flipY", LocalisedDescription = "Inspector_Tooltip_flipY", Order = 2007, IsLocalised = false)]
 		[LocalisedRoomItemOwnerLayerFrozenCheck(LocaliseErrorMessage = "Validation_ItemOwnerLayerFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemOwnerLayerFrozenConfirm")]
 		[LocalisedRoomItemFrozenCheck(LocaliseErrorMessage = "Validation_ItemFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemFrozenConfirm")]
 		public bool flipY
@@ -242,7 +236,7 @@ namespace SolbeTec.MVCFormat
 		}
 		#endregion
 		#region animationFPS
-		[Inspectable(nameKey = "animationFPS", tooltipKey = "Inspector_Tooltip_animationFPS", order = 2019, IsLocalised = false)]
+		[Inspectable(LocalisedName = "animationFPS", LocalisedDescription = "Inspector_Tooltip_animationFPS", Order = 2019, IsLocalised = false)]
 		[LocalisedRoomItemOwnerLayerFrozenCheck(LocaliseErrorMessage = "Validation_ItemOwnerLayerFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemOwnerLayerFrozenConfirm")]
 		[LocalisedRoomItemFrozenCheck(LocaliseErrorMessage = "Validation_ItemFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemFrozenConfirm")]
 		public float animationFPS
@@ -263,7 +257,7 @@ namespace SolbeTec.MVCFormat
 		}
 		#endregion
 		#region animationSpeedType
-		[Inspectable(nameKey = "animationSpeedType", tooltipKey = "Inspector_Tooltip_animationSpeedType", order = 2031, IsLocalised = false)]
+		[Inspectable(LocalisedName = "animationSpeedType", LocalisedDescription = "Inspector_Tooltip_animationSpeedType", Order = 2031, IsLocalised = false)]
 		[LocalisedRoomItemOwnerLayerFrozenCheck(LocaliseErrorMessage = "Validation_ItemOwnerLayerFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemOwnerLayerFrozenConfirm")]
 		[LocalisedRoomItemFrozenCheck(LocaliseErrorMessage = "Validation_ItemFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemFrozenConfirm")]
 		public eAnimSpeedType animationSpeedType
@@ -281,7 +275,7 @@ namespace SolbeTec.MVCFormat
 		}
 		#endregion
 		#region userdefined_animFPS
-		[Inspectable(nameKey = "userdefined_animFPS", tooltipKey = "Inspector_Tooltip_userdefined_animFPS", order = 2043, IsLocalised = false)]
+		[Inspectable(LocalisedName = "userdefined_animFPS", LocalisedDescription = "Inspector_Tooltip_userdefined_animFPS", Order = 2043, IsLocalised = false)]
 		[LocalisedRoomItemOwnerLayerFrozenCheck(LocaliseErrorMessage = "Validation_ItemOwnerLayerFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemOwnerLayerFrozenConfirm")]
 		[LocalisedRoomItemFrozenCheck(LocaliseErrorMessage = "Validation_ItemFrozen", DontShowWarningPreference = "cloud.Room Editor.Confirm Dialogs.ItemFrozenConfirm")]
 		public bool userdefined_animFPS

@@ -3,10 +3,6 @@ namespace SolbeTec.MVCFormat
   using System;
   using System.Runtime.Serialization;
   using SolbeTec.Core;
-  using SolbeTec.Core.GMS;
-  using SolbeTec.Core.Runtime;
-  using SolbeTec.Exceptions;
-  using SolbeTec.GMJsonLibraryRuntime;
   using SolbeTec.Inspector;
   using SolbeTec.MVC;
   using SolbeTec.MVC.Sequences;
@@ -273,12 +269,12 @@ namespace SolbeTec.MVCFormat
     /// Code tracks draw nothing on the canvas or dope sheet, so both lookups return null and
     /// callers must accept that.
     /// </summary>
-    public override SolbeTec.MVC.Sequences.CanvasItem getCanvasItem(SolbeTec.GMLibrary.DragDrop.SequenceCanvas canvas, SolbeTec.MVC.Sequences.IKeyframe keyframe)
+    public override SolbeTec.CanvasItem getCanvasItem(SolbeTec.SequenceCanvas canvas, SolbeTec.MVC.Sequences.IKeyframe keyframe)
     {
       return null;
     }
 
-    public override SolbeTec.MVC.Sequences.SequenceDopeSheetKey getDopeSheetKey(SolbeTec.MVC.Sequences.SequenceDopeSheet dopesheet, SolbeTec.MVC.Sequences.IKeyframe keyframe)
+    public override SolbeTec.SequenceDopeSheetKey getDopeSheetKey(SolbeTec.SequenceDopeSheet dopesheet, SolbeTec.MVC.Sequences.IKeyframe keyframe)
     {
       return null;
     }
@@ -348,12 +344,12 @@ namespace SolbeTec.MVCFormat
       objectModel.setKeyframeStore(_store);
     }
 
-    public override SolbeTec.MVC.Sequences.CanvasItem getCanvasItem(SolbeTec.GMLibrary.DragDrop.SequenceCanvas canvas, SolbeTec.MVC.Sequences.IKeyframe keyframe)
+    public override SolbeTec.CanvasItem getCanvasItem(SolbeTec.SequenceCanvas canvas, SolbeTec.MVC.Sequences.IKeyframe keyframe)
     {
       return objectModel.getCanvasItem(canvas, keyframe);
     }
 
-    public override SolbeTec.MVC.Sequences.SequenceDopeSheetKey getDopeSheetKey(SolbeTec.MVC.Sequences.SequenceDopeSheet dopesheet, SolbeTec.MVC.Sequences.IKeyframe keyframe)
+    public override SolbeTec.SequenceDopeSheetKey getDopeSheetKey(SolbeTec.SequenceDopeSheet dopesheet, SolbeTec.MVC.Sequences.IKeyframe keyframe)
     {
       return objectModel.getDopeSheetKey(dopesheet, keyframe);
     }

@@ -2,10 +2,6 @@ namespace SolbeTec.MVCFormat
 {
   using System;
   using SolbeTec.Core;
-  using SolbeTec.Core.GMS;
-  using SolbeTec.Core.Runtime;
-  using SolbeTec.Exceptions;
-  using SolbeTec.GMJsonLibraryRuntime;
   using SolbeTec.Inspector;
   using SolbeTec.MVC;
   using SolbeTec.MVC.Sequences;
@@ -92,12 +88,12 @@ namespace SolbeTec.MVCFormat
       objectModel.setKeyframeStore(_store);
     }
 
-    public override SolbeTec.MVC.Sequences.CanvasItem getCanvasItem(SolbeTec.GMLibrary.DragDrop.SequenceCanvas canvas, SolbeTec.MVC.Sequences.IKeyframe keyframe)
+    public override SolbeTec.CanvasItem getCanvasItem(SolbeTec.SequenceCanvas canvas, SolbeTec.MVC.Sequences.IKeyframe keyframe)
     {
       return objectModel.getCanvasItem(canvas, keyframe);
     }
 
-    public override SolbeTec.MVC.Sequences.SequenceDopeSheetKey getDopeSheetKey(SolbeTec.MVC.Sequences.SequenceDopeSheet dopesheet, SolbeTec.MVC.Sequences.IKeyframe keyframe)
+    public override SolbeTec.SequenceDopeSheetKey getDopeSheetKey(SolbeTec.SequenceDopeSheet dopesheet, SolbeTec.MVC.Sequences.IKeyframe keyframe)
     {
       return objectModel.getDopeSheetKey(dopesheet, keyframe);
     }

@@ -6,17 +6,9 @@ namespace SolbeTec.MVCFormat
   using SolbeTec.Inspector;
   using SolbeTec.MVC;
   using SolbeTec.Core;
-  using SolbeTec.GMJsonLibraryRuntime;
-  using SolbeTec.Preferences;
-  using SolbeTec.Core.GMS;
-  using SolbeTec.MacroManager;
-  using SolbeTec.Exceptions;
   using System.Reflection;
-  using SolbeTec.Core.Runtime;
-  using SolbeTec.Dependencies;
   using SolbeTec.MVC.Sequences;
   using System.Diagnostics.CodeAnalysis;
-  using GMSplatDataRuntime;
 
   #region --- Model ---
 
@@ -344,12 +336,12 @@ namespace SolbeTec.MVCFormat
     /// <summary>
     /// Sprite-frame tracks supply no canvas item or dope-sheet key here; callers get null.
     /// </summary>
-    public override SolbeTec.MVC.Sequences.CanvasItem getCanvasItem(SolbeTec.GMLibrary.DragDrop.SequenceCanvas canvas, SolbeTec.MVC.Sequences.IKeyframe keyframe)
+    public override SolbeTec.CanvasItem getCanvasItem(SolbeTec.SequenceCanvas canvas, SolbeTec.MVC.Sequences.IKeyframe keyframe)
     {
       return null;
     }
 
-    public override SolbeTec.MVC.Sequences.SequenceDopeSheetKey getDopeSheetKey(SolbeTec.MVC.Sequences.SequenceDopeSheet dopesheet, SolbeTec.MVC.Sequences.IKeyframe keyframe)
+    public override SolbeTec.SequenceDopeSheetKey getDopeSheetKey(SolbeTec.SequenceDopeSheet dopesheet, SolbeTec.MVC.Sequences.IKeyframe keyframe)
     {
       return null;
     }
@@ -453,12 +445,12 @@ namespace SolbeTec.MVCFormat
       return objectModel.findFrameById(_id);
     }
 
-    public override SolbeTec.MVC.Sequences.CanvasItem getCanvasItem(SolbeTec.GMLibrary.DragDrop.SequenceCanvas canvas, SolbeTec.MVC.Sequences.IKeyframe keyframe)
+    public override SolbeTec.CanvasItem getCanvasItem(SolbeTec.SequenceCanvas canvas, SolbeTec.MVC.Sequences.IKeyframe keyframe)
     {
       return objectModel.getCanvasItem(canvas, keyframe);
     }
 
-    public override SolbeTec.MVC.Sequences.SequenceDopeSheetKey getDopeSheetKey(SolbeTec.MVC.Sequences.SequenceDopeSheet dopesheet, SolbeTec.MVC.Sequences.IKeyframe keyframe)
+    public override SolbeTec.SequenceDopeSheetKey getDopeSheetKey(SolbeTec.SequenceDopeSheet dopesheet, SolbeTec.MVC.Sequences.IKeyframe keyframe)
     {
       return objectModel.getDopeSheetKey(dopesheet, keyframe);
     }

@@ -1,4 +1,3 @@
-using GMSCLibrary;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Json;
+using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -26,6 +30,37 @@ namespace SolbeTec.Core.Utils.FileAPI
                 Formatting = _indent ? Formatting.Indented : Formatting.None,
             };
             return JsonConvert.SerializeObject(_data, settings);
+        }
+
+        /// <summary>The settings every 2.2 (MVC) model file is read and written with: dictionaries as Key/Value lists.</summary>
+        public static DataContractJsonSerializerSettings GetCommonSerializerSettings()
+        {
+            return new DataContractJsonSerializerSettings { UseSimpleDictionaryFormat = false };
+        }
+
+        /// <summary>Reads _json as a _type data contract; on failure returns null with the reason in _error.</summary>
+        public static object DeserializeType(string _json, Type _type, out string _error)
+        {
+            _error = null;
+            try
+            {
+                using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(_json)))
+                    return new DataContractJsonSerializer(_type, GetCommonSerializerSettings()).ReadObject(stream);
+            }
+            catch (Exception e)
+            {
+                _error = e.Message;
+                return null;
+            }
+        }
+
+        /// <summary>Re-indents a JSON text (4 spaces) when _indent is set, else writes it compact.</summary>
+        public static string FormatJson(string _json, bool _indent)
+        {
+            var writer = new StringWriter();
+            using (var json = new JsonTextWriter(writer) { Formatting = _indent ? Formatting.Indented : Formatting.None, Indentation = 4 })
+                JToken.Parse(_json).WriteTo(json);
+            return writer.ToString();
         }
 
         private static object ToPlain(JToken _token)

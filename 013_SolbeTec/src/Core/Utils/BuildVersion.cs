@@ -1,0 +1,36 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace SolbeTec.Core.Utils
+{
+    /// <summary>A platform's build version (major.minor.build.revision), equal by value.</summary>
+    [DataContract]
+    public class BuildVersion
+    {
+        [DataMember] public int major;
+        [DataMember] public int minor;
+        [DataMember] public int build;
+        [DataMember] public int revision;
+
+        public BuildVersion() { major = 1; }
+
+        public BuildVersion(int _major, int _minor, int _build, int _revision)
+        {
+            major = _major; minor = _minor; build = _build; revision = _revision;
+        }
+
+        /// <summary>Reads "1.2.3.4"; missing parts are 0.</summary>
+        public static BuildVersion Parse(string _text)
+        {
+            var parts = (_text ?? "").Split('.');
+            int Part(int i) => i < parts.Length && int.TryParse(parts[i], out int v) ? v : 0;
+            return new BuildVersion(Part(0), Part(1), Part(2), Part(3));
+        }
+
+        public override string ToString() => $"{major}.{minor}.{build}.{revision}";
+        public override bool Equals(object _other) => _other is BuildVersion v && v.ToString() == ToString();
+        public override int GetHashCode() => ToString().GetHashCode();
+        public static bool operator ==(BuildVersion _a, BuildVersion _b) => ReferenceEquals(_a, _b) || (!(_a is null) && _a.Equals(_b));
+        public static bool operator !=(BuildVersion _a, BuildVersion _b) => !(_a == _b);
+    }
+}

@@ -1,0 +1,18 @@
+using System.Runtime.Serialization;
+
+namespace SolbeTec.Core.Utils
+{
+    /// <summary>A pair of whole numbers: a tile coordinate, a grid shift or a font's character range (x to y).</summary>
+    [DataContract]
+    public struct ipoint
+    {
+        [DataMember] public int x;
+        [DataMember] public int y;
+
+        public ipoint(int _x, int _y)
+        {
+            x = _x;
+            y = _y;
+        }
+    }
+}
