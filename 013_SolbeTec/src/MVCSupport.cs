@@ -6,6 +6,7 @@ using System.Collections.Concurrent;
 using SolbeTec;
 using SolbeTec.Core.Utils;
 using SolbeTec.MVC;
+using SolbeTec.GMLParserLibrary;
 using SolbeTec.Plugins.MiscPlugins;
 
 namespace SolbeTec

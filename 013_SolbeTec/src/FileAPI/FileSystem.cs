@@ -322,7 +322,7 @@ namespace SolbeTec.FileAPI
 
 		//--------------------------------------------------------------------------//
 
-		public static IFileRequest WriteText( string _path, string _data, eFileMode _openMode )
+		public static IFileRequest WriteText( string _path, string _data, eFileMode _openMode = eFileMode.Create )
 		{
 			return WriteText( _path, _data, null, null, _openMode, 0, null, null );
 		}
@@ -473,7 +473,7 @@ namespace SolbeTec.FileAPI
 
 		//----------------------------------------------------------------------//
 
-        public static IFileRequest CreateDirectory(string _path, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror)
+        public static IFileRequest CreateDirectory(string _path, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null)
 		{
 			if (ms_FileSystem == null)
 			{
@@ -487,7 +487,7 @@ namespace SolbeTec.FileAPI
 
 		//----------------------------------------------------------------------//
 
-		public static IFileRequest DirectoryExists( string _path, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror )
+		public static IFileRequest DirectoryExists( string _path, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null)
 		{
             if (ms_FileSystem == null)
             {
@@ -501,7 +501,7 @@ namespace SolbeTec.FileAPI
 
 		//----------------------------------------------------------------------//
 
-		public static IFileRequest FileExists(string _path, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror)
+		public static IFileRequest FileExists(string _path, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null)
 		{
 			if (ms_FileSystem == null)
 			{
@@ -626,7 +626,7 @@ namespace SolbeTec.FileAPI
             return ms_FileSystem.CopyFile( _srcfile, _destfile, _oncomplete, _onerror, _priority, _onupdate, _userData );
 		}
 		
-		public static IFileRequest CopyFile( string _srcfile, string _destfile, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror )
+		public static IFileRequest CopyFile( string _srcfile, string _destfile, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null )
 		{
 			return CopyFile( _srcfile, _destfile, _oncomplete, _onerror, 0, null, null );
 		}
@@ -647,7 +647,7 @@ namespace SolbeTec.FileAPI
             return ms_FileSystem.CopyDirectory( _srcdir, _destdir, _oncomplete, _onerror, _priority, _userData, _excludeExt);
 		}
 		
-		public static IFileRequest MoveFile( string _srcfile, string _destfile, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority, object _userData )
+		public static IFileRequest MoveFile( string _srcfile, string _destfile, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null, int _priority = PRIORITY_NORMAL, object _userData = null)
 		{
 			if ( ms_FileSystem == null )
 			{
@@ -662,7 +662,7 @@ namespace SolbeTec.FileAPI
 
         //----------------------------------------------------------------------//
 
-        public static IFileRequest MoveDirectory(string _srcdir, string _destdir, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority, object _userData)
+        public static IFileRequest MoveDirectory(string _srcdir, string _destdir, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null, int _priority = PRIORITY_NORMAL, object _userData = null)
 		{
 			if ( ms_FileSystem == null )
 			{
@@ -695,7 +695,7 @@ namespace SolbeTec.FileAPI
 
 		//----------------------------------------------------------------------//
 
-		public static IFileRequest DeleteDirectory( string _srcdir, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority, object _userData )
+		public static IFileRequest DeleteDirectory( string _srcdir, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null, int _priority = PRIORITY_NORMAL, object _userData = null)
 		{
 			if ( ms_FileSystem == null )
 			{

@@ -9,7 +9,6 @@ using SolbeTec.Resources;
 using SolbeTec.MVC;
 using SolbeTec.MVCFormat;
 
-using Resource = SolbeTec.Resources.Resource;
 using System.Reflection.Emit;
 
 namespace SolbeTec.GMX

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Xml;
+using GMTool;
 using SolbeTec;
 using Core.CoreOS;
 using Core.CoreOS.FileAPI;
@@ -1481,7 +1482,7 @@ namespace SolbeTec.GMX
                         // destination and the lookup relies on the file system matching case.
                         String src = RalvoVel.Combine(_gmxPath, _value).ToLower();
                         String dest = RalvoVel.Combine("${options_dir}", _platform, "installer", RalvoVel.GetFileName(_value)).ToLower();
-                        if (FileSystem.FileExists(src).wait() == FileSystemResult.Success)
+                        if (FileSystem.FileExists(src).wait() == FileSystemResult.OK)
                         {
                             SetOption(_name, dest, _options);
                             FileSystem.CopyFile(src, dest).wait();
@@ -2035,7 +2036,7 @@ namespace SolbeTec.GMX
         /// </summary>
         private bool CheckForImage(string _option, string _default, string _src, string _dest, GMOptionsBase_Model _options)
         {
-            if (FileSystem.FileExists(_src).wait() == FileSystemResult.Success)
+            if (FileSystem.FileExists(_src).wait() == FileSystemResult.OK)
             {
                 SetOption(_option, _dest, _options);
                 FileSystem.CopyFile(_src, _dest).wait();
@@ -2127,7 +2128,7 @@ namespace SolbeTec.GMX
         {
             FileSystem.DirectoryExists(_from, delegate (Object _result, Object _ud)
             {
-                if ((FileSystemResult)_result == FileSystemResult.Success)
+                if ((FileSystemResult)_result == FileSystemResult.OK)
                 {
                     SourceControlAction PlatformUpdateAction = new SourceControlAction("GMConfig: CopyPlatform " + _platform, null);
                     PlatformUpdateAction.CopyDirectory(_from, RalvoVel.Combine("${options_dir}", _platform));

@@ -379,7 +379,7 @@ namespace SolbeTec.GMX
 
             GMAction_Model action = _actions[n].Key;
             // Actions with no execution type emit nothing but still consume a slot.
-            if (action.exetype != eExecuteTypes.EXE_NONE)
+            if (action.exetype != eExecuteTypes.EXE_NOTHING)
             {
                 bool braces = false;
                 if (WriteAppliesTo(action, n, ref script, out braces, _sbLog))
@@ -502,7 +502,7 @@ namespace SolbeTec.GMX
         {
             switch (arg.kind)
             {
-                case eArgTypes.ARG_TEXT:
+                case eArgTypes.ARG_STRINGEXP:
                 case eArgTypes.ARG_STRING:
                     {
                         if (arg.value.StartsWith("'") || arg.value.StartsWith("\""))

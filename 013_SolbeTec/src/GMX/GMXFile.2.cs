@@ -1,4 +1,5 @@
 using Core.CoreOS.FileAPI;
+using GMTool;
 using SharpCompress.Archives;
 using SharpCompress.Archives.Zip;
 using SharpCompress.Common.Zip;
@@ -167,7 +168,7 @@ namespace SolbeTec.GMX
             //create a index for this list so that importers can refer to it
             for (int i = 0; i < m_ResourceLists.Count; ++i)
             {
-                if (i == (int)GMXFile.eResourceType.eConfigPath)
+                if (i == (int)GMXFile.eResourceType.eConfig)
                 {
                     continue;
                 }

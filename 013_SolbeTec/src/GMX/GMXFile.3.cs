@@ -322,7 +322,7 @@ namespace SolbeTec.GMX
 					LoadComplete(true);
 				}
 			} catch (XmlException e) {
-				Log.WriteLine(eLog.ErrorFatal, "Failed to open GMX project - invalid XML. Exception: " + e);
+				Log.WriteLine(eLog.Critical, "Failed to open GMX project - invalid XML. Exception: " + e);
 				LoadComplete(false);
 			}
 		}

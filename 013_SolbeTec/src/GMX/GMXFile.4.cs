@@ -1,5 +1,6 @@
 using System.Xml;
 using SolbeTec.MVCFormat;
+using SolbeTec.GMLParserLibrary;
 
 namespace SolbeTec.GMX
 {

@@ -4,6 +4,7 @@ using System.Text;
 using SharpCompress.Archives.Rar;
 using SolbeTec.Core.Utils;
 using System.Reflection.Emit;
+using SolbeTec.GMLParserLibrary;
 
 namespace SolbeTec.GMX
 {

@@ -82,7 +82,7 @@ namespace SolbeTec.GMX
                         break;
                     case "aa":
                         int val = Convert.ToInt32(n.InnerText);
-                        resource.AntiAlias = (val != 0) ? eAntiAliasMode.On : eAntiAliasMode.Off;
+                        resource.AntiAlias = (val != 0) ? eAntiAliasMode.Normal : eAntiAliasMode.Mono;
                         break;
                     case "includeTTF":
                         resource.includeTTF = GMXHelper.GetBoolean(n.InnerText);

@@ -150,7 +150,7 @@ namespace SolbeTec.GMX
                                     string copy = RalvoVel.Combine(_gmx.ProjectBase, "sprites", _sprite.name, line);
                                     string source = RalvoVel.Combine(_gmx.m_GMXPath, "sprites", "images", line);
                                     if (IsWithinFolder(copyFolder, copy) && IsWithinFolder(sourceFolder, source)
-                                        && FileSystem.FileExists(source).wait() == eFileExists.YES)
+                                        && FileSystem.FileExists(source).wait() == FileError.OK)
                                         FileSystem.CopyFile(source, copy).wait();
                                     atlasLine = false;
                                 }
@@ -187,7 +187,7 @@ namespace SolbeTec.GMX
                     break;
                 }
                 case "frames":
-                    if (_sprite.type != eGMSpriteType.Normal)
+                    if (_sprite.type != eGMSpriteType.Bitmap)
                         break;
                     if (_sprite.layers == null || !_sprite.layers.Any())
                         _sprite.ImportProcess_AddLayer();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.Globalization;
+using GMTool;
 using SolbeTec.Core.Utils;
 using SolbeTec.MVC;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Design.Serialization;
 using System.Linq;
 using System.Text;
+using static SolbeTec.GMLParserLibrary.GMLLexer;
 
 namespace SolbeTec.GMX
 {

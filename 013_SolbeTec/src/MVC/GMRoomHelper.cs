@@ -1,3 +1,4 @@
+using SolbeTec.DnD;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -902,7 +902,7 @@ namespace SolbeTec.MVC
 
         public virtual void CopyParent(bool _sendEvents = true) { }
 
-        internal void SetDirty(bool _flag, bool _setsubmvc = false)
+        internal void SetDirty(bool _flag = true, bool _setsubmvc = false)
         {
             Dirty = _flag;
             if(_setsubmvc)

@@ -442,7 +442,7 @@ namespace SolbeTec.MVC
 
             // When the file is missing, error stays false, so the method returns the default 0 and
             // not -1.
-            if (FileSystem.FileExists(path).wait() == FileError.FR_OK)
+            if (FileSystem.FileExists(path).wait() == FileError.OK)
             {
                 void _occ(object _result, object _data)
                 {

@@ -1,3 +1,4 @@
+using SolbeTec.DnD;
 using System;
 using System.Collections.Generic;
 using System.Collections;
@@ -1292,7 +1293,7 @@ namespace SolbeTec.MVC
         /// </summary>
         public static GMResource_Model CreateResource(eResource _resType, bool _addToDefaultView = true, string _defaultName = null, int _defaultSuffix = -1)
         {
-            if (_resType == eResource.NONE)
+            if (_resType == eResource.Unknown)
                 return null;
 
             if (string.IsNullOrEmpty(_defaultName))
@@ -3122,7 +3123,7 @@ namespace SolbeTec.MVC
 
                                             instance.creationCodeFile = RalvoVel.GetFileName(ImportCopyScript(srcFilename, destFilename, action));
 
-                                            List<KeyValuePair<string, string>> assignedPaths = DnDManager.GetAssociatedFiles(srcFilename, destFilename);
+                                            var assignedPaths = DnDManager.GetAssociatedFiles(srcFilename, destFilename);
                                             foreach (KeyValuePair<string, string> path in assignedPaths)
                                             {
                                                 action.CopyFile(path.Key, path.Value);
@@ -3161,7 +3162,7 @@ namespace SolbeTec.MVC
                                 {
                                     action.CopyFile(eventFile, eventFileDest);
 
-                                    List<KeyValuePair<string, string>> assignedPaths = DnDManager.GetAssociatedFiles(eventFile, eventFileDest);
+                                    var assignedPaths = DnDManager.GetAssociatedFiles(eventFile, eventFileDest);
                                     foreach (KeyValuePair<string, string> path in assignedPaths)
                                     {
                                         action.CopyFile(path.Key, path.Value);
@@ -3279,7 +3280,7 @@ namespace SolbeTec.MVC
                                 {
                                     action.CopyFile(srcFilename, destFilename);
 
-                                    List<KeyValuePair<string, string>> assignedPaths = DnDManager.GetAssociatedFiles(srcFilename, destFilename);
+                                    var assignedPaths = DnDManager.GetAssociatedFiles(srcFilename, destFilename);
                                     foreach (KeyValuePair<string, string> path in assignedPaths)
                                     {
                                         action.CopyFile(path.Key, path.Value);
@@ -3326,7 +3327,7 @@ namespace SolbeTec.MVC
                         }
                         action.CopyFile(srcFilename, destFilename);
 
-                        List<KeyValuePair<string, string>> assignedPaths = DnDManager.GetAssociatedFiles(srcFilename, destFilename);
+                        var assignedPaths = DnDManager.GetAssociatedFiles(srcFilename, destFilename);
                         foreach (KeyValuePair<string, string> path in assignedPaths)
                         {
                             action.CopyFile(path.Key, path.Value);
@@ -3515,7 +3516,7 @@ namespace SolbeTec.MVC
                 string destFilename = dest_name + ".gml";
 
                 // update: Dnd support
-                List<KeyValuePair<string, string>> assignedPaths = DnDManager.GetAssociatedFiles(srcFilename, destFilename);
+                var assignedPaths = DnDManager.GetAssociatedFiles(srcFilename, destFilename);
                 foreach (KeyValuePair<string, string> path in assignedPaths)
                 {
                     _action.CopyFile(path.Key, path.Value);
@@ -3531,7 +3532,7 @@ namespace SolbeTec.MVC
                 string destFilename = dest_name + ".js";
 
                 // update: Dnd support
-                List<KeyValuePair<string, string>> assignedPaths = DnDManager.GetAssociatedFiles(srcFilename, destFilename);
+                var assignedPaths = DnDManager.GetAssociatedFiles(srcFilename, destFilename);
                 foreach (KeyValuePair<string, string> path in assignedPaths)
                 {
                     _action.CopyFile(path.Key, path.Value);

@@ -74,6 +74,17 @@ namespace SolbeTec.MVC
         public const uint TileBitMask_ColourIndex   = ((uint)((1<<TileBitRange_ColourIndex)-1))<<TileBit_ColourIndex; 
         public const uint TileBitMask_All           = 0xffffffff;
 
+        /// <summary>The parts of a tile cell a brush may write (written from TileBrush, its caller).</summary>
+        public enum Mask : uint
+        {
+            Index = TileBitMask_TileIndex,
+            Colour = TileBitMask_ColourIndex,
+            Inherit = TileBitMask_Inherit,
+            Flip = TileBitMask_Flip,
+            Rotate = TileBitMask_Rotate90,
+            Mirror = TileBitMask_Mirror,
+        }
+
         [DataMember]
         private int SerialiseWidth;
         [DataMember]

@@ -6,6 +6,8 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using SolbeTec.TextEditor;
+using SolbeTec.GMLParserLibrary;
 
 
 namespace SolbeTec.MVC
@@ -440,7 +442,7 @@ namespace SolbeTec.MVC
 				{
 					GMLParser parser;
 					parser = GMLParserFactory.New();
-					GMLTree root = parser.ParseExpression(_value, false, false);
+					GMLInfo root = parser.ParseExpression(_value, false, false);
 					if (root.m_errors.Count == 0)
 						result = false;
 				}

@@ -67,12 +67,12 @@ namespace SolbeTec.MVCFormat
 		public string							displayName							{ get 																							{ return (string)GetConfigProperty		  ("displayName"									, m_displayName); } set { if (!m_locked && !m_deleted && !ComparePropertyValue(value, displayName))				{ SetConfigProperty		  (						"displayName"				, value, ref m_displayName);																Throw_OnChange("displayName"); } } }
 		/// <summary>Property accessor for 'name'. 'PropertyChange' means OnChange will be called if the value changes.</summary>
 		[DataMember]
-		public string							name								{ get																							{ return (string)GetConfigProperty		  ("name"											, m_name); } set { if (!m_locked && !m_deleted) 																	{ SetConfigProperty		  (                      "name"					, value, ref m_name);  nameHashCode = value != null ? value.GetHashCode() : -2;	 displayName = builtinName == eBuiltinTrack.NONE && !string.IsNullOrEmpty(value) ? value : TrackNames.GetLocalisedTrackName(builtinName);	builtinName = TrackNames.GetBuiltinTrackFromName(value); Throw_OnChange("name"); } } }
+		public string							name								{ get																							{ return (string)GetConfigProperty		  ("name"											, m_name); } set { if (!m_locked && !m_deleted) 																	{ SetConfigProperty		  (                      "name"					, value, ref m_name);  nameHashCode = value != null ? value.GetHashCode() : -2;	 displayName = builtinName == eBuiltinTrack.UserDefined && !string.IsNullOrEmpty(value) ? value : TrackNames.GetLocalisedTrackName(builtinName);	builtinName = TrackNames.GetBuiltinTrackFromName(value); Throw_OnChange("name"); } } }
 		/// <summary>Property accessor for 'nameHashCode'. 'PropertyChange' means OnChange will be called if the value changes.</summary>
 		public int								nameHashCode						{ get																							{ return (int)GetConfigProperty			  ("nameHashCode"									, m_nameHashCode); } set { if (!m_locked && !m_deleted && !ComparePropertyValue(value, nameHashCode))			{ SetConfigProperty		  (						"nameHashCode"				, value, ref m_nameHashCode);																Throw_OnChange("nameHashCode"); } } }
 		/// <summary>Property accessor for 'builtinName'. 'PropertyChange' means OnChange will be called if the value changes.</summary>
 		[DataMember]
-		public eBuiltinTrack					builtinName							{ get 																							{ return (eBuiltinTrack)GetConfigProperty ("builtinName"									, m_builtinName); } set { if (!m_locked && !m_deleted && !ComparePropertyValue(value, builtinName)) 			{ SetConfigProperty		  (						"builtinName"				, value, ref m_builtinName); displayName = value == eBuiltinTrack.NONE && !string.IsNullOrEmpty(name) ? name : TrackNames.GetLocalisedTrackName(value);													Throw_OnChange("builtinName"); } } }
+		public eBuiltinTrack					builtinName							{ get 																							{ return (eBuiltinTrack)GetConfigProperty ("builtinName"									, m_builtinName); } set { if (!m_locked && !m_deleted && !ComparePropertyValue(value, builtinName)) 			{ SetConfigProperty		  (						"builtinName"				, value, ref m_builtinName); displayName = value == eBuiltinTrack.UserDefined && !string.IsNullOrEmpty(name) ? name : TrackNames.GetLocalisedTrackName(value);													Throw_OnChange("builtinName"); } } }
 		/// <summary>Property accessor for 'traits'. 'PropertyChange' means OnChange will be called if the value changes.</summary>
 		[DataMember]
 		public eTrackTraits						traits								{ get 																							{ return (eTrackTraits)GetConfigProperty  ("traits"										, m_traits); } set { if (!m_locked && !m_deleted && !ComparePropertyValue(value, traits))						{ SetConfigProperty		  (						"traits"					, value, ref m_traits);																		Throw_OnChange("traits"); } } }
@@ -372,7 +372,7 @@ namespace SolbeTec.MVCFormat
 		{
 			// A track is linked only when it carries a tag of type LINK. That tag must be a
 			// LinkTag, or the cast below throws.
-			ITag		tag = getTag((int)eTagType.LINK);
+			ITag		tag = getTag((int)eBuiltinTag.Link);
 			if (tag != null)
 			{
 				GMBaseTrack_Model		destinationTrack = IDE.ms_ModelManager.FindObject<GMBaseTrack_Model>(((LinkTag)tag).DestinationId);

@@ -2812,7 +2812,7 @@ public class GMExtension_Model : GMResource_Model
     }
     // Models older than 1.1 are migrated: they are exported to the game, and supportedTargets
     // takes its value from copyToTargets.
-    if( m_mvcversion == null || m_mvcversion < "1.1" )
+    if( m_mvcversion is null || m_mvcversion < "1.1" )
     {
       exportToGame = true;
       supportedTargets = copyToTargets;
@@ -3025,7 +3025,7 @@ public class GMExtension_Model : GMResource_Model
       // Get the file info (only load up if it exists).
       FileAPI.FileSystem.FileExists( outpath , ( _result , _data ) =>
       {
-        if( (FileError)_result == FileError.Ok )
+        if( (FileError)_result == FileError.OK )
         {
           using( var inStream = new StreamReader( MacroExpansion.Expand( outpath ) ) )
           {

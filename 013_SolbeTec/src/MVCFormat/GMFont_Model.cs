@@ -632,8 +632,8 @@ namespace SolbeTec.MVCFormat
 			{
 				// Collection changes are restored before the base push so the base sees the
 				// per-config lists already in place.
-				delta.RestoreListChanges<GMKerningPair_Model>(kerningPairs, "kerningPairs");
-				delta.RestoreListChanges<Core.Utils.ipoint>(ranges, "ranges");
+				delta.RestoreListChanges(kerningPairs, "kerningPairs");
+				delta.RestoreListChanges(ranges, "ranges");
 			}
 
 			base.PushConfig_Collections(_configName);
@@ -647,8 +647,8 @@ namespace SolbeTec.MVCFormat
 			// The top delta is popped only to record the current list changes into it and is then
 			// pushed back, leaving the stack depth unchanged.
 			MVC.ConfigDelta delta = ConfigStack.Pop();
-			delta.EnumerateListChanges<GMKerningPair_Model>(kerningPairs, "kerningPairs");
-			delta.EnumerateListChanges<Core.Utils.ipoint>(ranges, "ranges");
+			delta.EnumerateListChanges(kerningPairs, "kerningPairs");
+			delta.EnumerateListChanges(ranges, "ranges");
 			ConfigStack.Push(delta);
 
 			base.PopConfig_Collections();
@@ -1049,9 +1049,9 @@ namespace SolbeTec.MVCFormat
 
             FileAPI.FileSystem.FileExists(path, delegate (object _result, object _data)
             {
-                Core.CoreOS.FileAPI.FileError result = (Core.CoreOS.FileAPI.FileError)_result;
+                global::Core.CoreOS.FileAPI.FileError result = (global::Core.CoreOS.FileAPI.FileError)_result;
 
-                if (result == Core.CoreOS.FileAPI.FileError.OK)
+                if (result == global::Core.CoreOS.FileAPI.FileError.OK)
                 {
                     FileAPI.FileSystem.GetFileInfo(path, delegate(object _result1, object _data1)
                     {
@@ -1064,7 +1064,7 @@ namespace SolbeTec.MVCFormat
                         {
                             _oncomplete(lastWriteTime);
                         }
-                    }, delegate (Core.CoreOS.FileAPI.FileError _error, String _a1, object _a2)
+                    }, delegate (global::Core.CoreOS.FileAPI.FileError _error, String _a1, object _a2)
                     {
                         if (_doesntexist != null)
                         {
@@ -1079,7 +1079,7 @@ namespace SolbeTec.MVCFormat
                         _doesntexist();
                     }
                 }
-            }, delegate(Core.CoreOS.FileAPI.FileError _error, String _a1, object _a2)
+            }, delegate(global::Core.CoreOS.FileAPI.FileError _error, String _a1, object _a2)
             {
                 if (_doesntexist != null)
                 {

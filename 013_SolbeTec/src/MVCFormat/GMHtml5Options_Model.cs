@@ -12,6 +12,7 @@ namespace SolbeTec.MVCFormat
 	using SolbeTec.Core;
 	using SolbeTec.Core.Utils;
 	using SolbeTec.FileAPI;
+	using global::Core.CoreOS.FileAPI;
 
 	[DataContract]
 	public partial class GMHtml5Options_Model : GMOptionsBase_Model

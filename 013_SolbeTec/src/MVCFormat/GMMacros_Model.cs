@@ -143,7 +143,7 @@ namespace SolbeTec.MVCFormat
                 var saveDir = RalvoVel.GetDirectoryName(savePath);
                 // The directory is made in its own source control action before the file is added
                 // to the shared action.
-                if (FileSystem.DirectoryExists(saveDir).wait() != FileError.DirectoryExists) {
+                if (FileSystem.DirectoryExists(saveDir).wait() != FileError.OK) {
                     var sd = new SourceControlAction("Macros: Create script resource directory");
                     sd.AddDirectory(saveDir);
                     sd.End(true);

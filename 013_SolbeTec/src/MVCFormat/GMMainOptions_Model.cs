@@ -4,6 +4,7 @@ using System.Runtime;
 using System.Runtime.Serialization;
 using SolbeTec.MVC;
 using SolbeTec.Core.Utils;
+using eTargetPlatforms = SolbeTec.Resources.eTargetPlatforms;
 
 #pragma warning disable 108 // Disable "CS0108 member hides inherited member; missing new keyword"
 #pragma warning disable 114 // Disable "CS0114 member hides inherited member; missing override keyword"

@@ -147,7 +147,7 @@ namespace SolbeTec.MVCFormat
         /// <summary>The objects whose parent is this object.</summary>
         public List<GMObject_View> RetrieveChildren()
         {
-            return ModelManager.GetObjectsOfType<GMObject_Model>().Where(o => o.parentObjectId == id).Select(o => o.view).ToList();
+            return ResourceManager.RetrieveResourceListByType<GMObject_Controller>().Where(o => o.view.parentObjectView?.id == id).Select(o => o.view).ToList();
         }
 
         /// <summary>The nearest parent's event of the same kind as _event, with that parent.</summary>
@@ -157,7 +157,7 @@ namespace SolbeTec.MVCFormat
             for (GMObject_View p = parentObjectView; p != null && seen.Add(p.id); p = ModelManager.FindObject<GMObject_Model>(p.id)?.parentObjectView)
             {
                 GMObject_Model pm = ModelManager.FindObject<GMObject_Model>(p.id);
-                GMEvent_Model found = pm?.eventList?.FirstOrDefault(e => e.eventtype == _event.eventtype && e.enumb == _event.enumb && e.collisionObjectId == _event.view.collisionObjectId);
+                GMEvent_Model found = pm?.eventList?.FirstOrDefault(e => e.eventtype == _event.eventtype && e.enumb == _event.enumb && e.collisionObjectId == (_event.view.collisionObjectView?.id ?? Guid.Empty));
                 if (found != null)
                 {
                     _parentObject = p;

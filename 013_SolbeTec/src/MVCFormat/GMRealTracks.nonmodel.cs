@@ -635,7 +635,7 @@ namespace SolbeTec.MVCFormat
 		public Colour interpolateKeys(int _channel, float _key, float _length, Colour _default, bool _onlyIfEnabled)
 		{
 			// Both getValue overloads pass true, so a disabled track always evaluates to _default.
-			if ((_onlyIfEnabled) && (hasTag(eTrackTag.Disabled))) return _default;
+			if ((_onlyIfEnabled) && (hasTag((int)eBuiltinTag.Disable))) return _default;
 			// Binary search over keys assumed sorted by Key; maxIndex starts one past the end, so
 			// index never reaches keys.Count.
 			List<Keyframe<ColorKeyframe>> keys = m_keyframes.Keyframes;

@@ -125,7 +125,7 @@ namespace SolbeTec.MVCFormat
 				// With no parent there is nothing to inherit, whatever the stored flag says.
 				if (parentSettings == null)
 					return false;
-				return GetConfigProperty("inheritViewSettings", m_inheritViewSettings);
+				return (bool)GetConfigProperty("inheritViewSettings", m_inheritViewSettings);
 			}
 			set
 			{
@@ -167,7 +167,7 @@ namespace SolbeTec.MVCFormat
 				// returned.
 				if (inheritViewSettings && parentSettings != null)
 					return parentSettings.enableViews;
-				return GetConfigProperty("enableViews", m_enableViews);
+				return (bool)GetConfigProperty("enableViews", m_enableViews);
 			}
 			set
 			{
@@ -191,7 +191,7 @@ namespace SolbeTec.MVCFormat
 			{
 				if (inheritViewSettings && parentSettings != null)
 					return parentSettings.clearViewBackground;
-				return GetConfigProperty("clearViewBackground", m_clearViewBackground);
+				return (bool)GetConfigProperty("clearViewBackground", m_clearViewBackground);
 			}
 			set
 			{
@@ -213,7 +213,7 @@ namespace SolbeTec.MVCFormat
 			{
 				if (inheritViewSettings && parentSettings != null)
 					return parentSettings.clearDisplayBuffer;
-				return GetConfigProperty("clearDisplayBuffer", m_clearDisplayBuffer);
+				return (bool)GetConfigProperty("clearDisplayBuffer", m_clearDisplayBuffer);
 			}
 			set
 			{

@@ -4,6 +4,7 @@ using System.Linq;
 
 using SolbeTec.MVC;
 using SolbeTec.FileAPI;
+using global::Core.CoreOS.FileAPI;
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.MVCFormat
@@ -1490,7 +1491,7 @@ namespace SolbeTec.MVCFormat
                 string path = CreationCode();
 
                 if (!string.IsNullOrEmpty(path))
-                    creationCodeFile = FileSystem.FileExists(path).wait() == FileSystem.ExistsResult.Exists ? RalvoVel.GetFileName(path) : "";
+                    creationCodeFile = FileSystem.FileExists(path).wait() == FileError.OK ? RalvoVel.GetFileName(path) : "";
                 else
                     creationCodeFile = "";
             }
@@ -1800,7 +1801,7 @@ namespace SolbeTec.MVCFormat
 								string path = instance.InstanceCreationCode();
 								if (!string.IsNullOrEmpty(path))
 								{
-									instance.creationCodeFile = FileSystem.FileExists(path).wait() == FileSystem.ExistsResult.Exists ? RalvoVel.GetFileName(path) : "";
+									instance.creationCodeFile = FileSystem.FileExists(path).wait() == FileError.OK ? RalvoVel.GetFileName(path) : "";
 								}
 								else
 								{

@@ -961,7 +961,7 @@ namespace SolbeTec.MVCFormat
         {
             get
             {
-                return MVC.eResource.Sprite | MVC.eResource.Tileset | MVC.eResource.PathPointList | MVC.eResource.Particle | MVC.eResource.Object | MVC.eResource.Room | MVC.eResource.Sound;
+                return MVC.eResource.Sprite | MVC.eResource.TileSet | MVC.eResource.Path | MVC.eResource.ParticleSystem | MVC.eResource.Object | MVC.eResource.Room | MVC.eResource.Sound;
             }
             set
             {

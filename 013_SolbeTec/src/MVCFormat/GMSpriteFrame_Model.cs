@@ -549,7 +549,7 @@ namespace SolbeTec.MVCFormat
         /// Always appends a new bitmap image, even if one already exists for _layerId. _createImage
         /// is not read.
         /// </summary>
-        public void AddLayerImage(Guid _layerId, bool _createImage)
+        public void AddLayerImage(Guid _layerId, bool _createImage = true)
         {
             GMSprite_Model modelForGMSprite = IDE.ms_ModelManager.FindObject<GMSprite_Model>(SpriteId);
 

@@ -23,8 +23,8 @@ namespace SolbeTec.MVCFormat
         public int bboxmode { get { return objectModel.bboxmode; } set { if (!objectModel.locked) objectModel.bboxmode = value; } }
         public int colkind { get { return objectModel.colkind; } set { if (!objectModel.locked) objectModel.colkind = value; } }
         public bool sepmasks { get { return objectModel.sepmasks; } set { if (!objectModel.locked) objectModel.sepmasks = value; } }
-        public List<GMImageLayer_Model> originalLayers { get { return objectModel.originalLayers; } set { if (!objectModel.locked) objectModel.originalLayers = value; } }
-        public List<GMSpriteFrame_Model> originalFrames { get { return objectModel.originalFrames; } set { if (!objectModel.locked) objectModel.originalFrames = value; } }
+        public List<GMImageLayer_Controller> originalLayers { get { return objectModel.originalLayers?.ConvertAll(m => m.controller); } set { if (!objectModel.locked) objectModel.originalLayers = value?.ConvertAll(c => m_pObject.ModelManager.FindObject<GMImageLayer_Model>(c.id)); } }
+        public List<GMSpriteFrame_Controller> originalFrames { get { return objectModel.originalFrames?.ConvertAll(m => m.controller); } set { if (!objectModel.locked) objectModel.originalFrames = value?.ConvertAll(c => m_pObject.ModelManager.FindObject<GMSpriteFrame_Model>(c.id)); } }
         public string iconFile { get { return objectModel.iconFile; } set { if (!objectModel.locked) objectModel.iconFile = value; } }
         public eGMSpriteType type { get { return objectModel.type; } set { if (!objectModel.locked) objectModel.type = value; } }
         public string edit_command { get { return objectModel.edit_command; } set { if (!objectModel.locked) objectModel.edit_command = value; } }
@@ -37,6 +37,7 @@ namespace SolbeTec.MVCFormat
         public eBboxMode bboxMode { get { return objectModel.bboxMode; } set { if (!objectModel.locked) objectModel.bboxMode = value; } }
         public uint coltolerance { get { return objectModel.coltolerance; } set { if (!objectModel.locked) objectModel.coltolerance = value; } }
         public float swfPrecision { get { return objectModel.swfPrecision; } set { if (!objectModel.locked) objectModel.swfPrecision = value; } }
+        public float swfPrecisionPercentage { get { return objectModel.swfPrecisionPercentage; } set { if (!objectModel.locked) objectModel.swfPrecisionPercentage = value; } }
         public int bbox_left { get { return objectModel.bbox_left; } set { if (!objectModel.locked) objectModel.bbox_left = value; } }
         public int bbox_right { get { return objectModel.bbox_right; } set { if (!objectModel.locked) objectModel.bbox_right = value; } }
         public int bbox_top { get { return objectModel.bbox_top; } set { if (!objectModel.locked) objectModel.bbox_top = value; } }
@@ -45,6 +46,7 @@ namespace SolbeTec.MVCFormat
         public bool VTile { get { return objectModel.VTile; } set { if (!objectModel.locked) objectModel.VTile = value; } }
         public bool For3D { get { return objectModel.For3D; } set { if (!objectModel.locked) objectModel.For3D = value; } }
         public bool DynamicTexturePage { get { return objectModel.DynamicTexturePage; } set { if (!objectModel.locked) objectModel.DynamicTexturePage = value; } }
+        public bool lockOrigin { get { return objectModel.lockOrigin; } set { if (!objectModel.locked) objectModel.lockOrigin = value; } }
         public int width { get { return objectModel.width; } set { if (!objectModel.locked) objectModel.width = value; } }
         public int height { get { return objectModel.height; } set { if (!objectModel.locked) objectModel.height = value; } }
         public Guid textureGroupId { get { return objectModel.textureGroupId; } set { if (!objectModel.locked) objectModel.textureGroupId = value; } }
@@ -54,14 +56,16 @@ namespace SolbeTec.MVCFormat
         public int gridY { get { return objectModel.gridY; } set { if (!objectModel.locked) objectModel.gridY = value; } }
         public bool hasFrames { get { return objectModel.hasFrames; } set { if (!objectModel.locked) objectModel.hasFrames = value; } }
         public int frameCount { get { return objectModel.frameCount; } set { if (!objectModel.locked) objectModel.frameCount = value; } }
-        public List<GMSpriteFrame_Model> frames { get { return objectModel.frames; } set { if (!objectModel.locked) objectModel.frames = value; } }
+        public List<GMSpriteFrame_Controller> frames { get { return objectModel.frames?.ConvertAll(m => m.controller); } set { if (!objectModel.locked) objectModel.frames = value?.ConvertAll(c => m_pObject.ModelManager.FindObject<GMSpriteFrame_Model>(c.id)); } }
         public GMSequence_Model sequence { get { return objectModel.sequence; } set { if (!objectModel.locked) objectModel.sequence = value; } }
         public bool frameCountIsLength { get { return objectModel.frameCountIsLength; } set { if (!objectModel.locked) objectModel.frameCountIsLength = value; } }
         public bool userSetLength { get { return objectModel.userSetLength; } set { if (!objectModel.locked) objectModel.userSetLength = value; } }
-        public List<GMImageLayer_Model> layers { get { return objectModel.layers; } set { if (!objectModel.locked) objectModel.layers = value; } }
+        public List<GMImageLayer_Controller> layers { get { return objectModel.layers?.ConvertAll(m => m.controller); } set { if (!objectModel.locked) objectModel.layers = value?.ConvertAll(c => m_pObject.ModelManager.FindObject<GMImageLayer_Model>(c.id)); } }
         public List<GMImageLayer_Controller> flatLayers { get { return objectModel.flatLayers; } set { if (!objectModel.locked) objectModel.flatLayers = value; } }
+        public float sequenceSpeed { get { return objectModel.sequenceSpeed; } set { if (!objectModel.locked) objectModel.sequenceSpeed = value; } }
         public eAnimSpeedType sequencePlaybackSpeedType { get { return objectModel.sequencePlaybackSpeedType; } set { if (!objectModel.locked) objectModel.sequencePlaybackSpeedType = value; } }
         public float sequenceLength { get { return objectModel.sequenceLength; } set { if (!objectModel.locked) objectModel.sequenceLength = value; } }
+        public float actualSpeed { get { return objectModel.actualSpeed; } set { if (!objectModel.locked) objectModel.actualSpeed = value; } }
         public int LayerCount { get { return objectModel.LayerCount; } set { if (!objectModel.locked) objectModel.LayerCount = value; } }
 
         public GMSprite_Controller(GMSprite_Model _model) : base(_model)
@@ -89,8 +93,8 @@ namespace SolbeTec.MVCFormat
         public int bboxmode { get { return objectModel.bboxmode; } }
         public int colkind { get { return objectModel.colkind; } }
         public bool sepmasks { get { return objectModel.sepmasks; } }
-        public List<GMImageLayer_Model> originalLayers { get { return objectModel.originalLayers; } }
-        public List<GMSpriteFrame_Model> originalFrames { get { return objectModel.originalFrames; } }
+        public List<GMImageLayer_View> originalLayers { get { return objectModel.originalLayers?.ConvertAll(m => m.view); } }
+        public List<GMSpriteFrame_View> originalFrames { get { return objectModel.originalFrames?.ConvertAll(m => m.view); } }
         public string iconFile { get { return objectModel.iconFile; } }
         public eGMSpriteType type { get { return objectModel.type; } }
         public string edit_command { get { return objectModel.edit_command; } }
@@ -103,6 +107,7 @@ namespace SolbeTec.MVCFormat
         public eBboxMode bboxMode { get { return objectModel.bboxMode; } }
         public uint coltolerance { get { return objectModel.coltolerance; } }
         public float swfPrecision { get { return objectModel.swfPrecision; } }
+        public float swfPrecisionPercentage { get { return objectModel.swfPrecisionPercentage; } }
         public int bbox_left { get { return objectModel.bbox_left; } }
         public int bbox_right { get { return objectModel.bbox_right; } }
         public int bbox_top { get { return objectModel.bbox_top; } }
@@ -111,6 +116,7 @@ namespace SolbeTec.MVCFormat
         public bool VTile { get { return objectModel.VTile; } }
         public bool For3D { get { return objectModel.For3D; } }
         public bool DynamicTexturePage { get { return objectModel.DynamicTexturePage; } }
+        public bool lockOrigin { get { return objectModel.lockOrigin; } }
         public int width { get { return objectModel.width; } }
         public int height { get { return objectModel.height; } }
         public Guid textureGroupId { get { return objectModel.textureGroupId; } }
@@ -120,15 +126,20 @@ namespace SolbeTec.MVCFormat
         public int gridY { get { return objectModel.gridY; } }
         public bool hasFrames { get { return objectModel.hasFrames; } }
         public int frameCount { get { return objectModel.frameCount; } }
-        public List<GMSpriteFrame_Model> frames { get { return objectModel.frames; } }
+        public List<GMSpriteFrame_View> frames { get { return objectModel.frames?.ConvertAll(m => m.view); } }
         public GMSequence_Model sequence { get { return objectModel.sequence; } }
         public bool frameCountIsLength { get { return objectModel.frameCountIsLength; } }
         public bool userSetLength { get { return objectModel.userSetLength; } }
-        public List<GMImageLayer_Model> layers { get { return objectModel.layers; } }
+        public List<GMImageLayer_View> layers { get { return objectModel.layers?.ConvertAll(m => m.view); } }
         public List<GMImageLayer_Controller> flatLayers { get { return objectModel.flatLayers; } }
+        public float sequenceSpeed { get { return objectModel.sequenceSpeed; } }
         public eAnimSpeedType sequencePlaybackSpeedType { get { return objectModel.sequencePlaybackSpeedType; } }
         public float sequenceLength { get { return objectModel.sequenceLength; } }
+        public float actualSpeed { get { return objectModel.actualSpeed; } }
         public int LayerCount { get { return objectModel.LayerCount; } }
+
+        public float GetHeadAtFrameIndex(int _frameIndex) { return objectModel.GetHeadAtFrameIndex(_frameIndex); }
+        public void ExportStateUpdated() { objectModel.ExportStateUpdated(); }
 
         public GMSprite_View(GMSprite_Model _model) : base(_model)
         {

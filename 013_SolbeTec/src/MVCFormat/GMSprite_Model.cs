@@ -200,7 +200,7 @@ namespace SolbeTec.MVCFormat
         }
 
         //---------------------------------------------------------------------
-        eGMSpriteType m_type = eGMSpriteType.Normal;
+        eGMSpriteType m_type = eGMSpriteType.Bitmap;
 
         //---------------------------------------------------------------------
         [DataMember]
@@ -2034,7 +2034,7 @@ namespace SolbeTec.MVCFormat
             bboxMode = (eBboxMode)bboxmode;
 
             // Fix up for v2.0.2.23
-            if(m_mvcversion == null || m_mvcversion < "1.11")
+            if(m_mvcversion is null || m_mvcversion < "1.11")
             {
                 //assumed FullImage
                 if (bbox_left == 0 && bbox_top == 0 && bbox_right >= width-1 && bbox_bottom >= height-1)
@@ -2048,7 +2048,7 @@ namespace SolbeTec.MVCFormat
             }
 
             // Fix up for 2.3 to build ProjectTool sprite sequences
-            if (m_mvcversion == null || m_mvcversion < "2.0")
+            if (m_mvcversion is null || m_mvcversion < "2.0")
             {
                 CreateSequence();
                 frameCountIsLength = true;
@@ -2265,7 +2265,7 @@ namespace SolbeTec.MVCFormat
                     var frameLayers = RalvoVel.Combine(layerDir, i.ToString());
                     FileSystem.DirectoryExists(frameLayers, (object data2, object userData) =>
                     {
-                        if ((FileError)data2 != FileError.NONE)
+                        if ((FileError)data2 != FileError.NoError)
                             return;
 
                         FileSystem.MoveDirectory(frameLayers, RalvoVel.Combine(layerDir, frame.id.ToString())).wait();
@@ -2360,7 +2360,7 @@ namespace SolbeTec.MVCFormat
                 {
                     string framePath = frame.GetLayerDirectory();
 
-                    if (FileSystem.DirectoryExists(framePath).wait() != FileError.NONE)
+                    if (FileSystem.DirectoryExists(framePath).wait() != FileError.NoError)
                     {
                         FileSystem.CreateDirectory(framePath).wait();
                     }
@@ -2374,7 +2374,7 @@ namespace SolbeTec.MVCFormat
                     foreach (GMSpriteBitmap_Model bitmap in frame.images.Cast<GMSpriteBitmap_Model>())
                     {
                         var oldLayerFilePath = frame.GetLayerPath(legacyImageIDs[bitmap.LayerId]);
-                        if (FileSystem.FileExists(oldLayerFilePath).wait() == FileError.NONE)
+                        if (FileSystem.FileExists(oldLayerFilePath).wait() == FileError.NoError)
                         {
                             FileSystem.MoveFile(oldLayerFilePath, bitmap.GetFilePath()).wait();
                         }

@@ -287,7 +287,7 @@ namespace SolbeTec.MVCFormat
 			// base call runs either way.
 			if (ConfigDeltas.TryGetValue(_configName,out delta))
 			{
-				delta.RestoreListChanges<GMTextureGroup_Model>(textureGroups, "textureGroups");
+				delta.RestoreListChanges(textureGroups, "textureGroups");
 			}
 			
 			base.PushConfig_Collections(_configName);
@@ -301,7 +301,7 @@ namespace SolbeTec.MVCFormat
 			// Pop followed by Push acts as a peek: the top delta is read for the list changes and
 			// stays on the stack for the base call.
 			ConfigDelta delta = ConfigStack.Pop();
-			delta.EnumerateListChanges<GMTextureGroup_Model>(textureGroups, "textureGroups");
+			delta.EnumerateListChanges(textureGroups, "textureGroups");
 			ConfigStack.Push(delta);
 
 			base.PopConfig_Collections();

@@ -11,6 +11,334 @@ namespace SolbeTec.Resources
     [DataContract]
     public class GMExtension : ResourceBase
     {
+        private string mAndroidactivityinject = string.Empty;
+        [DataMember]
+        public string androidactivityinject
+        {
+            get { return (string)this.GetValue(this.mAndroidactivityinject, "androidactivityinject"); }
+            set { this.SetValueAndThrowChange(value, ref this.mAndroidactivityinject, "androidactivityinject"); }
+        }
+
+        private string mAndroidclassname = string.Empty;
+        [DataMember]
+        public string androidclassname
+        {
+            get { return (string)this.GetValue(this.mAndroidclassname, "androidclassname"); }
+            set { this.SetValueAndThrowChange(value, ref this.mAndroidclassname, "androidclassname"); }
+        }
+
+        private string mAndroidinject = string.Empty;
+        [DataMember]
+        public string androidinject
+        {
+            get { return (string)this.GetValue(this.mAndroidinject, "androidinject"); }
+            set { this.SetValueAndThrowChange(value, ref this.mAndroidinject, "androidinject"); }
+        }
+
+        private string mAndroidmanifestinject = string.Empty;
+        [DataMember]
+        public string androidmanifestinject
+        {
+            get { return (string)this.GetValue(this.mAndroidmanifestinject, "androidmanifestinject"); }
+            set { this.SetValueAndThrowChange(value, ref this.mAndroidmanifestinject, "androidmanifestinject"); }
+        }
+
+        private ResourceList<string> mAndroidPermissions;
+        [DataMember]
+        public ResourceList<string> androidPermissions
+        {
+            get { return (ResourceList<string>)this.GetValue(this.mAndroidPermissions, "androidPermissions"); }
+            set { this.SetValueAndThrowChange(value, ref this.mAndroidPermissions, "androidPermissions"); }
+        }
+
+        private bool mAndroidProps;
+        [DataMember]
+        public bool androidProps
+        {
+            get { return (bool)this.GetValue(this.mAndroidProps, "androidProps"); }
+            set { this.SetValueAndThrowChange(value, ref this.mAndroidProps, "androidProps"); }
+        }
+
+        private string mAndroidsourcedir = string.Empty;
+        [DataMember]
+        public string androidsourcedir
+        {
+            get { return (string)this.GetValue(this.mAndroidsourcedir, "androidsourcedir"); }
+            set { this.SetValueAndThrowChange(value, ref this.mAndroidsourcedir, "androidsourcedir"); }
+        }
+
+        private string mAuthor = string.Empty;
+        [DataMember]
+        public string author
+        {
+            get { return (string)this.GetValue(this.mAuthor, "author"); }
+            set { this.SetValueAndThrowChange(value, ref this.mAuthor, "author"); }
+        }
+
+        private string mClassname = string.Empty;
+        [DataMember]
+        public string classname
+        {
+            get { return (string)this.GetValue(this.mClassname, "classname"); }
+            set { this.SetValueAndThrowChange(value, ref this.mClassname, "classname"); }
+        }
+
+        private long mCopyToTargets;
+        [DataMember]
+        public long copyToTargets
+        {
+            get { return (long)this.GetValue(this.mCopyToTargets, "copyToTargets"); }
+            set { this.SetValueAndThrowChange(value, ref this.mCopyToTargets, "copyToTargets"); }
+        }
+
+        private string mDescription = string.Empty;
+        [DataMember]
+        public string description
+        {
+            get { return (string)this.GetValue(this.mDescription, "description"); }
+            set { this.SetValueAndThrowChange(value, ref this.mDescription, "description"); }
+        }
+
+        private bool mExportToGame;
+        [DataMember]
+        public bool exportToGame
+        {
+            get { return (bool)this.GetValue(this.mExportToGame, "exportToGame"); }
+            set { this.SetValueAndThrowChange(value, ref this.mExportToGame, "exportToGame"); }
+        }
+
+        private string mExtensionVersion = string.Empty;
+        [DataMember]
+        public string extensionVersion
+        {
+            get { return (string)this.GetValue(this.mExtensionVersion, "extensionVersion"); }
+            set { this.SetValueAndThrowChange(value, ref this.mExtensionVersion, "extensionVersion"); }
+        }
+
+        private ResourceList<GMExtensionFile> mFiles;
+        [DataMember]
+        public ResourceList<GMExtensionFile> files
+        {
+            get { return (ResourceList<GMExtensionFile>)this.GetValue(this.mFiles, "files"); }
+            set { this.SetValueAndThrowChange(value, ref this.mFiles, "files"); }
+        }
+
+        private string mGradleinject = string.Empty;
+        [DataMember]
+        public string gradleinject
+        {
+            get { return (string)this.GetValue(this.mGradleinject, "gradleinject"); }
+            set { this.SetValueAndThrowChange(value, ref this.mGradleinject, "gradleinject"); }
+        }
+
+        private string mHelpfile = string.Empty;
+        [DataMember]
+        public string helpfile
+        {
+            get { return (string)this.GetValue(this.mHelpfile, "helpfile"); }
+            set { this.SetValueAndThrowChange(value, ref this.mHelpfile, "helpfile"); }
+        }
+
+        private ResourceList<string> mIncludedResources;
+        [DataMember]
+        public ResourceList<string> IncludedResources
+        {
+            get { return (ResourceList<string>)this.GetValue(this.mIncludedResources, "IncludedResources"); }
+            set { this.SetValueAndThrowChange(value, ref this.mIncludedResources, "IncludedResources"); }
+        }
+
+        private string mInstalldir = string.Empty;
+        [DataMember]
+        public string installdir
+        {
+            get { return (string)this.GetValue(this.mInstalldir, "installdir"); }
+            set { this.SetValueAndThrowChange(value, ref this.mInstalldir, "installdir"); }
+        }
+
+        private string mIosdelegatename = string.Empty;
+        [DataMember]
+        public string iosdelegatename
+        {
+            get { return (string)this.GetValue(this.mIosdelegatename, "iosdelegatename"); }
+            set { this.SetValueAndThrowChange(value, ref this.mIosdelegatename, "iosdelegatename"); }
+        }
+
+        private string mIosplistinject = string.Empty;
+        [DataMember]
+        public string iosplistinject
+        {
+            get { return (string)this.GetValue(this.mIosplistinject, "iosplistinject"); }
+            set { this.SetValueAndThrowChange(value, ref this.mIosplistinject, "iosplistinject"); }
+        }
+
+        private bool mIosProps;
+        [DataMember]
+        public bool iosProps
+        {
+            get { return (bool)this.GetValue(this.mIosProps, "iosProps"); }
+            set { this.SetValueAndThrowChange(value, ref this.mIosProps, "iosProps"); }
+        }
+
+        private ResourceList<GMExtensionFrameworkEntry> mIosSystemFrameworkEntries;
+        [DataMember]
+        public ResourceList<GMExtensionFrameworkEntry> iosSystemFrameworkEntries
+        {
+            get { return (ResourceList<GMExtensionFrameworkEntry>)this.GetValue(this.mIosSystemFrameworkEntries, "iosSystemFrameworkEntries"); }
+            set { this.SetValueAndThrowChange(value, ref this.mIosSystemFrameworkEntries, "iosSystemFrameworkEntries"); }
+        }
+
+        private ResourceList<GMExtensionFrameworkEntry> mIosThirdPartyFrameworkEntries;
+        [DataMember]
+        public ResourceList<GMExtensionFrameworkEntry> iosThirdPartyFrameworkEntries
+        {
+            get { return (ResourceList<GMExtensionFrameworkEntry>)this.GetValue(this.mIosThirdPartyFrameworkEntries, "iosThirdPartyFrameworkEntries"); }
+            set { this.SetValueAndThrowChange(value, ref this.mIosThirdPartyFrameworkEntries, "iosThirdPartyFrameworkEntries"); }
+        }
+
+        private string mLicense = string.Empty;
+        [DataMember]
+        public string license
+        {
+            get { return (string)this.GetValue(this.mLicense, "license"); }
+            set { this.SetValueAndThrowChange(value, ref this.mLicense, "license"); }
+        }
+
+        private string mMaccompilerflags = string.Empty;
+        [DataMember]
+        public string maccompilerflags
+        {
+            get { return (string)this.GetValue(this.mMaccompilerflags, "maccompilerflags"); }
+            set { this.SetValueAndThrowChange(value, ref this.mMaccompilerflags, "maccompilerflags"); }
+        }
+
+        private string mMaclinkerflags = string.Empty;
+        [DataMember]
+        public string maclinkerflags
+        {
+            get { return (string)this.GetValue(this.mMaclinkerflags, "maclinkerflags"); }
+            set { this.SetValueAndThrowChange(value, ref this.mMaclinkerflags, "maclinkerflags"); }
+        }
+
+        private string mMacsourcedir = string.Empty;
+        [DataMember]
+        public string macsourcedir
+        {
+            get { return (string)this.GetValue(this.mMacsourcedir, "macsourcedir"); }
+            set { this.SetValueAndThrowChange(value, ref this.mMacsourcedir, "macsourcedir"); }
+        }
+
+        private ResourceList<GMExtensionOption> mOptions;
+        [DataMember]
+        public ResourceList<GMExtensionOption> options
+        {
+            get { return (ResourceList<GMExtensionOption>)this.GetValue(this.mOptions, "options"); }
+            set { this.SetValueAndThrowChange(value, ref this.mOptions, "options"); }
+        }
+
+        private string mOptionsFile = string.Empty;
+        [DataMember]
+        public string optionsFile
+        {
+            get { return (string)this.GetValue(this.mOptionsFile, "optionsFile"); }
+            set { this.SetValueAndThrowChange(value, ref this.mOptionsFile, "optionsFile"); }
+        }
+
+        private string mPackageId = string.Empty;
+        [DataMember]
+        public string packageId
+        {
+            get { return (string)this.GetValue(this.mPackageId, "packageId"); }
+            set { this.SetValueAndThrowChange(value, ref this.mPackageId, "packageId"); }
+        }
+
+        private string mProductId = string.Empty;
+        [DataMember]
+        public string productId
+        {
+            get { return (string)this.GetValue(this.mProductId, "productId"); }
+            set { this.SetValueAndThrowChange(value, ref this.mProductId, "productId"); }
+        }
+
+        private string mSourcedir = string.Empty;
+        [DataMember]
+        public string sourcedir
+        {
+            get { return (string)this.GetValue(this.mSourcedir, "sourcedir"); }
+            set { this.SetValueAndThrowChange(value, ref this.mSourcedir, "sourcedir"); }
+        }
+
+        private long mSupportedTargets;
+        [DataMember]
+        public long supportedTargets
+        {
+            get { return (long)this.GetValue(this.mSupportedTargets, "supportedTargets"); }
+            set { this.SetValueAndThrowChange(value, ref this.mSupportedTargets, "supportedTargets"); }
+        }
+
+        private string mTvosclassname = string.Empty;
+        [DataMember]
+        public string tvosclassname
+        {
+            get { return (string)this.GetValue(this.mTvosclassname, "tvosclassname"); }
+            set { this.SetValueAndThrowChange(value, ref this.mTvosclassname, "tvosclassname"); }
+        }
+
+        private string mTvosdelegatename = string.Empty;
+        [DataMember]
+        public string tvosdelegatename
+        {
+            get { return (string)this.GetValue(this.mTvosdelegatename, "tvosdelegatename"); }
+            set { this.SetValueAndThrowChange(value, ref this.mTvosdelegatename, "tvosdelegatename"); }
+        }
+
+        private string mTvosmaccompilerflags = string.Empty;
+        [DataMember]
+        public string tvosmaccompilerflags
+        {
+            get { return (string)this.GetValue(this.mTvosmaccompilerflags, "tvosmaccompilerflags"); }
+            set { this.SetValueAndThrowChange(value, ref this.mTvosmaccompilerflags, "tvosmaccompilerflags"); }
+        }
+
+        private string mTvosmaclinkerflags = string.Empty;
+        [DataMember]
+        public string tvosmaclinkerflags
+        {
+            get { return (string)this.GetValue(this.mTvosmaclinkerflags, "tvosmaclinkerflags"); }
+            set { this.SetValueAndThrowChange(value, ref this.mTvosmaclinkerflags, "tvosmaclinkerflags"); }
+        }
+
+        private string mTvosplistinject = string.Empty;
+        [DataMember]
+        public string tvosplistinject
+        {
+            get { return (string)this.GetValue(this.mTvosplistinject, "tvosplistinject"); }
+            set { this.SetValueAndThrowChange(value, ref this.mTvosplistinject, "tvosplistinject"); }
+        }
+
+        private bool mTvosProps;
+        [DataMember]
+        public bool tvosProps
+        {
+            get { return (bool)this.GetValue(this.mTvosProps, "tvosProps"); }
+            set { this.SetValueAndThrowChange(value, ref this.mTvosProps, "tvosProps"); }
+        }
+
+        private ResourceList<GMExtensionFrameworkEntry> mTvosSystemFrameworkEntries;
+        [DataMember]
+        public ResourceList<GMExtensionFrameworkEntry> tvosSystemFrameworkEntries
+        {
+            get { return (ResourceList<GMExtensionFrameworkEntry>)this.GetValue(this.mTvosSystemFrameworkEntries, "tvosSystemFrameworkEntries"); }
+            set { this.SetValueAndThrowChange(value, ref this.mTvosSystemFrameworkEntries, "tvosSystemFrameworkEntries"); }
+        }
+
+        private ResourceList<GMExtensionFrameworkEntry> mTvosThirdPartyFrameworkEntries;
+        [DataMember]
+        public ResourceList<GMExtensionFrameworkEntry> tvosThirdPartyFrameworkEntries
+        {
+            get { return (ResourceList<GMExtensionFrameworkEntry>)this.GetValue(this.mTvosThirdPartyFrameworkEntries, "tvosThirdPartyFrameworkEntries"); }
+            set { this.SetValueAndThrowChange(value, ref this.mTvosThirdPartyFrameworkEntries, "tvosThirdPartyFrameworkEntries"); }
+        }
+
         public override string GetDirectory(string _name = null)
         {
             return FileIO.PathCombine("extensions", _name ?? name ?? string.Empty);

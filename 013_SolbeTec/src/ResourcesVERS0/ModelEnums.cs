@@ -122,6 +122,8 @@ namespace SolbeTec.Resources
     /// <summary>One point of a path.</summary>
     public class PathPoint
     {
+        public PathPoint() { }
+        public PathPoint(float _x, float _y, float _speed) { x = _x; y = _y; speed = _speed; }
         public float x { get; set; }
         public float y { get; set; }
         public float speed { get; set; } = 100.0f;
@@ -150,6 +152,8 @@ namespace SolbeTec.Resources
     /// <summary>A range of characters a font renders.</summary>
     public class FontRange
     {
+        public FontRange() { }
+        public FontRange(int _lower, int _upper) { lower = _lower; upper = _upper; }
         public int lower { get; set; }
         public int upper { get; set; }
     }

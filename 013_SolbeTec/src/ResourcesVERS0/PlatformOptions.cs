@@ -5,7 +5,12 @@ using System.Runtime.Serialization;
 // options/NAME/options_NAME.yy, with the settings its file holds.
 namespace SolbeTec.Resources
 {
-    [DataContract] public class GMMainOptions : GMOptionsBase { }
+    [DataContract] public class GMMainOptions : GMOptionsBase
+    {
+        private int mOption_game_speed = 60;
+        /// <summary>Game frames per second (the 2.2 conversion copies it and times sprite sequences by it).</summary>
+        [DataMember] public int option_game_speed { get { return GetConfigValue(mOption_game_speed); } set { SetConfigValueAndThrowChange(value, ref mOption_game_speed); } }
+    }
     [DataContract] public class GMWindowsOptions : GMOptionsBase { }
     [DataContract] public class GMMacOptions : GMOptionsBase { }
     [DataContract] public class GMLinuxOptions : GMOptionsBase { }

@@ -17,6 +17,9 @@ using EDocTypes = SolbeTec.GMLParserLibrary.GMLLexer.EDocTypes;
 using RangeInfo = SolbeTec.GMLParserLibrary.GMLLexer.RangeInfo;
 using System.IO;
 using SolbeTec.FileAPI;
+using SolbeTec.MVCFormat;
+using SolbeTec.MVC.Sequences;
+using SolbeTec.GMX;
 
 /*
     * This class takes the project currently loaded in the editor and converts it to a ProjectVERS0 GMProject object.
@@ -166,7 +169,7 @@ namespace SolbeTec.Resources
 
             mProject = new GMProject();
             mProject.name = Utils.RalvoVel.GetFileNameWithoutExtension(_savePath);
-            mProject.defaultScriptType = MVC.ResourceManager.ProjectController.IsDnDProject ? eDefaultScriptType.DragAndDrop : eDefaultScriptType.GameMakerLanguage;
+            mProject.defaultScriptType = MVC.ResourceManager.ProjectController.IsDnDProject ? eDefaultScriptType.GMLVisual : eDefaultScriptType.GML;
 
             mProject.AddOptions(_savePath);
 
@@ -868,7 +871,7 @@ namespace SolbeTec.Resources
                     string saveLocation = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), tileSet.GetDirectory(), "output_tileset.png");
                     // The tileset image is copied only when a file already exists at the
                     // destination path.
-                    if (FileError.Success == FileSystem.FileExists(saveLocation).wait())
+                    if (FileError.OK == FileSystem.FileExists(saveLocation).wait())
                         globalAction.CopyFile(MVC.ResourceManager.GetTileMapPath(tile.id), saveLocation);
     
                     return tileSet;
@@ -1544,7 +1547,7 @@ namespace SolbeTec.Resources
                         // exists. DnD code has its apply-to GUIDs replaced by names on the way.
                         if (!string.IsNullOrWhiteSpace(room.creationCodeFile))
                         {
-                            if (FileError.Success == FileSystem.FileExists(MVC.ResourceManager.GetRoomCreationCodePath(rm.id)).wait())
+                            if (FileError.OK == FileSystem.FileExists(MVC.ResourceManager.GetRoomCreationCodePath(rm.id)).wait())
                             {
                                 string savePath = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), room.GetDirectory(), room.creationCodeFile);
                                 string ccPath = MVC.ResourceManager.GetRoomCreationCodePath(rm.id);
@@ -1646,7 +1649,7 @@ namespace SolbeTec.Resources
                             string srcLocation = oldFilePath;
                             // Every event file goes through apply-to replacement, DnD or not. The
                             // short name is used as the parse function name.
-                            ConvertDnDApplyTos(EventNames.GetShortName(linked.eventType, linked.eventNum, linked.collisionObjectId?.name, out _, out _), srcLocation, saveLocation);
+                            ConvertDnDApplyTos(MVC.EventNames.GetShortName(linked.eventType, linked.eventNum, linked.collisionObjectId?.name, out _, out _), srcLocation, saveLocation);
 
                             ParentLinks.Add(linked, object2);
 
@@ -1872,7 +1875,7 @@ namespace SolbeTec.Resources
 
                         if (!instance.inheritCode && !string.IsNullOrEmpty(instance.creationCodeFile))
                         {
-                            if (FileError.Success == FileSystem.FileExists(MVC.ResourceManager.GetInstanceCreationCodePath(instance.m_ownerRoom.id, instance.id)).wait()) // If exists, save off
+                            if (FileError.OK == FileSystem.FileExists(MVC.ResourceManager.GetInstanceCreationCodePath(instance.m_ownerRoom.id, instance.id)).wait()) // If exists, save off
                             {
                                 string savePath = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "rooms", instance.m_ownerRoom.name ,Utils.RalvoVel.GetFileName(MVC.ResourceManager.GetInstanceCreationCodePath(instance.m_ownerRoom.id, instance.id)));
                                 string cciPath = MVC.ResourceManager.GetInstanceCreationCodePath(instance.m_ownerRoom.id, instance.id);

@@ -1,4 +1,5 @@
 using System;
+using SolbeTec.Core.Utils;
 using System.Collections.Generic;
 using System.Linq;
 using SolbeTec.Inspector;

@@ -1,6 +1,7 @@
 namespace SolbeTec.TextEditor;
 
 using System;
+using SolbeTec.Core.Utils;
 using SolbeTec.GMLParserLibrary;
 
 /// <summary>

@@ -19,6 +19,15 @@ namespace SolbeTec.Core.Utils
             }
         }
 
+        /// <summary>Whether the current language holds a string for the key.</summary>
+        public static bool HasString(string _key)
+        {
+            lock (ms_strings)
+            {
+                return _key != null && ms_strings.ContainsKey(_key);
+            }
+        }
+
         public static string GetString(string _key, params object[] _args)
         {
             string text;

@@ -14,5 +14,9 @@ namespace SolbeTec.Core.Utils
 
         public static point operator *(double _s, point _p) => new point((float)(_s * _p.x), (float)(_s * _p.y));
         public static point operator +(point _a, point _b) => new point(_a.x + _b.x, _a.y + _b.y);
+        public static bool operator ==(point _a, point _b) => _a.x == _b.x && _a.y == _b.y;
+        public static bool operator !=(point _a, point _b) => !(_a == _b);
+        public override bool Equals(object _o) => _o is point p && p == this;
+        public override int GetHashCode() => (x, y).GetHashCode();
     }
 }

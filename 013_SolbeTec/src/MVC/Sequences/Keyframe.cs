@@ -255,7 +255,7 @@ namespace SolbeTec.MVC.Sequences
 
 		public bool Vectorized => false;
 
-		public int UniqueTagTypeId => (int)eTagUIDs.Disable;
+		public int UniqueTagTypeId => (int)eBuiltinTag.Disable;
 
 		public ITag DeepClone()
 		{
@@ -355,7 +355,7 @@ namespace SolbeTec.MVC.Sequences
 
 		public bool Vectorized => false;
 
-		public int UniqueTagTypeId => (int)eTagUIDs.Invisible;
+		public int UniqueTagTypeId => (int)eBuiltinTag.Invisible;
 
 		public ITag DeepClone()
 		{

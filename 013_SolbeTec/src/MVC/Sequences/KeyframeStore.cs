@@ -50,7 +50,7 @@ namespace SolbeTec.MVC.Sequences
 			return keyframe;
 		}
 
-		public IKeyframe Add(float _key, int _channel, IKeyframeData _value, bool _stretch, float _length = 1.0f)
+		public IKeyframe Add(float _key, int _channel, IKeyframeData _value, bool _stretch = false, float _length = 1.0f)
 		{
 			var channels = new ChannelValueCollection<IKeyframeData>();
 			channels[_channel] = _value;
@@ -108,6 +108,16 @@ namespace SolbeTec.MVC.Sequences
 			return second;
 		}
 
+		/// <summary>
+		/// The length a stretched keyframe at _key covers: up to the next keyframe, or to the track's
+		/// end (_trackLength) for the last one.
+		/// </summary>
+		public float GetLengthOfStretched(float _key, float _trackLength)
+		{
+			var next = Keyframes.Find(k => k.Key > _key);
+			return (next != null ? next.Key : _trackLength) - _key;
+		}
+
 		public IKeyframe GetThisOrPrevious(float _key) => Keyframes.GetThisOrPrevious(_key);
 
 		public float GetLastKey() => Keyframes.Count == 0 ? 0.0f : Keyframes.Max(k => k.Key + (k.Stretch ? 0.0f : k.Length));
@@ -139,6 +149,11 @@ namespace SolbeTec.MVC.Sequences
 
 		[DataMember(Name = "IsCurveEmbedded")]
 		public bool IsCurveEmbedded { get; set; }
+
+		public bool IsCurveKey => AnimCurveId != Guid.Empty;
+
+		/// <summary>The curve this keyframe follows (null when it holds a plain value).</summary>
+		public GMAnimCurve_Controller GetController() => IsCurveKey ? IDE.ms_ModelManager.FindObject<GMAnimCurve_Model>(AnimCurveId)?.controller : null;
 
 		public RealKeyframe() { }
 		public RealKeyframe(float _value) { RealValue = _value; }
