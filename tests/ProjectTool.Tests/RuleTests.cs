@@ -19,7 +19,7 @@ public class RuleTests : TempDirTest
         string file = P("Game" + _ext);
         File.WriteAllText(file, _content);
         Assert.Equal(_version, ProjectLoader.ProjectVersion(file));
-        IProjectFormat[] all = [new VERSFormat(), new VERS0Format(), new NOV23Format(), new AUG23Format(), new JUN23Format(), new LTS22Format(), new GMXFormat()];
+        IProjectFormat[] all = [new VERSFormat(), new VERS0Format(), new NOV23Format(), new AUG23Format(), new JUN23Format(), new LTS22Format(), new MVCFormat(), new GMXFormat()];
         Assert.Equal(_formats, string.Join(" ", all.Where(_f => _f.CanLoad(file)).Select(_f => _f.FormatName())));
     }
 

@@ -14,7 +14,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Json;
 using System.Text;
-using TextEditorManager;
 using SolbeTec;
 using SolbeTec.Core.Utils;
 using SolbeTec.FileAPI;
@@ -169,7 +168,7 @@ namespace SolbeTec.GMX
             //create a index for this list so that importers can refer to it
             for (int i = 0; i < m_ResourceLists.Count; ++i)
             {
-                if (i == (int)GMXFile.eResourceType.eConfigPath)
+                if (i == (int)GMXFile.eResourceType.eConfig)
                 {
                     continue;
                 }

@@ -5,9 +5,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Threading;
-using SolbeTec.Core.Logging;
 using SolbeTec.Core.Utils;
-using SolbeTec.Models;
 using SolbeTec.Resources;
 
 namespace SolbeTec.MVC
@@ -904,7 +902,7 @@ namespace SolbeTec.MVC
 
         public virtual void CopyParent(bool _sendEvents = true) { }
 
-        internal void SetDirty(bool _flag, bool _setsubmvc = false)
+        internal void SetDirty(bool _flag = true, bool _setsubmvc = false)
         {
             Dirty = _flag;
             if(_setsubmvc)

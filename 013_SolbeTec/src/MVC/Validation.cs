@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using SolbeTec.TextEditor;
+using SolbeTec.GMLParserLibrary;
 
 
 namespace SolbeTec.MVC
@@ -441,7 +442,7 @@ namespace SolbeTec.MVC
 				{
 					GMLParser parser;
 					parser = GMLParserFactory.New();
-					GMLTree root = parser.ParseExpression(_value, false, false);
+					GMLInfo root = parser.ParseExpression(_value, false, false);
 					if (root.m_errors.Count == 0)
 						result = false;
 				}

@@ -9,13 +9,10 @@ namespace SolbeTec.MVCFormat
 	using SolbeTec.MVC;
 	using SolbeTec.MVCFormat;
 
-	using Core.CoreOS.VMIO;
-	using Core.CoreOS.FileAPI;
 	using SolbeTec.Core;
-	using SolbeTec.Core.Errors;
-	using SolbeTec.Core.Logging;
 	using SolbeTec.Core.Utils;
 	using SolbeTec.FileAPI;
+	using global::Core.CoreOS.FileAPI;
 
 	[DataContract]
 	public partial class GMHtml5Options_Model : GMOptionsBase_Model

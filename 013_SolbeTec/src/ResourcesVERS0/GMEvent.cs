@@ -12,7 +12,7 @@ namespace SolbeTec.Resources
 	/// data relating to that event and must be used with the GMScript class in order to define the actual event code.
 	/// </summary>
 	[DataContract]
-	public class GMEvent : ResourceBase
+	public partial class GMEvent : ResourceBase
 	{
 		/// <summary>
 		/// Backing fields are read and written only through the GetValue and SetValueAndThrowChange

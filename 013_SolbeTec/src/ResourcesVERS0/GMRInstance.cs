@@ -18,7 +18,7 @@ namespace SolbeTec.Resources
     /// breaks that link first, so the edit lands on this copy.
     /// </summary>
     [DataContract]
-    public class GMRInstance : GMRItem, IResourceContainer
+    public partial class GMRInstance : GMRItem, IResourceContainer
     {
         public GMRInstance inheritedInstance
         {

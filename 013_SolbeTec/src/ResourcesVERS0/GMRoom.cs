@@ -17,7 +17,7 @@ namespace SolbeTec.Resources
     /// </summary>
     [InspectableClass]
     [DataContract]
-    public class GMRoom : ResourceBase, IResourceContainer, IProvideText
+    public partial class GMRoom : ResourceBase, IResourceContainer, IProvideText
     {
         private bool mIsDnd = false;
         private float mVolume = 1;

@@ -14,7 +14,7 @@ namespace SolbeTec.Resources;
 /// </summary>
 [DataContract]
 [InspectableLayout(FillLayout = true)]
-public class GMScript : ResourceBase, IProvideText {
+public partial class GMScript : ResourceBase, IProvideText {
     bool mIsDnD;
     bool mIsCompatibility;
         

@@ -5,6 +5,7 @@ using System.Text;
 using SolbeTec.Core;
 using SolbeTec.Core.Utils;
 using SolbeTec.FileAPI;
+using Core.CoreOS.FileAPI;
 using System.Xml;
 using System.Text.RegularExpressions;
 using SolbeTec.Plugins.MiscPlugins.MarketplacePackage;
@@ -106,7 +107,7 @@ namespace SolbeTec.Resources
             else
                 AddImportJobs(m_asset, m_destProjectFilepath);
 
-            m_jobQueue.Run(ImportComplete);
+            m_jobQueue.Run(ImportComplete, null);
         }
 
         private void AddImportJobs(PackageInfo _asset, string _newProjectFilepath)
@@ -293,7 +294,7 @@ namespace SolbeTec.Resources
                 {
                     projectFile = entries[0];
                 }
-            }).wait();
+            }, null).wait();
 
             return projectFile;
         }
@@ -333,7 +334,7 @@ namespace SolbeTec.Resources
             {
                 // The argument may be a directory rather than a .yyp file, as it is for YYMPS
                 // packages. In that case the project file is looked up inside it.
-                if (FileSystem.FileExists(_packageProjectFilePath).wait() != FileError.Success)
+                if (FileSystem.FileExists(_packageProjectFilePath).wait() != FileError.OK)
                 {
                     string projectFile = FindProjectFile(_packageProjectFilePath);
                     if (projectFile == null)
@@ -541,7 +542,7 @@ namespace SolbeTec.Resources
             FileSystem.ReadText(path, (object _res, object _userData) =>
             {
                 string errorMessage;
-                AssetPackage package = SolbeTec.Core.Utils.FileAPI.JsonHelper.Deserialize<AssetPackage>(_res as string, out errorMessage);
+                AssetPackage package = (AssetPackage)SolbeTec.Core.Utils.FileAPI.JsonHelper.DeserializeType(_res as string, typeof(AssetPackage), out errorMessage);
                 if (package != null)
                 {
                     m_assetPackage = package;
@@ -672,7 +673,7 @@ namespace SolbeTec.Resources
             FileSystem.ReadText(_gmxFile, (object _result, object _userData) =>
             {
                 fileText = _result as string;
-            }).wait();
+            }, null).wait();
 
             // An unreadable or empty file yields null, which the caller reports as a missing
             // extension.

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace SolbeTec.Core.Utils
 {
@@ -16,6 +17,41 @@ namespace SolbeTec.Core.Utils
             lock (ms_strings)
             {
                 ms_strings.Clear();
+            }
+        }
+
+        /// <summary>The languages found by DiscoverLanguages: the names of the files in the languages folder.</summary>
+        private static readonly List<string> ms_languages = new List<string>();
+
+        /// <summary>Notes the languages whose files stand in the folder (none when it is missing).</summary>
+        public static void DiscoverLanguages(string _folder)
+        {
+            lock (ms_strings)
+            {
+                ms_languages.Clear();
+                if (System.IO.Directory.Exists(_folder))
+                    ms_languages.AddRange(System.IO.Directory.GetFiles(_folder).Select(System.IO.Path.GetFileNameWithoutExtension));
+            }
+        }
+
+        /// <summary>
+        /// Makes a language current, starting from no strings: every key stands for itself (no language file ships
+        /// with the tree).
+        /// </summary>
+        public static void Select(string _language)
+        {
+            lock (ms_strings)
+            {
+                ms_strings.Clear();
+            }
+        }
+
+        /// <summary>Whether the current language holds a string for the key.</summary>
+        public static bool HasString(string _key)
+        {
+            lock (ms_strings)
+            {
+                return _key != null && ms_strings.ContainsKey(_key);
             }
         }
 
