@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using SolbeTec.Inspector;
 using SolbeTec.MVC;
-using SolbeTec.MVC.Configs;
 using SolbeTec.MVC.Sequences;
 
 // ------------------------------ VIEW ---------------------------------------
@@ -54,11 +53,8 @@ namespace SolbeTec.MVCFormat
 	using System.Reflection;
 	using SolbeTec;
 	using SolbeTec.Core;
-	using SolbeTec.Json;
 	using SolbeTec.Inspector;
 	using SolbeTec.MVC;
-	using SolbeTec.MVC.MVCUtils;
-	using SolbeTec.MVC.Configs;
 	using SolbeTec.MVC.Sequences;
 
 	[DataContract]
@@ -211,8 +207,6 @@ namespace SolbeTec.MVCFormat
 	using System.Collections.Generic;
 	using SolbeTec.Core;
 	using SolbeTec.MVC;
-	using SolbeTec.MVC.MVCUtils;
-	using SolbeTec.MVC.Configs;
 
 	using SolbeTec.MVC.Sequences;
 
@@ -300,11 +294,8 @@ namespace SolbeTec.MVCFormat
 	using System.Reflection;
 	using SolbeTec;
 	using SolbeTec.Core;
-	using SolbeTec.Json;
 	using SolbeTec.Inspector;
 	using SolbeTec.MVC;
-	using SolbeTec.MVC.MVCUtils;
-	using SolbeTec.MVC.Configs;
 	using SolbeTec.MVC.Sequences;
 
 	[DataContract]
@@ -438,8 +429,6 @@ namespace SolbeTec.MVCFormat
 	using System.Collections.Generic;
 	using SolbeTec.Core;
 	using SolbeTec.MVC;
-	using SolbeTec.MVC.MVCUtils;
-	using SolbeTec.MVC.Configs;
 
 	using SolbeTec.MVC.Sequences;
 
@@ -528,11 +517,8 @@ namespace SolbeTec.MVCFormat
 	using SolbeTec;
 	using SolbeTec.Core;
 	using SolbeTec.Core.Utils;
-	using SolbeTec.Json;
 	using SolbeTec.Inspector;
 	using SolbeTec.MVC;
-	using SolbeTec.MVC.MVCUtils;
-	using SolbeTec.MVC.Configs;
 	using SolbeTec.MVC.Sequences;
 
 	[DataContract]
@@ -649,7 +635,7 @@ namespace SolbeTec.MVCFormat
 		public Colour interpolateKeys(int _channel, float _key, float _length, Colour _default, bool _onlyIfEnabled)
 		{
 			// Both getValue overloads pass true, so a disabled track always evaluates to _default.
-			if ((_onlyIfEnabled) && (hasTag(eTrackTag.Disabled))) return _default;
+			if ((_onlyIfEnabled) && (hasTag((int)eBuiltinTag.Disable))) return _default;
 			// Binary search over keys assumed sorted by Key; maxIndex starts one past the end, so
 			// index never reaches keys.Count.
 			List<Keyframe<ColorKeyframe>> keys = m_keyframes.Keyframes;
@@ -728,8 +714,6 @@ namespace SolbeTec.MVCFormat
 	using SolbeTec.Core;
 	using SolbeTec.Core.Utils;
 	using SolbeTec.MVC;
-	using SolbeTec.MVC.MVCUtils;
-	using SolbeTec.MVC.Configs;
 
 	using SolbeTec.MVC.Sequences;
 

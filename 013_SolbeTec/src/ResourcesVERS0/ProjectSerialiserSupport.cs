@@ -188,3 +188,28 @@ namespace SolbeTec.Resources
         }
     }
 }
+
+namespace SolbeTec.Resources
+{
+    // The full paths of the code files beside a resource's .yy, in its project's folder.
+
+    public partial class GMScript
+    {
+        public string GetFullScriptPath() => FileIO.PathCombine(project?.pathToProjectFolder ?? "", GetDirectory(), GetScriptPath());
+    }
+
+    public partial class GMRoom
+    {
+        public string GetFullCreationCodePath(string _projectFolder, string _name) => FileIO.PathCombine(_projectFolder ?? "", GetDirectory(_name), GetCreationCodePath(_name));
+    }
+
+    public partial class GMRInstance
+    {
+        public string GetFullCreationCodePath(string _projectFolder, string _name) => FileIO.PathCombine(_projectFolder ?? "", FileIO.FolderName(GetHostedFilePath()), GetCodePath(_name));
+    }
+
+    public partial class GMEvent
+    {
+        public string GetFullCodePath() => FileIO.PathCombine(project?.pathToProjectFolder ?? "", GetDirectory(), GetCodePath());
+    }
+}
