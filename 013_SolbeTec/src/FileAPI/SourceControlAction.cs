@@ -181,7 +181,7 @@ namespace SolbeTec.FileAPI
         ///   you have queued will be performed, and onComplete will be called when they have all completed.  A call to
         ///   End() must be made in order for the System.Action to return its final result.
         /// </summary>
-        public void End(bool _block = false)
+        public void End(bool _block = true)
         {
             m_ended = true;
             // With nothing queued, OnCompleted is raised synchronously and Completed is never set.

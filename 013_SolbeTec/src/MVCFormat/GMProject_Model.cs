@@ -93,10 +93,12 @@ namespace SolbeTec.MVCFormat
             m_mvcversion = LatestMVCVersion;
         }
 
+        /// <summary>A new project (not one read from a file) starts with an empty parent project.</summary>
         public GMProject_Model(Guid _id, ModelManager _pModelManager) : base(_id, _pModelManager)
         {
             m_modelName = "GMProject";
             m_mvcversion = LatestMVCVersion;
+            m_parentProject = _pModelManager.CreateObject<GMProjectParent_Model>("GMProjectParent");
         }
 
         public GMProject_Model(Guid _id, ModelManager _pModelManager, GMProject_Model _cloneModel) : base(_id, _pModelManager, _cloneModel)
