@@ -147,8 +147,7 @@ namespace SolbeTec.GMX
             bool success = false;
             FileSystem.ReadText(_fileName, delegate (object _result, object _userData)
             {
-                ReadGMX((string)_result);
-                success = true;
+                success = ReadGMX((string)_result);
             }
             , delegate (global::Core.CoreOS.FileAPI.FileError _result, string __message, object _userData)
             {

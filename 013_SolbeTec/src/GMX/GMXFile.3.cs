@@ -289,7 +289,7 @@ namespace SolbeTec.GMX
 			GMRoomHelper.ImportComplete_CheckRoomLayerDepths(room_list);
 		}
 
-		void ReadGMX(string _xml) {
+		bool ReadGMX(string _xml) {
 			XmlDocument doc = new XmlDocument();
 			// Setting XmlResolver to null stops the document from fetching external DTDs or
 			// entities.
@@ -324,7 +324,9 @@ namespace SolbeTec.GMX
 			} catch (XmlException e) {
 				Log.WriteLine(eLog.Critical, "Failed to open GMX project - invalid XML. Exception: " + e);
 				LoadComplete(false);
+				return false;
 			}
+			return true;
 		}
 
 		void ReadFromXML(XmlDocument _doc) {

@@ -70,7 +70,7 @@ namespace SolbeTec.GMX
         internal void Replace(int _offsetOriginal, int _length, string _insert)
         {
             // Allow a replace at the end of the line.
-            int startOffset = _offsetOriginal >= Offsets.Count ? Offsets[Offsets.Count - 1] : Offsets[_offsetOriginal];
+            int startOffset = _offsetOriginal >= Offsets.Count ? File.Length : Offsets[_offsetOriginal];
 
             File.Remove(startOffset, _length);
             File.Insert(startOffset, _insert);

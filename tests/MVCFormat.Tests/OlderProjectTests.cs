@@ -1,0 +1,109 @@
+using SolbeTec;
+using SolbeTec.GMX;
+using SolbeTec.GMLParserLibrary;
+
+namespace MVCFormat.Tests;
+
+public class OlderProjectTests : IDisposable
+{
+    readonly string m_dir = OlderProjects.NewDir();
+
+    public OlderProjectTests() => OlderProjects.Start();
+
+    public void Dispose()
+    {
+        OlderProjects.Stop();
+        try { Directory.Delete(m_dir, true); } catch (IOException) { }
+    }
+
+    [Fact]
+    public void Project22_OpensAndSavesInTheCurrentFormat()
+    {
+        string yyp = OlderProjects.Write22(m_dir);
+
+        Assert.True(IDE.OpenProject(yyp, false));
+        Assert.True(OlderProjects.Convert(yyp));
+
+        var project = OlderProjects.Json(m_dir, "p22.yyp");
+        Assert.Equal(new[] { "obj_player", "obj_wall", "scr_hello" }, project["resources"]!.Select(r => (string)r["id"]!["name"]!).OrderBy(n => n));
+        Assert.Equal("ResourceTree_Scripts", (string)OlderProjects.Json(m_dir, "scripts/scr_hello/scr_hello.yy")["parent"]!["name"]!);
+        // An old script becomes a function taking as many arguments as it reads (argument0 .. argument[2]).
+        Assert.StartsWith("function scr_hello(argument0, argument1, argument2) {", File.ReadAllText(Path.Combine(m_dir, "scripts/scr_hello/scr_hello.gml")));
+
+        var player = OlderProjects.Json(m_dir, "objects/obj_player/obj_player.yy");
+        Assert.True((bool)player["persistent"]!);
+        Assert.Equal("obj_wall", (string)player["parentObjectId"]!["name"]!);
+        Assert.Equal("obj_wall", (string)player["eventList"]!.Single(e => (int)e["eventType"]! == 4)["collisionObjectId"]!["name"]!);
+        Assert.Equal("hp = 3;\n", File.ReadAllText(Path.Combine(m_dir, "objects/obj_player/Create_0.gml")));
+        // A collision event's code file is named after the object it collides with, not its id.
+        Assert.Equal("hp -= 1;\n", File.ReadAllText(Path.Combine(m_dir, "objects/obj_player/Collision_obj_wall.gml")));
+    }
+
+    [Fact]
+    public void GmxProject_ImportsAndSavesInTheCurrentFormat()
+    {
+        string gmx = OlderProjects.WriteGmx(Path.Combine(m_dir, "src"));
+        string outDir = Path.Combine(m_dir, "out");
+
+        Assert.True(OlderProjects.ImportGmx(gmx, outDir));
+        Assert.True(OlderProjects.Convert(Path.Combine(outDir, "g1.yyp")));
+
+        // Older strings have no escapes and may be single-quoted.
+        Assert.Contains("var s = \"it\" + \"C:\\\\dir\\\\\" + \"x\";", File.ReadAllText(Path.Combine(outDir, "scripts/scr_a/scr_a.gml")));
+        var obj = OlderProjects.Json(outDir, "objects/obj_a/obj_a.yy");
+        Assert.Equal("spr_a", (string)obj["spriteId"]!["name"]!);
+        Assert.True((bool)obj["persistent"]!);
+        Assert.Equal("hp = 3;", File.ReadAllText(Path.Combine(outDir, "objects/obj_a/Create_0.gml")).Trim());
+        Assert.Equal(16, (int)OlderProjects.Json(outDir, "sprites/spr_a/spr_a.yy")["width"]!);
+        Assert.NotEmpty(Directory.GetFiles(Path.Combine(outDir, "sprites/spr_a"), "*.png"));
+        var room = OlderProjects.Json(outDir, "rooms/room0/room0.yy");
+        Assert.Equal(640, (int)room["roomSettings"]!["Width"]!);
+        Assert.Equal("obj_a", (string)room["layers"]!.SelectMany(l => l["instances"]!).Single()["objectId"]!["name"]!);
+    }
+
+    [Theory]
+    [InlineData("22", "Unexpected end")]
+    [InlineData("gmx", "invalid XML")]
+    public void MalformedProject_IsRefusedWithTheError(string _format, string _reported)
+    {
+        var console = new StringWriter();
+        var stdout = Console.Out;
+        Console.SetOut(console);
+        bool loaded;
+        try
+        {
+            if (_format == "22")
+            {
+                File.WriteAllText(Path.Combine(m_dir, "bad.yyp"), "{ \"modelName\": \"GMProject\", \"resources\": [ {\"Key\": ");
+                loaded = IDE.OpenProject(Path.Combine(m_dir, "bad.yyp"), false);
+            }
+            else
+            {
+                OlderProjects.Write(m_dir, ("bad.project.gmx", "<assets>\n<scripts name=\"scripts\"><script>scripts\\a.gml</script></scripts>\n"));
+                loaded = OlderProjects.ImportGmx(Path.Combine(m_dir, "bad.project.gmx"), Path.Combine(m_dir, "out"));
+            }
+        }
+        finally
+        {
+            Console.SetOut(stdout);
+        }
+        Assert.False(loaded);
+        Assert.Contains(_reported, console.ToString());
+    }
+
+    [Fact]
+    public void ScriptFileRewriter_EditsFollowTheOffsetMap()
+    {
+        //                                 0123456789012345
+        var rewriter = new ScriptFileRewriter("a = 'x' + 'yy';");
+        rewriter.Replace(4, 3, "\"x1\"");      // one longer: later originals move right
+        rewriter.Replace(10, 4, "\"yy\"");
+        rewriter.Insert(0, "var ");
+        rewriter.Remove(14, 1);
+        rewriter.Replace(15, 0, ";\n");        // at the end of the text: appended
+
+        Assert.Equal("var a = \"x1\" + \"yy\";\n", rewriter.ToString());
+        Assert.Equal('+', rewriter.GetCharAt(8));
+        Assert.Equal("a =", rewriter.SubString(new GMLLexer.RangeInfo { start_index = 0, end_index = 3 }));
+    }
+}
