@@ -83,7 +83,7 @@ static class OlderProjects
     /// <summary>The services the tool starts before it loads an older project (ProjectTool's formats do the same).</summary>
     public static void Start()
     {
-        GMTool.GMTool.ProgramPath = AppContext.BaseDirectory;
+        GMTool.GMTool.Initialise(new(), new ProjectTool.Commands.GlobalArgs(), []);
         DefaultMacros.BaseProject = Path.Combine(AppContext.BaseDirectory, "Formats", "225", "BaseProject", "BaseProject.yyp");
         DefaultMacros.ProjectDir = "";
         DefaultMacros.ProjectFullFilePath = "";
