@@ -44,7 +44,7 @@ internal class LinksFrequencyCommand : ICommand
 		var prefabsRoot = CommandGlobals.PrefabsFolder;
 		if ( !string.IsNullOrEmpty( prefabsRoot ) )
 		{
-			var paths = new PrefabCentralPaths( prefabsRoot );
+			ProjectInfo.PrefabCentralPaths = new PrefabCentralPaths( prefabsRoot );
 		}
 
 		try

@@ -42,7 +42,7 @@ internal class LinksListCommand : ICommand
 
 		if ( !string.IsNullOrEmpty( prefabsRoot ) )
 		{
-			var paths = new PrefabCentralPaths( prefabsRoot );
+			ProjectInfo.PrefabCentralPaths = new PrefabCentralPaths( prefabsRoot );
 		}
 
 		try
