@@ -184,7 +184,7 @@ namespace SolbeTec.Resources
             List<ResourceBase> list = null;
             m_resourcesByType.TryGetValue(typeof(T), out list);
 
-            return list;
+            return list ?? new List<ResourceBase>();
         }
 
         public List<ResourceBase> GetResourcesByType(Type _resType)
