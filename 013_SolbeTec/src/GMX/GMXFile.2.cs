@@ -14,7 +14,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Json;
 using System.Text;
-using TextEditorManager;
 using SolbeTec;
 using SolbeTec.Core.Utils;
 using SolbeTec.FileAPI;
@@ -148,8 +147,7 @@ namespace SolbeTec.GMX
             bool success = false;
             FileSystem.ReadText(_fileName, delegate (object _result, object _userData)
             {
-                ReadGMX((string)_result);
-                success = true;
+                success = ReadGMX((string)_result);
             }
             , delegate (global::Core.CoreOS.FileAPI.FileError _result, string __message, object _userData)
             {
@@ -169,7 +167,7 @@ namespace SolbeTec.GMX
             //create a index for this list so that importers can refer to it
             for (int i = 0; i < m_ResourceLists.Count; ++i)
             {
-                if (i == (int)GMXFile.eResourceType.eConfigPath)
+                if (i == (int)GMXFile.eResourceType.eConfig)
                 {
                     continue;
                 }

@@ -6,11 +6,8 @@ using SolbeTec;
 using SolbeTec.Core;
 using SolbeTec.MVC;
 using SolbeTec.Inspector;
-using SolbeTec.Variables;
 using SolbeTec.Resources;
 using System.Runtime.Serialization;
-using GameMaker.IO;
-using YYProject.XML;
 
 /// 
 /// WARNING: THIS IS AN MVC 1.1 MODEL
@@ -552,7 +549,7 @@ namespace SolbeTec.MVCFormat
         /// Always appends a new bitmap image, even if one already exists for _layerId. _createImage
         /// is not read.
         /// </summary>
-        public void AddLayerImage(Guid _layerId, bool _createImage)
+        public void AddLayerImage(Guid _layerId, bool _createImage = true)
         {
             GMSprite_Model modelForGMSprite = IDE.ms_ModelManager.FindObject<GMSprite_Model>(SpriteId);
 

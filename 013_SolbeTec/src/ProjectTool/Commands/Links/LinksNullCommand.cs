@@ -44,7 +44,7 @@ internal class LinksNullCommand : ICommand
 		var prefabsRoot = CommandGlobals.PrefabsFolder;
 		if ( !string.IsNullOrEmpty( prefabsRoot ) )
 		{
-			var paths = new PrefabCentralPaths( prefabsRoot );
+			ProjectInfo.PrefabCentralPaths = new PrefabCentralPaths( prefabsRoot );
 		}
 
 		try
@@ -95,7 +95,7 @@ internal class LinksNullCommand : ICommand
 				}
 
 				// Save GMP now
-				string errorOrNull = SolbeTec.CoreResourcesSupport.SaveProject( gameProject );
+				string errorOrNull = SolbeTec.CoreResourcesSupport.SaveProject( gameProject )?.Message;
 
 				// SaveProject returns null on success. Any other value is error text, which is not
 				// printed here.
