@@ -17,6 +17,7 @@ using SolbeTec.Resources;
 using SolbeTec.Resources.YYPSerialiser;
 using SolbeTec.Resources.YYPSerialiser.ExceptionTypes;
 using FileIO = SolbeTec.Resources.FileIO;
+using GMEvent = SolbeTec.Resources.GMEvent;
 
 namespace BrivaVel.Services;
 
