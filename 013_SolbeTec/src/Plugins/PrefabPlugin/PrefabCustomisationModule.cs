@@ -93,20 +93,7 @@ namespace SolbeTec.Plugins.PrefabPlugin
                 foreach (var s in selected) Walk(s, reached, seen);
 
                 // A reached resource that leads back into the selection is a shared node and is copied with it.
-                var copied = new HashSet<ResourceBase>(selected);
-                bool grew = true;
-                while (grew)
-                {
-                    grew = false;
-                    foreach (var r in reached.Where(_r => !copied.Contains(_r)))
-                    {
-                        if (Links(r).Any(copied.Contains) && LeadsInto(r, selected))
-                        {
-                            copied.Add(r);
-                            grew = true;
-                        }
-                    }
-                }
+                var copied = new HashSet<ResourceBase>(selected.Concat(reached.Where(_r => LeadsInto(_r, selected))));
 
                 var usedNames = new HashSet<string>(_gameProject.resources.Select(_w => _w.id?.name).Where(_n => _n != null), StringComparer.Ordinal);
                 foreach (var res in selected.Concat(reached.Where(copied.Contains)))
