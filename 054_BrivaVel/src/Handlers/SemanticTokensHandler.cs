@@ -18,6 +18,7 @@ using DalroMex.Feather;
 using DalroMex.Feather.Rule.Compiler;
 using SolbeTec.Plugins.Feather.Utility;
 using SolbeTec.Resources;
+using Range = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
 
 namespace BrivaVel.Handlers;
 
@@ -151,7 +152,8 @@ public sealed class SemanticTokensHandler : SemanticTokensHandlerBase
     {
       Pattern = "**/*.gml"
     }),
-    Legend = new SemanticTokensLegend
+    // a client that declares no semantic tokens gets the default legend
+    Legend = capability is null ? new SemanticTokensLegend() : new SemanticTokensLegend
     {
       TokenModifiers = capability.TokenModifiers,
       TokenTypes = capability.TokenTypes,

@@ -3,7 +3,6 @@ using MediatR;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Newtonsoft.Json.Schema;
 using Newtonsoft.Json.Serialization;
 using DalroMex.Feather;
 using DalroMex.Feather.Config;
@@ -30,11 +29,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using SolbeTec;
 using SolbeTec.Core.Utils;
-using SolbeTec.MessageIO;
-using SolbeTec.MessageIO.Backup;
-using SolbeTec.MessageIO.ErrorChecker.Output;
-using SolbeTec.MessageIO.ErrorChecker.Utility;
 using SolbeTec.Resources;
+using SolbeTec.MVCFormat;
 using Range = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
 
 namespace BrivaVel.Services
@@ -683,6 +679,11 @@ namespace BrivaVel.Services
             if (context.Container is GMEvent ev)
             {
                 path = FileIO.PathCombine(ev.GetDirectory() ?? "", ev.GetCodePath() ?? "");
+            }
+            else if (context.Container is GMScript script)
+            {
+                // a script's diagnostics belong to its code file, not its .yy
+                path = FileIO.PathCombine(script.GetDirectory() ?? "", script.GetScriptPath() ?? "");
             }
             else
             {

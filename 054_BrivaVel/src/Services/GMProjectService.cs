@@ -9,12 +9,13 @@ using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 using OmniSharp.Extensions.LanguageServer.Protocol.Server;
 using OmniSharp.Extensions.LanguageServer.Protocol.Window;
 using OmniSharp.Extensions.LanguageServer.Protocol.Workspace;
+using BrivaVel.Utility;
 using SolbeTec.Core.Utils;
+using SolbeTec.GMX;
 using SolbeTec.FileAPI;
 using SolbeTec.Resources;
 using SolbeTec.Resources.YYPSerialiser;
 using SolbeTec.Resources.YYPSerialiser.ExceptionTypes;
-using SolbeTec.Resources.YYPSerialiser.IO;
 using FileIO = SolbeTec.Resources.FileIO;
 
 namespace BrivaVel.Services;
@@ -39,8 +40,8 @@ public sealed class GMProjectService
         }
     }
 
-    public WeakEventStruct<Action> OnProjectLoaded = new();
-    public WeakEventStruct<Action> OnProjectClosed = new();
+    public WeakEvent<Action> OnProjectLoaded = new();
+    public WeakEvent<Action> OnProjectClosed = new();
 
     private readonly Dictionary<ResourceBase, DocumentBuffer> documents;
     private readonly Dictionary<string, ResourceBase> uriCache;
@@ -58,8 +59,7 @@ public sealed class GMProjectService
         // The project is loaded read-only from the server's side: every write, copy, move, delete
         // and stream hook is replaced so it reports success or returns null without touching disk.
         FileIO.SetDefaultFileFunctions();
-        FileIO.onRequestProjectSave = (_, _) => { };
-        FileIO.onWriteAllLines = delegate { return true; };
+        FileIO.onRequestProjectSave = _ => { };
         FileIO.onWriteTextFile = (_, _) => true;
         FileIO.onWriteDataFile = (_, _) => true;
         FileIO.onCopyFile = (_, _) => true;
@@ -82,6 +82,21 @@ public sealed class GMProjectService
         ProjectInfo.Init(clientConfig.PrefabLibraryPath);
         GMProject.LicenseModules = new ClientOptionsList(clientConfig);
         OnProjectClosed.DoEveryTime(FileCache.Clear);
+        DocumentBuffer.Rewritten += buffer =>
+        {
+            // the open document's new text goes to the client, and is parsed again
+            server.Workspace.ApplyWorkspaceEdit(new ApplyWorkspaceEditParams
+            {
+                Edit = new WorkspaceEdit
+                {
+                    Changes = new Dictionary<DocumentUri, IEnumerable<TextEdit>>
+                    {
+                        [DocumentUri.FromFileSystemPath(buffer.Path)] = [new TextEdit { Range = new(0, 0, int.MaxValue, int.MaxValue), NewText = buffer.Content }]
+                    }
+                }
+            });
+            buffer.Resource.Throw_Change("document");
+        };
 
         if (clientConfig.InitializationParameters.WorkspaceFolders is not null)
             foreach (var folder in clientConfig.InitializationParameters.WorkspaceFolders)
@@ -113,7 +128,7 @@ public sealed class GMProjectService
                                          && (aggregateException.IsInternalUpgradeSituation() || aggregateException.IsVersionChangeNeededSituation());
             if (!isKnownBlankException)
             {
-                Log.WriteLine(eLog.ALWAYS, "AddWorkspace EXCEPTION: " + exception);
+                Log.WriteLine(eLog.Critical, "AddWorkspace EXCEPTION: " + exception);
                 server.LogInfo("AddWorkspace ERROR; " + workspacePath);
                 server.Window.ShowError($"""
                                          Unable to load the project directory '{workspacePath}'.
@@ -170,7 +185,11 @@ public sealed class GMProjectService
                 return;
 
             if (res is not null)
+            {
                 documents.Remove(res);
+                // Feather reads the file on disk again
+                ActiveDocumentHandler.CloseBuffer(res);
+            }
         });
     }
 
@@ -614,6 +633,8 @@ public sealed class GMProjectService
                 asset = Service.LoadAdditionalResources(ProjectInfo.Current, [fileIdAndContent], ProjectInfo.PrefabCentralPaths, serialiserSettings).Single().Item2;
 
                 asset.PostDeserialise(ProjectInfo.Current);
+                // PostDeserialise links it to its parent: unlinked fully, so the add below links it again
+                asset.parent?.RemoveReference(asset);
                 asset.parent = null;
                 // A deserialised asset whose name differs from its folder is discarded and
                 // replaced by a blank instance.
@@ -1000,7 +1021,7 @@ public sealed class GMProjectService
         var pre = res.parent as IResourceContainer;
 
         // Storage, project and parent entries are removed before the resource is deleted.
-        prj.RemoveResourceFromStorage(_res, selectParent: false);
+        prj.RemoveResourceFromStorage(_res);
         prj.RemoveResource(_res);
         pre?.RemoveResource(_res);
         res.Delete();

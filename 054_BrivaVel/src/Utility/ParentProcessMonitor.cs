@@ -118,7 +118,7 @@ internal static class ParentProcessMonitor {
                     ppid = getppid();
                 } while (ppid == ParentProcessId);
 
-                Log.WriteLine(eLog.Info, $"[GMLServer] PPID migrated {ppid} != {ParentProcessId}; Assuming parent process has exited. Terminating.");
+                Log.WriteLine(eLog.Default, $"[GMLServer] PPID migrated {ppid} != {ParentProcessId}; Assuming parent process has exited. Terminating.");
                 Environment.Exit(0);
             }, TaskCreationOptions.LongRunning);
         }
