@@ -50,6 +50,8 @@ public class OlderProjectTests : IDisposable
 
         // Older strings have no escapes and may be single-quoted.
         Assert.Contains("var s = \"it\" + \"C:\\\\dir\\\\\" + \"x\";", File.ReadAllText(Path.Combine(outDir, "scripts/scr_a/scr_a.gml")));
+        Assert.Contains("function legacy_fn(argument0) {", File.ReadAllText(Path.Combine(outDir, "scripts/legacy_fn/legacy_fn.gml")));
+        Assert.False(Directory.Exists(Path.Combine(outDir, "scripts/unused_fn")));
         var obj = OlderProjects.Json(outDir, "objects/obj_a/obj_a.yy");
         Assert.Equal("spr_a", (string)obj["spriteId"]!["name"]!);
         Assert.True((bool)obj["persistent"]!);

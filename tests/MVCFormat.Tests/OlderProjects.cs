@@ -67,7 +67,7 @@ static class OlderProjects
         Write(_dir,
             ("g1.project.gmx", "<assets>\n<sprites name=\"sprites\"><sprite>sprites\\spr_a</sprite></sprites>\n<objects name=\"objects\"><object>objects\\obj_a</object></objects>\n" +
                 "<rooms name=\"rooms\"><room>rooms\\room0</room></rooms>\n<scripts name=\"scripts\"><script>scripts\\scr_a.gml</script></scripts>\n</assets>\n"),
-            ("scripts/scr_a.gml", "var s = 'it' + \"C:\\dir\\\" + 'x';\nreturn s;\n"),
+            ("scripts/scr_a.gml", "var s = 'it' + \"C:\\dir\\\" + 'x';\nreturn legacy_fn(s);\n"),
             ("objects/obj_a.object.gmx", "<object><spriteName>spr_a</spriteName><solid>0</solid><visible>-1</visible><depth>0</depth><persistent>-1</persistent>" +
                 "<parentName>&lt;undefined&gt;</parentName><maskName>&lt;undefined&gt;</maskName><events><event eventtype=\"0\" enumb=\"0\"><action><libid>1</libid><id>603</id><kind>7</kind>" +
                 "<userelative>0</userelative><isquestion>0</isquestion><useapplyto>-1</useapplyto><exetype>2</exetype><functionname></functionname><codestring></codestring>" +
@@ -76,7 +76,9 @@ static class OlderProjects
                 "<bbox_left>0</bbox_left><bbox_right>15</bbox_right><bbox_top>0</bbox_top><bbox_bottom>15</bbox_bottom><frames><frame index=\"0\">images\\spr_a_0.png</frame></frames></sprite>"),
             ("rooms/room0.room.gmx", "<room><width>640</width><height>480</height><speed>30</speed><persistent>0</persistent><code></code>" +
                 "<instances><instance objName=\"obj_a\" x=\"64\" y=\"32\" name=\"inst_1A2B3C4D\" locked=\"0\" code=\"\" scaleX=\"1\" scaleY=\"1\" colour=\"4294967295\" rotation=\"0\"/></instances></room>"));
-        Write(_dir, ("sprites/images/spr_a_0.png", "png"));
+        Write(_dir, ("sprites/images/spr_a_0.png", "png"), ("compat/legacy/legacy_fn.gml", "return argument0;\n"), ("compat/other/unused_fn.gml", "return 0;\n"));
+        // The compatibility library is a zip of older scripts: those the project names are added to it.
+        System.IO.Compression.ZipFile.CreateFromDirectory(Path.Combine(_dir, "compat"), Path.Combine(_dir, "compatibility.zip"));
         return Path.Combine(_dir, "g1.project.gmx");
     }
 
@@ -118,6 +120,7 @@ static class OlderProjects
         ResourceManager.PushInheritedConfigs();
         DefaultMacros.ProjectDir = _outDir;
         DefaultMacros.ProjectFullFilePath = target;
+        DefaultMacros.CompatibilityLibPath = Path.Combine(Path.GetDirectoryName(_gmx)!, "compatibility.zip");
         return new GMXFile().LoadGMX(_gmx, target);
     }
 

@@ -458,7 +458,7 @@ namespace SolbeTec.GMX
                     {
                         using (var stream = File.OpenRead(CompatibilityDirectory))
                         using (var archive = ArchiveFactory.Open(stream))
-                        using (var reader = zipArchive.ExtractAllEntries())
+                        using (var reader = SharpCompress.Readers.ReaderFactory.Open(File.OpenRead(CompatibilityDirectory), options))
                         {
                             while (reader.MoveToNextEntry())
                             {
