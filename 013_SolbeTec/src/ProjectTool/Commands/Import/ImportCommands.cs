@@ -1,5 +1,4 @@
 using GMTool.Commands;
-using ProjectTool.Commands.Import.YY;
 
 namespace ProjectTool.Commands.Import;
 

@@ -95,7 +95,7 @@ internal class LinksNullCommand : ICommand
 				}
 
 				// Save GMP now
-				string errorOrNull = SolbeTec.CoreResourcesSupport.SaveProject( gameProject );
+				string errorOrNull = SolbeTec.CoreResourcesSupport.SaveProject( gameProject )?.Message;
 
 				// SaveProject returns null on success. Any other value is error text, which is not
 				// printed here.

@@ -351,14 +351,14 @@ namespace ProjectTool.Commands.Prefabs
         /// </summary>
         private static void LoadPrefabLibrary(PrefabMetadata _meta, List<string> _missingPrefabs)
         {
-            var settings = new YYPSerialiser.SerialiserSettings(true, true);
-            YYPSerialiser.Service.AddPrefabProject(ProjectInfo.Current, _meta.PackageIdAndVersion, ProjectInfo.PrefabCentralPaths, settings, false, success =>
+            var settings = new SerialiserSettings(true, true);
+            Service.AddPrefabProject(ProjectInfo.Current, _meta.PackageIdAndVersion, ProjectInfo.PrefabCentralPaths, settings, false, success =>
             {
                 _meta.Project = success.LoadedObject;
                 _meta.FindExports(success.LoadedObject);
             }, failure =>
             {
-                if (failure.Exception is YYPSerialiser.ExceptionTypes.YYPSerialiserLoadingAggregateException collection)
+                if (failure.Exception is SolbeTec.Resources.YYPSerialiser.ExceptionTypes.YYPSerialiserLoadingAggregateException collection)
                 {
                     var prefabEx = collection.Exceptions.Where(x => x is SolbeTec.Resources.Prefabs.PrefabLocatorException).Select(x => x as SolbeTec.Resources.Prefabs.PrefabLocatorException);
                     foreach (var item in prefabEx)
@@ -379,8 +379,8 @@ namespace ProjectTool.Commands.Prefabs
             var path = FileIO.PathCombine(_folder, "prefab.json");
             try
             {
-                var settings = new YYPSerialiser.SerialiserSettings(true, true);
-                var meta = YYPSerialiser.Service.LoadPrefabMetadataFile(path, true, settings);
+                var settings = new SerialiserSettings(true, true);
+                var meta = Service.LoadPrefabMetadataFile(path, true, settings);
 
                 if (meta != null)
                 {
