@@ -1,6 +1,7 @@
-using SolbeTec;
 using SolbeTec.GMX;
 using SolbeTec.GMLParserLibrary;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace MVCFormat.Tests;
 
@@ -8,46 +9,44 @@ public class OlderProjectTests : IDisposable
 {
     readonly string m_dir = OlderProjects.NewDir();
 
-    public OlderProjectTests() => OlderProjects.Start();
-
     public void Dispose()
     {
-        OlderProjects.Stop();
         try { Directory.Delete(m_dir, true); } catch (IOException) { }
     }
 
     [Fact]
-    public void Project22_OpensAndSavesInTheCurrentFormat()
+    public void Project22_SavedInTheCurrentFormat()
     {
-        string yyp = OlderProjects.Write22(m_dir);
+        string yyp = OlderProjects.Write22(Path.Combine(m_dir, "src"));
+        string outDir = Path.Combine(m_dir, "out");
 
-        Assert.True(IDE.OpenProject(yyp, false));
-        Assert.True(OlderProjects.Convert(yyp));
+        var (code, output) = OlderProjects.Tool("PROJECT", "SAVE", "SOURCE=" + yyp, "DESTINATION=" + Path.Combine(outDir, "p22.yyp"));
 
-        var project = OlderProjects.Json(m_dir, "p22.yyp");
+        Assert.True(code == 0, output);
+        var project = OlderProjects.Json(outDir, "p22.yyp");
         Assert.Equal(new[] { "obj_player", "obj_wall", "scr_hello" }, project["resources"]!.Select(r => (string)r["id"]!["name"]!).OrderBy(n => n));
-        Assert.Equal("ResourceTree_Scripts", (string)OlderProjects.Json(m_dir, "scripts/scr_hello/scr_hello.yy")["parent"]!["name"]!);
+        Assert.Equal("ResourceTree_Scripts", (string)OlderProjects.Json(outDir, "scripts/scr_hello/scr_hello.yy")["parent"]!["name"]!);
         // An old script becomes a function taking as many arguments as it reads (argument0 .. argument[2]).
-        Assert.StartsWith("function scr_hello(argument0, argument1, argument2) {", File.ReadAllText(Path.Combine(m_dir, "scripts/scr_hello/scr_hello.gml")));
+        Assert.StartsWith("function scr_hello(argument0, argument1, argument2) {", File.ReadAllText(Path.Combine(outDir, "scripts/scr_hello/scr_hello.gml")));
 
-        var player = OlderProjects.Json(m_dir, "objects/obj_player/obj_player.yy");
+        var player = OlderProjects.Json(outDir, "objects/obj_player/obj_player.yy");
         Assert.True((bool)player["persistent"]!);
         Assert.Equal("obj_wall", (string)player["parentObjectId"]!["name"]!);
         Assert.Equal("obj_wall", (string)player["eventList"]!.Single(e => (int)e["eventType"]! == 4)["collisionObjectId"]!["name"]!);
-        Assert.Equal("hp = 3;\n", File.ReadAllText(Path.Combine(m_dir, "objects/obj_player/Create_0.gml")));
-        // A collision event's code file is named after the object it collides with, not its id.
-        Assert.Equal("hp -= 1;\n", File.ReadAllText(Path.Combine(m_dir, "objects/obj_player/Collision_obj_wall.gml")));
+        Assert.Equal("hp = 3;\n", File.ReadAllText(Path.Combine(outDir, "objects/obj_player/Create_0.gml")));
+        // A collision event's code file, named after the event's id in 2.2, is named after the object it collides with.
+        Assert.Equal("hp -= 1;\n", File.ReadAllText(Path.Combine(outDir, "objects/obj_player/Collision_obj_wall.gml")));
     }
 
     [Fact]
-    public void GmxProject_ImportsAndSavesInTheCurrentFormat()
+    public void GmxProject_SavedInTheCurrentFormat()
     {
         string gmx = OlderProjects.WriteGmx(Path.Combine(m_dir, "src"));
         string outDir = Path.Combine(m_dir, "out");
 
-        Assert.True(OlderProjects.ImportGmx(gmx, outDir));
-        Assert.True(OlderProjects.Convert(Path.Combine(outDir, "g1.yyp")));
+        var (code, output) = OlderProjects.Tool("PROJECT", "SAVE", "SOURCE=" + gmx, "DESTINATION=" + Path.Combine(outDir, "g1.yyp"));
 
+        Assert.True(code == 0, output);
         // Older strings have no escapes and may be single-quoted.
         Assert.Contains("var s = \"it\" + \"C:\\\\dir\\\\\" + \"x\";", File.ReadAllText(Path.Combine(outDir, "scripts/scr_a/scr_a.gml")));
         Assert.Contains("function legacy_fn(argument0) {", File.ReadAllText(Path.Combine(outDir, "scripts/legacy_fn/legacy_fn.gml")));
@@ -64,33 +63,17 @@ public class OlderProjectTests : IDisposable
     }
 
     [Theory]
-    [InlineData("22", "Unexpected end")]
-    [InlineData("gmx", "invalid XML")]
-    public void MalformedProject_IsRefusedWithTheError(string _format, string _reported)
+    [InlineData("bad.yyp", "{ \"modelName\": \"GMProject\", \"resources\": [ {\"Key\": ", "Could not open project")]
+    [InlineData("bad.project.gmx", "<assets>\n<scripts name=\"scripts\"><script>scripts\\a.gml</script></scripts>\n", "Failed to open GMX project - invalid XML")]
+    public void MalformedProject_IsRefusedWithTheError(string _file, string _text, string _reported)
     {
-        var console = new StringWriter();
-        var stdout = Console.Out;
-        Console.SetOut(console);
-        bool loaded;
-        try
-        {
-            if (_format == "22")
-            {
-                File.WriteAllText(Path.Combine(m_dir, "bad.yyp"), "{ \"modelName\": \"GMProject\", \"resources\": [ {\"Key\": ");
-                loaded = IDE.OpenProject(Path.Combine(m_dir, "bad.yyp"), false);
-            }
-            else
-            {
-                OlderProjects.Write(m_dir, ("bad.project.gmx", "<assets>\n<scripts name=\"scripts\"><script>scripts\\a.gml</script></scripts>\n"));
-                loaded = OlderProjects.ImportGmx(Path.Combine(m_dir, "bad.project.gmx"), Path.Combine(m_dir, "out"));
-            }
-        }
-        finally
-        {
-            Console.SetOut(stdout);
-        }
-        Assert.False(loaded);
-        Assert.Contains(_reported, console.ToString());
+        OlderProjects.Write(m_dir, (_file, _text));
+
+        var (code, output) = OlderProjects.Tool("PROJECT", "SAVE", "SOURCE=" + Path.Combine(m_dir, _file), "DESTINATION=" + Path.Combine(m_dir, "out", "x.yyp"));
+
+        Assert.Equal(1, code);
+        Assert.Contains(_reported, output);
+        Assert.False(File.Exists(Path.Combine(m_dir, "out", "x.yyp")));
     }
 
     [Fact]

@@ -1,13 +1,6 @@
 using System.Text;
 using Newtonsoft.Json.Linq;
-using SolbeTec;
-using SolbeTec.Core.Utils;
-using SolbeTec.FileAPI;
-using SolbeTec.GMX;
-using SolbeTec.MVC;
-using SolbeTec.Resources;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace MVCFormat.Tests;
 
@@ -78,58 +71,27 @@ static class OlderProjects
                 "<instances><instance objName=\"obj_a\" x=\"64\" y=\"32\" name=\"inst_1A2B3C4D\" locked=\"0\" code=\"\" scaleX=\"1\" scaleY=\"1\" colour=\"4294967295\" rotation=\"0\"/></instances></room>"));
         Write(_dir, ("sprites/images/spr_a_0.png", "png"), ("compat/legacy/legacy_fn.gml", "return argument0;\n"), ("compat/other/unused_fn.gml", "return 0;\n"));
         // The compatibility library is a zip of older scripts: those the project names are added to it.
-        System.IO.Compression.ZipFile.CreateFromDirectory(Path.Combine(_dir, "compat"), Path.Combine(_dir, "compatibility.zip"));
+        string library = Path.Combine(AppContext.BaseDirectory, "Formats", "225", "compatibility");
+        File.Delete(library);
+        System.IO.Compression.ZipFile.CreateFromDirectory(Path.Combine(_dir, "compat"), library);
         return Path.Combine(_dir, "g1.project.gmx");
     }
 
-    /// <summary>The services the tool starts before it loads an older project (ProjectTool's formats do the same).</summary>
-    public static void Start()
+    /// <summary>Runs ProjectTool from its start (Program.Main) in a process of its own.</summary>
+    public static (int code, string output) Tool(params string[] _args)
     {
-        GMTool.GMTool.ProgramPath = AppContext.BaseDirectory;
-        DefaultMacros.BaseProject = Path.Combine(AppContext.BaseDirectory, "Formats", "225", "BaseProject", "BaseProject.yyp");
-        DefaultMacros.ProjectDir = "";
-        DefaultMacros.ProjectFullFilePath = "";
-        FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
-        ResourceManager.Initialise();
-        ModelBase.Initialise();
-        TextEditorManager.Initialise();
-        MacroExpansion.Initialise();
-        Language.Initialise();
-        FileIO.SetDefaultFileFunctions();
-        MessageIO.SetDefaultMessageFunctions();
-        ResourceInfo.FindAllResources();
-        GMProject.LicenseModules = new AllOptionsList();
-    }
-
-    public static void Stop()
-    {
-        IDE.CloseMVCProject();
-        FileSystem.Quit();
-        DefaultMacros.ProjectFullFilePath = "";
-    }
-
-    /// <summary>GMX import as GMXFormat does it: a new 2.2 project in _outDir, the .gmx read into it.</summary>
-    public static bool ImportGmx(string _gmx, string _outDir)
-    {
-        string target = Path.Combine(_outDir, "g1.yyp");
-        DefaultMacros.ProjectDir = _outDir;
-        DefaultMacros.ProjectFullFilePath = target;
-        ResourceManager.CreateNewProject(eNewProjectFlags.GameMakerLanguage, "", "");
-        ResourceManager.InitialiseViews();
-        ResourceManager.ConnectUpFolderResources();
-        ResourceManager.PushInheritedConfigs();
-        DefaultMacros.ProjectDir = _outDir;
-        DefaultMacros.ProjectFullFilePath = target;
-        DefaultMacros.CompatibilityLibPath = Path.Combine(Path.GetDirectoryName(_gmx)!, "compatibility.zip");
-        return new GMXFile().LoadGMX(_gmx, target);
-    }
-
-    /// <summary>Converts the loaded 2.2 project to the current format at _yyp.</summary>
-    public static bool Convert(string _yyp)
-    {
-        bool converted = false;
-        ProjectConversion.Begin(_yyp, true, false, (_p, _ok) => converted = _ok);
-        return converted;
+        var psi = new System.Diagnostics.ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+        {
+            RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true, UseShellExecute = false,
+        };
+        psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "ProjectTool.dll"));
+        foreach (string a in _args) psi.ArgumentList.Add(a);
+        using var p = System.Diagnostics.Process.Start(psi)!;
+        p.StandardInput.Close();
+        var err = p.StandardError.ReadToEndAsync();
+        string output = p.StandardOutput.ReadToEnd();
+        Assert.True(p.WaitForExit(120_000), "ProjectTool did not finish: " + output);
+        return (p.ExitCode, output + err.Result);
     }
 
     /// <summary>A file of the converted project (current format: JSON with trailing commas).</summary>
