@@ -26,112 +26,32 @@ namespace SolbeTec.GMX
 
     /// <summary>
     /// Language keys of the event sub-kinds (no file declares them; written from
-    /// SolbeTec.MVC.EventNames, their caller). A helper returns null for a sub-kind it does not
-    /// know, which the caller shows as "Event_Unknown"; the parts that are not language text (a key
-    /// name, a user event number) come back in _unlocalised for the key's argument 0.
+    /// SolbeTec.MVC.EventNames, their caller): "Event_" + the event type's name + "_" + the
+    /// sub-kind number (Event_Draw_0, Event_Other_4). A key event names its key in _unlocalised
+    /// (a letter or digit as itself, else its key code) under the key "_Argument0".
     /// </summary>
     public static class EventNames
     {
-        public static string GetStepEventName(int _enumb)
-        {
-            switch (_enumb)
-            {
-                case 0: return "Event_Step";
-                case 1: return "Event_BeginStep";
-                case 2: return "Event_EndStep";
-                default: return null;
-            }
-        }
+        static string Key(int _eventType, int _enumb) => "Event_" + EventToString.GetEventTypeName(_eventType) + "_" + _enumb;
 
-        public static string GetDrawEventName(int _enumb)
-        {
-            switch (_enumb)
-            {
-                case 0: return "Event_Draw";
-                case 64: return "Event_DrawGUI";
-                case 65: return "Event_Resize";
-                case 72: return "Event_DrawBegin";
-                case 73: return "Event_DrawEnd";
-                case 74: return "Event_DrawGUIBegin";
-                case 75: return "Event_DrawGUIEnd";
-                case 76: return "Event_PreDraw";
-                case 77: return "Event_PostDraw";
-                default: return null;
-            }
-        }
+        public static string GetStepEventName(int _enumb) => Key(GMEvent._EV_STEP, _enumb);
 
-        /// <summary>The key's name goes in _unlocalised: a letter or digit as itself, else its virtual key number.</summary>
-        public static string GetKeyboardEventName(int _enumb, out string _unlocalised)
-        {
-            switch (_enumb)
-            {
-                case 0: _unlocalised = null; return "Event_NoKey";
-                case 1: _unlocalised = null; return "Event_AnyKey";
-            }
-            _unlocalised = ((_enumb >= 'A' && _enumb <= 'Z') || (_enumb >= '0' && _enumb <= '9')) ? ((char)_enumb).ToString() : _enumb.ToString();
-            return "_Argument0";
-        }
+        public static string GetDrawEventName(int _enumb) => Key(GMEvent._EV_DRAW, _enumb);
 
-        public static string GetMouseEventName(int _enumb)
-        {
-            string[] names = { "LeftButton", "RightButton", "MiddleButton", "NoButton", "LeftPressed", "RightPressed", "MiddlePressed",
-                "LeftReleased", "RightReleased", "MiddleReleased", "MouseEnter", "MouseLeave" };
-            if (_enumb >= 0 && _enumb < names.Length) return "Event_" + names[_enumb];
-            switch (_enumb)
-            {
-                case 50: return "Event_GlobalLeftButton";
-                case 51: return "Event_GlobalRightButton";
-                case 52: return "Event_GlobalMiddleButton";
-                case 53: return "Event_GlobalLeftPressed";
-                case 54: return "Event_GlobalRightPressed";
-                case 55: return "Event_GlobalMiddlePressed";
-                case 56: return "Event_GlobalLeftReleased";
-                case 57: return "Event_GlobalRightReleased";
-                case 58: return "Event_GlobalMiddleReleased";
-                case 60: return "Event_MouseWheelUp";
-                case 61: return "Event_MouseWheelDown";
-                default: return null;
-            }
-        }
+        public static string GetMouseEventName(int _enumb) => Key(GMEvent._EV_MOUSE, _enumb);
 
-        /// <summary>User events (10 to 25) give their number in _unlocalised.</summary>
+        public static string GetGestureEventName(int _enumb) => Key(GMEvent._EV_GESTURE, _enumb);
+
         public static string GetOtherEventName(int _enumb, out string _unlocalised)
         {
             _unlocalised = null;
-            string[] names = { "OutsideRoom", "IntersectBoundary", "GameStart", "GameEnd", "RoomStart", "RoomEnd", "NoMoreLives",
-                "AnimationEnd", "EndOfPath", "NoMoreHealth" };
-            if (_enumb >= 0 && _enumb < names.Length) return "Event_" + names[_enumb];
-            if (_enumb >= 10 && _enumb <= 25) { _unlocalised = (_enumb - 10).ToString(); return "Event_UserN"; }
-            if (_enumb >= 40 && _enumb <= 47) { _unlocalised = (_enumb - 40).ToString(); return "Event_OutsideViewN"; }
-            if (_enumb >= 50 && _enumb <= 57) { _unlocalised = (_enumb - 50).ToString(); return "Event_IntersectViewN"; }
-            switch (_enumb)
-            {
-                case 58: return "Event_AnimationUpdate";
-                case 59: return "Event_AnimationEvent";
-                case 60: return "Event_AsyncImageLoaded";
-                case 62: return "Event_AsyncHTTP";
-                case 63: return "Event_AsyncDialog";
-                case 66: return "Event_AsyncIAP";
-                case 67: return "Event_AsyncCloud";
-                case 68: return "Event_AsyncNetworking";
-                case 69: return "Event_AsyncSteam";
-                case 70: return "Event_AsyncSocial";
-                case 71: return "Event_AsyncPushNotification";
-                case 72: return "Event_AsyncSaveLoad";
-                case 73: return "Event_AsyncAudioRecording";
-                case 74: return "Event_AsyncAudioPlayback";
-                case 75: return "Event_AsyncSystem";
-                default: return null;
-            }
+            return Key(GMEvent._EV_OTHER, _enumb);
         }
 
-        public static string GetGestureEventName(int _enumb)
+        public static string GetKeyboardEventName(int _enumb, out string _unlocalised)
         {
-            string[] names = { "Tap", "DoubleTap", "DragStart", "Dragging", "DragEnd", "Flick", "PinchStart", "PinchIn", "PinchOut",
-                "PinchEnd", "RotateStart", "Rotating", "RotateEnd" };
-            if (_enumb >= 0 && _enumb < names.Length) return "Event_Gesture" + names[_enumb];
-            if (_enumb >= 64 && _enumb < 64 + names.Length) return "Event_GlobalGesture" + names[_enumb - 64];
-            return null;
+            _unlocalised = ((_enumb >= 'A' && _enumb <= 'Z') || (_enumb >= '0' && _enumb <= '9')) ? ((char)_enumb).ToString() : _enumb.ToString();
+            return "_Argument0";
         }
 
         /// <summary>The icon file of an event type (under ResourceIcons/EventIcons).</summary>

@@ -36,12 +36,12 @@ namespace SolbeTec.GMX
 
     /// <summary>
     /// A shader of an older project (no file declares it; written from GMXFile, its caller): one
-    /// file holding the vertex and the fragment shader, split by the marker line.
+    /// file holding the vertex and the fragment shader. How the two are marked apart in that file
+    /// is nowhere in the code base, so the text is kept whole as the vertex shader and the fragment
+    /// shader starts empty.
     /// </summary>
     class GMXShader : GMXResource
     {
-        internal const string Marker = "";
-
         internal string ShaderType { get; set; }
 
         internal override string GetResFileExt()
@@ -56,15 +56,10 @@ namespace SolbeTec.GMX
             shader.type = Enum.TryParse(ShaderType, true, out eShaderType type) ? type : eShaderType.GLSLES;
             ResourceManager.ResourceImported(shader, ResourceTreePath, ResourceIndex);
 
-            string text = _text ?? string.Empty;
-            int split = text.IndexOf(Marker, StringComparison.Ordinal);
-            string vertex = split < 0 ? text : text.Substring(0, split);
-            string fragment = split < 0 ? string.Empty : text.Substring(split + Marker.Length).TrimStart('\r', '\n');
-
             string vertexPath = ResourceManager.GetVertexPath(shader.id);
             FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(vertexPath)).wait();
-            FileSystem.WriteText(vertexPath, vertex, null, null, eFileMode.Create).wait();
-            FileSystem.WriteText(ResourceManager.GetFragmentPath(shader.id), fragment, null, null, eFileMode.Create).wait();
+            FileSystem.WriteText(vertexPath, _text ?? string.Empty, null, null, eFileMode.Create).wait();
+            FileSystem.WriteText(ResourceManager.GetFragmentPath(shader.id), string.Empty, null, null, eFileMode.Create).wait();
             return true;
         }
     }
