@@ -76,6 +76,16 @@ public class OlderProjectTests : IDisposable
         Assert.False(File.Exists(Path.Combine(m_dir, "out", "x.yyp")));
     }
 
+    [Theory]
+    [InlineData("s = 'a' + \"b\";", "s = \"a\" + \"b\";")]
+    [InlineData("p = \"C:\\x\\\" + s;", "p = \"C:\\\\x\\\\\" + s;")]
+    [InlineData("m = 'say \"hi\"'; // 'not a string'", "m = \"say \\\"hi\\\"\"; // 'not a string'")]
+    [InlineData("t = \"two\nlines\";", "t = \"two\\nlines\";")]
+    public void OlderStrings_AreRewrittenForTheCurrentLanguage(string _older, string _current)
+    {
+        Assert.Equal(_current, GMXFile.GML1XReparse(_older, "test", false, false));
+    }
+
     [Fact]
     public void ScriptFileRewriter_EditsFollowTheOffsetMap()
     {
