@@ -9,12 +9,12 @@ namespace GMSCJsonLibrary
 {
     /// <summary>
     /// Rewrites a JSON file image in the whitespace the model saves its files with (GMFormattedJsonTextWriter):
-    /// indented, objects below the second level on one line, and with GameMaker commas (a comma after every member
+    /// indented, objects below the second level on one line, and with the tool's own commas (a comma after every member
     /// and element, also the last) or standard JSON commas.
     /// </summary>
     public static class GMSCJsonTidier
     {
-        public static byte[] Format(byte[] _utf8Json, string _fileNameForErrors, bool _gameMakerCommas)
+        public static byte[] Format(byte[] _utf8Json, string _fileNameForErrors, bool _trailingCommas)
         {
             if (_utf8Json == null)
                 throw new FileNotFoundException("No JSON to format", _fileNameForErrors);
@@ -31,7 +31,7 @@ namespace GMSCJsonLibrary
             }
 
             var text = new StringWriter(new StringBuilder(_utf8Json.Length), CultureInfo.InvariantCulture);
-            using (JsonTextWriter writer = _gameMakerCommas ? new GMFormattedJsonTextWriter(text) : new JsonTextWriter(text))
+            using (JsonTextWriter writer = _trailingCommas ? new GMFormattedJsonTextWriter(text) : new JsonTextWriter(text))
             {
                 writer.Formatting = Formatting.Indented;
                 root.WriteTo(writer);

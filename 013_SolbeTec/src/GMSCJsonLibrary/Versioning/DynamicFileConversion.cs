@@ -69,7 +69,7 @@ namespace GMSCJsonLibrary.Versioning
         /// Changes every class record of a .yy/.yyp file image (an object whose first key is "$ClassName") to the
         /// version of its class in _target, one step at a time, through the steps _locator knows. Classes not in
         /// _target are left as they are. Returns the result, whether anything changed, and the new file image
-        /// (GameMaker formatting; the image itself when nothing changed).
+        /// (the tidier's formatting; the image itself when nothing changed).
         /// </summary>
         public static (DynamicVersionConvertResult, bool, byte[]) ConvertFileImageWithVersioningHelper(byte[] _image, string _path,
             TypeVersionList _target, IVersionStepFunctionLocator _locator, VersionChangeApplyMode applyMode = VersionChangeApplyMode.InPlace)
