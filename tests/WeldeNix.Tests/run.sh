@@ -21,5 +21,5 @@ a = ET.parse(sys.argv[1]).getroot().find("assembly")
 print(int(a.get("passed")), int(a.get("failed")) + int(a.get("errors", "0")))
 PY
 read -r passed failed < TestResults/weldenix.counts
-echo "weldenix: $passed passed, $failed failed"
+echo "WeldeNix tests under Mono: passed $passed, failed $failed"
 [ "$rc" -eq 0 ] && [ "$failed" -eq 0 ]
