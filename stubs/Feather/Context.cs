@@ -43,7 +43,7 @@ public sealed class ResourceContext
     public ResourceContext ParentContext { get; }
     /// <summary>The scope a function is called from, when known (the global scope for script functions).</summary>
     public ResourceContext CallingContext { get; internal set; }
-    /// <summary>The name token of a function or enum.</summary>
+    /// <summary>The name token of a function or enum; for a script, that of the first function it declares.</summary>
     public Token DeclarationToken { get; internal set; }
     /// <summary>The parsed script (for a resource) or the function / struct literal node.</summary>
     public Expression RootExpression { get; internal set; }

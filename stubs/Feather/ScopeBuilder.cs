@@ -48,6 +48,9 @@ internal sealed class ScopeBuilder
         var builder = new ScopeBuilder(context, comments);
         builder.Walk(context.RootExpression, context);
         context.Project.Contexts.SetFunctions(context, builder.functions);
+        // a script names itself by the first (non-constructor) function it declares at its top level
+        if (context.Type == ContextType.Script)
+            context.DeclarationToken = meta.Functions.FirstOrDefault(f => f.DeclarationToken != null && !f.Meta.IsConstructor)?.DeclarationToken;
     }
 
     /// <summary>The scope whose instance variables an assignment in this context writes to.</summary>

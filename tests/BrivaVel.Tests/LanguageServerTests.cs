@@ -64,6 +64,16 @@ public class LanguageServerTests
     }
 
     [Fact]
+    public void Hover_OverAnAssetNameShowsTheAsset()
+    {
+        using var server = new LspServer();
+        string b = server.Script("scr_b");
+        server.Open(b, "function use_it() {\n    return instance_create_depth(0, 0, 0, obj_player);\n}\n");
+
+        Assert.StartsWith("```feather\nobj_player: Asset.GMObject", Text(LspServer.Eventually(() => server.Hover(b, 1, 45), h => h != null)));
+    }
+
+    [Fact]
     public void Definition_OfACallFindsTheDeclarationInTheOtherScript()
     {
         using var server = new LspServer();
@@ -100,7 +110,8 @@ public class LanguageServerTests
     [InlineData("g_", "g_score", 13)]
     [InlineData("MAX", "MAX_HP", 14)]
     [InlineData("Col", "Colour", 10)]
-    public void WorkspaceSymbols_FindGlobalsMacrosAndEnumsByPrefix(string query, string name, int kind)
+    [InlineData("add", "add_numbers", 12)]
+    public void WorkspaceSymbols_FindGlobalsMacrosEnumsAndScriptFunctionsByPrefix(string query, string name, int kind)
     {
         using var server = new LspServer();
 

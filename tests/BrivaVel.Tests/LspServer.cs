@@ -8,7 +8,7 @@ using Newtonsoft.Json.Linq;
 namespace BrivaVel.Tests;
 
 /// <summary>
-/// A project written as the 013 model saves it (Demo.yyp, scripts/NAME/NAME.yy) with two scripts,
+/// A project written as the 013 model saves it (Demo.yyp, scripts/NAME/NAME.yy) with two scripts and an object,
 /// and the built server started on it as a process, spoken to in JSON-RPC with Content-Length frames.
 /// </summary>
 public sealed class LspServer : IDisposable
@@ -26,6 +26,7 @@ public sealed class LspServer : IDisposable
     public LspServer(string prefabLibrary = null)
     {
         WriteProject(Dir, "Demo", ("scr_a", ScrA), ("scr_b", ScrB));
+        AddObject("obj_player");
         process = Process.Start(new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "BrivaVel.dll"))
         {
             RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
@@ -61,6 +62,15 @@ public sealed class LspServer : IDisposable
         string folder = Directory.CreateDirectory(Path.Combine(dir, "scripts", name)).FullName;
         File.WriteAllText(Path.Combine(folder, name + ".yy"), $"{{\n  \"$GMScript\": \"\",\n  \"%Name\": \"{name}\",\n  \"isCompatibility\": false,\n  \"isDnD\": false,\n  \"name\": \"{name}\",\n  \"parent\": {{\n    \"link\": null,\n    \"name\": \"Demo\",\n    \"path\": \"Demo.yyp\",\n  }},\n  \"resourceType\": \"GMScript\",\n  \"resourceVersion\": \"2.0\",\n}}");
         File.WriteAllText(Path.Combine(folder, name + ".gml"), code);
+    }
+
+    /// <summary>Adds an object with no events to the Demo project, as the model writes it.</summary>
+    private void AddObject(string name)
+    {
+        string yyp = Path.Combine(Dir, "Demo.yyp");
+        File.WriteAllText(yyp, File.ReadAllText(yyp).Replace("  ],\n  \"resourceType\"", $"    {{\"id\":{{\"name\":\"{name}\",\"path\":\"objects/{name}/{name}.yy\",}},}},\n  ],\n  \"resourceType\""));
+        string folder = Directory.CreateDirectory(Path.Combine(Dir, "objects", name)).FullName;
+        File.WriteAllText(Path.Combine(folder, name + ".yy"), $"{{\n  \"$GMObject\": \"\",\n  \"%Name\": \"{name}\",\n  \"eventList\": [],\n  \"name\": \"{name}\",\n  \"parent\": {{\"name\": \"Demo\", \"path\": \"Demo.yyp\",}},\n  \"parentObjectId\": null,\n  \"resourceType\": \"GMObject\",\n  \"resourceVersion\": \"2.0\",\n  \"spriteId\": null,\n}}");
     }
 
     public string Uri(string relative) => new Uri(Path.Combine(Dir, relative)).AbsoluteUri;

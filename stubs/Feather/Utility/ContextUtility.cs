@@ -5,6 +5,8 @@ using DalroMex.Feather.GML;
 using DalroMex.Feather.GML.Lexer;
 using DalroMex.Feather.GML.Parser.Expressions;
 using DalroMex.Feather.Rule.Compiler;
+using Feather.Logic;
+using SolbeTec.Resources;
 
 namespace SolbeTec.Plugins.Feather.Utility;
 
@@ -84,6 +86,7 @@ public static class ContextUtility
         if (project.Enums.TryGetValue(name, out ResourceContext enumContext))
             return new GmlVariable(name, new GmlType(eGmlType.StructValue, enumContext), enumContext.ParentContext, enumContext.DeclarationToken);
         if (project.Global.Meta.InstanceVariables.TryGetValue(name, out g) && self == project.Global) return g;
+        if (AssetVariable(name, project) is { } asset) return asset;
 
         if (!includeBuiltins) return null;
         LanguageSpec spec = LanguageSpec.Spec;
@@ -91,6 +94,25 @@ public static class ContextUtility
         if (spec.TryGetVariable(name, out GMLSpecVariable sv)) return new GmlVariable(name, sv.ToRuntimeType(), local);
         if (spec.TryGetConstant(name, out GMLSpecConstant sc)) return new GmlVariable(name, sc.ToRuntimeType(), null);
         return null;
+    }
+
+    /// <summary>
+    /// A project asset named in code: an asset of its kind (bound to its object's or its script's
+    /// context), a room instance as an instance of its object; none for an extension.
+    /// </summary>
+    private static GmlVariable AssetVariable(string name, FeatherProject project)
+    {
+        if (!ProjectAssetCache.TryGetValue(name, out ResourceBase asset) || asset is GMExtension or GMTextureGroup or GMRSpriteGraphic) return null;
+        project = project.Prefabs.FirstOrDefault(p => p.GMProject == asset.project) ?? project;
+        if (asset is GMRInstance instance)
+        {
+            project.Contexts.TryGetObject(instance.objectId, out ResourceContext instanceOf);
+            return new GmlVariable(name, new GmlType(eGmlType.ObjectValue, "Instance", instanceOf), null);
+        }
+        ResourceContext context = null;
+        if (asset is GMObject) project.Contexts.TryGetObject(asset, out context);
+        else context = project.Contexts[asset];
+        return new GmlVariable(name, new GmlType(eGmlType.Asset, asset.resourceType, context), null);
     }
 
     private static GmlVariable FunctionVariable(string name, ResourceContext function)
