@@ -64,13 +64,15 @@ public class LanguageServerTests
     }
 
     [Fact]
-    public void Hover_OverAnAssetNameShowsTheAsset()
+    public void HoverAndDefinition_OfAnAssetNameShowAndFindTheAsset()
     {
         using var server = new LspServer();
         string b = server.Script("scr_b");
         server.Open(b, "function use_it() {\n    return instance_create_depth(0, 0, 0, obj_player);\n}\n");
 
         Assert.StartsWith("```feather\nobj_player: Asset.GMObject", Text(LspServer.Eventually(() => server.Hover(b, 1, 45), h => h != null)));
+        JToken link = server.Request("textDocument/definition", new { textDocument = new { uri = b }, position = new { line = 1, character = 45 } })["result"][0];
+        Assert.EndsWith("objects/obj_player/obj_player.yy", (string)link["targetUri"]);
     }
 
     [Fact]

@@ -122,7 +122,7 @@ namespace BrivaVel.Handlers
                 LocationLink item;
                 // Resource-typed names go to the asset's own file when it is in the cache, and
                 // otherwise count as built-ins with a help page.
-                if (type.Type == eGmlType.Resource)
+                if (type.Type == eGmlType.Asset)
                 {
                     if (ProjectAssetCache.TryGetValue(variable.Item1.Identifier, out var resource))
                     {

@@ -21,7 +21,6 @@ public enum eGmlType
     Script,
     Constructor,
     Asset,
-    Resource,
     Identifier,
     Constant,
 }
