@@ -7,9 +7,7 @@ namespace CorePlugins.Utils
     /// </summary>
     public interface IMessageQueue<TMessage> : IEnumerable<TMessage>, ICollection
     {
-        bool WriteErrorsToLog { get; set; }
         void Enqueue(TMessage message);
-        TMessage Dequeue();
         bool TryDequeue(out TMessage message);
     }
 }

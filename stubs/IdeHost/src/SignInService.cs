@@ -1,11 +1,9 @@
 // Stands in for the maker's sign-in and licence service: the user is not signed in, has the free
-// licence, no feature flags and is not an internal developer.
+// licence, so no feature flags, and is not an internal developer.
 namespace IdeHost;
 
 public class SignInService
 {
-    public bool IsSignedIn => false;
-    public string Licence => "free";
     public IReadOnlyList<string> FeatureFlags => Array.Empty<string>();
     public bool IsInternalDeveloper => false;
 }

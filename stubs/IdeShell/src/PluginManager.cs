@@ -27,18 +27,12 @@ namespace SolbeTec.Plugins
             list.AddRange(functions);
         }
 
-        public void RemoveModuleType(Type moduleType)
-        {
-            m_moduleFunctions.Remove(moduleType);
-            m_activeModules.Remove(moduleType);
-        }
-
-        public IReadOnlyList<object> GetActiveModules(Type moduleType)
+        private IReadOnlyList<object> GetActiveModules(Type moduleType)
         {
             return m_activeModules.TryGetValue(moduleType, out var list) ? list.ToList() : new List<object>();
         }
 
-        public void ActivateModule(Type moduleType, object module)
+        private void ActivateModule(Type moduleType, object module)
         {
             if (!m_activeModules.TryGetValue(moduleType, out var list))
                 m_activeModules[moduleType] = list = new List<object>();
