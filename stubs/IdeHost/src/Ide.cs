@@ -1,7 +1,6 @@
 // Stands in for the IDE shell's start (headless): registers the plugins folder with CorePlugins,
 // loads the loader bundles, hands what the loaders load to the shell (commands, modules, hotkeys,
 // skins), loads the startup bundles, raises ide_loaded, then runs typed commands.
-using CorePlugins;
 using CorePlugins.Loading;
 using HotkeyPluginLoader;
 using LayoutPluginLoader;
@@ -38,12 +37,9 @@ public class Ide
         CorePlugins.CorePlugins.OnBundleLoaded += bundle => m_out.WriteLine($"Loaded bundle {bundle}");
         CorePlugins.CorePlugins.RefreshAvailablePlugins();
 
-        foreach (var bundle in BundlesOfType(PluginLoaderManager.LoaderLoaderType))
-            CorePlugins.CorePlugins.LoadPluginBundle(bundle).HandleError(CorePlugins.CorePlugins.ErrorQueue.Enqueue);
+        LoadBundlesOfType(PluginLoaderManager.LoaderLoaderType);
         HookLoaders();
-
-        foreach (var bundle in BundlesOfType("startup"))
-            CorePlugins.CorePlugins.LoadPluginBundle(bundle).HandleError(CorePlugins.CorePlugins.ErrorQueue.Enqueue);
+        LoadBundlesOfType("startup");
 
         ReportErrors();
 
@@ -52,9 +48,10 @@ public class Ide
         WindowManager.OnIDELoaded.Throw();
     }
 
-    private static IEnumerable<GmBundle> BundlesOfType(string type)
+    private static void LoadBundlesOfType(string type)
     {
-        return CorePlugins.CorePlugins.Bundles.Where(b => b.Plugins.Count > 0 && b.Plugins.All(p => p.Type == type)).ToList();
+        foreach (var bundle in CorePlugins.CorePlugins.Bundles.Where(b => b.Plugins.Count > 0 && b.Plugins.All(p => p.Type == type)).ToList())
+            CorePlugins.CorePlugins.LoadPluginBundle(bundle).HandleError(CorePlugins.CorePlugins.ErrorQueue.Enqueue);
     }
 
     private void HookLoaders()
@@ -91,20 +88,22 @@ public class Ide
     {
         m_plugins.Add(plugin);
         foreach (var command in plugin.PluginCommands)
-        {
-            var f = command.Function;
-            Command.add(new Function(f.function, f.method, f.description, f.category, f.pType as Type), null);
-        }
+            Command.add(ToFunction(command.Function), null);
 
         foreach (var container in plugin.PluginCommandContainers)
         {
             PluginManager.ResourceEditorManager.AddModuleFunctions(container.ModuleType,
-                container.Commands.Select(c => new Function(c.Function.function, c.Function.method, c.Function.description, c.Function.category, c.Function.pType as Type)
+                container.Commands.Select(c =>
                 {
-                    method = new MethodContainer(c.Method)
+                    var function = ToFunction(c.Function);
+                    function.method = new MethodContainer(c.Method);
+                    return function;
                 }));
         }
     }
+
+    private static Function ToFunction(CorePlugins.Attributes.PluginFunction f) =>
+        new Function(f.function, f.method, f.description, f.category, f.pType as Type);
 
     public void ReportErrors()
     {
