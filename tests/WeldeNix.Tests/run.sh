@@ -15,11 +15,14 @@ runner="${packages%/}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 MONO_IOMAP=all xvfb-run -a timeout 900 mono "$runner" tests/WeldeNix.Tests/bin/Debug/net48/WeldeNix.Tests.dll \
   -noshadow -parallel none -xml "$xml"
 rc=$?
-python3 - "$xml" > TestResults/weldenix.counts <<'PY' || exit 1
+# Read into a variable first: a redirect would empty the counts file before a failed read.
+counts=$(python3 - "$xml" <<'PY'
 import sys, xml.etree.ElementTree as ET
 a = ET.parse(sys.argv[1]).getroot().find("assembly")
 print(int(a.get("passed")), int(a.get("failed")) + int(a.get("errors", "0")))
 PY
-read -r passed failed < TestResults/weldenix.counts
+) || exit 1
+echo "$counts" > TestResults/weldenix.counts
+read -r passed failed <<< "$counts"
 echo "WeldeNix tests under Mono: passed $passed, failed $failed"
 [ "$rc" -eq 0 ] && [ "$failed" -eq 0 ]
