@@ -41,9 +41,8 @@ namespace SolbeTec.Plugins
         }
 
         /// <summary>
-        /// Runs every function added under the name ("create" ones create their module with the
-        /// arguments as its Params), then the methods of active modules hooked to it. Returns the
-        /// last result.
+        /// Runs every function added under the name ("create" ones create their module), then the
+        /// methods of active modules hooked to it. Returns the last result.
         /// </summary>
         public static object execute(string name, params object[] args)
         {
@@ -54,7 +53,7 @@ namespace SolbeTec.Plugins
             {
                 var function = entry.Function;
                 if (function.category == "create" && function.type != null)
-                    result = PluginManager.ResourceEditorManager.CreateModule(function.type, args);
+                    result = PluginManager.ResourceEditorManager.CreateModule(function.type);
                 else if (function.method != null)
                     result = function.method.Invoke(entry.Target, args);
             }

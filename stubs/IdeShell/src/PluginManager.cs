@@ -1,7 +1,6 @@
 // Stands in for the IDE shell's plugin manager (SolbeTec.Plugins.PluginManager) and its module
 // manager: creates "create" modules, keeps the active ones and runs their hooked methods.
 using CorePlugins.Attributes;
-using SolbeTec.GUI;
 using SolbeTec.Plugins.Attributes;
 
 namespace SolbeTec.Plugins
@@ -9,7 +8,6 @@ namespace SolbeTec.Plugins
     public static class PluginManager
     {
         public static ResourceEditorManager ResourceEditorManager { get; } = new ResourceEditorManager();
-        public static WindowManager WindowManager { get; } = new WindowManager();
     }
 
     public class ResourceEditorManager
@@ -50,15 +48,14 @@ namespace SolbeTec.Plugins
         }
 
         /// <summary>
-        /// Creates the module, makes it active and hands it its package (the command's arguments
-        /// as Params).
+        /// Creates the module, makes it active and hands it its package.
         /// </summary>
-        public object CreateModule(Type moduleType, object[] args)
+        public object CreateModule(Type moduleType)
         {
             var module = Activator.CreateInstance(moduleType);
             ActivateModule(moduleType, module);
             if (module is IProvideIDE provider)
-                provider.Initialise(new ModulePackage { WindowManager = PluginManager.WindowManager, Params = args });
+                provider.Initialise(new ModulePackage());
             return module;
         }
 
