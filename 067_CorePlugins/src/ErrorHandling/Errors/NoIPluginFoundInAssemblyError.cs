@@ -3,11 +3,9 @@ namespace CorePlugins.ErrorHandling.Errors
     public class NoIPluginFoundInAssemblyError : Error
     {
         private const string ErrorTemplate = "No {0} was found in assembly {1}.";
-        public GmAssembly Assembly { get; }
         public NoIPluginFoundInAssemblyError(GmAssembly assembly) :
             base(string.Format(ErrorTemplate, nameof(IPlugin), assembly.Name))
         {
-            this.Assembly = assembly;
         }
     }
 }
