@@ -5,7 +5,8 @@ namespace IdeHost.Tests;
 
 /// <summary>
 /// Starts the IDE once (its state is static, as in the program) on the shipped Plugins folder plus
-/// a folder of test bundles: startup lists that exercise the loaders' rules.
+/// a folder of test bundles: a tampered copy of MemoryInfo's metadata, and startup lists that
+/// exercise the loaders' rules.
 /// </summary>
 public sealed class StartedIde : IDisposable
 {
@@ -17,6 +18,11 @@ public sealed class StartedIde : IDisposable
     public StartedIde()
     {
         var shipped = Path.Combine(AppContext.BaseDirectory, "Plugins");
+
+        // Changed after signing: must be refused.
+        var tampered = File.ReadAllText(Path.Combine(shipped, "MemoryInfo", "MemoryInfo.gmplugin"))
+            .Replace("Shows the memory", "Shows no memory");
+        Write("Tampered/MemoryInfo.gmplugin", tampered, sign: false);
 
         Write("OrderA.gmplugin", Hotkeys("OrderA", "order_a", "order_b"));
         Write("OrderB.gmplugin", Hotkeys("OrderB", "order_b", null));
@@ -108,6 +114,19 @@ public class IdeStartTests(StartedIde ide)
         Assert.True(total.Success && resident.Success, output);
         Assert.True(long.Parse(total.Groups[1].Value.Replace(",", "")) > 0);
         Assert.True(long.Parse(resident.Groups[1].Value.Replace(",", "")) > 0);
+    }
+
+    [Fact]
+    public void TamperedMetadataIsRefused()
+    {
+        Assert.Matches(@"Error: .*Tampered.MemoryInfo\.gmplugin' was invalid - Bundle has a bad signature", m_startOutput);
+        Assert.DoesNotContain(CorePlugins.CorePlugins.Bundles, b => b.MetadataPath.Contains("Tampered"));
+    }
+
+    [Fact]
+    public void UnknownCommandIsReported()
+    {
+        Assert.Equal("Unknown command: no_such_command", ide.Run("no_such_command \"an arg\"").Trim());
     }
 
     [Fact]
