@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using Feather.Logic;
 using DalroMex.Feather.GML;
-using DalroMex.Feather.GML.LanguageSpec;
 using static DalroMex.Feather.LanguageSpec;
 using DalroMex.Feather.GML.Lexer;
 using DalroMex.Feather.GML.Parser.Expressions;
