@@ -1,5 +1,5 @@
 // Stand-in for the Feather GML engine: the part of a parsed project that reads the 013 resource
-// model (SolbeTec.Resources). Not built until that model builds (see Feather.csproj).
+// model (SolbeTec.Resources).
 using DalroMex.Feather.Rule.Compiler;
 using Feather.Logic;
 using SolbeTec.Resources;

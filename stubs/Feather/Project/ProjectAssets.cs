@@ -1,5 +1,5 @@
 // Stand-in for the Feather GML engine: asset-name lookups and document access
-// against the 013 resource model (SolbeTec.Resources). Not built until that model builds (see Feather.csproj).
+// against the 013 resource model (SolbeTec.Resources).
 using DalroMex.Feather;
 using SolbeTec.Resources;
 
