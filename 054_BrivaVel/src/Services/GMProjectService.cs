@@ -10,6 +10,7 @@ using OmniSharp.Extensions.LanguageServer.Protocol.Server;
 using OmniSharp.Extensions.LanguageServer.Protocol.Window;
 using OmniSharp.Extensions.LanguageServer.Protocol.Workspace;
 using BrivaVel.Utility;
+using SolbeTec;
 using SolbeTec.Core.Utils;
 using SolbeTec.GMX;
 using SolbeTec.FileAPI;

@@ -1,4 +1,3 @@
-using Newtonsoft.Json.Linq;
 using SolbeTec.Core.Utils;
 using SolbeTec.GMX;
 
@@ -60,6 +59,21 @@ public static class ModelExtensions
             return normalised.StartsWith(prefix + "/", StringComparison.OrdinalIgnoreCase) || string.Equals(normalised, prefix, StringComparison.OrdinalIgnoreCase)
                 ? "${" + macro + "}" + normalised[prefix.Length..]
                 : path;
+        }
+    }
+
+    extension(DefaultMacros)
+    {
+        /// <summary>
+        /// Defines project_dir, project_name and project_full_filename from the .yyp path (as macros
+        /// only: DefaultMacros' own fields are the tool's, and initialising them needs its arguments).
+        /// </summary>
+        public static void SetProjectFileNameMacros(string yypPath)
+        {
+            string fullPath = Path.GetFullPath(yypPath);
+            MacroExpansion.SetMacro("project_dir", Path.GetDirectoryName(fullPath));
+            MacroExpansion.SetMacro("project_name", Path.GetFileNameWithoutExtension(fullPath));
+            MacroExpansion.SetMacro("project_full_filename", fullPath);
         }
     }
 

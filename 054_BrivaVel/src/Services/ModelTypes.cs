@@ -56,19 +56,6 @@ namespace SolbeTec.Resources
 
 namespace SolbeTec.Core.Utils
 {
-    /// <summary>The macros of the open project (the part of the tool's DefaultMacros the server calls).</summary>
-    public static class DefaultMacros
-    {
-        /// <summary>Defines project_dir, project_name and project_full_filename from the .yyp path.</summary>
-        public static void SetProjectFileNameMacros(string yypPath)
-        {
-            string fullPath = Path.GetFullPath(yypPath);
-            MacroExpansion.SetMacro("project_dir", Path.GetDirectoryName(fullPath));
-            MacroExpansion.SetMacro("project_name", Path.GetFileNameWithoutExtension(fullPath));
-            MacroExpansion.SetMacro("project_full_filename", fullPath);
-        }
-    }
-
     public static class ColourHelper
     {
         /// <summary>A colour from hue (degrees), saturation and value (0 to 1).</summary>
