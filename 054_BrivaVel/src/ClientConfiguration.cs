@@ -5,8 +5,8 @@ namespace BrivaVel;
 
 /// <summary>
 /// The client's settings: the initialization options (or a workspace/didChangeConfiguration) keys
-/// Feather, RuntimeDirectory, RuntimeVersion, Platforms, Modules, PrefabLibraryPath, Locale and
-/// Language, plus the initialize request they came with.
+/// Feather, RuntimeDirectory, RuntimeVersion, Platforms, Modules and PrefabLibraryPath, plus the
+/// initialize request they came with.
 /// </summary>
 public sealed class ClientConfiguration
 {
@@ -16,8 +16,6 @@ public sealed class ClientConfiguration
     public List<string> Platforms { get; set; }
     public List<string> Modules { get; set; }
     public string PrefabLibraryPath { get; set; }
-    public string Locale { get; set; }
-    public string Language { get; set; }
 
     [Newtonsoft.Json.JsonIgnore]
     public InitializeParams InitializationParameters { get; set; }
