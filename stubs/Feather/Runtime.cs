@@ -34,18 +34,18 @@ namespace DalroMex.Feather
 
 namespace DalroMex.Feather.Config
 {
-    /// <summary>The client's "Feather" settings block.</summary>
+    /// <summary>The client's "Feather" settings block (defaults as the IDE's own, 021 FeatherSettings).</summary>
     public sealed class FeatherSettings : IFeatherSettings
     {
         public static readonly FeatherSettings Default = new();
 
         public object LintRule { get; set; }
         public object NamingRule { get; set; }
-        public int MaxStackDepth { get; set; } = 64;
+        public int MaxStackDepth { get; set; } = 100;
         public bool UseStrictTypes { get; set; }
         public bool IgnoreRoomInstances { get; set; }
         public bool CompactTooltips { get; set; }
         /// <summary>How many fields a struct's hover lists; negative for all.</summary>
-        public int MaxStructFieldCount { get; set; } = 10;
+        public int MaxStructFieldCount { get; set; } = 5;
     }
 }
