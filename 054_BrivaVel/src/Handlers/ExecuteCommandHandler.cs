@@ -20,6 +20,7 @@ using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 using OmniSharp.Extensions.LanguageServer.Protocol.Server;
 using OmniSharp.Extensions.LanguageServer.Protocol.Workspace;
 using SolbeTec.Resources;
+using SolbeTec.Resources.Prefabs;
 using SolbeTec.Resources.YYPSerialiser;
 using BrivaVel.Services;
 
