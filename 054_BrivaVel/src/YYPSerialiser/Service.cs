@@ -1,4 +1,3 @@
-using Newtonsoft.Json.Linq;
 using SolbeTec.Resources.YYPSerialiser.ExceptionTypes;
 
 namespace SolbeTec.Resources.YYPSerialiser
@@ -22,10 +21,8 @@ namespace SolbeTec.Resources.YYPSerialiser
                     string path = file.SerialiserFileId.ResourceRelPath;
                     if (!path.EndsWith(".yy", StringComparison.OrdinalIgnoreCase))
                         path = FileIO.PathCombine(FileIO.FolderName(path), Path.GetFileName(FileIO.FolderName(path)) + ".yy");
-                    string typeName = JObject.Parse(File.ReadAllText(path)).Value<string>("resourceType");
-                    Type type = typeof(GMProject).Assembly.GetType("SolbeTec.Resources." + typeName)
-                                ?? throw new InvalidDataException($"'{path}' holds an unknown resource type '{typeName}'.");
-                    var resource = (ResourceBase)typeof(ResourceBase).GetMethods().First(m => m.Name == nameof(ResourceBase.Deserialise) && m.IsGenericMethodDefinition).MakeGenericMethod(type).Invoke(null, [path]);
+                    // the model's converters make the type its "resourceType" names
+                    ResourceBase resource = ResourceBase.Deserialise<ResourceBase>(path);
                     yield return (file.SerialiserFileId, resource ?? throw new InvalidDataException($"'{path}' could not be read."));
                 }
             }
