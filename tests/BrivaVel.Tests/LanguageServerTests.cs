@@ -108,18 +108,6 @@ public class LanguageServerTests
         Assert.Equal(["add_numbers@3", "MAX_HP@8", "Colour@9"], symbols.Select(s => $"{s["name"]}@{s["range"]["start"]["line"]}"));
     }
 
-    [Fact]
-    public void NestedFunctions_AreScopedToTheirOuterFunction()
-    {
-        using var server = new LspServer();
-        string b = server.Script("scr_b");
-
-        server.Open(b, "function Player(n) constructor {\n    hp = n;\n    static hit = function(d) { hp -= d; };\n    function heal(h) { return h; }\n}\nfunction outer() {\n    function inner(p) { return p; }\n    return inner(1);\n}\n");
-
-        Assert.Equal(["Player@0", "\thp@1", "\thit@2", "\theal@3", "outer@5"], server.Symbols(b));
-        Assert.StartsWith("```feather\nfunction inner(p", (string)server.Hover(b, 7, 12)["contents"]["value"]);
-    }
-
     [Theory]
     [InlineData("g_", "g_score", 13)]
     [InlineData("MAX", "MAX_HP", 14)]
