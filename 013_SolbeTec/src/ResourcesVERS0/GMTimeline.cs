@@ -7,7 +7,7 @@ using System.Runtime.Serialization;
 using GMSCLibrary23;
 using SolbeTec.Inspector;
 
-// GMTimeline, which ResourcesVERS0 lacks, taken from ResourcesAUG23/GameMaker_ResourcesAUG23.cs.
+// GMTimeline, which ResourcesVERS0 lacks, taken from the AUG23 model (src/ResourcesAUG23), where it shares a file with other classes.
 namespace SolbeTec.Resources
 {
     [DataContract]
