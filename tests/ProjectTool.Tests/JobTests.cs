@@ -5,8 +5,6 @@ namespace ProjectTool.Tests;
 /// <summary>Each job of ProjectTool, run from its start on projects the tests make, once with a mistake its code checks for.</summary>
 public class JobTests : TempDirTest
 {
-    string P(params string[] _parts) => Path.Combine([Dir, .. _parts]);
-
     [Fact]
     public void VersionPrintsTheVersionFromPackageJson()
     {

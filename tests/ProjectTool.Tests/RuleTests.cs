@@ -6,8 +6,6 @@ namespace ProjectTool.Tests;
 /// <summary>The global arguments, and the rules the jobs rest on: format detection, conversion between formats, the .yyz path, the signing manifest.</summary>
 public class RuleTests : TempDirTest
 {
-    string P(params string[] _parts) => Path.Combine([Dir, .. _parts]);
-
     [Theory]
     [InlineData("{\"$GMProject\":\"\",\"resourceVersion\":\"2.0\"}", ".yyp", 20, "VERSIONED VERS0")]
     [InlineData("{\"resourceType\":\"GMProject\",\"resourceVersion\":\"1.7\"}", ".yyp", 17, "VERS0 NOV23 AUG23 JUN23")]

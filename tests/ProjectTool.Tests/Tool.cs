@@ -55,5 +55,8 @@ public abstract class TempDirTest : IDisposable
 {
     protected readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pt_" + Guid.NewGuid().ToString("N"))).FullName;
 
+    /// <summary>A path inside the test's folder.</summary>
+    protected string P(params string[] _parts) => Path.Combine([Dir, .. _parts]);
+
     public void Dispose() => Directory.Delete(Dir, true);
 }
