@@ -13,7 +13,7 @@ namespace SolbeTec.GMX
             "KeyPress", "KeyRelease", "Trigger", "CleanUp", "Gesture", "PreCreate",
         };
 
-        public const int CollisionEvent = 4;
+        public const int CollisionEvent = GMEvent._EV_COLLISION;
 
         public static string GetEventTypeName(int _eventType)
         {

@@ -20,9 +20,6 @@ namespace SolbeTec.Resources
             return "Event_" + EventToString.GetEventTypeName(_event.eventType);
         }
 
-        public static string GetEventIconPath(int _eventType, int _enumb)
-        {
-            return "ResourceIcons/EventIcons/" + EventToString.GetEventTypeName(_eventType) + ".png";
-        }
+        public static string GetEventIconPath(int _eventType, int _enumb) => MVC.EventNames.GetEventIconPath(_eventType, _enumb);
     }
 }
