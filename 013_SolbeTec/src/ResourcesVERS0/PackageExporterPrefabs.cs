@@ -8,7 +8,7 @@ public partial class PackageExporter
     {
         foreach (GMProject library in exportProject.PrefabsTransitivelyNeeded())
         {
-            string bundled = FileIO.PathCombine(pkgDir, "prefabs", library.PackageIdAndVersion);
+            string bundled = FileIO.PathCombine(pkgDir, "prefabs", library.PackageIdAndVersionLink);
             if (!FileIO.CheckFolderExists(bundled))
             {
                 FileIO.CopyFolder(library.pathToProjectFolder, bundled);

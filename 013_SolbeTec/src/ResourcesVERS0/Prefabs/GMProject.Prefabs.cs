@@ -37,11 +37,7 @@ namespace SolbeTec.Resources
 
         public bool IsPrefabProject() => mPrefabMetadata != null;
 
-        public bool IsGameProject() => !IsPrefabProject();
-
         public string PackageIdAndVersionLink => mPrefabMetadata?.PackageIdAndVersion;
-
-        public string PackageIdAndVersion => PackageIdAndVersionLink;
 
         public string PrefabPackageId() => mPrefabMetadata?.PackageId;
 

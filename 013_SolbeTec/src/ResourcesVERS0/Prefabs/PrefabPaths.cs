@@ -12,9 +12,6 @@ namespace SolbeTec.Resources.Prefabs
         {
             EnvironmentPackagesFolderPath = _root;
         }
-
-        /// <summary>The folder a library with this package ID and version is installed to.</summary>
-        public string PackageFolder(string _packageIdAndVersion) => FileIO.PathCombine(EnvironmentPackagesFolderPath, _packageIdAndVersion);
     }
 
     /// <summary>
