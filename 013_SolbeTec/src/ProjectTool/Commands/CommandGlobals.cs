@@ -13,9 +13,9 @@ namespace ProjectTool.Commands
         public static string PrefabsFolder => Value(GlobalArgs.PREFABSFOLDER);
 
         /// <summary>The PACKAGETOOL global argument (path to the package tool), when given.</summary>
-        public static string PackageTool => Value("PACKAGETOOL");
+        public static string PackageTool => Value(GlobalArgs.PACKAGETOOL);
 
         /// <summary>The GMPM global argument (path to the gmpm program), when given.</summary>
-        public static string GMPM_DLL => Value("GMPM");
+        public static string GMPM_DLL => Value(GlobalArgs.GMPM);
     }
 }

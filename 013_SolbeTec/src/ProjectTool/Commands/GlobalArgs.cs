@@ -17,6 +17,8 @@ namespace ProjectTool.Commands
         public static readonly string PREFABSFOLDER = "PREFABSFOLDER";
         public static readonly string READONLY = "READONLY";
         public static readonly string CASEINSENSITIVE = "CASEINSENSITIVE";
+        public static readonly string PACKAGETOOL = "PACKAGETOOL";
+        public static readonly string GMPM = "GMPM";
 
         /// <summary>
         /// Keys are the constants above. CONVROOT defaults to a randomly named folder under the
@@ -32,8 +34,8 @@ namespace ProjectTool.Commands
             { FORMAT, CommandArg.Optional($"Format to convert to: {FormatsCommand.WriteFormats}", FormatsCommand.Default) },
             { RESOURCETYPESPATH, CommandArg.Optional("Path to resource types list json file, corresponding to the target IDE Version." ) },
             { PREFABSFOLDER, CommandArg.Optional("Path to prefab library packages folder") },
-            { "PACKAGETOOL", CommandArg.Optional("Path to the PackageTool program that PREFABS RESTORE runs to fetch missing prefabs") },
-            { "GMPM", CommandArg.Optional("Path to the gmpm program, handed to PackageTool") },
+            { PACKAGETOOL, CommandArg.Optional("Path to the PackageTool program that PREFABS RESTORE runs to fetch missing prefabs") },
+            { GMPM, CommandArg.Optional("Path to the gmpm program, handed to PackageTool") },
             { READONLY, CommandArg.Optional("Ensures the initial loaded project is marked as Read Only", "TRUE" ) },
             { CASEINSENSITIVE, CommandArg.Optional("Emulates case insensitive filesystem where necessary. TRUE by default on Linux, FALSE for other platforms.",
                 OperatingSystem.IsLinux() ? "TRUE" : "") }
