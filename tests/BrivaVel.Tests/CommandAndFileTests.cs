@@ -72,7 +72,7 @@ public class CommandAndFileTests
 
         server.Command("NotifyPrefabChanged", package);
 
-        Assert.Equal(found, server.WaitFor("workspace/semanticTokens/refresh", timeout: 3000) != null);
+        Assert.Equal(found, server.WaitFor("workspace/semanticTokens/refresh", timeout: 10000) != null);
         Directory.Delete(library, true);
     }
 

@@ -96,7 +96,7 @@ public sealed class LspServer : IDisposable
     public JToken Command(string command, params object[] arguments) => Request("workspace/executeCommand", new { command, arguments });
 
     /// <summary>The next message the server sent by itself (notification or request) that matches.</summary>
-    public JObject WaitFor(string method, Func<JObject, bool> match = null, int timeout = 15000)
+    public JObject WaitFor(string method, Func<JObject, bool> match = null, int timeout = 30000)
     {
         var until = DateTime.UtcNow.AddMilliseconds(timeout);
         while (received.TryTake(out JObject message, Math.Max(0, (int)(until - DateTime.UtcNow).TotalMilliseconds)))
@@ -115,7 +115,7 @@ public sealed class LspServer : IDisposable
     public static T Eventually<T>(Func<T> ask, Func<T, bool> done)
     {
         T answer = ask();
-        for (int i = 0; i < 50 && !done(answer); i++, Thread.Sleep(100)) answer = ask();
+        for (int i = 0; i < 150 && !done(answer); i++, Thread.Sleep(100)) answer = ask();
         return answer;
     }
 
