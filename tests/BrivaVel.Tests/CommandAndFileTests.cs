@@ -30,6 +30,19 @@ public class CommandAndFileTests
     }
 
     [Fact]
+    public void InsertJsDoc_OnADocumentNotOpen_SendsTheEditAndLeavesTheFileAsItWas()
+    {
+        using var server = new LspServer();
+        string a = server.Script("scr_a");
+
+        server.Command("InsertJsDoc", a, 3, 10);
+
+        JToken edit = server.WaitFor("workspace/applyEdit")["edit"]["changes"][a][0];
+        Assert.Equal(LspServer.ScrA.Replace("function add_numbers", "/// @function add_numbers(x, y)\n/// @param {Any} x\n/// @param {Any} y\n/// @returns {Any}\nfunction add_numbers"), (string)edit["newText"]);
+        Assert.Equal(LspServer.ScrA, File.ReadAllText(Path.Combine(server.Dir, "scripts/scr_a/scr_a.gml")));
+    }
+
+    [Fact]
     public void UpdateResourceProperty_SetsThePropertyAndParsesTheResourceAgain()
     {
         using var server = new LspServer();
@@ -69,10 +82,15 @@ public class CommandAndFileTests
         string library = Path.Combine(Path.GetTempPath(), "brivavel_lib_" + Guid.NewGuid().ToString("N"));
         LspServer.WriteProject(Directory.CreateDirectory(Path.Combine(library, "com.pkg-1.0.0")).FullName, "com.pkg-1.0.0", ("scr_prefab", "function prefab_fn() {}\n"));
         using var server = new LspServer(library);
+        string b = server.Script("scr_b");
+        server.Open(b, "function use_it() {\n    return prefab_fn();\n}\n");
 
         server.Command("NotifyPrefabChanged", package);
 
         Assert.Equal(found, server.WaitFor("workspace/semanticTokens/refresh", timeout: 10000) != null);
+        // the library's script functions are known
+        JToken hover = LspServer.Eventually(() => server.Hover(b, 1, 14), h => h.Type != JTokenType.Null || !found);
+        Assert.Equal(found, hover.ToString().Contains("function prefab_fn("));
         Directory.Delete(library, true);
     }
 

@@ -82,7 +82,7 @@ public class LanguageServerTests
 
         JToken link = server.Request("textDocument/definition", new { textDocument = new { uri = server.Script("scr_b") }, position = new { line = 1, character = 14 } })["result"][0];
 
-        Assert.EndsWith("scripts/scr_a/scr_a.yy", (string)link["targetUri"]);
+        Assert.Equal(server.Script("scr_a"), (string)link["targetUri"]);
         Assert.Equal(new JObject { ["start"] = new JObject { ["line"] = 3, ["character"] = 9 }, ["end"] = new JObject { ["line"] = 3, ["character"] = 20 } }, link["targetRange"]);
     }
 
@@ -113,7 +113,10 @@ public class LanguageServerTests
     [InlineData("MAX", "MAX_HP", 14)]
     [InlineData("Col", "Colour", 10)]
     [InlineData("add", "add_numbers", 12)]
-    public void WorkspaceSymbols_FindGlobalsMacrosEnumsAndScriptFunctionsByPrefix(string query, string name, int kind)
+    [InlineData("g_score", "g_score", 13)]
+    [InlineData("Colour", "Colour", 10)]
+    [InlineData("add_numbers", "add_numbers", 12)]
+    public void WorkspaceSymbols_FindGlobalsMacrosEnumsAndScriptFunctionsByPrefixOrWholeName(string query, string name, int kind)
     {
         using var server = new LspServer();
 
@@ -129,8 +132,8 @@ public class LanguageServerTests
 
         JToken references = server.Request("workspace/symbol", new { query = server.Script("scr_b") + "@1:14" })["result"];
 
-        // at the tokens' own one-based positions
-        Assert.Equal(["scr_a.yy 4:10", "scr_b.yy 2:13"], references.Select(r => $"{Path.GetFileName((string)r["location"]["uri"])} {r["location"]["range"]["start"]["line"]}:{r["location"]["range"]["start"]["character"]}"));
+        // in the scripts' code files, at the tokens' own one-based positions
+        Assert.Equal([server.Script("scr_a") + " 4:10", server.Script("scr_b") + " 2:13"], references.Select(r => $"{r["location"]["uri"]} {r["location"]["range"]["start"]["line"]}:{r["location"]["range"]["start"]["character"]}"));
     }
 
     [Fact]
@@ -148,6 +151,18 @@ public class LanguageServerTests
 
         Assert.NotEqual((string)full["resultId"], (string)delta["resultId"]);
         Assert.Equal([0, 4, 1, 1, 0], (delta["data"] ?? delta["edits"][0]["data"]).Values<int>().TakeLast(5));
+    }
+
+    [Fact]
+    public void ObjectEventCode_IsAnalysedLikeAScript()
+    {
+        using var server = new LspServer();
+        string create = server.Uri("objects/obj_player/Create_0.gml");
+
+        Assert.StartsWith("```feather\nhp:", Text(server.Hover(create, 0, 0)));
+        server.Open(create, "hp = 100 *;\n");
+
+        Assert.Equal("GM1100", (string)Assert.Single(server.WaitFor("textDocument/publishDiagnostics", p => (string)p["uri"] == create && p["diagnostics"].Any())["diagnostics"])["code"]);
     }
 
     [Fact]

@@ -64,13 +64,14 @@ public sealed class LspServer : IDisposable
         File.WriteAllText(Path.Combine(folder, name + ".gml"), code);
     }
 
-    /// <summary>Adds an object with no events to the Demo project, as the model writes it.</summary>
+    /// <summary>Adds an object with a Create event to the Demo project, as the model writes it.</summary>
     private void AddObject(string name)
     {
         string yyp = Path.Combine(Dir, "Demo.yyp");
         File.WriteAllText(yyp, File.ReadAllText(yyp).Replace("  ],\n  \"resourceType\"", $"    {{\"id\":{{\"name\":\"{name}\",\"path\":\"objects/{name}/{name}.yy\",}},}},\n  ],\n  \"resourceType\""));
         string folder = Directory.CreateDirectory(Path.Combine(Dir, "objects", name)).FullName;
-        File.WriteAllText(Path.Combine(folder, name + ".yy"), $"{{\n  \"$GMObject\": \"\",\n  \"%Name\": \"{name}\",\n  \"eventList\": [],\n  \"name\": \"{name}\",\n  \"parent\": {{\"name\": \"Demo\", \"path\": \"Demo.yyp\",}},\n  \"parentObjectId\": null,\n  \"resourceType\": \"GMObject\",\n  \"resourceVersion\": \"2.0\",\n  \"spriteId\": null,\n}}");
+        File.WriteAllText(Path.Combine(folder, name + ".yy"), $"{{\n  \"$GMObject\": \"\",\n  \"%Name\": \"{name}\",\n  \"eventList\": [\n    {{\"$GMEvent\":\"\",\"%Name\":\"\",\"collisionObjectId\":null,\"eventNum\":0,\"eventType\":0,\"isDnD\":false,\"name\":\"\",\"resourceType\":\"GMEvent\",\"resourceVersion\":\"2.0\",}},\n  ],\n  \"name\": \"{name}\",\n  \"parent\": {{\"name\": \"Demo\", \"path\": \"Demo.yyp\",}},\n  \"parentObjectId\": null,\n  \"resourceType\": \"GMObject\",\n  \"resourceVersion\": \"2.0\",\n  \"spriteId\": null,\n}}");
+        File.WriteAllText(Path.Combine(folder, "Create_0.gml"), "hp = 100;\n");
     }
 
     public string Uri(string relative) => new Uri(Path.Combine(Dir, relative)).AbsoluteUri;

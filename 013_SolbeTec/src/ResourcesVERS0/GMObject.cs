@@ -12,10 +12,11 @@ namespace SolbeTec.Resources
     /// An object resource (no version of the model holds one; written from its callers, e.g. the
     /// 2.2 conversion, GMEvent, GMOverriddenProperty, GMRInstance): its sprite and mask, parent
     /// object, flags, physics settings, its events (sub-resources, each with a code file in the
-    /// object's folder) and its variables. Stored as objects/NAME/NAME.yy.
+    /// object's folder) and its variables. Stored as objects/NAME/NAME.yy. Its documents are its
+    /// events' code files.
     /// </summary>
     [DataContract]
-    public class GMObject : ResourceBase, IResourceContainer
+    public class GMObject : ResourceBase, IResourceContainer, IProvideText
     {
         private GMSprite mSprite;
         private GMSprite mSpriteMask;
@@ -119,6 +120,12 @@ namespace SolbeTec.Resources
         {
             return FileIO.PathCombine("objects", _name ?? name ?? string.Empty);
         }
+
+        IReadOnlyList<DocumentLink> IProvideText.DocumentLinks => eventList.Select(e => e.DocumentLink).ToList();
+        string IProvideText.CreateNewDocumentCommand => null;
+        string IProvideText.DeleteDocumentCommand => null;
+        string IProvideText.DocumentContextMenuCommand => null;
+        string IProvideText.DocumentLinksSourceProperty => nameof(eventList);
 
         public override List<string> GetAllFilePaths()
         {

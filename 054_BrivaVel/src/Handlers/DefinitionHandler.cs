@@ -217,10 +217,10 @@ namespace BrivaVel.Handlers
 
         /// <summary>
         /// Events are stored as code files under the project folder, so their path is built from
-        /// the .yyp location, the event directory and the code path; every other asset uses its
-        /// hosted file path.
+        /// the .yyp location, the event directory and the code path; a script goes to its code
+        /// file, and every other asset to its own file in its project's folder.
         /// </summary>
-        private static string ResolveAssetUri(SolbeTec.Resources.ResourceBase asset)
+        private string ResolveAssetUri(SolbeTec.Resources.ResourceBase asset)
         {
             if (asset is SolbeTec.Resources.GMEvent gmEvent)
             {
@@ -229,7 +229,7 @@ namespace BrivaVel.Handlers
                 return SolbeTec.Resources.FileIO.PathCombine(fileName, gmEvent.GetDirectory(), gmEvent.GetCodePath());
             }
 
-            return asset.GetHostedFilePath();
+            return gmProjectService.GetDocumentPath(asset) ?? SolbeTec.Resources.FileIO.PathCombine(asset.project.pathToProjectFolder, asset.GetHostedFilePath());
         }
     }
 }

@@ -113,8 +113,8 @@ namespace BrivaVel.Handlers
 
 
             // Reference positions are passed through without the one-based shift used in
-            // ToSymbolInformation. The document path is tried first, and the raw resource path is
-            // the fallback.
+            // ToSymbolInformation. The open document's path is tried first, and the resource's code
+            // file is the fallback.
             return Container.From(references.Select((x) =>
             {
                 WorkspaceSymbol symbolInfo = new WorkspaceSymbol()
@@ -123,7 +123,7 @@ namespace BrivaVel.Handlers
                     Kind = SymbolKind.Variable,
                     Location = new Location()
                     {
-                        Uri = gmProjectService.GetDocument(x.Resource)?.Path ?? x.Resource.path,
+                        Uri = gmProjectService.GetDocument(x.Resource)?.Path ?? gmProjectService.GetDocumentPath(x.Resource),
                         Range = new Range()
                         {
                             Start = new Position(x.Line, x.Column),
@@ -144,10 +144,12 @@ namespace BrivaVel.Handlers
         {
             var symbols = new List<WorkspaceSymbol>();
             var globalCtx = FeatherRuntime.Project.Global;
-            // A path that resolves to a typed variable lists that type's members. A path that is
-            // not fully typed falls back to everything in global scope. A fully typed path with no
-            // type context lists nothing.
-            var (foundGlobalVariable, _, fullyTyped) = ContextUtility.ResolveVariableFromPath(query, globalCtx, globalCtx, null);
+            // The path before the first '.' names whose members are listed: a path that resolves
+            // to a typed variable lists that type's members. A path that is not fully typed, or no
+            // path (a plain name), falls back to everything in global scope. A fully typed path
+            // with no type context lists nothing.
+            int pathEnd = query.IndexOf('.');
+            var (foundGlobalVariable, _, fullyTyped) = ContextUtility.ResolveVariableFromPath(pathEnd < 0 ? "" : query[..pathEnd], globalCtx, globalCtx, null);
             if (foundGlobalVariable is not null && foundGlobalVariable.Type.Context is not null)
             {
                 //We can provide a range of potential suggestions for the developer based on the cursor location

@@ -84,21 +84,24 @@ public sealed class GMProjectService
         ProjectInfo.Init(clientConfig.PrefabLibraryPath);
         GMProject.LicenseModules = new ClientOptionsList(clientConfig);
         OnProjectClosed.DoEveryTime(FileCache.Clear);
+        // a rewritten document's new text goes to the client, which edits the file
+        void SendRewrite(string path, string text) => server.Workspace.ApplyWorkspaceEdit(new ApplyWorkspaceEditParams
+        {
+            Edit = new WorkspaceEdit
+            {
+                Changes = new Dictionary<DocumentUri, IEnumerable<TextEdit>>
+                {
+                    [DocumentUri.FromFileSystemPath(path)] = [new TextEdit { Range = new(0, 0, int.MaxValue, int.MaxValue), NewText = text }]
+                }
+            }
+        });
         DocumentBuffer.Rewritten += buffer =>
         {
-            // the open document's new text goes to the client, and is parsed again
-            server.Workspace.ApplyWorkspaceEdit(new ApplyWorkspaceEditParams
-            {
-                Edit = new WorkspaceEdit
-                {
-                    Changes = new Dictionary<DocumentUri, IEnumerable<TextEdit>>
-                    {
-                        [DocumentUri.FromFileSystemPath(buffer.Path)] = [new TextEdit { Range = new(0, 0, int.MaxValue, int.MaxValue), NewText = buffer.Content }]
-                    }
-                }
-            });
+            // an open document is parsed again
+            SendRewrite(buffer.Path, buffer.Content);
             buffer.Resource.Throw_Change("document");
         };
+        InactiveDocumentHandler.Rewritten += SendRewrite;
 
         if (clientConfig.InitializationParameters.WorkspaceFolders is not null)
             foreach (var folder in clientConfig.InitializationParameters.WorkspaceFolders)

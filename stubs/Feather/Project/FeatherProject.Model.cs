@@ -12,21 +12,40 @@ public sealed partial class FeatherProject
     public GMProject GMProject { get; private set; }
 
     /// <summary>Parsed prefab (package) projects the project links to.</summary>
-    public List<FeatherProject> Prefabs { get; } = new();
+    public List<FeatherProject> Prefabs { get; private set; } = new();
 
     public Dictionary<string, GMExtensionFunctionContext> ExtensionFunctions { get; } = new();
 
     public Dictionary<string, GMExtensionConstant> ExtensionConstants { get; } = new();
 
     /// <summary>
-    /// Reads a project: one context per script and per object event (under its object's context,
-    /// named "object_eventShortName"), extension functions and constants, the asset names; then
-    /// parses every script. Texts come from the document handlers (open buffer first, then disk).
+    /// Reads a project and, each as a project of its own, the prefab libraries it links to (read
+    /// again when the libraries it is asked for change); the asset names are the project's and its
+    /// libraries'.
     /// </summary>
     public static Task<FeatherProject> FromGMProject(GMProject gmProject) => Task.Run(() =>
     {
-        var project = new FeatherProject(resource => DocumentHandler.ResolveFor(resource)?.GetContents()) { GMProject = gmProject };
         ProjectAssetCache.Rebuild(gmProject);
+        FeatherProject project = Read(gmProject);
+        void ReadPrefabs()
+        {
+            foreach (FeatherProject old in project.Prefabs) old.Close();
+            project.Prefabs = gmProject.PrefabsTransitivelyNeeded().Select(Read).ToList();
+            ProjectAssetCache.Rebuild(gmProject);
+        }
+        ReadPrefabs();
+        gmProject.ForcedPrefabProjectReferences.StartWatchingForChange((_, _) => { if (!project.closed) ReadPrefabs(); });
+        return project;
+    });
+
+    /// <summary>
+    /// Reads a project: one context per script and per object event (under its object's context,
+    /// named "object_eventShortName"), extension functions and constants; then parses every script.
+    /// Texts come from the document handlers (open buffer first, then disk).
+    /// </summary>
+    private static FeatherProject Read(GMProject gmProject)
+    {
+        var project = new FeatherProject(resource => DocumentHandler.ResolveFor(resource)?.GetContents()) { GMProject = gmProject };
 
         // a context is parsed again when its resource's text changes (the host raises "document")
         void Watch(ResourceContext context)
@@ -75,7 +94,7 @@ public sealed partial class FeatherProject
 
         project.ParseAll(true, CancellationToken.None);
         return project;
-    });
+    }
 }
 
 /// <summary>An extension's function as Feather sees it: its declared argument and return types.</summary>

@@ -5,12 +5,18 @@ using SolbeTec.Resources;
 
 namespace Feather.Logic
 {
-    /// <summary>The open project's assets by name.</summary>
+    /// <summary>The open project's assets by name, then those of the prefab libraries it links to.</summary>
     public static class ProjectAssetCache
     {
         private static Dictionary<string, ResourceBase> assets = new();
 
-        public static void Rebuild(GMProject project) => assets = new Dictionary<string, ResourceBase>(project.GetNamedResources());
+        public static void Rebuild(GMProject project)
+        {
+            var named = new Dictionary<string, ResourceBase>(project.GetNamedResources());
+            foreach (GMProject library in project.PrefabsTransitivelyNeeded())
+                foreach (var (name, asset) in library.GetNamedResources()) named.TryAdd(name, asset);
+            assets = named;
+        }
 
         public static bool TryGetValue(string name, out ResourceBase resource) => assets.TryGetValue(name ?? "", out resource);
 
@@ -21,16 +27,22 @@ namespace Feather.Logic
 
 namespace DalroMex.Feather
 {
-    /// <summary>A document on disk: the resource's code file.</summary>
+    /// <summary>
+    /// A document on disk: the resource's code file. It is only read: new contents (a rewrite) go
+    /// to the host (Rewritten), which hands them to the editor.
+    /// </summary>
     public sealed class InactiveDocumentHandler : DocumentHandler
     {
         private readonly string path;
+
+        /// <summary>Raised with the document's path and its new contents.</summary>
+        public static event Action<string, string> Rewritten;
 
         private InactiveDocumentHandler(string path) => this.path = path;
 
         public override string Path => path;
         public override string GetContents() => File.Exists(path) ? File.ReadAllText(path) : "";
-        public override void SetContents(string contents) => File.WriteAllText(path, contents);
+        public override void SetContents(string contents) => Rewritten?.Invoke(path, contents);
 
         public static DocumentHandler TryCreate(ResourceBase resource)
         {

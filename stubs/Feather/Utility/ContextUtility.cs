@@ -82,7 +82,9 @@ public static class ContextUtility
             if (self.Meta.StaticVariables.TryGetValue(name, out v)) return v;
         }
         if (project.Global.Meta.LocalVariables.TryGetValue(name, out GmlVariable g)) return g;
-        if (project.Contexts.TryGetNamedFunction(name, out ResourceContext function)) return FunctionVariable(name, function);
+        // a script function of the project, else of one of its prefab libraries
+        ResourceContext function = null;
+        if (project.Contexts.TryGetNamedFunction(name, out function) || project.Prefabs.Any(p => p.Contexts.TryGetNamedFunction(name, out function))) return FunctionVariable(name, function);
         if (project.Enums.TryGetValue(name, out ResourceContext enumContext))
             return new GmlVariable(name, new GmlType(eGmlType.StructValue, enumContext), enumContext.ParentContext, enumContext.DeclarationToken);
         if (project.Global.Meta.InstanceVariables.TryGetValue(name, out g) && self == project.Global) return g;
