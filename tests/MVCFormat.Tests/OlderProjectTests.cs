@@ -60,6 +60,23 @@ public class OlderProjectTests : IDisposable
         var room = OlderProjects.Json(outDir, "rooms/room0/room0.yy");
         Assert.Equal(640, (int)room["roomSettings"]!["Width"]!);
         Assert.Equal("obj_a", (string)room["layers"]!.SelectMany(l => l["instances"]!).Single()["objectId"]!["name"]!);
+        Assert.Equal("RoomCreationCode.gml", (string)room["creationCodeFile"]!);
+        Assert.Equal("global.level = 1;", File.ReadAllText(Path.Combine(outDir, "rooms/room0/RoomCreationCode.gml")).Trim());
+    }
+
+    [Fact]
+    public void GmxProject_IsConvertedUnderConvRoot_AFolderNamedMvcBesideItIsKept()
+    {
+        string gmx = OlderProjects.WriteGmx(Path.Combine(m_dir, "src"));
+        OlderProjects.Write(m_dir, ("src/mvc/mine.txt", "the user's own"));
+        string conv = Path.Combine(m_dir, "conv");
+
+        var (code, output) = OlderProjects.Tool("PROJECT", "SAVE", "SOURCE=" + gmx, "DESTINATION=" + Path.Combine(m_dir, "out", "g1.yyp"), "CONVROOT=" + conv, "CLEANUP=FALSE");
+
+        Assert.True(code == 0, output);
+        Assert.Equal(new[] { "mine.txt" }, Directory.GetFileSystemEntries(Path.Combine(m_dir, "src", "mvc")).Select(Path.GetFileName));
+        string srcDir = Path.Combine(m_dir, "src");
+        Assert.True(Directory.Exists(Path.Combine(conv, srcDir.Substring(Path.GetPathRoot(srcDir)!.Length), "mvc")));
     }
 
     [Theory]
@@ -74,6 +91,8 @@ public class OlderProjectTests : IDisposable
         Assert.Equal(1, code);
         Assert.Contains(_reported, output);
         Assert.False(File.Exists(Path.Combine(m_dir, "out", "x.yyp")));
+        // Nothing is written beside the broken file either.
+        Assert.Equal(new[] { _file }, Directory.GetFileSystemEntries(m_dir).Select(Path.GetFileName));
     }
 
     [Theory]

@@ -54,7 +54,7 @@ static class OlderProjects
         return Path.Combine(_dir, "p22.yyp");
     }
 
-    /// <summary>A 1.x project: a script, a sprite with one frame, an object (that sprite, a code action in Create) and a room with one instance of it.</summary>
+    /// <summary>A 1.x project: a script, a sprite with one frame, an object (that sprite, a code action in Create) and a room with creation code and one instance of it.</summary>
     public static string WriteGmx(string _dir)
     {
         Write(_dir,
@@ -67,7 +67,7 @@ static class OlderProjects
                 "<whoName>self</whoName><relative>0</relative><isnot>0</isnot><arguments><argument><kind>1</kind><string>hp = 3;</string></argument></arguments></action></event></events></object>"),
             ("sprites/spr_a.sprite.gmx", "<sprite><type>0</type><xorig>8</xorig><yorigin>8</yorigin><colkind>1</colkind><width>16</width><height>16</height>" +
                 "<bbox_left>0</bbox_left><bbox_right>15</bbox_right><bbox_top>0</bbox_top><bbox_bottom>15</bbox_bottom><frames><frame index=\"0\">images\\spr_a_0.png</frame></frames></sprite>"),
-            ("rooms/room0.room.gmx", "<room><width>640</width><height>480</height><speed>30</speed><persistent>0</persistent><code></code>" +
+            ("rooms/room0.room.gmx", "<room><width>640</width><height>480</height><speed>30</speed><persistent>0</persistent><code>global.level = 1;</code>" +
                 "<instances><instance objName=\"obj_a\" x=\"64\" y=\"32\" name=\"inst_1A2B3C4D\" locked=\"0\" code=\"\" scaleX=\"1\" scaleY=\"1\" colour=\"4294967295\" rotation=\"0\"/></instances></room>"));
         Write(_dir, ("sprites/images/spr_a_0.png", "png"), ("compat/legacy/legacy_fn.gml", "return argument0;\n"), ("compat/other/unused_fn.gml", "return 0;\n"));
         // The compatibility library is a zip of older scripts: those the project names are added to it.

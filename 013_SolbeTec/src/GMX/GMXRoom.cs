@@ -151,7 +151,10 @@ namespace SolbeTec.GMX
             room.Throw_OnChange("views");
 
             if (!string.IsNullOrWhiteSpace(roomCode))
+            {
                 WriteCode(ResourceManager.GetRoomCreationCodePath(room.id), roomCode, room.name + " creation code");
+                room.creationCodeFile = RalvoVel.GetFileName(ResourceManager.GetRoomCreationCodePath(room.id));
+            }
             foreach (var kv in instanceCode)
             {
                 string path = ResourceManager.GetInstanceCreationCodePath(room.id, kv.Key.view);

@@ -42,8 +42,8 @@ namespace ProjectTool
             if (".PROJECT" == Path.GetExtension(baseName).ToUpper()) {
                 baseName = Path.GetFileNameWithoutExtension(baseName);
             }
-            // Output goes to "<ConvRoot>/<source dir>/mvc/<base>.yyp".
-            var target = Path.Combine(Commands.FormatsCommand.ConvRoot, Path.GetDirectoryName(_path), Path.Combine("mvc", baseName + ".yyp"));
+            // Output goes to "<ConvRoot>/<source dir, less its root>/mvc/<base>.yyp".
+            var target = Path.Combine(Commands.FormatsCommand.ConvRoot, Path.GetDirectoryName(_path).Substring(Path.GetPathRoot(_path).Length), Path.Combine("mvc", baseName + ".yyp"));
             var dir = Path.GetDirectoryName(target);
             // Any earlier conversion output in that folder is deleted wholesale so stale files
             // never mix with the new conversion.

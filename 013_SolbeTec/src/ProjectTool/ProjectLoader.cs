@@ -441,6 +441,9 @@ namespace ProjectTool
                             {
                                 ProjectLoadResult = projFmt.LoadEx(_path);
                                 Project = ProjectLoadResult.Project;
+                                // A failed load ends the chain: the formats after it would only
+                                // start again from the same file.
+                                if (Project == null) break;
                             }
                             
                             if (Project != null && Project.Format().FormatName() != _format)
