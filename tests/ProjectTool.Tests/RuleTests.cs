@@ -39,6 +39,15 @@ public class RuleTests : TempDirTest
     }
 
     [Fact]
+    public void ProjectNewInAnOlderFormatWritesWhatASaveInItWrites()
+    {
+        var (code, output) = Tool.Run("PROJECT", "NEW", "NAME=Demo", "DESTINATION=" + P("new", "Demo.yyp"), "FORMAT=AUG23");
+        Assert.True(code == 0, output);
+        Assert.DoesNotContain("$GMProject", File.ReadAllText(P("new", "Demo.yyp")));
+        Assert.Equal(17, ProjectLoader.ProjectVersion(P("new", "Demo.yyp")));
+    }
+
+    [Fact]
     public void AYyzIsWrittenFromASavedCopyAndOpenedFromItsExtractedFolder()
     {
         string yyp = Tool.NewProject(P("v"));

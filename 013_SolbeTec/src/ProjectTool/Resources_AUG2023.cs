@@ -222,6 +222,8 @@ namespace ProjectTool {
                 GMProject.LicenseModules = new AllOptionsList();
                 IsSetup = true;
             }
+            // AUG23 writes the older (1.7) form of each class, as VERS0Format does in its downgrade mode.
+            JSONSerialiseInfo.Downgrade = true;
         }
         public class AllOptionsList : ILicenseModulesSource {
             public IEnumerable<string> Modules {

@@ -2,9 +2,10 @@ using PackageInfo = SolbeTec.Plugins.MiscPlugins.MarketplacePackage.PackageInfo;
 
 namespace ProjectTool {
     // The other 2023-era formats of the Formats list, as siblings of AUG23Format: each loads, saves and exports
-    // through AUG23Format on the one resource model (SolbeTec.Resources), under its own name and the project
-    // version its GMProject writes (LTS22 1.6, the others 1.7). Like AUG23Format each derives from Format23 itself,
-    // which is how ProjectLoader tells the 2023 formats apart.
+    // through AUG23Format on the one resource model (SolbeTec.Resources), under its own name. FormatVersion is the
+    // newest project version its CanLoad accepts (LTS22 1.6, the others 1.7). Each writes what AUG23 writes (project 1.7):
+    // the model has one older form (JSONSerialiseInfo.Downgrade), so LTS22 cannot write the 1.6 form.
+    // Like AUG23Format each derives from Format23 itself, which is how ProjectLoader tells the 2023 formats apart.
 
     public class NOV23Format : Format23 {
         readonly Format23Sibling mWork;
