@@ -132,4 +132,22 @@ public class RuleTests : TempDirTest
         File.WriteAllText(manifest, File.ReadAllText(manifest).Replace("scr_a.gml", "scr_b.gml"));
         Assert.False(SigningCommands.Manifest.VerifyManifest(P("pkg")));
     }
+
+    [Fact]
+    public void SigningPackageWithoutDestinationSignsTheSourceInPlace_WithoutSourceTheOpenProject()
+    {
+        string cert = P("cert.pem");
+        Assert.Equal(0, Tool.Run("SIGNING", "CREATE", "CERTIFICATEPATH=" + cert, "CERTIFICATEPASSWORD=pw").code);
+        Tool.AddScript(P("pkg"), "Pkg", "scr_a");
+        ZipFile.CreateFromDirectory(P("pkg"), P("pkg.yymps"));
+        var (code, output) = Tool.Run("SIGNING", "PACKAGE", "SOURCE=" + P("pkg.yymps"), "CERTIFICATEPATH=" + cert, "CERTIFICATEPASSWORD=pw");
+        Assert.True(code == 0, output);
+        (code, output) = Tool.Run("SIGNING", "VALIDATE", "SOURCE=" + P("pkg.yymps"));
+        Assert.True(code == 0, output);
+
+        string yyp = Tool.NewProject(P("game"));
+        (code, output) = Tool.RunWithInput($"PROJECT OPEN SOURCE={yyp}\nSIGNING PACKAGE CERTIFICATEPATH={cert} CERTIFICATEPASSWORD=pw\nEXIT\n", "CLI");
+        Assert.DoesNotContain("Command Failed", output);
+        Assert.True(SigningCommands.Manifest.VerifyManifest(P("game")));
+    }
 }

@@ -26,7 +26,7 @@ namespace ProjectTool.Commands.Signing
       public Task<bool> Execute()
       {
          string src = mArgs["SOURCE"].Value;
-         string dst = mArgs["DESTINATION"].Value;
+         string dst = string.IsNullOrWhiteSpace(mArgs["DESTINATION"].Value) ? src : mArgs["DESTINATION"].Value;
          string certpath = mArgs["CERTIFICATEPATH"].Value;
          string certpass = mArgs["CERTIFICATEPASSWORD"].Value;
          bool cleanup = "TRUE" == GMTool.GMTool.GlobalArguments[GlobalArgs.CLEANUP].Value.ToUpper();
@@ -55,9 +55,10 @@ namespace ProjectTool.Commands.Signing
 
             src = extractionFolder;
          }
-         else
+         else if (ProjectLoader.Project != null)
          {
-            src = Path.GetDirectoryName(src);
+            src = Path.GetDirectoryName(string.IsNullOrWhiteSpace(src) ? ProjectLoader.Project.GetPath() : src);
+            bSuccess = true;
          }
 
 
