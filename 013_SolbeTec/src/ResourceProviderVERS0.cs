@@ -68,6 +68,7 @@ public class ResourceProviderVERS0 : SolbeTec.Resources.IProvideResources
 			SolbeTec.Resources.ResourceMetaData.Create(false, typeof(SolbeTec.Resources.GMSpriteBitmap) , "ResourceIcons/icon_default.png", "RT_Unknown", null),
 			SolbeTec.Resources.ResourceMetaData.Create(false, typeof(SolbeTec.Resources.GMSpriteFrame) , "ResourceIcons/icon_default.png", "RT_Unknown", null),
 			SolbeTec.Resources.ResourceMetaData.Create(false, typeof(SolbeTec.Resources.GMSpriteImage) , "ResourceIcons/icon_default.png", "RT_Unknown", null),
+			SolbeTec.Resources.ResourceMetaData.Create(false, typeof(SolbeTec.Resources.GMShape) , "ResourceIcons/icon_default.png", "RT_Unknown", null),
 			SolbeTec.Resources.SerialiseMetaData.Create(typeof(SolbeTec.Resources.GMNineSliceData) , null),
 			SolbeTec.Resources.ResourceMetaData.Create(true, typeof(SolbeTec.Resources.GMAnimCurve) , "ResourceIcons/icon_default.png", "ResourceTree_AnimCurve", null),
 			SolbeTec.Resources.ResourceMetaData.Create(false, typeof(SolbeTec.Resources.GMAnimCurveChannel) , "ResourceIcons/icon_default.png", "RT_Unknown", null),

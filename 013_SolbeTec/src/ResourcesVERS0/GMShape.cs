@@ -18,6 +18,8 @@ namespace SolbeTec.Resources
         private bool mTriangulated;
         private bool mBaked;
         private List<GMStyleGroup> mStyleGroups;
+        private float mPrecision;
+        private bool mHiddenGeometryClipped;
 
         [ DataMember]
         public float minX { get { return GetValue<float>(mMinX); } set { SetValueAndThrowChange<float>(value, ref mMinX); } }
@@ -33,6 +35,12 @@ namespace SolbeTec.Resources
         public bool baked { get { return GetValue<bool>(mBaked); } set { SetValueAndThrowChange<bool>(value, ref mBaked); } }
         [ DataMember]
         public List<GMStyleGroup> styleGroups { get { return GetValue<List<GMStyleGroup>>(mStyleGroups); } set { SetValueAndThrowChange<List<GMStyleGroup>>(value, ref mStyleGroups); } }
+        /// <summary>The curve precision the shape was built with (GMShapeAdapter), kept to rebuild it alike.</summary>
+        [ DataMember]
+        public float precision { get { return GetValue<float>(mPrecision); } set { SetValueAndThrowChange<float>(value, ref mPrecision); } }
+        /// <summary>Whether fill hidden under opaque shapes drawn later was cut away when it was built.</summary>
+        [ DataMember]
+        public bool hiddenGeometryClipped { get { return GetValue<bool>(mHiddenGeometryClipped); } set { SetValueAndThrowChange<bool>(value, ref mHiddenGeometryClipped); } }
         #region ResourceBase
 
         /// <summary>

@@ -21,6 +21,21 @@ namespace SolbeTec.Resources
 		[DataMember]
         public List<LineStyleData> lineStyleData { get { return GetValue<List<LineStyleData>>(mLineStyleData); } set { SetValueAndThrowChange<List<LineStyleData>>(value, ref mLineStyleData); } }
 
+        public GMStyleGroup()
+        {
+        }
+
+        /// <summary>
+        /// A copy whose sub-shapes are deep copies; the fill and line styles are shared, as nothing
+        /// changes a style once it is made.
+        /// </summary>
+        public GMStyleGroup(GMStyleGroup _other)
+        {
+            shapes = _other.shapes?.ConvertAll(s => new GMSubShape(s));
+            fillStyles = _other.fillStyles != null ? new List<FillStyleData>(_other.fillStyles) : null;
+            lineStyleData = _other.lineStyleData != null ? new List<LineStyleData>(_other.lineStyleData) : null;
+        }
+
         #region ResourceBase
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 // Enums and small value types of the model that no version of it declares, written from their
 // callers (member names as the callers use them; values follow the .yy files, which store them as numbers).
@@ -161,11 +162,72 @@ namespace SolbeTec.Resources
 
 namespace SolbeTec.Resources
 {
-    /// <summary>A fill style of a vector sprite's style group.</summary>
+    /// <summary>A fill style of a vector sprite's style group (GMShapeAdapter makes them from SVG paint).</summary>
     public class FillStyleData
     {
-        public int type { get; set; }
-        public uint colour { get; set; }
+    }
+
+    /// <summary>One colour, RRGGBBAA (alpha in the low byte).</summary>
+    public class SolidFillStyleData : FillStyleData
+    {
+        public uint rgba { get; set; }
+    }
+
+    public enum eGradientUnits
+    {
+        eGradientUnits_userSpaceOnUse,
+        eGradientUnits_objectBoundingBox,
+    }
+
+    /// <summary>A colour of a gradient at an offset (0..1) along it; rgba as SolidFillStyleData's.</summary>
+    public class GradientStopData
+    {
+        public float offset { get; set; }
+        public uint rgba { get; set; }
+    }
+
+    /// <summary>
+    /// A gradient fill: its stops in offset order, the space its coordinates are in, and the
+    /// gradient's own transform (SVG gradientTransform).
+    /// </summary>
+    public class GradientFillStyleData : FillStyleData
+    {
+        public List<GradientStopData> GradientStops { get; set; } = new List<GradientStopData>();
+        public eGradientUnits GradientUnits { get; set; }
+        public Matrix3d GradientMatrix { get; set; } = Matrix3d.Identity;
+    }
+
+    /// <summary>
+    /// From (x1, y1) to (x2, y2); a value marked _ispercent is a percentage (50 for 50%) of the
+    /// bounding box or view.
+    /// </summary>
+    public class LinearGradientFillStyleData : GradientFillStyleData
+    {
+        public float x1 { get; set; }
+        public float y1 { get; set; }
+        public float x2 { get; set; }
+        public float y2 { get; set; }
+        public bool x1_ispercent { get; set; }
+        public bool y1_ispercent { get; set; }
+        public bool x2_ispercent { get; set; }
+        public bool y2_ispercent { get; set; }
+    }
+
+    /// <summary>The circle (cx, cy, r) and the focal circle (fx, fy, fr); percentages as the linear one's.</summary>
+    public class RadialGradientFillStyleData : GradientFillStyleData
+    {
+        public float cx { get; set; }
+        public float cy { get; set; }
+        public float r { get; set; }
+        public float fx { get; set; }
+        public float fy { get; set; }
+        public float fr { get; set; }
+        public bool cx_ispercent { get; set; }
+        public bool cy_ispercent { get; set; }
+        public bool r_ispercent { get; set; }
+        public bool fx_ispercent { get; set; }
+        public bool fy_ispercent { get; set; }
+        public bool fr_ispercent { get; set; }
     }
 
     /// <summary>A line style of a vector sprite's style group.</summary>

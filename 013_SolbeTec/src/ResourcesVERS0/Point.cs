@@ -56,6 +56,12 @@ namespace SolbeTec.Resources
             }
         }
 
+        /// <summary>Whether the other point is at the same position.</summary>
+        public bool Matches(Point _other)
+        {
+            return _other != null && x == _other.x && y == _other.y;
+        }
+
         protected float mX;
 
         protected float mY;

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using SolbeTec.Core;
 using SolbeTec.Core.Utils;
-using SolbeTec.Core.Utils.GlobalGUI;
 using SolbeTec.Resources;
-using Geom;
-using FantomResource.Write;
 using System.Xml.Serialization;
 using System.Xml;
 using System.Diagnostics;
@@ -979,7 +976,7 @@ namespace SolbeTec.Resources
 			{
 				default:
 					break;
-				case eLineCapStyle.None:
+				case eLineCapStyle.BUTT:
 				{
 					_outPoints.Add(new Core.Utils.Vector2(pt0.X - dir.X, pt0.Y - dir.Y));
 					_outPoints.Add(new Core.Utils.Vector2(pt0.X + dir.X, pt0.Y + dir.Y));
@@ -987,7 +984,7 @@ namespace SolbeTec.Resources
 				}
 				// A square cap pushes both edge points out past the end by half the width,
 				// backwards at the start and forwards at the end.
-				case eLineCapStyle.Square:
+				case eLineCapStyle.SQUARE:
 				{
 					Core.Utils.Vector2 newPt0 = new Core.Utils.Vector2(pt0.X - dir.X, pt0.Y - dir.Y);
 					Core.Utils.Vector2 newPt1 = new Core.Utils.Vector2(pt0.X + dir.X, pt0.Y + dir.Y);
@@ -1006,7 +1003,7 @@ namespace SolbeTec.Resources
 				}
 				// A round cap uses 6 points over a half turn, spaced PI / 5 (36 degrees) apart,
 				// from one stroke edge around the end to the other.
-				case eLineCapStyle.Round:
+				case eLineCapStyle.ROUND:
 				{
 					int numSegments = 6;
 					float curveAngleDiff = (float)(Math.PI / (numSegments - 1));
@@ -1122,7 +1119,7 @@ namespace SolbeTec.Resources
 			if (d2rp_dot2pp > 1.0f)
 			{
 				d2rp_dot2pp = 1.0f;
-				_joinStyle = eLineJoinStyle.Miter;
+				_joinStyle = eLineJoinStyle.MITER;
 				_miterLimitFactor = 0.0f;
 			}
 			if (d2rp_dot2pp > 0.0f)
@@ -1151,19 +1148,19 @@ namespace SolbeTec.Resources
 			// Bevel becomes a miter with limit 2 - bestOffset (at least 0.1). That limit is at
 			// most 1 and bestOffset is at least 1, so any real turn is cut off and only a straight
 			// join keeps its miter point.
-			if (_joinStyle == eLineJoinStyle.Bevel)
+			if (_joinStyle == eLineJoinStyle.BEVEL)
 			{
 				_miterLimitFactor = 2 - bestOffset;
 				if (_miterLimitFactor < 0.1f)
 				{
 					_miterLimitFactor = 0.1f;
 				}
-				_joinStyle = eLineJoinStyle.Miter;
+				_joinStyle = eLineJoinStyle.MITER;
 			}
 
 			switch (_joinStyle)
 			{
-				case eLineJoinStyle.Round:
+				case eLineJoinStyle.ROUND:
 				{
 					// A round join uses 3 arc points over the full turn angle, which is twice the
 					// half-angle.
@@ -1257,7 +1254,7 @@ namespace SolbeTec.Resources
 					break;
 				}
 
-				case eLineJoinStyle.Miter:
+				case eLineJoinStyle.MITER:
 				{
 					bool bBevel = false;
 					float bestMiterOffset = 1.0f; 

@@ -701,7 +701,7 @@ public partial class SVGFile
 			}
 			if (strokeSubPaths != null)
 			{
-				ResolveSubPaths(strokeSubPaths, strokes: true, SVGAttribute_fill_rule.FillRule.nonzero);
+				ResolveSubPaths(strokeSubPaths, _isFilled: true, SVGAttribute_fill_rule.FillRule.nonzero);
 			}
 			if ((fillSubPaths == null || fillSubPaths.Count <= 0) && (strokeSubPaths == null || strokeSubPaths.Count <= 0))
 			{
@@ -865,7 +865,7 @@ public partial class SVGFile
 				}
 			}
 			// The union is resolved with the clip-rule, which defaults to nonzero.
-			ResolveSubPaths(cachedPaths, strokes: true, clipRule);
+			ResolveSubPaths(cachedPaths, _isFilled: true, clipRule);
 			return cachedPaths;
 		}
 	}
