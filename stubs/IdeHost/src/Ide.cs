@@ -40,6 +40,10 @@ public class Ide
         LoadBundlesOfType(PluginLoaderManager.LoaderLoaderType);
         HookLoaders();
         LoadBundlesOfType("startup");
+        // The resource model's types, then the adapters the loaded bundles provide for them (ResourceAdapterProvider
+        // classes, e.g. ShapePlugin's GMShapeAdapter for GMShape): each resource made from then on gets its adapter.
+        SolbeTec.Resources.ResourceInfo.FindAllResources();
+        SolbeTec.Resources.ResourceInfo.FindAllResourceAdapters();
 
         ReportErrors();
 

@@ -1,0 +1,58 @@
+using SolbeTec.Resources;
+
+namespace IdeHost.Tests;
+
+/// <summary>
+/// The shape resource made from an SVG file: the IDE loads ShapePlugin's bundle, the resource model
+/// takes its adapter for GMShape (ResourceAdapterProvider), and a new shape's adapter reads the file
+/// into the shape's style groups.
+/// </summary>
+[Collection("started IDE")]
+public class ShapeFromSvgTests(StartedIde ide)
+{
+    [Fact]
+    public void AnSvgFileBecomesTheShapesFillsAndStrokesInTheViewsPixels()
+    {
+        Assert.Contains("Loaded bundle ShapePlugin 1.0.0", ide.Output.ToString());
+        var svg = Path.Combine(Directory.CreateTempSubdirectory("shape").FullName, "shape.svg");
+        File.WriteAllText(svg, """
+            <svg xmlns="http://www.w3.org/2000/svg" width="100" height="50" viewBox="0 0 200 100">
+              <rect x="10" y="10" width="40" height="20" fill="#ff0000"/>
+              <g transform="translate(100,0) scale(2)">
+                <path d="M0 0 H20 V20 Q10 30 0 20 Z" style="fill:blue;stroke:black;stroke-width:2"/>
+              </g>
+            </svg>
+            """);
+
+        var shape = new GMShape();
+        // The adapter comes from the plugin's own load context: its members are reached by name.
+        dynamic adapter = shape.adapter<ResourceAdapter>()!;
+        Assert.Equal("GMShapeAdapter", ((object)adapter).GetType().Name);
+        Assert.True(adapter.ParseSVG(svg));
+        Assert.True(adapter.CreateFromSVG(0.5f, false, CancellationToken.None));
+
+        Assert.Equal((100f, 50f), (shape.maxX, shape.maxY));
+        var group = Assert.Single(shape.styleGroups);
+        Assert.Equal(new uint[] { 0xff0000ff, 0x0000ffff, 0x000000ff }, group.fillStyles.Cast<SolidFillStyleData>().Select(f => f.rgba));
+        // The view box is drawn at half size: the rect covers 20x10 pixels, the path (scaled 2, then
+        // 0.5) its own 20x20 square plus the curve's bulge (2/3 of 20x5), less what the curve's
+        // flattening (within 0.5 pixel) cuts off.
+        Assert.Equal(200f, Area(group.shapes.Single(s => s.fillStyle1 == 0)), 1);
+        Assert.InRange(Area(group.shapes.Single(s => s.fillStyle1 == 1)), 400f + 200f / 3 - 10, 400f + 200f / 3);
+        // The stroke, 2 wide in the path's space, is a 2 pixel ring along the path's outline.
+        var stroke = group.shapes.Single(s => s.fillStyle1 == 2);
+        Assert.InRange(Area(stroke), 2 * 75, 2 * 85);
+        Assert.Equal((49f, -1f, 71f), (MathF.Round(stroke.minX, 3), MathF.Round(stroke.minY, 3), MathF.Round(stroke.maxX, 3)));
+    }
+
+    private static float Area(GMSubShape shape)
+    {
+        float area = 0;
+        for (int i = 0; i < shape.tris.Count; i += 3)
+        {
+            Point a = shape.points[shape.tris[i]], b = shape.points[shape.tris[i + 1]], c = shape.points[shape.tris[i + 2]];
+            area += Math.Abs((b.x - a.x) * (c.y - a.y) - (b.y - a.y) * (c.x - a.x)) / 2;
+        }
+        return area;
+    }
+}
