@@ -1510,10 +1510,11 @@ namespace SolbeTec.GMDebug
             }
 
             // The launch line is watched for first, then the server port line. m_serverPort is
-            // reset to 0 so an old port is never used.
+            // reset to the port given (0 for a run, so an old port is never used; the attach
+            // dialog's port, which Tick then connects to).
             m_bCheckLaunchPhrase = true;
             m_bCheckServerPort = true; // look for "[DbgServer] (port number)" to determine where to connect to
-            m_serverPort = 0;
+            m_serverPort = _serverPort;
 
             StudioConsole.OnWrite.DoEveryTime(ParseOutputChannel);
 

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using SolbeTec.Core.Utils;
 using SolbeTec.GMDebug.Debugger.Impl;
 using SolbeTec.GMDebug.Debugger.Types;
-using SolbeTec.GMDebug.Loading.GameLayout;
+using static SolbeTec.GMDebug.Loading.GameLayout;
 using SolbeTec.GMDebug.Utils;
 namespace SolbeTec.GMDebug.Debugger { 
 /// <summary>
@@ -606,7 +606,7 @@ public class WatchEntry : VarModel {
                     editVarName = $"({selInst}).{varName}";
                 }
             }
-            else if (parentObject1.ViewType != VarModel.eViewType.Standard)
+            else if (parentObject1.ViewType != VarModel.eViewType.None)
             {
                 // a pseudo root object with a refID - get instance id and append a .<var> to the end
                 if (parentObject1.ViewType == VarModel.eViewType.Instance)

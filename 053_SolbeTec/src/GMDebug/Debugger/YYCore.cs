@@ -10,11 +10,12 @@ namespace SolbeTec.GMDebug.Debugger
         Unknown = -1,
         Local,
         Instance,
-        Global
+        Global,
+        EngineCode
     }
 
     // Variable types (should match the types in YYVars.h)
-    public enum eVariableKind
+    public enum eVariableKind : uint
     {
         Real = 0,
         String = 1,
@@ -37,7 +38,50 @@ namespace SolbeTec.GMDebug.Debugger
         InstanceNode = 18,
         InstanceID = 19,
         DSGroupNode = 20,
-        Invalid = 21
+        Invalid = 21,
+
+        // The kind word's top four bits are flags: the low bits (eBF_KIND) give the kind, and a
+        // value read from JSON marks itself as a map or a list.
+        eBF_KIND = 0x0FFFFFFF,
+        eBF_VIEWMAP = RValue.JSON_KIND_MAP,
+        eBF_VIEWLIST = RValue.JSON_KIND_LIST
+    }
+
+    /// <summary>
+    /// The upper word of a Ref value: a category mask (eRefMask_*) and the kind within it,
+    /// numbered as RValue's REFID constants.
+    /// </summary>
+    internal enum eRefKind : uint
+    {
+        eRefMask_Resource = RValue.REFCAT_RESOURCE,
+        eRefMask_DS = RValue.REFCAT_DATA_STRUCTURE,
+        eRefMask_Obj = RValue.REFCAT_INSTANCE,
+        eRefMask_VMSys = RValue.REFCAT_GENERAL,
+
+        eRef_InstanceScope = RValue.REFID_INSTANCE,
+
+        eRef_Instance = RValue.REFID_OBJECT,
+        eRef_Sprite = RValue.REFID_SPRITE,
+        eRef_Sound = RValue.REFID_SOUND,
+        eRef_Room = RValue.REFID_ROOM,
+        eRef_NewPath = RValue.REFID_PATH,
+        eRef_Script = RValue.REFID_SCRIPT,
+        eRef_Font = RValue.REFID_FONT,
+        eRef_Timeline = RValue.REFID_TIMELINE,
+        eRef_Tileset = RValue.REFID_TILESET,
+        eRef_Shader = RValue.REFID_SHADER,
+        eRef_Sequence = RValue.REFID_SEQUENCE,
+        eRef_AnimCurve = RValue.REFID_ANIMCURVE,
+        eRef_ParticleSystem = RValue.REFID_PARTICLESYSTEM,
+        eRef_Tilemap = RValue.REFID_TILEMAP,
+
+        eRef_Buffer = RValue.REFID_BUFFER,
+        eRef_VertexBuffer = RValue.REFID_VERTEX_BUFFER,
+        eRef_VertexFormat = RValue.REFID_VERTEX_FORMAT,
+        eRef_Surface = RValue.REFID_SURFACE,
+        eRef_TimeSource = RValue.REFID_TIME_SOURCE,
+        eRef_Layer = RValue.REFID_LAYER,
+        eRef_Flexpanel = RValue.REFID_FLEXPANEL
     }
 
     public enum eObjKind

@@ -75,6 +75,8 @@ class GameLayout
     internal const int VC_FLEXPANEL_STRUCT = 20;
     internal const int VC_LAYER_BUILTIN_RVAL = 21;
     internal const int VC_INST_BUILTIN2 = 22;
+    /// <summary>Flex panel refs can be opened from this version on.</summary>
+    internal const int kFlexPanelMinVersion = VC_FLEXPANEL_STRUCT;
     /// <summary>
     /// Accepted versions run from 12 (VC_OBJ_KIND) to 22 (VC_INST_BUILTIN2) inclusive.
     /// </summary>
@@ -566,7 +568,7 @@ class GameLayout
         }
         catch (Exception ex)
         {
-            Log.WriteLine(eLog.error | eLog.popup, "ParseGameLayout: {0}", ex.Message);
+            Log.WriteLine(eLog.Error | eLog.popup, "ParseGameLayout: {0}", ex.Message);
         }
 
         return ret;
@@ -584,7 +586,7 @@ class GameLayout
         uint opcode = _pBuffer.ReadU32();
         if (opcode != (uint)NetworkCommand.PGLO)
         {
-            Log.WriteLine(eLog.error, "ParseGameLayout: invalid command");
+            Log.WriteLine(eLog.Error, "ParseGameLayout: invalid command");
             return false;
         }
 
@@ -598,7 +600,7 @@ class GameLayout
         VersionCode = versionCode;
         if ((versionCode < MIN_VERSION_CODE) || (versionCode > MAX_VERSION_CODE))
         {
-            Log.WriteLine(eLog.error | eLog.popup, "ParseGameLayout: unsupported data version:{0}, supported range is {1} - {2}",
+            Log.WriteLine(eLog.Error | eLog.popup, "ParseGameLayout: unsupported data version:{0}, supported range is {1} - {2}",
                 versionCode, MIN_VERSION_CODE, MAX_VERSION_CODE);
             _bVersionError = true;
             return false;
@@ -607,7 +609,7 @@ class GameLayout
         uint chunkNameStart = _pBuffer.ReadU32();
         if (chunkNameStart != VMCODE_CHUNK)
         {
-            Log.WriteLine(eLog.error, "ParseGameLayout: bad CODE:{0:X}", chunkNameStart);
+            Log.WriteLine(eLog.Error, "ParseGameLayout: bad CODE:{0:X}", chunkNameStart);
             return false;
         }
         // VM code runs first so every script has its name before the object, creation and timeline
@@ -617,7 +619,7 @@ class GameLayout
         chunkNameStart = _pBuffer.ReadU32();
         if (chunkNameStart != OBJ_CHUNK)
         {
-            Log.WriteLine(eLog.error, "ParseGameLayout: bad OBJ_:{0:X}", chunkNameStart);
+            Log.WriteLine(eLog.Error, "ParseGameLayout: bad OBJ_:{0:X}", chunkNameStart);
             return false;
         }
         ReadObjects(_pBuffer);
@@ -625,7 +627,7 @@ class GameLayout
         chunkNameStart = _pBuffer.ReadU32();
         if (chunkNameStart != SCRT_CHUNK)
         {
-            Log.WriteLine(eLog.error, "ParseGameLayout: bad SCRT:{0:X}", chunkNameStart);
+            Log.WriteLine(eLog.Error, "ParseGameLayout: bad SCRT:{0:X}", chunkNameStart);
             return false;
         }
         ReadScripts(_pBuffer);
@@ -633,7 +635,7 @@ class GameLayout
         chunkNameStart = _pBuffer.ReadU32();
         if (chunkNameStart != FUNC_CHUNK)
         {
-            Log.WriteLine(eLog.error, "ParseGameLayout: bad FUNC:{0:X}", chunkNameStart);
+            Log.WriteLine(eLog.Error, "ParseGameLayout: bad FUNC:{0:X}", chunkNameStart);
             return false;
         }
         ReadFunctionNames(_pBuffer);
@@ -641,7 +643,7 @@ class GameLayout
         chunkNameStart = _pBuffer.ReadU32();
         if (chunkNameStart != CCOD_CHUNK)
         {
-            Log.WriteLine(eLog.error, "ParseGameLayout: bad CCOD:{0:X}", chunkNameStart);
+            Log.WriteLine(eLog.Error, "ParseGameLayout: bad CCOD:{0:X}", chunkNameStart);
             return false;
         }
         ReadCreationCode(_pBuffer);
@@ -653,7 +655,7 @@ class GameLayout
         }
         if (chunkNameStart != TMLN_CHUNK)
         {
-            Log.WriteLine(eLog.error, "ParseGameLayout: bad TMLN:{0:X}", chunkNameStart);
+            Log.WriteLine(eLog.Error, "ParseGameLayout: bad TMLN:{0:X}", chunkNameStart);
             return false;
         }
         ReadTimelineCode(_pBuffer);

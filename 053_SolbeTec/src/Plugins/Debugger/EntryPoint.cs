@@ -72,7 +72,7 @@ namespace SolbeTec.Plugins.Debugger
 					case eConnectionState.Connected:
 						IDE.Debugging = true; break;
 					
-					case eConnectionState.NotConnected:
+					case eConnectionState.Disconnected:
 						IDE.Debugging = false; break;
 				}
 			});

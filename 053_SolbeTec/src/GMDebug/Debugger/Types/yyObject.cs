@@ -14,6 +14,8 @@ namespace SolbeTec.GMDebug.Debugger.Types
 		public int Parent { get; set; }
 		public string Name { get; set; }
 		public List<yyEvent>[] Events { get; set; }
+		/// <summary>The prefab library the object comes from; null for the user's project.</summary>
+		public Resources.GMProject PrefabProject { get; set; }
 
 		/// <summary>
 		/// Returns null for an out-of-range event index or when no sub event matches. Events must

@@ -212,6 +212,8 @@ namespace SolbeTec.GMDebug.Debugger.Types
 		public string CollisionObjectName;
 		public List<string> LocalNames;
 		public List<string> ArgumentNames;
+		/// <summary>The prefab library the script comes from; null for the user's project.</summary>
+		public Resources.GMProject PrefabProject;
 
 		public string m_displayName;
 		public string Name { 
