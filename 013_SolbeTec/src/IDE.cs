@@ -12,7 +12,7 @@ namespace SolbeTec
     /// Static entry points for checking, opening and closing projects, plus process-wide settings
     /// and project events that other code reads.
     /// </summary>
-    public class IDE
+    public partial class IDE
     {
         /// <summary>
         /// Returns true only when the file exists and its top-level JSON object has a
@@ -73,8 +73,7 @@ namespace SolbeTec
 
         static public WeakEvent<Action> OnProjectClosed = new WeakEvent<Action>();
         static public WeakEvent<Action> OnProjectSaving = new WeakEvent<Action>();
-        static public WeakEvent<Action> OnProjectLoaded = new WeakEvent<Action>();
-        static public WeakEvent<Action> SaveProjectComplete = new WeakEvent<Action>();
+        static public WeakEvent<Action<ProjectLoadedMessage>> OnProjectLoaded = new WeakEvent<Action<ProjectLoadedMessage>>();
 #pragma warning restore
 
         /// <summary>

@@ -5,22 +5,24 @@ namespace SolbeTec
 	/// <summary>
 	/// Displays a message box dialog (for errors and prompts)
 	/// </summary>
-    public class MessageDialog
+    public partial class MessageDialog
 	{
 		/// <summary>
 		/// Displays a warning dialog
 		/// </summary>
 		/// <param name="_caption">the caption of the box to show</param>
 		/// <param name="_message">the message to show to the user</param>
-		public static void ShowWarning(string _caption, string _message)
+		/// <param name="_args">fill the localised message's {0}, {1}... places</param>
+		public static MessageDialog ShowWarning(string _caption, string _message, params string[] _args)
 		{
+			return Show(_caption, _message, _args);
 		}
 	}
 
 	/// <summary>
-	/// Placeholder for a confirmation dialog
+	/// A confirmation dialog (its stand-in body: stubs/Gui/SolbeTec/ConfirmDialog.cs)
 	/// </summary>
-	public class ConfirmDialog
+	public partial class ConfirmDialog
 	{
 	}
 

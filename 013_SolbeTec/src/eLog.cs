@@ -1,7 +1,7 @@
 namespace SolbeTec.Core.Utils
 {
   /// <summary>
-  /// Values run 0 to 6 in declaration order. Reordering the entries changes their numbers.
+  /// Values run 0 to 8 in declaration order. Reordering the entries changes their numbers.
   /// </summary>
   public enum eLog
   {
@@ -11,6 +11,8 @@ namespace SolbeTec.Core.Utils
     Critical,
     Userlevel,
     PluginDev,
-    Error
+    Error,
+    Info,
+    Debug
   }
 }

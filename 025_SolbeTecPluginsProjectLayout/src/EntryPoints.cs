@@ -17,7 +17,6 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Gadgets.Containers;
 
-using SolbeTec.IDE;
 
 using SolbeTec.KeyboardShortcuts;
 
@@ -87,7 +86,7 @@ namespace SolbeTec.Plugins.ProjectLayout {
 				(a, c, b) => {
 					// Cancelling or failing the dialog only logs an error; the current layout is
 					// left unchanged.
-					Log.WriteLine( eLog.Error, "No Filename selected for 'Project Layout Load'" );
+					SolbeTec.Core.Utils.Log.WriteLine( eLog.Error, "No Filename selected for 'Project Layout Load'" );
 				}
 			);	
 		}
@@ -113,7 +112,7 @@ namespace SolbeTec.Plugins.ProjectLayout {
 					}
 				},
 				(_a, _c, _b) => {
-					Log.WriteLine( eLog.Error, "No selection for 'Save As...'" );
+					SolbeTec.Core.Utils.Log.WriteLine( eLog.Error, "No selection for 'Save As...'" );
 				}
 			);
 		}

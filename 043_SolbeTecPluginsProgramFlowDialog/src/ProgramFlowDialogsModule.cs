@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
+using MethodBase = System.Reflection.MethodBase;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Core.CoreOS.FileAPI;
@@ -11,7 +11,6 @@ using SolbeTec.FileAPI;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Resources;
-using SolbeTec.Utils;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Graphics;
@@ -143,7 +142,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
         [PluginFunction("create_new_project_ss", "", "open new project via start screen - closes current project first", "command")]
         public void CreateNewProject_StartScreen()
         {
-            Log.WriteLine(eLog.DEBUG, "CreateNewProject_StartScreen");
+            Log.WriteLine(eLog.Debug, "CreateNewProject_StartScreen");
             // With no project open there is nothing to save or close, so the flow is skipped.
             if (ProjectManager.Current == null)
             {
@@ -160,7 +159,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
         [PluginFunction("close_project_ss", "", "close project and return to start screen", "command")]
         public void CloseProject_StartScreen()
         {
-            Log.WriteLine(eLog.DEBUG, "CloseProject_StartScreen");
+            Log.WriteLine(eLog.Debug, "CloseProject_StartScreen");
             if (ProjectManager.Current == null)
             {
                 Command.execute("show_start_page");
@@ -737,7 +736,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
         [PluginFunction("load_project_dialog", "", "Launch a .yyp project load file dialog", "command")]
         public void LoadProjectDialog()
         {
-            Log.WriteLine(eLog.DEBUG, "Trying to ProgramFlowDialog.LoadProjectDialog");
+            Log.WriteLine(eLog.Debug, "Trying to ProgramFlowDialog.LoadProjectDialog");
 
 			// Launch dialog to request a file
 			OpenFileDialog.ShowDialog( delegate(object result, object userData)
@@ -786,7 +785,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
 			},
 			delegate(FileError _a, string _b, object _c)
 			{
-				Log.WriteLine(eLog.INFO, "No Filename selected for 'Project|Load'");
+				Log.WriteLine(eLog.Info, "No Filename selected for 'Project|Load'");
 			});
         }
 
@@ -813,7 +812,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
                         },
                         delegate(FileError _a, string _b, object _c)
                         {
-                            Log.WriteLine(eLog.INFO, "No GMX selected");
+                            Log.WriteLine(eLog.Info, "No GMX selected");
                         });
         }
 
@@ -856,7 +855,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
             },
                 delegate(FileError _a, string _c, object _b)
             {
-                Log.WriteLine(eLog.INFO, "Import: No project selected");
+                Log.WriteLine(eLog.Info, "Import: No project selected");
 
                 // If no project load has occurred 
                 if (ProjectInfo.Current == null)
@@ -873,7 +872,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
                 "Error_ImportProjectMessage");
 
             StudioConsole.WriteLine("Couldn't create import project, try a different file system path.");
-            Log.WriteLine(eLog.ERROR, "Error_ImportProjectDialog");
+            Log.WriteLine(eLog.Error, "Error_ImportProjectDialog");
         }
 
         //*********************************************************************************************
@@ -882,7 +881,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
         {
             // The import path is logged at ERROR level, so it appears even with quieter log
             // settings.
-            Log.WriteLine(eLog.ERROR, "Importing project '" + _importFrom + "'");
+            Log.WriteLine(eLog.Error, "Importing project '" + _importFrom + "'");
 
             Action addGitDefaults = () =>
                 {
@@ -933,7 +932,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
                 //Runs the ProjectTool, importing the file to destination and opening it in E
                 IDE.CloseProject(() => 
                         {
-                            ProjectTool.Run("PROJECT SAVE SOURCE=\"" + MacroExpansion.Expand(_importFrom) + "\" DESTINATION=\"" +
+                            SolbeTec.Resources.ProjectTool.Run("PROJECT SAVE SOURCE=\"" + MacroExpansion.Expand(_importFrom) + "\" DESTINATION=\"" +
                                 MacroExpansion.Expand(_destination) + "\"",
                                 delegate(bool _success)
                                 {
@@ -1228,7 +1227,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
             },
             delegate(FileError _a, string _b, object _c)
             {
-                Log.WriteLine(eLog.INFO, "No selection for 'Save As...'");
+                Log.WriteLine(eLog.Info, "No selection for 'Save As...'");
                 mIsConverting = false;
                 // Clearing the pending conversion source stops a later save-as from treating
                 // itself as a conversion.
@@ -1270,7 +1269,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
                                                 "\""                                                
                                             };
 
-                                        ProjectTool.Run(string.Concat(argList),
+                                        SolbeTec.Resources.ProjectTool.Run(string.Concat(argList),
                                             delegate(bool _success)
                                             {
                                                 // The conversion state is reset before opening, so a
@@ -1299,7 +1298,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
                                 {
                                     string errorMessage = "'Save As...' failed for '" + (string)result + "'";
                                     StudioConsole.WriteLine(errorMessage);
-                                    Log.WriteLine(eLog.ERROR, errorMessage);
+                                    Log.WriteLine(eLog.Error, errorMessage);
                                     mIsConverting = false;
                                     WindowManager.OnPreProcess.DoOnce(
                                     delegate

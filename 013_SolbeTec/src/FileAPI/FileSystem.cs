@@ -17,6 +17,12 @@ namespace SolbeTec.FileAPI
 	public static class FileSystem
 	{
         public static bool ConvertToCaseinsensitive { get; set; } = false;
+
+		/// <summary>A dialog for the user to pick a file to open (the OS layer's; see Core.CoreOS.FileAPI.FileDialog).</summary>
+		public static IOpenFileDialog OpenFileDialog() => new FileDialog(false);
+
+		/// <summary>A dialog for the user to pick where to save a file.</summary>
+		public static ISaveFileDialog SaveFileDialog() => new FileDialog(true);
 		public static WeakEvent<Action> OnFileProcessed { get { return ms_FileSystem.OnFileProcessed; } }
         
         public const int PRIORITY_NORMAL		= 0;
@@ -563,7 +569,7 @@ namespace SolbeTec.FileAPI
 			return GetDirectoryEntries( _path, "*.*", SearchOption.TopDirectoryOnly, _oncomplete, _onerror );
 		}
 		
-		public static IFileRequest GetDirectoryEntries( string _path, string _searchPattern, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror )
+		public static IFileRequest GetDirectoryEntries( string _path, string _searchPattern, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror = null )
 		{
 			return GetDirectoryEntries( _path, _searchPattern, SearchOption.TopDirectoryOnly, _oncomplete, _onerror );
 		}

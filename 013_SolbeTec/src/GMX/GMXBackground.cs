@@ -126,7 +126,7 @@ namespace SolbeTec.GMX
                 GMTileSet_Model _modelT = modelT;
                 // The texture group is copied after the project has loaded, when the sprite's
                 // final group has been set.
-                IDE.OnProjectLoaded.DoOnce(() =>
+                IDE.OnProjectLoaded.DoOnce(_ =>
                 {
                     _modelT.textureGroupId = sprite.textureGroupId;
                 });

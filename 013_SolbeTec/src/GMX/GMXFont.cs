@@ -103,7 +103,7 @@ namespace SolbeTec.GMX
                         }
                         if (textureGroups.Count > 0)
                         {
-                            IDE.OnProjectLoaded.DoOnce(() => { resource.PatchProperty("textureGroups", textureGroups); });
+                            IDE.OnProjectLoaded.DoOnce(_ => { resource.PatchProperty("textureGroups", textureGroups); });
                         }
                         break;
                     case "ranges":

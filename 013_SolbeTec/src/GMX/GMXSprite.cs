@@ -174,7 +174,7 @@ namespace SolbeTec.GMX
                         {
                             SpritePatchCount++;
                             IDE.OnProjectLoaded.DoOnce(
-                                () =>
+                                _ =>
                                 {
                                     _sprite.PatchProperty("textureGroups", textureGroups);
                                     if (--SpritePatchCount <= 0)

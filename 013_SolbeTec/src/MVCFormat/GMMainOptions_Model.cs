@@ -791,7 +791,7 @@ namespace SolbeTec.MVCFormat
             // Runs later, once the project has loaded, not during this call. Everything after this
             // block runs first, so the steam id and the sub-model Finalise calls are done before
             // these defaults are applied.
-            SolbeTec.IDE.OnProjectLoaded.DoOnce(() =>
+            SolbeTec.IDE.OnProjectLoaded.DoOnce(_ =>
             {
                 // An empty guid is taken as a new project. It gets a fresh guid, and a speed of
                 // zero becomes 60 here, so the check below never reaches it.

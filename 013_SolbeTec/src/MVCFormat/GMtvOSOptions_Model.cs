@@ -883,7 +883,7 @@ namespace SolbeTec.MVCFormat
             {
                 // DoOnce puts off SetDirty until the project has loaded, so the call runs one time
                 // after load instead of during finalisation.
-                IDE.OnProjectLoaded.DoOnce(() => {
+                IDE.OnProjectLoaded.DoOnce(_ => {
                     SetDirty(true, false);
                 } ) ;
             }

@@ -69,7 +69,7 @@ namespace ProjectTool
             if (gmx.LoadGMX(_path, target)) {
                 // Listeners are fired once and then cleared, so a later load does not re-notify
                 // them.
-                SolbeTec.IDE.OnProjectLoaded.Throw();
+                SolbeTec.IDE.OnProjectLoaded.Throw(new SolbeTec.IDE.ProjectLoadedMessage(null));
                 SolbeTec.IDE.OnProjectLoaded.ClearListeners();
                 return LoadResult.ConvertedAndReloaded(new GMXProject(this, gmx));
             }
@@ -216,7 +216,7 @@ namespace ProjectTool
                 System.Console.WriteLine("MVC-based Project could not be loaded");
                 return LoadResult.Failed("MVC-based Project could not be loaded");
             }
-            SolbeTec.IDE.OnProjectLoaded.Throw();
+            SolbeTec.IDE.OnProjectLoaded.Throw(new SolbeTec.IDE.ProjectLoadedMessage(null));
             SolbeTec.IDE.OnProjectLoaded.ClearListeners();
             return LoadResult.ConvertedAndReloaded(new MVCProject(this));
         }

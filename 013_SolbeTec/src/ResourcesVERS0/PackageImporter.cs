@@ -69,7 +69,7 @@ namespace SolbeTec.Resources
         private void DeleteTempDirectories()
         {
             if (!string.IsNullOrWhiteSpace(m_tempRootDir) && GMTool.GMTool.IsOneShot &&
-                GMTool.GMTool.GlobalArguments[ProjectTool.Commands.GlobalArgs.CLEANUP].Value.ToUpper() == "TRUE")
+                GMTool.GMTool.GlobalArguments[global::ProjectTool.Commands.GlobalArgs.CLEANUP].Value.ToUpper() == "TRUE")
             {
                 FileSystem.DeleteDirectory(m_tempRootDir);
             }

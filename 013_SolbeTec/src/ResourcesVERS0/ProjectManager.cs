@@ -8,6 +8,31 @@ namespace SolbeTec.Resources
 {
     public class ProjectManager
     {
+		/// <summary>The project open in the IDE (null when none is).</summary>
+		public static GMProject Current => ProjectInfo.Current;
+
+		/// <summary>Whether the open project, or a resource of it, has changes not yet written.</summary>
+		public static bool NeedsSave()
+		{
+			var project = Current;
+			return project != null && (project.isDirty || project.resources.Any(_weight => _weight?.id?.isDirty == true));
+		}
+
+		/// <summary>
+		/// Writes the whole project (every resource), waiting for the write; then _onComplete gets the project and
+		/// whether it was written. _relocatedFrom names the folder the project was saved from when it moved.
+		/// </summary>
+		public static void FullSaveProject(GMProject _project, Action<GMProject, bool, Exception> _onComplete, string _relocatedFrom = "")
+		{
+			bool done = false, success = false;
+			_project.FullSave(_res => { success = true; done = true; }, null, _res => { done = true; });
+			while (!done)
+			{
+				System.Threading.Thread.Sleep(1);
+			}
+			_onComplete?.Invoke(_project, success, null);
+		}
+
 		/// <summary>
 		/// Refuses a resource already in storage, or one the parent rejects. A rejection by the
 		/// parent means storage is never touched.
@@ -129,7 +154,7 @@ namespace SolbeTec.Resources
 			}
 
 			// Shift the open call to the main thread, move any package data folders on the event and continue
-			void LoadCallback()
+			void LoadCallback(IDE.ProjectLoadedMessage _message)
 			{
 				var proj = ProjectInfo.Current;
 				proj.name = newProjectName;
@@ -170,7 +195,7 @@ namespace SolbeTec.Resources
 			// The callback is registered before the open starts, so that a load event raised
 			// during OpenProject is not missed.
 			IDE.OnProjectLoaded.DoOnce(LoadCallback);
-			IDE.OpenProject(destProjPath, _bSendProjectOpenAnalytic);
+			IDE.OpenProject(destProjPath, _bSendProjectOpenAnalytic ? "open_project" : null);
 		}
 
 		public static List<SerialiseMetaData> GetPrimaryResourceTypes()

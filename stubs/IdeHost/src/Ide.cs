@@ -2,8 +2,13 @@
 // loads the loader bundles, hands what the loaders load to the shell (commands, modules, hotkeys,
 // skins), loads the startup bundles, raises ide_loaded, then runs typed commands.
 using CorePlugins.Loading;
+using CorePlugins.PluginData;
 using HotkeyPluginLoader;
+using LanguagePluginLoader;
 using LayoutPluginLoader;
+using SolbeTec;
+using SolbeTec.Core.Utils;
+using SolbeTec.GUI.Layout;
 using SolbeTec.DnD;
 using SolbeTec.GUI;
 using SolbeTec.KeyboardShortcuts;
@@ -13,7 +18,7 @@ using SystemAndResourceEditorPluginLoader;
 
 namespace IdeHost;
 
-public class Ide
+public partial class Ide
 {
     private readonly TextWriter m_out;
     private readonly List<ResourceEditor> m_plugins = new();
@@ -26,7 +31,10 @@ public class Ide
 
     public void Start(params string[] pluginsDirectories)
     {
+        // The shell's own state: macros, file system, localisation, the preferences kept in the user folder.
+        IDE.Initialise();
         var user = new SignInService();
+        IDE.CurrentUser = user;
         CorePlugins.CorePlugins.UpdateFeatureFlags(user.FeatureFlags.ToList(), new List<string>(), user.IsInternalDeveloper);
 
         foreach (var directory in pluginsDirectories)
@@ -46,6 +54,18 @@ public class Ide
         Command.execute("ide_loaded");
         WindowManager.IDELoaded = true;
         WindowManager.OnIDELoaded.Throw();
+        RunFrames();
+        ReportErrors();
+    }
+
+    /// <summary>
+    /// Runs the frames that follow an input (the GUI's frame events; what a handler puts off to a later frame
+    /// runs in the next).
+    /// </summary>
+    private static void RunFrames()
+    {
+        for (int i = 0; i < 3; i++)
+            WindowManager.Frame();
     }
 
     private static void LoadBundlesOfType(string type)
@@ -74,7 +94,21 @@ public class Ide
                     };
                     break;
                 case GuiPluginLoader gui:
-                    gui.OnLayoutPluginLoaded += files => m_skins.AddRange(files.Skins);
+                    gui.OnLayoutPluginLoaded += files =>
+                    {
+                        m_skins.AddRange(files.Skins);
+                        foreach (var skin in files.Skins)
+                            LayoutManager.AddSkinFolder(skin);
+                    };
+                    break;
+                case LanguagePluginLoader.LanguagePluginLoader languages:
+                    // Each language file goes to the program's own localisation.
+                    languages.OnLanguageLoaded += pack =>
+                    {
+                        var folder = Path.GetDirectoryName(pack.Plugin.MetadataPath)!;
+                        foreach (var (language, file) in (pack.Plugin.PluginData as LanguageData)?.LanguagePathPairs ?? new())
+                            Language.AddLanguageFile(language, Path.Combine(folder, file));
+                    };
                     break;
             }
         }
@@ -152,6 +186,9 @@ public class Ide
                 if (KeyboardShortcutManager.Press(keys) == 0)
                     m_out.WriteLine($"No shortcut ran for {keys}");
             }
+            else if (RunUserAction(name, words.Skip(1).ToList()))
+            {
+            }
             else if (!Command.IsKnown(name))
             {
                 m_out.WriteLine($"Unknown command: {name}");
@@ -170,7 +207,8 @@ public class Ide
 
         ReportErrors();
         Command.execute("ide_tick");
-        return true;
+        RunFrames();
+        return !IDE.Exiting;
     }
 
     public void Run(TextReader input)

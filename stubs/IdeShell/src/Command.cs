@@ -5,6 +5,9 @@ using SolbeTec.Plugins.Attributes;
 
 namespace SolbeTec.Plugins
 {
+    /// <summary>A command a menu entry runs.</summary>
+    public delegate void MenuCommand();
+
     public static class Command
     {
         private class Entry
@@ -25,6 +28,15 @@ namespace SolbeTec.Plugins
             var entry = new Entry { Id = s_nextId++, Function = function, Target = target };
             s_entries.Add(entry);
             return entry.Id;
+        }
+
+        /// <summary>
+        /// Adds a delegate under a command or event name (_function is its id); returns the id that remove takes.
+        /// </summary>
+        public static long add(Delegate _method, string _name, string _function = "", string _description = "", string _category = "function")
+        {
+            var function = new Function(_function, _name, _description, _category) { method = new MethodContainer(_method.Method) };
+            return add(function, _method.Target);
         }
 
         public static bool remove(long id)
@@ -53,7 +65,7 @@ namespace SolbeTec.Plugins
             {
                 var function = entry.Function;
                 if (function.category == "create" && function.type != null)
-                    result = PluginManager.ResourceEditorManager.CreateModule(function.type);
+                    result = PluginManager.ResourceEditorManager.CreateModule(function.type, args);
                 else if (function.method != null)
                     result = function.method.Invoke(entry.Target, args);
             }

@@ -1,5 +1,7 @@
 // Stands in for the IDE shell's module interface (CorePlugins.Attributes.IProvideIDE and
 // ModulePackage): what the shell hands a module it creates.
+using SolbeTec.GUI;
+
 namespace CorePlugins.Attributes
 {
     public interface IProvideIDE
@@ -9,5 +11,10 @@ namespace CorePlugins.Attributes
 
     public class ModulePackage
     {
+        /// <summary>The IDE's window manager (the one IDE.WindowManager is).</summary>
+        public WindowManager WindowManager => WindowManager.Instance;
+
+        /// <summary>The arguments of the command that created the module.</summary>
+        public object[] Params { get; set; } = Array.Empty<object>();
     }
 }

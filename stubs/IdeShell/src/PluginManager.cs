@@ -48,14 +48,15 @@ namespace SolbeTec.Plugins
         }
 
         /// <summary>
-        /// Creates the module, makes it active and hands it its package.
+        /// Creates the module, makes it active and hands it its package (with the arguments of the command
+        /// that created it).
         /// </summary>
-        public object CreateModule(Type moduleType)
+        public object CreateModule(Type moduleType, object[] args = null)
         {
             var module = Activator.CreateInstance(moduleType);
             ActivateModule(moduleType, module);
             if (module is IProvideIDE provider)
-                provider.Initialise(new ModulePackage());
+                provider.Initialise(new ModulePackage { Params = args ?? Array.Empty<object>() });
             return module;
         }
 

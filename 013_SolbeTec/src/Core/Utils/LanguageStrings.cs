@@ -6,10 +6,46 @@ namespace SolbeTec.Core.Utils
     /// <summary>
     /// The localised strings (no file declares the class; written from its callers). A key with no
     /// string for the current language stands for itself; arguments fill its {0}, {1}... places.
+    /// A language file (handed in by AddLanguageFile, e.g. from the IDE's language bundles) is a JSON object of
+    /// key: string.
     /// </summary>
     public static class Language
     {
         private static readonly Dictionary<string, string> ms_strings = new Dictionary<string, string>();
+        private static readonly Dictionary<string, Dictionary<string, string>> ms_languageStrings = new Dictionary<string, Dictionary<string, string>>();
+
+        /// <summary>The language whose strings are current.</summary>
+        public static string Current { get; private set; }
+
+        /// <summary>The languages whose strings have been read.</summary>
+        public static IReadOnlyDictionary<string, Dictionary<string, string>> Languages => ms_languageStrings;
+
+        /// <summary>
+        /// Reads a language file into the language's strings (a later file adds to them); the strings of the
+        /// current language (or of the first language read) become current.
+        /// </summary>
+        public static void AddLanguageFile(string _language, string _path)
+        {
+            var strings = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(System.IO.File.ReadAllText(_path)) ?? new Dictionary<string, string>();
+            lock (ms_strings)
+            {
+                if (!ms_languageStrings.TryGetValue(_language, out var existing))
+                    ms_languageStrings[_language] = existing = new Dictionary<string, string>();
+                foreach (var pair in strings)
+                    existing[pair.Key] = pair.Value;
+            }
+            if (Current == null || Current == _language)
+                Select(_language);
+        }
+
+        /// <summary>The string of the key in the language, or null when that language has none.</summary>
+        public static string GetExactString(string _language, string _key)
+        {
+            lock (ms_strings)
+            {
+                return _language != null && _key != null && ms_languageStrings.TryGetValue(_language, out var strings) && strings.TryGetValue(_key, out var text) ? text : null;
+            }
+        }
 
         /// <summary>Starts with no localised strings: every key stands for itself.</summary>
         public static void Initialise()
@@ -35,14 +71,18 @@ namespace SolbeTec.Core.Utils
         }
 
         /// <summary>
-        /// Makes a language current, starting from no strings: every key stands for itself (no language file ships
-        /// with the tree).
+        /// Makes a language current: its strings are the ones read for it (none when no file of it was read, and
+        /// then every key stands for itself).
         /// </summary>
         public static void Select(string _language)
         {
             lock (ms_strings)
             {
                 ms_strings.Clear();
+                Current = _language;
+                if (_language != null && ms_languageStrings.TryGetValue(_language, out var strings))
+                    foreach (var pair in strings)
+                        ms_strings[pair.Key] = pair.Value;
             }
         }
 

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+namespace SolbeTec.Core.Utils.SourceControl
+{
+    /// <summary>
+    /// The project's source control (no file declares the class; written from its callers). Its repository
+    /// actions (SolbeTec.FileAPI.SourceControlAction) do nothing in this tree, so no project is under source
+    /// control: nothing is in conflict.
+    /// </summary>
+    public static class SourceControl
+    {
+        /// <summary>The paths a status request names to ask about every file of the project.</summary>
+        public static readonly List<string> STATUS_ALL = new List<string>();
+
+        public static bool HasConflicts()
+        {
+            return false;
+        }
+    }
+}

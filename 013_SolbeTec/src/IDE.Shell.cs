@@ -1,0 +1,299 @@
+namespace SolbeTec
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Diagnostics;
+    using System.IO;
+    using ProjectTool;
+    using SolbeTec.Core.Utils;
+    using SolbeTec.Core.Utils.Preferences;
+    using SolbeTec.FileAPI;
+    using SolbeTec.Plugins;
+    using SolbeTec.Resources;
+    using SolbeTec.User;
+
+    /// <summary>
+    /// The IDE shell's own state (the members the plugins call on IDE): the open project's life (open, save, close,
+    /// on the resource model through the same ProjectLoader calls as ProjectTool's PROJECT OPEN/SAVE/CLOSE), the
+    /// project events, input blocking, the signed-in user, the folders and macros of the user.
+    /// </summary>
+    public partial class IDE
+    {
+        /// <summary>What OnProjectLoaded hands its listeners: the project now open.</summary>
+        public class ProjectLoadedMessage
+        {
+            public GMProject Project { get; }
+
+            public ProjectLoadedMessage(GMProject _project)
+            {
+                Project = _project;
+            }
+        }
+
+        public static GUI.WindowManager WindowManager => GUI.WindowManager.Instance;
+
+        /// <summary>The signed-in account (the start hands in the sign-in service's).</summary>
+        public static IUserAccount CurrentUser { get; set; }
+
+        public static readonly int MasterDesktopID = 0;
+        public static bool IsNewBeta => false;
+        public static bool IsLTS => false;
+
+        public static WeakEvent<Action> OnUserChanged = new WeakEvent<Action>();
+        public static WeakEvent<Action> OnLicenseChanged = new WeakEvent<Action>();
+        public static WeakEvent<Action> OnProjectLoadBegun = new WeakEvent<Action>();
+        public static WeakEvent<Action> OnCompleteLayoutRestore = new WeakEvent<Action>();
+        public static WeakEvent<Action<bool, Exception>> OnProjectSaved = new WeakEvent<Action<bool, Exception>>();
+        /// <summary>Raised by Shutdown (with whether the IDE restarts).</summary>
+        public static WeakEvent<Action<bool>> OnShutdown = new WeakEvent<Action<bool>>();
+
+        /// <summary>The older-format project that a "save as" is to convert.</summary>
+        public static string ProjectToBeConverted = string.Empty;
+        public static bool ProjectClosing { get; private set; }
+        public static bool IsProjectLoadingComplete { get; private set; }
+        public static bool InputBlocked { get; private set; }
+        public static bool Exiting { get; private set; }
+
+        /// <summary>The user's folder of the IDE: its preferences file and caches.</summary>
+        public static string UserFolder { get; private set; }
+
+        public static string MyProjectsFolder
+        {
+            get
+            {
+                string path = PreferencesManager.Get<string>("machine.General Settings.Paths.IDE.MyProjectsFolder");
+                return string.IsNullOrEmpty(path) ? MacroExpansion.Expand("${my_projects_directory}") : path;
+            }
+        }
+
+        public static string MyTemplateProjectsFolder => RalvoVel.Combine(MyProjectsFolder, "Templates");
+
+        /// <summary>
+        /// Starts the shell's state: the macros, the file system, the localisation and the preferences kept in the
+        /// user folder (${LocalApplicationData}/SolbeTec/IDE unless given).
+        /// </summary>
+        public static void Initialise(string _userFolder = null)
+        {
+            MacroExpansion.Initialise();
+            UserFolder = _userFolder ?? MacroExpansion.Expand("${LocalApplicationData}/SolbeTec/IDE");
+            MacroExpansion.SetMacro("user_directory", UserFolder);
+            MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${MyDocuments}/SolbeTecProjects"));
+            MacroExpansion.SetMacro("project_dir", string.Empty);
+            FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
+            Language.Initialise();
+            if (string.IsNullOrEmpty(GMTool.GMTool.ProgramPath))
+                GMTool.GMTool.ProgramPath = AppContext.BaseDirectory;
+            TextEditorManager.Initialise();
+            PreferencesManager.Load(Path.Combine(UserFolder, "preferences.json"));
+        }
+
+        public static bool IsFeatureEnabled(string _featureFlag) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
+
+        public static void BlockInput()
+        {
+            InputBlocked = true;
+        }
+
+        public static void UnblockInput()
+        {
+            InputBlocked = false;
+        }
+
+        /// <summary>Whether the project file is in the format the IDE opens (else it is converted first).</summary>
+        public static bool IsProjectInLatestFormat(string _projectPath)
+        {
+            return ProjectLoader.GetProjectFormat("VERS0").CanLoad(_projectPath);
+        }
+
+        /// <summary>
+        /// Opens the project (closing the one open): loads it on the resource model, makes it current and raises
+        /// OnProjectLoaded. A missing or unloadable file is reported (console and a warning dialog); returns
+        /// whether it opened.
+        /// </summary>
+        public static bool OpenProject(string _projectPath, string _analyticsEvent)
+        {
+            if (ProjectManager.Current != null)
+                CloseProjectImmediate();
+
+            IsProjectLoadingComplete = false;
+            OnProjectLoadBegun.Throw();
+            DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(_projectPath);
+
+            // The IDE's resource adapters (of this library and the plugins) go on the resources it loads.
+            ResourceInfo.FindAllResources();
+            ResourceInfo.FindAllResourceAdapters();
+            string loadPath = _projectPath;
+            LoadResult result = ProjectLoader.Load(ref loadPath, "VERS0");
+            if (!result.Success || ProjectInfo.Current == null)
+            {
+                StudioConsole.WriteLine("Could not open project '" + _projectPath + "': " + result.Message);
+                MessageDialog.ShowWarning("Dialog_Error", "ProjectLoad_Failed", _projectPath, result.Message);
+                DoCleanupOnLoadProjectFailure();
+                return false;
+            }
+
+            DefaultMacros.ProjectFullFilePath = loadPath;
+            DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(loadPath);
+            MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
+            MacroExpansion.SetMacro("project_name", ProjectInfo.Current.name);
+            StudioConsole.WriteLine("Opened project '" + loadPath + "'");
+
+            IsProjectLoadingComplete = true;
+            OnProjectLoaded.Throw(new ProjectLoadedMessage(ProjectInfo.Current));
+            UserPrefs.ProjectLayout.Restore();
+            OnCompleteLayoutRestore.Throw();
+            Analytics_Send(_analyticsEvent);
+            return true;
+        }
+
+        /// <summary>
+        /// Closes the open project through the shell's close request (which asks to save a changed project when
+        /// _requestSave), then runs _onClosed. Without a project, _onClosed runs at once.
+        /// </summary>
+        public static void CloseProject(Action _onClosed, bool _requestSave)
+        {
+            if (ProjectManager.Current == null)
+            {
+                _onClosed?.Invoke();
+                return;
+            }
+
+            Action close = () =>
+            {
+                CloseProjectImmediate();
+                _onClosed?.Invoke();
+            };
+            if (Command.IsKnown("request_close_project"))
+                Command.execute("request_close_project", _requestSave, close);
+            else
+                close();
+        }
+
+        /// <summary>Closes the open project without asking: the windows of its layout close, then the model.</summary>
+        public static void CloseProjectImmediate()
+        {
+            if (ProjectManager.Current == null)
+                return;
+
+            ProjectClosing = true;
+            try
+            {
+                UserPrefs.ProjectLayout.Save();
+                Command.execute("before_close_project_layout");
+                Command.execute("close_project_layout");
+                StudioConsole.WriteLine("Closed project '" + ProjectInfo.GetProjectPath(ProjectManager.Current) + "'");
+                ProjectLoader.Close();
+                ProjectLoader.ProjectLoadResult = null;
+                IsProjectLoadingComplete = false;
+                DefaultMacros.ProjectDir = string.Empty;
+                DefaultMacros.ProjectFullFilePath = string.Empty;
+                MacroExpansion.SetMacro("project_dir", string.Empty);
+                OnProjectClosed.Throw();
+            }
+            finally
+            {
+                ProjectClosing = false;
+            }
+        }
+
+        /// <summary>Drops what a failed open left behind, so that no half-loaded project stays current.</summary>
+        public static void DoCleanupOnLoadProjectFailure()
+        {
+            ProjectLoader.Close();
+            ProjectLoader.ProjectLoadResult = null;
+            IsProjectLoadingComplete = false;
+            DefaultMacros.ProjectDir = string.Empty;
+            DefaultMacros.ProjectFullFilePath = string.Empty;
+            UnblockInput();
+        }
+
+        /// <summary>Saves the open project where it is; _onComplete gets whether it was written.</summary>
+        public static void SaveProjectIncremental(Action<bool, Exception> _onComplete)
+        {
+            if (ProjectManager.Current == null)
+            {
+                _onComplete?.Invoke(false, null);
+                return;
+            }
+
+            OnProjectSaving.Throw();
+            bool success = false;
+            Exception exception = null;
+            try
+            {
+                success = ProjectLoader.Save(string.Empty, string.Empty);
+            }
+            catch (Exception e)
+            {
+                exception = e;
+            }
+            SaveProjectComplete(success, exception);
+            _onComplete?.Invoke(success, exception);
+        }
+
+        /// <summary>
+        /// Saves the open project at the path (a "save as"): through the shell's save_project command, which moves
+        /// the project there when _relocate, or keeps it where it was (a copy).
+        /// </summary>
+        public static void SaveProject(string _projectPath, bool _relocate)
+        {
+            if (ProjectManager.Current == null)
+                return;
+
+            OnProjectSaving.Throw();
+            Command.execute("save_project", _projectPath, ProjectInfo.GetProjectPath(ProjectManager.Current), _relocate);
+        }
+
+        /// <summary>Ends a save: raises OnProjectSaved.</summary>
+        public static void SaveProjectComplete(bool _success, Exception _serialiseException)
+        {
+            StudioConsole.WriteLine(_success ? "Project saved" : "Project save failed" + (_serialiseException != null ? ": " + _serialiseException.Message : ""));
+            OnProjectSaved.Throw(_success, _serialiseException);
+        }
+
+        /// <summary>Starts the conversion of an older-format project: the user picks where the converted copy goes.</summary>
+        public static void ConvertProject(string _projectPath)
+        {
+            ProjectToBeConverted = _projectPath;
+            Command.execute("convert_project_format");
+        }
+
+        /// <summary>Ends the IDE (the start stops reading the user's input); _restart asks for a new one.</summary>
+        public static void Shutdown(bool _restart, bool _force, bool _closeProject)
+        {
+            if (_closeProject)
+                CloseProjectImmediate();
+            PreferencesManager.Save(true);
+            Exiting = true;
+            StudioConsole.WriteLine(_restart ? "IDE restarting" : "IDE exiting");
+            OnShutdown.Throw(_restart);
+        }
+
+        /// <summary>Starts another instance of the IDE's program.</summary>
+        public static void SpawnNewIDE()
+        {
+            var program = Environment.ProcessPath;
+            if (!string.IsNullOrEmpty(program))
+                Process.Start(new ProcessStartInfo(program) { UseShellExecute = false, RedirectStandardInput = true })?.StandardInput.Close();
+        }
+
+        /// <summary>Hands the address to the OS's browser (headless: shown on the console).</summary>
+        public static void OpenBrowser(string _url)
+        {
+            StudioConsole.WriteLine("Open in browser: " + MacroExpansion.Expand(_url));
+        }
+
+        // Analytics is the maker's service: the stand-in sends nothing.
+        public static void Analytics_Send(string _event, params object[] _args)
+        {
+        }
+
+        public static void SendFatalErrorAnalytic(string _origin)
+        {
+        }
+
+        public static void SendProjectCreatedAnalytic(params object[] _args)
+        {
+        }
+    }
+}

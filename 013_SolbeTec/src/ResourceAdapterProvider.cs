@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+using SolbeTec.Resources;
+
+/// <summary>
+/// The IDE's resource adapters of this library, found by ResourceInfo.FindAllResourceAdapters (which looks for a
+/// class of this name in each assembly).
+/// </summary>
+public class ResourceAdapterProvider : IProvideResourceAdapters
+{
+    public IEnumerable<Tuple<Type, Type>> ProvidedResourceAdapters()
+    {
+        yield return Tuple.Create(typeof(GMExtensionFunction), typeof(GMExtensionFunctionAdapter));
+    }
+}

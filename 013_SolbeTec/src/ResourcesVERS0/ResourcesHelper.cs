@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace SolbeTec.Resources
+{
+    /// <summary>Looks resources of the open project up (no file declares the class; written from its callers).</summary>
+    public static class ResourcesHelper
+    {
+        /// <summary>The open project's resources of the type (none when no project is open).</summary>
+        public static List<T> RetrieveResourceListByType<T>() where T : ResourceBase
+        {
+            return ProjectInfo.Current?.GetResourcesByType<T>().OfType<T>().ToList() ?? new List<T>();
+        }
+    }
+}

@@ -1,0 +1,27 @@
+// Stands in for the OS layer's file dialogs (Core.CoreOS.FileAPI.IOpenFileDialog, ISaveFileDialog).
+namespace Core.CoreOS.FileAPI
+{
+    public interface IFileDialog
+    {
+        /// <summary>(description, patterns such as "*.yyp" or "*.project.gmx;*.yyz")</summary>
+        List<Tuple<string, string>> Filters { get; }
+        string InitialDirectory { get; set; }
+        string FileName { get; set; }
+        /// <summary>Where the dialog starts when no InitialDirectory is set.</summary>
+        Func<string> FindInitialDirectoryStrategy { get; set; }
+
+        /// <summary>
+        /// Shows the dialog; the chosen path goes to _oncomplete (with the index of the filter it matches as user
+        /// data), a cancel to _onerror.
+        /// </summary>
+        void ShowDialog(FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror);
+    }
+
+    public interface IOpenFileDialog : IFileDialog
+    {
+    }
+
+    public interface ISaveFileDialog : IFileDialog
+    {
+    }
+}

@@ -1,0 +1,8 @@
+// Stands in for the GUI toolkit's image gadget (SolbeTec.GUI.Gadgets.Image): what it would show, kept.
+namespace SolbeTec.GUI.Gadgets
+{
+    public class Image : GUIBase
+    {
+        public string ImagePath { get; set; }
+    }
+}

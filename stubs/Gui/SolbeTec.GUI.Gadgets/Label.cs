@@ -1,0 +1,22 @@
+// Stands in for the GUI toolkit's label (SolbeTec.GUI.Gadgets.Label): a caption, given as text or as a
+// localisation key (looked up in Language when shown).
+using SolbeTec.Core.Utils;
+
+namespace SolbeTec.GUI.Gadgets
+{
+    public class Label : GUIBase
+    {
+        public string Caption { get; set; }
+        public string LocalisationCaption { get; set; }
+
+        public Label()
+        {
+        }
+
+        public Label(string _name) : base(_name)
+        {
+        }
+
+        public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption) : Caption;
+    }
+}

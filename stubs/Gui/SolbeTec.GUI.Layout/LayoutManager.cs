@@ -1,0 +1,80 @@
+// Stands in for the GUI toolkit's layout manager (SolbeTec.GUI.Layout.LayoutManager): makes the gadgets
+// of a named layout. A plugin ships its layouts in a skin folder of its bundle (a "gui" plugin); the
+// start hands each skin folder to AddSkinFolder. A layout is the file <name>.json there, in its plainest
+// form: a gadget, or an array of them, each
+//   { "type": "ScrollPanel", "name": "onboarding_ins", "children": [ ... ], "<Property>": value }
+// where type is a gadget class (any loaded assembly) and the other keys set its public properties.
+using System.Reflection;
+using System.Text.Json;
+
+namespace SolbeTec.GUI.Layout
+{
+    public static class LayoutManager
+    {
+        private static readonly List<string> ms_folders = new List<string>();
+
+        public static void AddSkinFolder(string _folder)
+        {
+            if (!ms_folders.Contains(_folder))
+                ms_folders.Add(_folder);
+        }
+
+        /// <summary>The top gadgets of the layout; empty when no skin folder holds it.</summary>
+        public static List<GUIBase> CreateLayout(string _name)
+        {
+            var result = new List<GUIBase>();
+            var path = ms_folders.Select(f => Path.Combine(f, _name + ".json")).LastOrDefault(File.Exists);
+            if (path == null)
+                return result;
+
+            using var doc = JsonDocument.Parse(File.ReadAllText(path));
+            if (doc.RootElement.ValueKind == JsonValueKind.Array)
+                result.AddRange(doc.RootElement.EnumerateArray().Select(Create));
+            else
+                result.Add(Create(doc.RootElement));
+            return result;
+        }
+
+        private static GUIBase Create(JsonElement _element)
+        {
+            var typeName = _element.GetProperty("type").GetString();
+            var type = FindGadgetType(typeName) ?? throw new InvalidOperationException($"Layout gadget type not found: {typeName}");
+            var gadget = (GUIBase)Activator.CreateInstance(type);
+            foreach (var property in _element.EnumerateObject())
+            {
+                switch (property.Name)
+                {
+                    case "type":
+                        break;
+                    case "name":
+                        gadget.LayoutID = new LayoutID(property.Value.GetString());
+                        break;
+                    case "children":
+                        foreach (var child in property.Value.EnumerateArray())
+                            gadget.AddGadget(Create(child));
+                        break;
+                    default:
+                        var member = type.GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance);
+                        if (member?.CanWrite == true)
+                            member.SetValue(gadget, property.Value.Deserialize(member.PropertyType));
+                        break;
+                }
+            }
+            return gadget;
+        }
+
+        private static Type FindGadgetType(string _name)
+        {
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type[] types;
+                try { types = assembly.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                var match = types.FirstOrDefault(t => t.Name == _name && typeof(GUIBase).IsAssignableFrom(t) && !t.IsAbstract);
+                if (match != null)
+                    return match;
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+// Stands in for the GUI toolkit's desktop manager (SolbeTec.GUI.DesktopManager): the IDE has one desktop.
+namespace SolbeTec.GUI
+{
+    public static class DesktopManager
+    {
+        public static int PrimaryDesktop => 0;
+    }
+}

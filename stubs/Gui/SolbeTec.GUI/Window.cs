@@ -1,0 +1,22 @@
+// Stands in for the GUI toolkit's window (SolbeTec.GUI.Window): a top-level gadget that the window
+// manager lists while it is open.
+using SolbeTec.Core.Utils;
+
+namespace SolbeTec.GUI
+{
+    public class Window : GUIBase
+    {
+        public string Caption { get; set; }
+        public string LocalisationCaption { get; set; }
+
+        public WeakEvent<EmptyCallback> OnCloseBegin { get; } = new WeakEvent<EmptyCallback>();
+
+        public override string DisplayText => Caption ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption) : null);
+
+        public override void Close()
+        {
+            OnCloseBegin.Throw();
+            base.Close();
+        }
+    }
+}

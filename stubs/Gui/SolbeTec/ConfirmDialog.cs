@@ -1,0 +1,58 @@
+// Stands in for the GUI toolkit's confirmation dialog (SolbeTec.ConfirmDialog; the class's own file is
+// 013_SolbeTec/src/MessageDialog.cs): a window with the buttons its layout names (YesNoDialog,
+// YesNoCancelDialog, OKCancelDialog...); clicking one closes it and hands the result to the caller.
+using SolbeTec.GUI;
+using SolbeTec.GUI.Gadgets;
+
+namespace SolbeTec
+{
+    public partial class ConfirmDialog : DialogBase
+    {
+        public enum eResult
+        {
+            Yes,
+            No,
+            Cancel,
+            OK = Yes,
+        }
+
+        public delegate void ConfirmDialogResult(eResult _result);
+
+        public Button Button_Yes { get; }
+        public Button Button_No { get; }
+        public Button Button_Cancel { get; }
+
+        /// <summary>The preference that would let the user stop this dialog from showing.</summary>
+        public string Preference { get; }
+
+        private readonly ConfirmDialogResult m_onResult;
+
+        private ConfirmDialog(string _layout, ConfirmDialogResult _onResult, string _message, string _title, string _preference, string[] _args)
+            : base(_layout, _title, _message, _args)
+        {
+            m_onResult = _onResult;
+            Preference = _preference;
+            var layout = _layout ?? string.Empty;
+            if (layout.Contains("OK"))
+                Button_Yes = AddButton("ok", "OK", () => m_onResult?.Invoke(eResult.OK));
+            else if (layout.Contains("Yes"))
+                Button_Yes = AddButton("yes", "Yes", () => m_onResult?.Invoke(eResult.Yes));
+            if (layout.Contains("YesNo"))
+                Button_No = AddButton("no", "No", () => m_onResult?.Invoke(eResult.No));
+            if (layout.Contains("Cancel"))
+                Button_Cancel = AddButton("cancel", "Cancel", () => m_onResult?.Invoke(eResult.Cancel));
+            if (Button_Yes == null && Button_No == null && Button_Cancel == null)
+                Button_Yes = AddButton("ok", "OK", () => m_onResult?.Invoke(eResult.OK));
+        }
+
+        /// <summary>
+        /// Opens the dialog: _layout names its buttons, _message and _title are localisation keys (_args fill the
+        /// message's places).
+        /// </summary>
+        public static ConfirmDialog ShowDialog(string _layout, ConfirmDialogResult _onResult, string _message = null, string _title = null,
+            string _preference = null, bool _modal = true, int _width = -1, string[] _args = null, bool _unlocalised = false, Type _type = null)
+        {
+            return new ConfirmDialog(_layout, _onResult, _message, _title, _preference, _args);
+        }
+    }
+}
