@@ -81,8 +81,8 @@ namespace SolbeTec
             MacroExpansion.SetMacro("project_dir", string.Empty);
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
             Language.Initialise();
-            if (string.IsNullOrEmpty(GMTool.GMTool.ProgramPath))
-                GMTool.GMTool.ProgramPath = AppContext.BaseDirectory;
+            // The project tool's global arguments (the conversion folder, format...) that its loader reads.
+            GMTool.GMTool.Initialise(new Dictionary<string, GMTool.Commands.ICommand>(), new global::ProjectTool.Commands.GlobalArgs(), Array.Empty<string>());
             TextEditorManager.Initialise();
             PreferencesManager.Load(Path.Combine(UserFolder, "preferences.json"));
         }

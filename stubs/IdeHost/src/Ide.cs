@@ -136,8 +136,10 @@ public partial class Ide
         }
     }
 
+    /// <summary>A command table entry: a function answers to its method (a command or event name), or, when it
+    /// names none, to its own name.</summary>
     private static Function ToFunction(CorePlugins.Attributes.PluginFunction f) =>
-        new Function(f.function, f.method, f.description, f.category, f.pType as Type);
+        new Function(f.function, string.IsNullOrEmpty(f.method) ? f.function : f.method, f.description, f.category, f.pType as Type);
 
     public void ReportErrors()
     {
@@ -203,6 +205,8 @@ public partial class Ide
         catch (Exception e)
         {
             m_out.WriteLine($"Command {name} failed: {(e.InnerException ?? e).Message}");
+            if (Environment.GetEnvironmentVariable("IDEHOST_TRACE") == "1")
+                m_out.WriteLine(e);
         }
 
         ReportErrors();
