@@ -62,10 +62,19 @@ public partial class Ide
     /// Runs the frames that follow an input (the GUI's frame events; what a handler puts off to a later frame
     /// runs in the next).
     /// </summary>
-    private static void RunFrames()
+    private void RunFrames()
     {
         for (int i = 0; i < 3; i++)
-            WindowManager.Frame();
+        {
+            try
+            {
+                WindowManager.Frame();
+            }
+            catch (Exception e)
+            {
+                m_out.WriteLine($"Error: {e.Message}");
+            }
+        }
     }
 
     private static void LoadBundlesOfType(string type)
@@ -222,6 +231,9 @@ public partial class Ide
         {
         }
 
+        // The user leaves the IDE: the open project closes and the preferences are written.
+        if (!IDE.Exiting)
+            IDE.Shutdown(false, false, true);
         foreach (var plugin in m_plugins)
             plugin.PluginInterface.Unload();
     }

@@ -14,6 +14,13 @@ namespace SolbeTec.Core.Utils.Preferences
 	public static class PreferencesManager
 	{
 		private static readonly Dictionary<string, JsonNode> ms_values = new Dictionary<string, JsonNode>();
+		private static readonly Dictionary<string, JsonNode> ms_defaults = new Dictionary<string, JsonNode>();
+
+		/// <summary>Declares a preference with the value it has until the user sets one.</summary>
+		public static void Register(string _key, object _default)
+		{
+			ms_defaults[_key] = JsonSerializer.SerializeToNode(_default);
+		}
 
 		/// <summary>The file the preferences are kept in (set by Load).</summary>
 		public static string FilePath { get; private set; }
@@ -53,7 +60,7 @@ namespace SolbeTec.Core.Utils.Preferences
 		/// <summary>The value under the key, or _default when none is kept.</summary>
 		public static T Get<T>(string _key, T _default)
 		{
-			if (!ms_values.TryGetValue(_key, out var node) || node == null)
+			if ((!ms_values.TryGetValue(_key, out var node) || node == null) && !ms_defaults.TryGetValue(_key, out node))
 				return _default;
 			try
 			{
