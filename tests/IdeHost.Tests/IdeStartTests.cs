@@ -11,8 +11,12 @@ namespace IdeHost.Tests;
 public sealed class StartedIde : IDisposable
 {
     public readonly StringWriter Output = new();
+    /// <summary>What the start wrote.</summary>
+    public readonly string StartOutput;
     public readonly Ide Ide;
     private readonly string m_testBundles = Directory.CreateTempSubdirectory("idehost-tests").FullName;
+    /// <summary>The IDE's user folder (preferences, layouts) and the projects the tests make.</summary>
+    public readonly string UserFolder = Directory.CreateTempSubdirectory("idehost-user").FullName;
     private readonly TextWriter m_console = Console.Out;
 
     public StartedIde()
@@ -49,8 +53,9 @@ public sealed class StartedIde : IDisposable
         Write("BadSkinStartup.gmplugin", Startup("BadSkinStartup", "BadSkin"));
 
         Console.SetOut(Output);
-        Ide = new Ide(Output);
+        Ide = new Ide(Output) { UserFolder = UserFolder };
         Ide.Start(shipped, m_testBundles);
+        StartOutput = Output.ToString();
     }
 
     private static string Hotkeys(string bundle, string plugin, string? dependsOn) => $$"""
@@ -90,6 +95,7 @@ public sealed class StartedIde : IDisposable
     {
         Console.SetOut(m_console);
         Directory.Delete(m_testBundles, true);
+        Directory.Delete(UserFolder, true);
     }
 }
 
@@ -99,7 +105,7 @@ public class StartedIdeCollection : ICollectionFixture<StartedIde> { }
 [Collection("started IDE")]
 public class IdeStartTests(StartedIde ide)
 {
-    private readonly string m_startOutput = ide.Output.ToString();
+    private readonly string m_startOutput = ide.StartOutput;
 
     [Fact]
     public void StartLoadsTheShippedBundlesAndMemoryInfoShowsTheMemoryInUse()
@@ -141,7 +147,7 @@ public class IdeStartTests(StartedIde ide)
     [Fact]
     public void SkinsAndActionLibrariesReachTheShellAndTheVisualEditors()
     {
-        Assert.Matches(@"^Light: .*Skins.Light\s*$", ide.Run(":skins"));
+        Assert.Matches(@"(?m)^Light: .*Skins.Light\s*$", ide.Run(":skins"));
         // The libraries are handed to the DnD manager once the IDE has loaded.
         Assert.Equal("NORMAL Lib: Lib.Common.Function, Lib.Common.Return\nSHADER ShaderLib: ShaderLib.Maths.Mix",
             ide.Run(":libraries").Trim().ReplaceLineEndings("\n"));

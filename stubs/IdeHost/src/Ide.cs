@@ -24,6 +24,9 @@ public partial class Ide
     private readonly List<ResourceEditor> m_plugins = new();
     private readonly List<string> m_skins = new();
 
+    /// <summary>The user's folder of the IDE (its preferences, layouts); null: the default one.</summary>
+    public string? UserFolder { get; init; }
+
     public Ide(TextWriter output)
     {
         m_out = output;
@@ -32,7 +35,7 @@ public partial class Ide
     public void Start(params string[] pluginsDirectories)
     {
         // The shell's own state: macros, file system, localisation, the preferences kept in the user folder.
-        IDE.Initialise();
+        IDE.Initialise(UserFolder);
         var user = new SignInService();
         IDE.CurrentUser = user;
         CorePlugins.CorePlugins.UpdateFeatureFlags(user.FeatureFlags.ToList(), new List<string>(), user.IsInternalDeveloper);

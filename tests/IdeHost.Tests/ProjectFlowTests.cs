@@ -1,0 +1,141 @@
+using System.Text.Json.Nodes;
+using ToolRunner = SolbeTec.Resources.ProjectTool;
+using SolbeTec.Core.Utils.Preferences;
+using SolbeTec.Resources;
+
+namespace IdeHost.Tests;
+
+/// <summary>
+/// The project-flow jobs, driven as a user would through the started IDE: open a project (typed, dropped,
+/// chosen in the open dialog), close it answering the save question, save/load/reset its layout, the
+/// onboarding tab and the preferences it keeps.
+/// </summary>
+[Collection("started IDE")]
+public class ProjectFlowTests(StartedIde ide)
+{
+    /// <summary>A new project made by the project tool (013's ProjectTool, as the IDE runs it).</summary>
+    private string NewProject(string name)
+    {
+        var path = Path.Combine(ide.UserFolder, "Projects", name + Guid.NewGuid().ToString("N")[..6], name + ".yyp");
+        Assert.Equal(0, ToolRunner.Run($"PROJECT NEW NAME={name} DESTINATION=\"{path}\"", null));
+        return path;
+    }
+
+    private void CloseAll()
+    {
+        if (ProjectManager.Current != null)
+        {
+            ide.Run("close_project_ss");
+            ide.Run(":answer no");
+        }
+        while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
+            ide.Run(":close");
+    }
+
+    [Fact]
+    public void ClosingAChangedProjectAsksToSaveAndDoesWhatTheUserAnswers()
+    {
+        CloseAll();
+        var path = NewProject("Game");
+        var written = File.ReadAllText(path);
+        Assert.Contains($"Opened project '{path}'", ide.Run($":open \"{path}\""));
+        Assert.Equal("Game", ProjectManager.Current.name);
+
+        // The project as loaded differs from the file (another format version): it needs saving.
+        Assert.Contains("Button cancel", ide.Run("close_project_ss") + ide.Run(":windows"));
+        ide.Run(":answer cancel");
+        Assert.NotNull(ProjectManager.Current);
+
+        ide.Run("close_project_ss");
+        Assert.Contains("Closed project", ide.Run(":answer no"));
+        Assert.Null(ProjectManager.Current);
+        Assert.Equal(written, File.ReadAllText(path));
+
+        ide.Run($":open \"{path}\"");
+        ide.Run("close_project_ss");
+        var saved = ide.Run(":answer yes");
+        Assert.Contains("Project saved", saved);
+        Assert.Contains("Closed project", saved);
+        Assert.NotEqual(written, File.ReadAllText(path));
+        Assert.Null(ProjectManager.Current);
+    }
+
+    [Fact]
+    public void AProjectOpensFromTheOpenDialogAndFromAnOSDrop()
+    {
+        CloseAll();
+        var path = NewProject("Dropped");
+        Assert.Contains("Opened project", ide.Run($":drop \"{path}\""));
+        Assert.Equal("Dropped", ProjectManager.Current.name);
+        CloseAll();
+
+        Assert.Contains("FileDialog OpenFileDialog: open *.yyp", ide.Run("load_project_dialog") + ide.Run(":windows"));
+        Assert.Contains("Opened project", ide.Run($":answer \"{path}\""));
+        CloseAll();
+    }
+
+    [Theory]
+    [InlineData(null)]
+    [InlineData("{ \"resourceType\": \"GMProject\", ")]
+    public void AMissingOrMalformedProjectIsReported(string? content)
+    {
+        CloseAll();
+        var path = Path.Combine(ide.UserFolder, "Broken" + Guid.NewGuid().ToString("N")[..6], "Broken.yyp");
+        if (content != null)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+            File.WriteAllText(path, content);
+        }
+
+        Assert.Contains($"Could not open project '{path}'", ide.Run($":open \"{path}\""));
+        Assert.Null(ProjectManager.Current);
+        Assert.Contains("MessageDialog", ide.Run(":windows"));
+        ide.Run(":answer ok");
+    }
+
+    [Fact]
+    public void TheProjectLayoutIsSavedLoadedAndReset()
+    {
+        CloseAll();
+        var path = NewProject("Layout");
+        ide.Run($":open \"{path}\"");
+        var file = Path.Combine(ide.UserFolder, "saved_layout.xml");
+
+        ide.Run("save_project_layout");
+        Assert.Contains($"Saved layout to '{file}'", ide.Run($":answer \"{file}\""));
+        Assert.Contains($"project=\"{path}\"", File.ReadAllText(file));
+
+        ide.Run("load_project_layout");
+        Assert.Contains($"Loaded layout from '{file}'", ide.Run($":answer \"{file}\""));
+
+        // Closing writes the project's layout to its folder in the user folder; reset drops it.
+        var projectLayout = SolbeTec.User.UserPrefs.ProjectLayout.LayoutFile;
+        CloseAll();
+        Assert.True(File.Exists(projectLayout));
+        ide.Run($":open \"{path}\"");
+        ide.Run("reset_project_layout");
+        Assert.Contains("Layout reset", ide.Run(":answer yes"));
+        Assert.False(File.Exists(projectLayout));
+        CloseAll();
+    }
+
+    [Fact]
+    public void TheOnboardingTabOpensWithItsTextsAndItsClosingIsKeptInThePreferences()
+    {
+        CloseAll();
+        ide.Run($":open \"{NewProject("Tour")}\"");
+        ide.Run("open_on_boarding");
+        var windows = ide.Run(":windows");
+        Assert.Contains("DesktopTab IDEOnBoarding_Tab_Name", windows);
+        Assert.Contains("MarkdownPanel onboarding_help_text: IDEOnBoarding_Help_Text", windows);
+
+        var prefs = Path.Combine(ide.UserFolder, "preferences.json");
+        Assert.True(JsonNode.Parse(File.ReadAllText(prefs))!["cloud.General Settings.ShowIDEOnBoarding"]!.GetValue<bool>());
+
+        // Closed by the user: not shown again, which the next start reads back.
+        ide.Run(":close IDEOnBoarding_Tab_Name");
+        PreferencesManager.Load(prefs);
+        Assert.False(PreferencesManager.Get("cloud.General Settings.ShowIDEOnBoarding", true));
+        CloseAll();
+    }
+}
