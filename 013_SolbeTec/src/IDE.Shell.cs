@@ -121,9 +121,6 @@ namespace SolbeTec
             OnProjectLoadBegun.Throw();
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(_projectPath);
 
-            // The IDE's resource adapters (of this library and the plugins) go on the resources it loads.
-            ResourceInfo.FindAllResources();
-            ResourceInfo.FindAllResourceAdapters();
             string loadPath = _projectPath;
             LoadResult result = ProjectLoader.Load(ref loadPath, "VERS0");
             if (!result.Success || ProjectInfo.Current == null)

@@ -138,4 +138,33 @@ public class ProjectFlowTests(StartedIde ide)
         Assert.False(PreferencesManager.Get("cloud.General Settings.ShowIDEOnBoarding", true));
         CloseAll();
     }
+
+    [Fact]
+    public void TheArgumentsOfAnExtensionFunctionAreFoundWhereTheCodeDefinitionHasNone()
+    {
+        CloseAll();
+        var path = NewProject("Ext");
+        var folder = Path.Combine(Path.GetDirectoryName(path)!, "extensions", "ext_test");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "ext_test.yy"), """
+            { "resourceType": "GMExtension", "resourceVersion": "1.2", "name": "ext_test", "options": [],
+              "parent": { "name": "Ext", "path": "Ext.yyp" },
+              "files": [ { "resourceType": "GMExtensionFile", "resourceVersion": "1.0", "name": "", "filename": "ext_test.js", "kind": 5,
+                "constants": [], "ProxyFiles": [], "order": [], "functions": [
+                { "resourceType": "GMExtensionFunction", "resourceVersion": "1.0", "name": "ext_add", "externalName": "ext_add", "kind": 5,
+                  "help": "ext_add(a, b)", "returnType": 2, "argCount": 2, "args": [ 2, 2 ] },
+                { "resourceType": "GMExtensionFunction", "resourceVersion": "1.0", "name": "ext_greet", "externalName": "ext_greet", "kind": 5,
+                  "help": "", "returnType": 1, "argCount": 1, "args": [ 1 ] } ] } ] }
+            """);
+        File.WriteAllText(path, File.ReadAllText(path).Replace("\"resources\": [],",
+            "\"resources\": [ {\"id\":{\"name\":\"ext_test\",\"path\":\"extensions/ext_test/ext_test.yy\",},}, ],"));
+        ide.Run($":open \"{path}\"");
+
+        // What the code editor asks the code definition for a name it doesn't hold.
+        var codeDef = SolbeTec.TextEditorManager.CodeDef;
+        Assert.Equal("ext_add(a, b)", codeDef.GetFunctionArgs("EXT_ADD"));
+        Assert.Equal("ext_greet(string)", codeDef.GetFunctionArgs("ext_greet"));
+        Assert.Equal(string.Empty, codeDef.GetFunctionArgs("no_such_function"));
+        CloseAll();
+    }
 }

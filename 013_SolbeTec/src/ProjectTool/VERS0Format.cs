@@ -163,6 +163,8 @@ namespace ProjectTool
                 FileIO.SetDefaultFileFunctions();
                 MessageIO.SetDefaultMessageFunctions();
                 ResourceInfo.FindAllResources();
+                // The resource adapters (of the libraries and, in the IDE, its plugins) attach to the metadata found.
+                ResourceInfo.FindAllResourceAdapters();
                 GMProject.LicenseModules = new AllOptionsList();
                 // Several infos can share one converter, so the list is de-duplicated.
                 JSONSerialiseInfo.DefaultSettings.Converters = SerialiseInfo.Infos.Values.Select(x => x.jsonConverter).Distinct().ToList();

@@ -37,6 +37,22 @@ namespace SolbeTec.TextEditor
         }
 
         /// <summary>
+        /// The arguments of a built-in (main, American or UK list) or user function; for a name none of those
+        /// holds, the first OnFunctionArgsNotFound listener that knows it answers (e.g. an extension's function).
+        /// Empty when nobody knows the name.
+        /// </summary>
+        public override string GetFunctionArgs(string _name)
+        {
+            if (m_functions.Find(_name, out var args) || m_functionsAmerican.Find(_name, out args) || m_functionsUK.Find(_name, out args))
+                return args;
+            if (m_functionsUser != null)
+                foreach (var set in m_functionsUser.Values)
+                    if (set.Find(_name, out args))
+                        return args;
+            return OnFunctionArgsNotFound.ThrowInterrupt(_found => _found != null, _name) as string ?? string.Empty;
+        }
+
+        /// <summary>
         /// A name is built in if any of the main, American or UK lists holds it; the version found
         /// is discarded.
         /// </summary>
