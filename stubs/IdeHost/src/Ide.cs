@@ -62,15 +62,19 @@ public partial class Ide
     }
 
     /// <summary>
-    /// Runs the frames that follow an input (the GUI's frame events; what a handler puts off to a later frame
-    /// runs in the next).
+    /// Runs the frames that follow an input, about 0.1 s of them (the GUI's frame events, what a handler puts
+    /// off to a later frame, the file requests that completed meanwhile).
     /// </summary>
     private void RunFrames()
     {
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < 20; i++)
         {
+            if (i > 0)
+                Thread.Sleep(5);
             try
             {
+                // The file requests that completed hand their results to their callbacks.
+                SolbeTec.FileAPI.FileSystem.Tick(false);
                 WindowManager.Frame();
             }
             catch (Exception e)
