@@ -24,6 +24,9 @@ public partial class Ide
     private readonly List<ResourceEditor> m_plugins = new();
     private readonly List<string> m_skins = new();
 
+    /// <summary>The user's folder of the IDE (its preferences, layouts); null: the default one.</summary>
+    public string? UserFolder { get; init; }
+
     public Ide(TextWriter output)
     {
         m_out = output;
@@ -32,7 +35,7 @@ public partial class Ide
     public void Start(params string[] pluginsDirectories)
     {
         // The shell's own state: macros, file system, localisation, the preferences kept in the user folder.
-        IDE.Initialise();
+        IDE.Initialise(UserFolder);
         var user = new SignInService();
         IDE.CurrentUser = user;
         CorePlugins.CorePlugins.UpdateFeatureFlags(user.FeatureFlags.ToList(), new List<string>(), user.IsInternalDeveloper);
@@ -63,13 +66,26 @@ public partial class Ide
     }
 
     /// <summary>
-    /// Runs the frames that follow an input (the GUI's frame events; what a handler puts off to a later frame
-    /// runs in the next).
+    /// Runs the frames that follow an input, about 0.1 s of them (the GUI's frame events, what a handler puts
+    /// off to a later frame, the file requests that completed meanwhile).
     /// </summary>
-    private static void RunFrames()
+    private void RunFrames()
     {
-        for (int i = 0; i < 3; i++)
-            WindowManager.Frame();
+        for (int i = 0; i < 20; i++)
+        {
+            if (i > 0)
+                Thread.Sleep(5);
+            try
+            {
+                // The file requests that completed hand their results to their callbacks.
+                SolbeTec.FileAPI.FileSystem.Tick(false);
+                WindowManager.Frame();
+            }
+            catch (Exception e)
+            {
+                m_out.WriteLine($"Error: {e.Message}");
+            }
+        }
     }
 
     private static void LoadBundlesOfType(string type)
@@ -140,8 +156,10 @@ public partial class Ide
         }
     }
 
+    /// <summary>A command table entry: a function answers to its method (a command or event name), or, when it
+    /// names none, to its own name.</summary>
     private static Function ToFunction(CorePlugins.Attributes.PluginFunction f) =>
-        new Function(f.function, f.method, f.description, f.category, f.pType as Type);
+        new Function(f.function, string.IsNullOrEmpty(f.method) ? f.function : f.method, f.description, f.category, f.pType as Type);
 
     public void ReportErrors()
     {
@@ -207,6 +225,8 @@ public partial class Ide
         catch (Exception e)
         {
             m_out.WriteLine($"Command {name} failed: {(e.InnerException ?? e).Message}");
+            if (Environment.GetEnvironmentVariable("IDEHOST_TRACE") == "1")
+                m_out.WriteLine(e);
         }
 
         ReportErrors();
@@ -222,6 +242,9 @@ public partial class Ide
         {
         }
 
+        // The user leaves the IDE: the open project closes and the preferences are written.
+        if (!IDE.Exiting)
+            IDE.Shutdown(false, false, true);
         foreach (var plugin in m_plugins)
             plugin.PluginInterface.Unload();
     }
