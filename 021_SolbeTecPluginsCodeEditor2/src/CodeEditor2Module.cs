@@ -10,7 +10,7 @@ using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Plugins.CodeEditor2.Model;
 using SolbeTec.Resources;
 using SolbeTec.Utils;
-using SolbeTec.Utils.SearchReplace;
+using static SolbeTec.Utils.SearchReplace;
 
 namespace SolbeTec.Plugins.CodeEditor2
 {

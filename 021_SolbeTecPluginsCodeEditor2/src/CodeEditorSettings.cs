@@ -4,7 +4,7 @@ using System.Linq;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.GUI.Gadgets;
-using static SolbeTec.GUI.Gadgets.ConfirmDialog;
+using static SolbeTec.ConfirmDialog;
 
 namespace SolbeTec.Plugins.CodeEditor2
 {
@@ -184,83 +184,83 @@ namespace SolbeTec.Plugins.CodeEditor2
 		/// Marked RestartRequired, so a change is not expected to take effect in the running
 		/// session.
 		/// </summary>
-		[Prefs(PreferenceNamespace + ".Enabled", 1, "Enabled", "", ePrefType.CheckBox | ePrefType.RestartRequired, null, null, "CE1HotkeyChordResetConfirm", null, FeatureFlag = "code-editor")]
+		[Prefs(PreferenceNamespace + ".Enabled", 1, "Enabled", "", ePrefType.boolean | ePrefType.RestartRequired, null, null, "CE1HotkeyChordResetConfirm", null, FeatureFlag = "code-editor")]
 		public bool Enabled { get; set; }
 
 
-		[Prefs(PreferenceNamespace + ".OpenAssetInInspector", 2, "Open Asset in Inspector when Editor is opened.", "codeeditor_openassetininspector", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".OpenAssetInInspector", 2, "Open Asset in Inspector when Editor is opened.", "codeeditor_openassetininspector", ePrefType.boolean)]
 		public bool OpenAssetInInspector { get; set; }
 
-		[Prefs(PreferenceNamespace + ".DebuggerMakesDocumentsReadOnly", 3, "Lock Documents when Debugger is Active.", "codeeditor_debuggermakesdocumentsreadonly", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".DebuggerMakesDocumentsReadOnly", 3, "Lock Documents when Debugger is Active.", "codeeditor_debuggermakesdocumentsreadonly", ePrefType.boolean)]
 		public bool DebuggerMakesDocumentsReadOnly { get; set; }
 
-		[Prefs(PreferenceNamespace + ".DefaultDeleteDocumentChoice", 4, "Default Delete Document Choice", "codeeditor_defaultdeletedocumentbehavior", ePrefType.EnumPopup, false, false)]
+		[Prefs(PreferenceNamespace + ".DefaultDeleteDocumentChoice", 4, "Default Delete Document Choice", "codeeditor_defaultdeletedocumentbehavior", ePrefType.Enum, false, false)]
 		public eStandardConfirmPreference DefaultDeleteDocumentBehavior { get; set; }
 
 		/// <summary>
 		/// Order 100 opens the "Editor View" group, and entries 101 to 104 appear under it. The
 		/// bool value itself is never read.
 		/// </summary>
-		[Prefs(PreferenceNamespace + ".Label_EditorView", 100, "Editor View", "TextEditor_Options_Label_EditorView", ePrefType.Label)]
+		[Prefs(PreferenceNamespace + ".Label_EditorView", 100, "Editor View", "TextEditor_Options_Label_EditorView", ePrefType.label)]
 		public bool __Label_EditorView { get; set; } // Preference does not work unless returning something
 
-		[Prefs(PreferenceNamespace + ".NavigationOrientation", 101, "Navigation Orientation", "codeeditor_navigationorientation", ePrefType.EnumPopup, false, false)]
+		[Prefs(PreferenceNamespace + ".NavigationOrientation", 101, "Navigation Orientation", "codeeditor_navigationorientation", ePrefType.Enum, false, false)]
 		public eCodeEditorSnappableWidgetOrientation NavigationOrientation { get; set; }
 
-		[Prefs(PreferenceNamespace + ".MultiDocumentMode", 102, "Show all documents in single view", "codeeditor_multidocumentmode", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".MultiDocumentMode", 102, "Show all documents in single view", "codeeditor_multidocumentmode", ePrefType.boolean)]
 		public bool MultiDocumentMode { get; set; }
 
-		[Prefs(PreferenceNamespace + ".PrecedingPadLines", 103, "Padding lines preceding Document", "codeeditor_preceding_pad_lines", ePrefType.Int, 0)]
+		[Prefs(PreferenceNamespace + ".PrecedingPadLines", 103, "Padding lines preceding Document", "codeeditor_preceding_pad_lines", ePrefType.text_int, 0)]
 		public int PrecedingPadLines { get; set; }
 
-		[Prefs(PreferenceNamespace + ".FollowingPadLines", 104, "Padding lines following Document", "codeeditor_following_pad_lines", ePrefType.Int, 0)]
+		[Prefs(PreferenceNamespace + ".FollowingPadLines", 104, "Padding lines following Document", "codeeditor_following_pad_lines", ePrefType.text_int, 0)]
 		public int FollowingPadLines { get; set; }
 
 		/// <summary>
 		/// Has no order number, so it is stored with the other preferences but not listed in any
 		/// group.
 		/// </summary>
-		[HiddenPref(PreferenceNamespace + ".ZoomFactor", "Zoom Factor", "codeeditor_zoom_factor", ePrefType.Float)]
+		[HiddenPref(PreferenceNamespace + ".ZoomFactor", "Zoom Factor", "codeeditor_zoom_factor", ePrefType.text_float)]
 		public float ZoomFactor { get; set; }
 
 
-		[Prefs(PreferenceNamespace + ".Label_Gutter", 200, "Gutter", "TextEditor_Options_Label_Gutter", ePrefType.Label)]
+		[Prefs(PreferenceNamespace + ".Label_Gutter", 200, "Gutter", "TextEditor_Options_Label_Gutter", ePrefType.label)]
 		public bool __Label_Gutter { get; set; } // Preference does not work unless returning something
 
-		[Prefs(PreferenceNamespace + ".ShowLineNumbers", 201, "Show line numbers", "codeeditor_showlinenumbers", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".ShowLineNumbers", 201, "Show line numbers", "codeeditor_showlinenumbers", ePrefType.boolean)]
 		public bool ShowLineNumbers { get; set; }
 
 
-		[Prefs(PreferenceNamespace + ".Label_Scrollbars", 300, "Scrollbars", "TextEditor_Options_Label_Scrollbars", ePrefType.Label)]
+		[Prefs(PreferenceNamespace + ".Label_Scrollbars", 300, "Scrollbars", "TextEditor_Options_Label_Scrollbars", ePrefType.label)]
 		public bool __Label_Scrollbars { get; set; } // Preference does not work unless returning something
 
-		[Prefs(PreferenceNamespace + ".VerticalScrollBarMode", 301, "Scrollbar Mode", "codeeditor_scrollbar_mode", ePrefType.EnumPopup)]
+		[Prefs(PreferenceNamespace + ".VerticalScrollBarMode", 301, "Scrollbar Mode", "codeeditor_scrollbar_mode", ePrefType.Enum)]
 		public eScrollBarMode VerticalScrollBarMode { get; set; }
 
-		[Prefs(PreferenceNamespace + ".VerticalScrollBarShowPreviewTooltip", 302, "Show preview tooltip in vertical scrollbar", "codeeditor_scrollbar_show_preview", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".VerticalScrollBarShowPreviewTooltip", 302, "Show preview tooltip in vertical scrollbar", "codeeditor_scrollbar_show_preview", ePrefType.boolean)]
 		public bool VerticalScrollBarShowPreviewTooltip { get; set; }
 
-		[Prefs(PreferenceNamespace + ".VerticalScrollBarShowDiagnostics", 303, "Show diagnostics in scrollbar", "codeeditor_scrollbar_show_diagnostics", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".VerticalScrollBarShowDiagnostics", 303, "Show diagnostics in scrollbar", "codeeditor_scrollbar_show_diagnostics", ePrefType.boolean)]
 		public bool VerticalScrollBarShowDiagnostics { get; set; }
 
-		[Prefs(PreferenceNamespace + ".AllowOverscroll", 303, "Allow overscroll", "codeeditor_overscroll", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".AllowOverscroll", 303, "Allow overscroll", "codeeditor_overscroll", ePrefType.boolean)]
 		public bool AllowOverscroll { get; set; }
 
-		[Prefs(PreferenceNamespace + ".StickyHeaderForDocuments", 305, "Show Sticky Headers for Documents", "codeeditor_stickyheader_documents", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".StickyHeaderForDocuments", 305, "Show Sticky Headers for Documents", "codeeditor_stickyheader_documents", ePrefType.boolean)]
 		public bool StickyHeaderForDocuments { get; set; }
 
-		[Prefs(PreferenceNamespace + ".StickyHeaderForStatements", 306, "Show Sticky Headers for Statements", "codeeditor_stickyheader_statements", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".StickyHeaderForStatements", 306, "Show Sticky Headers for Statements", "codeeditor_stickyheader_statements", ePrefType.boolean)]
 		public bool StickyHeaderForStatements { get; set; }
 
 
-		[Prefs(PreferenceNamespace + ".Label_Editor", 400, "Editor", "TextEditor_Options_Label_Editor", ePrefType.Label)]
+		[Prefs(PreferenceNamespace + ".Label_Editor", 400, "Editor", "TextEditor_Options_Label_Editor", ePrefType.label)]
 		public bool __Label_Editor { get; set; } // Preference does not work unless returning something
 
 		/// <summary>
 		/// The setter writes a global font setting as well as the field. Whichever instance assigns
 		/// last decides the tab width used by text rendering.
 		/// </summary>
-		[Prefs(PreferenceNamespace + ".TabSize", 401, "Tab size", "codeeditor_tabsize", ePrefType.Int, 1)]
+		[Prefs(PreferenceNamespace + ".TabSize", 401, "Tab size", "codeeditor_tabsize", ePrefType.text_int, 1)]
 		public int TabSize
 		{
 			get => tabSize;
@@ -271,77 +271,77 @@ namespace SolbeTec.Plugins.CodeEditor2
 			}
 		}
 
-		[Prefs(PreferenceNamespace + ".TabType", 402, "Tab Type", "codeeditor_tabtype", ePrefType.EnumPopup)]
+		[Prefs(PreferenceNamespace + ".TabType", 402, "Tab Type", "codeeditor_tabtype", ePrefType.Enum)]
 		public eTabType TabType { get; set; }
 
-		[Prefs(PreferenceNamespace + ".DetectTabType", 403, "Detect Tab Type", "codeeditor_detecttabtype", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".DetectTabType", 403, "Detect Tab Type", "codeeditor_detecttabtype", ePrefType.boolean)]
 		public bool DetectTabType { get; set; }
 
-		[Prefs(PreferenceNamespace + ".ShowIndentGuide", 404, "Show indent guide", "codeeditor_showindentguide", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".ShowIndentGuide", 404, "Show indent guide", "codeeditor_showindentguide", ePrefType.boolean)]
 		public bool ShowIndentGuide { get; set; }
 
-		[Prefs(PreferenceNamespace + ".ShowWhitespace", 405, "Show whitespace", "codeeditor_showwhitespace", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".ShowWhitespace", 405, "Show whitespace", "codeeditor_showwhitespace", ePrefType.boolean)]
 		public bool ShowWhitespace { get; set; }
 
-		[Prefs(PreferenceNamespace + ".ShowRainbowBrackets", 406, "Show rainbow brackets", "codeeditor_showrainbowbrackets", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".ShowRainbowBrackets", 406, "Show rainbow brackets", "codeeditor_showrainbowbrackets", ePrefType.boolean)]
 		public bool ShowRainbowBrackets { get; set; }
 
-		[Prefs(PreferenceNamespace + ".HighlightCursorLine", 407, "Highlight line caret is on", "codeeditor_highlightcursorline", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".HighlightCursorLine", 407, "Highlight line caret is on", "codeeditor_highlightcursorline", ePrefType.boolean)]
 		public bool HighlightCursorLine { get; set; }
 
-		[Prefs(PreferenceNamespace + ".HighlightSelectionMatches", 408, "Highlight words which match selection", "codeeditor_highlightselectionmatches", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".HighlightSelectionMatches", 408, "Highlight words which match selection", "codeeditor_highlightselectionmatches", ePrefType.boolean)]
 		public bool HighlightSelectionMatches { get; set; }
 
-		[Prefs(PreferenceNamespace + ".HighlightSymbolPairsMatches", 409, "Highlight symbol pairs", "codeeditor_highlightsymbolpairmatches", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".HighlightSymbolPairsMatches", 409, "Highlight symbol pairs", "codeeditor_highlightsymbolpairmatches", ePrefType.boolean)]
 		public bool HighlightSymbolPairsMatches { get; set; }
 
 
-		[Prefs(PreferenceNamespace + ".Label_Editing", 500, "Editing", "TextEditor_Options_Label_Editing", ePrefType.Label)]
+		[Prefs(PreferenceNamespace + ".Label_Editing", 500, "Editing", "TextEditor_Options_Label_Editing", ePrefType.label)]
 		public bool __Label_Editing { get; set; } // Preference does not work unless returning something
 
-		[Prefs(PreferenceNamespace + ".AutoFillJsDoc", 501, "Autofill jsdoc header comments", "codeeditor_autofilljsdoc", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".AutoFillJsDoc", 501, "Autofill jsdoc header comments", "codeeditor_autofilljsdoc", ePrefType.boolean)]
 		public bool AutoFillJsDoc { get; set; }
 
-		[Prefs(PreferenceNamespace + ".AutoExtendMultilineComments", 502, "Auto extend multiline comments on new line", "codeeditor_extendmultilinecomments", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".AutoExtendMultilineComments", 502, "Auto extend multiline comments on new line", "codeeditor_extendmultilinecomments", ePrefType.boolean)]
 		public bool AutoExtendMultilineComments { get; set; }
 
-		[Prefs(PreferenceNamespace + ".AutoInsertBraces", 503, "Auto insert braces", "codeeditor_autoinsertbraces", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".AutoInsertBraces", 503, "Auto insert braces", "codeeditor_autoinsertbraces", ePrefType.boolean)]
 		public bool AutoInsertBraces { get; set; }
 
-		[Prefs(PreferenceNamespace + ".AllowOverwriteMode", 504, "Allow Overwrite Mode", "codeeditor_allow_overwritemode", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".AllowOverwriteMode", 504, "Allow Overwrite Mode", "codeeditor_allow_overwritemode", ePrefType.boolean)]
 		public bool AllowOverwriteMode { get; set; }
 
-		[Prefs(PreferenceNamespace + ".IndentMode", 505, "Auto Indent Mode", "codeeditor_indentmode", ePrefType.EnumPopup)]
+		[Prefs(PreferenceNamespace + ".IndentMode", 505, "Auto Indent Mode", "codeeditor_indentmode", ePrefType.Enum)]
 		public eIndentMode IndentMode { get; set; }
 
-		[Prefs(PreferenceNamespace + ".AllowSelectionDragAndDrop", 507, "Allow selected text to be dragged and dropped", "codeeditor_selectiondraganddrop", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".AllowSelectionDragAndDrop", 507, "Allow selected text to be dragged and dropped", "codeeditor_selectiondraganddrop", ePrefType.boolean)]
 		public bool AllowSelectionDragAndDrop { get; set; }
 
-		[Prefs(PreferenceNamespace + ".AutoTrimLeadingWhitespaceOnBackspace", 508, "Trim leading whitespace on backspace", "codeeditor_autotrimwhitespaceonbackspace", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".AutoTrimLeadingWhitespaceOnBackspace", 508, "Trim leading whitespace on backspace", "codeeditor_autotrimwhitespaceonbackspace", ePrefType.boolean)]
 		public bool AutoTrimLeadingWhitespaceOnBackspace { get; set; }
 
-		[Prefs(PreferenceNamespace + ".AutoInsertWhitespaceOnLineJoin", 509, "Insert separating whitespace when joining lines", "codeeditor_autoinsertseparatingwhitespace", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".AutoInsertWhitespaceOnLineJoin", 509, "Insert separating whitespace when joining lines", "codeeditor_autoinsertseparatingwhitespace", ePrefType.boolean)]
 		public bool AutoInsertWhitespaceOnLineJoin { get; set; }
 
-		[Prefs(PreferenceNamespace + ".UseStrictSelectionCommenting", 510, "Prefer strict commenting of selected text over commenting selected lines", "codeeditor_usestrictselectioncommenting", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".UseStrictSelectionCommenting", 510, "Prefer strict commenting of selected text over commenting selected lines", "codeeditor_usestrictselectioncommenting", ePrefType.boolean)]
 		public bool UseStrictSelectionCommenting { get; set; }
 
 		/// <summary>
 		/// A negative value means no limit. The default is 200.
 		/// </summary>
-		[Prefs(PreferenceNamespace + ".UndoStackSize", 599, "Undo/Redo stack limit (<0 unlimited)", "codeeditor_undostacksize", ePrefType.Int)]
+		[Prefs(PreferenceNamespace + ".UndoStackSize", 599, "Undo/Redo stack limit (<0 unlimited)", "codeeditor_undostacksize", ePrefType.text_int)]
 		public int UndoStackSize { get; set; }
 
-		[Prefs(PreferenceNamespace + ".Label_CodeCompletion", 700, "Scrollbars", "TextEditor_Options_Label_CodeCompletion", ePrefType.Label)]
+		[Prefs(PreferenceNamespace + ".Label_CodeCompletion", 700, "Scrollbars", "TextEditor_Options_Label_CodeCompletion", ePrefType.label)]
 		public bool __Label_CodeCompletion { get; set; } // Preference does not work unless returning something
 
-		[Prefs(PreferenceNamespace + ".EnableEagerCodeCompletionInvocationOnWhitespace", 701, "Invoke Code Completion List in contextually appropriate locations after Spacebar", "codeeditor_enableeagercodecompletioninvocationonwhitespace", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".EnableEagerCodeCompletionInvocationOnWhitespace", 701, "Invoke Code Completion List in contextually appropriate locations after Spacebar", "codeeditor_enableeagercodecompletioninvocationonwhitespace", ePrefType.boolean)]
 		public bool EnableEagerCodeCompletionInvocationOnWhitespace { get; set; }
 
-		[Prefs(PreferenceNamespace + ".EnableEagerCodeCompletionInvocationOnBrace", 702, "Invoke Code Completion List when typing function call arguments", "codeeditor_enableeagercodecompletioninvocationonbrace", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".EnableEagerCodeCompletionInvocationOnBrace", 702, "Invoke Code Completion List when typing function call arguments", "codeeditor_enableeagercodecompletioninvocationonbrace", ePrefType.boolean)]
 		public bool EnableEagerCodeCompletionInvocationOnBrace { get; set; }
 
-		[Prefs(PreferenceNamespace + ".EnableEagerParameterTooltipWhenTextCursorInArguments", 703, "Always show Parameter Tooltip when Text Cursor is inside a function call's arguments", "codeeditor_enableeagerparametertooltipwhentextcursorinarguments", ePrefType.Check)]
+		[Prefs(PreferenceNamespace + ".EnableEagerParameterTooltipWhenTextCursorInArguments", 703, "Always show Parameter Tooltip when Text Cursor is inside a function call's arguments", "codeeditor_enableeagerparametertooltipwhentextcursorinarguments", ePrefType.boolean)]
 		public bool EnableEagerParameterTooltipWhenTextCursorInArguments { get; set; }
 
 		/// <summary>

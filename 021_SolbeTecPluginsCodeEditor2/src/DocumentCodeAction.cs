@@ -26,7 +26,7 @@ public sealed class DocumentCodeAction
     public string Configure { get; init; }
 
     internal CodeAction CodeAction { get; set; }
-    internal Command Command => CodeAction?.Command;
+    internal OmniSharp.Extensions.LanguageServer.Protocol.Models.Command Command => CodeAction?.Command;
     internal WorkspaceEdit Edit => CodeAction?.Edit;
 
     private DocumentCodeAction(LspClient client)

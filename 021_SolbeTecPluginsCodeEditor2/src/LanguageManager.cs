@@ -10,7 +10,6 @@ using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 using SolbeTec.Core.Utils;
 using SolbeTec.FileAPI;
 using SolbeTec.GUI;
-using SolbeTec.Packages;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Plugins.CodeEditor2.Model;
 using SolbeTec.Resources;

@@ -23,7 +23,6 @@ using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Plugins.CodeEditor2.Model;
 using SolbeTec.Plugins.CodeEditor2.TextMate;
 using SolbeTec.Resources;
-using SolbeTec.Runtime;
 using SolbeTec.TextEditor;
 using Log = SolbeTec.Core.Utils.Log;
 using Range = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
@@ -1160,7 +1159,7 @@ public sealed partial class LspClient
 		}
 	}
 
-	public async Task ExecuteCommand(Command? command)
+	public async Task ExecuteCommand(OmniSharp.Extensions.LanguageServer.Protocol.Models.Command? command)
 	{
 		if (command is null)
 			return;

@@ -1,6 +1,5 @@
 using System;
 using SolbeTec.Core.Utils.Preferences;
-using SolbeTec.Preferences;
 
 namespace SolbeTec.Plugins.CodeEditor2;
 
@@ -13,57 +12,57 @@ public class NamingRuleDatabase
     /// <summary>
     /// Label-type entry; the bool value is not used by this class.
     /// </summary>
-    [Prefs(nameof(GM2017HelpLabel), 0, "GM2017 Help Label", "Feather_GM2017Help", ePrefType.Label)]
+    [Prefs(nameof(GM2017HelpLabel), 0, "GM2017 Help Label", "Feather_GM2017Help", ePrefType.label)]
     public bool GM2017HelpLabel {get; set;}
-    [Prefs("NameBlocklist", 1, "Identifier Blocklist", "Feather_NameBlocklist", "intellisense", ePrefType.String)]
+    [Prefs("NameBlocklist", 1, "Identifier Blocklist", "Feather_NameBlocklist", "intellisense", ePrefType.text_string)]
     public string Blocklist {get; set;}
-    [Prefs("InstanceVariableNameRule", 2, "Instance Variable Naming Rule", "Feather_InstanceVariable", "intellisense", ePrefType.Object)]
+    [Prefs("InstanceVariableNameRule", 2, "Instance Variable Naming Rule", "Feather_InstanceVariable", "intellisense", ePrefType.children)]
     public NamingRule InstanceVariable {get; set;}
-    [Prefs("LocalVariableNameRule", 3, "Local Variable Naming Rule", "Feather_LocalVariable", "intellisense", ePrefType.Object)]
+    [Prefs("LocalVariableNameRule", 3, "Local Variable Naming Rule", "Feather_LocalVariable", "intellisense", ePrefType.children)]
     public NamingRule LocalVariable {get; set;}
-    [Prefs("ParamVariableNameRule", 4, "Function Parameter Naming Rule", "Feather_ParamVariable", "intellisense", ePrefType.Object)]
+    [Prefs("ParamVariableNameRule", 4, "Function Parameter Naming Rule", "Feather_ParamVariable", "intellisense", ePrefType.children)]
     public NamingRule ParamVariable {get; set;}
-    [Prefs("EnumNameRule", 5, "Enum Naming Rule", "Feather_Enum", "intellisense", ePrefType.Object)]
+    [Prefs("EnumNameRule", 5, "Enum Naming Rule", "Feather_Enum", "intellisense", ePrefType.children)]
     public NamingRule Enum {get; set;}
-    [Prefs("EnumMemberNameRule", 6, "Enum Member Naming Rule", "Feather_EnumMember", "intellisense", ePrefType.Object)]
+    [Prefs("EnumMemberNameRule", 6, "Enum Member Naming Rule", "Feather_EnumMember", "intellisense", ePrefType.children)]
     public NamingRule EnumMember {get; set;}
-    [Prefs("MacroNameRule", 7, "Macro Naming Rule", "Feather_Macro", "intellisense", ePrefType.Object)]
+    [Prefs("MacroNameRule", 7, "Macro Naming Rule", "Feather_Macro", "intellisense", ePrefType.children)]
     public NamingRule Macro {get; set;}
-    [Prefs("FunctionNameRule", 8, "Function Naming Rule", "Feather_Function", "intellisense", ePrefType.Object)]
+    [Prefs("FunctionNameRule", 8, "Function Naming Rule", "Feather_Function", "intellisense", ePrefType.children)]
     public NamingRule Function {get; set;}
-    [Prefs("ConstructorFunctionNameRule", 9, "Constructor Function Naming Rule", "Feather_ConstructorFunction", "intellisense", ePrefType.Object)]
+    [Prefs("ConstructorFunctionNameRule", 9, "Constructor Function Naming Rule", "Feather_ConstructorFunction", "intellisense", ePrefType.children)]
     public NamingRule ConstructorFunction {get; set;}
-    [Prefs("AnimationCurveNameRule", 10, "Animation Curve Naming Rule", "Feather_AnimationCurve", "intellisense", ePrefType.Object)]
+    [Prefs("AnimationCurveNameRule", 10, "Animation Curve Naming Rule", "Feather_AnimationCurve", "intellisense", ePrefType.children)]
     public NamingRule AnimationCurve {get; set;}
-    [Prefs("SpriteNameRule", 130, "Sprite Naming Rule", "Feather_Sprite", "intellisense", ePrefType.Object)]
+    [Prefs("SpriteNameRule", 130, "Sprite Naming Rule", "Feather_Sprite", "intellisense", ePrefType.children)]
     public NamingRule Sprite {get; set;}
-    [Prefs("TileSetNameRule", 140, "TileSet Naming Rule", "Feather_TileSet", "intellisense", ePrefType.Object)]
+    [Prefs("TileSetNameRule", 140, "TileSet Naming Rule", "Feather_TileSet", "intellisense", ePrefType.children)]
     public NamingRule TileSet {get; set;}
-    [Prefs("SoundNameRule", 120, "Sound Naming Rule", "Feather_Sound", "intellisense", ePrefType.Object)]
+    [Prefs("SoundNameRule", 120, "Sound Naming Rule", "Feather_Sound", "intellisense", ePrefType.children)]
     public NamingRule Sound {get; set;}
-    [Prefs("PathNameRule", 70, "Path Naming Rule", "Feather_Path", "intellisense", ePrefType.Object)]
+    [Prefs("PathNameRule", 70, "Path Naming Rule", "Feather_Path", "intellisense", ePrefType.children)]
     public NamingRule Path {get; set;}
-    [Prefs("ScriptNameRule", 90, "Script Naming Rule", "Feather_Script", "intellisense", ePrefType.Object)]
+    [Prefs("ScriptNameRule", 90, "Script Naming Rule", "Feather_Script", "intellisense", ePrefType.children)]
     public NamingRule Script {get; set;}
-    [Prefs("ShaderNameRule", 110, "Shader Naming Rule", "Feather_Shader", "intellisense", ePrefType.Object)]
+    [Prefs("ShaderNameRule", 110, "Shader Naming Rule", "Feather_Shader", "intellisense", ePrefType.children)]
     public NamingRule Shader {get; set;}
-    [Prefs("FontNameRule", 30, "Font Naming Rule", "Feather_Font", "intellisense", ePrefType.Object)]
+    [Prefs("FontNameRule", 30, "Font Naming Rule", "Feather_Font", "intellisense", ePrefType.children)]
     public NamingRule Font {get; set;}
-    [Prefs("TimelineNameRule", 150, "Timeline Naming Rule", "Feather_Timeline", "intellisense", ePrefType.Object)]
+    [Prefs("TimelineNameRule", 150, "Timeline Naming Rule", "Feather_Timeline", "intellisense", ePrefType.children)]
     public NamingRule Timeline {get; set;}
-    [Prefs("ObjectNameRule", 50, "Object Naming Rule", "Feather_Object", "intellisense", ePrefType.Object)]
+    [Prefs("ObjectNameRule", 50, "Object Naming Rule", "Feather_Object", "intellisense", ePrefType.children)]
     public NamingRule Object {get; set;}
-    [Prefs("RoomNameRule", 80, "Room Naming Rule", "Feather_Room", "intellisense", ePrefType.Object)]
+    [Prefs("RoomNameRule", 80, "Room Naming Rule", "Feather_Room", "intellisense", ePrefType.children)]
     public NamingRule Room {get; set;}
-    [Prefs("SequenceNameRule", 100, "Sequence Naming Rule", "Feather_Sequence", "intellisense", ePrefType.Object)]
+    [Prefs("SequenceNameRule", 100, "Sequence Naming Rule", "Feather_Sequence", "intellisense", ePrefType.children)]
     public NamingRule Sequence {get; set;}
-    [Prefs("ParticleSystemNameRule", 60, "Particle System Naming Rule", "Feather_ParticleSystem", "intellisense", ePrefType.Object)]
+    [Prefs("ParticleSystemNameRule", 60, "Particle System Naming Rule", "Feather_ParticleSystem", "intellisense", ePrefType.children)]
     public NamingRule ParticleSystem {get; set;}
-    [Prefs("ExtensionNameRule", 20, "Extension Naming Rule", "Feather_Extension", "intellisense", ePrefType.Object)]
+    [Prefs("ExtensionNameRule", 20, "Extension Naming Rule", "Feather_Extension", "intellisense", ePrefType.children)]
     public NamingRule Extension {get; set;}
-    [Prefs("NotesNameRule", 40, "Notes Naming Rule", "Feather_Notes", "intellisense", ePrefType.Object)]
+    [Prefs("NotesNameRule", 40, "Notes Naming Rule", "Feather_Notes", "intellisense", ePrefType.children)]
     public NamingRule Notes {get; set;}
-    [Prefs("OtherResourceNameRule", 160, "Other Resource Naming Rule", "Feather_OtherResource", "intellisense", ePrefType.Object)]
+    [Prefs("OtherResourceNameRule", 160, "Other Resource Naming Rule", "Feather_OtherResource", "intellisense", ePrefType.children)]
     public NamingRule OtherResource {get; set;}
     
     /// <summary>
@@ -206,11 +205,11 @@ public class NamingRule
 
     [Prefs("NameStyle", "Naming Style", "Feather_NamingStyle", "intellisense", ePrefType.Enum)]
     public NameStyle Style { get; set; }
-    [Prefs(nameof(Prefix), "Prefix", "Feather_NamingPrefix", "intellisense", ePrefType.String)]
+    [Prefs(nameof(Prefix), "Prefix", "Feather_NamingPrefix", "intellisense", ePrefType.text_string)]
     public string Prefix { get; set; }
-    [Prefs(nameof(Suffix), "Suffix", "Feather_NamingSuffix", "intellisense", ePrefType.String)]
+    [Prefs(nameof(Suffix), "Suffix", "Feather_NamingSuffix", "intellisense", ePrefType.text_string)]
     public string Suffix { get; set; }
-    [Prefs(nameof(PreserveUnderscores), "PreserveUnderscores", "Feather_NamingPreserveUnderscores", "intellisense", ePrefType.Bool)]
+    [Prefs(nameof(PreserveUnderscores), "PreserveUnderscores", "Feather_NamingPreserveUnderscores", "intellisense", ePrefType.boolean)]
     public bool PreserveUnderscores { get; set; }
 
     /// <summary>

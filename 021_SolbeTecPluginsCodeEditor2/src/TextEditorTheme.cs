@@ -5,8 +5,6 @@ using SharpFont;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Plugins.CodeEditor2.TextMate;
-using Command = SolbeTec.KeyboardShortcuts.Command;
-using Utils_Project = SolbeTec.Utils.Project;
 
 namespace SolbeTec.Plugins.CodeEditor2
 {
@@ -18,12 +16,12 @@ namespace SolbeTec.Plugins.CodeEditor2
         /// </summary>
         public const string ThemeNamespace = "cloud.Code Editor 2.Theme";
 
-        [Prefs("cloud.Code Editor 2.Theme.font", 1, "Font", "codeeditor_font", ePrefType.FontFaceInfo)]
+        [Prefs("cloud.Code Editor 2.Theme.font", 1, "Font", "codeeditor_font", ePrefType.font)]
         public FontFaceInfo Font { get; set; }
 
         private string themeName;
 
-        [Prefs("cloud.Code Editor 2.Theme.themeName", 4, "Theme", "codeeditor_theme", ePrefType.Theme)]
+        [Prefs("cloud.Code Editor 2.Theme.themeName", 4, "Theme", "codeeditor_theme", ePrefType.combobox_string)]
         public string ThemeName
         {
             get => themeName;
@@ -50,7 +48,7 @@ namespace SolbeTec.Plugins.CodeEditor2
 
         public TextEditorTheme()
         {
-            Graphics.Text.HbFontManager.ResolvePlatformSpecificMonospaceFont(out string face, out int size);
+            global::Graphics.Text.HbFontManager.ResolvePlatformSpecificMonospaceFont(out string face, out int size);
             this.Font = new FontFaceInfo
             {
                 Face = face,
@@ -61,7 +59,7 @@ namespace SolbeTec.Plugins.CodeEditor2
             this.ThemeName = TextMate.TextMateThemeManager.Default.Name;
         }
 
-        public void MatchRule(IReadOnlyList<string> path, out Colour fgColor, out Colour bgColor, out Graphics.Text.HbFontFace font, out FontStyle fontStyle)
+        public void MatchRule(IReadOnlyList<string> path, out Colour fgColor, out Colour bgColor, out global::Graphics.Text.HbFontFace font, out FontStyle fontStyle)
         {
             StyleAttributes style = TmTheme.Match(path);
 
@@ -81,14 +79,14 @@ namespace SolbeTec.Plugins.CodeEditor2
             }
 
             // Tries the styled face, then the plain face, then the default face.
-            font = Graphics.Text.HbFontManager.GetFont(Font.Face, fontStyleFlags);
+            font = global::Graphics.Text.HbFontManager.GetFont(Font.Face, fontStyleFlags);
             if (font == null)
             {
-                font = Graphics.Text.HbFontManager.GetFont(Font.Face);
+                font = global::Graphics.Text.HbFontManager.GetFont(Font.Face);
             }
             if (font == null)
             {
-                font = Graphics.Text.HbFontManager.DefaultFace;
+                font = global::Graphics.Text.HbFontManager.DefaultFace;
             }
             fontStyle = style.FontStyle;
             // Rules without a foreground use the theme's foreground. Background is passed through

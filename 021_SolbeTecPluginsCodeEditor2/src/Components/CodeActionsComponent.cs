@@ -10,10 +10,10 @@ using SolbeTec.Graphics;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Styles;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins.CodeEditor2.GUI;
-using SolbeTec.Plugins.CodeEditor2.Model.Folding;
+using static SolbeTec.Plugins.CodeEditor2.Model.Folding;
 
 namespace SolbeTec.Plugins.CodeEditor2.Components;
 

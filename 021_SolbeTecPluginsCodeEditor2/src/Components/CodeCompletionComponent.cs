@@ -2,9 +2,9 @@ using Core.CoreOS.Input;
 
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2.GUI;
-using SolbeTec.Plugins.CodeEditor2.Model.Folding;
+using static SolbeTec.Plugins.CodeEditor2.Model.Folding;
 
 namespace SolbeTec.Plugins.CodeEditor2.Components;
 

@@ -8,7 +8,7 @@ using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins.CodeEditor2.Buffer;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Plugins.CodeEditor2.Model;
-using SolbeTec.Plugins.CodeEditor2.Model.Folding;
+using static SolbeTec.Plugins.CodeEditor2.Model.Folding;
 using SolbeTec.Plugins.CodeEditor2.Utility;
 using SolbeTec.Timers;
 using SolbeTec.Core.Utils;

@@ -7,7 +7,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
     using SolbeTec.Plugins.CodeEditor2.Buffer;
     using SolbeTec.Plugins.CodeEditor2.GUI;
     using SolbeTec.Plugins.CodeEditor2.Model;
-    using SolbeTec.Plugins.CodeEditor2.Model.Folding;
+    using static SolbeTec.Plugins.CodeEditor2.Model.Folding;
 
     using Colour = Core.Utils.Colour;
     using rect = Core.Utils.rect;

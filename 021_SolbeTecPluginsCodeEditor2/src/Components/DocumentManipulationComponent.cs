@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using Core.CoreOS.Graphics;
 using Core.CoreOS.Input;
 using Newtonsoft.Json.Linq;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
@@ -14,7 +13,6 @@ using SolbeTec.Plugins.CodeEditor2.Model;
 using SolbeTec.Plugins.CodeEditor2.TextMate;
 using SolbeTec.Plugins.CodeEditor2.Utility;
 using SolbeTec.Utils;
-using static SolbeTec.Plugins.CodeEditor2.Globals;
 using KeyMod = Core.CoreOS.Input.KeyModifiers;
 
 namespace SolbeTec.Plugins.CodeEditor2.Components

@@ -14,12 +14,11 @@ using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Plugins.CodeEditor2.Model;
 using SolbeTec.Plugins.CodeEditor2.TextMate;
 using SolbeTec.Resources;
-using SolbeTec.Utils.SearchReplace;
+using static SolbeTec.Utils.SearchReplace;
 
 using Core.CoreOS.Input;
-using Core.CoreOS.Graphics;
 using Core.CoreOS.System;
-using Utils;
+using SolbeTec.Core.Utils;
 using SolbeTec.Plugins.CodeEditor2.Buffer;
 
 namespace SolbeTec.Plugins.CodeEditor2.Components;

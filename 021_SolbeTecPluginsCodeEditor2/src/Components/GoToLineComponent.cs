@@ -4,15 +4,14 @@ using SolbeTec.GUI;
 using SolbeTec.Graphics;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins.CodeEditor2.Buffer;
-using SolbeTec.Plugins.CodeEditor2.Controllers;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Plugins.CodeEditor2.Model;
-using SolbeTec.Plugins.CodeEditor2.Model.Folding;
+using static SolbeTec.Plugins.CodeEditor2.Model.Folding;
 using SolbeTec.Plugins.CodeEditor2.TextMate;
-using WindowManager = SolbeTec.IDE.WindowManager;
+using WindowManager = SolbeTec.GUI.WindowManager;
 
 namespace SolbeTec.Plugins.CodeEditor2.Components
 {

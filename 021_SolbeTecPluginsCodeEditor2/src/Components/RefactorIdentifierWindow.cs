@@ -6,7 +6,7 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Resources;
 

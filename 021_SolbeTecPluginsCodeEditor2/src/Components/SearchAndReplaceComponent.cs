@@ -8,16 +8,16 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins.CodeEditor2.Buffer;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Plugins.CodeEditor2.Model;
-using SolbeTec.Plugins.CodeEditor2.Model.Folding;
+using static SolbeTec.Plugins.CodeEditor2.Model.Folding;
 using SolbeTec.Plugins.CodeEditor2.TextMate;
 using SolbeTec.Utils;
-using SolbeTec.Utils.SearchReplace;
-using WindowManager = SolbeTec.IDE.WindowManager;
+using static SolbeTec.Utils.SearchReplace;
+using WindowManager = SolbeTec.GUI.WindowManager;
 
 namespace SolbeTec.Plugins.CodeEditor2.Components
 {

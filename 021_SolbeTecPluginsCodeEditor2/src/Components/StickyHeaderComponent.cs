@@ -7,7 +7,7 @@ using SolbeTec.Core.Utils;
 using SolbeTec.Graphics;
 using SolbeTec.GUI;
 using SolbeTec.Plugins.CodeEditor2.GUI;
-using SolbeTec.Plugins.CodeEditor2.Model.Folding;
+using static SolbeTec.Plugins.CodeEditor2.Model.Folding;
 using SolbeTec.Resources;
 
 namespace SolbeTec.Plugins.CodeEditor2.Components;

@@ -1,12 +1,11 @@
 using System.Collections.Concurrent;
-using CodeEditor2.TextMate;
+using SolbeTec.Plugins.CodeEditor2.TextMate;
 using Core.CoreOS.Input;
 using OmniSharp.Extensions.LanguageServer.Protocol.Client.Capabilities;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
-using Utils;
+using SolbeTec.Core.Utils;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Plugins.CodeEditor2.GUI;
-using SolbeTec.Plugins.CodeEditor2.LSP;
 using Colour = SolbeTec.Core.Utils.Colour;
 
 namespace SolbeTec.Plugins.CodeEditor2.Components;

@@ -1,10 +1,10 @@
-using CodeEditor2.TextMate;
+using SolbeTec.Plugins.CodeEditor2.TextMate;
 using Graphics;
-using Utils;
+using SolbeTec.Core.Utils;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Graphics;
 using SolbeTec.Plugins.CodeEditor2.Buffer;
-using SolbeTec.Plugins.CodeEditor2.Model.Folding;
+using static SolbeTec.Plugins.CodeEditor2.Model.Folding;
 using Colour = SolbeTec.Core.Utils.Colour;
 
 namespace SolbeTec.Plugins.CodeEditor2.Components;

@@ -3,7 +3,7 @@ using SolbeTec.Plugins.CodeEditor2.Buffer;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Plugins.CodeEditor2.TextMate;
 using SolbeTec.Resources;
-using Command = SolbeTec.Core.Services.Command;
+using Command = SolbeTec.Plugins.Command;
 using System.Linq;
 using System.Collections.Generic;
 using SolbeTec.GUI.Gadgets;
@@ -11,7 +11,7 @@ using SolbeTec.GUI;
 using System;
 using SolbeTec.Plugins.CodeEditor2;
 using SolbeTec.FileAPI;
-using SolbeTec.Utils.SearchReplace;
+using static SolbeTec.Utils.SearchReplace;
 
 namespace SolbeTec.Plugins.CodeEditor2.Drivers
 {

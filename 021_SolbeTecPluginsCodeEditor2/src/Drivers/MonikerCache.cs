@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2.Model;
 using SolbeTec.Resources;
 

@@ -5,12 +5,9 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
-using SolbeTec.Core.Plugins;
-using SolbeTec.Core.Languages;
 using SolbeTec.Core.Utils;
 using OmniSharp.Extensions.LanguageServer.Protocol.Client.Capabilities;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
-using SolbeTec.Core.Resources;
 
 namespace SolbeTec.Plugins.CodeEditor2.GUI
 {

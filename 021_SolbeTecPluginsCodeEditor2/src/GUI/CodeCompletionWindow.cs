@@ -15,7 +15,7 @@ using SolbeTec.Graphics;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Styles;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins.CodeEditor2.Buffer;
 using SolbeTec.Plugins.CodeEditor2.Model;

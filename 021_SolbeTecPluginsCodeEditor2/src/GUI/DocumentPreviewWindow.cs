@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2.Model;
 using SolbeTec.Resources;
 

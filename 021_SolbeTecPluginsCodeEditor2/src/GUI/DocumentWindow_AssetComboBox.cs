@@ -13,13 +13,13 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 {
     public sealed class DocumentWindow_AssetComboBox : ComboBox
     {
-        public Gadgets.FlowGadget AddFlowGadget { get; }
+        public FlowGadget AddFlowGadget { get; }
 
         public override bool ListVisible =>
             assetExplorer != null && !assetExplorer.Closed && !assetExplorer.Destroyed &&
             !assetExplorer.RequestDisabled;
 
-        private Gadgets.Explorer.AssetExplorer assetExplorer;
+        private AssetExplorer assetExplorer;
 
         private static Type[] types;
         private readonly DocumentWorkspace workspace;

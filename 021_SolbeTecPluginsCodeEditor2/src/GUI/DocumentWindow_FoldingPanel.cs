@@ -4,7 +4,6 @@ using Graphics;
 using Graphics.Text;
 
 using SolbeTec.Core.Utils;
-using SolbeTec.Core.Platform;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Graphics;
 using SolbeTec.GUI;

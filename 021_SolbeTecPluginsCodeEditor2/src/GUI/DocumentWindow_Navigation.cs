@@ -1,16 +1,11 @@
 using System;
 using System.Linq;
-using SolbeTec.Core.Diagnostics;
-using SolbeTec.Core.Langs.JavaScript;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Styles;
 using SolbeTec.Resources;
-using SolbeTec.Utils.Extensions;
-using YYGMLParserLibrary;
-using static SolbeTec.Plugins.CodeEditor2.GUI.DocEditHelpers;
 using static SolbeTec.Plugins.CodeEditor2.GUI.DocumentWorkspace;
 
 namespace SolbeTec.Plugins.CodeEditor2.GUI;

@@ -2,12 +2,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Core.CoreOS.Input;
 using SolbeTec.Core.Utils;
-using SolbeTec.Plugins.Common;
 using SolbeTec.Resources;
-using SolbeTec.Resources.CodePublisher2;
+using static SolbeTec.Resources.CodePublisher2;
+using JetBrains.Annotations;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 
 namespace SolbeTec.Plugins.CodeEditor2.GUI
 {

@@ -14,7 +14,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI;
 /// <summary>
 /// Registered as the settings gadget for font preferences whose value is a FontFaceInfo.
 /// </summary>
-[SettingsGadget(ePrefType.Font, typeof(FontFaceInfo))]
+[SettingsGadget(ePrefType.font, typeof(FontFaceInfo))]
 public class FontFaceInfoGadget : Grid, ISettingsGadget
 {
 	/// <summary>

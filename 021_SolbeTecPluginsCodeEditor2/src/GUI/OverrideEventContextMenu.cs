@@ -1,9 +1,9 @@
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Resources;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2;
-using Utils;
+using SolbeTec.Core.Utils;
 
 namespace SolbeTec.Plugins.CodeEditor2.GUI
 {

@@ -6,16 +6,10 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using SolbeTec.GUI.Gadgets.Documents;
-using SolbeTec.GUI.Explorer;
-using SolbeTec.GUI.Utils;
 using SolbeTec.Utils;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
-using SolbeTec.GUI.Debugger;
-using SolbeTec.IO;
-using SolbeTec.IO.Files;
-using SolbeTec.Packages;
 using SolbeTec.Plugins.CodeEditor2.Buffer;
 using SolbeTec.Plugins.CodeEditor2.Components;
 using SolbeTec.Plugins.CodeEditor2.Model;
@@ -25,7 +19,6 @@ using SolbeTec.GUI.Styles;
 using SolbeTec.Graphics;
 using SolbeTec.GUI.Gadgets;
 using Core.CoreOS.Input;
-using Core.CoreOS.Graphics;
 
 namespace SolbeTec.Plugins.CodeEditor2.GUI
 {

@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using SolbeTec.Compiler;
 using SolbeTec.DnD;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
-using SolbeTec.IDE;
-using SolbeTec.IDE.Windows;
+using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Plugins.CodeEditor2.Components;
 using SolbeTec.Plugins.CodeEditor2.Model;
@@ -134,7 +132,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             {
                 // A right click on the position label opens the go-to-line dialog of the active
                 // editor, if it has that component.
-                if (button == Utils.eMouseButtons.Right)
+                if (button == Core.Utils.eMouseButtons.Right)
                 {
                     (window.ActivePanel as TextEditorPanel)?.GetComponent<GoToLineComponent>()?.ShowDialog();
                 }
@@ -193,7 +191,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             base.Destroy();
         }
 
-        private void Window_OnLayoutUpdated(bool _b, Utils.rect _rect, Utils.rect _rect1)
+        private void Window_OnLayoutUpdated(bool _b, Core.Utils.rect _rect, Core.Utils.rect _rect1)
         {
             // Compares against the factor seen on the previous layout pass, so the combo is
             // resynced only after the zoom actually changed.
@@ -212,7 +210,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             }
         }
 
-        private void Language_OnMouseLeave(float _f, float _f1, Utils.eMouseButtons _eMouseButtons)
+        private void Language_OnMouseLeave(float _f, float _f1, Core.Utils.eMouseButtons _eMouseButtons)
         {
             if (!LanguageDropdownEnabled) return;
 
@@ -220,7 +218,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             DirtyLayout();
         }
 
-        private void Language_OnMouseOver(float _f, float _f1, Utils.eMouseButtons _eMouseButtons)
+        private void Language_OnMouseOver(float _f, float _f1, Core.Utils.eMouseButtons _eMouseButtons)
         {
             if (!LanguageDropdownEnabled) return;
 
@@ -228,11 +226,11 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             DirtyLayout();
         }
 
-        private void Language_OnMouseDown(float mousex, float mousey, Utils.eMouseButtons button)
+        private void Language_OnMouseDown(float mousex, float mousey, Core.Utils.eMouseButtons button)
         {
             if (!LanguageDropdownEnabled) return;
 
-            if (button == Utils.eMouseButtons.Right)
+            if (button == Core.Utils.eMouseButtons.Right)
             {
                 var panel = window.ActivePanel as TextEditorPanel;
                 if (panel is null) return;

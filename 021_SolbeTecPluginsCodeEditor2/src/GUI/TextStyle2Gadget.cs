@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Core.CoreOS.FileAPI;
-using Core.CoreOS.Graphics;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.FileAPI;
@@ -11,14 +10,14 @@ using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Gadgets.Settings;
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.Resources;
 using SolbeTec.Plugins.CodeEditor2.TextMate;
 using FontStyle = SolbeTec.Plugins.CodeEditor2.TextMate.FontStyle;
 
 namespace SolbeTec.Plugins.CodeEditor2.GUI;
 
-[SettingsGadget(ePrefType.TEXT, typeof(string))]
+[SettingsGadget(ePrefType.text_string, typeof(string))]
 public class TextStyle2Gadget : Grid, ISettingsGadget
 {
   public ref WeakEventStruct<InputValueChanged> OnValueChanged

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
-using SolbeTec.IDE.Windows.ApplicationMenu;
-using SolbeTec.IDE;
-using SolbeTec.Native.Graphics;
+using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2.Buffer;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Resources;
-using SolbeTec.Core.Serialisation;
-using SolbeTec.Core.Alerts;
 
 namespace SolbeTec.Plugins.CodeEditor2.Model;
 

@@ -3,6 +3,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Model;
 using GMLParserLibrary;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 using WindowManager = SolbeTec.GUI.WindowManager;
+using DocumentLink = SolbeTec.Resources.DocumentLink;
 using System.Linq;
 using Buffer;
 using FileAPI;

@@ -5,9 +5,7 @@ using SolbeTec.Graphics;
 using SolbeTec.GUI.Styles;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Resources;
-using YYBinaryFormat.Events;
 using TextureRef = SolbeTec.Graphics.TextureRef;
-using VisualEffects = YYBinaryFormat.Events.VisualEffects;
 
 namespace SolbeTec.Plugins.CodeEditor2.Utility;
 

@@ -1,6 +1,5 @@
 using System.Globalization;
 using Core.CoreOS.System;
-using SolbeTec.Core.Logging;
 
 namespace SolbeTec.Plugins.CodeEditor2.Utility;
 

@@ -16,6 +16,11 @@ namespace SolbeTec.GUI.Gadgets
 
         public override string DisplayText => SelectedItem;
 
+        /// <summary>Whether the list of items is dropped down.</summary>
+        public virtual bool ListVisible { get; protected set; }
+
+        protected virtual void ToggleListBoxVisibility() => ListVisible = !ListVisible;
+
         public void Select(string _item)
         {
             SelectedIndex = Items.IndexOf(_item);

@@ -4,6 +4,7 @@
 // auto-properties; the user-action methods (Click, Type, Tick, Select... on the gadget types) change
 // the state and raise the same events a user's input raises.
 using SolbeTec.Core.Utils;
+using SolbeTec.GUI.Styles;
 
 namespace SolbeTec.GUI
 {
@@ -46,6 +47,14 @@ namespace SolbeTec.GUI
             LayoutID = new LayoutID(_name);
         }
 
+        /// <summary>The area the gadget's content scrolls in (its own size when it does not scroll).</summary>
+        public virtual rect TotalScrollAreaRect => new rect(0, 0, HorizontalPageSize, VerticalPageSize);
+        public virtual float HorizontalScrollValue { get; set; }
+        public virtual float VerticalScrollValue { get; set; }
+        /// <summary>The visible width and height of the content.</summary>
+        public virtual float HorizontalPageSize => 0;
+        public virtual float VerticalPageSize => 0;
+
         /// <summary>The text the gadget shows (its caption or content); the host lists it.</summary>
         public virtual string DisplayText => null;
 
@@ -59,6 +68,17 @@ namespace SolbeTec.GUI
         }
 
         public void AddChildGadget(GUIBase _gadget) => AddGadget(_gadget);
+
+        /// <summary>Adds the child at the index (at the end for a negative one).</summary>
+        public virtual void AddChildGadget(GUIBase _gadget, int _index)
+        {
+            AddGadget(_gadget);
+            if (_index >= 0 && _index < Gadgets.Count - 1)
+            {
+                Gadgets.Remove(_gadget);
+                Gadgets.Insert(_index, _gadget);
+            }
+        }
 
         public virtual void RemoveGadget(GUIBase _gadget)
         {

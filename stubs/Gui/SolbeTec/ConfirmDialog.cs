@@ -18,6 +18,15 @@ namespace SolbeTec
 
         public delegate void ConfirmDialogResult(eResult _result);
 
+        /// <summary>What a "don't ask again" preference of a confirmation holds: ask, or the answer to give without asking.</summary>
+        public enum eStandardConfirmPreference
+        {
+            Ask,
+            NeverAskYes,
+            NeverAskNo,
+            NeverAskCancel,
+        }
+
         public Button Button_Yes { get; }
         public Button Button_No { get; }
         public Button Button_Cancel { get; }

@@ -7,6 +7,9 @@ namespace SolbeTec.Resources
 
         public string pathToProjectFolder => string.IsNullOrEmpty(pathToYYP) ? pathToYYP : FileIO.FolderName(pathToYYP);
 
+        /// <summary>The folder the project's resource paths are relative to (the .yyp's folder).</summary>
+        public string pathToResourceFolder => pathToProjectFolder;
+
         public void SerialiserSetpathToYYP(string _path)
         {
             ProjectInfo.AddProjectPath(this, _path);

@@ -13,6 +13,9 @@ namespace SolbeTec.Core.Utils.Preferences
 	/// </summary>
 	public static class PreferencesManager
 	{
+		/// <summary>What OnChange hands its listeners: the keys that changed.</summary>
+		public delegate void PreferenceChangeEvent(List<string> _changed);
+
 		private static readonly Dictionary<string, JsonNode> ms_values = new Dictionary<string, JsonNode>();
 
 		/// <summary>The file the preferences are kept in (set by Load).</summary>

@@ -17,6 +17,10 @@ namespace SolbeTec.Core.Utils.Preferences
 		public object[] Parameters { get; }
 		public bool Deprecated { get; set; }
 		public bool Hidden { get; set; }
+		/// <summary>The settings page category the preference is shown under.</summary>
+		public string Category { get; }
+		/// <summary>The feature flag without which the preference is not shown.</summary>
+		public string FeatureFlag { get; set; }
 
 		public Prefs(string _name, string _description, string _localised, ePrefType _gadget_type, params object[] _parameters)
 		{
@@ -29,6 +33,19 @@ namespace SolbeTec.Core.Utils.Preferences
 
 		public Prefs(string _name, int sort_index, string _description, string _localised, ePrefType _gadget_type, params object[] options)
 			: this(_name, _description, _localised, _gadget_type, options)
+		{
+			SortIndex = sort_index;
+		}
+
+		/// <summary>The same description, on a settings page of the category (e.g. "intellisense").</summary>
+		public Prefs(string _name, string _description, string _localised, string _category, ePrefType _gadget_type, params object[] options)
+			: this(_name, _description, _localised, _gadget_type, options)
+		{
+			Category = _category;
+		}
+
+		public Prefs(string _name, int sort_index, string _description, string _localised, string _category, ePrefType _gadget_type, params object[] options)
+			: this(_name, _description, _localised, _category, _gadget_type, options)
 		{
 			SortIndex = sort_index;
 		}

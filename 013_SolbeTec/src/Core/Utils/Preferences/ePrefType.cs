@@ -92,5 +92,8 @@ namespace SolbeTec.Core.Utils.Preferences
         /// kinds to be added.
         /// </summary>
         user_start = 1000,
+
+        /// <summary>A flag added to a kind: a change of the preference takes effect when the IDE restarts.</summary>
+        RestartRequired = 0x10000,
     }
 }

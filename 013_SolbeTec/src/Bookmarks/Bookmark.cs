@@ -1,0 +1,11 @@
+namespace SolbeTec
+{
+    /// <summary>A place the user marked with a numbered bookmark (0 to 9), to go back to.</summary>
+    public class Bookmark
+    {
+        public int _id;
+
+        /// <summary>Whether the bookmark marks the same place as another.</summary>
+        public virtual bool SamePlace(Bookmark _other) => ReferenceEquals(this, _other);
+    }
+}

@@ -1,0 +1,25 @@
+using System.Threading;
+using SolbeTec.Core.Utils.Preferences;
+
+namespace SolbeTec
+{
+    public partial class IDE
+    {
+        private static readonly int ms_mainThreadId = Thread.CurrentThread.ManagedThreadId;
+
+        /// <summary>True on the thread that started the IDE (where its frames and commands run).</summary>
+        public static bool IsMainThread => Thread.CurrentThread.ManagedThreadId == ms_mainThreadId;
+
+        /// <summary>
+        /// Whether the code editor (the feature "code-editor") is the IDE's editor for code: its preference
+        /// "cloud.Code Editor 2.Enabled", on unless the user turned it off.
+        /// </summary>
+        public static bool IsCodeEditor2Enabled => PreferencesManager.Get("cloud.Code Editor 2.Enabled", true);
+
+        /// <summary>The bookmarks the user set in the open documents.</summary>
+        public static IBookmarkManager BookmarkManager { get; set; } = new BookmarkManager();
+
+        /// <summary>True while a game runs under the debugger.</summary>
+        public static bool Debugging { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+// Stands in for the GUI toolkit's grid splitter (SolbeTec.GUI.Gadgets.GridSplitter).
+namespace SolbeTec.GUI.Gadgets
+{
+    public class GridSplitter : GUIBase
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stands in for the GUI toolkit's popup window (SolbeTec.GUI.Gadgets.PopupWindow).
+namespace SolbeTec.GUI.Gadgets
+{
+    public class PopupWindow : Window
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stands in for the GUI toolkit's tab control (SolbeTec.GUI.Gadgets.TabControl).
+namespace SolbeTec.GUI.Gadgets
+{
+    public class TabControl : GUIBase
+    {
+    }
+}

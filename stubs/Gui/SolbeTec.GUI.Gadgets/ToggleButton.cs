@@ -1,0 +1,7 @@
+// Stands in for the GUI toolkit's toggle button (SolbeTec.GUI.Gadgets.ToggleButton).
+namespace SolbeTec.GUI.Gadgets
+{
+    public class ToggleButton : Button
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stands in for the GUI toolkit's layout instance id (SolbeTec.GUI.LayoutInstanceID).
+namespace SolbeTec.GUI
+{
+    public class LayoutInstanceID
+    {
+    }
+}
