@@ -12,6 +12,29 @@ namespace SolbeTec.DnD
 	public class DnDManager
 	{
 		private static readonly List<DnDLibrary> s_libraries = new List<DnDLibrary>();
+		private static readonly Dictionary<string, IDndModule> s_modules = new Dictionary<string, IDndModule>();
+
+		/// <summary>Records the visual editor module that has the document open (null to forget it).</summary>
+		public static void SetModule(string _documentFile, IDndModule _module)
+		{
+			if (_module == null)
+				s_modules.Remove(_documentFile);
+			else
+				s_modules[_documentFile] = _module;
+		}
+
+		/// <summary>The visual editor module that has the document open, or null.</summary>
+		public static IDndModule FindModule(string _documentFile) => _documentFile != null && s_modules.TryGetValue(_documentFile, out var module) ? module : null;
+
+		/// <summary>The GML a visual script's nodes make: each node's code, a line each.</summary>
+		public static string SaveToString(IReadOnlyList<DnDNode> _nodes)
+		{
+			var lines = new List<string>();
+			foreach (var node in _nodes ?? Array.Empty<DnDNode>())
+				if (node?.Action != null && node.Action.Arguments.TryGetValue("code", out var code))
+					lines.Add(code);
+			return string.Join("\n", lines);
+		}
 
 		/// <summary>
 		/// Loads the action libraries for the visual editors: the library file given, or every

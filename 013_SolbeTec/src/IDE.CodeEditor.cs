@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Threading;
+using SolbeTec.Resources;
 using SolbeTec.Core.Utils.Preferences;
 
 namespace SolbeTec
@@ -18,6 +21,21 @@ namespace SolbeTec
 
         /// <summary>The bookmarks the user set in the open documents.</summary>
         public static IBookmarkManager BookmarkManager { get; set; } = new BookmarkManager();
+
+        /// <summary>
+        /// Saves the resources (with the project, as an incremental save does); _onComplete gets whether it worked and the
+        /// resources not saved.
+        /// </summary>
+        public static void SaveSelectedResources(List<ResourceBase> _resources, Action<bool, List<ResourceBase>> _onComplete)
+        {
+            SaveProjectIncremental((_success, _) => _onComplete?.Invoke(_success, _success ? new List<ResourceBase>() : _resources));
+        }
+
+        /// <summary>Whether the feature is on for the user (no development mode in this IDE: the flags decide).</summary>
+        public static bool IsFeatureEnabled(string _featureFlag, bool considerDevelopmentMode) => IsFeatureEnabled(_featureFlag);
+
+        /// <summary>Opens the address in the browser (or, when _external is false, in the IDE).</summary>
+        public static void OpenBrowser(string _url, bool _external) => OpenBrowser(_url);
 
         /// <summary>True while a game runs under the debugger.</summary>
         public static bool Debugging { get; set; }

@@ -24,9 +24,13 @@ namespace SolbeTec
         {
             public GMProject Project { get; }
 
-            public ProjectLoadedMessage(GMProject _project)
+            /// <summary>True when the load converted the project to another format version.</summary>
+            public bool WasVersionChanged { get; }
+
+            public ProjectLoadedMessage(GMProject _project, bool _wasVersionChanged = false)
             {
                 Project = _project;
+                WasVersionChanged = _wasVersionChanged;
             }
         }
 
@@ -41,7 +45,7 @@ namespace SolbeTec
 
         public static WeakEvent<Action> OnUserChanged = new WeakEvent<Action>();
         public static WeakEvent<Action> OnLicenseChanged = new WeakEvent<Action>();
-        public static WeakEvent<Action> OnProjectLoadBegun = new WeakEvent<Action>();
+        public static WeakEvent<Action<string>> OnProjectLoadBegun = new WeakEvent<Action<string>>();
         public static WeakEvent<Action> OnCompleteLayoutRestore = new WeakEvent<Action>();
         public static WeakEvent<Action<bool, Exception>> OnProjectSaved = new WeakEvent<Action<bool, Exception>>();
         /// <summary>Raised by Shutdown (with whether the IDE restarts).</summary>
@@ -116,7 +120,7 @@ namespace SolbeTec
                 CloseProjectImmediate();
 
             IsProjectLoadingComplete = false;
-            OnProjectLoadBegun.Throw();
+            OnProjectLoadBegun.Throw(_projectPath);
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(_projectPath);
 
             // The IDE's resource adapters (of this library and the plugins) go on the resources it loads.

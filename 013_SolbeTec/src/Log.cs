@@ -21,16 +21,63 @@ namespace SolbeTec.Core.Utils
         }
     }
 
+    /// <summary>
+    /// The IDE's console: what is written goes to the program's standard output and to every listener of OnWrite (the
+    /// output windows), with its stream and the key of the writer (an output window clears on CMD_Clear).
+    /// </summary>
     public class StudioConsole {
+        public delegate void WriteEvent(eOutputType _type, eOutputStream _stream, System.Guid _key, object _text);
+
+        /// <summary>The key of a clear: an output window clears its text when it gets it.</summary>
+        public static readonly System.Guid CMD_Clear = new System.Guid("6c1f1f2e-0c3a-4c2e-9b1e-c1ea0000c1ea");
+
+        private static readonly System.Collections.Generic.Dictionary<eOutputStream, System.Guid> ms_keys = new System.Collections.Generic.Dictionary<eOutputStream, System.Guid>();
+
+        public static WeakEvent<WriteEvent> OnWrite { get; } = new WeakEvent<WriteEvent>();
+
+        /// <summary>Set while an output window shows the console.</summary>
+        public static bool HasActiveOutputPanel { get; set; }
+
         public static void WriteLine(string _string) {
             System.Console.WriteLine(_string);
+            OnWrite.Throw(eOutputType.LinedOutput, eOutputStream.Default, GetKey(eOutputStream.Default), _string);
         }
 
         /// <summary>
         /// Same formatting rule as Log.WriteLine with args: literal braces must be doubled.
         /// </summary>
         public static void WriteLine(string _string, params object[] _args) {
-            System.Console.WriteLine(_string, _args);
+            WriteLine(string.Format(_string, _args));
+        }
+
+        /// <summary>Writes to a stream (shown as given, without a new line added).</summary>
+        public static void Write(eOutputStream _stream, string _text) => Write(_stream, GetKey(_stream), _text);
+
+        /// <summary>Writes what is given (text, or results an output window lists) to a stream under the writer's key.</summary>
+        public static void Write(eOutputStream _stream, System.Guid _key, object _text) {
+            if (_text is string text)
+                System.Console.Write(text);
+            OnWrite.Throw(eOutputType.Text, _stream, _key, _text);
+        }
+
+        /// <summary>Writes a line to a stream.</summary>
+        public static void WriteLine(eOutputStream _stream, string _text) {
+            System.Console.WriteLine(_text);
+            OnWrite.Throw(eOutputType.LinedOutput, _stream, GetKey(_stream), _text);
+        }
+
+        /// <summary>The key a stream's writes carry.</summary>
+        public static System.Guid GetKey(eOutputStream _stream) {
+            lock (ms_keys) {
+                if (!ms_keys.TryGetValue(_stream, out var key))
+                    ms_keys[_stream] = key = System.Guid.NewGuid();
+                return key;
+            }
+        }
+
+        /// <summary>Clears what the output windows of the stream show.</summary>
+        public static void Clear(eOutputStream _stream) {
+            OnWrite.Throw(eOutputType.Text, _stream, CMD_Clear, null);
         }
     }
 }

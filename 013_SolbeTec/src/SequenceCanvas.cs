@@ -25,13 +25,13 @@ namespace SolbeTec {
     /// <summary>
     /// Creates a context menu
     /// </summary>
-    public class ContextMenu {
+    public partial class ContextMenu {
        
     }
     /// <summary>
     /// Creates an image reference
     /// </summary>
-    public class ImageRef {
+    public partial class ImageRef {
        
     }
     /// <summary>

@@ -16,7 +16,11 @@ public enum eIndentMode
     None = 0,
     Keep = 1,
     Braces = 2,
-    Full = 3
+    Full = 3,
+    /// <summary>Indents with tabs only.</summary>
+    AllTabs = 4,
+    /// <summary>Indents with spaces, and tabs past them.</summary>
+    SpacesIndentTabs = 5
 }
 
 /// <summary>

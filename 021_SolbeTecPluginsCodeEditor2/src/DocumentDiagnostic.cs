@@ -1,7 +1,6 @@
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 using SolbeTec.DnD;
 using SolbeTec.GUI;
-using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Plugins.CodeEditor2.Model;
 using SolbeTec.Plugins.CodeEditor2.Utility;

@@ -15,7 +15,7 @@ public static class DocumentWorkspaceManager
 {
     private static readonly List<DocumentWorkspace> workspaces = new();
 
-    public static DocumentWorkspace OpenExistingOrNew(ResourceBase asset, TabItem workspaceTab)
+    public static DocumentWorkspace OpenExistingOrNew(ResourceBase asset, TabItem workspaceTab = null, int desktopIndex = -1)
     {
         // Assets with no text-providing ancestor cannot get a workspace.
         if (!TryResolveAssetHierarchy(asset, out var childAsset, out var parent))

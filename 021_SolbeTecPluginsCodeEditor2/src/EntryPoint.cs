@@ -1,6 +1,7 @@
 using System.Linq;
 using CorePlugins;
 using CorePlugins.Attributes;
+using Log = SolbeTec.Core.Utils.Log;
 using SolbeTec.Core.Utils;
 using SolbeTec.DnD;
 using SolbeTec.GUI;
@@ -122,7 +123,7 @@ public sealed class EntryPoint : IPlugin
 	{
 		var document = DocumentManager.FindDocument(path);
 		if (document == null)
-			Log.WriteLine(eLog.ERROR, $"WARNING {nameof(Function_RefreshDocument)} :: No open document '{path}'");
+			Log.WriteLine(eLog.Error, $"WARNING {nameof(Function_RefreshDocument)} :: No open document '{path}'");
 		else
 		{
 			document.LoadFromDisk();
@@ -172,7 +173,7 @@ public sealed class EntryPoint : IPlugin
 
 		if (document == null)
 		{
-			Log.WriteLine(eLog.ERROR, $"WARNING {nameof(SaveCodeFile2)} :: No open document '{filename}'");
+			Log.WriteLine(eLog.Error, $"WARNING {nameof(SaveCodeFile2)} :: No open document '{filename}'");
 			return false;
 		}
 		else if (!document.Lines.Modified && !forceSave)
@@ -227,7 +228,7 @@ public sealed class EntryPoint : IPlugin
 
 		if (document == null)
 		{
-			Log.WriteLine(eLog.ERROR, $"WARNING {nameof(DocumentHelper_OnDocumentPathUpdated)} :: No open document '{_previousFile}'");
+			Log.WriteLine(eLog.Error, $"WARNING {nameof(DocumentHelper_OnDocumentPathUpdated)} :: No open document '{_previousFile}'");
 			return;
 		}
 

@@ -80,7 +80,7 @@ public static class LanguageManager
 
     public static void Initialize()
     {
-        Log.WriteLine(eLog.NORMAL, $"LanguageManager - Initialize");
+        Log.WriteLine(eLog.Default, $"LanguageManager - Initialize");
 
         // Cached paths and diagnostics point at the closed project's resources, so both are
         // dropped.
@@ -165,7 +165,7 @@ public static class LanguageManager
 
         foreach ((string dir, LspConfig cfg) in configs)
         {
-            Log.WriteLine(eLog.NORMAL, $"{cfg}");
+            Log.WriteLine(eLog.Default, $"{cfg}");
 
             ILanguageProvider server;
             switch (cfg.Type)
@@ -225,7 +225,7 @@ public static class LanguageManager
             catch (Exception ex)
             {
                 ShowNotification(MessageType.Error, $"Initialization Failure - {ex.Message}");
-                Log.WriteLine(eLog.ERROR, $"LSP Initialization Failure - {ex.Message}");
+                Log.WriteLine(eLog.Error, $"LSP Initialization Failure - {ex.Message}");
             }
         }
     }

@@ -24,6 +24,7 @@ using SolbeTec.Plugins.CodeEditor2.Model;
 using SolbeTec.Plugins.CodeEditor2.TextMate;
 using SolbeTec.Resources;
 using SolbeTec.TextEditor;
+using SolbeTec.Runtime;
 using Log = SolbeTec.Core.Utils.Log;
 using Range = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
 using MapContainer = System.Collections.Generic.Dictionary<string, string[]>;
@@ -140,9 +141,9 @@ public sealed partial class LspClient
 				return LspDocumentSyncKind.None;
 
 			if (sync.HasKind)
-				return sync.Kind;
+				return (LspDocumentSyncKind)sync.Kind;
 
-			return sync.Options?.Change ?? LspDocumentSyncKind.None;
+			return (LspDocumentSyncKind?)sync.Options?.Change ?? LspDocumentSyncKind.None;
 		}
 	}
 
@@ -459,12 +460,12 @@ public sealed partial class LspClient
 		// to the server again.
 		ProjectInfo.Importing = false;
 
-		ExecuteCommand(new Command()
+		ExecuteCommand(new OmniSharp.Extensions.LanguageServer.Protocol.Models.Command()
 		{
 			Name = "DuplicateInto",
 			Arguments = new(
-				new JArray(listToDuplicate.Select((x) => JObject.FromObject(new WireDuplicationItem(new(x.OriginalResource.project.PackageIdAndVersion?.Serialisation ?? x.OriginalResource.project.pathToYYP, x.OriginalResource.path, x.OriginalResource.name), x.TargetFolderPath))).ToList()),
-				new JArray(replacementMap.Select((x) => JObject.FromObject(new WireReplacementItem(new(x.Key.project.PackageIdAndVersion?.Serialisation ?? x.Key.project.pathToYYP, x.Key.path, x.Key.name), new(null, x.Value.path, x.Value.name)))).ToList())
+				new JArray(listToDuplicate.Select((x) => JObject.FromObject(new WireDuplicationItem(new(x.OriginalResource.project.PackageIdAndVersionLink ?? x.OriginalResource.project.pathToYYP, x.OriginalResource.path, x.OriginalResource.name), x.TargetFolderPath))).ToList()),
+				new JArray(replacementMap.Select((x) => JObject.FromObject(new WireReplacementItem(new(x.Key.project.PackageIdAndVersionLink ?? x.Key.project.pathToYYP, x.Key.path, x.Key.name), new(null, x.Value.path, x.Value.name)))).ToList())
 			)
 		}).Wait();
 	}
@@ -506,7 +507,7 @@ public sealed partial class LspClient
 			string identifier = string.Join('/', path);
 			var update = title is null ? JValue.CreateNull() : JToken.FromObject(title);
 
-			ExecuteCommand(new Command()
+			ExecuteCommand(new OmniSharp.Extensions.LanguageServer.Protocol.Models.Command()
 			{
 				Name = "UpdateResourceProperty",
 				Arguments = new(
@@ -561,7 +562,7 @@ public sealed partial class LspClient
 			string identifier = string.Join('/', path);
 			var update = title is null ? JValue.CreateNull() : JToken.FromObject(title);
 
-			ExecuteCommand(new Command()
+			ExecuteCommand(new OmniSharp.Extensions.LanguageServer.Protocol.Models.Command()
 			{
 				Name = "UpdateResourceProperty",
 				Arguments = new(
@@ -712,7 +713,7 @@ public sealed partial class LspClient
 
 	private void Project_OnForcedPrefabReferenceChanged(object? sender, string property)
 	{
-		ExecuteCommand(new Command()
+		ExecuteCommand(new OmniSharp.Extensions.LanguageServer.Protocol.Models.Command()
 		{
 			Name = "NotifyPrefabChanged",
 			Arguments = new(ProjectInfo.Current.ForcedPrefabProjectReferences
@@ -853,7 +854,7 @@ public sealed partial class LspClient
 
 	public void RenameDocument(string oldSourceFile, string newSourceFile)
 	{
-		ExecuteCommand(new Command()
+		ExecuteCommand(new OmniSharp.Extensions.LanguageServer.Protocol.Models.Command()
 		{
 			Name = "HACK_DidRenameFile",
 			Arguments = new() { oldSourceFile, newSourceFile }
@@ -1145,7 +1146,7 @@ public sealed partial class LspClient
 		if (capability == null || (capability.IsBool && !capability.Bool) || capability.RawValue == null)
 			return;
 
-		if (!capability.RawValue.ResolveProvider)
+		if (!capability.Value.ResolveProvider)
 			return;
 
 		try
@@ -1422,7 +1423,7 @@ public sealed partial class LspClient
 									prop.varName = args[0];
 									// Enum.Parse throws on a type name that is not a member of
 									// eObjectPropertyType.
-									prop.varType = Enum.Parse<eObjectPropertyType>(args[1]);
+									prop.varType = Enum.Parse<MVCFormat.eObjectPropertyType>(args[1]);
 								}
 							}
 						}

@@ -67,7 +67,7 @@ public sealed class ProcessLanguageServer : ILanguageProvider
             // IPC via redirecting stdin/stdout/stderr:
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
-            RedirectStandardError = this.Config.LogLevel <= eLanguageServerLoggingLevel.ERROR,
+            RedirectStandardError = this.Config.LogLevel <= Microsoft.Extensions.Logging.LogLevel.Error,
         };
 
         this.process = Process.Start(startInfo);
@@ -79,7 +79,7 @@ public sealed class ProcessLanguageServer : ILanguageProvider
             throw new InvalidOperationException("Failed to initialize LSP Server: " + this.Config.Scopes);
         }
 
-        if (this.Config.LogLevel == eLanguageServerLoggingLevel.DEBUG)
+        if (this.Config.LogLevel == Microsoft.Extensions.Logging.LogLevel.Debug)
         {
             this.ClientOut = new ConsoleForwardStream(this.process.StandardOutput.BaseStream, "CLIENT :: RECEIVE");
             this.ServerIn = new ConsoleForwardStream(this.process.StandardInput.BaseStream, "CLIENT :: SEND");
@@ -90,7 +90,7 @@ public sealed class ProcessLanguageServer : ILanguageProvider
             this.ServerIn = this.process.StandardInput.BaseStream;
         }
 
-        if (this.Config.LogLevel <= eLanguageServerLoggingLevel.ERROR)
+        if (this.Config.LogLevel <= Microsoft.Extensions.Logging.LogLevel.Error)
         {
             // Stderr lines are held until an output panel exists, then written in one block. After
             // that, each line is written directly.
@@ -166,11 +166,11 @@ public sealed class ProcessLanguageServer : ILanguageProvider
         string cachedNodeDirectory = RalvoVel.Combine(userDirectory, "node");
         switch (Platform.OSType)
         {
-            case PlatformOSType.Windows:
+            case eOSType.Windows:
                 return Path.Combine(cachedNodeDirectory, "node", "node.exe");
 
-            case PlatformOSType.MacOSX:
-            case PlatformOSType.Linux:
+            case eOSType.Mac:
+            case eOSType.Linux:
                 return Path.Combine(cachedNodeDirectory, "node", "bin", "node");
 
             default:

@@ -50,6 +50,9 @@ namespace SolbeTec.GUI.Gadgets.Documents
 
         public static void Close(string _file) => ms_documents.Remove(_file);
 
+        /// <summary>Closes this document (its holder lets it go).</summary>
+        public void RemoveThisReference() => Close(DocumentFile);
+
         /// <summary>Takes new content; the document is modified when it differs.</summary>
         public void Update(string _content)
         {

@@ -21,6 +21,9 @@ namespace SolbeTec.FileAPI
 		/// <summary>A dialog for the user to pick a file to open (the OS layer's; see Core.CoreOS.FileAPI.FileDialog).</summary>
 		public static IOpenFileDialog OpenFileDialog() => new FileDialog(false);
 
+		/// <summary>Shows the file or folder in the OS's file browser (headless: the IDE console says where).</summary>
+		public static void OpenLocation(string _path) => StudioConsole.WriteLine("Open location: " + MacroExpansion.Expand(_path));
+
 		/// <summary>A dialog for the user to pick where to save a file.</summary>
 		public static ISaveFileDialog SaveFileDialog() => new FileDialog(true);
 		public static WeakEvent<Action> OnFileProcessed { get { return ms_FileSystem.OnFileProcessed; } }
@@ -144,6 +147,11 @@ namespace SolbeTec.FileAPI
 			// The short overloads pass priority 0, which equals PRIORITY_NORMAL, and null
 			// callbacks and user data.
 			return ReadText( _path, null, null, 0, null, null );
+		}
+
+		public static IFileRequest ReadText( string _path, FileOpCompleteCallback _oncomplete )
+		{
+			return ReadText( _path, _oncomplete, null, 0, null, null );
 		}
 
 		public static IFileRequest ReadText( string _path, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror )

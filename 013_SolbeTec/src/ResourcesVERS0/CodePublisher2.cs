@@ -12,7 +12,7 @@ namespace SolbeTec.Resources
         Task<IReadOnlyList<FendaRen.CodeCompItem>> GetCodeCompletionList(string candidate);
         bool AppendToExistingScript(GMScript asset, string _fileContents);
         void GoToSymbol(string symbolName);
-        void HookCodeDescription(Label _labelDesc, GMObject _obj, GMEvent _ev, GUIBase _gadget, string _parentObjectName);
+        void HookCodeDescription(Label _labelDesc, GMObject _obj, GMEvent _ev, GUIBase _gadget, string _parentObjectName = null);
     }
 
     /// <summary>The IDE's code publishing, answered by the driver the code editor sets.</summary>

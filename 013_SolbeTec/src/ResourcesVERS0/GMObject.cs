@@ -211,6 +211,44 @@ namespace SolbeTec.Resources
             }
         }
 
+        /// <summary>The code a new event starts with: a call of the parent's event when it inherits it.</summary>
+        public static string GetDefaultEventContent(bool _inheritEvent) => _inheritEvent ? "event_inherited();\n" : string.Empty;
+
+        /// <summary>Adds an event of the type, number and collision object, with its code file holding the content.</summary>
+        public GMEvent AddNewEvent(int _eventType, int _eventNum, GMObject _collisionObject, object _undoContext, string _content)
+        {
+            var ev = new GMEvent { eventType = _eventType, eventNum = _eventNum, collisionObjectId = _collisionObject };
+            ev.project = project;
+            AddResource(ev);
+            var path = FileIO.PathCombine(pathToResourceFolder, ev.GetCodePath());
+            FileIO.CreateFolder(FileIO.FolderName(path));
+            FileIO.WriteTextFile(path, _content ?? string.Empty);
+            return ev;
+        }
+
+        /// <summary>The object's event of the type, number and collision object, or null.</summary>
+        public GMEvent FindEvent(int _eventType, int _eventNum, GMObject _collisionObject)
+        {
+            return eventList?.FirstOrDefault(e => e.eventType == _eventType && e.eventNum == _eventNum && e.collisionObjectId == _collisionObject);
+        }
+
+        /// <summary>The nearest parent's event of the same kind as _event, with that parent (parent loops are stopped).</summary>
+        public GMEvent FindInheritedEvent(GMEvent _event, out GMObject _parentObject)
+        {
+            var seen = new HashSet<GMObject> { this };
+            for (GMObject p = parentObjectId; p != null && seen.Add(p); p = p.parentObjectId)
+            {
+                var found = p.FindEvent(_event.eventType, _event.eventNum, _event.collisionObjectId);
+                if (found != null)
+                {
+                    _parentObject = p;
+                    return found;
+                }
+            }
+            _parentObject = null;
+            return null;
+        }
+
         public bool GetResource(string _resourceName, string _resourcePath, bool _recursive, out ResourceBase _res)
         {
             if (!string.IsNullOrWhiteSpace(_resourcePath) && _resourcePath == GetHostedFilePath())

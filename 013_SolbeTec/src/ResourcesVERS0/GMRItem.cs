@@ -25,6 +25,18 @@ namespace SolbeTec.Resources
             get { return OwnerLayer?.OwnerRoom; }
         }
 
+        /// <summary>The room (or UI room) the item is in: the first room up its parents.</summary>
+        public ResourceBase OwnerResource
+        {
+            get
+            {
+                for (var p = parent; p != null; p = p.parent)
+                    if (p is GMRoom || p is GMRoomUI)
+                        return p;
+                return OwnerRoom;
+            }
+        }
+
         [DataMember]
         [JsonConverter(typeof(ResourceLinkConverter))]
         [GMSCSymbolicLink(typeof(ResourceSymbolicLink))]

@@ -200,12 +200,12 @@ namespace SolbeTec.Resources
 
     public partial class GMRoom
     {
-        public string GetFullCreationCodePath(string _projectFolder, string _name) => FileIO.PathCombine(_projectFolder ?? "", GetDirectory(_name), GetCreationCodePath(_name));
+        public string GetFullCreationCodePath(string _projectFolder, string _name = null) => FileIO.PathCombine(_projectFolder ?? "", GetDirectory(_name), GetCreationCodePath(_name));
     }
 
     public partial class GMRInstance
     {
-        public string GetFullCreationCodePath(string _projectFolder, string _name) => FileIO.PathCombine(_projectFolder ?? "", FileIO.FolderName(GetHostedFilePath()), GetCodePath(_name));
+        public string GetFullCreationCodePath(string _projectFolder, string _name = null) => FileIO.PathCombine(_projectFolder ?? "", FileIO.FolderName(GetHostedFilePath()), GetCodePath(_name));
     }
 
     public partial class GMEvent

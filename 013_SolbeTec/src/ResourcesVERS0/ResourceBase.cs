@@ -1167,7 +1167,7 @@ namespace SolbeTec.Resources
 		    needsRefresh = false;
 	    }
 
-	    public virtual void Save(OnLoadSaveSuccess _onSuccess, OnLoadSaveUpdate _onUpdate, OnLoadSaveFailed _onFailed)
+	    public virtual void Save(OnLoadSaveSuccess _onSuccess = null, OnLoadSaveUpdate _onUpdate = null, OnLoadSaveFailed _onFailed = null)
 	    {
 		    mAdapter?.Save(_onUpdate);
 		    

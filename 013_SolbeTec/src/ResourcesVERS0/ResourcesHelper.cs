@@ -7,6 +7,27 @@ namespace SolbeTec.Resources
     public static class ResourcesHelper
     {
         /// <summary>The open project's resources of the type (none when no project is open).</summary>
+        /// <summary>Opens the resource in its editor (the command of its asset type, e.g. open_script_editor).</summary>
+        public static void OpenResourceEditor(ResourceBase _resource)
+        {
+            var command = IDEAssetData.GetData(_resource?.resourceType)?.defaultEditorCommand;
+            if (command != null && SolbeTec.Plugins.Command.IsKnown(command))
+                SolbeTec.Plugins.Command.execute(command, new List<ResourceBase> { _resource });
+        }
+
+        /// <summary>Shows the asset explorer popup of the parameters; the user's pick goes to _onSelection.</summary>
+        public static GUI.Gadgets.Explorer.AssetExplorer ShowResourceAssetExplorer(GUI.Gadgets.Explorer.ResourceListViewParams _params, Action<ResourceBase> _onSelection)
+        {
+            var explorer = new GUI.Gadgets.Explorer.AssetExplorer();
+            explorer.ActivateAt(new SolbeTec.Core.Utils.point(), _params?.FocusParent);
+            return explorer;
+        }
+
+        /// <summary>Asks the user for a new asset of the parameters' types (no asset is made headless without a pick).</summary>
+        public static void InvokeCreateNewAsset(GUI.Gadgets.Explorer.ResourceListViewParams _params, GUI.GUIBase _focusParent, Action<ResourceBase> _onCreated)
+        {
+        }
+
         public static List<T> RetrieveResourceListByType<T>() where T : ResourceBase
         {
             return ProjectInfo.Current?.GetResourcesByType<T>().OfType<T>().ToList() ?? new List<T>();

@@ -14,5 +14,8 @@ namespace SolbeTec.User
         /// <summary>Where the start page's banner feed is read (may hold macros).</summary>
         string CarouselURI { get; }
         bool IsFeatureAllowed(string _feature);
+
+        /// <summary>The platforms the account may run games on (none unless the account says).</summary>
+        System.Collections.Generic.IReadOnlyList<string> GetAllRunnablePlatforms() => System.Array.Empty<string>();
     }
 }

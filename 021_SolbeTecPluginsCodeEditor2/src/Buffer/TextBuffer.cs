@@ -867,7 +867,7 @@ public sealed class TextBuffer
         {
             case eTabType.Tab:
                 return ( new string( '\t', paddingLength ) );
-            case eTabType.Spaces:
+            case eTabType.Space:
             default:
                 paddingLength = Math.Max( 0, paddingLength - column );
                 return ( new string( ' ', paddingLength ) );
@@ -880,7 +880,7 @@ public sealed class TextBuffer
         {
             case eTabType.Tab:
                 return indentLevel;
-            case eTabType.Spaces:
+            case eTabType.Space:
             default:
                 return indentLevel * TextEditorPanel.Options.TabSize;
         }
@@ -892,7 +892,7 @@ public sealed class TextBuffer
         {
             case eTabType.Tab:
                 return ( new string( '\t', tabStop ) );
-            case eTabType.Spaces:
+            case eTabType.Space:
             default:
                 return ( new string( ' ', tabStop * TextEditorPanel.Options.TabSize ) );
         }
@@ -904,7 +904,7 @@ public sealed class TextBuffer
         {
             case eTabType.Tab:
                 return column;
-            case eTabType.Spaces:
+            case eTabType.Space:
             default:
                 return column / TextEditorPanel.Options.TabSize;
         }

@@ -10,7 +10,6 @@ using SolbeTec.Graphics;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Styles;
-using static SolbeTec.IDE;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using static SolbeTec.Plugins.CodeEditor2.Model.Folding;
@@ -140,7 +139,7 @@ public sealed class CodeActionsComponent : TextEditorComponent
     {
 
         // No tooltip while another context menu is the active window.
-        if ( ( Document.CodeActions == null ) || ( WindowManager.ActiveWindow as ContextMenu != null ) )
+        if ( ( Document.CodeActions == null ) || ( IDE.WindowManager.ActiveWindow as ContextMenu != null ) )
         {
             isHovering = false;
             toolTip.DeactivateToolTip( true );

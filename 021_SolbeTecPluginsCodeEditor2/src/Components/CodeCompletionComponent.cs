@@ -2,7 +2,6 @@ using Core.CoreOS.Input;
 
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
-using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using static SolbeTec.Plugins.CodeEditor2.Model.Folding;
 
@@ -68,7 +67,7 @@ public sealed class CodeCompletionComponent : TextEditorComponent
 
         // Losing focus to the completion popup itself, or to any of its children, must not dismiss
         // it.
-        for ( GUIBase gadget = WindowManager.ActiveGadget; gadget != null; gadget = gadget.parent )
+        for ( GUIBase gadget = IDE.WindowManager.ActiveGadget; gadget != null; gadget = gadget.parent )
         {
             if ( gadget == window.window )
             {

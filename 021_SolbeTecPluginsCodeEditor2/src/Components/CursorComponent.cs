@@ -119,9 +119,9 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
             // ALT starts box selection and SHIFT starts line selection.
             var isMac = Platform.OSType == eOSType.Mac;
 
-            var isSHIFT = (modifiers & KeyModifiers.SHIFT) != 0;
-            var isALT = (modifiers & KeyModifiers.ALT) != 0;
-            var isCTRL = (modifiers & KeyModifiers.CTRL) != 0;
+            var isSHIFT = (modifiers & KeyModifiers.Shift) != 0;
+            var isALT = (modifiers & KeyModifiers.Alt) != 0;
+            var isCTRL = (modifiers & KeyModifiers.Ctrl) != 0;
             var isMacCommand = isMac && (modifiers & KeyModifiers.GUI) != 0;
             var cursorMode = eCursorMode.None;
             if (isMac)
@@ -197,7 +197,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
                 Selection.Cancel();
                 Panel.DirtyLayout();
             }
-            else if (key == Key.ARROW_LEFT)
+            else if (key == Key.Left)
             {
                 //CTRL+ALT inserts multi-cursors, so on Mac word movement uses ALT instead of CTRL
                 var englishCtrlWord = isMac ? isALT : isCTRL;
@@ -214,7 +214,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
                 else
                     MoveCursorLeft(cursorMode);
             }
-            else if (key == Key.ARROW_RIGHT)
+            else if (key == Key.Right)
             {
                 //CTRL+ALT inserts multi-cursors, so on Mac word movement uses ALT instead of CTRL
                 var englishCtrlWord = isMac ? isALT : isCTRL;
@@ -229,9 +229,9 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
                 else
                     MoveCursorRight(cursorMode);
             }
-            else if (key == Key.ARROW_UP)
+            else if (key == Key.Up)
                 MoveCursorUp(cursorMode, isCTRL ? eCursorMoveType.MaintainViewOffset : eCursorMoveType.Default);
-            else if (key == Key.ARROW_DOWN)
+            else if (key == Key.Down)
                 MoveCursorDown(cursorMode, isCTRL ? eCursorMoveType.MaintainViewOffset : eCursorMoveType.Default);
             else
                 return false;
@@ -349,7 +349,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
                     // The cursor is placed at the selection end before the edit opens, so the edit
                     // records a cursor position inside the selection.
                     Cursor.Set(sel.End.Line, sel.End.Column, eCursorMode.Line);
-                    var txn = Document.Lines.BeginEdit(transaction: false, Selection, Cursor);
+                    var txn = Document.Lines.BeginEdit(appendable: false, Selection, Cursor);
 
                     // The order matters. When dropping above the selection, deleting first leaves
                     // the target line and column valid. When dropping below, inserting first
@@ -506,8 +506,8 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
             {
                 SubMenu =
                     [
-                        new("TextEditor_Navigate_Backward", () => Cursor.MoveToPreviousHistory(), "MoveToPreviousHistory", isDisabled: () => !Cursor.HasPreviousHistory),
-                        new("TextEditor_Navigate_Forward", () => Cursor.MoveToNextHistory(), "MoveToNextHistory", isDisabled: () => !Cursor.HasNextHistory),
+                        new("TextEditor_Navigate_Backward", () => Cursor.MoveToPreviousHistory(), "MoveToPreviousHistory", resolveDisabled: () => !Cursor.HasPreviousHistory),
+                        new("TextEditor_Navigate_Forward", () => Cursor.MoveToNextHistory(), "MoveToNextHistory", resolveDisabled: () => !Cursor.HasNextHistory),
                         new(),
 
                         new("TextEditor_Navigate_GoToLine", () => Panel.GetComponent<GoToLineComponent>()?.ShowDialog(), "GoToLine"),
@@ -1269,8 +1269,8 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
             // Selects up to the last character of the last line. The caret is then sent to the
             // document end.
             selection.Set(
-                from: new(0, 0, Document.Lines),
-                to: new(Document.Lines.Count - 1, Document.Lines[Document.Lines.Count - 1].Length, Document.Lines),
+                _p0: new(0, 0, Document.Lines),
+                _p1: new(Document.Lines.Count - 1, Document.Lines[Document.Lines.Count - 1].Length, Document.Lines),
                 eCursorMode.Line
             );
 

@@ -126,7 +126,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
                     DocumentDiagnostic hint = hints[h];
 
                     // Ignore "hints".
-                    if (hint.Severity == DocumentDiagnosticSeverity.Hint)
+                    if (hint.Severity == DocumentDiagnosticSeverity.Suggestion)
                     {
                         continue;
                     }

@@ -1,5 +1,6 @@
 using OmniSharp.Extensions.LanguageServer.Protocol.Client;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
+using DocumentLink = SolbeTec.Resources.DocumentLink;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,7 +39,7 @@ public sealed class GoToDeclarationComponent : TextEditorComponent
   public override bool OnKeyDown(Key key, Scancode scanCode, KeyModifiers modifiers, bool repeat)
   {
     // On macOS the Command key acts as the Control modifier for link hovering.
-    KeyModifiers modCtrl = Platform.OSType == eOS.Mac ? KeyModifiers.LeftMeta | KeyModifiers.RightMeta : KeyModifiers.LeftControl | KeyModifiers.RightControl;
+    KeyModifiers modCtrl = Platform.OSType == eOSType.Mac ? KeyModifiers.LeftMeta | KeyModifiers.RightMeta : KeyModifiers.LeftControl | KeyModifiers.RightControl;
     // Once the modifier is released, any hand cursor pushed by OnMouseMove is removed so it does
     // not stay after Ctrl-hover ends.
     if ((modifiers & modCtrl) == KeyModifiers.None && cursorId != -1)
@@ -275,10 +276,10 @@ public sealed class GoToDeclarationComponent : TextEditorComponent
     // resumed after the await. ConfigureAwait(false) means that thread may not be the UI thread.
     WindowManager.OnPostLayout.DoOnce(delegate
                                            {
-                                             StudioConsole.Clear(eOutputStream.SearchReplace);
-                                             StudioConsole.Write(eOutputStream.SearchReplace, StudioConsole.GetKey(eOutputStream.SearchReplace), Language.GetString("TextEditor_SearchOutput_FindAllReferences", word));
-                                             StudioConsole.Write(eOutputStream.SearchReplace, StudioConsole.GetKey(eOutputStream.SearchReplace), parsedResults);
-                                             StudioConsole.Write(eOutputStream.SearchReplace, StudioConsole.GetKey(eOutputStream.SearchReplace), "SearchReplace_Complete");
+                                             StudioConsole.Clear(eOutputStream.SearchAndReplace);
+                                             StudioConsole.Write(eOutputStream.SearchAndReplace, StudioConsole.GetKey(eOutputStream.SearchAndReplace), Language.GetString("TextEditor_SearchOutput_FindAllReferences", word));
+                                             StudioConsole.Write(eOutputStream.SearchAndReplace, StudioConsole.GetKey(eOutputStream.SearchAndReplace), parsedResults);
+                                             StudioConsole.Write(eOutputStream.SearchAndReplace, StudioConsole.GetKey(eOutputStream.SearchAndReplace), "SearchReplace_Complete");
                                              Command.execute("open_search_output_panel");
                                            });
   }
@@ -519,9 +520,9 @@ public sealed class GoToDeclarationComponent : TextEditorComponent
       Width = GUIMeasurement.Percentage(100f);
 
       GridResizeMode = eGridResizeMode.Free;
-      GridColumnLayout[0] = new GridLayout(100f, eGridLayoutMode.Proportional);
+      GridColumnLayout[0] = new GridLayout(100f, eGridLayoutMode.Star);
       GridRowLayout[0] = new GridLayout(16, eGridLayoutMode.Pixels);
-      GridRowLayout[1] = new GridLayout(1f, eGridLayoutMode.Stretch);
+      GridRowLayout[1] = new GridLayout(1f, eGridLayoutMode.Star);
 
       Colour colDivider = TextEditorPanel.Theme.TmTheme.GutterDocumentDivider ?? DefaultColor;
 

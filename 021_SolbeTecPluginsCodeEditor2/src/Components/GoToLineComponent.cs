@@ -4,14 +4,12 @@ using SolbeTec.GUI;
 using SolbeTec.Graphics;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
-using static SolbeTec.IDE;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins.CodeEditor2.Buffer;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Plugins.CodeEditor2.Model;
 using static SolbeTec.Plugins.CodeEditor2.Model.Folding;
 using SolbeTec.Plugins.CodeEditor2.TextMate;
-using WindowManager = SolbeTec.GUI.WindowManager;
 
 namespace SolbeTec.Plugins.CodeEditor2.Components
 {
@@ -90,7 +88,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 				int gotoLineNum = (int) textbox.Value;
 				Cursor.Set(gotoLineNum - 1, 0, eCursorMode.Line);
 				dialog.Close(eWindowCloseReason.UNKNOWN);
-				WindowManager.SetFocus(Panel);
+				IDE.WindowManager.SetFocus(Panel);
 			}
 
 			okButton.OnButtonClick.DoEveryTime(GoToLine);
@@ -99,10 +97,10 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 			{
 				switch (_key)
 				{
-					case Key.KEY_RETURN:
+					case Key.Enter:
 						GoToLine();
 						break;
-					case Key.KEY_ESCAPE:
+					case Key.Escape:
 						dialog.Close(eWindowCloseReason.UNKNOWN);
 						break;
 				}
@@ -120,7 +118,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 			textbox.AlwaysSelectOnFocus = true;
 
 			Panel.Window.AddGadget(dialog);
-			WindowManager.SetFocus(textbox.TextBox);
+			IDE.WindowManager.SetFocus(textbox.TextBox);
 		}
 	}
 }

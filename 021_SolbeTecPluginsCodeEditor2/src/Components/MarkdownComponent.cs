@@ -50,7 +50,7 @@ public sealed class MarkdownComponent : TextEditorComponent
 		}
 
 		// Add action to open or close the markdown preview for this specific document
-		if (Panel.Window.Workspace.FindGadget("MarkdownPreview", recursive: true) != null)
+		if (Panel.Window.Workspace.FindGadget("MarkdownPreview", rescurse: true) != null)
 		{
 			entries.Add(new("TextEditor_CloseMarkdownPreview", CloseMarkdownPreview, null, null, false, -100, null));
 		}
@@ -68,7 +68,7 @@ public sealed class MarkdownComponent : TextEditorComponent
 	{
 		IDocumentWorkspace workspace = this.Panel.Window.Workspace!;
 		
-		GUIBase? markdownPreview = workspace.FindGadget("MarkdownPreview", recursive: true);
+		GUIBase? markdownPreview = workspace.FindGadget("MarkdownPreview", rescurse: true);
 		if (markdownPreview != null)
 			workspace.RemovePanel(markdownPreview);
 	}
@@ -87,7 +87,7 @@ public sealed class MarkdownComponent : TextEditorComponent
 		}
 		
 		// Grab or create the markdown panel that is shown in the panels
-		GUIBase? predefinedMarkdown = Panel.Window.Workspace.FindGadget("MarkdownPreview", recursive: true);
+		GUIBase? predefinedMarkdown = Panel.Window.Workspace.FindGadget("MarkdownPreview", rescurse: true);
 		var markdownPreview = predefinedMarkdown as MarkdownPanel;
 		if (predefinedMarkdown != null)
 		{

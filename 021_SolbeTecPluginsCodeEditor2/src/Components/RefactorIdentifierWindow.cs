@@ -6,7 +6,6 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
-using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Resources;
 

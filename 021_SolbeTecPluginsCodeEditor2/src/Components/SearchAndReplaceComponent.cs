@@ -8,7 +8,6 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
-using static SolbeTec.IDE;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins.CodeEditor2.Buffer;
 using SolbeTec.Plugins.CodeEditor2.GUI;
@@ -17,7 +16,6 @@ using static SolbeTec.Plugins.CodeEditor2.Model.Folding;
 using SolbeTec.Plugins.CodeEditor2.TextMate;
 using SolbeTec.Utils;
 using static SolbeTec.Utils.SearchReplace;
-using WindowManager = SolbeTec.GUI.WindowManager;
 
 namespace SolbeTec.Plugins.CodeEditor2.Components
 {
@@ -145,8 +143,8 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 
 				this.GetTopRightCorner(out var window_top, out var window_right);
 
-				this.m_window.Top = new(window_top, eGUIMeasurementMode.PIXELS);
-				this.m_window.Right = new(window_right, eGUIMeasurementMode.PIXELS);
+				this.m_window.Top = new(window_top, eGUIMeasurementMode.Pixels);
+				this.m_window.Right = new(window_right, eGUIMeasurementMode.Pixels);
 				this.Panel.Window.ScrollPanel.OnAdjustedForScrollBars.DoEveryTime(this.ScrollPanel_OnAdjustedForScrollBars);
 
 				CloseButton cancel = this.m_window.FindGadget<CloseButton>("close");
@@ -223,21 +221,21 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 				});
 				this.m_searchTextbox.OnKeyUp.DoEveryTime(delegate (Key _key, Scancode a)
 				{
-					if (_key == Key.ESCAPE)
+					if (_key == Key.Escape)
 					{
 						this.CloseWindow();
-						WindowManager.SetFocus(this.lastActivePanel);
+						IDE.WindowManager.SetFocus(this.lastActivePanel);
 					}
-					else if (_key == Key.ENTER || _key == Key.KP_ENTER)
+					else if (_key == Key.Enter || _key == Key.KP_ENTER)
 					{
-						if (KeyboardManager.IsKeyDown(Key.LSHIFT) || KeyboardManager.IsKeyDown(Key.RSHIFT))
+						if (KeyboardManager.IsKeyDown(Key.LShift) || KeyboardManager.IsKeyDown(Key.RShift))
 							this.MoveToPreviousOccurrence(false);
 						else
 							this.MoveToNextOccurrence(false, false);
 						// History is recorded on Enter and when the textbox loses focus, not on
 						// every keystroke.
 						SearchReplace.AddSearchHistoryItem(this.m_searchTextbox.Text);
-						WindowManager.SetFocus(this.m_searchTextbox);
+						IDE.WindowManager.SetFocus(this.m_searchTextbox);
 					}
 				});
 				this.m_searchTextbox.OnKeyDown.DoEveryTime(this.OnKeyDown);
@@ -248,12 +246,12 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 				});
 				this.m_replaceTextbox.OnKeyUp.DoEveryTime(delegate (Key _key, Scancode a)
 				{
-					if (_key == Key.ESCAPE)
+					if (_key == Key.Escape)
 					{
 						this.CloseWindow();
-						WindowManager.SetFocus(this.lastActivePanel);
+						IDE.WindowManager.SetFocus(this.lastActivePanel);
 					}
-					else if (_key == Key.ENTER || _key == Key.KP_ENTER)
+					else if (_key == Key.Enter || _key == Key.KP_ENTER)
 					{
 						this.ReplaceNextOccurrence();
 					}
@@ -371,7 +369,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 
 			// select text box on next update; else we wait until the windows are updated and then
 			// immediately lose focus
-			SolbeTec.GUI.WindowManager.OnPreProcess.DoOnce(_ => WindowManager.SetFocus(focus));
+			SolbeTec.GUI.WindowManager.OnPreProcess.DoOnce(_ => IDE.WindowManager.SetFocus(focus));
 		}
 		private void CloseWindow()
 		{
@@ -429,8 +427,8 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 		private void ScrollPanel_OnAdjustedForScrollBars(float __left, float __top, float __right, float __bottom)
 		{
 			this.GetTopRightCorner(out float top, out float right);
-			this.m_window.Top = new(top, eGUIMeasurementMode.PIXELS);
-			this.m_window.Right = new(right, eGUIMeasurementMode.PIXELS);
+			this.m_window.Top = new(top, eGUIMeasurementMode.Pixels);
+			this.m_window.Right = new(right, eGUIMeasurementMode.Pixels);
 		}
 		private void DocumentWindow_OnActivePanelChanged(GUIBase newFocus, GUIBase oldFocus)
 		{
@@ -771,7 +769,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 					this.AdjustScrollPosition(occurrence.Panel, occurrence.Line);
 
 					if (focusPanel)
-						WindowManager.SetFocus(occurrence.Panel);
+						IDE.WindowManager.SetFocus(occurrence.Panel);
 				});
 			}
 
@@ -796,7 +794,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 					this.AdjustScrollPosition(occurrence.Panel, occurrence.Line);
 
 					if (focusPanel)
-						WindowManager.SetFocus(occurrence.Panel);
+						IDE.WindowManager.SetFocus(occurrence.Panel);
 				});
 			}
 

@@ -166,7 +166,7 @@ public sealed class TooltipComponent : TextEditorComponent
         {
             return;
         }
-        if ((_buttons & eMouseButtons.MB1) != 0)
+        if ((_buttons & eMouseButtons.Left) != 0)
         {
             DismissWindow();
             return;

@@ -46,7 +46,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Drivers
 				// appended.
 				return (await client.AsyncRequestWorkspaceSymbols(candidate))
 					.Where(x => x.Kind == OmniSharp.Extensions.LanguageServer.Protocol.Models.SymbolKind.Function)
-					.Select(x => new FendaRen.CodeCompItem(FendaRen.Config.eSymbolType.Script, x.Name, "()", null))
+					.Select(x => new FendaRen.CodeCompItem(FendaRen.Config.eSymbolType.eScript, x.Name, "()", null))
 					.ToList();
 			}
 			catch

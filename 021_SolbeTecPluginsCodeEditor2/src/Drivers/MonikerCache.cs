@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
-using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2.Model;
 using SolbeTec.Resources;
 
@@ -60,7 +59,7 @@ public static class MonikerCache
     /// Gets called when the project is loaded.
     /// </summary>
     /// <param name="_obj">The message describing the project that was loaded.</param>
-    private static void Project_OnProjectLoaded( ProjectLoadedMessage _obj )
+    private static void Project_OnProjectLoaded( IDE.ProjectLoadedMessage _obj )
     {
         // Each project load adds this handler to the new project's resource-removed event.
         ProjectInfo.Current.OnResourceRemoved += Project_OnResourceRemoved;

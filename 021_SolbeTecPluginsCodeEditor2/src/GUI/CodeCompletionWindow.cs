@@ -15,7 +15,6 @@ using SolbeTec.Graphics;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Styles;
-using static SolbeTec.IDE;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins.CodeEditor2.Buffer;
 using SolbeTec.Plugins.CodeEditor2.Model;
@@ -230,7 +229,7 @@ public class CodeCompletionWindow
         }
         catch (Exception ex)
         {
-            Log.WriteLine(eLog.ERROR, $"CodeCompletionWindow Exception: {ex.Message}\n{ex.StackTrace}");
+            Log.WriteLine(eLog.Error, $"CodeCompletionWindow Exception: {ex.Message}\n{ex.StackTrace}");
         }
     }
 
@@ -407,9 +406,9 @@ public class CodeCompletionWindow
     public bool OnKeyDown(Key key, Scancode scanCode, KeyModifiers modifiers, bool repeat)
     {
         KeyModifiers mod_meta =
-            Platform.OSType == OSType.MAC ?
-            KeyModifiers.MetaLeft | KeyModifiers.MetaRight :
-            KeyModifiers.ControlLeft | KeyModifiers.ControlRight;
+            Platform.OSType == eOSType.Mac ?
+            KeyModifiers.LeftMeta | KeyModifiers.RightMeta :
+            KeyModifiers.LeftControl | KeyModifiers.RightControl;
 
         bool hasMetaMod     = ((modifiers & mod_meta) != KeyModifiers.None);
         bool hasShiftMod    = (((int)modifiers & (int)KeyModifiers.Shift) != 0);
@@ -731,7 +730,7 @@ public class CodeCompletionWindow
             if (item.InsertTextMode == InsertTextMode.AdjustIndentation && snippet.Contains('\n'))
             {
                 int indentData = Document.Lines.DetectIndentLevelForLine(Cursor.Line);
-                string indentString = Document.Lines.GenerateIndentStringForLevel(indentData, indent_delta_level: 0);
+                string indentString = Document.Lines.GenerateIndentStringForLevel(indentData, column: 0);
 
                 // Trimming first stops a leading or trailing newline from adding an indented blank
                 // line; every line break then gets the current line's indentation.
@@ -1645,7 +1644,7 @@ public class CodeCompletionWindow
                 dpi,
                 colour: Colour.White,
                 backgroundColour: null,
-                render: false,
+                translationChanged: false,
                 batchState);
         }
         else
@@ -1738,7 +1737,7 @@ public class CodeCompletionWindow
                         dpi,
                         colour: Colour.White,
                         backgroundColour: null,
-                        render: false,
+                        translationChanged: false,
                         batchState);
                 }
 
@@ -1751,7 +1750,7 @@ public class CodeCompletionWindow
                     dpi,
                     colour: Colour.White,
                     backgroundColour: null,
-                    render: false,
+                    translationChanged: false,
                     batchState);
 
                 int symbolwidth = 0;

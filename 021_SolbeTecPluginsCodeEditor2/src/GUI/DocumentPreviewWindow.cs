@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2.Model;
 using SolbeTec.Resources;
 
@@ -75,7 +74,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             // The panel for the sub-asset is requested so the frame opens its document, and focus
             // is then given to it.
             GUIBase textPanel = GetPanelForAsset<GUIBase>(subAsset);
-            WindowManager.SetFocus(textPanel);
+            IDE.WindowManager.SetFocus(textPanel);
 
             // Windows holds only this frame, which DnDCodeInput2.Tep2 reads as its first entry.
             Windows = new List<DocumentWindow>() { documentFrame };

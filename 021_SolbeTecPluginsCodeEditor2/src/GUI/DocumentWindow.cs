@@ -128,8 +128,13 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
         private StackPanel stackPanel;
         private readonly List<DocumentWindow_FoldingPanel> foldingPanels;
 
+        /// <summary>The document windows open (in any workspace).</summary>
+        public static IReadOnlyList<DocumentWindow> AllEditors => allEditors.ToList();
+        private static readonly List<DocumentWindow> allEditors = new();
+
         public DocumentWindow(IDocumentWorkspace workspace)
         {
+            allEditors.Add(this);
             Workspace = workspace;
             foldingPanels = new List<DocumentWindow_FoldingPanel>();
 
@@ -156,6 +161,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
         }
         public override void Destroy()
         {
+            allEditors.Remove(this);
 
             TextMateThemeManager.OnThemesRefreshed.Remove(ThemesRefreshed);
             IDE.OnProjectSaving.Remove(OnProjectSaving);
@@ -176,7 +182,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                     }
                     else if (Resource is GMRoom rm)
                     { //hack for when the "randomize" rm checkbox changes, also when rm creation order changes, we need to re-render!
-                        ProjectInfo.Current.StopWatchingForChange(HACK_OnGMRoomChanged, nameof(ProjectInfo.name));
+                        ProjectInfo.Current.StopWatchingForChange(HACK_OnGMRoomChanged, nameof(ProjectInfo.Current.name));
                         rm.StopWatchingForChange(HACK_OnGMRoomChanged);
                     }
                 }
@@ -207,7 +213,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                         }
                         catch (Exception ex)
                         {
-                            Log.WriteLine(eLog.ERROR, "Error saving included file:'{0}' : {1}", doc.SourceFile, ex.Message);
+                            Log.WriteLine(eLog.Error, "Error saving included file:'{0}' : {1}", doc.SourceFile, ex.Message);
                         }
                         doc.Lines.MarkCurrentStateAsOriginal();
                     }
@@ -557,7 +563,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 }
                 else if (oldResource is GMRoom rm)
                 { //hack for when the "randomize" rm checkbox changes, also when rm creation order changes, we need to re-render!
-                    ProjectInfo.Current.StopWatchingForChange(HACK_OnGMRoomChanged, nameof(ProjectInfo.name));
+                    ProjectInfo.Current.StopWatchingForChange(HACK_OnGMRoomChanged, nameof(ProjectInfo.Current.name));
                     rm.StopWatchingForChange(HACK_OnGMRoomChanged);
                 }
             }
@@ -575,7 +581,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 }
                 else if (newResource is GMRoom rm)
                 { //hack for when the "randomize" rm checkbox changes, also when rm creation order changes, we need to re-render!
-                    ProjectInfo.Current.StartWatchingForChange(HACK_OnGMRoomChanged, nameof(ProjectInfo.name));
+                    ProjectInfo.Current.StartWatchingForChange(HACK_OnGMRoomChanged, nameof(ProjectInfo.Current.name));
                     rm.StartWatchingForChange(HACK_OnGMRoomChanged);
                 }
             }
@@ -764,7 +770,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 document.Lines.ReadOnly = eventRes.parent != this.Resource;
             }
             //If the resource is a ghost (eg from another project), the panel will be read only
-            if (ExtensionsForResourceBase.IsGhost(documentLink.Resource) || documentLink.Resource.project != ProjectInfo.Current)
+            if (documentLink.Resource.IsGhost() || documentLink.Resource.project != ProjectInfo.Current)
             {
                 document.Lines.ReadOnly = true;
             }
@@ -791,7 +797,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             panel.Document.Lines.OnModifiedChanged.DoEveryTime(onModifiedChanged);
             documentLink.Resource.StartWatchingForChange(
                 onDnDChanged,
-                nameof(documentLink.Resource.isDnD)
+                nameof(GMEvent.isDnD)
             );
             // If the whole window is already destroyed, this skips unsubscribing and closing the
             // document.
@@ -801,7 +807,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                     return;
 
                 panel.Document.Lines.OnModifiedChanged.Remove(onModifiedChanged);
-                documentLink.Resource.StopWatchingForChange(onDnDChanged, nameof(documentLink.Resource.isDnD));
+                documentLink.Resource.StopWatchingForChange(onDnDChanged, nameof(GMEvent.isDnD));
                 DocumentManager.Close(documentLink.Resource);
             });
             return panel;
@@ -837,7 +843,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 ce1Document.ClearModified();
             }
             ce1Document.ContentType = eContentType.XYYGML;
-            ce1Document.IsReadOnly = ExtensionsForResourceBase.IsGhost(documentLink.Resource) || documentLink.Resource.project != ProjectInfo.Current;
+            ce1Document.IsReadOnly = documentLink.Resource.IsGhost() || documentLink.Resource.project != ProjectInfo.Current;
 
             // The visual editor is created by a command. The new panel is detected as an extra
             // child of gmlVisualPanel, and null is returned when no child was added.
@@ -893,7 +899,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             documentLink.Resource.StartWatchingForChange(onResourceChanged, null);
             documentLink.Resource.StartWatchingForChange(
                 onDnDChanged,
-                nameof(documentLink.Resource.isDnD)
+                nameof(GMEvent.isDnD)
             );
             ce1Document.OnModifiedChanged.DoEveryTime(onModifiedChanged);
             panel.OnDestroyed.DoOnce(a =>
@@ -910,7 +916,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 }
 
                 documentLink.Resource.StopWatchingForChange(onResourceChanged, null);
-                documentLink.Resource.StopWatchingForChange(onDnDChanged, nameof(documentLink.Resource.isDnD));
+                documentLink.Resource.StopWatchingForChange(onDnDChanged, nameof(GMEvent.isDnD));
                 ce1Document.OnModifiedChanged.Remove(onModifiedChanged);
                 ce1Document.RemoveThisReference();
             });

@@ -63,14 +63,14 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             backplateGadget.OnRender.DoEveryTime(backplateGadget.RenderContent);
 
 
-            AddFlowGadget = new Gadgets.FlowGadget("dropDownAddButton")
+            AddFlowGadget = new FlowGadget("dropDownAddButton")
             {
                 StyleName = "disable_mouse_on_deactivate",
             };
             AddFlowGadget.StyleName = "dropdown_add_button";
             // The backplate shares the add button's right edge so it sits behind the button.
             backplateGadget.Right = this.AddFlowGadget.Right;
-            var addIcon = new Gadgets.Image
+            var addIcon = new Image
             {
                 StyleName = "dropdown_add_button_icon",
                 HandleMouseEvents = false,
@@ -258,7 +258,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             var grid = new Grid();
             grid.GridRowLayout = new GridLayout[]
             {
-                new GridLayout(24f, eGridLayoutMode.FixedPixels),
+                new GridLayout(24f, eGridLayoutMode.Pixels),
                 new GridLayout(1f, eGridLayoutMode.Star),
             };
             var treeView = new AssetExpTree();

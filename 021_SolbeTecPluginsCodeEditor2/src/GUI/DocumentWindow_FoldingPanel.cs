@@ -66,14 +66,14 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			
 			int lineHeight = defaultFace.GetLineHeight(TextEditorPanel.Theme.Font.Size, DesktopDPI);
 			
-			this.GridColumnLayout[0] = new GridLayout(1f, eGridLayoutMode.Relative);
+			this.GridColumnLayout[0] = new GridLayout(1f, eGridLayoutMode.Star);
 			
-			this.GridRowLayout[0] = new GridLayout(0f, eGridLayoutMode.Relative);
+			this.GridRowLayout[0] = new GridLayout(0f, eGridLayoutMode.Star);
 			// Padding rows are sized in whole editor lines: a 17 px line height with 2 pad lines
 			// gives a 34 px row.
-			this.GridRowLayout[1] = new GridLayout(lineHeight * TextEditorPanel.Options.PrecedingPadLines, eGridLayoutMode.Pixel);
-			this.GridRowLayout[2] = new GridLayout(1f, eGridLayoutMode.Relative);
-			this.GridRowLayout[3] = new GridLayout(lineHeight * TextEditorPanel.Options.FollowingPadLines, eGridLayoutMode.Pixel);
+			this.GridRowLayout[1] = new GridLayout(lineHeight * TextEditorPanel.Options.PrecedingPadLines, eGridLayoutMode.Pixels);
+			this.GridRowLayout[2] = new GridLayout(1f, eGridLayoutMode.Star);
+			this.GridRowLayout[3] = new GridLayout(lineHeight * TextEditorPanel.Options.FollowingPadLines, eGridLayoutMode.Pixels);
 			
 			HeaderGadget header = new HeaderGadget(documentLink, this);
 			header.OnKeyDown.DoEveryTime(window.DocumentWindow_OnKeyDown);
@@ -108,8 +108,8 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 				
 				int lineHeight = defaultFace.GetLineHeight(TextEditorPanel.Theme.Font.Size, DesktopDPI);
 				
-				GridRowLayout[1] = new GridLayout(lineHeight * TextEditorPanel.Options.PrecedingPadLines, eGridLayoutMode.Pixel);
-				GridRowLayout[3] = new GridLayout(lineHeight * TextEditorPanel.Options.FollowingPadLines, eGridLayoutMode.Pixel);
+				GridRowLayout[1] = new GridLayout(lineHeight * TextEditorPanel.Options.PrecedingPadLines, eGridLayoutMode.Pixels);
+				GridRowLayout[3] = new GridLayout(lineHeight * TextEditorPanel.Options.FollowingPadLines, eGridLayoutMode.Pixels);
 				
 				DirtyLayout();
 			});
@@ -166,7 +166,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			{
 				// The editor's flags are restored right after the throw, so the swap never
 				// outlasts this call.
-				eSystemFlags sysFlags = editor.SysFlags;
+				eSysFlags sysFlags = editor.SysFlags;
 				editor.SysFlags = this[0,3].SysFlags;
 				editor.OnMouseUp.Throw(mouseX, mouseY, buttons);
 				editor.SysFlags = sysFlags;
@@ -184,7 +184,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			//	
 			if (FocusGadget is TextEditorPanel editor)
 			{
-				if ((this[0, 3].SysFlags & eSystemFlags.DragSelectMouseState) != 0)
+				if ((this[0, 3].SysFlags & eSysFlags.DragSelectMouseState) != 0)
 				{
 					editor.OnMouseMove.Throw(mouseX, mouseY, buttons);
 				}
@@ -488,7 +488,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 					//	to account for the text editor's gutter.
 					contentArea.x += foldingPanel.Window.ScrollPanel.HorizontalScrollValue;
 					textEditor.RenderGutterFrame(contentArea, textEditor.Focused);
-					if (textEditor.GetGutterRail(eGutterRailKind.Fold) is TextEditorPanel.GutterRail foldRail)
+					if (textEditor.GetGutterRail(TextEditorPanel.GutterRailId.Fold) is TextEditorPanel.GutterRail foldRail)
 					{
 						// The fold box lines up with the editor's fold rail when it has one;
 						// otherwise it stays at the margin.

@@ -140,7 +140,7 @@ public sealed class DocumentWindow_Navigation : Grid, ISnappableWidget
         if (changed.Any(x => x == "cloud.Code Editor 2.NavigationOrientation"))
         {
             eCodeEditorSnappableWidgetOrientation prefValOr = TextEditorPanel.Options.NavigationOrientation;
-            SnappableOrientation = prefValOr;
+            SnappableOrientation = (eSnappableWidgetOrientation)prefValOr;
         }
     }
     /// <summary>
@@ -168,11 +168,11 @@ public sealed class DocumentWindow_Navigation : Grid, ISnappableWidget
             // In the side layouts rows 3 to 8 are padding, label and input for view and then for
             // symbols; collapsing them leaves only the button and resource rows visible.
             GridRowLayout[3] = new(hasFieldVisibilityChanged ? 8 : 0, eGridLayoutMode.Pixels);
-            GridRowLayout[4] = hasFieldVisibilityChanged ? new GridLayout(1, eGridLayoutMode.Max) : new GridLayout(0, eGridLayoutMode.Stretch);
-            GridRowLayout[5] = hasFieldVisibilityChanged ? new GridLayout(1, eGridLayoutMode.DPIPixels) : new GridLayout(0, eGridLayoutMode.Stretch);
+            GridRowLayout[4] = hasFieldVisibilityChanged ? new GridLayout(1, eGridLayoutMode.Max) : new GridLayout(0, eGridLayoutMode.Star);
+            GridRowLayout[5] = hasFieldVisibilityChanged ? new GridLayout(1, eGridLayoutMode.DPIPixels) : new GridLayout(0, eGridLayoutMode.Star);
             GridRowLayout[6] = new GridLayout(hasFieldVisibilityChanged ? 8 : 0, eGridLayoutMode.Pixels);
-            GridRowLayout[7] = hasFieldVisibilityChanged ? new GridLayout(1, eGridLayoutMode.Max) : new GridLayout(0, eGridLayoutMode.Stretch);
-            GridRowLayout[8] = hasFieldVisibilityChanged ? new GridLayout(1, eGridLayoutMode.DPIPixels) : new GridLayout(0, eGridLayoutMode.Stretch);
+            GridRowLayout[7] = hasFieldVisibilityChanged ? new GridLayout(1, eGridLayoutMode.Max) : new GridLayout(0, eGridLayoutMode.Star);
+            GridRowLayout[8] = hasFieldVisibilityChanged ? new GridLayout(1, eGridLayoutMode.DPIPixels) : new GridLayout(0, eGridLayoutMode.Star);
         }
     }
 
@@ -193,7 +193,7 @@ public sealed class DocumentWindow_Navigation : Grid, ISnappableWidget
         {
             void _preProcessEvent(TimeSpan _)
             {
-                TextEditorPanel.Options.NavigationOrientation = SnappableOrientation;
+                TextEditorPanel.Options.NavigationOrientation = (eCodeEditorSnappableWidgetOrientation)SnappableOrientation;
                 TextEditorPanel.Options.Save();
             }
             WindowManager.OnPreProcess.DoOnce(_preProcessEvent);

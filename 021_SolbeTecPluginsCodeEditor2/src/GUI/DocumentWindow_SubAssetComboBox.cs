@@ -7,7 +7,6 @@ using static SolbeTec.Resources.CodePublisher2;
 using JetBrains.Annotations;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using static SolbeTec.IDE;
 
 namespace SolbeTec.Plugins.CodeEditor2.GUI
 {
@@ -141,7 +140,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             {
                 // Leaving the row for its own delete button also raises OnLeave, so the button
                 // stays if the mouse is now over it or over the row.
-                GUIBase mouse_over = WindowManager.GetMouseOverGadget();
+                GUIBase mouse_over = IDE.WindowManager.GetMouseOverGadget();
                 if (mouse_over != btnDelete && mouse_over != this && !btnDelete.RequestDisabled)
                 {
                     btnDelete.RemoveFromParent();
@@ -211,7 +210,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             AddFlowGadget.OnFlowInputAccept.DoEveryTime(ToggleListBoxVisibility);
             AddFlowGadget.OnKeyDown.DoEveryTime((key, scanCode, modifiers, repeat) =>
             {
-                if (key == Key.Return && !ListVisible && !Deactivated)
+                if (key == Key.Enter && !ListVisible && !Deactivated)
                 {
                     OnAddButtonInvoked();
                 }
@@ -448,7 +447,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 return;
 
             //show our new selection, but remain focused
-            GUIBase current = WindowManager.ActiveGadget;
+            GUIBase current = IDE.WindowManager.ActiveGadget;
             // Suppression stays set until focus is restored, so the selection handler skips the
             // focus and scroll work it would do on a user pick; it still refreshes the override
             // button and read-only icon.
@@ -459,9 +458,9 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             RequireRender = true;
             // SetDisplayGadget can take keyboard focus; putting it back keeps the caret in the
             // panel the user just moved to.
-            if (WindowManager.ActiveGadget != current)
+            if (IDE.WindowManager.ActiveGadget != current)
             {
-                WindowManager.SetFocus(current);
+                IDE.WindowManager.SetFocus(current);
             }
             SubAssetComboBox_OnSelectionChanged_suppress = false;
         }
@@ -522,7 +521,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                     continue;
 
                 GUIBase wasPanel = Workspace.ActivePanel;
-                WindowManager.SetFocus(panel);
+                IDE.WindowManager.SetFocus(panel);
 
                 if (TextEditorPanel.Options.MultiDocumentMode)
                 {

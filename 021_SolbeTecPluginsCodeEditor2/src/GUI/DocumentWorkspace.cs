@@ -120,8 +120,8 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			StyleName = "fullscreen_editor_window2";
 
 			grid = new(1, 1, StyleName);
-			grid.GridColumnLayout[0] = new(1.0f, eGridLayoutMode.DividerPercent);
-			grid.GridRowLayout[0] = new(1.0f, eGridLayoutMode.DividerPercent);
+			grid.GridColumnLayout[0] = new(1.0f, eGridLayoutMode.Percentage);
+			grid.GridRowLayout[0] = new(1.0f, eGridLayoutMode.Percentage);
 
 			Windows = new();
 			
@@ -129,7 +129,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			AddPanel(window = new DocumentWindow(this), eGUIDirection.Invalid);
 			
 			var navigationOrientation = TextEditorPanel.Options.NavigationOrientation;
-			Navigation = new DocumentWindow_Navigation(this){SnappableOrientation = navigationOrientation};
+			Navigation = new DocumentWindow_Navigation(this){SnappableOrientation = (eSnappableWidgetOrientation)navigationOrientation};
 			
 			container = new(package, grid, "texteditor_snappable_widget_container")
 			{
@@ -200,13 +200,13 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			
 			if (direction == eGUIDirection.Right)
 			{
-				grid.InsertColumn(x, new(1.0f, eGridLayoutMode.DividerPercent));
+				grid.InsertColumn(x, new(1.0f, eGridLayoutMode.Percentage));
 				splitter = grid.AddSplitter(direction, 0, x, grid.NumRows, 1);
 				grid.AddChildGadget(gadget, 0, x, grid.NumRows, 1);
 			}
 			else if (direction == eGUIDirection.Below)
 			{
-				grid.InsertRow(y, new(1.0f, eGridLayoutMode.DividerPercent));
+				grid.InsertRow(y, new(1.0f, eGridLayoutMode.Percentage));
 				splitter = grid.AddSplitter(direction, y, 0, 1, grid.NumColumns);
 				grid.AddChildGadget(gadget, y, 0, 1, grid.NumColumns);
 			}
@@ -339,8 +339,8 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 
 			StyleManager.Set(this, StyleName);
 
-			grid.GridColumnLayout[0] = new(1.0f, eGridLayoutMode.DividerPercent);
-			grid.GridRowLayout[0] = new(1.0f, eGridLayoutMode.DividerPercent);
+			grid.GridColumnLayout[0] = new(1.0f, eGridLayoutMode.Percentage);
+			grid.GridRowLayout[0] = new(1.0f, eGridLayoutMode.Percentage);
 		}
 
 		public void AttachSplitterButton(DocumentWindow window, GUIBase splitterButton)
@@ -442,13 +442,13 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			{
 				GridRowLayout = new[]
 				{
-					new GridLayout(1.0f, eGridLayoutMode.DividerAbsolute)
+					new GridLayout(1.0f, eGridLayoutMode.Pixels)
 				},
 				GridColumnLayout = new[]
 				{
-					new GridLayout(3.0f, eGridLayoutMode.LayoutPercent),
-					new GridLayout(92.0f, eGridLayoutMode.LayoutPercent),
-					new GridLayout(5.0f, eGridLayoutMode.LayoutPercent)
+					new GridLayout(3.0f, eGridLayoutMode.Percentage),
+					new GridLayout(92.0f, eGridLayoutMode.Percentage),
+					new GridLayout(5.0f, eGridLayoutMode.Percentage)
 
 				},
 				GridResizeMode = eGridResizeMode.LayoutRatios,
@@ -516,7 +516,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			
 			// Each banner gets its own absolutely sized row of 24, inserted at the same index, so
 			// a later banner pushes earlier ones down.
-			container.InsertRow(rowIndex, new GridLayout(24.0f, eGridLayoutMode.LayoutAbsolute));
+			container.InsertRow(rowIndex, new GridLayout(24.0f, eGridLayoutMode.Pixels));
 			container.AddChildGadget(banner, rowIndex, 0, numRows, numCols);
 
 			notif.DismissStrategy = () =>
@@ -735,7 +735,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 
 			path = RalvoVel.GetFullPath(path);
 
-			Utils.SystemClipboard.SetText(path);
+			global::Core.CoreOS.System.SystemClipboard.SetText(path);
 		}
 
 		#region Edit Menu
@@ -798,7 +798,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 		
 		public static void Initialize() => Command.add((Action<XmlNode, object[]>)DoRestoreLayout, Command_RestoreLayout, "", "restore document window layout", "function");
 
-		public void SaveLayout(XmlDocument _xmlDoc, XmlElement _layoutNode)
+		public void SaveLayout(XmlDocument _xmlDoc, XmlNode _layoutNode)
 		{
 			var xml_docWindow2 = _xmlDoc.CreateElement("DocumentWorkspace");
 			// The asset is stored by name, and restore looks it up by that name.

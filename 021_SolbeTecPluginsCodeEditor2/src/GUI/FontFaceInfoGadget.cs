@@ -59,9 +59,9 @@ public class FontFaceInfoGadget : Grid, ISettingsGadget
 			};
 		
 		GridResizeMode = eGridResizeMode.AllAvailable; // Auto-enlarge our width to the largest column if necessary.
-		GridColumnLayout[0] = new GridLayout(100, eGridLayoutMode.Fixed); // Fixed-size first column for our labels.
+		GridColumnLayout[0] = new GridLayout(100, eGridLayoutMode.Pixels); // Fixed-size first column for our labels.
 		// Minimum height of four rows of 22 pixels.
-		GridRowLayout[0] = new GridLayout(22 * 4, eGridLayoutMode.MinimumHeight);
+		GridRowLayout[0] = new GridLayout(22 * 4, eGridLayoutMode.Auto);
 		MarginTop = GUIMeasurement.DpiPixels(6); // Margin between the first option and the category title
 		// The handler must be hooked before the layout is added and built, or the gadgets it looks
 		// up would not be filled in.

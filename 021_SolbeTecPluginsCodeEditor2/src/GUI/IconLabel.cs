@@ -1,4 +1,5 @@
 using SolbeTec.Core.Utils;
+using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Graphics;
 using SolbeTec.GUI.Styles;
@@ -58,8 +59,8 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 		{
 			GridResizeMode = eGridResizeMode.Element;
 			
-			GridColumnLayout[0] = new GridLayout(1f, eGridLayoutMode.Relative);
-			GridColumnLayout[1] = new GridLayout(1f, eGridLayoutMode.Relative);
+			GridColumnLayout[0] = new GridLayout(1f, eGridLayoutMode.Star);
+			GridColumnLayout[1] = new GridLayout(1f, eGridLayoutMode.Star);
 			
 			GridRowLayout[0] = new GridLayout(100, eGridLayoutMode.Percentage);
 			

@@ -1,7 +1,6 @@
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Resources;
-using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2;
 using SolbeTec.Core.Utils;
 
@@ -74,7 +73,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             TextEditorPanel gmScriptEditPanel = DocumentWorkspaceManager.OpenExistingOrNew((GMObject)asset_gmEvent.parent)?.GetPanelForAsset<TextEditorPanel>(asset_gmEvent);
             gmScriptEditPanel?.Cursor.PushHistory();
 
-            WindowManager.SetFocus(gmScriptEditPanel, true);
+            IDE.WindowManager.SetFocus(gmScriptEditPanel, true);
         }
 
         private void ContextMenu_InheritParentEvent()
@@ -116,7 +115,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             {
                 // Event already exists
                 TextEditorPanel scriptEditPanel = window.GetPanelForAsset<TextEditorPanel>(gmEvent);
-                WindowManager.SetFocus(scriptEditPanel, true);
+                IDE.WindowManager.SetFocus(scriptEditPanel, true);
             }
             else
             {                

@@ -586,10 +586,10 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
         /// </summary>
         static void ForgetGadgetScaling(GUIBase gadget)
         {
-            gadget.Width = new GUIMeasurement(MAX_WINDOW_WIDTH, eGUIMeasurementMode.NATIVE_PIXELS);
+            gadget.Width = new GUIMeasurement(MAX_WINDOW_WIDTH, eGUIMeasurementMode.Pixels);
             // Height 1 with the maximum width gives a fixed starting size until the markdown
             // layout sets the real one.
-            gadget.Height = new GUIMeasurement(1, eGUIMeasurementMode.NATIVE_PIXELS);
+            gadget.Height = new GUIMeasurement(1, eGUIMeasurementMode.Pixels);
         }
 
 

@@ -25,6 +25,9 @@ public sealed record ContextMenuItem
 	/// </summary>
 	public ContextMenuItem() { }
 
+	/// <summary>An entry that only opens its SubMenu.</summary>
+	public ContextMenuItem(string description) : this(description, null) { }
+
 	/// <summary>
 	/// sortOrder defaults to int.MaxValue, so entries without an explicit order take the largest
 	/// possible value.

@@ -147,7 +147,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 }
                 catch (Exception e)
                 {
-                    Log.WriteLine(eLog.ERROR, $"TextEditorPanel Exception creating component type: {type.Name} : {e.Message}");
+                    Log.WriteLine(eLog.Error, $"TextEditorPanel Exception creating component type: {type.Name} : {e.Message}");
                     // A component that fails to construct aborts the whole panel, after its type
                     // name is logged.
                     throw;
@@ -279,6 +279,18 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
         {
             return gutterRails.FirstOrDefault(x => x.Id == id);
         }
+
+        /// <summary>The gutter's rails by the id their components give (TextEditorComponent.GutterRail).</summary>
+        public enum GutterRailId
+        {
+            /// <summary>Bookmarks and breakpoints, beside the gutter's divider.</summary>
+            GutterDivider = 10,
+            CodeActions = 20,
+            LineNumbers = 30,
+            Fold = 40,
+        }
+
+        public GutterRail GetGutterRail(GutterRailId id) => GetGutterRail((int)id);
         private void TextEditorPanel_FocusEvent(bool focus)
         {
             Focused = focus;
@@ -368,7 +380,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 
             // The context menu opens on mouse-up only when the release was being captured and the
             // release is not flagged as the right button.
-            if ((SysFlags & eSysFlags.CapturingMouseButtonRelease) == eSysFlags.CapturingMouseButtonRelease && (_buttons & eMouseButtons.RIGHT) == 0)
+            if ((SysFlags & eSysFlags.CapturingMouseButtonRelease) == eSysFlags.CapturingMouseButtonRelease && (_buttons & eMouseButtons.Right) == 0)
             {
                 ShowContextMenu(WindowManager.MouseX, WindowManager.MouseY);
                 return;
@@ -429,7 +441,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 var mouseOverSelectionArea = false;
 
                 // if the mouse has been pressed, then we're in selection process
-                if (((_buttons & eMouseButtons.LEFT) != 0))
+                if (((_buttons & eMouseButtons.Left) != 0))
                 {
                     mouseOverSelectionArea = true;
                 }

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using SolbeTec.Compiler;
 using SolbeTec.DnD;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
-using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Plugins.CodeEditor2.Components;
 using SolbeTec.Plugins.CodeEditor2.Model;
@@ -56,14 +56,14 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             };
             // Seven columns in one row: zoom, left arrow, slider, right arrow, OVR, line/column,
             // language. Only the slider column is weighted, so it takes the leftover width.
-            grid_container.GridRowLayout[0] = new GridLayout(14, eGridLayoutMode.ChildrenHeight);
-            grid_container.GridColumnLayout[0] = new GridLayout(1, eGridLayoutMode.Fixed);
-            grid_container.GridColumnLayout[1] = new GridLayout(1, eGridLayoutMode.Fixed);
-            grid_container.GridColumnLayout[2] = new GridLayout(1, eGridLayoutMode.Weighted);
-            grid_container.GridColumnLayout[3] = new GridLayout(1, eGridLayoutMode.Fixed);
-            grid_container.GridColumnLayout[4] = new GridLayout(1, eGridLayoutMode.Fixed);
-            grid_container.GridColumnLayout[5] = new GridLayout(1, eGridLayoutMode.Fixed);
-            grid_container.GridColumnLayout[6] = new GridLayout(1, eGridLayoutMode.Fixed);
+            grid_container.GridRowLayout[0] = new GridLayout(14, eGridLayoutMode.Auto);
+            grid_container.GridColumnLayout[0] = new GridLayout(1, eGridLayoutMode.Pixels);
+            grid_container.GridColumnLayout[1] = new GridLayout(1, eGridLayoutMode.Pixels);
+            grid_container.GridColumnLayout[2] = new GridLayout(1, eGridLayoutMode.Star);
+            grid_container.GridColumnLayout[3] = new GridLayout(1, eGridLayoutMode.Pixels);
+            grid_container.GridColumnLayout[4] = new GridLayout(1, eGridLayoutMode.Pixels);
+            grid_container.GridColumnLayout[5] = new GridLayout(1, eGridLayoutMode.Pixels);
+            grid_container.GridColumnLayout[6] = new GridLayout(1, eGridLayoutMode.Pixels);
             AddChildGadget(grid_container);
 
             cbZoom = new ComboBox
@@ -120,7 +120,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             lLineColumn.GUIFlags |= eGUIFlags.MouseInputEnabled;
             lLineColumn.OnMouseOver.DoEveryTime((_f, _f1, _eMouseButtons) =>
             {
-                lLineColumn.BGColour = new Utils.Colour(255, 255, 255, 128);
+                lLineColumn.BGColour = new Core.Utils.Colour(255, 255, 255, 128);
                 DirtyLayout();
             });
             lLineColumn.OnLeave.DoEveryTime((_f, _f1, _eMouseButtons) =>
@@ -222,7 +222,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
         {
             if (!LanguageDropdownEnabled) return;
 
-            lLanguage.BGColour = new Utils.Colour(255, 255, 255, 128);
+            lLanguage.BGColour = new Core.Utils.Colour(255, 255, 255, 128);
             DirtyLayout();
         }
 
@@ -335,13 +335,13 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 document.Link.Resource.Save();
                 ConvertScriptScope(document, document.Link.Resource, scopeName);
 
-                void AfterSerialize(bool _, Exception _serialiseException)
+                void AfterSerialize(bool _)
                 {
                     window.RefreshView(false);
 
                     // The newly created panel (created by RefreshView()) should get the focus
                     GUIBase newfocus = window.GetPanelForAsset<GUIBase>(document.Link.Resource);
-                    WindowManager.SetFocus(newfocus, true);
+                    IDE.WindowManager.SetFocus(newfocus, true);
                 }
 
                 FileIO.RequestProjectSave(AfterSerialize);
@@ -355,10 +355,10 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                     // Scopes other than the four shader dialects keep the current shader type.
                     shader.type = scopeName switch
                     {
-                        "source.glsl" => eShaderType.GLSL,
-                        "source.gles" => eShaderType.GLES,
-                        "source.hlsl" => eShaderType.HLSL,
-                        "source.pssl" => eShaderType.PSSL,
+                        "source.glsl" => MVCFormat.eShaderType.GLSL,
+                        "source.gles" => MVCFormat.eShaderType.GLSLES,
+                        "source.hlsl" => MVCFormat.eShaderType.HLSL11,
+                        "source.pssl" => MVCFormat.eShaderType.PSSL,
                         _ => shader.type
                     };
                 }
@@ -459,22 +459,22 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             {
                 // Keeps the base name and swaps the extension for the one taken from the target
                 // scope name.
-                oldFilePath = Utils.RalvoVel.ChangeExtension(script.GetScriptPath(), FileIO.GetExtension(targetScope));
+                oldFilePath = Core.Utils.RalvoVel.ChangeExtension(script.GetScriptPath(), FileIO.GetExtension(targetScope));
                 script.scriptSource = oldFilePath;
             }
             else if (resource is GMEvent gmEvent)
             {
-                oldFilePath = Utils.RalvoVel.ChangeExtension(gmEvent.GetCodePath(), FileIO.GetExtension(targetScope));
+                oldFilePath = Core.Utils.RalvoVel.ChangeExtension(gmEvent.GetCodePath(), FileIO.GetExtension(targetScope));
                 gmEvent.scriptSource = oldFilePath;
             }
             else if (resource is GMRInstance gmRInstance)
             {
-                oldFilePath = Utils.RalvoVel.ChangeExtension(gmRInstance.GetCodePath(), FileIO.GetExtension(targetScope));
+                oldFilePath = Core.Utils.RalvoVel.ChangeExtension(gmRInstance.GetCodePath(), FileIO.GetExtension(targetScope));
                 gmRInstance.scriptSource = oldFilePath;
             }
             else if (resource is GMRoom gmRoom)
             {
-                oldFilePath = Utils.RalvoVel.ChangeExtension(gmRoom.GetCreationCodePath(), FileIO.GetExtension(targetScope));
+                oldFilePath = Core.Utils.RalvoVel.ChangeExtension(gmRoom.GetCreationCodePath(), FileIO.GetExtension(targetScope));
                 gmRoom.scriptSource = oldFilePath;
                 // Rooms also store the creation code file as a reference path relative to the
                 // project.

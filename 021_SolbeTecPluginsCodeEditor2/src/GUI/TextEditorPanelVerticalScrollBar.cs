@@ -9,7 +9,6 @@ using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
 using SolbeTec.Graphics;
-using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2.Buffer;
 using SolbeTec.Plugins.CodeEditor2.Model;
 using SolbeTec.Resources;
@@ -58,7 +57,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 		}
 		
 		public TextEditorPanelVerticalScrollBar(DocumentWindow documentWindow, ScrollPanel scrollPanel)
-		: base(eGUIDirection.VERTICAL, "scrollbar")
+		: base(eGUIDirection.Vertical, "scrollbar")
 		{			
 			this.documentWindow = documentWindow ?? throw new ArgumentNullException(nameof(documentWindow));
 			this.scrollPanel = scrollPanel ?? throw new ArgumentNullException(nameof(scrollPanel));
@@ -264,7 +263,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			{
 				// Mouse cursor is elsewhere, so warp scroll panel
 				float newOffset = (_mousey - topMargin - sliderHeight * 0.5f) / scale;
-				scrollPanel.Scroll(eGUIDirection.VERTICAL, MathHelper.Clamp(newOffset, 0, Slider.MaxValue));
+				scrollPanel.Scroll(eGUIDirection.Vertical, MathHelper.Clamp(newOffset, 0, Slider.MaxValue));
 			}
 		}
 
@@ -275,7 +274,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 
 		void ScrollBar_OnMouseMove(float _mousex, float _mousey, eMouseButtons _buttons)
 		{
-			if ((_buttons & eMouseButtons.LEFT) != 0 && mapGrabbed)
+			if ((_buttons & eMouseButtons.Left) != 0 && mapGrabbed)
 			{
 				float s = DPIPixelToScreenConversion;
 				float parentHeight = (int)RelativeContentRect.h;
@@ -300,7 +299,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 					newOffset = (desired - mMapTop- sliderHeight * 0.5f) / scale;
 				}
 				
-				scrollPanel.Scroll(eGUIDirection.VERTICAL, MathHelper.Clamp(newOffset, 0, Slider.MaxValue));
+				scrollPanel.Scroll(eGUIDirection.Vertical, MathHelper.Clamp(newOffset, 0, Slider.MaxValue));
 			}
 		}
 
@@ -535,7 +534,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 									
 								for (int l = region.StartPhysLine + start; l < region.EndPhysLine && l < lines.Count; l++)
 								{
-									lines[l].Visual.RenderPreview(0, mapTop, textWidthScale: 2, resolvedW: renderWidth / viewScale, renderer);
+									lines[l].Visual.RenderPreview(0, mapTop, lineHeight: 2, clipWidth: renderWidth / viewScale, renderer);
 									mapTop += lineHeight;
 									++renderedLines;
 									// Drawing stops once past the bottom of the texture. The outer
@@ -558,8 +557,8 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			}
 			catch (Exception e)
 			{
-				Log.WriteLine(eLog.ERROR, "Exception: RefreshMapRegion: " + e.Message);
-				Log.WriteLine(eLog.ERROR, e.StackTrace);
+				Log.WriteLine(eLog.Error, "Exception: RefreshMapRegion: " + e.Message);
+				Log.WriteLine(eLog.Error, e.StackTrace);
 			}
 			finally
 			{
@@ -641,7 +640,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 		void Preview_OnMouseEnter(float _mousex, float _mousey, eMouseButtons _buttons)
 		{
 			isMouseIn = true;
-			if (!windowDisplayTimer.IsTicking && _buttons == eMouseButtons.NONE)
+			if (!windowDisplayTimer.IsTicking && _buttons == eMouseButtons.None)
 				windowDisplayTimer.Start();
 		}
 	
@@ -656,11 +655,11 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 		{
 			// Pressing any button hides the preview and cancels a pending display, so dragging
 			// never shows it.
-			if (isMouseIn && !windowDisplayTimer.IsTicking && _buttons == eMouseButtons.NONE)
+			if (isMouseIn && !windowDisplayTimer.IsTicking && _buttons == eMouseButtons.None)
 			{
 				windowDisplayTimer.Start();
 			}
-			else if (_buttons != eMouseButtons.NONE)
+			else if (_buttons != eMouseButtons.None)
 			{
 				DismissPreviewWindow();
 				windowDisplayTimer.Stop();
@@ -668,9 +667,9 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			
 			if (isPreviewActive)
 			{
-				point tooltipPos = GetPreviewWindowPos();
+				point? tooltipPos = GetPreviewWindowPos();
 				if (tooltipPos != null)
-					previewWindow.SetPosition(tooltipPos);
+					previewWindow.SetPosition(tooltipPos.Value);
 			}
 		}
 
@@ -789,7 +788,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			Scene.DrawBox(_contentarea.x, _contentarea.y, _contentarea.w, _contentarea.h, Colour.Gray, null, 1);
 		}
 
-		point GetPreviewWindowPos(int _desktopId = -1)
+		point? GetPreviewWindowPos(int _desktopId = -1)
 		{
 			TabItem focusTab;
 			if (_desktopId != -1)
@@ -825,9 +824,9 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 				return;
 
 			int deskId = SolbeTec.GUI.WindowManager.MouseOverDesktopID;
-			point tooltipPos = GetPreviewWindowPos(deskId);
+			point? tooltipPos = GetPreviewWindowPos(deskId);
 			if (tooltipPos != null)
-				previewWindow.ActivateAt(tooltipPos, null, false, false, deskId, false);
+				previewWindow.ActivateAt(tooltipPos.Value, null, false, false, deskId, false);
 			
 			isPreviewActive = true;
 		}

@@ -10,7 +10,6 @@ using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Gadgets.Settings;
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
-using static SolbeTec.IDE;
 using SolbeTec.Resources;
 using SolbeTec.Plugins.CodeEditor2.TextMate;
 using FontStyle = SolbeTec.Plugins.CodeEditor2.TextMate.FontStyle;
@@ -44,8 +43,8 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
   public void Initialise(Preference _pref, GMOptionsBase _optionsResourceID)
   {
     this.GridResizeMode = eGridResizeMode.GRID_SPECIFIED_ONLY;
-    this.GridColumnLayout[0] = new GridLayout(100f, eGridLayoutMode.REMAINING_SPACE);
-    this.GridRowLayout[0] = new GridLayout((float) 100, eGridLayoutMode.REMAINING_SPACE);
+    this.GridColumnLayout[0] = new GridLayout(100f, eGridLayoutMode.Star);
+    this.GridRowLayout[0] = new GridLayout((float) 100, eGridLayoutMode.Star);
     // Starts dirty, so the first GetSettings saves the theme even if nothing was edited.
     this.isThemeDirty = true;
     // The handler is registered before the layout is added, so it runs once when LayoutCreated
@@ -409,14 +408,14 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
         // A cursorId of -1 means no cursor has been pushed. The check prevents pushing a second
         // cursor on top of the first.
         if (cursorId == -1)
-          this.cursorId = WindowManager.PushCursor(MouseCursor.Hand);
+          this.cursorId = IDE.WindowManager.PushCursor(MouseCursor.Hand);
       });
       
       lblScope.OnLeave.DoEveryTime((_f, _f1, _eMouseButtons) =>
       {
         if (cursorId == -1)
           return;
-        WindowManager.RemoveCursor(this.cursorId);
+        IDE.WindowManager.RemoveCursor(this.cursorId);
         this.cursorId = -1;
       });
 
@@ -424,7 +423,7 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
       lblScope.GUIFlags |= eGUIFlags.SENDS_MOUSE_MSGS;
 
       // Post processing
-      this.gridScopes.InsertRow(lastRow, new GridLayout((float) 24, eGridLayoutMode.DPI_PIXELS));
+      this.gridScopes.InsertRow(lastRow, new GridLayout((float) 24, eGridLayoutMode.DPIPixels));
       this.gridScopes[0, lastRow] = (GUIBase) lblScope;
       this.gridScopes[1, lastRow] = (GUIBase) csbForeground;
       this.gridScopes[2, lastRow] = (GUIBase) csbBackground;
@@ -560,8 +559,8 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
       tbScopes.Text = prevScope;
       window.Close(eWindowCloseReason.OK);
     }));
-    WindowManager.AddWindow((GUIBase) window);
-    WindowManager.SetFocus((GUIBase) tbName, true);
+    IDE.WindowManager.AddWindow((GUIBase) window);
+    IDE.WindowManager.SetFocus((GUIBase) tbName, true);
     tbName.SelectAll();
     tbName.SetTextCursorToEnd();
   }
@@ -593,8 +592,8 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
       tbName.Text = prevName;
       window.Close(eWindowCloseReason.OK);
     }));
-    WindowManager.AddWindow((GUIBase) window);
-    WindowManager.SetFocus((GUIBase) tbName, true);
+    IDE.WindowManager.AddWindow((GUIBase) window);
+    IDE.WindowManager.SetFocus((GUIBase) tbName, true);
     tbName.SelectAll();
     tbName.SetTextCursorToEnd();
   }
@@ -626,7 +625,7 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
   private void ReadonlyContainer_OnEnter(float _f, float _f1, eMouseButtons _eMouseButtons)
   {
     if (cursorId == -1)
-      this.cursorId = WindowManager.PushCursor(MouseCursor.No);
+      this.cursorId = IDE.WindowManager.PushCursor(MouseCursor.No);
   }
 
   private void ReadonlyContainer_OnLeave(float _f, float _f1, eMouseButtons _eMouseButtons)
@@ -634,7 +633,7 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
     // Only a cursor that this page pushed is removed.
     if (cursorId == -1)
       return;
-    WindowManager.RemoveCursor(this.cursorId);
+    IDE.WindowManager.RemoveCursor(this.cursorId);
     this.cursorId = -1;
   }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
-using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2.Buffer;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Resources;
@@ -164,7 +163,7 @@ public sealed class Cursor
             for (int line = startLine; line < endLine; line++)
             {
                 panel.LineColumnToXy(line, 0, out _, out float y);
-                panel.XyToLineColumn(lastX, y, out _, out int targetColumn, extend: false);
+                panel.XyToLineColumn(lastX, y, out _, out int targetColumn, clampColumn: false);
                 AddChild(line, targetColumn);
             }
         }
@@ -173,7 +172,7 @@ public sealed class Cursor
             for (int line = startLine; line > endLine; line--)
             {
                 panel.LineColumnToXy(line, 0, out _, out float y);
-                panel.XyToLineColumn(lastX, y, out _, out int targetColumn, extend: false);
+                panel.XyToLineColumn(lastX, y, out _, out int targetColumn, clampColumn: false);
                 AddChild(line, targetColumn);
             }
         }
@@ -223,7 +222,7 @@ public sealed class Cursor
         if (columnDelta != 0)
         {
             TextBufferLine currentLine = Document.Lines[pos.Line];
-            TextBufferLine.VisualState visualState = currentLine.Visual;
+            VisualLine visualState = currentLine.Visual;
             
             int columns = visualState.Columns;
             pos.Column = visualState.GetNormalizedColumn(originalColumn, columnDelta);
@@ -306,7 +305,7 @@ public sealed class Cursor
             {
                 // Snap back to the column we were in
                 panel.LineColumnToXy(newLine, 0, out _, out float y);
-                panel.XyToLineColumn(targetVisualColumn, y, out _, out int targetColumn, extend: false);
+                panel.XyToLineColumn(targetVisualColumn, y, out _, out int targetColumn, clampColumn: false);
                 
                 pos.Line = newLine;
                 if (Selection.IsColumnSelect())
@@ -339,13 +338,13 @@ public sealed class Cursor
                     {
                         int destLine = textEditorPanel.Document.Lines.Count - 1;
                         textEditorPanel.LineColumnToXy(destLine, 0, out _, out float y);
-                        textEditorPanel.XyToLineColumn(targetVisualColumn, y, out _, out int destColumn, extend: false);
+                        textEditorPanel.XyToLineColumn(targetVisualColumn, y, out _, out int destColumn, clampColumn: false);
                         
                         textEditorPanel.Cursor.Set(destLine, destColumn, eCursorMode.Line);
                         // Set overwrites the target column, so it is copied over afterwards. This
                         // keeps the same horizontal x after the jump.
                         textEditorPanel.Cursor.targetVisualColumn = targetVisualColumn;
-                        WindowManager.SetFocus(window, true);
+                        IDE.WindowManager.SetFocus(window, true);
 
                         if (textEditorPanel != panel)
                             textEditorPanel.Cursor.OnCursorMoved.Throw(textEditorPanel, new CursorMovedArgs(destLine, destColumn, moveType));
@@ -361,11 +360,11 @@ public sealed class Cursor
                     {
                         const int destLine = 0;
                         textEditorPanel.LineColumnToXy(destLine, 0, out _, out float y);
-                        textEditorPanel.XyToLineColumn(targetVisualColumn, y, out _, out int destColumn, extend: false);
+                        textEditorPanel.XyToLineColumn(targetVisualColumn, y, out _, out int destColumn, clampColumn: false);
 
                         textEditorPanel.Cursor.Set(destLine, destColumn, eCursorMode.Line);
                         textEditorPanel.Cursor.targetVisualColumn = targetVisualColumn;
-                        WindowManager.SetFocus(window, true);
+                        IDE.WindowManager.SetFocus(window, true);
 
                         if (textEditorPanel != panel)
                             textEditorPanel.Cursor.OnCursorMoved.Throw(textEditorPanel, new CursorMovedArgs(destLine, destColumn, moveType));
@@ -590,7 +589,7 @@ public sealed class Cursor
     static Cursor()
     {
         // History holds resources from the open project, so it is dropped when the project closes.
-        OnProjectClosed.DoEveryTime(() =>
+        IDE.OnProjectClosed.DoEveryTime(() =>
         {
             History.Clear();
             HistoryIndex = 0;

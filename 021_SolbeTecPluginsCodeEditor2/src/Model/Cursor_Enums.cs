@@ -8,6 +8,8 @@ public enum eCursorMode
     None,
     Line,
     Box,
+    /// <summary>Whole tokens (words) at a time, as a Ctrl-click selects.</summary>
+    Token,
 }
 
 /// <summary>

@@ -200,7 +200,7 @@ public sealed class Document
                 this.Folding.Refresh(newFolds);
             });
         } catch (Exception e) {
-            Log.WriteLine(eLog.Warn, "EXCEPTION RefreshFoldingRegions - " + e.Message);
+            Log.WriteLine(eLog.Default, "EXCEPTION RefreshFoldingRegions - " + e.Message);
         }
     }
     
@@ -601,7 +601,7 @@ public sealed class Document
         } catch (TaskCanceledException) {
             // no-op
         } catch (Exception e) {
-            Log.WriteLine(eLog.FATAL, "Document_OnChange EXCEPTION\n" + e.Message + "\n" + e.StackTrace);
+            Log.WriteLine(eLog.Critical, "Document_OnChange EXCEPTION\n" + e.Message + "\n" + e.StackTrace);
         }
     }
 

@@ -18,6 +18,9 @@ public sealed class TmTokenLine : List<TmToken>
     {
     }
 
+    /// <summary>The first token with a scope starting with the prefix ("keyword.control"), or null.</summary>
+    public TmToken FirstOfType(string prefix) => this.FirstOrDefault(t => t.StartsWith(prefix));
+
     /// <summary>A copy whose tokens are copies too, so editing it leaves the original alone.</summary>
     public TmTokenLine(TmTokenLine other) : base(other.Select(t => t with { }))
     {

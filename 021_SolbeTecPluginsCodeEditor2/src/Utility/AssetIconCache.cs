@@ -61,7 +61,7 @@ public static class AssetIconCache
                     // A sprite's icon changes with its image, so a change to iconPath evicts the
                     // entry and rebuilds it. The entry is keyed by the resolved resource, so it
                     // only evicts this entry when key was the sprite itself.
-                    adapter.StartWatchingForChange((_, __) =>
+                    adapter.StartWatchingForChange((_sender, _property) =>
                     {
                         ResourceIcons.Remove(resource);
                         TryGetOrCreate(resource, out _, out _);

@@ -132,7 +132,8 @@ namespace SolbeTec.Utils
 
         public delegate void SearchResultHit(List<Result> _results);
 
-        public delegate void SearchHistoryUpdated();
+        /// <summary>Raised when a history changes: the replace history (true) or the search history (false).</summary>
+        public delegate void SearchHistoryUpdated(bool _replaceHistory);
 
         public delegate void SearchStateChanged(eSearchState _state);
 
@@ -157,15 +158,15 @@ namespace SolbeTec.Utils
         /// <summary>True when no search runs and a project is open.</summary>
         public static bool Ready() => SearchState == eSearchState.IDLE && ProjectInfo.Current != null;
 
-        public static IReadOnlyList<string> GetSearchHistoryItems() => ms_searchHistory.ToList();
+        public static List<string> GetSearchHistoryItems() => ms_searchHistory.ToList();
 
-        public static IReadOnlyList<string> GetReplaceHistoryItems() => ms_replaceHistory.ToList();
+        public static List<string> GetReplaceHistoryItems() => ms_replaceHistory.ToList();
 
-        public static void AddSearchHistoryItem(string _item) => AddHistoryItem(ms_searchHistory, _item);
+        public static void AddSearchHistoryItem(string _item) => AddHistoryItem(ms_searchHistory, _item, false);
 
-        public static void AddReplaceHistoryItem(string _item) => AddHistoryItem(ms_replaceHistory, _item);
+        public static void AddReplaceHistoryItem(string _item) => AddHistoryItem(ms_replaceHistory, _item, true);
 
-        private static void AddHistoryItem(List<string> _history, string _item)
+        private static void AddHistoryItem(List<string> _history, string _item, bool _replaceHistory)
         {
             if (string.IsNullOrEmpty(_item))
                 return;
@@ -174,7 +175,7 @@ namespace SolbeTec.Utils
             _history.Insert(0, _item);
             if (_history.Count > HistorySize)
                 _history.RemoveRange(HistorySize, _history.Count - HistorySize);
-            OnSearchHistoryUpdated.Throw();
+            OnSearchHistoryUpdated.Throw(_replaceHistory);
         }
 
         public static void StopSearch() => ms_stop = true;

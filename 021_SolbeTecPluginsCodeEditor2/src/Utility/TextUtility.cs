@@ -42,11 +42,11 @@ public class TextUtility
 
         switch (Platform.OSType)
         {
-            case PlatformType.Windows:
+            case eOSType.Windows:
                 return WindowsImpl();
-            case PlatformType.MacOS:
+            case eOSType.Mac:
                 return MacOSImpl();
-            case PlatformType.Unknown:
+            case eOSType.Unknown:
             default:
                 return WindowsImpl();
         }
@@ -127,11 +127,11 @@ public class TextUtility
 
         switch (Platform.OSType)
         {
-            case PlatformType.Windows:
+            case eOSType.Windows:
                 return WindowsImpl();
-            case PlatformType.MacOS:
+            case eOSType.Mac:
                 return MacOSImpl();
-            case PlatformType.Unknown:
+            case eOSType.Unknown:
             default:
                 return WindowsImpl();
         }

@@ -6,6 +6,8 @@ namespace Core.CoreOS.FileAPI
 {
     public class FileDialog : Window, IOpenFileDialog, ISaveFileDialog
     {
+        public bool MultiSelect { get; set; }
+
         public List<Tuple<string, string>> Filters { get; } = new List<Tuple<string, string>>();
         public string InitialDirectory { get; set; }
         public string FileName { get; set; }

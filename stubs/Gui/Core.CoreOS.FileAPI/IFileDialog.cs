@@ -15,10 +15,14 @@ namespace Core.CoreOS.FileAPI
         /// data), a cancel to _onerror.
         /// </summary>
         void ShowDialog(FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror);
+
+        void ShowDialog(FileOpCompleteCallback _oncomplete) => ShowDialog(_oncomplete, null);
     }
 
     public interface IOpenFileDialog : IFileDialog
     {
+        /// <summary>Whether several files may be chosen.</summary>
+        bool MultiSelect { get; set; }
     }
 
     public interface ISaveFileDialog : IFileDialog

@@ -1,7 +1,7 @@
 // Stands in for the GUI toolkit's integer rectangle (SolbeTec.Core.Utils.irect).
 namespace SolbeTec.Core.Utils
 {
-    public struct irect
+    public class irect
     {
         public int x;
         public int y;

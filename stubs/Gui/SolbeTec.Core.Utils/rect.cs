@@ -1,12 +1,16 @@
 // Stands in for the GUI toolkit's rectangle (SolbeTec.Core.Utils.rect): position and size, in GUI or display units.
 namespace SolbeTec.Core.Utils
 {
-    public struct rect
+    public class rect
     {
         public float x;
         public float y;
         public float w;
         public float h;
+
+        public rect()
+        {
+        }
 
         public rect(float _x, float _y, float _w, float _h, bool displayCoords = false)
         {

@@ -1,7 +1,9 @@
 // Stands in for the GUI toolkit's asset explorer popup (SolbeTec.GUI.Gadgets.Explorer.AssetExplorer).
+using SolbeTec.Core.Utils;
+
 namespace SolbeTec.GUI.Gadgets.Explorer
 {
-    public class AssetExplorer : GUIBase
+    public class AssetExplorer : PopupWindow
     {
     }
 }

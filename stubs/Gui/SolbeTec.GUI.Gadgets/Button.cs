@@ -21,6 +21,17 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
+        public Button(eButtonFlags _flags, string _name) : base(_name)
+        {
+            ButtonFlags = _flags;
+        }
+
+        public eButtonFlags ButtonFlags { get; set; }
+        /// <summary>Whether the entry can be chosen (a menu entry).</summary>
+        public bool Active { get => Enabled; set => Enabled = value; }
+        public Colour IconColour { get; set; }
+        public Colour LabelColour { get; set; }
+
         public override string DisplayText => LocalisedLabel != null ? Language.GetString(LocalisedLabel) : Label;
 
         public virtual void Click()

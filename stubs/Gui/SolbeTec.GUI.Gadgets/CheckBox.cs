@@ -12,7 +12,7 @@ namespace SolbeTec.GUI.Gadgets
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
 
-        public WeakEvent<CheckChanged> OnValueChanged { get; } = new WeakEvent<CheckChanged>();
+        public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
 
         public override string DisplayText => (Checked ? "[x] " : "[ ] ") + (LocalisedLabel != null ? Language.GetString(LocalisedLabel) : Label);
 
@@ -24,7 +24,7 @@ namespace SolbeTec.GUI.Gadgets
         public void Tick()
         {
             Checked = !Checked;
-            OnValueChanged.Throw(Checked);
+            OnValueChanged.Throw(Checked.ToString());
         }
     }
 }

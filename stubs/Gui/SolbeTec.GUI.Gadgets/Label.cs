@@ -15,8 +15,20 @@ namespace SolbeTec.GUI.Gadgets
 
         public Label(string _name) : base(_name)
         {
+            // Code that makes a label with a string gives it its caption.
+            Caption = _name;
         }
 
-        public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption) : Caption;
+        public string[] LocalisationArguments { get; set; }
+        public bool AutoSize { get; set; }
+        public bool AutoEllipsis { get; set; }
+        public bool WordWrap { get; set; }
+        public Colour BGColour { get; set; }
+        public int FontSize { get; set; }
+        public string FontStyleName { get; set; }
+        public eFontAlign HAlignment { get; set; }
+        public eFontAlign VAlignment { get; set; }
+
+        public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocalisationArguments ?? Array.Empty<object>()) : Caption;
     }
 }

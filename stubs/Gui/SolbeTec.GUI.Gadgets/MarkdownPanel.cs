@@ -14,6 +14,13 @@ namespace SolbeTec.GUI.Gadgets
 
         public static CodeBlockTokenResolver ResolveCodeBlockTokens { get; set; }
 
+        public ContextMenu ContextMenu { get; } = new ContextMenu();
+        public float ResizeWidth { get; set; }
+
+        public void ForceUpdateContent()
+        {
+        }
+
         public string MarkdownContent { get; set; }
 
         public override string DisplayText => MarkdownContent;

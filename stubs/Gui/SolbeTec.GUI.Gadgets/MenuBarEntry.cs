@@ -1,7 +1,24 @@
-// Stands in for the GUI toolkit's menu bar entry (SolbeTec.GUI.Gadgets.MenuBarEntry).
+// Stands in for the GUI toolkit's menu bar and its entries (SolbeTec.GUI.Gadgets.MenuBar, MenuBarEntry).
 namespace SolbeTec.GUI.Gadgets
 {
-    public class MenuBarEntry
+    public class MenuBarEntry : GUIBase
     {
+        public string LocalisedLabel { get; set; }
+        public Func<ContextMenu> LazyMenu { get; set; }
+
+        public MenuBarEntry()
+        {
+        }
+
+        public MenuBarEntry(string _name) : base(_name)
+        {
+        }
+    }
+
+    public class MenuBar : GUIBase
+    {
+        public MenuBarEntry RetrieveBarEntry(string _name, bool _recursive) => FindGadget<MenuBarEntry>(_name, _recursive);
+
+        public void AddEntry(MenuBarEntry _entry, int _index) => AddChildGadget(_entry, _index);
     }
 }

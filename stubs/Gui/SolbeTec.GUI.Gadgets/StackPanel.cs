@@ -1,7 +1,31 @@
-// Stands in for the GUI toolkit's stack panel (SolbeTec.GUI.Gadgets.StackPanel): a container.
+// Stands in for the GUI toolkit's stack panel (SolbeTec.GUI.Gadgets.StackPanel): children stacked in order.
 namespace SolbeTec.GUI.Gadgets
 {
     public class StackPanel : GUIBase
     {
+        public eStackOrder StackOrder { get; set; }
+        public eStackFlags StackFlags { get; set; }
+        public eStackPanelResizeMode ResizeMode { get; set; }
+
+        public StackPanel()
+        {
+        }
+
+        public StackPanel(string _name) : base(_name)
+        {
+        }
+
+        public IReadOnlyList<GUIBase> StackedGadgets => Gadgets;
+
+        public void RemoveStackedGadgets(bool _destroy)
+        {
+            foreach (var gadget in Gadgets.ToList())
+            {
+                if (_destroy)
+                    gadget.Destroy();
+                else
+                    RemoveGadget(gadget);
+            }
+        }
     }
 }

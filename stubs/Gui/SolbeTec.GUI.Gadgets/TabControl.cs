@@ -1,7 +1,22 @@
-// Stands in for the GUI toolkit's tab control (SolbeTec.GUI.Gadgets.TabControl).
+// Stands in for the GUI toolkit's tab control (SolbeTec.GUI.Gadgets.TabControl): the selected tab; the IDE's main
+// desktop has one (Main).
+using SolbeTec.Core.Utils;
+
 namespace SolbeTec.GUI.Gadgets
 {
     public class TabControl : GUIBase
     {
+        public static TabControl Main { get; } = new TabControl();
+
+        public TabItem SelectedTab { get; private set; }
+        public TabItem ActiveTab => SelectedTab;
+
+        public WeakEvent<Action<TabControl, TabItem>> OnTabSelected { get; } = new WeakEvent<Action<TabControl, TabItem>>();
+
+        public void Select(TabItem _tab)
+        {
+            SelectedTab = _tab;
+            OnTabSelected.Throw(this, _tab);
+        }
     }
 }

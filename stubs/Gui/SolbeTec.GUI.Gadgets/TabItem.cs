@@ -1,7 +1,48 @@
-// Stands in for the GUI toolkit's tab (SolbeTec.GUI.Gadgets.TabItem).
+// Stands in for the GUI toolkit's tab (SolbeTec.GUI.Gadgets.TabItem): a tab of a tab control (the IDE's main desktop's
+// tabs are DesktopTabs), its panel holding the gadgets, its context menu; closing it raises OnTabClosing.
+using SolbeTec.Core.Utils;
+
 namespace SolbeTec.GUI.Gadgets
 {
-    public class TabItem : GUIBase
+    public class TabItem : Window
     {
+        public GUIBase TabPanel { get; }
+        public TabControl TabControlGadget { get; } = TabControl.Main;
+        public ContextMenu ContextMenu { get; } = new ContextMenu();
+        public bool AllowEditTitle { get; set; } = true;
+        public string LocalisedLabel { get => LocalisationCaption; set => LocalisationCaption = value; }
+        public string[] LocalisationArguments { get; set; }
+        public bool ReadOnlyIcon { get; private set; }
+        public bool Active { get; private set; }
+
+        public WeakEvent<EmptyCallback> OnTabClosing { get; } = new WeakEvent<EmptyCallback>();
+
+        public TabItem()
+        {
+            TabPanel = new GUIBase("tab_panel");
+            AddGadget(TabPanel);
+        }
+
+        public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocalisationArguments ?? Array.Empty<object>()) : Caption;
+
+        /// <summary>Puts a window (a gadget) in the tab's panel.</summary>
+        public void AddWindow(GUIBase _window, bool _fill)
+        {
+            TabPanel.AddGadget(_window);
+        }
+
+        public void EnableReadOnlyIcon(bool _enable) => ReadOnlyIcon = _enable;
+
+        public void ActivateTab()
+        {
+            Active = true;
+            TabControlGadget.Select(this);
+        }
+
+        public override void Close()
+        {
+            OnTabClosing.Throw();
+            base.Close();
+        }
     }
 }

@@ -24,6 +24,22 @@ namespace SolbeTec.GUI.Gadgets
 
         public override string DisplayText => Text;
 
+        public bool BlockEscapeCancel { get; set; }
+        public int OverrideFlowIndex { get; set; }
+        public Colour TextColour { get; set; }
+        /// <summary>The selected part of the text (all of it after SelectAll).</summary>
+        public int SelectionStart { get; private set; }
+        public int SelectionLength { get; private set; }
+        public int CursorPosition { get; private set; }
+
+        public void SelectAll()
+        {
+            SelectionStart = 0;
+            SelectionLength = Text.Length;
+        }
+
+        public void SetTextCursorToEnd() => CursorPosition = Text.Length;
+
         public void Type(string _text)
         {
             Text = _text;

@@ -20,7 +20,47 @@ namespace SolbeTec.GUI.Layout
         }
 
         /// <summary>The top gadgets of the layout; empty when no skin folder holds it.</summary>
-        public static List<GUIBase> CreateLayout(string _name)
+        public static List<IGadget> CreateLayout(string _name) => CreateGadgets(_name).Cast<IGadget>().ToList();
+
+        /// <summary>The id of a named layout (its name).</summary>
+        public static LayoutInstanceID RetrieveLayoutID(string _name) => new LayoutInstanceID(_name);
+
+        /// <summary>A layout in the toolkit's XML form (&lt;name&gt;.xml in a skin folder), or null when none ships.</summary>
+        public static System.Xml.XmlElement RetrieveLayout(LayoutInstanceID _id)
+        {
+            var path = ms_folders.Select(f => Path.Combine(f, _id?.Name + ".xml")).LastOrDefault(File.Exists);
+            if (path == null)
+                return null;
+            var doc = new System.Xml.XmlDocument();
+            doc.Load(path);
+            return doc.DocumentElement;
+        }
+
+        /// <summary>Adds the layout's gadgets to the gadget as its children.</summary>
+        public static void AddLayout(IGadget _gadget, LayoutInstanceID _id)
+        {
+            if (_gadget is GUIBase parent && _id != null)
+                foreach (var child in CreateGadgets(_id.Name))
+                    parent.AddGadget(child);
+        }
+
+        public static void BasicLoad<T>(T _gadget, System.Xml.XmlElement _node) where T : GUIBase
+        {
+        }
+
+        public static void BasicAddLayout<T>(T _gadget, System.Xml.XmlElement _node, LayoutInstanceID _instance, bool _children = false) where T : GUIBase
+        {
+        }
+
+        public static System.Xml.XmlElement SaveGadget(GUIBase _gadget, System.Xml.XmlElement _parentNode, System.Xml.XmlDocument _document)
+        {
+            var node = _document.CreateElement(_gadget.GetType().Name);
+            node.SetAttribute("name", _gadget.LayoutID.Name);
+            _parentNode?.AppendChild(node);
+            return node;
+        }
+
+        private static List<GUIBase> CreateGadgets(string _name)
         {
             var result = new List<GUIBase>();
             var path = ms_folders.Select(f => Path.Combine(f, _name + ".json")).LastOrDefault(File.Exists);

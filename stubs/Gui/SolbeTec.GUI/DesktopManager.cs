@@ -1,8 +1,19 @@
-// Stands in for the GUI toolkit's desktop manager (SolbeTec.GUI.DesktopManager): the IDE has one desktop.
+// Stands in for the GUI toolkit's desktop manager (SolbeTec.GUI.DesktopManager): the IDE has one desktop, a display of
+// 1920x1080 pixels, and the mouse (headless) rests at its origin with no button pressed.
+using SolbeTec.Core.Utils;
+
 namespace SolbeTec.GUI
 {
     public static class DesktopManager
     {
         public static int PrimaryDesktop => 0;
+
+        public static int MouseX { get; set; }
+        public static int MouseY { get; set; }
+        public static eMouseButtons MouseButtons { get; set; }
+        public static int CurrentDisplayWidth => 1920;
+        public static int CurrentDisplayHeight => 1080;
+
+        public static bool IsApplicationBackground() => false;
     }
 }

@@ -4,6 +4,8 @@
 // auto-properties; the user-action methods (Click, Type, Tick, Select... on the gadget types) change
 // the state and raise the same events a user's input raises.
 using SolbeTec.Core.Utils;
+using Core.CoreOS.Input;
+using SolbeTec.Graphics;
 using SolbeTec.GUI.Styles;
 
 namespace SolbeTec.GUI
@@ -47,6 +49,138 @@ namespace SolbeTec.GUI
             LayoutID = new LayoutID(_name);
         }
 
+        // Layout as the gadget's layout file or code sets it: kept; headless nothing is laid out, and a gadget's areas are
+        // its content area from the origin.
+        public GUIMeasurement Left { get; set; }
+        public GUIMeasurement Top { get; set; }
+        public GUIMeasurement Right { get; set; }
+        public GUIMeasurement Bottom { get; set; }
+        public GUIMeasurement Width { get; set; }
+        public GUIMeasurement Height { get; set; }
+        public GUIMeasurement MinWidth { get; set; }
+        public GUIMeasurement MarginLeft { get; set; }
+        public GUIMeasurement MarginTop { get; set; }
+        public GUIMeasurement MarginRight { get; set; }
+        public GUIMeasurement MarginBottom { get; set; }
+        public GUIMeasurement[] Margin { get; set; }
+        public GUIMeasurement[] Clip { get; set; }
+        public Colour ContentColour { get; set; }
+        public Colour MarginColour { get; set; }
+        public eGUIFlags GUIFlags { get; set; }
+        public eSysFlags SysFlags { get; set; }
+        public bool AcceptsFlow { get; set; }
+        public bool OverridesFlowKey { get; set; }
+        public bool HandleMouseEvents { get; set; } = true;
+        public bool RequireRender { get; set; }
+        public bool ChildLayoutDirty { get; private set; }
+        public string ToolTipLocalisationCaption { get; set; }
+        public int ToolTipShowDelay { get; set; }
+        public object Tag { get; set; }
+
+        /// <summary>Set to hide and disable the gadget (as a layout's "disabled"); Disabled reads it.</summary>
+        public bool RequestDisabled { get; set; }
+        public bool Disabled => RequestDisabled || !Enabled;
+        public bool Closed => Destroyed;
+        public bool HasFocus => WindowManager.Instance.ActiveGadget == this;
+
+        public rect AbsoluteContentRect => new rect(0, 0, HorizontalPageSize, VerticalPageSize);
+        public rect AbsoluteClipRect => AbsoluteContentRect;
+        public rect RelativeContentRect => AbsoluteContentRect;
+        public rect RelativeClipRect => AbsoluteContentRect;
+        public rect ClientRenderRect => AbsoluteContentRect;
+        public GadgetLayout Layout => m_layout ??= new GadgetLayout(this);
+        protected GadgetLayout m_layout;
+
+        /// <summary>What owns the gadget (a module, a workspace).</summary>
+        public object Owner { get; set; }
+
+        /// <summary>The smallest power of two at least the value (texture sizes).</summary>
+        protected static int GetNextPow2(int _value)
+        {
+            int p = 1;
+            while (p < _value)
+                p <<= 1;
+            return p;
+        }
+
+        public virtual void Close(eWindowCloseReason _reason) => Close();
+
+        /// <summary>GUI units per display pixel: one headless.</summary>
+        public float DPIPixelToScreenConversion => 1f;
+        public float ScreenToDPIPixelConversion => 1f;
+        public Dpi DesktopDPI => Dpi.Default;
+
+        /// <summary>The parent, as the toolkit's code also spells it.</summary>
+        public GUIBase parent => Parent;
+        public List<GUIBase> ChildGadgets => Gadgets;
+
+        public WeakEvent<FocusEvent> OnFocus { get; } = new WeakEvent<FocusEvent>();
+        public WeakEvent<KeyPressedEvent> OnKeyPressed { get; } = new WeakEvent<KeyPressedEvent>();
+        public WeakEvent<KeyDownEvent> OnKeyDown { get; } = new WeakEvent<KeyDownEvent>();
+        public WeakEvent<KeyUpEvent> OnKeyUp { get; } = new WeakEvent<KeyUpEvent>();
+        public WeakEvent<ImeTextInputEvent> OnImeTextInput { get; } = new WeakEvent<ImeTextInputEvent>();
+        public WeakEvent<MouseEvent> OnMouseMove { get; } = new WeakEvent<MouseEvent>();
+        public WeakEvent<MouseEvent> OnMouseOver { get; } = new WeakEvent<MouseEvent>();
+        public WeakEvent<MouseEvent> OnEnter { get; } = new WeakEvent<MouseEvent>();
+        public WeakEvent<MouseEvent> OnLeave { get; } = new WeakEvent<MouseEvent>();
+        public WeakEvent<RenderEvent> OnRender { get; } = new WeakEvent<RenderEvent>();
+        public WeakEvent<RenderEvent> OnClientRender { get; } = new WeakEvent<RenderEvent>();
+        public WeakEvent<RenderEvent> OnPostClientRender { get; } = new WeakEvent<RenderEvent>();
+        public WeakEvent<RenderEvent> OnPostRender { get; } = new WeakEvent<RenderEvent>();
+        public WeakEvent<LayoutUpdateEvent> OnLayoutUpdate { get; } = new WeakEvent<LayoutUpdateEvent>();
+        public WeakEvent<LayoutUpdateEvent> OnPostLayoutUpdate { get; } = new WeakEvent<LayoutUpdateEvent>();
+        public WeakEvent<EmptyCallback> OnLayoutCreated { get; } = new WeakEvent<EmptyCallback>();
+
+        public eGridResizeMode GridResizeMode { get; set; }
+
+        /// <summary>Builds the gadget's children from its layout (LayoutManager.AddLayout); raises OnLayoutCreated.</summary>
+        public void LayoutCreated() => OnLayoutCreated.Throw();
+
+        public void EarlyUpdateChildGadget(GUIBase _gadget)
+        {
+        }
+
+        public void DirtyLayout() => RequireRender = true;
+
+        public void DirtyChildLayout() => ChildLayoutDirty = true;
+
+        public void EarlyUpdateGadget(GUIBase _gadget, bool _a, bool _b)
+        {
+        }
+
+        /// <summary>Draws the gadget's content (nothing headless).</summary>
+        public void RenderContent(TimeSpan _deltaTime, rect _contentArea)
+        {
+        }
+
+        public void RemoveFromParent() => Parent?.RemoveGadget(this);
+
+        /// <summary>Runs the action on this gadget and every gadget below it.</summary>
+        public void TraverseGadgets(Func<GUIBase, bool> _action, bool _includeSelf = true)
+        {
+            if (_includeSelf && !_action(this))
+                return;
+            foreach (var child in Descendants().ToList())
+                if (!_action(child))
+                    return;
+        }
+
+        /// <summary>The desktop the gadget shows on (the IDE has one).</summary>
+        public Desktop FindDesktop() => Desktop.Main;
+
+        /// <summary>Types text into the gadget, a key press for each character (as the user's typing does).</summary>
+        public void TypeKeys(string _text)
+        {
+            foreach (var c in _text)
+                OnKeyPressed.Throw(c);
+        }
+
+        /// <summary>A key going down on the gadget (with the modifiers held).</summary>
+        public void PressKey(Key _key, KeyModifiers _modifiers = KeyModifiers.None)
+        {
+            OnKeyDown.Throw(_key, Scancode.None, _modifiers, false);
+        }
+
         /// <summary>The area the gadget's content scrolls in (its own size when it does not scroll).</summary>
         public virtual rect TotalScrollAreaRect => new rect(0, 0, HorizontalPageSize, VerticalPageSize);
         public virtual float HorizontalScrollValue { get; set; }
@@ -68,6 +202,9 @@ namespace SolbeTec.GUI
         }
 
         public void AddChildGadget(GUIBase _gadget) => AddGadget(_gadget);
+
+        /// <summary>Adds the child (its layout sized to fill this one when _fill).</summary>
+        public void AddChildGadget(GUIBase _gadget, bool _fill) => AddGadget(_gadget);
 
         /// <summary>Adds the child at the index (at the end for a negative one).</summary>
         public virtual void AddChildGadget(GUIBase _gadget, int _index)
@@ -91,19 +228,19 @@ namespace SolbeTec.GUI
         public int GetGadgetCount() => Gadgets.Count;
 
         /// <summary>The first gadget of the type named _name below this one (children first, then deeper).</summary>
-        public T FindGadget<T>(string _name, bool _recursive = true) where T : class
+        public T FindGadget<T>(string _name, bool recursive = true) where T : class
         {
             foreach (var child in Gadgets)
                 if (child.LayoutID.Name == _name && child is T found)
                     return found;
-            if (_recursive)
+            if (recursive)
                 foreach (var child in Gadgets)
                     if (child.FindGadget<T>(_name, true) is T found)
                         return found;
             return null;
         }
 
-        public GUIBase FindGadget(string _name, bool _recursive = true) => FindGadget<GUIBase>(_name, _recursive);
+        public GUIBase FindGadget(string _name, bool recursive = true) => FindGadget<GUIBase>(_name, recursive);
 
         /// <summary>This gadget and every gadget below it, depth first.</summary>
         public IEnumerable<GUIBase> Descendants()

@@ -10,7 +10,7 @@ namespace SolbeTec.GUI
         DPI1,
     }
 
-    public struct GUIMeasurement
+    public class GUIMeasurement
     {
         public float value;
         public eGUIMeasurementMode mode;
@@ -25,5 +25,8 @@ namespace SolbeTec.GUI
         public static GUIMeasurement NativePixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Pixels);
         public static GUIMeasurement Percentage(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Percentage);
         public static GUIMeasurement ZeroDpiPixels => DpiPixels(0);
+
+        /// <summary>The value in pixels for the gadget (a percentage of its parent's visible size).</summary>
+        public float ToPixels(GUIBase _gadget) => mode == eGUIMeasurementMode.Percentage ? value / 100f * (_gadget?.Parent?.VerticalPageSize ?? 0) : value;
     }
 }

@@ -11,6 +11,21 @@ namespace SolbeTec.GUI
 
         public WeakEvent<EmptyCallback> OnCloseBegin { get; } = new WeakEvent<EmptyCallback>();
 
+        /// <summary>The title's localisation key.</summary>
+        public string LocaliseTitle { get => LocalisationCaption; set => LocalisationCaption = value; }
+        public eWindowFlags WindowFlags { get; set; }
+        /// <summary>The button Enter clicks.</summary>
+        public string AcceptButtonID { get; set; }
+
+        public Window()
+        {
+        }
+
+        public Window(eWindowFlags _flags)
+        {
+            WindowFlags = _flags;
+        }
+
         public override string DisplayText => Caption ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption) : null);
 
         public override void Close()

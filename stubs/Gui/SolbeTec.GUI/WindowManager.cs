@@ -21,7 +21,7 @@ namespace SolbeTec.GUI
         public static WeakEvent<EmptyCallback> OnIDELoaded { get; } = new WeakEvent<EmptyCallback>();
 
         /// <summary>Raised once a frame, in this order: OnPreProcess, OnProcess, OnPostInput, OnPostLayout.</summary>
-        public static WeakEvent<EmptyCallback> OnPreProcess { get; } = new WeakEvent<EmptyCallback>();
+        public static SystemWeakEvent<PreProcessEvent> OnPreProcess { get; } = new SystemWeakEvent<PreProcessEvent>();
         public static WeakEvent<EmptyCallback> OnProcess { get; } = new WeakEvent<EmptyCallback>();
         public static WeakEvent<EmptyCallback> OnPostInput { get; } = new WeakEvent<EmptyCallback>();
         public static WeakEvent<EmptyCallback> OnPostLayout { get; } = new WeakEvent<EmptyCallback>();
@@ -37,12 +37,79 @@ namespace SolbeTec.GUI
 
         public GUIBase ActiveWindow { get; private set; }
 
+        /// <summary>The gadget with the keyboard focus (it gets the keys the user types).</summary>
+        public GUIBase ActiveGadget { get; private set; }
+
+        /// <summary>The mouse and the desktop window, headless: the mouse rests at the origin, nothing is pressed.</summary>
+        public static int MouseX => DesktopManager.MouseX;
+        public static int MouseY => DesktopManager.MouseY;
+        public static eMouseButtons MouseButtons => DesktopManager.MouseButtons;
+        public static int Width => DesktopManager.CurrentDisplayWidth;
+        public static int Height => DesktopManager.CurrentDisplayHeight;
+        public static int MouseOverDesktopID => 0;
+
+        /// <summary>Raised when the keyboard focus moves: the gadget that has it, the one that had it.</summary>
+        public static WeakEvent<Action<GUIBase, GUIBase>> OnFocusChange { get; } = new WeakEvent<Action<GUIBase, GUIBase>>();
+        public static WeakEvent<Action<TimeSpan, rect>> OnPostRender { get; } = new WeakEvent<Action<TimeSpan, rect>>();
+
+        public static Desktop GetDesktop(int _id) => _id == 0 ? Desktop.Main : null;
+
+        public void SetActiveGadget(GUIBase _gadget) => SetFocus(_gadget);
+
+        /// <summary>The gadget under the mouse (none headless: the mouse is over nothing).</summary>
+        public GUIBase GetMouseOverGadget() => null;
+
+        /// <summary>The desktop holding the gadget (the IDE has one, 0).</summary>
+        public int FindContainingDesktop(GUIBase _gadget) => 0;
+
+        /// <summary>The details of a desktop's window chrome: none headless (no menu bar).</summary>
+        public DesktopDetails GetDesktopDetails(int _id) => null;
+
+        public void Throw_MenuUpdated(DesktopDetails _details)
+        {
+        }
+
+        /// <summary>The tab of the main desktop shown last.</summary>
+        public DesktopTab CurrentWorkspace => m_windows.OfType<DesktopTab>().LastOrDefault();
+
+        /// <summary>Opens a tab on the main desktop titled as given.</summary>
+        public DesktopTab OpenDesktopTab(string _name, bool _activate)
+        {
+            var tab = new DesktopTab(_name);
+            AddWindow(tab);
+            if (_activate)
+                tab.ActivateTab();
+            return tab;
+        }
+
+        public void CloseWorkspace(GUIBase _tab) => _tab?.Close();
+
+        private int m_nextCursor = 1;
+
+        /// <summary>Shows the mouse cursor (nothing headless); the id is what RemoveCursor takes.</summary>
+        public int PushCursor(MouseCursor _cursor) => m_nextCursor++;
+
+        public void RemoveCursor(int _id)
+        {
+        }
+
+        /// <summary>The progress bars shown, by id: their value and caption.</summary>
+        public Dictionary<string, (float Value, string Caption)> ProgressBars { get; } = new Dictionary<string, (float, string)>();
+
+        public void UpdateProgressBar(string _id, float _value, bool _show, string _caption) => ProgressBars[_id] = (_value, _caption);
+
+        public void CompleteProgressBar(string _id, bool _failed) => ProgressBars.Remove(_id);
+
         /// <summary>Runs a frame: the actions queued for the main thread, then the frame events.</summary>
+        private static readonly System.Diagnostics.Stopwatch ms_frameClock = System.Diagnostics.Stopwatch.StartNew();
+
         public static void Frame()
         {
             while (ms_later.Count > 0)
                 ms_later.Dequeue()();
-            OnPreProcess.Throw();
+            var delta = ms_frameClock.Elapsed;
+            ms_frameClock.Restart();
+            OnPreProcess.Throw(delta);
             OnProcess.Throw();
             OnPostInput.Throw();
             OnPostLayout.Throw();
@@ -63,15 +130,31 @@ namespace SolbeTec.GUI
             m_windows.Remove(_window);
             if (ActiveWindow == _window)
                 ActiveWindow = null;
+            if (ActiveGadget != null && (ActiveGadget == _window || ActiveGadget.Destroyed))
+                ActiveGadget = null;
         }
 
+        /// <summary>
+        /// Gives the gadget the keyboard focus (the gadget that had it loses it); the window holding it becomes the
+        /// active window.
+        /// </summary>
         public void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false)
         {
-            ActiveWindow = _gadget;
+            var window = _gadget;
+            while (window?.Parent != null)
+                window = window.Parent;
+            ActiveWindow = window;
+            var previous = ActiveGadget;
+            if (previous == _gadget)
+                return;
+            ActiveGadget = _gadget;
+            previous?.OnFocus.Throw(false);
+            _gadget?.OnFocus.Throw(true);
+            OnFocusChange.Throw(_gadget, previous);
         }
 
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
-        public List<GUIBase> CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
+        public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
 
         /// <summary>Opens a tab on the main desktop, titled by the localised string of the key.</summary>
         public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a = false)

@@ -6,5 +6,9 @@ namespace SolbeTec.GUI
         None,
         Horizontal,
         Vertical,
+        Up,
+        Right,
+        Below,
+        Invalid,
     }
 }

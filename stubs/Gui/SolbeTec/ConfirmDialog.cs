@@ -59,9 +59,9 @@ namespace SolbeTec
         /// message's places).
         /// </summary>
         public static ConfirmDialog ShowDialog(string _layout, ConfirmDialogResult _onResult, string _message = null, string _title = null,
-            string _preference = null, bool _modal = true, int _width = -1, string[] _args = null, bool _unlocalised = false, Type _type = null)
+            string symbolHelpStr = null, bool _modal = true, int _width = -1, string[] _args = null, bool _unlocalised = false, Type _type = null)
         {
-            return new ConfirmDialog(_layout, _onResult, _message, _title, _preference, _args);
+            return new ConfirmDialog(_layout, _onResult, _message, _title, symbolHelpStr, _args);
         }
     }
 }

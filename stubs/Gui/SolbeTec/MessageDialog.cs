@@ -11,5 +11,12 @@ namespace SolbeTec
         }
 
         private static MessageDialog Show(string _caption, string _message, string[] _args) => new MessageDialog(_caption, _message, _args);
+
+        /// <summary>A warning whose caption and message are shown as given (not localisation keys).</summary>
+        public static MessageDialog ShowUnlocalisedWarning(string _caption, string _message) => new MessageDialog(_caption, _message.Replace("{", "{{").Replace("}", "}}"), Array.Empty<string>());
+
+        /// <summary>Asks the localised question; Yes runs the action.</summary>
+        public static ConfirmDialog ShowYesNoDialog(string _message, Action _onYes) =>
+            ConfirmDialog.ShowDialog("YesNoDialog", result => { if (result == ConfirmDialog.eResult.Yes) _onYes?.Invoke(); }, _message);
     }
 }

@@ -8,6 +8,9 @@ namespace SolbeTec.Plugins
     /// <summary>A command a menu entry runs.</summary>
     public delegate void MenuCommand();
 
+    /// <summary>A command or event handler that takes nothing and returns nothing.</summary>
+    public delegate void CommandCall_NoReturn();
+
     public static class Command
     {
         private class Entry

@@ -45,6 +45,33 @@ namespace SolbeTec.KeyboardShortcuts
 
         public static IReadOnlyDictionary<string, string> Hotkeys => s_keysByName;
 
+        /// <summary>The keys of the press being handled (e.g. "Ctrl+Z"), while a gadget handles it; else null.</summary>
+        public static string CurrentKeys { get; private set; }
+
+        /// <summary>The hotkey of the name and the keys bound to it (null keys when none are).</summary>
+        public static Hotkey GetHotkeyByName(string name) => new Hotkey(name, s_keysByName.GetValueOrDefault(name));
+
+        /// <summary>
+        /// Hands a key press to the gadget with the focus (its key handlers may ask Hotkey.IsPressed which hotkeys the
+        /// keys are). Returns whether a handler took it.
+        /// </summary>
+        public static bool PressOnFocus(string keys, Func<bool> deliver)
+        {
+            var previous = CurrentKeys;
+            CurrentKeys = Normalise(keys);
+            try
+            {
+                return deliver();
+            }
+            finally
+            {
+                CurrentKeys = previous;
+            }
+        }
+
+        /// <summary>"ctrl + z" and "Ctrl+Z" alike: the parts trimmed, joined by '+', compared without case.</summary>
+        internal static string Normalise(string keys) => keys == null ? null : string.Join("+", keys.Split('+').Select(k => k.Trim()));
+
         public static void RegisterShortcut(Shortcut shortcut)
         {
             s_shortcuts.Add(shortcut);

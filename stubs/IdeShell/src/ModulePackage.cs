@@ -11,6 +11,19 @@ namespace CorePlugins.Attributes
 
     public class ModulePackage
     {
+        public ModulePackage()
+        {
+        }
+
+        /// <summary>A package for a module the shell makes itself (its window interface and arguments).</summary>
+        public ModulePackage(SolbeTec.IWindowInterface _windowInterface, object[] _params)
+        {
+            WindowInterface = _windowInterface;
+            Params = _params ?? Array.Empty<object>();
+        }
+
+        public SolbeTec.IWindowInterface WindowInterface { get; }
+
         /// <summary>The IDE's window manager (the one IDE.WindowManager is).</summary>
         public WindowManager WindowManager => WindowManager.Instance;
 

@@ -8,6 +8,10 @@ namespace SolbeTec.Plugins
     public static class PluginManager
     {
         public static ResourceEditorManager ResourceEditorManager { get; } = new ResourceEditorManager();
+
+        /// <summary>The plugins of the bundles loaded (their assemblies are loaded).</summary>
+        public static IEnumerable<CorePlugins.GmPlugin> LoadedPlugins =>
+            CorePlugins.CorePlugins.Bundles.Where(b => b.IsLoaded).SelectMany(b => b.Plugins).Where(p => p.RequiredAssemblies.All(a => a.IsLoaded));
     }
 
     public class ResourceEditorManager

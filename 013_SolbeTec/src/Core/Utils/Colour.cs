@@ -31,6 +31,7 @@ namespace SolbeTec.Core.Utils
         /// All bits set makes every channel 255, alpha included.
         /// </summary>
         public static Colour White { get { return new Colour(UInt32.MaxValue); } }
+        public static Colour Transparent { get { return new Colour(0u); } }
         public static Colour LightGray { get { return new Colour(eColour.LightGray); } }
         public static Colour Gray { get { return new Colour(eColour.Gray); } }
         public static Colour DarkGray { get { return new Colour(eColour.DarkGray); } }
@@ -138,6 +139,10 @@ namespace SolbeTec.Core.Utils
         /// <summary>
         /// Each argument wraps to a byte rather than clamping, so 300 becomes 44.
         /// </summary>
+        public Colour(int _red, int _green, int _blue) : this(_red, _green, _blue, 255)
+        {
+        }
+
         public Colour(int _red, int _green, int _blue, int _alpha)
         {
             red = (byte)(_red & 0xff);

@@ -336,6 +336,23 @@ namespace SolbeTec.Core.Utils
 			ms_macros.add(_macro, _def);
 		}
 		//
+		/// <summary>
+		/// The path with the macro's value at its start put back as the macro ("/home/u/Game/scripts/a.gml" with
+		/// project_dir "/home/u/Game" gives "${project_dir}/scripts/a.gml"); the path as it is when it does not start
+		/// with it.
+		/// </summary>
+		public static string Collapse(string _macro, string _path, bool _ignoreCase = false)
+		{
+			if (ms_macros == null || _path == null || !ms_macros.Lookups.TryGetValue(_macro, out var value) || string.IsNullOrEmpty(value))
+				return _path;
+			var expanded = ms_macros.expand(value, false).Replace('\\', '/').TrimEnd('/');
+			var path = _path.Replace('\\', '/');
+			var comparison = _ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+			if (expanded.Length == 0 || !path.StartsWith(expanded, comparison) || (path.Length > expanded.Length && path[expanded.Length] != '/'))
+				return _path;
+			return "${" + _macro + "}" + path.Substring(expanded.Length);
+		}
+
 		public static string Expand(string _text)
 		{
 			// Before Initialise, paths pass through untouched.

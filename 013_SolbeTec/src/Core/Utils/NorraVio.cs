@@ -28,6 +28,14 @@ namespace SolbeTec.Core.Utils
 			Log.WriteLine(eLog.Developer, "####################################");
 		}
 
+		/// <summary>Logs a banner (as BreakDebugger) when the condition does not hold.</summary>
+		public static void Assert(bool _condition, string _reason = null,
+			[CallerMemberName] string _caller = null, [CallerFilePath] string _filepath = null, [CallerLineNumber] int _line = 0)
+		{
+			if (!_condition)
+				BreakDebugger("Assert failed" + (_reason != null ? ": " + _reason : ""), _caller, _filepath, _line);
+		}
+
 		public static void PrintException(string _message, Exception _e, [CallerMemberName] string _caller = null, [CallerFilePath] string _filepath = null, [CallerLineNumber] int _line = 0)
 		{
 			// Caller information here reflects PrintException itself, while the exception line

@@ -79,11 +79,89 @@ namespace SolbeTec.Core.Utils.Preferences
 		/// <summary>Keeps the value under the key and raises OnChange when it changed.</summary>
 		public static void Set<T>(string _key, T _value)
 		{
-			var node = JsonSerializer.SerializeToNode(_value);
+			var node = JsonSerializer.SerializeToNode(_value, _value?.GetType() ?? typeof(T));
 			if (ms_values.TryGetValue(_key, out var old) && JsonNode.DeepEquals(old, node))
 				return;
 			ms_values[_key] = node;
-			OnChange.Throw(new List<string> { _key });
+			if (ms_pendingChanges != null)
+				ms_pendingChanges.Add(_key);
+			else
+				OnChange.Throw(new List<string> { _key });
 		}
+
+		// ------------------------------------------------------------------
+		// Settings classes: a class whose properties carry [Prefs]/[HiddenPref] keys is read and written as a whole.
+		// ------------------------------------------------------------------
+
+		private static readonly List<Type> ms_classes = new List<Type>();
+		private static List<string> ms_pendingChanges;
+
+		/// <summary>Records a settings class (the settings pages list its preferences).</summary>
+		public static void Register(Type _type)
+		{
+			if (!ms_classes.Contains(_type))
+				ms_classes.Add(_type);
+		}
+
+		public static IReadOnlyList<Type> RegisteredClasses => ms_classes;
+
+		/// <summary>A settings class with its defaults (its constructor's), and the values kept under its keys.</summary>
+		public static T Get<T>() where T : class, new()
+		{
+			var settings = new T();
+			InitClass(settings, null);
+			return settings;
+		}
+
+		/// <summary>Fills the settings object's properties from the values kept under their keys (under the namespace when they are relative).</summary>
+		public static void InitClass(object _settings, string _namespace)
+		{
+			foreach (var (property, key) in PreferenceProperties(_settings.GetType(), _namespace))
+			{
+				if (!ms_values.TryGetValue(key, out var node) || node == null)
+					continue;
+				try
+				{
+					property.SetValue(_settings, node.Deserialize(property.PropertyType));
+				}
+				catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is NotSupportedException || e is ArgumentException)
+				{
+				}
+			}
+		}
+
+		/// <summary>Keeps every preference of the settings object.</summary>
+		public static void Set(object _settings)
+		{
+			foreach (var (property, key) in PreferenceProperties(_settings.GetType(), null))
+				Set(key, property.GetValue(_settings));
+		}
+
+		private static IEnumerable<(System.Reflection.PropertyInfo, string)> PreferenceProperties(Type _type, string _namespace)
+		{
+			foreach (var property in _type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
+			{
+				if (!property.CanRead || !property.CanWrite)
+					continue;
+				var name = property.GetCustomAttributes(typeof(Prefs), true).OfType<Prefs>().FirstOrDefault()?.Name;
+				if (name == null)
+					continue;
+				yield return (property, string.IsNullOrEmpty(_namespace) || name.StartsWith(_namespace) ? name : _namespace + "." + name);
+			}
+		}
+
+		/// <summary>Gathers the changes of the sets until UpdateEnd, which raises OnChange once with all of them.</summary>
+		public static void UpdateBegin() => ms_pendingChanges ??= new List<string>();
+
+		public static void UpdateEnd()
+		{
+			var changed = ms_pendingChanges;
+			ms_pendingChanges = null;
+			if (changed != null && changed.Count > 0)
+				OnChange.Throw(changed.Distinct().ToList());
+		}
+
+		/// <summary>Writes the preferences to their file (the folder given is where the user's preferences are kept).</summary>
+		public static void Save(string _folder, bool _immediate) => Save(_immediate);
 	}
 }

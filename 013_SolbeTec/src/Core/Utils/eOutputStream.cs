@@ -1,0 +1,29 @@
+using System;
+
+namespace SolbeTec.Core.Utils
+{
+    /// <summary>The IDE console's streams (what an output window shows is a set of them).</summary>
+    [Flags]
+    public enum eOutputStream
+    {
+        None = 0,
+        Default = 1 << 0,
+        Error = 1 << 1,
+        Warning = 1 << 2,
+        Information = 1 << 3,
+        SearchAndReplace = 1 << 4,
+        ProjectHealth = 1 << 5,
+        ProjectTool = 1 << 6,
+        YYC_SOURCE_CONTROL = 1 << 7,
+        Build = 1 << 8,
+        Debug = 1 << 9,
+        All = ~0,
+    }
+
+    /// <summary>How a console write is shown: as given, or as a line of its own.</summary>
+    public enum eOutputType
+    {
+        Text,
+        LinedOutput,
+    }
+}

@@ -1,0 +1,24 @@
+// Stands in for the GUI toolkit's number box (SolbeTec.GUI.Gadgets.NumericTextBox): a text box holding a number.
+namespace SolbeTec.GUI.Gadgets
+{
+    public class NumericTextBox : TextBox
+    {
+        public double Value => double.TryParse(Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0;
+
+        public bool AlwaysSelectOnFocus { get; set; }
+
+        /// <summary>The text box part (the gadget itself).</summary>
+        public TextBox TextBox => this;
+
+        /// <summary>Raised with the text when the number typed changes (as OnTextChanged).</summary>
+        public SolbeTec.Core.Utils.WeakEvent<TextChanged> OnValueChanged => OnTextChanged;
+
+        public NumericTextBox()
+        {
+        }
+
+        public NumericTextBox(string _name) : base(_name)
+        {
+        }
+    }
+}

@@ -1,0 +1,152 @@
+// Stands in for the GUI toolkit's gadget flags (SolbeTec.GUI): kept, nothing acts on them headless.
+namespace SolbeTec.GUI
+{
+    [Flags]
+    public enum eGUIFlags
+    {
+        None = 0,
+        AllowPTFETSelection = 1 << 0,
+        BlockMouseEvents = 1 << 1,
+        Bubbleup_ChildAutoscaled = 1 << 2,
+        CAPTURES_WHEEL = 1 << 3,
+        MouseInputEnabled = 1 << 4,
+        SENDS_MOUSE_MSGS = 1 << 5,
+        ShowToolTip = 1 << 6,
+    }
+
+    [Flags]
+    public enum eSysFlags
+    {
+        None = 0,
+        CapturingMouseButtonRelease = 1 << 0,
+        RenderingMouseButton = 1 << 1,
+        SettingMouseButtonCursor = 1 << 2,
+        DragSelectMouseState = 1 << 3,
+    }
+
+    public enum eFontAlign
+    {
+        Left,
+        Middle,
+        Right,
+    }
+
+    public enum eGridResizeMode
+    {
+        Free,
+        AllAvailable,
+        Element,
+        GRID_SPECIFIED_ONLY,
+        LayoutRatios,
+        Pad,
+        Stretch,
+    }
+
+    public enum eStackOrder
+    {
+        Horizontal,
+        Vertical,
+        RightToLeft,
+    }
+
+    [Flags]
+    public enum eStackFlags
+    {
+        None = 0,
+        AutoFillOrthoginalAxis = 1,
+        ExpandParentOrthoginalAxisToFit = 2,
+    }
+
+    public enum eStackPanelResizeMode
+    {
+        None,
+        PreservePrimaryDimensionSecondaryWrapsWithParent,
+    }
+
+    [Flags]
+    public enum eButtonFlags
+    {
+        None = 0,
+        OnlyFillWhenHover = 1,
+    }
+
+    [Flags]
+    public enum eWindowFlags
+    {
+        None = 0,
+        CENTERED_ON_START = 1 << 0,
+        Centered = 1 << 1,
+        CloseButton = 1 << 2,
+        CloseOnFocusLost = 1 << 3,
+        ModalWindow = 1 << 4,
+    }
+
+    [Flags]
+    public enum eScrollPanelFlags
+    {
+        None = 0,
+        Clipped = 1 << 0,
+        HScrollDisabled = 1 << 1,
+        HScrollbar = 1 << 2,
+        HorizontalHidden = 1 << 3,
+        ScrollHorizontal = 1 << 4,
+        VScrollEnabled = 1 << 5,
+        VScrollbar = 1 << 6,
+    }
+
+    [Flags]
+    public enum eScrollBarFlags
+    {
+        None = 0,
+        ControlsBetweenArrows = 1 << 0,
+        DRAW_BAR = 1 << 1,
+        NormalScrollBarWidth = 1 << 2,
+        Visibility_Always = 1 << 3,
+    }
+
+    [Flags]
+    public enum eImageFlags
+    {
+        None = 0,
+        CenterH = 1 << 0,
+        CenterV = 1 << 1,
+        Centred = 1 << 2,
+        DplusMonochrome128 = 1 << 3,
+        DrawFont = 1 << 4,
+        FillSizeTiles = 1 << 5,
+        KeepAspect = 1 << 6,
+        KeepAspectRatio = 1 << 7,
+        Tile = 1 << 8,
+    }
+
+    [Flags]
+    public enum eResizeFlags
+    {
+        None = 0,
+        Left = 1,
+        Right = 2,
+        Top = 4,
+        Bottom = 8,
+    }
+
+    public enum eWindowCloseReason
+    {
+        UNKNOWN,
+        OK,
+        Cancel,
+        UserAction,
+    }
+
+    public enum GUIContentFlags
+    {
+        Default,
+    }
+
+    public enum MouseCursor
+    {
+        Arrow,
+        Hand,
+        IBeam,
+        No,
+    }
+}

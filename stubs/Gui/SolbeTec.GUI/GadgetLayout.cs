@@ -1,0 +1,41 @@
+// Stands in for the GUI toolkit's laid-out areas of a gadget (SolbeTec.GUI): headless, the areas are the gadget's own
+// rectangles and positions convert one to one.
+using SolbeTec.Core.Utils;
+
+namespace SolbeTec.GUI
+{
+    public class GadgetLayout
+    {
+        private readonly GUIBase m_gadget;
+
+        public GadgetLayout(GUIBase _gadget)
+        {
+            m_gadget = _gadget;
+        }
+
+        public rect AbsoluteContentRect => m_gadget.AbsoluteContentRect;
+        public point AbsoluteParentPosition => new point(m_gadget.AbsoluteContentRect.x, m_gadget.AbsoluteContentRect.y);
+        public rect ChildAreaRect => m_gadget.RelativeContentRect;
+        public rect AbsoluteClipRect => m_gadget.AbsoluteClipRect;
+
+        public float ConvertRelativeValueToChildSpace(float _value) => _value;
+
+        public rect GetRelativeAreaRect(int _index) => m_gadget.RelativeContentRect;
+
+        public void ConvertScreenPositionToRelative(float _x, float _y, out float _rx, out float _ry)
+        {
+            _rx = _x - m_gadget.AbsoluteContentRect.x;
+            _ry = _y - m_gadget.AbsoluteContentRect.y;
+        }
+
+        public void ConvertRelativePositionToGadgetOrigin(float _x, float _y, out float _ox, out float _oy)
+        {
+            _ox = _x;
+            _oy = _y;
+        }
+
+        public void AdjustAreaPositions(float _x, float _y)
+        {
+        }
+    }
+}

@@ -1,0 +1,96 @@
+// Stands in for the renderer's scene drawing (SolbeTec.Graphics.Scene) and render states: headless, nothing is drawn.
+using SolbeTec.Core.Utils;
+
+namespace SolbeTec.Graphics
+{
+    public enum ePrimType
+    {
+        Triangle,
+        TriangleList,
+        TRILIST,
+        TRIANGLELIST,
+        QUADS,
+        eLINESTRIP,
+    }
+
+    public enum eRenderState
+    {
+        BlendMode,
+        BlendFunc,
+        BlendAlphaMode,
+        BlendAlphaFunc,
+        SrcBlend,
+        DestBlend,
+        SrcBlendAlpha,
+        DestBlendAlpha,
+    }
+
+    public enum eBlendMode
+    {
+        Add,
+    }
+
+    public enum eBlendFunc
+    {
+        SrcAlpha_InvSrcAlpha,
+    }
+
+    public static class Scene
+    {
+        public static void DrawQuad(float x, float y, float width, float height, Colour colour, object builder = null)
+        {
+        }
+
+        public static void DrawBox(float _x, float _y, float _w, float _h, Colour _colour, object _builder = null, float _thickness = 1)
+        {
+        }
+
+        public static void DrawLine(float _x1, float _y1, float _x2, float _y2, float _thickness, Colour _colour, object _builder = null)
+        {
+        }
+
+        public static void DrawTexturedQuad(TextureRef _texture, point _position, int _w, int _h, Colour _colour)
+        {
+        }
+
+        public static void DrawTexturedQuadRegion(TextureRef _texture, rect _dest, rect _source, Colour _colour = null)
+        {
+        }
+
+        public static void PushMatrix(Matrix4 _matrix)
+        {
+        }
+
+        public static void PopMatrix()
+        {
+        }
+
+        public static void PushRenderTarget(TextureRef _target, bool _clear = false)
+        {
+        }
+
+        public static void PopRenderTarget()
+        {
+        }
+    }
+
+    /// <summary>The renderer's states, kept in a stack of settings (nothing is drawn).</summary>
+    public static class States
+    {
+        public static StateManager GetCurrent() => ms_current;
+
+        public static void Set(eRenderState _state, uint _value) => ms_current.Values[_state] = _value;
+
+        public static void Set(StateManager _states) => ms_current = _states ?? new StateManager();
+
+        private static StateManager ms_current = new StateManager();
+    }
+
+    /// <summary>A set of render states.</summary>
+    public sealed class StateManager
+    {
+        public readonly Dictionary<eRenderState, uint> Values = new Dictionary<eRenderState, uint>();
+
+        public uint GetRenderState(eRenderState _state) => Values.GetValueOrDefault(_state);
+    }
+}

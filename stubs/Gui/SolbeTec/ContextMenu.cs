@@ -1,0 +1,94 @@
+// Stands in for the GUI toolkit's context menu (SolbeTec.ContextMenu; the class's own file is
+// 013_SolbeTec/src/SequenceCanvas.cs): its entries (caption and action), sub-menus and separators. Shown, it is listed
+// by the window manager with a button per entry: clicking one runs its action and closes the menu.
+using Graphics;
+using SolbeTec.Core.Utils;
+using SolbeTec.GUI;
+using SolbeTec.GUI.Gadgets;
+
+namespace SolbeTec
+{
+    /// <summary>A separator line between the entries of a menu.</summary>
+    public class HorizontalSeparator : GUIBase
+    {
+    }
+
+    public partial class ContextMenu : Window
+    {
+        public GUIBase FocusParent { get; set; }
+        public Func<ContextMenu> LazyMenu { get; set; }
+
+        public ContextMenu()
+        {
+            LayoutID = new LayoutID("context_menu");
+        }
+
+        public IReadOnlyList<GUIBase> Entries => Gadgets;
+        public int EntryCount => Gadgets.Count;
+
+        /// <summary>An entry: a button with the caption that runs the action.</summary>
+        public MenuEntry AddEntry(string _caption, IconTTF _icon, string _hotkey, Action _action)
+        {
+            var entry = new MenuEntry(_caption) { Label = _caption };
+            entry.OnButtonClick.DoEveryTime(() => { Close(); _action?.Invoke(); });
+            AddGadget(entry);
+            return entry;
+        }
+
+        public MenuEntry AddEntry(string _caption, Action _action) => AddEntry(_caption, null, null, _action);
+
+        public MenuEntry AddLocalisedEntry(string _key, IconTTF _icon, string _hotkey, ButtonClick _action) => AddLocalisedEntry(_key, _action);
+
+        public MenuEntry AddLocalisedEntry(string _key, ButtonClick _action)
+        {
+            var entry = AddEntry(_key, null, null, () => _action?.Invoke());
+            entry.Label = null;
+            entry.LocalisedLabel = _key;
+            return entry;
+        }
+
+        public MenuEntry AddCheckBoxEntry(string _caption, bool _checked, Action<bool> _onChange)
+        {
+            bool value = _checked;
+            return AddEntry(_caption, null, null, () => { value = !value; _onChange?.Invoke(value); });
+        }
+
+        public ContextMenu AddSubMenu(string _caption)
+        {
+            var sub = new ContextMenu { Caption = _caption };
+            var entry = new Button(_caption) { Label = _caption };
+            entry.OnButtonClick.DoEveryTime(() => sub.ActivateMenuAtGadgetPos(entry, false));
+            AddGadget(entry);
+            return sub;
+        }
+
+        public ContextMenu AddLocalisedSubMenu(string _key) => AddSubMenu(Language.GetString(_key));
+
+        public HorizontalSeparator AddSeparator()
+        {
+            var separator = new HorizontalSeparator();
+            AddGadget(separator);
+            return separator;
+        }
+
+        public void RemoveEntry(GUIBase _entry) => RemoveGadget(_entry);
+
+        /// <summary>Shows the menu (the window manager lists it until an entry is chosen or it is closed).</summary>
+        public void ActivateMenuAtDesktopPos(int _x, int _y, GUIBase _focusParent = null, bool _a = false) => Show();
+
+        public void ActivateMenuAtGadgetPos(GUIBase _gadget, bool _below = true) => Show();
+
+        public void ActivateMenuAtMousePos(GUIBase _gadget, bool _a = false) => Show();
+
+        private void Show()
+        {
+            Closing = false;
+            WindowManager.Instance.AddWindow(this);
+        }
+
+        public override void Close()
+        {
+            WindowManager.Instance.RemoveWindow(this);
+        }
+    }
+}
