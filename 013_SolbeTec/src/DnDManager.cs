@@ -6,6 +6,15 @@ using SolbeTec.Core.Utils;
 
 namespace SolbeTec.DnD
 {
+	/// <summary>What a visual document is converted to.</summary>
+	[Flags]
+	public enum eDnDConversionFlags
+	{
+		None = 0,
+		/// <summary>To structural code: the GML the nodes make.</summary>
+		ToStructural = 1,
+	}
+
 	/// <summary>
 	/// Class used to manage associate files with documents (e.g. DnD layout for given GML file)
 	/// </summary>
@@ -34,6 +43,36 @@ namespace SolbeTec.DnD
 				if (node?.Action != null && node.Action.Arguments.TryGetValue("code", out var code))
 					lines.Add(code);
 			return string.Join("\n", lines);
+		}
+
+		/// <summary>
+		/// Converts a visual (DnD) document to code: the GML its open visual editor's nodes make is
+		/// written to the document file and the layout file beside it is deleted unless autoDelete is
+		/// false. The callback gets whether the document was converted (false when no visual editor has
+		/// it open or the file can't be written).
+		/// </summary>
+		public static void ConvertDocument(string _documentFile, eDnDConversionFlags _flags, Action<bool> _complete, bool interactive = false, bool fromPlugin = false, bool autoDelete = true)
+		{
+			bool converted = false;
+			IDndModule module = FindModule(_documentFile);
+			if (module != null)
+			{
+				try
+				{
+					string path = MacroExpansion.Expand(_documentFile);
+					File.WriteAllText(path, SaveToString(module.GetDndNodes()));
+					string layout = GetLayoutSavePath(path);
+					if (autoDelete && File.Exists(layout))
+						File.Delete(layout);
+					SetModule(_documentFile, null);
+					converted = true;
+				}
+				catch (Exception e)
+				{
+					Log.WriteLine(eLog.Error, "Failed to convert DnD document " + _documentFile + " - " + e.Message);
+				}
+			}
+			_complete?.Invoke(converted);
 		}
 
 		/// <summary>

@@ -566,7 +566,7 @@ namespace SolbeTec.FileAPI
             return ms_FileSystem.GetDirectoryEntries( _path, _searchPattern, _searchOption, _oncomplete, _onerror, _userdata );
 		}
 		
-		public static IFileRequest GetDirectoryEntries( string _path, string _searchPattern, SearchOption _searchOption, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror )
+		public static IFileRequest GetDirectoryEntries( string _path, string _searchPattern, SearchOption _searchOption, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror = null )
 		{
 			return GetDirectoryEntries( _path, _searchPattern, _searchOption, _oncomplete, _onerror, null );
 		}

@@ -377,7 +377,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             {
                 ConfirmDialog.ShowDialog("OKCancelDialog", _result =>
                 {
-                    if (_result != ConfirmDialog.eResult.Confirmed)
+                    if (_result != ConfirmDialog.eResult.OK)
                         return;
 
                     targetParent.Save();

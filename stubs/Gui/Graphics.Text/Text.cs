@@ -32,6 +32,24 @@ namespace Graphics.Text
             public uint Cluster;
         }
 
+        public Text()
+        {
+        }
+
+        /// <summary>A run of text shaped in a face and size, starting at the x offset within its line.</summary>
+        public Text(string text, HbFontFace font, int size, Dpi dpi, float x = 0, bool ligatures = false)
+        {
+            String = text ?? string.Empty;
+            Font = font;
+            Size = size;
+            Dpi = dpi;
+            X = x;
+            UseLigatures = ligatures;
+        }
+
+        /// <summary>The run's offset within its line.</summary>
+        public float X { get; set; }
+        public bool UseLigatures { get; set; }
         public string String { get; set; } = string.Empty;
         public HbFontFace Font { get; set; }
         public int Size { get; set; }
@@ -51,6 +69,13 @@ namespace Graphics.Text
                 var advance = (Font ?? HbFontManager.DefaultFace).GetGlyphWidth(' ', Size, Dpi);
                 return String.Select((c, i) => new BakedGlyph { Character = c, X = i * advance, XAdvance = advance, Width = advance, Cluster = (uint)i }).ToList();
             }
+        }
+
+        /// <summary>Draws this run at the position (nothing headless); returns its width.</summary>
+        public float Draw(float x, float y, BatchState batchState = null)
+        {
+            batchState?.Add();
+            return Width;
         }
 
         /// <summary>Draws the text (nothing headless); returns its width.</summary>

@@ -39,6 +39,9 @@ namespace SolbeTec
 
         public MenuEntry AddLocalisedEntry(string _key, IconTTF _icon, string _hotkey, ButtonClick _action) => AddLocalisedEntry(_key, _action);
 
+        /// <summary>An entry whose icon is an image file (not drawn headless).</summary>
+        public MenuEntry AddLocalisedEntry(string _key, string _icon, string _hotkey, ButtonClick _action) => AddLocalisedEntry(_key, _action);
+
         public MenuEntry AddLocalisedEntry(string _key, ButtonClick _action)
         {
             var entry = AddEntry(_key, null, null, () => _action?.Invoke());
