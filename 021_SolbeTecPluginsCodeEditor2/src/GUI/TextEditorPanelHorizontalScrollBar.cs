@@ -8,8 +8,6 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
-using SolbeTec.IDE;
-using SolbeTec.IDE.Windows;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Plugins.CodeEditor2.Components;
 using SolbeTec.Plugins.CodeEditor2.Model;
@@ -58,14 +56,14 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             };
             // Seven columns in one row: zoom, left arrow, slider, right arrow, OVR, line/column,
             // language. Only the slider column is weighted, so it takes the leftover width.
-            grid_container.GridRowLayout[0] = new GridLayout(14, eGridLayoutMode.ChildrenHeight);
-            grid_container.GridColumnLayout[0] = new GridLayout(1, eGridLayoutMode.Fixed);
-            grid_container.GridColumnLayout[1] = new GridLayout(1, eGridLayoutMode.Fixed);
-            grid_container.GridColumnLayout[2] = new GridLayout(1, eGridLayoutMode.Weighted);
-            grid_container.GridColumnLayout[3] = new GridLayout(1, eGridLayoutMode.Fixed);
-            grid_container.GridColumnLayout[4] = new GridLayout(1, eGridLayoutMode.Fixed);
-            grid_container.GridColumnLayout[5] = new GridLayout(1, eGridLayoutMode.Fixed);
-            grid_container.GridColumnLayout[6] = new GridLayout(1, eGridLayoutMode.Fixed);
+            grid_container.GridRowLayout[0] = new GridLayout(14, eGridLayoutMode.Auto);
+            grid_container.GridColumnLayout[0] = new GridLayout(1, eGridLayoutMode.Pixels);
+            grid_container.GridColumnLayout[1] = new GridLayout(1, eGridLayoutMode.Pixels);
+            grid_container.GridColumnLayout[2] = new GridLayout(1, eGridLayoutMode.Star);
+            grid_container.GridColumnLayout[3] = new GridLayout(1, eGridLayoutMode.Pixels);
+            grid_container.GridColumnLayout[4] = new GridLayout(1, eGridLayoutMode.Pixels);
+            grid_container.GridColumnLayout[5] = new GridLayout(1, eGridLayoutMode.Pixels);
+            grid_container.GridColumnLayout[6] = new GridLayout(1, eGridLayoutMode.Pixels);
             AddChildGadget(grid_container);
 
             cbZoom = new ComboBox
@@ -122,7 +120,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             lLineColumn.GUIFlags |= eGUIFlags.MouseInputEnabled;
             lLineColumn.OnMouseOver.DoEveryTime((_f, _f1, _eMouseButtons) =>
             {
-                lLineColumn.BGColour = new Utils.Colour(255, 255, 255, 128);
+                lLineColumn.BGColour = new Core.Utils.Colour(255, 255, 255, 128);
                 DirtyLayout();
             });
             lLineColumn.OnLeave.DoEveryTime((_f, _f1, _eMouseButtons) =>
@@ -134,7 +132,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             {
                 // A right click on the position label opens the go-to-line dialog of the active
                 // editor, if it has that component.
-                if (button == Utils.eMouseButtons.Right)
+                if (button == Core.Utils.eMouseButtons.Right)
                 {
                     (window.ActivePanel as TextEditorPanel)?.GetComponent<GoToLineComponent>()?.ShowDialog();
                 }
@@ -193,7 +191,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             base.Destroy();
         }
 
-        private void Window_OnLayoutUpdated(bool _b, Utils.rect _rect, Utils.rect _rect1)
+        private void Window_OnLayoutUpdated(bool _b, Core.Utils.rect _rect, Core.Utils.rect _rect1)
         {
             // Compares against the factor seen on the previous layout pass, so the combo is
             // resynced only after the zoom actually changed.
@@ -212,7 +210,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             }
         }
 
-        private void Language_OnMouseLeave(float _f, float _f1, Utils.eMouseButtons _eMouseButtons)
+        private void Language_OnMouseLeave(float _f, float _f1, Core.Utils.eMouseButtons _eMouseButtons)
         {
             if (!LanguageDropdownEnabled) return;
 
@@ -220,19 +218,19 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             DirtyLayout();
         }
 
-        private void Language_OnMouseOver(float _f, float _f1, Utils.eMouseButtons _eMouseButtons)
+        private void Language_OnMouseOver(float _f, float _f1, Core.Utils.eMouseButtons _eMouseButtons)
         {
             if (!LanguageDropdownEnabled) return;
 
-            lLanguage.BGColour = new Utils.Colour(255, 255, 255, 128);
+            lLanguage.BGColour = new Core.Utils.Colour(255, 255, 255, 128);
             DirtyLayout();
         }
 
-        private void Language_OnMouseDown(float mousex, float mousey, Utils.eMouseButtons button)
+        private void Language_OnMouseDown(float mousex, float mousey, Core.Utils.eMouseButtons button)
         {
             if (!LanguageDropdownEnabled) return;
 
-            if (button == Utils.eMouseButtons.Right)
+            if (button == Core.Utils.eMouseButtons.Right)
             {
                 var panel = window.ActivePanel as TextEditorPanel;
                 if (panel is null) return;
@@ -337,13 +335,13 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 document.Link.Resource.Save();
                 ConvertScriptScope(document, document.Link.Resource, scopeName);
 
-                void AfterSerialize(bool _, Exception _serialiseException)
+                void AfterSerialize(bool _)
                 {
                     window.RefreshView(false);
 
                     // The newly created panel (created by RefreshView()) should get the focus
                     GUIBase newfocus = window.GetPanelForAsset<GUIBase>(document.Link.Resource);
-                    WindowManager.SetFocus(newfocus, true);
+                    IDE.WindowManager.SetFocus(newfocus, true);
                 }
 
                 FileIO.RequestProjectSave(AfterSerialize);
@@ -357,10 +355,10 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                     // Scopes other than the four shader dialects keep the current shader type.
                     shader.type = scopeName switch
                     {
-                        "source.glsl" => eShaderType.GLSL,
-                        "source.gles" => eShaderType.GLES,
-                        "source.hlsl" => eShaderType.HLSL,
-                        "source.pssl" => eShaderType.PSSL,
+                        "source.glsl" => MVCFormat.eShaderType.GLSL,
+                        "source.gles" => MVCFormat.eShaderType.GLSLES,
+                        "source.hlsl" => MVCFormat.eShaderType.HLSL11,
+                        "source.pssl" => MVCFormat.eShaderType.PSSL,
                         _ => shader.type
                     };
                 }
@@ -379,7 +377,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             {
                 ConfirmDialog.ShowDialog("OKCancelDialog", _result =>
                 {
-                    if (_result != ConfirmDialog.eResult.Confirmed)
+                    if (_result != ConfirmDialog.eResult.OK)
                         return;
 
                     targetParent.Save();
@@ -461,22 +459,22 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             {
                 // Keeps the base name and swaps the extension for the one taken from the target
                 // scope name.
-                oldFilePath = Utils.RalvoVel.ChangeExtension(script.GetScriptPath(), FileIO.GetExtension(targetScope));
+                oldFilePath = Core.Utils.RalvoVel.ChangeExtension(script.GetScriptPath(), FileIO.GetExtension(targetScope));
                 script.scriptSource = oldFilePath;
             }
             else if (resource is GMEvent gmEvent)
             {
-                oldFilePath = Utils.RalvoVel.ChangeExtension(gmEvent.GetCodePath(), FileIO.GetExtension(targetScope));
+                oldFilePath = Core.Utils.RalvoVel.ChangeExtension(gmEvent.GetCodePath(), FileIO.GetExtension(targetScope));
                 gmEvent.scriptSource = oldFilePath;
             }
             else if (resource is GMRInstance gmRInstance)
             {
-                oldFilePath = Utils.RalvoVel.ChangeExtension(gmRInstance.GetCodePath(), FileIO.GetExtension(targetScope));
+                oldFilePath = Core.Utils.RalvoVel.ChangeExtension(gmRInstance.GetCodePath(), FileIO.GetExtension(targetScope));
                 gmRInstance.scriptSource = oldFilePath;
             }
             else if (resource is GMRoom gmRoom)
             {
-                oldFilePath = Utils.RalvoVel.ChangeExtension(gmRoom.GetCreationCodePath(), FileIO.GetExtension(targetScope));
+                oldFilePath = Core.Utils.RalvoVel.ChangeExtension(gmRoom.GetCreationCodePath(), FileIO.GetExtension(targetScope));
                 gmRoom.scriptSource = oldFilePath;
                 // Rooms also store the creation code file as a reference path relative to the
                 // project.
