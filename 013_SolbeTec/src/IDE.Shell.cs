@@ -77,13 +77,16 @@ namespace SolbeTec
             MacroExpansion.Initialise();
             UserFolder = _userFolder ?? MacroExpansion.Expand("${LocalApplicationData}/SolbeTec/IDE");
             MacroExpansion.SetMacro("user_directory", UserFolder);
-            MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${MyDocuments}/SolbeTecProjects"));
+            MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
+            FileIO.SetDefaultFileFunctions();
             Language.Initialise();
-            if (string.IsNullOrEmpty(GMTool.GMTool.ProgramPath))
-                GMTool.GMTool.ProgramPath = AppContext.BaseDirectory;
+            // The project tool's global arguments (the conversion folder, format...) that its loader reads.
+            GMTool.GMTool.Initialise(new Dictionary<string, GMTool.Commands.ICommand>(), new global::ProjectTool.Commands.GlobalArgs(), Array.Empty<string>());
             TextEditorManager.Initialise();
+            // The shell's own general settings.
+            PreferencesManager.Register("machine.General Settings.Help.Manual_Language", "English");
             PreferencesManager.Load(Path.Combine(UserFolder, "preferences.json"));
         }
 
@@ -119,9 +122,6 @@ namespace SolbeTec
             OnProjectLoadBegun.Throw();
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(_projectPath);
 
-            // The IDE's resource adapters (of this library and the plugins) go on the resources it loads.
-            ResourceInfo.FindAllResources();
-            ResourceInfo.FindAllResourceAdapters();
             string loadPath = _projectPath;
             LoadResult result = ProjectLoader.Load(ref loadPath, "VERS0");
             if (!result.Success || ProjectInfo.Current == null)
