@@ -18,6 +18,7 @@ using SolbeTec.GoTo;
 using SolbeTec.Core.Utils;
 
 using Key = Core.CoreOS.Input.Key;
+using Log = SolbeTec.Core.Utils.Log;
 
 namespace SolbeTec.Plugins.GoToPlugin
 {
@@ -36,7 +37,7 @@ namespace SolbeTec.Plugins.GoToPlugin
         static readonly List<GoToResult> m_searchResults = new List<GoToResult>(64);
 
         List<GoToResult> m_listBoxResults;
-        static point m_lastLocation = null;
+        static point? m_lastLocation = null;
 
         static Window m_window;
 
@@ -104,13 +105,13 @@ namespace SolbeTec.Plugins.GoToPlugin
             // e.g. a 1920x1080 desktop and a 600x200 window give Left 660, Top 220.
             if (m_lastLocation == null)
             {
-                m_window.Left = new GUIMeasurement((DesktopManager.CurrentDesktopWidth - m_window.Width.ToPixels(m_window)) * 0.5f, eGUIMeasurementMode.eAbsolute);
-                m_window.Top = new GUIMeasurement((DesktopManager.CurrentDesktopHeight - m_window.Height.ToPixels(m_window)) * 0.25f, eGUIMeasurementMode.eAbsolute);
+                m_window.Left = new GUIMeasurement((DesktopManager.CurrentDesktopWidth - m_window.Width.ToPixels(m_window)) * 0.5f, eGUIMeasurementMode.Pixels);
+                m_window.Top = new GUIMeasurement((DesktopManager.CurrentDesktopHeight - m_window.Height.ToPixels(m_window)) * 0.25f, eGUIMeasurementMode.Pixels);
             }
             else
             {
-                m_window.Left = new GUIMeasurement(m_lastLocation.x, eGUIMeasurementMode.eAbsolute);
-                m_window.Top = new GUIMeasurement(m_lastLocation.y, eGUIMeasurementMode.eAbsolute);
+                m_window.Left = new GUIMeasurement(m_lastLocation.Value.x, eGUIMeasurementMode.Pixels);
+                m_window.Top = new GUIMeasurement(m_lastLocation.Value.y, eGUIMeasurementMode.Pixels);
             }
 
             _ide.WindowManager.AddWindow(m_window, false, false);
@@ -193,7 +194,7 @@ namespace SolbeTec.Plugins.GoToPlugin
         /// </summary>
         bool NavigateToListBox(Key _key, Scancode _scancode, KeyModifiers _modifiers, bool _repeat)
         {
-            if (_key != Key.eDOWN || m_listbox == null || m_listbox.ItemCount == 0)
+            if (_key != Key.Down || m_listbox == null || m_listbox.ItemCount == 0)
                 return false;
 
             m_ide.WindowManager.MoveFlowTo(m_listbox.Items[0]);
@@ -338,7 +339,7 @@ namespace SolbeTec.Plugins.GoToPlugin
             m_listBoxResults = new List<GoToResult>(GoToManager.Preferences.MaxItemCount);
             // Height goes back to the baseline so each search grows the list from its original
             // size.
-            m_listbox.Height = new GUIMeasurement(m_originalListboxHeight, eGUIMeasurementMode.eAbsolute);
+            m_listbox.Height = new GUIMeasurement(m_originalListboxHeight, eGUIMeasurementMode.Pixels);
         }
         void AddSearchResults(IEnumerable<GoToResult> _sortedResults, bool _indicateNoResults)
         {
@@ -376,7 +377,7 @@ namespace SolbeTec.Plugins.GoToPlugin
             }
             // Height is kept between the original height and the current maximum height.
             if (additionalHeight > 0)
-                m_listbox.Height = new GUIMeasurement(MathHelper.Clamp(m_listbox.Height.ToPixels(m_listbox) + additionalHeight, m_originalListboxHeight, m_listbox.MaxHeight.ToPixels(m_listbox)), eGUIMeasurementMode.eAbsolute);
+                m_listbox.Height = new GUIMeasurement(MathHelper.Clamp(m_listbox.Height.ToPixels(m_listbox) + additionalHeight, m_originalListboxHeight, m_listbox.MaxHeight.ToPixels(m_listbox)), eGUIMeasurementMode.Pixels);
         }
         GUIBase CreateListBox()
         {
@@ -418,7 +419,7 @@ namespace SolbeTec.Plugins.GoToPlugin
         }
         bool SearchBox_SelectOnEnter(Key _key, Scancode _scancode, KeyModifiers _modifiers, bool _repeat)
         {
-            if (_key != Key.eRETURN)
+            if (_key != Key.Return)
                 return NavigateToListBox(_key, _scancode, _modifiers, _repeat);
 
             // Enter with no results is left unhandled and the popup stays open.
@@ -507,7 +508,7 @@ namespace SolbeTec.Plugins.GoToPlugin
 
             // The list may not reach past the desktop bottom minus a 24-pixel gap; e.g. with a
             // 1080 desktop and content top at 700, the cap is 356.
-            m_listbox.MaxHeight = new GUIMeasurement(Math.Min(m_originalListboxMaxHeight, DesktopManager.CurrentDesktopHeight - m_listbox.AbsoluteContentRect.top - 24), eGUIMeasurementMode.eAbsolute);
+            m_listbox.MaxHeight = new GUIMeasurement(Math.Min(m_originalListboxMaxHeight, DesktopManager.CurrentDesktopHeight - m_listbox.AbsoluteContentRect.top - 24), eGUIMeasurementMode.Pixels);
         }
 
         #region IDisposable

@@ -4,5 +4,10 @@ namespace Core.CoreOS.Input
     public enum Key
     {
         None,
+        Up,
+        Down,
+        Return,
+        Escape,
+        Tab,
     }
 }

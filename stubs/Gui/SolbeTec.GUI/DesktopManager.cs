@@ -4,5 +4,7 @@ namespace SolbeTec.GUI
     public static class DesktopManager
     {
         public static int PrimaryDesktop => 0;
+        public static float CurrentDesktopWidth => 1920;
+        public static float CurrentDesktopHeight => 1080;
     }
 }

@@ -12,6 +12,8 @@ namespace SolbeTec.GUI
 
     public delegate void MouseEvent(float _x, float _y, eMouseButtons _buttons);
 
+    public delegate bool KeyDown(global::Core.CoreOS.Input.Key _key, global::Core.CoreOS.Input.Scancode _scancode, global::Core.CoreOS.Input.KeyModifiers _modifiers, bool _repeat);
+
     public class GUIBase : IGadget
     {
         /// <summary>The gadget's name in its layout (what FindGadget and the host's user actions look it up by).</summary>
@@ -28,6 +30,34 @@ namespace SolbeTec.GUI
         public GUIStyle Style { get; set; }
         public string ToolTip { get; set; }
         public object UserData { get; set; }
+        public object Tag { get; set; }
+
+        /// <summary>Place and size; headless, they are only kept.</summary>
+        public GUIMeasurement Left { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement Top { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement Width { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement Height { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement MaxHeight { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement MarginTop { get; set; }
+        public GUIMeasurement MarginBottom { get; set; }
+        public float DPIPixelToScreenConversion => 1f;
+        public rect AbsoluteContentRect => new rect(Left.ToPixels(this), Top.ToPixels(this), Width.ToPixels(this), Height.ToPixels(this));
+        public rect AbsoluteMouseInputRect => AbsoluteContentRect;
+
+        /// <summary>Whether the gadget or one below it has the focus.</summary>
+        public bool HasFocus
+        {
+            get
+            {
+                for (var g = WindowManager.Instance.FocusedGadget; g != null; g = g.Parent)
+                    if (g == this)
+                        return true;
+                return false;
+            }
+        }
+
+        /// <summary>The context menu the gadget opens (none here).</summary>
+        public GUIBase ContextMenu { get; set; }
 
         /// <summary>True from Close until the gadget is destroyed.</summary>
         public bool Closing { get; protected set; }
@@ -37,6 +67,7 @@ namespace SolbeTec.GUI
         public WeakEvent<MouseEvent> OnMouseDown { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseUp { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseLeftDoubleClick { get; } = new WeakEvent<MouseEvent>();
+        public WeakEvent<KeyDown> OnKeyDown { get; } = new WeakEvent<KeyDown>();
 
         public GUIBase()
         {

@@ -10,7 +10,7 @@ namespace SolbeTec.GUI
         DPI1,
     }
 
-    public struct GUIMeasurement
+    public class GUIMeasurement
     {
         public float value;
         public eGUIMeasurementMode mode;
@@ -20,6 +20,9 @@ namespace SolbeTec.GUI
             value = _value;
             mode = _mode;
         }
+
+        /// <summary>The measurement in pixels (headless: one unit is one pixel).</summary>
+        public float ToPixels(GUIBase _gadget) => value;
 
         public static GUIMeasurement DpiPixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.DpiPixels);
         public static GUIMeasurement NativePixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Pixels);

@@ -4,12 +4,19 @@ using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI
 {
+    public delegate void ResizeEvent(GUIMeasurement[] _anchors, GUIMeasurement _width, GUIMeasurement _height);
+
     public class Window : GUIBase
     {
         public string Caption { get; set; }
         public string LocalisationCaption { get; set; }
 
         public WeakEvent<EmptyCallback> OnCloseBegin { get; } = new WeakEvent<EmptyCallback>();
+        public WeakEvent<ResizeEvent> OnResize { get; } = new WeakEvent<ResizeEvent>();
+
+        /// <summary>The title bar and the client area (the window's own parts).</summary>
+        public GUIBase WindowTitleBar { get; } = new GUIBase("titlebar");
+        public GUIBase ClientPanel { get; } = new GUIBase("client");
 
         public override string DisplayText => Caption ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption) : null);
 

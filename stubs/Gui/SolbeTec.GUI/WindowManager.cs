@@ -21,11 +21,12 @@ namespace SolbeTec.GUI
         public static WeakEvent<EmptyCallback> OnIDELoaded { get; } = new WeakEvent<EmptyCallback>();
 
         /// <summary>Raised once a frame, in this order: OnPreProcess, OnProcess, OnPostInput, OnPostLayout.</summary>
-        public static WeakEvent<EmptyCallback> OnPreProcess { get; } = new WeakEvent<EmptyCallback>();
-        public static WeakEvent<EmptyCallback> OnProcess { get; } = new WeakEvent<EmptyCallback>();
-        public static WeakEvent<EmptyCallback> OnPostInput { get; } = new WeakEvent<EmptyCallback>();
+        public static SystemWeakEvent<PreProcessEvent> OnPreProcess { get; } = new SystemWeakEvent<PreProcessEvent>();
+        public static SystemWeakEvent<ProcessEvent> OnProcess { get; } = new SystemWeakEvent<ProcessEvent>();
+        public static SystemWeakEvent<PostInputEvent> OnPostInput { get; } = new SystemWeakEvent<PostInputEvent>();
         public static WeakEvent<EmptyCallback> OnPostLayout { get; } = new WeakEvent<EmptyCallback>();
 
+        private static DateTime ms_lastFrame;
         private static readonly Queue<Action> ms_later = new Queue<Action>();
         private static readonly WorkspaceArea ms_workspaceArea = new WorkspaceArea();
 
@@ -37,13 +38,22 @@ namespace SolbeTec.GUI
 
         public GUIBase ActiveWindow { get; private set; }
 
+        /// <summary>The gadget the keyboard's input goes to.</summary>
+        public GUIBase FocusedGadget { get; private set; }
+        public GUIBase ActiveGadget => FocusedGadget;
+
+        public static int MouseX => 0;
+
         /// <summary>Runs a frame: the actions queued for the main thread, then the frame events.</summary>
         public static void Frame()
         {
             while (ms_later.Count > 0)
                 ms_later.Dequeue()();
-            OnPreProcess.Throw();
-            OnProcess.Throw();
+            var now = DateTime.UtcNow;
+            var delta = ms_lastFrame == default ? TimeSpan.Zero : now - ms_lastFrame;
+            ms_lastFrame = now;
+            OnPreProcess.Throw(delta);
+            OnProcess.Throw(delta);
             OnPostInput.Throw();
             OnPostLayout.Throw();
         }
@@ -63,12 +73,21 @@ namespace SolbeTec.GUI
             m_windows.Remove(_window);
             if (ActiveWindow == _window)
                 ActiveWindow = null;
+            if (FocusedGadget != null && (FocusedGadget == _window || _window.Descendants().Contains(FocusedGadget)))
+                FocusedGadget = null;
         }
 
         public void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false)
         {
-            ActiveWindow = _gadget;
+            FocusedGadget = _gadget;
+            var window = _gadget;
+            while (window?.Parent != null)
+                window = window.Parent;
+            ActiveWindow = window;
         }
+
+        /// <summary>Moves the keyboard's focus to the gadget (as the arrow keys do).</summary>
+        public void MoveFlowTo(GUIBase _gadget) => SetFocus(_gadget);
 
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
         public List<GUIBase> CreateLayout(string _name) => LayoutManager.CreateLayout(_name);

@@ -38,6 +38,19 @@ namespace SolbeTec.KeyboardShortcuts
         }
     }
 
+    /// <summary>
+    /// A shortcut of a module (its context): it runs while the module lives.
+    /// </summary>
+    public class ModuleShortcut : Shortcut
+    {
+        public IShortcutContext Context { get; }
+
+        public ModuleShortcut(string name, Action action, IShortcutContext context) : base(name, action)
+        {
+            Context = context;
+        }
+    }
+
     public static class KeyboardShortcutManager
     {
         private static readonly List<Shortcut> s_shortcuts = new();
@@ -49,6 +62,12 @@ namespace SolbeTec.KeyboardShortcuts
         {
             s_shortcuts.Add(shortcut);
         }
+
+        /// <summary>Takes the shortcut off; false when it was not registered.</summary>
+        public static bool UnregisterShortcut(Shortcut shortcut) => s_shortcuts.Remove(shortcut);
+
+        /// <summary>The keys bound to the hotkey (null when none are).</summary>
+        public static string GetHotkeyByName(string name) => s_keysByName.TryGetValue(name, out var keys) ? keys : null;
 
         /// <summary>
         /// Reads a hotkey file: a JSON object mapping hotkey names to keys, e.g.

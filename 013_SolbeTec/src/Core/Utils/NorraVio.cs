@@ -28,6 +28,12 @@ namespace SolbeTec.Core.Utils
 			Log.WriteLine(eLog.Developer, "####################################");
 		}
 
+		/// <summary>Reports a layout that could not be made (or lacks a gadget the caller looks up).</summary>
+		public static void MissingLayout(string _layout, string _context = null, [CallerMemberName] string _caller = null)
+		{
+			Log.WriteLine(eLog.Error, "Missing layout '{0}' ({1})", _layout, _context ?? _caller);
+		}
+
 		public static void PrintException(string _message, Exception _e, [CallerMemberName] string _caller = null, [CallerFilePath] string _filepath = null, [CallerLineNumber] int _line = 0)
 		{
 			// Caller information here reflects PrintException itself, while the exception line
