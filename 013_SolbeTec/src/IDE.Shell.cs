@@ -138,6 +138,8 @@ namespace SolbeTec
             MacroExpansion.SetMacro("project_name", ProjectInfo.Current.name);
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
 
+            // The project's changes are recorded for undo from now on (not while it loaded).
+            ProjectInfo.Current.ProjectUndo.IsActive = true;
             IsProjectLoadingComplete = true;
             OnProjectLoaded.Throw(new ProjectLoadedMessage(ProjectInfo.Current));
             UserPrefs.ProjectLayout.Restore();

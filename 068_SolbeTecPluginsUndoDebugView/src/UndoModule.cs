@@ -9,7 +9,7 @@ namespace SolbeTec.Plugins.UndoDebugView
   using GUI.Gadgets;
   using Graphics;
   using User;
-  using Utils;
+  using Core.Utils;
 
   [CorePlugins.Attributes.Module("UndoStack Viewer", "Displays Undo Stack on Current Project")]
   internal class UndoModule : IProvideIDE, IDisposable, KeyboardShortcuts.IShortcutContext
@@ -32,7 +32,7 @@ namespace SolbeTec.Plugins.UndoDebugView
     /// <summary>
     /// The root window of the undo history view
     /// </summary>
-    private static SolbeTec.GUI.Gadgets.Window m_rootWindow;
+    private static SolbeTec.GUI.Window m_rootWindow;
 
     private SolbeTec.GUI.Gadgets.StackPanel m_displayPanel;
 
@@ -85,7 +85,7 @@ namespace SolbeTec.Plugins.UndoDebugView
         // OnCloseComplete.
         if( !m_rootWindow.Closing )
         {
-          m_rootWindow.Close(eWindowCloseReason.Functional);
+          m_rootWindow.Close(eWindowCloseReason.Code);
         }
 
         m_rootWindow = null;
@@ -295,7 +295,7 @@ namespace SolbeTec.Plugins.UndoDebugView
             label.ContentColour = Core.Utils.Colour.Gray;
           }
           label.HAlignment = SolbeTec.Graphics.eFontAlign.Left;
-          label.Left = new GUI.GUIAlignmentInput(0, eGUIAlignmentMode.Pixels, false);
+          label.Left = new GUI.GUIAlignmentInput(0, eGUIAlignmentMode.PIXEL, false);
           m_displayPanel.AddChildGadget(label, -1);
           m_actionLabels.Add(label);
           count++;

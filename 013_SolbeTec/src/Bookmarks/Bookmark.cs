@@ -4,6 +4,9 @@ namespace SolbeTec
     public class Bookmark
     {
         public int _id;
+        /// <summary>The gadget marked, and the module that set the bookmark.</summary>
+        public GUI.GUIBase _gadget;
+        public object _owner;
 
         /// <summary>Whether the bookmark marks the same place as another.</summary>
         public virtual bool SamePlace(Bookmark _other) => ReferenceEquals(this, _other);

@@ -11,6 +11,8 @@ namespace Core.CoreOS.FileAPI
         public string FileName { get; set; }
         public Func<string> FindInitialDirectoryStrategy { get; set; }
         public bool Save { get; }
+        public string Title { get => Caption; set => Caption = value; }
+        public string MessageString { get; set; }
 
         private FileOpCompleteCallback m_oncomplete;
         private FileOpErrorCallback m_onerror;

@@ -19,9 +19,11 @@ namespace Core.CoreOS.FileAPI
 
     public interface IOpenFileDialog : IFileDialog
     {
+        string Title { get; set; }
     }
 
     public interface ISaveFileDialog : IFileDialog
     {
+        string MessageString { get; set; }
     }
 }

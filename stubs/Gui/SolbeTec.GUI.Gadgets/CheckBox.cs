@@ -1,18 +1,16 @@
 // Stands in for the GUI toolkit's check box (SolbeTec.GUI.Gadgets.CheckBox): Tick flips it as the
-// user's click does and raises OnValueChanged with the new state.
+// user's click does and raises OnValueChanged with the new state ("True"/"False").
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
-    public delegate void CheckChanged(bool _checked);
-
     public class CheckBox : GUIBase
     {
         public bool Checked { get; set; }
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
 
-        public WeakEvent<CheckChanged> OnValueChanged { get; } = new WeakEvent<CheckChanged>();
+        public WeakEvent<ValueChanged> OnValueChanged { get; } = new WeakEvent<ValueChanged>();
 
         public override string DisplayText => (Checked ? "[x] " : "[ ] ") + (LocalisedLabel != null ? Language.GetString(LocalisedLabel) : Label);
 
@@ -24,7 +22,7 @@ namespace SolbeTec.GUI.Gadgets
         public void Tick()
         {
             Checked = !Checked;
-            OnValueChanged.Throw(Checked);
+            OnValueChanged.Throw(Checked.ToString());
         }
     }
 }

@@ -8,13 +8,17 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Caption { get; set; }
         public string LocalisationCaption { get; set; }
+        public Colour ContentColour { get; set; }
+        public SolbeTec.Graphics.eFontAlign HAlignment { get; set; }
 
         public Label()
         {
         }
 
-        public Label(string _name) : base(_name)
+        /// <summary>A label showing the text.</summary>
+        public Label(string _caption)
         {
+            Caption = _caption;
         }
 
         public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption) : Caption;

@@ -64,6 +64,8 @@ namespace SolbeTec.GUI
         public bool Destroyed { get; protected set; }
 
         public WeakEvent<DestroyedCallback> OnDestroyed { get; } = new WeakEvent<DestroyedCallback>();
+        /// <summary>Raised once the gadget has closed (after OnDestroyed).</summary>
+        public WeakEvent<EmptyCallback> OnCloseComplete { get; } = new WeakEvent<EmptyCallback>();
         public WeakEvent<MouseEvent> OnMouseDown { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseUp { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseLeftDoubleClick { get; } = new WeakEvent<MouseEvent>();
@@ -159,6 +161,18 @@ namespace SolbeTec.GUI
             OnMouseLeftDoubleClick.Throw(0f, 0f, eMouseButtons.Left);
         }
 
+        /// <summary>Why the gadget last closed.</summary>
+        public eWindowCloseReason CloseReason { get; protected set; }
+
+        public void Close(eWindowCloseReason _reason)
+        {
+            CloseReason = _reason;
+            Close();
+        }
+
+        /// <summary>Takes the gadget out of its parent (it stays alive).</summary>
+        public void RemoveFromParent() => Parent?.RemoveGadget(this);
+
         public virtual void Close()
         {
             Closing = true;
@@ -177,6 +191,7 @@ namespace SolbeTec.GUI
             foreach (var child in Gadgets.ToList())
                 child.Destroy();
             OnDestroyed.Throw(this);
+            OnCloseComplete.Throw();
         }
     }
 }

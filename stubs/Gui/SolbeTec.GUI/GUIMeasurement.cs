@@ -15,6 +15,10 @@ namespace SolbeTec.GUI
         public float value;
         public eGUIMeasurementMode mode;
 
+        public GUIMeasurement()
+        {
+        }
+
         public GUIMeasurement(float _value, eGUIMeasurementMode _mode)
         {
             value = _value;

@@ -9,6 +9,8 @@ using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.GUI
 {
+    public delegate void FocusChange(GUIBase _activeGadget, GUIBase _activeWindow);
+
     public class WindowManager
     {
         public static WindowManager Instance { get; } = new WindowManager();
@@ -17,6 +19,9 @@ namespace SolbeTec.GUI
         /// Set by the start once the IDE has loaded (after ide_loaded), just before OnIDELoaded is raised.
         /// </summary>
         public static bool IDELoaded { get; set; }
+
+        /// <summary>Raised when the focus moves: the gadget and the window that now have it.</summary>
+        public static WeakEvent<FocusChange> OnFocusChange { get; } = new WeakEvent<FocusChange>();
 
         public static WeakEvent<EmptyCallback> OnIDELoaded { get; } = new WeakEvent<EmptyCallback>();
 
@@ -84,6 +89,7 @@ namespace SolbeTec.GUI
             while (window?.Parent != null)
                 window = window.Parent;
             ActiveWindow = window;
+            OnFocusChange.Throw(FocusedGadget, ActiveWindow);
         }
 
         /// <summary>Moves the keyboard's focus to the gadget (as the arrow keys do).</summary>

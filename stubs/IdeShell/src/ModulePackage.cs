@@ -16,5 +16,10 @@ namespace CorePlugins.Attributes
 
         /// <summary>The arguments of the command that created the module.</summary>
         public object[] Params { get; set; } = Array.Empty<object>();
+
+        /// <summary>Puts the window back in the dock it was in (headless: no docking, it stays as it is).</summary>
+        public void RestoreDockState(GUIBase _window)
+        {
+        }
     }
 }

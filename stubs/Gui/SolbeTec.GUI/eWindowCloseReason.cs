@@ -1,0 +1,12 @@
+// Stands in for the GUI toolkit's reasons a window closes (SolbeTec.GUI.eWindowCloseReason).
+namespace SolbeTec.GUI
+{
+    public enum eWindowCloseReason
+    {
+        None,
+        /// <summary>Closed by the code (not the user).</summary>
+        Code,
+        /// <summary>Closed as a cancel (the changes shown are dropped).</summary>
+        eWindow_Cancel,
+    }
+}
