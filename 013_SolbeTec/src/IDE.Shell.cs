@@ -79,6 +79,8 @@ namespace SolbeTec
             MacroExpansion.SetMacro("user_directory", UserFolder);
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
+            // The caches the IDE keeps of a project (icons...) go under its folder of the project's cache name.
+            MacroExpansion.SetMacro("ide_cache_directory", Path.Combine(UserFolder, "Cache"));
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
             FileIO.SetDefaultFileFunctions();
             Language.Initialise();
@@ -136,6 +138,7 @@ namespace SolbeTec
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(loadPath);
             MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
             MacroExpansion.SetMacro("project_name", ProjectInfo.Current.name);
+            MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(loadPath)));
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
 
             // The project's changes are recorded for undo from now on (not while it loaded).

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using SolbeTec.Core.Utils;
 using SolbeTec.FileAPI;
 using SolbeTec.Resources;
+using SolbeTec.MVCFormat;
 using FileSystem = SolbeTec.FileAPI.FileSystem;
 using IconLoadedEventHandler = SolbeTec.Core.Utils.ImageLoadedHandler;
 using SolbeTec.KeyboardShortcuts;
@@ -16,7 +17,7 @@ using System.Threading.Tasks;
 namespace SolbeTec.Plugins.IconCache
 {
 	[Module("Icon Cache", "Generates and updates all icons in the resource tree")]
-	internal class IconCacheModule : IProvideIDE, IDisposable, IShortcutContext
+	public class IconCacheModule : IProvideIDE, IDisposable, IShortcutContext
 	{
 		List<Action> m_initialScanResults = new List<Action>();
 		private static ConcurrentDictionary<GMSprite, GenerateIconOp> ms_currentBuildRequests = new ConcurrentDictionary<GMSprite, GenerateIconOp>();
@@ -306,7 +307,7 @@ namespace SolbeTec.Plugins.IconCache
 			}
 
 			// A sprite whose owning project has been removed is ignored.
-			if( ResourceState.Removed == ( (ResourceBase)_spr.project).State )
+			if( ResourceState.Destroyed == ( (ResourceBase)_spr.project).State )
 			{
 				return;
 			}
@@ -403,7 +404,7 @@ namespace SolbeTec.Plugins.IconCache
 						{
 							m_initialScanResults.Add(() =>
 							{
-								if ((FileError)_res == FileError.NONE)
+								if ((FileError)_res == FileError.OK)
 								{
 									UpdateResourceImageRef(_spr, this);
 									_spr.adapter<IDEResourceAdapter>().iconFile = icon_file;
@@ -710,20 +711,20 @@ namespace SolbeTec.Plugins.IconCache
 									},
 									(_result, _message, _userData) =>
 									{
-										if (_result != FileError.NONE)
+										if (_result != FileError.OK)
 										{
-											Log.WriteLine( eLog.ide_warning,
+											Log.WriteLine( eLog.Default,
 												"IconCache: FileSystem.WriteBinary Failed: {0}: {1}", _result.ToString(),
 												_message );
 										}
 
 										waitOnCallback = false;
 									},
-									eFileMode.SYNCHRONOUS
+									eFileMode.Create
 									);
 							}, (_result, _message, _userData) =>
 							{
-								Log.WriteLine( eLog.ide_warning,
+								Log.WriteLine( eLog.Default,
 									"IconCache: FileSystem.CreateDirectory Failed: {0}: {1}", _result.ToString(),
 									_message );
 								waitOnCallback = false;
@@ -736,7 +737,7 @@ namespace SolbeTec.Plugins.IconCache
 					}
 					catch (Exception ex) //temporarily for us to get information about the crashes
 					{
-						Log.WriteLine(eLog.ide_error, ex.ToString());
+						Log.WriteLine(eLog.Error, ex.ToString());
 					}
 				});
 			}

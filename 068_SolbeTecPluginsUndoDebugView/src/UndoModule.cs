@@ -12,7 +12,7 @@ namespace SolbeTec.Plugins.UndoDebugView
   using Core.Utils;
 
   [CorePlugins.Attributes.Module("UndoStack Viewer", "Displays Undo Stack on Current Project")]
-  internal class UndoModule : IProvideIDE, IDisposable, KeyboardShortcuts.IShortcutContext
+  public class UndoModule : IProvideIDE, IDisposable, KeyboardShortcuts.IShortcutContext
   {
     #region Variables and Properties
 

@@ -683,6 +683,11 @@ namespace SolbeTec.FileAPI
 		
 		//----------------------------------------------------------------------//
 
+		public static IFileRequest DeleteFile( string _srcfile )
+		{
+			return DeleteFile( _srcfile, null, null, 0, null );
+		}
+
 		public static IFileRequest DeleteFile( string _srcfile, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority, object _userData )
 		{
 			if ( ms_FileSystem == null )

@@ -8,6 +8,9 @@ namespace SolbeTec.MVCFormat
         Bitmap,
         SWF,
         Spine,
-        Vector = 3
+        Vector = 3,
+        Sprite3D,
+        Combined,
+        Sprite,
     }
 }

@@ -32,7 +32,7 @@ namespace SolbeTec.GUI
         public static WeakEvent<EmptyCallback> OnPostLayout { get; } = new WeakEvent<EmptyCallback>();
 
         private static DateTime ms_lastFrame;
-        private static readonly Queue<Action> ms_later = new Queue<Action>();
+        private static readonly System.Collections.Concurrent.ConcurrentQueue<Action> ms_later = new System.Collections.Concurrent.ConcurrentQueue<Action>();
         private static readonly WorkspaceArea ms_workspaceArea = new WorkspaceArea();
 
         private readonly List<GUIBase> m_windows = new List<GUIBase>();
@@ -52,8 +52,8 @@ namespace SolbeTec.GUI
         /// <summary>Runs a frame: the actions queued for the main thread, then the frame events.</summary>
         public static void Frame()
         {
-            while (ms_later.Count > 0)
-                ms_later.Dequeue()();
+            while (ms_later.TryDequeue(out var later))
+                later();
             var now = DateTime.UtcNow;
             var delta = ms_lastFrame == default ? TimeSpan.Zero : now - ms_lastFrame;
             ms_lastFrame = now;

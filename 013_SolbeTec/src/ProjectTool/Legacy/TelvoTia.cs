@@ -4,7 +4,7 @@ using Hjg.Pngcs;
 using Hjg.Pngcs.Chunks;
 using SolbeTec.Resources;
 
-namespace ProjectTool.Legacy
+namespace SolbeTec
 {
     /// <summary>
     /// Image held as 4 bytes per pixel in B, G, R, A order, rows top to bottom with no padding; a
@@ -68,6 +68,64 @@ namespace ProjectTool.Legacy
             }
         }
 
+        /// <summary>Reads the image from the stream (_name: the file it came from, for messages).</summary>
+        public TelvoTia(Stream _baseStream, string _name) : this(_baseStream)
+        {
+        }
+
+        /// <summary>The pixels of a frame (an image has one) as 32-bit values, one a pixel, in row order.</summary>
+        public uint[] GetPixelsUint(int _frame)
+        {
+            var result = new uint[Width * Height];
+            if (mPixels != null)
+                Buffer.BlockCopy(mPixels, 0, result, 0, Math.Min(mPixels.Length, result.Length * 4));
+            return result;
+        }
+
+        /// <summary>An image of the pixels given (one 32-bit value a pixel, the bytes in the order Pixels holds them).</summary>
+        public TelvoTia(uint _width, uint _height, uint[] _pixels) : this((int)_width, (int)_height)
+        {
+            if (_pixels != null)
+                Buffer.BlockCopy(_pixels, 0, mPixels, 0, Math.Min(_pixels.Length * 4, mPixels.Length));
+        }
+
+        public uint[] GetPixelsUint() => GetPixelsUint(0);
+
+        /// <summary>The image scaled to the size (each pixel the average of the source pixels it covers); null for an empty size.</summary>
+        public TelvoTia GetResizedImage(int _width, int _height)
+        {
+            if (_width <= 0 || _height <= 0 || Width == 0 || Height == 0)
+                return null;
+            var result = new TelvoTia(_width, _height);
+            for (int y = 0; y < _height; ++y)
+            {
+                int y0 = y * Height / _height, y1 = Math.Max(y0 + 1, (y + 1) * Height / _height);
+                for (int x = 0; x < _width; ++x)
+                {
+                    int x0 = x * Width / _width, x1 = Math.Max(x0 + 1, (x + 1) * Width / _width);
+                    for (int c = 0; c < 4; ++c)
+                    {
+                        int sum = 0;
+                        for (int sy = y0; sy < y1; ++sy)
+                            for (int sx = x0; sx < x1; ++sx)
+                                sum += getpixel(sx, sy, c);
+                        result.mPixels[(y * _width + x) * 4 + c] = (byte)(sum / ((y1 - y0) * (x1 - x0)));
+                    }
+                }
+            }
+            return result;
+        }
+
+        /// <summary>The image as a PNG file's bytes.</summary>
+        public byte[] GetBinaryFile()
+        {
+            using (var stream = new MemoryStream())
+            {
+                SavePNG(stream);
+                return stream.ToArray();
+            }
+        }
+
         public TelvoTia(int _width, int _height)
         {
             // Always 8 bits per channel with alpha, matching the 4-byte pixel layout.
@@ -99,8 +157,8 @@ namespace ProjectTool.Legacy
             bool lHasAlpha = lInfo.Alpha;
             int lOutIdx = 0;
             ChunksList lChunks = lPNGReader.GetChunksList();
-            PngChunkPLTE lPlet = (PngChunkPLTE)lChunks.GetById1(ChunkHelper.PLTE);
-            PngChunkTRNS lTrns = (PngChunkTRNS)lChunks.GetById1(ChunkHelper.tRNS);
+            PngChunkPLTE lPlet = (PngChunkPLTE)lChunks.GetById1(PngChunkPLTE.ID);
+            PngChunkTRNS lTrns = (PngChunkTRNS)lChunks.GetById1(PngChunkTRNS.ID);
             // Palette alpha applies only to indexed images; indices past its length stay opaque.
             int[] lPres = (null != lTrns && true == lInfo.Indexed) ? lTrns.GetPalletteAlpha() : null;
             int lPlets = null != lPlet ? lPlet.GetNentries() : 0;
@@ -197,6 +255,16 @@ namespace ProjectTool.Legacy
         public static TelvoTia FromStream(Stream _stream)
         {
             return new TelvoTia(_stream);
+        }
+
+        /// <summary>The image in the file (macros expanded); null when there is no such file.</summary>
+        public static TelvoTia FromFilename(string _filename)
+        {
+            string path = SolbeTec.Core.Utils.MacroExpansion.Expand(_filename);
+            if (!File.Exists(path))
+                return null;
+            using (FileStream stream = File.OpenRead(path))
+                return new TelvoTia(stream, path);
         }
     }
 }

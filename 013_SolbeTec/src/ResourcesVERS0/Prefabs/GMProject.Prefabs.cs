@@ -44,6 +44,9 @@ namespace SolbeTec.Resources
         public IEnumerable<GMProject> PrefabProjects() =>
             LinkedPrefabProjects.Concat(ForcedPrefabProjectReferences.OfType<GMProject>()).Distinct();
 
+        /// <summary>The libraries the project itself links or is given (not those the libraries need).</summary>
+        public IEnumerable<GMProject> PrefabsDirectlyNeeded() => PrefabProjects();
+
         public void AddForcedPrefabReference(GMProject _library)
         {
             if (_library != null && !ForcedPrefabProjectReferences.Contains(_library))
