@@ -1,0 +1,102 @@
+using SolbeTec.Resources;
+
+namespace IdeHost.Tests;
+
+/// <summary>
+/// The Go To window (047), the undo history window (068) and the icon cache (037), driven as a user would through
+/// the started IDE on a project with scripts, objects and a sprite in folders.
+/// </summary>
+[Collection("started IDE")]
+public class NavigationAndHistoryTests(StartedIde ide)
+{
+    /// <summary>A project as the IDE writes it: two scripts, two objects with a Create event, a sprite with its frame image.</summary>
+    private string NewProject()
+    {
+        string dir = Directory.CreateTempSubdirectory("nav").FullName, resources = "";
+        void Resource(string kind, string folder, string name, string yy)
+        {
+            Directory.CreateDirectory(Path.Combine(dir, kind, name));
+            File.WriteAllText(Path.Combine(dir, kind, name, name + ".yy"), "{\n" + yy + $"  \"name\": \"{name}\",\n  \"parent\": {{\"name\": \"{folder}\", \"path\": \"folders/{folder}.yy\",}},\n  \"resourceVersion\": \"2.0\",\n}}");
+            resources += $"    {{\"id\":{{\"name\":\"{name}\",\"path\":\"{kind}/{name}/{name}.yy\",}},}},\n";
+        }
+        foreach (var script in new[] { "scr_move", "scr_helper" })
+        {
+            Resource("scripts", "Scripts", script, "  \"resourceType\": \"GMScript\",\n  \"isCompatibility\": false,\n  \"isDnD\": false,\n");
+            File.WriteAllText(Path.Combine(dir, "scripts", script, script + ".gml"), $"function {script}() {{ return speed; }}\n");
+        }
+        foreach (var obj in new[] { "obj_player", "obj_enemy" })
+        {
+            Resource("objects", "Objects", obj, "  \"resourceType\": \"GMObject\",\n  \"eventList\": [ {\"collisionObjectId\":null,\"eventNum\":0,\"eventType\":0,\"isDnD\":false,\"resourceType\":\"GMEvent\",\"resourceVersion\":\"2.0\",}, ],\n  \"parentObjectId\": null,\n  \"spriteId\": null,\n");
+            File.WriteAllText(Path.Combine(dir, "objects", obj, "Create_0.gml"), "speed = 4;\n");
+        }
+        Resource("sprites", "Sprites", "spr_player", "  \"resourceType\": \"GMSprite\",\n  \"frames\": [ {\"name\":\"f1\",\"resourceType\":\"GMSpriteFrame\",\"resourceVersion\":\"2.0\",}, ],\n  \"layers\": [ {\"name\":\"l1\",\"displayName\":\"default\",\"visible\":true,\"resourceType\":\"GMImageLayer\",\"resourceVersion\":\"2.0\",}, ],\n  \"width\": 64,\n  \"height\": 32,\n  \"type\": 0,\n");
+        string folders = string.Concat(new[] { "Scripts", "Objects", "Sprites" }.Select(f => $"    {{\"folderPath\":\"folders/{f}.yy\",\"name\":\"{f}\",\"resourceType\":\"GMFolder\",\"resourceVersion\":\"2.0\",}},\n"));
+        string yyp = Path.Combine(dir, "Demo.yyp");
+        File.WriteAllText(yyp, $"{{\n  \"resourceType\": \"GMProject\",\n  \"resourceVersion\": \"2.0\",\n  \"name\": \"Demo\",\n  \"AudioGroups\": [],\n  \"configs\": {{\"children\": [], \"name\": \"Default\",}},\n  \"Folders\": [\n{folders}  ],\n  \"IncludedFiles\": [],\n  \"resources\": [\n{resources}  ],\n  \"RoomOrderNodes\": [],\n  \"TextureGroups\": [],\n}}");
+        return yyp;
+    }
+
+    private void Open(string yyp)
+    {
+        if (ProjectManager.Current != null)
+        {
+            ide.Run("close_project_ss");
+            ide.Run(":answer no");
+        }
+        while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
+            ide.Run(":close");
+        Assert.Contains("Opened project", ide.Run($":open \"{yyp}\""));
+    }
+
+    [Fact]
+    public void GoToOpensItsWindowSearchesAsTheUserTypesAndClosesAgain()
+    {
+        Open(NewProject());
+
+        Assert.Contains("TextBox textbox", ide.Run("goto_type") + ide.Run(":windows"));
+        // The first search ran on opening: its result list is in the window.
+        Assert.Contains("ListBox listbox", ide.Run(":type textbox scr") + ide.Run(":windows"));
+
+        ide.Run("close_gototype");
+        Assert.DoesNotContain("GoToType_Window", ide.Run(":windows"));
+        // The shortcut's second press toggles: a closed window opens again.
+        Assert.Contains("GoToType_Window", ide.Run("goto_type") + ide.Run(":windows"));
+        ide.Run("close_gototype");
+    }
+
+    [Fact]
+    public void TheUndoHistorySwitchesTheProjectsUndoAndKeepsOneWindow()
+    {
+        Open(NewProject());
+        Assert.True(ProjectManager.Current.ProjectUndo.IsActive);
+
+        var windows = ide.Run("open_undo_history") + ide.Run(":windows");
+        Assert.Contains("Label context_label: No Context", windows);
+        Assert.Contains("CheckBox isActive: [x]", windows);
+
+        ide.Run(":tick isActive");
+        Assert.False(ProjectManager.Current.ProjectUndo.IsActive);
+
+        // A second open focuses the window already open.
+        ide.Run("open_undo_history");
+        Assert.Single(SolbeTec.IDE.WindowManager.Windows, w => w.LayoutID.Name == "UndoActionHistory");
+        ide.Run(":tick isActive");
+        Assert.True(ProjectManager.Current.ProjectUndo.IsActive);
+        ide.Run(":close UndoActionHistory");
+    }
+
+    [Fact]
+    public void TheIconCacheKeepsAFolderForTheOpenProjectInTheUserFolder()
+    {
+        string yyp = NewProject();
+        string icons = Path.Combine(ide.UserFolder, "Cache", Path.GetFileName(SolbeTec.User.UserPrefs.ProjectLayout.GetLayoutDirectory(yyp)), "Icons");
+        Directory.CreateDirectory(icons);
+        File.WriteAllText(Path.Combine(icons, "stale.png"), "");
+
+        Open(yyp);
+
+        // Made anew on every load: what an earlier session left is gone.
+        Assert.True(Directory.Exists(icons));
+        Assert.Empty(Directory.GetFiles(icons));
+    }
+}
