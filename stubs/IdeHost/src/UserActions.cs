@@ -5,7 +5,7 @@
 //   :windows              list the open windows, newest last, with their gadgets (#id type name: text)
 //   :type GADGET TEXT     type text into a text box
 //   :tick GADGET          tick/untick a check box
-//   :select GADGET ITEM   pick an item of a combo box
+//   :select GADGET ITEM   pick an item of a combo box, or a list box's row (its number from 1, or a text it shows)
 //   :click GADGET         click a gadget (a button's click, or a mouse press on any other)
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
 //   :close [WINDOW]       close the newest (or the named) window
@@ -47,7 +47,11 @@ public partial class Ide
                 Find<CheckBox>(_args[0]).Tick();
                 return true;
             case ":select":
-                Find<ComboBox>(_args[0]).Select(string.Join(" ", _args.Skip(1)));
+                var item = string.Join(" ", _args.Skip(1));
+                if (Find<GUIBase>(_args[0]) is ListBox list)
+                    list.Select(int.TryParse(item, out var index) ? index - 1 : list.Items.FindIndex(row => RowText(row).Contains(item)));
+                else
+                    Find<ComboBox>(_args[0]).Select(item);
                 return true;
             case ":click":
                 var gadget = Find<GUIBase>(_args[0]);
@@ -74,6 +78,10 @@ public partial class Ide
                 return false;
         }
     }
+
+    /// <summary>The texts a list box row shows (its own and its gadgets').</summary>
+    private static string RowText(GUIBase _row) =>
+        string.Join(" ", new[] { _row }.Concat(_row.Descendants()).Select(g => g.DisplayText).Where(t => t != null));
 
     private void ListWindows()
     {
