@@ -39,12 +39,12 @@ namespace SolbeTec.Plugins
         }
 
         /// <summary>
-        /// Takes the module out of the active ones: its methods no longer answer commands or events.
+        /// Takes the module out of the active ones: its methods no longer answer commands or events, and it is disposed.
         /// </summary>
         public void DeactivateModule(Type moduleType, object module)
         {
-            if (m_activeModules.TryGetValue(moduleType, out var list))
-                list.Remove(module);
+            if (m_activeModules.TryGetValue(moduleType, out var list) && list.Remove(module))
+                (module as IDisposable)?.Dispose();
         }
 
         /// <summary>
