@@ -72,7 +72,7 @@ namespace SolbeTec.Plugins.GMLVisual.Utils
 			// OnApplyTo.
 			expression.TextBox.OnKeyUp.DoEveryTime((_key, _scancode) =>
 			{
-				if (_key != Key.Return)
+				if (_key != Key.Enter)
 					return;
 				assetExplorer.DeactivatePopup();
 			});

@@ -23,9 +23,11 @@ namespace Core.CoreOS.FileAPI
     {
         /// <summary>Whether several files may be chosen.</summary>
         bool MultiSelect { get; set; }
+        string Title { get; set; }
     }
 
     public interface ISaveFileDialog : IFileDialog
     {
+        string MessageString { get; set; }
     }
 }

@@ -1,11 +1,9 @@
 // Stands in for the GUI toolkit's check box (SolbeTec.GUI.Gadgets.CheckBox): Tick flips it as the
-// user's click does and raises OnValueChanged with the new state.
+// user's click does and raises OnValueChanged with the new state ("True"/"False").
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
-    public delegate void CheckChanged(bool _checked);
-
     public class CheckBox : GUIBase
     {
         public bool Checked { get; set; }

@@ -1,15 +1,28 @@
-// Stands in for the GUI toolkit's list box (SolbeTec.GUI.Gadgets.ListBox): its item gadgets and the selected ones.
+// Stands in for the GUI toolkit's list box (SolbeTec.GUI.Gadgets.ListBox): its items are gadgets (rows) and the
+// selected ones; Select picks one as the user's click does and raises OnGadgetSelected with the row and its index.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
+    public delegate void GadgetSelected(GUIBase _item, int _index);
+
     public class ListBox : ScrollPanel
     {
         public List<GUIBase> Items { get; } = new List<GUIBase>();
         public List<GUIBase> SelectedItems { get; } = new List<GUIBase>();
+        public int ItemCount => Items.Count;
+        public int SelectedIndex => SelectedItems.Count > 0 ? Items.IndexOf(SelectedItems[0]) : -1;
+        public GUIBase SelectedItem => SelectedItems.FirstOrDefault();
         public string SearchString { get; set; }
         public Colour HighlightColour { get; set; }
         public ScrollBar[] ScrollBars { get; } = { new ScrollBar(eGUIDirection.Vertical), new ScrollBar(eGUIDirection.Horizontal) };
+        public bool LeftSelectOnly { get; set; }
+        public GUIBase MouseOverGadget { get; set; }
+        public string ToolTipCaption { get; set; }
+        public float ToolTipShowDelay { get; set; }
+
+        public WeakEvent<GadgetSelected> OnGadgetSelected { get; } = new WeakEvent<GadgetSelected>();
+        public WeakEvent<MouseEvent> OnMouseOverToolTip { get; } = new WeakEvent<MouseEvent>();
 
         public ListBox()
         {
@@ -43,6 +56,11 @@ namespace SolbeTec.GUI.Gadgets
             SelectedItems.Clear();
         }
 
+        /// <summary>Drops the handlers a row gadget had from an earlier list (rows are reused).</summary>
+        public static void ClearItemDelegates(GUIBase _item)
+        {
+        }
+
         public void SelectListItem(int _index, bool _scrollTo = false)
         {
             SelectedItems.Clear();
@@ -62,6 +80,18 @@ namespace SolbeTec.GUI.Gadgets
             SelectedItems.Clear();
             if (_item != null)
                 SelectedItems.Add(_item);
+        }
+
+        public void SelectFirstItem(bool _raise) => Select(0, _raise);
+
+        /// <summary>Selects the row at the index, as the user's click does.</summary>
+        public void Select(int _index, bool _raise = true)
+        {
+            if (_index < 0 || _index >= Items.Count)
+                return;
+            SelectListItem(_index);
+            if (_raise)
+                OnGadgetSelected.Throw(Items[_index], _index);
         }
     }
 }

@@ -24,13 +24,6 @@ namespace SolbeTec.GUI
         DragSelectMouseState = 1 << 3,
     }
 
-    public enum eFontAlign
-    {
-        Left,
-        Middle,
-        Right,
-    }
-
     public enum eGridResizeMode
     {
         Free,
@@ -127,14 +120,6 @@ namespace SolbeTec.GUI
         Right = 2,
         Top = 4,
         Bottom = 8,
-    }
-
-    public enum eWindowCloseReason
-    {
-        UNKNOWN,
-        OK,
-        Cancel,
-        UserAction,
     }
 
     public enum GUIContentFlags

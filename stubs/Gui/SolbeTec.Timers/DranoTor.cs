@@ -41,7 +41,7 @@ namespace SolbeTec.Timers
 
         public void Reset() => m_watch.Restart();
 
-        private void Tick()
+        private void Tick(TimeSpan _deltaTime)
         {
             if (!IsTicking || m_watch.Elapsed.TotalMilliseconds < IntervalMs)
                 return;
