@@ -59,12 +59,12 @@ namespace SolbeTec.GUI
 
         // Layout as the gadget's layout file or code sets it: kept; headless nothing is laid out, and a gadget's areas are
         // its content area from the origin.
-        public GUIMeasurement Left { get; set; }
-        public GUIMeasurement Top { get; set; }
+        public GUIMeasurement Left { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement Top { get; set; } = GUIMeasurement.NativePixels(0);
         public GUIMeasurement Right { get; set; }
         public GUIMeasurement Bottom { get; set; }
-        public GUIMeasurement Width { get; set; }
-        public GUIMeasurement Height { get; set; }
+        public GUIMeasurement Width { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement Height { get; set; } = GUIMeasurement.NativePixels(0);
         public GUIMeasurement MinWidth { get; set; }
         public GUIMeasurement MarginLeft { get; set; }
         public GUIMeasurement MarginTop { get; set; }
