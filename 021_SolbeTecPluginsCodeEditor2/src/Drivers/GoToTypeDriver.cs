@@ -6,7 +6,6 @@ using SolbeTec.GoTo;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
-using SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Plugins.CodeEditor2.Model;
 using SolbeTec.Resources;
@@ -236,7 +235,7 @@ public sealed class GoToTypeDriver : IGoToDriver
             OmniSharp.Extensions.LanguageServer.Protocol.Models.Position end = result.Symbol.Location.Location.Range.End;
 
             // Focus the document.
-            WindowManager.SetFocus( tep );
+            IDE.WindowManager.SetFocus( tep );
 
             // The cursor and selection are applied once on the next pre-process, after the focus
             // change takes effect.
