@@ -9,6 +9,7 @@ namespace SolbeTec
     using SolbeTec.Core.Utils.Preferences;
     using SolbeTec.FileAPI;
     using SolbeTec.Plugins;
+    using SolbeTec.Plugins.RecentFiles;
     using SolbeTec.Resources;
     using SolbeTec.User;
 
@@ -41,7 +42,8 @@ namespace SolbeTec
 
         public static WeakEvent<Action> OnUserChanged = new WeakEvent<Action>();
         public static WeakEvent<Action> OnLicenseChanged = new WeakEvent<Action>();
-        public static WeakEvent<Action> OnProjectLoadBegun = new WeakEvent<Action>();
+        /// <summary>Raised with the project file as a project starts to open.</summary>
+        public static WeakEvent<Action<string>> OnProjectLoadBegun = new WeakEvent<Action<string>>();
         public static WeakEvent<Action> OnCompleteLayoutRestore = new WeakEvent<Action>();
         public static WeakEvent<Action<bool, Exception>> OnProjectSaved = new WeakEvent<Action<bool, Exception>>();
         /// <summary>Raised by Shutdown (with whether the IDE restarts).</summary>
@@ -66,7 +68,8 @@ namespace SolbeTec
             }
         }
 
-        public static string MyTemplateProjectsFolder => RalvoVel.Combine(MyProjectsFolder, "Templates");
+        /// <summary>The user's project templates (a folder of .yyz each), by default Templates in the projects folder.</summary>
+        public static string MyTemplateProjectsFolder => PreferencesManager.Get<string>("machine.General Settings.Paths.IDE.MyTemplateProjectsFolder");
 
         /// <summary>
         /// Starts the shell's state: the macros, the file system, the localisation and the preferences kept in the
@@ -79,6 +82,7 @@ namespace SolbeTec
             MacroExpansion.SetMacro("user_directory", UserFolder);
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
+            MacroExpansion.SetMacro("system_cache_directory", Path.Combine(UserFolder, "Cache"));
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
             FileIO.SetDefaultFileFunctions();
             Language.Initialise();
@@ -88,6 +92,10 @@ namespace SolbeTec
             // The shell's own general settings.
             PreferencesManager.Register("machine.General Settings.Help.Manual_Language", "English");
             PreferencesManager.Load(Path.Combine(UserFolder, "preferences.json"));
+            PreferencesManager.Register("machine.General Settings.Paths.IDE.MyTemplateProjectsFolder", RalvoVel.Combine(MyProjectsFolder, "Templates"));
+            MacroExpansion.SetMacro("my_template_projects_directory", MyTemplateProjectsFolder);
+            Directory.CreateDirectory(MyTemplateProjectsFolder);
+            RecentProjects.Load(UserFolder);
         }
 
         public static bool IsFeatureEnabled(string _featureFlag) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
@@ -119,7 +127,7 @@ namespace SolbeTec
                 CloseProjectImmediate();
 
             IsProjectLoadingComplete = false;
-            OnProjectLoadBegun.Throw();
+            OnProjectLoadBegun.Throw(_projectPath);
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(_projectPath);
 
             string loadPath = _projectPath;
@@ -137,6 +145,7 @@ namespace SolbeTec
             MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
             MacroExpansion.SetMacro("project_name", ProjectInfo.Current.name);
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
+            RecentProjects.Add(loadPath, ProjectInfo.Current.name);
 
             IsProjectLoadingComplete = true;
             OnProjectLoaded.Throw(new ProjectLoadedMessage(ProjectInfo.Current));
@@ -150,7 +159,7 @@ namespace SolbeTec
         /// Closes the open project through the shell's close request (which asks to save a changed project when
         /// _requestSave), then runs _onClosed. Without a project, _onClosed runs at once.
         /// </summary>
-        public static void CloseProject(Action _onClosed, bool _requestSave)
+        public static void CloseProject(Action _onClosed, bool _requestSave = true)
         {
             if (ProjectManager.Current == null)
             {
@@ -282,6 +291,11 @@ namespace SolbeTec
         {
             StudioConsole.WriteLine("Open in browser: " + MacroExpansion.Expand(_url));
         }
+
+        public static void OpenBrowser(string _url, bool alwaysFocus) => OpenBrowser(_url);
+
+        /// <summary>The IDE window's title for the page or project shown.</summary>
+        public static string FormatWindowTitle(string _name) => _name + " - SolbeTec";
 
         // Analytics is the maker's service: the stand-in sends nothing.
         public static void Analytics_Send(string _event, params object[] _args)

@@ -34,9 +34,6 @@ namespace SolbeTec {
     public class ImageRef {
        
     }
-    /// <summary>
-    /// The editor window a sequence tag or extension works in
-    /// </summary>
-    public interface IWindowInterface {
-    }
+    // IWindowInterface (the editor window a sequence tag or extension works in) is the window manager's interface,
+    // declared with the GUI toolkit stand-in (stubs/Gui/SolbeTec/IWindowInterface.cs).
 }

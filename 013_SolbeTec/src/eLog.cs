@@ -13,6 +13,8 @@ namespace SolbeTec.Core.Utils
     PluginDev,
     Error,
     Info,
-    Debug
+    Debug,
+    Warn,
+    cloud
   }
 }

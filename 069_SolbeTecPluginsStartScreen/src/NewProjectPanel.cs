@@ -12,13 +12,9 @@ using SolbeTec.Core.Utils;
 using SolbeTec.Resources;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Graphics;
-using SolbeTec.GUI.Gadgets.TabControl;
 using SolbeTec.GUI.Gadgets.Radio;
 using SolbeTec.GUI;
-using Core.CoreOS.Downloader;
-using SolbeTec.OS;
 using Graphics;
-using SolbeTec.Utils;
 using SolbeTec.FileAPI;
 using System.Text;
 using static SolbeTec.GUI.Gadgets.Label;
@@ -349,7 +345,7 @@ namespace SolbeTec.Plugins.StartScreen
             m_dndRadio = RootPanel.FindGadget<RadioButton>("radio_dnd");
 
             m_gmlRadio.OnSelected.DoEveryTime(() => { ms_lastSelectedScriptType = eDefaultScriptType.GML; });
-            m_dndRadio.OnSelected.DoEveryTime(() => { ms_lastSelectedScriptType = eDefaultScriptType.DND; });
+            m_dndRadio.OnSelected.DoEveryTime(() => { ms_lastSelectedScriptType = eDefaultScriptType.GMLVisual; });
 
             m_projNamePanel = RootPanel.FindGadget("projname_stack");
             PopulateTemplateTypeButtons();
@@ -739,7 +735,7 @@ namespace SolbeTec.Plugins.StartScreen
             }
 
             // make sure drive letter is upper case (see CFDEV-32946)
-            if (global::Core.CoreOS.System.Platform.OSType == SOS.eOS.Windows)
+            if (global::Core.CoreOS.System.Platform.OSType == OSType.Windows)
             {
                 // The drive letter is forced to upper case so the same folder always compares
                 // equal with m_lastScanDir and the stored default path.
@@ -1192,7 +1188,7 @@ namespace SolbeTec.Plugins.StartScreen
                     {
                         if (item.ImageFilePath != null)
                         {
-                            m_templateImage.ImageFlags = eImageFlags.RenderTiled | eImageFlags.MaintainAspect | eImageFlags.AspectCropped;
+                            m_templateImage.ImageFlags = eImageFlags.RenderTiled | eImageFlags.KeepAspect | eImageFlags.AspectCropped;
                             m_templateImage.FontImagePath = item.ImageFilePath;
                         }
                     }
@@ -1257,7 +1253,7 @@ namespace SolbeTec.Plugins.StartScreen
                 {
                     m_dndRadio.Selected = true;
                 }
-                else if (lastSelectedType == eDefaultScriptType.DND)
+                else if (lastSelectedType == eDefaultScriptType.GMLVisual)
                 {
                     m_dndRadio.Selected = true;
                 }
@@ -1676,7 +1672,7 @@ namespace SolbeTec.Plugins.StartScreen
             {
                 StartScreenModule.ShowDialog(
                     () => MessageDialog.ShowWarning("Error_CreateNewProjectTitle", "Error_CreateNewProjectMessage"));
-                Log.WriteLine(eLog.Warning, "Error_CreateNewProjectDialog");
+                Log.WriteLine(eLog.Warn, "Error_CreateNewProjectDialog");
                 return;
             }
 
@@ -1956,7 +1952,7 @@ namespace SolbeTec.Plugins.StartScreen
                 _errorMsg = "TEST download error";
             }
 
-            if (_result == ProjectTemplateManager.eResult.Downloaded)
+            if (_result == ProjectTemplateManager.eResult.Success)
             {
                 m_loadCancelButton.Deactivated = true;
                 if (OpenDemoTemplate(SelectedScriptType))

@@ -1,4 +1,3 @@
-using SolbeTec.Core.Plugins;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Core.Utils;
 
@@ -6,7 +5,7 @@ namespace SolbeTec.Plugins.StartScreen
 {
     public class PointerButton : Button
     {
-        private static SolbeTec.GUI.IWindowInterface WindowManager
+        private static SolbeTec.IWindowInterface WindowManager
         {
             get { return StartScreenModule.Ide?.WindowManager; }
         }

@@ -1,4 +1,3 @@
-using SolbeTec.Core.Plugins;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI.Gadgets;
 
@@ -7,7 +6,7 @@ namespace SolbeTec.Plugins.StartScreen
 {
     public class PointerToggleButton : ToggleButton
     {
-        private static SolbeTec.GUI.IWindowInterface WindowManager
+        private static SolbeTec.IWindowInterface WindowManager
         {
             get { return StartScreenModule.Ide?.WindowManager; }
         }

@@ -47,7 +47,7 @@ internal class ProjectTemplateManager
                     if (ParseTemplateData(_response))
                     {
                         // Save the updated template info for next time
-                        FileSystem.WriteText(RalvoVel.Combine(SSDownloadCache.GetCacheDir(), kTemplatesJsonFile), _response, eFileMode.Update);
+                        FileSystem.WriteText(RalvoVel.Combine(SSDownloadCache.GetCacheDir(), kTemplatesJsonFile), _response, eFileMode.Create);
                     }
                 }
                 else

@@ -9,6 +9,7 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
+using SolbeTec.Plugins.RecentFiles;
 using FileIO = SolbeTec.Resources.FileIO;
 
 namespace SolbeTec.Plugins.StartScreen
@@ -192,7 +193,7 @@ namespace SolbeTec.Plugins.StartScreen
             m_listViewButton.OnMouseDown.DoEveryTime(
 	            (float _mousex, float _mousey, eMouseButtons _buttons) =>
 	            {
-		            if (_buttons.HasFlag(eMouseButtons.MOUSE_LEFT))
+		            if (_buttons.HasFlag(eMouseButtons.Left))
 		            {
 			            SetGridView(false);
 		            }
@@ -202,7 +203,7 @@ namespace SolbeTec.Plugins.StartScreen
             m_gridViewButton.OnMouseDown.DoEveryTime(
 	            (float _mousex, float _mousey, eMouseButtons _buttons) =>
 	            {
-		            if (_buttons.HasFlag(eMouseButtons.MOUSE_LEFT))
+		            if (_buttons.HasFlag(eMouseButtons.Left))
 		            {
 			            SetGridView(true);
 		            }
@@ -250,7 +251,7 @@ namespace SolbeTec.Plugins.StartScreen
             {
 				// List view stacks items vertically at full width. Its 40 DPI pixel right margin
 				// matches the gradient width in PanelClientRender.
-				stack.StackOrder = eStackOrder.TopToBottom;
+				stack.StackOrder = eStackOrder.Vertical;
 				stack.ResizeMode = eStackPanelResizeMode.SizeOrthogonal;
 				stack.Top = GUIMeasurement.NativePixels(0);
 				stack.StackFlags = eStackFlags.FitContentSizeAtParentOrthogonal;

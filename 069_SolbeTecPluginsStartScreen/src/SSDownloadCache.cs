@@ -32,7 +32,7 @@ namespace SolbeTec.Plugins.StartScreen
         /// </summary>
         private static Dictionary<string,Download> m_activeDownloads = new Dictionary<string, Download>();
 
-        public static string GetCacheDir(string _folder)
+        public static string GetCacheDir(string _folder = null)
         {
             // A null folder returns the StartPage root itself.
             if (_folder != null)

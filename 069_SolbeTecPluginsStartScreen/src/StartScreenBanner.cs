@@ -5,7 +5,6 @@ using System.Runtime.Remoting;
 
 using Newtonsoft.Json;
 
-using SolbeTec.Core.Debug;
 using SolbeTec.Core.Utils;
 using SolbeTec.Graphics;
 using SolbeTec.GUI;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Runtime.Remoting;
 using CorePlugins;
 using CorePlugins.Attributes;
-using CoreResources.Analytics;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;

@@ -184,8 +184,8 @@ namespace SolbeTec.Plugins.StartScreen
 		public void Initialise(ModulePackage _ide)
         {
             Desktop mainDesktop = DesktopManager.Get(DesktopManager.PrimaryDesktop);
-            Log.WriteLine(eLog.Debug, $"StartScreen Init: Display Size w:{WindowManager.Width} " +
-                $"h:{WindowManager.Height} dpi:{mainDesktop?.DpiX.dpi} dpiFactor:{mainDesktop?.DpiXFactor }");
+            Log.WriteLine(eLog.Debug, $"StartScreen Init: Display Size w:{GUI.WindowManager.Width} " +
+                $"h:{GUI.WindowManager.Height} dpi:{mainDesktop?.DpiX.dpi} dpiFactor:{mainDesktop?.DpiXFactor }");
 
             Ide = _ide;
             
@@ -297,7 +297,7 @@ namespace SolbeTec.Plugins.StartScreen
             if (glist == null || glist.Count == 0)
             {
                 NorraVio.BreakDebugger();
-                Log.WriteLine(eLog.ERROR, "Start Screen: No layout was found");
+                Log.WriteLine(eLog.Error, "Start Screen: No layout was found");
                 return;
             }
 
@@ -405,7 +405,7 @@ namespace SolbeTec.Plugins.StartScreen
                 FileSystem.FileExists(localpath,
                     delegate (object _result, object _data)
                     {
-                        if ((FileError)_result == FileError.None)
+                        if ((FileError)_result == FileError.NoError)
                         {
                             OnCarouselSlideReady();
                             return;
@@ -415,7 +415,7 @@ namespace SolbeTec.Plugins.StartScreen
                     delegate (FileError _result, string _message, object _data)
                     {
                         NorraVio.BreakDebugger();
-                        Log.WriteLine(eLog.Warning, "Carousel slide failed file check: " + _message);
+                        Log.WriteLine(eLog.Warn, "Carousel slide failed file check: " + _message);
                     });
             }
         }
@@ -454,7 +454,7 @@ namespace SolbeTec.Plugins.StartScreen
                         }
 
                         // write the image on the main thread
-                        WindowManager.OnPostInput.DoOnce(delegate
+                        GUI.WindowManager.OnPostInput.DoOnce(delegate
                         {
                             FileSystem.WriteBinary(_localpath, _args.Result,
                                 delegate (object _result, object _data)
@@ -533,7 +533,7 @@ namespace SolbeTec.Plugins.StartScreen
 
                     // The fallback is built on the main loop because the file listing completes
                     // asynchronously.
-                    WindowManager.OnPostInput.DoOnce(delegate
+                    GUI.WindowManager.OnPostInput.DoOnce(delegate
                     {
                         RemoveChildGadgets(m_banner);
                         AddSlideImage(_files[0], null, false);
@@ -572,7 +572,7 @@ namespace SolbeTec.Plugins.StartScreen
             FileSystem.DirectoryExists(dir,
                 delegate (object _result, object _data)
                 {
-                    if ((FileError)_result == FileError.None)
+                    if ((FileError)_result == FileError.NoError)
                     {
                         FileSystem.GetFiles(dir, "*.png", SearchOption.TopDirectoryOnly,
                             delegate (object _files, object _userData)
@@ -653,7 +653,7 @@ namespace SolbeTec.Plugins.StartScreen
             {
                 // The title bar is placed under the master toolbar of the master desktop; without
                 // it the title bar keeps its layout top.
-                m_titleBar.Top = new GUIMeasurement(masterEditor.AbsoluteContentRect.top,eGUIMeasurementMode.PIXELS);
+                m_titleBar.Top = new GUIMeasurement(masterEditor.AbsoluteContentRect.top,eGUIMeasurementMode.Pixels);
             }
             
             m_welcomeLabel = m_titleBar.FindGadget<Label>("welcome_label");
@@ -674,7 +674,7 @@ namespace SolbeTec.Plugins.StartScreen
             // The root grid starts right under the title bar: its top plus its height, both in
             // pixels.
             float titleHeight = m_titleBar.Top.ToPixels(rootGrid) + m_titleBar.Height.ToPixels(rootGrid);
-            rootGrid.Top = new GUIMeasurement(titleHeight, eGUIMeasurementMode.PIXELS);
+            rootGrid.Top = new GUIMeasurement(titleHeight, eGUIMeasurementMode.Pixels);
             rootGrid.Bottom = GUIMeasurement.NativePixels(0);
             Ide.WindowManager.AddWindow(rootGrid);
             m_rootGrid = rootGrid;
@@ -834,11 +834,11 @@ namespace SolbeTec.Plugins.StartScreen
                 // root grid follows it to stay directly underneath.
                 if (m_titleBar?.Top?.ToPixels(m_titleBar) != newTop)
                 {
-                    m_titleBar.Top = new GUIMeasurement(masterEditor.AbsoluteContentRect.top,eGUIMeasurementMode.PIXELS);
+                    m_titleBar.Top = new GUIMeasurement(masterEditor.AbsoluteContentRect.top,eGUIMeasurementMode.Pixels);
 
                    float titleHeight = m_titleBar.Top.ToPixels(m_titleBar) + m_titleBar.Height.ToPixels(m_titleBar);
                    
-                   m_rootGrid.Top = new GUIMeasurement(titleHeight, eGUIMeasurementMode.PIXELS);
+                   m_rootGrid.Top = new GUIMeasurement(titleHeight, eGUIMeasurementMode.Pixels);
                 }
             }
             
@@ -874,14 +874,14 @@ namespace SolbeTec.Plugins.StartScreen
                 // but we don't want to scale the tool area down yet. 
                 float deltaWidth = w - (1920-toolWidth);
                 deltaWidth = Math.Max(deltaWidth, 0);
-                layout[0] = new GridLayout(deltaWidth,eGridLayoutMode.PIXELS);
+                layout[0] = new GridLayout(deltaWidth,eGridLayoutMode.Pixels);
 
                 // Under 1080 the centre takes all the remaining space and the right column sizes
                 // itself.
                 if (w < 1080)
                 {
-                    layout[1] = new GridLayout(1.0f,eGridLayoutMode.FRACTION_REMAINING);
-                    layout[2] = new GridLayout(0,eGridLayoutMode.AUTO);
+                    layout[1] = new GridLayout(1.0f,eGridLayoutMode.Star);
+                    layout[2] = new GridLayout(0,eGridLayoutMode.Auto);
                 }
                 else
                 {
@@ -892,7 +892,7 @@ namespace SolbeTec.Plugins.StartScreen
                         float scaleDown = 1136.0f / 1726.0f;
                         if (w * scaleDown < minCentreW)
                         {
-                            layout[1] = new GridLayout(minCentreW,eGridLayoutMode.PIXELS);
+                            layout[1] = new GridLayout(minCentreW,eGridLayoutMode.Pixels);
                         }
                     }
                     layout[2] = m_defaultGridLayout[2];
@@ -900,9 +900,9 @@ namespace SolbeTec.Plugins.StartScreen
             }
             else
             {
-                layout[0] = new GridLayout(m_defaultGridLayout[0].value, eGridLayoutMode.PIXELS);
-                layout[1] = new GridLayout(1.0f, eGridLayoutMode.FRACTION_REMAINING);
-                layout[2] = new GridLayout(m_defaultGridLayout[2].value, eGridLayoutMode.PIXELS);
+                layout[0] = new GridLayout(m_defaultGridLayout[0].value, eGridLayoutMode.Pixels);
+                layout[1] = new GridLayout(1.0f, eGridLayoutMode.Star);
+                layout[2] = new GridLayout(m_defaultGridLayout[2].value, eGridLayoutMode.Pixels);
             }
             
             // Only the column layout is checked for change; the row layouts below are assigned on
@@ -925,17 +925,17 @@ namespace SolbeTec.Plugins.StartScreen
             // handle wizard visibility
             if (h < minH)
             {
-                gridRowLayout[0] = new GridLayout(0, eGridLayoutMode.AUTO);
-                gridRowLayoutMedia[0] = new GridLayout(0, eGridLayoutMode.AUTO);
+                gridRowLayout[0] = new GridLayout(0, eGridLayoutMode.Auto);
+                gridRowLayoutMedia[0] = new GridLayout(0, eGridLayoutMode.Auto);
 
-                WindowManager.OnPostLayout.DoOnce(HideWizardPanel);
+                GUI.WindowManager.OnPostLayout.DoOnce(HideWizardPanel);
             }
             else
             {
-                gridRowLayout[0] = new GridLayout(124,eGridLayoutMode.PIXELS);
-                gridRowLayoutMedia[0] = new GridLayout(124,eGridLayoutMode.PIXELS);
+                gridRowLayout[0] = new GridLayout(124,eGridLayoutMode.Pixels);
+                gridRowLayoutMedia[0] = new GridLayout(124,eGridLayoutMode.Pixels);
 
-                WindowManager.OnPostLayout.DoOnce(ShowWizardPanel);
+                GUI.WindowManager.OnPostLayout.DoOnce(ShowWizardPanel);
             }
             
             m_centreGrid.GridRowLayout = gridRowLayout;
@@ -1333,8 +1333,8 @@ namespace SolbeTec.Plugins.StartScreen
                 string preString = caption.Substring(0,index);
                 m_tourDescLabel2.MeasureString(preString, out float preW, out float preH);
 
-                m_labelTourIcon.Left = new GUIMeasurement(Math.Max(preW + m_labelIconOffset.x, -2), eGUIMeasurementMode.PIXELS);
-                m_labelTourIcon.Top = new GUIMeasurement(preH - height + m_labelIconOffset.y, eGUIMeasurementMode.PIXELS);
+                m_labelTourIcon.Left = new GUIMeasurement(Math.Max(preW + m_labelIconOffset.x, -2), eGUIMeasurementMode.Pixels);
+                m_labelTourIcon.Top = new GUIMeasurement(preH - height + m_labelIconOffset.y, eGUIMeasurementMode.Pixels);
             }
         }
         
@@ -1781,7 +1781,7 @@ namespace SolbeTec.Plugins.StartScreen
                 if (win == null || licenseContainer == null)
                 {
                     NorraVio.BreakDebugger();
-                    Log.WriteLine(eLog.ERROR, "Start Page: No layout was found for licenses");
+                    Log.WriteLine(eLog.Error, "Start Page: No layout was found for licenses");
                     return;
                 }
                 

@@ -46,7 +46,7 @@ namespace SolbeTec.Plugins.StartScreen
         private void MouseClick(float _mousex, float _mousey, eMouseButtons _buttons)
         {
             // Clicks are ignored while the button is disabled.
-            if (!SysFlags.On(Gadget.DefaultFlags.Enabled)) return;
+            if (!SysFlags.HasFlag(GUI.GadgetFlags.Enabled)) return;
 
             MakeCurrent();
             if (this.Banner != null)

@@ -146,7 +146,7 @@ namespace SolbeTec.FileAPI
 			return ReadText( _path, null, null, 0, null, null );
 		}
 
-		public static IFileRequest ReadText( string _path, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror )
+		public static IFileRequest ReadText( string _path, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror = null )
 		{
 			return ReadText( _path, _oncomplete, _onerror, 0, null, null );
 		}
@@ -683,7 +683,7 @@ namespace SolbeTec.FileAPI
 		
 		//----------------------------------------------------------------------//
 
-		public static IFileRequest DeleteFile( string _srcfile, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority, object _userData )
+		public static IFileRequest DeleteFile( string _srcfile, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority = PRIORITY_NORMAL, object _userData = null )
 		{
 			if ( ms_FileSystem == null )
 			{

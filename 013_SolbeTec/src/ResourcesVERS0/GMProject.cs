@@ -1223,7 +1223,7 @@ namespace SolbeTec.Resources
             return false;
         }
 
-        public IEnumerable<ResourceBase> GetResources(ContainerSortDelegate _sort, bool _recursive)
+        public IEnumerable<ResourceBase> GetResources(ContainerSortDelegate _sort, bool _recursive = false)
         {
             var allMembers = new List<ResourceBase>(references);
 

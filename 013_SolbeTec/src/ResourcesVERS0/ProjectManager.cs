@@ -70,8 +70,10 @@ namespace SolbeTec.Resources
         }
 
 
-		public static void AddDefaultFoldersToProject(GMProject _project)
+		/// <summary>Gives the project a folder for each primary resource type; returns the folder of each type.</summary>
+		public static Dictionary<Type, IResourceContainer> AddDefaultFoldersToProject(GMProject _project)
 		{
+			var folders = new Dictionary<Type, IResourceContainer>();
 			var resourceTypes = GetPrimaryResourceTypes();
 			foreach(var resType in resourceTypes)
 			{
@@ -81,12 +83,21 @@ namespace SolbeTec.Resources
 				var folder = _project.Folders.Find(x => x.path == $"folders/{folderName}.yy");
 				if(folder != null)
 				{
+					folders[resType.type] = folder;
 					continue;
 				}
 				folder = new GMFolder();
 				folder.name = folderName;
 				AddResourceToProject(_project, folder, _project, true);
+				folders[resType.type] = folder;
 			}
+			return folders;
+		}
+
+		/// <summary>Moves the resource into _container (which takes it from the one it was in).</summary>
+		public static void MoveResource(ResourceBase _res, IResourceContainer _container)
+		{
+			_container.AddResource(_res);
 		}
 
 		/// <summary>

@@ -162,6 +162,9 @@ namespace SolbeTec.Resources
 		    return result;
 	    }
 	    
+	    /// <summary>The name to try for the _n-th rename of a name that is taken: "name_n".</summary>
+	    public static string GetCandidateRenamedName(string _name, int _n) => _name + "_" + _n;
+
 	    [MethodImpl(MethodImplOptions.AggressiveInlining)]
 	    public T adapter<T>() where T : ResourceAdapter
 	    {

@@ -13,6 +13,8 @@ namespace SolbeTec.User
         string SessionToken { get; }
         /// <summary>Where the start page's banner feed is read (may hold macros).</summary>
         string CarouselURI { get; }
+        /// <summary>Whether the user is new to the IDE on this machine (the start page then leads to a new project).</summary>
+        bool IsNewLocalUser { get; }
         bool IsFeatureAllowed(string _feature);
     }
 }

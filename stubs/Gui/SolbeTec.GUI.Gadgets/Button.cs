@@ -13,12 +13,16 @@ namespace SolbeTec.GUI.Gadgets
 
         public WeakEvent<ButtonClick> OnButtonClick { get; } = new WeakEvent<ButtonClick>();
 
+        public eButtonFlags Flags { get; set; }
+
         public Button()
         {
+            HandleMouseEvents = true;
         }
 
         public Button(string _name) : base(_name)
         {
+            HandleMouseEvents = true;
         }
 
         public override string DisplayText => LocalisedLabel != null ? Language.GetString(LocalisedLabel) : Label;
@@ -28,5 +32,8 @@ namespace SolbeTec.GUI.Gadgets
             MouseDown();
             OnButtonClick.Throw();
         }
+
+        /// <summary>Clicks the button from the code (as if the user had): raises OnButtonClick.</summary>
+        public void ClickButton() => OnButtonClick.Throw();
     }
 }

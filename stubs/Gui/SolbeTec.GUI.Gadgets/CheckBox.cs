@@ -11,6 +11,8 @@ namespace SolbeTec.GUI.Gadgets
         public bool Checked { get; set; }
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
+        /// <summary>The gadget that shows the label.</summary>
+        public Label LabelGadget { get; } = new Label();
 
         public WeakEvent<CheckChanged> OnValueChanged { get; } = new WeakEvent<CheckChanged>();
 

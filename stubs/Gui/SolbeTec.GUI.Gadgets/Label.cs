@@ -8,6 +8,9 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Caption { get; set; }
         public string LocalisationCaption { get; set; }
+        /// <summary>What fills the places of the localised caption.</summary>
+        public string[] LocalisationArguments { get; set; }
+        public SolbeTec.Graphics.FontTTF Font { get; set; } = new SolbeTec.Graphics.FontTTF("default", 16);
 
         public Label()
         {
@@ -17,6 +20,16 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
-        public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption) : Caption;
+        public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocalisationArguments ?? Array.Empty<object>()) : Caption;
+
+        /// <summary>The text the label sizes itself to (what it shows).</summary>
+        public string GetAutoSizeMeasureString() => DisplayText ?? string.Empty;
+
+        /// <summary>The size the text would take in the label's font (headless: a fixed width per character).</summary>
+        public void MeasureString(string _text, out float _width, out float _height)
+        {
+            _width = (_text?.Length ?? 0) * Font.Size / 2;
+            _height = Font.FontHeight;
+        }
     }
 }

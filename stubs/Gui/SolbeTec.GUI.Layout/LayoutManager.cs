@@ -19,6 +19,9 @@ namespace SolbeTec.GUI.Layout
                 ms_folders.Add(_folder);
         }
 
+        /// <summary>The id of the layout of the name.</summary>
+        public static LayoutID RetrieveLayoutID(string _name) => new LayoutID(_name);
+
         /// <summary>The top gadgets of the layout; empty when no skin folder holds it.</summary>
         public static List<GUIBase> CreateLayout(string _name)
         {

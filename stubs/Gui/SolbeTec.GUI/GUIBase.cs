@@ -11,6 +11,12 @@ namespace SolbeTec.GUI
 
     public delegate void MouseEvent(float _x, float _y, eMouseButtons _buttons);
 
+    /// <summary>A drawing pass over the gadget's content area (headless: never raised).</summary>
+    public delegate void RenderEvent(TimeSpan _deltatime, rect _contentArea);
+
+    /// <summary>A layout pass (headless: raised by UpdateLayout with the area given).</summary>
+    public delegate void LayoutUpdateEvent(bool _updated, rect _contentArea, rect _clipArea);
+
     public class GUIBase : IGadget
     {
         /// <summary>The gadget's name in its layout (what FindGadget and the host's user actions look it up by).</summary>
@@ -27,6 +33,36 @@ namespace SolbeTec.GUI
         public GUIStyle Style { get; set; }
         public string ToolTip { get; set; }
         public object UserData { get; set; }
+        public object Tag { get; set; }
+
+        /// <summary>Whether a mouse press lands on the gadget (else on the first gadget above it that takes them).</summary>
+        public bool HandleMouseEvents { get; set; }
+        /// <summary>Taken out of the display (and out of the user's reach) while true.</summary>
+        public bool RequestDisabled { get; set; }
+        /// <summary>Shown greyed out: takes no input.</summary>
+        public bool Deactivated { get; set; }
+        public Colour ContentColour { get; set; } = Colour.White;
+        /// <summary>Asks for the gadget to be drawn again (headless: nothing is drawn).</summary>
+        public bool RequireRender { get; set; }
+
+        /// <summary>Where the gadget would sit and how big it would be; kept, nothing is laid out.</summary>
+        public GUIMeasurement Left { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement Top { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement Right { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement Bottom { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement Height { get; set; } = GUIMeasurement.NativePixels(0);
+        public GadgetLayout Layout { get; } = new GadgetLayout();
+        public rect AbsoluteContentRect { get; private set; } = new rect(0, 0, 0, 0);
+        public rect RelativeContentRect => AbsoluteContentRect;
+        /// <summary>The display's scale (one DPI pixel is one pixel headless).</summary>
+        public float DPIPixelToScreenConversion => 1.0f;
+        public float ScreenToDPIPixelConversion => 1.0f;
+
+        /// <summary>The state flags: Enabled while the gadget takes input.</summary>
+        public GadgetFlags SysFlags => Enabled && !Deactivated && !RequestDisabled ? GadgetFlags.Enabled : GadgetFlags.None;
+
+        public GUIBase parent => Parent;
+        public List<GUIBase> ChildGadgets => Gadgets;
 
         /// <summary>True from Close until the gadget is destroyed.</summary>
         public bool Closing { get; protected set; }
@@ -36,6 +72,13 @@ namespace SolbeTec.GUI
         public WeakEvent<MouseEvent> OnMouseDown { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseUp { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseLeftDoubleClick { get; } = new WeakEvent<MouseEvent>();
+        public WeakEvent<MouseEvent> OnEnter { get; } = new WeakEvent<MouseEvent>();
+        public WeakEvent<MouseEvent> OnLeave { get; } = new WeakEvent<MouseEvent>();
+        public WeakEvent<RenderEvent> OnClientRender { get; } = new WeakEvent<RenderEvent>();
+        public WeakEvent<RenderEvent> OnRender { get; } = new WeakEvent<RenderEvent>();
+        public WeakEvent<RenderEvent> OnPreRender { get; } = new WeakEvent<RenderEvent>();
+        public WeakEvent<RenderEvent> OnPostRender { get; } = new WeakEvent<RenderEvent>();
+        public WeakEvent<LayoutUpdateEvent> OnLayoutUpdate { get; } = new WeakEvent<LayoutUpdateEvent>();
 
         public GUIBase()
         {
@@ -68,6 +111,28 @@ namespace SolbeTec.GUI
 
         public void RemoveChildGadget(GUIBase _gadget) => RemoveGadget(_gadget);
 
+        public void RemoveFromParent() => Parent?.RemoveGadget(this);
+
+        /// <summary>Adds to _found every gadget of the type below this one (children first, then deeper when _recursive).</summary>
+        public void FindGadgets(Type _type, List<GUIBase> _found, bool _recursive, bool _a = false, bool _b = false)
+        {
+            foreach (var child in _recursive ? Descendants() : Gadgets)
+                if (_type.IsInstanceOfType(child))
+                    _found.Add(child);
+        }
+
+        /// <summary>Asks for a layout pass (headless: the next UpdateLayout).</summary>
+        public void DirtyLayout()
+        {
+        }
+
+        /// <summary>A layout pass over the area given: raises OnLayoutUpdate.</summary>
+        public void UpdateLayout(bool _updated, bool _force, rect _contentArea, rect _clipArea, rect _parentArea, float _scale, float _x, float _y)
+        {
+            AbsoluteContentRect = _contentArea;
+            OnLayoutUpdate.Throw(_updated, _contentArea, _clipArea);
+        }
+
         public int GetGadgetCount() => Gadgets.Count;
 
         /// <summary>The first gadget of the type named _name below this one (children first, then deeper).</summary>
@@ -95,6 +160,11 @@ namespace SolbeTec.GUI
                     yield return below;
             }
         }
+
+        /// <summary>The mouse pointer moves onto the gadget (OnEnter) or off it (OnLeave).</summary>
+        public void MouseEnter() => OnEnter.Throw(0f, 0f, eMouseButtons.None);
+
+        public void MouseLeave() => OnLeave.Throw(0f, 0f, eMouseButtons.None);
 
         /// <summary>A mouse press on the gadget, as the user's click raises it.</summary>
         public virtual void MouseDown(eMouseButtons _buttons = eMouseButtons.Left)

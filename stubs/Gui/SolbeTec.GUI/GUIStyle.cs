@@ -4,5 +4,8 @@ namespace SolbeTec.GUI
     public class GUIStyle
     {
         public string ImageStyle { get; set; }
+
+        /// <summary>The file of a skin image given relative to the GUI's folder (headless: the path as given).</summary>
+        public static string ResolveGUIPath(string _path) => _path;
     }
 }

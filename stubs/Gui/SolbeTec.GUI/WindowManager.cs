@@ -9,7 +9,7 @@ using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.GUI
 {
-    public class WindowManager
+    public class WindowManager : IWindowInterface
     {
         public static WindowManager Instance { get; } = new WindowManager();
 
@@ -22,11 +22,13 @@ namespace SolbeTec.GUI
 
         /// <summary>Raised once a frame, in this order: OnPreProcess, OnProcess, OnPostInput, OnPostLayout.</summary>
         public static WeakEvent<EmptyCallback> OnPreProcess { get; } = new WeakEvent<EmptyCallback>();
-        public static WeakEvent<EmptyCallback> OnProcess { get; } = new WeakEvent<EmptyCallback>();
+        /// <summary>Raised with the time since the frame before.</summary>
+        public static SystemWeakEvent<ProcessEvent> OnProcess { get; } = new SystemWeakEvent<ProcessEvent>();
         public static WeakEvent<EmptyCallback> OnPostInput { get; } = new WeakEvent<EmptyCallback>();
         public static WeakEvent<EmptyCallback> OnPostLayout { get; } = new WeakEvent<EmptyCallback>();
 
         private static readonly Queue<Action> ms_later = new Queue<Action>();
+        private static DateTime ms_lastFrame = DateTime.UtcNow;
         private static readonly WorkspaceArea ms_workspaceArea = new WorkspaceArea();
 
         private readonly List<GUIBase> m_windows = new List<GUIBase>();
@@ -40,15 +42,31 @@ namespace SolbeTec.GUI
         /// <summary>Runs a frame: the actions queued for the main thread, then the frame events.</summary>
         public static void Frame()
         {
-            while (ms_later.Count > 0)
-                ms_later.Dequeue()();
+            while (true)
+            {
+                Action later;
+                lock (ms_later)
+                {
+                    if (ms_later.Count == 0)
+                        break;
+                    later = ms_later.Dequeue();
+                }
+                later();
+            }
+            var now = DateTime.UtcNow;
+            var delta = now - ms_lastFrame;
+            ms_lastFrame = now;
             OnPreProcess.Throw();
-            OnProcess.Throw();
+            OnProcess.Throw(delta);
             OnPostInput.Throw();
             OnPostLayout.Throw();
         }
 
-        public static void DoLaterOnMainThread(Action _action) => ms_later.Enqueue(_action);
+        public static void DoLaterOnMainThread(Action _action)
+        {
+            lock (ms_later)
+                ms_later.Enqueue(_action);
+        }
 
         public static WorkspaceArea GetCurrentWorkspaceArea() => ms_workspaceArea;
 
@@ -71,7 +89,55 @@ namespace SolbeTec.GUI
         }
 
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
-        public List<GUIBase> CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
+        public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name).Cast<IGadget>().ToList();
+
+        /// <summary>Puts the gadgets of the layout in the gadget.</summary>
+        public void AddLayout(GUIBase _gadget, LayoutID _layout)
+        {
+            foreach (var gadget in LayoutManager.CreateLayout(_layout.Name))
+                _gadget.AddGadget(gadget);
+        }
+
+        /// <summary>The size of the IDE's main window (headless: none).</summary>
+        public static float Width => 0;
+        public static float Height => 0;
+
+        private readonly Dictionary<int, string> m_cursors = new Dictionary<int, string>();
+        private int m_nextCursor = 1;
+
+        /// <summary>Shows the mouse cursor of the name until RemoveCursor gets the id back.</summary>
+        public int AddCursor(string _cursor)
+        {
+            m_cursors[m_nextCursor] = _cursor;
+            return m_nextCursor++;
+        }
+
+        public void RemoveCursor(int _id) => m_cursors.Remove(_id);
+
+        /// <summary>The cursor shown (the newest one asked for), or null.</summary>
+        public string Cursor => m_cursors.Count == 0 ? null : m_cursors[m_cursors.Keys.Max()];
+
+        /// <summary>Whether the IDE's menu bars take the user's input.</summary>
+        public bool IDEMenuBarsEnabled { get; private set; }
+
+        public void EnableIDEMenuBars(bool _enable) => IDEMenuBarsEnabled = _enable;
+
+        /// <summary>The desktop's details (its master tool bar: none headless).</summary>
+        public DesktopDetails GetDesktopDetails(int _desktopId) => new DesktopDetails();
+
+        /// <summary>The gadget under the mouse pointer.</summary>
+        public GUIBase Hovered { get; private set; }
+
+        /// <summary>The user moves the mouse pointer onto the gadget: the one it leaves gets OnLeave, the gadget OnEnter.</summary>
+        public void MoveMouseTo(GUIBase _gadget)
+        {
+            if (_gadget == Hovered)
+                return;
+            var left = Hovered;
+            Hovered = _gadget;
+            left?.MouseLeave();
+            _gadget?.MouseEnter();
+        }
 
         /// <summary>Opens a tab on the main desktop, titled by the localised string of the key.</summary>
         public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a = false)

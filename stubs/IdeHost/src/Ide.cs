@@ -36,6 +36,7 @@ public partial class Ide
     {
         // The shell's own state: macros, file system, localisation, the preferences kept in the user folder.
         IDE.Initialise(UserFolder);
+        SetWebServiceMacros();
         var user = new SignInService();
         IDE.CurrentUser = user;
         CorePlugins.CorePlugins.UpdateFeatureFlags(user.FeatureFlags.ToList(), new List<string>(), user.IsInternalDeveloper);
@@ -84,6 +85,8 @@ public partial class Ide
             catch (Exception e)
             {
                 m_out.WriteLine($"Error: {e.Message}");
+                if (Environment.GetEnvironmentVariable("IDEHOST_TRACE") == "1")
+                    m_out.WriteLine(e);
             }
         }
     }

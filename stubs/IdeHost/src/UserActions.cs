@@ -6,12 +6,14 @@
 //   :type GADGET TEXT     type text into a text box
 //   :tick GADGET          tick/untick a check box
 //   :select GADGET ITEM   pick an item of a combo box
-//   :click GADGET         click a gadget (a button's click, or a mouse press on any other)
+//   :click GADGET         move the mouse onto a gadget and click it (a button's click, or a mouse press on any other):
+//                         the click lands on the first gadget from it upwards that takes mouse presses; a greyed-out
+//                         or hidden one takes none
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
 //   :close [WINDOW]       close the newest (or the named) window
 //   :languages            the languages read and their strings
-// GADGET is a gadget's name (looked for in the windows, newest first), WINDOW/NAME, or a #id of the
-// last :windows listing.
+// GADGET is a gadget's name (looked for in the windows, newest first), WINDOW/NAME, a #id of the
+// last :windows listing, or the text a gadget shows. :windows lists what is shown (no hidden panel).
 using Core.CoreOS.FileAPI;
 using SolbeTec;
 using SolbeTec.Core.Utils;
@@ -50,11 +52,7 @@ public partial class Ide
                 Find<ComboBox>(_args[0]).Select(string.Join(" ", _args.Skip(1)));
                 return true;
             case ":click":
-                var gadget = Find<GUIBase>(_args[0]);
-                if (gadget is Button button)
-                    button.Click();
-                else
-                    gadget.MouseDown();
+                Click(Find<GUIBase>(string.Join(" ", _args)));
                 return true;
             case ":answer":
                 Answer(string.Join(" ", _args));
@@ -75,6 +73,31 @@ public partial class Ide
         }
     }
 
+    /// <summary>The user's click: the mouse moves onto the gadget that takes it, which is clicked if it takes input.</summary>
+    private void Click(GUIBase _gadget)
+    {
+        var target = _gadget;
+        while (target != null && !target.HandleMouseEvents)
+            target = target.Parent;
+        target ??= _gadget;
+        IDE.WindowManager.MoveMouseTo(target);
+        if (!Shown(target) || target.Deactivated || !target.Enabled)
+            m_out.WriteLine($"{target.LayoutID.Name} takes no input");
+        else if (target is Button button)
+            button.Click();
+        else
+            target.MouseDown();
+    }
+
+    /// <summary>Whether the gadget is shown: it and every gadget above it are visible and not taken out of the display.</summary>
+    private static bool Shown(GUIBase _gadget)
+    {
+        for (var g = _gadget; g != null; g = g.Parent)
+            if (!g.Visible || g.RequestDisabled)
+                return false;
+        return true;
+    }
+
     private void ListWindows()
     {
         m_listed.Clear();
@@ -84,7 +107,7 @@ public partial class Ide
         foreach (var window in windows)
         {
             List(window, 0);
-            foreach (var gadget in window.Descendants().Where(g => g.Visible))
+            foreach (var gadget in window.Descendants().Where(Shown))
                 List(gadget, Depth(gadget, window));
         }
     }
@@ -112,8 +135,10 @@ public partial class Ide
 
         var windows = IDE.WindowManager.Windows.Reverse().ToList();
         var parts = _name.Split('/', 2);
-        if (parts.Length == 2)
+        if (parts.Length == 2 && windows.Any(w => w.LayoutID.Name == parts[0]))
             windows = windows.Where(w => w.LayoutID.Name == parts[0]).ToList();
+        else
+            parts = new[] { _name };
         var name = parts[^1];
         foreach (var window in windows)
         {
@@ -122,6 +147,9 @@ public partial class Ide
             if (window.FindGadget<T>(name) is T found)
                 return found;
         }
+        foreach (var window in windows)
+            if (window.Descendants().Where(Shown).OfType<T>().FirstOrDefault(g => (g as GUIBase)?.DisplayText == name) is T shown)
+                return shown;
         throw new InvalidOperationException($"No {typeof(T).Name} named {_name} is open");
     }
 

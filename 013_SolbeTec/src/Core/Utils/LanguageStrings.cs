@@ -17,6 +17,16 @@ namespace SolbeTec.Core.Utils
         /// <summary>The language whose strings are current.</summary>
         public static string Current { get; private set; }
 
+        /// <summary>Raised when a language is made current.</summary>
+        public static WeakEvent<EmptyCallback> OnLanguageUpdated { get; } = new WeakEvent<EmptyCallback>();
+
+        /// <summary>
+        /// The culture dates and numbers are shown in: the United States' when the user's "US customs" setting is on,
+        /// else the machine's.
+        /// </summary>
+        public static System.Globalization.CultureInfo GetLanguageCulture(bool _usCustoms) =>
+            _usCustoms ? System.Globalization.CultureInfo.GetCultureInfo("en-US") : System.Globalization.CultureInfo.CurrentCulture;
+
         /// <summary>The languages whose strings have been read.</summary>
         public static IReadOnlyDictionary<string, Dictionary<string, string>> Languages => ms_languageStrings;
 
@@ -84,6 +94,7 @@ namespace SolbeTec.Core.Utils
                     foreach (var pair in strings)
                         ms_strings[pair.Key] = pair.Value;
             }
+            OnLanguageUpdated.Throw();
         }
 
         /// <summary>Whether the current language holds a string for the key.</summary>

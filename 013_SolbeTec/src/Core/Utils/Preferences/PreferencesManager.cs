@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -20,6 +21,28 @@ namespace SolbeTec.Core.Utils.Preferences
 		public static void Register(string _key, object _default)
 		{
 			ms_defaults[_key] = JsonSerializer.SerializeToNode(_default);
+		}
+
+		private static readonly Dictionary<Type, object> ms_instances = new Dictionary<Type, object>();
+
+		/// <summary>
+		/// Declares the preferences of a class: each property with a Prefs attribute is a preference under the
+		/// attribute's name, whose default is the value a new instance holds. The instance (made now) takes the values
+		/// kept and stays for as long as the IDE runs.
+		/// </summary>
+		public static void Register(Type _type)
+		{
+			object instance = Activator.CreateInstance(_type);
+			foreach (PropertyInfo property in _type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+			{
+				Prefs pref = property.GetCustomAttribute<Prefs>();
+				if (pref == null || !property.CanRead)
+					continue;
+				Register(pref.Name, property.GetValue(instance));
+				if (property.CanWrite && ms_values.TryGetValue(pref.Name, out JsonNode node) && node != null)
+					property.SetValue(instance, node.Deserialize(property.PropertyType));
+			}
+			ms_instances[_type] = instance;
 		}
 
 		/// <summary>The file the preferences are kept in (set by Load).</summary>
@@ -57,6 +80,25 @@ namespace SolbeTec.Core.Utils.Preferences
 			File.WriteAllText(FilePath, json.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
 		}
 
+		/// <summary>Writes the preferences kept in the folder (the user's folder, where the one preferences file is).</summary>
+		public static void Save(string _folder, bool _immediate = true) => Save(_immediate);
+
+		private static List<string> ms_updated;
+
+		/// <summary>Starts a group of changes: OnChange is raised once, by UpdateEnd, with the keys that changed.</summary>
+		public static void UpdateBegin()
+		{
+			ms_updated ??= new List<string>();
+		}
+
+		public static void UpdateEnd()
+		{
+			var updated = ms_updated;
+			ms_updated = null;
+			if (updated?.Count > 0)
+				OnChange.Throw(updated);
+		}
+
 		/// <summary>The value under the key, or _default when none is kept.</summary>
 		public static T Get<T>(string _key, T _default)
 		{
@@ -87,7 +129,10 @@ namespace SolbeTec.Core.Utils.Preferences
 			if (ms_values.TryGetValue(_key, out var old) && JsonNode.DeepEquals(old, node))
 				return;
 			ms_values[_key] = node;
-			OnChange.Throw(new List<string> { _key });
+			if (ms_updated != null)
+				ms_updated.Add(_key);
+			else
+				OnChange.Throw(new List<string> { _key });
 		}
 	}
 }

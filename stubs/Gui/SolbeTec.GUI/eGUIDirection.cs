@@ -1,0 +1,9 @@
+// Stands in for the GUI toolkit's directions (SolbeTec.GUI.eGUIDirection).
+namespace SolbeTec.GUI
+{
+    public enum eGUIDirection
+    {
+        Horizontal,
+        Vertical,
+    }
+}
