@@ -85,6 +85,9 @@ namespace SolbeTec
             MacroExpansion.SetMacro("system_cache_directory", Path.Combine(UserFolder, "Cache"));
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
             FileIO.SetDefaultFileFunctions();
+            // The model asks for a save of the open project (after a load, which marks every asset to be written in the
+            // current format, and after changes it makes on its own): the IDE saves it, on the GUI's thread.
+            FileIO.onRequestProjectSave = RequestProjectSave;
             Language.Initialise();
             // The project tool's global arguments (the conversion folder, format...) that its loader reads.
             GMTool.GMTool.Initialise(new Dictionary<string, GMTool.Commands.ICommand>(), new global::ProjectTool.Commands.GlobalArgs(), Array.Empty<string>());
@@ -96,6 +99,36 @@ namespace SolbeTec
             MacroExpansion.SetMacro("my_template_projects_directory", MyTemplateProjectsFolder);
             Directory.CreateDirectory(MyTemplateProjectsFolder);
             RecentProjects.Load(UserFolder);
+        }
+
+        private static readonly object ms_saveLock = new object();
+        private static List<Action<bool>> ms_saveRequests;
+
+        /// <summary>
+        /// The model's request for a save of the open project: the IDE saves it at its next frame, once for the
+        /// requests made until then, and hands each whether it was written.
+        /// </summary>
+        private static void RequestProjectSave(Action<bool> _onCompletion)
+        {
+            lock (ms_saveLock)
+            {
+                if (ms_saveRequests != null)
+                {
+                    ms_saveRequests.Add(_onCompletion);
+                    return;
+                }
+                ms_saveRequests = new List<Action<bool>> { _onCompletion };
+            }
+            GUI.WindowManager.DoLaterOnMainThread(() =>
+            {
+                List<Action<bool>> requests;
+                lock (ms_saveLock)
+                {
+                    requests = ms_saveRequests;
+                    ms_saveRequests = null;
+                }
+                SaveProjectIncremental((_success, _exception) => requests.ForEach(_request => _request?.Invoke(_success)));
+            });
         }
 
         public static bool IsFeatureEnabled(string _featureFlag) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);

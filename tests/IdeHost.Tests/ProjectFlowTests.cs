@@ -21,16 +21,16 @@ public class ProjectFlowTests(StartedIde ide)
         return path;
     }
 
-    private void CloseAll()
+    /// <summary>Closes the open project (dropping its changes) and the dialogs left open.</summary>
+    public static void CloseAll(StartedIde ide)
     {
         if (ProjectManager.Current != null)
-        {
-            ide.Run("close_project_ss");
-            ide.Run(":answer no");
-        }
-        while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
-            ide.Run(":close");
+            ide.Run(ide.Run("close_project_ss").Contains("Button no") ? ":answer no" : ":answer ok");
+        while (SolbeTec.IDE.WindowManager.Windows.LastOrDefault(w => w is SolbeTec.DialogBase or Core.CoreOS.FileAPI.FileDialog) is { } dialog)
+            ide.Run($":close {dialog.LayoutID.Name}");
     }
+
+    private void CloseAll() => CloseAll(ide);
 
     [Fact]
     public void ClosingAChangedProjectAsksToSaveAndDoesWhatTheUserAnswers()
@@ -41,22 +41,32 @@ public class ProjectFlowTests(StartedIde ide)
         Assert.Contains($"Opened project '{path}'", ide.Run($":open \"{path}\""));
         Assert.Equal("Game", ProjectManager.Current.name);
 
-        // The project as loaded differs from the file (another format version): it needs saving.
-        Assert.Contains("Button cancel", ide.Run("close_project_ss") + ide.Run(":windows"));
+        // Opening writes the project in the current format: it has no changes, so closing only asks to close.
+        written = File.ReadAllText(path);
+        var windows = ide.Run("close_project_ss") + ide.Run(":windows");
+        Assert.Contains("CloseProjectDialog_CloseConfirm", windows);
+        Assert.DoesNotContain("Button no", windows);
         ide.Run(":answer cancel");
         Assert.NotNull(ProjectManager.Current);
 
+        // A change (a new script), dropped: the file stays as it was.
+        ProjectManager.AddResourceToProject(ProjectManager.Current, new GMScript { name = "scr_dropped" }, ProjectManager.Current);
+        Assert.Contains("Button cancel", ide.Run("close_project_ss") + ide.Run(":windows"));
+        ide.Run(":answer cancel");
+        Assert.NotNull(ProjectManager.Current);
         ide.Run("close_project_ss");
         Assert.Contains("Closed project", ide.Run(":answer no"));
         Assert.Null(ProjectManager.Current);
         Assert.Equal(written, File.ReadAllText(path));
 
+        // A change, saved.
         ide.Run($":open \"{path}\"");
+        ProjectManager.AddResourceToProject(ProjectManager.Current, new GMScript { name = "scr_kept" }, ProjectManager.Current);
         ide.Run("close_project_ss");
         var saved = ide.Run(":answer yes");
         Assert.Contains("Project saved", saved);
         Assert.Contains("Closed project", saved);
-        Assert.NotEqual(written, File.ReadAllText(path));
+        Assert.Contains("scr_kept", File.ReadAllText(path));
         Assert.Null(ProjectManager.Current);
     }
 

@@ -367,8 +367,8 @@ namespace SolbeTec.Resources
 			};
 
 			// Does nothing and never calls _onComplete. A host must replace it for saving to
-			// happen.
-			onRequestProjectSave = (Action<bool> _onComplete) =>
+			// happen (a host's own, set before, is kept).
+			onRequestProjectSave ??= (Action<bool> _onComplete) =>
 			  {
 			  };
 
