@@ -18,6 +18,10 @@ public sealed class StartedIde : IDisposable
     /// <summary>The IDE's user folder (preferences, layouts) and the projects the tests make.</summary>
     public readonly string UserFolder = Directory.CreateTempSubdirectory("idehost-user").FullName;
     private readonly TextWriter m_console = Console.Out;
+    /// <summary>The maker's web services (the stand-in) the IDE is pointed at, serving StartPageContent.</summary>
+    public WebServices.WebServer WebServices { get; private set; }
+    public readonly string WebContent = Directory.CreateTempSubdirectory("idehost-web").FullName;
+    private readonly int m_webPort = FreePort();
 
     public StartedIde()
     {
@@ -52,8 +56,14 @@ public sealed class StartedIde : IDisposable
         Write("ContentStartup.gmplugin", Startup("ContentStartup", "Skins", "Libs"));
         Write("BadSkinStartup.gmplugin", Startup("BadSkinStartup", "BadSkin"));
 
+        // The user's projects folder (its Templates folder the start page lists), the web services with their content.
+        File.WriteAllText(Path.Combine(UserFolder, "preferences.json"),
+            new System.Text.Json.Nodes.JsonObject { ["machine.General Settings.Paths.IDE.MyProjectsFolder"] = Path.Combine(UserFolder, "Projects") }.ToJsonString());
+        StartPageContent.Write(WebContent);
+        StartWebServices();
+
         Console.SetOut(Output);
-        Ide = new Ide(Output) { UserFolder = UserFolder };
+        Ide = new Ide(Output) { UserFolder = UserFolder, WebServices = WebServices.Root };
         Ide.Start(shipped, m_testBundles);
         StartOutput = Output.ToString();
     }
@@ -84,6 +94,23 @@ public sealed class StartedIde : IDisposable
             BundleSigning.SignFile(path);
     }
 
+    public void StartWebServices()
+    {
+        WebServices = global::WebServices.Program.Create(m_webPort, WebContent);
+        WebServices.Start();
+    }
+
+    public void StopWebServices() => WebServices.Dispose();
+
+    private static int FreePort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
     public string Run(string line)
     {
         Output.GetStringBuilder().Clear();
@@ -94,6 +121,8 @@ public sealed class StartedIde : IDisposable
     public void Dispose()
     {
         Console.SetOut(m_console);
+        WebServices.Dispose();
+        Directory.Delete(WebContent, true);
         Directory.Delete(m_testBundles, true);
         Directory.Delete(UserFolder, true);
     }

@@ -13,7 +13,7 @@ public class ShapeFromSvgTests(StartedIde ide)
     [Fact]
     public void AnSvgFileBecomesTheShapesFillsAndStrokesInTheViewsPixels()
     {
-        Assert.Contains("Loaded bundle ShapePlugin 1.0.0", ide.Output.ToString());
+        Assert.Contains("Loaded bundle ShapePlugin 1.0.0", ide.StartOutput);
         var svg = Path.Combine(Directory.CreateTempSubdirectory("shape").FullName, "shape.svg");
         File.WriteAllText(svg, """
             <svg xmlns="http://www.w3.org/2000/svg" width="100" height="50" viewBox="0 0 200 100">
