@@ -106,7 +106,8 @@ namespace SolbeTec
 
         /// <summary>
         /// The model's request for a save of the open project: the IDE saves it at its next frame, once for the
-        /// requests made until then, and hands each whether it was written.
+        /// requests made until then, and hands each whether it was written (a project closed meanwhile is not saved,
+        /// and its requests get no answer).
         /// </summary>
         private static void RequestProjectSave(Action<bool> _onCompletion)
         {
@@ -127,7 +128,8 @@ namespace SolbeTec
                     requests = ms_saveRequests;
                     ms_saveRequests = null;
                 }
-                SaveProjectIncremental((_success, _exception) => requests.ForEach(_request => _request?.Invoke(_success)));
+                if (ProjectManager.Current != null)
+                    SaveProjectIncremental((_success, _exception) => requests.ForEach(_request => _request?.Invoke(_success)));
             });
         }
 
