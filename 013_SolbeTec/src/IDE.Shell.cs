@@ -25,9 +25,13 @@ namespace SolbeTec
         {
             public GMProject Project { get; }
 
-            public ProjectLoadedMessage(GMProject _project)
+            /// <summary>True when the load converted the project to another format version.</summary>
+            public bool WasVersionChanged { get; }
+
+            public ProjectLoadedMessage(GMProject _project, bool _wasVersionChanged = false)
             {
                 Project = _project;
+                WasVersionChanged = _wasVersionChanged;
             }
         }
 
@@ -82,6 +86,8 @@ namespace SolbeTec
             MacroExpansion.SetMacro("user_directory", UserFolder);
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
+            // The caches the IDE keeps of a project (icons...) go under its folder of the project's cache name.
+            MacroExpansion.SetMacro("ide_cache_directory", Path.Combine(UserFolder, "Cache"));
             MacroExpansion.SetMacro("system_cache_directory", Path.Combine(UserFolder, "Cache"));
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
             FileIO.SetDefaultFileFunctions();
@@ -179,9 +185,12 @@ namespace SolbeTec
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(loadPath);
             MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
             MacroExpansion.SetMacro("project_name", ProjectInfo.Current.name);
+            MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(loadPath)));
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
             RecentProjects.Add(loadPath, ProjectInfo.Current.name);
 
+            // The project's changes are recorded for undo from now on (not while it loaded).
+            ProjectInfo.Current.ProjectUndo.IsActive = true;
             IsProjectLoadingComplete = true;
             OnProjectLoaded.Throw(new ProjectLoadedMessage(ProjectInfo.Current));
             UserPrefs.ProjectLayout.Restore();
@@ -326,8 +335,6 @@ namespace SolbeTec
         {
             StudioConsole.WriteLine("Open in browser: " + MacroExpansion.Expand(_url));
         }
-
-        public static void OpenBrowser(string _url, bool alwaysFocus) => OpenBrowser(_url);
 
         /// <summary>The IDE window's title for the page or project shown.</summary>
         public static string FormatWindowTitle(string _name) => _name + " - SolbeTec";

@@ -12,5 +12,7 @@ public class ResourceAdapterProvider : IProvideResourceAdapters
     {
         yield return Tuple.Create(typeof(GMExtensionFunction), typeof(GMExtensionFunctionAdapter));
         yield return Tuple.Create(typeof(GMProject), typeof(GMProjectAdapter));
+        yield return Tuple.Create(typeof(GMSprite), typeof(GMSpriteAdapter));
+        yield return Tuple.Create(typeof(GMSpriteFrame), typeof(GMSpriteFrameAdapter));
     }
 }

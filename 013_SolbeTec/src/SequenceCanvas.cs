@@ -25,15 +25,18 @@ namespace SolbeTec {
     /// <summary>
     /// Creates a context menu
     /// </summary>
-    public class ContextMenu {
+    public partial class ContextMenu {
        
     }
     /// <summary>
     /// Creates an image reference
     /// </summary>
-    public class ImageRef {
+    public partial class ImageRef {
        
     }
-    // IWindowInterface (the editor window a sequence tag or extension works in) is the window manager's interface,
-    // declared with the GUI toolkit stand-in (stubs/Gui/SolbeTec/IWindowInterface.cs).
+    /// <summary>
+    /// The editor window a sequence tag or extension works in
+    /// </summary>
+    public partial interface IWindowInterface {
+    }
 }

@@ -419,7 +419,7 @@ namespace SolbeTec.Plugins.StartScreen
             m_nameTextbox.OnKeyDown.DoEveryTime((key, scancode, modifiers, repeat) =>
             {
                 if (key == Key.Enter ||
-                    key == Key.PadReturn)
+                    key == Key.KP_ENTER)
                 {
                     m_btnGo.ClickButton();
                 }
@@ -735,7 +735,7 @@ namespace SolbeTec.Plugins.StartScreen
             }
 
             // make sure drive letter is upper case (see CFDEV-32946)
-            if (global::Core.CoreOS.System.Platform.OSType == OSType.Windows)
+            if (global::Core.CoreOS.System.Platform.OSType == SOS.eOSType.Windows)
             {
                 // The drive letter is forced to upper case so the same folder always compares
                 // equal with m_lastScanDir and the stored default path.
@@ -1188,7 +1188,7 @@ namespace SolbeTec.Plugins.StartScreen
                     {
                         if (item.ImageFilePath != null)
                         {
-                            m_templateImage.ImageFlags = eImageFlags.RenderTiled | eImageFlags.KeepAspect | eImageFlags.AspectCropped;
+                            m_templateImage.ImageFlags = eImageFlags.Tile | eImageFlags.KeepAspect | eImageFlags.AspectCropped;
                             m_templateImage.FontImagePath = item.ImageFilePath;
                         }
                     }

@@ -449,7 +449,7 @@ namespace SolbeTec.Plugins.StartScreen
 	        private void MouseClick(float _mousex, float _mousey, eMouseButtons _buttons)
 	        {
 		        // Clicks are ignored while the gadget is disabled.
-		        if ((SysFlags & GadgetFlags.Enabled) == 0)
+		        if ((SysFlags & eSysFlags.Enabled) == 0)
 			        return;
 
 		        // The mouse-up counts only if the pointer is still over the item. Releasing after

@@ -694,7 +694,7 @@ namespace SolbeTec.Plugins.StartScreen
             headersCell.AddChildGadget(buttonBar);
 
             // new project defaults to pressed
-            m_buttons[0].m_button.Flags |= eButtonFlags.RADIO_CHECK;
+            m_buttons[0].m_button.ButtonFlags |= eButtonFlags.RADIO_CHECK;
             
             m_buttons[0].m_button.OnButtonClick.DoEveryTime(NewProjectClick);
             m_buttons[1].m_button.OnButtonClick.DoEveryTime(OpenProjectClick);

@@ -106,7 +106,7 @@ public class StartPageTests(StartedIde ide)
     {
         StartPage();
         ide.Run(":click button_new");
-        var panel = WaitFor(w => w.Contains("SSTemplateButton : Platformer"));
+        var panel = WaitFor(w => w.Contains("SSTemplateButton : [off] Platformer"));
         // The live wallpaper kind needs a feature flag the free user doesn't have: neither it nor its templates show.
         Assert.Contains("SS_Template_Game", panel);
         Assert.DoesNotContain("SS_Template_Wallpaper", panel);
@@ -114,7 +114,7 @@ public class StartPageTests(StartedIde ide)
 
         // The blank game is chosen when the panel opens: the user picks the kind again, then the template.
         ide.Run(":click SS_Template_Game");
-        Assert.Contains("template_desc_label: The Platformer template.", ide.Run(":click Platformer") + ide.Run(":windows"));
+        Assert.Contains("template_desc_label: The Platformer template.", ide.Run(":click \"[off] Platformer\"") + ide.Run(":windows"));
         var folder = NewFolder();
         ide.Run(":type name_textbox Runner");
         ide.Run($":type location_browse \"{folder}\"");
@@ -165,12 +165,12 @@ public class StartPageTests(StartedIde ide)
             ide.StartWebServices();
         }
         Assert.Contains("offline_label: SS_OfflineTemplates", offline);
-        Assert.DoesNotContain("SSTemplateButton : Shooter", offline);
+        Assert.DoesNotContain("SSTemplateButton : [off] Shooter", offline);
         Assert.Contains("SSNew_Game_ButtonCaption", offline);
 
         var online = ide.Run(":click button_new") + ide.Run(":windows");
         Assert.DoesNotContain("SS_OfflineTemplates", online);
-        Assert.Contains("SSTemplateButton : Shooter", online);
+        Assert.Contains("SSTemplateButton : [off] Shooter", online);
     }
 
     [Fact]

@@ -16,5 +16,8 @@ namespace SolbeTec.User
         /// <summary>Whether the user is new to the IDE on this machine (the start page then leads to a new project).</summary>
         bool IsNewLocalUser { get; }
         bool IsFeatureAllowed(string _feature);
+
+        /// <summary>The platforms the account may run games on (none unless the account says).</summary>
+        System.Collections.Generic.IReadOnlyList<string> GetAllRunnablePlatforms() => System.Array.Empty<string>();
     }
 }

@@ -6,11 +6,15 @@ namespace Core.CoreOS.FileAPI
 {
     public class FileDialog : Window, IOpenFileDialog, ISaveFileDialog
     {
+        public bool MultiSelect { get; set; }
+
         public List<Tuple<string, string>> Filters { get; } = new List<Tuple<string, string>>();
         public string InitialDirectory { get; set; }
         public string FileName { get; set; }
         public Func<string> FindInitialDirectoryStrategy { get; set; }
         public bool Save { get; }
+        public string Title { get => Caption; set => Caption = value; }
+        public string MessageString { get; set; }
 
         private FileOpCompleteCallback m_oncomplete;
         private FileOpErrorCallback m_onerror;

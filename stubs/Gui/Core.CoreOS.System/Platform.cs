@@ -1,12 +1,16 @@
-// Stands in for the OS layer's platform facts (Core.CoreOS.System.Platform): the OS the IDE runs on.
-using System.Runtime.InteropServices;
-
+// Stands in for the OS layer's platform details (Core.CoreOS.System.Platform): the OS the IDE runs on.
 namespace Core.CoreOS.System
 {
+    public enum eOSType
+    {
+        Unknown,
+        Windows,
+        Mac,
+        Linux,
+    }
+
     public static class Platform
     {
-        public static OSType OSType =>
-            RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? OSType.Windows :
-            RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? OSType.Mac : OSType.Linux;
+        public static eOSType OSType => OperatingSystem.IsWindows() ? eOSType.Windows : OperatingSystem.IsMacOS() ? eOSType.Mac : OperatingSystem.IsLinux() ? eOSType.Linux : eOSType.Unknown;
     }
 }

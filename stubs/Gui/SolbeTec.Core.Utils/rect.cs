@@ -1,5 +1,4 @@
-// Stands in for the GUI toolkit's rectangle (SolbeTec.Core.Utils.rect): position and size; a class, as callers
-// hand null for "no rectangle".
+// Stands in for the GUI toolkit's rectangle (SolbeTec.Core.Utils.rect): position and size, in GUI or display units.
 namespace SolbeTec.Core.Utils
 {
     public class rect
@@ -9,12 +8,20 @@ namespace SolbeTec.Core.Utils
         public float w;
         public float h;
 
-        public rect(float _x, float _y, float _w, float _h, bool _displayCoords = false)
+        public rect()
+        {
+        }
+
+        public rect(float _x, float _y, float _w, float _h, bool displayCoords = false)
         {
             x = _x;
             y = _y;
             w = _w;
             h = _h;
+        }
+
+        public rect(rect _other) : this(_other.x, _other.y, _other.w, _other.h)
+        {
         }
 
         public float left => x;

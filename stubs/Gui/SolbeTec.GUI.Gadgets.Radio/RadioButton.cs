@@ -19,7 +19,7 @@ namespace SolbeTec.GUI.Gadgets.Radio
             AddGadget(Icon);
             OnMouseDown.DoEveryTime((_x, _y, _buttons) =>
             {
-                if (SysFlags.HasFlag(GadgetFlags.Enabled))
+                if (SysFlags.HasFlag(eSysFlags.Enabled))
                     Selected = true;
             });
         }

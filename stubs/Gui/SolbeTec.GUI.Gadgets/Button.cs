@@ -13,17 +13,24 @@ namespace SolbeTec.GUI.Gadgets
 
         public WeakEvent<ButtonClick> OnButtonClick { get; } = new WeakEvent<ButtonClick>();
 
-        public eButtonFlags Flags { get; set; }
-
         public Button()
         {
-            HandleMouseEvents = true;
         }
 
         public Button(string _name) : base(_name)
         {
-            HandleMouseEvents = true;
         }
+
+        public Button(eButtonFlags _flags, string _name) : base(_name)
+        {
+            ButtonFlags = _flags;
+        }
+
+        public eButtonFlags ButtonFlags { get; set; }
+        /// <summary>Whether the entry can be chosen (a menu entry).</summary>
+        public bool Active { get => Enabled; set => Enabled = value; }
+        public Colour IconColour { get; set; }
+        public Colour LabelColour { get; set; }
 
         public override string DisplayText => LocalisedLabel != null ? Language.GetString(LocalisedLabel) : Label;
 

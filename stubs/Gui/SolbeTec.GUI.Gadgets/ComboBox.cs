@@ -1,52 +1,70 @@
-// Stands in for the GUI toolkit's combo box (SolbeTec.GUI.Gadgets.ComboBox): its items are the gadgets of its
-// selection list (SelectionListBox); Select picks the item shown with the text as the user does, raising
-// OnSelectionChange with the item and OnValueChanged with its text. The list never drops down (headless).
+// Stands in for the GUI toolkit's combo box (SolbeTec.GUI.Gadgets.ComboBox): its items and the
+// selected one; Select picks an item as the user does and raises OnValueChanged with its text.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
     public delegate void ValueChanged(string _value);
-    public delegate void SelectionChange(GUIBase _item);
 
     public class ComboBox : GUIBase
     {
-        public ListBox SelectionListBox { get; } = new ListBox();
-
-        /// <summary>The list's drop-down window (never open: the list is not shown).</summary>
-        public Window PopupWindow { get; } = new Window();
-        public bool ListVisible => false;
-
-        /// <summary>The items' texts.</summary>
-        public IReadOnlyList<string> Items => SelectionListBox.Items.Select(i => i.DisplayText).ToList();
-        public int SelectedIndex => GetSelectedItemIndex();
-        public string SelectedItem => SelectionListBox.GadgetSelections.FirstOrDefault()?.DisplayText;
+        public List<string> Items { get; } = new List<string>();
+        public int SelectedIndex { get; set; } = -1;
+        public string SelectedItem => SelectedIndex >= 0 && SelectedIndex < Items.Count ? Items[SelectedIndex] : null;
 
         public WeakEvent<ValueChanged> OnValueChanged { get; } = new WeakEvent<ValueChanged>();
-        public WeakEvent<SelectionChange> OnSelectionChange { get; } = new WeakEvent<SelectionChange>();
+
+        public override string DisplayText => SelectedItem ?? DisplayGadget?.DisplayText;
+
+        /// <summary>The list the combo box drops down (its items are gadgets); Items are the string items.</summary>
+        public ListBox SelectionListBox { get; } = new ListBox("selection_list");
+        /// <summary>The gadget shown in the box: its text box, or the chosen item.</summary>
+        public GUIBase DisplayGadget { get; private set; }
+        public PopupWindow PopupWindow { get; } = new PopupWindow();
+        public bool AutoHeight { get; set; }
+        public string DropDownSelectorStyle { get; set; }
+        public Image DropDownSelectorIcon { get; } = new Image();
+
+        public WeakEvent<ComboBoxSelectionChange> OnSelectionChange { get; } = new WeakEvent<ComboBoxSelectionChange>();
 
         public ComboBox()
         {
-            SelectionListBox.OnGadgetSelected.DoEveryTime((_item, _index) =>
-            {
-                OnSelectionChange.Throw(_item);
-                OnValueChanged.Throw(_item?.DisplayText);
-            });
         }
 
-        public override string DisplayText => SelectedItem;
+        public ComboBox(string _name) : base(_name)
+        {
+        }
+
+        public int GetSelectedItemIndex() => SelectionListBox.SelectedItems.Count == 0 ? -1 : SelectionListBox.Items.IndexOf(SelectionListBox.SelectedItems[0]);
 
         public void AddItem(GUIBase _item) => SelectionListBox.AddListItem(_item);
 
-        public void RemoveAllItems(bool _keepSelection = false) => SelectionListBox.RemoveAllItems();
+        public void RemoveAllItems(bool _destroy) => SelectionListBox.RemoveAllListItems(_destroy);
 
-        public int GetSelectedItemIndex() => SelectionListBox.Items.IndexOf(SelectionListBox.GadgetSelections.FirstOrDefault());
+        public void SetDisplayGadget(GUIBase _gadget)
+        {
+            if (DisplayGadget != null)
+                RemoveGadget(DisplayGadget);
+            DisplayGadget = _gadget;
+            AddGadget(_gadget);
+        }
+
+        /// <summary>Picks an item gadget as the user does: it becomes the display gadget's choice and OnSelectionChange is raised.</summary>
+        public void SelectGadget(GUIBase _item)
+        {
+            SelectionListBox.SelectSingleGadget(_item);
+            OnSelectionChange.Throw(_item);
+        }
+
+        /// <summary>Whether the list of items is dropped down.</summary>
+        public virtual bool ListVisible { get; protected set; }
+
+        protected virtual void ToggleListBoxVisibility() => ListVisible = !ListVisible;
 
         public void Select(string _item)
         {
-            var index = SelectionListBox.Items.FindIndex(i => i.DisplayText == _item);
-            if (index < 0)
-                throw new InvalidOperationException($"{LayoutID.Name} has no item {_item}");
-            SelectionListBox.SelectListItem(index);
+            SelectedIndex = Items.IndexOf(_item);
+            OnValueChanged.Throw(SelectedItem);
         }
     }
 }

@@ -8,28 +8,43 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Caption { get; set; }
         public string LocalisationCaption { get; set; }
-        /// <summary>What fills the places of the localised caption.</summary>
-        public string[] LocalisationArguments { get; set; }
-        public SolbeTec.Graphics.FontTTF Font { get; set; } = new SolbeTec.Graphics.FontTTF("default", 16);
+        public Colour ContentColour { get; set; }
 
         public Label()
         {
+            HandleMouseEvents = false;
         }
 
-        public Label(string _name) : base(_name)
+        /// <summary>A label showing the text.</summary>
+        public Label(string _caption)
         {
+            Caption = _caption;
+            HandleMouseEvents = false;
         }
 
-        public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocalisationArguments ?? Array.Empty<object>()) : Caption;
+        public string[] LocalisationArguments { get; set; }
+        public bool AutoSize { get; set; }
+        public bool AutoEllipsis { get; set; }
+        public bool WordWrap { get; set; }
+        public Colour BGColour { get; set; }
+        public int FontSize { get; set; }
+        public string FontStyleName { get; set; }
+        public SolbeTec.Graphics.eFontAlign HAlignment { get; set; }
+        public SolbeTec.Graphics.eFontAlign VAlignment { get; set; }
+
+        public SolbeTec.Graphics.FontTTF Font { get; set; } = new SolbeTec.Graphics.FontTTF("default", 16);
 
         /// <summary>The text the label sizes itself to (what it shows).</summary>
         public string GetAutoSizeMeasureString() => DisplayText ?? string.Empty;
 
-        /// <summary>The size the text would take in the label's font (headless: a fixed width per character).</summary>
+        /// <summary>The size the text would take in the label's font (headless: half the font size a character).</summary>
         public void MeasureString(string _text, out float _width, out float _height)
         {
-            _width = (_text?.Length ?? 0) * Font.Size / 2;
-            _height = Font.FontHeight;
+            float size = Font?.Size ?? FontSize;
+            _width = (_text?.Length ?? 0) * size / 2;
+            _height = size;
         }
+
+        public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocalisationArguments ?? Array.Empty<object>()) : Caption;
     }
 }

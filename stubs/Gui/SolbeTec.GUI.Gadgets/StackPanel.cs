@@ -1,33 +1,31 @@
-// Stands in for the GUI toolkit's stack panel (SolbeTec.GUI.Gadgets.StackPanel): a container that would stack its
-// children (the order and sizing are kept, nothing is laid out).
+// Stands in for the GUI toolkit's stack panel (SolbeTec.GUI.Gadgets.StackPanel): children stacked in order.
 namespace SolbeTec.GUI.Gadgets
 {
-    public enum eStackOrder
-    {
-        Horizontal,
-        Vertical,
-    }
-
-    public enum eStackPanelResizeMode
-    {
-        None,
-        SizeOrthogonal,
-    }
-
-    [Flags]
-    public enum eStackFlags
-    {
-        None = 0,
-        FitContentSizeAtParentOrthogonal = 1,
-    }
-
     public class StackPanel : GUIBase
     {
         public eStackOrder StackOrder { get; set; }
-        public eStackPanelResizeMode ResizeMode { get; set; }
         public eStackFlags StackFlags { get; set; }
+        public eStackPanelResizeMode ResizeMode { get; set; }
 
-        /// <summary>The gadgets stacked, in order.</summary>
-        public IEnumerable<GUIBase> StackedGadgets => Gadgets;
+        public StackPanel()
+        {
+        }
+
+        public StackPanel(string _name) : base(_name)
+        {
+        }
+
+        public IReadOnlyList<GUIBase> StackedGadgets => Gadgets;
+
+        public void RemoveStackedGadgets(bool _destroy)
+        {
+            foreach (var gadget in Gadgets.ToList())
+            {
+                if (_destroy)
+                    gadget.Destroy();
+                else
+                    RemoveGadget(gadget);
+            }
+        }
     }
 }

@@ -1,31 +1,36 @@
-// Stands in for the GUI toolkit's measurements (SolbeTec.GUI.GUIMeasurement): a size or a position with its
-// unit, kept as given; nothing is laid out (a DPI pixel is a pixel).
+// Stands in for the GUI toolkit's measurement (SolbeTec.GUI.GUIMeasurement): a value and its unit.
 namespace SolbeTec.GUI
 {
     public enum eGUIMeasurementMode
     {
         Pixels,
         DpiPixels,
-        NativePixels,
+        Percentage,
+        DesktopDPIX,
+        DPI1,
     }
 
     public class GUIMeasurement
     {
-        public float Value { get; }
-        public eGUIMeasurementMode Mode { get; }
+        public float value;
+        public eGUIMeasurementMode mode;
+
+        public GUIMeasurement()
+        {
+        }
 
         public GUIMeasurement(float _value, eGUIMeasurementMode _mode)
         {
-            Value = _value;
-            Mode = _mode;
+            value = _value;
+            mode = _mode;
         }
 
         public static GUIMeasurement DpiPixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.DpiPixels);
-        public static GUIMeasurement NativePixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.NativePixels);
+        public static GUIMeasurement NativePixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Pixels);
+        public static GUIMeasurement Percentage(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Percentage);
+        public static GUIMeasurement ZeroDpiPixels => DpiPixels(0);
 
-        /// <summary>The measurement in pixels of the gadget's display.</summary>
-        public float ToPixels(GUIBase _gadget) => Value;
-
-        public override string ToString() => $"{Value} {Mode}";
+        /// <summary>The value in pixels for the gadget (a percentage of its parent's visible size).</summary>
+        public float ToPixels(GUIBase _gadget) => mode == eGUIMeasurementMode.Percentage ? value / 100f * (_gadget?.Parent?.VerticalPageSize ?? 0) : value;
     }
 }

@@ -1,25 +1,49 @@
-// Stands in for the GUI toolkit's layout of a gadget (GUIBase.Layout): the adjustments a handler makes to the
-// area it was given are kept; nothing is laid out.
+// Stands in for the GUI toolkit's laid-out areas of a gadget (SolbeTec.GUI): headless, the areas are the gadget's own
+// rectangles and positions convert one to one.
+using SolbeTec.Core.Utils;
+
 namespace SolbeTec.GUI
 {
     public class GadgetLayout
     {
-        public bool DirtyAbsoluteLayout { get; set; }
-        public float WidthAdjustment { get; private set; }
-        public float HeightAdjustment { get; private set; }
-        public float XAdjustment { get; private set; }
-        public float YAdjustment { get; private set; }
+        private readonly GUIBase m_gadget;
 
-        public void AdjustAreaDimensions(float _dpiFactor, float _width, float _height, bool _fromCentre)
+        public GadgetLayout(GUIBase _gadget)
         {
-            WidthAdjustment = _width;
-            HeightAdjustment = _height;
+            m_gadget = _gadget;
+        }
+
+        public rect AbsoluteContentRect => m_gadget.AbsoluteContentRect;
+        public point AbsoluteParentPosition => new point(m_gadget.AbsoluteContentRect.x, m_gadget.AbsoluteContentRect.y);
+        public rect ChildAreaRect => m_gadget.RelativeContentRect;
+        public rect AbsoluteClipRect => m_gadget.AbsoluteClipRect;
+
+        public float ConvertRelativeValueToChildSpace(float _value) => _value;
+
+        public rect GetRelativeAreaRect(int _index) => m_gadget.RelativeContentRect;
+
+        public void ConvertScreenPositionToRelative(float _x, float _y, out float _rx, out float _ry)
+        {
+            _rx = _x - m_gadget.AbsoluteContentRect.x;
+            _ry = _y - m_gadget.AbsoluteContentRect.y;
+        }
+
+        public void ConvertRelativePositionToGadgetOrigin(float _x, float _y, out float _ox, out float _oy)
+        {
+            _ox = _x;
+            _oy = _y;
         }
 
         public void AdjustAreaPositions(float _x, float _y)
         {
-            XAdjustment = _x;
-            YAdjustment = _y;
         }
+
+        /// <summary>Grows or shrinks the gadget's area (headless: nothing is laid out).</summary>
+        public void AdjustAreaDimensions(float _dpiFactor, float _width, float _height, bool _fromCentre)
+        {
+        }
+
+        /// <summary>Asks for the absolute positions to be laid out again.</summary>
+        public bool DirtyAbsoluteLayout { get; set; }
     }
 }

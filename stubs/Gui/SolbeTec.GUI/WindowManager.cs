@@ -9,6 +9,8 @@ using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.GUI
 {
+    public delegate void FocusChange(GUIBase _activeGadget, GUIBase _activeWindow);
+
     public class WindowManager : IWindowInterface
     {
         public static WindowManager Instance { get; } = new WindowManager();
@@ -18,17 +20,18 @@ namespace SolbeTec.GUI
         /// </summary>
         public static bool IDELoaded { get; set; }
 
+        /// <summary>Raised when the focus moves: the gadget and the window that now have it.</summary>
+        public static WeakEvent<FocusChange> OnFocusChange { get; } = new WeakEvent<FocusChange>();
+
         public static WeakEvent<EmptyCallback> OnIDELoaded { get; } = new WeakEvent<EmptyCallback>();
 
         /// <summary>Raised once a frame, in this order: OnPreProcess, OnProcess, OnPostInput, OnPostLayout.</summary>
-        public static WeakEvent<EmptyCallback> OnPreProcess { get; } = new WeakEvent<EmptyCallback>();
-        /// <summary>Raised with the time since the frame before.</summary>
+        public static SystemWeakEvent<PreProcessEvent> OnPreProcess { get; } = new SystemWeakEvent<PreProcessEvent>();
         public static SystemWeakEvent<ProcessEvent> OnProcess { get; } = new SystemWeakEvent<ProcessEvent>();
-        public static WeakEvent<EmptyCallback> OnPostInput { get; } = new WeakEvent<EmptyCallback>();
+        public static SystemWeakEvent<PostInputEvent> OnPostInput { get; } = new SystemWeakEvent<PostInputEvent>();
         public static WeakEvent<EmptyCallback> OnPostLayout { get; } = new WeakEvent<EmptyCallback>();
 
-        private static readonly Queue<Action> ms_later = new Queue<Action>();
-        private static DateTime ms_lastFrame = DateTime.UtcNow;
+        private static readonly System.Collections.Concurrent.ConcurrentQueue<Action> ms_later = new System.Collections.Concurrent.ConcurrentQueue<Action>();
         private static readonly WorkspaceArea ms_workspaceArea = new WorkspaceArea();
 
         private readonly List<GUIBase> m_windows = new List<GUIBase>();
@@ -39,91 +42,70 @@ namespace SolbeTec.GUI
 
         public GUIBase ActiveWindow { get; private set; }
 
-        /// <summary>Runs a frame: the actions queued for the main thread, then the frame events.</summary>
-        public static void Frame()
+        /// <summary>The gadget with the keyboard focus (it gets the keys the user types).</summary>
+        public GUIBase ActiveGadget { get; private set; }
+
+        /// <summary>The mouse and the desktop window, headless: the mouse rests at the origin, nothing is pressed.</summary>
+        public static int MouseX => DesktopManager.MouseX;
+        public static int MouseY => DesktopManager.MouseY;
+        public static eMouseButtons MouseButtons => DesktopManager.MouseButtons;
+        public static int Width => DesktopManager.CurrentDisplayWidth;
+        public static int Height => DesktopManager.CurrentDisplayHeight;
+        public static int MouseOverDesktopID => 0;
+
+        public static WeakEvent<Action<TimeSpan, rect>> OnPostRender { get; } = new WeakEvent<Action<TimeSpan, rect>>();
+
+        public static Desktop GetDesktop(int _id) => _id == 0 ? Desktop.Main : null;
+
+        public void SetActiveGadget(GUIBase _gadget) => SetFocus(_gadget);
+
+        /// <summary>The gadget under the mouse (none headless: the mouse is over nothing).</summary>
+        public GUIBase GetMouseOverGadget() => null;
+
+        /// <summary>The desktop holding the gadget (the IDE has one, 0).</summary>
+        public int FindContainingDesktop(GUIBase _gadget) => 0;
+
+        /// <summary>The details of a desktop's window chrome: none headless (no menu bar).</summary>
+        public DesktopDetails GetDesktopDetails(int _id) => null;
+
+        public void Throw_MenuUpdated(DesktopDetails _details)
         {
-            while (true)
-            {
-                Action later;
-                lock (ms_later)
-                {
-                    if (ms_later.Count == 0)
-                        break;
-                    later = ms_later.Dequeue();
-                }
-                later();
-            }
-            var now = DateTime.UtcNow;
-            var delta = now - ms_lastFrame;
-            ms_lastFrame = now;
-            OnPreProcess.Throw();
-            OnProcess.Throw(delta);
-            OnPostInput.Throw();
-            OnPostLayout.Throw();
         }
 
-        public static void DoLaterOnMainThread(Action _action)
+        /// <summary>The tab of the main desktop shown last.</summary>
+        public DesktopTab CurrentWorkspace => m_windows.OfType<DesktopTab>().LastOrDefault();
+
+        /// <summary>Opens a tab on the main desktop titled as given.</summary>
+        public DesktopTab OpenDesktopTab(string _name, bool _activate)
         {
-            lock (ms_later)
-                ms_later.Enqueue(_action);
+            var tab = new DesktopTab(_name);
+            AddWindow(tab);
+            if (_activate)
+                tab.ActivateTab();
+            return tab;
         }
 
-        public static WorkspaceArea GetCurrentWorkspaceArea() => ms_workspaceArea;
+        public void CloseWorkspace(GUIBase _tab) => _tab?.Close();
 
-        public void AddWindow(GUIBase _window, bool _modal = false, bool _centre = false, object _desktop = null)
-        {
-            if (_window != null && !m_windows.Contains(_window))
-                m_windows.Add(_window);
-        }
-
-        public void RemoveWindow(GUIBase _window)
-        {
-            m_windows.Remove(_window);
-            if (ActiveWindow == _window)
-                ActiveWindow = null;
-        }
-
-        public void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false)
-        {
-            ActiveWindow = _gadget;
-        }
-
-        /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
-        public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name).Cast<IGadget>().ToList();
-
-        /// <summary>Puts the gadgets of the layout in the gadget.</summary>
-        public void AddLayout(GUIBase _gadget, LayoutID _layout)
-        {
-            foreach (var gadget in LayoutManager.CreateLayout(_layout.Name))
-                _gadget.AddGadget(gadget);
-        }
-
-        /// <summary>The size of the IDE's main window (headless: none).</summary>
-        public static float Width => 0;
-        public static float Height => 0;
-
-        private readonly Dictionary<int, string> m_cursors = new Dictionary<int, string>();
         private int m_nextCursor = 1;
 
-        /// <summary>Shows the mouse cursor of the name until RemoveCursor gets the id back.</summary>
-        public int AddCursor(string _cursor)
+        /// <summary>Shows the mouse cursor (nothing headless); the id is what RemoveCursor takes.</summary>
+        public int PushCursor(MouseCursor _cursor) => m_nextCursor++;
+
+        public void RemoveCursor(int _id)
         {
-            m_cursors[m_nextCursor] = _cursor;
-            return m_nextCursor++;
         }
 
-        public void RemoveCursor(int _id) => m_cursors.Remove(_id);
-
-        /// <summary>The cursor shown (the newest one asked for), or null.</summary>
-        public string Cursor => m_cursors.Count == 0 ? null : m_cursors[m_cursors.Keys.Max()];
+        /// <summary>Shows the mouse cursor of the name (nothing headless); the id is what RemoveCursor takes.</summary>
+        public int AddCursor(string _cursor) => m_nextCursor++;
 
         /// <summary>Whether the IDE's menu bars take the user's input.</summary>
         public bool IDEMenuBarsEnabled { get; private set; }
 
         public void EnableIDEMenuBars(bool _enable) => IDEMenuBarsEnabled = _enable;
 
-        /// <summary>The desktop's details (its master tool bar: none headless).</summary>
-        public DesktopDetails GetDesktopDetails(int _desktopId) => new DesktopDetails();
+        /// <summary>Puts the gadgets of the layout in the gadget.</summary>
+        public void AddLayout(GUIBase _gadget, LayoutInstanceID _layout) => LayoutManager.AddLayout(_gadget, _layout);
 
         /// <summary>The gadget under the mouse pointer.</summary>
         public GUIBase Hovered { get; private set; }
@@ -138,6 +120,72 @@ namespace SolbeTec.GUI
             left?.MouseLeave();
             _gadget?.MouseEnter();
         }
+
+        /// <summary>The progress bars shown, by id: their value and caption.</summary>
+        public Dictionary<string, (float Value, string Caption)> ProgressBars { get; } = new Dictionary<string, (float, string)>();
+
+        public void UpdateProgressBar(string _id, float _value, bool _show, string _caption) => ProgressBars[_id] = (_value, _caption);
+
+        public void CompleteProgressBar(string _id, bool _failed) => ProgressBars.Remove(_id);
+
+        /// <summary>Runs a frame: the actions queued for the main thread, then the frame events.</summary>
+        private static readonly System.Diagnostics.Stopwatch ms_frameClock = System.Diagnostics.Stopwatch.StartNew();
+
+        public static void Frame()
+        {
+            while (ms_later.TryDequeue(out var later))
+                later();
+            var delta = ms_frameClock.Elapsed;
+            ms_frameClock.Restart();
+            OnPreProcess.Throw(delta);
+            OnProcess.Throw(delta);
+            OnPostInput.Throw();
+            OnPostLayout.Throw();
+        }
+
+        public static void DoLaterOnMainThread(Action _action) => ms_later.Enqueue(_action);
+
+        public static WorkspaceArea GetCurrentWorkspaceArea() => ms_workspaceArea;
+
+        public void AddWindow(GUIBase _window, bool _modal = false, bool _centre = false, object _desktop = null)
+        {
+            if (_window != null && !m_windows.Contains(_window))
+                m_windows.Add(_window);
+        }
+
+        public void RemoveWindow(GUIBase _window)
+        {
+            m_windows.Remove(_window);
+            if (ActiveWindow == _window)
+                ActiveWindow = null;
+            if (ActiveGadget != null && (ActiveGadget == _window || ActiveGadget.Destroyed))
+                ActiveGadget = null;
+        }
+
+        /// <summary>
+        /// Gives the gadget the keyboard focus (the gadget that had it loses it); the window holding it becomes the
+        /// active window.
+        /// </summary>
+        public void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false)
+        {
+            var window = _gadget;
+            while (window?.Parent != null)
+                window = window.Parent;
+            ActiveWindow = window;
+            var previous = ActiveGadget;
+            if (previous == _gadget)
+                return;
+            ActiveGadget = _gadget;
+            previous?.OnFocus.Throw(false);
+            _gadget?.OnFocus.Throw(true);
+            OnFocusChange.Throw(_gadget, ActiveWindow);
+        }
+
+        /// <summary>Moves the keyboard's focus to the gadget (as the arrow keys do).</summary>
+        public void MoveFlowTo(GUIBase _gadget) => SetFocus(_gadget);
+
+        /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
+        public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
 
         /// <summary>Opens a tab on the main desktop, titled by the localised string of the key.</summary>
         public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a = false)

@@ -3,7 +3,12 @@ namespace SolbeTec.GUI
 {
     public enum eGUIDirection
     {
+        None,
         Horizontal,
         Vertical,
+        Up,
+        Right,
+        Below,
+        Invalid,
     }
 }

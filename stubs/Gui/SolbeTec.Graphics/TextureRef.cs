@@ -1,27 +1,67 @@
-// Stands in for the graphics layer's texture reference (SolbeTec.Graphics.TextureRef): the image file
-// a gadget would show, kept; it counts as loaded when the file is there (nothing is decoded: its size is 0).
+// Stands in for the graphics layer's texture reference (SolbeTec.Graphics.TextureRef): the image a gadget would show,
+// kept, never loaded (a blank texture of the image's size).
+using SolbeTec.Core.Utils;
+
 namespace SolbeTec.Graphics
 {
+    public class Texture
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public ImageRef ImageRef { get; set; }
+        public RendererTextureFlags Filter { get; set; }
+
+        public void ClearRegion(irect _region, Colour _colour)
+        {
+        }
+    }
+
     public class TextureRef : IDisposable
     {
         public string Path { get; }
+        public Texture ActualTexture { get; }
+        public int width => ActualTexture.width;
+        public int height => ActualTexture.height;
+
+        public WeakEvent<Action<TextureRef>> OnLoad { get; } = new WeakEvent<Action<TextureRef>>();
+
+        /// <summary>Whether the image is there to show (headless nothing is decoded: a file counts once it exists).</summary>
+        public bool IsLoaded => ActualTexture.ImageRef != null || File.Exists(Path);
+
+        public Texture GetActualTexture() => ActualTexture;
 
         public TextureRef(string _path)
         {
             Path = _path;
+            ActualTexture = new Texture();
         }
 
-        public bool IsLoaded => File.Exists(Path);
-        public int width => 0;
-        public int height => 0;
-
-        private readonly Texture m_texture = new Texture();
-
-        /// <summary>The texture the renderer holds.</summary>
-        public Texture GetActualTexture() => m_texture;
+        public TextureRef(ImageRef _image)
+        {
+            Path = _image?.Path;
+            ActualTexture = new Texture { width = _image?.width ?? 0, height = _image?.height ?? 0, ImageRef = _image };
+        }
 
         public void Dispose()
         {
         }
+    }
+
+    [Flags]
+    public enum RendererTextureFlags
+    {
+        None = 0,
+    }
+
+    /// <summary>Textures made from images (blank headless).</summary>
+    public static class TextureManager
+    {
+        public static TextureRef Create(ImageRef _image) => new TextureRef(_image);
+
+        public static TextureRef Load(string _path) => new TextureRef(_path);
+
+        public static TextureRef Load(string _path, int _flags) => new TextureRef(_path);
+
+        public static TextureRef CreateRenderTarget(ImageRef _image, RendererTextureFlags _flags) => new TextureRef(_image);
     }
 }

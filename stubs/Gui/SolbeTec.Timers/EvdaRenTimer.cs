@@ -30,7 +30,7 @@ namespace SolbeTec.Timers
 
         public void Stop() => Running = false;
 
-        private void Frame()
+        private void Frame(TimeSpan _delta)
         {
             if (!Running || (DateTime.UtcNow - m_started).TotalMilliseconds < m_intervalMs)
                 return;

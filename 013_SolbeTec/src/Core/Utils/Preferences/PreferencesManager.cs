@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -14,6 +13,9 @@ namespace SolbeTec.Core.Utils.Preferences
 	/// </summary>
 	public static class PreferencesManager
 	{
+		/// <summary>What OnChange hands its listeners: the keys that changed.</summary>
+		public delegate void PreferenceChangeEvent(List<string> _changed);
+
 		private static readonly Dictionary<string, JsonNode> ms_values = new Dictionary<string, JsonNode>();
 		private static readonly Dictionary<string, JsonNode> ms_defaults = new Dictionary<string, JsonNode>();
 
@@ -21,28 +23,6 @@ namespace SolbeTec.Core.Utils.Preferences
 		public static void Register(string _key, object _default)
 		{
 			ms_defaults[_key] = JsonSerializer.SerializeToNode(_default);
-		}
-
-		private static readonly Dictionary<Type, object> ms_instances = new Dictionary<Type, object>();
-
-		/// <summary>
-		/// Declares the preferences of a class: each property with a Prefs attribute is a preference under the
-		/// attribute's name, whose default is the value a new instance holds. The instance (made now) takes the values
-		/// kept and stays for as long as the IDE runs.
-		/// </summary>
-		public static void Register(Type _type)
-		{
-			object instance = Activator.CreateInstance(_type);
-			foreach (PropertyInfo property in _type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
-			{
-				Prefs pref = property.GetCustomAttribute<Prefs>();
-				if (pref == null || !property.CanRead)
-					continue;
-				Register(pref.Name, property.GetValue(instance));
-				if (property.CanWrite && ms_values.TryGetValue(pref.Name, out JsonNode node) && node != null)
-					property.SetValue(instance, node.Deserialize(property.PropertyType));
-			}
-			ms_instances[_type] = instance;
 		}
 
 		/// <summary>The file the preferences are kept in (set by Load).</summary>
@@ -80,25 +60,6 @@ namespace SolbeTec.Core.Utils.Preferences
 			File.WriteAllText(FilePath, json.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
 		}
 
-		/// <summary>Writes the preferences kept in the folder (the user's folder, where the one preferences file is).</summary>
-		public static void Save(string _folder, bool _immediate = true) => Save(_immediate);
-
-		private static List<string> ms_updated;
-
-		/// <summary>Starts a group of changes: OnChange is raised once, by UpdateEnd, with the keys that changed.</summary>
-		public static void UpdateBegin()
-		{
-			ms_updated ??= new List<string>();
-		}
-
-		public static void UpdateEnd()
-		{
-			var updated = ms_updated;
-			ms_updated = null;
-			if (updated?.Count > 0)
-				OnChange.Throw(updated);
-		}
-
 		/// <summary>The value under the key, or _default when none is kept.</summary>
 		public static T Get<T>(string _key, T _default)
 		{
@@ -125,14 +86,96 @@ namespace SolbeTec.Core.Utils.Preferences
 		/// <summary>Keeps the value under the key and raises OnChange when it changed.</summary>
 		public static void Set<T>(string _key, T _value)
 		{
-			var node = JsonSerializer.SerializeToNode(_value);
+			var node = JsonSerializer.SerializeToNode(_value, _value?.GetType() ?? typeof(T));
 			if (ms_values.TryGetValue(_key, out var old) && JsonNode.DeepEquals(old, node))
 				return;
 			ms_values[_key] = node;
-			if (ms_updated != null)
-				ms_updated.Add(_key);
+			if (ms_pendingChanges != null)
+				ms_pendingChanges.Add(_key);
 			else
 				OnChange.Throw(new List<string> { _key });
 		}
+
+		// ------------------------------------------------------------------
+		// Settings classes: a class whose properties carry [Prefs]/[HiddenPref] keys is read and written as a whole.
+		// ------------------------------------------------------------------
+
+		private static readonly List<Type> ms_classes = new List<Type>();
+		private static List<string> ms_pendingChanges;
+
+		/// <summary>Records a settings class (the settings pages list its preferences).</summary>
+		public static void Register(Type _type)
+		{
+			if (!ms_classes.Contains(_type))
+				ms_classes.Add(_type);
+			// The values a new one holds are its preferences' defaults.
+			if (_type.GetConstructor(Type.EmptyTypes) is { } constructor)
+			{
+				object defaults = constructor.Invoke(null);
+				foreach (var (property, key) in PreferenceProperties(_type, null))
+					Register(key, property.GetValue(defaults));
+			}
+		}
+
+		public static IReadOnlyList<Type> RegisteredClasses => ms_classes;
+
+		/// <summary>A settings class with its defaults (its constructor's), and the values kept under its keys.</summary>
+		public static T Get<T>() where T : class, new()
+		{
+			var settings = new T();
+			InitClass(settings, null);
+			return settings;
+		}
+
+		/// <summary>Fills the settings object's properties from the values kept under their keys (under the namespace when they are relative).</summary>
+		public static void InitClass(object _settings, string _namespace)
+		{
+			foreach (var (property, key) in PreferenceProperties(_settings.GetType(), _namespace))
+			{
+				if (!ms_values.TryGetValue(key, out var node) || node == null)
+					continue;
+				try
+				{
+					property.SetValue(_settings, node.Deserialize(property.PropertyType));
+				}
+				catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is NotSupportedException || e is ArgumentException)
+				{
+				}
+			}
+		}
+
+		/// <summary>Keeps every preference of the settings object.</summary>
+		public static void Set(object _settings)
+		{
+			foreach (var (property, key) in PreferenceProperties(_settings.GetType(), null))
+				Set(key, property.GetValue(_settings));
+		}
+
+		private static IEnumerable<(System.Reflection.PropertyInfo, string)> PreferenceProperties(Type _type, string _namespace)
+		{
+			foreach (var property in _type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
+			{
+				if (!property.CanRead || !property.CanWrite)
+					continue;
+				var name = property.GetCustomAttributes(typeof(Prefs), true).OfType<Prefs>().FirstOrDefault()?.Name;
+				if (name == null)
+					continue;
+				yield return (property, string.IsNullOrEmpty(_namespace) || name.StartsWith(_namespace) ? name : _namespace + "." + name);
+			}
+		}
+
+		/// <summary>Gathers the changes of the sets until UpdateEnd, which raises OnChange once with all of them.</summary>
+		public static void UpdateBegin() => ms_pendingChanges ??= new List<string>();
+
+		public static void UpdateEnd()
+		{
+			var changed = ms_pendingChanges;
+			ms_pendingChanges = null;
+			if (changed != null && changed.Count > 0)
+				OnChange.Throw(changed.Distinct().ToList());
+		}
+
+		/// <summary>Writes the preferences to their file (the folder given is where the user's preferences are kept).</summary>
+		public static void Save(string _folder, bool _immediate = true) => Save(_immediate);
 	}
 }
