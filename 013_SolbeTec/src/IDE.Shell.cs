@@ -9,6 +9,7 @@ namespace SolbeTec
     using SolbeTec.Core.Utils.Preferences;
     using SolbeTec.FileAPI;
     using SolbeTec.Plugins;
+    using SolbeTec.Plugins.RecentFiles;
     using SolbeTec.Resources;
     using SolbeTec.User;
 
@@ -45,6 +46,7 @@ namespace SolbeTec
 
         public static WeakEvent<Action> OnUserChanged = new WeakEvent<Action>();
         public static WeakEvent<Action> OnLicenseChanged = new WeakEvent<Action>();
+        /// <summary>Raised with the project file as a project starts to open.</summary>
         public static WeakEvent<Action<string>> OnProjectLoadBegun = new WeakEvent<Action<string>>();
         public static WeakEvent<Action> OnCompleteLayoutRestore = new WeakEvent<Action>();
         public static WeakEvent<Action<bool, Exception>> OnProjectSaved = new WeakEvent<Action<bool, Exception>>();
@@ -70,7 +72,8 @@ namespace SolbeTec
             }
         }
 
-        public static string MyTemplateProjectsFolder => RalvoVel.Combine(MyProjectsFolder, "Templates");
+        /// <summary>The user's project templates (a folder of .yyz each), by default Templates in the projects folder.</summary>
+        public static string MyTemplateProjectsFolder => PreferencesManager.Get<string>("machine.General Settings.Paths.IDE.MyTemplateProjectsFolder");
 
         /// <summary>
         /// Starts the shell's state: the macros, the file system, the localisation and the preferences kept in the
@@ -85,8 +88,12 @@ namespace SolbeTec
             MacroExpansion.SetMacro("project_dir", string.Empty);
             // The caches the IDE keeps of a project (icons...) go under its folder of the project's cache name.
             MacroExpansion.SetMacro("ide_cache_directory", Path.Combine(UserFolder, "Cache"));
+            MacroExpansion.SetMacro("system_cache_directory", Path.Combine(UserFolder, "Cache"));
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
             FileIO.SetDefaultFileFunctions();
+            // The model asks for a save of the open project (after a load, which marks every asset to be written in the
+            // current format, and after changes it makes on its own): the IDE saves it, on the GUI's thread.
+            FileIO.onRequestProjectSave = RequestProjectSave;
             Language.Initialise();
             // The project tool's global arguments (the conversion folder, format...) that its loader reads.
             GMTool.GMTool.Initialise(new Dictionary<string, GMTool.Commands.ICommand>(), new global::ProjectTool.Commands.GlobalArgs(), Array.Empty<string>());
@@ -94,6 +101,42 @@ namespace SolbeTec
             // The shell's own general settings.
             PreferencesManager.Register("machine.General Settings.Help.Manual_Language", "English");
             PreferencesManager.Load(Path.Combine(UserFolder, "preferences.json"));
+            PreferencesManager.Register("machine.General Settings.Paths.IDE.MyTemplateProjectsFolder", RalvoVel.Combine(MyProjectsFolder, "Templates"));
+            MacroExpansion.SetMacro("my_template_projects_directory", MyTemplateProjectsFolder);
+            Directory.CreateDirectory(MyTemplateProjectsFolder);
+            RecentProjects.Load(UserFolder);
+        }
+
+        private static readonly object ms_saveLock = new object();
+        private static List<Action<bool>> ms_saveRequests;
+
+        /// <summary>
+        /// The model's request for a save of the open project: the IDE saves it at its next frame, once for the
+        /// requests made until then, and hands each whether it was written (a project closed meanwhile is not saved,
+        /// and its requests get no answer).
+        /// </summary>
+        private static void RequestProjectSave(Action<bool> _onCompletion)
+        {
+            lock (ms_saveLock)
+            {
+                if (ms_saveRequests != null)
+                {
+                    ms_saveRequests.Add(_onCompletion);
+                    return;
+                }
+                ms_saveRequests = new List<Action<bool>> { _onCompletion };
+            }
+            GUI.WindowManager.DoLaterOnMainThread(() =>
+            {
+                List<Action<bool>> requests;
+                lock (ms_saveLock)
+                {
+                    requests = ms_saveRequests;
+                    ms_saveRequests = null;
+                }
+                if (ProjectManager.Current != null)
+                    SaveProjectIncremental((_success, _exception) => requests.ForEach(_request => _request?.Invoke(_success)));
+            });
         }
 
         public static bool IsFeatureEnabled(string _featureFlag) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
@@ -144,6 +187,7 @@ namespace SolbeTec
             MacroExpansion.SetMacro("project_name", ProjectInfo.Current.name);
             MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(loadPath)));
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
+            RecentProjects.Add(loadPath, ProjectInfo.Current.name);
 
             // The project's changes are recorded for undo from now on (not while it loaded).
             ProjectInfo.Current.ProjectUndo.IsActive = true;
@@ -159,7 +203,7 @@ namespace SolbeTec
         /// Closes the open project through the shell's close request (which asks to save a changed project when
         /// _requestSave), then runs _onClosed. Without a project, _onClosed runs at once.
         /// </summary>
-        public static void CloseProject(Action _onClosed, bool _requestSave)
+        public static void CloseProject(Action _onClosed, bool _requestSave = true)
         {
             if (ProjectManager.Current == null)
             {
@@ -291,6 +335,9 @@ namespace SolbeTec
         {
             StudioConsole.WriteLine("Open in browser: " + MacroExpansion.Expand(_url));
         }
+
+        /// <summary>The IDE window's title for the page or project shown.</summary>
+        public static string FormatWindowTitle(string _name) => _name + " - SolbeTec";
 
         // Analytics is the maker's service: the stand-in sends nothing.
         public static void Analytics_Send(string _event, params object[] _args)

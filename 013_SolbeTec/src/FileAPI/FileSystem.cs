@@ -696,7 +696,7 @@ namespace SolbeTec.FileAPI
 			return DeleteFile( _srcfile, null, null, 0, null );
 		}
 
-		public static IFileRequest DeleteFile( string _srcfile, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority, object _userData )
+		public static IFileRequest DeleteFile( string _srcfile, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority = PRIORITY_NORMAL, object _userData = null )
 		{
 			if ( ms_FileSystem == null )
 			{

@@ -12,12 +12,14 @@ namespace SolbeTec.GUI.Gadgets
 
         public Label()
         {
+            HandleMouseEvents = false;
         }
 
         /// <summary>A label showing the text.</summary>
         public Label(string _caption)
         {
             Caption = _caption;
+            HandleMouseEvents = false;
         }
 
         public string[] LocalisationArguments { get; set; }
@@ -29,6 +31,19 @@ namespace SolbeTec.GUI.Gadgets
         public string FontStyleName { get; set; }
         public SolbeTec.Graphics.eFontAlign HAlignment { get; set; }
         public SolbeTec.Graphics.eFontAlign VAlignment { get; set; }
+
+        public SolbeTec.Graphics.FontTTF Font { get; set; } = new SolbeTec.Graphics.FontTTF("default", 16);
+
+        /// <summary>The text the label sizes itself to (what it shows).</summary>
+        public string GetAutoSizeMeasureString() => DisplayText ?? string.Empty;
+
+        /// <summary>The size the text would take in the label's font (headless: half the font size a character).</summary>
+        public void MeasureString(string _text, out float _width, out float _height)
+        {
+            float size = Font?.Size ?? FontSize;
+            _width = (_text?.Length ?? 0) * size / 2;
+            _height = size;
+        }
 
         public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocalisationArguments ?? Array.Empty<object>()) : Caption;
     }

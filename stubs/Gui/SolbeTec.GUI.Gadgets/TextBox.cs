@@ -10,6 +10,10 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Text { get; set; } = string.Empty;
         public string HintText { get; set; }
+        /// <summary>Characters the box does not take.</summary>
+        public string InvalidChars { get; set; }
+        /// <summary>Whether the Enter key stays in the box (else it goes on to OnKeyDown's listeners).</summary>
+        public bool ConsumeEnter { get; set; } = true;
 
         public WeakEvent<TextChanged> OnTextChanged { get; } = new WeakEvent<TextChanged>();
         public WeakEvent<TextChanged> OnInputComplete { get; } = new WeakEvent<TextChanged>();

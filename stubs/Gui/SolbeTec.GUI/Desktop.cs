@@ -8,6 +8,8 @@ namespace SolbeTec.GUI
         public static Desktop Main { get; } = new Desktop();
 
         public int ID => 0;
+        /// <summary>The title of the IDE's window.</summary>
+        public string Title { get; set; }
         public Dpi DpiX => Dpi.Default;
         public float DpiXFactor => DpiX.ToPixelsFactor;
         public int MouseX => DesktopManager.MouseX;

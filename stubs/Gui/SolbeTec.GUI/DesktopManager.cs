@@ -8,6 +8,8 @@ namespace SolbeTec.GUI
     {
         public static int PrimaryDesktop => 0;
 
+        public static Desktop Get(int _id) => WindowManager.GetDesktop(_id);
+
         public static int MouseX { get; set; }
         public static int MouseY { get; set; }
         public static eMouseButtons MouseButtons { get; set; }

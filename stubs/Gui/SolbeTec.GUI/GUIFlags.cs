@@ -22,6 +22,8 @@ namespace SolbeTec.GUI
         RenderingMouseButton = 1 << 1,
         SettingMouseButtonCursor = 1 << 2,
         DragSelectMouseState = 1 << 3,
+        /// <summary>The gadget takes the user's input (it is enabled, not greyed out or hidden).</summary>
+        Enabled = 1 << 4,
     }
 
     public enum eGridResizeMode
@@ -48,12 +50,14 @@ namespace SolbeTec.GUI
         None = 0,
         AutoFillOrthoginalAxis = 1,
         ExpandParentOrthoginalAxisToFit = 2,
+        FitContentSizeAtParentOrthogonal = 4,
     }
 
     public enum eStackPanelResizeMode
     {
         None,
         PreservePrimaryDimensionSecondaryWrapsWithParent,
+        SizeOrthogonal,
     }
 
     [Flags]
@@ -61,6 +65,8 @@ namespace SolbeTec.GUI
     {
         None = 0,
         OnlyFillWhenHover = 1,
+        /// <summary>The button stays pressed like a radio button.</summary>
+        RADIO_CHECK = 2,
     }
 
     [Flags]
@@ -110,6 +116,7 @@ namespace SolbeTec.GUI
         KeepAspect = 1 << 6,
         KeepAspectRatio = 1 << 7,
         Tile = 1 << 8,
+        AspectCropped = 1 << 9,
     }
 
     [Flags]

@@ -19,5 +19,8 @@ namespace SolbeTec.Core.Utils
         }
 
         public static float Lerp(float _from, float _to, float _amount) => _from + (_to - _from) * _amount;
+
+        /// <summary>The distance between two points.</summary>
+        public static double Distance(float _x1, float _y1, float _x2, float _y2) => Math.Sqrt((_x2 - _x1) * (_x2 - _x1) + (_y2 - _y1) * (_y2 - _y1));
     }
 }
