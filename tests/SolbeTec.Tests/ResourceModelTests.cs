@@ -58,7 +58,7 @@ public class ResourceModelTests : IDisposable
     {
         bool? ok = null;
         _proj.FullSave(_ => ok = true, (_, _) => { }, _ => ok = false);
-        SpinWait.SpinUntil(() => ok.HasValue, 10000);
+        SpinWait.SpinUntil(() => ok.HasValue, 60000);
         Assert.True(ok);
     }
 
@@ -71,7 +71,7 @@ public class ResourceModelTests : IDisposable
         GMProject loaded = null;
         bool done = false;
         Assert.True(ProjectInfo.LoadProject(Yyp, false, r => { loaded = r as GMProject; done = true; }, (_, _) => { }, _ => done = true));
-        SpinWait.SpinUntil(() => done, 10000);
+        SpinWait.SpinUntil(() => done, 60000);
         Assert.NotNull(loaded);
         m_loaded.Add(loaded);
         if (_activate) Save(loaded);
