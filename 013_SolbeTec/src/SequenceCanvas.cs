@@ -37,6 +37,6 @@ namespace SolbeTec {
     /// <summary>
     /// The editor window a sequence tag or extension works in
     /// </summary>
-    public interface IWindowInterface {
+    public partial interface IWindowInterface {
     }
 }

@@ -5,7 +5,6 @@ using System.Runtime.Remoting;
 
 using Newtonsoft.Json;
 
-using SolbeTec.Core.Debug;
 using SolbeTec.Core.Utils;
 using SolbeTec.Graphics;
 using SolbeTec.GUI;
@@ -360,7 +359,7 @@ namespace SolbeTec.Plugins.StartScreen
                 m_slideLoads++;
 
                 // Filtering is disabled on pending banner textures before they load.
-                texture.GetActualTexture().Filter = global::Core.CoreOS.Graphics.RendererTextureFlags.None;
+                texture.GetActualTexture().Filter = RendererTextureFlags.None;
 
                 texture.GetActualTexture().ImageRef.OnLoad.DoOnce((loaded) => 
                 {

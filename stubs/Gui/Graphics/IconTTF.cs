@@ -11,6 +11,15 @@ namespace Graphics
         public int Glyph { get; }
         public int FontSize { get; set; } = 12;
 
+        /// <summary>Glyph names and their code points in the icon fonts.</summary>
+        public static Dictionary<string, uint> Indirection { get; } = new Dictionary<string, uint>();
+
+        /// <summary>The glyph of the name (its code point from Indirection) in the icon font.</summary>
+        public IconTTF(string _fontName, string _glyphName)
+            : this(_glyphName, _fontName, Indirection.TryGetValue(_glyphName ?? string.Empty, out uint code) ? (int)code : 0)
+        {
+        }
+
         private IconTTF(string _name, string _fontName, int _glyph)
         {
             Name = _name;

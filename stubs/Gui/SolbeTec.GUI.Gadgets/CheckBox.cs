@@ -9,6 +9,8 @@ namespace SolbeTec.GUI.Gadgets
         public bool Checked { get; set; }
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
+        /// <summary>The gadget that shows the label.</summary>
+        public Label LabelGadget { get; } = new Label();
 
         public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
 

@@ -24,7 +24,6 @@ namespace SolbeTec.GUI.Gadgets
         public bool AutoHeight { get; set; }
         public string DropDownSelectorStyle { get; set; }
         public Image DropDownSelectorIcon { get; } = new Image();
-        public bool Deactivated { get; set; }
 
         public WeakEvent<ComboBoxSelectionChange> OnSelectionChange { get; } = new WeakEvent<ComboBoxSelectionChange>();
 

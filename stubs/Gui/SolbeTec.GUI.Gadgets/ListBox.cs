@@ -61,6 +61,16 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
+        /// <summary>Adds an item (a label with the member's name) for each member of the enum, in order.</summary>
+        public void AddEnumList(Type _enum)
+        {
+            foreach (var name in Enum.GetNames(_enum))
+                AddListItem(new Label(name));
+        }
+
+        /// <summary>The index of the item gadget, or -1.</summary>
+        public int GetListItemIndex(GUIBase _item) => Items.IndexOf(_item);
+
         public void SelectListItem(int _index, bool _scrollTo = false)
         {
             SelectedItems.Clear();

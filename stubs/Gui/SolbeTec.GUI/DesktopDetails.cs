@@ -12,6 +12,8 @@ namespace SolbeTec.GUI
     {
         public MenuBar MasterMenuBar { get; set; }
         public DesktopChrome Chrome { get; set; }
+        /// <summary>The tool bar at the top of the desktop's window.</summary>
+        public GUIBase MasterToolBar { get; set; }
 
         public bool HasChrome() => MasterMenuBar != null;
     }

@@ -75,7 +75,15 @@ namespace SolbeTec.GUI
         public Colour ContentColour { get; set; }
         public Colour MarginColour { get; set; }
         public eGUIFlags GUIFlags { get; set; }
-        public eSysFlags SysFlags { get; set; }
+        /// <summary>The state flags; Enabled while the gadget takes input (enabled, not greyed out or hidden).</summary>
+        public eSysFlags SysFlags
+        {
+            get => m_sysFlags | (Enabled && !Deactivated && !RequestDisabled ? eSysFlags.Enabled : eSysFlags.None);
+            set => m_sysFlags = value & ~eSysFlags.Enabled;
+        }
+        private eSysFlags m_sysFlags;
+        /// <summary>Shown greyed out: takes no input.</summary>
+        public bool Deactivated { get; set; }
         public bool AcceptsFlow { get; set; }
         public bool OverridesFlowKey { get; set; }
         public bool HandleMouseEvents { get; set; } = true;
@@ -130,6 +138,7 @@ namespace SolbeTec.GUI
         public WeakEvent<MouseEvent> OnEnter { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnLeave { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<RenderEvent> OnRender { get; } = new WeakEvent<RenderEvent>();
+        public WeakEvent<RenderEvent> OnPreRender { get; } = new WeakEvent<RenderEvent>();
         public WeakEvent<RenderEvent> OnClientRender { get; } = new WeakEvent<RenderEvent>();
         public WeakEvent<RenderEvent> OnPostClientRender { get; } = new WeakEvent<RenderEvent>();
         public WeakEvent<RenderEvent> OnPostRender { get; } = new WeakEvent<RenderEvent>();
@@ -147,6 +156,20 @@ namespace SolbeTec.GUI
         }
 
         public void DirtyLayout() => RequireRender = true;
+
+        /// <summary>A layout pass over the area given (headless, one the code asks for): raises OnLayoutUpdate.</summary>
+        public void UpdateLayout(bool _updated, bool _force, rect _contentArea, rect _clipArea, rect _parentArea, float _scale, float _x, float _y)
+        {
+            OnLayoutUpdate.Throw(_updated, _contentArea, _clipArea);
+        }
+
+        /// <summary>Adds to _found every gadget of the type below this one (children first, then deeper when _recursive).</summary>
+        public void FindGadgets(Type _type, List<GUIBase> _found, bool _recursive, bool _a = false, bool _b = false)
+        {
+            foreach (var child in _recursive ? Descendants() : Gadgets)
+                if (_type.IsInstanceOfType(child))
+                    _found.Add(child);
+        }
 
         public void DirtyChildLayout() => ChildLayoutDirty = true;
 
@@ -256,6 +279,11 @@ namespace SolbeTec.GUI
                     yield return below;
             }
         }
+
+        /// <summary>The mouse pointer moves onto the gadget (OnEnter) or off it (OnLeave).</summary>
+        public void MouseEnter() => OnEnter.Throw(0f, 0f, eMouseButtons.None);
+
+        public void MouseLeave() => OnLeave.Throw(0f, 0f, eMouseButtons.None);
 
         /// <summary>A mouse press on the gadget, as the user's click raises it.</summary>
         public virtual void MouseDown(eMouseButtons _buttons = eMouseButtons.Left)

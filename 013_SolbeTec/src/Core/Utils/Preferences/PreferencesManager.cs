@@ -108,6 +108,13 @@ namespace SolbeTec.Core.Utils.Preferences
 		{
 			if (!ms_classes.Contains(_type))
 				ms_classes.Add(_type);
+			// The values a new one holds are its preferences' defaults.
+			if (_type.GetConstructor(Type.EmptyTypes) is { } constructor)
+			{
+				object defaults = constructor.Invoke(null);
+				foreach (var (property, key) in PreferenceProperties(_type, null))
+					Register(key, property.GetValue(defaults));
+			}
 		}
 
 		public static IReadOnlyList<Type> RegisteredClasses => ms_classes;
@@ -169,6 +176,6 @@ namespace SolbeTec.Core.Utils.Preferences
 		}
 
 		/// <summary>Writes the preferences to their file (the folder given is where the user's preferences are kept).</summary>
-		public static void Save(string _folder, bool _immediate) => Save(_immediate);
+		public static void Save(string _folder, bool _immediate = true) => Save(_immediate);
 	}
 }
