@@ -105,6 +105,8 @@ namespace SolbeTec
             MacroExpansion.SetMacro("my_template_projects_directory", MyTemplateProjectsFolder);
             Directory.CreateDirectory(MyTemplateProjectsFolder);
             RecentProjects.Load(UserFolder);
+            // Undo and redo act on the editor the user is in.
+            SolbeTec.GUI.WindowManager.OnFocusChange.DoEveryTime(UndoManager.FocusChanged);
         }
 
         private static readonly object ms_saveLock = new object();

@@ -2188,6 +2188,11 @@ namespace SolbeTec.Resources
                                     MessageIO.ShowDebugInfo("No parent for " + res.name);
                                 }
                             }
+                            // A parent set while loading (its child not active yet) does not list the child: it does
+                            // now, so the project's folders hold their resources.
+                            foreach (ResourceBase res in this.GetProjectResources(ContainerSorting.None, false).Concat(Folders))
+                                if (res.parent != null && !res.parent.references.Contains(res))
+                                    res.parent.AddReference(res);
                             _onUpdate?.Invoke(this, 1.0f);
                             _onSuccess?.Invoke(this);
                             mLoadSaveState = ProjectLoadSaveState.Stopped;

@@ -46,6 +46,9 @@ namespace SolbeTec.User
                 _window?.OnDestroyed.DoOnce(_g => ms_entries.RemoveAll(_e => _e.Window == _g));
             }
 
+            /// <summary>The module that registered the window (null when none did).</summary>
+            public static object GetOwner(GUIBase _window) => ms_entries.FirstOrDefault(_e => _e.Window == _window)?.Owner;
+
             /// <summary>The folder of the project's layout in the user folder (one per project file).</summary>
             public static string GetLayoutDirectory(string _projectFile)
             {

@@ -43,6 +43,22 @@ namespace SolbeTec.Core.Utils
             }
         }
 
+        /// <summary>
+        /// The focus moved: the editor whose window now has it (the module its project layout entry names) becomes the
+        /// context; a window of no editor leaves the context as it is.
+        /// </summary>
+        public static void FocusChanged(GUI.GUIBase _activeGadget, GUI.GUIBase _activeWindow)
+        {
+            for (var gadget = _activeGadget ?? _activeWindow; gadget != null; gadget = gadget.Parent)
+            {
+                if (User.UserPrefs.ProjectLayout.GetOwner(gadget) is IResourceEditor editor)
+                {
+                    SetContext(editor);
+                    return;
+                }
+            }
+        }
+
         public static void RegisterContextFreeModule(object _module)
         {
             ms_contextFree.RemoveAll(_r => !_r.IsAlive);
