@@ -107,6 +107,7 @@ namespace SolbeTec
             RecentProjects.Load(UserFolder);
             // Undo and redo act on the editor the user is in.
             SolbeTec.GUI.WindowManager.OnFocusChange.DoEveryTime(UndoManager.FocusChanged);
+            SolbeTec.GUI.WindowManager.OnPreProcess.DoEveryTime(FrameStarted);
         }
 
         private static readonly object ms_saveLock = new object();

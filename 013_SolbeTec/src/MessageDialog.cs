@@ -17,6 +17,12 @@ namespace SolbeTec
 		{
 			return Show(_caption, _message, _args);
 		}
+
+		/// <summary>A warning (its arguments may be null) as a window of the desktop given; it closes with its OK button.</summary>
+		public static MessageDialog ShowWarning(string _caption, string _message, string[] _args, bool _localised, System.Action _onClose, int _desktop)
+		{
+			return Show(_caption, _message, _args ?? System.Array.Empty<string>());
+		}
 	}
 
 	/// <summary>

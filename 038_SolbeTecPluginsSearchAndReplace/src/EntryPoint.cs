@@ -26,6 +26,13 @@ public sealed class EntryPoint : CorePlugins.IPlugin
                 "Open the search dialog", 
                 "create", 
                 typeof(SearchReplaceDialog)));
+        pluginCommands.Add(
+            new PluginFunction(
+                "yy_open_search_output_panel",
+                "open_search_output_panel",
+                "Open the search output panel",
+                "create",
+                typeof(SearchOutputWindow)));
 
         var ff = new SolbeTec.Plugins.Attributes.Function("yy_search_replace_clear_layout", "close_project_layout",
             "Clear Last Position if Search Window closed", "function");

@@ -352,7 +352,7 @@ namespace SolbeTec.Plugins.SearchAndReplace
                         }); 
                     });
 
-                    WeakEventLazy<KeyUpCallback> OnKeyUp = m_SearchTextbox.OnKeyUp;
+                    WeakEvent<KeyUpEvent> OnKeyUp = m_SearchTextbox.OnKeyUp;
                     OnKeyUp.DoEveryTime((_key, _scanCode) =>
                     {
                         // Any keypress in the search box clears the remembered string. The next
@@ -370,8 +370,8 @@ namespace SolbeTec.Plugins.SearchAndReplace
                     // Initial position
                     if (m_lastPosition != null)
                     {
-                        m_Window.Left = new GUIMeasurement(m_lastPosition.x, eGUIMeasurementMode.PIXELS);
-                        m_Window.Top = new GUIMeasurement(m_lastPosition.y, eGUIMeasurementMode.PIXELS);
+                        m_Window.Left = new GUIMeasurement(m_lastPosition.x, eGUIMeasurementMode.Pixels);
+                        m_Window.Top = new GUIMeasurement(m_lastPosition.y, eGUIMeasurementMode.Pixels);
                     }
 
                     m_Window.OnCloseBegin.DoEveryTime(() =>
@@ -419,7 +419,7 @@ namespace SolbeTec.Plugins.SearchAndReplace
         {
             if (action == null)
             {
-                Log.WriteLine(eLog.ERROR, $"Error registering shortcut '{hotkeyName}' in {nameof(SearchReplaceDialog)} - Action is required");
+                Log.WriteLine(eLog.Error, $"Error registering shortcut '{hotkeyName}' in {nameof(SearchReplaceDialog)} - Action is required");
                 return null;
             }
             var shortcut = new ModuleShortcut(hotkeyName, action, this);
@@ -437,7 +437,7 @@ namespace SolbeTec.Plugins.SearchAndReplace
                     bool removed = KeyboardShortcutManager.UnregisterShortcut(shortcut);
                     if (!removed)
                     {
-                        Log.WriteLine(eLog.ERROR, "Error removing shortcut from SearchReplaceDialog");
+                        Log.WriteLine(eLog.Error, "Error removing shortcut from SearchReplaceDialog");
                     }
                 }
             }
@@ -449,7 +449,7 @@ namespace SolbeTec.Plugins.SearchAndReplace
         {
             if (m_Window != null && !m_Window.Destroyed)
             {
-                m_Window.Close(eWindowCloseReason.CLOSE_BUTTON);
+                m_Window.Close(eWindowCloseReason.UserAction);
             }
         }
 
@@ -902,7 +902,7 @@ namespace SolbeTec.Plugins.SearchAndReplace
             m_SearchTextbox.SelectAll();
             ConfirmDialog.ConfirmDialogResult confirm = (_dialogResult) =>
             {
-                if (_dialogResult == ConfirmDialog.eResult.YES)
+                if (_dialogResult == ConfirmDialog.eResult.Yes)
                 {
                     // An empty search term is ignored even after the user confirms.
                     if (string.IsNullOrEmpty(m_SearchTextbox.Text)) //If search text is empty.. skip it
@@ -1042,18 +1042,18 @@ namespace SolbeTec.Plugins.SearchAndReplace
                     {
                         // A non-empty match is selected in full with the cursor at its end. An
                         // empty match only places the cursor.
-                        panel.Cursor.Set(item.lineNum, item.charNum + item.matched.Length, eCursorMode.Highlight);
+                        panel.Cursor.Set(item.lineNum, item.charNum + item.matched.Length, eCursorMode.Line);
                         panel.Selection.Set(item.lineNum, item.charNum, item.charNum + item.matched.Length);
                     }
                     else
                     {
-                        panel.Cursor.Set(item.lineNum, item.charNum, eCursorMode.Highlight);
+                        panel.Cursor.Set(item.lineNum, item.charNum, eCursorMode.Line);
                     }
                     // Scrolling and focus wait until after layout so that the panel being opened
                     // has its size when it scrolls.
                     WindowManager.OnPostLayout.DoOnce(() =>
                     {
-                        panel.Cursor.ScrollToCursor(eCursorMoveType.SkipSelection);
+                        panel.Cursor.ScrollToCursor(eCursorMoveType.Default);
                         //Focus in sync with scroll to handle clicks after results outside onscreen results
                         IDE.WindowManager.SetFocus(panel, true);
                     });
@@ -1072,7 +1072,7 @@ namespace SolbeTec.Plugins.SearchAndReplace
                         edit.End();
 
                         panel.Selection.Set(lineNum, start, start + replace.Length);
-                        panel.Cursor.Set(lineNum, start + replace.Length, eCursorMode.Highlight);
+                        panel.Cursor.Set(lineNum, start + replace.Length, eCursorMode.Line);
 
                         List<SearchReplace.Replace> replaced = new List<SearchReplace.Replace>();
                         foreach (var it in m_SearchList[m_CurrentFile])
@@ -1237,7 +1237,7 @@ namespace SolbeTec.Plugins.SearchAndReplace
         {
             ConfirmDialog.ConfirmDialogResult confirm = (_result) =>
             {
-                if (_result == ConfirmDialog.eResult.YES)
+                if (_result == ConfirmDialog.eResult.Yes)
                 {
                     if (_isNext)
                     {
@@ -1428,7 +1428,7 @@ namespace SolbeTec.Plugins.SearchAndReplace
         {
             if (m_Window != null)
             {
-                m_Window.Close(eWindowCloseReason.CLOSE_BUTTON);
+                m_Window.Close(eWindowCloseReason.UserAction);
                 // Clearing the saved position makes the next open use the layout default.
                 m_lastPosition = null;
                 PluginManager.ResourceEditorManager.DeactivateModule(this.GetType(), this);

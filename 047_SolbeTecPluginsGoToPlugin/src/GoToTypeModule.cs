@@ -37,7 +37,7 @@ namespace SolbeTec.Plugins.GoToPlugin
         static readonly List<GoToResult> m_searchResults = new List<GoToResult>(64);
 
         List<GoToResult> m_listBoxResults;
-        static point? m_lastLocation = null;
+        static point m_lastLocation = null;
 
         static Window m_window;
 
@@ -110,8 +110,8 @@ namespace SolbeTec.Plugins.GoToPlugin
             }
             else
             {
-                m_window.Left = new GUIMeasurement(m_lastLocation.Value.x, eGUIMeasurementMode.Pixels);
-                m_window.Top = new GUIMeasurement(m_lastLocation.Value.y, eGUIMeasurementMode.Pixels);
+                m_window.Left = new GUIMeasurement(m_lastLocation.x, eGUIMeasurementMode.Pixels);
+                m_window.Top = new GUIMeasurement(m_lastLocation.y, eGUIMeasurementMode.Pixels);
             }
 
             _ide.WindowManager.AddWindow(m_window, false, false);

@@ -15,7 +15,7 @@ using SolbeTec.GUI.Gadgets.Inspector;
 using SolbeTec.GUI.Styles;
 using SolbeTec.Inspector;
 using SolbeTec.Resources;
-using SolbeTec.User.UserPrefs;
+using static SolbeTec.User.UserPrefs;
 using SolbeTec.Utils;
 
 namespace SolbeTec.Plugins.Inspector
@@ -583,7 +583,7 @@ namespace SolbeTec.Plugins.Inspector
                     }
                     else if (obj is ResourceBase res)
                     {
-                        if (res.State != ResourceState.Normal)
+                        if (res.State != ResourceState.Active)
                         {
                             obj = null;
                         }
@@ -1797,11 +1797,11 @@ namespace SolbeTec.Plugins.Inspector
 
             m_searchbox.OnKeyDown.DoEveryTime((_key, _scanCode, _modifiers, _repeat) =>
             {
-                if (_key == Key.DPAD_UP)
+                if (_key == Key.Up)
                 {
                     SearchNextPrev(false);
                 }
-                else if (_key == Key.DPAD_DOWN)
+                else if (_key == Key.Down)
                 {
                     SearchNextPrev(true);
                 }

@@ -9,5 +9,13 @@ namespace SolbeTec.Resources
         public static bool Active { get; private set; } = true;
 
         public static void SetActive(bool _active) => Active = _active;
+
+        /// <summary>
+        /// The code of the files changed on disk (a replace in them): the older editor's symbols of them are read again.
+        /// That editor is not in this tree, so while the code editor is the IDE's there is nothing to read them for.
+        /// </summary>
+        public static void ReparseAll(System.Collections.Generic.List<string> _files)
+        {
+        }
     }
 }

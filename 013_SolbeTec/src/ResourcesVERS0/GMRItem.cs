@@ -25,6 +25,9 @@ namespace SolbeTec.Resources
             get { return OwnerLayer?.OwnerRoom; }
         }
 
+        /// <summary>The UI room the item is in (null when it is in a room).</summary>
+        public GMRoomUI OwnerRoomUI => OwnerResource as GMRoomUI;
+
         /// <summary>The room (or UI room) the item is in: the first room up its parents.</summary>
         public ResourceBase OwnerResource
         {

@@ -7,6 +7,18 @@ namespace SolbeTec.Resources
     public class GMRUIContainer : ResourceBase
     {
         public ResourceList<ResourceBase> children { get; set; } = new();
+
+        /// <summary>The UI room the container is in (null for the UI room itself).</summary>
+        public GMRoomUI OwnerRoomUI
+        {
+            get
+            {
+                for (var p = parent; p != null; p = p.parent)
+                    if (p is GMRoomUI room)
+                        return room;
+                return null;
+            }
+        }
     }
 
     /// <summary>A UI room (folder "roomui"): a container of instances with creation code.</summary>

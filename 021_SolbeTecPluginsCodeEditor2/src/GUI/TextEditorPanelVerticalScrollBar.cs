@@ -667,9 +667,9 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			
 			if (isPreviewActive)
 			{
-				point? tooltipPos = GetPreviewWindowPos();
+				point tooltipPos = GetPreviewWindowPos();
 				if (tooltipPos != null)
-					previewWindow.SetPosition(tooltipPos.Value);
+					previewWindow.SetPosition(tooltipPos);
 			}
 		}
 
@@ -788,7 +788,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			Scene.DrawBox(_contentarea.x, _contentarea.y, _contentarea.w, _contentarea.h, Colour.Gray, null, 1);
 		}
 
-		point? GetPreviewWindowPos(int _desktopId = -1)
+		point GetPreviewWindowPos(int _desktopId = -1)
 		{
 			TabItem focusTab;
 			if (_desktopId != -1)
@@ -824,9 +824,9 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 				return;
 
 			int deskId = SolbeTec.GUI.WindowManager.MouseOverDesktopID;
-			point? tooltipPos = GetPreviewWindowPos(deskId);
+			point tooltipPos = GetPreviewWindowPos(deskId);
 			if (tooltipPos != null)
-				previewWindow.ActivateAt(tooltipPos.Value, null, false, false, deskId, false);
+				previewWindow.ActivateAt(tooltipPos, null, false, false, deskId, false);
 			
 			isPreviewActive = true;
 		}

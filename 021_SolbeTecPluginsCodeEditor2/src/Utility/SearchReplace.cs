@@ -89,6 +89,9 @@ namespace SolbeTec.Utils
             public int DnDArgIndex;
             public object DocView;
 
+            /// <summary>A hit in visual (drag and drop) code: only its own editor replaces it.</summary>
+            public bool isReadOnly => isDnd;
+
             public Result Copy() => (Result)MemberwiseClone();
 
             public override string ToString() => $"{script}({lineNum + 1},{charNum + 1}): {context}";
@@ -109,6 +112,8 @@ namespace SolbeTec.Utils
             public string matched;
             public string context;
             public string DndHash;
+            /// <summary>The match's place in the whole text (characters from its start).</summary>
+            public int bufferPos;
         }
 
         public class SearchParams
@@ -355,10 +360,13 @@ namespace SolbeTec.Utils
 
             var regex = new Regex(GetRegexPattern(_search, _wholeWord), _caseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase);
             var lines = SplitLines(_text);
+            int lineStart = 0;
+            int newline = _text.Contains("\r\n") ? 2 : 1;
             for (int i = 0; i < lines.Count; i++)
             {
                 foreach (Match match in regex.Matches(lines[i]))
-                    found.Add(new Occurrence { lineNum = i, charNum = match.Index, matched = match.Value, context = lines[i] });
+                    found.Add(new Occurrence { lineNum = i, charNum = match.Index, matched = match.Value, context = lines[i], bufferPos = lineStart + match.Index });
+                lineStart += lines[i].Length + newline;
             }
             return found;
         }
@@ -386,27 +394,21 @@ namespace SolbeTec.Utils
         }
 
         /// <summary>
-        /// The line trimmed for a result list: leading white space removed and long lines cut around the match;
-        /// _charNum becomes the match's column in what is returned.
+        /// The line trimmed for a result list: leading white space removed and long lines cut around the match. _charNum
+        /// stays the match's column in the line (where the editor puts the cursor and a replace goes).
         /// </summary>
         public static string GetSensibleContext(string _line, ref int _charNum, int _length)
         {
             const int Around = 40;
             _line ??= string.Empty;
-            int trimmed = _line.Length - _line.TrimStart().Length;
-            if (trimmed > _charNum)
-                trimmed = _charNum;
-            var context = _line.Substring(trimmed).TrimEnd();
-            _charNum -= trimmed;
-
-            if (context.Length > 2 * Around + _length)
+            int start = Math.Min(_line.Length - _line.TrimStart().Length, Math.Max(0, _charNum));
+            int end = _line.TrimEnd().Length;
+            if (end - start > 2 * Around + _length)
             {
-                int start = Math.Max(0, _charNum - Around);
-                int end = Math.Min(context.Length, _charNum + _length + Around);
-                context = context.Substring(start, end - start);
-                _charNum -= start;
+                start = Math.Max(start, _charNum - Around);
+                end = Math.Min(end, _charNum + _length + Around);
             }
-            return context;
+            return end > start ? _line.Substring(start, end - start) : string.Empty;
         }
 
         /// <summary>Opens the result's code in the editor of its resource, at the result.</summary>

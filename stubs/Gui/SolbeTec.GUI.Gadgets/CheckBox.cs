@@ -1,9 +1,11 @@
 // Stands in for the GUI toolkit's check box (SolbeTec.GUI.Gadgets.CheckBox): Tick flips it as the
-// user's click does and raises OnValueChanged with the new state ("True"/"False").
+// user's click does and raises OnUpdated with the new state and OnValueChanged with it as text ("True"/"False").
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
+    public delegate void CheckChanged(bool _checked);
+
     public class CheckBox : GUIBase
     {
         public bool Checked { get; set; }
@@ -12,6 +14,7 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>The gadget that shows the label.</summary>
         public Label LabelGadget { get; } = new Label();
 
+        public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
         public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
 
         public override string DisplayText => (Checked ? "[x] " : "[ ] ") + (LocalisedLabel != null ? Language.GetString(LocalisedLabel) : Label);
@@ -24,6 +27,7 @@ namespace SolbeTec.GUI.Gadgets
         public void Tick()
         {
             Checked = !Checked;
+            OnUpdated.Throw(Checked);
             OnValueChanged.Throw(Checked.ToString());
         }
     }

@@ -41,6 +41,17 @@ namespace SolbeTec.GUI.Gadgets
 
         public void RemoveAllItems(bool _destroy) => SelectionListBox.RemoveAllListItems(_destroy);
 
+        /// <summary>Its items are check boxes the user ticks (several at once) rather than picks.</summary>
+        public bool IsFlagMode { get; set; }
+
+        /// <summary>A text box a layout puts in the combo box is the box the user types in (its display gadget).</summary>
+        public override void AddGadget(GUIBase _gadget)
+        {
+            if (DisplayGadget == null && _gadget is TextBox)
+                DisplayGadget = _gadget;
+            base.AddGadget(_gadget);
+        }
+
         public void SetDisplayGadget(GUIBase _gadget)
         {
             if (DisplayGadget != null)

@@ -64,6 +64,9 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>Adds the gadget in the cell (row, column), spanning the rows and columns.</summary>
         public void AddGadget(GUIBase _gadget, int _row, int _column, int _rows, int _columns) => AddChildGadget(_gadget, _row, _column, _rows, _columns);
 
+        /// <summary>Adds the gadget in the cell (row, column), spanning the rows.</summary>
+        public void AddChildGadget(GUIBase _gadget, int _row, int _column, int _rows) => AddChildGadget(_gadget, _row, _column, _rows, 1);
+
         public void AddChildGadget(GUIBase _gadget, int _row, int _column, int _rows, int _columns)
         {
             AddChildGadget(_gadget, _row, _column);

@@ -3,6 +3,9 @@ namespace SolbeTec.GUI.Gadgets
 {
     public class MenuEntry : Button
     {
+        /// <summary>The check box of a check box entry (null for others).</summary>
+        public CheckBox CheckBox { get; set; }
+
         public MenuEntry()
         {
         }

@@ -17,6 +17,10 @@ namespace SolbeTec.GUI.Gadgets
 
         public WeakEvent<TextChanged> OnTextChanged { get; } = new WeakEvent<TextChanged>();
         public WeakEvent<TextChanged> OnInputComplete { get; } = new WeakEvent<TextChanged>();
+        /// <summary>Raised once the user stopped typing (headless: after each text typed).</summary>
+        public WeakEvent<TextChanged> OnDelayedTextChanged { get; } = new WeakEvent<TextChanged>();
+        /// <summary>Where the text starts in the box (kept).</summary>
+        public GUIMeasurement TextHorizontalOffset { get; set; } = GUIMeasurement.NativePixels(0);
 
         public TextBox()
         {
@@ -36,6 +40,12 @@ namespace SolbeTec.GUI.Gadgets
         public int SelectionLength { get; private set; }
         public int CursorPosition { get; private set; }
 
+        /// <summary>Escape empties the box.</summary>
+        public bool EscapeClearText { get; set; }
+
+        /// <summary>The part of the text selected.</summary>
+        public string GetSelectedText() => SelectionLength <= 0 ? string.Empty : Text.Substring(SelectionStart, Math.Min(SelectionLength, Text.Length - SelectionStart));
+
         public void SelectAll()
         {
             SelectionStart = 0;
@@ -48,6 +58,7 @@ namespace SolbeTec.GUI.Gadgets
         {
             Text = _text;
             OnTextChanged.Throw(Text);
+            OnDelayedTextChanged.Throw(Text);
             OnInputComplete.Throw(Text);
         }
     }

@@ -7,6 +7,10 @@ namespace SolbeTec.GUI.Styles
     {
         None,
         Default,
+        /// <summary>Read from the instance's own style only.</summary>
+        InstanceOnly,
+        /// <summary>A list value that a style sets or adds to.</summary>
+        SetOrAppend,
     }
 
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Class)]

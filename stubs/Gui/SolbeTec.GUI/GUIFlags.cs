@@ -78,6 +78,10 @@ namespace SolbeTec.GUI
         CloseButton = 1 << 2,
         CloseOnFocusLost = 1 << 3,
         ModalWindow = 1 << 4,
+        Sizeable = 1 << 5,
+        DockingTabs = 1 << 6,
+        TitleBar = 1 << 7,
+        TitleBarShowMinimise = 1 << 8,
     }
 
     [Flags]

@@ -4,7 +4,7 @@ using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI
 {
-    public class GadgetLayout
+    public class GadgetLayout : GUILayout
     {
         private readonly GUIBase m_gadget;
 
@@ -22,7 +22,7 @@ namespace SolbeTec.GUI
 
         public rect GetRelativeAreaRect(int _index) => m_gadget.RelativeContentRect;
 
-        public void ConvertScreenPositionToRelative(float _x, float _y, out float _rx, out float _ry)
+        public override void ConvertScreenPositionToRelative(float _x, float _y, out float _rx, out float _ry)
         {
             _rx = _x - m_gadget.AbsoluteContentRect.x;
             _ry = _y - m_gadget.AbsoluteContentRect.y;

@@ -23,6 +23,12 @@ namespace SolbeTec.GUI
         public eWindowFlags WindowFlags { get; set; }
         /// <summary>The button Enter clicks.</summary>
         public string AcceptButtonID { get; set; }
+        /// <summary>The localised title's arguments.</summary>
+        public string[] LocaliseArgs { get; set; }
+        /// <summary>The localisation key of the title of the dock tab the window is docked in.</summary>
+        public string DockTitle { get; set; }
+        /// <summary>Docked in a dock's tab.</summary>
+        public bool Docked { get; set; }
 
         public Window()
         {

@@ -45,6 +45,16 @@ namespace SolbeTec.GUI
         /// <summary>The gadget with the keyboard focus (it gets the keys the user types).</summary>
         public GUIBase ActiveGadget { get; private set; }
 
+        private readonly Dictionary<eDockContainerType, DockContainer> m_docks = new();
+
+        /// <summary>The dock on the side of the desktop (-1: the main one).</summary>
+        public DockContainer GetDock(eDockContainerType _type, int _desktop = -1)
+        {
+            if (!m_docks.TryGetValue(_type, out var dock))
+                m_docks[_type] = dock = new DockContainer(_type);
+            return dock;
+        }
+
         /// <summary>The mouse and the desktop window, headless: the mouse rests at the origin, nothing is pressed.</summary>
         public static int MouseX => DesktopManager.MouseX;
         public static int MouseY => DesktopManager.MouseY;
@@ -179,6 +189,11 @@ namespace SolbeTec.GUI
             previous?.OnFocus.Throw(false);
             _gadget?.OnFocus.Throw(true);
             OnFocusChange.Throw(_gadget, ActiveWindow);
+        }
+
+        /// <summary>Scrolls the desktop to show the gadget (headless, every gadget shows).</summary>
+        public void PanToGadget(GUIBase _gadget)
+        {
         }
 
         /// <summary>Moves the keyboard's focus to the gadget (as the arrow keys do).</summary>

@@ -12,5 +12,7 @@ namespace SolbeTec.GUI
         OK,
         Cancel,
         UserAction,
+        /// <summary>Closed whatever it holds (the project closing).</summary>
+        Forced,
     }
 }

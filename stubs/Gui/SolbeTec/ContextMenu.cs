@@ -67,6 +67,29 @@ namespace SolbeTec
 
         public ContextMenu AddLocalisedSubMenu(string _key) => AddSubMenu(Language.GetString(_key));
 
+        /// <summary>An entry (its caption a localisation key) that opens the menu given.</summary>
+        public MenuEntry AddLocalisedSubMenuEntry(string _key, ContextMenu _subMenu)
+        {
+            var entry = new MenuEntry(_key) { LocalisedLabel = _key };
+            entry.OnButtonClick.DoEveryTime(() => _subMenu.ActivateMenuAtGadgetPos(entry, false));
+            AddGadget(entry);
+            return entry;
+        }
+
+        /// <summary>An entry with a check box (its caption a localisation key): choosing it ticks or unticks the box.</summary>
+        public MenuEntry AddLocalisedCheckBoxEntry(string _key, bool _checked, Action<bool> _onChange)
+        {
+            var check = new CheckBox { LocalisedLabel = _key, Checked = _checked };
+            var entry = AddLocalisedEntry(_key, () =>
+            {
+                check.Checked = !check.Checked;
+                _onChange?.Invoke(check.Checked);
+            });
+            entry.CheckBox = check;
+            entry.AddGadget(check);
+            return entry;
+        }
+
         public HorizontalSeparator AddSeparator()
         {
             var separator = new HorizontalSeparator();

@@ -20,6 +20,9 @@ namespace SolbeTec.Core.Utils
         /// <summary>Raised when a language is made current.</summary>
         public static WeakEvent<EmptyCallback> OnLanguageUpdated { get; } = new WeakEvent<EmptyCallback>();
 
+        /// <summary>Raised with the language made current (after OnLanguageUpdated).</summary>
+        public static WeakEvent<Action<string>> OnLanguageChanged { get; } = new WeakEvent<Action<string>>();
+
         /// <summary>
         /// The culture dates and numbers are shown in: the United States' when the user's "US customs" setting is on,
         /// else the machine's.
@@ -95,6 +98,7 @@ namespace SolbeTec.Core.Utils
                         ms_strings[pair.Key] = pair.Value;
             }
             OnLanguageUpdated.Throw();
+            OnLanguageChanged.Throw(_language);
         }
 
         /// <summary>Whether the current language holds a string for the key.</summary>

@@ -1,10 +1,14 @@
 namespace SolbeTec.Core.Utils
 {
-    /// <summary>A 2D point of a curve (control point or computed point).</summary>
-    public struct point
+    /// <summary>A 2D point: of a curve (control point or computed point), or a place kept (null while none is).</summary>
+    public class point
     {
         public float x;
         public float y;
+
+        public point()
+        {
+        }
 
         public point(float _x, float _y)
         {
@@ -14,7 +18,7 @@ namespace SolbeTec.Core.Utils
 
         public static point operator *(double _s, point _p) => new point((float)(_s * _p.x), (float)(_s * _p.y));
         public static point operator +(point _a, point _b) => new point(_a.x + _b.x, _a.y + _b.y);
-        public static bool operator ==(point _a, point _b) => _a.x == _b.x && _a.y == _b.y;
+        public static bool operator ==(point _a, point _b) => _a is null ? _b is null : _b is not null && _a.x == _b.x && _a.y == _b.y;
         public static bool operator !=(point _a, point _b) => !(_a == _b);
         public override bool Equals(object _o) => _o is point p && p == this;
         public override int GetHashCode() => (x, y).GetHashCode();

@@ -1,0 +1,92 @@
+// Stands in for the GUI toolkit's docks (SolbeTec.GUI): the window manager's dock on each side of the desktop, whose
+// tabs hold docked windows; headless, a tab is its name and title and the window docked in it.
+namespace SolbeTec.GUI
+{
+    public enum eDockContainerType
+    {
+        Left,
+        Right,
+        Top,
+        Bottom,
+        /// <summary>The main dock (the output tabs under the workspace).</summary>
+        Main,
+        /// <summary>The debugger's panels.</summary>
+        DEBUG_PANELS,
+        DockLeftPane,
+        DockBottomPane,
+        /// <summary>No dock (a window that docks where it likes).</summary>
+        DockInvalid,
+    }
+
+    /// <summary>How far a dock is open.</summary>
+    public enum eDockState
+    {
+        Hidden,
+        PartiallyDocked,
+        Docked,
+    }
+
+    /// <summary>A dock as its users hold it: its tabs and the windows docked in them.</summary>
+    public interface IDockContainer
+    {
+        int FindDockTab(string _name);
+
+        int CreateTab(string _title, string _name);
+
+        void RenameDockTab(int _index, string _title);
+
+        string GetTabTitle(int _index);
+
+        void DockGadget(GUIBase _gadget, int _index, bool _animate = true);
+
+        void DockGadget(GUIBase _gadget, int _index, bool _animate, int _position);
+
+        void DockGadget(GUIBase _gadget, int _index, bool _animate, int _position, bool _activate);
+
+        eDockState DockState { get; }
+    }
+
+    public class DockContainer : IDockContainer
+    {
+        private readonly List<(string Name, string Title, GUIBase Gadget)> m_tabs = new();
+
+        public eDockContainerType Type { get; }
+
+        /// <summary>Headless, every dock is open.</summary>
+        public eDockState DockState => eDockState.Docked;
+
+        public DockContainer(eDockContainerType _type)
+        {
+            Type = _type;
+        }
+
+        /// <summary>The tab's index by its name, or -1.</summary>
+        public int FindDockTab(string _name) => m_tabs.FindIndex(_t => _t.Name == _name);
+
+        /// <summary>Adds a tab; returns its index.</summary>
+        public int CreateTab(string _title, string _name)
+        {
+            m_tabs.Add((_name, _title, null));
+            return m_tabs.Count - 1;
+        }
+
+        public void RenameDockTab(int _index, string _title) => m_tabs[_index] = (m_tabs[_index].Name, _title, m_tabs[_index].Gadget);
+
+        public string GetTabTitle(int _index) => m_tabs[_index].Title;
+
+        /// <summary>Docks the window in the tab (_position: where among the tab's windows; one a tab here).</summary>
+        public void DockGadget(GUIBase _gadget, int _index, bool _animate, int _position) => DockGadget(_gadget, _index, _animate);
+
+        /// <summary>Docks the window in the tab (a new tab for -1), showing it when _activate.</summary>
+        public void DockGadget(GUIBase _gadget, int _index, bool _animate, int _position, bool _activate) =>
+            DockGadget(_gadget, _index < 0 ? CreateTab(null, null) : _index, _animate);
+
+        /// <summary>Docks the window in the tab (the window stays listed by the window manager).</summary>
+        public void DockGadget(GUIBase _gadget, int _index, bool _animate = true)
+        {
+            m_tabs[_index] = (m_tabs[_index].Name, m_tabs[_index].Title, _gadget);
+            if (_gadget is Window window)
+                window.Docked = true;
+        }
+    }
+}
