@@ -56,7 +56,7 @@ namespace SolbeTec.Plugins.SettingsEditor
 			// the two features is enabled.
 			if (pref.Attributes.full_name.StartsWith("game.OperaGX.Mod."))
 			{
-				if (Platform.OSType != PlatformType.OSX)
+				if (Platform.OSType != eOSType.Mac)
 					return true;
 				if (!IDE.IsFeatureEnabled("gx_mod_wallpaper") 
 				 && !IDE.IsFeatureEnabled("gx_mod_gamestrip"))

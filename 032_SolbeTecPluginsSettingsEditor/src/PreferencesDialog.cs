@@ -36,7 +36,7 @@ namespace SolbeTec.Plugins.SettingsEditor
 
 		protected void PreferencesDialog_OnMouseUp(float _mousex, float _mousey, eMouseButtons _buttons)
 		{
-			if ((_buttons & eMouseButtons.eMouseButton_Left) == 0)
+			if ((_buttons & eMouseButtons.Left) == 0)
 			{ // mouse released
 				// Only a drag that ends on a top-level window is pulled back on screen.
 				GUIBase dragGadget = m_settingsTree.m_window.WindowTitleBar.DragGadget;

@@ -1,4 +1,5 @@
 using Core.CoreOS.FileAPI;
+using CorePlugins.Attributes;
 using Graphics.Text;
 using System;
 using System.Collections.Generic;
@@ -17,10 +18,11 @@ using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Resources;
+using Group = SolbeTec.GUI.Gadgets.Group;
 
 namespace SolbeTec.Plugins.SettingsEditor
 {
-    internal class SettingsTree : OperaGxSync.IOptionsSaver
+    internal class SettingsTree : SolbeTec.GUI.Gadgets.Settings.OperaGxSync.IOptionsSaver
     {
         private delegate bool PrefGadgetSetup(SettingsEntry _entry, GUIBase _containerGadget);
 
@@ -238,32 +240,32 @@ namespace SolbeTec.Plugins.SettingsEditor
             // Types missing here (for example CATEGORY) get no generic gadget, and
             // CreateSettingsGadget throws for them unless the factory supplies one.
             m_gadgetSetupFuncs = new Dictionary<ePrefType, PrefGadgetSetup>();
-            m_gadgetSetupFuncs.Add(ePrefType.BOOLEAN, PrefSetup_boolean);
-            m_gadgetSetupFuncs.Add(ePrefType.SLIDER, PrefSetup_slider);
-            m_gadgetSetupFuncs.Add(ePrefType.BOX, PrefSetup_box);
-            m_gadgetSetupFuncs.Add(ePrefType.TEXT_MULTILINE, PrefSetup_text_multiline);
-            m_gadgetSetupFuncs.Add(ePrefType.TEXT_MULTILINE_LOC, PrefSetup_text_multiline_loc);
-            m_gadgetSetupFuncs.Add(ePrefType.TEXT_MULTILINE_STANDALONE, PrefSetup_text_multiline_standalone);
-            m_gadgetSetupFuncs.Add(ePrefType.TEXT_INT, PrefSetup_text_int);
-            m_gadgetSetupFuncs.Add(ePrefType.TEXT_FLOAT, PrefSetup_text_float);
-            m_gadgetSetupFuncs.Add(ePrefType.TEXT_STRING, PrefSetup_text_string);
-            m_gadgetSetupFuncs.Add(ePrefType.TEXT_FILTERED, PrefSetup_text_filtered);
-            m_gadgetSetupFuncs.Add(ePrefType.TEXT_PATH, PrefSetup_text_path);
-            m_gadgetSetupFuncs.Add(ePrefType.TEXT_FILENAME, PrefSetup_text_filename);
-            m_gadgetSetupFuncs.Add(ePrefType.TEXT_DATE, PrefSetup_text_date);
-            m_gadgetSetupFuncs.Add(ePrefType.TEXT_EMAIL, PrefSetup_text_email);
-            m_gadgetSetupFuncs.Add(ePrefType.WEBLINK, PrefSetup_weblink);
-            m_gadgetSetupFuncs.Add(ePrefType.LABEL, PrefSetup_label);
-            m_gadgetSetupFuncs.Add(ePrefType.HELPTAGLINK, PrefSetup_helptaglink);
-            m_gadgetSetupFuncs.Add(ePrefType.TEXT_IP, PrefSetup_text_ip);
-            m_gadgetSetupFuncs.Add(ePrefType.TEXT_PASSWORD, PrefSetup_text_password);
-            m_gadgetSetupFuncs.Add(ePrefType.TEXT_ID, PrefSetup_text_id);
-            m_gadgetSetupFuncs.Add(ePrefType.TEXT_HEX, PrefSetup_text_hex);
-            m_gadgetSetupFuncs.Add(ePrefType.COLOUR, PrefSetup_colour);
-            m_gadgetSetupFuncs.Add(ePrefType.ENUM, PrefSetup_Enum);
-            m_gadgetSetupFuncs.Add(ePrefType.IMAGE_PATH, PrefSetup_image_path);
-            m_gadgetSetupFuncs.Add(ePrefType.FONT, PrefSetup_font);
-            m_gadgetSetupFuncs.Add(ePrefType.BUTTON, PrefSetup_button);
+            m_gadgetSetupFuncs.Add(ePrefType.boolean, PrefSetup_boolean);
+            m_gadgetSetupFuncs.Add(ePrefType.slider, PrefSetup_slider);
+            m_gadgetSetupFuncs.Add(ePrefType.box, PrefSetup_box);
+            m_gadgetSetupFuncs.Add(ePrefType.text_multiline, PrefSetup_text_multiline);
+            m_gadgetSetupFuncs.Add(ePrefType.text_multiline_loc, PrefSetup_text_multiline_loc);
+            m_gadgetSetupFuncs.Add(ePrefType.text_multiline_standalone, PrefSetup_text_multiline_standalone);
+            m_gadgetSetupFuncs.Add(ePrefType.text_int, PrefSetup_text_int);
+            m_gadgetSetupFuncs.Add(ePrefType.text_float, PrefSetup_text_float);
+            m_gadgetSetupFuncs.Add(ePrefType.text_string, PrefSetup_text_string);
+            m_gadgetSetupFuncs.Add(ePrefType.text_filtered, PrefSetup_text_filtered);
+            m_gadgetSetupFuncs.Add(ePrefType.text_path, PrefSetup_text_path);
+            m_gadgetSetupFuncs.Add(ePrefType.text_filename, PrefSetup_text_filename);
+            m_gadgetSetupFuncs.Add(ePrefType.text_date, PrefSetup_text_date);
+            m_gadgetSetupFuncs.Add(ePrefType.text_email, PrefSetup_text_email);
+            m_gadgetSetupFuncs.Add(ePrefType.weblink, PrefSetup_weblink);
+            m_gadgetSetupFuncs.Add(ePrefType.label, PrefSetup_label);
+            m_gadgetSetupFuncs.Add(ePrefType.helptaglink, PrefSetup_helptaglink);
+            m_gadgetSetupFuncs.Add(ePrefType.text_ip, PrefSetup_text_ip);
+            m_gadgetSetupFuncs.Add(ePrefType.text_password, PrefSetup_text_password);
+            m_gadgetSetupFuncs.Add(ePrefType.text_id, PrefSetup_text_id);
+            m_gadgetSetupFuncs.Add(ePrefType.text_hex, PrefSetup_text_hex);
+            m_gadgetSetupFuncs.Add(ePrefType.colour, PrefSetup_colour);
+            m_gadgetSetupFuncs.Add(ePrefType.Enum, PrefSetup_Enum);
+            m_gadgetSetupFuncs.Add(ePrefType.image_path, PrefSetup_image_path);
+            m_gadgetSetupFuncs.Add(ePrefType.font, PrefSetup_font);
+            m_gadgetSetupFuncs.Add(ePrefType.button, PrefSetup_button);
             m_contentTree = (m_window.FindGadget("content_tree") as TreeView);
             m_contentTree.StyleName = "settings_treeview";
             m_contentLabel = (m_window.FindGadget("content_label") as Label);
@@ -517,18 +519,18 @@ namespace SolbeTec.Plugins.SettingsEditor
             }
             switch (prefType)
             {
-                case ePrefType.BOOLEAN:
+                case ePrefType.boolean:
                     {
                         CheckBox checkBox = gadget as CheckBox;
                         SaveSetting(name, checkBox.Checked);
                         break;
                     }
-                case ePrefType.BUTTON:
+                case ePrefType.button:
                     // A button has no stored state; false is written every time settings are
                     // saved.
                     SaveSetting(name, false);
                     break;
-                case ePrefType.TEXT_PASSWORD:
+                case ePrefType.text_password:
                     {
                         StackPanel passwordPanel = gadget as StackPanel;
                         TextBox passwordBox = passwordPanel.FindGadget<TextBox>("password_box");
@@ -539,7 +541,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                         SaveSetting(name, encrypted);
                         break;
                     }
-                case ePrefType.TEXT_PATH:
+                case ePrefType.text_path:
                     {
                         TextBox pathBox = gadget as TextBox;
                         string path = pathBox.ValueToString();
@@ -591,21 +593,21 @@ namespace SolbeTec.Plugins.SettingsEditor
                         }
                         break;
                     }
-                case ePrefType.TEXT_STRING:
-                case ePrefType.TEXT_FILENAME:
-                case ePrefType.TEXT_EMAIL:
-                case ePrefType.TEXT_IP:
-                case ePrefType.TEXT_ID:
-                case ePrefType.TEXT_FILTERED:
-                case ePrefType.TEXT_MULTILINE_LOC:
-                case ePrefType.TEXT_MULTILINE_STANDALONE:
-                case ePrefType.TEXT_MULTILINE:
+                case ePrefType.text_string:
+                case ePrefType.text_filename:
+                case ePrefType.text_email:
+                case ePrefType.text_ip:
+                case ePrefType.text_id:
+                case ePrefType.text_filtered:
+                case ePrefType.text_multiline_loc:
+                case ePrefType.text_multiline_standalone:
+                case ePrefType.text_multiline:
                     {
                         string textValue = (gadget as IInputGadget).ValueToString();
                         SaveSetting(name, textValue);
                         break;
                     }
-                case ePrefType.TEXT_DATE:
+                case ePrefType.text_date:
                     {
                         // The text is parsed as an integer and converted, but nothing is sent on,
                         // so a bad date still throws here while a good one is never stored.
@@ -613,17 +615,17 @@ namespace SolbeTec.Plugins.SettingsEditor
                         Convert.ToDateTime(Convert.ToInt32(dateText));
                         break;
                     }
-                case ePrefType.TEXT_INT:
-                case ePrefType.TEXT_FLOAT:
-                case ePrefType.TEXT_HEX:
+                case ePrefType.text_int:
+                case ePrefType.text_float:
+                case ePrefType.text_hex:
                     {
                         string numberText = (gadget as IInputGadget).ValueToString();
                         object number;
-                        if (prefType == ePrefType.TEXT_FLOAT)
+                        if (prefType == ePrefType.text_float)
                         {
                             number = Convert.ToSingle(numberText);
                         }
-                        else if (prefType == ePrefType.TEXT_INT)
+                        else if (prefType == ePrefType.text_int)
                         {
                             number = Convert.ToInt32(numberText);
                         }
@@ -638,13 +640,13 @@ namespace SolbeTec.Plugins.SettingsEditor
                         SaveSetting(name, number);
                         break;
                     }
-                case ePrefType.COLOUR:
+                case ePrefType.colour:
                     {
                         ColourSelectButton colourSelectButton = gadget as ColourSelectButton;
                         SaveSetting(name, colourSelectButton.SelectedColour);
                         break;
                     }
-                case ePrefType.SLIDER:
+                case ePrefType.slider:
                     {
                         Slider slider = gadget as Slider;
                         float sliderValue = slider.SliderValue;
@@ -661,7 +663,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                         }
                         break;
                     }
-                case ePrefType.ENUM:
+                case ePrefType.Enum:
                     {
                         string enumText = (gadget as IInputGadget).ValueToString();
                         // The text shown in the list is parsed back into the preference's enum
@@ -670,13 +672,13 @@ namespace SolbeTec.Plugins.SettingsEditor
                         SaveSetting(name, enumValue);
                         break;
                     }
-                case ePrefType.FONT:
+                case ePrefType.font:
                     {
                         string fontName = (gadget as IInputGadget).ValueToString();
                         SaveSetting(name, fontName);
                         break;
                     }
-                case ePrefType.IMAGE_PATH:
+                case ePrefType.image_path:
                     {
                         Image image = _valueGadget as Image;
                         string imagePath = image.ImagePath;
@@ -742,12 +744,12 @@ namespace SolbeTec.Plugins.SettingsEditor
                         SaveSetting(name, imagePath);
                         break;
                     }
-                case ePrefType.CATEGORY:
+                case ePrefType.children:
                     return false;
-                case ePrefType.WEBLINK:
-                case ePrefType.LABEL:
-                case ePrefType.HELPTAGLINK:
-                case ePrefType.BOX:
+                case ePrefType.weblink:
+                case ePrefType.label:
+                case ePrefType.helptaglink:
+                case ePrefType.box:
                     break;
                 default:
                     return false;
@@ -1013,7 +1015,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                     string prefsDir = RalvoVel.GetDirectoryName(selectedFile);
                     ConfirmDialog confirmDialog = ConfirmDialog.ShowDialog("OKCancelDialog", delegate (ConfirmDialog.eResult _confirmResult)
                     {
-                        if (_confirmResult == ConfirmDialog.eResult.YES_BUTTON)
+                        if (_confirmResult == ConfirmDialog.eResult.Yes)
                         {
                             string prefsImportDir = prefsDir;
                             string settingsFile = RalvoVel.Combine(MacroExpansion.Expand("${user_directory}"), localSettingsFilename);
@@ -1081,7 +1083,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                                 // reads as Accept.
                                 ConfirmDialog successDialog = ConfirmDialog.ShowDialog("YesNoBigButtonDialog", delegate (ConfirmDialog.eResult _revertResult)
                                 {
-                                    if (_revertResult == ConfirmDialog.eResult.YES_BUTTON)
+                                    if (_revertResult == ConfirmDialog.eResult.Yes)
                                     {
                                         if (backupFile != null)
                                         {
@@ -1298,7 +1300,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                     nodePath = ((nodePath == null) ? nodeName : $"{nodePath}.{nodeName}");
                     TreeViewNode node = FindContentParentNode(nodePath, nodeName, parentNode);
                     parentNode = node;
-                    if (node != null && pref.Attributes != null && pref.Attributes.GadgetType == ePrefType.CATEGORY && node.Tag == null)
+                    if (node != null && pref.Attributes != null && pref.Attributes.GadgetType == ePrefType.children && node.Tag == null)
                     {
                         node.Tag = new ContentNodeTag(settingPath, pref.Attributes.weighting);
                     }
@@ -1309,12 +1311,12 @@ namespace SolbeTec.Plugins.SettingsEditor
                 }
                 // Gadgets are still registered when not visible, so a hidden value is saved
                 // unchanged; only the row is left out.
-                gadget.RequestDisabled = !pref.Attributes.Visibile;
+                gadget.RequestDisabled = pref.Attributes.Visibile == false;
                 if (hasChild)
                 {
                     parentGadgets.Add(settingPath, gadget);
                 }
-                if (!pref.Attributes.Visibile)
+                if (pref.Attributes.Visibile == false)
                 {
                     continue;
                 }
@@ -1655,14 +1657,14 @@ namespace SolbeTec.Plugins.SettingsEditor
                 }
                 return factoryGadget;
             }
-            if (attributes.GadgetType == ePrefType.CATEGORY)
+            if (attributes.GadgetType == ePrefType.children)
             {
                 return null;
             }
             ePrefType gadgetType = attributes.GadgetType;
             string error = "";
             string layoutName = "settings_layout_" + gadgetType;
-            if (gadgetType == ePrefType.ENUM)
+            if (gadgetType == ePrefType.Enum)
             {
                 bool useListBox = false;
                 object[] parameters = attributes.parameters;
@@ -2356,7 +2358,7 @@ namespace SolbeTec.Plugins.SettingsEditor
             if (!string.IsNullOrEmpty(e.Pref.value as string))
             {
                 imagePath = FileSystem.PlatformSafePath(MacroExpansion.Expand(e.Pref.value.ToString()));
-                if (FileSystem.FileExists(imagePath).wait() == FileError.NONE)
+                if (FileSystem.FileExists(imagePath).wait() == FileError.OK)
                 {
                     image.ImagePath = imagePath;
                 }
@@ -2439,7 +2441,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                 openFileDialog.ShowDialog(delegate (object _result, object _data)
                 {
                     imagePath = (string)_result;
-                    if (FileSystem.FileExists(imagePath).wait() != FileError.NONE)
+                    if (FileSystem.FileExists(imagePath).wait() != FileError.OK)
                     {
                         return;
                     }
@@ -2502,7 +2504,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                     }
                 }, delegate (FileError _error, string _errString, object _state)
                 {
-                    if (_error != FileError.CANCELLED)
+                    if (_error != FileError.Cancelled)
                     {
                         MessageDialog.ShowWarning("ImagePath_ImageError", "ImagePath_FileError", _errString);
                     }
@@ -2682,46 +2684,46 @@ namespace SolbeTec.Plugins.SettingsEditor
             }
             switch (_pref.Attributes.GadgetType)
             {
-                case ePrefType.BOOLEAN:
-                case ePrefType.MIN_RANGE:
+                case ePrefType.boolean:
+                case ePrefType.min_range:
                     (settingsEntry.ValueGadget as CheckBox).Checked = (bool)_value;
                     break;
-                case ePrefType.SLIDER:
+                case ePrefType.slider:
                     (settingsEntry.ValueGadget as Slider).SliderValue = (float)_value;
                     break;
-                case ePrefType.TEXT_INT:
-                case ePrefType.TEXT_FLOAT:
+                case ePrefType.text_int:
+                case ePrefType.text_float:
                     (settingsEntry.ValueGadget as NumericTextBox).Text = Convert.ToString(_value);
                     break;
-                case ePrefType.TEXT_HEX:
+                case ePrefType.text_hex:
                     (settingsEntry.ValueGadget as NumericTextBox).Text = Convert.ToString((long)_value, 16);
                     break;
-                case ePrefType.TEXT_DATE:
+                case ePrefType.text_date:
                     (settingsEntry.ValueGadget as TextBox).Text = Convert.ToString((DateTime)_value);
                     break;
-                case ePrefType.TEXT_STRING:
-                case ePrefType.TEXT_PATH:
-                case ePrefType.TEXT_FILENAME:
-                case ePrefType.TEXT_EMAIL:
-                case ePrefType.TEXT_IP:
-                case ePrefType.TEXT_ID:
-                case ePrefType.TEXT_FILTERED:
+                case ePrefType.text_string:
+                case ePrefType.text_path:
+                case ePrefType.text_filename:
+                case ePrefType.text_email:
+                case ePrefType.text_ip:
+                case ePrefType.text_id:
+                case ePrefType.text_filtered:
                     if (!(settingsEntry.ValueGadget is TextBox textBox))
                     {
                         break;
                     }
                     textBox.Text = (string)_value;
                     break;
-                case ePrefType.FONT:
+                case ePrefType.font:
                     (settingsEntry.ValueGadget as ComboBox).SelectionListBox.SelectListItems(new List<string>
                     {
                         (string)_value
                     }, true);
                     break;
-                case ePrefType.COLOUR:
+                case ePrefType.colour:
                     ((ColourSelectButton)settingsEntry.ValueGadget).SelectedColour = (Colour)_value;
                     break;
-                case ePrefType.ENUM:
+                case ePrefType.Enum:
                     if (settingsEntry.ValueGadget is ListBox listBox)
                     {
                         listBox.ValueFromString((string)_value);
@@ -2735,7 +2737,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                         }, true);
                     }
                     break;
-                case ePrefType.IMAGE_PATH:
+                case ePrefType.image_path:
                     (settingsEntry.ValueGadget as Image).ImagePath = (string)_value;
                     break;
             }

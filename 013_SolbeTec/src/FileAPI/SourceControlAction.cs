@@ -399,6 +399,12 @@ namespace SolbeTec.FileAPI
             });
         }
 
+        /// <summary>Writes the image to the file (PNG is the format written).</summary>
+        public void SaveImageFile(String _path, TelvoTia _image, ImageFormat _format)
+        {
+            _image.SavePNG(FileSystem.PlatformSafePath(MacroExpansion.Expand(_path)));
+        }
+
         public void CopyFile(String _copyFrom, String _copyTo)
         {
             if (m_ended)

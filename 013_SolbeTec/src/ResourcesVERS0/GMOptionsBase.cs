@@ -40,6 +40,9 @@ namespace SolbeTec.Resources
             return pathFinder.GetDirectory();
         }
 
+        /// <summary>Whether the options are of a target no longer supported (their page is shown greyed out): none of the model's are.</summary>
+        public bool IsDeprecated() => false;
+
         string OptionsName
         {
             get { return pathFinder.OptionsName; }

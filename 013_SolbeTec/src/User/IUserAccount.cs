@@ -17,6 +17,15 @@ namespace SolbeTec.User
         bool IsNewLocalUser { get; }
         bool IsFeatureAllowed(string _feature);
 
+        /// <summary>Whether the licence allows the feature on the platform (the account's features name no platforms).</summary>
+        bool IsFeatureAllowed(string _feature, string _platform) => IsFeatureAllowed(_feature);
+
+        /// <summary>An enterprise licence (a user who is not signed in has none).</summary>
+        bool Enterprise => false;
+
+        /// <summary>What the passwords the IDE keeps for the user are encrypted with (none known while not signed in).</summary>
+        string EncryptionSalt => string.Empty;
+
         /// <summary>The platforms the account may run games on (none unless the account says).</summary>
         System.Collections.Generic.IReadOnlyList<string> GetAllRunnablePlatforms() => System.Array.Empty<string>();
     }

@@ -7,6 +7,7 @@ namespace Core.CoreOS.FileAPI
     public class FileDialog : Window, IOpenFileDialog, ISaveFileDialog
     {
         public bool MultiSelect { get; set; }
+        public bool SelectFolder { get; set; }
 
         public List<Tuple<string, string>> Filters { get; } = new List<Tuple<string, string>>();
         public string InitialDirectory { get; set; }

@@ -21,6 +21,8 @@ namespace Core.CoreOS.FileAPI
 
     public interface IOpenFileDialog : IFileDialog
     {
+        /// <summary>Picks a folder instead of a file.</summary>
+        bool SelectFolder { get; set; }
         /// <summary>Whether several files may be chosen.</summary>
         bool MultiSelect { get; set; }
         string Title { get; set; }

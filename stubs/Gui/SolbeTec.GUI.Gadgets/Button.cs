@@ -12,6 +12,8 @@ namespace SolbeTec.GUI.Gadgets
         public string LocalisedLabel { get; set; }
 
         public WeakEvent<ButtonClick> OnButtonClick { get; } = new WeakEvent<ButtonClick>();
+        /// <summary>Raised (with "True") when the button is clicked.</summary>
+        public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
 
         public Button()
         {
@@ -38,6 +40,7 @@ namespace SolbeTec.GUI.Gadgets
         {
             MouseDown();
             OnButtonClick.Throw();
+            OnValueChanged.Throw(true.ToString());
         }
 
         /// <summary>Clicks the button from the code (as if the user had): raises OnButtonClick.</summary>

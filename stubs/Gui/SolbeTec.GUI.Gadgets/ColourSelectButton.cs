@@ -8,12 +8,16 @@ namespace SolbeTec.GUI.Gadgets
     {
         public Colour SelectedColour { get; set; }
 
-        public WeakEvent<Action<Colour>> OnValueChanged { get; } = new WeakEvent<Action<Colour>>();
+        /// <summary>Raised with the colour (as text) the user chose.</summary>
+        public new WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
+        /// <summary>The colour picker opens in the button's window (else as a window of its own).</summary>
+        public bool SpawnDialogInParent { get; set; }
+        public WeakEvent<Action<ColourDialog>> OnColourDialogOpened { get; } = new WeakEvent<Action<ColourDialog>>();
 
         public void ChooseColour(Colour _colour)
         {
             SelectedColour = _colour;
-            OnValueChanged.Throw(_colour);
+            OnValueChanged.Throw(_colour?.ToString());
         }
     }
 }

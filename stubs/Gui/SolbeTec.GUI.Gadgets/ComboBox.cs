@@ -6,7 +6,7 @@ namespace SolbeTec.GUI.Gadgets
 {
     public delegate void ValueChanged(string _value);
 
-    public class ComboBox : GUIBase
+    public class ComboBox : GUIBase, IInputGadget
     {
         public List<string> Items { get; } = new List<string>();
         public int SelectedIndex { get; set; } = -1;
@@ -40,6 +40,17 @@ namespace SolbeTec.GUI.Gadgets
         public void AddItem(GUIBase _item) => SelectionListBox.AddListItem(_item);
 
         public void RemoveAllItems(bool _destroy) => SelectionListBox.RemoveAllListItems(_destroy);
+
+        /// <summary>The text shown: the selected item's, or what is typed in its text box.</summary>
+        public string ValueToString() => SelectionListBox.SelectedItem?.DisplayText ?? (DisplayGadget as TextBox)?.Text ?? SelectedItem;
+
+        /// <summary>Selects the item showing the text (or types it in its text box).</summary>
+        public void ValueFromString(string _value)
+        {
+            SelectionListBox.SelectListItems(new List<string> { _value });
+            if (DisplayGadget is TextBox text)
+                text.Text = _value ?? string.Empty;
+        }
 
         /// <summary>Its items are check boxes the user ticks (several at once) rather than picks.</summary>
         public bool IsFlagMode { get; set; }

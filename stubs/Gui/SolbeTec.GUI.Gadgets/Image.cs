@@ -5,7 +5,22 @@ namespace SolbeTec.GUI.Gadgets
 {
     public class Image : GUIBase
     {
-        public string ImagePath { get; set; }
+        private string m_imagePath;
+
+        /// <summary>The image file shown; a new one raises OnValueChanged with its path.</summary>
+        public string ImagePath
+        {
+            get => m_imagePath;
+            set
+            {
+                bool changed = m_imagePath != value;
+                m_imagePath = value;
+                if (changed)
+                    OnValueChanged.Throw(value);
+            }
+        }
+
+        public SolbeTec.Core.Utils.WeakEvent<InputValueChanged> OnValueChanged { get; } = new SolbeTec.Core.Utils.WeakEvent<InputValueChanged>();
         public string FontImagePath { get; set; }
         public global::Graphics.IconTTF FontIcon { get; set; }
         public eImageFlags ImageFlags { get; set; }

@@ -45,6 +45,9 @@ namespace SolbeTec.GUI.Gadgets
             _height = size;
         }
 
+        /// <summary>Shows the text.</summary>
+        public void ValueFromString(string _value) => Caption = _value;
+
         public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocalisationArguments ?? Array.Empty<object>()) : Caption;
     }
 }

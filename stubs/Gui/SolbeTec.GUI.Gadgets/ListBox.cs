@@ -6,7 +6,7 @@ namespace SolbeTec.GUI.Gadgets
 {
     public delegate void GadgetSelected(GUIBase _item, int _index);
 
-    public class ListBox : ScrollPanel
+    public class ListBox : ScrollPanel, IInputGadget
     {
         public List<GUIBase> Items { get; } = new List<GUIBase>();
         public List<GUIBase> SelectedItems { get; } = new List<GUIBase>();
@@ -76,6 +76,26 @@ namespace SolbeTec.GUI.Gadgets
             SelectedItems.Clear();
             if (_index >= 0 && _index < Items.Count)
                 SelectedItems.Add(Items[_index]);
+        }
+
+        /// <summary>Several items can be selected at once.</summary>
+        public bool MultiSelect { get; set; }
+
+        /// <summary>Raised with the selected item's text when the user selects one.</summary>
+        public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
+
+        /// <summary>The selected items' texts ("," between them).</summary>
+        public string ValueToString() => string.Join(",", SelectedItems.Select(i => i.DisplayText));
+
+        /// <summary>Selects the items the text names ("," between them).</summary>
+        public void ValueFromString(string _value) => SelectListItems((_value ?? string.Empty).Split(',').Select(v => v.Trim()).ToList());
+
+        /// <summary>Selects the items whose text is one of the strings (raising OnValueChanged when told).</summary>
+        public void SelectListItems(List<string> _texts, bool _raise)
+        {
+            SelectListItems(_texts);
+            if (_raise)
+                OnValueChanged.Throw(ValueToString());
         }
 
         /// <summary>Selects the items whose text is one of the strings.</summary>

@@ -6,6 +6,9 @@ namespace SolbeTec.GUI.Gadgets
         public double Value => double.TryParse(Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0;
 
         public bool AlwaysSelectOnFocus { get; set; }
+        public eNumericInputType InputType { get; set; }
+        public float MinValue { get; set; } = float.MinValue;
+        public float MaxValue { get; set; } = float.MaxValue;
 
         /// <summary>The text box part (the gadget itself).</summary>
         public TextBox TextBox => this;

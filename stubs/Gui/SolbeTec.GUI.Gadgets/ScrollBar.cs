@@ -29,6 +29,17 @@ namespace SolbeTec.GUI.Gadgets
         public ContextMenu ContextMenu { get; set; }
 
         public WeakEvent<Action<float>> OnSliderValueChanged { get; } = new WeakEvent<Action<float>>();
+        /// <summary>Raised with the value (as text) the user slid to.</summary>
+        public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
+        public float MinValue { get; set; }
+        /// <summary>The smallest step the value moves by (1: whole numbers).</summary>
+        public float MinDragIncrement { get; set; }
+        /// <summary>The slider's value (as Value).</summary>
+        public float SliderValue { get => Value; set => Value = value; }
+
+        public Slider()
+        {
+        }
 
         public Slider(string _name) : base(_name)
         {

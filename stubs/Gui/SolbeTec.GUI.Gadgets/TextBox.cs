@@ -6,10 +6,15 @@ namespace SolbeTec.GUI.Gadgets
 {
     public delegate void TextChanged(string _text);
 
-    public class TextBox : GUIBase
+    public class TextBox : GUIBase, IInputGadget
     {
         public string Text { get; set; } = string.Empty;
         public string HintText { get; set; }
+        public bool ReadOnly { get; set; }
+        /// <summary>Shown as dots (a password).</summary>
+        public bool ObscureText { get; set; }
+        /// <summary>Raised with the text once the user has typed it (after OnTextChanged).</summary>
+        public WeakEvent<TextChanged> OnTextUpdated { get; } = new WeakEvent<TextChanged>();
         /// <summary>Characters the box does not take.</summary>
         public string InvalidChars { get; set; }
         /// <summary>Whether the Enter key stays in the box (else it goes on to OnKeyDown's listeners).</summary>
@@ -30,7 +35,11 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
-        public override string DisplayText => Text;
+        public override string DisplayText => ObscureText ? new string('*', Text.Length) : Text;
+
+        public string ValueToString() => Text;
+
+        public void ValueFromString(string _value) => Text = _value ?? string.Empty;
 
         public bool BlockEscapeCancel { get; set; }
         public int OverrideFlowIndex { get; set; }
@@ -56,8 +65,9 @@ namespace SolbeTec.GUI.Gadgets
 
         public void Type(string _text)
         {
-            Text = _text;
+            Text = InvalidChars == null ? _text : new string(_text.Where(c => !InvalidChars.Contains(c)).ToArray());
             OnTextChanged.Throw(Text);
+            OnTextUpdated.Throw(Text);
             OnDelayedTextChanged.Throw(Text);
             OnInputComplete.Throw(Text);
         }

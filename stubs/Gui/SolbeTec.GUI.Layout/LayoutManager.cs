@@ -26,7 +26,7 @@ namespace SolbeTec.GUI.Layout
         public static LayoutInstanceID RetrieveLayoutID(string _name) => new LayoutInstanceID(_name);
 
         /// <summary>A layout in the toolkit's XML form (&lt;name&gt;.xml in a skin folder), or null when none ships.</summary>
-        public static System.Xml.XmlElement RetrieveLayout(LayoutInstanceID _id)
+        public static System.Xml.XmlElement RetrieveLayout(LayoutID _id)
         {
             var path = ms_folders.Select(f => Path.Combine(f, _id?.Name + ".xml")).LastOrDefault(File.Exists);
             if (path == null)

@@ -7,6 +7,9 @@ namespace SolbeTec.GUI
     {
         public static Desktop Main { get; } = new Desktop();
 
+        /// <summary>The user's DPI scale for every desktop, in percent (100: the display's own).</summary>
+        public static int MasterDPIOverridePercentageInt { get; set; } = 100;
+
         public int ID => 0;
         /// <summary>The title of the IDE's window.</summary>
         public string Title { get; set; }

@@ -14,6 +14,9 @@ namespace SolbeTec.GUI
         public static int MouseY { get; set; }
         public static eMouseButtons MouseButtons { get; set; }
         public static int CurrentDisplayWidth => 1920;
+        /// <summary>The size of the desktop the IDE shows on.</summary>
+        public static int Width => CurrentDisplayWidth;
+        public static int Height => CurrentDisplayHeight;
         public static int CurrentDisplayHeight => 1080;
 
         public static bool IsApplicationBackground() => false;

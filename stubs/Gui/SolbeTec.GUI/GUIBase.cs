@@ -90,6 +90,17 @@ namespace SolbeTec.GUI
         public bool RequireRender { get; set; }
         public bool ChildLayoutDirty { get; private set; }
         public string ToolTipLocalisationCaption { get; set; }
+        /// <summary>The localisation key of the tool tip's longer text.</summary>
+        public string ToolTipLocalisationDescription { get; set; }
+        /// <summary>The arguments of a localised caption (a title bar's), and whether they are keys to localise too.</summary>
+        public string[] LocalisationArguments { get; set; }
+        public bool ArgsNeedLocalisation { get; set; }
+        /// <summary>The gadget the user drags the window by (a title bar's; none headless).</summary>
+        public GUIBase DragGadget { get; set; }
+        /// <summary>The size of the area the gadget is laid out in (its parent's).</summary>
+        public point ParentDimensions => new point(Parent?.HorizontalPageSize ?? 0, Parent?.VerticalPageSize ?? 0);
+        /// <summary>The gadget whose window the gadget (a popup) belongs to.</summary>
+        public GUIBase FocusParent { get; set; }
         public int ToolTipShowDelay { get; set; }
         public object Tag { get; set; }
 
@@ -127,6 +138,16 @@ namespace SolbeTec.GUI
         /// <summary>The parent, as the toolkit's code also spells it.</summary>
         public GUIBase parent => Parent;
         public List<GUIBase> ChildGadgets => Gadgets;
+        /// <summary>The windows among the children.</summary>
+        public List<GUIBase> ChildWindows => Gadgets.Where(g => g is Window).ToList();
+
+        /// <summary>Whether the gadget is a window of the desktop (not one inside another gadget).</summary>
+        public bool IsTopLevelWindow() => this is Window && (Parent == null || Parent is Window == false && WindowManager.Instance.Windows.Contains(this));
+
+        /// <summary>Lets the gadgets handle the mouse events this gadget gets (headless: no mouse to pass on).</summary>
+        public void RetranslateEventsToGadgets(params GUIBase[] _gadgets)
+        {
+        }
 
         public WeakEvent<FocusEvent> OnFocus { get; } = new WeakEvent<FocusEvent>();
         public WeakEvent<KeyPressedEvent> OnKeyPressed { get; } = new WeakEvent<KeyPressedEvent>();
@@ -251,6 +272,15 @@ namespace SolbeTec.GUI
         }
 
         public void RemoveChildGadget(GUIBase _gadget) => RemoveGadget(_gadget);
+
+        /// <summary>The window the gadget is in (null when it is in none).</summary>
+        public Window GetParentWindow()
+        {
+            for (var g = Parent; g != null; g = g.Parent)
+                if (g is Window window)
+                    return window;
+            return null;
+        }
 
         public int GetGadgetCount() => Gadgets.Count;
 

@@ -26,6 +26,9 @@ namespace SolbeTec.GUI
         }
 
         public static GUIMeasurement DpiPixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.DpiPixels);
+
+        /// <summary>The same kind of measurement with another value.</summary>
+        public GUIMeasurement WithValue(float _value) => new GUIMeasurement(_value, mode);
         public static GUIMeasurement NativePixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Pixels);
         public static GUIMeasurement Percentage(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Percentage);
         public static GUIMeasurement ZeroDpiPixels => DpiPixels(0);

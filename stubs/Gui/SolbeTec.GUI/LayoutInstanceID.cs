@@ -1,13 +1,10 @@
-// Stands in for the GUI toolkit's layout instance id (SolbeTec.GUI.LayoutInstanceID): a layout by name.
+// Stands in for the GUI toolkit's layout instance id (SolbeTec.GUI.LayoutInstanceID): a layout by name (a layout id).
 namespace SolbeTec.GUI
 {
-    public class LayoutInstanceID
+    public class LayoutInstanceID : LayoutID
     {
-        public string Name { get; }
-
-        public LayoutInstanceID(string _name)
+        public LayoutInstanceID(string _name) : base(_name)
         {
-            Name = _name;
         }
     }
 }

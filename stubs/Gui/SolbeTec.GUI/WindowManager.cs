@@ -202,6 +202,12 @@ namespace SolbeTec.GUI
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
         public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
 
+        /// <summary>The gadgets of a layout the id names (a plugin's, see LayoutManager; an XML one given is not read).</summary>
+        public List<IGadget> CreateGadgets(System.Xml.XmlElement _layout, LayoutID _id) => LayoutManager.CreateLayout(_id?.Name);
+
+        /// <summary>Lays every desktop out again at the DPI scale (in percent; nothing is laid out headless).</summary>
+        public void LayoutAllDesktopsWithDpiOverrideChange(int _percentage) => Desktop.MasterDPIOverridePercentageInt = _percentage;
+
         /// <summary>Opens a tab on the main desktop, titled by the localised string of the key.</summary>
         public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a = false)
         {

@@ -7,6 +7,9 @@ namespace SolbeTec
     public partial interface IWindowInterface
     {
         List<IGadget> CreateLayout(string _name);
+        /// <summary>The gadgets of a layout: the one given in the XML form, else (null) the one the id names.</summary>
+        List<IGadget> CreateGadgets(System.Xml.XmlElement _layout, LayoutID _id);
+        GUIBase ActiveWindow { get; }
         void AddLayout(GUIBase _gadget, LayoutInstanceID _layout);
         void AddWindow(GUIBase _window, bool _modal = false, bool _centre = false, object _desktop = null);
         void RemoveWindow(GUIBase _window);

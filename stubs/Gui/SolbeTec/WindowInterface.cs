@@ -16,6 +16,8 @@ namespace SolbeTec
         }
 
         public List<IGadget> CreateLayout(string _name) => WindowManager.CreateLayout(_name);
+        public List<IGadget> CreateGadgets(System.Xml.XmlElement _layout, LayoutID _id) => WindowManager.CreateGadgets(_layout, _id);
+        public GUIBase ActiveWindow => WindowManager.ActiveWindow;
         public void AddLayout(GUIBase _gadget, LayoutInstanceID _layout) => WindowManager.AddLayout(_gadget, _layout);
         public void AddWindow(GUIBase _window, bool _modal = false, bool _centre = false, object _desktop = null) => WindowManager.AddWindow(_window, _modal, _centre, _desktop);
         public void RemoveWindow(GUIBase _window) => WindowManager.RemoveWindow(_window);

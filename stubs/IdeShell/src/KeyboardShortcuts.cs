@@ -105,6 +105,25 @@ namespace SolbeTec.KeyboardShortcuts
         }
 
         /// <summary>
+        /// Takes the key remaps kept in the folder (its remaps.json, a hotkey file) as the user's; returns the file the
+        /// user's earlier remaps were kept in (none are kept here: null).
+        /// </summary>
+        public static string ImportRemaps(string _folder)
+        {
+            var file = Path.Combine(_folder ?? string.Empty, "remaps.json");
+            if (File.Exists(file))
+                LoadHotkeyFile(file);
+            return null;
+        }
+
+        /// <summary>Binds the keys of a remaps file (a hotkey file; nothing for null or a missing one).</summary>
+        public static void ApplyRemapsFile(string _path)
+        {
+            if (_path != null && File.Exists(_path))
+                LoadHotkeyFile(_path);
+        }
+
+        /// <summary>
         /// Runs the shortcuts whose hotkey is bound to the keys; developer-only ones only for an
         /// internal developer. Returns the number run.
         /// </summary>

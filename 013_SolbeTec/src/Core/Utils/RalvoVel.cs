@@ -34,6 +34,10 @@ namespace SolbeTec.Core.Utils
 			return Path.Combine(_path1, _path2, _path3, _path4);
 		}
 
+		/// <summary>The name of the last folder of the path ("b" for "/a/b" and "/a/b/").</summary>
+		public static string GetLastDirectoryName(string _path) =>
+			string.IsNullOrEmpty(_path) ? _path : System.IO.Path.GetFileName(System.IO.Path.TrimEndingDirectorySeparator(_path));
+
 		public static string GetDirectoryName(string _path)
 		{
 			string _cleanPath = FileSystem.PlatformSafePath(MacroExpansion.Expand(_path));

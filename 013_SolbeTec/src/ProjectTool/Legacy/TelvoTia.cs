@@ -32,6 +32,28 @@ namespace SolbeTec
 
         public byte[] Pixels => mPixels;
 
+        /// <summary>The format the image was read in (Unknown when it could not be read).</summary>
+        public ImageFormat Format { get; private set; } = ImageFormat.Unknown;
+
+        /// <summary>Whether a pixel is not fully opaque.</summary>
+        public bool HasAlpha
+        {
+            get
+            {
+                for (int i = 3; mPixels != null && i < mPixels.Length; i += 4)
+                    if (mPixels[i] != 255)
+                        return true;
+                return false;
+            }
+        }
+
+        /// <summary>The format of a file extension (".png" or "png"); None for one the class does not write.</summary>
+        public static ImageFormat GetImageFormat(string _extension) =>
+            (_extension ?? string.Empty).TrimStart('.').ToLowerInvariant() == "png" ? ImageFormat.PNG : ImageFormat.None;
+
+        /// <summary>The file dialog filter of the images the class reads.</summary>
+        public static string GetExtensionFilter() => "*.png";
+
         public static readonly byte[] PNG_ID_SIGNATURE = new byte[] 
             { 
                 0x89,
@@ -60,6 +82,7 @@ namespace SolbeTec
             if (SigMatch(lHeader, PNG_ID_SIGNATURE))
             {
                 ReadPNG(_baseStream);
+                Format = ImageFormat.PNG;
             }
             else
             {

@@ -48,9 +48,11 @@ namespace SolbeTec.Core.Utils.Preferences
 			OnLoaded.Throw();
 		}
 
-		/// <summary>Writes every preference to the file.</summary>
-		public static void Save(bool _immediate = true)
+		/// <summary>Writes every preference to the file (relocate: to the user's own, where they are read from).</summary>
+		public static void Save(bool relocate = true)
 		{
+			if (relocate && IDE.UserFolder != null)
+				FilePath = Path.Combine(IDE.UserFolder, "preferences.json");
 			if (string.IsNullOrEmpty(FilePath))
 				return;
 			var json = new JsonObject();
@@ -157,7 +159,7 @@ namespace SolbeTec.Core.Utils.Preferences
 			{
 				if (!property.CanRead || !property.CanWrite)
 					continue;
-				var name = property.GetCustomAttributes(typeof(Prefs), true).OfType<Prefs>().FirstOrDefault()?.Name;
+				var name = property.GetCustomAttributes(typeof(Prefs), true).OfType<Prefs>().FirstOrDefault()?.full_name;
 				if (name == null)
 					continue;
 				yield return (property, string.IsNullOrEmpty(_namespace) || name.StartsWith(_namespace) ? name : _namespace + "." + name);
@@ -176,6 +178,53 @@ namespace SolbeTec.Core.Utils.Preferences
 		}
 
 		/// <summary>Writes the preferences to their file (the folder given is where the user's preferences are kept).</summary>
-		public static void Save(string _folder, bool _immediate = true) => Save(_immediate);
+		public static void Save(string _folder, bool shouldSaveLocalPrefsOnly = true) => Save(true);
+
+		/// <summary>
+		/// The preferences of the registered settings classes whose keys match the pattern: "PATH.*" the keys below
+		/// PATH (only its direct ones unless eSearch_IncludeSubsettings), another pattern the key itself (a regular
+		/// expression with UseRegex); each with its description (whether other preferences group under it) and value.
+		/// </summary>
+		public static List<KeyValuePair<string, Preference>> Find(string _pattern, PrefSearchOptions _options = PrefSearchOptions.None)
+		{
+			var described = new Dictionary<string, Prefs>();
+			foreach (var type in ms_classes)
+			{
+				foreach (var property in type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
+				{
+					var prefs = property.GetCustomAttributes(typeof(Prefs), true).OfType<Prefs>().FirstOrDefault();
+					if (prefs?.full_name == null)
+						continue;
+					prefs.ReturnType ??= property.PropertyType;
+					described[prefs.full_name] = prefs;
+				}
+			}
+			foreach (var prefs in described.Values)
+				prefs.hasChild = described.Keys.Any(k => k.StartsWith(prefs.full_name + ".", StringComparison.Ordinal));
+
+			bool below = !_options.HasFlag(PrefSearchOptions.UseRegex) && !_options.HasFlag(PrefSearchOptions.SearchExactMatch) && _pattern.EndsWith(".*");
+			string path = below ? _pattern.Substring(0, _pattern.Length - 1) : _pattern;
+			var found = new List<KeyValuePair<string, Preference>>();
+			foreach (var (key, prefs) in described.OrderBy(p => p.Value.weighting).ThenBy(p => p.Key, StringComparer.Ordinal))
+			{
+				bool match = _options.HasFlag(PrefSearchOptions.UseRegex) ? System.Text.RegularExpressions.Regex.IsMatch(key, _pattern)
+					: below ? key.StartsWith(path, StringComparison.Ordinal) && (_options.HasFlag(PrefSearchOptions.eSearch_IncludeSubsettings) || !key.Substring(path.Length).Contains('.'))
+					: key == path;
+				if (match)
+					found.Add(new KeyValuePair<string, Preference>(key, new Preference(key, prefs, Get<object>(key) is System.Text.Json.JsonElement value ? value.Deserialize(prefs.ReturnType) : null)));
+			}
+			return found;
+		}
+
+		/// <summary>Gives the preference its default value again (the value kept is forgotten).</summary>
+		public static void Reset(string _key)
+		{
+			if (!ms_values.Remove(_key))
+				return;
+			if (ms_pendingChanges != null)
+				ms_pendingChanges.Add(_key);
+			else
+				OnChange.Throw(new List<string> { _key });
+		}
 	}
 }

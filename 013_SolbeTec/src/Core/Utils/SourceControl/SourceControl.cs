@@ -12,6 +12,12 @@ namespace SolbeTec.Core.Utils.SourceControl
         /// <summary>The paths a status request names to ask about every file of the project.</summary>
         public static readonly List<string> STATUS_ALL = new List<string>();
 
+        /// <summary>Whether a source control system can be used (none can in this tree).</summary>
+        public static bool IsAvailable()
+        {
+            return false;
+        }
+
         public static bool HasConflicts()
         {
             return false;

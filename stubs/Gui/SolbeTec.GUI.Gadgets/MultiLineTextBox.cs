@@ -1,0 +1,10 @@
+// Stands in for the GUI toolkit's text box of several lines (SolbeTec.GUI.Gadgets.MultiLineTextBox).
+namespace SolbeTec.GUI.Gadgets
+{
+    public class MultiLineTextBox : TextBox
+    {
+        /// <summary>Raised with the text when the user changes it (as OnTextChanged).</summary>
+        public SolbeTec.Core.Utils.WeakEvent<TextChanged> OnValueChanged => OnTextChanged;
+
+    }
+}
