@@ -22,6 +22,9 @@ namespace SolbeTec.GUI.Layout
         /// <summary>The top gadgets of the layout; empty when no skin folder holds it.</summary>
         public static List<IGadget> CreateLayout(string _name) => CreateGadgets(_name).Cast<IGadget>().ToList();
 
+        /// <summary>The file of the name in the skin folders (the one added last), or null when none holds it.</summary>
+        public static string FindSkinFile(string _name) => ms_folders.Select(f => Path.Combine(f, _name)).LastOrDefault(File.Exists);
+
         /// <summary>The id of a named layout (its name).</summary>
         public static LayoutInstanceID RetrieveLayoutID(string _name) => new LayoutInstanceID(_name);
 

@@ -1,5 +1,10 @@
-// Stands in for the GUI toolkit's style manager (SolbeTec.GUI.Styles.StyleManager): a gadget's style by name.
+// Stands in for the GUI toolkit's style manager (SolbeTec.GUI.Styles.StyleManager): a gadget's style by name. A style a
+// plugin ships is the file <name>.style.json in a skin folder of its bundle, in its plainest form: an object of the
+// values of style sheet properties ({"help_tags": [...]}), which set the object's [CSS] properties of those names.
+using System.Reflection;
+using System.Text.Json;
 using SolbeTec.Core.Utils;
+using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.GUI.Styles
 {
@@ -12,6 +17,16 @@ namespace SolbeTec.GUI.Styles
         {
             if (_gadget is GUIBase gadget)
                 gadget.StyleName = _styleName;
+            var file = LayoutManager.FindSkinFile(_styleName + ".style.json");
+            if (_gadget == null || file == null)
+                return;
+            using var style = JsonDocument.Parse(File.ReadAllText(file));
+            foreach (var property in _gadget.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            {
+                var css = property.GetCustomAttribute<CSSAttribute>();
+                if (css != null && property.CanWrite && style.RootElement.TryGetProperty(css.Name, out var value))
+                    property.SetValue(_gadget, value.Deserialize(property.PropertyType));
+            }
         }
     }
 }
