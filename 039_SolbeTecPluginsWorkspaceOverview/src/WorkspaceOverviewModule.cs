@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CorePlugins;
+using Log = SolbeTec.Core.Utils.Log;
 using CorePlugins.Attributes;
 using Core.CoreOS.Input;
 using Core.CoreOS.System;
@@ -116,19 +117,19 @@ namespace SolbeTec.Plugins.WorkspaceOverview
             if (m_lastLocation == null)
             {
                 // Centres the window, e.g. desktop 1920 and window 800 give a left edge of 560.
-                m_window.Left = new GUIMeasurement( (DesktopManager.CurrentDesktopWidth - m_window.Width.ToPixels(m_window) ) * 0.5f, eGUIMeasurementMode.PIXELS_DPI );
-                m_window.Top = new GUIMeasurement( (DesktopManager.CurrentDesktopHeight - m_window.Height.ToPixels(m_window)) * 0.5f, eGUIMeasurementMode.PIXELS_DPI );
+                m_window.Left = new GUIMeasurement( (DesktopManager.CurrentDesktopWidth - m_window.Width.ToPixels(m_window) ) * 0.5f, eGUIMeasurementMode.DpiPixels );
+                m_window.Top = new GUIMeasurement( (DesktopManager.CurrentDesktopHeight - m_window.Height.ToPixels(m_window)) * 0.5f, eGUIMeasurementMode.DpiPixels );
             }
             else
             {
-                m_window.Left = new GUIMeasurement( m_lastLocation.x, eGUIMeasurementMode.PIXELS_DPI );
-                m_window.Top = new GUIMeasurement( m_lastLocation.y, eGUIMeasurementMode.PIXELS_DPI );
+                m_window.Left = new GUIMeasurement( m_lastLocation.x, eGUIMeasurementMode.DpiPixels );
+                m_window.Top = new GUIMeasurement( m_lastLocation.y, eGUIMeasurementMode.DpiPixels );
             }
             
             if(m_lastSize != null)
             {
-                m_window.Width = new GUIMeasurement( m_lastSize.x, eGUIMeasurementMode.PIXELS_DPI );
-                m_window.Height = new GUIMeasurement( m_lastSize.y, eGUIMeasurementMode.PIXELS_DPI );
+                m_window.Width = new GUIMeasurement( m_lastSize.x, eGUIMeasurementMode.DpiPixels );
+                m_window.Height = new GUIMeasurement( m_lastSize.y, eGUIMeasurementMode.DpiPixels );
             }
        
             // add window gadget
@@ -372,7 +373,7 @@ namespace SolbeTec.Plugins.WorkspaceOverview
 
                     // window
                     if (_item is Window window)
-                        window.Close(eWindowCloseReason.USER_CLOSED);
+                        window.Close(eWindowCloseReason.UserAction);
                     // workspace or a sub-tab
                     else if (_item is TabItem tab)
                     {
@@ -431,8 +432,8 @@ namespace SolbeTec.Plugins.WorkspaceOverview
         /// </summary>
         private void CheckForKeyUp()
         {
-            var ctrl_left = KeyboardManager.IsKeyDown(Key.LCONTROL);
-            var ctrl_right = KeyboardManager.IsKeyDown(Key.RCONTROL);
+            var ctrl_left = KeyboardManager.IsKeyDown(Key.LeftControl);
+            var ctrl_right = KeyboardManager.IsKeyDown(Key.RightControl);
 
             if (!ctrl_left && !ctrl_right)
             {
@@ -459,8 +460,8 @@ namespace SolbeTec.Plugins.WorkspaceOverview
             }
             
             // if home key is down
-            Key key_home = Platform.OSType == OS.Windows ? Key.HOME : Key.HOME_MAC;
-            Key key_end = Platform.OSType == OS.Windows ? Key.END : Key.END_MAC;
+            Key key_home = Platform.OSType == eOSType.Windows ? Key.Home : Key.Home;
+            Key key_end = Platform.OSType == eOSType.Windows ? Key.End : Key.End;
             
             // Home jumps to the first workspace and End to the first active entry. The key codes
             // differ on Mac.
@@ -484,7 +485,7 @@ namespace SolbeTec.Plugins.WorkspaceOverview
             if (m_window == null)
                 return;
             
-            m_window.Close(eWindowCloseReason.USER_CLOSED);
+            m_window.Close(eWindowCloseReason.UserAction);
         }
         
         private void FocusChange(bool _focus)
@@ -576,7 +577,7 @@ namespace SolbeTec.Plugins.WorkspaceOverview
         
         private static void LayoutError()
         {
-            Log.WriteLine(eLog.ERROR, "Workspace Overview is missing a layout!");
+            Log.WriteLine(eLog.Error, "Workspace Overview is missing a layout!");
             StudioConsole.WriteLine("Workspace Overview is missing a layout!");
         }
 

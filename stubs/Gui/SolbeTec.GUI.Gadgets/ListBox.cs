@@ -43,7 +43,20 @@ namespace SolbeTec.GUI.Gadgets
             AddGadget(_item);
         }
 
-        public void RemoveAllListItems(bool _destroy)
+        /// <summary>The selected items (as SelectedItems).</summary>
+        public List<GUIBase> GadgetSelections => SelectedItems;
+
+        /// <summary>The item gadget at the index (null when there is none).</summary>
+        public GUIBase GetListItem(int _index) => _index >= 0 && _index < Items.Count ? Items[_index] : null;
+
+        public void RemoveListItem(GUIBase _item)
+        {
+            Items.Remove(_item);
+            SelectedItems.Remove(_item);
+            RemoveGadget(_item);
+        }
+
+        public void RemoveAllListItems(bool _destroy = true)
         {
             foreach (var item in Items.ToList())
             {

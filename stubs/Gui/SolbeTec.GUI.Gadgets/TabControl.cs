@@ -13,6 +13,14 @@ namespace SolbeTec.GUI.Gadgets
 
         public WeakEvent<Action<TabControl, TabItem>> OnTabSelected { get; } = new WeakEvent<Action<TabControl, TabItem>>();
 
+        /// <summary>The tabs the control shows (the IDE's main one: the desktop's tabs).</summary>
+        public List<TabItem> TabItems => this == Main ? WindowManager.Instance.Windows.OfType<TabItem>().Where(t => t.TabControlGadget == this).ToList() : Gadgets.OfType<TabItem>().ToList();
+
+        /// <summary>Shows the tab, as the user's click on it does.</summary>
+        public void ActivateTab(TabItem _tab) => _tab?.ActivateTab();
+
+        public void CloseTab(TabItem _tab) => _tab?.Close();
+
         public void Select(TabItem _tab)
         {
             SelectedTab = _tab;

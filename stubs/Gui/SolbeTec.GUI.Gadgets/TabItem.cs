@@ -14,6 +14,10 @@ namespace SolbeTec.GUI.Gadgets
         public string[] LocalisationArguments { get; set; }
         public bool ReadOnlyIcon { get; private set; }
         public bool Active { get; private set; }
+        /// <summary>When the tab was last shown (the newest first in a list of tabs).</summary>
+        public DateTime ActiveTimestamp { get; private set; }
+        /// <summary>What the tab shows as its title.</summary>
+        public string Label => DisplayText;
 
         public WeakEvent<EmptyCallback> OnTabClosing { get; } = new WeakEvent<EmptyCallback>();
 
@@ -36,6 +40,7 @@ namespace SolbeTec.GUI.Gadgets
         public void ActivateTab()
         {
             Active = true;
+            ActiveTimestamp = DateTime.Now;
             TabControlGadget.Select(this);
         }
 

@@ -9,6 +9,8 @@ namespace SolbeTec.GUI
     public class Window : GUIBase
     {
         public string Caption { get; set; }
+        /// <summary>The title shown (the caption).</summary>
+        public string Title { get => Caption; set => Caption = value; }
         public string LocalisationCaption { get; set; }
 
         public WeakEvent<EmptyCallback> OnCloseBegin { get; } = new WeakEvent<EmptyCallback>();

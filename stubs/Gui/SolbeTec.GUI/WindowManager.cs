@@ -82,8 +82,14 @@ namespace SolbeTec.GUI
         {
         }
 
-        /// <summary>The tab of the main desktop shown last.</summary>
-        public DesktopTab CurrentWorkspace => m_windows.OfType<DesktopTab>().LastOrDefault();
+        /// <summary>The tab of the main desktop shown (the one opened last, until another is shown).</summary>
+        public DesktopTab CurrentWorkspace => Gadgets.TabControl.Main.SelectedTab is DesktopTab shown && m_windows.Contains(shown) ? shown : m_windows.OfType<DesktopTab>().LastOrDefault();
+
+        /// <summary>The desktop the user works on (the IDE has one, 0).</summary>
+        public static int CurrentDesktopID => 0;
+
+        /// <summary>The workspaces (tabs) of the desktop, in the order they opened.</summary>
+        public IEnumerable<Gadgets.TabItem> GetWorkspaces(int _desktopId) => m_windows.OfType<DesktopTab>();
 
         /// <summary>Opens a tab on the main desktop titled as given.</summary>
         public DesktopTab OpenDesktopTab(string _name, bool _activate)
@@ -95,7 +101,12 @@ namespace SolbeTec.GUI
             return tab;
         }
 
-        public void CloseWorkspace(GUIBase _tab) => _tab?.Close();
+        /// <summary>Closes the workspace tab (true when it closed).</summary>
+        public bool CloseWorkspace(GUIBase _tab)
+        {
+            _tab?.Close();
+            return _tab != null;
+        }
 
         private int m_nextCursor = 1;
 
@@ -197,7 +208,25 @@ namespace SolbeTec.GUI
         }
 
         /// <summary>Moves the keyboard's focus to the gadget (as the arrow keys do).</summary>
-        public void MoveFlowTo(GUIBase _gadget) => SetFocus(_gadget);
+        public void MoveFlowTo(GUIBase _gadget, bool _a = false) => SetFocus(_gadget);
+
+        /// <summary>
+        /// Moves the keyboard's focus to the next (or previous) gadget of the active window that takes it (AcceptsFlow),
+        /// in the window's order, going round at the end (as the arrow and Tab keys do).
+        /// </summary>
+        public void MoveFlow(eFlowDirection _direction)
+        {
+            var flow = ActiveWindow?.Descendants().Where(g => g.AcceptsFlow && g.Visible && !g.RequestDisabled).ToList();
+            if (flow == null || flow.Count == 0)
+                return;
+            int at = -1;
+            for (var g = ActiveGadget; g != null && at < 0; g = g.Parent)
+                at = flow.IndexOf(g);
+            if (at < 0)
+                at = ActiveGadget == null ? -1 : flow.FindIndex(g => ActiveGadget.Descendants().Contains(g)) - 1;
+            int next = _direction == eFlowDirection.NEXT ? at + 1 : at - 1;
+            SetFocus(flow[(next % flow.Count + flow.Count) % flow.Count]);
+        }
 
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
         public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name);

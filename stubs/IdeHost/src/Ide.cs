@@ -207,9 +207,7 @@ public partial class Ide
             }
             else if (name == ":key")
             {
-                var keys = string.Join(" ", words.Skip(1));
-                if (KeyboardShortcutManager.Press(keys) == 0)
-                    m_out.WriteLine($"No shortcut ran for {keys}");
+                PressKeys(words.Skip(1).ToList());
             }
             else if (RunUserAction(name, words.Skip(1).ToList()))
             {

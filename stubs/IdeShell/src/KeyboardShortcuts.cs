@@ -58,6 +58,9 @@ namespace SolbeTec.KeyboardShortcuts
 
         public static IReadOnlyDictionary<string, string> Hotkeys => s_keysByName;
 
+        /// <summary>Asked before a key press runs its shortcuts: a listener that answers true has handled the press.</summary>
+        public static SolbeTec.Core.Utils.WeakEvent<Func<bool>> OnPreShortcutExecution { get; } = new SolbeTec.Core.Utils.WeakEvent<Func<bool>>();
+
         /// <summary>The keys of the press being handled (e.g. "Ctrl+Z"), while a gadget handles it; else null.</summary>
         public static string CurrentKeys { get; private set; }
 
@@ -129,6 +132,18 @@ namespace SolbeTec.KeyboardShortcuts
         /// </summary>
         public static int Press(string keys)
         {
+            var previous = CurrentKeys;
+            CurrentKeys = Normalise(keys);
+            try
+            {
+                if (OnPreShortcutExecution.ThrowInterrupt(_handled => _handled is true) is true)
+                    return 1;
+            }
+            finally
+            {
+                CurrentKeys = previous;
+            }
+
             var names = s_keysByName.Where(p => string.Equals(p.Value, keys, StringComparison.OrdinalIgnoreCase)).Select(p => p.Key).ToList();
             var run = 0;
             foreach (var shortcut in s_shortcuts.Where(s => names.Contains(s.Name)).ToList())
