@@ -10,7 +10,7 @@ namespace IdeHost.Tests;
 public class NavigationAndHistoryTests(StartedIde ide)
 {
     /// <summary>A project as the IDE writes it: two scripts, two objects with a Create event, a sprite with its frame image.</summary>
-    private string NewProject()
+    internal static string NewProject()
     {
         string dir = Directory.CreateTempSubdirectory("nav").FullName, resources = "";
         void Resource(string kind, string folder, string name, string yy)
@@ -29,6 +29,11 @@ public class NavigationAndHistoryTests(StartedIde ide)
             Resource("objects", "Objects", obj, "  \"resourceType\": \"GMObject\",\n  \"eventList\": [ {\"collisionObjectId\":null,\"eventNum\":0,\"eventType\":0,\"isDnD\":false,\"resourceType\":\"GMEvent\",\"resourceVersion\":\"2.0\",}, ],\n  \"parentObjectId\": null,\n  \"spriteId\": null,\n");
             File.WriteAllText(Path.Combine(dir, "objects", obj, "Create_0.gml"), "speed = 4;\n");
         }
+        // The sprite's first frame image (a 64x32 red PNG): what its icon is made from.
+        var frame = new SolbeTec.TelvoTia(64, 32);
+        Array.Fill(frame.Pixels, (byte)255);
+        Directory.CreateDirectory(Path.Combine(dir, "sprites", "spr_player"));
+        frame.SavePNG(Path.Combine(dir, "sprites", "spr_player", "f1.png"));
         Resource("sprites", "Sprites", "spr_player", "  \"resourceType\": \"GMSprite\",\n  \"frames\": [ {\"name\":\"f1\",\"resourceType\":\"GMSpriteFrame\",\"resourceVersion\":\"2.0\",}, ],\n  \"layers\": [ {\"name\":\"l1\",\"displayName\":\"default\",\"visible\":true,\"resourceType\":\"GMImageLayer\",\"resourceVersion\":\"2.0\",}, ],\n  \"width\": 64,\n  \"height\": 32,\n  \"type\": 0,\n");
         string folders = string.Concat(new[] { "Scripts", "Objects", "Sprites" }.Select(f => $"    {{\"folderPath\":\"folders/{f}.yy\",\"name\":\"{f}\",\"resourceType\":\"GMFolder\",\"resourceVersion\":\"2.0\",}},\n"));
         string yyp = Path.Combine(dir, "Demo.yyp");
@@ -86,7 +91,7 @@ public class NavigationAndHistoryTests(StartedIde ide)
     }
 
     [Fact]
-    public void TheIconCacheKeepsAFolderForTheOpenProjectInTheUserFolder()
+    public void TheIconCacheBuildsTheSpritesIconsInTheUserFolder()
     {
         string yyp = NewProject();
         string icons = Path.Combine(ide.UserFolder, "Cache", Path.GetFileName(SolbeTec.User.UserPrefs.ProjectLayout.GetLayoutDirectory(yyp)), "Icons");
@@ -95,8 +100,11 @@ public class NavigationAndHistoryTests(StartedIde ide)
 
         Open(yyp);
 
-        // Made anew on every load: what an earlier session left is gone.
-        Assert.True(Directory.Exists(icons));
-        Assert.Empty(Directory.GetFiles(icons));
+        // Made anew on every load: what an earlier session left is gone, and the sprite's icon is built from its frame.
+        for (int i = 0; i < 100 && !File.Exists(Path.Combine(icons, "spr_player.png")); i++)
+            ide.Run(":windows");
+        Assert.Equal(new[] { "spr_player.png" }, Directory.GetFiles(icons).Select(Path.GetFileName));
+        var icon = SolbeTec.TelvoTia.FromFilename(Path.Combine(icons, "spr_player.png"));
+        Assert.True(icon.Width > 0 && icon.Height > 0);
     }
 }

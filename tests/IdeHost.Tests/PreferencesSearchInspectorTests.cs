@@ -1,0 +1,47 @@
+using System.Diagnostics;
+
+namespace IdeHost.Tests;
+
+/// <summary>
+/// The Preferences dialog (032), search and replace (038), the workspace overview (039) and the inspector (051), driven
+/// as a user would through the started IDE on a project with scripts, objects and a sprite.
+/// </summary>
+[Collection("started IDE")]
+public class PreferencesSearchInspectorTests(StartedIde ide)
+{
+    /// <summary>Starts the IDE program with the user's home given, types the lines and returns what it wrote.</summary>
+    private static string RunProgram(string _dataHome, params string[] _lines)
+    {
+        var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "IdeHost.dll"))
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            UseShellExecute = false,
+        };
+        start.Environment["XDG_DATA_HOME"] = _dataHome;
+        using var process = Process.Start(start)!;
+        var output = process.StandardOutput.ReadToEndAsync();
+        foreach (var line in _lines.Append(":quit"))
+            process.StandardInput.WriteLine(line);
+        process.StandardInput.Close();
+        Assert.True(process.WaitForExit(120_000), "the IDE did not exit");
+        return output.Result;
+    }
+
+    [Fact]
+    public void APreferenceChangedInThePreferencesIsReadBackAfterARestart()
+    {
+        string home = Directory.CreateTempSubdirectory("prefs-home").FullName;
+
+        var first = RunProgram(home, "open_prefs_tree", ":click \"Start Page\"", "get_help_tag", ":windows",
+            ":tick \"[x] SS_Pref_ShowSetupWizard\"", ":click pref_ok_button", ":windows");
+        // The page of the category picked lists its preferences with their values; its help tag is the style's.
+        Assert.Contains("CheckBox setting_value: [x] SS_Pref_ShowSetupWizard", first);
+        Assert.Contains("Preferences_StartPage", first);
+        Assert.DoesNotContain("PreferencesDialog", first[first.LastIndexOf("pref_ok_button", StringComparison.Ordinal)..]);
+
+        var second = RunProgram(home, "open_prefs_tree", ":click \"Start Page\"", ":windows");
+        Assert.Contains("CheckBox setting_value: [ ] SS_Pref_ShowSetupWizard", second);
+        Directory.Delete(home, true);
+    }
+}
