@@ -1,9 +1,9 @@
 using System;
-using System.Reflection;
 using System.Collections.Generic;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Core.Utils;
 using CorePlugins;
+using Log = SolbeTec.Core.Utils.Log;
 using CorePlugins.Attributes;
 
 namespace SolbeTec.Plugins.MyAccount
@@ -79,7 +79,7 @@ namespace SolbeTec.Plugins.MyAccount
     }
     private void ShowBrowserWindow(string _url)
     {
-      Log.WriteLine(eLog.Plugin, "Requesting my account url:\n{0}", _url);
+      Log.WriteLine(eLog.PluginDev, "Requesting my account url:\n{0}", _url);
       IDE.OpenBrowser(_url, true);
     }
 

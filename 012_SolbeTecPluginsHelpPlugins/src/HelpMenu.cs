@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using System.Reflection;
 using CorePlugins.Attributes;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Graphics;
-using SolbeTec.IDE;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Runtime;
 using SolbeTec.Timers;
@@ -23,7 +21,7 @@ namespace SolbeTec.Plugins.HelpPlugins
 
     private static bool Opened = false;
     private IWindowInterface m_WindowManager;
-    private GUI.Gadgets.Window m_AboutBox;
+    private GUI.Window m_AboutBox;
     private float m_ScrollOffset, m_ScrollBase;
     private Grid credits_grid;
     private List<FontTTF> Fonts;
@@ -108,7 +106,7 @@ namespace SolbeTec.Plugins.HelpPlugins
       {
         // The layout's first gadget must be the window; any other type leaves the box unshown, and
         // Opened stays true.
-        m_AboutBox = layout[0] as GUI.Gadgets.Window;
+        m_AboutBox = layout[0] as GUI.Window;
         if (m_AboutBox != null)
         {
           // DoEveryTime keeps this handler for every destroy event, so the identity check stops

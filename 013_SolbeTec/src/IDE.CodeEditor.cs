@@ -34,8 +34,8 @@ namespace SolbeTec
         /// <summary>Whether the feature is on for the user (no development mode in this IDE: the flags decide).</summary>
         public static bool IsFeatureEnabled(string _featureFlag, bool considerDevelopmentMode) => IsFeatureEnabled(_featureFlag);
 
-        /// <summary>Opens the address in the browser (or, when _external is false, in the IDE).</summary>
-        public static void OpenBrowser(string _url, bool _external) => OpenBrowser(_url);
+        /// <summary>Opens the address in the browser (alwaysFocus: brought to the front; headless, the address is printed).</summary>
+        public static void OpenBrowser(string _url, bool alwaysFocus) => OpenBrowser(_url);
 
         /// <summary>True while a game runs under the debugger.</summary>
         public static bool Debugging { get; set; }

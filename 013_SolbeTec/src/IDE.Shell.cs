@@ -42,6 +42,16 @@ namespace SolbeTec
 
         public static readonly int MasterDesktopID = 0;
         public static bool IsNewBeta => false;
+        public static bool IsBeta => false;
+        /// <summary>Whether the store's client library started (this IDE is not the store's build).</summary>
+        public static bool SteamInitialised => false;
+
+        /// <summary>The IDE's own font.</summary>
+        public static string DefaultFont => "Open Sans";
+        public static int DefaultFontSize => 12;
+        public static Graphics.eFontStyleFlags DefaultFontStyle => Graphics.eFontStyleFlags.Normal;
+        public static Graphics.eRenderMode DefaultFontStyleAA => Graphics.eRenderMode.DEFAULT;
+        public static string DefaultFontStyleName => "Regular";
         public static bool IsLTS => false;
 
         public static WeakEvent<Action> OnUserChanged = new WeakEvent<Action>();
@@ -84,6 +94,9 @@ namespace SolbeTec
             MacroExpansion.Initialise();
             UserFolder = _userFolder ?? MacroExpansion.Expand("${LocalApplicationData}/SolbeTec/IDE");
             MacroExpansion.SetMacro("user_directory", UserFolder);
+            // The IDE's system files (its logs) are kept in the user folder.
+            MacroExpansion.SetMacro("system_directory", UserFolder);
+            Log.StartLogFile("${system_directory}/ui.log");
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
             // The caches the IDE keeps of a project (icons...) go under its folder of the project's cache name.

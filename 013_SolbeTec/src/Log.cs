@@ -4,12 +4,18 @@ namespace SolbeTec.Core.Utils
     /// A class for helling with console logging updates
     /// </summary>
     public class Log {
+        private static readonly object ms_fileLock = new object();
+
+        /// <summary>The file the lines are also written to (may hold macros); null: the console only.</summary>
+        public static string LogFile { get; set; }
+
         /// <summary>
         /// The string is printed literally, so braces in it need no escaping. _level plays no part
         /// in the output.
         /// </summary>
         public static void WriteLine(eLog _level, string _string) {
             System.Console.WriteLine(_string);
+            WriteToFile(_string);
         }
 
         /// <summary>
@@ -18,6 +24,31 @@ namespace SolbeTec.Core.Utils
         /// </summary>
         public static void WriteLine(eLog _level, string _string, params object[] _args) {
             System.Console.WriteLine(_string, _args);
+            WriteToFile(string.Format(_string, _args));
+        }
+
+        /// <summary>
+        /// Starts the log file: a log left by an earlier run is kept beside it compressed, as NAME-yyyyMMdd-HHmmss.gz.
+        /// </summary>
+        public static void StartLogFile(string _logFile) {
+            string path = MacroExpansion.Expand(_logFile);
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            if (System.IO.File.Exists(path)) {
+                var stamp = System.IO.File.GetLastWriteTime(path).ToString("yyyyMMdd-HHmmss");
+                var gz = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(path), System.IO.Path.GetFileNameWithoutExtension(path) + "-" + stamp + ".gz");
+                using (var source = System.IO.File.OpenRead(path))
+                using (var target = new System.IO.Compression.GZipStream(System.IO.File.Create(gz), System.IO.Compression.CompressionLevel.Optimal))
+                    source.CopyTo(target);
+                System.IO.File.Delete(path);
+            }
+            LogFile = _logFile;
+        }
+
+        private static void WriteToFile(string _line) {
+            if (string.IsNullOrEmpty(LogFile))
+                return;
+            lock (ms_fileLock)
+                System.IO.File.AppendAllText(MacroExpansion.Expand(LogFile), $"{System.DateTime.Now:HH:mm:ss} {_line}{System.Environment.NewLine}");
         }
     }
 

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using CorePlugins;
 using CorePlugins.Attributes;
-using SolbeTec.Core.FeatureDetection;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Styles;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Resources;
-using SolbeTec.Coroutines;
 
 namespace SolbeTec.Plugins.EnvironmentVariablesViewer
 {
@@ -32,7 +29,7 @@ namespace SolbeTec.Plugins.EnvironmentVariablesViewer
     }
 
     [Module("EnvironmentVariablesViewer Editor", "Allows you to view the Environment Variables")]
-    public class EnvironmentVariablesViewerModule : CorePlugins.IProvideIDE, IDisposable, IShortcutContext
+    public class EnvironmentVariablesViewerModule : IProvideIDE, IDisposable, IShortcutContext
     {
         ModulePackage m_ide;
         static Window m_window;
@@ -101,7 +98,7 @@ namespace SolbeTec.Plugins.EnvironmentVariablesViewer
             if (macros == null)
                 return null;
 
-            macros.ScrollPanelFlags = eScrollPanelFlags.ShowVertical | eScrollPanelFlags.LockVertical;
+            macros.ScrollPanelFlags = eScrollPanelFlags.VScrollbar | eScrollPanelFlags.LockVertical;
 
             // The window is added before the rows are filled, so an exception while filling still
             // leaves it registered.

@@ -43,7 +43,7 @@ namespace SolbeTec.Plugins.BugReporter
                 fallbackZipFile = _fallbackZipPath;
             }
 
-            static private readonly HttpClient httpClient = HttpUtil.CreateHttpClient(includeCookieContainer: true, defaultTimeOut: new TimeSpan(hours: 0, minutes: 20, seconds: 0));
+            static private readonly HttpClient httpClient = HttpUtil.CreateHttpClient(includeCookieContainer: true, timeout: new TimeSpan(hours: 0, minutes: 20, seconds: 0));
 
             public async void DoUploadBugReport(CancellationToken _cancelToken)
             {

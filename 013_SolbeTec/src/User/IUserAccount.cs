@@ -7,6 +7,8 @@ namespace SolbeTec.User
     public interface IUserAccount
     {
         bool IsLoggedIn { get; }
+        /// <summary>The signed-in account's name.</summary>
+        string LoginName { get; }
         bool Offline { get; }
         bool InternalDeveloper { get; }
         bool IsFreeLicense { get; }

@@ -14,6 +14,7 @@ namespace SolbeTec.GUI.Gadgets
         public string InvalidChars { get; set; }
         /// <summary>Whether the Enter key stays in the box (else it goes on to OnKeyDown's listeners).</summary>
         public bool ConsumeEnter { get; set; } = true;
+        public bool ReadOnly { get; set; }
 
         public WeakEvent<TextChanged> OnTextChanged { get; } = new WeakEvent<TextChanged>();
         public WeakEvent<TextChanged> OnInputComplete { get; } = new WeakEvent<TextChanged>();

@@ -91,6 +91,7 @@ namespace SolbeTec.GUI
         ScrollHorizontal = 1 << 4,
         VScrollEnabled = 1 << 5,
         VScrollbar = 1 << 6,
+        LockVertical = 1 << 7,
     }
 
     [Flags]

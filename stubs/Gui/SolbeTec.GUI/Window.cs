@@ -39,6 +39,7 @@ namespace SolbeTec.GUI
         {
             OnCloseBegin.Throw();
             base.Close();
+            OnCloseComplete.Throw();
         }
     }
 }

@@ -11,6 +11,7 @@ public class SignInService : IUserAccount
     public bool IsInternalDeveloper => false;
 
     public bool IsLoggedIn => false;
+    public string LoginName => string.Empty;
     public bool Offline => false;
     public bool InternalDeveloper => IsInternalDeveloper;
     public bool IsFreeLicense => true;

@@ -353,6 +353,16 @@ namespace SolbeTec.Core.Utils
 			return "${" + _macro + "}" + path.Substring(expanded.Length);
 		}
 
+		/// <summary>Every macro by name, with its value expanded.</summary>
+		public static Dictionary<string, string> GetMacros()
+		{
+			if (ms_macros == null) Initialise();
+			var macros = new Dictionary<string, string>();
+			foreach (var macro in ms_macros.Lookups)
+				macros[macro.Key] = Expand(macro.Value);
+			return macros;
+		}
+		//
 		public static string Expand(string _text)
 		{
 			// Before Initialise, paths pass through untouched.
