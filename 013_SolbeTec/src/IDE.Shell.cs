@@ -357,6 +357,10 @@ namespace SolbeTec
         {
         }
 
+        public static void LogUsageCountAnalytic(string _event)
+        {
+        }
+
         public static void SendFatalErrorAnalytic(string _origin)
         {
         }

@@ -32,8 +32,17 @@ namespace SolbeTec.Resources
         }
     }
 
+    /// <summary>
+    /// Whether a load may change the version of the project it reads. The one model has a single version, so no load
+    /// changes one whatever the answer.
+    /// </summary>
+    public delegate bool VersionChangePermission(GMProject _project);
+
     public abstract partial class ResourceBase
     {
+        /// <summary>Takes the resource out of its project (storage, its folder) and deletes it.</summary>
+        public void RemoveResourceFromProject() => ProjectManager.RemoveResourceFromProject(this);
+
         public delegate void OnLoadSuccess(ResourceBaseLoadSuccess _success);
         public delegate void OnProgressBarUpdate(float _progress);
         public delegate void OnLoadFailed(ResourceBaseLoadFailed _failure);
@@ -81,6 +90,19 @@ namespace SolbeTec.Resources
             }
         }
 
+        /// <summary>Adds the resource to the project (under _parent, when given); false when it is in it already.</summary>
+        public bool AddResourceToProject(ResourceBase _resource, IResourceContainer _parent, bool _isNewResource = true)
+            => ProjectManager.AddResourceToProject(this, _resource, _parent, _isNewResource);
+
+        /// <summary>Saves the project's changes, reporting through the parameters' callbacks.</summary>
+        public void Save(SaveParameters _parameters)
+        {
+            Save(
+                _res => _parameters.SuccessSaving?.Invoke(_res),
+                (_res, _progress) => _parameters.ProgressUpdate?.Invoke(_progress),
+                _res => _parameters.FailedSaving?.Invoke(_res, new IOException($"Failed to save project '{name}' to '{pathToYYP}'")));
+        }
+
         /// <summary>Saves the whole project, reporting through the parameters' callbacks.</summary>
         public void FullSave(SaveParameters _parameters)
         {
@@ -95,6 +117,17 @@ namespace SolbeTec.Resources
     {
         /// <summary>True when the model runs inside a tool that edits projects as the IDE does.</summary>
         public static bool IsIDE { get; set; }
+
+        /// <summary>The developers' leniency setting of the serialiser, set before a load.</summary>
+        public static bool SerialiserDeveloperLeniencyMode { get; set; }
+
+        /// <summary>
+        /// As the load with settings (default ones), for a caller that also says whether the load may change the
+        /// project's version and whether ProjectTool may do it (the one model has no other version to change to).
+        /// </summary>
+        public static Task LoadProjectOnTask(string fileName, bool versioned, ResourceBase.OnLoadSuccess onLoadSuccess, ResourceBase.OnProgressBarUpdate onProgress,
+            ResourceBase.OnLoadFailed onLoadFailed, bool keepOpen, VersionChangePermission versionChange, VersionChangePermission projectToolVersionChange)
+            => LoadProjectOnTask(fileName, versioned, null, keepOpen, onLoadSuccess, onProgress, onLoadFailed);
 
         /// <summary>Sets the central prefab libraries folder the loads look in.</summary>
         public static void Init(string _prefabLibraryPath)

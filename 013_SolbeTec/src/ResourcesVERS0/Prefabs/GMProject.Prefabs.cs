@@ -321,6 +321,12 @@ namespace SolbeTec.Resources.YYPSerialiser
     /// <summary>The serialiser's entry points for prefab libraries and their metadata.</summary>
     public static class Service
     {
+        /// <summary>A load's answer that it may not change the project's version.</summary>
+        public static readonly VersionChangePermission VersionChangePermissionDenied = _project => false;
+
+        /// <summary>A load's answer that ProjectTool may not change the project's version.</summary>
+        public static readonly VersionChangePermission NoVersionChangingWithProjectTool = _project => false;
+
         /// <summary>The disk, through FileIO.</summary>
         public static SerialiserFileIORedirect GetFileIOFunctions() => new FileIOSerialiserFileIO();
 

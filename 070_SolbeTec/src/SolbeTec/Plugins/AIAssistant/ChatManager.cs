@@ -251,7 +251,7 @@ namespace SolbeTec.Plugins.AIAssistant
 					_loadFailure =>
 					{
 						// Failure
-						Log.WriteLine( eLog.ERROR, "Error loading chat project: '{0}': {1}",
+						Log.WriteLine( eLog.Error, "Error loading chat project: '{0}': {1}",
 									  projectFile, _loadFailure.SerialiseException.Message );
 						
 						// Even on failure ChatsLoaded becomes true, so waiters still run and see
@@ -554,7 +554,7 @@ namespace SolbeTec.Plugins.AIAssistant
 			if (_chat == null)
 				return new List<GMAIChatEntry>();
 
-			IEnumerable<GMAIChatEntry> entries = _chat.GetChatEntries();
+			IEnumerable<GMAIChatEntry> entries = _chat.GetChatEntries(null);
 
 			IEnumerable<GMAIChatEntry> result;
 			if (sort == eChatSort.NewLast)
@@ -645,7 +645,7 @@ namespace SolbeTec.Plugins.AIAssistant
 			if (error != null)
 			{
 				StudioConsole.WriteLine(error);
-				Log.WriteLine(eLog.ERROR, error);
+				Log.WriteLine(eLog.Error, error);
 
 				ret = Language.GetString("AIAsst_Undelivered");
 			}
@@ -723,7 +723,7 @@ namespace SolbeTec.Plugins.AIAssistant
 			GMProject? curProject = chat.project;
 			if ( curProject == null )
 			{
-				Log.WriteLine( eLog.ERROR, "ChatManager:ChangeChatSharing: null chat.project for " + chat.name + ":" + chat.displayName );
+				Log.WriteLine( eLog.Error, "ChatManager:ChangeChatSharing: null chat.project for " + chat.name + ":" + chat.displayName );
 				return;
 			}
 			
@@ -768,8 +768,8 @@ namespace SolbeTec.Plugins.AIAssistant
 				if ( existingChatOnDest != null )
 				{
 					// Weird, so report it
-					Log.WriteLine( eLog.ERROR, opStr );
-					Log.WriteLine( eLog.ERROR, "FAILED - chat name already exists on destination project" );
+					Log.WriteLine( eLog.Error, opStr );
+					Log.WriteLine( eLog.Error, "FAILED - chat name already exists on destination project" );
 
 					return;
 				}
@@ -788,8 +788,8 @@ namespace SolbeTec.Plugins.AIAssistant
 					}
 					else
 					{
-						Log.WriteLine( eLog.ERROR, opStr );
-						Log.WriteLine( eLog.ERROR, $"FAILED - copying files from '{srcDir}' to '{dstDir}'" );
+						Log.WriteLine( eLog.Error, opStr );
+						Log.WriteLine( eLog.Error, $"FAILED - copying files from '{srcDir}' to '{dstDir}'" );
 						
 						return;
 					}
@@ -810,8 +810,8 @@ namespace SolbeTec.Plugins.AIAssistant
 			}
 			catch ( Exception e )
 			{
-				Log.WriteLine( eLog.ERROR, $"ChatManager:Exception changing visiblilty for chat: {chat.name}:{chat.displayName} to {opName}" );
-				Log.WriteLine( eLog.ERROR, e.ToString() );
+				Log.WriteLine( eLog.Error, $"ChatManager:Exception changing visiblilty for chat: {chat.name}:{chat.displayName} to {opName}" );
+				Log.WriteLine( eLog.Error, e.ToString() );
 			}
 		}
 	}

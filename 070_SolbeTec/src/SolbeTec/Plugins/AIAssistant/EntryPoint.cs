@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using SolbeTec.Core.Utils;
-using SolbeTec.CorePlugins;
-using SolbeTec.CorePlugins.Attributes;
+using CorePlugins;
+using CorePlugins.Attributes;
 using SolbeTec.GUI;
-using SolbeTec.GUI.Dialogs;
-using SolbeTec.GUI.Dockable;
-using SolbeTec.GUI.RIBBON;
 using SolbeTec.Resources;
 using SolbeTec.User;
 using SolbeTec.KeyboardShortcuts;

@@ -1,6 +1,5 @@
 using SolbeTec.Core;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.TransitionLayout;
 
 namespace SolbeTec.Plugins.AIAssistant
 {
