@@ -11,6 +11,7 @@ public static class Program
         var server = new WebServer(_port, _contentFolder);
         StartScreenService.Map(server);
         ProjectTemplatesService.Map(server);
+        BugReportService.Map(server);
         return server;
     }
 

@@ -10,6 +10,9 @@ namespace WebServices;
 /// <summary>A request as a route sees it: its query, its form body, and the addresses of this server.</summary>
 public record WebRequest(string Method, string Path, IReadOnlyDictionary<string, string> Query, IReadOnlyDictionary<string, string> Form, string Root, string ContentFolder)
 {
+    /// <summary>The request's body as sent (e.g. a file PUT, a JSON POST).</summary>
+    public byte[] Body { get; init; } = Array.Empty<byte>();
+
     /// <summary>The address a file of the content folder is served at.</summary>
     public string ContentUrl(string _relativePath) => Root + "/content/" + string.Join("/", _relativePath.Split('/', '\\').Select(Uri.EscapeDataString));
 }
@@ -74,10 +77,12 @@ public sealed class WebServer : IDisposable
             var request = _context.Request;
             string path = Uri.UnescapeDataString(request.Url!.AbsolutePath).TrimEnd('/');
             var route = m_routes.Keys.Where(r => path == r || path.StartsWith(r + "/")).OrderByDescending(r => r.Length).FirstOrDefault();
-            string body = new StreamReader(request.InputStream, request.ContentEncoding).ReadToEnd();
+            var bytes = new MemoryStream();
+            request.InputStream.CopyTo(bytes);
+            string body = request.ContentEncoding.GetString(bytes.ToArray());
             response = route == null
                 ? WebResponse.NotFound(path)
-                : m_routes[route](new WebRequest(request.HttpMethod, path.Substring(route.Length).TrimStart('/'), ParseForm(request.Url.Query), ParseForm(body), Root, ContentFolder));
+                : m_routes[route](new WebRequest(request.HttpMethod, path.Substring(route.Length).TrimStart('/'), ParseForm(request.Url.Query), ParseForm(body), Root, ContentFolder) { Body = bytes.ToArray() });
         }
         catch (Exception e)
         {
