@@ -54,6 +54,24 @@ namespace SolbeTec
         public static string DefaultFontStyleName => "Regular";
         public static bool IsLTS => false;
 
+        /// <summary>The IDE's release channels.</summary>
+        public enum eBuildType
+        {
+            eBuildType_Public,
+            eBuildType_LTS,
+            eBuildType_Beta,
+            eBuildType_Alpha,
+            eBuildType_Debug,
+        }
+
+        public static eBuildType GetIDEBuildType() => IsLTS ? eBuildType.eBuildType_LTS : IsNewBeta ? eBuildType.eBuildType_Beta : eBuildType.eBuildType_Public;
+
+        /// <summary>The IDE's version: the version of its program.</summary>
+        public static Version IDEVersion => (System.Reflection.Assembly.GetEntryAssembly() ?? typeof(IDE).Assembly).GetName().Version;
+
+        /// <summary>Publishing to the Reddit platform: a feature of the account's licence.</summary>
+        public static bool Reddit_FeatureAllowed => CurrentUser != null && CurrentUser.IsFeatureAllowed("reddit");
+
         public static WeakEvent<Action> OnUserChanged = new WeakEvent<Action>();
         public static WeakEvent<Action> OnLicenseChanged = new WeakEvent<Action>();
         /// <summary>Raised with the project file as a project starts to open.</summary>
@@ -97,6 +115,7 @@ namespace SolbeTec
             // The IDE's system files (its logs) are kept in the user folder.
             MacroExpansion.SetMacro("system_directory", UserFolder);
             Log.StartLogFile("${system_directory}/ui.log");
+            MacroExpansion.SetMacro("temp_directory", MacroExpansion.Expand("${TempPath}/SolbeTec"));
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
             // The caches the IDE keeps of a project (icons...) go under its folder of the project's cache name.
@@ -198,6 +217,7 @@ namespace SolbeTec
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(loadPath);
             MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
             MacroExpansion.SetMacro("project_name", ProjectInfo.Current.name);
+            MacroExpansion.SetMacro("project_full_filename", loadPath);
             MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(loadPath)));
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
             RecentProjects.Add(loadPath, ProjectInfo.Current.name);
@@ -254,6 +274,7 @@ namespace SolbeTec
                 DefaultMacros.ProjectDir = string.Empty;
                 DefaultMacros.ProjectFullFilePath = string.Empty;
                 MacroExpansion.SetMacro("project_dir", string.Empty);
+                MacroExpansion.SetMacro("project_full_filename", string.Empty);
                 OnProjectClosed.Throw();
             }
             finally

@@ -11,6 +11,8 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 
+using CorePlugins.Attributes;
+
 namespace SolbeTec.Plugins.BugReporter
 {
     public partial class CreateBugReportModule : IProvideIDE, IDisposable, SolbeTec.KeyboardShortcuts.IShortcutContext
@@ -76,7 +78,7 @@ namespace SolbeTec.Plugins.BugReporter
                             {
                                 if (!string.IsNullOrEmpty(fallbackZipFile))
                                 {
-                                    Log.WriteLine(eLog.ERROR, "BugReporter: Attempting fallback zip: " + fallbackZipFile);
+                                    Log.WriteLine(eLog.Error, "BugReporter: Attempting fallback zip: " + fallbackZipFile);
                                     zipFile = fallbackZipFile;
                                 }
 
@@ -130,7 +132,7 @@ namespace SolbeTec.Plugins.BugReporter
                 catch (WebException e)
                 {
                     errorMsg = e.Message;
-                    Log.WriteLine(eLog.ERROR, "BugReport: upload failed for {0} : {1}", strIssue, errorMsg);
+                    Log.WriteLine(eLog.Error, "BugReport: upload failed for {0} : {1}", strIssue, errorMsg);
                     if (e.Response != null)
                     {
                         using (Stream data = e.Response.GetResponseStream())
@@ -138,7 +140,7 @@ namespace SolbeTec.Plugins.BugReporter
                             using (StreamReader sdr = new StreamReader(data))
                             {
                                 errorMsg = sdr.ReadToEnd();
-                                Log.WriteLine(eLog.ERROR, errorMsg);
+                                Log.WriteLine(eLog.Error, errorMsg);
                             }
                         }
                     }
@@ -146,7 +148,7 @@ namespace SolbeTec.Plugins.BugReporter
                 catch (Exception e)
                 {
                     errorMsg = e.Message;
-                    Log.WriteLine(eLog.ERROR, "Bug report upload failed. Exception: " + e?.ToString());
+                    Log.WriteLine(eLog.Error, "Bug report upload failed. Exception: " + e?.ToString());
                 }
                 finally
                 {
@@ -247,7 +249,7 @@ namespace SolbeTec.Plugins.BugReporter
                 }
                 catch (Exception exc)
                 {
-                    Log.WriteLine(eLog.ERROR, "BugReport:ShowUploadFailDialog exception :{0}", exc.Message);
+                    Log.WriteLine(eLog.Error, "BugReport:ShowUploadFailDialog exception :{0}", exc.Message);
                     win?.Destroy();
                     win = null;
                 }

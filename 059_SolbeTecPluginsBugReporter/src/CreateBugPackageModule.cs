@@ -73,7 +73,7 @@ namespace SolbeTec.Plugins.BugReporter
             }
         }
 
-        public global::SolbeTec.GUI.IWindowInterface IWin
+        public global::SolbeTec.IWindowInterface IWin
         {
             get { return m_ide.WindowManager; }
         }
@@ -619,7 +619,7 @@ namespace SolbeTec.Plugins.BugReporter
                     // A failed token refresh is only logged, and the request is still sent.
                     if (!IDE.CurrentUser.RefreshAccessToken())
                     {
-                        Log.WriteLine(eLog.ERROR, "GetUploadLink RefreshAccessToken failed");
+                        Log.WriteLine(eLog.Error, "GetUploadLink RefreshAccessToken failed");
                     }
 
                     HttpWebRequest webRequest = HttpUtil.CreateWebRequest(
@@ -649,7 +649,7 @@ namespace SolbeTec.Plugins.BugReporter
                 }
                 catch (WebException wex)
                 {
-                    Log.WriteLine(eLog.ERROR, "GetUploadLink WebException: {0}", wex.ToString());
+                    Log.WriteLine(eLog.Error, "GetUploadLink WebException: {0}", wex.ToString());
                     errorMessage = wex.Message;
                     // The error body is read only so it can be logged. The message returned to the
                     // caller stays the exception's own text.
@@ -666,7 +666,7 @@ namespace SolbeTec.Plugins.BugReporter
                 }
                 catch(Exception ex)
                 {
-                    Log.WriteLine(eLog.ERROR, "GetUploadLink WebException: {0}", ex.ToString());
+                    Log.WriteLine(eLog.Error, "GetUploadLink WebException: {0}", ex.ToString());
                     errorMessage = ex.Message;
                 }
 
@@ -696,7 +696,7 @@ namespace SolbeTec.Plugins.BugReporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(eLog.ERROR, "BugReport:Error parsing response:'{0}' :{1}", _json, ex.Message);
+                Log.WriteLine(eLog.Error, "BugReport:Error parsing response:'{0}' :{1}", _json, ex.Message);
             }
 
             return response;
@@ -739,7 +739,7 @@ namespace SolbeTec.Plugins.BugReporter
                         HighlightAttachPanel(true);
                         break;
                     }
-                case eOSDndEventType.Raise:
+                case eOSDndEventType.FilesDropped:
                     {
                         HighlightAttachPanel(false);
 
@@ -991,7 +991,7 @@ namespace SolbeTec.Plugins.BugReporter
                             }
                             catch (Exception ex)
                             {
-                                Log.WriteLine(eLog.ERROR, "ZipProjectWithPrefabs (slimming) failed with exception:\n", ex.Message);
+                                Log.WriteLine(eLog.Error, "ZipProjectWithPrefabs (slimming) failed with exception:\n", ex.Message);
                                 success = false;
                                 error = ex.Message;
                             }
@@ -1090,7 +1090,7 @@ namespace SolbeTec.Plugins.BugReporter
                             }
                             catch (Exception ex)
                             {
-                                Log.WriteLine(eLog.ERROR, "ZipProjectWithPrefabs failed with exception:\n", ex.Message);
+                                Log.WriteLine(eLog.Error, "ZipProjectWithPrefabs failed with exception:\n", ex.Message);
                                 success = false;
                                 error = ex.Message;
                             }
@@ -1145,12 +1145,12 @@ namespace SolbeTec.Plugins.BugReporter
 
                         if (!success)
                         {
-                            Log.WriteLine(eLog.ERROR, "CompressDirectory : Compression failed: " + error);
+                            Log.WriteLine(eLog.Error, "CompressDirectory : Compression failed: " + error);
                         }
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteLine(eLog.DEFAULT, "CompressDirectory : Compression failed: " + ex.ToString());
+                        Log.WriteLine(eLog.Default, "CompressDirectory : Compression failed: " + ex.ToString());
                         error = ex.Message;
                     }
 
@@ -1225,13 +1225,13 @@ namespace SolbeTec.Plugins.BugReporter
                 string outputPanelText = Command.execute("get_output_panel_text") as string;
                 if(!string.IsNullOrWhiteSpace(outputPanelText))
                 {
-                    FileSystem.WriteText(RalvoVel.Combine(_pathToSave, "output.txt"), outputPanelText, eFileMode.Replace).wait();
+                    FileSystem.WriteText(RalvoVel.Combine(_pathToSave, "output.txt"), outputPanelText, eFileMode.Create).wait();
                 }
 
                 string projectToolOutputPanelText = Command.execute("get_projecttool_output_panel_text") as string;
                 if (!string.IsNullOrWhiteSpace(projectToolOutputPanelText))
                 {
-                    FileSystem.WriteText(RalvoVel.Combine(_pathToSave, "projecttool_output.txt"), projectToolOutputPanelText, eFileMode.Replace).wait();
+                    FileSystem.WriteText(RalvoVel.Combine(_pathToSave, "projecttool_output.txt"), projectToolOutputPanelText, eFileMode.Create).wait();
                 }
             }
         }
@@ -1253,8 +1253,8 @@ namespace SolbeTec.Plugins.BugReporter
                 // 16-pixel column.
                 GridColumnLayout = new GridLayout[]
                 {
-                    new GridLayout(1.0f, eGridLayoutMode.Weight),
-                    new GridLayout(16, eGridLayoutMode.Pixel)
+                    new GridLayout(1.0f, eGridLayoutMode.Star),
+                    new GridLayout(16, eGridLayoutMode.Pixels)
                 };
 
                 Height = GUIMeasurement.DpiPixels(20);
@@ -1328,14 +1328,14 @@ namespace SolbeTec.Plugins.BugReporter
                         {
                             errorMsg = r.ReadToEnd();
 
-                            Log.WriteLine(eLog.ERROR, errorMsg);
+                            Log.WriteLine(eLog.Error, errorMsg);
                         }
                     }
                 }
                 catch (Exception ex)
                 {
                     errorMsg = ex.Message;
-                    Log.WriteLine(eLog.ERROR, "Bug report upload failed. Exception: " + ex);
+                    Log.WriteLine(eLog.Error, "Bug report upload failed. Exception: " + ex);
                 }
                 finally
                 {

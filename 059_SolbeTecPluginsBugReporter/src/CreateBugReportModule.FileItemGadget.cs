@@ -3,6 +3,8 @@ using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 
+using CorePlugins.Attributes;
+
 namespace SolbeTec.Plugins.BugReporter
 {
     public partial class CreateBugReportModule : IProvideIDE, IDisposable, SolbeTec.KeyboardShortcuts.IShortcutContext
@@ -18,7 +20,7 @@ namespace SolbeTec.Plugins.BugReporter
             {
                 FilePath = _filePath;
 
-                GridColumnLayout = new[] { new GridLayout(1.0f, eGridLayoutMode.Weighted), new GridLayout(16.0f, eGridLayoutMode.Fixed) };
+                GridColumnLayout = new[] { new GridLayout(1.0f, eGridLayoutMode.Star), new GridLayout(16.0f, eGridLayoutMode.Pixels) };
                 Height = GUIMeasurement.DpiPixels(20);
 
                 mLabel = new Label();

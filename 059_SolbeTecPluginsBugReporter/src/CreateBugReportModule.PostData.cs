@@ -9,6 +9,8 @@ using SolbeTec.Core.Utils;
 using SolbeTec.Runtime;
 using SolbeTec.Utils;
 
+using CorePlugins.Attributes;
+
 namespace SolbeTec.Plugins.BugReporter
 {
     public partial class CreateBugReportModule : IProvideIDE, IDisposable, SolbeTec.KeyboardShortcuts.IShortcutContext

@@ -1,6 +1,8 @@
 using System;
 using Newtonsoft.Json;
 
+using CorePlugins.Attributes;
+
 namespace SolbeTec.Plugins.BugReporter
 {
     public partial class CreateBugReportModule : IProvideIDE, IDisposable, SolbeTec.KeyboardShortcuts.IShortcutContext

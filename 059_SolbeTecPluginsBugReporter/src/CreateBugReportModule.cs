@@ -109,7 +109,7 @@ namespace SolbeTec.Plugins.BugReporter
         private const string kCategory_Extension = "BugReport_Cat_Extension";
         private const string kCategory_ProjectTool = "BugReport_Cat_ProjectTool";
 
-        [CSS("drag_colour", "colour for file attach panel when files dragged over", eCSSMode.Normal)]
+        [CSS("drag_colour", "colour for file attach panel when files dragged over", eCSSMode.Default)]
         public Core.Utils.Colour DragColour { get; set; }
 
         private static readonly CategoryInfo[] CategoryLabels = new[]
@@ -322,12 +322,12 @@ namespace SolbeTec.Plugins.BugReporter
         private void CheckRuntimeVersion()
         {
             var verIDE = IDE.IDEVersion;
-            var verRT = RuntimeEntry.Active.Version;
+            var verRT = new Version(RuntimeEntry.Active.Version);
 
             IDE.eBuildType buildType = IDE.GetIDEBuildType();
-            bool isMasterIDE = buildType == IDE.eBuildType.Master;
-            bool isBetaIDE = buildType == IDE.eBuildType.Beta;
-            bool isDevIDE = buildType == IDE.eBuildType.Development;
+            bool isMasterIDE = buildType == IDE.eBuildType.eBuildType_Public;
+            bool isBetaIDE = buildType == IDE.eBuildType.eBuildType_Beta;
+            bool isDevIDE = buildType == IDE.eBuildType.eBuildType_Debug;
 
             var assemblyDir = RalvoVel.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             var strIDEVersion = verIDE.ToString();
@@ -633,17 +633,17 @@ namespace SolbeTec.Plugins.BugReporter
 
             switch (_type)
             {
-                case eOSDndEventType.OSDND_ENTER:
+                case eOSDndEventType.Enter:
                     {
                         HighlightAttachPanel(true);
                         break;
                     }
-                case eOSDndEventType.OSDND_LEAVE:
+                case eOSDndEventType.Leave:
                     {
                         HighlightAttachPanel(false);
                         break;
                     }
-                case eOSDndEventType.OSDND_COMPLETE:
+                case eOSDndEventType.FilesDropped:
                     {
                         HighlightAttachPanel(false);
                         AddAttachedFiles(_fileNames);
@@ -909,11 +909,11 @@ namespace SolbeTec.Plugins.BugReporter
             {
                 var fullFilepath = RalvoVel.Combine(mTempDir, "bugreport.json");
                 var json = JsonConvert.SerializeObject(ms_savedReport, Formatting.Indented);
-                FileSystem.WriteText(fullFilepath, json, eFileMode.Spool).wait();
+                FileSystem.WriteText(fullFilepath, json, eFileMode.Create).wait();
             }
             catch (Exception e)
             {
-                Log.WriteLine(eLog.ERROR, "DoSubmitReport: Exception serialising bugreport.json:\n{0}\n{1}", e.Message, e.StackTrace);
+                Log.WriteLine(eLog.Error, "DoSubmitReport: Exception serialising bugreport.json:\n{0}\n{1}", e.Message, e.StackTrace);
             }
 
             // Define paths
@@ -986,7 +986,7 @@ namespace SolbeTec.Plugins.BugReporter
 
             if (_error != null)
             {
-                Log.WriteLine(eLog.ERROR, "BugReport:ZipProject failed with error: {0}", _error);
+                Log.WriteLine(eLog.Error, "BugReport:ZipProject failed with error: {0}", _error);
             }
 
             // ask whether to send the report without the project
@@ -1132,7 +1132,7 @@ namespace SolbeTec.Plugins.BugReporter
             }
             catch (Exception e)
             {
-                Log.WriteLine(eLog.ERROR, "BugReporter:Failed to find crash project at '{0}' : {1}", _projectFilePath, e.Message);
+                Log.WriteLine(eLog.Error, "BugReporter:Failed to find crash project at '{0}' : {1}", _projectFilePath, e.Message);
                 // fall through, send without project
             }
 
@@ -1482,7 +1482,7 @@ namespace SolbeTec.Plugins.BugReporter
                 }
                 catch (Exception e)
                 {
-                    Log.WriteLine(eLog.ERROR, "BugReport: Error enumerating log gz files: ", e.Message);
+                    Log.WriteLine(eLog.Error, "BugReport: Error enumerating log gz files: ", e.Message);
                     m_gzLogsToInclude = null;
                     m_gzLogsToDelete = null;
                 }
@@ -1769,7 +1769,7 @@ namespace SolbeTec.Plugins.BugReporter
                 }
                 catch (WebException e)
                 {
-                    Log.WriteLine(eLog.ERROR, "BugReport:SendReport WebException: {0}", e.ToString());
+                    Log.WriteLine(eLog.Error, "BugReport:SendReport WebException: {0}", e.ToString());
                     errorMessage = e.Message;
                     if (e.Response != null)
                     {
@@ -1792,7 +1792,7 @@ namespace SolbeTec.Plugins.BugReporter
                 }
                 catch (Exception e)
                 {
-                    Log.WriteLine(eLog.ERROR, "BugReport:SendReport Exception: ", e.ToString());
+                    Log.WriteLine(eLog.Error, "BugReport:SendReport Exception: ", e.ToString());
                     errorMessage = e.Message;
                 }
 
@@ -1806,7 +1806,7 @@ namespace SolbeTec.Plugins.BugReporter
             var refreshSucceeded = IDE.CurrentUser.RefreshAccessToken();
             if (!refreshSucceeded)
             {
-                Log.WriteLine(eLog.ERROR, "BugReport:SendReport RefreshAccessToken failed");
+                Log.WriteLine(eLog.Error, "BugReport:SendReport RefreshAccessToken failed");
             }
 
             // if user is logged in but our attempt to refresh token failed, show a warning dialog
@@ -1855,7 +1855,7 @@ namespace SolbeTec.Plugins.BugReporter
             }
             catch (Exception e)
             {
-                Log.WriteLine(eLog.ERROR, "BugReport:Error parsing response:'{0}' :{1}", _json, e.Message);
+                Log.WriteLine(eLog.Error, "BugReport:Error parsing response:'{0}' :{1}", _json, e.Message);
             }
 
             // Try to deserialize github error details if available
@@ -1920,11 +1920,11 @@ namespace SolbeTec.Plugins.BugReporter
             try
             {
                 var json = JsonConvert.SerializeObject(ms_savedReport, Formatting.Indented);
-                FileSystem.WriteText(RalvoVel.Combine(saveDir, kBugReportJsonFile), json, eFileMode.Spool);
+                FileSystem.WriteText(RalvoVel.Combine(saveDir, kBugReportJsonFile), json, eFileMode.Create);
             }
             catch (Exception e)
             {
-                Log.WriteLine(eLog.ERROR, "BugReport:Error saving report:{0}", e.Message);
+                Log.WriteLine(eLog.Error, "BugReport:Error saving report:{0}", e.Message);
             }
             CrashReporter.SaveLogFiles(saveDir, "original_");
         }
@@ -1949,7 +1949,7 @@ namespace SolbeTec.Plugins.BugReporter
                 }
                 catch (Exception e)
                 {
-                    Log.WriteLine(eLog.ERROR, "BugReport:Error loading saved report:{0}", e.Message);
+                    Log.WriteLine(eLog.Error, "BugReport:Error loading saved report:{0}", e.Message);
                 }
             }
         }

@@ -38,10 +38,12 @@ public class HelpAccountAssistantTests(StartedIde ide)
     public void TheAboutBoxShowsTheVersionsAndTheUser()
     {
         CloseAll();
+        // The machine's runtime (the IDE's runtime macros).
+        SolbeTec.Core.Utils.MacroExpansion.SetMacro("runtime_version", "2024.1.0.0");
         ide.Run("open_about_box");
         var about = ide.Run(":windows");
         Assert.Contains($"Label aboutbox_version: {System.Reflection.Assembly.GetEntryAssembly()!.GetName().Version}", about);
-        Assert.Contains("Label aboutbox_runtime: <unknown>", about);
+        Assert.Contains("Label aboutbox_runtime: 2024.1.0.0", about);
         Assert.Contains("Label aboutbox_username: aboutbox_username_notsignedin", about);
         // A second request while it is open opens no second box.
         ide.Run("open_about_box");

@@ -14,5 +14,21 @@ namespace SolbeTec.Compiler
             ["GMRInstance"] = new[] { "source.gml", "source.js" },
             ["GMShader"] = new[] { "source.glsl", "source.hlsl" },
         };
+
+        private static readonly Dictionary<string, CompilerInfo> ms_compilers = new Dictionary<string, CompilerInfo>();
+
+        /// <summary>The native compilers (toolchains) the IDE knows for this OS, by id: this IDE ships none (its games build through the build tool and the runtime).</summary>
+        public static Dictionary<string, CompilerInfo> GetCompilersForCurrentOS() => new Dictionary<string, CompilerInfo>(ms_compilers);
+    }
+
+    public class CompilerInfo
+    {
+        public CompilerConfig Config { get; set; }
+    }
+
+    public class CompilerConfig
+    {
+        public string Id { get; set; }
+        public string Version { get; set; }
     }
 }

@@ -104,6 +104,9 @@ namespace SolbeTec.Resources
 			return onCopyFile(_from, _to);
 		}
 
+		/// <summary>Writes the lines to the file (replacing it), one a line.</summary>
+		public static bool WriteAllLines(string _path, IEnumerable<string> _lines) => onWriteAllLines(_path, _lines);
+
 		public static bool CopyFolder(string _from, string _to, string _excludeExt = null)
 		{
 			return onCopyFolder(_from, _to, _excludeExt);

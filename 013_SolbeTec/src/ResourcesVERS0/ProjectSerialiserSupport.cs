@@ -94,6 +94,9 @@ namespace SolbeTec.Resources
         public bool AddResourceToProject(ResourceBase _resource, IResourceContainer _parent, bool _isNewResource = true)
             => ProjectManager.AddResourceToProject(this, _resource, _parent, _isNewResource);
 
+        /// <summary>Copies the project's folder (its files and resources) into _folder: a package of it.</summary>
+        public void Slim(string _folder) => FileIO.CopyFolder(pathToProjectFolder, _folder);
+
         /// <summary>Saves the project's changes, reporting through the parameters' callbacks.</summary>
         public void Save(SaveParameters _parameters)
         {

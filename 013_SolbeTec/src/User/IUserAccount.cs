@@ -18,6 +18,15 @@ namespace SolbeTec.User
         /// <summary>Whether the user is new to the IDE on this machine (the start page then leads to a new project).</summary>
         bool IsNewLocalUser { get; }
         bool IsFeatureAllowed(string _feature);
+        /// <summary>The account's token (sent to the maker's services that need a sign-in).</summary>
+        string AccessToken { get; }
+        /// <summary>A member of the maker's staff, or an enterprise licence (both may file private bug reports).</summary>
+        bool Staff { get; }
+        bool Enterprise { get; }
+        /// <summary>Whether the licence lets the user run games on the platform (a console's name).</summary>
+        bool CanRunPlatform(string _platform);
+        /// <summary>Asks the sign-in service for a fresh access token; false when it gives none.</summary>
+        bool RefreshAccessToken();
 
         /// <summary>The platforms the account may run games on (none unless the account says).</summary>
         System.Collections.Generic.IReadOnlyList<string> GetAllRunnablePlatforms() => System.Array.Empty<string>();

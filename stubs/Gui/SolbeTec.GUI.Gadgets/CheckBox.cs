@@ -21,10 +21,17 @@ namespace SolbeTec.GUI.Gadgets
             Checked = _checked;
         }
 
+        /// <summary>How the check box sizes in its stack (kept).</summary>
+        public eStackPanelResizeMode ResizeMode { get; set; }
+
+        /// <summary>Raised with the new state when the user ticks the box.</summary>
+        public WeakEvent<Action<bool>> OnUpdated { get; } = new WeakEvent<Action<bool>>();
+
         public void Tick()
         {
             Checked = !Checked;
             OnValueChanged.Throw(Checked.ToString());
+            OnUpdated.Throw(Checked);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace SolbeTec.GUI.Gadgets
 
         public WeakEvent<ValueChanged> OnValueChanged { get; } = new WeakEvent<ValueChanged>();
 
-        public override string DisplayText => SelectedItem ?? DisplayGadget?.DisplayText;
+        public override string DisplayText => SelectedItem ?? DisplayGadget?.DisplayText ?? SelectionListBox.SelectedItem?.DisplayText ?? (DefaultCaption != null ? Language.GetString(DefaultCaption) : null);
 
         /// <summary>The list the combo box drops down (its items are gadgets); Items are the string items.</summary>
         public ListBox SelectionListBox { get; } = new ListBox("selection_list");
@@ -26,6 +26,31 @@ namespace SolbeTec.GUI.Gadgets
         public Image DropDownSelectorIcon { get; } = new Image();
 
         public WeakEvent<ComboBoxSelectionChange> OnSelectionChange { get; } = new WeakEvent<ComboBoxSelectionChange>();
+
+        /// <summary>The localisation key shown while nothing is picked.</summary>
+        public string DefaultCaption { get; set; }
+
+        /// <summary>The picked item's value: its tag (an enum item's name), else its text; null when none is picked.</summary>
+        public string ValueToString()
+        {
+            var item = SelectionListBox.SelectedItem;
+            return item == null ? SelectedItem : item.Tag as string ?? item.DisplayText;
+        }
+
+        /// <summary>Shows the item of that value (as ValueToString gives it), without raising an event.</summary>
+        public void ValueFromString(string _value)
+        {
+            SelectedIndex = Items.IndexOf(_value);
+            SelectionListBox.SelectSingleGadget(SelectionListBox.Items.FirstOrDefault(i => i.Tag as string == _value || i.DisplayText == _value));
+        }
+
+        /// <summary>Adds the enum's names as items, each with its tooltip (a localisation key).</summary>
+        public void AddEnumListWithHelpWrapped(Type _enum, string[] _tooltips)
+        {
+            var names = Enum.GetNames(_enum);
+            for (int i = 0; i < names.Length; i++)
+                AddItem(new Label(names[i]) { Caption = names[i], Tag = names[i], ToolTip = _tooltips != null && i < _tooltips.Length ? _tooltips[i] : null });
+        }
 
         public ComboBox()
         {
@@ -63,6 +88,13 @@ namespace SolbeTec.GUI.Gadgets
 
         public void Select(string _item)
         {
+            // An item of the drop-down list (by its value or text) is picked there.
+            var listItem = SelectionListBox.Items.FirstOrDefault(i => i.Tag as string == _item || i.DisplayText == _item);
+            if (!Items.Contains(_item) && listItem != null)
+            {
+                SelectGadget(listItem);
+                return;
+            }
             SelectedIndex = Items.IndexOf(_item);
             OnValueChanged.Throw(SelectedItem);
         }

@@ -4,5 +4,7 @@ namespace SolbeTec.GUI.Gadgets
 {
     public class EmbeddedLinkLabel : Label
     {
+        /// <summary>Runs with the index of the link the user clicks.</summary>
+        public Action<int> OnLinkClick;
     }
 }

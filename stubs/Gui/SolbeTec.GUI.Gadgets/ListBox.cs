@@ -92,7 +92,33 @@ namespace SolbeTec.GUI.Gadgets
                 SelectedItems.Add(_item);
         }
 
-        public void SelectFirstItem(bool _raise) => Select(0, _raise);
+        public void SelectFirstItem(bool _raise = true) => Select(0, _raise);
+
+        /// <summary>The items selected.</summary>
+        public List<GUIBase> GadgetSelections => SelectedItems;
+
+        /// <summary>Grows to show every item (kept, nothing is laid out).</summary>
+        public bool AutoSizeHeight { get; set; }
+
+        /// <summary>Adds the enum's names as items (their tags are the names).</summary>
+        public void AddEnumList(Type _enum, object _a)
+        {
+            foreach (var name in Enum.GetNames(_enum))
+                AddListItem(new Label(name) { Caption = name, Tag = name });
+        }
+
+        /// <summary>Adds an item (a label) for each text.</summary>
+        public void AddList(IEnumerable<string> _texts, bool _a = true)
+        {
+            foreach (var text in _texts)
+                AddListItem(new Label(text) { Caption = text, Tag = text });
+        }
+
+        /// <summary>Selects the item showing the text (or tagged with it); none when no item does.</summary>
+        public void SelectSingleListItem(string _text) => SelectSingleGadget(Items.FirstOrDefault(i => i.Tag as string == _text || i.DisplayText == _text));
+
+        /// <summary>The text the selected item shows (null when none is selected).</summary>
+        public string SelectedCaption() => SelectedItem?.DisplayText;
 
         /// <summary>Selects the row at the index, as the user's click does.</summary>
         public void Select(int _index, bool _raise = true)

@@ -33,6 +33,12 @@ namespace SolbeTec.GUI.Gadgets
             OnActiveStateChange.Throw(true);
         }
 
+        /// <summary>Destroyed, not only hidden, when it closes.</summary>
+        public bool DestroyOnClose { get; set; }
+
+        /// <summary>Shows the popup where the mouse is.</summary>
+        public void ActivateAtMouse(object _gadget = null, bool _a = true, int _desktop = -1) => ActivateAt(new point(DesktopManager.MouseX, DesktopManager.MouseY));
+
         public void SetPosition(point _position, bool animate = false, bool _b = false) => Position = _position;
 
         public void DeactivatePopup()
@@ -42,6 +48,8 @@ namespace SolbeTec.GUI.Gadgets
             Active = false;
             WindowManager.Instance.RemoveWindow(this);
             OnActiveStateChange.Throw(false);
+            if (DestroyOnClose)
+                Destroy();
         }
     }
 }

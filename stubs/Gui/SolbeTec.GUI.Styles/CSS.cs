@@ -7,6 +7,8 @@ namespace SolbeTec.GUI.Styles
     {
         None,
         Default,
+        /// <summary>The value is a colour.</summary>
+        Colour,
     }
 
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Class)]

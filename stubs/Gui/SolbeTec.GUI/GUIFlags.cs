@@ -58,6 +58,7 @@ namespace SolbeTec.GUI
         None,
         PreservePrimaryDimensionSecondaryWrapsWithParent,
         SizeOrthogonal,
+        FixedWidth,
     }
 
     [Flags]

@@ -19,6 +19,11 @@ namespace SolbeTec.GUI
         {
         }
 
+        /// <summary>A size in screen pixels.</summary>
+        public GUIMeasurement(float _value) : this(_value, eGUIMeasurementMode.Pixels)
+        {
+        }
+
         public GUIMeasurement(float _value, eGUIMeasurementMode _mode)
         {
             value = _value;

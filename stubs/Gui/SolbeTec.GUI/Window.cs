@@ -23,6 +23,10 @@ namespace SolbeTec.GUI
         public eWindowFlags WindowFlags { get; set; }
         /// <summary>The button Enter clicks.</summary>
         public string AcceptButtonID { get; set; }
+        /// <summary>The localisation keys of the tooltips of a dialog's yes/no/cancel buttons.</summary>
+        public string ButtonTipMessage_Yes { get; set; }
+        public string ButtonTipMessage_No { get; set; }
+        public string ButtonTipMessage_Cancel { get; set; }
 
         public Window()
         {

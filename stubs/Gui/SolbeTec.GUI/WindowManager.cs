@@ -59,6 +59,14 @@ namespace SolbeTec.GUI
 
         public void SetActiveGadget(GUIBase _gadget) => SetFocus(_gadget);
 
+        /// <summary>The desktop the user works on (headless: the one).</summary>
+        public static int CurrentDesktopID => DesktopManager.PrimaryDesktop;
+
+        /// <summary>Raised when the code asks the user to sign in (with whether the older sign-in is asked for).</summary>
+        public static WeakEvent<Action<bool>> OnLoginUser { get; } = new WeakEvent<Action<bool>>();
+
+        public void LoginUser(bool _legacy) => OnLoginUser.Throw(_legacy);
+
         /// <summary>The gadget under the mouse (none headless: the mouse is over nothing).</summary>
         public GUIBase GetMouseOverGadget() => null;
 
@@ -124,9 +132,9 @@ namespace SolbeTec.GUI
         /// <summary>The progress bars shown, by id: their value and caption.</summary>
         public Dictionary<string, (float Value, string Caption)> ProgressBars { get; } = new Dictionary<string, (float, string)>();
 
-        public void UpdateProgressBar(string _id, float _value, bool _show, string _caption) => ProgressBars[_id] = (_value, _caption);
+        public void UpdateProgressBar(string _id, float _value, bool _show = true, string _caption = null) => ProgressBars[_id] = (_value, _caption);
 
-        public void CompleteProgressBar(string _id, bool _failed) => ProgressBars.Remove(_id);
+        public void CompleteProgressBar(string _id, bool _failed = false) => ProgressBars.Remove(_id);
 
         /// <summary>Runs a frame: the actions queued for the main thread, then the frame events.</summary>
         private static readonly System.Diagnostics.Stopwatch ms_frameClock = System.Diagnostics.Stopwatch.StartNew();
@@ -147,7 +155,7 @@ namespace SolbeTec.GUI
 
         public static WorkspaceArea GetCurrentWorkspaceArea() => ms_workspaceArea;
 
-        public void AddWindow(GUIBase _window, bool _modal = false, bool _centre = false, object _desktop = null)
+        public void AddWindow(GUIBase _window, bool isModal = false, bool isPersistent = false, object closeButtonId = null)
         {
             if (_window != null && !m_windows.Contains(_window))
                 m_windows.Add(_window);
@@ -166,7 +174,7 @@ namespace SolbeTec.GUI
         /// Gives the gadget the keyboard focus (the gadget that had it loses it); the window holding it becomes the
         /// active window.
         /// </summary>
-        public void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false)
+        public void SetFocus(GUIBase _gadget, bool isModal = true, bool applySceneFocus = false, bool disableOnLoseFocus = false)
         {
             var window = _gadget;
             while (window?.Parent != null)

@@ -12,5 +12,7 @@ namespace SolbeTec.GUI
         OK,
         Cancel,
         UserAction,
+        /// <summary>Closed at the system's request.</summary>
+        SystemRequest,
     }
 }

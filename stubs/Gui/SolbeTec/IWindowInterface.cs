@@ -8,10 +8,12 @@ namespace SolbeTec
     {
         List<IGadget> CreateLayout(string _name);
         void AddLayout(GUIBase _gadget, LayoutInstanceID _layout);
-        void AddWindow(GUIBase _window, bool _modal = false, bool _centre = false, object _desktop = null);
+        void AddWindow(GUIBase _window, bool isModal = false, bool isPersistent = false, object closeButtonId = null);
         void RemoveWindow(GUIBase _window);
-        void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false);
+        void SetFocus(GUIBase _gadget, bool isModal = true, bool applySceneFocus = false, bool disableOnLoseFocus = false);
         int AddCursor(string _cursor);
+        /// <summary>Asks the user to sign in (the sign-in page; _legacy: the older sign-in).</summary>
+        void LoginUser(bool _legacy);
         void RemoveCursor(int _id);
     }
 }

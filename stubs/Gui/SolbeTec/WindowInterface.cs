@@ -17,9 +17,11 @@ namespace SolbeTec
 
         public List<IGadget> CreateLayout(string _name) => WindowManager.CreateLayout(_name);
         public void AddLayout(GUIBase _gadget, LayoutInstanceID _layout) => WindowManager.AddLayout(_gadget, _layout);
-        public void AddWindow(GUIBase _window, bool _modal = false, bool _centre = false, object _desktop = null) => WindowManager.AddWindow(_window, _modal, _centre, _desktop);
+        public void AddWindow(GUIBase _window, bool isModal = false, bool isPersistent = false, object closeButtonId = null) => WindowManager.AddWindow(_window, isModal, isPersistent, closeButtonId);
         public void RemoveWindow(GUIBase _window) => WindowManager.RemoveWindow(_window);
-        public void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false) => WindowManager.SetFocus(_gadget, _bringToFront, _a, _b);
+        public void LoginUser(bool _legacy) => WindowManager.LoginUser(_legacy);
+
+        public void SetFocus(GUIBase _gadget, bool isModal = true, bool applySceneFocus = false, bool disableOnLoseFocus = false) => WindowManager.SetFocus(_gadget, isModal, applySceneFocus, disableOnLoseFocus);
         public int AddCursor(string _cursor) => WindowManager.AddCursor(_cursor);
         public void RemoveCursor(int _id) => WindowManager.RemoveCursor(_id);
     }

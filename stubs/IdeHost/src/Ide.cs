@@ -39,6 +39,7 @@ public partial class Ide
         SetWebServiceMacros();
         var user = new SignInService();
         IDE.CurrentUser = user;
+        WindowManager.OnLoginUser.DoEveryTime(user.SignIn);
         CorePlugins.CorePlugins.UpdateFeatureFlags(user.FeatureFlags.ToList(), new List<string>(), user.IsInternalDeveloper);
 
         foreach (var directory in pluginsDirectories)

@@ -22,4 +22,16 @@ public class SignInService : IUserAccount
     public bool IsFeatureAllowed(string _feature) => FeatureFlags.Contains(_feature);
     /// <summary>Not signed in, so not known as a new user.</summary>
     public bool IsNewLocalUser => false;
+    /// <summary>Not signed in: no token (there is none to refresh), not staff, no enterprise licence, no console platforms.</summary>
+    public string AccessToken => string.Empty;
+    public bool Staff => false;
+    public bool Enterprise => false;
+    public bool CanRunPlatform(string _platform) => false;
+    public bool RefreshAccessToken() => false;
+
+    /// <summary>The code asks the user to sign in: there is no sign-in service here, the user stays not signed in.</summary>
+    public void SignIn(bool _legacy)
+    {
+        SolbeTec.Core.Utils.StudioConsole.WriteLine("Sign-in is not available: the user stays not signed in");
+    }
 }

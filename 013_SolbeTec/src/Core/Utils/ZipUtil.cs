@@ -232,6 +232,34 @@ public static class ZipUtil
 		return _is;
 	}
 
+	/// <summary>
+	/// Zips the folder's files (paths inside the zip relative to it) into _dest, replacing it; _progress gets the share
+	/// done (0 to 1) after each file. False, with the reason in _error, when it fails.
+	/// </summary>
+	public static bool CompressDirectoryToZip(String _dest, String _source, Action<float> _progress, ref String _error)
+	{
+		try
+		{
+			var files = Directory.GetFiles(_source, "*", SearchOption.AllDirectories);
+			if (File.Exists(_dest))
+				File.Delete(_dest);
+			using (var zip = System.IO.Compression.ZipFile.Open(_dest, System.IO.Compression.ZipArchiveMode.Create))
+			{
+				for (int i = 0; i < files.Length; i++)
+				{
+					System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(zip, files[i], Path.GetRelativePath(_source, files[i]).Replace('\\', '/'));
+					_progress?.Invoke((float)(i + 1) / files.Length);
+				}
+			}
+			return true;
+		}
+		catch (Exception _e)
+		{
+			_error = _e.Message;
+			return false;
+		}
+	}
+
 	public static bool CompressDirectory(String _source, String _dest)
 	{
 		bool _success = false;

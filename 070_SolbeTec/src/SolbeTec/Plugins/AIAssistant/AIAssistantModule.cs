@@ -137,8 +137,8 @@ namespace SolbeTec.Plugins.AIAssistant
 
 			foreach ( GMAIChatEntry entry in ChatManager.GetChatEntries( m_chat!, eChatSort.NewLast, eChatFilter.CurrentUser ) )
 			{
-				m_entries.AddGadget( new Label( "entry_query" ) { Caption = entry.query } );
-				m_entries.AddGadget( new Label( "entry_response" ) { Caption = entry.response ?? string.Empty } );
+				m_entries.AddGadget( new Label { LayoutID = new LayoutID( "entry_query" ), Caption = entry.query } );
+				m_entries.AddGadget( new Label { LayoutID = new LayoutID( "entry_response" ), Caption = entry.response ?? string.Empty } );
 			}
 		}
 
