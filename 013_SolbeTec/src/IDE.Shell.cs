@@ -54,6 +54,28 @@ namespace SolbeTec
         public static string DefaultFontStyleName => "Regular";
         public static bool IsLTS => false;
 
+        /// <summary>The frames run since the start, and the time between the last two.</summary>
+        public static int FPSLoopCount { get; private set; }
+        public static TimeSpan DeltaTime { get; private set; }
+        /// <summary>Whether the frame loop slept (idle) before the last frame, and how often it has.</summary>
+        public static bool Slept { get; set; }
+        public static int SleptCount { get; set; }
+        /// <summary>Set when a developer changes the skin, before the skin preference is written.</summary>
+        public static bool IsDevSkinReload { get; set; }
+
+        /// <summary>Reads the skin in the folder again (the layouts are read from their files each time they are made).</summary>
+        public static void ReloadSkin(string _skinFolder)
+        {
+            StudioConsole.WriteLine("Reloading skin " + _skinFolder);
+            GUI.Layout.LayoutManager.AddSkinFolder(_skinFolder);
+        }
+
+        private static void CountFrame(TimeSpan _delta)
+        {
+            FPSLoopCount++;
+            DeltaTime = _delta;
+        }
+
         /// <summary>The IDE's release channels.</summary>
         public enum eBuildType
         {
@@ -116,6 +138,7 @@ namespace SolbeTec
             MacroExpansion.SetMacro("system_directory", UserFolder);
             Log.StartLogFile("${system_directory}/ui.log");
             MacroExpansion.SetMacro("temp_directory", MacroExpansion.Expand("${TempPath}/SolbeTec"));
+            GUI.WindowManager.OnProcess.DoEveryTime(CountFrame);
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
             // The caches the IDE keeps of a project (icons...) go under its folder of the project's cache name.

@@ -2,6 +2,7 @@ using Core;
 using Core.CoreOS;
 using Core.CoreOS.FileAPI;
 using CorePlugins;
+using Log = SolbeTec.Core.Utils.Log;
 using CorePlugins.Attributes;
 using System;
 using System.Collections.Generic;
@@ -14,6 +15,7 @@ using SolbeTec.FileAPI;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
+using SolbeTec.GUI.Styles;
 using SolbeTec.Graphics;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins.DebugInfo.Hotkeys;
@@ -57,14 +59,14 @@ namespace SolbeTec.Plugins.DebugInfo
         /// </summary>
         private static void DebugInfo_Die()
         {
-            Log.WriteLine(eLog.system, "Crash Test....");
+            Log.WriteLine(eLog.Default, "Crash Test....");
             try
             {
                 DieDieDie();
             }
             catch (System.Exception _e)
             {
-                Log.WriteLine(eLog.system, "DebugInfo_Die(): {0}", _e.Message);
+                Log.WriteLine(eLog.Default, "DebugInfo_Die(): {0}", _e.Message);
             }
         }
 
@@ -166,7 +168,7 @@ namespace SolbeTec.Plugins.DebugInfo
             if (ProjectInfo.Current != null)
             {
                 m_window.UpdateLayout();
-                m_ide.WindowManager.GetDock(eDockContainerType.right).DockGadget(m_window);
+                m_ide.WindowManager.GetDock(eDockContainerType.RightDockContainer).DockGadget(m_window);
             }
 
             m_renderPanel = m_window.FindGadget("rpanel");
@@ -447,7 +449,7 @@ namespace SolbeTec.Plugins.DebugInfo
                 if (activeWindow != null)
                 {
                     rect content = activeWindow.RelativeContentRect;
-                    debugtext += "\nWindow: " + activeWindow.Title;
+                    debugtext += "\nWindow: " + activeWindow.Caption;
                     debugtext += "\n   Style: " + activeWindow.StyleName;
                     debugtext += "\n   Content: " + content;
                     debugtext += "\n   Name: " + activeWindow.LayoutID?.Name;
@@ -471,7 +473,7 @@ namespace SolbeTec.Plugins.DebugInfo
                     debugtext += "\nShortcut Module: " + m_shortcutModule.ToString();
                 }
 
-                TextRenderer.DrawText(debugtext, _content.x, _content.y, m_debugFont.FontForCurrentDPI(), eFontAlign.top, eFontAlign.left);
+                TextRenderer.DrawText(debugtext, _content.x, _content.y, m_debugFont.FontForCurrentDPI(), eFontAlign.Top, eFontAlign.Left);
             }
         }
 

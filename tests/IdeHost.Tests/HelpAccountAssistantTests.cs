@@ -122,3 +122,27 @@ public class HelpAccountAssistantTests(StartedIde ide)
         CloseAll();
     }
 }
+
+[Collection("started IDE")]
+public class DebugInfoTests(StartedIde ide)
+{
+    [Fact]
+    public void TheDebugPanelShowsTheIdesFiguresAndTheGadgetInFocus()
+    {
+        while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
+            ide.Run(":close");
+        ide.Run("open_debug_info");
+        ide.Run(":click skin_button");
+        var panel = ide.Run(":windows").Split('\n').Single(l => l.Contains("GUIBase rpanel:"));
+
+        // Each gadget made in this process is a style: at least the panel's eleven.
+        var styles = System.Text.RegularExpressions.Regex.Match(panel, @"GuiStyles: (\d+) Gadgets:(\d+)");
+        Assert.True(styles.Success, panel);
+        Assert.True(int.Parse(styles.Groups[2].Value) >= 11, panel);
+        Assert.Matches(@"FPS: \d+\.\d{4} Sampled FPS: \d+\.\d{4}", panel);
+        Assert.Contains("Gadget: Button : Button", panel);
+        Assert.Contains("Name: skin_button", panel);
+        Assert.Contains("Name: DebugInfo", panel);
+        ide.Run(":close");
+    }
+}

@@ -24,6 +24,8 @@ namespace SolbeTec.Core.Utils
         {
         }
 
+        public override string ToString() => $"({x}, {y}, {w}, {h})";
+
         public float left => x;
         public float top => y;
         public float right => x + w;

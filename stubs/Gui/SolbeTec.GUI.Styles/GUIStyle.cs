@@ -7,6 +7,17 @@ namespace SolbeTec.GUI.Styles
 {
     public class GUIStyle
     {
+        private static long ms_nextId;
+
+        /// <summary>Every style made in this process (a gadget is one), held weakly, by the order it was made.</summary>
+        public static Dictionary<long, WeakReference<GUIStyle>> CreatedStyles { get; } = new Dictionary<long, WeakReference<GUIStyle>>();
+
+        public GUIStyle()
+        {
+            lock (CreatedStyles)
+                CreatedStyles[ms_nextId++] = new WeakReference<GUIStyle>(this);
+        }
+
         /// <summary>A style's frame image (drawn as nine slices; nothing is drawn headless).</summary>
         public sealed class StyleFrame
         {

@@ -8,6 +8,15 @@ namespace SolbeTec.GUI
     {
         public static int PrimaryDesktop => 0;
 
+        /// <summary>The desktops, front first.</summary>
+        public static IEnumerable<int> DesktopDepthOrder => new[] { PrimaryDesktop };
+
+        /// <summary>Where the mouse is on the screen.</summary>
+        public static fpoint ScreenMouse => new fpoint(MouseX, MouseY);
+
+        /// <summary>The screen point in the desktop's client area (the one desktop covers the screen).</summary>
+        public static ipoint PointToClient(int _desktop, fpoint _point) => new ipoint((int)_point.x, (int)_point.y);
+
         public static Desktop Get(int _id) => WindowManager.GetDesktop(_id);
 
         public static int MouseX { get; set; }

@@ -14,7 +14,7 @@ namespace SolbeTec.GUI
 
     public delegate void MouseEvent(float _x, float _y, eMouseButtons _buttons);
 
-    public class GUIBase : IGadget
+    public class GUIBase : GUIStyle, IGadget
     {
         /// <summary>The gadget's name in its layout (what FindGadget and the host's user actions look it up by).</summary>
         public LayoutID LayoutID { get; set; } = new LayoutID(string.Empty);
@@ -32,6 +32,8 @@ namespace SolbeTec.GUI
         public object UserData { get; set; }
         /// <summary>Place and size; headless, they are only kept.</summary>
         public GUIMeasurement MaxHeight { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement MaxWidth { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement MinHeight { get; set; } = GUIMeasurement.NativePixels(0);
         public rect AbsoluteMouseInputRect => AbsoluteContentRect;
 
         /// <summary>The context menu the gadget opens (none here).</summary>
@@ -184,6 +186,44 @@ namespace SolbeTec.GUI
         {
         }
 
+        /// <summary>The kind of gadget (its class).</summary>
+        public string Type => GetType().Name;
+
+        /// <summary>The text drawn on the gadget in its last render (Graphics.TextRenderer); shown as its text.</summary>
+        public string RenderedText { get; set; }
+
+        /// <summary>The gadget being drawn (what TextRenderer draws on).</summary>
+        public static GUIBase Rendering { get; private set; }
+
+        /// <summary>
+        /// Draws the gadget where it asked for it (RequireRender), then the gadgets below it: its render events run, and the
+        /// text drawn on it is kept (headless: no pixels). The window manager draws the open windows after each frame.
+        /// </summary>
+        public void Render(TimeSpan _deltaTime)
+        {
+            if (RequireRender)
+            {
+                RequireRender = false;
+                Rendering = this;
+                RenderedText = null;
+                try
+                {
+                    OnRender.Throw(_deltaTime, RelativeContentRect);
+                    OnClientRender.Throw(_deltaTime, RelativeContentRect);
+                    OnPostRender.Throw(_deltaTime, RelativeContentRect);
+                }
+                finally
+                {
+                    Rendering = null;
+                }
+            }
+            foreach (var child in Gadgets.ToList())
+                child.Render(_deltaTime);
+        }
+
+        /// <summary>The number of gadgets the gadget is made of (itself and every gadget below it).</summary>
+        public static int GetGadgetCount(GUIBase _gadget) => 1 + _gadget.Descendants().Count();
+
         /// <summary>Runs the action on this gadget and every gadget below it.</summary>
         public void TraverseGadgets(Func<GUIBase, bool> _action, bool _includeSelf = true)
         {
@@ -219,7 +259,7 @@ namespace SolbeTec.GUI
         public virtual float VerticalPageSize => 0;
 
         /// <summary>The text the gadget shows (its caption or content); the host lists it.</summary>
-        public virtual string DisplayText => null;
+        public virtual string DisplayText => RenderedText;
 
         public virtual void AddGadget(GUIBase _gadget)
         {

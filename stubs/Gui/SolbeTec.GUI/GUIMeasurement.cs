@@ -35,6 +35,8 @@ namespace SolbeTec.GUI
         public static GUIMeasurement Percentage(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Percentage);
         public static GUIMeasurement ZeroDpiPixels => DpiPixels(0);
 
+        public override string ToString() => $"{value} {mode}";
+
         /// <summary>The value in pixels for the gadget (a percentage of its parent's visible size).</summary>
         public float ToPixels(GUIBase _gadget) => mode == eGUIMeasurementMode.Percentage ? value / 100f * (_gadget?.Parent?.VerticalPageSize ?? 0) : value;
     }

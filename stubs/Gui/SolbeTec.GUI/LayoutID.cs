@@ -3,7 +3,11 @@ namespace SolbeTec.GUI
 {
     public class LayoutID
     {
+        private static int ms_nextId;
+
         public string Name { get; }
+        /// <summary>The layout entry's number, unique in this process.</summary>
+        public int ID { get; } = Interlocked.Increment(ref ms_nextId);
 
         public LayoutID(string _name)
         {

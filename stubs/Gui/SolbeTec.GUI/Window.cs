@@ -23,6 +23,12 @@ namespace SolbeTec.GUI
         public eWindowFlags WindowFlags { get; set; }
         /// <summary>The button Enter clicks.</summary>
         public string AcceptButtonID { get; set; }
+        public bool Minimized { get; set; }
+
+        /// <summary>Lays the window's gadgets out again (headless: nothing is laid out).</summary>
+        public void UpdateLayout()
+        {
+        }
         /// <summary>The localisation keys of the tooltips of a dialog's yes/no/cancel buttons.</summary>
         public string ButtonTipMessage_Yes { get; set; }
         public string ButtonTipMessage_No { get; set; }

@@ -59,6 +59,16 @@ namespace SolbeTec.GUI
 
         public void SetActiveGadget(GUIBase _gadget) => SetFocus(_gadget);
 
+        private readonly Dictionary<eDockContainerType, Dock> m_docks = new Dictionary<eDockContainerType, Dock>();
+
+        /// <summary>The dock on that side of the main window.</summary>
+        public Dock GetDock(eDockContainerType _type)
+        {
+            if (!m_docks.TryGetValue(_type, out var dock))
+                m_docks[_type] = dock = new Dock(_type);
+            return dock;
+        }
+
         /// <summary>The desktop the user works on (headless: the one).</summary>
         public static int CurrentDesktopID => DesktopManager.PrimaryDesktop;
 
@@ -149,6 +159,8 @@ namespace SolbeTec.GUI
             OnProcess.Throw(delta);
             OnPostInput.Throw();
             OnPostLayout.Throw();
+            foreach (var window in Instance.Windows)
+                window.Render(delta);
         }
 
         public static void DoLaterOnMainThread(Action _action) => ms_later.Enqueue(_action);

@@ -56,12 +56,23 @@ namespace SolbeTec.Graphics
     /// <summary>Textures made from images (blank headless).</summary>
     public static class TextureManager
     {
-        public static TextureRef Create(ImageRef _image) => new TextureRef(_image);
+        private static int ms_made;
 
-        public static TextureRef Load(string _path) => new TextureRef(_path);
+        /// <summary>How many textures the GUI made (none is on a graphics card: nothing is drawn).</summary>
+        public static string GetDebugInfo() => $"Textures: {ms_made} made, 0 loaded";
 
-        public static TextureRef Load(string _path, int _flags) => new TextureRef(_path);
+        private static TextureRef Made(TextureRef _texture)
+        {
+            Interlocked.Increment(ref ms_made);
+            return _texture;
+        }
 
-        public static TextureRef CreateRenderTarget(ImageRef _image, RendererTextureFlags _flags) => new TextureRef(_image);
+        public static TextureRef Create(ImageRef _image) => Made(new TextureRef(_image));
+
+        public static TextureRef Load(string _path) => Made(new TextureRef(_path));
+
+        public static TextureRef Load(string _path, int _flags) => Made(new TextureRef(_path));
+
+        public static TextureRef CreateRenderTarget(ImageRef _image, RendererTextureFlags _flags) => Made(new TextureRef(_image));
     }
 }

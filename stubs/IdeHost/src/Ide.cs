@@ -75,8 +75,12 @@ public partial class Ide
     {
         for (int i = 0; i < 20; i++)
         {
+            IDE.Slept = i > 0;
             if (i > 0)
+            {
                 Thread.Sleep(5);
+                IDE.SleptCount++;
+            }
             try
             {
                 // The file requests that completed hand their results to their callbacks.

@@ -88,7 +88,11 @@ public partial class Ide
         if (!Shown(target) || target.Deactivated || !target.Enabled)
             m_out.WriteLine($"{target.LayoutID.Name} takes no input");
         else if (target is Button button)
+        {
+            // A click gives the gadget the focus.
+            IDE.WindowManager.SetFocus(button);
             button.Click();
+        }
         else
             target.MouseDown();
     }

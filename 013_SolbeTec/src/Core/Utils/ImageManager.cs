@@ -21,6 +21,14 @@ namespace SolbeTec.Core.Utils
         /// <summary>The images still being read.</summary>
         public static int LoadQueueCount => ms_loading;
 
+        /// <summary>How many images are held, how many of them are the folder's, and how many are still being read.</summary>
+        public static string GetDebugInfo(string _folder)
+        {
+            string folder = Path.GetFullPath(_folder) + Path.DirectorySeparatorChar;
+            lock (ms_images)
+                return $"Images: {ms_images.Count} ({ms_images.Keys.Count(k => k.StartsWith(folder))} from {_folder}), {ms_loading} loading";
+        }
+
         public static ImageRef Load(string _filename, bool _mipmapped = false)
         {
             string path = Path.GetFullPath(_filename);
