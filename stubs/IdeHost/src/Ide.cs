@@ -37,6 +37,7 @@ public partial class Ide
         // The shell's own state: macros, file system, localisation, the preferences kept in the user folder.
         IDE.Initialise(UserFolder);
         SetWebServiceMacros();
+        SetRuntimeMacros();
         var user = new SignInService();
         IDE.CurrentUser = user;
         WindowManager.OnLoginUser.DoEveryTime(user.SignIn);
