@@ -42,7 +42,57 @@ namespace SolbeTec
 
         public static readonly int MasterDesktopID = 0;
         public static bool IsNewBeta => false;
+        public static bool IsBeta => false;
+        /// <summary>Whether the store's client library started (this IDE is not the store's build).</summary>
+        public static bool SteamInitialised => false;
+
+        /// <summary>The IDE's own font.</summary>
+        public static string DefaultFont => "Open Sans";
+        public static int DefaultFontSize => 12;
+        public static Graphics.eFontStyleFlags DefaultFontStyle => Graphics.eFontStyleFlags.Normal;
+        public static Graphics.eRenderMode DefaultFontStyleAA => Graphics.eRenderMode.DEFAULT;
+        public static string DefaultFontStyleName => "Regular";
         public static bool IsLTS => false;
+
+        /// <summary>The frames run since the start, and the time between the last two.</summary>
+        public static int FPSLoopCount { get; private set; }
+        public static TimeSpan DeltaTime { get; private set; }
+        /// <summary>Whether the frame loop slept (idle) before the last frame, and how often it has.</summary>
+        public static bool Slept { get; set; }
+        public static int SleptCount { get; set; }
+        /// <summary>Set when a developer changes the skin, before the skin preference is written.</summary>
+        public static bool IsDevSkinReload { get; set; }
+
+        /// <summary>Reads the skin in the folder again (the layouts are read from their files each time they are made).</summary>
+        public static void ReloadSkin(string _skinFolder)
+        {
+            StudioConsole.WriteLine("Reloading skin " + _skinFolder);
+            GUI.Layout.LayoutManager.AddSkinFolder(_skinFolder);
+        }
+
+        private static void CountFrame(TimeSpan _delta)
+        {
+            FPSLoopCount++;
+            DeltaTime = _delta;
+        }
+
+        /// <summary>The IDE's release channels.</summary>
+        public enum eBuildType
+        {
+            eBuildType_Public,
+            eBuildType_LTS,
+            eBuildType_Beta,
+            eBuildType_Alpha,
+            eBuildType_Debug,
+        }
+
+        public static eBuildType GetIDEBuildType() => IsLTS ? eBuildType.eBuildType_LTS : IsNewBeta ? eBuildType.eBuildType_Beta : eBuildType.eBuildType_Public;
+
+        /// <summary>The IDE's version: the version of its program.</summary>
+        public static Version IDEVersion => (System.Reflection.Assembly.GetEntryAssembly() ?? typeof(IDE).Assembly).GetName().Version;
+
+        /// <summary>Publishing to the Reddit platform: a feature of the account's licence.</summary>
+        public static bool Reddit_FeatureAllowed => CurrentUser != null && CurrentUser.IsFeatureAllowed("reddit");
 
         public static WeakEvent<Action> OnUserChanged = new WeakEvent<Action>();
         public static WeakEvent<Action> OnLicenseChanged = new WeakEvent<Action>();
@@ -84,6 +134,11 @@ namespace SolbeTec
             MacroExpansion.Initialise();
             UserFolder = _userFolder ?? MacroExpansion.Expand("${LocalApplicationData}/SolbeTec/IDE");
             MacroExpansion.SetMacro("user_directory", UserFolder);
+            // The IDE's system files (its logs) are kept in the user folder.
+            MacroExpansion.SetMacro("system_directory", UserFolder);
+            Log.StartLogFile("${system_directory}/ui.log");
+            MacroExpansion.SetMacro("temp_directory", MacroExpansion.Expand("${TempPath}/SolbeTec"));
+            GUI.WindowManager.OnProcess.DoEveryTime(CountFrame);
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
             // The caches the IDE keeps of a project (icons...) go under its folder of the project's cache name.
@@ -185,6 +240,7 @@ namespace SolbeTec
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(loadPath);
             MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
             MacroExpansion.SetMacro("project_name", ProjectInfo.Current.name);
+            MacroExpansion.SetMacro("project_full_filename", loadPath);
             MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(loadPath)));
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
             RecentProjects.Add(loadPath, ProjectInfo.Current.name);
@@ -241,6 +297,7 @@ namespace SolbeTec
                 DefaultMacros.ProjectDir = string.Empty;
                 DefaultMacros.ProjectFullFilePath = string.Empty;
                 MacroExpansion.SetMacro("project_dir", string.Empty);
+                MacroExpansion.SetMacro("project_full_filename", string.Empty);
                 OnProjectClosed.Throw();
             }
             finally
@@ -341,6 +398,10 @@ namespace SolbeTec
 
         // Analytics is the maker's service: the stand-in sends nothing.
         public static void Analytics_Send(string _event, params object[] _args)
+        {
+        }
+
+        public static void LogUsageCountAnalytic(string _event)
         {
         }
 

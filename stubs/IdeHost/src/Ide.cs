@@ -37,8 +37,10 @@ public partial class Ide
         // The shell's own state: macros, file system, localisation, the preferences kept in the user folder.
         IDE.Initialise(UserFolder);
         SetWebServiceMacros();
+        SetRuntimeMacros();
         var user = new SignInService();
         IDE.CurrentUser = user;
+        WindowManager.OnLoginUser.DoEveryTime(user.SignIn);
         CorePlugins.CorePlugins.UpdateFeatureFlags(user.FeatureFlags.ToList(), new List<string>(), user.IsInternalDeveloper);
 
         foreach (var directory in pluginsDirectories)
@@ -74,8 +76,12 @@ public partial class Ide
     {
         for (int i = 0; i < 20; i++)
         {
+            IDE.Slept = i > 0;
             if (i > 0)
+            {
                 Thread.Sleep(5);
+                IDE.SleptCount++;
+            }
             try
             {
                 // The file requests that completed hand their results to their callbacks.
