@@ -8,7 +8,5 @@ namespace SolbeTec
         /// <summary>The new runtime's packages: a feature of the account's licence.</summary>
         public static bool GMRT_FeatureAllowed => CurrentUser != null && CurrentUser.IsFeatureAllowed("gmrt");
 
-        /// <summary>Whether the signed-in user may target the Reddit platform.</summary>
-        public static bool Reddit_FeatureAllowed => CurrentUser?.IsFeatureAllowed("reddit") == true;
     }
 }

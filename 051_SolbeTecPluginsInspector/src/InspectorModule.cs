@@ -388,8 +388,8 @@ namespace SolbeTec.Plugins.Inspector
                 }
                 else
                 {
-                    var leftpane = Ide.WindowManager.GetDock(eDockContainerType.DockLeftPane);
-                    var bonepane = Ide.WindowManager.GetDock(eDockContainerType.DockBottomPane);
+                    var leftpane = Ide.WindowManager.GetDock(eDockContainerType.LeftDockContainer);
+                    var bonepane = Ide.WindowManager.GetDock(eDockContainerType.BottomDockContainer);
                     if (leftpane != null)
                     {
                         leftpane.DockGadget(m_window, -1, true, dockindex);

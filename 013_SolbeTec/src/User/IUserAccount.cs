@@ -7,6 +7,8 @@ namespace SolbeTec.User
     public interface IUserAccount
     {
         bool IsLoggedIn { get; }
+        /// <summary>The signed-in account's name.</summary>
+        string LoginName { get; }
         bool Offline { get; }
         bool InternalDeveloper { get; }
         bool IsFreeLicense { get; }
@@ -16,12 +18,18 @@ namespace SolbeTec.User
         /// <summary>Whether the user is new to the IDE on this machine (the start page then leads to a new project).</summary>
         bool IsNewLocalUser { get; }
         bool IsFeatureAllowed(string _feature);
+        /// <summary>The account's token (sent to the maker's services that need a sign-in).</summary>
+        string AccessToken { get; }
+        /// <summary>A member of the maker's staff, or an enterprise licence (both may file private bug reports).</summary>
+        bool Staff { get; }
+        bool Enterprise { get; }
+        /// <summary>Whether the licence lets the user run games on the platform (a console's name).</summary>
+        bool CanRunPlatform(string _platform);
+        /// <summary>Asks the sign-in service for a fresh access token; false when it gives none.</summary>
+        bool RefreshAccessToken();
 
         /// <summary>Whether the licence allows the feature on the platform (the account's features name no platforms).</summary>
         bool IsFeatureAllowed(string _feature, string _platform) => IsFeatureAllowed(_feature);
-
-        /// <summary>An enterprise licence (a user who is not signed in has none).</summary>
-        bool Enterprise => false;
 
         /// <summary>What the passwords the IDE keeps for the user are encrypted with (none known while not signed in).</summary>
         string EncryptionSalt => string.Empty;

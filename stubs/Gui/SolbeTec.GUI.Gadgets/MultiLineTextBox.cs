@@ -6,5 +6,9 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>Raised with the text when the user changes it (as OnTextChanged).</summary>
         public SolbeTec.Core.Utils.WeakEvent<TextChanged> OnValueChanged => OnTextChanged;
 
+        public bool WrapText { get; set; }
+        public bool WrapDefaultText { get; set; }
+        /// <summary>The localisation key of the text shown while the box is empty.</summary>
+        public string DefaultLocalisation { get; set; }
     }
 }

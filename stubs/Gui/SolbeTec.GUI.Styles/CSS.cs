@@ -11,6 +11,8 @@ namespace SolbeTec.GUI.Styles
         InstanceOnly,
         /// <summary>A list value that a style sets or adds to.</summary>
         SetOrAppend,
+        /// <summary>The value is a colour.</summary>
+        Colour,
     }
 
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Class)]

@@ -1,9 +1,13 @@
 // Stands in for the GUI toolkit's docks (SolbeTec.GUI): the window manager's dock on each side of the desktop, whose
-// tabs hold docked windows; headless, a tab is its name and title and the window docked in it.
+// tabs hold docked windows; headless, a tab is its name and title and the window docked in it, and the dock keeps the
+// windows docked in it in the order they docked.
 namespace SolbeTec.GUI
 {
     public enum eDockContainerType
     {
+        LeftDockContainer,
+        RightDockContainer,
+        BottomDockContainer,
         Left,
         Right,
         Top,
@@ -12,8 +16,6 @@ namespace SolbeTec.GUI
         Main,
         /// <summary>The debugger's panels.</summary>
         DEBUG_PANELS,
-        DockLeftPane,
-        DockBottomPane,
         /// <summary>No dock (a window that docks where it likes).</summary>
         DockInvalid,
     }
@@ -52,6 +54,15 @@ namespace SolbeTec.GUI
 
         public eDockContainerType Type { get; }
 
+        /// <summary>The windows docked here, in the order they docked.</summary>
+        public List<GUIBase> Docked { get; } = new List<GUIBase>();
+
+        public void DockGadget(GUIBase _gadget)
+        {
+            if (!Docked.Contains(_gadget))
+                Docked.Add(_gadget);
+        }
+
         /// <summary>Headless, every dock is open.</summary>
         public eDockState DockState => eDockState.Docked;
 
@@ -85,6 +96,7 @@ namespace SolbeTec.GUI
         public void DockGadget(GUIBase _gadget, int _index, bool _animate = true)
         {
             m_tabs[_index] = (m_tabs[_index].Name, m_tabs[_index].Title, _gadget);
+            DockGadget(_gadget);
             if (_gadget is Window window)
                 window.Docked = true;
         }

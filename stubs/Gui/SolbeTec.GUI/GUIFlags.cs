@@ -58,6 +58,7 @@ namespace SolbeTec.GUI
         None,
         PreservePrimaryDimensionSecondaryWrapsWithParent,
         SizeOrthogonal,
+        FixedWidth,
     }
 
     [Flags]
@@ -95,6 +96,7 @@ namespace SolbeTec.GUI
         ScrollHorizontal = 1 << 4,
         VScrollEnabled = 1 << 5,
         VScrollbar = 1 << 6,
+        LockVertical = 1 << 7,
     }
 
     [Flags]

@@ -14,5 +14,7 @@ namespace SolbeTec.GUI
         UserAction,
         /// <summary>Closed whatever it holds (the project closing).</summary>
         Forced,
+        /// <summary>Closed at the system's request.</summary>
+        SystemRequest,
     }
 }
