@@ -255,7 +255,7 @@ namespace SolbeTec.Utils
             {
                 if ((_categories & category) == 0)
                     continue;
-                foreach (var resource in project.GetResourcesByType(type).OrderBy(r => r.name, StringComparer.OrdinalIgnoreCase))
+                foreach (var resource in (project.GetResourcesByType(type) ?? new List<ResourceBase>()).OrderBy(r => r.name, StringComparer.OrdinalIgnoreCase))
                 {
                     if (resource is not IProvideText text)
                         continue;

@@ -92,9 +92,11 @@ namespace SolbeTec.GUI
         public void DockGadget(GUIBase _gadget, int _index, bool _animate, int _position, bool _activate) =>
             DockGadget(_gadget, _index < 0 ? CreateTab(null, null) : _index, _animate);
 
-        /// <summary>Docks the window in the tab (the window stays listed by the window manager).</summary>
+        /// <summary>Docks the window in the tab, a new tab for -1 (the window stays listed by the window manager).</summary>
         public void DockGadget(GUIBase _gadget, int _index, bool _animate = true)
         {
+            if (_index < 0)
+                _index = CreateTab(null, null);
             m_tabs[_index] = (m_tabs[_index].Name, m_tabs[_index].Title, _gadget);
             DockGadget(_gadget);
             if (_gadget is Window window)

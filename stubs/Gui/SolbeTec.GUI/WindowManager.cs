@@ -229,9 +229,13 @@ namespace SolbeTec.GUI
             int at = -1;
             for (var g = ActiveGadget; g != null && at < 0; g = g.Parent)
                 at = flow.IndexOf(g);
-            if (at < 0)
-                at = ActiveGadget == null ? -1 : flow.FindIndex(g => ActiveGadget.Descendants().Contains(g)) - 1;
             int next = _direction == eFlowDirection.NEXT ? at + 1 : at - 1;
+            if (at < 0)
+            {
+                // From a gadget holding flow gadgets, into its first; from outside the flow, to the first (or last).
+                int inside = ActiveGadget == null ? -1 : flow.FindIndex(g => ActiveGadget.Descendants().Contains(g));
+                next = inside >= 0 ? inside : _direction == eFlowDirection.NEXT ? 0 : flow.Count - 1;
+            }
             SetFocus(flow[(next % flow.Count + flow.Count) % flow.Count]);
         }
 
