@@ -5,7 +5,7 @@ namespace SolbeTec.Plugins.PackageManager;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using IDE;
+using static SolbeTec.IDE;
 
 /// <summary>
 /// Turns the provider's automatic-update list into concrete update requests.
@@ -27,7 +27,7 @@ public class AutomaticPackageUpdater : IAutomaticPackageUpdater
         var updates = Provider
             .GetAutomaticPackageUpdates()
             .AsEnumerable()
-            .Where(update => !AvailablePackageChecker.PackageIsInstalling(update.Name.ScopedName, SemVersionRange.All))
+            .Where(update => !IDE.AvailablePackageChecker.PackageIsInstalling(update.Name.ScopedName, SemVersionRange.All))
             .Select(CreatePackageUpdateRequest);
 
         // All lookups run at the same time; lookups that found no update return null and are

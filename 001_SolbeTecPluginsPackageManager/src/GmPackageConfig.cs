@@ -1,6 +1,6 @@
 using System.Text.Json.Serialization;
 using SolbeTec.Core.Utils;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 
 namespace SolbeTec.Plugins.PackageManager;
 

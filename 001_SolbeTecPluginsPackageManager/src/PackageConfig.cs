@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using SolbeTec.IDE;
 
 namespace SolbeTec.Plugins.PackageManager;
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using Core.CoreOS;
 using Core.CoreOS.System;
 using Semver;
 using SolbeTec.Core.Utils;
@@ -121,11 +122,11 @@ namespace SolbeTec.Plugins.PackageManager
         {
             switch (Platform.OSType)
             {
-                case Platform.OS.MacOS:
+                case OSType.Mac:
                     return MacOSPlatformKeys;
-                case Platform.OS.Linux:
+                case OSType.Linux:
                     return LinuxPlatformKeys;
-                case Platform.OS.Windows:
+                case OSType.Windows:
                     return WindowsPlatformKeys;
                 default:
                     return Array.Empty<string>();
@@ -168,11 +169,11 @@ namespace SolbeTec.Plugins.PackageManager
 
             switch (Platform.OSType)
             {
-                case Platform.OS.MacOS:
+                case OSType.Mac:
                     return isMacOSPackage;
-                case Platform.OS.Linux:
+                case OSType.Linux:
                     return isLinuxPackage;
-                case Platform.OS.Windows:
+                case OSType.Windows:
                     return isWindowsPackage;
                 default:
                     return false;

@@ -7,9 +7,7 @@ using SolbeTec.FileAPI;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Packages;
-using SolbeTec.PackageManager.Requests;
 using SolbeTec.Resources;
-using SolbeTec.Runtime;
 
 namespace SolbeTec.Plugins.PackageManager
 {
@@ -372,7 +370,7 @@ namespace SolbeTec.Plugins.PackageManager
         /// </summary>
         /// <param name="source"></param>
         /// <returns></returns>
-        public static AvailablePackagesCache.Result GetCachedPackagesFromSource(PackageSource source, bool filterBySourceScopes)
+        public static AvailablePackagesCache.Result GetCachedPackagesFromSource(PackageSource source, bool filterBySourceScopes = true)
         {
             // The cache key is URL, search path and RequiresLicense. Sources sharing all three
             // share one cache entry, credentials are not part of the key, and flipping
@@ -423,7 +421,7 @@ namespace SolbeTec.Plugins.PackageManager
         /// </summary>
         /// <param name="source"></param>
         /// <returns></returns>
-        public static async Task<IReadOnlyList<PackageInfo>> GetPackagesFromSource(PackageSource source, bool filterBySourceScopes)
+        public static async Task<IReadOnlyList<PackageInfo>> GetPackagesFromSource(PackageSource source, bool filterBySourceScopes = true)
         {
             var sourceRegistry = new Registry(source.URL, source.URLSearchPath, source.RequiresLicense);
             if (AvailablePackages.TryGetValue(sourceRegistry, out var cachedPackages)) {
@@ -1856,7 +1854,7 @@ namespace SolbeTec.Plugins.PackageManager
             try {
                 var options = new System.Text.Json.JsonSerializerOptions { WriteIndented = true };
                 var json = System.Text.Json.JsonSerializer.Serialize(sourcesFile, options);
-                FileSystem.WriteText(SourcesFilePath, json, eFileMode.eWrite);
+                FileSystem.WriteText(SourcesFilePath, json, eFileMode.Create);
             }
             catch (Exception ex) {
                 Log.WriteLine(eLog.ePackages, "PackageManager:Error saving package sources:{0}", ex.Message);

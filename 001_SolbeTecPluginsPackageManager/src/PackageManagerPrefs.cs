@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Serialization;
 using SolbeTec.Core;
-using SolbeTec.Core.App;
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.Plugins.PackageManager
@@ -27,24 +26,24 @@ namespace SolbeTec.Plugins.PackageManager
 		public const string RegistryConfigUrlId = "machine.PackageMan.RegistryConfigUrl";
 		
 		// SolbeTec.Plugins.PackageManager.PackageManagerPrefs
-		[Core.Utils.Preferences.Prefs( PackagesInstallPathId, 3, "Packages Install Directory", "packageman_packageInstallDir", Core.Utils.Preferences.ePrefType.Folder, new object[] { "selectFolder" } )]
+		[Core.Utils.Preferences.Prefs( PackagesInstallPathId, 3, "Packages Install Directory", "packageman_packageInstallDir", Core.Utils.Preferences.ePrefType.text_path, new object[] { "selectFolder" } )]
 		public string packagesInstallDir { get; set; } = "";
 		
-		[Core.Utils.Preferences.Prefs( PackagesRemoteId, 5, "Registry", "packageman_defaultRemote", Core.Utils.Preferences.ePrefType.String, new object[] { } )]
+		[Core.Utils.Preferences.Prefs( PackagesRemoteId, 5, "Registry", "packageman_defaultRemote", Core.Utils.Preferences.ePrefType.text_string, new object[] { } )]
 		public string packageRemote { get; set; } = "http://registry.example/";
 
-		[Core.Utils.Preferences.Prefs( PackagesRemoteSearchPath, 5, "Registry", "packageman_defaultRemoteSearchPath", Core.Utils.Preferences.ePrefType.String, new object[] { } )]
+		[Core.Utils.Preferences.Prefs( PackagesRemoteSearchPath, 5, "Registry", "packageman_defaultRemoteSearchPath", Core.Utils.Preferences.ePrefType.text_string, new object[] { } )]
 		public string packageRemoteSearchPath { get; set; } = "-/verdaccio/data/packages";
 
 		/// <summary>
 		/// The default must match a source Name; PackageSourceStrings lists "GM Tools" first when
 		/// such a source exists.
 		/// </summary>
-		[Core.Utils.Preferences.Prefs( "machine.PackageMan.DefaultSource", 12, "Default Package Source to open", "packageman_defaultPackageSource", Core.Utils.Preferences.ePrefType.CustomStrings, new object[] { typeof(PackageSourceStrings) } )]
+		[Core.Utils.Preferences.Prefs( "machine.PackageMan.DefaultSource", 12, "Default Package Source to open", "packageman_defaultPackageSource", Core.Utils.Preferences.ePrefType.combobox_string_array, new object[] { typeof(PackageSourceStrings) } )]
 		public string defaultSource { get; set; } = "GM Tools";
 		
 		
-		[Core.Utils.Preferences.Prefs("machine.PackageMan.RegistryConfigUrl", 6, "Registry Config", "packageman_registryConfigUrl", Core.Utils.Preferences.ePrefType.String, new object[] { })]
+		[Core.Utils.Preferences.Prefs("machine.PackageMan.RegistryConfigUrl", 6, "Registry Config", "packageman_registryConfigUrl", Core.Utils.Preferences.ePrefType.text_string, new object[] { })]
 		public string registryConfigUrl { get; set; } = "";
 		
 		/// <summary>

@@ -8,9 +8,8 @@ using static SolbeTec.Plugins.PackageManager.PackageMan;
 using CorePlugins.ErrorHandling;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Plugins.Loading;
-using static SolbeTec.GUI.Gadgets.ConfirmDialog;
-using SolbeTec.Core.App;
 using SolbeTec.Core.Utils;
+using Log = SolbeTec.Core.Utils.Log;
 
 namespace SolbeTec.Plugins.PackageManager;
 

@@ -91,6 +91,30 @@ namespace SolbeTec
 
         public static bool IsFeatureEnabled(string _featureFlag) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
 
+        /// <summary>The IDE's release channels (the package manager's install folder and packages' IDE ranges differ by them).</summary>
+        public enum eBuildType
+        {
+            eBuildType_Public,
+            eBuildType_LTS,
+            eBuildType_Beta,
+            eBuildType_Alpha,
+            eBuildType_Debug,
+        }
+
+        public static eBuildType GetIDEBuildType() => IsLTS ? eBuildType.eBuildType_LTS : IsNewBeta ? eBuildType.eBuildType_Beta : eBuildType.eBuildType_Public;
+
+        /// <summary>The IDE's version: the version of its program.</summary>
+        public static BuildVersion IDEVersion => BuildVersion.Parse((System.Reflection.Assembly.GetEntryAssembly() ?? typeof(IDE).Assembly).GetName().Version?.ToString());
+
+        /// <summary>The package manager comes with every licence, the free one too: it waits only for the account to be known.</summary>
+        public static bool PackageManager_FeatureAllowed => CurrentUser != null;
+
+        /// <summary>The new runtime's packages: a feature of the account's licence.</summary>
+        public static bool GMRT_FeatureAllowed => CurrentUser != null && CurrentUser.IsFeatureAllowed("gmrt");
+
+        /// <summary>Answers whether a package is installed or being installed (the package manager plugin sets it).</summary>
+        public static Packages.IAvailablePackageChecker AvailablePackageChecker { get; set; }
+
         public static void BlockInput()
         {
             InputBlocked = true;

@@ -22,6 +22,11 @@ namespace SolbeTec.Core.Utils
     }
 
     public class StudioConsole {
+        /// <summary>Writes the text as it is, without a line break.</summary>
+        public static void Write(string _string) {
+            System.Console.Write(_string);
+        }
+
         public static void WriteLine(string _string) {
             System.Console.WriteLine(_string);
         }

@@ -17,6 +17,17 @@ namespace SolbeTec
 		{
 			return Show(_caption, _message, _args);
 		}
+
+		/// <summary>
+		/// Displays an error dialog
+		/// </summary>
+		/// <param name="_message">the message to show to the user</param>
+		/// <param name="_caption">the caption of the box (the error caption when null)</param>
+		/// <param name="_args">fill the localised message's {0}, {1}... places</param>
+		public static MessageDialog ShowError(string _message, string _caption = null, params string[] _args)
+		{
+			return Show(_caption ?? "Dialog_Error", _message, _args);
+		}
 	}
 
 	/// <summary>

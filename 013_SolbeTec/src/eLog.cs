@@ -13,6 +13,9 @@ namespace SolbeTec.Core.Utils
     PluginDev,
     Error,
     Info,
-    Debug
+    Debug,
+    ePackages,
+    Network,
+    ConsoleOnly
   }
 }

@@ -71,7 +71,7 @@ namespace SolbeTec.Plugins.PluginSelector
             BundleEntries.Clear();
             CorePlugins.CorePlugins.RefreshAvailablePlugins();
 
-            ScrollPanelFlags = eScrollPanelFlags.VERTICAL;
+            ScrollPanelFlags = eScrollPanelFlags.Vertical;
 
             m_outerGrid.GridResizeMode = eGridResizeMode.SEPARATORS;
             m_outerGrid.RowSpacing = new GUIAlignmentInput(4.0f, eGUIAlignmentMode.PIXEL);
@@ -209,7 +209,7 @@ namespace SolbeTec.Plugins.PluginSelector
 
                 SetHeaderData(bundleMetadata);
 
-                OuterGrid.InsertRow(1, new GridLayout(1.0f, eGridLayoutMode.ABSOLUTE, true));
+                OuterGrid.InsertRow(1, new GridLayout(1.0f, eGridLayoutMode.Pixels, true));
                 OuterGrid[0, 1].AddChildGadget(BundleBody);
 
                 // Entries start collapsed with the body at zero height and disabled.
@@ -443,7 +443,7 @@ namespace SolbeTec.Plugins.PluginSelector
                 }
                 OuterGrid = new Grid(1, 0, "grid_container");
                 OuterGrid.GridResizeMode = eGridResizeMode.SEPARATORS;
-                OuterGrid.InsertRow(0, new GridLayout(1.0f, eGridLayoutMode.ABSOLUTE, true));
+                OuterGrid.InsertRow(0, new GridLayout(1.0f, eGridLayoutMode.Pixels, true));
 
                 LayoutID layoutKey = LayoutManager.RetrieveLayoutID("plugin_entry_header");
                 LayoutManager.AddLayout(OuterGrid[0, 0], layoutKey);
@@ -460,7 +460,7 @@ namespace SolbeTec.Plugins.PluginSelector
 
                 SetHeaderData();
 
-                OuterGrid.InsertRow(1, new GridLayout(1.0f, eGridLayoutMode.ABSOLUTE, true));
+                OuterGrid.InsertRow(1, new GridLayout(1.0f, eGridLayoutMode.Pixels, true));
                 OuterGrid[0, 1].AddChildGadget(PluginBody);
 
                 // Called during construction, which runs before the parent adds this entry to its

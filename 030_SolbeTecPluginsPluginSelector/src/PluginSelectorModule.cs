@@ -1,27 +1,13 @@
 using SolbeTec.Plugins.PluginSelector.Hotkeys;
-using Program = SolbeTec.Program;
 using SolbeTec.GUI;
-using SolbeTec.GUI.Controls.ColourPicker;
-using SolbeTec.GUI.Controls.Resources;
-using SolbeTec.GUI.CustomControls.ExplorerTree.ResourceExplorerControlElements;
-using SolbeTec.GUI.Gadgets.Dialogs;
-using SolbeTec.GUI.Styles;
 using SolbeTec.KeyboardShortcuts;
-using SolbeTec.Preferences.Operations;
-using SolbeTec.Resources;
-using SolbeTec.Resources.Plugins;
-using SolbeTec.SharedControls.Controls;
 using CorePlugins;
 using System.Collections.Generic;
 using System;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.Graphics.GPUDevice;
 using CorePlugins.Attributes;
-using Graphics;
 using SolbeTec.Core.Utils;
-using Osiris;
-using Resources;
-using Debug = System.Diagnostics.Debug;
+using SolbeTec.Plugins.Loading;
 namespace SolbeTec.Plugins.PluginSelector;
 /// <summary>
 /// Editor module that opens one plugin manager window per editor session for internal developers;
@@ -39,7 +25,7 @@ public class PluginSelectorModule : IProvideIDE, IDisposable, IShortcutContext
     public ModulePackage Package => m_ide;
     private const int SplashWidth = 616;
     private const int SplashHeight = 200;
-    private IWindowInterface m_WindowManager;
+    private WindowManager m_WindowManager;
     private Window m_pluginManagerWindow;
 
     public void Dispose()
@@ -66,11 +52,11 @@ public class PluginSelectorModule : IProvideIDE, IDisposable, IShortcutContext
         // Set before building the layout so a second Initialise during setup deactivates itself
         // instead of opening another window.
         ms_AlreadyActive = true;
-        List<IGadget> gadgetsList = m_ide.WindowManager.CreateLayout("plugin_manager");
+        List<GUIBase> gadgetsList = m_ide.WindowManager.CreateLayout("plugin_manager");
         // Assumes the "plugin_manager" layout's first gadget is a Window; any other type leaves
         // this null and the next line throws.
         m_pluginManagerWindow = gadgetsList[0] as Window;
-        m_pluginManagerWindow.MinWidth = new GUIAlignmentInput(SplashWidth, eGUIAlignmentMode.Pixels, true);
+        m_pluginManagerWindow.MinWidth = new GUIAlignmentInput(SplashWidth, eGUIAlignmentMode.PIXEL, true);
         m_ide.WindowManager.AddWindow(m_pluginManagerWindow, false, false);
         m_pluginManagerWindow.AddChildGadget(new PluginEditorGadget(), true);
         // Runs on every close completion, which clears the single-window flag and may restart the
@@ -121,4 +107,21 @@ public class PluginSelectorModule : IProvideIDE, IDisposable, IShortcutContext
 
     private bool m_DoRestart;
     private bool disposed;
+
+    /// <summary>The plugins the user chose to load at the start (the shell's user load collection).</summary>
+    public static IReadOnlyCollection<PluginToLoad> PluginsToLoad => PluginManager.UserLoadCollection;
+
+    /// <summary>Adds the plugin to those loaded at the start and saves the choice.</summary>
+    public static void AddItemToLoadCollection(PluginToLoad _plugin)
+    {
+        PluginManager.UserLoadCollection.Add(_plugin);
+        PluginManager.TrySaveUserPluginFile(PluginManager.UserPluginFilePath, PluginManager.UserLoadCollection);
+    }
+
+    /// <summary>Takes the plugin out of those loaded at the start and saves the choice.</summary>
+    public static void RemoveItemFromLoadCollection(PluginToLoad _plugin)
+    {
+        PluginManager.UserLoadCollection.Remove(_plugin);
+        PluginManager.TrySaveUserPluginFile(PluginManager.UserPluginFilePath, PluginManager.UserLoadCollection);
+    }
 }

@@ -1,7 +1,6 @@
 using System.IO;
 using Core.CoreOS;
 using CorePlugins.Attributes;
-using SolbeTec.Core.Project;
 using SolbeTec.KeyboardShortcuts;
 
 namespace SolbeTec.Plugins.PackageManager.ToolPackages;
@@ -65,7 +64,7 @@ public class PackageToolLocator : IProvideIDE
         {
             OSType.Windows => "ProjectTool.exe",
             OSType.Linux => "ProjectTool",
-            OSType.OSX => "Contents/MacOS/ProjectTool",
+            OSType.Mac => "Contents/MacOS/ProjectTool",
             _ => "",
         };
 

@@ -14,5 +14,8 @@ namespace SolbeTec.User
         /// <summary>Where the start page's banner feed is read (may hold macros).</summary>
         string CarouselURI { get; }
         bool IsFeatureAllowed(string _feature);
+        /// <summary>The account's token and device id, sent to the registries that need a licence.</summary>
+        string AccessToken { get; }
+        string DeviceId { get; }
     }
 }

@@ -1,4 +1,3 @@
-using SolbeTec.GUI.Gadgets.Dialogs;
 using SolbeTec.KeyboardShortcuts;
 
 namespace SolbeTec.Plugins.PluginSelector.Hotkeys;

@@ -10,6 +10,7 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
+        public Graphics.IconTTF FontIcon { get; set; }
 
         public WeakEvent<ButtonClick> OnButtonClick { get; } = new WeakEvent<ButtonClick>();
 

@@ -10,6 +10,13 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Text { get; set; } = string.Empty;
         public string HintText { get; set; }
+        public string FontStyleName { get; set; }
+        /// <summary>Shown only: the user can't type in it.</summary>
+        public bool DisableInput { get; set; }
+        /// <summary>The characters the user's typing leaves out.</summary>
+        public string InvalidChars { get; set; }
+        /// <summary>Shown as dots (a password).</summary>
+        public bool ObscureText { get; set; }
 
         public WeakEvent<TextChanged> OnTextChanged { get; } = new WeakEvent<TextChanged>();
         public WeakEvent<TextChanged> OnInputComplete { get; } = new WeakEvent<TextChanged>();
@@ -22,11 +29,11 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
-        public override string DisplayText => Text;
+        public override string DisplayText => ObscureText ? new string('*', Text.Length) : Text;
 
         public void Type(string _text)
         {
-            Text = _text;
+            Text = InvalidChars == null ? _text : new string(_text.Where(c => !InvalidChars.Contains(c)).ToArray());
             OnTextChanged.Throw(Text);
             OnInputComplete.Throw(Text);
         }

@@ -19,6 +19,15 @@ namespace SolbeTec.GUI.Layout
                 ms_folders.Add(_folder);
         }
 
+        public static LayoutID RetrieveLayoutID(string _name) => new LayoutID(_name);
+
+        /// <summary>Puts the top gadgets of the layout in the gadget.</summary>
+        public static void AddLayout(IGadget _parent, LayoutID _layout)
+        {
+            foreach (var gadget in CreateLayout(_layout.Name))
+                ((GUIBase)_parent).AddGadget(gadget);
+        }
+
         /// <summary>The top gadgets of the layout; empty when no skin folder holds it.</summary>
         public static List<GUIBase> CreateLayout(string _name)
         {

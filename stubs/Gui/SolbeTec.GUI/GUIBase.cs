@@ -27,6 +27,34 @@ namespace SolbeTec.GUI
         public GUIStyle Style { get; set; }
         public string ToolTip { get; set; }
         public object UserData { get; set; }
+        public object Tag { get; set; }
+
+        /// <summary>Greyed out: shown, but takes no input (as RequestDisabled).</summary>
+        public bool Deactivated { get; set; }
+        public bool RequestDisabled { get; set; }
+
+        /// <summary>Where the gadget would sit and how big it would be; kept, nothing is laid out.</summary>
+        public GUIMeasurement Width { get; set; }
+        public GUIMeasurement Height { get; set; }
+        public GUIMeasurement MinWidth { get; set; }
+        public GUIMeasurement Left { get; set; }
+        public GUIMeasurement Top { get; set; }
+        public GUIMeasurement Right { get; set; }
+        public GUIMeasurement Bottom { get; set; }
+        public eGUIFlags GUIFlags { get; set; }
+        public Colour ContentColour { get; set; }
+
+        /// <summary>Whether the user can act on the gadget: it and the gadgets above it are enabled and not greyed out.</summary>
+        public bool TakesInput
+        {
+            get
+            {
+                for (var g = this; g != null; g = g.Parent)
+                    if (!g.Enabled || g.Deactivated || g.RequestDisabled)
+                        return false;
+                return true;
+            }
+        }
 
         /// <summary>True from Close until the gadget is destroyed.</summary>
         public bool Closing { get; protected set; }
@@ -67,6 +95,23 @@ namespace SolbeTec.GUI
         }
 
         public void RemoveChildGadget(GUIBase _gadget) => RemoveGadget(_gadget);
+
+        public List<GUIBase> ChildGadgets => Gadgets;
+
+        public void AddChildGadget(GUIBase _gadget, bool _fill) => AddGadget(_gadget);
+
+        public void AddChildGadget(GUIBase _gadget, int _index) => AddGadget(_gadget);
+
+        public void RemoveFromParent() => Parent?.RemoveGadget(this);
+
+        /// <summary>The window the gadget is in (null when it is in none).</summary>
+        public Window GetParentWindow()
+        {
+            for (var g = Parent; g != null; g = g.Parent)
+                if (g is Window window)
+                    return window;
+            return null;
+        }
 
         public int GetGadgetCount() => Gadgets.Count;
 

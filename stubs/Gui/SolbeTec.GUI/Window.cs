@@ -6,17 +6,30 @@ namespace SolbeTec.GUI
 {
     public class Window : GUIBase
     {
-        public string Caption { get; set; }
+        public string Title { get; set; }
         public string LocalisationCaption { get; set; }
+        public eWindowFlags Flags { get; }
 
         public WeakEvent<EmptyCallback> OnCloseBegin { get; } = new WeakEvent<EmptyCallback>();
+        /// <summary>Raised once the window has closed.</summary>
+        public WeakEvent<EmptyCallback> OnCloseComplete { get; } = new WeakEvent<EmptyCallback>();
 
-        public override string DisplayText => Caption ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption) : null);
+        public Window()
+        {
+        }
+
+        public Window(eWindowFlags _flags)
+        {
+            Flags = _flags;
+        }
+
+        public override string DisplayText => Title ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption) : null);
 
         public override void Close()
         {
             OnCloseBegin.Throw();
             base.Close();
+            OnCloseComplete.Throw();
         }
     }
 }

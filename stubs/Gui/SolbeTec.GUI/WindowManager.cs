@@ -40,15 +40,41 @@ namespace SolbeTec.GUI
         /// <summary>Runs a frame: the actions queued for the main thread, then the frame events.</summary>
         public static void Frame()
         {
-            while (ms_later.Count > 0)
-                ms_later.Dequeue()();
+            ms_mainThread = Environment.CurrentManagedThreadId;
+            while (true)
+            {
+                Action later;
+                lock (ms_later)
+                {
+                    if (ms_later.Count == 0)
+                        break;
+                    later = ms_later.Dequeue();
+                }
+                later();
+            }
             OnPreProcess.Throw();
             OnProcess.Throw();
             OnPostInput.Throw();
             OnPostLayout.Throw();
         }
 
-        public static void DoLaterOnMainThread(Action _action) => ms_later.Enqueue(_action);
+        public static void DoLaterOnMainThread(Action _action)
+        {
+            lock (ms_later)
+                ms_later.Enqueue(_action);
+        }
+
+        /// <summary>The thread the GUI runs on (the one that first ran a frame).</summary>
+        private static int ms_mainThread = -1;
+
+        /// <summary>Runs the action now on the GUI's thread; from another thread, at the next frame.</summary>
+        public static void DoNowIfOnMainThreadOrDefer(PostLayoutEvent _action)
+        {
+            if (Environment.CurrentManagedThreadId == ms_mainThread)
+                _action();
+            else
+                DoLaterOnMainThread(() => _action());
+        }
 
         public static WorkspaceArea GetCurrentWorkspaceArea() => ms_workspaceArea;
 

@@ -19,4 +19,7 @@ public class SignInService : IUserAccount
     /// <summary>The start page's banner feed (the maker's web service: a setting points it at this machine).</summary>
     public string CarouselURI => "${carousel_url}";
     public bool IsFeatureAllowed(string _feature) => FeatureFlags.Contains(_feature);
+    /// <summary>Not signed in: no token, no device registered.</summary>
+    public string AccessToken => string.Empty;
+    public string DeviceId => string.Empty;
 }

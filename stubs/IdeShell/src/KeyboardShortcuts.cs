@@ -50,6 +50,11 @@ namespace SolbeTec.KeyboardShortcuts
             s_shortcuts.Add(shortcut);
         }
 
+        public static void UnregisterShortcut(Shortcut shortcut)
+        {
+            s_shortcuts.Remove(shortcut);
+        }
+
         /// <summary>
         /// Reads a hotkey file: a JSON object mapping hotkey names to keys, e.g.
         /// {"Run Memory Info": "Ctrl+Alt+M"}. A later file rebinds a name.

@@ -36,5 +36,13 @@ namespace SolbeTec.Core.Utils
 
 			Log.WriteLine(eLog.Critical, "{0}: {1} [{2}, {3}, {4}]", _message, _e, _caller, _filepath, _line);
 		}
+
+		/// <summary>A failed condition is reported as BreakDebugger reports a break (the process goes on).</summary>
+		public static void Assert(bool _condition, string _reason = null,
+			[CallerMemberName] string _caller = null, [CallerFilePath] string _filepath = null, [CallerLineNumber] int _line = 0)
+		{
+			if (!_condition)
+				BreakDebugger("Assert failed: " + _reason, _caller, _filepath, _line);
+		}
 	}
 }

@@ -104,5 +104,17 @@ namespace SolbeTec.Core.Utils
 		{
 			get { return Path.DirectorySeparatorChar; }
 		}
+
+		/// <summary>Copies the folder's files into the target (made when missing), with its subfolders when _recursive.</summary>
+		public static void CopyDirectory(string _source, string _target, bool _recursive)
+		{
+			string source = MacroExpansion.Expand(_source), target = MacroExpansion.Expand(_target);
+			Directory.CreateDirectory(target);
+			foreach (string file in Directory.GetFiles(source))
+				File.Copy(file, Path.Combine(target, Path.GetFileName(file)), true);
+			if (_recursive)
+				foreach (string folder in Directory.GetDirectories(source))
+					CopyDirectory(folder, Path.Combine(target, Path.GetFileName(folder)), true);
+		}
 	}
 }

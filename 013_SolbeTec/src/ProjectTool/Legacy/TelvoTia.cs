@@ -4,7 +4,7 @@ using Hjg.Pngcs;
 using Hjg.Pngcs.Chunks;
 using SolbeTec.Resources;
 
-namespace ProjectTool.Legacy
+namespace SolbeTec
 {
     /// <summary>
     /// Image held as 4 bytes per pixel in B, G, R, A order, rows top to bottom with no padding; a
@@ -68,6 +68,20 @@ namespace ProjectTool.Legacy
             }
         }
 
+        /// <summary>Reads the image from the stream (_name: the file it came from, for messages).</summary>
+        public TelvoTia(Stream _baseStream, string _name) : this(_baseStream)
+        {
+        }
+
+        /// <summary>The pixels of a frame (an image has one) as 32-bit values, one a pixel, in row order.</summary>
+        public uint[] GetPixelsUint(int _frame)
+        {
+            var result = new uint[Width * Height];
+            if (mPixels != null)
+                Buffer.BlockCopy(mPixels, 0, result, 0, Math.Min(mPixels.Length, result.Length * 4));
+            return result;
+        }
+
         public TelvoTia(int _width, int _height)
         {
             // Always 8 bits per channel with alpha, matching the 4-byte pixel layout.
@@ -99,8 +113,8 @@ namespace ProjectTool.Legacy
             bool lHasAlpha = lInfo.Alpha;
             int lOutIdx = 0;
             ChunksList lChunks = lPNGReader.GetChunksList();
-            PngChunkPLTE lPlet = (PngChunkPLTE)lChunks.GetById1(ChunkHelper.PLTE);
-            PngChunkTRNS lTrns = (PngChunkTRNS)lChunks.GetById1(ChunkHelper.tRNS);
+            PngChunkPLTE lPlet = (PngChunkPLTE)lChunks.GetById1(PngChunkPLTE.ID);
+            PngChunkTRNS lTrns = (PngChunkTRNS)lChunks.GetById1(PngChunkTRNS.ID);
             // Palette alpha applies only to indexed images; indices past its length stay opaque.
             int[] lPres = (null != lTrns && true == lInfo.Indexed) ? lTrns.GetPalletteAlpha() : null;
             int lPlets = null != lPlet ? lPlet.GetNentries() : 0;

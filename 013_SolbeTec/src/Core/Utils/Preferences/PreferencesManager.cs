@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -20,6 +21,28 @@ namespace SolbeTec.Core.Utils.Preferences
 		public static void Register(string _key, object _default)
 		{
 			ms_defaults[_key] = JsonSerializer.SerializeToNode(_default);
+		}
+
+		private static readonly Dictionary<Type, object> ms_instances = new Dictionary<Type, object>();
+
+		/// <summary>
+		/// Declares the preferences of a class: each property with a Prefs attribute is a preference under the
+		/// attribute's name, whose default is the value a new instance holds. The instance (made now) takes the values
+		/// kept and stays for as long as the IDE runs.
+		/// </summary>
+		public static void Register(Type _type)
+		{
+			object instance = Activator.CreateInstance(_type);
+			foreach (PropertyInfo property in _type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+			{
+				Prefs pref = property.GetCustomAttribute<Prefs>();
+				if (pref == null || !property.CanRead)
+					continue;
+				Register(pref.Name, property.GetValue(instance));
+				if (property.CanWrite && ms_values.TryGetValue(pref.Name, out JsonNode node) && node != null)
+					property.SetValue(instance, node.Deserialize(property.PropertyType));
+			}
+			ms_instances[_type] = instance;
 		}
 
 		/// <summary>The file the preferences are kept in (set by Load).</summary>
