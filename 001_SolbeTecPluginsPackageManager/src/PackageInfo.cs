@@ -44,6 +44,26 @@ namespace SolbeTec.Plugins.PackageManager
         public PackageName PackageName { get; }
         [JsonIgnore]
         public string DisplayName => GmPackageConfig?.DisplayName ?? PackageName.UnscopedName;
+        /// <summary>Whether the package is listed (its gm config's "visible"; listed when it says nothing).</summary>
+        [JsonIgnore]
+        public bool IsVisible => GmPackageConfig?.IsVisible ?? true;
+
+        /// <summary>The source the package was found in (set on the packages GetAllKnownPackages gives).</summary>
+        [JsonIgnore]
+        public PackageSource? PackageSource { get; private set; }
+        [JsonIgnore]
+        public bool IsInstalled => PackageSource != null && PackageMan.GetInstalledPackage(PackageSource, PackageName) != null;
+        /// <summary>The versions its source offers (those known so far; its own when it has no source).</summary>
+        [JsonIgnore]
+        public IReadOnlyList<SemVersion> AvailableVersions => PackageSource == null ? [Version] : PackageMan.GetCachedPackageVersionsFromSource(PackageSource, this);
+
+        /// <summary>The same package as found in the source.</summary>
+        internal PackageInfo InSource(PackageSource source)
+        {
+            var copy = (PackageInfo)MemberwiseClone();
+            copy.PackageSource = source;
+            return copy;
+        }
         
         [JsonPropertyName("version")]
         public SemVersion Version { get; }

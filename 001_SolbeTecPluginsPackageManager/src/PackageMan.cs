@@ -438,6 +438,46 @@ namespace SolbeTec.Plugins.PackageManager
         }
 
         /// <summary>
+        /// Every package the sources offer (each source's registry is asked when its list is not cached yet), each
+        /// knowing the source it was found in.
+        /// </summary>
+        public static IEnumerable<PackageInfo> GetAllKnownPackages()
+        {
+            foreach (var source in PackageSources)
+            {
+                foreach (var package in GetPackagesFromSource(source).Result)
+                    yield return package.InSource(source);
+            }
+        }
+
+        /// <summary>
+        /// The versions of the package its source offers.
+        /// </summary>
+        public static Task<IReadOnlyList<Semver.SemVersion>> GetAvailablePackageVersions(PackageSource source, PackageInfo package)
+            => GetPackageVersionsFromSource(source, package);
+
+        /// <summary>
+        /// Installs the version through the update queue (as the package manager's window does); the task ends with
+        /// the install's result.
+        /// </summary>
+        public static Task<UpdatePackagesResult> InstallPackageVersion(PackageSource source, PackageInfo package, Semver.SemVersion version)
+        {
+            var request = new PackageUpdateRequest(source, package.PackageName, version);
+            var done = new TaskCompletionSource<UpdatePackagesResult>();
+            PackageCompleteUpdate onComplete = null;
+            onComplete = result =>
+            {
+                if (result.Request != request)
+                    return;
+                OnPackageCompleteUpdate.Remove(onComplete);
+                done.TrySetResult(result);
+            };
+            OnPackageCompleteUpdate.DoEveryTime(onComplete);
+            QueuePackageUpdate(request);
+            return done.Task;
+        }
+
+        /// <summary>
         /// Gets the available versions of a package in the given source, from the remote registry
         /// </summary>
         /// <param name="source"></param>

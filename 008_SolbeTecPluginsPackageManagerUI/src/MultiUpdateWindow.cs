@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using PackageNotifierModule;
+using static SolbeTec.Plugins.PackageManagerUI.PackageNotifierModule;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
@@ -197,7 +197,7 @@ namespace SolbeTec.Plugins.PackageManagerUI
                     // The run is finished when every row is either untouched (None) or in a final
                     // state; this relies on UpdateSuccess and later values being the only final
                     // states in eStatus.
-                    var allfinished = mItems.All(_item => _item.Status == eStatus.None || _item.Status >= eStatus.UpdateSuccess);
+                    var allfinished = mItems.All(_item => _item.Status == eStatus.Idle || _item.Status >= eStatus.UpdateSuccess);
                     if (allfinished)
                     {
                         mButtonUpdate.LocalisedLabel = "PackageMan_MultiUpdateTitle";

@@ -10,13 +10,12 @@ using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Gadgets.Inspector;
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Packages;
 using SolbeTec.Plugins.PackageManager;
-using SolbeTec.User.UserPrefs;
+using static SolbeTec.User.UserPrefs;
 
 namespace SolbeTec.Plugins.PackageManagerUI;
 
@@ -98,7 +97,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
             var showPassword = FindGadget<CheckBox>("show_password");
             // Sets the initial state, because the change handler only fires on later toggles.
             mTextPassword.ObscureText = !showPassword.Checked;
-            showPassword.OnValueChanged.DoEveryTime(value =>
+            showPassword.OnUpdated.DoEveryTime(value =>
             {
                 mTextPassword.ObscureText = !showPassword.Checked;
             });
@@ -294,7 +293,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
             PackageMan.UpdateSources(mSources);
 
             // shut the dialog.
-            Close(eWindowCloseReason.Programmatically);
+            Close(eWindowCloseReason.Code);
         }
     }
 
@@ -783,7 +782,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
 
         if (dependencyGraph == null)
         {
-            Log.WriteLine(eLog.LOG_INFO, $"Could not create a valid dependency graph from packages installed in the {mCurrentSource.Name} source");
+            Log.WriteLine(eLog.Info, $"Could not create a valid dependency graph from packages installed in the {mCurrentSource.Name} source");
             Uninstalling.QueueUninstall(mCurrentSource, selectedPackage);
             return;
         }
@@ -791,7 +790,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
         ConnectedNode selectedPackageNode = dependencyGraph.FindNode(selectedPackage.PackageName.ScopedName, selectedPackage.Version);
         if (selectedPackageNode == null)
         {
-            Log.WriteLine(eLog.LOG_INFO, $"Could not find package {selectedPackage.DisplayName} in the dependency graph");
+            Log.WriteLine(eLog.Info, $"Could not find package {selectedPackage.DisplayName} in the dependency graph");
             Uninstalling.QueueUninstall(mCurrentSource, selectedPackage);
             return;
         }
@@ -870,7 +869,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
         {
             // An IDE-version mismatch gets a dedicated prompt offering to search for a compatible
             // version. Other failures go to the generic failure handler.
-            if (result.InstallResult.FailReason == PackageInstallFailReason.NotValidForIDEVersion)
+            if (result.InstallResult.FailReason == PackageInstallFailReason.PackageNotValidWithIDE)
             {
                 // Validation of ValidFor IDE version failed. Give the user a chance to select a different version.
                 OnPackageNotValidWithIde(result.Source, mCurrentPackageItem);
@@ -969,7 +968,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
 
     private void PopulateSourcesCombo()
     {
-        Log.WriteLine(eLog.LOG_INFO, "PackageManagerUI: populating sources...");
+        Log.WriteLine(eLog.Info, "PackageManagerUI: populating sources...");
 
         mSourceCombo.RemoveAllItems(true);
         foreach (PackageSource source in PackageMan.PackageSources)
@@ -1088,11 +1087,11 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
         mPkgDetailsPanel.RequestDisabled = true;
 
         mCurrentSource = psource;
-        Log.WriteLine(eLog.LOG_INFO, "PackageManagerUI: changing source to " + psource.Name);
+        Log.WriteLine(eLog.Info, "PackageManagerUI: changing source to " + psource.Name);
         var results = PackageMan.GetCachedPackagesFromSource(psource, true);
         if (results.WasHit)
         {
-            Log.WriteLine(eLog.LOG_INFO, "PackageManagerUI: found cached packages for " + psource.Name);
+            Log.WriteLine(eLog.Info, "PackageManagerUI: found cached packages for " + psource.Name);
             ShowLoadingSpinner(false);
 
             var listITems = results.Packages.Select(latestPackage =>
@@ -1106,7 +1105,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
             return;
         }
 
-        Log.WriteLine(eLog.LOG_INFO, "PackageManagerUI: waiting for cached packages from source " + psource.Name);
+        Log.WriteLine(eLog.Info, "PackageManagerUI: waiting for cached packages from source " + psource.Name);
         // An empty list stands for "loading". UpdatePackagesInSource only rebuilds from scratch
         // when the list is null.
         mPackagesListbox.SourceList = new List<PackageListItem>();
@@ -1115,7 +1114,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
         // The loading spinner is hidden on the next packages-updated event, whichever source it
         // came from. The list itself is filled by OnAvailablePackagesUpdated.
         PackageMan.OnPackagesUpdated.DoOnce(() => {
-            Log.WriteLine(eLog.LOG_INFO, "PackageManagerUI: cached packages returned for source " + psource.Name);
+            Log.WriteLine(eLog.Info, "PackageManagerUI: cached packages returned for source " + psource.Name);
             ShowLoadingSpinner(false);
         });
     }
@@ -1229,7 +1228,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
     // Create the package manager window
     private void CreateWindow()
     {
-        System.Collections.Generic.List<IGadget> windowList = m_ide.WindowManager.CreateLayout("PackageManagerWindowV2");
+        System.Collections.Generic.List<GUIBase> windowList = m_ide.WindowManager.CreateLayout("PackageManagerWindowV2");
         Window mainWindow = windowList[0] as Window;
 
         if (mainWindow == null)
@@ -1341,7 +1340,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
         headerGrid.InsertRow(0, new GridLayout());
         LayoutManager.AddLayout(headerGrid, LayoutManager.RetrieveLayoutID("package_header_contents"));
         Image packageIcon = headerGrid.FindGadget<Image>("package_icon");
-        Core.Utils.ImageRef imageRef = PackageMan.GetPackageIcon(mCurrentPackageItem.LatestPackage);
+        ImageRef imageRef = PackageMan.GetPackageIcon(mCurrentPackageItem.LatestPackage);
         if (imageRef != null)
         {
             packageIcon.StyleName = "pman_pkg_empty_icon";
@@ -1366,7 +1365,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
         headerGrid.InsertRow(0, new GridLayout());
         LayoutManager.AddLayout(headerGrid, LayoutManager.RetrieveLayoutID("plugin_header_contents"));
         Image packageIcon = headerGrid.FindGadget<Image>("package_icon");
-        Core.Utils.ImageRef imageRef = PackageMan.GetPackageIcon(mCurrentPackageItem.LatestPackage);
+        ImageRef imageRef = PackageMan.GetPackageIcon(mCurrentPackageItem.LatestPackage);
         if (imageRef != null)
         {
             packageIcon.StyleName = "pman_pkg_empty_icon";
@@ -1536,7 +1535,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
 
         if (item.InstalledPackage != null)
         {
-            newRows[0] = new GridLayout(0.0f, eGridLayoutMode.AUTO);
+            newRows[0] = new GridLayout(0.0f, eGridLayoutMode.Auto);
             bool isBundled = PackageMan.BundledPackages.Any(bundled => bundled.Path == item.InstalledPackage.Path);
             var installedCaption = $"{item.InstalledPackage.Version}";
             if(isBundled)

@@ -206,7 +206,7 @@ public class PackageNotifierModule : IProvideIDE, IDisposable, IShortcutContext
         catch (Exception ex)
         {
             // Save failures are only logged. The in-memory sets keep the change for this session.
-            Log.WriteLine(eLog.error, $"Error saving package notification file to {path} - {ex.Message}");
+            Log.WriteLine(eLog.Error, $"Error saving package notification file to {path} - {ex.Message}");
         }
     }
 
@@ -232,7 +232,7 @@ public class PackageNotifierModule : IProvideIDE, IDisposable, IShortcutContext
         }
         catch (Exception ex)
         {
-            Log.WriteLine(eLog.error, $"Error loading package notification file from {path} - {ex.Message}");
+            Log.WriteLine(eLog.Error, $"Error loading package notification file from {path} - {ex.Message}");
             notificationSet = new();
         }
     }
@@ -310,7 +310,7 @@ public class PackageNotifierModule : IProvideIDE, IDisposable, IShortcutContext
             }
             catch (Exception ex)
             {
-                Log.WriteLine(eLog.error, $"Error while checking for package updates: {ex.Message}");
+                Log.WriteLine(eLog.Error, $"Error while checking for package updates: {ex.Message}");
             }
         });
         

@@ -5,7 +5,6 @@ namespace SolbeTec.Plugins.PackageManagerUI
     using System.Linq;
     using SolbeTec.GUI;
     using SolbeTec.GUI.Gadgets;
-    using SolbeTec.GUI.Gadgets.Inspector;
     using SolbeTec.GUI.Layout;
     using SolbeTec.GUI.Styles;
     using SolbeTec.Core.Utils;
@@ -15,6 +14,7 @@ namespace SolbeTec.Plugins.PackageManagerUI
     using SolbeTec.Plugins.PluginSelector;
     using CorePlugins;
     using CorePlugins.ErrorHandling;
+    using Log = SolbeTec.Core.Utils.Log;
 
     class PackagesListbox : DataListBox<PackageListItem>
     {
@@ -236,21 +236,21 @@ namespace SolbeTec.Plugins.PackageManagerUI
                     {
                         // The checkbox column is a fixed 30 pixels only for installed plugins.
                         // Other branches make it auto-expand.
-                        columnLayout[0] = new GridLayout(30f, eGridLayoutMode.GLM_PIXEL);
+                        columnLayout[0] = new GridLayout(30f, eGridLayoutMode.Pixels);
 
                         if (!PluginPackageInstaller.TryGetBundleFromPackageName(_item.LatestPackage.PackageName, out var _))
                         {
                             // If plugin loading already queued errors, nothing is logged and the
                             // checkbox stays enabled. Otherwise the missing bundle is logged and
                             // the checkbox is disabled.
-                            if (CorePlugins.CorePlugins.ErrorQueue.Any())
+                            if (CorePlugins.ErrorQueue.Any())
                             {
                                 EnableItemLabels(true);
-                                columnLayout[0] = new GridLayout(0f, eGridLayoutMode.GLM_AUTOEXPAND);
+                                columnLayout[0] = new GridLayout(0f, eGridLayoutMode.Star);
                             }
                             else
                             {
-                                Log.WriteLine(eLog.eLog_Error, $"Unable to find bundle in {_item.LatestPackage.PackageName}");
+                                Log.WriteLine(eLog.Error, $"Unable to find bundle in {_item.LatestPackage.PackageName}");
                                 EnableItemLabels(true);
                                 mCheckbox.RequestDisabled = true;
                             }
@@ -265,7 +265,7 @@ namespace SolbeTec.Plugins.PackageManagerUI
                 else
                 {
                     EnableItemLabels(true);
-                    columnLayout[0] = new GridLayout(0f, eGridLayoutMode.GLM_AUTOEXPAND);
+                    columnLayout[0] = new GridLayout(0f, eGridLayoutMode.Star);
                 }
 
                 // update column width

@@ -68,13 +68,13 @@ namespace SolbeTec.Plugins.PackageManagerUI
                 // In None or UpdateFailed the button queues an update. In UpdateQueued or Updating
                 // the button is deactivated, so the remaining case is UpdateSuccess, where it
                 // closes the window.
-                if (mStatus == eStatus.None || mStatus == eStatus.UpdateFailed)
+                if (mStatus == eStatus.Idle || mStatus == eStatus.UpdateFailed)
                 {
                     QueueUpdate();
                 }
                 else
                 {
-                    mWindow.Close(eWindowCloseReason.PROGRAMMATIC);
+                    mWindow.Close(eWindowCloseReason.Code);
                 }
             });
 

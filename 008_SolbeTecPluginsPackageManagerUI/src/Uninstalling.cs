@@ -30,7 +30,7 @@ namespace SolbeTec.Plugins.PackageManagerUI
         /// <param name="removeDependencies">
         /// Whether to remove dependencies that are now orphaned
         /// </param>
-        public static void QueueUninstall(PackageSource source, InstalledPackage package, bool removeDependencies)
+        public static void QueueUninstall(PackageSource source, InstalledPackage package, bool removeDependencies = false)
         {
             PackageMan.QueuePackageUninstall(new PackageUninstallRequest(source, package, removeDependencies));
         }
@@ -134,7 +134,7 @@ namespace SolbeTec.Plugins.PackageManagerUI
                     }
 
                     break;
-                case DependencyRemovalOption.Prompt:
+                case DependencyRemovalOption.Confirm:
                     // The dialog callbacks do the uninstalls later. True is returned once the
                     // dialog is shown, whatever the user picks.
                     ConfirmDependencyUninstallWithUser(
@@ -279,7 +279,7 @@ namespace SolbeTec.Plugins.PackageManagerUI
             // The walk below keeps no visited set. Rejecting cyclic graphs is what lets it end.
             if (graph is null || graph.IsCyclic)
             {
-                Log.WriteLine(eLog.eLog_Error,
+                Log.WriteLine(eLog.Error,
                     "Could not create a valid dependency graph from packages installed " +
                     $"in the {source.Name} source");
                 return results;
@@ -288,7 +288,7 @@ namespace SolbeTec.Plugins.PackageManagerUI
             var nodeToUninstall = graph.FindNode(package.PackageName.ScopedName, package.Version);
             if (nodeToUninstall is null)
             {
-                Log.WriteLine(eLog.eLog_Error,
+                Log.WriteLine(eLog.Error,
                     $"Could not find package {package.DisplayName} in the dependency graph");
                 return results;
             }

@@ -25,13 +25,13 @@ namespace SolbeTec {
     /// <summary>
     /// Creates a context menu
     /// </summary>
-    public class ContextMenu {
+    public class ContextMenu : GUI.GUIBase {
        
     }
     /// <summary>
     /// Creates an image reference
     /// </summary>
-    public class ImageRef {
+    public class ImageRef : Graphics.TextureRef {
         public string Name { get; }
         public uint width { get; private set; }
         public uint height { get; private set; }
@@ -40,7 +40,7 @@ namespace SolbeTec {
         /// <summary>The holders of the image; it is released when the last lets go.</summary>
         public int RefCount { get; private set; }
 
-        public ImageRef(string _name, bool _mipmapped = false, bool _filtered = false) {
+        public ImageRef(string _name, bool _mipmapped = false, bool _filtered = false) : base(_name) {
             Name = _name;
         }
 

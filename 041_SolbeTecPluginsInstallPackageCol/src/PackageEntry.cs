@@ -2,7 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using GMSCJsonLibrary;
 using GMSCJsonTree;
-using GMSCLibrary;
+using GMSCLibrary23;
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.Plugins.InstallPackageCollection;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using GMSCJsonTree;
-using GMSCLibrary;
+using GMSCLibrary23;
 
 namespace SolbeTec.Plugins.InstallPackageCollection;
 

@@ -59,7 +59,7 @@ public class StartupPackageUpdateProvider(string autoUpdateFile) : IAutomaticPac
             }
 
             return packageFile.Packages
-                .Where(package => ShouldPackageBeInstalled(package, global::Core.CoreOS.System.Platform.OSType))
+                .Where(package => ShouldPackageBeInstalled(package, (int)global::Core.CoreOS.System.Platform.OSType))
                 .Select(package => package.Package)
                 .ToList();
         }

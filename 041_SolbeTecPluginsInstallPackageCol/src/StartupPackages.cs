@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
+using global::Core.CoreOS;
 using global::Core.CoreOS.System;
 using GMSCJsonLibrary;
 using GMSCJsonTree;
@@ -67,14 +68,14 @@ public static class StartupPackages
         // range.
         if (packages.package == null)
         {
-            Log.WriteLine(eLog.ERROR, $"No package could be found for startup dependency {dependency.Name}");
+            Log.WriteLine(eLog.Error, $"No package could be found for startup dependency {dependency.Name}");
             return Task.CompletedTask;
         }
             
         var installResult = PackageMan.InstallPackageVersion(packages.package.PackageSource, packages.package, packages.version).Result;
-        if (!installResult.success)
+        if (!installResult.Success)
         {
-            Log.WriteLine(eLog.ERROR, $"Failed installing startup package {dependency.Name} - {installResult}");
+            Log.WriteLine(eLog.Error, $"Failed installing startup package {dependency.Name} - {installResult}");
         }
         return Task.CompletedTask;
     }
@@ -108,16 +109,16 @@ public static class StartupPackages
 
         catch (Exception exception)
         {
-            Log.WriteLine(eLog.ERROR, "Error loading list of startup packages - " + exception.Message);
+            Log.WriteLine(eLog.Error, "Error loading list of startup packages - " + exception.Message);
             return new List<PackageDependency>();
         }
 
-        static bool IsSupportedOnCurrentPlatform(PackageEntry package, int osType)
+        static bool IsSupportedOnCurrentPlatform(PackageEntry package, OSType osType)
         {
             var currentPlatform = osType switch
             {
                 OSType.Windows => Platforms.Windows,
-                OSType.MacOS => Platforms.MacOs,
+                OSType.Mac => Platforms.MacOs,
                 OSType.Linux => Platforms.Linux,
                 _ => Platforms.None
             };

@@ -4,23 +4,14 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using CorePlugins.Attributes;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Menus;
-using SolbeTec.GUI.Toolbars;
 using SolbeTec.GUI.Styles;
 using SolbeTec.GUI;
-using SolbeTec.Package;
 using SolbeTec.Plugins;
 using SolbeTec.Plugins.PackageManager;
 using SolbeTec.Resources.Prefabs;
 using System;
-using SolbeTec.GUI.Tools;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Core.Utils;
-using SolbeTec.Dialogs;
-using SolbeTec.Dialogs.Documentation;
-using SolbeTec.Concurrency;
-using SolbeTec.Core.Plugins;
-using SolbeTec.Resources.Docs;
 using Language = SolbeTec.Core.Utils.Language;
 using SolbeTec.User.Notifications;
 
@@ -64,7 +55,7 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
         {
           try
           {
-            if (_result == ConfirmDialog.eResult.YES)
+            if (_result == ConfirmDialog.eResult.Yes)
             {
               // The project is added before work starts, so a second request for it is rejected at
               // the check above. InstallMissingPrefabs returns once installs are queued or the
@@ -91,7 +82,7 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
                   }
                   catch (Exception e)
                   {
-                    Log.WriteLine(eLog.ERROR, e.Message);
+                    Log.WriteLine(eLog.Error, e.Message);
                     onMissingPrefabComplete = null;
                     PrefabsToFind = new Dictionary<string, bool>();
                     PackagesToPrefabs = new Dictionary<string, string>();
@@ -107,7 +98,7 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
               }
               catch (Exception e)
               {
-                Log.WriteLine(eLog.ERROR, e.Message);
+                Log.WriteLine(eLog.Error, e.Message);
                 onMissingPrefabComplete = null;
                 PrefabsToFind = new Dictionary<string, bool>();
                 PackagesToPrefabs = new Dictionary<string, string>();
@@ -117,7 +108,7 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
           }
           catch (Exception e)
           {
-            Log.WriteLine(eLog.ERROR, e.Message);
+            Log.WriteLine(eLog.Error, e.Message);
             onMissingPrefabComplete = null;
             PrefabsToFind = new Dictionary<string, bool>();
             PackagesToPrefabs = new Dictionary<string, string>();
@@ -183,7 +174,7 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
           }
           catch (Exception e)
           {
-            Log.WriteLine(eLog.ERROR, e.Message);
+            Log.WriteLine(eLog.Error, e.Message);
           }
         });
       }, delegate ()
@@ -280,7 +271,7 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
       }
       catch (Exception e)
       {
-        Log.WriteLine(eLog.ERROR, e.Message);
+        Log.WriteLine(eLog.Error, e.Message);
       }
 
       return foundPackage;
@@ -365,7 +356,7 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
             }
             catch (Exception e)
             {
-              Log.WriteLine(eLog.ERROR, e.Message);
+              Log.WriteLine(eLog.Error, e.Message);
             }
 
             WindowManager.DoLaterOnMainThread(delegate ()
@@ -376,7 +367,7 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
           }
           catch (Exception e)
           {
-            Log.WriteLine(eLog.ERROR, e.Message);
+            Log.WriteLine(eLog.Error, e.Message);
           }
         });
       }, delegate ()
@@ -402,7 +393,7 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
       if (!result.Success)
       {
         string failMessage = "Failed installing prefab package " + request.Name.ScopedName + " via package manager - " + result.InstallResult.Message;
-        Log.WriteLine(eLog.ERROR, failMessage);
+        Log.WriteLine(eLog.Error, failMessage);
         PushNotificationMessage(failMessage);
       }
       else
@@ -594,7 +585,7 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
       foreach (string prefabId in notFound)
       {
         string notFoundMessage = "Failed installing prefab collection " + prefabId + " via Package Manager - could not find a valid version of this collection.";
-        Log.WriteLine(eLog.ERROR, notFoundMessage);
+        Log.WriteLine(eLog.Error, notFoundMessage);
         PushNotificationMessage(notFoundMessage);
       }
 
@@ -605,7 +596,7 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
       {
         foreach (var (prefab, siblings) in deprecated)
         {
-          Log.WriteLine(eLog.ERROR, ("Prefab collection " + prefab + " is unavailable.  Redirect candidates: " + string.Join(", ", siblings)));
+          Log.WriteLine(eLog.Error, ("Prefab collection " + prefab + " is unavailable.  Redirect candidates: " + string.Join(", ", siblings)));
         }
 
         var deprecationOptions = deprecated.ToList();
@@ -634,7 +625,7 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
                 else
                 {
                   string failMessage = "Failed installing prefab collection " + prefab + " via Package Manager - redirect target " + redirectId + " could not be resolved.";
-                  Log.WriteLine(eLog.ERROR, failMessage);
+                  Log.WriteLine(eLog.Error, failMessage);
                   PushNotificationMessage(failMessage);
                 }
               }
@@ -646,7 +637,7 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
             }
             catch (Exception e)
             {
-              Log.WriteLine(eLog.ERROR, e.Message);
+              Log.WriteLine(eLog.Error, e.Message);
               ClearMissingPrefabState();
             }
           });
@@ -657,7 +648,7 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
         Action onCancelled = () =>
         {
           // User declined - give up on installing the missing prefabs.
-          Log.WriteLine(eLog.ERROR, ("User declined to redirect missing prefab collections"));
+          Log.WriteLine(eLog.Error, ("User declined to redirect missing prefab collections"));
           ClearMissingPrefabState();
           UpdateProgressBar(1);
         };

@@ -49,9 +49,9 @@ namespace SolbeTec.Plugins.GmpmBindings
                 GMPMFailReason.InvalidPackagesFile => PackageInstallFailReason.InvalidPackagesFile,
                 GMPMFailReason.InvalidInstallDir => PackageInstallFailReason.InvalidInstallDir,
                 GMPMFailReason.InvalidRemote => PackageInstallFailReason.InvalidRemote,
-                GMPMFailReason.UnableToExtractNpm => PackageInstallFailReason.UnableToExtractNpm,
-                GMPMFailReason.GmpmFailed => PackageInstallFailReason.GmpmFailed,
-                GMPMFailReason.GmpmAssemblyNotLoaded => PackageInstallFailReason.GmpmAssemblyNotLoaded,
+                GMPMFailReason.UnableToExtractNpm => PackageInstallFailReason.UnableToExtractNPM,
+                GMPMFailReason.GmpmFailed => PackageInstallFailReason.GMPMFailed,
+                GMPMFailReason.GmpmAssemblyNotLoaded => PackageInstallFailReason.GMPMAssemblyNotLoaded,
                 _ => PackageInstallFailReason.None,
             };
         }

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Reflection;
 using System.Text;
+using Core.CoreOS;
 using Core.CoreOS.System;
 using SolbeTec.Core.Utils;
 
@@ -366,12 +367,12 @@ namespace SolbeTec.Plugins.GmpmBindings
                         nodePath = Path.Combine(_nodeRoot, "node", "node.exe");
                         break;
                     }
-                case 1:
+                case OSType.Mac:
                     {
                         nodePath = Path.Combine(_nodeRoot, "node", "bin", "node");
                         break;
                     }
-                case 2:
+                case OSType.Linux:
                     {
                         nodePath = Path.Combine(_nodeRoot, "node", "bin", "node");
                         break;
@@ -422,13 +423,13 @@ namespace SolbeTec.Plugins.GmpmBindings
                         var npmPath = Path.Combine(_nodeRoot, "node", "npm.cmd");
                         return $"\"{npmPath}\"";
                     }
-                case 1:
+                case OSType.Mac:
                     {
                         var nodePath = Path.Combine(_nodeRoot, "node", "bin", "node");
                         var npmPath = Path.Combine(_nodeRoot, "node", "lib", "node_modules", "npm", "bin", "npm-cli.js");
                         return $"'{nodePath}' '{npmPath}'";
                     }
-                case 2:
+                case OSType.Linux:
                     {
                         var nodePath = Path.Combine(_nodeRoot, "node", "bin", "node");
                         var npmPath = Path.Combine(_nodeRoot, "node", "lib", "node_modules", "npm", "bin", "npm-cli.js");
@@ -454,12 +455,12 @@ namespace SolbeTec.Plugins.GmpmBindings
                         var nodePath = Path.Combine(_nodeRoot, "node", "node.exe");
                         return $"\"{nodePath}\"";
                     }
-                case 1:
+                case OSType.Mac:
                     {
                         var nodePath = Path.Combine(_nodeRoot, "node", "bin", "node");
                         return $"'{nodePath}'";
                     }
-                case 2:
+                case OSType.Linux:
                     {
                         var nodePath = Path.Combine(_nodeRoot, "node", "bin", "node");
                         return $"'{nodePath}'";

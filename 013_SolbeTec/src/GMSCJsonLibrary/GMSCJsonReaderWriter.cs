@@ -55,6 +55,9 @@ namespace GMSCJsonLibrary
         public Stack<object> ParentageStack { get; } = new Stack<object>();
         public List<object> Notes { get; } = new List<object>();
 
+        /// <summary>Reads the JSON file as a tree of nodes (records, arrays, strings...).</summary>
+        public static GMNode ParseToDynamicTree(string _path) => GMNode.Parse(System.IO.File.ReadAllBytes(_path));
+
         public GMSCJsonReader(GMNode _root, object _userContext)
         {
             mValue = _root;

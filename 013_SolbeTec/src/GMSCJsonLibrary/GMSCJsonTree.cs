@@ -73,6 +73,14 @@ namespace GMSCJsonTree
 
         public IReadOnlyList<KeyValuePair<string, GMNode>> Fields => mFields;
 
+        /// <summary>The value of the field; false when the record has no such field.</summary>
+        public bool TryFindValueOf(string _name, out GMNode _value)
+        {
+            int i = mFields.FindIndex(_f => _f.Key == _name);
+            _value = i < 0 ? null : mFields[i].Value;
+            return i >= 0;
+        }
+
         /// <summary>Adds a field at the end; a name already present throws.</summary>
         public void Add(string _name, GMNode _value)
         {
@@ -103,9 +111,12 @@ namespace GMSCJsonTree
         }
     }
 
-    public sealed class GMArray : GMNode
+    public sealed class GMArray : GMNode, IEnumerable<GMNode>
     {
         public List<GMNode> Items { get; } = new List<GMNode>();
+
+        public IEnumerator<GMNode> GetEnumerator() => Items.GetEnumerator();
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 
         public static GMArray Of(params GMNode[] _items)
         {
@@ -127,6 +138,7 @@ namespace GMSCJsonTree
         public string Value { get; }
         private GMString(string _value) { Value = _value; }
         public static GMString Of(string _value) => new GMString(_value ?? string.Empty);
+        public static implicit operator string(GMString _string) => _string?.Value;
         internal override void WriteTo(JsonWriter _writer) => _writer.WriteValue(Value);
     }
 

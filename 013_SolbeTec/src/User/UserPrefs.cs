@@ -23,7 +23,7 @@ namespace SolbeTec.User
         /// </summary>
         public static class ProjectLayout
         {
-            public delegate void SaveLayoutDelegate(XmlDocument _doc, XmlNode _node);
+            public delegate void SaveLayoutDelegate(XmlDocument _doc, XmlElement _node);
 
             private class Entry
             {

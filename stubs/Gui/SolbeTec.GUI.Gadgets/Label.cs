@@ -8,6 +8,7 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Caption { get; set; }
         public string LocalisationCaption { get; set; }
+        public string[] LocalisationArguments { get; set; }
 
         public Label()
         {
@@ -17,6 +18,6 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
-        public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption) : Caption;
+        public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocalisationArguments ?? Array.Empty<object>()) : Caption;
     }
 }

@@ -11,6 +11,7 @@ namespace SolbeTec.GUI.Gadgets
         public string Text { get; set; } = string.Empty;
         public string HintText { get; set; }
         public string FontStyleName { get; set; }
+        public bool ReadOnly { get; set; }
         /// <summary>Shown only: the user can't type in it.</summary>
         public bool DisableInput { get; set; }
         /// <summary>The characters the user's typing leaves out.</summary>

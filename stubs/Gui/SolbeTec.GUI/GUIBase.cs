@@ -26,6 +26,10 @@ namespace SolbeTec.GUI
         public string StyleName { get; set; }
         public GUIStyle Style { get; set; }
         public string ToolTip { get; set; }
+        public string ToolTipLocalisationCaption { get; set; }
+        public string[] ToolTipLocalisationArguments { get; set; }
+        /// <summary>The menu a right click opens.</summary>
+        public GUIBase ContextMenu { get; set; }
         public object UserData { get; set; }
         public object Tag { get; set; }
 
@@ -115,15 +119,26 @@ namespace SolbeTec.GUI
 
         public int GetGadgetCount() => Gadgets.Count;
 
-        /// <summary>The first gadget of the type named _name below this one (children first, then deeper).</summary>
-        public T FindGadget<T>(string _name, bool _recursive = true) where T : class
+        /// <summary>
+        /// The first gadget of the type named _name below this one (children first, then deeper); ReportMissing tells
+        /// on the console when there is none.
+        /// </summary>
+        public T FindGadget<T>(string _name, bool _recursive = true, bool ReportMissing = false) where T : class
+        {
+            var gadget = FindGadgetBelow<T>(_name, _recursive);
+            if (gadget == null && ReportMissing)
+                Console.WriteLine($"Gadget {_name} ({typeof(T).Name}) not found in {LayoutID.Name}");
+            return gadget;
+        }
+
+        private T FindGadgetBelow<T>(string _name, bool _recursive) where T : class
         {
             foreach (var child in Gadgets)
                 if (child.LayoutID.Name == _name && child is T found)
                     return found;
             if (_recursive)
                 foreach (var child in Gadgets)
-                    if (child.FindGadget<T>(_name, true) is T found)
+                    if (child.FindGadgetBelow<T>(_name, true) is T found)
                         return found;
             return null;
         }

@@ -107,6 +107,14 @@ namespace SolbeTec.GUI
             return tab;
         }
 
+        /// <summary>The progress bars shown (0 to 1, by name); one disappears when completed.</summary>
+        public IReadOnlyDictionary<string, float> ProgressBars => new Dictionary<string, float>(m_progressBars);
+        private readonly Dictionary<string, float> m_progressBars = new Dictionary<string, float>();
+
+        public void UpdateProgressBar(string _name, float _progress) => m_progressBars[_name] = _progress;
+
+        public void CompleteProgressBar(string _name) => m_progressBars.Remove(_name);
+
         public void AddUnhandledOsDropDelegate(OSDndEvent _handler) => m_unhandledOsDrop.Add(_handler);
 
         public void RemoveUnhandledOsDropDelegate(OSDndEvent _handler) => m_unhandledOsDrop.Remove(_handler);

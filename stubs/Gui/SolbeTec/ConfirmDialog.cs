@@ -1,8 +1,10 @@
 // Stands in for the GUI toolkit's confirmation dialog (SolbeTec.ConfirmDialog; the class's own file is
 // 013_SolbeTec/src/MessageDialog.cs): a window with the buttons its layout names (YesNoDialog,
-// YesNoCancelDialog, OKCancelDialog...); clicking one closes it and hands the result to the caller.
+// YesNoCancelDialog, OKCancelDialog...), or the gadgets of the layout of that name a plugin ships (its buttons
+// named yes, no, ok, cancel); clicking one closes it and hands the result to the caller.
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
+using SolbeTec.GUI.Layout;
 
 namespace SolbeTec
 {
@@ -18,9 +20,9 @@ namespace SolbeTec
 
         public delegate void ConfirmDialogResult(eResult _result);
 
-        public Button Button_Yes { get; }
-        public Button Button_No { get; }
-        public Button Button_Cancel { get; }
+        public Button Button_Yes { get; private set; }
+        public Button Button_No { get; private set; }
+        public Button Button_Cancel { get; private set; }
 
         /// <summary>The preference that would let the user stop this dialog from showing.</summary>
         public string Preference { get; }
@@ -33,6 +35,24 @@ namespace SolbeTec
             m_onResult = _onResult;
             Preference = _preference;
             var layout = _layout ?? string.Empty;
+            foreach (var gadget in LayoutManager.CreateLayout(layout))
+                AddGadget(gadget);
+            foreach (var button in Descendants().OfType<Button>().ToList())
+            {
+                eResult? result = button.LayoutID.Name switch { "yes" => eResult.Yes, "ok" => eResult.OK, "no" => eResult.No, "cancel" => eResult.Cancel, _ => null };
+                if (result == null)
+                    continue;
+                button.OnButtonClick.DoEveryTime(() =>
+                {
+                    Close();
+                    m_onResult?.Invoke(result.Value);
+                });
+                if (result == eResult.No) Button_No = button;
+                else if (result == eResult.Cancel) Button_Cancel = button;
+                else Button_Yes = button;
+            }
+            if (Button_Yes != null || Button_No != null || Button_Cancel != null)
+                return;
             if (layout.Contains("OK"))
                 Button_Yes = AddButton("ok", "OK", () => m_onResult?.Invoke(eResult.OK));
             else if (layout.Contains("Yes"))

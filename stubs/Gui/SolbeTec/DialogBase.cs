@@ -24,6 +24,28 @@ namespace SolbeTec
 
         public override string DisplayText => TitleLabel.DisplayText;
 
+        /// <summary>The title, a localisation key.</summary>
+        public string LocaliseTitle
+        {
+            get => TitleLabel.LocalisationCaption;
+            set => TitleLabel.LocalisationCaption = value;
+        }
+
+        /// <summary>Sets the title and the message, both localisation keys (null keeps the title).</summary>
+        public void SetLocalisedText(string _title, string _message)
+        {
+            if (_title != null)
+                TitleLabel.LocalisationCaption = _title;
+            MessageLabel.Caption = null;
+            MessageLabel.LocalisationCaption = _message;
+        }
+
+        /// <summary>Fills the message's places.</summary>
+        public void SetLocalisationArguments(params string[] _args)
+        {
+            MessageLabel.LocalisationArguments = _args;
+        }
+
         /// <summary>Sets the title (a localisation key; null keeps it) and the message text.</summary>
         public void SetText(string _title, string _message)
         {

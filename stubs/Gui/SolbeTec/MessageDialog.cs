@@ -4,12 +4,12 @@ namespace SolbeTec
 {
     public partial class MessageDialog : DialogBase
     {
-        private MessageDialog(string _caption, string _message, string[] _args)
+        private MessageDialog(string _caption, string _message, string[] _args, Action _onClose)
             : base("MessageDialog", _caption, _message, _args)
         {
-            AddButton("ok", "OK", () => { });
+            AddButton("ok", "OK", () => _onClose?.Invoke());
         }
 
-        private static MessageDialog Show(string _caption, string _message, string[] _args) => new MessageDialog(_caption, _message, _args);
+        private static MessageDialog Show(string _caption, string _message, string[] _args, Action _onClose = null) => new MessageDialog(_caption, _message, _args, _onClose);
     }
 }

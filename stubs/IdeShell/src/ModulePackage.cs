@@ -16,5 +16,10 @@ namespace CorePlugins.Attributes
 
         /// <summary>The arguments of the command that created the module.</summary>
         public object[] Params { get; set; } = Array.Empty<object>();
+
+        /// <summary>Docks the window back where the layout had it (headless: it stays open as it is).</summary>
+        public void RestoreDockState(Window _window)
+        {
+        }
     }
 }

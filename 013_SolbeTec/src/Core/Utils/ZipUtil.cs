@@ -25,6 +25,31 @@ public static class ZipUtil
 		Zip
 	};
 
+	public delegate void ResultCallback(bool _success, string _errorMsg);
+	public delegate void ProgressCallback(int _percentComplete);
+
+	/// <summary>
+	/// Extracts the archive on a worker thread; the progress (0, then 100) and the result (success, or the error's
+	/// message) are handed to the callbacks on the IDE's thread.
+	/// </summary>
+	public static void ExtractAsync(String _archiveFullName, String _extractDir, ResultCallback _onResult, ProgressCallback _onProgress, ArchiveType _type)
+	{
+		_onProgress?.Invoke(0);
+		System.Threading.Tasks.Task.Run(() =>
+		{
+			String errorMsg = null;
+			bool success = _type == ArchiveType.Zip
+				? ExtractZipArchive(_archiveFullName, _extractDir, ref errorMsg)
+				: Extract7zArchive(_archiveFullName, _extractDir, ref errorMsg);
+			SolbeTec.GUI.WindowManager.DoNowIfOnMainThreadOrDefer(() =>
+			{
+				if (success)
+					_onProgress?.Invoke(100);
+				_onResult?.Invoke(success, errorMsg);
+			});
+		});
+	}
+
 	public static bool Extract7zArchive(String _archiveFullName, String _extractDir, ref String _outErrorMsg)
 	{
 		bool _success = false;

@@ -1,0 +1,9 @@
+// Stands in for the GUI toolkit's window close reasons (SolbeTec.GUI.eWindowCloseReason).
+namespace SolbeTec.GUI
+{
+    public enum eWindowCloseReason
+    {
+        None,
+        Code,
+    }
+}
