@@ -80,6 +80,7 @@ namespace SolbeTec
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
+            FileIO.SetDefaultFileFunctions();
             Language.Initialise();
             // The project tool's global arguments (the conversion folder, format...) that its loader reads.
             GMTool.GMTool.Initialise(new Dictionary<string, GMTool.Commands.ICommand>(), new global::ProjectTool.Commands.GlobalArgs(), Array.Empty<string>());
@@ -145,9 +146,6 @@ namespace SolbeTec
             OnProjectLoadBegun.Throw();
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(_projectPath);
 
-            // The IDE's resource adapters (of this library and the plugins) go on the resources it loads.
-            ResourceInfo.FindAllResources();
-            ResourceInfo.FindAllResourceAdapters();
             string loadPath = _projectPath;
             LoadResult result = ProjectLoader.Load(ref loadPath, "VERS0");
             if (!result.Success || ProjectInfo.Current == null)
