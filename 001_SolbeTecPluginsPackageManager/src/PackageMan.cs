@@ -443,6 +443,8 @@ namespace SolbeTec.Plugins.PackageManager
         /// </summary>
         public static IEnumerable<PackageInfo> GetAllKnownPackages()
         {
+            // The sources are set up once the registry config has been fetched (or found missing).
+            sourcesLoaded.Task.Wait();
             foreach (var source in PackageSources)
             {
                 foreach (var package in GetPackagesFromSource(source).Result)
@@ -1611,6 +1613,9 @@ namespace SolbeTec.Plugins.PackageManager
 
         private static RegistryConfig? registryConfig;
 
+        /// <summary>Completed once the package sources have first been set up.</summary>
+        private static readonly TaskCompletionSource sourcesLoaded = new();
+
         /// <summary>
         /// Gets the effective configuration URL (preference override or default)
         /// </summary>
@@ -1676,6 +1681,8 @@ namespace SolbeTec.Plugins.PackageManager
                     Log.WriteLine(eLog.ePackages, $"Source '{source.Name}': defaulting RequiresLicense=true for license-gated registry {source.URL}");
                 }
             }
+
+            sourcesLoaded.TrySetResult();
 
             // The Package Manager Events interface wants to receive notifications about these events to avoid needing a reference to the dll
             // than it does to PackageMan itself

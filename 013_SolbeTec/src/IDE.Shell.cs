@@ -79,6 +79,10 @@ namespace SolbeTec
             MacroExpansion.SetMacro("user_directory", UserFolder);
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
+            // The IDE's own folder for all its users (plugin packages installed as plugins) and the package manager
+            // (gmpm, this tree's 019, beside the program).
+            MacroExpansion.SetMacro("system_directory", MacroExpansion.Expand("${CommonApplicationData}/SolbeTec"));
+            MacroExpansion.SetMacro("gmpm_path", Path.Combine(AppContext.BaseDirectory, "gmpm.dll"));
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
             FileIO.SetDefaultFileFunctions();
             Language.Initialise();

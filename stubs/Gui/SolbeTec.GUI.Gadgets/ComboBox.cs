@@ -28,6 +28,9 @@ namespace SolbeTec.GUI.Gadgets
         {
             SelectionListBox.OnGadgetSelected.DoEveryTime((_item, _index) =>
             {
+                // An empty list selects nothing: no change.
+                if (_item == null)
+                    return;
                 OnSelectionChange.Throw(_item);
                 OnValueChanged.Throw(_item?.DisplayText);
             });

@@ -1,6 +1,6 @@
 // Stands in for the GUI toolkit's grid (SolbeTec.GUI.Gadgets.Grid): rows and columns of cells, each cell a
-// panel that holds the gadgets put in it ([column, row]); the row and column layouts are kept, nothing is
-// laid out.
+// panel that holds the gadgets put in it ([column, row]; a gadget added to the grid itself goes in the first
+// empty cell, else the last); the row and column layouts are kept, nothing is laid out.
 namespace SolbeTec.GUI.Gadgets
 {
     public enum eGridLayoutMode
@@ -79,10 +79,20 @@ namespace SolbeTec.GUI.Gadgets
             {
                 var cell = new ScrollPanel();
                 row.Add(cell);
-                AddGadget(cell);
+                base.AddGadget(cell);
             }
             m_rows.Insert(_index, row);
             m_rowLayout.Insert(_index, _layout);
+        }
+
+        public override void AddGadget(GUIBase _gadget)
+        {
+            var cells = m_rows.SelectMany(r => r).ToList();
+            var cell = cells.FirstOrDefault(c => c.Gadgets.Count == 0) ?? cells.LastOrDefault();
+            if (cell == null || cells.Contains(_gadget))
+                base.AddGadget(_gadget);
+            else
+                cell.AddGadget(_gadget);
         }
 
         public void RemoveRow(int _index)

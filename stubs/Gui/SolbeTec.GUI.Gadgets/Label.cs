@@ -14,8 +14,10 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
-        public Label(string _name) : base(_name)
+        /// <summary>A label showing the text.</summary>
+        public Label(string _caption)
         {
+            Caption = _caption;
         }
 
         public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocalisationArguments ?? Array.Empty<object>()) : Caption;

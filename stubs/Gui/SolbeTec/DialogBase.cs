@@ -8,8 +8,8 @@ namespace SolbeTec
 {
     public class DialogBase : Window
     {
-        public Label TitleLabel { get; } = new Label("title");
-        public Label MessageLabel { get; } = new Label("message");
+        public Label TitleLabel { get; } = new Label { LayoutID = new LayoutID("title") };
+        public Label MessageLabel { get; } = new Label { LayoutID = new LayoutID("message") };
 
         protected DialogBase(string _layout, string _title, string _message, string[] _args)
         {

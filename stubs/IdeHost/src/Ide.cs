@@ -40,7 +40,14 @@ public partial class Ide
         IDE.CurrentUser = user;
         CorePlugins.CorePlugins.UpdateFeatureFlags(user.FeatureFlags.ToList(), new List<string>(), user.IsInternalDeveloper);
 
-        foreach (var directory in pluginsDirectories)
+        // The plugins the user chose to load, and the plugin folders to install or delete now (those of plugin
+        // packages changed while their plugin was loaded); the plugin packages are installed in the system folder.
+        PluginManager.UserPluginFilePath = Path.Combine(IDE.UserFolder, "plugins.json");
+        PluginManager.ApplyDeferredOperations();
+        PluginManager.TryLoadUserPluginFile(PluginManager.UserPluginFilePath);
+        var installedPlugins = Directory.CreateDirectory(MacroExpansion.Expand("${system_directory}/Plugins")).FullName;
+
+        foreach (var directory in pluginsDirectories.Append(installedPlugins))
         {
             if (!CorePlugins.CorePlugins.AddDiscoveryDirectory(directory))
                 m_out.WriteLine($"Plugins folder not found: {directory}");
@@ -51,6 +58,7 @@ public partial class Ide
         LoadBundlesOfType(PluginLoaderManager.LoaderLoaderType);
         HookLoaders();
         LoadBundlesOfType("startup");
+        PluginManager.LoadUserBundles();
         // The resource model's types, then the adapters the loaded bundles provide for them (ResourceAdapterProvider
         // classes, e.g. ShapePlugin's GMShapeAdapter for GMShape): each resource made from then on gets its adapter.
         SolbeTec.Resources.ResourceInfo.FindAllResources();
@@ -224,7 +232,7 @@ public partial class Ide
         }
         catch (Exception e)
         {
-            m_out.WriteLine($"Command {name} failed: {(e.InnerException ?? e).Message}");
+            m_out.WriteLine($"Command {name} failed: {(e.InnerException ?? e)}");
             if (Environment.GetEnvironmentVariable("IDEHOST_TRACE") == "1")
                 m_out.WriteLine(e);
         }

@@ -2,14 +2,17 @@
 // same state changes and events a user's input raises in the GUI stand-in (stubs/Gui); nothing else.
 //   :open FILE            open a project file (the open project closes first, asking to save changes)
 //   :drop FILE...         drop files from the OS on the IDE
-//   :windows              list the open windows, newest last, with their gadgets (#id type name: text)
+//   :windows              list the open windows, newest last, with their gadgets (#id type name: text, and
+//                         "(disabled)" for a greyed-out or disabled one)
 //   :type GADGET TEXT     type text into a text box
 //   :tick GADGET          tick/untick a check box
 //   :select GADGET ITEM   pick an item of a combo box
 //   :click GADGET         click a gadget (a button's click, or a mouse press on any other)
+//   :pick LIST TEXT       click the item of a list that shows the text (itself or a gadget in it)
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
 //   :close [WINDOW]       close the newest (or the named) window
 //   :languages            the languages read and their strings
+//   :wait SECONDS         wait while the IDE runs (its ticks and frames), e.g. for an install to finish
 // GADGET is a gadget's name (looked for in the windows, newest first), WINDOW/NAME, or a #id of the
 // last :windows listing.
 using Core.CoreOS.FileAPI;
@@ -17,6 +20,7 @@ using SolbeTec;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
+using SolbeTec.Plugins;
 
 namespace IdeHost;
 
@@ -41,20 +45,39 @@ public partial class Ide
                 ListWindows();
                 return true;
             case ":type":
-                Find<TextBox>(_args[0]).Type(string.Join(" ", _args.Skip(1)));
+                Usable(Find<TextBox>(_args[0]))?.Type(string.Join(" ", _args.Skip(1)));
                 return true;
             case ":tick":
-                Find<CheckBox>(_args[0]).Tick();
+                Usable(Find<CheckBox>(_args[0]))?.Tick();
                 return true;
             case ":select":
-                Find<ComboBox>(_args[0]).Select(string.Join(" ", _args.Skip(1)));
+                Usable(Find<ComboBox>(_args[0]))?.Select(string.Join(" ", _args.Skip(1)));
+                return true;
+            case ":wait":
+                var until = DateTime.UtcNow.AddSeconds(double.Parse(_args[0], System.Globalization.CultureInfo.InvariantCulture));
+                while (DateTime.UtcNow < until)
+                {
+                    Command.execute("ide_tick");
+                    RunFrames();
+                }
                 return true;
             case ":click":
-                var gadget = Find<GUIBase>(_args[0]);
+                var gadget = Usable(Find<GUIBase>(_args[0]));
+                if (gadget == null)
+                    return true;
                 if (gadget is Button button)
                     button.Click();
                 else
                     gadget.MouseDown();
+                return true;
+            case ":pick":
+                var list = Find<GUIBase>(_args[0]);
+                var text = string.Join(" ", _args.Skip(1));
+                var item = list.Gadgets.FirstOrDefault(g => g.DisplayText == text || g.Descendants().Any(d => d.DisplayText == text));
+                if (item == null)
+                    m_out.WriteLine($"{_args[0]} shows no {text}");
+                else
+                    Usable(item)?.MouseDown();
                 return true;
             case ":answer":
                 Answer(string.Join(" ", _args));
@@ -75,6 +98,15 @@ public partial class Ide
         }
     }
 
+    /// <summary>The gadget, when the user can act on it; a greyed-out one is reported and null returned.</summary>
+    private T? Usable<T>(T _gadget) where T : GUIBase
+    {
+        if (_gadget.TakesInput)
+            return _gadget;
+        m_out.WriteLine($"{_gadget.LayoutID.Name} is disabled");
+        return null;
+    }
+
     private void ListWindows()
     {
         m_listed.Clear();
@@ -93,7 +125,8 @@ public partial class Ide
     {
         m_listed.Add(_gadget);
         var text = _gadget.DisplayText;
-        m_out.WriteLine($"{new string(' ', 2 * _depth)}#{m_listed.Count} {_gadget.GetType().Name} {_gadget.LayoutID.Name}{(text == null ? "" : ": " + text.ReplaceLineEndings(" "))}");
+        var disabled = _gadget.Deactivated || _gadget.RequestDisabled ? " (disabled)" : "";
+        m_out.WriteLine($"{new string(' ', 2 * _depth)}#{m_listed.Count} {_gadget.GetType().Name} {_gadget.LayoutID.Name}{(text == null ? "" : ": " + text.ReplaceLineEndings(" "))}{disabled}");
     }
 
     private static int Depth(GUIBase _gadget, GUIBase _window)

@@ -297,7 +297,7 @@ namespace SolbeTec.Core.Utils
 			// Every special folder becomes a macro by enum name, e.g. ${MyDocuments}.
 			foreach (Environment.SpecialFolder _folder in Enum.GetValues(typeof(Environment.SpecialFolder)))
 			{
-				string _value = Environment.GetFolderPath(_folder);
+				string _value = Environment.GetFolderPath(_folder, Environment.SpecialFolderOption.DoNotVerify);
 				ms_macros.add(_folder.ToString(), _value);
 			}
 

@@ -22,7 +22,7 @@ namespace SolbeTec.User.Notifications
             LocalisationCaption = _title;
             Command = _command;
             CommandArgs = _commandArgs ?? new object[0];
-            AddGadget(_localised ? new Label("message") { LocalisationCaption = _message, LocalisationArguments = _messageArgs } : new Label("message") { Caption = _message });
+            AddGadget(new Label(_localised ? null : _message) { LayoutID = new LayoutID("message"), LocalisationCaption = _localised ? _message : null, LocalisationArguments = _messageArgs });
             var open = new Button("open") { LocalisedLabel = "Notification_Open" };
             open.OnButtonClick.DoEveryTime(() =>
             {
