@@ -232,7 +232,7 @@ public partial class Ide
         }
         catch (Exception e)
         {
-            m_out.WriteLine($"Command {name} failed: {(e.InnerException ?? e)}");
+            m_out.WriteLine($"Command {name} failed: {(e.InnerException ?? e).Message}");
             if (Environment.GetEnvironmentVariable("IDEHOST_TRACE") == "1")
                 m_out.WriteLine(e);
         }

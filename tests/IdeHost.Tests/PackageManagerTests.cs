@@ -1,0 +1,117 @@
+using System.Text.RegularExpressions;
+
+namespace IdeHost.Tests;
+
+[CollectionDefinition("package registry", DisableParallelization = true)]
+public class PackageRegistryCollection : ICollectionFixture<PackageRegistry> { }
+
+/// <summary>
+/// The package manager's jobs through the IDE's start, the user's part typed: the Package Manager window lists the
+/// registry's packages, installs one with its dependency (through gmpm), uninstalls it; a plugin package installed and
+/// enabled loads at the next start, disabled it does not; the startup packages are installed at start.
+/// </summary>
+[Collection("package registry")]
+public class PackageManagerTests(PackageRegistry registry)
+{
+    private static string Packages(string home) => Path.Combine(home, "gmpm", "packages");
+
+    /// <summary>Opens the Package Manager and waits until its list shows the package.</summary>
+    private static void OpenPackageManager(IdeProcess ide, string package)
+    {
+        ide.Run("open_package_manager");
+        ide.WaitFor(":windows", shown => shown.Contains("Label name: " + package));
+    }
+
+    [Fact]
+    public void InstallingAPackageInstallsItsDependencyAndUninstallingRemovesBoth()
+    {
+        var home = registry.NewUser();
+        using var ide = registry.StartIde(home);
+        OpenPackageManager(ide, "tools");
+        ide.Run(":pick packages_list_box tools");
+        Assert.Contains("Button btn_addupdate: PackageMan_Install", ide.Run(":windows"));
+
+        ide.Run(":click btn_addupdate");
+        var shown = ide.WaitFor(":windows", s => s.Contains("MessageDialog"));
+        Assert.Contains("Label message: GMPM_Success", shown);
+        Assert.Equal("tools", File.ReadAllText(Path.Combine(Packages(home), "acme", "tools", "tools.gml")));
+        Assert.Equal("lib", File.ReadAllText(Path.Combine(Packages(home), "acme", "lib", "lib.gml")));
+        ide.Run(":answer ok");
+        // Both rows show the installed version.
+        Assert.Equal(2, Regex.Matches(ide.Run(":windows"), @"Label version_installed: 1\.0\.0\r?$", RegexOptions.Multiline).Count);
+
+        // The dependency can't go while the package that needs it is installed.
+        ide.Run(":pick packages_list_box lib");
+        ide.Run(":click btn_uninstall");
+        Assert.Contains("Label message: PackageMan_UninstallDependencyFailure", ide.Run(":windows"));
+        ide.Run(":answer ok");
+        Assert.True(Directory.Exists(Path.Combine(Packages(home), "acme", "lib")));
+
+        // Uninstalling the package removes its dependency too (its removal option: always).
+        ide.Run(":pick packages_list_box tools");
+        ide.Run(":click btn_uninstall");
+        ide.WaitFor(":wait 0.5", _ => !Directory.Exists(Path.Combine(Packages(home), "acme")));
+        Assert.Empty(Directory.GetFiles(Packages(home), "*.manifest"));
+        ide.Quit();
+    }
+
+    [Fact]
+    public void APluginPackageDisabledIsNotLoadedAtTheNextStart()
+    {
+        var home = registry.NewUser();
+        using (var ide = registry.StartIde(home))
+        {
+            OpenPackageManager(ide, "hello");
+            ide.Run(":pick packages_list_box hello");
+            ide.Run(":click btn_addupdate");
+            ide.WaitFor(":windows", s => s.Contains("Label message: GMPM_Success"));
+            ide.Run(":answer ok");
+            // Installed (its bundle checked and known), not loaded yet: the user enables it for the next start.
+            Assert.Contains("CheckBox checkbox: [ ]", ide.Run(":windows"));
+            ide.Run(":tick checkbox");
+            Assert.Contains("Plugin_RestartPrompt", ide.Run(":windows"));
+            ide.Run(":answer ok");
+            Assert.DoesNotContain("Loaded bundle HelloPlugin", ide.Quit());
+        }
+
+        using (var ide = registry.StartIde(home))
+        {
+            Assert.Contains("Loaded bundle HelloPlugin 1.0.0 - acme", ide.Run(":windows"));
+            OpenPackageManager(ide, "hello");
+            Assert.Contains("CheckBox checkbox: [x]", ide.Run(":windows"));
+            ide.Run(":tick checkbox");
+            ide.Run(":answer ok");
+            ide.Quit();
+        }
+
+        using (var ide = registry.StartIde(home))
+        {
+            ide.Run(":windows");
+            Assert.DoesNotContain("Loaded bundle HelloPlugin", ide.Output);
+            Assert.Contains("Loaded bundle PackageManager 1.0.0", ide.Output);
+            ide.Quit();
+        }
+    }
+
+    [Fact]
+    public void ManagePluginsIsForInternalDevelopersOnly()
+    {
+        using var ide = registry.StartIde(registry.NewUser());
+        ide.Run("manage_plugins");
+        Assert.Contains("No window is open", ide.Run(":windows"));
+        ide.Quit();
+    }
+
+    [Fact]
+    public void TheStartupPackagesAreInstalledAtStart()
+    {
+        var home = registry.NewUser();
+        var folder = Directory.CreateDirectory(Path.Combine(home, "ide")).FullName;
+        File.WriteAllText(Path.Combine(folder, "startup_packages.json"),
+            """{ "Packages": [ { "Package": "@acme/lib@^1.0.0", "Platforms": "Windows, Linux, MacOs" } ] }""");
+        using var ide = registry.StartIde(home, folder);
+        ide.WaitFor(":wait 0.5", _ => File.Exists(Path.Combine(Packages(home), "acme", "lib", "lib.gml")));
+        Assert.False(Directory.Exists(Path.Combine(Packages(home), "acme", "tools")));
+        ide.Quit();
+    }
+}
