@@ -4,6 +4,7 @@ namespace SolbeTec
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.IO;
+    using System.Linq;
     using ProjectTool;
     using SolbeTec.Core.Utils;
     using SolbeTec.Core.Utils.Preferences;
@@ -83,6 +84,8 @@ namespace SolbeTec
             // (gmpm, this tree's 019, beside the program).
             MacroExpansion.SetMacro("system_directory", MacroExpansion.Expand("${CommonApplicationData}/SolbeTec"));
             MacroExpansion.SetMacro("gmpm_path", Path.Combine(AppContext.BaseDirectory, "gmpm.dll"));
+            // The central folder of the prefab libraries installed for the IDE.
+            ProjectInfo.PrefabCentralPaths = new Resources.Prefabs.PrefabCentralPaths(MacroExpansion.Expand("${system_directory}/Prefabs"));
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
             FileIO.SetDefaultFileFunctions();
             Language.Initialise();
@@ -168,10 +171,55 @@ namespace SolbeTec
 
             IsProjectLoadingComplete = true;
             OnProjectLoaded.Throw(new ProjectLoadedMessage(ProjectInfo.Current));
+            OfferMissingPrefabLibraries(loadPath);
             UserPrefs.ProjectLayout.Restore();
             OnCompleteLayoutRestore.Throw();
             Analytics_Send(_analyticsEvent);
             return true;
+        }
+
+        /// <summary>
+        /// The prefab libraries the project links that no prefab folder holds (neither the project's "prefabs" folder
+        /// nor the central one), by package ID and version.
+        /// </summary>
+        public static List<string> MissingPrefabLibraries(GMProject _project)
+        {
+            var search = new Resources.Prefabs.PrefabSearchPaths(ProjectInfo.PrefabCentralPaths, _project.LocalPrefabsPath);
+            var missing = new List<string>();
+            foreach (string link in _project.PatchupReferences.Keys)
+            {
+                if (Resources.Prefabs.PrefabLink.TryParse(link, out string library, out _) && !missing.Contains(library) && search.FindLibraryYYP(library) == null)
+                    missing.Add(library);
+            }
+            return missing;
+        }
+
+        /// <summary>
+        /// Hands the open project's missing prefab libraries to the missing-prefab handler, which offers to reinstall
+        /// them from the package registry. When it is done the project opens again if they all came back; else the
+        /// user is offered to open it with the links into the libraries still missing removed (set to null, as the
+        /// project tool's LINKS NULL does).
+        /// </summary>
+        private static void OfferMissingPrefabLibraries(string _projectPath)
+        {
+            var missing = MissingPrefabLibraries(ProjectInfo.Current);
+            if (missing.Count == 0 || !Command.IsKnown("HandleMissingPrefabs"))
+                return;
+            Command.execute("HandleMissingPrefabs", missing, _projectPath, (Action<Dictionary<string, bool>>)(_found =>
+            {
+                var stillMissing = missing.Where(_library => !_found.TryGetValue(_library, out bool found) || !found).ToList();
+                if (stillMissing.Count == 0)
+                {
+                    CloseProject(() => OpenProject(_projectPath, "open_project"), false);
+                    return;
+                }
+                MessageDialog.ShowYesNoDialog("ProjectMissingPrefabs_RemoveLinks", () =>
+                {
+                    CloseProjectImmediate();
+                    Resources.ProjectTool.Run($"LINKS NULL SOURCE=\"{_projectPath}\" PREFABSFOLDER=\"{ProjectInfo.PrefabCentralPaths.EnvironmentPackagesFolderPath}\"", null);
+                    OpenProject(_projectPath, "open_project");
+                }, null, "", null, new[] { Path.GetFileNameWithoutExtension(_projectPath), string.Join(", ", stillMissing) });
+            }));
         }
 
         /// <summary>

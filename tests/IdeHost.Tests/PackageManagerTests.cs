@@ -15,6 +15,15 @@ public class PackageManagerTests(PackageRegistry registry)
 {
     private static string Packages(string home) => Path.Combine(home, "gmpm", "packages");
 
+    /// <summary>The #id (of the listing) of the check box in the package's row.</summary>
+    private static string CheckBoxOf(string _windows, string _package)
+    {
+        var lines = _windows.Split('\n');
+        var row = Array.FindIndex(lines, l => l.TrimEnd().EndsWith("Label name: " + _package));
+        var line = lines.Take(row).Last(l => l.Contains("CheckBox checkbox"));
+        return line.Trim().Split(' ')[0];
+    }
+
     /// <summary>Opens the Package Manager and waits until its list shows the package.</summary>
     private static void OpenPackageManager(IdeProcess ide, string package)
     {
@@ -67,8 +76,9 @@ public class PackageManagerTests(PackageRegistry registry)
             ide.WaitFor(":windows", s => s.Contains("Label message: GMPM_Success"));
             ide.Run(":answer ok");
             // Installed (its bundle checked and known), not loaded yet: the user enables it for the next start.
-            Assert.Contains("CheckBox checkbox: [ ]", ide.Run(":windows"));
-            ide.Run(":tick checkbox");
+            var windows = ide.Run(":windows");
+            Assert.Contains($"{CheckBoxOf(windows, "hello")} CheckBox checkbox: [ ]", windows);
+            ide.Run(":tick " + CheckBoxOf(windows, "hello"));
             Assert.Contains("Plugin_RestartPrompt", ide.Run(":windows"));
             ide.Run(":answer ok");
             Assert.DoesNotContain("Loaded bundle HelloPlugin", ide.Quit());
@@ -78,8 +88,9 @@ public class PackageManagerTests(PackageRegistry registry)
         {
             Assert.Contains("Loaded bundle HelloPlugin 1.0.0 - acme", ide.Run(":windows"));
             OpenPackageManager(ide, "hello");
-            Assert.Contains("CheckBox checkbox: [x]", ide.Run(":windows"));
-            ide.Run(":tick checkbox");
+            var windows = ide.Run(":windows");
+            Assert.Contains($"{CheckBoxOf(windows, "hello")} CheckBox checkbox: [x]", windows);
+            ide.Run(":tick " + CheckBoxOf(windows, "hello"));
             ide.Run(":answer ok");
             ide.Quit();
         }

@@ -73,6 +73,24 @@ public sealed class PackageRegistry : IDisposable
             """);
         BundleSigning.SignFile(bundle);
         Publish("hello", """{ "name": "@acme/hello", "version": "1.0.0", "description": "A plugin", "gm": { "destination": "plugins/hello" } }""");
+
+        // A prefab library (com.dinos-1.0.0, made and exported as a prefab package by ProjectTool) in a package.
+        var library = Path.Combine(Dir, "libraries", "com.dinos-1.0.0", "com.dinos-1.0.0.yyp");
+        ProjectTool("PROJECT", "NEW", "NAME=com.dinos-1.0.0", "DESTINATION=" + library);
+        Directory.CreateDirectory(Path.Combine(Dir, "packages", "dinos"));
+        ProjectTool("EXPORT", "SOURCE=" + library, "DESTINATION=" + Path.Combine(Dir, "packages", "dinos", "com.dinos-1.0.0.yymps"),
+            "PACKAGETYPE=Prefab", "PACKAGEID=com.dinos", "PACKAGENAME=Dinos", "PACKAGEVERSION=1.0.0");
+        Publish("dinos", """{ "name": "@acme/dinos", "version": "1.0.0", "keywords": [ "com.dinos" ], "files": [ "com.dinos-1.0.0.yymps" ], "gm": { "destination": "prefabs/dinos" } }""");
+    }
+
+    /// <summary>Runs ProjectTool (013's command-line tool, beside the IDE's program).</summary>
+    public void ProjectTool(params string[] args)
+    {
+        var output = new StringBuilder();
+        var tool = Start("dotnet", Dir, output, args.Prepend(Path.Combine(HostDir, "ProjectTool.dll")).ToArray());
+        tool.WaitForExit();
+        if (tool.ExitCode != 0)
+            throw new InvalidOperationException("ProjectTool failed: " + output);
     }
 
     /// <summary>Publishes the package (its package.json and files) with gmpm, as its author.</summary>
