@@ -312,6 +312,8 @@ namespace SolbeTec.Plugins.PackageManager
         {
             Task.Run(async () => {
                 try {
+                    // The updates are looked for in the package sources, set up once the registry config is in.
+                    await sourcesLoaded.Task;
 
                     // User specified package updates
                     if (UserPackageUpdater != null)

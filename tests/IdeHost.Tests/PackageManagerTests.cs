@@ -24,9 +24,13 @@ public class PackageManagerTests(PackageRegistry registry)
         return line.Trim().Split(' ')[0];
     }
 
-    /// <summary>Opens the Package Manager and waits until its list shows the package.</summary>
+    /// <summary>
+    /// Opens the Package Manager once the package sources are set up (the console tells; a window opened before
+    /// shows none), and waits until its list shows the package.
+    /// </summary>
     private static void OpenPackageManager(IdeProcess ide, string package)
     {
+        ide.WaitFor(":wait 0.5", _ => ide.Output.Contains("Package sources initialized"));
         ide.Run("open_package_manager");
         ide.WaitFor(":windows", shown => shown.Contains("Label name: " + package));
     }
@@ -100,6 +104,35 @@ public class PackageManagerTests(PackageRegistry registry)
             ide.Run(":windows");
             Assert.DoesNotContain("Loaded bundle HelloPlugin", ide.Output);
             Assert.Contains("Loaded bundle PackageManager 1.0.0", ide.Output);
+            ide.Quit();
+        }
+    }
+
+    [Fact]
+    public void TheNotifierReportsAnUpdateAndTheQuickUpdateInstallsIt()
+    {
+        var home = registry.NewUser();
+        using (var ide = registry.StartIde(home))
+        {
+            OpenPackageManager(ide, "news");
+            ide.Run(":pick packages_list_box news");
+            ide.Run(":click btn_addupdate");
+            ide.WaitFor(":windows", s => s.Contains("Label message: GMPM_Success"));
+            ide.Quit();
+        }
+        var installed = Path.Combine(Packages(home), "acme", "news", "news.gml");
+        Assert.Equal("1.0.0", File.ReadAllText(installed));
+        registry.Publish("news", PackageRegistry.News("1.1.0"), ("news.gml", "1.1.0"));
+
+        using (var ide = registry.StartIde(home))
+        {
+            var notice = ide.WaitFor(":windows", s => s.Contains("Notification"));
+            Assert.Contains("Label message: Notification_PackageUpdateAvailable", notice);
+            ide.Run(":click open");
+            Assert.Contains("Label label_version: 1.1.0", ide.Run(":windows"));
+            ide.Run(":click btn_update");
+            ide.WaitFor(":windows", s => s.Contains("Label label_result: PackageMan_UpdateSuccessful"));
+            Assert.Equal("1.1.0", File.ReadAllText(installed));
             ide.Quit();
         }
     }

@@ -9,7 +9,8 @@ namespace IdeHost.Tests;
 /// What the package manager's jobs need around the IDE: a local npm registry (the Verdaccio that tests/Gmpm.Tests
 /// installs) on 127.0.0.1 with no uplinks, the web-services stand-in on 127.0.0.1 serving the registry config that
 /// names it, and packages published to it with gmpm (019, beside the IDE's program): @acme/lib, @acme/tools (which
-/// depends on @acme/lib), @acme/hello (a plugin package: a signed bundle) and @acme/dinos (a prefab library).
+/// depends on @acme/lib), @acme/hello (a plugin package: a signed bundle), @acme/news (its updates notified) and
+/// @acme/dinos (a prefab library).
 /// Each IDE is the program itself (stubs/IdeHost's build), started as a process for a user of its own.
 /// </summary>
 public sealed class PackageRegistry : IDisposable
@@ -74,6 +75,8 @@ public sealed class PackageRegistry : IDisposable
         BundleSigning.SignFile(bundle);
         Publish("hello", """{ "name": "@acme/hello", "version": "1.0.0", "description": "A plugin", "gm": { "destination": "plugins/hello" } }""");
 
+        Publish("news", News("1.0.0"), ("news.gml", "1.0.0"));
+
         // A prefab library (com.dinos-1.0.0, made and exported as a prefab package by ProjectTool) in a package.
         var library = Path.Combine(Dir, "libraries", "com.dinos-1.0.0", "com.dinos-1.0.0.yyp");
         ProjectTool("PROJECT", "NEW", "NAME=com.dinos-1.0.0", "DESTINATION=" + library);
@@ -82,6 +85,10 @@ public sealed class PackageRegistry : IDisposable
             "PACKAGETYPE=Prefab", "PACKAGEID=com.dinos", "PACKAGENAME=Dinos", "PACKAGEVERSION=1.0.0");
         Publish("dinos", """{ "name": "@acme/dinos", "version": "1.0.0", "keywords": [ "com.dinos" ], "files": [ "com.dinos-1.0.0.yymps" ], "gm": { "destination": "prefabs/dinos" } }""");
     }
+
+    /// <summary>@acme/news at the version: a package whose updates are notified.</summary>
+    public static string News(string _version) =>
+        $$"""{ "name": "@acme/news", "version": "{{_version}}", "gm": { "destination": "acme/news", "notifyOfUpdates": true } }""";
 
     /// <summary>Runs ProjectTool (013's command-line tool, beside the IDE's program).</summary>
     public void ProjectTool(params string[] args)
