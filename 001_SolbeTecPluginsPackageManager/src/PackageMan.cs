@@ -7,9 +7,7 @@ using SolbeTec.FileAPI;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Packages;
-using SolbeTec.PackageManager.Requests;
 using SolbeTec.Resources;
-using SolbeTec.Runtime;
 
 namespace SolbeTec.Plugins.PackageManager
 {
@@ -314,6 +312,8 @@ namespace SolbeTec.Plugins.PackageManager
         {
             Task.Run(async () => {
                 try {
+                    // The updates are looked for in the package sources, set up once the registry config is in.
+                    await sourcesLoaded.Task;
 
                     // User specified package updates
                     if (UserPackageUpdater != null)
@@ -372,7 +372,7 @@ namespace SolbeTec.Plugins.PackageManager
         /// </summary>
         /// <param name="source"></param>
         /// <returns></returns>
-        public static AvailablePackagesCache.Result GetCachedPackagesFromSource(PackageSource source, bool filterBySourceScopes)
+        public static AvailablePackagesCache.Result GetCachedPackagesFromSource(PackageSource source, bool filterBySourceScopes = true)
         {
             // The cache key is URL, search path and RequiresLicense. Sources sharing all three
             // share one cache entry, credentials are not part of the key, and flipping
@@ -423,7 +423,7 @@ namespace SolbeTec.Plugins.PackageManager
         /// </summary>
         /// <param name="source"></param>
         /// <returns></returns>
-        public static async Task<IReadOnlyList<PackageInfo>> GetPackagesFromSource(PackageSource source, bool filterBySourceScopes)
+        public static async Task<IReadOnlyList<PackageInfo>> GetPackagesFromSource(PackageSource source, bool filterBySourceScopes = true)
         {
             var sourceRegistry = new Registry(source.URL, source.URLSearchPath, source.RequiresLicense);
             if (AvailablePackages.TryGetValue(sourceRegistry, out var cachedPackages)) {
@@ -437,6 +437,48 @@ namespace SolbeTec.Plugins.PackageManager
             AvailablePackages[sourceRegistry] = new(sourceRegistry, packages);
             ThrowAvailablePackagesUpdated();
             return PackagesInSource(source, packages, filterBySourceScopes);
+        }
+
+        /// <summary>
+        /// Every package the sources offer (each source's registry is asked when its list is not cached yet), each
+        /// knowing the source it was found in.
+        /// </summary>
+        public static IEnumerable<PackageInfo> GetAllKnownPackages()
+        {
+            // The sources are set up once the registry config has been fetched (or found missing).
+            sourcesLoaded.Task.Wait();
+            foreach (var source in PackageSources)
+            {
+                foreach (var package in GetPackagesFromSource(source).Result)
+                    yield return package.InSource(source);
+            }
+        }
+
+        /// <summary>
+        /// The versions of the package its source offers.
+        /// </summary>
+        public static Task<IReadOnlyList<Semver.SemVersion>> GetAvailablePackageVersions(PackageSource source, PackageInfo package)
+            => GetPackageVersionsFromSource(source, package);
+
+        /// <summary>
+        /// Installs the version through the update queue (as the package manager's window does); the task ends with
+        /// the install's result.
+        /// </summary>
+        public static Task<UpdatePackagesResult> InstallPackageVersion(PackageSource source, PackageInfo package, Semver.SemVersion version)
+        {
+            var request = new PackageUpdateRequest(source, package.PackageName, version);
+            var done = new TaskCompletionSource<UpdatePackagesResult>();
+            PackageCompleteUpdate onComplete = null;
+            onComplete = result =>
+            {
+                if (result.Request != request)
+                    return;
+                OnPackageCompleteUpdate.Remove(onComplete);
+                done.TrySetResult(result);
+            };
+            OnPackageCompleteUpdate.DoEveryTime(onComplete);
+            QueuePackageUpdate(request);
+            return done.Task;
         }
 
         /// <summary>
@@ -1573,6 +1615,9 @@ namespace SolbeTec.Plugins.PackageManager
 
         private static RegistryConfig? registryConfig;
 
+        /// <summary>Completed once the package sources have first been set up.</summary>
+        private static readonly TaskCompletionSource sourcesLoaded = new();
+
         /// <summary>
         /// Gets the effective configuration URL (preference override or default)
         /// </summary>
@@ -1638,6 +1683,8 @@ namespace SolbeTec.Plugins.PackageManager
                     Log.WriteLine(eLog.ePackages, $"Source '{source.Name}': defaulting RequiresLicense=true for license-gated registry {source.URL}");
                 }
             }
+
+            sourcesLoaded.TrySetResult();
 
             // The Package Manager Events interface wants to receive notifications about these events to avoid needing a reference to the dll
             // than it does to PackageMan itself
@@ -1856,7 +1903,7 @@ namespace SolbeTec.Plugins.PackageManager
             try {
                 var options = new System.Text.Json.JsonSerializerOptions { WriteIndented = true };
                 var json = System.Text.Json.JsonSerializer.Serialize(sourcesFile, options);
-                FileSystem.WriteText(SourcesFilePath, json, eFileMode.eWrite);
+                FileSystem.WriteText(SourcesFilePath, json, eFileMode.Create);
             }
             catch (Exception ex) {
                 Log.WriteLine(eLog.ePackages, "PackageManager:Error saving package sources:{0}", ex.Message);

@@ -17,5 +17,9 @@ namespace SolbeTec.User
 
         /// <summary>The platforms the account may run games on (none unless the account says).</summary>
         System.Collections.Generic.IReadOnlyList<string> GetAllRunnablePlatforms() => System.Array.Empty<string>();
+
+        /// <summary>The account's token and device id, sent to the registries that need a licence.</summary>
+        string AccessToken { get; }
+        string DeviceId { get; }
     }
 }

@@ -1,16 +1,10 @@
 // Stands in for the OS layer's platform details (Core.CoreOS.System.Platform): the OS the IDE runs on.
+using Core.CoreOS;
+
 namespace Core.CoreOS.System
 {
-    public enum eOSType
-    {
-        Unknown,
-        Windows,
-        Mac,
-        Linux,
-    }
-
     public static class Platform
     {
-        public static eOSType OSType => OperatingSystem.IsWindows() ? eOSType.Windows : OperatingSystem.IsMacOS() ? eOSType.Mac : OperatingSystem.IsLinux() ? eOSType.Linux : eOSType.Unknown;
+        public static OSType OSType => OperatingSystem.IsWindows() ? OSType.Windows : OperatingSystem.IsMacOS() ? OSType.Mac : OperatingSystem.IsLinux() ? OSType.Linux : OSType.Unknown;
     }
 }

@@ -18,6 +18,11 @@ namespace Graphics
             Glyph = _glyph;
         }
 
+        /// <summary>The glyph named _glyph of the icon font.</summary>
+        public IconTTF(string _fontName, string _glyph) : this($"[\"{_fontName}\", \"{_glyph}\"]", _fontName, _glyph?.Length > 0 ? _glyph[0] : ' ')
+        {
+        }
+
         public static IconTTF FromString(string _name)
         {
             if (string.IsNullOrEmpty(_name))

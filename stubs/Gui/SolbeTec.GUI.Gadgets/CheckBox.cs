@@ -1,15 +1,18 @@
 // Stands in for the GUI toolkit's check box (SolbeTec.GUI.Gadgets.CheckBox): Tick flips it as the
-// user's click does and raises OnValueChanged with the new state ("True"/"False").
+// user's click does and raises OnUpdated with the new state and OnValueChanged with it as text ("True"/"False").
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
+    public delegate void CheckChanged(bool _checked);
+
     public class CheckBox : GUIBase
     {
         public bool Checked { get; set; }
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
 
+        public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
         public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
 
         public override string DisplayText => (Checked ? "[x] " : "[ ] ") + (LocalisedLabel != null ? Language.GetString(LocalisedLabel) : Label);
@@ -22,6 +25,7 @@ namespace SolbeTec.GUI.Gadgets
         public void Tick()
         {
             Checked = !Checked;
+            OnUpdated.Throw(Checked);
             OnValueChanged.Throw(Checked.ToString());
         }
     }

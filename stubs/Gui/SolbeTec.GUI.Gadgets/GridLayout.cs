@@ -14,19 +14,26 @@ namespace SolbeTec.GUI.Gadgets
         Auto,
         /// <summary>The largest content of the row or column.</summary>
         Max,
+        /// <summary>Font heights.</summary>
+        EM,
+        /// <summary>The row or column is taken out (no size).</summary>
+        REMOVED,
     }
 
     public struct GridLayout
     {
         public float value;
         public eGridLayoutMode mode;
+        /// <summary>Scaled by the screen's DPI.</summary>
+        public bool scaled;
 
-        public GridLayout(float _value, eGridLayoutMode _mode)
+        public GridLayout(float _value, eGridLayoutMode _mode = eGridLayoutMode.Star, bool _scaled = false)
         {
             value = _value;
             mode = _mode;
+            scaled = _scaled;
         }
 
-        public GridLayout WithValue(float _value) => new GridLayout(_value, mode);
+        public GridLayout WithValue(float _value) => new GridLayout(_value, mode, scaled);
     }
 }

@@ -1,4 +1,5 @@
-// Stands in for the GUI toolkit's image gadget (SolbeTec.GUI.Gadgets.Image): the image it shows, by path.
+// Stands in for the GUI toolkit's image gadget (SolbeTec.GUI.Gadgets.Image): the image it shows, by path, or the
+// image (a frame of it) set on it, kept.
 using SolbeTec.GUI;
 
 namespace SolbeTec.GUI.Gadgets
@@ -9,5 +10,12 @@ namespace SolbeTec.GUI.Gadgets
         public string FontImagePath { get; set; }
         public eImageFlags ImageFlags { get; set; }
         public GUIMeasurement VectorIconSize { get; set; }
+        /// <summary>The image shown (a frame of it), kept.</summary>
+        public ImageRef Frame { get; private set; }
+
+        public void SetFrame(ImageRef _image, int _frame, object Src = null)
+        {
+            Frame = _image;
+        }
     }
 }

@@ -7,7 +7,6 @@ namespace SolbeTec.GUI.Gadgets
     public class ToggleButton : Button
     {
         public bool Pressed { get; set; }
-        public bool Deactivated { get; set; }
 
         public WeakEvent<Action<bool>> OnButtonStateChange { get; } = new WeakEvent<Action<bool>>();
 

@@ -23,10 +23,10 @@ namespace SolbeTec.GUI.Layout
         public static List<IGadget> CreateLayout(string _name) => CreateGadgets(_name).Cast<IGadget>().ToList();
 
         /// <summary>The id of a named layout (its name).</summary>
-        public static LayoutInstanceID RetrieveLayoutID(string _name) => new LayoutInstanceID(_name);
+        public static LayoutID RetrieveLayoutID(string _name) => new LayoutID(_name);
 
         /// <summary>A layout in the toolkit's XML form (&lt;name&gt;.xml in a skin folder), or null when none ships.</summary>
-        public static System.Xml.XmlElement RetrieveLayout(LayoutInstanceID _id)
+        public static System.Xml.XmlElement RetrieveLayout(LayoutID _id)
         {
             var path = ms_folders.Select(f => Path.Combine(f, _id?.Name + ".xml")).LastOrDefault(File.Exists);
             if (path == null)
@@ -37,7 +37,7 @@ namespace SolbeTec.GUI.Layout
         }
 
         /// <summary>Adds the layout's gadgets to the gadget as its children.</summary>
-        public static void AddLayout(IGadget _gadget, LayoutInstanceID _id)
+        public static void AddLayout(IGadget _gadget, LayoutID _id)
         {
             if (_gadget is GUIBase parent && _id != null)
                 foreach (var child in CreateGadgets(_id.Name))

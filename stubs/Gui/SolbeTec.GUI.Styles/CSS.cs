@@ -2,7 +2,7 @@
 // style sheet property that sets it. Nothing reads style sheets headless.
 namespace SolbeTec.GUI.Styles
 {
-    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Class)]
     public class CSSAttribute : Attribute
     {
         public string Name { get; }

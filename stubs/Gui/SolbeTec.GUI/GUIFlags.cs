@@ -12,6 +12,7 @@ namespace SolbeTec.GUI
         MouseInputEnabled = 1 << 4,
         SENDS_MOUSE_MSGS = 1 << 5,
         ShowToolTip = 1 << 6,
+        TICKABLE = 1 << 7,
     }
 
     [Flags]
@@ -33,6 +34,7 @@ namespace SolbeTec.GUI
         LayoutRatios,
         Pad,
         Stretch,
+        SEPARATORS,
     }
 
     public enum eStackOrder
@@ -72,6 +74,7 @@ namespace SolbeTec.GUI
         CloseButton = 1 << 2,
         CloseOnFocusLost = 1 << 3,
         ModalWindow = 1 << 4,
+        CLOSE_BOX = 1 << 5,
     }
 
     [Flags]
@@ -85,6 +88,7 @@ namespace SolbeTec.GUI
         ScrollHorizontal = 1 << 4,
         VScrollEnabled = 1 << 5,
         VScrollbar = 1 << 6,
+        Vertical = 1 << 7,
     }
 
     [Flags]

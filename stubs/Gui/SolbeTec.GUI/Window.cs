@@ -8,18 +8,21 @@ namespace SolbeTec.GUI
 
     public class Window : GUIBase
     {
-        public string Caption { get; set; }
+        public string Title { get; set; }
         public string LocalisationCaption { get; set; }
+
+        /// <summary>The localised title's arguments.</summary>
+        public string[] LocaliseArgs { get; set; }
 
         public WeakEvent<EmptyCallback> OnCloseBegin { get; } = new WeakEvent<EmptyCallback>();
         public WeakEvent<ResizeEvent> OnResize { get; } = new WeakEvent<ResizeEvent>();
 
-        /// <summary>The title bar and the client area (the window's own parts).</summary>
+        /// <summary>The title bar (the window's own part) and the client area (its gadgets are the window's own).</summary>
         public GUIBase WindowTitleBar { get; } = new GUIBase("titlebar");
-        public GUIBase ClientPanel { get; } = new GUIBase("client");
+        public GUIBase ClientPanel => this;
 
         /// <summary>The title's localisation key.</summary>
-        public string LocaliseTitle { get => LocalisationCaption; set => LocalisationCaption = value; }
+        public virtual string LocaliseTitle { get => LocalisationCaption; set => LocalisationCaption = value; }
         public eWindowFlags WindowFlags { get; set; }
         /// <summary>The button Enter clicks.</summary>
         public string AcceptButtonID { get; set; }
@@ -33,7 +36,7 @@ namespace SolbeTec.GUI
             WindowFlags = _flags;
         }
 
-        public override string DisplayText => Caption ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption) : null);
+        public override string DisplayText => Title ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocaliseArgs ?? Array.Empty<object>()) : null);
 
         public override void Close()
         {

@@ -99,15 +99,16 @@ namespace SolbeTec.GUI
         /// <summary>The progress bars shown, by id: their value and caption.</summary>
         public Dictionary<string, (float Value, string Caption)> ProgressBars { get; } = new Dictionary<string, (float, string)>();
 
-        public void UpdateProgressBar(string _id, float _value, bool _show, string _caption) => ProgressBars[_id] = (_value, _caption);
+        public void UpdateProgressBar(string _id, float _value, bool _show = true, string _caption = null) => ProgressBars[_id] = (_value, _caption);
 
-        public void CompleteProgressBar(string _id, bool _failed) => ProgressBars.Remove(_id);
+        public void CompleteProgressBar(string _id, bool _failed = false) => ProgressBars.Remove(_id);
 
         /// <summary>Runs a frame: the actions queued for the main thread, then the frame events.</summary>
         private static readonly System.Diagnostics.Stopwatch ms_frameClock = System.Diagnostics.Stopwatch.StartNew();
 
         public static void Frame()
         {
+            ms_mainThread = Environment.CurrentManagedThreadId;
             while (ms_later.TryDequeue(out var later))
                 later();
             var delta = ms_frameClock.Elapsed;
@@ -119,6 +120,18 @@ namespace SolbeTec.GUI
         }
 
         public static void DoLaterOnMainThread(Action _action) => ms_later.Enqueue(_action);
+
+        /// <summary>The thread the GUI runs on (the one that first ran a frame).</summary>
+        private static int ms_mainThread = -1;
+
+        /// <summary>Runs the action now on the GUI's thread; from another thread, at the next frame.</summary>
+        public static void DoNowIfOnMainThreadOrDefer(PostLayoutEvent _action)
+        {
+            if (Environment.CurrentManagedThreadId == ms_mainThread)
+                _action();
+            else
+                DoLaterOnMainThread(() => _action());
+        }
 
         public static WorkspaceArea GetCurrentWorkspaceArea() => ms_workspaceArea;
 
@@ -160,7 +173,7 @@ namespace SolbeTec.GUI
         public void MoveFlowTo(GUIBase _gadget) => SetFocus(_gadget);
 
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
-        public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
+        public List<GUIBase> CreateLayout(string _name) => LayoutManager.CreateLayout(_name).Cast<GUIBase>().ToList();
 
         /// <summary>Opens a tab on the main desktop, titled by the localised string of the key.</summary>
         public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a = false)

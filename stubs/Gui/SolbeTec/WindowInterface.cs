@@ -15,6 +15,6 @@ namespace SolbeTec
             Owner = _owner;
         }
 
-        public List<IGadget> CreateLayout(string _name) => WindowManager.CreateLayout(_name);
+        public List<IGadget> CreateLayout(string _name) => SolbeTec.GUI.Layout.LayoutManager.CreateLayout(_name);
     }
 }

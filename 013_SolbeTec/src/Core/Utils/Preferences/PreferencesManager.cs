@@ -103,11 +103,18 @@ namespace SolbeTec.Core.Utils.Preferences
 		private static readonly List<Type> ms_classes = new List<Type>();
 		private static List<string> ms_pendingChanges;
 
-		/// <summary>Records a settings class (the settings pages list its preferences).</summary>
+		/// <summary>
+		/// Records a settings class (the settings pages list its preferences) and declares its preferences: each property
+		/// with a Prefs attribute is a preference under the attribute's name, whose default is the value a new instance holds.
+		/// </summary>
 		public static void Register(Type _type)
 		{
-			if (!ms_classes.Contains(_type))
-				ms_classes.Add(_type);
+			if (ms_classes.Contains(_type))
+				return;
+			ms_classes.Add(_type);
+			object instance = Activator.CreateInstance(_type);
+			foreach (var (property, key) in PreferenceProperties(_type, null))
+				Register(key, property.GetValue(instance));
 		}
 
 		public static IReadOnlyList<Type> RegisteredClasses => ms_classes;
