@@ -21,7 +21,20 @@ namespace SolbeTec.Plugins.PackageManager
         /// <summary>
         /// Replaced in unit tests with a stub handler
         /// </summary>
-        public static IPackageHandler PackageHandler { get; set; } = new StubPackageHandler();
+        public static IPackageHandler PackageHandler
+        {
+            get => packageHandler;
+            set
+            {
+                packageHandler = value;
+                if (value is not StubPackageHandler)
+                    packageHandlerSet.TrySetResult();
+            }
+        }
+        private static IPackageHandler packageHandler = new StubPackageHandler();
+
+        /// <summary>Completed once a package handler (gmpm's, set up at start) is in place of the stub.</summary>
+        private static readonly TaskCompletionSource packageHandlerSet = new();
 
         // When the package manager process is currently updating this will hold the request that this package manager instance is tracking
         public static bool IsUpdating => PackageUpdateConsumer.UpdatingPackageRequest != null;
@@ -312,8 +325,9 @@ namespace SolbeTec.Plugins.PackageManager
         {
             Task.Run(async () => {
                 try {
-                    // The updates are looked for in the package sources, set up once the registry config is in.
-                    await sourcesLoaded.Task;
+                    // The updates are looked for in the package sources, set up once the registry config is in, through
+                    // the package handler.
+                    await Task.WhenAll(sourcesLoaded.Task, packageHandlerSet.Task);
 
                     // User specified package updates
                     if (UserPackageUpdater != null)
@@ -445,8 +459,9 @@ namespace SolbeTec.Plugins.PackageManager
         /// </summary>
         public static IEnumerable<PackageInfo> GetAllKnownPackages()
         {
-            // The sources are set up once the registry config has been fetched (or found missing).
-            sourcesLoaded.Task.Wait();
+            // The sources are set up once the registry config has been fetched (or found missing); they are read
+            // through the package handler.
+            Task.WaitAll(sourcesLoaded.Task, packageHandlerSet.Task);
             foreach (var source in PackageSources)
             {
                 foreach (var package in GetPackagesFromSource(source).Result)

@@ -1228,7 +1228,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
     // Create the package manager window
     private void CreateWindow()
     {
-        System.Collections.Generic.List<GUIBase> windowList = m_ide.WindowManager.CreateLayout("PackageManagerWindowV2");
+        System.Collections.Generic.List<IGadget> windowList = m_ide.WindowManager.CreateLayout("PackageManagerWindowV2");
         Window mainWindow = windowList[0] as Window;
 
         if (mainWindow == null)

@@ -33,13 +33,7 @@ public class MissingPrefabTests(PackageRegistry registry)
 
     private static int Opened(IdeProcess ide, string yyp) => ide.Output.Split($"Opened project '{yyp}'").Length - 1;
 
-    private IdeProcess StartIde(string home)
-    {
-        var ide = registry.StartIde(home);
-        // Stands in for the start screen (not in this branch), which raises it once it is up.
-        ide.Run("start_screen_ready");
-        return ide;
-    }
+    private IdeProcess StartIde(string home) => registry.StartIde(home);
 
     [Fact]
     public void AMissingPrefabLibraryIsReinstalledFromTheRegistry()

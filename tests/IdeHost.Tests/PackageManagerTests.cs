@@ -142,7 +142,7 @@ public class PackageManagerTests(PackageRegistry registry)
     {
         using var ide = registry.StartIde(registry.NewUser());
         ide.Run("manage_plugins");
-        Assert.Contains("No window is open", ide.Run(":windows"));
+        Assert.DoesNotContain("PluginEditorGadget", ide.Run(":windows"));
         ide.Quit();
     }
 

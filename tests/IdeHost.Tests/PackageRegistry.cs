@@ -17,6 +17,8 @@ public sealed class PackageRegistry : IDisposable
 {
     public string Url { get; }
     public string ConfigUrl { get; }
+    /// <summary>The web-services stand-in's address, the IDE's web services.</summary>
+    public string ServicesRoot { get; }
     public string Dir { get; } = Directory.CreateTempSubdirectory("idehost-packages").FullName;
     public static readonly string RepoRoot = FindRepoRoot();
     /// <summary>The build configuration the tests run in (the folder above net10.0).</summary>
@@ -57,12 +59,14 @@ public sealed class PackageRegistry : IDisposable
         }
 
         var services = new StringBuilder();
+        var servicesPort = FreePort();
         m_services = Start("dotnet", Dir, services, Path.Combine(RepoRoot, "stubs", "WebServices", "bin", Configuration, "net10.0", "WebServices.dll"),
-            "--port=0", "--registry=" + Url);
-        for (var until = DateTime.UtcNow.AddSeconds(30); !services.ToString().Contains("Listening on "); Thread.Sleep(100))
+            servicesPort.ToString(), "--registry=" + Url);
+        for (var until = DateTime.UtcNow.AddSeconds(30); !services.ToString().Contains("Web services on "); Thread.Sleep(100))
             if (DateTime.UtcNow > until || m_services.HasExited)
                 throw new InvalidOperationException("The web services did not start: " + services);
-        ConfigUrl = services.ToString().Split("Listening on ")[1].Trim() + "/packages/config.json";
+        ServicesRoot = $"http://127.0.0.1:{servicesPort}";
+        ConfigUrl = ServicesRoot + "/packages/config.json";
 
         Publish("lib", """{ "name": "@acme/lib", "version": "1.0.0", "description": "A library", "gm": { "destination": "acme/lib" } }""", ("lib.gml", "lib"));
         Publish("tools", """{ "name": "@acme/tools", "version": "1.0.0", "description": "Tools", "dependencies": { "@acme/lib": "^1.0.0" }, "gm": { "destination": "acme/tools" } }""", ("tools.gml", "tools"));
@@ -77,9 +81,13 @@ public sealed class PackageRegistry : IDisposable
 
         Publish("news", News("1.0.0"), ("news.gml", "1.0.0"));
 
-        // A prefab library (com.dinos-1.0.0, made and exported as a prefab package by ProjectTool) in a package.
+        // A prefab library (com.dinos-1.0.0, made and exported as a prefab package by ProjectTool) holding obj_rex, in a package.
         var library = Path.Combine(Dir, "libraries", "com.dinos-1.0.0", "com.dinos-1.0.0.yyp");
         ProjectTool("PROJECT", "NEW", "NAME=com.dinos-1.0.0", "DESTINATION=" + library);
+        var rex = Path.Combine(Path.GetDirectoryName(library)!, "objects", "obj_rex", "obj_rex.yy");
+        Directory.CreateDirectory(Path.GetDirectoryName(rex)!);
+        File.WriteAllText(rex, """{ "$GMObject": "", "%Name": "obj_rex", "name": "obj_rex", "eventList": [], "parent": { "name": "com.dinos-1.0.0", "path": "com.dinos-1.0.0.yyp" }, "parentObjectId": null, "spriteId": null, "resourceType": "GMObject", "resourceVersion": "2.0" }""");
+        File.WriteAllText(library, File.ReadAllText(library).Replace("\"resources\": [],", "\"resources\": [ {\"id\":{\"name\":\"obj_rex\",\"path\":\"objects/obj_rex/obj_rex.yy\",},}, ],"));
         Directory.CreateDirectory(Path.Combine(Dir, "packages", "dinos"));
         ProjectTool("EXPORT", "SOURCE=" + library, "DESTINATION=" + Path.Combine(Dir, "packages", "dinos", "com.dinos-1.0.0.yymps"),
             "PACKAGETYPE=Prefab", "PACKAGEID=com.dinos", "PACKAGENAME=Dinos", "PACKAGEVERSION=1.0.0");
@@ -145,7 +153,11 @@ public sealed class PackageRegistry : IDisposable
         psi.Environment["NPM_CONFIG_USERCONFIG"] = Path.Combine(home ?? Dir, "npmrc");
         File.AppendAllText(psi.Environment["NPM_CONFIG_USERCONFIG"]!, "");
         if (home != null)
+        {
             psi.Environment["HOME"] = home;
+            // The maker's web services (the IDE's ${gm_io_api}...) are the stand-in started here.
+            psi.Environment["IDEHOST_WEB_SERVICES"] = ServicesRoot;
+        }
         var process = Process.Start(psi)!;
         if (input)
             return process;

@@ -40,5 +40,8 @@ namespace SolbeTec.GUI.Gadgets
             MouseDown();
             OnButtonClick.Throw();
         }
+
+        /// <summary>Clicks the button from the code (as if the user had): raises OnButtonClick.</summary>
+        public void ClickButton() => OnButtonClick.Throw();
     }
 }

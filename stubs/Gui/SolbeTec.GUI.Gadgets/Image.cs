@@ -8,6 +8,7 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string ImagePath { get; set; }
         public string FontImagePath { get; set; }
+        public global::Graphics.IconTTF FontIcon { get; set; }
         public eImageFlags ImageFlags { get; set; }
         public GUIMeasurement VectorIconSize { get; set; }
         /// <summary>The image shown (a frame of it), kept.</summary>

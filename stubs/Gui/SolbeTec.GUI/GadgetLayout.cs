@@ -37,5 +37,13 @@ namespace SolbeTec.GUI
         public void AdjustAreaPositions(float _x, float _y)
         {
         }
+
+        /// <summary>Grows or shrinks the gadget's area (headless: nothing is laid out).</summary>
+        public void AdjustAreaDimensions(float _dpiFactor, float _width, float _height, bool _fromCentre)
+        {
+        }
+
+        /// <summary>Asks for the absolute positions to be laid out again.</summary>
+        public bool DirtyAbsoluteLayout { get; set; }
     }
 }

@@ -11,7 +11,7 @@ namespace SolbeTec.GUI
 {
     public delegate void FocusChange(GUIBase _activeGadget, GUIBase _activeWindow);
 
-    public class WindowManager
+    public class WindowManager : IWindowInterface
     {
         public static WindowManager Instance { get; } = new WindowManager();
 
@@ -96,6 +96,31 @@ namespace SolbeTec.GUI
         {
         }
 
+        /// <summary>Shows the mouse cursor of the name (nothing headless); the id is what RemoveCursor takes.</summary>
+        public int AddCursor(string _cursor) => m_nextCursor++;
+
+        /// <summary>Whether the IDE's menu bars take the user's input.</summary>
+        public bool IDEMenuBarsEnabled { get; private set; }
+
+        public void EnableIDEMenuBars(bool _enable) => IDEMenuBarsEnabled = _enable;
+
+        /// <summary>Puts the gadgets of the layout in the gadget.</summary>
+        public void AddLayout(GUIBase _gadget, LayoutID _layout) => LayoutManager.AddLayout(_gadget, _layout);
+
+        /// <summary>The gadget under the mouse pointer.</summary>
+        public GUIBase Hovered { get; private set; }
+
+        /// <summary>The user moves the mouse pointer onto the gadget: the one it leaves gets OnLeave, the gadget OnEnter.</summary>
+        public void MoveMouseTo(GUIBase _gadget)
+        {
+            if (_gadget == Hovered)
+                return;
+            var left = Hovered;
+            Hovered = _gadget;
+            left?.MouseLeave();
+            _gadget?.MouseEnter();
+        }
+
         /// <summary>The progress bars shown, by id: their value and caption.</summary>
         public Dictionary<string, (float Value, string Caption)> ProgressBars { get; } = new Dictionary<string, (float, string)>();
 
@@ -173,7 +198,7 @@ namespace SolbeTec.GUI
         public void MoveFlowTo(GUIBase _gadget) => SetFocus(_gadget);
 
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
-        public List<GUIBase> CreateLayout(string _name) => LayoutManager.CreateLayout(_name).Cast<GUIBase>().ToList();
+        public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
 
         /// <summary>Opens a tab on the main desktop, titled by the localised string of the key.</summary>
         public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a = false)

@@ -16,5 +16,11 @@ namespace SolbeTec
         }
 
         public List<IGadget> CreateLayout(string _name) => SolbeTec.GUI.Layout.LayoutManager.CreateLayout(_name);
+        public void AddLayout(GUIBase _gadget, LayoutID _layout) => WindowManager.AddLayout(_gadget, _layout);
+        public void AddWindow(GUIBase _window, bool _modal = false, bool _centre = false, object _desktop = null) => WindowManager.AddWindow(_window, _modal, _centre, _desktop);
+        public void RemoveWindow(GUIBase _window) => WindowManager.RemoveWindow(_window);
+        public void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false) => WindowManager.SetFocus(_gadget, _bringToFront, _a, _b);
+        public int AddCursor(string _cursor) => WindowManager.AddCursor(_cursor);
+        public void RemoveCursor(int _id) => WindowManager.RemoveCursor(_id);
     }
 }

@@ -22,4 +22,6 @@ public class SignInService : IUserAccount
     /// <summary>Not signed in: no token, no device registered.</summary>
     public string AccessToken => string.Empty;
     public string DeviceId => string.Empty;
+    /// <summary>Not signed in, so not known as a new user.</summary>
+    public bool IsNewLocalUser => false;
 }

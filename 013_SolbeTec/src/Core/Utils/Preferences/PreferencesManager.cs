@@ -109,12 +109,15 @@ namespace SolbeTec.Core.Utils.Preferences
 		/// </summary>
 		public static void Register(Type _type)
 		{
-			if (ms_classes.Contains(_type))
-				return;
-			ms_classes.Add(_type);
-			object instance = Activator.CreateInstance(_type);
-			foreach (var (property, key) in PreferenceProperties(_type, null))
-				Register(key, property.GetValue(instance));
+			if (!ms_classes.Contains(_type))
+				ms_classes.Add(_type);
+			// The values a new one holds are its preferences' defaults.
+			if (_type.GetConstructor(Type.EmptyTypes) is { } constructor)
+			{
+				object defaults = constructor.Invoke(null);
+				foreach (var (property, key) in PreferenceProperties(_type, null))
+					Register(key, property.GetValue(defaults));
+			}
 		}
 
 		public static IReadOnlyList<Type> RegisteredClasses => ms_classes;
@@ -176,6 +179,6 @@ namespace SolbeTec.Core.Utils.Preferences
 		}
 
 		/// <summary>Writes the preferences to their file (the folder given is where the user's preferences are kept).</summary>
-		public static void Save(string _folder, bool _immediate) => Save(_immediate);
+		public static void Save(string _folder, bool _immediate = true) => Save(_immediate);
 	}
 }
