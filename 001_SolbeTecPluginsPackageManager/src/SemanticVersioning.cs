@@ -17,6 +17,6 @@ public static class SemanticVersioning
         }
 
         var version = IDE.IDEVersion;
-        return range.Contains(new SemVersion(version.major, version.minor, version.build));
+        return range.Contains(new SemVersion(version.Major, version.Minor, version.Build));
     }
 }

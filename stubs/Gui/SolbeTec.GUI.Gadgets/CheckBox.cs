@@ -14,6 +14,7 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>The gadget that shows the label.</summary>
         public Label LabelGadget { get; } = new Label();
 
+        /// <summary>Raised with the new state when the user ticks the box.</summary>
         public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
         public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
 
@@ -23,6 +24,9 @@ namespace SolbeTec.GUI.Gadgets
         {
             Checked = _checked;
         }
+
+        /// <summary>How the check box sizes in its stack (kept).</summary>
+        public eStackPanelResizeMode ResizeMode { get; set; }
 
         public void Tick()
         {

@@ -1,5 +1,5 @@
 // Stands in for the GUI toolkit's combo box (SolbeTec.GUI.Gadgets.ComboBox): its items are the gadgets of its
-// selection list (SelectionListBox); selecting one there (or Select with the text it shows, as the user does) raises
+// selection list (SelectionListBox); selecting one there (or Select with the text it shows or its value, as the user does) raises
 // OnSelectionChange with the item and OnValueChanged with its text. The list never drops down (headless).
 using SolbeTec.Core.Utils;
 
@@ -16,7 +16,7 @@ namespace SolbeTec.GUI.Gadgets
 
         public WeakEvent<ValueChanged> OnValueChanged { get; } = new WeakEvent<ValueChanged>();
 
-        public override string DisplayText => SelectedItem ?? DisplayGadget?.DisplayText;
+        public override string DisplayText => SelectedItem ?? DisplayGadget?.DisplayText ?? (DefaultCaption != null ? Language.GetString(DefaultCaption) : null);
 
         /// <summary>The list the combo box drops down (its items are gadgets).</summary>
         public ListBox SelectionListBox { get; } = new ListBox("selection_list");
@@ -28,6 +28,30 @@ namespace SolbeTec.GUI.Gadgets
         public Image DropDownSelectorIcon { get; } = new Image();
 
         public WeakEvent<ComboBoxSelectionChange> OnSelectionChange { get; } = new WeakEvent<ComboBoxSelectionChange>();
+
+        /// <summary>The localisation key shown while nothing is picked.</summary>
+        public string DefaultCaption { get; set; }
+
+        /// <summary>The picked item's value: its tag (an enum item's name), else its text; null when none is picked.</summary>
+        public string ValueToString()
+        {
+            var item = SelectionListBox.SelectedItem;
+            return item == null ? SelectedItem : item.Tag as string ?? item.DisplayText;
+        }
+
+        /// <summary>Shows the item of that value (as ValueToString gives it), without raising an event.</summary>
+        public void ValueFromString(string _value)
+        {
+            SelectionListBox.SelectSingleGadget(SelectionListBox.Items.FirstOrDefault(i => i.Tag as string == _value || i.DisplayText == _value));
+        }
+
+        /// <summary>Adds the enum's names as items, each with its tooltip (a localisation key).</summary>
+        public void AddEnumListWithHelpWrapped(Type _enum, string[] _tooltips)
+        {
+            var names = Enum.GetNames(_enum);
+            for (int i = 0; i < names.Length; i++)
+                AddItem(new Label(names[i]) { Caption = names[i], Tag = names[i], ToolTip = _tooltips != null && i < _tooltips.Length ? _tooltips[i] : null });
+        }
 
         public ComboBox()
         {
@@ -68,10 +92,10 @@ namespace SolbeTec.GUI.Gadgets
 
         protected virtual void ToggleListBoxVisibility() => ListVisible = !ListVisible;
 
-        /// <summary>Picks the item showing the text, as the user does.</summary>
+        /// <summary>Picks the item showing the text (or of that value), as the user does.</summary>
         public void Select(string _item)
         {
-            var index = SelectionListBox.Items.FindIndex(i => i.DisplayText == _item);
+            var index = SelectionListBox.Items.FindIndex(i => i.Tag as string == _item || i.DisplayText == _item);
             if (index < 0)
                 throw new InvalidOperationException($"{LayoutID.Name} has no item {_item}");
             SelectionListBox.SelectListItem(index);

@@ -12,11 +12,11 @@ namespace SolbeTec.GUI.Gadgets
         public eImageFlags ImageFlags { get; set; }
         public GUIMeasurement VectorIconSize { get; set; }
         /// <summary>The image shown (a frame of it), kept.</summary>
-        public ImageRef Frame { get; private set; }
+        public ImageRef FrameImage { get; private set; }
 
         public void SetFrame(ImageRef _image, int _frame, object Src = null)
         {
-            Frame = _image;
+            FrameImage = _image;
         }
     }
 }

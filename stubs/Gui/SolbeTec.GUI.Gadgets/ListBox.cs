@@ -74,13 +74,6 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
-        /// <summary>Adds an item (a label with the member's name) for each member of the enum, in order.</summary>
-        public void AddEnumList(Type _enum)
-        {
-            foreach (var name in Enum.GetNames(_enum))
-                AddListItem(new Label(name));
-        }
-
         /// <summary>The index of the item gadget, or -1.</summary>
         public int GetListItemIndex(GUIBase _item) => Items.IndexOf(_item);
 
@@ -109,6 +102,29 @@ namespace SolbeTec.GUI.Gadgets
         }
 
         public void SelectFirstItem(bool _raise = true) => Select(0, _raise);
+
+        /// <summary>Grows to show every item (kept, nothing is laid out).</summary>
+        public bool AutoSizeHeight { get; set; }
+
+        /// <summary>Adds an item (a label with the member's name, its tag the name) for each member of the enum, in order.</summary>
+        public void AddEnumList(Type _enum, object _a = null)
+        {
+            foreach (var name in Enum.GetNames(_enum))
+                AddListItem(new Label(name) { Caption = name, Tag = name });
+        }
+
+        /// <summary>Adds an item (a label) for each text.</summary>
+        public void AddList(IEnumerable<string> _texts, bool _a = true)
+        {
+            foreach (var text in _texts)
+                AddListItem(new Label(text) { Caption = text, Tag = text });
+        }
+
+        /// <summary>Selects the item showing the text (or tagged with it); none when no item does.</summary>
+        public void SelectSingleListItem(string _text) => SelectSingleGadget(Items.FirstOrDefault(i => i.Tag as string == _text || i.DisplayText == _text));
+
+        /// <summary>The text the selected item shows (null when none is selected).</summary>
+        public string SelectedCaption() => SelectedItem?.DisplayText;
 
         /// <summary>Selects the first item whose Tag is one of the tags.</summary>
         public void SelectByTag(IEnumerable<object> _tags)

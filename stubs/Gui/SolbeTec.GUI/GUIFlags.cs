@@ -60,6 +60,7 @@ namespace SolbeTec.GUI
         None,
         PreservePrimaryDimensionSecondaryWrapsWithParent,
         SizeOrthogonal,
+        FixedWidth,
     }
 
     [Flags]
@@ -94,7 +95,8 @@ namespace SolbeTec.GUI
         ScrollHorizontal = 1 << 4,
         VScrollEnabled = 1 << 5,
         VScrollbar = 1 << 6,
-        Vertical = 1 << 7,
+        LockVertical = 1 << 7,
+        Vertical = 1 << 8,
     }
 
     [Flags]

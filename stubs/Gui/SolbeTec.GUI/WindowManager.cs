@@ -59,6 +59,24 @@ namespace SolbeTec.GUI
 
         public void SetActiveGadget(GUIBase _gadget) => SetFocus(_gadget);
 
+        private readonly Dictionary<eDockContainerType, Dock> m_docks = new Dictionary<eDockContainerType, Dock>();
+
+        /// <summary>The dock on that side of the main window.</summary>
+        public Dock GetDock(eDockContainerType _type)
+        {
+            if (!m_docks.TryGetValue(_type, out var dock))
+                m_docks[_type] = dock = new Dock(_type);
+            return dock;
+        }
+
+        /// <summary>The desktop the user works on (headless: the one).</summary>
+        public static int CurrentDesktopID => DesktopManager.PrimaryDesktop;
+
+        /// <summary>Raised when the code asks the user to sign in (with whether the older sign-in is asked for).</summary>
+        public static WeakEvent<Action<bool>> OnLoginUser { get; } = new WeakEvent<Action<bool>>();
+
+        public void LoginUser(bool _legacy) => OnLoginUser.Throw(_legacy);
+
         /// <summary>The gadget under the mouse (none headless: the mouse is over nothing).</summary>
         public GUIBase GetMouseOverGadget() => null;
 
@@ -142,6 +160,8 @@ namespace SolbeTec.GUI
             OnProcess.Throw(delta);
             OnPostInput.Throw();
             OnPostLayout.Throw();
+            foreach (var window in Instance.Windows)
+                window.Render(delta);
         }
 
         public static void DoLaterOnMainThread(Action _action) => ms_later.Enqueue(_action);
@@ -160,7 +180,7 @@ namespace SolbeTec.GUI
 
         public static WorkspaceArea GetCurrentWorkspaceArea() => ms_workspaceArea;
 
-        public void AddWindow(GUIBase _window, bool _modal = false, bool _centre = false, object _desktop = null)
+        public void AddWindow(GUIBase _window, bool isModal = false, bool isPersistent = false, object closeButtonId = null)
         {
             if (_window != null && !m_windows.Contains(_window))
                 m_windows.Add(_window);
@@ -179,7 +199,7 @@ namespace SolbeTec.GUI
         /// Gives the gadget the keyboard focus (the gadget that had it loses it); the window holding it becomes the
         /// active window.
         /// </summary>
-        public void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false)
+        public void SetFocus(GUIBase _gadget, bool isModal = true, bool applySceneFocus = false, bool disableOnLoseFocus = false)
         {
             var window = _gadget;
             while (window?.Parent != null)
@@ -199,6 +219,7 @@ namespace SolbeTec.GUI
 
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
         public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
+
 
         /// <summary>Opens a tab on the main desktop, titled by the localised string of the key.</summary>
         public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a = false)

@@ -27,6 +27,9 @@ public partial class Ide
     /// <summary>The user's folder of the IDE (its preferences, layouts); null: the default one.</summary>
     public string? UserFolder { get; init; }
 
+    /// <summary>The IDE's folder for all its users (its log, installed plugin packages, prefab libraries); null: the default one.</summary>
+    public string? SystemFolder { get; init; }
+
     public Ide(TextWriter output)
     {
         m_out = output;
@@ -35,10 +38,12 @@ public partial class Ide
     public void Start(params string[] pluginsDirectories)
     {
         // The shell's own state: macros, file system, localisation, the preferences kept in the user folder.
-        IDE.Initialise(UserFolder);
+        IDE.Initialise(UserFolder, SystemFolder);
         SetWebServiceMacros();
+        SetRuntimeMacros();
         var user = new SignInService();
         IDE.CurrentUser = user;
+        WindowManager.OnLoginUser.DoEveryTime(user.SignIn);
         CorePlugins.CorePlugins.UpdateFeatureFlags(user.FeatureFlags.ToList(), new List<string>(), user.IsInternalDeveloper);
 
         // The plugins the user chose to load, and the plugin folders to install or delete now (those of plugin
@@ -82,8 +87,12 @@ public partial class Ide
     {
         for (int i = 0; i < 20; i++)
         {
+            IDE.Slept = i > 0;
             if (i > 0)
+            {
                 Thread.Sleep(5);
+                IDE.SleptCount++;
+            }
             try
             {
                 // The file requests that completed hand their results to their callbacks.

@@ -13,6 +13,7 @@ public static class Program
         StartScreenService.Map(server);
         ProjectTemplatesService.Map(server);
         PackageRegistryConfig.Map(server, _registry);
+        BugReportService.Map(server);
         return server;
     }
 
