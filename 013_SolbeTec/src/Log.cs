@@ -91,10 +91,15 @@ namespace SolbeTec.Core.Utils
             OnWrite.Throw(eOutputType.Text, _stream, _key, _text);
         }
 
-        /// <summary>Writes a line to a stream.</summary>
-        public static void WriteLine(eOutputStream _stream, string _text) {
-            System.Console.WriteLine(_text);
-            OnWrite.Throw(eOutputType.LinedOutput, _stream, GetKey(_stream), _text);
+        /// <summary>A line on the stream; with _args the text is a composite format (braces doubled).</summary>
+        public static void WriteLine(eOutputStream _stream, string _string, params object[] _args) {
+            string text = _args != null && _args.Length > 0 ? string.Format(_string, _args) : _string;
+            System.Console.WriteLine(text);
+            OnWrite.Throw(eOutputType.LinedOutput, _stream, GetKey(_stream), text);
+        }
+
+        public static void Write(string _string) {
+            Write(eOutputStream.Default, _string);
         }
 
         /// <summary>The key a stream's writes carry.</summary>

@@ -14,6 +14,9 @@ namespace SolbeTec.Core.Utils
     Error,
     Info,
     Debug,
+    ePackages,
+    Network,
+    ConsoleOnly,
     Warn,
     cloud
   }

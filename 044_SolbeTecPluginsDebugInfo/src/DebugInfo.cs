@@ -449,7 +449,7 @@ namespace SolbeTec.Plugins.DebugInfo
                 if (activeWindow != null)
                 {
                     rect content = activeWindow.RelativeContentRect;
-                    debugtext += "\nWindow: " + activeWindow.Caption;
+                    debugtext += "\nWindow: " + activeWindow.Title;
                     debugtext += "\n   Style: " + activeWindow.StyleName;
                     debugtext += "\n   Content: " + content;
                     debugtext += "\n   Name: " + activeWindow.LayoutID?.Name;

@@ -30,5 +30,8 @@ namespace SolbeTec.User
 
         /// <summary>The platforms the account may run games on (none unless the account says).</summary>
         System.Collections.Generic.IReadOnlyList<string> GetAllRunnablePlatforms() => System.Array.Empty<string>();
+
+        /// <summary>The device id, sent with the token to the registries that need a licence.</summary>
+        string DeviceId { get; }
     }
 }

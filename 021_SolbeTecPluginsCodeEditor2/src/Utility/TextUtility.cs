@@ -1,4 +1,5 @@
 using System.Globalization;
+using Core.CoreOS;
 using Core.CoreOS.System;
 
 namespace SolbeTec.Plugins.CodeEditor2.Utility;
@@ -42,11 +43,11 @@ public class TextUtility
 
         switch (Platform.OSType)
         {
-            case eOSType.Windows:
+            case OSType.Windows:
                 return WindowsImpl();
-            case eOSType.Mac:
+            case OSType.Mac:
                 return MacOSImpl();
-            case eOSType.Unknown:
+            case OSType.Unknown:
             default:
                 return WindowsImpl();
         }
@@ -127,11 +128,11 @@ public class TextUtility
 
         switch (Platform.OSType)
         {
-            case eOSType.Windows:
+            case OSType.Windows:
                 return WindowsImpl();
-            case eOSType.Mac:
+            case OSType.Mac:
                 return MacOSImpl();
-            case eOSType.Unknown:
+            case OSType.Unknown:
             default:
                 return WindowsImpl();
         }

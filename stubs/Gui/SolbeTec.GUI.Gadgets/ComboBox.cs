@@ -1,5 +1,6 @@
-// Stands in for the GUI toolkit's combo box (SolbeTec.GUI.Gadgets.ComboBox): its items and the
-// selected one; Select picks an item as the user does and raises OnValueChanged with its text.
+// Stands in for the GUI toolkit's combo box (SolbeTec.GUI.Gadgets.ComboBox): its items are the gadgets of its
+// selection list (SelectionListBox); selecting one there (or Select with the text it shows or its value, as the user does) raises
+// OnSelectionChange with the item and OnValueChanged with its text. The list never drops down (headless).
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
@@ -8,15 +9,16 @@ namespace SolbeTec.GUI.Gadgets
 
     public class ComboBox : GUIBase
     {
-        public List<string> Items { get; } = new List<string>();
-        public int SelectedIndex { get; set; } = -1;
-        public string SelectedItem => SelectedIndex >= 0 && SelectedIndex < Items.Count ? Items[SelectedIndex] : null;
+        /// <summary>The items' texts.</summary>
+        public IReadOnlyList<string> Items => SelectionListBox.Items.Select(i => i.DisplayText).ToList();
+        public int SelectedIndex => GetSelectedItemIndex();
+        public string SelectedItem => SelectionListBox.GadgetSelections.FirstOrDefault()?.DisplayText;
 
         public WeakEvent<ValueChanged> OnValueChanged { get; } = new WeakEvent<ValueChanged>();
 
-        public override string DisplayText => SelectedItem ?? DisplayGadget?.DisplayText ?? SelectionListBox.SelectedItem?.DisplayText ?? (DefaultCaption != null ? Language.GetString(DefaultCaption) : null);
+        public override string DisplayText => SelectedItem ?? DisplayGadget?.DisplayText ?? (DefaultCaption != null ? Language.GetString(DefaultCaption) : null);
 
-        /// <summary>The list the combo box drops down (its items are gadgets); Items are the string items.</summary>
+        /// <summary>The list the combo box drops down (its items are gadgets).</summary>
         public ListBox SelectionListBox { get; } = new ListBox("selection_list");
         /// <summary>The gadget shown in the box: its text box, or the chosen item.</summary>
         public GUIBase DisplayGadget { get; private set; }
@@ -40,7 +42,6 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>Shows the item of that value (as ValueToString gives it), without raising an event.</summary>
         public void ValueFromString(string _value)
         {
-            SelectedIndex = Items.IndexOf(_value);
             SelectionListBox.SelectSingleGadget(SelectionListBox.Items.FirstOrDefault(i => i.Tag as string == _value || i.DisplayText == _value));
         }
 
@@ -54,13 +55,22 @@ namespace SolbeTec.GUI.Gadgets
 
         public ComboBox()
         {
+            SelectionListBox.OnGadgetSelected.DoEveryTime((_item, _index) =>
+            {
+                // An empty list selects nothing: no change.
+                if (_item == null)
+                    return;
+                OnSelectionChange.Throw(_item);
+                OnValueChanged.Throw(_item.DisplayText);
+            });
         }
 
-        public ComboBox(string _name) : base(_name)
+        public ComboBox(string _name) : this()
         {
+            LayoutID = new LayoutID(_name);
         }
 
-        public int GetSelectedItemIndex() => SelectionListBox.SelectedItems.Count == 0 ? -1 : SelectionListBox.Items.IndexOf(SelectionListBox.SelectedItems[0]);
+        public int GetSelectedItemIndex() => SelectionListBox.SelectedIndex;
 
         public void AddItem(GUIBase _item) => SelectionListBox.AddListItem(_item);
 
@@ -75,28 +85,20 @@ namespace SolbeTec.GUI.Gadgets
         }
 
         /// <summary>Picks an item gadget as the user does: it becomes the display gadget's choice and OnSelectionChange is raised.</summary>
-        public void SelectGadget(GUIBase _item)
-        {
-            SelectionListBox.SelectSingleGadget(_item);
-            OnSelectionChange.Throw(_item);
-        }
+        public void SelectGadget(GUIBase _item) => SelectionListBox.SelectListItem(SelectionListBox.Items.IndexOf(_item));
 
         /// <summary>Whether the list of items is dropped down.</summary>
         public virtual bool ListVisible { get; protected set; }
 
         protected virtual void ToggleListBoxVisibility() => ListVisible = !ListVisible;
 
+        /// <summary>Picks the item showing the text (or of that value), as the user does.</summary>
         public void Select(string _item)
         {
-            // An item of the drop-down list (by its value or text) is picked there.
-            var listItem = SelectionListBox.Items.FirstOrDefault(i => i.Tag as string == _item || i.DisplayText == _item);
-            if (!Items.Contains(_item) && listItem != null)
-            {
-                SelectGadget(listItem);
-                return;
-            }
-            SelectedIndex = Items.IndexOf(_item);
-            OnValueChanged.Throw(SelectedItem);
+            var index = SelectionListBox.Items.FindIndex(i => i.Tag as string == _item || i.DisplayText == _item);
+            if (index < 0)
+                throw new InvalidOperationException($"{LayoutID.Name} has no item {_item}");
+            SelectionListBox.SelectListItem(index);
         }
     }
 }

@@ -1,5 +1,6 @@
-// Stands in for the GUI toolkit's grid (SolbeTec.GUI.Gadgets.Grid): a container whose children sit in cells (column,
-// row); the row and column sizes are kept (nothing is laid out headless).
+// Stands in for the GUI toolkit's grid (SolbeTec.GUI.Gadgets.Grid): a container whose children sit in cells ([column,
+// row]; a gadget added to the grid itself goes in the first empty cell, else the last); the row and column sizes are
+// kept (nothing is laid out headless).
 using System.Xml;
 using SolbeTec.Core.Utils;
 
@@ -28,8 +29,9 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
-        public Grid(int _columns, int _rows, string _name = null) : base(_name)
+        public Grid(int _columns, int _rows, string _styleName = null)
         {
+            StyleName = _styleName;
             GridColumnLayout = Enumerable.Repeat(new GridLayout(1, eGridLayoutMode.Star), _columns).ToArray();
             GridRowLayout = Enumerable.Repeat(new GridLayout(1, eGridLayoutMode.Star), _rows).ToArray();
         }
@@ -40,9 +42,10 @@ namespace SolbeTec.GUI.Gadgets
 
         public int NumColumns => GridColumnLayout.Length;
         public int NumRows => GridRowLayout.Length;
+        public GUIMeasurement RowSpacing { get; set; }
 
-        /// <summary>The gadget in the cell (row, column): an empty cell gadget is made for a cell that has none.</summary>
-        public GUIBase this[int _row, int _column]
+        /// <summary>The gadget in the cell (column, row): an empty cell gadget is made for a cell that has none.</summary>
+        public GUIBase this[int _column, int _row]
         {
             get => m_cells.FirstOrDefault(c => c.Value == (_column, _row)).Key ?? AddCell(_row, _column);
             set
@@ -74,8 +77,22 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>Adds the gadget in the cell (row, column).</summary>
         public void AddChildGadget(GUIBase _gadget, int _row, int _column)
         {
-            AddGadget(_gadget);
+            base.AddGadget(_gadget);
             m_cells[_gadget] = (_column, _row);
+        }
+
+        /// <summary>Adds the gadget in the first cell (row by row) that holds none, else in the last cell.</summary>
+        public override void AddGadget(GUIBase _gadget)
+        {
+            if (_gadget == null || NumColumns == 0 || NumRows == 0)
+            {
+                base.AddGadget(_gadget);
+                return;
+            }
+            var taken = m_cells.Where(c => c.Key != _gadget).Select(c => c.Value).ToHashSet();
+            var free = Enumerable.Range(0, NumRows).SelectMany(y => Enumerable.Range(0, NumColumns).Select(x => (x, y))).Where(c => !taken.Contains(c)).ToList();
+            var (column, row) = free.Count > 0 ? free[0] : (NumColumns - 1, NumRows - 1);
+            AddChildGadget(_gadget, row, column);
         }
 
         public override void RemoveGadget(GUIBase _gadget)

@@ -8,7 +8,6 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Caption { get; set; }
         public string LocalisationCaption { get; set; }
-        public Colour ContentColour { get; set; }
 
         public Label()
         {

@@ -1,5 +1,6 @@
-// Stands in for the GUI toolkit's list box (SolbeTec.GUI.Gadgets.ListBox): its items are gadgets (rows) and the
-// selected ones; Select picks one as the user's click does and raises OnGadgetSelected with the row and its index.
+// Stands in for the GUI toolkit's list box (SolbeTec.GUI.Gadgets.ListBox): its items are gadgets (rows), in order, and
+// the selected ones; selecting one (SelectListItem, Select, or a mouse press on the row as the user's click) raises
+// OnGadgetSelected with the row and its index.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
@@ -9,10 +10,10 @@ namespace SolbeTec.GUI.Gadgets
     public class ListBox : ScrollPanel
     {
         public List<GUIBase> Items { get; } = new List<GUIBase>();
-        public List<GUIBase> SelectedItems { get; } = new List<GUIBase>();
+        public List<GUIBase> GadgetSelections { get; } = new List<GUIBase>();
         public int ItemCount => Items.Count;
-        public int SelectedIndex => SelectedItems.Count > 0 ? Items.IndexOf(SelectedItems[0]) : -1;
-        public GUIBase SelectedItem => SelectedItems.FirstOrDefault();
+        public int SelectedIndex => GadgetSelections.Count > 0 ? Items.IndexOf(GadgetSelections[0]) : -1;
+        public GUIBase SelectedItem => GadgetSelections.FirstOrDefault();
         public string SearchString { get; set; }
         public Colour HighlightColour { get; set; }
         public ScrollBar[] ScrollBars { get; } = { new ScrollBar(eGUIDirection.Vertical), new ScrollBar(eGUIDirection.Horizontal) };
@@ -41,6 +42,18 @@ namespace SolbeTec.GUI.Gadgets
             else
                 Items.Insert(_index, _item);
             AddGadget(_item);
+            _item.OnMouseDown.DoEveryTime((_x, _y, _buttons) =>
+            {
+                if (Items.Contains(_item))
+                    SelectListItem(Items.IndexOf(_item));
+            });
+        }
+
+        public void RemoveListItem(GUIBase _item)
+        {
+            Items.Remove(_item);
+            GadgetSelections.Remove(_item);
+            RemoveGadget(_item);
         }
 
         public void RemoveAllListItems(bool _destroy)
@@ -53,7 +66,7 @@ namespace SolbeTec.GUI.Gadgets
                     RemoveGadget(item);
             }
             Items.Clear();
-            SelectedItems.Clear();
+            GadgetSelections.Clear();
         }
 
         /// <summary>Drops the handlers a row gadget had from an earlier list (rows are reused).</summary>
@@ -61,47 +74,40 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
-        /// <summary>Adds an item (a label with the member's name) for each member of the enum, in order.</summary>
-        public void AddEnumList(Type _enum)
-        {
-            foreach (var name in Enum.GetNames(_enum))
-                AddListItem(new Label(name));
-        }
-
         /// <summary>The index of the item gadget, or -1.</summary>
         public int GetListItemIndex(GUIBase _item) => Items.IndexOf(_item);
 
+        /// <summary>Selects the row at the index (none when out of range) and raises OnGadgetSelected.</summary>
         public void SelectListItem(int _index, bool _scrollTo = false)
         {
-            SelectedItems.Clear();
-            if (_index >= 0 && _index < Items.Count)
-                SelectedItems.Add(Items[_index]);
+            GadgetSelections.Clear();
+            var item = _index >= 0 && _index < Items.Count ? Items[_index] : null;
+            if (item != null)
+                GadgetSelections.Add(item);
+            OnGadgetSelected.Throw(item, item == null ? -1 : _index);
         }
 
         /// <summary>Selects the items whose text is one of the strings.</summary>
         public void SelectListItems(List<string> _texts)
         {
-            SelectedItems.Clear();
-            SelectedItems.AddRange(Items.Where(i => _texts.Contains(i.DisplayText)));
+            GadgetSelections.Clear();
+            GadgetSelections.AddRange(Items.Where(i => _texts.Contains(i.DisplayText)));
         }
 
         public void SelectSingleGadget(GUIBase _item)
         {
-            SelectedItems.Clear();
+            GadgetSelections.Clear();
             if (_item != null)
-                SelectedItems.Add(_item);
+                GadgetSelections.Add(_item);
         }
 
         public void SelectFirstItem(bool _raise = true) => Select(0, _raise);
 
-        /// <summary>The items selected.</summary>
-        public List<GUIBase> GadgetSelections => SelectedItems;
-
         /// <summary>Grows to show every item (kept, nothing is laid out).</summary>
         public bool AutoSizeHeight { get; set; }
 
-        /// <summary>Adds the enum's names as items (their tags are the names).</summary>
-        public void AddEnumList(Type _enum, object _a)
+        /// <summary>Adds an item (a label with the member's name, its tag the name) for each member of the enum, in order.</summary>
+        public void AddEnumList(Type _enum, object _a = null)
         {
             foreach (var name in Enum.GetNames(_enum))
                 AddListItem(new Label(name) { Caption = name, Tag = name });
@@ -120,14 +126,22 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>The text the selected item shows (null when none is selected).</summary>
         public string SelectedCaption() => SelectedItem?.DisplayText;
 
-        /// <summary>Selects the row at the index, as the user's click does.</summary>
+        /// <summary>Selects the first item whose Tag is one of the tags.</summary>
+        public void SelectByTag(IEnumerable<object> _tags)
+        {
+            var tags = _tags.ToList();
+            SelectListItem(Items.FindIndex(i => tags.Contains(i.Tag)));
+        }
+
+        /// <summary>Selects the row at the index, as the user's click does (raising OnGadgetSelected unless told not to).</summary>
         public void Select(int _index, bool _raise = true)
         {
             if (_index < 0 || _index >= Items.Count)
                 return;
-            SelectListItem(_index);
             if (_raise)
-                OnGadgetSelected.Throw(Items[_index], _index);
+                SelectListItem(_index);
+            else
+                SelectSingleGadget(Items[_index]);
         }
     }
 }

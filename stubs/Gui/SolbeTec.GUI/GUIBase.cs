@@ -29,6 +29,7 @@ namespace SolbeTec.GUI
         public string StyleName { get; set; }
         public GUIStyle Style { get; set; }
         public string ToolTip { get; set; }
+        public string[] ToolTipLocalisationArguments { get; set; }
         public object UserData { get; set; }
         /// <summary>Place and size; headless, they are only kept.</summary>
         public GUIMeasurement MaxHeight { get; set; } = GUIMeasurement.NativePixels(0);
@@ -100,6 +101,18 @@ namespace SolbeTec.GUI
         /// <summary>Set to hide and disable the gadget (as a layout's "disabled"); Disabled reads it.</summary>
         public bool RequestDisabled { get; set; }
         public bool Disabled => RequestDisabled || !Enabled;
+
+        /// <summary>Whether the user can act on the gadget: it and the gadgets above it are enabled and not greyed out.</summary>
+        public bool TakesInput
+        {
+            get
+            {
+                for (var g = this; g != null; g = g.Parent)
+                    if (!g.Enabled || g.Deactivated || g.RequestDisabled)
+                        return false;
+                return true;
+            }
+        }
         public bool Closed => Destroyed;
         public bool HasFocus => WindowManager.Instance.ActiveGadget == this;
 
@@ -294,17 +307,37 @@ namespace SolbeTec.GUI
 
         public void RemoveChildGadget(GUIBase _gadget) => RemoveGadget(_gadget);
 
+        /// <summary>The window the gadget is in (null when it is in none).</summary>
+        public Window GetParentWindow()
+        {
+            for (var g = Parent; g != null; g = g.Parent)
+                if (g is Window window)
+                    return window;
+            return null;
+        }
+
         public int GetGadgetCount() => Gadgets.Count;
 
-        /// <summary>The first gadget of the type named _name below this one (children first, then deeper).</summary>
-        public T FindGadget<T>(string _name, bool recursive = true) where T : class
+        /// <summary>
+        /// The first gadget of the type named _name below this one (children first, then deeper); ReportMissing tells
+        /// on the console when there is none.
+        /// </summary>
+        public T FindGadget<T>(string _name, bool recursive = true, bool ReportMissing = false) where T : class
+        {
+            var gadget = FindGadgetBelow<T>(_name, recursive);
+            if (gadget == null && ReportMissing)
+                Console.WriteLine($"Gadget {_name} ({typeof(T).Name}) not found in {LayoutID.Name}");
+            return gadget;
+        }
+
+        private T FindGadgetBelow<T>(string _name, bool _recursive) where T : class
         {
             foreach (var child in Gadgets)
                 if (child.LayoutID.Name == _name && child is T found)
                     return found;
-            if (recursive)
+            if (_recursive)
                 foreach (var child in Gadgets)
-                    if (child.FindGadget<T>(_name, true) is T found)
+                    if (child.FindGadgetBelow<T>(_name, true) is T found)
                         return found;
             return null;
         }

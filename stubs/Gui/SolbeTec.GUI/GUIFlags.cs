@@ -12,6 +12,7 @@ namespace SolbeTec.GUI
         MouseInputEnabled = 1 << 4,
         SENDS_MOUSE_MSGS = 1 << 5,
         ShowToolTip = 1 << 6,
+        TICKABLE = 1 << 7,
     }
 
     [Flags]
@@ -35,6 +36,7 @@ namespace SolbeTec.GUI
         LayoutRatios,
         Pad,
         Stretch,
+        SEPARATORS,
     }
 
     public enum eStackOrder
@@ -79,6 +81,7 @@ namespace SolbeTec.GUI
         CloseButton = 1 << 2,
         CloseOnFocusLost = 1 << 3,
         ModalWindow = 1 << 4,
+        CLOSE_BOX = 1 << 5,
     }
 
     [Flags]
@@ -93,6 +96,7 @@ namespace SolbeTec.GUI
         VScrollEnabled = 1 << 5,
         VScrollbar = 1 << 6,
         LockVertical = 1 << 7,
+        Vertical = 1 << 8,
     }
 
     [Flags]

@@ -123,7 +123,7 @@ namespace SolbeTec.GUI
         public void EnableIDEMenuBars(bool _enable) => IDEMenuBarsEnabled = _enable;
 
         /// <summary>Puts the gadgets of the layout in the gadget.</summary>
-        public void AddLayout(GUIBase _gadget, LayoutInstanceID _layout) => LayoutManager.AddLayout(_gadget, _layout);
+        public void AddLayout(GUIBase _gadget, LayoutID _layout) => LayoutManager.AddLayout(_gadget, _layout);
 
         /// <summary>The gadget under the mouse pointer.</summary>
         public GUIBase Hovered { get; private set; }
@@ -151,6 +151,7 @@ namespace SolbeTec.GUI
 
         public static void Frame()
         {
+            ms_mainThread = Environment.CurrentManagedThreadId;
             while (ms_later.TryDequeue(out var later))
                 later();
             var delta = ms_frameClock.Elapsed;
@@ -164,6 +165,18 @@ namespace SolbeTec.GUI
         }
 
         public static void DoLaterOnMainThread(Action _action) => ms_later.Enqueue(_action);
+
+        /// <summary>The thread the GUI runs on (the one that first ran a frame).</summary>
+        private static int ms_mainThread = -1;
+
+        /// <summary>Runs the action now on the GUI's thread; from another thread, at the next frame.</summary>
+        public static void DoNowIfOnMainThreadOrDefer(PostLayoutEvent _action)
+        {
+            if (Environment.CurrentManagedThreadId == ms_mainThread)
+                _action();
+            else
+                DoLaterOnMainThread(() => _action());
+        }
 
         public static WorkspaceArea GetCurrentWorkspaceArea() => ms_workspaceArea;
 

@@ -15,8 +15,8 @@ namespace SolbeTec
             Owner = _owner;
         }
 
-        public List<IGadget> CreateLayout(string _name) => WindowManager.CreateLayout(_name);
-        public void AddLayout(GUIBase _gadget, LayoutInstanceID _layout) => WindowManager.AddLayout(_gadget, _layout);
+        public List<IGadget> CreateLayout(string _name) => SolbeTec.GUI.Layout.LayoutManager.CreateLayout(_name);
+        public void AddLayout(GUIBase _gadget, LayoutID _layout) => WindowManager.AddLayout(_gadget, _layout);
         public void AddWindow(GUIBase _window, bool isModal = false, bool isPersistent = false, object closeButtonId = null) => WindowManager.AddWindow(_window, isModal, isPersistent, closeButtonId);
         public void RemoveWindow(GUIBase _window) => WindowManager.RemoveWindow(_window);
         public void LoginUser(bool _legacy) => WindowManager.LoginUser(_legacy);

@@ -2,16 +2,19 @@
 // same state changes and events a user's input raises in the GUI stand-in (stubs/Gui); nothing else.
 //   :open FILE            open a project file (the open project closes first, asking to save changes)
 //   :drop FILE...         drop files from the OS on the IDE
-//   :windows              list the open windows, newest last, with their gadgets (#id type name: text)
+//   :windows              list the open windows, newest last, with their gadgets (#id type name: text, and
+//                         "(disabled)" for a greyed-out or disabled one)
 //   :type GADGET TEXT     type text into a text box
 //   :tick GADGET          tick/untick a check box
 //   :select GADGET ITEM   pick an item of a combo box, or a list box's row (its number from 1, or a text it shows)
 //   :click GADGET         move the mouse onto a gadget and click it (a button's click, or a mouse press on any other):
 //                         the click lands on the first gadget from it upwards that takes mouse presses; a greyed-out
-//                         or hidden one takes none
+//                         or hidden one (or one in a greyed-out or disabled gadget) takes none
+//   :pick LIST TEXT       click the item of a list that shows the text (itself or a gadget in it)
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
 //   :close [WINDOW]       close the newest (or the named) window
 //   :languages            the languages read and their strings
+//   :wait SECONDS         wait while the IDE runs (its ticks and frames), e.g. for an install to finish
 // GADGET is a gadget's name (looked for in the windows, newest first), WINDOW/NAME, a #id of the
 // last :windows listing, or the text a gadget shows. :windows lists what is shown (no hidden panel).
 using Core.CoreOS.FileAPI;
@@ -19,6 +22,7 @@ using SolbeTec;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
+using SolbeTec.Plugins;
 
 namespace IdeHost;
 
@@ -43,20 +47,37 @@ public partial class Ide
                 ListWindows();
                 return true;
             case ":type":
-                Find<TextBox>(_args[0]).Type(string.Join(" ", _args.Skip(1)));
+                Usable(Find<TextBox>(_args[0]))?.Type(string.Join(" ", _args.Skip(1)));
                 return true;
             case ":tick":
-                Find<CheckBox>(_args[0]).Tick();
+                Usable(Find<CheckBox>(_args[0]))?.Tick();
                 return true;
             case ":select":
                 var item = string.Join(" ", _args.Skip(1));
                 if (Find<GUIBase>(_args[0]) is ListBox list)
-                    list.Select(int.TryParse(item, out var index) ? index - 1 : list.Items.FindIndex(row => RowText(row).Contains(item)));
+                    Usable(list)?.Select(int.TryParse(item, out var index) ? index - 1 : list.Items.FindIndex(row => RowText(row).Contains(item)));
                 else
-                    Find<ComboBox>(_args[0]).Select(item);
+                    Usable(Find<ComboBox>(_args[0]))?.Select(item);
+                return true;
+            case ":wait":
+                var until = DateTime.UtcNow.AddSeconds(double.Parse(_args[0], System.Globalization.CultureInfo.InvariantCulture));
+                while (DateTime.UtcNow < until)
+                {
+                    Command.execute("ide_tick");
+                    RunFrames();
+                }
                 return true;
             case ":click":
                 Click(Find<GUIBase>(string.Join(" ", _args)));
+                return true;
+            case ":pick":
+                var container = Find<GUIBase>(_args[0]);
+                var text = string.Join(" ", _args.Skip(1));
+                var picked = container.Gadgets.FirstOrDefault(g => g.DisplayText == text || g.Descendants().Any(d => d.DisplayText == text));
+                if (picked == null)
+                    m_out.WriteLine($"{_args[0]} shows no {text}");
+                else
+                    Click(picked);
                 return true;
             case ":answer":
                 Answer(string.Join(" ", _args));
@@ -85,7 +106,7 @@ public partial class Ide
             target = target.Parent;
         target ??= _gadget;
         IDE.WindowManager.MoveMouseTo(target);
-        if (!Shown(target) || target.Deactivated || !target.Enabled)
+        if (!Shown(target) || !target.TakesInput)
             m_out.WriteLine($"{target.LayoutID.Name} takes no input");
         else if (target is Button button)
         {
@@ -110,6 +131,15 @@ public partial class Ide
     private static string RowText(GUIBase _row) =>
         string.Join(" ", new[] { _row }.Concat(_row.Descendants()).Select(g => g.DisplayText).Where(t => t != null));
 
+    /// <summary>The gadget, when the user can act on it; a greyed-out one is reported and null returned.</summary>
+    private T? Usable<T>(T _gadget) where T : GUIBase
+    {
+        if (_gadget.TakesInput)
+            return _gadget;
+        m_out.WriteLine($"{_gadget.LayoutID.Name} takes no input");
+        return null;
+    }
+
     private void ListWindows()
     {
         m_listed.Clear();
@@ -128,7 +158,8 @@ public partial class Ide
     {
         m_listed.Add(_gadget);
         var text = _gadget.DisplayText;
-        m_out.WriteLine($"{new string(' ', 2 * _depth)}#{m_listed.Count} {_gadget.GetType().Name} {_gadget.LayoutID.Name}{(text == null ? "" : ": " + text.ReplaceLineEndings(" "))}");
+        var disabled = _gadget.Deactivated || _gadget.RequestDisabled ? " (disabled)" : "";
+        m_out.WriteLine($"{new string(' ', 2 * _depth)}#{m_listed.Count} {_gadget.GetType().Name} {_gadget.LayoutID.Name}{(text == null ? "" : ": " + text.ReplaceLineEndings(" "))}{disabled}");
     }
 
     private static int Depth(GUIBase _gadget, GUIBase _window)

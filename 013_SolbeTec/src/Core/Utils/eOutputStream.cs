@@ -2,7 +2,10 @@ using System;
 
 namespace SolbeTec.Core.Utils
 {
-    /// <summary>The IDE console's streams (what an output window shows is a set of them).</summary>
+    /// <summary>
+    /// The IDE console's streams (what an output window shows is a set of them). A write goes to one or more
+    /// streams; each output panel and parser keeps the writes whose stream shares a bit with the ones it takes.
+    /// </summary>
     [Flags]
     public enum eOutputStream
     {
@@ -17,6 +20,10 @@ namespace SolbeTec.Core.Utils
         YYC_SOURCE_CONTROL = 1 << 7,
         Build = 1 << 8,
         Debug = 1 << 9,
+        SysInfo = 1 << 10,
+        Debugger = 1 << 11,
+        /// <summary>A tool's ordinary output: shown as information and read by the error parsers.</summary>
+        Normal = Information | Error,
         All = ~0,
     }
 

@@ -103,7 +103,10 @@ namespace SolbeTec.Core.Utils.Preferences
 		private static readonly List<Type> ms_classes = new List<Type>();
 		private static List<string> ms_pendingChanges;
 
-		/// <summary>Records a settings class (the settings pages list its preferences).</summary>
+		/// <summary>
+		/// Records a settings class (the settings pages list its preferences) and declares its preferences: each property
+		/// with a Prefs attribute is a preference under the attribute's name, whose default is the value a new instance holds.
+		/// </summary>
 		public static void Register(Type _type)
 		{
 			if (!ms_classes.Contains(_type))
