@@ -240,7 +240,7 @@ namespace SolbeTec.Plugins.ErrorParsing
             foreach (var shortcut in shortcuts)
             {
                 if (!KeyboardShortcutManager.UnregisterShortcut(shortcut))
-                    Log.WriteLine(eLog.error, @"Error removing shortcut from CompileErrorsModule");
+                    Log.WriteLine(eLog.Error, @"Error removing shortcut from CompileErrorsModule");
             }
         }
 
@@ -363,7 +363,7 @@ namespace SolbeTec.Plugins.ErrorParsing
 
         public static void Write(eOutputType _WriteType, eOutputStream _stream, Guid _key, object _obj)
         {
-            if ((_stream & eOutputStream.ErrorStream) == 0)
+            if ((_stream & eOutputStream.Error) == 0)
                 return;
 
             if (!CompileErrorCheckingActive)
@@ -614,7 +614,7 @@ namespace SolbeTec.Plugins.ErrorParsing
             if (spriteResource == null)
             {
                 StudioConsole.WriteLine("Sprite {0} with spine error doesn't exist in project", assetNameStr);
-                Log.WriteLine(eLog.warning, "Sprite {0} with spine error doesn't exist in project", assetNameStr);
+                Log.WriteLine(eLog.Default, "Sprite {0} with spine error doesn't exist in project", assetNameStr);
             }
             else
             {
@@ -646,7 +646,7 @@ namespace SolbeTec.Plugins.ErrorParsing
             if (sequenceResource == null)
             {
                 StudioConsole.WriteLine("Sequence error cannot find the sequence in project", assetNameStr);
-                Log.WriteLine(eLog.warning, "Sequence error cannot find the sequence in project", assetNameStr);
+                Log.WriteLine(eLog.Default, "Sequence error cannot find the sequence in project", assetNameStr);
             }
             else
             {
@@ -982,7 +982,7 @@ namespace SolbeTec.Plugins.ErrorParsing
         {
             if (action == null)
             {
-                Log.WriteLine(eLog.error, $"Error registering shortcut '{hotkeyName}' in {nameof(CompileErrorsModule)} - Action is required");
+                Log.WriteLine(eLog.Error, $"Error registering shortcut '{hotkeyName}' in {nameof(CompileErrorsModule)} - Action is required");
                 return null;
             }
 

@@ -40,7 +40,7 @@ namespace SolbeTec.Plugins.ErrorParsing
         /// </summary>
         private class OutputWindowSettings
         {
-            [Prefs(TextSettingsPref, "Default Output Window Text Style", "SyntaxErrorsTextSettings", ePrefType.TextStyle, new object[] { false })]
+            [Prefs(TextSettingsPref, "Default Output Window Text Style", "SyntaxErrorsTextSettings", ePrefType.text_style, new object[] { false })]
             public TextStyle TextSettings { get; set; }
 
             public OutputWindowSettings()
@@ -307,7 +307,7 @@ namespace SolbeTec.Plugins.ErrorParsing
             {
                 if (!KeyboardShortcutManager.UnregisterShortcut(shortcut))
                 {
-                    Log.WriteLine(eLog.ERROR, "Error removing shortcut from SyntaxErrorsModule");
+                    Log.WriteLine(eLog.Error, "Error removing shortcut from SyntaxErrorsModule");
                 }
             }
         }
@@ -514,7 +514,7 @@ namespace SolbeTec.Plugins.ErrorParsing
             {
                 // Failures are logged and swallowed, so one bad report does not break the caller's
                 // error loop.
-                Log.WriteLine(eLog.ERROR, "ParserError exception:{0}", ex.Message);
+                Log.WriteLine(eLog.Error, "ParserError exception:{0}", ex.Message);
             }
         }
 
@@ -709,7 +709,7 @@ namespace SolbeTec.Plugins.ErrorParsing
         {
             if (action == null)
             {
-                Log.WriteLine(eLog.ERROR, $"Error registering shortcut '{hotkeyName}' in {nameof(SyntaxErrorsModule)} - Action is required");
+                Log.WriteLine(eLog.Error, $"Error registering shortcut '{hotkeyName}' in {nameof(SyntaxErrorsModule)} - Action is required");
                 return null;
             }
 

@@ -1,7 +1,6 @@
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.GUI.Gadgets.Settings.OperaGxSync;
-using SolbeTec.GUI.Windows;
 using SolbeTec.Inspector;
 namespace SolbeTec.Resources;
 public class GMOperaGXOptionsAdapter : GMOptionsAdapter
@@ -176,7 +175,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     }
     [
         Inspectable( "option_operagx_display_cursor", "Inspector_Tooltip_option_operagx_display_cursor" ),
-        Prefs( "game.OperaGX.Graphics.Options.display_cursor", Display = "Display the cursor", Alias = "ggs_display_cursor")
+        Prefs( "game.OperaGX.Graphics.Options.display_cursor", description = "Display the cursor", localised_description = "ggs_display_cursor")
     ]
     public bool option_operagx_display_cursor
     {
@@ -187,7 +186,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     }
     [
         Inspectable( "option_operagx_interpolate_pixels", "Inspector_Tooltip_option_operagx_interpolate_pixels" ),
-        Prefs( "game.OperaGX.Graphics.Options.interpolate_pixels", Display = "Interpolate colours between pixels", Alias = "ggs_interpolate_pixels")
+        Prefs( "game.OperaGX.Graphics.Options.interpolate_pixels", description = "Interpolate colours between pixels", localised_description = "ggs_interpolate_pixels")
     ]
     public bool option_operagx_interpolate_pixels
     {
@@ -197,7 +196,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
 
     [
         Inspectable( "option_operagx_transparent_background", "Inspector_Tooltip_option_operagx_transparent_background" ),
-        Prefs( "game.OperaGX.Graphics.Options.transparent_background", Display = "Transparent background", Alias = "ggs_transparent_background")
+        Prefs( "game.OperaGX.Graphics.Options.transparent_background", description = "Transparent background", localised_description = "ggs_transparent_background")
     ]
     public bool option_operagx_transparent_background
     {
@@ -210,7 +209,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// </summary>
     [
         Inspectable( "option_operagx_scale", "Inspector_Tooltip_option_operagx_scale" ),
-        Prefs( "game.OperaGX.Graphics.Options.scale", Display = "Scaling", Alias = "ggs_scaling", Kind = ePrefType.ENUM, Choices = new object[] { "ggs_graphics_scale_keepaspectratio", "ggs_graphics_scale_fullscale" } ),
+        Prefs( "game.OperaGX.Graphics.Options.scale", description = "Scaling", localised_description = "ggs_scaling", GadgetType = ePrefType.Enum, parameters = new object[] { "ggs_graphics_scale_keepaspectratio", "ggs_graphics_scale_fullscale" } ),
     ]
     public int option_operagx_scale
     {
@@ -223,7 +222,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// </summary>
     [
         Inspectable( "option_operagx_texture_page", "Inspector_Tooltip_option_operagx_texture_page" ),
-        Prefs( "game.OperaGX.Graphics.Options.texture_page", Display = "Texture Page Size", Alias = "ggs_texturepage_size", Kind = ePrefType.TEXTUREPAGE, Choices = new object[] { "operagx", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192", "16384x16384" } )
+        Prefs( "game.OperaGX.Graphics.Options.texture_page", description = "Texture Page Size", localised_description = "ggs_texturepage_size", GadgetType = ePrefType.texture_page_gadget, parameters = new object[] { "operagx", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192", "16384x16384" } )
     ]
     public string option_operagx_texture_page
     {
@@ -235,7 +234,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// the attribute has a member to attach to.
     /// </summary>
     [Inspectable( "sso_update_data_from_gxc", "Inspector_Tooltip_sso_update_data_from_gxc" )]
-    [Prefs("game.OperaGX.Game.sso_update_data_from_gxc", Display = "Game Name", Alias = "sso_update_data_from_gxc",Kind = ePrefType.BUTTON)]
+    [Prefs("game.OperaGX.Game.sso_update_data_from_gxc", description = "Game Name", localised_description = "sso_update_data_from_gxc",GadgetType = ePrefType.button)]
     public string sso_update_data_from_gxc { get; set; }
     /// <summary>
     /// Macros are expanded before storing, so the text the inspector shows after editing is the
@@ -243,7 +242,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// </summary>
     [
         Inspectable( "option_operagx_game_name", "Inspector_Tooltip_option_operagx_game_name"),
-        Prefs( "game.OperaGX.Game.Product Information.game_name", Display = "Game Name", Alias = "ggs_game_name", Kind = ePrefType.STRING)
+        Prefs( "game.OperaGX.Game.Product Information.game_name", description = "Game Name", localised_description = "ggs_game_name", GadgetType = ePrefType.text_string)
     ]
     public string option_operagx_game_name
     {
@@ -256,7 +255,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// </summary>
     [
         Inspectable( "option_operagx_valid_characters_tip", "Inspector_Tooltip_option_operagx_game_name"),
-        Prefs( "game.OperaGX.Game.Product Information.valid_characters_tip", Display = "Game Name", Alias = "ggs_valid_characters_tip", Kind = ePrefType.LABELONLY)
+        Prefs( "game.OperaGX.Game.Product Information.valid_characters_tip", description = "Game Name", localised_description = "ggs_valid_characters_tip", GadgetType = ePrefType.label)
     ]
     public string valid_characters_tip { get; set; }
     /// <summary>
@@ -265,7 +264,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// </summary>
     [
         Inspectable( "option_operagx_version", "Inspector_Tooltip_option_operagx_version" ),
-        Prefs( "game.OperaGX.Game.Product Information.version", Display = "ggs_version", Alias = "", Kind = ePrefType.VERSIONFIELD, ChoiceCount = 4 )
+        Prefs( "game.OperaGX.Game.Product Information.version", description = "ggs_version", localised_description = "", GadgetType = ePrefType.text_string, ChoiceCount = 4 )
     ]
     public BuildVersion option_operagx_version
     {
@@ -278,7 +277,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// </summary>
     [
         Inspectable( "option_operagx_nextversion"),
-        Prefs( "game.OperaGX.Game.Product Information.nextversion", Display = "ggs_version_new", Alias = "", Kind = ePrefType.VERSIONFIELD, ChoiceCount = 4 )
+        Prefs( "game.OperaGX.Game.Product Information.nextversion", description = "ggs_version_new", localised_description = "", GadgetType = ePrefType.text_string, ChoiceCount = 4 )
     ]
     public BuildVersion option_operagx_next_version
     {
@@ -291,7 +290,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// </summary>
     [
         Inspectable( "option_operagx_project_id"),
-        Prefs( "game.OperaGX.Game.project_id", Display = "GXC GUID", Alias = "ggs_gxc_guid",Kind = ePrefType.BUILDPICKLIST, Choices=new object [] {typeof(OperaGxGamesInformationManager)})
+        Prefs( "game.OperaGX.Game.project_id", description = "GXC GUID", localised_description = "ggs_gxc_guid",GadgetType = ePrefType.sso_id_name_dropdown_list, parameters = new object [] {typeof(OperaGxGamesInformationManager)})
     ]
     public string option_operagx_guid
     {
@@ -304,7 +303,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// </summary>
     [
         Inspectable( "option_ios_podfile_lock", "Inspector_Tooltip_option_podfile"),
-        Prefs( "game.OperaGX.Game.Product Information.podfile_lock", Display = "Podfile.lock", Alias = "", Kind = ePrefType.PODFILE , Choices=new object []{"ios"})
+        Prefs( "game.OperaGX.Game.Product Information.podfile_lock", description = "Podfile.lock", localised_description = "", GadgetType = ePrefType.podfile , parameters = new object []{"ios"})
     ]
     public string option_sso_login 
     { get
@@ -319,7 +318,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// </summary>
     [
         Inspectable( "option_operagx_team_name", "Inspector_Tooltip_option_operagx_texture_page"),
-        Prefs( "game.OperaGX.Game.Product Information.team_name", Display = "Team name", Alias = "ggs_team_name",Kind = ePrefType.PICKLIST )
+        Prefs( "game.OperaGX.Game.Product Information.team_name", description = "Team name", localised_description = "ggs_team_name",GadgetType = ePrefType.text_string )
     ]
     public string option_operagx_team_name
     {
@@ -332,7 +331,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// </summary>
     [
         Inspectable( "option_operagx_team_id", "Inspector_Tooltip_option_operagx_texture_page"),
-        Prefs( "game.OperaGX.Game.Product Information.team_id", Display = "Team ID", Alias = "ggs_gxc_group",Kind = ePrefType.BUILDPICKLIST, Choices=new object [] {typeof(OperaGxGameGroupsInformationManager)})
+        Prefs( "game.OperaGX.Game.Product Information.team_id", description = "Team ID", localised_description = "ggs_gxc_group",GadgetType = ePrefType.sso_id_name_dropdown_list, parameters = new object [] {typeof(OperaGxGameGroupsInformationManager)})
     ]
     public string option_operagx_team_id
     {
@@ -341,7 +340,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     }
     [
         Inspectable( "option_operagx_team_tip", "Inspector_Tooltip_option_operagx_team_tip"),
-        Prefs( "game.OperaGX.Game.Product Information.team_tip", Display="Team ID tip",Alias="option_operagx_team_tip", Kind = ePrefType.LABELONLY )
+        Prefs( "game.OperaGX.Game.Product Information.team_tip", description = "Team ID tip",localised_description = "option_operagx_team_tip", GadgetType = ePrefType.label )
     ]
     public string option_operagx_team_tip { get; set; }
     /// <summary>
@@ -350,7 +349,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// </summary>
     [
         Inspectable( "option_operagx_editUrl", "Inspector_Tooltip_option_operagx_texture_page"),
-        Prefs( "game.OperaGX.Game.Product Information.editUrl", Display = "Edit Url", Alias = "operagx_view_on_web",Kind = ePrefType.STRING_LINK, Choices=new object []{"option_operagx_editUrl"} ),
+        Prefs( "game.OperaGX.Game.Product Information.editUrl", description = "Edit Url", localised_description = "operagx_view_on_web",GadgetType = ePrefType.weblink, parameters = new object []{"option_operagx_editUrl"} ),
     ]
     public string option_operagx_editUrl
     {
@@ -359,7 +358,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     } 
     [
         Inspectable( "option_operagx_internalShareUrl", "Inspector_Tooltip_option_operagx_texture_page"),
-        Prefs( "game.OperaGX.Game.Product Information.internalShareUrl", Display = "Internal Share Url", Alias = "ggs_internal_share_url",Kind = ePrefType.STRING_LINK, Choices=new object []{"option_operagx_internalShareUrl"} ),
+        Prefs( "game.OperaGX.Game.Product Information.internalShareUrl", description = "Internal Share Url", localised_description = "ggs_internal_share_url",GadgetType = ePrefType.weblink, parameters = new object []{"option_operagx_internalShareUrl"} ),
     ]
     public string option_operagx_internalShareUrl
     {
@@ -368,7 +367,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     } 
     [
         Inspectable( "option_operagx_publicShareUrl", "Inspector_Tooltip_option_operagx_texture_page"),
-        Prefs( "game.OperaGX.Game.Product Information.publicShareUrl", Display = "Public Share Url", Alias = "ggs_public_share_url",Kind = ePrefType.STRING_LINK, Choices=new object []{"option_operagx_publicShareUrl"} ),
+        Prefs( "game.OperaGX.Game.Product Information.publicShareUrl", description = "Public Share Url", localised_description = "ggs_public_share_url",GadgetType = ePrefType.weblink, parameters = new object []{"option_operagx_publicShareUrl"} ),
     ]
     public string option_operagx_publicShareUrl
     {
@@ -379,20 +378,20 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// The mod-section properties carry Prefs only, with no Inspectable attribute, unlike their
     /// game counterparts.
     /// </summary>
-    [Prefs("game.OperaGX.Mod.sso_update_data_from_gxc", Display = "Game Name", Alias = "sso_update_data_from_gxc",Kind = ePrefType.BUTTON)]
+    [Prefs("game.OperaGX.Mod.sso_update_data_from_gxc", description = "Game Name", localised_description = "sso_update_data_from_gxc",GadgetType = ePrefType.button)]
     public string mod_sso_update_data_from_gxc { get; set; }
     /// <summary>
     /// Expand-on-read and expand-on-write, the same as the game name, but stored in the mod name
     /// field.
     /// </summary>
-    [ Prefs( "game.OperaGX.Mod.Product Information.game_name", Display = "Game Name", Alias = "ggs_mod_name", Kind = ePrefType.STRING)]
+    [ Prefs( "game.OperaGX.Mod.Product Information.game_name", description = "Game Name", localised_description = "ggs_mod_name", GadgetType = ePrefType.text_string)]
     public string option_operagx_mod_game_name
         {
         get => MacroExpansion.Expand( (Resource as GMOperaGXOptions)!.option_operagx_mod_game_name );
         set => ( Resource as GMOperaGXOptions )!.option_operagx_mod_game_name = MacroExpansion.Expand(value.ToString());
     }
     [
-        Prefs( "game.OperaGX.Mod.Product Information.valid_characters_tip", Display = "Game Name", Alias = "ggs_valid_characters_tip", Kind = ePrefType.LABELONLY)
+        Prefs( "game.OperaGX.Mod.Product Information.valid_characters_tip", description = "Game Name", localised_description = "ggs_valid_characters_tip", GadgetType = ePrefType.label)
     ]
     public string mod_valid_characters_tip { get; set; }
 
@@ -400,7 +399,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// Three components here, against four on the game side. ChoiceCount must match the 3 in the
     /// getter.
     /// </summary>
-    [Prefs( "game.OperaGX.Mod.Product Information.version", Display = "ggs_version", Alias = "", Kind = ePrefType.VERSIONFIELD, ChoiceCount = 3 )
+    [Prefs( "game.OperaGX.Mod.Product Information.version", description = "ggs_version", localised_description = "", GadgetType = ePrefType.text_string, ChoiceCount = 3 )
     ]
     public BuildVersion option_operagx_mod_version
     {
@@ -408,7 +407,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
         set => ( Resource as GMOperaGXOptions )!.option_operagx_mod_version = value.ToString();
     }
     [
-        Prefs( "game.OperaGX.Mod.Product Information.nextversion", Display = "ggs_version_new", Alias = "", Kind = ePrefType.VERSIONFIELD, ChoiceCount = 3 )
+        Prefs( "game.OperaGX.Mod.Product Information.nextversion", description = "ggs_version_new", localised_description = "", GadgetType = ePrefType.text_string, ChoiceCount = 3 )
     ]
     public BuildVersion option_operagx_mod_next_version
     {
@@ -419,7 +418,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// Mod projects are listed by the mod information manager, kept apart from the game list.
     /// </summary>
     [
-        Prefs( "game.OperaGX.Mod.project_id", Display = "GXC GUID", Alias = "ggs_gxc_mod_guid",Kind = ePrefType.BUILDPICKLIST, Choices=new object [] {typeof(OperaGxModsInformationManager)})
+        Prefs( "game.OperaGX.Mod.project_id", description = "GXC GUID", localised_description = "ggs_gxc_mod_guid",GadgetType = ePrefType.sso_id_name_dropdown_list, parameters = new object [] {typeof(OperaGxModsInformationManager)})
     ]
     public string option_operagx_mod_guid
     {
@@ -430,7 +429,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// Same inert row as the game-side login entry: it always reads empty and ignores writes.
     /// </summary>
     [
-        Prefs( "game.OperaGX.Mod.Product Information.podfile_lock", Display = "Podfile.lock", Alias = "", Kind = ePrefType.PODFILE , Choices=new object []{"ios"})
+        Prefs( "game.OperaGX.Mod.Product Information.podfile_lock", description = "Podfile.lock", localised_description = "", GadgetType = ePrefType.podfile , parameters = new object []{"ios"})
     ]
     public string option_mod_sso_login 
     { get
@@ -441,7 +440,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
         }
     }
     [
-        Prefs( "game.OperaGX.Mod.Product Information.team_name", Display = "Team name", Alias = "ggs_team_name",Kind = ePrefType.PICKLIST )
+        Prefs( "game.OperaGX.Mod.Product Information.team_name", description = "Team name", localised_description = "ggs_team_name",GadgetType = ePrefType.text_string )
     ]
     public string option_operagx_mod_team_name
     {
@@ -452,7 +451,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
     /// Mod teams come from their own group manager and alias, not from the game ones.
     /// </summary>
     [
-        Prefs( "game.OperaGX.Mod.Product Information.team_id", Display = "Team ID", Alias = "ggs_gxc_mod_group",Kind = ePrefType.BUILDPICKLIST, Choices=new object [] {typeof(OperaGxModGroupsInformationManager)})
+        Prefs( "game.OperaGX.Mod.Product Information.team_id", description = "Team ID", localised_description = "ggs_gxc_mod_group",GadgetType = ePrefType.sso_id_name_dropdown_list, parameters = new object [] {typeof(OperaGxModGroupsInformationManager)})
     ]
     public string option_operagx_mod_team_id
     {
@@ -460,14 +459,14 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
         set => (Resource as GMOperaGXOptions)!.option_operagx_mod_team_id = value;
     }
     [
-        Prefs( "game.OperaGX.Mod.Product Information.team_tip", Display="Team ID tip",Alias="option_operagx_mod_team_tip", Kind = ePrefType.LABELONLY )
+        Prefs( "game.OperaGX.Mod.Product Information.team_tip", description = "Team ID tip",localised_description = "option_operagx_mod_team_tip", GadgetType = ePrefType.label )
     ]
     public string option_operagx_mod_team_tip { get; set; }
     /// <summary>
     /// Choices must name this exact property for the link row to resolve.
     /// </summary>
     [
-        Prefs( "game.OperaGX.Mod.Product Information.editUrl", Display = "Edit Url", Alias = "operagx_view_on_web_mod",Kind = ePrefType.STRING_LINK, Choices=new object []{"option_operagx_mod_editUrl"} ),
+        Prefs( "game.OperaGX.Mod.Product Information.editUrl", description = "Edit Url", localised_description = "operagx_view_on_web_mod",GadgetType = ePrefType.weblink, parameters = new object []{"option_operagx_mod_editUrl"} ),
     ]
     public string option_operagx_mod_editUrl
     {
@@ -475,7 +474,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
         set => (Resource as GMOperaGXOptions)!.option_operagx_mod_editUrl = value;
     } 
     [
-        Prefs( "game.OperaGX.Mod.Product Information.internalShareUrl", Display = "Internal Share Url", Alias = "ggs_internal_share_url",Kind = ePrefType.STRING_LINK, Choices=new object []{"option_operagx_mod_internalShareUrl"} ),
+        Prefs( "game.OperaGX.Mod.Product Information.internalShareUrl", description = "Internal Share Url", localised_description = "ggs_internal_share_url",GadgetType = ePrefType.weblink, parameters = new object []{"option_operagx_mod_internalShareUrl"} ),
     ]
     public string option_operagx_mod_internalShareUrl
     {
@@ -483,7 +482,7 @@ public class GMOperaGXOptionsAdapter : GMOptionsAdapter
         set => (Resource as GMOperaGXOptions)!.option_operagx_mod_internalShareUrl = value;
     } 
     [
-        Prefs( "game.OperaGX.Mod.Product Information.publicShareUrl", Display = "Public Share Url", Alias = "ggs_public_share_url",Kind = ePrefType.STRING_LINK, Choices=new object []{"option_operagx_mod_publicShareUrl"} ),
+        Prefs( "game.OperaGX.Mod.Product Information.publicShareUrl", description = "Public Share Url", localised_description = "ggs_public_share_url",GadgetType = ePrefType.weblink, parameters = new object []{"option_operagx_mod_publicShareUrl"} ),
     ]
     public string option_operagx_mod_publicShareUrl
     {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.GUI;
-using SolbeTec.GUI.Property_Windows;
 
 namespace SolbeTec.Resources
 {

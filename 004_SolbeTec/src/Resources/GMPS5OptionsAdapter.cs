@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
-using SolbeTec.FastResource;
 using SolbeTec.Inspector;
 using SolbeTec.Utils;
 using System;
@@ -21,14 +20,14 @@ namespace SolbeTec.Resources
 		/// the cast null, and the get or set throws NullReferenceException.
 		/// </summary>
 		[Inspectable("option_ps5_passcode", "Inspector_Tooltip_option_ps5_passcode", 16, IsLocalised = false)]
-		[Prefs("game.PlayStation 5.General.Product Information.passcode", int.MaxValue, "Passcode", "ggs_passcode", ePrefType.String)]
+		[Prefs("game.PlayStation 5.General.Product Information.passcode", int.MaxValue, "Passcode", "ggs_passcode", ePrefType.text_string)]
 		public string option_ps5_passcode { get { return (Resource as GMPS5Options).option_ps5_passcode; } set { (Resource as GMPS5Options).option_ps5_passcode = value; } }
 
         /// <summary>
         /// Its Prefs entry also carries a tooltip, given as a "tooltip:" key string.
         /// </summary>
         [Inspectable("option_ps5_sharedbinarysubconfigs", "Inspector_Tooltip_option_ps5_sharedbinarysubconfigs", 29, IsLocalised = false)]
-        [Prefs("game.PlayStation 5.General.Product Information.sharedbinarysubconfigs", int.MaxValue, "SharedBinary SubConfigs", "ggs_ps5_shared_binary", ePrefType.String, "tooltip:ggs_ps5_shared_binary_tooltip")]
+        [Prefs("game.PlayStation 5.General.Product Information.sharedbinarysubconfigs", int.MaxValue, "SharedBinary SubConfigs", "ggs_ps5_shared_binary", ePrefType.text_string, "tooltip:ggs_ps5_shared_binary_tooltip")]
 		public string option_ps5_sharedbinarysubconfigs { get { return (Resource as GMPS5Options).option_ps5_sharedbinarysubconfigs; } set { (Resource as GMPS5Options).option_ps5_sharedbinarysubconfigs = value; } }
 
         /// <summary>
@@ -36,7 +35,7 @@ namespace SolbeTec.Resources
         /// It uses the ps5_table editor type while still being stored as a single string.
         /// </summary>
         [Inspectable("option_ps5_paramsfo", "Inspector_Tooltip_option_ps5_paramsfo", 40, IsLocalised = false)]
-        [Prefs("game.PlayStation 5.General.Product Information.param_json", int.MaxValue, "PARAM.JSON", "", ePrefType.ps5_table)]
+        [Prefs("game.PlayStation 5.General.Product Information.param_json", int.MaxValue, "PARAM.JSON", "", ePrefType.ps5_param_json)]
 		public string option_ps5_paramsfo { get { return (Resource as GMPS5Options).option_ps5_paramsfo; } set { (Resource as GMPS5Options).option_ps5_paramsfo = value; } }
 
         /// <summary>
@@ -45,18 +44,18 @@ namespace SolbeTec.Resources
         /// target.
         /// </summary>
         [Inspectable("option_ps5_trophy_screen", "Inspector_Tooltip_option_ps5_trophy_screen", 87, IsLocalised = false)]
-        [Prefs("game.PlayStation 5.Images.trophy_screen", int.MaxValue, "Trophy Screen", "ggs_trophy_screen", ePrefType.NewImage, 3840, 2160, "sce_sys\\pic0.png", "", false)]
+        [Prefs("game.PlayStation 5.Images.trophy_screen", int.MaxValue, "Trophy Screen", "ggs_trophy_screen", ePrefType.image_path, 3840, 2160, "sce_sys\\pic0.png", "", false)]
 		public string option_ps5_trophy_screen { get { return (Resource as GMPS5Options).option_ps5_trophy_screen; } set { (Resource as GMPS5Options).option_ps5_trophy_screen = value; } }
 
         [Inspectable("option_ps5_splash_screen", "Inspector_Tooltip_option_ps5_splash_screen", 97, IsLocalised = false)]
-        [Prefs("game.PlayStation 5.Images.splash_screen", int.MaxValue, "Splash Screen", "ggs_splash_screen", ePrefType.NewImage, 3840, 2160, "sce_sys\\pic1.png", "", false)]
+        [Prefs("game.PlayStation 5.Images.splash_screen", int.MaxValue, "Splash Screen", "ggs_splash_screen", ePrefType.image_path, 3840, 2160, "sce_sys\\pic1.png", "", false)]
 		public string option_ps5_splash_screen { get { return (Resource as GMPS5Options).option_ps5_splash_screen; } set { (Resource as GMPS5Options).option_ps5_splash_screen = value; } }
 
         /// <summary>
         /// This is the only image here whose trailing bool is true. The other screens pass false.
         /// </summary>
         [Inspectable("option_ps5_foreground_screen", "Inspector_Tooltip_option_ps5_foreground_screen", 105, IsLocalised = false)]
-        [Prefs("game.PlayStation 5.Images.foreground_screen", int.MaxValue, "Foreground Screen", "ggs_foreground_screen", ePrefType.NewImage, 3840, 2160, "sce_sys\\pic2.png", "", true)]
+        [Prefs("game.PlayStation 5.Images.foreground_screen", int.MaxValue, "Foreground Screen", "ggs_foreground_screen", ePrefType.image_path, 3840, 2160, "sce_sys\\pic2.png", "", true)]
 		public string option_ps5_foreground_screen { get { return (Resource as GMPS5Options).option_ps5_foreground_screen; } set { (Resource as GMPS5Options).option_ps5_foreground_screen = value; } }
 
         /// <summary>
@@ -65,15 +64,15 @@ namespace SolbeTec.Resources
         /// expects.
         /// </summary>
         [Inspectable("option_ps5_save_data_icon", "Inspector_Tooltip_option_ps5_save_data_icon", 117, IsLocalised = false)]
-        [Prefs("game.PlayStation 5.Images.save_data_icon", int.MaxValue, "Save Data Icon", "ggs_save_data_icon_ps5", ePrefType.NewImage, -1, -1, "sce_sys\\save_data.png", "", false, "icon", ImageFormat.RGBA8888, true, 776, 436)]
+        [Prefs("game.PlayStation 5.Images.save_data_icon", int.MaxValue, "Save Data Icon", "ggs_save_data_icon_ps5", ePrefType.image_path, -1, -1, "sce_sys\\save_data.png", "", false, "icon", ImageFormat.RGBA8888, true, 776, 436)]
         public string option_ps5_save_data_icon { get { return (Resource as GMPS5Options).option_ps5_save_data_icon; } set { (Resource as GMPS5Options).option_ps5_save_data_icon = value; } }
 
         [Inspectable("option_ps5_interpolate_pixels", "Inspector_Tooltip_option_ps5_interpolate_pixels", 130, IsLocalised = false)]
-        [Prefs("game.PlayStation 5.Graphics.Options.interpolate_pixels", int.MaxValue, "Interpolate colours between pixels", "ggs_interpolate_pixels", ePrefType.Bool)]
+        [Prefs("game.PlayStation 5.Graphics.Options.interpolate_pixels", int.MaxValue, "Interpolate colours between pixels", "ggs_interpolate_pixels", ePrefType.boolean)]
 		public bool option_ps5_interpolate_pixels { get { return (Resource as GMPS5Options).option_ps5_interpolate_pixels; } set { (Resource as GMPS5Options).option_ps5_interpolate_pixels = value; } }
 
         [Inspectable("option_ps5_display_cursor", "Inspector_Tooltip_option_ps5_display_cursor", 141, IsLocalised = false)]
-        [Prefs("game.PlayStation 5.Graphics.Options.display_cursor", int.MaxValue, "Display Cursor when Touchpad active", "ggs_display_cursor_when_touchpad_active", ePrefType.Bool)]
+        [Prefs("game.PlayStation 5.Graphics.Options.display_cursor", int.MaxValue, "Display Cursor when Touchpad active", "ggs_display_cursor_when_touchpad_active", ePrefType.boolean)]
 		public bool option_ps5_display_cursor { get { return (Resource as GMPS5Options).option_ps5_display_cursor; } set { (Resource as GMPS5Options).option_ps5_display_cursor = value; } }
 
         /// <summary>
@@ -81,7 +80,7 @@ namespace SolbeTec.Resources
         /// Reordering them changes the meaning of saved projects.
         /// </summary>
         [Inspectable("option_ps5_scale", "Inspector_Tooltip_option_ps5_scale", 152, IsLocalised = false)]
-        [Prefs("game.PlayStation 5.Graphics.Options.scale", int.MaxValue, "Scaling", "ggs_scaling", ePrefType.List, "ggs_graphics_scale_keepaspectratio", "ggs_graphics_scale_fullscale")]
+        [Prefs("game.PlayStation 5.Graphics.Options.scale", int.MaxValue, "Scaling", "ggs_scaling", ePrefType.Enum, "ggs_graphics_scale_keepaspectratio", "ggs_graphics_scale_fullscale")]
 		public int option_ps5_scale { get { return (Resource as GMPS5Options).option_ps5_scale; } set { (Resource as GMPS5Options).option_ps5_scale = value; } }
 
         /// <summary>
@@ -89,7 +88,7 @@ namespace SolbeTec.Resources
         /// such as "2048x2048", is stored as it is.
         /// </summary>
         [Inspectable("option_ps5_texture_page", "Inspector_Tooltip_option_ps5_texture_page", 163, IsLocalised = false)]
-        [Prefs("game.PlayStation 5.Graphics.Options.texture_page", int.MaxValue, "Texture Page Size", "ggs_texturepage_size", ePrefType.ComboList, "ps5", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192", "16384x16384")]
+        [Prefs("game.PlayStation 5.Graphics.Options.texture_page", int.MaxValue, "Texture Page Size", "ggs_texturepage_size", ePrefType.combobox_string, "ps5", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192", "16384x16384")]
 		public string option_ps5_texture_page { get { return (Resource as GMPS5Options).option_ps5_texture_page; } set { (Resource as GMPS5Options).option_ps5_texture_page = value; } }
 
         /// <summary>
@@ -97,7 +96,7 @@ namespace SolbeTec.Resources
         /// save data icon does.
         /// </summary>
         [Inspectable("option_ps5_icon", "Inspector_Tooltip_option_ps5_icon", 197, IsLocalised = false)]
-        [Prefs("game.PlayStation 5.Images.icon", int.MaxValue, "Icon", "ggs_icon", ePrefType.NewImage, 512, 512, "sce_sys\\icon0.png", "", false, "icon")]
+        [Prefs("game.PlayStation 5.Images.icon", int.MaxValue, "Icon", "ggs_icon", ePrefType.image_path, 512, 512, "sce_sys\\icon0.png", "", false, "icon")]
 		public string option_ps5_icon { get { return (Resource as GMPS5Options).option_ps5_icon; } set { (Resource as GMPS5Options).option_ps5_icon = value; } }
 
         /// <summary>
@@ -105,15 +104,15 @@ namespace SolbeTec.Resources
         /// empty tooltip key.
         /// </summary>
         [Inspectable("option_ps5_nptitledat_file", "Inspector_Tooltip_option_ps5_nptitledat_file", 219, IsLocalised = false)]
-        [Prefs("game.PlayStation 5.debug.Files.nptitledat", int.MaxValue, "nptitle.dat path", "", ePrefType.FileName)]
+        [Prefs("game.PlayStation 5.debug.Files.nptitledat", int.MaxValue, "nptitle.dat path", "", ePrefType.text_filename)]
 		public string option_ps5_nptitledat_file { get { return (Resource as GMPS5Options).option_ps5_nptitledat_file; } set { (Resource as GMPS5Options).option_ps5_nptitledat_file = value; } }
 
         [Inspectable("option_ps5_paramsfo_file", "Inspector_Tooltip_option_ps5_paramsfo_file", 230, IsLocalised = false)]
-        [Prefs("game.PlayStation 5.debug.Files.paramsfo", int.MaxValue, "param.sfo path", "", ePrefType.FileName)]
+        [Prefs("game.PlayStation 5.debug.Files.paramsfo", int.MaxValue, "param.sfo path", "", ePrefType.text_filename)]
 		public string option_ps5_paramsfo_file { get { return (Resource as GMPS5Options).option_ps5_paramsfo_file; } set { (Resource as GMPS5Options).option_ps5_paramsfo_file = value; } }
 
         [Inspectable("option_ps5_trophy00trp_file", "Inspector_Tooltip_option_ps5_trophy00trp_file", 241, IsLocalised = false)]
-        [Prefs("game.PlayStation 5.debug.Files.trophy00trp", int.MaxValue, "trophy00.trp path", "", ePrefType.FileName)]
+        [Prefs("game.PlayStation 5.debug.Files.trophy00trp", int.MaxValue, "trophy00.trp path", "", ePrefType.text_filename)]
 		public string option_ps5_trophy00trp_file { get { return (Resource as GMPS5Options).option_ps5_trophy00trp_file; } set { (Resource as GMPS5Options).option_ps5_trophy00trp_file = value; } }
 
         /// <summary>

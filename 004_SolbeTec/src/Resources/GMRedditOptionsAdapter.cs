@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
-using SolbeTec.FastResource;
 using SolbeTec.Inspector;
 using SolbeTec.Utils;
 using System;
@@ -29,15 +28,15 @@ namespace SolbeTec.Resources
         /// resource type, the cast gives null and each get or set throws NullReferenceException.
         /// </summary>
         [Inspectable("option_reddit_display_cursor", "Inspector_Tooltip_option_reddit_display_cursor", 17, IsLocalised = false)]
-		[Prefs("game.Reddit.Graphics.Options.display_cursor", int.MaxValue, "Display the cursor", "ggs_display_cursor", ePrefType.Bool)]
+		[Prefs("game.Reddit.Graphics.Options.display_cursor", int.MaxValue, "Display the cursor", "ggs_display_cursor", ePrefType.boolean)]
 		public bool option_reddit_display_cursor { get { return (Resource as GMRedditOptions).option_reddit_display_cursor; } set { (Resource as GMRedditOptions).option_reddit_display_cursor = value; } }
 
         [Inspectable("option_reddit_interpolate_pixels", "Inspector_Tooltip_option_reddit_interpolate_pixels", 28, IsLocalised = false)]
-		[Prefs("game.Reddit.Graphics.Options.interpolate_pixels", int.MaxValue, "Interpolate colours between pixels", "ggs_interpolate_pixels", ePrefType.Bool)]
+		[Prefs("game.Reddit.Graphics.Options.interpolate_pixels", int.MaxValue, "Interpolate colours between pixels", "ggs_interpolate_pixels", ePrefType.boolean)]
 		public bool option_reddit_interpolate_pixels { get { return (Resource as GMRedditOptions).option_reddit_interpolate_pixels; } set { (Resource as GMRedditOptions).option_reddit_interpolate_pixels = value; } }
 
         [Inspectable("option_reddit_transparent_background", "Inspector_Tooltip_option_reddit_transparent_background", 39, IsLocalised = false)]
-		[Prefs("game.Reddit.Graphics.Options.transparent_background", int.MaxValue, "Transparent background", "ggs_transparent_background", ePrefType.Bool)]
+		[Prefs("game.Reddit.Graphics.Options.transparent_background", int.MaxValue, "Transparent background", "ggs_transparent_background", ePrefType.boolean)]
 		public bool option_reddit_transparent_background { get { return (Resource as GMRedditOptions).option_reddit_transparent_background; } set { (Resource as GMRedditOptions).option_reddit_transparent_background = value; } }
 
         /// <summary>
@@ -45,7 +44,7 @@ namespace SolbeTec.Resources
         /// for full scale. Reordering those entries changes what saved values mean.
         /// </summary>
         [Inspectable("option_reddit_scale", "Inspector_Tooltip_option_reddit_scale", 49, IsLocalised = false)]
-		[Prefs("game.Reddit.Graphics.Options.scale", int.MaxValue, "Scaling", "ggs_scaling", ePrefType.List, "ggs_graphics_scale_keepaspectratio", "ggs_graphics_scale_fullscale")]
+		[Prefs("game.Reddit.Graphics.Options.scale", int.MaxValue, "Scaling", "ggs_scaling", ePrefType.Enum, "ggs_graphics_scale_keepaspectratio", "ggs_graphics_scale_fullscale")]
 		public int option_reddit_scale { get { return (Resource as GMRedditOptions).option_reddit_scale; } set { (Resource as GMRedditOptions).option_reddit_scale = value; } }
 
         /// <summary>
@@ -53,7 +52,7 @@ namespace SolbeTec.Resources
         /// strings, and the property stores the chosen string as it is.
         /// </summary>
         [Inspectable("option_reddit_texture_page", "Inspector_Tooltip_option_reddit_texture_page", 60, IsLocalised = false)]
-		[Prefs("game.Reddit.Graphics.Options.texture_page", int.MaxValue, "Texture Page Size", "ggs_texturepage_size", ePrefType.ComboList, "reddit", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192", "16384x16384")]
+		[Prefs("game.Reddit.Graphics.Options.texture_page", int.MaxValue, "Texture Page Size", "ggs_texturepage_size", ePrefType.combobox_string, "reddit", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192", "16384x16384")]
 		public string option_reddit_texture_page { get { return (Resource as GMRedditOptions).option_reddit_texture_page; } set { (Resource as GMRedditOptions).option_reddit_texture_page = value; } }
 
         /// <summary>
@@ -62,7 +61,7 @@ namespace SolbeTec.Resources
         /// ToString is called on it.
         /// </summary>
         [Inspectable("option_reddit_game_name", "Inspector_Tooltip_option_reddit_game_name", 72, IsLocalised = false)]
-		[Prefs("game.Reddit.Game.Product Information.game_name", int.MaxValue, "Game Name", "ggs_game_name", ePrefType.String)]
+		[Prefs("game.Reddit.Game.Product Information.game_name", int.MaxValue, "Game Name", "ggs_game_name", ePrefType.text_string)]
 		public string option_reddit_game_name { get { return MacroExpansion.Expand((Resource as GMRedditOptions).option_reddit_game_name); } set { (Resource as GMRedditOptions).option_reddit_game_name = MacroExpansion.Expand(value.ToString()); } }
 
         /// <summary>
@@ -70,7 +69,7 @@ namespace SolbeTec.Resources
         /// the accessor's devvit_project_id in step, because they write the same field.
         /// </summary>
         [Inspectable("option_reddit_devvit_project_id", "Inspector_Tooltip_option_reddit_devvit_project_id", 83, IsLocalised = false)]
-		[Prefs("game.Reddit.Game.Product Information.devvit_project_id", int.MaxValue, "Devit Project Id", "reddit_devvit_project_id", ePrefType.String)]
+		[Prefs("game.Reddit.Game.Product Information.devvit_project_id", int.MaxValue, "Devit Project Id", "reddit_devvit_project_id", ePrefType.text_string)]
 		public string option_reddit_devvit_project_id { get { return MacroExpansion.Expand((Resource as GMRedditOptions).option_reddit_devvit_project_id); } set { (Resource as GMRedditOptions).option_reddit_devvit_project_id = MacroExpansion.Expand(value.ToString()); } }
 
         /// <summary>
@@ -78,7 +77,7 @@ namespace SolbeTec.Resources
         /// macro-expanded, so a macro-based path becomes fixed once it is set.
         /// </summary>
         [Inspectable("option_reddit_devvit_project_path", "Inspector_Tooltip_option_reddit_devvit_project_path", 94, IsLocalised = false)]
-		[Prefs("game.Reddit.Game.Product Information.devvit_project_path", int.MaxValue, "Devit Project Path", "reddit_devvit_project_path", ePrefType.FileName, "selectFolder")]
+		[Prefs("game.Reddit.Game.Product Information.devvit_project_path", int.MaxValue, "Devit Project Path", "reddit_devvit_project_path", ePrefType.text_filename, "selectFolder")]
 		public string option_reddit_devvit_project_path { get { return MacroExpansion.Expand((Resource as GMRedditOptions).option_reddit_devvit_project_path); } set { (Resource as GMRedditOptions).option_reddit_devvit_project_path = MacroExpansion.Expand(value.ToString()); } }
 
         /// <summary>Accessor to game options as IRedditOptionAccessor interface</summary>

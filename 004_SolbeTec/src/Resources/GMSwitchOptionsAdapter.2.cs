@@ -20,7 +20,7 @@ namespace SolbeTec.Resources
         /// when the file is used.
         /// </summary>
         [Inspectable("option_switch_project_nmeta", "Inspector_Tooltip_option_switch_project_nmeta", 17, IsLocalised = false)]
-        [Prefs("game.Switch.General.nmeta", int.MaxValue, "", "ggs_authoring", ePrefType.File)]
+        [Prefs("game.Switch.General.nmeta", int.MaxValue, "", "ggs_authoring", ePrefType.text_filename)]
         public string option_switch_project_nmeta
         {
             get { return (Resource as GMSwitchOptions).option_switch_project_nmeta; }
@@ -28,7 +28,7 @@ namespace SolbeTec.Resources
         }
 
         [Inspectable("option_switch_enable_nex_libraries", "Inspector_Tooltip_option_switch_enable_nex_libraries", 28, IsLocalised = false)]
-        [Prefs("game.Switch.General.Requirements.requires_nex", int.MaxValue, "Enable NEX libraries", "ggs_requires_nex", ePrefType.Bool)]
+        [Prefs("game.Switch.General.Requirements.requires_nex", int.MaxValue, "Enable NEX libraries", "ggs_requires_nex", ePrefType.boolean)]
         public bool option_switch_enable_nex_libraries
 		{
             get { return (Resource as GMSwitchOptions).option_switch_enable_nex_libraries; }
@@ -36,7 +36,7 @@ namespace SolbeTec.Resources
         }
 
         [Inspectable("option_switch_enable_npln_libraries", "Inspector_Tooltip_option_switch_enable_npln_libraries", 39, IsLocalised = false)]
-        [Prefs("game.Switch.General.Requirements.requires_npln", int.MaxValue, "Enable NPLN libraries", "ggs_requires_npln", ePrefType.Bool)]
+        [Prefs("game.Switch.General.Requirements.requires_npln", int.MaxValue, "Enable NPLN libraries", "ggs_requires_npln", ePrefType.boolean)]
         public bool option_switch_enable_npln_libraries
         {
             get { return (Resource as GMSwitchOptions).option_switch_enable_npln_libraries; }
@@ -44,7 +44,7 @@ namespace SolbeTec.Resources
         }
 
         [Inspectable("option_switch_interpolate_pixels", "Inspector_Tooltip_option_switch_interpolate_pixels", 50, IsLocalised = false)]
-        [Prefs("game.Switch.Graphics.Options.interpolate_pixels", int.MaxValue, "Interpolate colours between pixels", "ggs_interpolate_pixels", ePrefType.Bool)]
+        [Prefs("game.Switch.Graphics.Options.interpolate_pixels", int.MaxValue, "Interpolate colours between pixels", "ggs_interpolate_pixels", ePrefType.boolean)]
         public bool option_switch_interpolate_pixels
         {
             get { return (Resource as GMSwitchOptions).option_switch_interpolate_pixels; }
@@ -52,7 +52,7 @@ namespace SolbeTec.Resources
         }
 
         [Inspectable("option_switch_scale", "Inspector_Tooltip_option_switch_scale", 61, IsLocalised = false)]
-        [Prefs("game.Switch.Graphics.Options.scale", int.MaxValue, "Scaling", "ggs_scaling", ePrefType.Option, "ggs_graphics_scale_keepaspectratio", "ggs_graphics_scale_fullscale")]
+        [Prefs("game.Switch.Graphics.Options.scale", int.MaxValue, "Scaling", "ggs_scaling", ePrefType.Enum, "ggs_graphics_scale_keepaspectratio", "ggs_graphics_scale_fullscale")]
         public int option_switch_scale
         {
             get { return (Resource as GMSwitchOptions).option_switch_scale; }
@@ -60,7 +60,7 @@ namespace SolbeTec.Resources
         }
 
         [Inspectable("option_switch_texture_page", "Inspector_Tooltip_option_switch_texture_page", 72, IsLocalised = false)]
-        [Prefs("game.Switch.Graphics.Options.texture_page", int.MaxValue, "Texture Page Size", "ggs_texturepage_size", ePrefType.OptionString, "switch", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192", "16384x16384")]
+        [Prefs("game.Switch.Graphics.Options.texture_page", int.MaxValue, "Texture Page Size", "ggs_texturepage_size", ePrefType.text_string, "switch", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192", "16384x16384")]
         public string option_switch_texture_page
         {
             get { return (Resource as GMSwitchOptions).option_switch_texture_page; }
@@ -68,7 +68,7 @@ namespace SolbeTec.Resources
         }
 
         [Inspectable("option_switch_gfx_mem_mb", "Inspector_Tooltip_option_switch_gfx_mem_mb", 81, IsLocalised = false)]
-        [Prefs("game.Switch.Graphics.Options.gfx_mem_mb", int.MaxValue, "GFX Mem MB", "ggs_gfx_mem_mb", ePrefType.Integer, "32", "4095")]  // Min, Max
+        [Prefs("game.Switch.Graphics.Options.gfx_mem_mb", int.MaxValue, "GFX Mem MB", "ggs_gfx_mem_mb", ePrefType.text_int, "32", "4095")]  // Min, Max
         public int option_switch_gfx_mem_mb
         {
             get { return (Resource as GMSwitchOptions).option_switch_gfx_mem_mb; }
@@ -76,7 +76,7 @@ namespace SolbeTec.Resources
         }
 
         [Inspectable("option_switch_check_nsp_publish_errors", "Inspector_Tooltip_option_switch_check_nsp_publish_errors", 92, IsLocalised = false)]
-        [Prefs("game.Switch.Packaging.check_nsp_publish_errors", int.MaxValue, "Check for NSP Publishing Errors", "ggs_check_publishing_errors", ePrefType.Bool)]
+        [Prefs("game.Switch.Packaging.check_nsp_publish_errors", int.MaxValue, "Check for NSP Publishing Errors", "ggs_check_publishing_errors", ePrefType.boolean)]
         public bool option_switch_check_nsp_publish_errors
         {
             get { return (Resource as GMSwitchOptions).option_switch_check_nsp_publish_errors; }
@@ -84,7 +84,7 @@ namespace SolbeTec.Resources
         }
 
         [Inspectable("option_switch_enable_fileaccess_checking", "Inspector_Tooltip_option_switch_enable_fileaccess_checking", 103, IsLocalised = false)]
-        [Prefs("game.Switch.Packaging.enable_fileaccess_checking", int.MaxValue, "Enable File Access Checking", "ggs_enable_file_access_checking", ePrefType.Bool)]
+        [Prefs("game.Switch.Packaging.enable_fileaccess_checking", int.MaxValue, "Enable File Access Checking", "ggs_enable_file_access_checking", ePrefType.boolean)]
         public bool option_switch_enable_fileaccess_checking
         {
             get { return (Resource as GMSwitchOptions).option_switch_enable_fileaccess_checking; }
@@ -92,7 +92,7 @@ namespace SolbeTec.Resources
         }
 
         [Inspectable("option_switch_splash_screen", "Inspector_Tooltip_option_switch_splash_screen", 114, IsLocalised = false)]
-        [Prefs("game.Switch.Images.splash_screen", int.MaxValue, "Splash Screen", "ggs_splash_screen", ePrefType.Image, -1, -1, "splash.png")]
+        [Prefs("game.Switch.Images.splash_screen", int.MaxValue, "Splash Screen", "ggs_splash_screen", ePrefType.image_path, -1, -1, "splash.png")]
         public string option_switch_splash_screen
         {
             get { return (Resource as GMSwitchOptions).option_switch_splash_screen; }
@@ -100,7 +100,7 @@ namespace SolbeTec.Resources
         }
 
         [Inspectable("option_switch_use_splash", "Inspector_Tooltip_option_switch_use_splash", 125, IsLocalised = false)]
-        [Prefs("game.Switch.Images.display_splash", int.MaxValue, "Display Splash Screen", "ggs_use_splash_screen", ePrefType.Bool)]
+        [Prefs("game.Switch.Images.display_splash", int.MaxValue, "Display Splash Screen", "ggs_use_splash_screen", ePrefType.boolean)]
         public bool option_switch_use_splash
         {
             get { return (Resource as GMSwitchOptions).option_switch_use_splash; }
@@ -108,7 +108,7 @@ namespace SolbeTec.Resources
         }
 
         [Inspectable("option_switch_allow_debug_output", "Inspector_Tooltip_option_switch_allow_debug_output", 136, IsLocalised = false)]
-        [Prefs("game.Switch.Packaging.allow_debug_output", int.MaxValue, "Enable Debug Output in package", "ggs_enable_package_debug_output", ePrefType.Bool)]
+        [Prefs("game.Switch.Packaging.allow_debug_output", int.MaxValue, "Enable Debug Output in package", "ggs_enable_package_debug_output", ePrefType.boolean)]
         public bool option_switch_allow_debug_output
         {
             get { return (Resource as GMSwitchOptions).option_switch_allow_debug_output; }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using Core.CoreOS.FileAPI;
-using SolbeTec.Core.API;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Inspector;
@@ -24,7 +23,7 @@ namespace SolbeTec.Resources
 		#region PackageMeta
 		//Switch Options
 	    [Inspectable("option_switch_project_nmeta", "Inspector_Tooltip_option_switch_project_nmeta", 17, IsLocalised=false)]
-	    [Prefs("game.Switch.General.nmeta", int.MaxValue, "", "ggs_authoring", ePrefType.AssetPath, new object[] { })]
+	    [Prefs("game.Switch.General.nmeta", int.MaxValue, "", "ggs_authoring", ePrefType.text_filename, new object[] { })]
 	    public string option_switch_project_nmeta {
 			get {
 				return (Resource as GMSwitchOptions).option_switch_project_nmeta;
@@ -35,7 +34,7 @@ namespace SolbeTec.Resources
 		}
 
 	    [Inspectable("option_switch_enable_nex_libraries", "Inspector_Tooltip_option_switch_enable_nex_libraries", 28, IsLocalised=false)]
-	    [Prefs("game.Switch.General.Requirements.requires_nex", int.MaxValue, "Enable NEX libraries", "ggs_requires_nex", ePrefType.Bool, new object[] { })]
+	    [Prefs("game.Switch.General.Requirements.requires_nex", int.MaxValue, "Enable NEX libraries", "ggs_requires_nex", ePrefType.boolean, new object[] { })]
 	    public bool option_switch_enable_nex_libraries {
 			get {
 				return (Resource as GMSwitchOptions).option_switch_enable_nex_libraries;
@@ -46,7 +45,7 @@ namespace SolbeTec.Resources
 		}
 
 	    [Inspectable("option_switch_enable_npln_libraries", "Inspector_Tooltip_option_switch_enable_npln_libraries", 39, IsLocalised=false)]
-	    [Prefs("game.Switch.General.Requirements.requires_npln", int.MaxValue, "Enable NPLN libraries", "ggs_requires_npln", ePrefType.Bool, new object[] { })]
+	    [Prefs("game.Switch.General.Requirements.requires_npln", int.MaxValue, "Enable NPLN libraries", "ggs_requires_npln", ePrefType.boolean, new object[] { })]
 	    public bool option_switch_enable_npln_libraries {
 			get {
 				return (Resource as GMSwitchOptions).option_switch_enable_npln_libraries;
@@ -57,7 +56,7 @@ namespace SolbeTec.Resources
 		}
 
 	    [Inspectable("option_switch_enable_touchscreen", "Inspector_Tooltip_option_switch_enable_touchscreen", 50, IsLocalised=false)]
-	    [Prefs("game.Switch.General.Requirements.enable_touchscreen", int.MaxValue, "Enable Touchscreen", "ggs_enable_touchscreen", ePrefType.Bool, new object[] { })]
+	    [Prefs("game.Switch.General.Requirements.enable_touchscreen", int.MaxValue, "Enable Touchscreen", "ggs_enable_touchscreen", ePrefType.boolean, new object[] { })]
 	    public bool option_switch_enable_touchscreen {
 			get {
 				return (Resource as GMSwitchOptions).option_switch_enable_touchscreen;
@@ -68,7 +67,7 @@ namespace SolbeTec.Resources
 		}
 
 	    [Inspectable("option_switch_interpolate_pixels", "Inspector_Tooltip_option_switch_interpolate_pixels", 61, IsLocalised=false)]
-	    [Prefs("game.Switch.Graphics.Options.interpolate_pixels", int.MaxValue, "Interpolate colours between pixels", "ggs_interpolate_pixels", ePrefType.Bool, new object[] { })]
+	    [Prefs("game.Switch.Graphics.Options.interpolate_pixels", int.MaxValue, "Interpolate colours between pixels", "ggs_interpolate_pixels", ePrefType.boolean, new object[] { })]
 	    public bool option_switch_interpolate_pixels {
 			get {
 				return (Resource as GMSwitchOptions).option_switch_interpolate_pixels;
@@ -79,7 +78,7 @@ namespace SolbeTec.Resources
 		}
 
 		[Inspectable("option_switch_scale", "Inspector_Tooltip_option_switch_scale", 72, IsLocalised = false)]
-		[Prefs("game.Switch.Graphics.Options.scale", int.MaxValue, "Scaling", "ggs_scaling", ePrefType.EnumConstant, new object[]
+		[Prefs("game.Switch.Graphics.Options.scale", int.MaxValue, "Scaling", "ggs_scaling", ePrefType.Enum, new object[]
 		{
 			"ggs_graphics_scale_keepaspectratio",
 			"ggs_graphics_scale_fullscale"
@@ -97,7 +96,7 @@ namespace SolbeTec.Resources
 		}
 
 		[Inspectable("option_switch_texture_page", "Inspector_Tooltip_option_switch_texture_page", 83, IsLocalised = false)]
-		[Prefs("game.Switch.Graphics.Options.texture_page", int.MaxValue, "Texture Page Size", "ggs_texturepage_size", ePrefType.EnumString, new object[]
+		[Prefs("game.Switch.Graphics.Options.texture_page", int.MaxValue, "Texture Page Size", "ggs_texturepage_size", ePrefType.Enum, new object[]
 		{
 			"switch",
 			"256x256",
@@ -125,7 +124,7 @@ namespace SolbeTec.Resources
 	    /// any value unchecked.
 	    /// </summary>
 	    [Inspectable("option_switch_gfx_mem_mb", "Inspector_Tooltip_option_switch_gfx_mem_mb", 92, IsLocalised=false)]
-	    [Prefs("game.Switch.Graphics.Options.gfx_mem_mb", int.MaxValue, "GFX Mem MB", "ggs_gfx_mem_mb", ePrefType.RangedInt, new object[]
+	    [Prefs("game.Switch.Graphics.Options.gfx_mem_mb", int.MaxValue, "GFX Mem MB", "ggs_gfx_mem_mb", ePrefType.slider, new object[]
 		{
 			"32",
 			"4095"
@@ -140,7 +139,7 @@ namespace SolbeTec.Resources
 		}
 
 	    [Inspectable("option_switch_check_nsp_publish_errors", "Inspector_Tooltip_option_switch_check_nsp_publish_errors", 103, IsLocalised=false)]
-	    [Prefs("game.Switch.Packaging.check_nsp_publish_errors", int.MaxValue, "Check for NSP Publishing Errors", "ggs_check_publishing_errors", ePrefType.Bool, new object[] { })]
+	    [Prefs("game.Switch.Packaging.check_nsp_publish_errors", int.MaxValue, "Check for NSP Publishing Errors", "ggs_check_publishing_errors", ePrefType.boolean, new object[] { })]
 	    public bool option_switch_check_nsp_publish_errors {
 			get {
 				return (Resource as GMSwitchOptions).option_switch_check_nsp_publish_errors;
@@ -151,7 +150,7 @@ namespace SolbeTec.Resources
 		}
 
 	    [Inspectable("option_switch_enable_fileaccess_checking", "Inspector_Tooltip_option_switch_enable_fileaccess_checking", 114, IsLocalised=false)]
-	    [Prefs("game.Switch.Packaging.enable_fileaccess_checking", int.MaxValue, "Enable File Access Checking", "ggs_enable_file_access_checking", ePrefType.Bool, new object[] { })]
+	    [Prefs("game.Switch.Packaging.enable_fileaccess_checking", int.MaxValue, "Enable File Access Checking", "ggs_enable_file_access_checking", ePrefType.boolean, new object[] { })]
 	    public bool option_switch_enable_fileaccess_checking {
 			get {
 				return (Resource as GMSwitchOptions).option_switch_enable_fileaccess_checking;
@@ -162,7 +161,7 @@ namespace SolbeTec.Resources
 		}
 
 		[Inspectable("option_switch_splash_screen", "Inspector_Tooltip_option_switch_splash_screen", 125, IsLocalised = false)]
-		[Prefs("game.Switch.Images.splash_screen", int.MaxValue, "Splash Screen", "ggs_splash_screen", ePrefType.Image, new object[]
+		[Prefs("game.Switch.Images.splash_screen", int.MaxValue, "Splash Screen", "ggs_splash_screen", ePrefType.image_path, new object[]
 		{
 			-1,
 			-1,
@@ -181,7 +180,7 @@ namespace SolbeTec.Resources
 		}
 
 	    [Inspectable("option_switch_use_splash", "Inspector_Tooltip_option_switch_use_splash", 136, IsLocalised=false)]
-	    [Prefs("game.Switch.Images.display_splash", int.MaxValue, "Display Splash Screen", "ggs_use_splash_screen", ePrefType.Bool, new object[] { })]
+	    [Prefs("game.Switch.Images.display_splash", int.MaxValue, "Display Splash Screen", "ggs_use_splash_screen", ePrefType.boolean, new object[] { })]
 	    public bool option_switch_use_splash {
 			get {
 				return (Resource as GMSwitchOptions).option_switch_use_splash;
@@ -192,7 +191,7 @@ namespace SolbeTec.Resources
 		}
 
 	    [Inspectable("option_switch_allow_debug_output", "Inspector_Tooltip_option_switch_allow_debug_output", 147, IsLocalised=false)]
-	    [Prefs("game.Switch.Packaging.allow_debug_output", int.MaxValue, "Enable Debug Output in package", "ggs_enable_package_debug_output", ePrefType.Bool, new object[] { })]
+	    [Prefs("game.Switch.Packaging.allow_debug_output", int.MaxValue, "Enable Debug Output in package", "ggs_enable_package_debug_output", ePrefType.boolean, new object[] { })]
 	    public bool option_switch_allow_debug_output {
 			get {
 				return (Resource as GMSwitchOptions).option_switch_allow_debug_output;

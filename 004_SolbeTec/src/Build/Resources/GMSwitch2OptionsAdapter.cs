@@ -11,13 +11,13 @@ namespace Build.Resources
 	public class GMSwitch2OptionsAdapter : SolbeTec.Resources.GMOptionsAdapter
 	{
 		#region General
-		[Inspectable( "option_switch2_project_nmeta", "Inspector_Tooltip_option_switch2_project_nmeta", 18, IsLocalised = false ), Prefs( "game.Switch2.General.nmeta", Int32.MaxValue, "", "ggs_authoring", ePrefType.ID, new object[] { } )]
+		[Inspectable( "option_switch2_project_nmeta", "Inspector_Tooltip_option_switch2_project_nmeta", 18, IsLocalised = false ), Prefs( "game.Switch2.General.nmeta", Int32.MaxValue, "", "ggs_authoring", ePrefType.text_id, new object[] { } )]
 		public string option_switch2_project_nmeta
 		{
 			get { return ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_project_nmeta; }
 			set { ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_project_nmeta = value; }
 		}
-		[Inspectable( "option_switch2_enable_npln_libraries", "Inspector_Tooltip_option_switch2_enable_npln_libraries", 29, IsLocalised = false ), Prefs( "game.Switch2.General.Requirements.requires_npln", Int32.MaxValue, "Enable NPLN libraries", "ggs_requires_npln", ePrefType.Bool, new object[] { } )]
+		[Inspectable( "option_switch2_enable_npln_libraries", "Inspector_Tooltip_option_switch2_enable_npln_libraries", 29, IsLocalised = false ), Prefs( "game.Switch2.General.Requirements.requires_npln", Int32.MaxValue, "Enable NPLN libraries", "ggs_requires_npln", ePrefType.boolean, new object[] { } )]
 		public bool option_switch2_enable_npln_libraries
 		{
 			get { return ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_enable_npln_libraries; }
@@ -25,7 +25,7 @@ namespace Build.Resources
 		}
 		#endregion
 		#region Graphics
-		[Inspectable( "option_switch2_interpolate_pixels", "Inspector_Tooltip_option_switch_interpolate_pixels", 40, IsLocalised = false ), Prefs( "game.Switch2.Graphics.Options.interpolate_pixels", Int32.MaxValue, "Interpolate colours between pixels", "ggs_interpolate_pixels", ePrefType.Bool, new object[] { } )]
+		[Inspectable( "option_switch2_interpolate_pixels", "Inspector_Tooltip_option_switch_interpolate_pixels", 40, IsLocalised = false ), Prefs( "game.Switch2.Graphics.Options.interpolate_pixels", Int32.MaxValue, "Interpolate colours between pixels", "ggs_interpolate_pixels", ePrefType.boolean, new object[] { } )]
 		public bool option_switch2_interpolate_pixels
 		{
 			get { return ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_interpolate_pixels; }
@@ -37,13 +37,13 @@ namespace Build.Resources
 			get { return ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_scale; }
 			set { ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_scale = value; }
 		}
-		[Inspectable( "option_switch2_texture_page", "Inspector_Tooltip_option_switch2_texture_page", 62, IsLocalised = false ), Prefs( "game.Switch2.Graphics.Options.texture_page", Int32.MaxValue, "Texture Page Size", "ggs_texturepage_size", ePrefType.Intlist, new object[] { "switch", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192", "16384x16384" } )]
+		[Inspectable( "option_switch2_texture_page", "Inspector_Tooltip_option_switch2_texture_page", 62, IsLocalised = false ), Prefs( "game.Switch2.Graphics.Options.texture_page", Int32.MaxValue, "Texture Page Size", "ggs_texturepage_size", ePrefType.text_int, new object[] { "switch", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192", "16384x16384" } )]
 		public string option_switch2_texture_page
 		{
 			get { return ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_texture_page; }
 			set { ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_texture_page = value; }
 		}
-		[Inspectable( "option_switch_gfx2_mem_mb", "Inspector_Tooltip_option_switch2_gfx_mem_mb", 71, IsLocalised = false ), Prefs( "game.Switch2.Graphics.Options.gfx_mem_mb", Int32.MaxValue, "GFX Mem MB", "ggs_gfx_mem_mb", ePrefType.Int, new object[] { "32", "4095" } )]
+		[Inspectable( "option_switch_gfx2_mem_mb", "Inspector_Tooltip_option_switch2_gfx_mem_mb", 71, IsLocalised = false ), Prefs( "game.Switch2.Graphics.Options.gfx_mem_mb", Int32.MaxValue, "GFX Mem MB", "ggs_gfx_mem_mb", ePrefType.text_int, new object[] { "32", "4095" } )]
 		public int option_switch2_gfx_mem_mb
 		{
 			get { return ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_gfx_mem_mb; }
@@ -53,13 +53,13 @@ namespace Build.Resources
 		#endregion
 		#region Packaging
 
-		[Inspectable( "option_switch2_check_nsp_publish_errors", "Inspector_Tooltip_option_switch2_check_nsp_publish_errors", 82, IsLocalised = false ), Prefs( "game.Switch2.Packaging.check_nsp_publish_errors", Int32.MaxValue, "Check for NSP Publishing Errors", "ggs_check_publishing_errors", ePrefType.Bool, new object[] { } )]
+		[Inspectable( "option_switch2_check_nsp_publish_errors", "Inspector_Tooltip_option_switch2_check_nsp_publish_errors", 82, IsLocalised = false ), Prefs( "game.Switch2.Packaging.check_nsp_publish_errors", Int32.MaxValue, "Check for NSP Publishing Errors", "ggs_check_publishing_errors", ePrefType.boolean, new object[] { } )]
 		public bool option_switch2_check_nsp_publish_errors
 		{
 			get { return ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_check_nsp_publish_errors; }
 			set { ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_check_nsp_publish_errors = value; }
 		}
-		[Inspectable( "option_switch2_enable_fileaccess_checking", "Inspector_Tooltip_option_switch2_enable_fileaccess_checking", 93, IsLocalised = false ), Prefs( "game.Switch2.Packaging.enable_fileaccess_checking", Int32.MaxValue, "Enable File Access Checking", "ggs_enable_file_access_checking", ePrefType.Bool, new object[] { } )]
+		[Inspectable( "option_switch2_enable_fileaccess_checking", "Inspector_Tooltip_option_switch2_enable_fileaccess_checking", 93, IsLocalised = false ), Prefs( "game.Switch2.Packaging.enable_fileaccess_checking", Int32.MaxValue, "Enable File Access Checking", "ggs_enable_file_access_checking", ePrefType.boolean, new object[] { } )]
 		public bool option_switch2_enable_fileaccess_checking
 		{
 			get { return ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_enable_fileaccess_checking; }
@@ -67,13 +67,13 @@ namespace Build.Resources
 		}
 		#endregion
 		#region Images
-		[Inspectable( "option_switch2_splash_screen", "Inspector_Tooltip_option_switch2_splash_screen", 104, IsLocalised = false ), Prefs( "game.Switch2.Images.splash_screen", Int32.MaxValue, "Splash Screen", "ggs_splash_screen", ePrefType.Image, new object[] { -1, -1, "splash.png" } )]
+		[Inspectable( "option_switch2_splash_screen", "Inspector_Tooltip_option_switch2_splash_screen", 104, IsLocalised = false ), Prefs( "game.Switch2.Images.splash_screen", Int32.MaxValue, "Splash Screen", "ggs_splash_screen", ePrefType.image_path, new object[] { -1, -1, "splash.png" } )]
 		public string option_switch2_splash_screen
 		{
 			get { return ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_splash_screen; }
 			set { ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_splash_screen = value; }
 		}
-		[Inspectable( "option_switch2_use_splash", "Inspector_Tooltip_option_switch2_use_splash", 115, IsLocalised = false ), Prefs( "game.Switch2.Images.display_splash", Int32.MaxValue, "Display Splash Screen", "ggs_use_splash_screen", ePrefType.Bool, new object[] { } )]
+		[Inspectable( "option_switch2_use_splash", "Inspector_Tooltip_option_switch2_use_splash", 115, IsLocalised = false ), Prefs( "game.Switch2.Images.display_splash", Int32.MaxValue, "Display Splash Screen", "ggs_use_splash_screen", ePrefType.boolean, new object[] { } )]
 		public bool option_switch2_use_splash
 		{
 			get { return ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_use_splash; }
@@ -81,7 +81,7 @@ namespace Build.Resources
 		}
 		#endregion
 		#region Debugging
-		[Inspectable( "option_switch2_allow_debug_output", "Inspector_Tooltip_option_switch2_allow_debug_output", 126, IsLocalised = false ), Prefs( "game.Switch2.Packaging.allow_debug_output", Int32.MaxValue, "Enable Debug Output in package", "ggs_enable_package_debug_output", ePrefType.Bool, new object[] { } )]
+		[Inspectable( "option_switch2_allow_debug_output", "Inspector_Tooltip_option_switch2_allow_debug_output", 126, IsLocalised = false ), Prefs( "game.Switch2.Packaging.allow_debug_output", Int32.MaxValue, "Enable Debug Output in package", "ggs_enable_package_debug_output", ePrefType.boolean, new object[] { } )]
 		public bool option_switch2_allow_debug_output
 		{
 			get { return ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_allow_debug_output; }

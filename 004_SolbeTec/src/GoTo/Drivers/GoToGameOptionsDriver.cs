@@ -228,7 +228,7 @@ namespace SolbeTec.GoTo.Drivers
 
                                 extraTerms[i] = extraSearch;
                             }
-                            else if (atts.GadgetType == Preferences.ePrefType.EnumMulti && atts.parameters != null)
+                            else if (atts.GadgetType == Preferences.ePrefType.Enum && atts.parameters != null)
                             {
                                 IEnumerable<string> temp = ((object[])atts.parameters)
                                     .Select(_p => Language.GetString(_p.ToString()).ToLower());
@@ -241,7 +241,7 @@ namespace SolbeTec.GoTo.Drivers
                         extraTerms.TryGetValue(i, out extraSearch);
                     
                     // there's a special case for other String pref where they have a default value we want to search by
-                    if (pref.Attributes is { GadgetType: Preferences.ePrefType.Filename or Preferences.ePrefType.String })
+                    if (pref.Attributes is { GadgetType: Preferences.ePrefType.text_filename or Preferences.ePrefType.text_string })
                     {
                         string text = null;
                         try
@@ -349,7 +349,7 @@ namespace SolbeTec.GoTo.Drivers
                 Plugins.Command.execute("open_options_editor", new List<ResourceBase> { driverResult.FuzzyResult.Options }, null, null, driverResult.FuzzyResult.Namespace);
             }
             else
-                Log.WriteLine(eLog.ERROR, "Go To search result failed to open preferences, preference is null");
+                Log.WriteLine(eLog.Error, "Go To search result failed to open preferences, preference is null");
         }
 
         private GUIBase CreateSearchResult(DriverResult _result, DriverGadget _reusedItem)

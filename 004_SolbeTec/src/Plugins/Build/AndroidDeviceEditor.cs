@@ -477,7 +477,7 @@ namespace SolbeTec.Plugins.Build
 								}
 							}
 
-							StudioConsole.Write(eOutputStream.OutputInformation, output);
+							StudioConsole.Write(eOutputStream.Information, output);
 						}
 					}
 				}

@@ -886,7 +886,7 @@ namespace SolbeTec.Plugins.Build
                     default:
                         _buildJobs = "";
                         _toolchainDir = "";
-                        SolbeTec.Core.Utils.Log.WriteLine(SolbeTec.Core.Utils.eLog.Always, "GMRT: Error: No clean action exists for this target");
+                        SolbeTec.Core.Utils.Log.WriteLine(SolbeTec.Core.Utils.eLog.Default, "GMRT: Error: No clean action exists for this target");
                         break;
                 }
             }
@@ -944,7 +944,7 @@ namespace SolbeTec.Plugins.Build
                             target = "macarm64";
                             break;
                         default:
-                            SolbeTec.Core.Utils.Log.WriteLine(SolbeTec.Core.Utils.eLog.Always, "GMRT: Error: No default build graph exists for current platform and no custom build graph was provided");
+                            SolbeTec.Core.Utils.Log.WriteLine(SolbeTec.Core.Utils.eLog.Default, "GMRT: Error: No default build graph exists for current platform and no custom build graph was provided");
                             return;
                     }
                     // For example, with gmrt at <dir>/gmrt.exe on Windows outside the workspace,

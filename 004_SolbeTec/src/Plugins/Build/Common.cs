@@ -18,16 +18,12 @@ using System.Xml.Linq;
 using Core.CoreOS.FileAPI;
 using Core.CoreOS.System;
 using SolbeTec;
-using SolbeTec.Build.Targets;
 using SolbeTec.Core.Utils;
 using SolbeTec.FileAPI;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.IO;
 using SolbeTec.GUI.Gadgets.Settings;
 using SolbeTec.GUI.Gadgets.Settings.OperaGxSync;
-using SolbeTec.Model;
-using SolbeTec.Packages;
 using SolbeTec.Plugins.ErrorParsing;
 using SolbeTec.User;
 using SolbeTec.Core.Utils.FileAPI;
@@ -883,12 +879,12 @@ namespace SolbeTec.Plugins.Build
         Common.BuildProcess.RunAsync();
       }), (FileOpErrorCallback) ((_result, _message, _userData) =>
       {
-        Log.WriteLine(eLog.Production, string.Format("Failed to write \"{0}\"", (object) Common.BuildFilename));
-        Log.WriteLine(eLog.Production, _message);
+        Log.WriteLine(eLog.Default, string.Format("Failed to write \"{0}\"", (object) Common.BuildFilename));
+        Log.WriteLine(eLog.Default, _message);
       }), eFileMode.WriteTrunc)), (FileOpErrorCallback) ((_result, _message, _userData) =>
       {
-        Log.WriteLine(eLog.Production, string.Format("Failed to create folder for \"{0}\"", (object) Common.BuildFilename));
-        Log.WriteLine(eLog.Production, _message);
+        Log.WriteLine(eLog.Default, string.Format("Failed to create folder for \"{0}\"", (object) Common.BuildFilename));
+        Log.WriteLine(eLog.Default, _message);
       }));
     }
 
@@ -993,7 +989,7 @@ namespace SolbeTec.Plugins.Build
       string environmentVariable = Environment.GetEnvironmentVariable("YYC_WORKSPACE");
       if (string.IsNullOrEmpty(environmentVariable))
         return false;
-      Log.WriteLine(eLog.JavaScript, "GMRT Dev workspace found: " + environmentVariable);
+      Log.WriteLine(eLog.Debug, "GMRT Dev workspace found: " + environmentVariable);
       string fullPath1 = Path.GetFullPath(environmentVariable);
       string fullPath2 = Path.GetFullPath(path);
       return fullPath2.StartsWith(fullPath1 + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
@@ -1206,8 +1202,8 @@ namespace SolbeTec.Plugins.Build
         Common.BuildProcess.RunAsync();
       }), (FileOpErrorCallback) ((_result, _message, _userData) =>
       {
-        Log.WriteLine(eLog.Production, string.Format("Failed to create folder for \"{0}\"", (object) Common.BuildFilename));
-        Log.WriteLine(eLog.Production, _message);
+        Log.WriteLine(eLog.Default, string.Format("Failed to create folder for \"{0}\"", (object) Common.BuildFilename));
+        Log.WriteLine(eLog.Default, _message);
       }));
     }
 

@@ -3,10 +3,8 @@ using System.Runtime.Serialization;
 using System.IO;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
-using SolbeTec.Plugins.Project;
 using SolbeTec.Plugins.PackageManager;
-using SolbeTec.Plugins.Build.Preferences;
-using SolbeTec.Core.Utils.Platforms;
+using static SolbeTec.Plugins.Build.Preferences;
 using SolbeTec.Core;
 
 namespace SolbeTec.Plugins.Build
@@ -57,14 +55,14 @@ namespace SolbeTec.Plugins.Build
         /// <summary>
         /// There is no initializer, so this starts false.
         /// </summary>
-        [Prefs(CronusCompilerVerbose, 9, "Cronus additional verbosity", "Preferences_cronus_compiler_verbose", ePrefType.Checkbox)]
+        [Prefs(CronusCompilerVerbose, 9, "Cronus additional verbosity", "Preferences_cronus_compiler_verbose", ePrefType.boolean)]
         public bool cronus_compiler_verbose
         {
             get;
             set;
         }
 
-        [Prefs(CronusCompilerBuildCMake, 9, "Build CMake Project", "Preferences_cronus_build_cmake", ePrefType.Checkbox)]
+        [Prefs(CronusCompilerBuildCMake, 9, "Build CMake Project", "Preferences_cronus_build_cmake", ePrefType.boolean)]
         public bool cronus_build_cmake
         {
             get;
@@ -74,7 +72,7 @@ namespace SolbeTec.Plugins.Build
         /// <summary>
         /// There is no initializer, so this starts at 0.
         /// </summary>
-        [Prefs(CronusPlatformMaxJobs, 0, "Max Jobs ", "Preferences_cronus_max_jobs", ePrefType.Slider, 0, 16)]
+        [Prefs(CronusPlatformMaxJobs, 0, "Max Jobs ", "Preferences_cronus_max_jobs", ePrefType.slider, 0, 16)]
         public int cronus_max_jobs
         {
             get;
@@ -85,7 +83,7 @@ namespace SolbeTec.Plugins.Build
         /// The key is "machine.Cronus.Wasm.emsdk_dir". Unlike the other fields, it is declared
         /// without a platform section comment.
         /// </summary>
-        [Prefs(CronusWasmPrefix+"emsdk_dir", 10, "EMSDK Directory", "Preferences_operagx_sdk_dir", "operagx-yyc", ePrefType.Text, new object[]
+        [Prefs(CronusWasmPrefix+"emsdk_dir", 10, "EMSDK Directory", "Preferences_operagx_sdk_dir", "operagx-yyc", ePrefType.text_string, new object[]
         {  "selectFolder", "resetOnClear" })]
         public string emsdk_dir
         {
@@ -95,7 +93,7 @@ namespace SolbeTec.Plugins.Build
 
         //Android prefs
         [Prefs(CronusAndroidPrefix + "android_sdk_dir", 10, "Android SDK Directory", "Preferences_android_sdk_location",
-            "", ePrefType.Text, new object[]
+            "", ePrefType.text_string, new object[]
         {  "selectFolder", "resetOnClear" })]
         public string android_sdk_dir
         {
@@ -104,7 +102,7 @@ namespace SolbeTec.Plugins.Build
         }
 
         [Prefs(CronusAndroidPrefix+ "android_ndk_dir", 10, "Android NDK Directory", "Preferences_android_ndk_location",
-            "", ePrefType.Text, new object[]
+            "", ePrefType.text_string, new object[]
         {  "selectFolder", "resetOnClear" })]
         public string android_ndk_dir
         {
@@ -113,7 +111,7 @@ namespace SolbeTec.Plugins.Build
         }
 
         [Prefs(CronusAndroidPrefix+ "android_jdk_dir", 10, "Android JDK Directory", "Preferences_android_jdk_location",
-            "", ePrefType.Text, new object[]
+            "", ePrefType.text_string, new object[]
         {  "selectFolder", "resetOnClear" })]
         public string android_jdk_dir
         {
@@ -122,7 +120,7 @@ namespace SolbeTec.Plugins.Build
         }
 
         [Prefs(CronusAndroidPrefix+ "gradle_dir", 10, "Gradle Directory", "Preferences_android_gradle_location",
-            "", ePrefType.Text, new object[]
+            "", ePrefType.text_string, new object[]
         {  "selectFolder", "resetOnClear" })]
         public string gradle_dir
         {
@@ -133,7 +131,7 @@ namespace SolbeTec.Plugins.Build
         //tvos
 
         [Prefs(CronusTVOSPrefix+ "tvos_sdk_dir", 10, "tvOS SDK Location", "Preferences_tvos_sdk_location",
-            "gmrt-tvos", ePrefType.Text, new object[]
+            "gmrt-tvos", ePrefType.text_string, new object[]
         {  "selectFolder", "resetOnClear" })]
         public string tvos_sdk_dir
         {
@@ -144,7 +142,7 @@ namespace SolbeTec.Plugins.Build
         //macOS
 
         [Prefs(CronusMacPrefix+ "macos_sdk_dir", 10, "MacOSX SDK Location", "Preferences_macos_sdk_location",
-            "gmrt-macos", ePrefType.Text, new object[]
+            "gmrt-macos", ePrefType.text_string, new object[]
         {  "selectFolder", "resetOnClear" })]
         public string macos_sdk_dir
         {
@@ -154,7 +152,7 @@ namespace SolbeTec.Plugins.Build
 
         //Linux
         [Prefs(CronusLinuxPrefix+ "steamrt_sdk_dir", 10, "Linux Steamrt Location", "Preferences_linux_steamrt_sdk_dir",
-            "gmrt-macos", ePrefType.Text, new object[]
+            "gmrt-macos", ePrefType.text_string, new object[]
         {  "selectFolder", "resetOnClear" })]
         public string steamrt_sdk_dir
         {
@@ -165,7 +163,7 @@ namespace SolbeTec.Plugins.Build
 
         //Switch
         [Prefs(CronusSwitchPrefix+ "switch_sdk_dir", 10, "Switch SDK Directory", "Preferences_switch_sdk_dir",
-            "gmrt-switch", ePrefType.Text, new object[]
+            "gmrt-switch", ePrefType.text_string, new object[]
         {  "selectFolder", "resetOnClear" })]
         public string switch_sdk_dir
         {
@@ -175,7 +173,7 @@ namespace SolbeTec.Plugins.Build
 
         //Switch2
         [Prefs(CronusSwitch2Prefix+ "switch2_sdk_dir", 10, "Switch2 SDK Directory", "Preferences_switch2_sdk_dir",
-            "gmrt-switch2", ePrefType.Text, new object[]
+            "gmrt-switch2", ePrefType.text_string, new object[]
         {  "selectFolder", "resetOnClear" })]
         public string switch2_sdk_dir
         {
@@ -185,7 +183,7 @@ namespace SolbeTec.Plugins.Build
 
         //XBox Series XS
         [Prefs(CronusXboxSeriesXSPrefix+ "xboxseriesxs_sdk_dir", 10, "GDK Directory", "Preferences_xboxseriesxs_dir",
-            "gmrt-xboxseriesxs", ePrefType.Text, new object[]
+            "gmrt-xboxseriesxs", ePrefType.text_string, new object[]
         {  "selectFolder", "resetOnClear" })]
         public string xboxseriesxs_sdk_dir
         {
@@ -194,7 +192,7 @@ namespace SolbeTec.Plugins.Build
         }
 
         [Prefs(CronusXboxSeriesXSPrefix + "xboxseriesxs_tools_dir", 10, "GDK Tools Directory", "Preferences_xboxseriesxs_tools_dir",
-            "gmrt-xboxseriesxs", ePrefType.Text, new object[]
+            "gmrt-xboxseriesxs", ePrefType.text_string, new object[]
         {  "selectFolder", "resetOnClear" })]
         public string xboxseriesxs_tools_dir
         {
@@ -204,7 +202,7 @@ namespace SolbeTec.Plugins.Build
 
         //PS5
         [Prefs(CronusPS5Prefix+ "ps5_sdk_dir", 10, "GDK Directory", "Preferences_ps5_sdk_dir",
-            "gmrt-ps5", ePrefType.Text, new object[]
+            "gmrt-ps5", ePrefType.text_string, new object[]
         {  "selectFolder", "resetOnClear" })]
         public string ps5_sdk_dir
         {
@@ -213,7 +211,7 @@ namespace SolbeTec.Plugins.Build
         }
 
         [Prefs(CronusPS5Prefix + "ps5_tools_dir", 10, "GDK Tools Directory", "Preferences_ps5_tools_dir",
-            "gmrt-ps5", ePrefType.Text, new object[]
+            "gmrt-ps5", ePrefType.text_string, new object[]
         {  "selectFolder", "resetOnClear" })]
         public string ps5_tools_dir
         {
@@ -225,28 +223,28 @@ namespace SolbeTec.Plugins.Build
         /// Property initializers run before the constructor body. On a plain new, the constructor
         /// therefore always sees "" here and replaces it with the package path.
         /// </summary>
-        [Prefs(CronusPlatformToolchainPath, 0, "GMRT Path", "Preferences_cronus_toolchain_path", ePrefType.Text, new object[]
+        [Prefs(CronusPlatformToolchainPath, 0, "GMRT Path", "Preferences_cronus_toolchain_path", ePrefType.text_string, new object[]
         {  "selectFolder", "resetOnClear" })]
         public string cronus_toolchain_path
         {
             get; set;
         } = "";
 
-        [Prefs(CronusPlatformBuildGraphPath, 0, "Build Graph Path", "Preferences_cronus_buildgraph_path", ePrefType.File, new object[]
+        [Prefs(CronusPlatformBuildGraphPath, 0, "Build Graph Path", "Preferences_cronus_buildgraph_path", ePrefType.text_filename, new object[]
         {  })]
         public string cronus_buildgraph_path
         {
             get; set;
         } = "";
 
-        [Prefs(CronusPlatformGenerator, 7, "CMake Generator", "Preferences_cronus_generator", ePrefType.Custom, new object[]
+        [Prefs(CronusPlatformGenerator, 7, "CMake Generator", "Preferences_cronus_generator", ePrefType.combobox_string, new object[]
          {})]
         public string cronus_generator
         {
             get; set;
         } = "";
 
-        [Prefs(CronusPlatformGeneratorPath, 8, "CMake Generator Path", "Preferences_cronus_generator_path", ePrefType.Custom, new object[]
+        [Prefs(CronusPlatformGeneratorPath, 8, "CMake Generator Path", "Preferences_cronus_generator_path", ePrefType.combobox_string, new object[]
          {})]
         public string cronus_generator_path
         {
@@ -256,7 +254,7 @@ namespace SolbeTec.Plugins.Build
         /// <summary>
         /// The default "Release" is one of the two dropdown values.
         /// </summary>
-        [Prefs(CronusCompilerBuildType, "Build Type", null, ePrefType.Dropdown, new object[]
+        [Prefs(CronusCompilerBuildType, "Build Type", null, ePrefType.Enum, new object[]
         {  "Debug", "Release" })]
         public string cronus_compiler_buildtype
         {
@@ -268,7 +266,7 @@ namespace SolbeTec.Plugins.Build
         /// array with the folder flags.
         /// </summary>
         [Prefs(CronusIOSPrefix + "ios_sdk_dir", 10, "SDK directory", "Preferences_GMRT_iOS_ios_sdk_dir",
-            ePrefType.Text, new object[]
+            ePrefType.text_string, new object[]
         {
             "tooltip:Preferences_GMRT_iOS_sdk_help",
             "selectFolder",
@@ -281,7 +279,7 @@ namespace SolbeTec.Plugins.Build
         // -- Signing -------------------------------------------------------
 
         [Prefs(CronusIOSPrefix + "default_team_id", 20,
-            "Team ID", "Preferences_GMRT_iOS_team_id", ePrefType.Project,
+            "Team ID", "Preferences_GMRT_iOS_team_id", ePrefType.text_string,
             new object[] { "tooltip:Preferences_GMRT_iOS_team_help" },
             DisplayGroup = "Preferences_GMRT_iOS_signing",
             LayoutName = "settings_layout_label_first_text")]
@@ -293,21 +291,21 @@ namespace SolbeTec.Plugins.Build
         /// </summary>
         [Prefs(CronusIOSPrefix + "signing_style", 30,
             "Signing mode", "Preferences_GMRT_iOS_signing_style",
-            ePrefType.Dropdown,
+            ePrefType.Enum,
             new object[] { "manual", "automatic", "tooltip:Preferences_GMRT_iOS_signing_help" },
             DisplayGroup = "Preferences_GMRT_iOS_signing",
             LayoutName = "settings_layout_label_first_combo")]
         public string ios_signing_style { get; set; } = "automatic";
 
         [Prefs(CronusIOSPrefix + "signing_certificate", 40,
-            "Certificate", "Preferences_GMRT_iOS_signing_certificate", ePrefType.Project,
+            "Certificate", "Preferences_GMRT_iOS_signing_certificate", ePrefType.text_string,
             new object[] { "tooltip:Preferences_GMRT_iOS_certificate_help" },
             DisplayGroup = "Preferences_GMRT_iOS_signing",
             LayoutName = "settings_layout_label_first_text")]
         public string ios_signing_certificate { get; set; } = "";
 
         [Prefs(CronusIOSPrefix + "provisioning_profile", 50,
-            "Provisioning profile", "Preferences_GMRT_iOS_provisioning_profile", ePrefType.Project,
+            "Provisioning profile", "Preferences_GMRT_iOS_provisioning_profile", ePrefType.text_string,
             new object[] { "tooltip:Preferences_GMRT_iOS_profile_help" },
             DisplayGroup = "Preferences_GMRT_iOS_signing",
             LayoutName = "settings_layout_label_first_text")]
@@ -318,7 +316,7 @@ namespace SolbeTec.Plugins.Build
         /// </summary>
         [Prefs(CronusIOSPrefix + "provisioning_updates", 65,
             "Allow provisioning updates", "Preferences_GMRT_iOS_provisioning_updates",
-            ePrefType.Checkbox,
+            ePrefType.boolean,
             new object[] { "tooltip:Preferences_GMRT_iOS_provisioning_updates_help" },
             DisplayGroup = "Preferences_GMRT_iOS_signing")]
         public bool ios_allow_provisioning_updates { get; set; } = false;
@@ -327,7 +325,7 @@ namespace SolbeTec.Plugins.Build
 
         [Prefs(CronusIOSPrefix + "export_method", 70,
             "Export method", "Preferences_GMRT_iOS_export_method",
-            ePrefType.Dropdown,
+            ePrefType.Enum,
             new object[]
             {
                 "debugging",

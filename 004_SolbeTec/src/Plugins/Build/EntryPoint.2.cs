@@ -2,17 +2,13 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using CorePlugins;
 using CorePlugins.Attributes;
-using SolbeTec.Core.logging;
 using SolbeTec.Graphics;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Menus;
 using SolbeTec.GUI.Styles;
-using SolbeTec.Text;
 using SolbeTec.GUI.Layout;
 using SolbeTec.Resources;
-using SolbeTec.Core.OS;
 using SolbeTec.Core;
 using SolbeTec.Core.Utils.Preferences;
 using System.IO;
@@ -73,7 +69,7 @@ namespace SolbeTec.Plugins.Build
         [Prefs(CronusPlatformMaxJobs, 0,
                     "Max Jobs ",
                     "Preferences_cronus_max_jobs",
-                    Core.Utils.Preferences.ePrefType.IntSpin, 0, 16)]
+                    Core.Utils.Preferences.ePrefType.text_int, 0, 16)]
         public int cronus_max_jobs { get; set; } = 0;
 
 
@@ -81,37 +77,37 @@ namespace SolbeTec.Plugins.Build
         /// Only "Debug" and "Release" are offered, with "Release" as the default.
         /// </summary>
         [Prefs(CronusCompilerBuildType, "Build Type", null, 
-                    Core.Utils.Preferences.ePrefType.ComboBox,"Debug","Release")]
+                    Core.Utils.Preferences.ePrefType.combobox_string,"Debug","Release")]
         public string cronus_compiler_buildtype { get; set; } = "Release";
 
         [DataMember]
         [Prefs(CronusWasmPrefix + "emsdk_dir", 10,
                         "EMSDK Directory", "Preferences_operagx_sdk_dir", "operagx-yyc",
-                        Core.Utils.Preferences.ePrefType.FileName, "selectFolder")]
+                        Core.Utils.Preferences.ePrefType.text_filename, "selectFolder")]
         public string emsdk_dir { get; set; }
 
         [Prefs(CronusPlatformToolchainPath, 0,
             "GMRT Path",
             "Preferences_cronus_toolchain_path",
-            Core.Utils.Preferences.ePrefType.FileName,"selectFolder")]
+            Core.Utils.Preferences.ePrefType.text_filename,"selectFolder")]
         public string cronus_toolchain_path { get; set; } = "";
 
         [Prefs(CronusPlatformBuildGraphPath, 0,
             "Build Graph Path",
             "Preferences_cronus_buildgraph_path",
-            Core.Utils.Preferences.ePrefType.FileReference)]
+            Core.Utils.Preferences.ePrefType.text_filename)]
         public string cronus_buildgraph_path { get; set; } = "";
 
         [Prefs(CronusPlatformGenerator, 7,
                     "CMake Generator",
                     "Preferences_cronus_generator",
-                    Core.Utils.Preferences.ePrefType.RTE)]
+                    Core.Utils.Preferences.ePrefType.text_multiline)]
         public string cronus_generator { get; set; } = "";
 
         [Prefs(CronusPlatformGeneratorPath, 8,
             "CMake Generator Path",
             "Preferences_cronus_generator_path",
-            Core.Utils.Preferences.ePrefType.RTE)]
+            Core.Utils.Preferences.ePrefType.text_multiline)]
         public string cronus_generator_path { get; set; } = "";
     }
 

@@ -1,15 +1,14 @@
 #nullable disable
 using System.Collections.Generic;
 using SolbeTec.Core.Utils;
-using SolbeTec.CorePlugins;
-using SolbeTec.CorePlugins.Attributes;
+using CorePlugins;
+using CorePlugins.Attributes;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Styles;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.KeyboardShortcuts;
-using SolbeTec.Plugins.Build.Preferences;
-using SolbeTec.Core.Utils.Platforms;
+using static SolbeTec.Plugins.Build.Preferences;
 using SolbeTec.Plugins.PackageManager;
 using System;
 

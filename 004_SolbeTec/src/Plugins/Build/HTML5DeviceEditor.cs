@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using CorePlugins.Attributes;
 using Core.CoreOS.System;
-using Core.CoreOS.System.MacOS;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.User;
@@ -181,7 +180,7 @@ namespace SolbeTec.Plugins.Build
 					IntPtr value  = Cocoa.CFArrayGetValueAtIndex(httpProtocol, i);
 					var browser = Cocoa.CFStringToString(value);
 
-					Log.WriteLine(eLog.DEBUG, "Found browser '" + browser + "'");
+					Log.WriteLine(eLog.Debug, "Found browser '" + browser + "'");
 					IntPtr workSpace = Cocoa.SendIntPtr(Cocoa.GetClass("NSWorkspace"), Cocoa.GetSelector("sharedWorkspace"));
 					IntPtr appSelect = Cocoa.GetSelector("absolutePathForAppBundleWithIdentifier:");
 
@@ -191,7 +190,7 @@ namespace SolbeTec.Plugins.Build
 					if(browserPath != IntPtr.Zero) 
 					{
 						string appPath = Cocoa.CFStringToString(browserPath);
-						Log.WriteLine(eLog.DEBUG, "Found path '" + appPath + "'");
+						Log.WriteLine(eLog.Debug, "Found path '" + appPath + "'");
 
 						//Try to get the name from the App path
 						string devname = Path.GetFileNameWithoutExtension(appPath);

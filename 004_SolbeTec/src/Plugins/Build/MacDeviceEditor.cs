@@ -9,7 +9,7 @@ using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.User;
 
 
@@ -322,7 +322,7 @@ namespace SolbeTec.Plugins.Build
             var showCommandsForDebugging = PreferencesManager.Get<bool>("cloud.General Settings.Compiling.ShowCommandsInCompileWindow", false);
 
             //Sometimes password keys need a reset in Putty, this is what this is for
-            CmdProcess putty_clear = new CmdProcess("${runtimeLocation}/bin/putty/putty.exe", "-cleanup", eOutputStream.Ignore, showCommandsForDebugging);
+            CmdProcess putty_clear = new CmdProcess("${runtimeLocation}/bin/putty/putty.exe", "-cleanup", eOutputStream.None, showCommandsForDebugging);
             // Not awaited, so the result is never checked.
             putty_clear.RunAsync();
         }

@@ -31,7 +31,7 @@ namespace SolbeTec.Plugins.Build
         public bool suppress_build { get; set; }
 
         [DataMember]
-        [Prefs("machine.Platform Settings.macOS.default_team_id", "Default Team Identifier", "Preferences_macos_default_team_id", ePrefType.String)]
+        [Prefs("machine.Platform Settings.macOS.default_team_id", "Default Team Identifier", "Preferences_macos_default_team_id", ePrefType.text_string)]
         public string default_team_id { get; set; }
 
         [DataMember]

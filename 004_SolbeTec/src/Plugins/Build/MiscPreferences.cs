@@ -10,7 +10,7 @@ namespace SolbeTec.Plugins.Build
         /// Not a DataMember, so it is never serialized. The preference is a command entry, and the
         /// flag always starts false.
         /// </summary>
-        [Prefs("game.Main Options.General.Generate Images", -1, "Generate Project Images", "Views_Menu_ImageGenerator", ePrefType.PREF_TYPE_COMMAND)]
+        [Prefs("game.Main Options.General.Generate Images", -1, "Generate Project Images", "Views_Menu_ImageGenerator", ePrefType.button)]
         public bool generate_images { get; set; }
         public MiscPreferences()
         {

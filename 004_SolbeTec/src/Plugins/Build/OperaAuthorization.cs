@@ -190,7 +190,7 @@ namespace SolbeTec.Plugins.Build
                     if (string.IsNullOrEmpty(OAUTH2_access_token))
                     {
                         if (HttpUtil.ms_logging)
-                            Log.WriteLine(eLog.CORE, "Failed to reauthorise");
+                            Log.WriteLine(eLog.Default, "Failed to reauthorise");
                         serverResponse = string.Empty;
                         return false;
                     }
@@ -217,7 +217,7 @@ namespace SolbeTec.Plugins.Build
 
                     if (HttpUtil.ms_logging)
                     {
-                        Log.WriteLine(eLog.CORE, $"############################ ({logSectionTitle} {api}) ###############################");
+                        Log.WriteLine(eLog.Default, $"############################ ({logSectionTitle} {api}) ###############################");
                         HttpUtil.LogWebRequest(postRequest, Encoding.UTF8.GetBytes(postBody));
                     }
 
@@ -233,7 +233,7 @@ namespace SolbeTec.Plugins.Build
 
                     if (HttpUtil.ms_logging)
                     {
-                        Log.WriteLine(eLog.CORE, $"############################ ({logSectionTitle} {api}) ###############################");
+                        Log.WriteLine(eLog.Default, $"############################ ({logSectionTitle} {api}) ###############################");
                         HttpUtil.LogHttpResponse(postResponse);
                     }
                     
@@ -243,7 +243,7 @@ namespace SolbeTec.Plugins.Build
                 }
                 catch (WebException ex)
                 {
-                    Log.WriteLine(eLog.CORE, "Exception {1} : {0}", ex, $"({logSectionTitle} {api})");
+                    Log.WriteLine(eLog.Default, "Exception {1} : {0}", ex, $"({logSectionTitle} {api})");
                     // An HTTP error status still carries a body. It is read and handed to the
                     // error handler, so the server's message can be shown to the user.
                     if (ex.Response != null)
@@ -271,7 +271,7 @@ namespace SolbeTec.Plugins.Build
                 catch (Exception ex)
                 {
                     outputHandler.Output("operagx_out_game_create_error");
-                    Log.WriteLine(eLog.CORE, "Exception {1} : {0}", ex, $"({logSectionTitle} {api})");
+                    Log.WriteLine(eLog.Default, "Exception {1} : {0}", ex, $"({logSectionTitle} {api})");
                     serverResponse = string.Empty;
                     return false;
                 }
@@ -321,7 +321,7 @@ namespace SolbeTec.Plugins.Build
                         else
                         {
                             outputHandler.Output("operagx_failed_to_refresh_token");
-                            Log.WriteLine(eLog.CORE, "failed to refresh token... logout of GameMaker and login again");
+                            Log.WriteLine(eLog.Default, "failed to refresh token... logout of GameMaker and login again");
                         }
                     }
                 }
@@ -398,7 +398,7 @@ namespace SolbeTec.Plugins.Build
             {
                 if (HttpUtil.ms_logging)
                 {
-                    Log.WriteLine(eLog.CORE, "############################ GXC List games (gms/games) ###############################");
+                    Log.WriteLine(eLog.Default, "############################ GXC List games (gms/games) ###############################");
                     HttpUtil.LogWebRequest(listRequest, null);
                 }
             }
@@ -407,7 +407,7 @@ namespace SolbeTec.Plugins.Build
             {
                 if (HttpUtil.ms_logging)
                 {
-                    Log.WriteLine(eLog.CORE, "############################ GXC List games (gms/games) ###############################");
+                    Log.WriteLine(eLog.Default, "############################ GXC List games (gms/games) ###############################");
                     HttpUtil.LogHttpResponse(listTokenRequest);
                 }
             }
@@ -496,7 +496,7 @@ namespace SolbeTec.Plugins.Build
                             }
                             else
                             {
-                                Log.WriteLine(eLog.CORE, "OAuth2 state does not match the request");
+                                Log.WriteLine(eLog.Default, "OAuth2 state does not match the request");
                                 outputHandler.Output("operagx_out_auth_error");
                             }
                         }
@@ -521,9 +521,9 @@ namespace SolbeTec.Plugins.Build
                         handle.Set();
 
                         // bring the IDE window to the front
-                        Log.WriteLine(eLog.CORE, "About to BringDesktopToFrontForGadget");
+                        Log.WriteLine(eLog.Default, "About to BringDesktopToFrontForGadget");
                         IDE.BringDesktopToFrontForGadget(outputHandler.WindowOperaGx);
-                        Log.WriteLine(eLog.CORE, "Finished BringDesktopToFrontForGadget");
+                        Log.WriteLine(eLog.Default, "Finished BringDesktopToFrontForGadget");
                     }
                 }, listener);
 
@@ -531,7 +531,7 @@ namespace SolbeTec.Plugins.Build
                 IDE.OpenOperaGXBrowser(uri);
 
                 // Pump while here, waiting for a response for some length of time
-                Log.WriteLine(eLog.CORE, "Begin HttpListener loop");
+                Log.WriteLine(eLog.Default, "Begin HttpListener loop");
                 bool fExit = false;
                 int iTimeFromStartMs = 10000000;
                 // The loop ends as soon as any request reaches the listener. Each pass waits up to
@@ -545,7 +545,7 @@ namespace SolbeTec.Plugins.Build
                     if(IDE.Exiting || IDE.ProjectClosing 
                         || (outputHandler.CancelTokenOperaGx != null && outputHandler.CancelTokenOperaGx.IsCancellationRequested))
                     {
-                        Log.WriteLine(eLog.CORE, "OAuth2 Exiting");
+                        Log.WriteLine(eLog.Default, "OAuth2 Exiting");
                         outputHandler.Output("operagx_out_auth_exiting");
                         fExit = true;
                         break;
@@ -553,12 +553,12 @@ namespace SolbeTec.Plugins.Build
                     iTimeFromStartMs -= 1000;
                     if (iTimeFromStartMs <= 0)
                     {
-                        Log.WriteLine(eLog.CORE, "OAuth2 Timeout");
+                        Log.WriteLine(eLog.Default, "OAuth2 Timeout");
                         outputHandler.Output("operagx_out_auth_timeout");
                         break;
                     }
                 }
-                Log.WriteLine(eLog.CORE, "End HttpListener loop");
+                Log.WriteLine(eLog.Default, "End HttpListener loop");
 
                 bool exitedEarly = fExit || iTimeFromStartMs <= 0;
                 if (exitedEarly)
@@ -573,11 +573,11 @@ namespace SolbeTec.Plugins.Build
                 }
 
                 // request the token
-                Log.WriteLine(eLog.CORE, "Start GetToken WaitOne");
+                Log.WriteLine(eLog.Default, "Start GetToken WaitOne");
                 // Reached only after a request has arrived, so the callback has started. This
                 // waits for it to finish setting the code.
                 handle.WaitOne();
-                Log.WriteLine(eLog.CORE, "End GetToken WaitOne");
+                Log.WriteLine(eLog.Default, "End GetToken WaitOne");
                 if (!string.IsNullOrEmpty(code))
                 {
                     OAUTH2_Authorisation(tokenHost, redirect, clientID, clientSecret, scope, code, outputHandler);
@@ -602,7 +602,7 @@ namespace SolbeTec.Plugins.Build
 
                 if (HttpUtil.ms_logging)
                 {
-                    Log.WriteLine(eLog.CORE, "############################ OAuth2 request token ###############################");
+                    Log.WriteLine(eLog.Default, "############################ OAuth2 request token ###############################");
                     HttpUtil.LogWebRequest(request, null);
                 }
 
@@ -617,7 +617,7 @@ namespace SolbeTec.Plugins.Build
 
                     if (HttpUtil.ms_logging)
                     {
-                        Log.WriteLine(eLog.CORE, "############################ OAuth2 request token ###############################");
+                        Log.WriteLine(eLog.Default, "############################ OAuth2 request token ###############################");
                         HttpUtil.LogHttpResponse(response);
                     }
 
@@ -627,7 +627,7 @@ namespace SolbeTec.Plugins.Build
                 catch (Exception ex)
                 {
                     outputHandler.Output("operagx_out_auth_error");
-                    Log.WriteLine(eLog.CORE, "Exception (OAUth Token) : {0}", ex);
+                    Log.WriteLine(eLog.Default, "Exception (OAUth Token) : {0}", ex);
                 }
 
                 return success;
@@ -660,7 +660,7 @@ namespace SolbeTec.Plugins.Build
                 catch (Exception ex)
                 {
                     outputHandler.Output("operagx_out_auth_error");
-                    Log.WriteLine(eLog.CORE, "Exception (OAUth Token) : {0}", ex);
+                    Log.WriteLine(eLog.Default, "Exception (OAUth Token) : {0}", ex);
                 }
 
                 return success;
@@ -684,7 +684,7 @@ namespace SolbeTec.Plugins.Build
 
                 if (HttpUtil.ms_logging)
                 {
-                    Log.WriteLine(eLog.CORE, "############################ OAuth2 request token ###############################");
+                    Log.WriteLine(eLog.Default, "############################ OAuth2 request token ###############################");
                     HttpUtil.LogWebRequest(request, null);
                 }
 
@@ -700,7 +700,7 @@ namespace SolbeTec.Plugins.Build
 
                     if (HttpUtil.ms_logging)
                     {
-                        Log.WriteLine(eLog.CORE, "############################ OAuth2 request token ###############################");
+                        Log.WriteLine(eLog.Default, "############################ OAuth2 request token ###############################");
                         HttpUtil.LogHttpResponse(response);
                     }
 
@@ -710,7 +710,7 @@ namespace SolbeTec.Plugins.Build
                 catch (Exception ex)
                 {
                     outputHandler.Output("operagx_out_auth_retrieve_error");
-                    Log.WriteLine(eLog.CORE, "Exception (OAUth Token) : {0}", ex);
+                    Log.WriteLine(eLog.Default, "Exception (OAUth Token) : {0}", ex);
                 }
                 return success;
             }
@@ -729,8 +729,8 @@ namespace SolbeTec.Plugins.Build
 
                 if (IDE.IsFeatureEnabled("authlogs", false))
                 {
-                    StudioConsole.WriteLine(eOutputStream.OperaGX, "OAUTH2_access_token  = {0}", string.IsNullOrEmpty(OAUTH2_access_token) ? "<none>" : "<received>");
-                    StudioConsole.WriteLine(eOutputStream.OperaGX, "OAUTH2_expires_in    = {0}", m_OAUTH2_expires_in);
+                    StudioConsole.WriteLine(eOutputStream.Information, "OAUTH2_access_token  = {0}", string.IsNullOrEmpty(OAUTH2_access_token) ? "<none>" : "<received>");
+                    StudioConsole.WriteLine(eOutputStream.Information, "OAUTH2_expires_in    = {0}", m_OAUTH2_expires_in);
                 }
 
                 outputHandler.Output("operagx_out_auth_token_success");

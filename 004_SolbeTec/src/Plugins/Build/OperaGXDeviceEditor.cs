@@ -90,7 +90,7 @@ namespace SolbeTec.Plugins.Build
         /// </summary>
         private void UpdateList()
         {
-            Log.WriteLine(eLog.ELOG_DEBUG_VERBOSE, "OperaGXDeviceEditor.UpdateList()");
+            Log.WriteLine(eLog.Verbose, "OperaGXDeviceEditor.UpdateList()");
             var stack = m_base.FindGadget<StackPanel>("device_stack", true);
             var grid = stack.FindGadget<Grid>("device_grid", true);
             var none = stack.FindGadget<Label>("device_none", true);

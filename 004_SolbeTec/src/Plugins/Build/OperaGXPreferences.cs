@@ -31,24 +31,24 @@ namespace SolbeTec.Plugins.Build
         }
 
         [DataMember]
-        [Prefs("machine.Platform Settings.operagx.sdk_dir", 10, "OperaGX SDK Directory", "Preferences_operagx_sdk_dir", "operagx-yyc", ePrefType.PREF_TYPE_PATH, "selectFolder")]
+        [Prefs("machine.Platform Settings.operagx.sdk_dir", 10, "OperaGX SDK Directory", "Preferences_operagx_sdk_dir", "operagx-yyc", ePrefType.text_path, "selectFolder")]
         public string sdk_dir { get; set; }
 
 
         [DataMember]
-        [Prefs(DefaultWebserverPort, 20, "Default Webserver Port", "html5_default_webserver_port", ePrefType.PREF_TYPE_INT, false, false)]
+        [Prefs(DefaultWebserverPort, 20, "Default Webserver Port", "html5_default_webserver_port", ePrefType.text_int, false, false)]
         public int default_webserver_port { get; set; }
 
         [DataMember]
-        [Prefs(DefaultWebAddress, 30, "Default Webserver Address", "html5_default_web_address", ePrefType.PREF_TYPE_URL, false, false)]
+        [Prefs(DefaultWebAddress, 30, "Default Webserver Address", "html5_default_web_address", ePrefType.weblink, false, false)]
         public string default_web_address { get; set; }
 
         [DataMember]
-        [Prefs(DefaultAllowedIPs, 40, "Default Webserver Allowed IPs", "html5_default_allowed_ips", ePrefType.PREF_TYPE_STRING, false, false)]
+        [Prefs(DefaultAllowedIPs, 40, "Default Webserver Allowed IPs", "html5_default_allowed_ips", ePrefType.text_string, false, false)]
         public string default_allowed_ips { get; set; }
 
         [DataMember]
-        [Prefs(DefaultPackagingChoice, "Automatic Packaging Choice", "operagx_package_default_type", ePrefType.PREF_TYPE_ENUM, false, false)]
+        [Prefs(DefaultPackagingChoice, "Automatic Packaging Choice", "operagx_package_default_type", ePrefType.Enum, false, false)]
         public Preferences.OperaGXPackageChoice default_packaging_choice { get; set; }
     }
 }

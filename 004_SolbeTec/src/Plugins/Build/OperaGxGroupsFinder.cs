@@ -50,7 +50,7 @@ namespace SolbeTec.Plugins.Build
                 if (retVal.Count == 0)
                 {
                     outputTextProvider.Output("Error on getting a list of groups {0}.", "opera_sync_zero_groups");
-                    Log.WriteLine(eLog.ELOG_INFO_REPORT, "Error on getting a list of groups {0}.", "opera_sync_zero_groups");
+                    Log.WriteLine(eLog.Info, "Error on getting a list of groups {0}.", "opera_sync_zero_groups");
                 }
 
                 return retVal;
@@ -58,7 +58,7 @@ namespace SolbeTec.Plugins.Build
             catch (System.Exception e)
             {
                 outputTextProvider.Output("Error on getting a list of groups {0}.", "Unknown Error - see log for details");
-                Log.WriteLine(eLog.ELOG_INFO_REPORT, "Exception (Get Groups) : {0}", e);
+                Log.WriteLine(eLog.Info, "Exception (Get Groups) : {0}", e);
                 return retVal;
             }
         }

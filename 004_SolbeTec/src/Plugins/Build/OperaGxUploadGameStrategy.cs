@@ -94,7 +94,7 @@ namespace SolbeTec.Plugins.Build
                 // The request runs in the background while this thread polls it.
                 var postTask = httpClient.PostAsync(request, multiformDataContent);
 
-                Log.WriteLine(eLog.ELOG_INFO_REPORT, "GXC_Upload: Start Wait Loop");
+                Log.WriteLine(eLog.Info, "GXC_Upload: Start Wait Loop");
                 // Reduced by 1000 on each pass, and each pass waits up to one second. That allows
                 // 10000 passes, roughly 10000 seconds or just under three hours.
                 int timeout = 10000000;
@@ -117,19 +117,19 @@ namespace SolbeTec.Plugins.Build
                         // completes.
                         if (IDE.Exiting || IDE.ProjectClosing || (packageProgram.CancelTokenOperaGx != null && packageProgram.CancelTokenOperaGx.IsCancellationRequested))
                         {
-                            Log.WriteLine(eLog.ELOG_INFO_REPORT, "GXC Upload Exiting");
+                            Log.WriteLine(eLog.Info, "GXC Upload Exiting");
                             packageProgram.Output("operagx_out_upload_exiting");
                             break;
                         }
                         timeout -= 1000;
                         if (timeout <= 0)
                         {
-                            Log.WriteLine(eLog.ELOG_INFO_REPORT, "GXC Upload Timeout");
+                            Log.WriteLine(eLog.Info, "GXC Upload Timeout");
                             packageProgram.Output("operagx_out_upload_timeout");
                             break;
                         }
                     }
-                    Log.WriteLine(eLog.ELOG_INFO_REPORT, "GXC_Upload: End Wait Loop");
+                    Log.WriteLine(eLog.Info, "GXC_Upload: End Wait Loop");
                     HttpResponseMessage response = null;
                     // An interrupted read returns false without looking at the response.
                     if (contentStreamReadingStatus == ContentStreamReadingStatus.Interrupted)
@@ -149,7 +149,7 @@ namespace SolbeTec.Plugins.Build
                     {
                         string responsebody = response.Content.ReadAsStringAsync().Result;
                         packageProgram.Output("operagx_out_upload_success");
-                        Log.WriteLine(eLog.ELOG_INFO_REPORT, "GXC_Upload: responsebody={0}", responsebody);
+                        Log.WriteLine(eLog.Info, "GXC_Upload: responsebody={0}", responsebody);
                         if (!string.IsNullOrEmpty(responsebody))
                         {
                             Dictionary<string, object> responseObj = JsonHelper.DeserializeObject(responsebody);
@@ -197,16 +197,16 @@ namespace SolbeTec.Plugins.Build
                         // {0:D} prints the status as a number and {0:F} as its enum name, e.g.
                         // "404 - NotFound".
                         packageProgram.Output("Status code from server : {0:D} - {0:F} {1}", response.StatusCode, errorCodeToString);
-                        Log.WriteLine(eLog.ELOG_INFO_REPORT, "FAILED UPLOAD : response from Game Upload - {0}", responseBody);
+                        Log.WriteLine(eLog.Info, "FAILED UPLOAD : response from Game Upload - {0}", responseBody);
 
                         requestHandler.TryHandle(response.StatusCode, responseBody);
                     }
-                    Log.WriteLine(eLog.ELOG_INFO_REPORT, "POST for Game Upload - {0}", response.RequestMessage.RequestUri);
+                    Log.WriteLine(eLog.Info, "POST for Game Upload - {0}", response.RequestMessage.RequestUri);
                 }
                 catch (Exception exception)
                 {
-                    Log.WriteLine(eLog.ELOG_ERROR, "Exception inside the post async task");
-                    Log.WriteLine(eLog.ELOG_ERROR, "Exception: {0}%", exception);
+                    Log.WriteLine(eLog.Error, "Exception inside the post async task");
+                    Log.WriteLine(eLog.Error, "Exception: {0}%", exception);
                     // Any exception, including a failed request raised through Wait or Result, is
                     // logged and recorded as an interruption. The method then returns the success
                     // flag as it stood.

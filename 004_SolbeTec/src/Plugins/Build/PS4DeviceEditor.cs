@@ -317,11 +317,11 @@ namespace SolbeTec.Plugins.Build
                 string result = myOutput.ReadToEnd();
                 if (result.Contains("hello world"))
                 {
-                    StudioConsole.Write(eOutputStream.kOS_Standard, $"Connection successful!{Environment.NewLine}");
+                    StudioConsole.Write(eOutputStream.Information, $"Connection successful!{Environment.NewLine}");
                 }
                 else
                 {
-                    StudioConsole.Write(eOutputStream.kOS_Standard, $"Connection to host {_host} failed!{Environment.NewLine}");
+                    StudioConsole.Write(eOutputStream.Information, $"Connection to host {_host} failed!{Environment.NewLine}");
                 }
             }
 
@@ -341,7 +341,7 @@ namespace SolbeTec.Plugins.Build
             bool showCommands = PreferencesManager.Get<bool>("cloud.General Settings.Compiling.ShowCommandsInCompileWindow", false);
             // putty -cleanup removes PuTTY's stored data, cached host keys included, so the next
             // connection test prompts for the key again.
-            CmdProcess updateSshHosts = new CmdProcess("${runtimeLocation}/bin/putty/putty.exe", "-cleanup", eOutputStream.kOS_Standard, showCommands);
+            CmdProcess updateSshHosts = new CmdProcess("${runtimeLocation}/bin/putty/putty.exe", "-cleanup", eOutputStream.Information, showCommands);
             updateSshHosts.RunAsync(true);
         }
         

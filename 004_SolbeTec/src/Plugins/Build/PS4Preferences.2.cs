@@ -17,28 +17,28 @@ namespace SolbeTec.Plugins.Build
         [Core.Utils.Preferences.Prefs("machine.Platform Settings.PS4.use_subst",
             "Use subst for drive paths.",
             "usesubstfordrivepaths",
-            Core.Utils.Preferences.ePrefType.Boolean)]
+            Core.Utils.Preferences.ePrefType.boolean)]
         public bool use_subst { get; set; }
 
 
         [DataMember]
-        [Core.Utils.Preferences.Prefs("machine.Platform Settings.PS4.sdk_dir", "PS4 SDK Directory", "Preferences_ps4_sdk_dir", Core.Utils.Preferences.ePrefType.Directory, "selectFolder")]
+        [Core.Utils.Preferences.Prefs("machine.Platform Settings.PS4.sdk_dir", "PS4 SDK Directory", "Preferences_ps4_sdk_dir", Core.Utils.Preferences.ePrefType.text_path, "selectFolder")]
         public string sdk_dir { get; set; }
 
         [DataMember]
-        [Core.Utils.Preferences.Prefs("machine.Platform Settings.PS4.tools_dir", "PS4 Tools Directory", "Preferences_ps4_tools_dir", Core.Utils.Preferences.ePrefType.Directory, "selectFolder")]
+        [Core.Utils.Preferences.Prefs("machine.Platform Settings.PS4.tools_dir", "PS4 Tools Directory", "Preferences_ps4_tools_dir", Core.Utils.Preferences.ePrefType.text_path, "selectFolder")]
         public string tools_dir { get; set; }
 
         [DataMember]
-        [Core.Utils.Preferences.Prefs("machine.Platform Settings.PS4.use_debug_runner", "Use Debug Runner", null, Core.Utils.Preferences.ePrefType.Boolean)]
+        [Core.Utils.Preferences.Prefs("machine.Platform Settings.PS4.use_debug_runner", "Use Debug Runner", null, Core.Utils.Preferences.ePrefType.boolean)]
         public bool use_debug_runner { get; set; }
 
         [DataMember]
-        [Core.Utils.Preferences.Prefs("machine.Platform Settings.PS4.runner_path", "Runner Path", null, Core.Utils.Preferences.ePrefType.FilePath)]
+        [Core.Utils.Preferences.Prefs("machine.Platform Settings.PS4.runner_path", "Runner Path", null, Core.Utils.Preferences.ePrefType.text_filename)]
         public string runner_path { get; set; }
 
         [DataMember]
-        [Core.Utils.Preferences.Prefs("machine.Platform Settings.PS4.visual_studio_path", "Visual Studio Path", "Preferences_ps4_vs_path", Core.Utils.Preferences.ePrefType.FileSelect, "VsDevCmd.bat", "VsDevCmd.bat")]
+        [Core.Utils.Preferences.Prefs("machine.Platform Settings.PS4.visual_studio_path", "Visual Studio Path", "Preferences_ps4_vs_path", Core.Utils.Preferences.ePrefType.text_filename, "VsDevCmd.bat", "VsDevCmd.bat")]
         public string visual_studio_path { get; set; }
 
         #endregion

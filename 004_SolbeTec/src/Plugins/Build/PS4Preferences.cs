@@ -11,22 +11,22 @@ namespace SolbeTec.Plugins.Build
     internal class PS4Preferences
     {
         [DataMember]
-        [Prefs("machine.Platform Settings.PS4.use_subst", "Use subst for drive paths.", "usesubstfordrivepaths", ePrefType.Bool)]
+        [Prefs("machine.Platform Settings.PS4.use_subst", "Use subst for drive paths.", "usesubstfordrivepaths", ePrefType.boolean)]
         public bool use_subst { get; set; }
 
         [DataMember]
-        [Prefs("machine.Platform Settings.PS4.sdk_dir", -100, "PS4 SDK Directory", "Preferences_ps4_sdk_dir", ePrefType.Folder, "selectFolder" )]
+        [Prefs("machine.Platform Settings.PS4.sdk_dir", -100, "PS4 SDK Directory", "Preferences_ps4_sdk_dir", ePrefType.text_path, "selectFolder" )]
         public string sdk_dir { get; set; }
 
         /// <summary>
         /// This row has no DataMember, so it is never serialized. Its last argument points the row
         /// at the sdk_dir key above.
         /// </summary>
-        [Prefs("machine.Platform Settings.PS4.__ExpectedSdkVersion", -99, "Active runtime expects SDK", null, ePrefType.ExpectedSdkVersion, "PS4", "machine.Platform Settings.PS4.sdk_dir")]
+        [Prefs("machine.Platform Settings.PS4.__ExpectedSdkVersion", -99, "Active runtime expects SDK", null, ePrefType.label, "PS4", "machine.Platform Settings.PS4.sdk_dir")]
         public bool __ExpectedSdkVersion { get; set; }
 
         [DataMember]
-        [Prefs("machine.Platform Settings.PS4.tools_dir", "PS4 Tools Directory", "Preferences_ps4_tools_dir", ePrefType.Folder, "selectFolder")]
+        [Prefs("machine.Platform Settings.PS4.tools_dir", "PS4 Tools Directory", "Preferences_ps4_tools_dir", ePrefType.text_path, "selectFolder")]
         public string tools_dir { get; set; }
 
         [DataMember]
@@ -34,11 +34,11 @@ namespace SolbeTec.Plugins.Build
         public bool use_debug_runner { get; set; }
 
         [DataMember]
-        [Prefs("machine.Platform Settings.PS4.runner_path", -49, "Runner Path", null, ePrefType.String)]
+        [Prefs("machine.Platform Settings.PS4.runner_path", -49, "Runner Path", null, ePrefType.text_string)]
         public string runner_path { get; set; }
 
         [DataMember]
-        [Prefs("machine.Platform Settings.PS4.visual_studio_path", "Visual Studio Path", "Preferences_ps4_vs_path", ePrefType.File, "VsDevCmd.bat", "VsDevCmd.bat")]
+        [Prefs("machine.Platform Settings.PS4.visual_studio_path", "Visual Studio Path", "Preferences_ps4_vs_path", ePrefType.text_filename, "VsDevCmd.bat", "VsDevCmd.bat")]
         public string visual_studio_path { get; set; }
 
         public PS4Preferences()

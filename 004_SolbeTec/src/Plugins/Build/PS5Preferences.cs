@@ -11,22 +11,22 @@ namespace SolbeTec.Plugins.Build
     internal class PS5Preferences
     {
         [DataMember]
-        [Prefs("machine.Platform Settings.PS5.use_subst", "Use subst for drive paths.", "usesubstfordrivepaths", ePrefType.Bool)]
+        [Prefs("machine.Platform Settings.PS5.use_subst", "Use subst for drive paths.", "usesubstfordrivepaths", ePrefType.boolean)]
         public bool use_subst { get; set; }
 
         [DataMember]
-        [Prefs("machine.Platform Settings.PS5.sdk_dir", -100, "PS5 SDK Directory", "Preferences_ps5_sdk_dir", ePrefType.Folder, "selectFolder" )]
+        [Prefs("machine.Platform Settings.PS5.sdk_dir", -100, "PS5 SDK Directory", "Preferences_ps5_sdk_dir", ePrefType.text_path, "selectFolder" )]
         public string sdk_dir { get; set; }
 
         /// <summary>
         /// This row has no DataMember, so it is never serialized. Its last argument points the row
         /// at the sdk_dir key above.
         /// </summary>
-        [Prefs("machine.Platform Settings.PS5.__ExpectedSdkVersion", -99, "Active runtime expects SDK", null, ePrefType.ExpectedSdkVersion, "PS5", "machine.Platform Settings.PS5.sdk_dir")]
+        [Prefs("machine.Platform Settings.PS5.__ExpectedSdkVersion", -99, "Active runtime expects SDK", null, ePrefType.label, "PS5", "machine.Platform Settings.PS5.sdk_dir")]
         public bool __ExpectedSdkVersion { get; set; }
 
         [DataMember]
-        [Prefs("machine.Platform Settings.PS5.tools_dir", "PS5 Tools Directory", "Preferences_ps5_tools_dir", ePrefType.Folder, "selectFolder")]
+        [Prefs("machine.Platform Settings.PS5.tools_dir", "PS5 Tools Directory", "Preferences_ps5_tools_dir", ePrefType.text_path, "selectFolder")]
         public string tools_dir { get; set; }
 
         [DataMember]
@@ -34,11 +34,11 @@ namespace SolbeTec.Plugins.Build
         public bool use_debug_runner { get; set; }
 
         [DataMember]
-        [Prefs("machine.Platform Settings.PS5.runner_path", -49, "Runner Path", null, ePrefType.String)]
+        [Prefs("machine.Platform Settings.PS5.runner_path", -49, "Runner Path", null, ePrefType.text_string)]
         public string runner_path { get; set; }
 
         [DataMember]
-        [Prefs("machine.Platform Settings.PS5.visual_studio_path", "Visual Studio Path", "Preferences_ps5_vs_path", ePrefType.File, "VsDevCmd.bat", "VsDevCmd.bat")]
+        [Prefs("machine.Platform Settings.PS5.visual_studio_path", "Visual Studio Path", "Preferences_ps5_vs_path", ePrefType.text_filename, "VsDevCmd.bat", "VsDevCmd.bat")]
         public string visual_studio_path { get; set; }
 
         public PS5Preferences()

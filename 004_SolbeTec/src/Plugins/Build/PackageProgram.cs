@@ -10,7 +10,7 @@ using Core.CoreOS.FileAPI;
 using CorePlugins.Attributes;
 using Newtonsoft.Json;
 using SolbeTec.Core.Utils;
-using SolbeTec.Core.Utils.CmdProcess;
+using static SolbeTec.Core.Utils.CmdProcess;
 using SolbeTec.FileAPI;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
@@ -21,8 +21,7 @@ using SolbeTec.Resources;
 using SolbeTec.User;
 using SolbeTec.User.OperaGxEnvironments;
 using SolbeTec.Utils;
-using SolbeTecOperaCommon;
-using static SolbeTec.GUI.Gadgets.ConfirmDialog;
+using static SolbeTec.ConfirmDialog;
 using static SolbeTec.User.TargetManager;
 using Path = System.IO.Path;
 using FileAPIPath = SolbeTec.Core.Utils.RalvoVel;
@@ -880,12 +879,12 @@ namespace SolbeTec.Plugins.Build
 		{
 			if (_exitcode == 0)
 			{
-				StudioConsole.WriteLine(eOutputStream.Console, PACKAGE_COMPLETE);
+				StudioConsole.WriteLine(eOutputStream.Information, PACKAGE_COMPLETE);
 			}
 			else
 			{
-				StudioConsole.WriteLine(eOutputStream.Console, PACKAGE_FAILED);
-				StudioConsole.WriteLine(eOutputStream.Console, PACKAGE_FAILED_MORE_INFO);
+				StudioConsole.WriteLine(eOutputStream.Information, PACKAGE_FAILED);
+				StudioConsole.WriteLine(eOutputStream.Information, PACKAGE_FAILED_MORE_INFO);
 			}
 		}
 
@@ -1516,14 +1515,14 @@ namespace SolbeTec.Plugins.Build
 
 			if (ProjectInfo.Current == null) 
 			{
-				StudioConsole.WriteLine(eOutputStream.Build, "FAILED : Package Program Complete");
+				StudioConsole.WriteLine(eOutputStream.Information, "FAILED : Package Program Complete");
                 PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
                 return;
             }
 
 			if (!Common.CheckProject())
             {
-				StudioConsole.WriteLine(eOutputStream.Build, "FAILED : Package Program Complete");
+				StudioConsole.WriteLine(eOutputStream.Information, "FAILED : Package Program Complete");
 				return;
             }
 
@@ -1532,7 +1531,7 @@ namespace SolbeTec.Plugins.Build
 			if (!Common.CheckSpineLicence("try_package_program", _ide.Params) 
 				|| !Common.CheckPlatformSettings(runtime))
 			{
-				StudioConsole.WriteLine(eOutputStream.Build, "FAILED : Package Program Complete");
+				StudioConsole.WriteLine(eOutputStream.Information, "FAILED : Package Program Complete");
 				return;
 			}
 

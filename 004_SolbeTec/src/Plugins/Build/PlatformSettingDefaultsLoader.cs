@@ -76,7 +76,7 @@ namespace SolbeTec.Plugins.Build
                     }
                     catch (Exception hookEx)
                     {
-                        Log.WriteLine(eLog.eERROR, "platform_setting_defaults.json OnDefaultsLoaded handler failed: " + hookEx.Message);
+                        Log.WriteLine(eLog.Error, "platform_setting_defaults.json OnDefaultsLoaded handler failed: " + hookEx.Message);
                     }
                 }
             }
@@ -84,7 +84,7 @@ namespace SolbeTec.Plugins.Build
             {
                 // A read or parse exception leaves ms_cache null and the flag false, so the load
                 // is retried.
-                Log.WriteLine(eLog.eERROR, "Failed to load platform_setting_defaults.json: " + parseEx.Message);
+                Log.WriteLine(eLog.Error, "Failed to load platform_setting_defaults.json: " + parseEx.Message);
             }
         }
     }

@@ -1,16 +1,11 @@
 using System;
-using CorePlugins.Graphs;
-using SolbeTec.Core.Graphs;
 using SolbeTec.Resources;
 using SolbeTec.Core.Utils;
 using System.IO;
 using System.Diagnostics;
 using System.Runtime.Serialization;
 using SolbeTec.GUI;
-using SolbeTec.Platforms;
 using SolbeTec.Core.Utils.Preferences;
-using SolbeTec.Core.Assets;
-using SolbeTec.Core.Net.ErrorHelper;
 using Newtonsoft.Json;
 using System.Net.Http;
 
@@ -71,19 +66,19 @@ namespace SolbeTec.Plugins.Build
         [Prefs("machine.Platform Settings.Switch2.use_subst", "Use subst for drive paths.", "usesubstfordrivepaths")]
         public bool use_subst { get; set; }
         [DataMember]
-        [Prefs("machine.Platform Settings.Switch2.sdk_dir", "Switch SDK Directory", "Preferences_switch_sdk_dir", ePrefType.Folder, "selectFolder")]
+        [Prefs("machine.Platform Settings.Switch2.sdk_dir", "Switch SDK Directory", "Preferences_switch_sdk_dir", ePrefType.text_path, "selectFolder")]
         public string sdk_dir { get; set; }
         [DataMember]
         [Prefs("machine.Platform Settings.Switch2.use_debug_runner", "Use Debug Runner")]
 		public bool use_debug_runner { get; set; }
         [DataMember]
-        [Prefs("machine.Platform Settings.Switch2.runner_path", "Runner Path",null,ePrefType.Folder,"selectFolder")]
+        [Prefs("machine.Platform Settings.Switch2.runner_path", "Runner Path",null,ePrefType.text_path,"selectFolder")]
         public string runner_path { get; set; }
         [DataMember]
-        [Prefs("machine.Platform Settings.Switch2.visual_studio_path", "Visual Studio Path", "Preferences_switch_vs_path", ePrefType.File, new string[] { "VsDevCmd.bat", "VsDevCmd.bat"} )]
+        [Prefs("machine.Platform Settings.Switch2.visual_studio_path", "Visual Studio Path", "Preferences_switch_vs_path", ePrefType.text_filename, new string[] { "VsDevCmd.bat", "VsDevCmd.bat"} )]
         public string visual_studio_path { get; set; }
         [DataMember]
-        [Prefs("game.Switch2.Patching.make_patch", "Patching", "Patching", ePrefType.Boolean)]
+        [Prefs("game.Switch2.Patching.make_patch", "Patching", "Patching", ePrefType.boolean)]
         public bool patch_maker { get; set; }
 
         public Switch2Preferences()

@@ -1,21 +1,17 @@
 using System;
 using System.IO;
 using System.Linq;
-using OSCore;
 using System.Security.Cryptography;
 using CorePlugins.Attributes;
 using SolbeTec.Graphics;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Dialog_Boxes;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.FileAPI;
-using PluginManager;
 using SolbeTec.Resources;
 using System.Collections.Generic;
 using SolbeTec.Utils;
 using SolbeTec.User;
-using SolbeTec.Errors.Parsing;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 
@@ -694,12 +690,12 @@ namespace SolbeTec.Plugins.Build
 			// A forced stop counts as success, so stopping the game does not print a failure.
 			if((_exitcode == 0) || (Common.BuildActive == eBuildType.ForceStop))
 			{
-				StudioConsole.WriteLine(eOutputStream.system, RUN_COMPLETE);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_COMPLETE);
 			}
 			else
 			{
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED);
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED_MORE_INFO);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED_MORE_INFO);
 			}
 			Common.BuildActive = eBuildType.Nothing;
 		}
@@ -726,8 +722,8 @@ namespace SolbeTec.Plugins.Build
 			if(!Common.CheckProject())
 			{
 				m_state = BuildState.IDLE;
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED);
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED_MORE_INFO);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED_MORE_INFO);
 				return;
 			}
 
@@ -738,16 +734,16 @@ namespace SolbeTec.Plugins.Build
 			if(!SolbeTec.Runtime.MissingRuntimeModuleLoader.CheckModuleForTargetPlatform())
 			{
 				m_state = BuildState.IDLE;
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED);
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED_MORE_INFO);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED_MORE_INFO);
 				return;
 			}
 
 			if(!Common.CheckSpineLicence("run_program", m_ide.Params) || !Common.CheckPlatformSettings(basedRuntime))
 			{
 				m_state = BuildState.IDLE;
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED);
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED_MORE_INFO);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED_MORE_INFO);
 				return;
 			}
 
@@ -757,8 +753,8 @@ namespace SolbeTec.Plugins.Build
 			{
 				// bow out here if we are doing an iphone run where debug is active and IP address is empty
 				m_state = BuildState.IDLE;
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED);
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED_MORE_INFO);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED_MORE_INFO);
 				return;
 			}
 
@@ -1188,7 +1184,7 @@ namespace SolbeTec.Plugins.Build
 		/// <summary>
 		/// At most one warning dialog at a time. It is cleared when the dialog is destroyed.
 		/// </summary>
-		private GUI.Gadgets.ConfirmDialog FileSystemWarningDialog;
+		private ConfirmDialog FileSystemWarningDialog;
 		private const string tvOS_WARNING_PHRASE = "NSUserDefaults warning.";
 		/// <summary>
 		/// Only error-stream lines are checked, and only an exact whole-line match with the phrase
@@ -1196,7 +1192,7 @@ namespace SolbeTec.Plugins.Build
 		/// </summary>
 		private void ParseOutputChannel(eOutputType _type, eOutputStream _stream, Guid _key, object _text)
 		{
-			if((_stream & eOutputStream.error) == 0)
+			if((_stream & eOutputStream.Error) == 0)
 				return;
 
 			if((string)_text == tvOS_WARNING_PHRASE)
@@ -1289,7 +1285,7 @@ namespace SolbeTec.Plugins.Build
 					m_stopFirstDialog = null;
 
 					// This is the only runner that reports a save failure to the console.
-					StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED_SAVE);
+					StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED_SAVE);
 					return;
 				}
 
@@ -1373,7 +1369,7 @@ namespace SolbeTec.Plugins.Build
 						// non-numeric id leaves WinYYCRunnerProcess unset.
 						findRunnerProcess = (_type, _stream, _key, _text) =>
 						{
-							if((_stream & eOutputStream.error) == 0 || foundPhrase) return;
+							if((_stream & eOutputStream.Error) == 0 || foundPhrase) return;
 
 							string text = _text as string;
 							if(!string.IsNullOrEmpty(text))

@@ -11,7 +11,7 @@ namespace SolbeTec.Plugins.Build
         /// It starts as an empty path.
         /// </summary>
         [DataMember]
-        [DeprecatedPref("machine.Platform Settings.Steam.steamsdk_path", "Path to Steam SDK", "steam_sdk_path", ePrefType.PREF_TYPE_PATH, "selectFolder")]
+        [DeprecatedPref("machine.Platform Settings.Steam.steamsdk_path", "Path to Steam SDK", "steam_sdk_path", ePrefType.text_path, "selectFolder")]
         public string steamsdk_path { get; set; }
 
         public SteamPreferences()

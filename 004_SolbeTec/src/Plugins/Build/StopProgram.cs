@@ -7,12 +7,9 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using SolbeTec.KeyboardShortcuts;
-using SolbeTec.Core.Handles.MQTT;
 using SolbeTec.Core.Utils;
 using System.Threading.Tasks;
 using System.Threading;
-using SolbeTec.Core.Handles;
-using SolbeTec.Core.Handles.Runtime;
 using Platform = global::Core.CoreOS.System.Platform;
 
 namespace SolbeTec.Plugins.Build

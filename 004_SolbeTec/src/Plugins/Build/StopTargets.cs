@@ -262,13 +262,13 @@ namespace SolbeTec.Plugins.Build
                             // continuation runs only on a fault and just logs it.
                             _ = IDE.MqttClient.PublishAsync(stopMessage, System.Threading.CancellationToken.None).ContinueWith(task =>
                             {
-                                Log.WriteLine(eLog.MOTD, "StopOperaGX : Exception : {0}", task.Exception);
+                                Log.WriteLine(eLog.Info, "StopOperaGX : Exception : {0}", task.Exception);
                             }, TaskContinuationOptions.OnlyOnFaulted);
                         }
                 }
 
                 // Logged for every popped entry, whether or not a stop message was published.
-                Log.WriteLine(eLog.MOTD, $"MQTT - stopGame - id={id}, url={url}");
+                Log.WriteLine(eLog.Info, $"MQTT - stopGame - id={id}, url={url}");
             }
         }
 
@@ -355,12 +355,12 @@ namespace SolbeTec.Plugins.Build
                         {
                             _ = IDE.MqttClient.PublishAsync(stopMessage, System.Threading.CancellationToken.None).ContinueWith(task =>
                             {
-                                Log.WriteLine(eLog.MOTD, "StopReddit : Exception : {0}", task.Exception);
+                                Log.WriteLine(eLog.Info, "StopReddit : Exception : {0}", task.Exception);
                             }, TaskContinuationOptions.OnlyOnFaulted);
                         }
                 }
 
-                Log.WriteLine(eLog.MOTD, $"MQTT - stopGame - id={id}, url={url}");
+                Log.WriteLine(eLog.Info, $"MQTT - stopGame - id={id}, url={url}");
             }
         }
         
@@ -505,7 +505,7 @@ namespace SolbeTec.Plugins.Build
                     catch (Exception)
                     {
                         // A failure on one process is logged and the scan continues with the rest.
-                        Log.WriteLine(eLog.TEMP, "Error: Kill process was not able to kill '{0}'", ProcName);
+                        Log.WriteLine(eLog.Debug, "Error: Kill process was not able to kill '{0}'", ProcName);
                     }
                 }
             }
@@ -524,7 +524,7 @@ namespace SolbeTec.Plugins.Build
                     }
                     catch (Exception)
                     {
-                        Log.WriteLine(eLog.TEMP, "Error: Kill process was not able to kill '{0}:{1}'", WinYYCRunnerProcess.ProcessId, WinYYCRunnerProcess.ProcessName);
+                        Log.WriteLine(eLog.Debug, "Error: Kill process was not able to kill '{0}:{1}'", WinYYCRunnerProcess.ProcessId, WinYYCRunnerProcess.ProcessName);
                     }
                     // Cleared whether or not the kill worked, so this pid is tried only once.
                     WinYYCRunnerProcess = null;
@@ -552,7 +552,7 @@ namespace SolbeTec.Plugins.Build
                 }
                 catch (Exception ex)
                 {
-                    Log.WriteLine(eLog.TEMP, "Failed to stop process '" + appName + "': " + ex.Message);
+                    Log.WriteLine(eLog.Debug, "Failed to stop process '" + appName + "': " + ex.Message);
                 }
                 proc.Close();
                 proc.Dispose();
@@ -584,7 +584,7 @@ namespace SolbeTec.Plugins.Build
                 if (Platform.OSType == eOSType.OS_Mac)
                     procName = new String(procName.Take(15).ToArray());
 
-                Log.WriteLine(eLog.MOTD, "Searching for processes named '" + appName + "'");
+                Log.WriteLine(eLog.Info, "Searching for processes named '" + appName + "'");
 
                 var proc = new Process()
                 {
@@ -630,10 +630,10 @@ namespace SolbeTec.Plugins.Build
 
                             if (parentProcess != null && !parentProcess.HasExited)
                             {
-                                Log.WriteLine(eLog.MOTD, "Checking processes named '" + parentProcess.ProcessName + "'");
+                                Log.WriteLine(eLog.Info, "Checking processes named '" + parentProcess.ProcessName + "'");
                                 if (parentProcess.ProcessName == procName)
                                 {
-                                    Log.WriteLine(eLog.MOTD, "Attempting to kill process named '" + parentProcess.ProcessName + "'");
+                                    Log.WriteLine(eLog.Info, "Attempting to kill process named '" + parentProcess.ProcessName + "'");
                                     KillMacProcessTree(parentProcess, PID);
                                 }
                             }
@@ -653,7 +653,7 @@ namespace SolbeTec.Plugins.Build
         /// </summary>
         private void KillMacProcessTree(Process process, string pid)
         {
-            Log.WriteLine(eLog.MOTD, "Killing process tree for process '" + process.ProcessName + ", " + pid + "'");
+            Log.WriteLine(eLog.Info, "Killing process tree for process '" + process.ProcessName + ", " + pid + "'");
             var proc = new Process()
             {
                 StartInfo =

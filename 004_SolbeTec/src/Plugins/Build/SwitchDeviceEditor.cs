@@ -12,13 +12,8 @@ using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Resources;
 using SolbeTec.Plugins;
 using SolbeTec.GUI;
-using SolbeTec.GUI.Layouts;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Serialisable;
-using SolbeTec.GUI.Web;
-using SolbeTec.Globalization;
 using SolbeTec.Graphics;
-using SolbeTec.Plugins.Files;
 using SolbeTec.User;
 
 namespace SolbeTec.Plugins.Build

@@ -8,7 +8,6 @@ using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.GUI;
 using SolbeTec.Resources;
-using SolbeTec.Plugins.Files;
 using SolbeTec.Graphics;
 using SolbeTec.User;
 

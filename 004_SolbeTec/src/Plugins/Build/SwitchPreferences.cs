@@ -14,19 +14,19 @@ namespace SolbeTec.Plugins.Build
 		[DataMember][Prefs("machine.Platform Settings.Switch.use_subst", "Use subst for drive paths.", "usesubstfordrivepaths")]
 		public bool use_subst { get; set; }
 
-		[DataMember][Prefs("machine.Platform Settings.Switch.sdk_dir", "Switch SDK Directory", "Preferences_switch_sdk_dir", ePrefType.File, "selectFolder")]
+		[DataMember][Prefs("machine.Platform Settings.Switch.sdk_dir", "Switch SDK Directory", "Preferences_switch_sdk_dir", ePrefType.text_filename, "selectFolder")]
 		public string sdk_dir { get; set; }
 
 		[DataMember][Prefs("machine.Platform Settings.Switch.use_debug_runner", "Use Debug Runner", null)]
 		public bool use_debug_runner { get; set; }
 
-		[DataMember][Prefs("machine.Platform Settings.Switch.runner_path", "Runner Path", null, ePrefType.File, "selectFolder")]
+		[DataMember][Prefs("machine.Platform Settings.Switch.runner_path", "Runner Path", null, ePrefType.text_filename, "selectFolder")]
 		public string runner_path { get; set; }
 
-		[DataMember][Prefs("machine.Platform Settings.Switch.visual_studio_path", "Visual Studio Path", "Preferences_switch_vs_path", ePrefType.ExecFile, "VsDevCmd.bat", "VsDevCmd.bat")]
+		[DataMember][Prefs("machine.Platform Settings.Switch.visual_studio_path", "Visual Studio Path", "Preferences_switch_vs_path", ePrefType.text_filename, "VsDevCmd.bat", "VsDevCmd.bat")]
 		public string visual_studio_path { get; set; }
 
-		[DataMember][Prefs("game.Switch.Patching.make_patch", "Patching", "Patching", ePrefType.Bool)]
+		[DataMember][Prefs("game.Switch.Patching.make_patch", "Patching", "Patching", ePrefType.boolean)]
 		public bool patch_maker { get; set; }
 
 		/// <summary>

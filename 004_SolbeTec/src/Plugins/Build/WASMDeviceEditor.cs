@@ -5,18 +5,14 @@ using System.Diagnostics;
 using System.Text.RegularExpressions;
 using System.Xml;
 using CorePlugins.Attributes;
-using CorePlugins.Commands;
 using SolbeTec;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Core;
-using SolbeTec.Core.Plugins;
 using SolbeTec.Core.Utils;
 using SolbeTec.User;
 using SolbeTec.Core.Utils.Preferences;
-using SolbeTec.Core.Utils.Preferences.Ext;
-using SolbeTec.Core.Utils.Preferences.Attributes;
 
 namespace SolbeTec.Plugins.Build
 {
@@ -348,11 +344,11 @@ namespace SolbeTec.Plugins.Build
 				// stderr are not consulted.
 				if (fulloutput.Contains("hello world"))
 				{
-					StudioConsole.Write( eOutputStream.Message, "Connection successful!" + Environment.NewLine );
+					StudioConsole.Write( eOutputStream.Information, "Connection successful!" + Environment.NewLine );
 				}
 				else
 				{
-					StudioConsole.Write( eOutputStream.Message, "Connection to host " + _host + " failed!" + Environment.NewLine );
+					StudioConsole.Write( eOutputStream.Information, "Connection to host " + _host + " failed!" + Environment.NewLine );
 				}
 			}
 			
@@ -388,7 +384,7 @@ namespace SolbeTec.Plugins.Build
 			// Console echo of the cleanup command follows the compile-window preference; the run
 			// does not block the IDE.
 			bool showCommandOutput = PreferencesManager.Get<bool>("cloud.General Settings.Compiling.ShowCommandsInCompileWindow", false);
-			CmdProcess cmdProcess = new CmdProcess(@"${runtimeLocation}/bin/putty/putty.exe", "-cleanup", eOutputStream.Message, showCommandOutput);
+			CmdProcess cmdProcess = new CmdProcess(@"${runtimeLocation}/bin/putty/putty.exe", "-cleanup", eOutputStream.Information, showCommandOutput);
 			cmdProcess.RunAsync();
 		}
 

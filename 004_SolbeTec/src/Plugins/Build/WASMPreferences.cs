@@ -10,7 +10,7 @@ namespace SolbeTec.Plugins.Build
 	class WASMPreferences
 	{
 		[DataMember]
-		[Prefs("machine.Platform Settings.wasm.sdk_dir", "WASM SDK Directory", "Preferences_wasm_sdk_dir", ePrefType.DirLocation, "selectFolder")]
+		[Prefs("machine.Platform Settings.wasm.sdk_dir", "WASM SDK Directory", "Preferences_wasm_sdk_dir", ePrefType.text_path, "selectFolder")]
 		public string sdk_dir { get; set; }
 
 		public WASMPreferences()

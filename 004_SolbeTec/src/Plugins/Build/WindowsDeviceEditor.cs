@@ -6,7 +6,6 @@ using System.Xml;
 using CorePlugins.Attributes;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
-using SolbeTec.Core.Utils.YYC;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.KeyboardShortcuts;

@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using SolbeTec.Core.Utils.Preferences;
-using SolbeTec.Core.Utils.Preferences.Attributes;
-using SolbeTec.Core.Utils.Preferences.Ext;
 
 namespace SolbeTec.Plugins.Build
 {
@@ -16,14 +14,14 @@ namespace SolbeTec.Plugins.Build
     	
         #region Preferences
         [DataMember]
-        [Prefs("machine.Platform Settings.Windows.visual_studio_path", "Visual Studio Path", "Preferences_windows_vs_path", ePrefType.PrefFileType, "VsDevCmd.bat", "VsDevCmd.bat")]
+        [Prefs("machine.Platform Settings.Windows.visual_studio_path", "Visual Studio Path", "Preferences_windows_vs_path", ePrefType.text_filename, "VsDevCmd.bat", "VsDevCmd.bat")]
         public string visual_studio_path { get; set; }
 		
         /// <summary>
         /// Stored as a choice preference under the same key as DefaultPackagingChoice.
         /// </summary>
         [DataMember]
-        [Prefs("machine.Platform Settings.Windows.choice", "Automatic Packaging Choice", "windows_package_default_type", ePrefType.Choice, false, false)]
+        [Prefs("machine.Platform Settings.Windows.choice", "Automatic Packaging Choice", "windows_package_default_type", ePrefType.Enum, false, false)]
         public Preferences.WindowsPackageChoice default_packaging_choice { get; set; }
 		#endregion
 		/// <summary>

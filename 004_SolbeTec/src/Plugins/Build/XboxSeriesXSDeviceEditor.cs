@@ -6,23 +6,13 @@ using System.Xml;
 using System;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI;
-using SolbeTec.Core.Graphics;
 using SolbeTec.Core.Utils;
-using SolbeTec.Plugins.AssetManagement;
-using SolbeTec.ResourceTree;
 using SolbeTec.Core;
-using Codeblast;
-using Codeblast.Collections;
 using System.Linq;
 using System.Threading;
-using SolbeTec.Core.Net;
 using System.Net.Http;
-using SolbeTec.Core.Project;
-using static CorePlugins.Attributes.ThisPluginFunctionAttribute;
-using static CorePlugins.Attributes.ModuleAttribute;
 using SolbeTec.User;
 using System.Diagnostics;
-using SolbeTec.Debugger;
 using SolbeTec.KeyboardShortcuts;
 
 namespace SolbeTec.Plugins.Build
@@ -347,11 +337,11 @@ namespace SolbeTec.Plugins.Build
         // ReadToEnd returns only once plink closes stdout, so a hanging connection blocks here.
         if (reader.ReadToEnd().Contains("hello world"))
         {
-          StudioConsole.Write(eOutputStream.StdOut, "Connection successful!" + Environment.NewLine);
+          StudioConsole.Write(eOutputStream.Information, "Connection successful!" + Environment.NewLine);
         }
         else
         {
-          StudioConsole.Write(eOutputStream.StdOut, "Connection to host " + _host + " failed!" + Environment.NewLine);
+          StudioConsole.Write(eOutputStream.Information, "Connection to host " + _host + " failed!" + Environment.NewLine);
         }
       }
 
@@ -371,7 +361,7 @@ namespace SolbeTec.Plugins.Build
     {
       // putty -cleanup removes PuTTY's stored host keys and settings, so the next connection
       // prompts about the host key again.
-      new CmdProcess(@"${runtimeLocation}/bin/putty/putty.exe", "-cleanup", eOutputStream.StdOut, true, null, null).RunAsync();
+      new CmdProcess(@"${runtimeLocation}/bin/putty/putty.exe", "-cleanup", eOutputStream.Information, true, null, null).RunAsync();
     }
 
     #region IDisposable Members

@@ -28,27 +28,27 @@ namespace SolbeTec.Plugins.Build
         }
 
         [DataMember]
-        [Prefs("machine.Platform Settings.Xbox Series XS.use_subst", "Use subst for drive paths.", "usesubstfordrivepaths", ePrefType.BOOL)]
+        [Prefs("machine.Platform Settings.Xbox Series XS.use_subst", "Use subst for drive paths.", "usesubstfordrivepaths", ePrefType.boolean)]
         public bool use_subst { get; set; }
 
         [DataMember]
-        [Prefs("machine.Platform Settings.Xbox Series XS.sdk_dir", "GDK Directory", "Preferences_xboxseriesxs_dir", ePrefType.FOLDER, "selectFolder")]
+        [Prefs("machine.Platform Settings.Xbox Series XS.sdk_dir", "GDK Directory", "Preferences_xboxseriesxs_dir", ePrefType.text_path, "selectFolder")]
         public string sdk_dir { get; set; }
 
         [DataMember]
-        [Prefs("machine.Platform Settings.Xbox Series XS.tools_dir", "GDK Tools Directory", "Preferences_xboxseriesxs_tools_dir", ePrefType.FOLDER, "selectFolder")]
+        [Prefs("machine.Platform Settings.Xbox Series XS.tools_dir", "GDK Tools Directory", "Preferences_xboxseriesxs_tools_dir", ePrefType.text_path, "selectFolder")]
         public string tools_dir { get; set; }
 
         [DataMember]
-        [Prefs("machine.Platform Settings.Xbox Series XS.use_debug_runner", "Use Debug Runner", null, ePrefType.BOOL)]
+        [Prefs("machine.Platform Settings.Xbox Series XS.use_debug_runner", "Use Debug Runner", null, ePrefType.boolean)]
         public bool use_debug_runner { get; set; }
 
         [DataMember]
-        [Prefs("machine.Platform Settings.Xbox Series XS.runner_path", "Runner Path", null, ePrefType.INTERNAL_FILE)]
+        [Prefs("machine.Platform Settings.Xbox Series XS.runner_path", "Runner Path", null, ePrefType.text_filename)]
         public string runner_path { get; set; }
 
         [DataMember]
-        [Prefs("machine.Platform Settings.Xbox Series XS.visual_studio_path", "Visual Studio Path", "Preferences_xboxseriesxs_vs_path", ePrefType.EXTERNAL_FILE, "VsDevCmd.bat", "VsDevCmd.bat")]
+        [Prefs("machine.Platform Settings.Xbox Series XS.visual_studio_path", "Visual Studio Path", "Preferences_xboxseriesxs_vs_path", ePrefType.text_filename, "VsDevCmd.bat", "VsDevCmd.bat")]
         public string visual_studio_path { get; set; }
     }
 }

@@ -12,7 +12,7 @@ using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.User;
 
 namespace SolbeTec.Plugins.Build
@@ -204,7 +204,7 @@ namespace SolbeTec.Plugins.Build
                     {
                         if (device_manager.UserDeviceSettings.ContainsKey(device_type.Text))
                         {
-                            Log.WriteLine(eLog.WARN, "WARNING: iOS device manager already contains key '" + device_type.Text + "' => '" + device_manager.UserDeviceSettings[device_type.Text] + "', attempting to set to '" + m_devices[device.Text.ToLower()] + "'");
+                            Log.WriteLine(eLog.Default, "WARNING: iOS device manager already contains key '" + device_type.Text + "' => '" + device_manager.UserDeviceSettings[device_type.Text] + "', attempting to set to '" + m_devices[device.Text.ToLower()] + "'");
                         }
                         else
                         {
@@ -245,7 +245,7 @@ namespace SolbeTec.Plugins.Build
         /// </summary>
         private void UpdateList()
         {
-            Log.WriteLine(eLog.NONE, "iOSDeviceEditor.UpdateList()");
+            Log.WriteLine(eLog.Default, "iOSDeviceEditor.UpdateList()");
 
             StackPanel device_stack = m_base.FindGadget<StackPanel>("device_stack", true);
             if (device_stack != null)

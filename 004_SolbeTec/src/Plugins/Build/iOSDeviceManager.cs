@@ -130,14 +130,14 @@ namespace SolbeTec.Plugins.Build
         [Prefs(CategoryKey = "machine.Platform Settings.iOS.remote_install_path",
                LabelKey = "macOS Install Path",
                TooltipKey = "Preferences_iOS_install_path",
-               PrefType = ePrefType.TEXT)]
+               PrefType = ePrefType.text_string)]
         public string remote_install_path { get; set; }
 
         [DataMember]
         [Prefs(CategoryKey = "machine.Platform Settings.iOS.default_team_id",
                LabelKey = "Default Team Identifier",
                TooltipKey = "Preferences_iOS_default_team_id",
-               PrefType = ePrefType.TEXT)]
+               PrefType = ePrefType.text_string)]
         public string default_team_id { get; set; }
 
         public iOSPreferences()

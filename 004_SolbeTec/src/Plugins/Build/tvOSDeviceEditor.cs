@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using System.Threading;
 using SolbeTec.Core.Utils;
-using SolbeTec.Core.Debugger;
 
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;

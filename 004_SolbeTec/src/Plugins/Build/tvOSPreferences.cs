@@ -7,7 +7,6 @@ using SolbeTec.Graphics;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Styles;
-using SolbeTec.Plugins.Files;
 
 namespace SolbeTec.Plugins.Build
 {
@@ -15,20 +14,20 @@ namespace SolbeTec.Plugins.Build
 	class tvOSPreferences
 	{
 		public const string tvOSFileSystemWarning = "machine.Platform Settings.tvOS.tvOSFileSystemWarning";
-		[DataMember, Prefs("machine.Platform Settings.tvOS.suppress_build", "Suppress build and run (just create Xcode project on macOS)", "Preferences_iOS_suppress", ePrefType.BOOL)]
+		[DataMember, Prefs("machine.Platform Settings.tvOS.suppress_build", "Suppress build and run (just create Xcode project on macOS)", "Preferences_iOS_suppress", ePrefType.boolean)]
 		public bool suppress_build { get; set; }
 
-		[DataMember, Prefs("machine.Platform Settings.tvOS.remote_install_path", "macOS Install Path", "Preferences_iOS_install_path", ePrefType.STRING)]
+		[DataMember, Prefs("machine.Platform Settings.tvOS.remote_install_path", "macOS Install Path", "Preferences_iOS_install_path", ePrefType.text_string)]
 		public string remote_install_path { get; set; }
 
-		[DataMember, Prefs("machine.Platform Settings.tvOS.default_team_id", "Default Team Identifier", "Preferences_iOS_default_team_id", ePrefType.STRING)]
+		[DataMember, Prefs("machine.Platform Settings.tvOS.default_team_id", "Default Team Identifier", "Preferences_iOS_default_team_id", ePrefType.text_string)]
 		public string default_team_id { get; set; }
 
 		/// <summary>
 		/// Versioned bool preference; the 7 is passed through to the preference system as the
 		/// version argument.
 		/// </summary>
-		[DataMember, Prefs(tvOSFileSystemWarning, 7, "Show warning about NSUserDefaults space", "tvos_show_file_warning", ePrefType.BOOL_VERSIONED, false, false)]
+		[DataMember, Prefs(tvOSFileSystemWarning, 7, "Show warning about NSUserDefaults space", "tvos_show_file_warning", ePrefType.boolean, false, false)]
 		public ConfirmDialog.eStandardAcceptancePreference tvOSShowFileSystemWarning { get; set; }
 
 		/// <summary>

@@ -43,7 +43,7 @@ namespace Build.OperaGX.Services
 
 						// Dictionary.Add throws if the list already holds a game with this name.
 						gamesList.Add( name, new GXGameInfo( name, id, projectId ) );
-						Log.WriteLine( SolbeTec.Core.Utils.eLog.TEST, "created game {0} id {1}", name, id );
+						Log.WriteLine( SolbeTec.Core.Utils.eLog.Debug, "created game {0} id {1}", name, id );
 						httpAuth.Output( "operagx_out_game_created" );
 						return true;
 					}
@@ -82,7 +82,7 @@ namespace Build.OperaGX.Services
 							string gameName = game["name"].ToString();
 							string gameId = game["id"].ToString();
 							string projectId = game["projectId"].ToString();
-							Log.WriteLine( SolbeTec.Core.Utils.eLog.TEST, "found game {0} id {1} projectId {2}", gameName, gameId, projectId );
+							Log.WriteLine( SolbeTec.Core.Utils.eLog.Debug, "found game {0} id {1} projectId {2}", gameName, gameId, projectId );
 							gamesList.Add( gameName, new GXGameInfo( gameName, gameId, projectId ) );
 						}
 						// Success is set only after the whole list parsed; on an exception the
@@ -94,7 +94,7 @@ namespace Build.OperaGX.Services
 			catch( Exception e )
 			{
 				httpAuth.Output( "operagx_out_game_list_error" );
-				Log.WriteLine( SolbeTec.Core.Utils.eLog.TEST, "Exception (List games) : {0}", e );
+				Log.WriteLine( SolbeTec.Core.Utils.eLog.Debug, "Exception (List games) : {0}", e );
 			}
 
 			return gamesList;

@@ -45,7 +45,7 @@ namespace Build.OperaGX.Services
 						string title = dataValues["title"].ToString();
 						string id = dataValues["modId"].ToString();
 						string projId = dataValues["projectId"].ToString();
-						Log.WriteLine( eLog.TEST, "created mod {0} id {1} projectId {2}", title, id,projId );
+						Log.WriteLine( eLog.Debug, "created mod {0} id {1} projectId {2}", title, id,projId );
 						// The mod goes into the same dictionary used for games, keyed by title,
 						// and a duplicate title throws.
 						gamesList.Add( title, new GXGameInfo( title, id, projId ) );
@@ -107,7 +107,7 @@ namespace Build.OperaGX.Services
 										string modName = mod["title"].ToString();
 										string modId = mod["modId"].ToString();
 										string projectId = mod["projectId"].ToString();
-										Log.WriteLine( eLog.TEST, "found mod {0} id {1} projectId {2}", modName, modId, projectId );
+										Log.WriteLine( eLog.Debug, "found mod {0} id {1} projectId {2}", modName, modId, projectId );
 										gamesList.Add( modName, new GXGameInfo( modName, modId, projectId ) );
 									}
 								}
@@ -143,7 +143,7 @@ namespace Build.OperaGX.Services
 				// Mods gathered from earlier pages are still returned after an exception, with
 				// success left as it was.
 				httpAuth.Output( "operagx_out_mod_list_error" );
-				Log.WriteLine( SolbeTec.Core.Utils.eLog.TEST, "Exception (List mods) : {0}", e );
+				Log.WriteLine( SolbeTec.Core.Utils.eLog.Debug, "Exception (List mods) : {0}", e );
 			}
 
 			return gamesList;

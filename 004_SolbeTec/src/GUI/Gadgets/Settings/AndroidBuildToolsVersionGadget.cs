@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Reflection;
-using SolbeTec.Core.OS;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.GUI;
@@ -9,9 +8,8 @@ using SolbeTec.GUI.Gadgets.Settings;
 using SolbeTec.GUI.Layout;
 using SolbeTec.Plugins;
 using SolbeTec.Plugins.Build;
-using SolbeTec.Plugins.Build.Preferences;
+using static SolbeTec.Plugins.Build.Preferences;
 using SolbeTec.Resources;
-using SolbeTec.GUI.Gadgets.Tree;
 
 namespace SolbeTec.GUI.Gadgets.Settings
 {
@@ -19,7 +17,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
     /// Settings gadget that lists API levels up to the newest installed SDK and writes the matching
     /// SDK, build-tools and support-library versions into the Android platform options.
     /// </summary>
-    [SettingsGadgetAttribute(ePrefType.sort_android_tools_version, typeof(AndroidBuildToolsVersionGadget))]
+    [SettingsGadgetAttribute(ePrefType.android_build_tools_version, typeof(AndroidBuildToolsVersionGadget))]
     public class AndroidBuildToolsVersionGadget : Grid, ISettingsGadget
     {
         bool m_settings;

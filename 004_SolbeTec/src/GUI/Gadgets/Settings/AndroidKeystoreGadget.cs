@@ -11,7 +11,7 @@ using SolbeTec.Resources;
 
 namespace SolbeTec.GUI.Gadgets.Settings
 {
-    [SettingsGadgetAttribute(Core.Utils.Preferences.ePrefType.AndroidKeystore, typeof(SolbeTec.Plugins.Build.AndroidKeystore))]
+    [SettingsGadgetAttribute(Core.Utils.Preferences.ePrefType.android_keystore, typeof(SolbeTec.Plugins.Build.AndroidKeystore))]
     public class AndroidKeystoreGadget : StackPanel, ISettingsGadget
     {
         public ref WeakEventStruct<InputValueChanged> OnValueChanged { get { return ref m_backing_OnValueChanged; } }
@@ -270,7 +270,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 SolbeTec.Plugins.Command.execute("open_output_panel");
             }
 
-            var keyTool = new Core.Utils.CmdProcess(strKeytool, strKeystoreArgBin, SolbeTec.Core.Utils.eOutputStream.STD_OUTPUT, bShowCommands, customEnv);
+            var keyTool = new Core.Utils.CmdProcess(strKeytool, strKeystoreArgBin, SolbeTec.Core.Utils.eOutputStream.Information, bShowCommands, customEnv);
             if (keyTool.Run() != 0)
             {
                 MessageDialog.ShowWarning("keystore_error", "keystore_show_error");
@@ -292,7 +292,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 SolbeTec.Plugins.Command.execute("open_output_panel");
             }
 
-            var opensslKeybin = new Core.Utils.CmdProcess(opensslLocation, strOpenSSLArgBin, SolbeTec.Core.Utils.eOutputStream.STD_OUTPUT, bShowCommands, customEnv);
+            var opensslKeybin = new Core.Utils.CmdProcess(opensslLocation, strOpenSSLArgBin, SolbeTec.Core.Utils.eOutputStream.Information, bShowCommands, customEnv);
             if (opensslKeybin.Run() != 0)
             {
                 MessageDialog.ShowWarning("keystore_error", "keystore_show_error");
@@ -307,7 +307,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 SolbeTec.Plugins.Command.execute("open_output_panel");
             }
 
-            Core.Utils.CmdProcess process = new CmdProcess(opensslLocation, strOpensslArgSha, SolbeTec.Core.Utils.eOutputStream.STD_OUTPUT, bShowCommands, customEnv);
+            Core.Utils.CmdProcess process = new CmdProcess(opensslLocation, strOpensslArgSha, SolbeTec.Core.Utils.eOutputStream.Information, bShowCommands, customEnv);
 
             // ReadKey stays subscribed until the post-input handler below removes it, so it also
             // sees output from the keytool -list run.
@@ -331,7 +331,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 SolbeTec.Plugins.Command.execute("open_output_panel");
             }
 
-            SolbeTec.Core.Utils.CmdProcess cmd = new SolbeTec.Core.Utils.CmdProcess(strKeytool, strKeystoreArgSha, SolbeTec.Core.Utils.eOutputStream.STD_OUTPUT, bShowCommands, customEnv);
+            SolbeTec.Core.Utils.CmdProcess cmd = new SolbeTec.Core.Utils.CmdProcess(strKeytool, strKeystoreArgSha, SolbeTec.Core.Utils.eOutputStream.Information, bShowCommands, customEnv);
 
             SolbeTec.Core.Utils.StudioConsole.OnWrite.DoEveryTime(ReadSha1);
             // Clearing this lets ReadSha1 take the first SHA1 line and ignore the rest.
@@ -460,7 +460,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 customEnv["JAVA_HOME"] = jdk_location;
 
                 SolbeTec.Plugins.Command.execute("open_output_panel");
-                var process = new Core.Utils.CmdProcess(strKeytool, strArgs, SolbeTec.Core.Utils.eOutputStream.STD_OUTPUT, true, customEnv);
+                var process = new Core.Utils.CmdProcess(strKeytool, strArgs, SolbeTec.Core.Utils.eOutputStream.Information, true, customEnv);
                 // The exit code is ignored, so the filename is updated and the hashes are
                 // requested even if generation failed.
                 process.Run();
@@ -469,7 +469,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 OnShowHash();
             }, (_a, _c, _b) =>
             {
-                Core.Utils.Log.WriteLine(Core.Utils.eLog.NOTICE, "Keystore Generation Cancelled");
+                Core.Utils.Log.WriteLine(Core.Utils.eLog.Info, "Keystore Generation Cancelled");
             });
         }
 
@@ -506,7 +506,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                         " -list -v ";
 
                     SolbeTec.Plugins.Command.execute("open_output_panel");
-                    SolbeTec.Core.Utils.CmdProcess cmd = new SolbeTec.Core.Utils.CmdProcess(strKeytool, strKeystoreArgSha, SolbeTec.Core.Utils.eOutputStream.STD_OUTPUT, true, customEnv);
+                    SolbeTec.Core.Utils.CmdProcess cmd = new SolbeTec.Core.Utils.CmdProcess(strKeytool, strKeystoreArgSha, SolbeTec.Core.Utils.eOutputStream.Information, true, customEnv);
 
                     // The owner fields are cleared first, so any part missing from the Owner line
                     // stays empty.
@@ -624,7 +624,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
         void ReadSha1(SolbeTec.Core.Utils.eOutputType _WriteType, SolbeTec.Core.Utils.eOutputStream _stream, Guid _key, object _obj)
         {
-            if (_stream != SolbeTec.Core.Utils.eOutputStream.STD_OUTPUT) return;
+            if (_stream != SolbeTec.Core.Utils.eOutputStream.Information) return;
             // Only the first SHA1 line found is kept. Once the box has text, later output is
             // ignored.
             if (!String.IsNullOrEmpty(m_keyhash_sha1.Text)) return;
@@ -658,7 +658,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
         void ReadKey(SolbeTec.Core.Utils.eOutputType _WriteType, SolbeTec.Core.Utils.eOutputStream _stream, Guid _key, object _obj)
         {
-            if (_stream != SolbeTec.Core.Utils.eOutputStream.STD_OUTPUT) return;
+            if (_stream != SolbeTec.Core.Utils.eOutputStream.Information) return;
             
             string output = _obj as string;
             // This keeps the first non-empty stdout chunk. That is expected to be the base64
@@ -678,7 +678,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
         /// </summary>
         void ReadImport(SolbeTec.Core.Utils.eOutputType _WriteType, SolbeTec.Core.Utils.eOutputStream _stream, Guid _key, object _obj)
         {
-            if (_stream != SolbeTec.Core.Utils.eOutputStream.STD_OUTPUT) return;
+            if (_stream != SolbeTec.Core.Utils.eOutputStream.Information) return;
 
             string output = _obj as string;
             if (output != null)

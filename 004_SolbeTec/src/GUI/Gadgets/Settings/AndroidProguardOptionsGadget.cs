@@ -11,7 +11,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
   /// Edits write straight into the shared Android options object rather than returning a value, so
   /// GetSettings has nothing to hand back and only requests a project save.
   /// </summary>
-  [SettingsGadget(ePrefType.Android_Proguard, typeof(AndroidProguardOptions))]
+  [SettingsGadget(ePrefType.android_proguard, typeof(AndroidProguardOptions))]
   public class AndroidProguardOptionsGadget : StackPanel, ISettingsGadget
   {
     private GMAndroidOptions mOptions;

@@ -11,7 +11,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
         /// <summary>
         /// int.MaxValue is passed as the ordering or priority value of the preference.
         /// </summary>
-        [Prefs("game.Android.Packaging.Proguard", int.MaxValue, "Proguard Options", "Proguard", ePrefType.AndroidKeystore)]
+        [Prefs("game.Android.Packaging.Proguard", int.MaxValue, "Proguard Options", "Proguard", ePrefType.android_proguard)]
         public AndroidProguardOptions Proguard { get; set; }
 
         public AndroidProguardOptionsProxy()
@@ -22,7 +22,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
     public class AndroidProguardOptions
     {
-        [Prefs("Proxy", int.MaxValue, "Proxy", null, ePrefType.Default)]
+        [Prefs("Proxy", int.MaxValue, "Proxy", null, ePrefType.children)]
         public bool Proxy { get; set; }
         public AndroidProguardOptions()
         {

@@ -12,10 +12,7 @@ using SolbeTec.FileAPI;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
-using SolbeTec.GUI.Renderer;
-using SolbeTec.GUI.Settings;
 using SolbeTec.GUI.Styles;
-using SolbeTec.UI;
 using SolbeTec.User;
 using static SolbeTec.GUI.Gadgets.FileSelector;
 
@@ -24,7 +21,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
     /// <summary>
     /// The gadget used (See ePrefType) when switch patch functionality
     /// </summary>
-    [SettingsGadget(ePrefType.SwitchPatchMakerGadget)]
+    [SettingsGadget(ePrefType.switch_patch_maker)]
     public class SwitchPatchMakerGadget : Grid, ISettingsGadget
     {
         WeakEventStruct<InputValueChanged> m_backing_OnValueChanged = new WeakEventStruct<InputValueChanged>();
@@ -291,7 +288,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
         public void UpdateValue(Preference _pref) { }
     }
 
-    [SettingsGadget(ePrefType.TexturePageGadget)]
+    [SettingsGadget(ePrefType.texture_page_gadget)]
     public class TexturePageGadget : StackPanel, ISettingsGadget
     {
         WeakEventStruct<InputValueChanged> m_backing_OnValueChanged = new WeakEventStruct<InputValueChanged>();
@@ -471,7 +468,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 {
                     args += " /ps5sdk=\"" + PreferencesManager.Get<string>("machine.Platform Settings.PS5.sdk_dir") + "\"";
                 }
-                CmdProcess command = new CmdProcess(IDE.GetAssetCompilerEXEPath(), args, eOutputStream.Output, true);
+                CmdProcess command = new CmdProcess(IDE.GetAssetCompilerEXEPath(), args, eOutputStream.Information, true);
                 CmdProcess.OnCmdCompletion completion = (int _exitcode) =>
                 {
                     // The html5 adjustment happens inside the completion callback because it
@@ -536,7 +533,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
         /// The installer scripts setting is stored under game.Windows.Installer and edited through
         /// the NSISInstallScripts gadget type.
         /// </summary>
-        [Prefs("game.Windows.Installer", "NSIS Installer Scripts", "nsis_installer_scripts", ePrefType.NSISInstallScripts)]
+        [Prefs("game.Windows.Installer", "NSIS Installer Scripts", "nsis_installer_scripts", ePrefType.text_file_copy)]
         public NSISInstallScripts InstallScripts { get; set; }
 
         public NSISInstallScriptsProxy()

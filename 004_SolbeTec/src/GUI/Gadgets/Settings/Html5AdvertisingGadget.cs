@@ -1,6 +1,5 @@
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Styling.Attributes;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Resources;
@@ -15,7 +14,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
   /// Stores five advert slots as one string of key and type-index pairs, each followed by '|', for
   /// example "k0|2|k1||k2|0|k3|1|k4|5|".
   /// </summary>
-  [SettingsGadget(ePrefType.Html5AdvertisingProps)]
+  [SettingsGadget(ePrefType.html5advertising)]
   public class Html5AdvertisingGadget : Group, ISettingsGadget
   {
     private string m_setting = "";

@@ -1,7 +1,5 @@
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Styling;
-using SolbeTec.GUI.Styling.Attributes;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Resources;
@@ -15,7 +13,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
   /// Offers the project's included .html or .htm files, plus any values given in the preference
   /// attributes, as the start page choice.
   /// </summary>
-  [SettingsGadget(ePrefType.Html5IndexFile)]
+  [SettingsGadget(ePrefType.html5index)]
   public class Html5IndexFileGadget : StackPanel, ISettingsGadget
   {
     private string m_setting = "";

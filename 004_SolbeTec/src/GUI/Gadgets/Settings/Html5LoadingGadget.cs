@@ -1,7 +1,5 @@
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Styling;
-using SolbeTec.GUI.Styling.Attributes;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Resources;
@@ -15,7 +13,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
   /// Offers functions from the project's extensions as the HTML5 loading script, plus any values
   /// given in the preference attributes.
   /// </summary>
-  [SettingsGadget(ePrefType.Html5Loader)]
+  [SettingsGadget(ePrefType.html5loading)]
   public class Html5LoadingGadget : StackPanel, ISettingsGadget
   {
     private string m_setting = "";

@@ -1,6 +1,5 @@
 using SolbeTec.GUI.Gadgets.Settings.OperaGxSync;
 using SolbeTec.GUI.Layout;
-using SolbeTec.GUI.Styling.Attributes;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.GUI.Gadgets;
@@ -12,7 +11,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
   /// <summary>
   /// A button only: it holds no value of its own, so GetSettings always returns an empty string.
   /// </summary>
-  [SettingsGadget(ePrefType.OperaGX_Sync)]
+  [SettingsGadget(ePrefType.sso_login)]
   public class OperaGXSyncGadget : StackPanel, ISettingsGadget
   {
     Preference m_pref;

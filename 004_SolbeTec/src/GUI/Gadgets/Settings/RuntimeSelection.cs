@@ -21,7 +21,7 @@ using SolbeTec.Runtime;
 #nullable enable
 namespace SolbeTec.GUI.Gadgets.Settings
 {
-    [SettingsGadgetAttribute(ePrefType.eRuntime)]
+    [SettingsGadgetAttribute(ePrefType.runtime_selection)]
     class RuntimeSelection : Grid, ISettingsGadget
     {
         private static readonly string RUNTIME_DELETE = "Runtime/icon_event_destroy.png";

@@ -16,7 +16,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
     /// <summary>
     /// Settings gadget interface for Switch 2
     /// </summary>
-    [SettingsGadget(ePrefType._Switch2AuthoringEditorGadget)]
+    [SettingsGadget(ePrefType.switch_authoring_editor)]
     public class Switch2AuthoringEditorGadget : Grid, ISettingsGadget
     {
         //! demangle settings gadget input interface

@@ -22,7 +22,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
     /// <summary>
     /// Settings gadget interface for Switch 2
     /// </summary>
-    [SettingsGadgetAttribute(ePrefType._Switch2PatchMakerGadget)]
+    [SettingsGadgetAttribute(ePrefType.switch_patch_maker)]
     public class Switch2PatchMakerGadget : Grid, ISettingsGadget
     {
         //! demangle settings gadget input interface
@@ -182,7 +182,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 },
                 (FileError _a, string _b, object _c) =>
                 {
-                    Core.Utils.Log.WriteLine(eLog.ide, "Patching cancelled");
+                    Core.Utils.Log.WriteLine(eLog.Default, "Patching cancelled");
                 }
             );
         }
@@ -261,7 +261,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 {
                     StringBuilder sb = new StringBuilder();
                     // Output goes into sb, which is parsed as XML after the call returns.
-                    CmdProcess controltargetcmd = new CmdProcess(controltarget, controltarget_args, eOutputStream.Output, true, null, sb);
+                    CmdProcess controltargetcmd = new CmdProcess(controltarget, controltarget_args, eOutputStream.Information, true, null, sb);
                     controltargetcmd.Run(true, null, 0);
 
                     string hostname = "";

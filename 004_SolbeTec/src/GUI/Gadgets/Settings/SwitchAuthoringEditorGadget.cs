@@ -15,7 +15,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
     /// <summary>
     /// Settings gadget interface for Switch
     /// </summary>
-    [SettingsGadget(ePrefType._SwitchAuthoringEditorGadget)]
+    [SettingsGadget(ePrefType.switch_authoring_editor)]
     public class SwitchAuthoringEditorGadget : Grid, ISettingsGadget
     {
         //! demangle settings gadget input interface

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 
 namespace SolbeTec.Core.Utils.Preferences
 {
@@ -9,22 +10,41 @@ namespace SolbeTec.Core.Utils.Preferences
 	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = true, Inherited = true)]
 	public class Prefs : Attribute
 	{
-		public string Name { get; }
+		/// <summary>The whole key, e.g. "machine.Platform Settings.Linux.steamrt_sdk_dir".</summary>
+		public string full_name { get; }
+		/// <summary>The key's last part ("steamrt_sdk_dir").</summary>
+		public string name { get; }
 		public long SortIndex { get; } = int.MaxValue;
-		public string Description { get; }
-		public string Localised { get; }
-		public ePrefType GadgetType { get; }
-		public object[] Parameters { get; }
+		public string description { get; set; }
+		public string localised_description { get; set; }
+		public ePrefType GadgetType { get; set; }
+		public object[] parameters { get; set; }
+		/// <summary>How many parts a version field has.</summary>
+		public int ChoiceCount { get; set; }
 		public bool Deprecated { get; set; }
 		public bool Hidden { get; set; }
+		/// <summary>Whether the settings page shows the preference as usable (null: always).</summary>
+		public bool? Visibile { get; set; }
+		public string[] SearchTerms { get; set; }
 
-		public Prefs(string _name, string _description, string _localised, ePrefType _gadget_type, params object[] _parameters)
+		/// <summary>The member the preference was read from (set by whoever lists the preferences).</summary>
+		public Type ReturnType { get; set; }
+		public MethodInfo GetMethod { get; set; }
+		public MethodInfo SetMethod { get; set; }
+
+		public Prefs(string _name)
+			: this(_name, null)
 		{
-			Name = _name;
-			Description = _description;
-			Localised = _localised;
+		}
+
+		public Prefs(string _name, string _description, string _localised = null, ePrefType _gadget_type = ePrefType.text_string, params object[] _parameters)
+		{
+			full_name = _name;
+			name = _name?.Substring(_name.LastIndexOf('.') + 1);
+			description = _description;
+			localised_description = _localised;
 			GadgetType = _gadget_type;
-			Parameters = _parameters ?? Array.Empty<object>();
+			parameters = _parameters ?? Array.Empty<object>();
 		}
 
 		public Prefs(string _name, int sort_index, string _description, string _localised, ePrefType _gadget_type, params object[] options)

@@ -11,7 +11,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
     /// Reads its data source from parameters[0] of the preference. That entry must be a Type with a
     /// static "Instance" property implementing IIdAndNameInforamitonManager.
     /// </summary>
-    [SettingsGadgetAttribute(ePrefType.OpearGXGroupsManager)]
+    [SettingsGadgetAttribute(ePrefType.sso_id_name_dropdown_list)]
     public sealed class IdAndNameDropdownList : Grid, ISettingsGadget
     {
         private ComboBox m_comboBox;

@@ -8,7 +8,7 @@ using SolbeTec.Plugins.Build;
 
 namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
 {
-    [SettingsGadget(ePrefType.SPT_IDEPLUGIN_BUILD_OPERA_UPDATE_DATA_FROM_GXC)]
+    [SettingsGadget(ePrefType.sso_update_user_data)]
     internal class OperaGXUpdateDataGadget : StackPanel, ISettingsGadget
     {
         public ref WeakEventStruct<InputValueChanged> OnValueChanged => ref m_backing_OnValueChanged;

@@ -9,7 +9,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
     /// Zero-height gadget with no visible UI. It only reports the selected group's name as this
     /// preference's value.
     /// </summary>
-    [SettingsGadget(ePrefType.OperaGroupId)]
+    [SettingsGadget(ePrefType.sso_groupName)]
     class OperaGroupNameSaver : StackPanel, ISettingsGadget
     {
         private IIdAndNameInforamitonManager groupsInforamiton;

@@ -7,7 +7,6 @@ using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Layout.WindowManagerExtension;
 using SolbeTec.Plugins;
 using SolbeTec.Plugins.Build;
 using SolbeTec.Resources;
@@ -262,7 +261,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
             var parms = Language.GetLocalisedParameters(_parameters);
             var msg = new System.Text.StringBuilder();
             msg.AppendFormat(fmt, parms);
-            StudioConsole.WriteLine(eOutputStream.Message, msg.ToString());
+            StudioConsole.WriteLine(eOutputStream.Information, msg.ToString());
         }
 
         /// <summary>

@@ -90,8 +90,8 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
             catch (Exception e)
             {
                 var message = $"Exception during receiving the profile information: {e}";
-                StudioConsole.WriteLine(eOutputStream.ERROR, message);
-                Log.WriteLine(eLog.eERROR, message);
+                StudioConsole.WriteLine(eOutputStream.Error, message);
+                Log.WriteLine(eLog.Error, message);
                 return "";
             }
         }

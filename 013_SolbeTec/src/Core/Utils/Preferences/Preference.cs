@@ -1,0 +1,28 @@
+using System;
+
+namespace SolbeTec.Core.Utils.Preferences
+{
+    /// <summary>
+    /// One preference as a settings page shows it: its key, its Prefs description, its value, and update, which
+    /// keeps a new value (PreferencesManager.Set) for it.
+    /// </summary>
+    public class Preference
+    {
+        public string name { get; }
+        public Prefs Attributes { get; }
+        public object value { get; set; }
+
+        public Preference(string _name, Prefs _attributes, object _value)
+        {
+            name = _name;
+            Attributes = _attributes;
+            value = _value;
+        }
+
+        public void update(object _value)
+        {
+            value = _value;
+            PreferencesManager.Set(name, _value);
+        }
+    }
+}

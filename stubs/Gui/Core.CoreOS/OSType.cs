@@ -1,0 +1,10 @@
+// Stands in for the OS layer's kinds of OS (Core.CoreOS.OSType), which Platform.OSType answers.
+namespace Core.CoreOS
+{
+    public enum OSType
+    {
+        Windows,
+        Mac,
+        Linux,
+    }
+}

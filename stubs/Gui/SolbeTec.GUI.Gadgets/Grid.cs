@@ -1,0 +1,96 @@
+// Stands in for the GUI toolkit's grid (SolbeTec.GUI.Gadgets.Grid): rows and columns of cells, each cell a
+// panel that holds the gadgets put in it ([column, row]); the row and column layouts are kept, nothing is
+// laid out.
+namespace SolbeTec.GUI.Gadgets
+{
+    public enum eGridLayoutMode
+    {
+        Star,
+        Pixels,
+        Auto,
+        EM,
+        REMOVED,
+    }
+
+    public enum eGridResizeMode
+    {
+        SEPARATORS,
+    }
+
+    /// <summary>A row's height or a column's width.</summary>
+    public class GridLayout
+    {
+        public float Size { get; }
+        public eGridLayoutMode Mode { get; }
+        public bool Scaled { get; }
+
+        public GridLayout(float _size = 1.0f, eGridLayoutMode _mode = eGridLayoutMode.Star, bool _scaled = false)
+        {
+            Size = _size;
+            Mode = _mode;
+            Scaled = _scaled;
+        }
+    }
+
+    public class Grid : GUIBase
+    {
+        private readonly List<List<ScrollPanel>> m_rows = new List<List<ScrollPanel>>();
+        private List<GridLayout> m_rowLayout = new List<GridLayout>();
+        private List<GridLayout> m_columnLayout = new List<GridLayout>();
+
+        public eGridResizeMode GridResizeMode { get; set; }
+        public GUIMeasurement RowSpacing { get; set; }
+
+        public int NumRows => m_rows.Count;
+        public int NumColumns => m_columnLayout.Count;
+
+        public Grid() : this(1, 1)
+        {
+        }
+
+        public Grid(int _columns, int _rows, string _styleName = null)
+        {
+            StyleName = _styleName;
+            for (int c = 0; c < _columns; c++)
+                m_columnLayout.Add(new GridLayout());
+            for (int r = 0; r < _rows; r++)
+                InsertRow(r, new GridLayout());
+        }
+
+        /// <summary>The panel of the cell.</summary>
+        public ScrollPanel this[int _column, int _row] => m_rows[_row][_column];
+
+        public GridLayout[] GridRowLayout
+        {
+            get => m_rowLayout.ToArray();
+            set => m_rowLayout = value.ToList();
+        }
+
+        public GridLayout[] GridColumnLayout
+        {
+            get => m_columnLayout.ToArray();
+            set => m_columnLayout = value.ToList();
+        }
+
+        public void InsertRow(int _index, GridLayout _layout)
+        {
+            var row = new List<ScrollPanel>();
+            for (int c = 0; c < Math.Max(1, NumColumns); c++)
+            {
+                var cell = new ScrollPanel();
+                row.Add(cell);
+                AddGadget(cell);
+            }
+            m_rows.Insert(_index, row);
+            m_rowLayout.Insert(_index, _layout);
+        }
+
+        public void RemoveRow(int _index)
+        {
+            foreach (var cell in m_rows[_index])
+                cell.Destroy();
+            m_rows.RemoveAt(_index);
+            m_rowLayout.RemoveAt(_index);
+        }
+    }
+}

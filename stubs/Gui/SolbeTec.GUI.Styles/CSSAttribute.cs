@@ -1,0 +1,15 @@
+// Stands in for the GUI toolkit's style attribute (SolbeTec.GUI.Styles.CSS): names the skin's style value a
+// property takes (the stand-in reads no skin styles, so the property keeps its own value).
+namespace SolbeTec.GUI.Styles
+{
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Class)]
+    public class CSSAttribute : Attribute
+    {
+        public string Name { get; }
+
+        public CSSAttribute(string _name)
+        {
+            Name = _name;
+        }
+    }
+}
