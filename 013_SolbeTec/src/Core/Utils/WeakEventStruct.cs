@@ -3,9 +3,8 @@ using System;
 namespace SolbeTec.Core.Utils
 {
     /// <summary>
-    /// The value-type form of WeakEvent that gadgets and editor models hold as fields (and hand out by ref): it
-    /// carries one WeakEvent, made when the field is initialised with new() or on first use, so copies made after
-    /// that share its listeners.
+    /// A WeakEvent held in a value (a static or instance field, or a ref to one): the event object is made by the
+    /// constructor, or on first use for a default value. Same members as WeakEvent.
     /// </summary>
     public struct WeakEventStruct<TEvent> where TEvent : class
     {
@@ -30,6 +29,6 @@ namespace SolbeTec.Core.Utils
 
         public object Throw(params object[] _args) => m_event?.Throw(_args);
 
-        public object ThrowInterrupt(Func<object, bool> interruptDecision, params object[] _args) => m_event?.ThrowInterrupt(interruptDecision, _args);
+        public object ThrowInterrupt(Func<object, bool> _interruptDecision, params object[] _args) => m_event?.ThrowInterrupt(_interruptDecision, _args);
     }
 }
