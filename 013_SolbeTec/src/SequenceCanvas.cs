@@ -61,6 +61,6 @@ namespace SolbeTec {
     /// <summary>
     /// The editor window a sequence tag or extension works in
     /// </summary>
-    public interface IWindowInterface {
+    public partial interface IWindowInterface {
     }
 }

@@ -52,7 +52,7 @@ public class PluginSelectorModule : IProvideIDE, IDisposable, IShortcutContext
         // Set before building the layout so a second Initialise during setup deactivates itself
         // instead of opening another window.
         ms_AlreadyActive = true;
-        List<GUIBase> gadgetsList = m_ide.WindowManager.CreateLayout("plugin_manager");
+        List<IGadget> gadgetsList = m_ide.WindowManager.CreateLayout("plugin_manager");
         // Assumes the "plugin_manager" layout's first gadget is a Window; any other type leaves
         // this null and the next line throws.
         m_pluginManagerWindow = gadgetsList[0] as Window;

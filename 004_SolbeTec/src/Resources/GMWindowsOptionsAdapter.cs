@@ -22,7 +22,7 @@ namespace SolbeTec.Resources
         /// neighbours' values.
         /// </summary>
         [InspectableAttribute("option_windows_display_name", "Inspector_Tooltip_option_windows_display_name", 15, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.General.Product Information.display_name", int.MaxValue, "Display Name", "ggs_displayname", Utils.Preferences.ePrefType.text_string, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.General.Product Information.display_name", int.MaxValue, "Display Name", "ggs_displayname", Core.Utils.Preferences.ePrefType.text_string, new object[] { })]
         public string option_windows_display_name
         {
             // Macros are expanded on read as well as on write, so callers always see expanded text
@@ -34,7 +34,7 @@ namespace SolbeTec.Resources
         }
 
         [InspectableAttribute("option_windows_executable_name", "Inspector_Tooltip_option_windows_executable_name", 26, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.General.Product Information.exe_name", int.MaxValue, "Executable Name", "ggs_exename", Utils.Preferences.ePrefType.text_string, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.General.Product Information.exe_name", int.MaxValue, "Executable Name", "ggs_exename", Core.Utils.Preferences.ePrefType.text_string, new object[] { })]
         public string option_windows_executable_name
         {
             get { return (Resource as GMWindowsOptions).option_windows_executable_name; }
@@ -42,7 +42,7 @@ namespace SolbeTec.Resources
         }
 
         [InspectableAttribute("option_windows_version", "Inspector_Tooltip_option_windows_version", 37, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.General.Product Information.version", int.MaxValue, "Version", "ggs_version", Utils.Preferences.ePrefType.text_string, new object[] { 4 })]
+        [Core.Utils.Preferences.Prefs("game.Windows.General.Product Information.version", int.MaxValue, "Version", "ggs_version", Core.Utils.Preferences.ePrefType.text_string, new object[] { 4 })]
         public Utils.BuildVersion option_windows_version
         {
             // The field is stored as a string and parsed into a four-part BuildVersion on every
@@ -56,7 +56,7 @@ namespace SolbeTec.Resources
         }
 
         [InspectableAttribute("option_windows_company_info", "Inspector_Tooltip_option_windows_company_info", 48, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.General.Product Information.company_info", int.MaxValue, "Company Info", "ggs_company", Utils.Preferences.ePrefType.text_string, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.General.Product Information.company_info", int.MaxValue, "Company Info", "ggs_company", Core.Utils.Preferences.ePrefType.text_string, new object[] { })]
         public string option_windows_company_info
         {
             get { return (Resource as GMWindowsOptions).option_windows_company_info; }
@@ -65,7 +65,7 @@ namespace SolbeTec.Resources
 
 
         [InspectableAttribute("option_windows_product_info", "Inspector_Tooltip_option_windows_product_info", 59, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.General.Product Information.product_info", int.MaxValue, "Product Info", "ggs_product", Utils.Preferences.ePrefType.text_string, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.General.Product Information.product_info", int.MaxValue, "Product Info", "ggs_product", Core.Utils.Preferences.ePrefType.text_string, new object[] { })]
         public string option_windows_product_info
         {
             get { return (Resource as GMWindowsOptions).option_windows_product_info; }
@@ -74,7 +74,7 @@ namespace SolbeTec.Resources
 
 
         [InspectableAttribute("option_windows_copyright_info", "Inspector_Tooltip_option_windows_copyright_info", 70, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.General.Product Information.copyright_info", int.MaxValue, "Copyright Info", "ggs_copyright", Utils.Preferences.ePrefType.text_string, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.General.Product Information.copyright_info", int.MaxValue, "Copyright Info", "ggs_copyright", Core.Utils.Preferences.ePrefType.text_string, new object[] { })]
         public string option_windows_copyright_info
         {
             get { return (Resource as GMWindowsOptions).option_windows_copyright_info; }
@@ -82,7 +82,7 @@ namespace SolbeTec.Resources
         }
 
         [InspectableAttribute("option_windows_description_info", "Inspector_Tooltip_option_windows_description_info", 81, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.General.Product Information.description", int.MaxValue, "Description", "ggs_description", Utils.Preferences.ePrefType.text_string, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.General.Product Information.description", int.MaxValue, "Description", "ggs_description", Core.Utils.Preferences.ePrefType.text_string, new object[] { })]
         public string option_windows_description_info
         {
             get { return (Resource as GMWindowsOptions).option_windows_description_info; }
@@ -90,7 +90,7 @@ namespace SolbeTec.Resources
         }
 
         [InspectableAttribute("option_windows_display_cursor", "Inspector_Tooltip_option_windows_display_cursor", 92, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Graphics.Options.display_cursor", int.MaxValue, "Display the cursor", "ggs_display_cursor", Utils.Preferences.ePrefType.boolean, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Graphics.Options.display_cursor", int.MaxValue, "Display the cursor", "ggs_display_cursor", Core.Utils.Preferences.ePrefType.boolean, new object[] { })]
         public bool option_windows_display_cursor
         {
             get { return (Resource as GMWindowsOptions).option_windows_display_cursor; }
@@ -103,7 +103,7 @@ namespace SolbeTec.Resources
         /// "\\" in the path is an escaped single backslash.
         /// </summary>
         [InspectableAttribute("option_windows_icon", "Inspector_Tooltip_option_windows_icon", 103, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Images.game_icon", int.MaxValue, "Game Icon", "ggs_icon", Utils.Preferences.ePrefType.image_path, new object[] { -1,-1, "icons\\icon.ico", "ico", false, "icon", Utils.ImageFormat._256Bit })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Images.game_icon", int.MaxValue, "Game Icon", "ggs_icon", Core.Utils.Preferences.ePrefType.image_path, new object[] { -1,-1, "icons\\icon.ico", "ico", false, "icon", ImageFormat.ICO })]
         public string option_windows_icon
         {
             get { return (Resource as GMWindowsOptions).option_windows_icon; }
@@ -115,7 +115,7 @@ namespace SolbeTec.Resources
         /// Reordering or inserting labels changes the meaning of values already saved.
         /// </summary>
         [InspectableAttribute("option_windows_save_location", "Inspector_Tooltip_option_windows_save_location", 114, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.General.Options.save_location", int.MaxValue, "Save Location", "ggs_save_location", Utils.Preferences.ePrefType.combobox_string_array, new object[] { "ggs_windows_save_localappdata", "ggs_windows_save_appdata" })]
+        [Core.Utils.Preferences.Prefs("game.Windows.General.Options.save_location", int.MaxValue, "Save Location", "ggs_save_location", Core.Utils.Preferences.ePrefType.combobox_string_array, new object[] { "ggs_windows_save_localappdata", "ggs_windows_save_appdata" })]
         public int option_windows_save_location
         {
             get { return (Resource as GMWindowsOptions).option_windows_save_location; }
@@ -128,7 +128,7 @@ namespace SolbeTec.Resources
         /// copying one into the other.
         /// </summary>
         [InspectableAttribute("option_windows_splash_screen", "Inspector_Tooltip_option_windows_splash_screen", 125, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Images.splash_screen", int.MaxValue, "Splash Screen", "ggs_splash_screen", Utils.Preferences.ePrefType.image_path, new object[] { -1,-1, "splash\\splash.png" })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Images.splash_screen", int.MaxValue, "Splash Screen", "ggs_splash_screen", Core.Utils.Preferences.ePrefType.image_path, new object[] { -1,-1, "splash\\splash.png" })]
         public string option_windows_splash_screen
         {
             get { return (Resource as GMWindowsOptions).option_windows_splash_screen; }
@@ -140,7 +140,7 @@ namespace SolbeTec.Resources
         /// splash is switched off, and the reverse.
         /// </summary>
         [InspectableAttribute("option_windows_use_splash", "Inspector_Tooltip_option_windows_use_splash", 136, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Images.display_splash", int.MaxValue, "Display Splash Screen", "ggs_use_splash_screen", Utils.Preferences.ePrefType.boolean, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Images.display_splash", int.MaxValue, "Display Splash Screen", "ggs_use_splash_screen", Core.Utils.Preferences.ePrefType.boolean, new object[] { })]
         public bool option_windows_use_splash
         {
             get { return (Resource as GMWindowsOptions).option_windows_use_splash; }
@@ -148,7 +148,7 @@ namespace SolbeTec.Resources
         }
 
         [InspectableAttribute("option_windows_start_fullscreen", "Inspector_Tooltip_option_windows_start_fullscreen", 147, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Graphics.Options.start_fullscreen", int.MaxValue, "Start in fullscreen mode", "ggs_start_fullscreen", Utils.Preferences.ePrefType.boolean, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Graphics.Options.start_fullscreen", int.MaxValue, "Start in fullscreen mode", "ggs_start_fullscreen", Core.Utils.Preferences.ePrefType.boolean, new object[] { })]
         public bool option_windows_start_fullscreen
         {
             get { return (Resource as GMWindowsOptions).option_windows_start_fullscreen; }
@@ -160,7 +160,7 @@ namespace SolbeTec.Resources
         /// any combination can be saved.
         /// </summary>
         [InspectableAttribute("option_windows_allow_fullscreen_switching", "Inspector_Tooltip_option_windows_allow_fullscreen_switching", 158, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Graphics.Options.allow_fullscreen", int.MaxValue, "Allow switching to fullscreen", "ggs_allow_fullscreen", Utils.Preferences.ePrefType.boolean, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Graphics.Options.allow_fullscreen", int.MaxValue, "Allow switching to fullscreen", "ggs_allow_fullscreen", Core.Utils.Preferences.ePrefType.boolean, new object[] { })]
         public bool option_windows_allow_fullscreen_switching
         {
             get { return (Resource as GMWindowsOptions).option_windows_allow_fullscreen_switching; }
@@ -168,7 +168,7 @@ namespace SolbeTec.Resources
         }
 
         [InspectableAttribute("option_windows_interpolate_pixels", "Inspector_Tooltip_option_windows_interpolate_pixels", 169, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Graphics.Options.interpolate_pixels", int.MaxValue, "Interpolate colours between pixels", "ggs_interpolate_pixels", Utils.Preferences.ePrefType.boolean, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Graphics.Options.interpolate_pixels", int.MaxValue, "Interpolate colours between pixels", "ggs_interpolate_pixels", Core.Utils.Preferences.ePrefType.boolean, new object[] { })]
         public bool option_windows_interpolate_pixels
         {
             get { return (Resource as GMWindowsOptions).option_windows_interpolate_pixels; }
@@ -176,7 +176,7 @@ namespace SolbeTec.Resources
         }
 
         [InspectableAttribute("option_windows_vsync", "Inspector_Tooltip_option_windows_vsync", 180, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Graphics.Options.vsync", int.MaxValue, "Use synchronization to avoid tearing", "ggs_vsync", Utils.Preferences.ePrefType.boolean, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Graphics.Options.vsync", int.MaxValue, "Use synchronization to avoid tearing", "ggs_vsync", Core.Utils.Preferences.ePrefType.boolean, new object[] { })]
         public bool option_windows_vsync
         {
             get { return (Resource as GMWindowsOptions).option_windows_vsync; }
@@ -184,7 +184,7 @@ namespace SolbeTec.Resources
         }
 
         [InspectableAttribute("option_windows_resize_window", "Inspector_Tooltip_option_windows_resize_window", 191, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Graphics.Options.resize_window", int.MaxValue, "Allow the player to resize the game window", "ggs_player_resize_window", Utils.Preferences.ePrefType.boolean, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Graphics.Options.resize_window", int.MaxValue, "Allow the player to resize the game window", "ggs_player_resize_window", Core.Utils.Preferences.ePrefType.boolean, new object[] { })]
         public bool option_windows_resize_window
         {
             get { return (Resource as GMWindowsOptions).option_windows_resize_window; }
@@ -192,7 +192,7 @@ namespace SolbeTec.Resources
         }
 
         [InspectableAttribute("option_windows_borderless", "Inspector_Tooltip_option_windows_borderless", 202, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Graphics.Options.borderless", int.MaxValue, "Borderless window", "ggs_borderless", Utils.Preferences.ePrefType.boolean, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Graphics.Options.borderless", int.MaxValue, "Borderless window", "ggs_borderless", Core.Utils.Preferences.ePrefType.boolean, new object[] { })]
         public bool option_windows_borderless
         {
             get { return (Resource as GMWindowsOptions).option_windows_borderless; }
@@ -200,7 +200,7 @@ namespace SolbeTec.Resources
         }
 
         [InspectableAttribute("option_windows_d3dswapeffectdiscard", "Inspector_Tooltip_option_windows_d3dswapeffectdiscard", 213, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Graphics.Options.d3dswapeffectdiscard", int.MaxValue, "Use legacy Discard swap chain effect", "ggs_d3dswapeffectdiscard", Utils.Preferences.ePrefType.boolean, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Graphics.Options.d3dswapeffectdiscard", int.MaxValue, "Use legacy Discard swap chain effect", "ggs_d3dswapeffectdiscard", Core.Utils.Preferences.ePrefType.boolean, new object[] { })]
         public bool option_windows_d3dswapeffectdiscard
         {
             get { return (Resource as GMWindowsOptions).option_windows_d3dswapeffectdiscard; }
@@ -208,7 +208,7 @@ namespace SolbeTec.Resources
         }
 
         [InspectableAttribute("option_windows_use_raw_mouse", "Inspector_Tooltip_option_windows_use_raw_mouse", 224, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Graphics.Options.use_raw_mouse", int.MaxValue, "Use raw mouse input", "ggs_use_raw_mouse_input", Utils.Preferences.ePrefType.boolean, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Graphics.Options.use_raw_mouse", int.MaxValue, "Use raw mouse input", "ggs_use_raw_mouse_input", Core.Utils.Preferences.ePrefType.boolean, new object[] { })]
         public bool option_windows_use_raw_mouse
         {
             get { return (Resource as GMWindowsOptions).option_windows_use_raw_mouse; }
@@ -220,7 +220,7 @@ namespace SolbeTec.Resources
         /// stay stable for saved projects.
         /// </summary>
         [InspectableAttribute("option_windows_scale", "Inspector_Tooltip_option_windows_scale", 235, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Graphics.Options.scale", int.MaxValue, "Scaling", "ggs_scaling", Utils.Preferences.ePrefType.combobox_string_array, new object[] { "ggs_graphics_scale_keepaspectratio", "ggs_graphics_scale_fullscale" })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Graphics.Options.scale", int.MaxValue, "Scaling", "ggs_scaling", Core.Utils.Preferences.ePrefType.combobox_string_array, new object[] { "ggs_graphics_scale_keepaspectratio", "ggs_graphics_scale_fullscale" })]
         public int option_windows_scale
         {
             get { return (Resource as GMWindowsOptions).option_windows_scale; }
@@ -232,7 +232,7 @@ namespace SolbeTec.Resources
         /// stored here.
         /// </summary>
         [InspectableAttribute("option_windows_copy_exe_to_dest", "Inspector_Tooltip_option_windows_copy_exe_to_dest", 246, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.General.Options.copy_runner", int.MaxValue, "Copy runner exe to output folder", "ggs_copy_runner_to_dest", Utils.Preferences.ePrefType.boolean, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.General.Options.copy_runner", int.MaxValue, "Copy runner exe to output folder", "ggs_copy_runner_to_dest", Core.Utils.Preferences.ePrefType.boolean, new object[] { })]
         public bool option_windows_copy_exe_to_dest
         {
             get { return (Resource as GMWindowsOptions).option_windows_copy_exe_to_dest; }
@@ -244,7 +244,7 @@ namespace SolbeTec.Resources
         /// unchanged, so a negative value assigned from code is not rejected here.
         /// </summary>
         [InspectableAttribute("option_windows_sleep_margin", "Inspector_Tooltip_option_windows_sleep_margin", 257, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.General.Options.sleep_margin", int.MaxValue, "Sleep Margin in ms", "ggs_sleep_margin_windows", Utils.Preferences.ePrefType.text_int, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.General.Options.sleep_margin", int.MaxValue, "Sleep Margin in ms", "ggs_sleep_margin_windows", Core.Utils.Preferences.ePrefType.text_int, new object[] { })]
         public int option_windows_sleep_margin
         {
             get { return (Resource as GMWindowsOptions).option_windows_sleep_margin; }
@@ -257,7 +257,7 @@ namespace SolbeTec.Resources
         /// can leave older saved strings matching none of them.
         /// </summary>
         [InspectableAttribute("option_windows_texture_page", "Inspector_Tooltip_option_windows_texture_page", 268, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Graphics.Options.texture_page", int.MaxValue, "Texture Page Size", "ggs_texturepage_size", Utils.Preferences.ePrefType.combobox_string, new object[] { "windows", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192" })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Graphics.Options.texture_page", int.MaxValue, "Texture Page Size", "ggs_texturepage_size", Core.Utils.Preferences.ePrefType.combobox_string, new object[] { "windows", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192" })]
         public string option_windows_texture_page
         {
             get { return (Resource as GMWindowsOptions).option_windows_texture_page; }
@@ -269,7 +269,7 @@ namespace SolbeTec.Resources
         /// and the file type together when replacing the default image.
         /// </summary>
         [InspectableAttribute("option_windows_installer_finished", "Inspector_Tooltip_option_windows_installer_finished", 279, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Installer.Images.installer_finished", int.MaxValue, "Installer Finished Image", "ggs_installer_finished_image", Utils.Preferences.ePrefType.image_path, new object[] { 164,314, "installer\\finished.bmp", "bmp" })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Installer.Images.installer_finished", int.MaxValue, "Installer Finished Image", "ggs_installer_finished_image", Core.Utils.Preferences.ePrefType.image_path, new object[] { 164,314, "installer\\finished.bmp", "bmp" })]
         public string option_windows_installer_finished
         {
             get { return (Resource as GMWindowsOptions).option_windows_installer_finished; }
@@ -281,7 +281,7 @@ namespace SolbeTec.Resources
         /// pair and the default path differ between the two.
         /// </summary>
         [InspectableAttribute("option_windows_installer_header", "Inspector_Tooltip_option_windows_installer_header", 290, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Installer.Images.installer_header", int.MaxValue, "Installer Header Image", "ggs_installer_header_image", Utils.Preferences.ePrefType.image_path, new object[] { 150, 57, "installer\\header.bmp", "bmp" })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Installer.Images.installer_header", int.MaxValue, "Installer Header Image", "ggs_installer_header_image", Core.Utils.Preferences.ePrefType.image_path, new object[] { 150, 57, "installer\\header.bmp", "bmp" })]
         public string option_windows_installer_header
         {
             get { return (Resource as GMWindowsOptions).option_windows_installer_header; }
@@ -294,7 +294,7 @@ namespace SolbeTec.Resources
         /// path.
         /// </summary>
         [InspectableAttribute("option_windows_license", "Inspector_Tooltip_option_windows_license", 301, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Installer.license", int.MaxValue, "License Agreement", "ggs_license_agreement", Utils.Preferences.ePrefType.text_filename, new object[] { "search:UseDefaultLicenseAgreement" })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Installer.license", int.MaxValue, "License Agreement", "ggs_license_agreement", Core.Utils.Preferences.ePrefType.text_filename, new object[] { "search:UseDefaultLicenseAgreement" })]
         public string option_windows_license
         {
             get { return (Resource as GMWindowsOptions).option_windows_license; }
@@ -306,7 +306,7 @@ namespace SolbeTec.Resources
         /// different setting.
         /// </summary>
         [InspectableAttribute("option_windows_nsis_file", "Inspector_Tooltip_option_windows_nsis_file", 312, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.Installer.nsis_file", int.MaxValue, "Installer NSI Script", "ggs_installer_nsi_script", Utils.Preferences.ePrefType.text_filename, new object[] { "search:UseDefaultNSISScript" })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Installer.nsis_file", int.MaxValue, "Installer NSI Script", "ggs_installer_nsi_script", Core.Utils.Preferences.ePrefType.text_filename, new object[] { "search:UseDefaultNSISScript" })]
         public string option_windows_nsis_file
         {
             get { return (Resource as GMWindowsOptions).option_windows_nsis_file; }
@@ -314,7 +314,7 @@ namespace SolbeTec.Resources
         }
 
         [InspectableAttribute("option_windows_steam_use_alternative_launcher", "Inspector_Tooltip_option_windows_steam_use_alternative_launcher", 334, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.General.Options.steam_use_alternative_launcher", int.MaxValue, "Use Steam alternative launcher", "ggs_steam_alternative_launcher", Utils.Preferences.ePrefType.boolean, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.General.Options.steam_use_alternative_launcher", int.MaxValue, "Use Steam alternative launcher", "ggs_steam_alternative_launcher", Core.Utils.Preferences.ePrefType.boolean, new object[] { })]
         public bool option_windows_steam_use_alternative_launcher
         {
             get { return (Resource as GMWindowsOptions).option_windows_steam_use_alternative_launcher; }
@@ -326,7 +326,7 @@ namespace SolbeTec.Resources
 		/// against other options.
 		/// </summary>
 		[InspectableAttribute("option_windows_disable_sandbox", "Inspector_Tooltip_option_windows_disable_sandbox", 345, IsLocalised = false)]
-        [Utils.Preferences.Prefs("game.Windows.General.Options.disable_sandbox", int.MaxValue, "Disable file sandboxing", "ggs_disable_sandbox", Utils.Preferences.ePrefType.boolean, new object[] { })]
+        [Core.Utils.Preferences.Prefs("game.Windows.General.Options.disable_sandbox", int.MaxValue, "Disable file sandboxing", "ggs_disable_sandbox", Core.Utils.Preferences.ePrefType.boolean, new object[] { })]
         public bool option_windows_disable_sandbox
         {
             get { return (Resource as GMWindowsOptions).option_windows_disable_sandbox; }

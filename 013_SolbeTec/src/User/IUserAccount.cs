@@ -17,5 +17,18 @@ namespace SolbeTec.User
         /// <summary>The account's token and device id, sent to the registries that need a licence.</summary>
         string AccessToken { get; }
         string DeviceId { get; }
+        string Email { get; }
+        /// <summary>The tokens of the maker's single sign-on (the publishing portal takes them).</summary>
+        string SSOAccessToken { get; }
+        string SSORefreshToken { get; }
+        System.Globalization.CultureInfo Culture { get; }
+        /// <summary>What the passwords the IDE keeps for this user (devices, keystores) are encrypted with.</summary>
+        string EncryptionSalt { get; }
+        /// <summary>Whether the licence has the feature on the platform (e.g. "yyc" on "Windows").</summary>
+        bool IsFeatureAllowed(string _feature, string _platform);
+        /// <summary>The runtime modules (target platforms, lower case) the licence has.</summary>
+        IEnumerable<string> GetUsersRuntimeModules();
+        /// <summary>Whether the licence lets the user make packages for the platform (or product key).</summary>
+        bool CanCreatePackage(string _platform);
     }
 }

@@ -85,6 +85,24 @@ namespace SolbeTec.GUI.Gadgets
             m_rowLayout.Insert(_index, _layout);
         }
 
+        /// <summary>Puts the gadget in the cell (row, column), adding rows and columns up to it.</summary>
+        public void AddChildGadget(GUIBase _gadget, int _row, int _column, int _rowSpan = 1, int _columnSpan = 1)
+        {
+            while (NumColumns <= _column)
+            {
+                m_columnLayout.Add(new GridLayout());
+                foreach (var row in m_rows)
+                {
+                    var cell = new ScrollPanel();
+                    row.Add(cell);
+                    AddGadget(cell);
+                }
+            }
+            while (NumRows <= _row)
+                InsertRow(NumRows, new GridLayout());
+            this[_column, _row].AddGadget(_gadget);
+        }
+
         public void RemoveRow(int _index)
         {
             foreach (var cell in m_rows[_index])

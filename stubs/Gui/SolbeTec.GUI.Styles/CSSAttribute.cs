@@ -7,9 +7,13 @@ namespace SolbeTec.GUI.Styles
     {
         public string Name { get; }
 
-        public CSSAttribute(string _name)
+        /// <summary>What the style value is for.</summary>
+        public string Description { get; }
+
+        public CSSAttribute(string _name, string _description = null)
         {
             Name = _name;
+            Description = _description;
         }
     }
 }

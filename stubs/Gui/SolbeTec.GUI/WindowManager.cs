@@ -9,7 +9,7 @@ using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.GUI
 {
-    public class WindowManager
+    public class WindowManager : IWindowInterface
     {
         public static WindowManager Instance { get; } = new WindowManager();
 
@@ -97,7 +97,22 @@ namespace SolbeTec.GUI
         }
 
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
-        public List<GUIBase> CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
+        public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name).Cast<IGadget>().ToList();
+
+        /// <summary>The progress bars shown (their name, how far they are; -1 while they have no known end).</summary>
+        public Dictionary<string, float> ProgressBars { get; } = new Dictionary<string, float>();
+
+        public void UpdateProgressBar(string _name, float _progress, bool _marquee = false)
+        {
+            lock (ProgressBars)
+                ProgressBars[_name] = _marquee ? -1 : _progress;
+        }
+
+        public void CompleteProgressBar(string _name)
+        {
+            lock (ProgressBars)
+                ProgressBars.Remove(_name);
+        }
 
         /// <summary>Opens a tab on the main desktop, titled by the localised string of the key.</summary>
         public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a = false)

@@ -18,6 +18,15 @@ namespace SolbeTec
 
         public delegate void ConfirmDialogResult(eResult _result);
 
+        /// <summary>What a "don't ask again" preference of a confirmation holds: not set (ask), or the answer given without asking.</summary>
+        public enum eStandardAcceptancePreference
+        {
+            NotSet,
+            Yes,
+            No,
+            Cancel,
+        }
+
         public Button Button_Yes { get; }
         public Button Button_No { get; }
         public Button Button_Cancel { get; }

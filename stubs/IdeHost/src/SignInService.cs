@@ -22,4 +22,14 @@ public class SignInService : IUserAccount
     /// <summary>Not signed in: no token, no device registered.</summary>
     public string AccessToken => string.Empty;
     public string DeviceId => string.Empty;
+    public string Email => string.Empty;
+    public string SSOAccessToken => string.Empty;
+    public string SSORefreshToken => string.Empty;
+    public System.Globalization.CultureInfo Culture => System.Globalization.CultureInfo.CurrentCulture;
+    /// <summary>No account salt without a sign-in: the passwords the IDE keeps are salted with the machine's user.</summary>
+    public string EncryptionSalt => Environment.UserName + "@" + Environment.MachineName;
+    public bool IsFeatureAllowed(string _feature, string _platform) => IsFeatureAllowed(_feature);
+    /// <summary>The free licence's targets: the desktop platforms and the web ones (no consoles, no mobile).</summary>
+    public IEnumerable<string> GetUsersRuntimeModules() => new[] { "windows", "mac", "linux", "html5", "operagx", "wasm" };
+    public bool CanCreatePackage(string _platform) => GetUsersRuntimeModules().Contains(_platform.ToLowerInvariant());
 }

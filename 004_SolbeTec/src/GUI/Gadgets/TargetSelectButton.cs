@@ -377,7 +377,7 @@ namespace SolbeTec.GUI.Gadgets
 				if ((IDE.CurrentUser.InternalDeveloper || TargetManager.UserAllowedPlatforms.Contains("cronus")))
 				{
 					// Free licenses never get Cronus, even for internal developers.
-					if (!IDE.CurrentUser.IsFreeLicense() && IDE.CurrentUser.IsFeatureAllowed("cronus", _platform))
+					if (!IDE.CurrentUser.IsFreeLicense && IDE.CurrentUser.IsFeatureAllowed("cronus", _platform))
 						return true;
 				}
 			}

@@ -7,6 +7,7 @@ using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.KeyboardShortcuts;
+using SolbeTec.User;
 
 namespace SolbeTec.Plugins.Build
 {

@@ -1,4 +1,5 @@
 using System;
+using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using System.Threading;
 

@@ -14,7 +14,7 @@ namespace SolbeTec.Plugins.Build
     public class PS4DeviceEditor : IProvideIDE, IDisposable, IShortcutContext
     {
         private ModulePackage m_ide;
-        private static SolbeTec.GUI.Gadgets.Window m_editorWindow;
+        private static SolbeTec.GUI.Window m_editorWindow;
 
         #region Plug-in Required implementations
         public ModulePackage Package => m_ide;
@@ -48,12 +48,12 @@ namespace SolbeTec.Plugins.Build
             }
         }
 
-        private GUI.Gadgets.Window OpenEditor()
+        private GUI.Window OpenEditor()
         {
             List<GUI.IGadget> gadgets = Package.WindowManager.CreateLayout("PS4DeviceEditor");
             // The layout must produce exactly one Window gadget; anything else is treated as a
             // broken layout.
-            if (gadgets == null || gadgets.Count != 1 || !(gadgets[0] is GUI.Gadgets.Window))
+            if (gadgets == null || gadgets.Count != 1 || !(gadgets[0] is GUI.Window))
             {
                 throw new Exception();
             }
@@ -63,7 +63,7 @@ namespace SolbeTec.Plugins.Build
             if (m_editorWindow == null)
             {
                 //create new window
-                m_editorWindow = gadgets[0] as GUI.Gadgets.Window;
+                m_editorWindow = gadgets[0] as GUI.Window;
                 Package.WindowManager.AddWindow(m_editorWindow);
                 m_editorWindow.OnDestroyed.DoEveryTime(_ => OnDestroyed());
                 m_editorWindow.OnCloseBegin.DoEveryTime(OnCloseBegin);

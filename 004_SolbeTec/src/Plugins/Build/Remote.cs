@@ -75,7 +75,7 @@ namespace SolbeTec.Plugins.Build
         [Prefs("machine.Platform Settings.Switch2.runner_path", "Runner Path",null,ePrefType.text_path,"selectFolder")]
         public string runner_path { get; set; }
         [DataMember]
-        [Prefs("machine.Platform Settings.Switch2.visual_studio_path", "Visual Studio Path", "Preferences_switch_vs_path", ePrefType.text_filename, new string[] { "VsDevCmd.bat", "VsDevCmd.bat"} )]
+        [Prefs("machine.Platform Settings.Switch2.visual_studio_path", "Visual Studio Path", "Preferences_switch_vs_path", ePrefType.text_filename, new object[] { "VsDevCmd.bat", "VsDevCmd.bat"} )]
         public string visual_studio_path { get; set; }
         [DataMember]
         [Prefs("game.Switch2.Patching.make_patch", "Patching", "Patching", ePrefType.boolean)]

@@ -10,7 +10,7 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.User;
-using Window = SolbeTec.GUI.Gadgets.Window;
+using Window = SolbeTec.GUI.Window;
 
 namespace SolbeTec.Plugins.Build
 {

@@ -63,17 +63,17 @@ namespace SolbeTec.Plugins.Build
       }
     }
 
-    private SolbeTec.GUI.Gadgets.Window OpenEditor()
+    private SolbeTec.GUI.Window OpenEditor()
     {
 
       List<IGadget> windows = m_ide.WindowManager.CreateLayout("XboxSeriesXSDeviceEditor");
       // The "XboxSeriesXSDeviceEditor" layout must yield exactly one Window; anything else throws.
-      if (windows == null || windows.Count != 1 || !(windows[0] is SolbeTec.GUI.Gadgets.Window))
+      if (windows == null || windows.Count != 1 || !(windows[0] is SolbeTec.GUI.Window))
         throw new System.Exception();
 
       if (m_editorWindow == null)
       {
-        m_editorWindow = windows[0] as SolbeTec.GUI.Gadgets.Window;
+        m_editorWindow = windows[0] as SolbeTec.GUI.Window;
         m_ide.WindowManager.AddWindow(m_editorWindow, false);
         
         // Clearing the static window on destroy is what lets a later Initialise open a fresh

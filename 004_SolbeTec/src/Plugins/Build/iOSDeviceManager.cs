@@ -121,23 +121,23 @@ namespace SolbeTec.Plugins.Build
     class iOSPreferences
     {
         [DataMember]
-        [Prefs(CategoryKey = "machine.Platform Settings.iOS.suppress_build",
-               LabelKey = "Suppress build and run (just create Xcode project on macOS)",
-               TooltipKey = "Preferences_iOS_suppress")]
+        [Prefs(full_name = "machine.Platform Settings.iOS.suppress_build",
+               description = "Suppress build and run (just create Xcode project on macOS)",
+               localised_description = "Preferences_iOS_suppress")]
         public bool suppress_build { get; set; }
 
         [DataMember]
-        [Prefs(CategoryKey = "machine.Platform Settings.iOS.remote_install_path",
-               LabelKey = "macOS Install Path",
-               TooltipKey = "Preferences_iOS_install_path",
-               PrefType = ePrefType.text_string)]
+        [Prefs(full_name = "machine.Platform Settings.iOS.remote_install_path",
+               description = "macOS Install Path",
+               localised_description = "Preferences_iOS_install_path",
+               GadgetType = ePrefType.text_string)]
         public string remote_install_path { get; set; }
 
         [DataMember]
-        [Prefs(CategoryKey = "machine.Platform Settings.iOS.default_team_id",
-               LabelKey = "Default Team Identifier",
-               TooltipKey = "Preferences_iOS_default_team_id",
-               PrefType = ePrefType.text_string)]
+        [Prefs(full_name = "machine.Platform Settings.iOS.default_team_id",
+               description = "Default Team Identifier",
+               localised_description = "Preferences_iOS_default_team_id",
+               GadgetType = ePrefType.text_string)]
         public string default_team_id { get; set; }
 
         public iOSPreferences()

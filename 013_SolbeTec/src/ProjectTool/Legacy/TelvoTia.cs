@@ -32,6 +32,9 @@ namespace SolbeTec
 
         public byte[] Pixels => mPixels;
 
+        /// <summary>The format the image was read in (Unknown when it could not be read).</summary>
+        public ImageFormat Format { get; private set; } = ImageFormat.Unknown;
+
         public static readonly byte[] PNG_ID_SIGNATURE = new byte[] 
             { 
                 0x89,
@@ -60,6 +63,7 @@ namespace SolbeTec
             if (SigMatch(lHeader, PNG_ID_SIGNATURE))
             {
                 ReadPNG(_baseStream);
+                Format = ImageFormat.PNG;
             }
             else
             {
@@ -211,6 +215,16 @@ namespace SolbeTec
         public static TelvoTia FromStream(Stream _stream)
         {
             return new TelvoTia(_stream);
+        }
+
+        /// <summary>The image in the file (macros expanded); null when there is no such file.</summary>
+        public static TelvoTia FromFilename(string _filename)
+        {
+            string path = SolbeTec.Core.Utils.MacroExpansion.Expand(_filename);
+            if (!File.Exists(path))
+                return null;
+            using (FileStream stream = File.OpenRead(path))
+                return new TelvoTia(stream, path);
         }
     }
 }

@@ -38,8 +38,8 @@ namespace SolbeTec.Core.Utils.Preferences
 				Prefs pref = property.GetCustomAttribute<Prefs>();
 				if (pref == null || !property.CanRead)
 					continue;
-				Register(pref.Name, property.GetValue(instance));
-				if (property.CanWrite && ms_values.TryGetValue(pref.Name, out JsonNode node) && node != null)
+				Register(pref.full_name, property.GetValue(instance));
+				if (property.CanWrite && ms_values.TryGetValue(pref.full_name, out JsonNode node) && node != null)
 					property.SetValue(instance, node.Deserialize(property.PropertyType));
 			}
 			ms_instances[_type] = instance;

@@ -11,9 +11,9 @@ namespace SolbeTec.Core.Utils.Preferences
 	public class Prefs : Attribute
 	{
 		/// <summary>The whole key, e.g. "machine.Platform Settings.Linux.steamrt_sdk_dir".</summary>
-		public string full_name { get; }
+		public string full_name { get; set; }
 		/// <summary>The key's last part ("steamrt_sdk_dir").</summary>
-		public string name { get; }
+		public string name => full_name?.Substring(full_name.LastIndexOf('.') + 1);
 		public long SortIndex { get; } = int.MaxValue;
 		public string description { get; set; }
 		public string localised_description { get; set; }
@@ -26,11 +26,22 @@ namespace SolbeTec.Core.Utils.Preferences
 		/// <summary>Whether the settings page shows the preference as usable (null: always).</summary>
 		public bool? Visibile { get; set; }
 		public string[] SearchTerms { get; set; }
+		/// <summary>The group of the settings page the preference is shown in.</summary>
+		public string DisplayGroup { get; set; }
+		/// <summary>The layout the settings page shows the preference with (instead of its kind's own).</summary>
+		public string LayoutName { get; set; }
+		/// <summary>The settings page category the preference is shown under.</summary>
+		public string Category { get; }
 
 		/// <summary>The member the preference was read from (set by whoever lists the preferences).</summary>
 		public Type ReturnType { get; set; }
 		public MethodInfo GetMethod { get; set; }
 		public MethodInfo SetMethod { get; set; }
+
+		public Prefs()
+			: this(null, null)
+		{
+		}
 
 		public Prefs(string _name)
 			: this(_name, null)
@@ -40,7 +51,6 @@ namespace SolbeTec.Core.Utils.Preferences
 		public Prefs(string _name, string _description, string _localised = null, ePrefType _gadget_type = ePrefType.text_string, params object[] _parameters)
 		{
 			full_name = _name;
-			name = _name?.Substring(_name.LastIndexOf('.') + 1);
 			description = _description;
 			localised_description = _localised;
 			GadgetType = _gadget_type;
@@ -49,6 +59,19 @@ namespace SolbeTec.Core.Utils.Preferences
 
 		public Prefs(string _name, int sort_index, string _description, string _localised, ePrefType _gadget_type, params object[] options)
 			: this(_name, _description, _localised, _gadget_type, options)
+		{
+			SortIndex = sort_index;
+		}
+
+		/// <summary>The same description, on a settings page of the category (e.g. "intellisense").</summary>
+		public Prefs(string _name, string _description, string _localised, string _category, ePrefType _gadget_type, params object[] options)
+			: this(_name, _description, _localised, _gadget_type, options)
+		{
+			Category = _category;
+		}
+
+		public Prefs(string _name, int sort_index, string _description, string _localised, string _category, ePrefType _gadget_type, params object[] options)
+			: this(_name, _description, _localised, _category, _gadget_type, options)
 		{
 			SortIndex = sort_index;
 		}

@@ -19,7 +19,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
         public ePrefType PrefType { get; }
         public Type ValueType { get; }
 
-        public SettingsGadgetAttribute(ePrefType _prefType, Type _valueType)
+        public SettingsGadgetAttribute(ePrefType _prefType, Type _valueType = null)
         {
             PrefType = _prefType;
             ValueType = _valueType;

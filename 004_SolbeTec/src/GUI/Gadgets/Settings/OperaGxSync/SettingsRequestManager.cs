@@ -32,7 +32,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
 
         protected OperaAuthorization operaAuthorization { get; private set; }
 
-        private Gadgets.Window Window => context.Window;
+        private GUI.Window Window => context.Window;
 
         public WeakEventStruct<Action> SynchronizationStarted = new WeakEventStruct<Action>();
         public WeakEventStruct<Action> SettingsDataReceivedFromServer = new WeakEventStruct<Action>();

@@ -1,0 +1,56 @@
+// Stands in for the GUI toolkit's list box (SolbeTec.GUI.Gadgets.ListBox): its items (gadgets) and the selected one;
+// Select picks an item as the user's click does and raises OnGadgetSelected with it and its index.
+using System.Collections.ObjectModel;
+using SolbeTec.Core.Utils;
+
+namespace SolbeTec.GUI.Gadgets
+{
+    public delegate void GadgetSelected(GUIBase _gadget, int _index);
+
+    public class ListBox : GUIBase
+    {
+        private readonly List<GUIBase> m_items = new List<GUIBase>();
+
+        public ReadOnlyCollection<GUIBase> Items => m_items.AsReadOnly();
+        public int ItemCount => m_items.Count;
+        public int SelectedIndex { get; private set; } = -1;
+        public GUIBase SelectedItem => SelectedIndex >= 0 && SelectedIndex < m_items.Count ? m_items[SelectedIndex] : null;
+
+        public WeakEvent<GadgetSelected> OnGadgetSelected { get; } = new WeakEvent<GadgetSelected>();
+
+        public override string DisplayText => SelectedItem?.DisplayText;
+
+        public void AddListItem(GUIBase _item)
+        {
+            m_items.Add(_item);
+            AddGadget(_item);
+        }
+
+        public void RemoveAllListItems(bool _a = true)
+        {
+            foreach (var item in m_items)
+                RemoveGadget(item);
+            m_items.Clear();
+            SelectedIndex = -1;
+        }
+
+        /// <summary>Selects the item (none for -1) and raises OnGadgetSelected.</summary>
+        public void SelectListItem(int _index, bool _a = true)
+        {
+            SelectedIndex = _index >= 0 && _index < m_items.Count ? _index : -1;
+            OnGadgetSelected.Throw(SelectedItem, SelectedIndex);
+        }
+
+        /// <summary>The items' texts, in order.</summary>
+        public List<string> GetStringItems() => m_items.Select(i => i.Tag as string ?? i.DisplayText).ToList();
+
+        /// <summary>The user's pick of the item showing the text (or tagged with it).</summary>
+        public void Select(string _text)
+        {
+            int index = m_items.FindIndex(i => i.Tag as string == _text || i.DisplayText == _text || (i.DisplayText ?? "").EndsWith("] " + _text));
+            if (index < 0)
+                throw new InvalidOperationException($"The list {LayoutID.Name} has no item {_text}");
+            SelectListItem(index);
+        }
+    }
+}
