@@ -43,13 +43,13 @@ namespace SolbeTec.Resources
 
         [InspectableAttribute("option_windows_version", "Inspector_Tooltip_option_windows_version", 37, IsLocalised = false)]
         [Core.Utils.Preferences.Prefs("game.Windows.General.Product Information.version", int.MaxValue, "Version", "ggs_version", Core.Utils.Preferences.ePrefType.text_string, new object[] { 4 })]
-        public Utils.BuildVersion option_windows_version
+        public Core.Utils.BuildVersion option_windows_version
         {
             // The field is stored as a string and parsed into a four-part BuildVersion on every
             // read. The 4 here matches the String4 pref type and its { 4 } argument, and all three
             // must change together. Each read builds a new object from the string, so changing the
             // returned instance does not write back; only assigning the property does.
-            get { return new Utils.BuildVersion((Resource as GMWindowsOptions).option_windows_version, 4); }
+            get { return new Core.Utils.BuildVersion((Resource as GMWindowsOptions).option_windows_version, 4); }
             // The version is written back in its ToString() form, which is what the getter parses
             // on the next read.
             set { (Resource as GMWindowsOptions).option_windows_version = value.ToString() ; }

@@ -30,7 +30,7 @@ namespace SolbeTec.GUI
         public object Tag { get; set; }
 
         /// <summary>Greyed out: shown, but takes no input (as RequestDisabled).</summary>
-        public bool Deactivated { get; set; }
+        public virtual bool Deactivated { get; set; }
         public bool RequestDisabled { get; set; }
 
         /// <summary>Where the gadget would sit and how big it would be; kept, nothing is laid out.</summary>

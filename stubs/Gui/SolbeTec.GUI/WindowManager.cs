@@ -24,7 +24,7 @@ namespace SolbeTec.GUI
         public static WeakEvent<EmptyCallback> OnPreProcess { get; } = new WeakEvent<EmptyCallback>();
         public static WeakEvent<EmptyCallback> OnProcess { get; } = new WeakEvent<EmptyCallback>();
         public static WeakEvent<EmptyCallback> OnPostInput { get; } = new WeakEvent<EmptyCallback>();
-        public static WeakEvent<EmptyCallback> OnPostLayout { get; } = new WeakEvent<EmptyCallback>();
+        public static WeakEvent<PostLayoutEvent> OnPostLayout { get; } = new WeakEvent<PostLayoutEvent>();
 
         private static readonly Queue<Action> ms_later = new Queue<Action>();
         private static readonly WorkspaceArea ms_workspaceArea = new WorkspaceArea();
@@ -77,6 +77,19 @@ namespace SolbeTec.GUI
         }
 
         public static WorkspaceArea GetCurrentWorkspaceArea() => ms_workspaceArea;
+
+        private static readonly Dictionary<int, DesktopDetails> ms_desktops = new Dictionary<int, DesktopDetails>();
+
+        /// <summary>The desktop's details (its toolbar and chrome), made on first use.</summary>
+        public static DesktopDetails GetDesktopDetails(int _desktop)
+        {
+            lock (ms_desktops)
+            {
+                if (!ms_desktops.TryGetValue(_desktop, out var details))
+                    ms_desktops[_desktop] = details = new DesktopDetails();
+                return details;
+            }
+        }
 
         public void AddWindow(GUIBase _window, bool _modal = false, bool _centre = false, object _desktop = null)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace SolbeTec.Core.Utils
@@ -19,6 +20,23 @@ namespace SolbeTec.Core.Utils
             major = _major; minor = _minor; build = _build; revision = _revision;
         }
 
+        /// <summary>How many parts the version is written with (3: "1.2.3", 4: "1.2.3.4").</summary>
+        public int Parts { get; } = 4;
+
+        /// <summary>The version "0" written with _parts parts ("0.0.0" for 3).</summary>
+        public BuildVersion(int _parts)
+            : this("0", _parts)
+        {
+        }
+
+        /// <summary>Reads the version from the text ("1.2", missing parts are 0), written with _parts parts.</summary>
+        public BuildVersion(string _text, int _parts = 4)
+        {
+            BuildVersion parsed = Parse(_text);
+            major = parsed.major; minor = parsed.minor; build = parsed.build; revision = parsed.revision;
+            Parts = Math.Clamp(_parts, 1, 4);
+        }
+
         /// <summary>Reads "1.2.3.4"; missing parts are 0.</summary>
         public static BuildVersion Parse(string _text)
         {
@@ -27,7 +45,7 @@ namespace SolbeTec.Core.Utils
             return new BuildVersion(Part(0), Part(1), Part(2), Part(3));
         }
 
-        public override string ToString() => $"{major}.{minor}.{build}.{revision}";
+        public override string ToString() => string.Join(".", new[] { major, minor, build, revision }.Take(Parts));
         public override bool Equals(object _other) => _other is BuildVersion v && v.ToString() == ToString();
         public override int GetHashCode() => ToString().GetHashCode();
         public static bool operator ==(BuildVersion _a, BuildVersion _b) => ReferenceEquals(_a, _b) || (!(_a is null) && _a.Equals(_b));

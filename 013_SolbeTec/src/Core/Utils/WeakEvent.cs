@@ -30,7 +30,12 @@ namespace SolbeTec.Core.Utils
             get { lock (m_lock) { m_entries.RemoveAll(e => !e.IsAlive); return m_entries.Count > 0; } }
         }
 
-        public void DoEveryTime(TEvent _delegate) => Add(_delegate, false);
+        /// <summary>Adds the listener; the registration returned takes it off again (Remove).</summary>
+        public SolbeTec.GUI.SystemWeakEventRegistration<TEvent> DoEveryTime(TEvent _delegate)
+        {
+            Add(_delegate, false);
+            return new SolbeTec.GUI.SystemWeakEventRegistration<TEvent>(this, _delegate);
+        }
 
         public void DoOnce(TEvent _delegate) => Add(_delegate, true);
 

@@ -14,7 +14,6 @@ using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
 using SolbeTec.User;
-using static SolbeTec.GUI.Gadgets.FileSelector;
 
 namespace SolbeTec.GUI.Gadgets.Settings
 {

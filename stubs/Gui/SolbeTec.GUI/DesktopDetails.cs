@@ -1,0 +1,21 @@
+// Stands in for the GUI toolkit's desktop details (SolbeTec.GUI.DesktopDetails): what a desktop holds: its top
+// stack panel (the toolbar's gadgets, e.g. the target select button) and its chrome (menu bar and toolbar).
+using SolbeTec.GUI.Gadgets;
+
+namespace SolbeTec.GUI
+{
+    public class DesktopChrome
+    {
+        public StackPanel MasterToolbar { get; } = new StackPanel();
+        public MenuBar MasterMenuBar { get; } = new MenuBar();
+    }
+
+    public class DesktopDetails
+    {
+        public StackPanel stackPanel { get; } = new StackPanel();
+        public DesktopChrome Chrome { get; } = new DesktopChrome();
+        public MenuBar MasterMenuBar => Chrome.MasterMenuBar;
+
+        public bool HasChrome() => Chrome != null;
+    }
+}
