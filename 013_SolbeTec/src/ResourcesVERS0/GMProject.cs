@@ -529,6 +529,8 @@ namespace SolbeTec.Resources
             return string.Empty;
         }
 
+        public GMMainOptions GetMainOptions() => GetOptions<GMMainOptions>();
+
         public T GetOptions<T>() where T : GMOptionsBase
         {
             foreach (GMOptionsBase option in Options)

@@ -1211,6 +1211,9 @@ namespace SolbeTec.Plugins.Build
 
     internal static GMMainOptions GetMainOptions() => ProjectInfo.Current.GetMainOptions();
 
+    /// <summary>The open project's options of the platform (null without a project).</summary>
+    internal static T GetPlatformOptions<T>() where T : GMOptionsBase => ProjectInfo.Current?.GetOptions<T>();
+
     /// <summary>
     /// Runs after the next layout pass and replaces any open warning dialog, so only one is shown.
     /// </summary>

@@ -19,6 +19,15 @@ namespace SolbeTec.Core.Utils.Preferences
             value = _value;
         }
 
+        /// <summary>Where the preference is kept.</summary>
+        public ePrefZone Zone { get; }
+
+        public Preference(string _name, string _group, object _value, ePrefZone _zone, Prefs _attributes)
+            : this(_name, _attributes, _value)
+        {
+            Zone = _zone;
+        }
+
         public void update(object _value)
         {
             value = _value;

@@ -39,10 +39,90 @@ namespace SolbeTec.Core.Utils.Preferences
 				if (pref == null || !property.CanRead)
 					continue;
 				Register(pref.full_name, property.GetValue(instance));
+				ms_attributes[pref.full_name] = pref;
 				if (property.CanWrite && ms_values.TryGetValue(pref.full_name, out JsonNode node) && node != null)
 					property.SetValue(instance, node.Deserialize(property.PropertyType));
 			}
 			ms_instances[_type] = instance;
+		}
+
+		/// <summary>
+		/// The preferences of a registered class as they are now: a new instance whose Prefs properties hold the values
+		/// kept (or the defaults).
+		/// </summary>
+		public static T Get<T>()
+		{
+			object instance = Activator.CreateInstance(typeof(T), true);
+			foreach (PropertyInfo property in typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance))
+			{
+				Prefs pref = property.GetCustomAttribute<Prefs>();
+				if (pref == null || !property.CanWrite || pref.full_name == null)
+					continue;
+				if (ms_values.TryGetValue(pref.full_name, out JsonNode node) && node != null)
+				{
+					try
+					{
+						property.SetValue(instance, node.Deserialize(property.PropertyType));
+					}
+					catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is NotSupportedException)
+					{
+					}
+				}
+			}
+			ms_instances[typeof(T)] = instance;
+			return (T)instance;
+		}
+
+		/// <summary>Declares the preference with the value it has until the user sets one (in the zone it is kept in).</summary>
+		public static void Add(string _key, object _value, ePrefZone _zone = ePrefZone.GLOBAL)
+		{
+			Register(_key, _value);
+		}
+
+		/// <summary>Copies the property's value from _source to _target (a gadget keeps its edits on the preference's value).</summary>
+		public static void SetValue(object _target, object _source, PropertyInfo _property)
+		{
+			if (_target != null && _source != null && _property.CanWrite)
+				_property.SetValue(_target, _property.GetValue(_source));
+		}
+
+		private static readonly Dictionary<string, Prefs> ms_attributes = new Dictionary<string, Prefs>();
+
+		/// <summary>The registered preferences whose key matches (a regular expression with UseRegex, else a prefix).</summary>
+		public static Dictionary<string, Preference> Find(string _pattern, PrefSearchOptions _options = PrefSearchOptions.None)
+		{
+			var found = new Dictionary<string, Preference>();
+			foreach (var pair in ms_attributes)
+			{
+				bool match = _options.HasFlag(PrefSearchOptions.UseRegex)
+					? System.Text.RegularExpressions.Regex.IsMatch(pair.Key, _pattern)
+					: pair.Key.StartsWith(_pattern, StringComparison.Ordinal);
+				if (match)
+					found[pair.Key] = new Preference(pair.Key, pair.Value, Get<object>(pair.Key));
+			}
+			return found;
+		}
+
+		private static int ms_updateDepth;
+
+		/// <summary>The keys changed between UpdateBegin and UpdateEnd (OnChange is raised with them at the end).</summary>
+		public static List<string> m_ChangedList { get; } = new List<string>();
+
+		public static void UpdateBegin()
+		{
+			ms_updateDepth++;
+		}
+
+		public static void UpdateEnd()
+		{
+			if (--ms_updateDepth > 0)
+				return;
+			ms_updateDepth = 0;
+			if (m_ChangedList.Count == 0)
+				return;
+			var changed = new List<string>(m_ChangedList);
+			m_ChangedList.Clear();
+			OnChange.Throw(changed);
 		}
 
 		/// <summary>The file the preferences are kept in (set by Load).</summary>
