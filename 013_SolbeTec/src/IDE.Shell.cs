@@ -89,7 +89,7 @@ namespace SolbeTec
             PreferencesManager.Load(Path.Combine(UserFolder, "preferences.json"));
         }
 
-        public static bool IsFeatureEnabled(string _featureFlag) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
+        public static bool IsFeatureEnabled(string _featureFlag, bool _default = false) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
 
         /// <summary>The IDE's release channels (the package manager's install folder and packages' IDE ranges differ by them).</summary>
         public enum eBuildType

@@ -216,7 +216,7 @@ namespace SolbeTec.Resources
 			string nMetaFileName = MacroExpansion.Expand(option_switch_project_nmeta);
 			// A missing metadata file is not an error; the method returns without touching
 			// anything.
-			if (FileSystem.FileExists(nMetaFileName).wait() != FileError.Success)
+			if (FileSystem.FileExists(nMetaFileName).wait() != FileError.OK)
 				return;
 
 			// Nintendo's XML parser get horribly confused if two lines contain the same string,
@@ -306,7 +306,7 @@ namespace SolbeTec.Resources
 					bool iconsChanged = false;
 					// The original IconPath is resolved against the metadata file's directory, not
 					// the working directory.
-					if (FileSystem.FileExists(RalvoVel.Combine(referenceDirectory, originalIconPath)).wait() != FileError.Success)
+					if (FileSystem.FileExists(RalvoVel.Combine(referenceDirectory, originalIconPath)).wait() != FileError.OK)
 					{
 						// we don't have this icon!, copy the nzone icon into this directory
 						FileSystem.CopyFile(RalvoVel.Combine("${base_options_dir}", "switch", "icon.bmp"),

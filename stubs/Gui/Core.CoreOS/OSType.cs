@@ -6,5 +6,7 @@ namespace Core.CoreOS
         Windows,
         Mac,
         Linux,
+        /// <summary>No particular OS (what the OS is never answered as).</summary>
+        AnyOS,
     }
 }

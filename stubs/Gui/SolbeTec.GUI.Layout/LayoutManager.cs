@@ -21,6 +21,9 @@ namespace SolbeTec.GUI.Layout
 
         public static LayoutID RetrieveLayoutID(string _name) => new LayoutID(_name);
 
+        /// <summary>The layout of the id (the stand-in's layouts are made by name).</summary>
+        public static LayoutID RetrieveLayout(LayoutID _id) => _id;
+
         /// <summary>Puts the top gadgets of the layout in the gadget.</summary>
         public static void AddLayout(IGadget _parent, LayoutID _layout)
         {

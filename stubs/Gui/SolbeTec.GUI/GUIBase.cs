@@ -11,12 +11,15 @@ namespace SolbeTec.GUI
 
     public delegate void MouseEvent(float _x, float _y, eMouseButtons _buttons);
 
+    /// <summary>A gadget's drawing step (headless: raised by nothing, listeners are kept).</summary>
+    public delegate void RenderCallback(TimeSpan _deltaTime, rect _contentArea);
+
     public class GUIBase : IGadget
     {
         /// <summary>The gadget's name in its layout (what FindGadget and the host's user actions look it up by).</summary>
         public LayoutID LayoutID { get; set; } = new LayoutID(string.Empty);
 
-        public GUIBase Parent { get; private set; }
+        public GUIBase parent { get; private set; }
 
         /// <summary>The children, in order.</summary>
         public List<GUIBase> Gadgets { get; } = new List<GUIBase>();
@@ -49,7 +52,7 @@ namespace SolbeTec.GUI
         {
             get
             {
-                for (var g = this; g != null; g = g.Parent)
+                for (var g = this; g != null; g = g.parent)
                     if (!g.Enabled || g.Deactivated || g.RequestDisabled)
                         return false;
                 return true;
@@ -64,6 +67,33 @@ namespace SolbeTec.GUI
         public WeakEvent<MouseEvent> OnMouseDown { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseUp { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseLeftDoubleClick { get; } = new WeakEvent<MouseEvent>();
+        public WeakEvent<RenderCallback> OnRender { get; } = new WeakEvent<RenderCallback>();
+        public WeakEvent<RenderCallback> OnPostRender { get; } = new WeakEvent<RenderCallback>();
+        /// <summary>Raised by LayoutCreated, once the gadgets of the gadget's layout are made.</summary>
+        public WeakEvent<EmptyCallback> OnLayoutCreated { get; } = new WeakEvent<EmptyCallback>();
+
+        /// <summary>Whether the gadget takes the mouse (headless: kept).</summary>
+        public bool HandleMouseEvents { get; set; } = true;
+
+        /// <summary>Draws the gadget's children (headless: nothing is drawn).</summary>
+        public virtual void RenderContent(TimeSpan _deltaTime, rect _contentArea)
+        {
+        }
+
+        /// <summary>Makes the gadgets of the layout in this gadget (or in _parent).</summary>
+        public void AddLayout(LayoutID _layout, GUIBase _parent = null)
+        {
+            if (_layout == null)
+                return;
+            foreach (var gadget in Layout.LayoutManager.CreateLayout(_layout.Name))
+                (_parent ?? this).AddGadget(gadget);
+        }
+
+        /// <summary>Tells the listeners of OnLayoutCreated that the layout's gadgets are made.</summary>
+        public void LayoutCreated()
+        {
+            OnLayoutCreated.Throw();
+        }
 
         public GUIBase()
         {
@@ -81,8 +111,8 @@ namespace SolbeTec.GUI
         {
             if (_gadget == null)
                 return;
-            _gadget.Parent?.Gadgets.Remove(_gadget);
-            _gadget.Parent = this;
+            _gadget.parent?.Gadgets.Remove(_gadget);
+            _gadget.parent = this;
             Gadgets.Add(_gadget);
         }
 
@@ -91,7 +121,7 @@ namespace SolbeTec.GUI
         public virtual void RemoveGadget(GUIBase _gadget)
         {
             if (_gadget != null && Gadgets.Remove(_gadget))
-                _gadget.Parent = null;
+                _gadget.parent = null;
         }
 
         public void RemoveChildGadget(GUIBase _gadget) => RemoveGadget(_gadget);
@@ -102,12 +132,12 @@ namespace SolbeTec.GUI
 
         public void AddChildGadget(GUIBase _gadget, int _index) => AddGadget(_gadget);
 
-        public void RemoveFromParent() => Parent?.RemoveGadget(this);
+        public void RemoveFromParent() => parent?.RemoveGadget(this);
 
         /// <summary>The window the gadget is in (null when it is in none).</summary>
         public Window GetParentWindow()
         {
-            for (var g = Parent; g != null; g = g.Parent)
+            for (var g = parent; g != null; g = g.parent)
                 if (g is Window window)
                     return window;
             return null;
@@ -166,7 +196,7 @@ namespace SolbeTec.GUI
                 return;
             Destroyed = true;
             Closing = true;
-            Parent?.RemoveGadget(this);
+            parent?.RemoveGadget(this);
             WindowManager.Instance.RemoveWindow(this);
             foreach (var child in Gadgets.ToList())
                 child.Destroy();

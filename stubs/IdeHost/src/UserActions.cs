@@ -99,7 +99,7 @@ public partial class Ide
     private static int Depth(GUIBase _gadget, GUIBase _window)
     {
         int depth = 0;
-        for (var g = _gadget; g != null && g != _window; g = g.Parent)
+        for (var g = _gadget; g != null && g != _window; g = g.parent)
             depth++;
         return depth;
     }

@@ -101,7 +101,7 @@ namespace Build.Resources
 			string nmetaFile = MacroExpansion.Expand( ( Resource as SolbeTec.Resources.GMSwitch2Options ).option_switch2_project_nmeta );
 			// With no nmeta file there is nothing to revise, so the method returns without
 			// changes.
-			if (SolbeTec.FileAPI.FileSystem.FileExists(nmetaFile).wait() != Core.CoreOS.FileAPI.FileError.Success)
+			if (SolbeTec.FileAPI.FileSystem.FileExists(nmetaFile).wait() != Core.CoreOS.FileAPI.FileError.OK)
 			{
 				// file doesn't exist
 				return;
@@ -185,7 +185,7 @@ namespace Build.Resources
 						string fileName = RalvoVel.Combine( iconLanguageString + ".bmp" );
 						string destPath = RalvoVel.Combine( nmetaFileDir, fileName );
 						// The icon path is taken as relative to the nmeta file's folder.
-						if( FileSystem.FileExists( RalvoVel.Combine( nmetaFileDir, iconString ) ).wait() != Core.CoreOS.FileAPI.FileError.Success )
+						if( FileSystem.FileExists( RalvoVel.Combine( nmetaFileDir, iconString ) ).wait() != Core.CoreOS.FileAPI.FileError.OK )
 						{
 							// When the listed icon is missing, the default Switch 2 icon from the
 							// base options folder is copied in its place.

@@ -457,11 +457,11 @@ namespace SolbeTec.GUI.Gadgets
 
 			//Add all platforms, order matters; the desktop platform of the current OS comes first
 			string[] orderOfPlatforms;
-			if (global::Core.CoreOS.System.Platform.OSType == eOSType.MacOSX)
+			if (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Mac)
 			{
 				orderOfPlatforms = new string[] { "operagx", "wasm", "Test", "Mac", "Windows", "Linux", "reddit", "HTML5", "android", "ios", "tvos", "ps4", "ps5", "xboxseriesxs", "switch", "switch2" };
 			}
-			else if (global::Core.CoreOS.System.Platform.OSType == eOSType.Linux)
+			else if (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Linux)
 			{
 				orderOfPlatforms = new string[] { "operagx", "wasm", "Test", "Linux", "Windows", "Mac", "reddit", "HTML5", "android", "ios", "tvos", "ps4", "ps5", "xboxseriesxs", "switch", "switch2" };
 			}
@@ -744,7 +744,7 @@ namespace SolbeTec.GUI.Gadgets
 			    || _platform == "xboxseriesxs"
 			    || _platform == "wasm"
 			    || _platform == "reddit"
-			    || (global::Core.CoreOS.System.Platform.OSType == eOSType.MacOSX && (_platform == "Mac" || _platform == "switch"))
+			    || (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Mac && (_platform == "Mac" || _platform == "switch"))
 			    )
 			{
 				m_deviceEditorButton.Deactivated = true;

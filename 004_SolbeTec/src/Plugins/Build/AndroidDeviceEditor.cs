@@ -300,7 +300,7 @@ namespace SolbeTec.Plugins.Build
             TextBox hostname = _targetGadget.FindGadget<TextBox>("hostname");
 			if (hostname != null)
 			{
-				if (FileSystem.DirectoryExists(RalvoVel.Combine(_sdkLocation, "platform-tools")).wait() == global::Core.CoreOS.FileAPI.FileError.Ok)
+				if (FileSystem.DirectoryExists(RalvoVel.Combine(_sdkLocation, "platform-tools")).wait() == global::Core.CoreOS.FileAPI.FileError.OK)
 				{
 					lock (m_connectionMutex)
 					{
@@ -393,7 +393,7 @@ namespace SolbeTec.Plugins.Build
 		/// </summary>
 		protected void GetAllAndroidDevices(string _sdkLocation)
 		{
-			if (FileSystem.DirectoryExists(RalvoVel.Combine(_sdkLocation, "platform-tools")).wait() == global::Core.CoreOS.FileAPI.FileError.Ok)
+			if (FileSystem.DirectoryExists(RalvoVel.Combine(_sdkLocation, "platform-tools")).wait() == global::Core.CoreOS.FileAPI.FileError.OK)
 			{
 				string executableName = RalvoVel.Combine(_sdkLocation, "platform-tools", "adb");
 				string arguments = String.Format("devices -l");

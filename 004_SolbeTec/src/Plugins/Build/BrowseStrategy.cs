@@ -31,10 +31,10 @@ namespace SolbeTec.Plugins.Build
                 case PlatformTypes.Win32:
                     return new BrowseInWindowsExplorerStrategy();
                     
-                case PlatformTypes.OSX:
+                case global::Core.CoreOS.OSType.Mac:
                     return new UniversalBrowseStrategy();
                     
-                case PlatformTypes.Linux:
+                case global::Core.CoreOS.OSType.Linux:
                     // On Linux only these targets produce packages that get revealed. Other
                     // targets browse nothing.
                     return GetStrategyToBrowseFor("android", "HTML5", "operagx", "reddit");

@@ -93,7 +93,7 @@ namespace SolbeTec.Plugins.Build
             AndroidPreferences prefs = Preferences.android_preferences;
 
             if (String.IsNullOrWhiteSpace(prefs.sdk_location) ||
-                FileSystem.DirectoryExists(SolbeTec.Core.Utils.RalvoVel.Combine(prefs.sdk_location, "platform-tools"), null, null).wait() != FileError.Success)
+                FileSystem.DirectoryExists(SolbeTec.Core.Utils.RalvoVel.Combine(prefs.sdk_location, "platform-tools"), null, null).wait() != FileError.OK)
             {
                 ReportAndroidPrefsProblem("Build_AndroidSDK_NotFound", "machine.Platform Settings.Android.Paths.sdk_location");
                 return false;
@@ -102,7 +102,7 @@ namespace SolbeTec.Plugins.Build
             if (User.TargetManager.Runtime == "YYC")
             {
                 if (String.IsNullOrWhiteSpace(prefs.ndk_location) ||
-                    FileSystem.DirectoryExists(SolbeTec.Core.Utils.RalvoVel.Combine(prefs.ndk_location, "build"), null, null).wait() != FileError.Success)
+                    FileSystem.DirectoryExists(SolbeTec.Core.Utils.RalvoVel.Combine(prefs.ndk_location, "build"), null, null).wait() != FileError.OK)
                 {
                     ReportAndroidPrefsProblem("Build_AndroidNDK_NotFound", "machine.Platform Settings.Android.Paths.ndk_location");
                     return false;
@@ -110,14 +110,14 @@ namespace SolbeTec.Plugins.Build
             }
 
             if (String.IsNullOrWhiteSpace(prefs.jdk_location) ||
-                FileSystem.DirectoryExists(prefs.jdk_location, null, null).wait() != FileError.Success)
+                FileSystem.DirectoryExists(prefs.jdk_location, null, null).wait() != FileError.OK)
             {
                 ReportAndroidPrefsProblem("Build_AndroidJDK_NotFound", "machine.Platform Settings.Android.Paths.jdk_location");
                 return false;
             }
 
             if (String.IsNullOrWhiteSpace(prefs.keystore.filename) ||
-                FileSystem.FileExists(prefs.keystore.filename, null, null).wait() != FileError.Success)
+                FileSystem.FileExists(prefs.keystore.filename, null, null).wait() != FileError.OK)
             {
                 ReportAndroidPrefsProblem("Build_Android_NoKeystore", "machine.Platform Settings.Android.Keystore");
                 return false;
@@ -861,7 +861,7 @@ namespace SolbeTec.Plugins.Build
                         if (IsGMRTDevPath(_toolchainDir))
                         {
                             _toolchainDir = SolbeTec.Core.Utils.RalvoVel.Combine(_toolchainDir, "libs_x86_64-linux-gnu");
-                            if (global::Core.CoreOS.System.Platform.OSType != OSType.Linux)
+                            if (global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Linux)
                                 _toolchainDir = SolbeTec.Core.Utils.RalvoVel.Combine(_toolchainDir, "NATIVE");
                         }
                         _buildJobs = "Clean-linux-x64";
@@ -870,7 +870,7 @@ namespace SolbeTec.Plugins.Build
                         if (IsGMRTDevPath(_toolchainDir))
                         {
                             _toolchainDir = SolbeTec.Core.Utils.RalvoVel.Combine(_toolchainDir, "libs_arm64-apple-darwin");
-                            if (global::Core.CoreOS.System.Platform.OSType != OSType.MacOSX)
+                            if (global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Mac)
                                 _toolchainDir = SolbeTec.Core.Utils.RalvoVel.Combine(_toolchainDir, "NATIVE");
                         }
                         _buildJobs = "Clean-macos-arm64";
@@ -934,13 +934,13 @@ namespace SolbeTec.Plugins.Build
                     string target;
                     switch (Platform.OSType)
                     {
-                        case OSType.Windows:
+                        case global::Core.CoreOS.OSType.Windows:
                             target = "win64";
                             break;
-                        case OSType.Linux:
+                        case global::Core.CoreOS.OSType.Linux:
                             target = "linux64";
                             break;
-                        case OSType.MacOSX:
+                        case global::Core.CoreOS.OSType.Mac:
                             target = "macarm64";
                             break;
                         default:
@@ -1187,7 +1187,7 @@ namespace SolbeTec.Plugins.Build
                 bool debug = Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug";
                 // For example, a Release build on Windows gives <toolchain>/Release/bin/gmrt.exe,
                 // and a Debug build elsewhere gives <toolchain>/Debug/bin/gmrtd.
-                string igorChronus = SolbeTec.Core.Utils.RalvoVel.Combine(SolbeTec.Core.Utils.RalvoVel.Combine(toolchainDir, debug ? "Debug" : "Release", "bin"), "gmrt"+ (debug ? "d" : "") + (global::Core.CoreOS.System.Platform.OSType == OSType.Windows ? ".exe" : ""));
+                string igorChronus = SolbeTec.Core.Utils.RalvoVel.Combine(SolbeTec.Core.Utils.RalvoVel.Combine(toolchainDir, debug ? "Debug" : "Release", "bin"), "gmrt"+ (debug ? "d" : "") + (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
                 if(!FileIO.CheckFileExists(igorChronus))
                 {
                     // Workspace users see the exact missing path and build type. Other users get a
@@ -1321,7 +1321,7 @@ namespace SolbeTec.Plugins.Build
                     {
                         // The bitmap is marked for regeneration only when the texture file is
                         // missing. Each check is awaited before the next font.
-                        if ((FileError)_status != FileError.Success)
+                        if ((FileError)_status != FileError.OK)
                             font.regenerateBitmap = true;
                     },
                     null).wait();
@@ -1579,7 +1579,7 @@ namespace SolbeTec.Plugins.Build
                 var macManager = User.DeviceManager.GetPlatformDeviceManager("Mac") as MacDeviceManager;
                 // A null result is replaced only on a macOS host.
                 var macData = macManager.GetMacDetails((string)toWrite["hostmac"]);
-                if (macData == null && global::Core.CoreOS.System.Platform.OSType == OSType.MacOSX)
+                if (macData == null && global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Mac)
                     macData = new Dictionary<string, object>();
 
                 foreach (var kvPair in macData)
@@ -1767,7 +1767,7 @@ namespace SolbeTec.Plugins.Build
             var defaultDevices = manager.DefaultDevices;
 
             // A Linux host needs no device. Other hosts need a saved or a default Linux device.
-            if (global::Core.CoreOS.System.Platform.OSType != OSType.Linux && platformTargetInfo.Count == 0 && defaultDevices.Count == 0)
+            if (global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Linux && platformTargetInfo.Count == 0 && defaultDevices.Count == 0)
             {
                 StudioConsole.WriteLine(Language.GetString("ConfigurationProblem_LinuxDevice"));
                 return false;
@@ -1798,7 +1798,7 @@ namespace SolbeTec.Plugins.Build
 
             // A macOS host can build locally, so a remote Mac device is required only on other
             // hosts.
-            if (platformTargetInfo.Count == 0 && global::Core.CoreOS.System.Platform.OSType != OSType.MacOSX)
+            if (platformTargetInfo.Count == 0 && global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Mac)
             {
                 String strMessage = CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_MacDevice";
                 StudioConsole.WriteLine(eOutputStream.Error, strMessage);
@@ -2066,7 +2066,7 @@ namespace SolbeTec.Plugins.Build
             {
                 var macManager = User.DeviceManager.GetPlatformDeviceManager("Mac") as MacDeviceManager;
                 var macData = macManager.GetMacDetails((string)toWrite["hostmac"]);
-                if (macData == null && global::Core.CoreOS.System.Platform.OSType == OSType.MacOSX)
+                if (macData == null && global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Mac)
                     macData = new Dictionary<string, object>();
 
                 foreach (var kvPair in macData)

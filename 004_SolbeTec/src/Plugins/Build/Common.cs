@@ -928,7 +928,7 @@ namespace SolbeTec.Plugins.Build
               if (Common.IsGMRTDevPath(_toolchainDir))
               {
                 _toolchainDir = RalvoVel.Combine(_toolchainDir, "libs_" + "x86_64-linux-gnu");
-                if (Platform.OSType != OSType.Linux)
+                if (Platform.OSType != global::Core.CoreOS.OSType.Linux)
                   _toolchainDir = RalvoVel.Combine(_toolchainDir, "NATIVE");
               }
               _buildJobs = "Clean-linux-x64";
@@ -937,7 +937,7 @@ namespace SolbeTec.Plugins.Build
               if (Common.IsGMRTDevPath(_toolchainDir))
               {
                 _toolchainDir = RalvoVel.Combine(_toolchainDir, "libs_" + "arm64-apple-darwin");
-                if (Platform.OSType != OSType.Mac)
+                if (Platform.OSType != global::Core.CoreOS.OSType.Mac)
                   _toolchainDir = RalvoVel.Combine(_toolchainDir, "NATIVE");
               }
               _buildJobs = "Clean-macos-arm64";
@@ -1028,7 +1028,7 @@ namespace SolbeTec.Plugins.Build
       // CheckPlatformSettings builds the same path to test that the executable exists, so the two
       // must stay in step. A Debug build on Windows gives .../Debug/bin/gmrtd.exe.
       string str1 = RalvoVel.Combine(path, flag2 ? "Debug" : "Release", "bin");
-      string str3 = RalvoVel.Combine(str1, "gmrt" + (flag2 ? "d" : "") + (Platform.OSType == OSType.Windows ? ".exe" : ""));
+      string str3 = RalvoVel.Combine(str1, "gmrt" + (flag2 ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
       string str4 = RalvoVel.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
       Dictionary<string, string> env = new Dictionary<string, string>()
       {
@@ -1137,13 +1137,13 @@ namespace SolbeTec.Plugins.Build
           string str6;
           switch (Platform.OSType)
           {
-            case OSType.Windows:
+            case global::Core.CoreOS.OSType.Windows:
               str6 = "win64";
               break;
-            case OSType.Linux:
+            case global::Core.CoreOS.OSType.Linux:
               str6 = "linux64";
               break;
-            case OSType.Mac:
+            case global::Core.CoreOS.OSType.Mac:
               str6 = "macarm64";
               break;
             default:
@@ -1350,7 +1350,7 @@ namespace SolbeTec.Plugins.Build
       if (SolbeTec.User.TargetManager.Runtime.StartsWith("Cronus") && !string.IsNullOrEmpty(_toolchainDir))
       {
         bool flag = Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug";
-        string str2 = RalvoVel.Combine(RalvoVel.Combine(_toolchainDir, flag ? "Debug" : "Release", "bin"), "gmrt" + (flag ? "d" : "") + (Platform.OSType == OSType.Windows ? ".exe" : ""));
+        string str2 = RalvoVel.Combine(RalvoVel.Combine(_toolchainDir, flag ? "Debug" : "Release", "bin"), "gmrt" + (flag ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
         if (!FileIO.CheckFileExists(str2))
         {
           // Dev workspaces get a message naming the build type and the missing path. Installed
@@ -1371,7 +1371,7 @@ namespace SolbeTec.Plugins.Build
         if (!string.IsNullOrEmpty(_toolchainDir))
         {
           bool flag = Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug";
-          if (!FileIO.CheckFileExists(RalvoVel.Combine(RalvoVel.Combine(_toolchainDir, flag ? "Debug" : "Release", "bin"), "gmrt" + (flag ? "d" : "") + (Platform.OSType == OSType.Windows ? ".exe" : ""))))
+          if (!FileIO.CheckFileExists(RalvoVel.Combine(RalvoVel.Combine(_toolchainDir, flag ? "Debug" : "Release", "bin"), "gmrt" + (flag ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""))))
           {
             Common.ShowWarningDialog("Runtime_Error", "GMRTNotInstalled");
             return false;
@@ -1681,7 +1681,7 @@ namespace SolbeTec.Plugins.Build
       if (simulator)
         target = "iphonesimulator-arm64";
       // Requires a Mac host. With simulatorOnly set, a physical device is refused as well.
-      if (Platform.OSType != OSType.Mac || simulatorOnly && !simulator)
+      if (Platform.OSType != global::Core.CoreOS.OSType.Mac || simulatorOnly && !simulator)
       {
         StudioConsole.WriteLine(eOutputStream.Warning, "GMRT iOS run requires a simulator on the local Mac.");
         return false;
@@ -1734,7 +1734,7 @@ namespace SolbeTec.Plugins.Build
       if (dictionary2.ContainsKey("hostmac"))
       {
         Dictionary<string, object> macDetails = (SolbeTec.User.DeviceManager.GetPlatformDeviceManager("Mac") as MacDeviceManager).GetMacDetails(dictionary2["hostmac"] as string);
-        if (macDetails == null && Platform.OSType == OSType.Mac)
+        if (macDetails == null && Platform.OSType == global::Core.CoreOS.OSType.Mac)
           macDetails = new Dictionary<string, object>();
         foreach (KeyValuePair<string, object> keyValuePair in macDetails)
         {
@@ -1900,7 +1900,7 @@ namespace SolbeTec.Plugins.Build
       IPlatformDeviceManager platformDeviceManager = SolbeTec.User.DeviceManager.GetPlatformDeviceManager("Linux");
       Dictionary<string, object> dictionary = platformDeviceManager.Save();
       List<string> defaultDevices = platformDeviceManager.DefaultDevices;
-      if (Platform.OSType != OSType.Linux && dictionary.Count == 0 && defaultDevices.Count == 0)
+      if (Platform.OSType != global::Core.CoreOS.OSType.Linux && dictionary.Count == 0 && defaultDevices.Count == 0)
       {
         StudioConsole.WriteLine(Language.GetString("ConfigurationProblem_LinuxDevice"));
         return false;
@@ -1919,7 +1919,7 @@ namespace SolbeTec.Plugins.Build
     public static bool CheckMacPlatformSettings()
     {
       // A Mac device is required only when the host is not a Mac.
-      if ((SolbeTec.User.DeviceManager.GetPlatformDeviceManager("Mac").Save()).Count == 0 && Platform.OSType != OSType.Mac)
+      if ((SolbeTec.User.DeviceManager.GetPlatformDeviceManager("Mac").Save()).Count == 0 && Platform.OSType != global::Core.CoreOS.OSType.Mac)
       {
         string str = CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_MacDevice";
         StudioConsole.WriteLine(eOutputStream.Error, str);
@@ -2151,7 +2151,7 @@ namespace SolbeTec.Plugins.Build
       if (dictionary2.ContainsKey("hostmac"))
       {
         Dictionary<string, object> macDetails = (SolbeTec.User.DeviceManager.GetPlatformDeviceManager("Mac") as MacDeviceManager).GetMacDetails(dictionary2["hostmac"] as string);
-        if (macDetails == null && Platform.OSType == OSType.Mac)
+        if (macDetails == null && Platform.OSType == global::Core.CoreOS.OSType.Mac)
           macDetails = new Dictionary<string, object>();
         foreach (KeyValuePair<string, object> keyValuePair in macDetails)
         {

@@ -153,13 +153,13 @@ namespace SolbeTec.Plugins.Build
 				{
 					switch (Platform.OSType)
 					{
-						case global::Core.CoreOS.ePlatform.WINDOWS:
+						case global::Core.CoreOS.OSType.Windows:
 							DetectWindowsDevices(_stack);
 							break;
-						case global::Core.CoreOS.ePlatform.MACOS:
+						case global::Core.CoreOS.OSType.Mac:
 							DetectMacDevices(_stack);
 							break;
-						case global::Core.CoreOS.ePlatform.LINUX:
+						case global::Core.CoreOS.OSType.Linux:
 							DetectLinuxDevices(_stack);
 							break;
 					}

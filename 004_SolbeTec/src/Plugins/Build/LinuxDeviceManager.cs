@@ -22,7 +22,7 @@ namespace SolbeTec.Plugins.Build
         {
             get
             {
-                if (Platform.OSType == eOperatingSystem.AnyOS)
+                if (Platform.OSType == global::Core.CoreOS.OSType.AnyOS)
                     return "Default";
 
                 return "";
@@ -44,11 +44,11 @@ namespace SolbeTec.Plugins.Build
         {
             get
             {
-                if (Platform.OSType == eOperatingSystem.AnyOS)
+                if (Platform.OSType == global::Core.CoreOS.OSType.AnyOS)
                 {
                     return new List<string> { "Default" };
                 }
-                else if (Platform.OSType == eOperatingSystem.Linux)
+                else if (Platform.OSType == global::Core.CoreOS.OSType.Linux)
                 {
                     // WSL2 is offered only on Linux with the Cronus or CronusVM runtime. Every
                     // other combination yields an empty list.

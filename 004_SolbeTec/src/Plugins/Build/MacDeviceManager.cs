@@ -22,7 +22,7 @@ namespace SolbeTec.Plugins.Build
             {
                 switch ( global::Core.CoreOS.System.Platform.OSType )
                 {
-                    case global::Core.CoreOS.System.Platform.OSTypeEnum.Mac: return "Default";
+                    case global::Core.CoreOS.OSType.Mac: return "Default";
                     default: return "";
                 }
             }
@@ -57,7 +57,7 @@ namespace SolbeTec.Plugins.Build
             {
                 switch ( global::Core.CoreOS.System.Platform.OSType )
                 {
-                    case global::Core.CoreOS.System.Platform.OSTypeEnum.Mac:
+                    case global::Core.CoreOS.OSType.Mac:
                         return new List<string>() { "Default" };
                     default:
                         return new List<string>();
@@ -103,7 +103,7 @@ namespace SolbeTec.Plugins.Build
         public void Load(Dictionary<string, object> _data)
         {
             // On a Mac host any loaded devices are discarded and an empty map is used instead.
-            if ( global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.System.Platform.OSTypeEnum.Mac )
+            if ( global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Mac )
             {
                 _data = new Dictionary<string, object>(); // clear all devices
             }

@@ -233,7 +233,7 @@ namespace SolbeTec.Plugins.Build
           {
             toolchain_path = RalvoVel.Combine(toolchain_path, "libs_x86_64-linux-gnu");
 
-            if(Platform.OSType != OSHandler.OSTYPE.LINUX)
+            if(Platform.OSType != global::Core.CoreOS.OSType.Linux)
             {
               toolchain_path = RalvoVel.Combine(toolchain_path, "NATIVE");
             }
@@ -242,7 +242,7 @@ namespace SolbeTec.Plugins.Build
           string cronus_build_folder_path = RalvoVel.Combine(toolchain_path, isDebug ? "Debug" : "Release", "bin");
           // Debug builds use the "d"-suffixed executable; ".exe" is added only on a Windows host.
           // Example: Debug on Windows gives "gmrtd.exe".
-          string cronus_executable_path   = RalvoVel.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == OSHandler.OSTYPE.WINDOWS ? ".exe" : ""));
+          string cronus_executable_path   = RalvoVel.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
           string cronus_cache_path = RalvoVel.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
 
           List<string> args_list = new List<string>();
@@ -266,7 +266,7 @@ namespace SolbeTec.Plugins.Build
 
           // Under Windows with the WSL2 device selected, the run step targets WSL instead of
           // native Linux.
-          if(Platform.OSType == OSHandler.OSTYPE.WINDOWS && TargetManager.Device == "WSL2")
+          if(Platform.OSType == global::Core.CoreOS.OSType.Windows && TargetManager.Device == "WSL2")
           {
             steps += ";Run-linux-x64-wsl";
           }
@@ -366,14 +366,14 @@ namespace SolbeTec.Plugins.Build
           {
             toolchain_path = RalvoVel.Combine(toolchain_path, "libs_arm64-apple-darwin");
 
-            if(Platform.OSType != OSHandler.OSTYPE.MACOSX)
+            if(Platform.OSType != global::Core.CoreOS.OSType.Mac)
             {
               toolchain_path = RalvoVel.Combine(toolchain_path, "NATIVE");
             }
           }
         
           string cronus_build_folder_path = RalvoVel.Combine(toolchain_path, isDebug ? "Debug" : "Release", "bin");
-          string cronus_executable_path   = RalvoVel.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == OSHandler.OSTYPE.WINDOWS ? ".exe" : ""));
+          string cronus_executable_path   = RalvoVel.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
           string cronus_cache_path = RalvoVel.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
 
           List<string> args_list = new List<string>();
@@ -421,7 +421,7 @@ namespace SolbeTec.Plugins.Build
         
           // From a non-Mac host the program runs remotely, so stopping it needs its own "Mac Stop"
           // build step; on a Mac the app name is enough to find the local process.
-          if (Platform.OSType != OSHandler.OSTYPE.MACOSX)
+          if (Platform.OSType != global::Core.CoreOS.OSType.Mac)
           {
             // Send an action so StopProgram can remote kill the mac process.
             StopProgram.StopRemoteAction = _oncomplete =>
@@ -489,7 +489,7 @@ namespace SolbeTec.Plugins.Build
         
           string cronus_build_folder_path = RalvoVel.Combine(toolchain_path, isDebug ? "Debug" : "Release", "bin");
           string cronus_binaryen_path     = RalvoVel.Combine(toolchain_path, "third_party");
-          string cronus_executable_path   = RalvoVel.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == OSHandler.OSTYPE.WINDOWS ? ".exe" : ""));
+          string cronus_executable_path   = RalvoVel.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
           string cronus_cache_path = RalvoVel.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
 
           List<string> args_list = new List<string>();
@@ -510,15 +510,15 @@ namespace SolbeTec.Plugins.Build
 
             switch(Platform.OSType)
             {
-              case OSHandler.OSTYPE.WINDOWS:
+              case global::Core.CoreOS.OSType.Windows:
                 node_path = Path.Combine(cronus_user_path, "node", "node.exe");
                 break;
               
-              case OSHandler.OSTYPE.MACOSX:
+              case global::Core.CoreOS.OSType.Mac:
                 node_path = Path.Combine(cronus_user_path, "node", "bin", "node");
                 break;
 
-              case OSHandler.OSTYPE.LINUX:
+              case global::Core.CoreOS.OSType.Linux:
                 node_path = Path.Combine(cronus_user_path, "node", "bin", "node");
                 break;
 
@@ -645,7 +645,7 @@ namespace SolbeTec.Plugins.Build
         
           string cronus_build_folder_path = RalvoVel.Combine(toolchain_path, isDebug ? "Debug" : "Release", "bin");
           string cronus_binaryen_path     = RalvoVel.Combine(toolchain_path, "third_party");
-          string cronus_executable_path   = RalvoVel.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == OSHandler.OSTYPE.WINDOWS ? ".exe" : ""));
+          string cronus_executable_path   = RalvoVel.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
           string cronus_cache_path = RalvoVel.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
 
           List<string> args_list = new List<string>();
@@ -663,15 +663,15 @@ namespace SolbeTec.Plugins.Build
 
             switch(Platform.OSType)
             {
-              case OSHandler.OSTYPE.WINDOWS:
+              case global::Core.CoreOS.OSType.Windows:
                 node_path = Path.Combine(cronus_user_path, "node", "node.exe");
                 break;
               
-              case OSHandler.OSTYPE.MACOSX:
+              case global::Core.CoreOS.OSType.Mac:
                 node_path = Path.Combine(cronus_user_path, "node", "bin", "node");
                 break;
 
-              case OSHandler.OSTYPE.LINUX:
+              case global::Core.CoreOS.OSType.Linux:
                 node_path = Path.Combine(cronus_user_path, "node", "bin", "node");
                 break;
 
@@ -948,7 +948,7 @@ namespace SolbeTec.Plugins.Build
     /// </summary>
     public static bool ShowDeviceIPDialog()
     {
-      if(TargetManager.Platform == "tvos" || (TargetManager.Platform == "ios" && Platform.OSType != OSHandler.OSTYPE.MACOSX))
+      if(TargetManager.Platform == "tvos" || (TargetManager.Platform == "ios" && Platform.OSType != global::Core.CoreOS.OSType.Mac))
       {
         var platform = (TargetManager.Platform == "tvos") ? "tvos" : "ios"; 
         var d = DeviceManager.GetPlatformDeviceManager(platform).Save(); 
@@ -1357,7 +1357,7 @@ namespace SolbeTec.Plugins.Build
           {
             toolchain_path = RalvoVel.Combine(toolchain_path, "libs_x86_64-pc-windows-msvc");
 
-            if(Platform.OSType != OSHandler.OSTYPE.WINDOWS)
+            if(Platform.OSType != global::Core.CoreOS.OSType.Windows)
             {
               toolchain_path = RalvoVel.Combine(toolchain_path, "NATIVE");
             }

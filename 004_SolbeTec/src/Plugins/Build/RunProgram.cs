@@ -281,7 +281,7 @@ namespace SolbeTec.Plugins.Build
 					
 					string buildGraphJobsString = "";
 					// A WSL2 device on a Windows host adds the extra "wsl" job argument.
-					if ((global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.System.Platform.eOSPlatform.Windows)
+					if ((global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Windows)
 						&& (TargetManager.Device == "WSL2"))
 					{
 						buildGraphJobsString = Common.ConstructBuildGraphJobsList("linux", runtime, true, false, true, false, "x64", "", "wsl");
@@ -373,7 +373,7 @@ namespace SolbeTec.Plugins.Build
 					environment["debug"] = m_debug.ToString();
 					environment["rerun"] = m_rerun.ToString();
 
-					if(global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.System.Platform.eOSPlatform.Mac)
+					if(global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Mac)
 					{
 						// Prepare the remote stop command for the host Mac
 						StopProgram.StopRemoteAction =
@@ -454,13 +454,13 @@ namespace SolbeTec.Plugins.Build
 						string nodeLocation = "";
 						switch(global::Core.CoreOS.System.Platform.OSType)
 						{
-							case global::Core.CoreOS.System.Platform.eOSPlatform.Windows:
+							case global::Core.CoreOS.OSType.Windows:
 								nodeLocation = Path.Combine(nodeRoot, "node", "node.exe");
 								break;
-							case global::Core.CoreOS.System.Platform.eOSPlatform.Mac:
+							case global::Core.CoreOS.OSType.Mac:
 								nodeLocation = Path.Combine(nodeRoot, "node", "bin", "node");
 								break;
-							case global::Core.CoreOS.System.Platform.eOSPlatform.Linux:
+							case global::Core.CoreOS.OSType.Linux:
 								nodeLocation = Path.Combine(nodeRoot, "node", "bin", "node");
 								break;
 							default:
@@ -614,13 +614,13 @@ namespace SolbeTec.Plugins.Build
 						string nodeLocation = "";
 						switch(global::Core.CoreOS.System.Platform.OSType)
 						{
-							case global::Core.CoreOS.System.Platform.eOSPlatform.Windows:
+							case global::Core.CoreOS.OSType.Windows:
 								nodeLocation = Path.Combine(nodeRoot, "node", "node.exe");
 								break;
-							case global::Core.CoreOS.System.Platform.eOSPlatform.Mac:
+							case global::Core.CoreOS.OSType.Mac:
 								nodeLocation = Path.Combine(nodeRoot, "node", "bin", "node");
 								break;
-							case global::Core.CoreOS.System.Platform.eOSPlatform.Linux:
+							case global::Core.CoreOS.OSType.Linux:
 								nodeLocation = Path.Combine(nodeRoot, "node", "bin", "node");
 								break;
 							default:
@@ -850,7 +850,7 @@ namespace SolbeTec.Plugins.Build
 		{
 			// Applies to tvos always, and to ios only when the host is not a Mac. A device missing
 			// from the saved list returns false, and the run continues.
-			if(TargetManager.Platform == "tvos" || (TargetManager.Platform == "ios" && global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.System.Platform.eOSPlatform.Mac))
+			if(TargetManager.Platform == "tvos" || (TargetManager.Platform == "ios" && global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Mac))
 			{
 				Dictionary<string, object> IOSDevices = DeviceManager.GetPlatformDeviceManager((TargetManager.Platform == "tvos") ? "tvos" : "ios").Save();
 				Dictionary<string, object> CurrentDevice = (IOSDevices.ContainsKey(TargetManager.Device) ? IOSDevices[TargetManager.Device] : null) as Dictionary<string, object>;

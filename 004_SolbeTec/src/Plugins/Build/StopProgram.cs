@@ -644,7 +644,7 @@ namespace SolbeTec.Plugins.Build
                 string shortProcessName = process;
 
 				// Process names are only reported up to 15 chars here
-				if (Platform.OSType == PlatformTypes.Linux) {
+				if (Platform.OSType == global::Core.CoreOS.OSType.Linux) {
 					// Example: a process named "GMAssetCompiler" is 15 characters and kept whole,
 					// while "gmrtdebugger" is only 12 and is unaffected.
 					shortProcessName = new string(shortProcessName.Take(15).ToArray());

@@ -437,15 +437,15 @@ namespace SolbeTec.Plugins.Build
         /// </summary>
         private void StopProcesses()
         {
-            if (Platform.OSType == eOSType.OS_Windows)
+            if (Platform.OSType == global::Core.CoreOS.OSType.Windows)
             {
                 StopWindowsProcesses();
             }
-            else if (Platform.OSType == eOSType.OS_Mac)
+            else if (Platform.OSType == global::Core.CoreOS.OSType.Mac)
             {
                 StopMacProcesses();
             }
-            else if (Platform.OSType == eOSType.OS_Linux)
+            else if (Platform.OSType == global::Core.CoreOS.OSType.Linux)
             {
                 StopLinuxProcesses();
             }
@@ -581,7 +581,7 @@ namespace SolbeTec.Plugins.Build
                 var procName = applicationPath;
                 // Process names reported on macOS are cut to 15 characters, so the compare at 542
                 // uses the same cut. "GMAssetCompiler" is exactly 15 and is unchanged.
-                if (Platform.OSType == eOSType.OS_Mac)
+                if (Platform.OSType == global::Core.CoreOS.OSType.Mac)
                     procName = new String(procName.Take(15).ToArray());
 
                 Log.WriteLine(eLog.Info, "Searching for processes named '" + appName + "'");
@@ -874,14 +874,14 @@ namespace SolbeTec.Plugins.Build
 
             switch (global::Core.CoreOS.System.Platform.OSType)
             {
-                case eOSType.OS_Windows:
+                case global::Core.CoreOS.OSType.Windows:
                     return new BrowseInWindowsExplorerStrategy();
 
-                case eOSType.OS_Mac:
+                case global::Core.CoreOS.OSType.Mac:
                     return GetStrategyToBrowseFor(
                         "android", "HTML5", "operagx", "reddit");
 
-                case eOSType.OS_Linux:
+                case global::Core.CoreOS.OSType.Linux:
                     return new UniversalBrowseStrategy();
 
                 default:

@@ -146,7 +146,7 @@ namespace SolbeTec.Plugins.Build
             // box are then deactivated. On macOS the local "Default" host comes first and is the
             // one selected.
             bool first = true;
-            if (Platform.OSType == Platform.tOSType.eOSType_MacOSX)
+            if (Platform.OSType == global::Core.CoreOS.OSType.Mac)
             {
                 GUIBase label = new Label("Default");
                 m_hostmac.AddItem(label);
@@ -254,7 +254,7 @@ namespace SolbeTec.Plugins.Build
             }
 
             MacDeviceManager mac_device_manager = DeviceManager.GetPlatformDeviceManager("Mac") as MacDeviceManager;
-            if (mac_device_manager == null || (mac_device_manager.UserDevices.Count <= 0 && Platform.OSType != Platform.tOSType.eOSType_MacOSX))
+            if (mac_device_manager == null || (mac_device_manager.UserDevices.Count <= 0 && Platform.OSType != global::Core.CoreOS.OSType.Mac))
             {
                 Label last_label = new Label();
                 last_label.LocalisationCaption = "platformdevice_nomac";
@@ -387,7 +387,7 @@ namespace SolbeTec.Plugins.Build
             {
                 // On macOS the "Default" entry has no saved details, so a local-host placeholder
                 // is used instead.
-                if (Platform.OSType == Platform.tOSType.eOSType_MacOSX)
+                if (Platform.OSType == global::Core.CoreOS.OSType.Mac)
                 {
                     hostmac = new Dictionary<string, object>
                     {
@@ -444,7 +444,7 @@ namespace SolbeTec.Plugins.Build
             Task task = new Task(() =>
             {
                 // The local "Default" host on macOS skips the connection test.
-                if ((Platform.OSType == Platform.tOSType.eOSType_MacOSX && (hostmac["displayname"] as string == "Default")) || Common.TestConnection(host, user, pass, null, null))
+                if ((Platform.OSType == global::Core.CoreOS.OSType.Mac && (hostmac["displayname"] as string == "Default")) || Common.TestConnection(host, user, pass, null, null))
                 {
                     List<string> device_types = new List<string>(new string[] { "iPhone", "iPod", "iPad" });
                     List<Dictionary<string, object>> devices = Common.DetectDevices(hostmac["displayname"] as string, device_types, "DetectDevices", "devices", "ios");
@@ -501,7 +501,7 @@ namespace SolbeTec.Plugins.Build
             Dictionary<string, object> hostmac = mac_device_manager.GetMacDetails(target["hostmac"] as string);
             if (hostmac == null)
             {
-                if (Platform.OSType == Platform.tOSType.eOSType_MacOSX)
+                if (Platform.OSType == global::Core.CoreOS.OSType.Mac)
                 {
                     hostmac = new Dictionary<string, object>();
                     hostmac.Add("hostname", "localhost");

@@ -69,7 +69,7 @@ namespace SolbeTec.Plugins.Build
         {
             var mac_device_manager = DeviceManager.GetPlatformDeviceManager("Mac") as MacDeviceManager;
             var macs = new List<string>(mac_device_manager.UserDevices.Select((_x) => (mac_device_manager.GetMacDetails(_x)["displayname"] as string)).ToArray());
-            if (Platform.OSType == Platform.tOSType.eOSType_MacOSX)
+            if (Platform.OSType == global::Core.CoreOS.OSType.Mac)
             {
                 macs.Add("Default");
             }

@@ -156,7 +156,7 @@ namespace SolbeTec.Plugins.Build
 			// selected. On Windows that host is "Default"; otherwise it is the first saved Mac.
 			bool _deactivate_gadgets = true;
 			//add default mac.
-			if(global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OS_Type.OS_Windows)
+			if(global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Windows)
 			{
 				var lb = new Label("Default");
 				
@@ -244,7 +244,7 @@ namespace SolbeTec.Plugins.Build
 			MacDeviceManager mac_dm = (DeviceManager.GetPlatformDeviceManager("Mac") as MacDeviceManager);
 			// The saved devices are shown only when a Mac host exists, or on Windows where the
 			// local "Default" host is used.
-			if (mac_dm.UserDevices.Count > 0 || global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OS_Type.OS_Windows)
+			if (mac_dm.UserDevices.Count > 0 || global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Windows)
 			{
 				tvOSDeviceManager deviceManager = (DeviceManager.GetPlatformDeviceManager("tvos") as tvOSDeviceManager);
 				if (deviceManager != null)
@@ -374,7 +374,7 @@ namespace SolbeTec.Plugins.Build
 			//default mac
 			if(_hostmac == null)
 			{
-				if(global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OS_Type.OS_Windows)
+				if(global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Windows)
 				{
 					// Without a matching saved Mac on Windows, this builds an entry for the local
 					// "Default" host. Its displayname lets the task skip the connection test.
@@ -439,7 +439,7 @@ namespace SolbeTec.Plugins.Build
 			System.Threading.Tasks.Task task = new System.Threading.Tasks.Task(() =>
 			{ 
 				// if this is the host machine, no connection test is needed
-				bool _host_machine = (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OS_Type.OS_Windows) && (_hostmac["displayname"] as string == "Default");
+				bool _host_machine = (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Windows) && (_hostmac["displayname"] as string == "Default");
 				
 				if (_host_machine || Common.TestConnection(host, user, pass, null, null))
 				{
@@ -500,7 +500,7 @@ namespace SolbeTec.Plugins.Build
 			// _hostmac is only resolved here. The launch itself uses just the device display name.
 			if(_hostmac == null)
 			{
-				if(global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OS_Type.OS_Windows)
+				if(global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Windows)
 				{
 					_hostmac = new Dictionary<string, object>();
 					_hostmac.Add("hostname", "localhost");

@@ -61,7 +61,7 @@ namespace SolbeTec.Plugins.Build
 			// stands for the local host.
 			List<string> activeMacs = new List<string>(macDeviceManager.UserDevices.Select(_x => (macDeviceManager.GetMacDetails(_x)["displayname"] as string)));
 			
-			if(global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OS_Type.OS_Windows)
+			if(global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Windows)
 			{
 				activeMacs.Add("Default");
 			}

@@ -245,7 +245,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             string opensslLocation = Core.Utils.RalvoVel.Combine("${runtimeLocation}", MacroExpansion.Expand("${openssl_exe_path}"));
             // On macOS and Linux the openssl on the PATH is used instead of the copy under the
             // runtime location.
-            if (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.System.PlatformType.MACOS || global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.System.PlatformType.Linux)
+            if (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Mac || global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Linux)
             {
                 opensslLocation = "openssl";
             }
@@ -526,7 +526,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                     });
 
                 }
-                else if (global::Core.CoreOS.FileAPI.FileError.INVALID_FILE == (global::Core.CoreOS.FileAPI.FileError)_res)
+                else if (global::Core.CoreOS.FileAPI.FileError.InvalidData == (global::Core.CoreOS.FileAPI.FileError)_res)
                 {
                     //no file, open browse dialog
                     m_filename.Browse();

@@ -43,7 +43,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             OnRender.DoEveryTime(RenderContent);
             OnLayoutCreated.DoEveryTime(onLayoutCreated);
 
-            if (global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.System.eOSType.Windows)
+            if (global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Windows)
             {
                 StyleName = "settings_switch_patch_maker_invalid_platform";
                 AddLayout(LayoutManager.RetrieveLayout(LayoutManager.RetrieveLayoutID("settings_layout_switch_patch_maker_invalid_platform")));
@@ -92,12 +92,12 @@ namespace SolbeTec.GUI.Gadgets.Settings
             string original = m_original.Text;
 
             //Always require an original
-            if (string.IsNullOrWhiteSpace(original) || FileSystem.FileExists(original).wait() == FileError.NotFound)
+            if (string.IsNullOrWhiteSpace(original) || FileSystem.FileExists(original).wait() == FileError.FileNotFound)
             {
                 MessageDialog.ShowWarning("preferences_patch_error", "preferences_patch_original_file_missing");
                 return;
             }
-            if (string.IsNullOrWhiteSpace(current) || FileSystem.FileExists(current).wait() == FileError.NotFound)
+            if (string.IsNullOrWhiteSpace(current) || FileSystem.FileExists(current).wait() == FileError.FileNotFound)
             {
                 MessageDialog.ShowWarning("preferences_patch_error", "preferences_patch_current_file_missing");
                 return;
@@ -105,13 +105,13 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
             //Allow previous to be missing
             bool previousPatch = true;
-            if (string.IsNullOrWhiteSpace(previous) || FileSystem.FileExists(previous).wait() == FileError.NotFound)
+            if (string.IsNullOrWhiteSpace(previous) || FileSystem.FileExists(previous).wait() == FileError.FileNotFound)
             {
                 previousPatch = false;
             }
 
             //Objs exist, check for auth tool
-            if (FileSystem.FileExists(authoringtool).wait() == FileError.NotFound)
+            if (FileSystem.FileExists(authoringtool).wait() == FileError.FileNotFound)
             {                
                 // Opening the preferences tree at the SDK directory setting points the user at the
                 // value most likely wrong, since the tool path is built entirely from it.
@@ -182,7 +182,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             string patch = m_patch.Text;
 
             //patch, ensure a patch has been set, and that it exists
-            if (string.IsNullOrWhiteSpace(patch) || FileSystem.FileExists(patch).wait() == FileError.NotFound)
+            if (string.IsNullOrWhiteSpace(patch) || FileSystem.FileExists(patch).wait() == FileError.FileNotFound)
             {
                 MessageDialog.ShowWarning("preferences_patch_error", "preferences_patch_file_missing");
                 return;
@@ -205,7 +205,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 // The DevMenuCommand package is passed to RunOnTarget as the program to run;
                 // everything after "--" is handed to that program as its own arguments.
                 string args = args_devMenu + runOnTargetAddition + " -- patch install \"" + patch + "\"";
-                if (FileSystem.FileExists(args_runOnTarget).wait() == FileError.NotFound)
+                if (FileSystem.FileExists(args_runOnTarget).wait() == FileError.FileNotFound)
                 {
                     Plugins.Command.execute("open_prefs_tree", "machine.Platform Settings.Switch.sdk_dir");
                     MessageDialog.ShowWarning("switch_tool_error", "switch_runontarget_tool_not_exist");
@@ -224,13 +224,13 @@ namespace SolbeTec.GUI.Gadgets.Settings
             String defaultTargetsCmdArgs = "get-default --xml";
             // Both ControlTarget and RunOnTarget are checked before the background task starts,
             // because the task itself reports no missing-tool errors.
-            if (FileSystem.FileExists(args_controlTarget).wait() == FileError.NotFound)
+            if (FileSystem.FileExists(args_controlTarget).wait() == FileError.FileNotFound)
             {
                 Plugins.Command.execute("open_prefs_tree", "machine.Platform Settings.Switch.sdk_dir");
                 MessageDialog.ShowWarning("switch_tool_error", "switch_controltarget_tool_doesnt_exist");
                 return;
             }
-            if (FileSystem.FileExists(args_runOnTarget).wait() == FileError.NotFound)
+            if (FileSystem.FileExists(args_runOnTarget).wait() == FileError.FileNotFound)
             {
                 Plugins.Command.execute("open_prefs_tree", "machine.Platform Settings.Switch.sdk_dir");
                 MessageDialog.ShowWarning("switch_tool_error", "switch_runontarget_tool_not_exist");
@@ -485,7 +485,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                     string outputfile = RalvoVel.Combine(destdir, textureFile);
                     SolbeTec.FileAPI.FileSystem.FileExists(outputfile, (_fileResult, _userData) =>
                     {
-                        if ((FileError)_fileResult == FileError.Ok)
+                        if ((FileError)_fileResult == FileError.OK)
                         {
                             try
                             {

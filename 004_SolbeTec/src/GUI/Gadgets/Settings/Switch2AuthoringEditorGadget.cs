@@ -52,7 +52,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             StyleName = "settings_switch_authoring_editor";
             // Non-Windows hosts get a layout without the open button, so onOpen can only be
             // reached on Windows.
-            if (Core.CoreOS.System.Platform.OSType != Core.CoreOS.System.eOSType.Windows)
+            if (Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Windows)
             {
                 AddLayout(Layout.LayoutManager.RetrieveLayout(Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch_authoring_editor_invalid_platform")));
             }

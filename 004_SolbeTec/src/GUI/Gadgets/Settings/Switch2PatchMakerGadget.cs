@@ -57,7 +57,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             m_pref = _pref;
             OnRender.DoEveryTime((RenderCallback)this.RenderContent);
             OnLayoutCreated.DoEveryTime((EmptyCallback)this.onLayoutCreated);
-            if (Core.CoreOS.System.Platform.OSType != Core.CoreOS.System.eOSType.Windows)
+            if (Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Windows)
             {
                 StyleName = "settings_switch_patch_maker_invalid_platform";
                 AddLayout(Layout.LayoutManager.RetrieveLayout(Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch_patch_maker_invalid_platform")));
