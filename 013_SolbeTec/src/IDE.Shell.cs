@@ -115,6 +115,15 @@ namespace SolbeTec
         /// <summary>Answers whether a package is installed or being installed (the package manager plugin sets it).</summary>
         public static Packages.IAvailablePackageChecker AvailablePackageChecker { get; set; }
 
+        /// <summary>Runs the action once the project's layout has been restored (now when it has been).</summary>
+        public static void OnCompleteLayoutRestoreDo(Action _action)
+        {
+            if (IsProjectLoadingComplete)
+                _action();
+            else
+                OnCompleteLayoutRestore.DoOnce(_action);
+        }
+
         public static void BlockInput()
         {
             InputBlocked = true;

@@ -936,7 +936,7 @@ namespace SolbeTec.Plugins.ErrorParsing
                     // The destroy handler is detached before Close, so closing here does not call
                     // back into Shutdown. The Instance check also makes repeated calls do nothing.
                     ms_window.OnDestroyed.Remove(OnWindowDestroyed);
-                    ms_window.Close(eWindowCloseReason.UserCommand);
+                    ms_window.Close(eWindowCloseReason.UserAction);
                     ms_window = null;
                 }
 

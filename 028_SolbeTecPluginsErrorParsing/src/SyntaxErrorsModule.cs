@@ -688,7 +688,7 @@ namespace SolbeTec.Plugins.ErrorParsing
                         // Unhooked first so closing the window does not call Shutdown again
                         // through OnWindowDestroyed.
                         ms_window.OnDestroyed.Remove(OnWindowDestroyed);
-                        ms_window.Close(eWindowCloseReason.CLOSED_EXPLICIT);
+                        ms_window.Close(eWindowCloseReason.UserAction);
                         ms_window = null;
                     }
                 }

@@ -16,6 +16,34 @@ namespace SolbeTec.GUI.Gadgets
 
         public override string DisplayText => SelectedItem;
 
+        /// <summary>The drop-down list of the items (each a label showing the item's text).</summary>
+        public ListBox SelectionListBox { get; } = new ListBox();
+
+        public void AddItem(string _item)
+        {
+            Items.Add(_item);
+            SelectionListBox.AddListItem(new Label { Caption = _item, Tag = _item });
+        }
+
+        public void AddItem(GUIBase _item)
+        {
+            Items.Add(_item.DisplayText);
+            SelectionListBox.AddListItem(_item);
+        }
+
+        public void RemoveAllItems(bool _a = true)
+        {
+            Items.Clear();
+            SelectionListBox.RemoveAllListItems();
+            SelectedIndex = -1;
+        }
+
+        /// <summary>Shows the item with the text (none when there is no such item), without raising OnValueChanged.</summary>
+        public void ValueFromString(string _value)
+        {
+            SelectedIndex = Items.IndexOf(_value);
+        }
+
         public void Select(string _item)
         {
             SelectedIndex = Items.IndexOf(_item);

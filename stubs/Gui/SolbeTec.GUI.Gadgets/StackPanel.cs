@@ -3,5 +3,13 @@ namespace SolbeTec.GUI.Gadgets
 {
     public class StackPanel : GUIBase
     {
+        /// <summary>The gadgets stacked in the panel, in order.</summary>
+        public List<GUIBase> StackedGadgets => Gadgets.ToList();
+
+        public void RemoveStackedGadgets()
+        {
+            foreach (var gadget in Gadgets.ToList())
+                RemoveGadget(gadget);
+        }
     }
 }

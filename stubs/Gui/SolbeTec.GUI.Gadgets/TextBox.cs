@@ -10,6 +10,8 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Text { get; set; } = string.Empty;
         public string HintText { get; set; }
+        /// <summary>Shown, not editable by the user.</summary>
+        public bool ReadOnly { get; set; }
         public string FontStyleName { get; set; }
         /// <summary>Shown only: the user can't type in it.</summary>
         public bool DisableInput { get; set; }

@@ -183,6 +183,9 @@ namespace SolbeTec.GUI
             OnMouseLeftDoubleClick.Throw(0f, 0f, eMouseButtons.Left);
         }
 
+        /// <summary>Closes the gadget (the reason is the caller's; every close is the same here).</summary>
+        public void Close(eWindowCloseReason _reason) => Close();
+
         public virtual void Close()
         {
             Closing = true;

@@ -37,6 +37,25 @@ namespace SolbeTec.GUI
 
         public GUIBase ActiveWindow { get; private set; }
 
+        /// <summary>The gadget with the focus (the window given focus last).</summary>
+        public GUIBase ActiveGadget => ActiveWindow;
+
+        /// <summary>The size of the IDE's main window (headless: a desktop's).</summary>
+        public static float Width => 1280;
+        public static float Height => 720;
+
+        /// <summary>Scrolls the desktop to show the gadget (headless: nothing to scroll).</summary>
+        public void PanToGadget(GUIBase _gadget)
+        {
+        }
+
+        /// <summary>Shows (or hides) the gadgets of a desktop's toolbar.</summary>
+        public static void ToggleGadgetsLoadClose(DesktopDetails _details, IList<GUIBase> _gadgets, bool _show)
+        {
+            foreach (var gadget in _gadgets)
+                gadget.Visible = _show;
+        }
+
         /// <summary>Runs a frame: the actions queued for the main thread, then the frame events.</summary>
         public static void Frame()
         {

@@ -11,5 +11,15 @@ namespace SolbeTec
         }
 
         private static MessageDialog Show(string _caption, string _message, string[] _args) => new MessageDialog(_caption, _message, _args);
+
+        public static MessageDialog ShowSuccess(string _caption, string _message, params string[] _args) => Show(_caption, _message, _args);
+
+        /// <summary>A warning whose message is given as it is (not a localisation key).</summary>
+        public static MessageDialog ShowUnlocalisedWarning(string _caption, string _message)
+        {
+            var dialog = Show(_caption, null, null);
+            dialog.SetText(null, _message);
+            return dialog;
+        }
     }
 }

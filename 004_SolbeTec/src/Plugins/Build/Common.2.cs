@@ -1032,7 +1032,7 @@ namespace SolbeTec.Plugins.Build
                     // Any open warning is closed first, so at most one is shown. It is deferred to
                     // after layout so it is not created in the middle of a layout pass.
                     if (ms_warningDialog != null && !ms_warningDialog.Destroyed)
-                        ms_warningDialog.Close(eWindowCloseReason.External);
+                        ms_warningDialog.Close(eWindowCloseReason.Code);
 
                     ms_warningDialog =
                         MessageDialog.ShowWarning(_title, _message, _locArgs, true);

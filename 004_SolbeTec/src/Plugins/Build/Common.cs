@@ -1222,7 +1222,7 @@ namespace SolbeTec.Plugins.Build
       WindowManager.OnPostLayout.DoOnce((PostLayoutEvent) (() =>
       {
         if (Common.ms_warningDialog != null && !Common.ms_warningDialog.Destroyed)
-          Common.ms_warningDialog.Close(eWindowCloseReason.Periodic);
+          Common.ms_warningDialog.Close(eWindowCloseReason.Code);
         Common.ms_warningDialog = MessageDialog.ShowWarning(_title, _message, _locArgs, true, (string) null, -1 );
         if (Common.ms_warningDialog == null)
           return;

@@ -323,7 +323,7 @@ namespace SolbeTec.Plugins.Build
 
                     //General.. PROGRESSBAR IS COMPLETE!!!!
                     //LOGIC RUNS ON MAIN THREAD
-                    WindowManager.OnPostInput.DoOnce(() => m_windowManager.CompleteProgressBar("checking_device"));
+                    GUI.WindowManager.OnPostInput.DoOnce(() => m_windowManager.CompleteProgressBar("checking_device"));
                 });
 
                 task.Start();

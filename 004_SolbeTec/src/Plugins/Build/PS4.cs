@@ -146,7 +146,7 @@ namespace SolbeTec.Plugins.Build
         {
             if (m_editorWindow != null)
             {
-                m_editorWindow.Close(GUI.Gadgets.eWindowCloseReason.Functionality);
+                m_editorWindow.Close(GUI.Gadgets.eWindowCloseReason.Code);
             }
         }
         private void SaveLayout(System.Xml.XmlDocument _xmlDoc, System.Xml.XmlElement _layoutNode)

@@ -152,7 +152,7 @@ namespace SolbeTec.Plugins.Build
         {
             if (m_editorWindow != null)
             {
-                m_editorWindow.Close(eWindowCloseReason.kWCR_User);
+                m_editorWindow.Close(eWindowCloseReason.UserAction);
             }
         }
         

@@ -409,7 +409,7 @@ namespace SolbeTec.Plugins.Build
 					if (operaGxSynchronizationCancelled)
 					{
 						// close the entire Opera GX upload window
-						WindowManager.OnPostInput.DoOnce(() => OperaGxWindow?.Close(eWindowCloseReason.Explicit));
+						WindowManager.OnPostInput.DoOnce(() => OperaGxWindow?.Close(eWindowCloseReason.UserAction));
 					}
 					else
 					{
@@ -422,7 +422,7 @@ namespace SolbeTec.Plugins.Build
 				// and go straight to compiling.
 				if (GamePackageOperaGx && !mediator.ValidateUniqueProjectIdAndWait())
 				{
-					WindowManager.OnPostInput.DoOnce(() => OperaGxWindow?.Close(eWindowCloseReason.Explicit));
+					WindowManager.OnPostInput.DoOnce(() => OperaGxWindow?.Close(eWindowCloseReason.UserAction));
 					return false;
 				}
 			}
@@ -754,7 +754,7 @@ namespace SolbeTec.Plugins.Build
 				bool ret = this.DoGameCompileAndUploadWithStateReset();
 
 				// close everything
-				OperaGxWindow.Close(eWindowCloseReason.Explicit);
+				OperaGxWindow.Close(eWindowCloseReason.UserAction);
 				
 				return ret;
 

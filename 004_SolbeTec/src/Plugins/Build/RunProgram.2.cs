@@ -964,7 +964,7 @@ namespace SolbeTec.Plugins.Build
             // itself when the dialog is destroyed.
             if(ms_dialog != null)
             {
-              ms_dialog.Close(eWindowCloseReason.ReplacedByOtherWindow);
+              ms_dialog.Close(eWindowCloseReason.Code);
             }
 
             ms_dialog = ConfirmDialog.ShowDialog("MessageDialog", (ConfirmDialog.eResult _result) => {

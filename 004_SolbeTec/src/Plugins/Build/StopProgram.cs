@@ -1,4 +1,3 @@
-using CorePlugins;
 using CorePlugins.Attributes;
 using Core.CoreOS;
 using System;

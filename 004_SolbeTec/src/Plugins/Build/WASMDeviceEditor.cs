@@ -157,7 +157,7 @@ namespace SolbeTec.Plugins.Build
 	    public void close_device_editor()
 		{
             if (m_editorWindow != null)
-                m_editorWindow.Close( eWindowCloseReason.Script );
+                m_editorWindow.Close( eWindowCloseReason.Code );
 		}
 		
 		#region Window Layout Serialisation

@@ -159,7 +159,7 @@ namespace SolbeTec.Plugins.Build
         {
             if(m_editorWindow != null)
             {
-                m_editorWindow.Close(eWindowCloseReason.Cancelled);
+                m_editorWindow.Close(eWindowCloseReason.UserAction);
             }
         }
 

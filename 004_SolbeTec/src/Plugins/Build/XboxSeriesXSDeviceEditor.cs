@@ -165,7 +165,7 @@ namespace SolbeTec.Plugins.Build
     {
       if (m_editorWindow != null)
       {
-        m_editorWindow.Close(eWindowCloseReason.eProgrammatic);
+        m_editorWindow.Close(eWindowCloseReason.Code);
       }
     }
 

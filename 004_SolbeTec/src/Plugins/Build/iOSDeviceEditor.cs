@@ -475,7 +475,7 @@ namespace SolbeTec.Plugins.Build
                 }
 
                 // The progress bar is completed on the UI input cycle, not on the worker thread.
-                WindowManager.OnPostInput.DoOnce(() =>
+                GUI.WindowManager.OnPostInput.DoOnce(() =>
                 {
                     m_windowManager.CompleteProgressBar("detecting_devices");
                 });

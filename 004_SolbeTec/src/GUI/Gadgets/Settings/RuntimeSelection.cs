@@ -100,7 +100,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 // Close the installing dialog
                 if( isInstallingDialog != null )
                 {
-                    isInstallingDialog.Close(eWindowCloseReason.GadgetDestruction);
+                    isInstallingDialog.Close(eWindowCloseReason.Code);
                 }
                 Runtime.RuntimeFeedManager.OnFeedUpdated.Remove(OnFeedUpdated);
                 Command.remove(tick_id);
@@ -555,7 +555,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             {
                 if( isInstallingDialog != null )
                 {
-                    isInstallingDialog.Close(eWindowCloseReason.GadgetDestruction);
+                    isInstallingDialog.Close(eWindowCloseReason.Code);
                 }
                 isInstallingDialog = MessageDialog.ShowWarning("Runtime_Error","RuntimeTooOld");
                 isInstallingDialog.OnDestroyed.DoEveryTime( delegate(GUIBase _)
@@ -579,7 +579,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             // previous one as obsolete.
             if( ms_DriveSpaceWarningDialog != null )
             {
-                ms_DriveSpaceWarningDialog.Close(eWindowCloseReason.Obsolete);
+                ms_DriveSpaceWarningDialog.Close(eWindowCloseReason.Code);
             }
             ms_DriveSpaceWarningDialog = IDE.ShowFreeDriveSpaceWarning(_installPath, _runtimeVersion, true, _continuation);
             if( ms_DriveSpaceWarningDialog != null )
@@ -604,7 +604,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             WindowManager.OnPostLayout.DoOnce(()=> {
                 if (m_installFailedDialog != null)
                 {
-                    m_installFailedDialog.Close(eWindowCloseReason.Obsolete);
+                    m_installFailedDialog.Close(eWindowCloseReason.Code);
                 }
                 string caption = Language.GetString("RuntimeDownload_Failed");
                 if (!String.IsNullOrEmpty(RuntimeModule.LastException))
