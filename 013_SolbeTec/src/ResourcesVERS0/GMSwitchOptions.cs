@@ -46,6 +46,10 @@ namespace SolbeTec.Resources
         [DataMember] public string option_switch_splash_screen { get { return GetConfigOptionPath(m_option_switch_splash_screen); } set { SetConfigOptionPath(value, ref m_option_switch_splash_screen); } }
         [DataMember] public bool option_switch_use_splash { get { return GetConfigValue<bool>(m_option_switch_use_splash); } set { SetConfigValueAndThrowChange(value, ref m_option_switch_use_splash); } }
         [DataMember] public bool option_switch_allow_debug_output { get { return GetConfigValue<bool>(m_option_switch_allow_debug_output); } set { SetConfigValueAndThrowChange(value, ref m_option_switch_allow_debug_output); } }
+        private bool m_option_switch_enable_touchscreen = false;
+        private int m_option_switch_gfx_mem_mb = 0;
+        [DataMember] public bool option_switch_enable_touchscreen { get { return GetConfigValue<bool>(m_option_switch_enable_touchscreen); } set { SetConfigValueAndThrowChange(value, ref m_option_switch_enable_touchscreen); } }
+        [DataMember] public int option_switch_gfx_mem_mb { get { return GetConfigValue<int>(m_option_switch_gfx_mem_mb); } set { SetConfigValueAndThrowChange(value, ref m_option_switch_gfx_mem_mb); } }
 
         // Constructor
         public GMSwitchOptions()

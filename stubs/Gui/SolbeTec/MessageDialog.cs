@@ -12,6 +12,9 @@ namespace SolbeTec
 
         private static MessageDialog Show(string _caption, string _message, string[] _args) => new MessageDialog(_caption, _message, _args);
 
+        /// <summary>A warning, modal or not, that a preference could stop from showing (_width: its width).</summary>
+        public static MessageDialog ShowWarning(string _caption, string _message, string[] _args, bool _modal, string _preference = null, int _width = -1) => Show(_caption, _message, _args);
+
         public static MessageDialog ShowSuccess(string _caption, string _message, params string[] _args) => Show(_caption, _message, _args);
 
         /// <summary>A warning whose message is given as it is (not a localisation key).</summary>

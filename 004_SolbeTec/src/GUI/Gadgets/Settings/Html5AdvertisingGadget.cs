@@ -94,27 +94,27 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
       if (OnValueChanged.HasListeners)
       {
-        m_key0?.OnValueChanged.DoEveryTime((string value) =>
+        m_key0?.OnTextChanged.DoEveryTime((string value) =>
         {
           OnValueChanged.Throw(value);
         });
 
-        m_key1?.OnValueChanged.DoEveryTime((string value) =>
+        m_key1?.OnTextChanged.DoEveryTime((string value) =>
         {
           OnValueChanged.Throw(value);
         });
 
-        m_key2?.OnValueChanged.DoEveryTime((string value) =>
+        m_key2?.OnTextChanged.DoEveryTime((string value) =>
         {
           OnValueChanged.Throw(value);
         });
 
-        m_key3?.OnValueChanged.DoEveryTime((string value) =>
+        m_key3?.OnTextChanged.DoEveryTime((string value) =>
         {
           OnValueChanged.Throw(value);
         });
 
-        m_key4?.OnValueChanged.DoEveryTime((string value) =>
+        m_key4?.OnTextChanged.DoEveryTime((string value) =>
         {
           OnValueChanged.Throw(value);
         });
