@@ -24,13 +24,13 @@ namespace SolbeTec.Resources
         private bool m_option_operagx_interpolate_pixels = true;
         private bool m_option_operagx_transparent_background = false;
         [DataMember]
-        [DataMember]
         public bool option_operagx_transparent_background
         {
             get { return GetConfigValue(m_option_operagx_transparent_background); }
             set { SetConfigValueAndThrowChange(value, ref m_option_operagx_transparent_background); }
         }
 
+        [DataMember]
         public bool option_operagx_interpolate_pixels
         {
             // GetConfigValue may return a value from the active configuration rather than this
