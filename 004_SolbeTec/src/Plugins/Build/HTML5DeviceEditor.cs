@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using CorePlugins.Attributes;
 using Core.CoreOS.System;
+using Core.CoreOS.System.MacOS;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.User;

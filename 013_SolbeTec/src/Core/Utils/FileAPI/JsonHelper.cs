@@ -21,6 +21,29 @@ namespace SolbeTec.Core.Utils.FileAPI
             return ToPlain(JObject.Parse(_json)) as Dictionary<string, object>;
         }
 
+        /// <summary>The field of a read JSON object as a T (default when it is missing or of another kind).</summary>
+        public static T ReadField<T>(Dictionary<string, object> _object, string _field)
+        {
+            if (_object == null || !_object.TryGetValue(_field, out object value) || value == null)
+                return default(T);
+            if (value is T typed)
+                return typed;
+            try
+            {
+                return (T)Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+            }
+            catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException)
+            {
+                return default(T);
+            }
+        }
+
+        /// <summary>Writes the object (e.g. a preferences class) as indented JSON.</summary>
+        public static string Serialize(object _data)
+        {
+            return JsonConvert.SerializeObject(_data, Formatting.Indented);
+        }
+
         /// <summary>Writes _data as JSON; null members are left out when _ignoreNulls is set.</summary>
         public static string SerializeObject(object _data, bool _ignoreNulls, bool _indent)
         {
