@@ -11,6 +11,9 @@ namespace Core.CoreOS.FileAPI
         public string FileName { get; set; }
         public Func<string> FindInitialDirectoryStrategy { get; set; }
         public bool Save { get; }
+        public bool SelectFolder { get; set; }
+        public bool MultiSelect { get; set; }
+        public string MessageString { get; set; }
 
         private FileOpCompleteCallback m_oncomplete;
         private FileOpErrorCallback m_onerror;

@@ -19,9 +19,14 @@ namespace Core.CoreOS.FileAPI
 
     public interface IOpenFileDialog : IFileDialog
     {
+        /// <summary>Picks a folder instead of a file.</summary>
+        bool SelectFolder { get; set; }
+        bool MultiSelect { get; set; }
     }
 
     public interface ISaveFileDialog : IFileDialog
     {
+        /// <summary>The text the dialog shows the user.</summary>
+        string MessageString { get; set; }
     }
 }

@@ -13,6 +13,8 @@ namespace SolbeTec.GUI.Gadgets
         public string SelectedItem => SelectedIndex >= 0 && SelectedIndex < Items.Count ? Items[SelectedIndex] : null;
 
         public WeakEvent<ValueChanged> OnValueChanged { get; } = new WeakEvent<ValueChanged>();
+        /// <summary>Raised with the item picked in the drop-down list.</summary>
+        public WeakEvent<GadgetSelected> OnSelectionChange { get; } = new WeakEvent<GadgetSelected>();
 
         public override string DisplayText => SelectedItem;
 
@@ -47,7 +49,10 @@ namespace SolbeTec.GUI.Gadgets
         public void Select(string _item)
         {
             SelectedIndex = Items.IndexOf(_item);
+            if (SelectedIndex >= 0 && SelectedIndex < SelectionListBox.ItemCount)
+                SelectionListBox.SelectListItem(SelectedIndex);
             OnValueChanged.Throw(SelectedItem);
+            OnSelectionChange.Throw(SelectionListBox.SelectedItem, SelectedIndex);
         }
     }
 }

@@ -17,6 +17,41 @@ namespace SolbeTec.GUI.Gadgets
         public GUIBase SelectedItem => SelectedIndex >= 0 && SelectedIndex < m_items.Count ? m_items[SelectedIndex] : null;
 
         public WeakEvent<GadgetSelected> OnGadgetSelected { get; } = new WeakEvent<GadgetSelected>();
+        public WeakEvent<GadgetSelected> OnGadgetDoubleClicked { get; } = new WeakEvent<GadgetSelected>();
+
+        /// <summary>The selected items (one at most: the stand-in selects one at a time).</summary>
+        public List<GUIBase> GadgetSelections => SelectedItem == null ? new List<GUIBase>() : new List<GUIBase> { SelectedItem };
+
+        public int GetListItemIndex(GUIBase _item) => m_items.IndexOf(_item);
+
+        public void SelectFirstItem() => SelectListItem(m_items.Count > 0 ? 0 : -1);
+
+        public void SelectLastItem() => SelectListItem(m_items.Count - 1);
+
+        /// <summary>Selects the item showing the text.</summary>
+        public void SelectSingleListItem(string _text) => SelectListItem(m_items.FindIndex(i => i.DisplayText == _text));
+
+        public void RemoveListItem(GUIBase _item)
+        {
+            int index = m_items.IndexOf(_item);
+            if (index < 0)
+                return;
+            m_items.RemoveAt(index);
+            RemoveGadget(_item);
+            if (SelectedIndex == index)
+                SelectedIndex = -1;
+            else if (SelectedIndex > index)
+                SelectedIndex--;
+        }
+
+        /// <summary>Puts the items in the given order.</summary>
+        public void ReorderItems(List<GUIBase> _items)
+        {
+            GUIBase selected = SelectedItem;
+            m_items.Clear();
+            m_items.AddRange(_items);
+            SelectedIndex = selected == null ? -1 : m_items.IndexOf(selected);
+        }
 
         public override string DisplayText => SelectedItem?.DisplayText;
 

@@ -25,6 +25,13 @@ namespace SolbeTec.GUI.Gadgets
 
         public void AddChildGadget(GUIBase _gadget, int _row, int _column, int _rowSpan, int _columnSpan) => Grid.AddChildGadget(_gadget, _row, _column, _rowSpan, _columnSpan);
 
+        public void ActivatePopup(bool _focus) => ActivatePopup();
+
+        /// <summary>Lays the popup out again (headless: nothing to lay out).</summary>
+        public void UpdateLayout()
+        {
+        }
+
         public void ActivatePopup()
         {
             if (Active)

@@ -3,8 +3,9 @@ namespace SolbeTec.GUI.Gadgets
 {
     public class ProgressBar : GUIBase
     {
-        public float Progress { get; set; }
+        /// <summary>How far the task is, 0 to 1.</summary>
+        public float ProgressValue { get; set; }
 
-        public override string DisplayText => $"{Progress * 100:0}%";
+        public override string DisplayText => $"{ProgressValue * 100:0}%";
     }
 }

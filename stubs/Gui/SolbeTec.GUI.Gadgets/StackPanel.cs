@@ -6,6 +6,8 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>The gadgets stacked in the panel, in order.</summary>
         public List<GUIBase> StackedGadgets => Gadgets.ToList();
 
+        public void RemoveStackedGadgets(bool _destroy) => RemoveStackedGadgets();
+
         public void RemoveStackedGadgets()
         {
             foreach (var gadget in Gadgets.ToList())

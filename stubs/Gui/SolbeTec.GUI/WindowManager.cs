@@ -100,7 +100,7 @@ namespace SolbeTec.GUI
         private static readonly Dictionary<int, DesktopDetails> ms_desktops = new Dictionary<int, DesktopDetails>();
 
         /// <summary>The desktop's details (its toolbar and chrome), made on first use.</summary>
-        public static DesktopDetails GetDesktopDetails(int _desktop)
+        public DesktopDetails GetDesktopDetails(int _desktop)
         {
             lock (ms_desktops)
             {
@@ -139,6 +139,8 @@ namespace SolbeTec.GUI
             lock (ProgressBars)
                 ProgressBars[_name] = _marquee ? -1 : _progress;
         }
+
+        public void CompleteProgressBar(string _name, bool _success) => CompleteProgressBar(_name);
 
         public void CompleteProgressBar(string _name)
         {

@@ -46,7 +46,7 @@ namespace SolbeTec.Plugins.Build
             _ = CreateKeyboardShortcut("Package", "package_program");
 
             // The search is recursive. If no such button exists, the selector is not replaced.
-            Button oldHackedButton = GUI.WindowManager.GetDesktopDetails(GUI.DesktopManager.PrimaryDesktop).stackPanel.FindGadget<Button>("target_select_button", true);
+            Button oldHackedButton = IDE.WindowManager.GetDesktopDetails(GUI.DesktopManager.PrimaryDesktop).stackPanel.FindGadget<Button>("target_select_button", true);
             if (oldHackedButton!=null)
             {
                 var build_target_select_new = new TargetSelectButton();
@@ -68,7 +68,7 @@ namespace SolbeTec.Plugins.Build
       
         void InitBuildMenu()
         {
-            DesktopDetails details = GUI.WindowManager.GetDesktopDetails(SolbeTec.IDE.MasterDesktopID);
+            DesktopDetails details = IDE.WindowManager.GetDesktopDetails(SolbeTec.IDE.MasterDesktopID);
             // A desktop without chrome has no menu bar, so the build menu is left as it is.
             if (details.HasChrome())
             {
