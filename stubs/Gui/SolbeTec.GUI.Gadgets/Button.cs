@@ -10,6 +10,8 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
+        /// <summary>The button's picture (a path in the skin).</summary>
+        public string Icon { get; set; }
         public Graphics.IconTTF FontIcon { get; set; }
 
         public WeakEvent<ButtonClick> OnButtonClick { get; } = new WeakEvent<ButtonClick>();

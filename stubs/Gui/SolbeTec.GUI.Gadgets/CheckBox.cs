@@ -11,6 +11,12 @@ namespace SolbeTec.GUI.Gadgets
         public bool Checked { get; set; }
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
+        public string CheckBoxStyle { get; set; }
+        /// <summary>Shown, not changeable by the user.</summary>
+        public bool ReadOnly { get; set; }
+        public eStackPanelResizeMode ResizeMode { get; set; }
+        public bool AcceptsFlow { get; set; } = true;
+        public bool m_canSelectWithKeyboard = true;
 
         public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
 

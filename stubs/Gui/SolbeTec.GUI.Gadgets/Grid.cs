@@ -15,6 +15,7 @@ namespace SolbeTec.GUI.Gadgets
     public enum eGridResizeMode
     {
         SEPARATORS,
+        Dynamic,
     }
 
     /// <summary>A row's height or a column's width.</summary>
@@ -23,6 +24,19 @@ namespace SolbeTec.GUI.Gadgets
         public float Size { get; }
         public eGridLayoutMode Mode { get; }
         public bool Scaled { get; }
+
+        /// <summary>Layouts from their text ("auto", "*", "2*", "100", "100px").</summary>
+        public static GridLayout[] StringsToArray(string[] _layouts) => _layouts.Select(Parse).ToArray();
+
+        private static GridLayout Parse(string _text)
+        {
+            string text = _text.Trim().ToLowerInvariant();
+            if (text == "auto")
+                return new GridLayout(0, eGridLayoutMode.Auto);
+            if (text.EndsWith("*"))
+                return new GridLayout(text.Length == 1 ? 1 : float.Parse(text.TrimEnd('*'), System.Globalization.CultureInfo.InvariantCulture), eGridLayoutMode.Star);
+            return new GridLayout(float.Parse(text.Replace("px", ""), System.Globalization.CultureInfo.InvariantCulture), eGridLayoutMode.Pixels);
+        }
 
         public GridLayout(float _size = 1.0f, eGridLayoutMode _mode = eGridLayoutMode.Star, bool _scaled = false)
         {

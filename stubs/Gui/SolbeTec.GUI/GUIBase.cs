@@ -72,6 +72,33 @@ namespace SolbeTec.GUI
         /// <summary>Raised by LayoutCreated, once the gadgets of the gadget's layout are made.</summary>
         public WeakEvent<EmptyCallback> OnLayoutCreated { get; } = new WeakEvent<EmptyCallback>();
 
+        /// <summary>Where the gadget's content is on the screen, where its parent is, its clip area (headless: nothing is laid out).</summary>
+        public rect AbsoluteContentRect => new rect(0, 0, 0, 0);
+        public rect RelativeContentRect => new rect(0, 0, 0, 0);
+        public rect RelativeClipRect => new rect(0, 0, 0, 0);
+        public point ParentAbsolutePosition => new point(0, 0);
+
+        /// <summary>How the gadget is laid out (headless: at scale 1).</summary>
+        public GadgetLayout Layout { get; } = new GadgetLayout();
+
+        public string ToolTipLocalisationCaption { get; set; }
+        public string[] ToolTipLocalisationArguments { get; set; }
+        public string ToolTipCaption { get; set; }
+        public GUIMeasurement MarginLeft { get; set; }
+        public GUIMeasurement MarginRight { get; set; }
+        public GUIMeasurement MarginTop { get; set; }
+        public GUIMeasurement MarginBottom { get; set; }
+
+        /// <summary>Draws the gadget (headless: nothing is drawn).</summary>
+        public virtual void Render(TimeSpan _deltaTime)
+        {
+        }
+
+        /// <summary>Lets the gadgets handle the mouse events this gadget gets (headless: no mouse to pass on).</summary>
+        public void RetranslateEventsToGadgets(params GUIBase[] _gadgets)
+        {
+        }
+
         /// <summary>Whether the gadget takes the mouse (headless: kept).</summary>
         public bool HandleMouseEvents { get; set; } = true;
 
@@ -85,7 +112,7 @@ namespace SolbeTec.GUI
         {
             if (_layout == null)
                 return;
-            foreach (var gadget in Layout.LayoutManager.CreateLayout(_layout.Name))
+            foreach (var gadget in SolbeTec.GUI.Layout.LayoutManager.CreateLayout(_layout.Name))
                 (_parent ?? this).AddGadget(gadget);
         }
 

@@ -21,8 +21,8 @@ namespace SolbeTec.GUI
         public static WeakEvent<EmptyCallback> OnIDELoaded { get; } = new WeakEvent<EmptyCallback>();
 
         /// <summary>Raised once a frame, in this order: OnPreProcess, OnProcess, OnPostInput, OnPostLayout.</summary>
-        public static WeakEvent<EmptyCallback> OnPreProcess { get; } = new WeakEvent<EmptyCallback>();
-        public static WeakEvent<EmptyCallback> OnProcess { get; } = new WeakEvent<EmptyCallback>();
+        public static WeakEvent<ProcessEvent> OnPreProcess { get; } = new WeakEvent<ProcessEvent>();
+        public static WeakEvent<ProcessEvent> OnProcess { get; } = new WeakEvent<ProcessEvent>();
         public static WeakEvent<EmptyCallback> OnPostInput { get; } = new WeakEvent<EmptyCallback>();
         public static WeakEvent<PostLayoutEvent> OnPostLayout { get; } = new WeakEvent<PostLayoutEvent>();
 
@@ -71,11 +71,16 @@ namespace SolbeTec.GUI
                 }
                 later();
             }
-            OnPreProcess.Throw();
-            OnProcess.Throw();
+            DateTime now = DateTime.UtcNow;
+            TimeSpan elapsed = ms_lastFrame == default ? TimeSpan.Zero : now - ms_lastFrame;
+            ms_lastFrame = now;
+            OnPreProcess.Throw(elapsed);
+            OnProcess.Throw(elapsed);
             OnPostInput.Throw();
             OnPostLayout.Throw();
         }
+
+        private static DateTime ms_lastFrame;
 
         public static void DoLaterOnMainThread(Action _action)
         {

@@ -1336,7 +1336,7 @@ namespace SolbeTec.Plugins.Build
       return true;
     }
 
-    internal static bool CheckPlatformSettings(string runtime, bool package, string _override = "")
+    internal static bool CheckPlatformSettings(string runtime, bool package = false, string _override = "")
     {
       string str1 = SolbeTec.User.TargetManager.Platform.ToLower();
       if (!string.IsNullOrEmpty(_override))

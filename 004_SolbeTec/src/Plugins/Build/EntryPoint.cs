@@ -51,7 +51,7 @@ namespace SolbeTec.Plugins.Build
             {
                 var build_target_select_new = new TargetSelectButton();
                 // Index 0 puts the new selector first among its parent's children.
-                oldHackedButton.parent.AddGadget(build_target_select_new, 0);
+                oldHackedButton.parent.AddChildGadget(build_target_select_new, 0);
                 oldHackedButton.RemoveFromParent();
                 oldHackedButton.Destroy();
                 // The LayoutID is assigned only after the old button is removed and destroyed, so

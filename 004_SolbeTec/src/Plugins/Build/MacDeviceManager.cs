@@ -79,7 +79,7 @@ namespace SolbeTec.Plugins.Build
 
         public void EditDevices()
         {
-            SolbeTec.GUI.Command.execute("mac_device_editor");
+            SolbeTec.Plugins.Command.execute("mac_device_editor");
         }
 
         public Dictionary<string, object> GetMacDetails(string _mac)

@@ -113,7 +113,7 @@ namespace SolbeTec.Plugins.Build
             else if (none == null)
             {
                 Label label = new Label();
-                label.LayoutID = new SolbeTec.GUI.Layout.LayoutID("device_none");
+                label.LayoutID = new SolbeTec.GUI.LayoutID("device_none");
                 label.LocalisationCaption = "platformdevice_nogx";
                 stack.AddChildGadget(label);
             }
@@ -127,17 +127,17 @@ namespace SolbeTec.Plugins.Build
         private void AddExistingDevice(StackPanel _stack, Grid _grid, SolbeTec.IDE.MqttClientDevice _d)
         {
             if (_stack == null || _grid == null) return;
-            _grid.InsertRow(_grid.NumRows, new GridLayout(0.0f, eGridLayoutMode.GRID_LAYOUT_MODE_AUTO));
+            _grid.InsertRow(_grid.NumRows, new GridLayout(0.0f, eGridLayoutMode.Auto));
             var row = _grid.NumRows - 1;
 
             Label name = new Label();
-            _grid.AddGadget(name, row, 0, 1, 1);
+            _grid.AddChildGadget(name, row, 0, 1, 1);
 
             CheckBox run = new CheckBox();
-            _grid.AddGadget(run, row, 1, 1, 1);
+            _grid.AddChildGadget(run, row, 1, 1, 1);
 
             CheckBox output = new CheckBox();
-            _grid.AddGadget(output, row, 2, 1, 1);
+            _grid.AddChildGadget(output, row, 2, 1, 1);
 
             name.Caption = _d.Name;
 

@@ -981,7 +981,7 @@ namespace SolbeTec.Plugins.Build
 			_entries.Add(platform);
 			
 			_entries.Add("runtime");
-			_entries.Add(Runtime);
+			_entries.Add(TargetManager.Runtime);
 
 			_entries.Add("device");
 			_entries.Add(Device);
@@ -1526,7 +1526,7 @@ namespace SolbeTec.Plugins.Build
 				return;
             }
 
-			string runtime = Runtime;
+			string runtime = TargetManager.Runtime;
 
 			if (!Common.CheckSpineLicence("try_package_program", _ide.Params) 
 				|| !Common.CheckPlatformSettings(runtime))

@@ -69,7 +69,7 @@ namespace SolbeTec.Plugins.Build
 
         public void EditDevices()
         {
-            SolbeTec.KeyboardShortcuts.Command.execute("windows_device_editor");
+            SolbeTec.Plugins.Command.execute("windows_device_editor");
         }
 
         public Dictionary<string, object> Save()

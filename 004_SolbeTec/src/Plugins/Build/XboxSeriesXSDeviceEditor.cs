@@ -36,7 +36,7 @@ namespace SolbeTec.Plugins.Build
       // is focused instead. m_ide stays unset on this path.
       if (m_editorWindow != null)
       {
-        CorePlugins.PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
+        SolbeTec.Plugins.PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
         _ide.WindowManager.SetFocus(m_editorWindow, true);
         _ide.WindowManager.PanToGadget(m_editorWindow);
       }
@@ -105,7 +105,7 @@ namespace SolbeTec.Plugins.Build
     private void OnDestroyed()
     {
       m_editorWindow = null;
-      CorePlugins.PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
+      SolbeTec.Plugins.PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
     }
 
     private void OnCloseBegin()

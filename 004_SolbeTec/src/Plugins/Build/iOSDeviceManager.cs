@@ -103,7 +103,7 @@ namespace SolbeTec.Plugins.Build
 
         public void EditDevices()
         {
-            CorePlugins.Command.execute("ios_device_editor");
+            SolbeTec.Plugins.Command.execute("ios_device_editor");
         }
 
         public Dictionary<String, Object> Save()

@@ -157,12 +157,12 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 if (targetSetting < 33)
                 {
                     m_apiWarningLabel.LocalisationCaption = "preferences_androidapilevelwarning33";
-                    AddGadget(m_apiWarningLabel, 1, 0, 1, 2);
+                    AddChildGadget(m_apiWarningLabel, 1, 0, 1, 2);
                 }
                 else if (targetSetting < 34)
                 {
                     m_apiWarningLabel.LocalisationCaption = "preferences_androidapilevelwarning34";
-                    AddGadget(m_apiWarningLabel, 1, 0, 1, 2);
+                    AddChildGadget(m_apiWarningLabel, 1, 0, 1, 2);
                 }
             }
 
