@@ -27,10 +27,10 @@ namespace SolbeTec.Resources
         {
             // Macros are expanded on read as well as on write, so callers always see expanded text
             // even if raw macro text reached the field by another route.
-            get { return SolbeTec.Core.Core.Utils.MacroExpansion.Expand((Resource as GMWindowsOptions).option_windows_display_name); }
+            get { return SolbeTec.Core.Utils.MacroExpansion.Expand((Resource as GMWindowsOptions).option_windows_display_name); }
             // value.ToString() runs before expansion, so assigning null throws
             // NullReferenceException instead of clearing the name.
-            set { (Resource as GMWindowsOptions).option_windows_display_name = SolbeTec.Core.Core.Utils.MacroExpansion.Expand(value.ToString()); }
+            set { (Resource as GMWindowsOptions).option_windows_display_name = SolbeTec.Core.Utils.MacroExpansion.Expand(value.ToString()); }
         }
 
         [InspectableAttribute("option_windows_executable_name", "Inspector_Tooltip_option_windows_executable_name", 26, IsLocalised = false)]

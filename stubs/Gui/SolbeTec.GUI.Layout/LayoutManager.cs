@@ -21,6 +21,9 @@ namespace SolbeTec.GUI.Layout
 
         public static LayoutID RetrieveLayoutID(string _name) => new LayoutID(_name);
 
+        /// <summary>How much the layout is scaled on the screen (headless: not at all).</summary>
+        public static float AbsoluteScale => 1.0f;
+
         /// <summary>The layout of the id (the stand-in's layouts are made by name).</summary>
         public static LayoutID RetrieveLayout(LayoutID _id) => _id;
 

@@ -78,9 +78,6 @@ namespace SolbeTec.GUI
         public rect RelativeClipRect => new rect(0, 0, 0, 0);
         public point ParentAbsolutePosition => new point(0, 0);
 
-        /// <summary>How the gadget is laid out (headless: at scale 1).</summary>
-        public GadgetLayout Layout { get; } = new GadgetLayout();
-
         public string ToolTipLocalisationCaption { get; set; }
         public string[] ToolTipLocalisationArguments { get; set; }
         public string ToolTipCaption { get; set; }

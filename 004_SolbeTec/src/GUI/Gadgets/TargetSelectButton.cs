@@ -1024,7 +1024,7 @@ namespace SolbeTec.GUI.Gadgets
 			if (parent != null)
 			{
 				point target = ParentAbsolutePosition;
-				float scale = Layout.AbsoluteScale;
+				float scale = LayoutManager.AbsoluteScale;
 				// A matrix is pushed only for a nonzero offset or a scale other than 1, and it is
 				// popped only under the same condition, so the push and pop stay paired.
 				bgMatrix = (target.x != 0 || target.y != 0 || scale!=1.0f); //if there is a matrix worth saving, then do so

@@ -106,9 +106,9 @@ namespace SolbeTec.Plugins.Build
 
 				// Wallpaper and gamestrip mods are offered only on Windows hosts with the matching
 				// feature flag on.
-				bool is_wallpaper_feature_enabled = CoreApp.OSType == CorePlatformId.Windows
+				bool is_wallpaper_feature_enabled = CoreApp.OSType == global::Core.CoreOS.OSType.Windows
 					&& IDE.IsFeatureEnabled("gx_mod_wallpaper");
-				bool is_gamestrip_feature_enabled = CoreApp.OSType == CorePlatformId.Windows
+				bool is_gamestrip_feature_enabled = CoreApp.OSType == global::Core.CoreOS.OSType.Windows
 					&& IDE.IsFeatureEnabled("gx_mod_gamestrip");
 				
 				// A saved default that points at a feature no longer available is reset to asking,
@@ -486,7 +486,7 @@ namespace SolbeTec.Plugins.Build
 
                     // The file name is "gmrt", with a "d" for Debug and ".exe" only on Windows,
                     // e.g. a Release build on Windows gives "gmrt.exe".
-                    string toolchain = FileAPIPath.Combine(toolchain_dir, "gmrt" + (isDebug ? "d" : "") + (CoreApp.OSType == CorePlatformId.Windows ? ".exe" : ""));
+                    string toolchain = FileAPIPath.Combine(toolchain_dir, "gmrt" + (isDebug ? "d" : "") + (CoreApp.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
 
 					string cache = FileAPIPath.Combine(
 						Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
@@ -517,13 +517,13 @@ namespace SolbeTec.Plugins.Build
 						string node_executable = "";
 						switch (CoreApp.OSType)
 						{
-							case CorePlatformId.Windows:
+							case global::Core.CoreOS.OSType.Windows:
 								node_executable = Path.Combine(node_dir, "node", "node.exe");
 								break;
-							case CorePlatformId.Mac:
+							case global::Core.CoreOS.OSType.Mac:
 								node_executable = Path.Combine(node_dir, "node", "bin", "node");
 								break;
-							case CorePlatformId.Linux:
+							case global::Core.CoreOS.OSType.Linux:
 								node_executable = Path.Combine(node_dir, "node", "bin", "node");
 								break;
 							default:
@@ -1956,7 +1956,7 @@ namespace SolbeTec.Plugins.Build
 
 					string toolchain_third_party_dir = FileAPIPath.Combine(toolchain_path, "third_party");
 
-                    string toolchain = FileAPIPath.Combine(toolchain_dir, "gmrt" + (isDebug ? "d" : "") + (CoreApp.OSType == CorePlatformId.Windows ? ".exe" : ""));
+                    string toolchain = FileAPIPath.Combine(toolchain_dir, "gmrt" + (isDebug ? "d" : "") + (CoreApp.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
 
 					string cache = FileAPIPath.Combine(
 						Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
@@ -1982,13 +1982,13 @@ namespace SolbeTec.Plugins.Build
 						string node_executable = "";
 						switch (CoreApp.OSType)
 						{
-							case CorePlatformId.Windows:
+							case global::Core.CoreOS.OSType.Windows:
 								node_executable = Path.Combine(node_dir, "node", "node.exe");
 								break;
-							case CorePlatformId.Mac:
+							case global::Core.CoreOS.OSType.Mac:
 								node_executable = Path.Combine(node_dir, "node", "bin", "node");
 								break;
-							case CorePlatformId.Linux:
+							case global::Core.CoreOS.OSType.Linux:
 								node_executable = Path.Combine(node_dir, "node", "bin", "node");
 								break;
 							default:
@@ -2372,7 +2372,7 @@ namespace SolbeTec.Plugins.Build
 					toolchain_path = FileAPIPath.Combine(toolchain_path, "libs_x86_64-pc-windows-msvc");
 					// On non-Windows hosts the development toolchain keeps its binaries in a
 					// further NATIVE subfolder.
-					if (CoreApp.OSType != CorePlatformId.Windows)
+					if (CoreApp.OSType != global::Core.CoreOS.OSType.Windows)
 					{
 						toolchain_path = FileAPIPath.Combine(toolchain_path, "NATIVE");
 					}
@@ -2382,7 +2382,7 @@ namespace SolbeTec.Plugins.Build
 
 				string toolchain_third_party_dir = FileAPIPath.Combine(toolchain_path, "third_party");
 
-				string toolchain = FileAPIPath.Combine(toolchain_dir, "gmrt" + (isDebug ? "d" : "") + (CoreApp.OSType == CorePlatformId.Windows ? ".exe" : ""));
+				string toolchain = FileAPIPath.Combine(toolchain_dir, "gmrt" + (isDebug ? "d" : "") + (CoreApp.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
 
 				string cache = FileAPIPath.Combine(
 						Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),

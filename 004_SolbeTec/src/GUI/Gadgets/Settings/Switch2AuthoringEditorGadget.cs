@@ -52,7 +52,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             StyleName = "settings_switch_authoring_editor";
             // Non-Windows hosts get a layout without the open button, so onOpen can only be
             // reached on Windows.
-            if (Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Windows)
+            if (global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Windows)
             {
                 AddLayout(Layout.LayoutManager.RetrieveLayout(Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch_authoring_editor_invalid_platform")));
             }
@@ -135,7 +135,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
             // The editor is checked after seeding, so a missing SDK still leaves the nmeta copy in
             // place.
-            if (-1 == FileSystem.FileExists(aetool).wait())
+            if (FileError.FileNotFound == FileSystem.FileExists(aetool).wait())
             {
                 // Open the preferences to the custom preference. Ideally this should be the Loc Value
                 Command.execute("open_prefs_tree", "machine.Platform Settings.Switch2.sdk_dir");

@@ -57,7 +57,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             m_pref = _pref;
             OnRender.DoEveryTime((RenderCallback)this.RenderContent);
             OnLayoutCreated.DoEveryTime((EmptyCallback)this.onLayoutCreated);
-            if (Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Windows)
+            if (global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Windows)
             {
                 StyleName = "settings_switch_patch_maker_invalid_platform";
                 AddLayout(Layout.LayoutManager.RetrieveLayout(Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch_patch_maker_invalid_platform")));
@@ -108,25 +108,25 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
             // Original and current are required; previous is optional and just omitted when blank
             // or missing.
-            if (string.IsNullOrWhiteSpace(original) || -1 == FileSystem.FileExists(original).wait())
+            if (string.IsNullOrWhiteSpace(original) || FileError.FileNotFound == FileSystem.FileExists(original).wait())
             {
                 MessageDialog.ShowWarning("preferences_patch_error", "preferences_patch_original_file_missing");
                 return;
             }
-            if (string.IsNullOrWhiteSpace(current) || -1 == FileSystem.FileExists(current).wait())
+            if (string.IsNullOrWhiteSpace(current) || FileError.FileNotFound == FileSystem.FileExists(current).wait())
             {
                 MessageDialog.ShowWarning("preferences_patch_error", "preferences_patch_current_file_missing");
                 return;
             }
             bool previousPatch = true;
-            if (string.IsNullOrWhiteSpace(previous) || -1 == FileSystem.FileExists(previous).wait())
+            if (string.IsNullOrWhiteSpace(previous) || FileError.FileNotFound == FileSystem.FileExists(previous).wait())
             {
                 previousPatch = false;
             }
 
             // Inputs are checked first, so a missing tool is reported only once the files are
             // valid.
-            if (-1 == FileSystem.FileExists(authoringtool).wait())
+            if (FileError.FileNotFound == FileSystem.FileExists(authoringtool).wait())
             {
                 // Open the preferences to the custom preference. Ideally this should be the Loc Value
                 Command.execute("open_prefs_tree", "machine.Platform Settings.Switch2.sdk_dir");
@@ -197,7 +197,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
             string patch = m_patch.Text;
 
-            if (string.IsNullOrWhiteSpace(patch) || -1 == FileSystem.FileExists(patch).wait())
+            if (string.IsNullOrWhiteSpace(patch) || FileError.FileNotFound == FileSystem.FileExists(patch).wait())
             {
                 MessageDialog.ShowWarning("preferences_patch_error", "preferences_patch_file_missing");
                 return;
@@ -221,7 +221,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 // RunOnTarget.
                 string fullpatchcmd = devmenucommand + args + " -- patch install \"" + patch + "\"";
 
-                if (-1 == FileSystem.FileExists(runontarget).wait())
+                if (FileError.FileNotFound == FileSystem.FileExists(runontarget).wait())
                 {
                     // Open the preferences to the custom preference. Ideally this should be the Loc Value
                     Command.execute("open_prefs_tree", "machine.Platform Settings.Switch2.sdk_dir");
@@ -239,7 +239,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
                 // Both tools are checked on the UI thread before the background task starts, so
                 // warnings are never raised from that task.
-                if (-1 == FileSystem.FileExists(controltarget).wait())
+                if (FileError.FileNotFound == FileSystem.FileExists(controltarget).wait())
                 {
                     // Open the preferences to the custom preference. Ideally this should be the Loc Value
                     Command.execute("open_prefs_tree", "machine.Platform Settings.Switch2.sdk_dir");
@@ -248,7 +248,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                     return;
                 }
 
-                if (-1 == FileSystem.FileExists(runontarget).wait())
+                if (FileError.FileNotFound == FileSystem.FileExists(runontarget).wait())
                 {
                     // Open the preferences to the custom preference. Ideally this should be the Loc Value
                     Command.execute("open_prefs_tree", "machine.Platform Settings.Switch2.sdk_dir");
