@@ -19,6 +19,12 @@ namespace SolbeTec {
         /// </summary>
         public static string CompatibilityLibPath = Path.Combine(GMTool.GMTool.ProgramPath, "Formats", "225", "compatibility");
         public static string ProjectFullFilePath = "";
+
+        /// <summary>The HTML5 runner the build uses: ${html5_runner_path} (empty: the runtime's own).</summary>
+        public static void UpdateHtml5RunnerPath(string _path)
+        {
+            SolbeTec.Core.Utils.MacroExpansion.SetMacro("html5_runner_path", _path ?? string.Empty);
+        }
         public static string BaseProject = Path.Combine(GMTool.GMTool.ProgramPath, "Formats", "225", "BaseProject", "BaseProject.yyp");
         /// <summary>
         /// FormatsCommand.ConvRoot is read once at type initialisation; later changes to it are not

@@ -21,6 +21,18 @@ namespace SolbeTec.FileAPI
 		/// <summary>A dialog for the user to pick a file to open (the OS layer's; see Core.CoreOS.FileAPI.FileDialog).</summary>
 		public static IOpenFileDialog OpenFileDialog() => new FileDialog(false);
 
+		/// <summary>Shows the folder in the OS's file browser (headless: named on the console).</summary>
+		public static void OpenLocation(string _path)
+		{
+			SolbeTec.Core.Utils.StudioConsole.WriteLine("Open folder: " + _path);
+		}
+
+		/// <summary>Opens the file with the OS's program for it (headless: named on the console).</summary>
+		public static void OpenFile(string _path)
+		{
+			SolbeTec.Core.Utils.StudioConsole.WriteLine("Open file: " + _path);
+		}
+
 		/// <summary>A dialog for the user to pick where to save a file.</summary>
 		public static ISaveFileDialog SaveFileDialog() => new FileDialog(true);
 		public static WeakEvent<Action> OnFileProcessed { get { return ms_FileSystem.OnFileProcessed; } }

@@ -364,6 +364,12 @@ namespace SolbeTec.Resources
 			return (_name ?? name) + ".png";
 		}
 
+		/// <summary>The font's texture file in the project (its folder in the project's folder).</summary>
+		public string GetFullFontTexturePath()
+		{
+			return FileIO.PathCombine(SolbeTec.Core.Utils.MacroExpansion.Expand("${project_dir}"), GetDirectory(), GetFontTexturePath());
+		}
+
 		/// <summary>
 		/// The TTF file is listed only when includeTTF is set.
 		/// </summary>

@@ -160,6 +160,9 @@ namespace SolbeTec.Resources
     /// <summary>The Switch 2 target's options (the options adapter's settings).</summary>
     [DataContract] public class GMSwitch2Options : GMOptionsBase
     {
+        /// <summary>The files the nmeta file names (the same nmeta format as the Switch target's).</summary>
+        public System.Collections.Generic.List<string> GetNMetaSaveFiles(string _nmetaPath = null) =>
+            new GMSwitchOptions().GetNMetaSaveFiles(_nmetaPath ?? FileIO.PathCombine(GetDirectory(), FileIO.GetFileName(option_switch2_project_nmeta)));
         private bool mOption_switch2_allow_debug_output = true;
         [DataMember] public bool option_switch2_allow_debug_output { get { return GetConfigValue(mOption_switch2_allow_debug_output); } set { SetConfigValueAndThrowChange(value, ref mOption_switch2_allow_debug_output); } }
         private bool mOption_switch2_check_nsp_publish_errors = true;

@@ -34,6 +34,9 @@ namespace SolbeTec.Resources
         /// <summary>Has this world been loaded by the GMSC Data Libraries </summary>
         public static bool UsingGMSCSerialiser = false;
 
+        /// <summary>Whether the serialiser is lenient with the files a developer edits by hand (the build tool is told).</summary>
+        public static bool SerialiserDeveloperLeniencyMode { get; set; }
+
         /// <summary>Are we converting a project </summary>
         public static bool Converting = false;
 

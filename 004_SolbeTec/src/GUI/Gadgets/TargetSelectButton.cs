@@ -434,7 +434,7 @@ namespace SolbeTec.GUI.Gadgets
 			if (null != project)
 			{
 				TargetSelect_UpdateConfigs(project.GetAvailableConfigs());
-				TargetSelect_SetSelectedConfig(project.ActiveConfig);
+				TargetSelect_SetSelectedConfig(project.config);
 			}
 		}
 

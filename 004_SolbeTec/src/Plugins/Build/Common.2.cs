@@ -808,7 +808,7 @@ namespace SolbeTec.Plugins.Build
                         SolbeTec.Core.Utils.Log.WriteLine(SolbeTec.Core.Utils.eLog.Error, $"Failed to write \"{Common.BuildFilename}\"");
                         SolbeTec.Core.Utils.Log.WriteLine(SolbeTec.Core.Utils.eLog.Error, _message);
                     },
-                    eFileMode.Write
+                    eFileMode.Create
                 );
             },
 
@@ -1073,7 +1073,7 @@ namespace SolbeTec.Plugins.Build
             // them.
             foreach (GMShader shader in shaders)
             {
-                if ((shader as GMShader).type == eShaderType.Unset)
+                if ((shader as GMShader).type == eShaderType.None)
                 {
                     StudioConsole.WriteLine("Project Error : The shader '" + shader.name + "' has an invalid type.");
                     listShaderNames.Add(shader.name);

@@ -29,6 +29,7 @@ using SolbeTec.User;
 using SolbeTec.Core.Utils.FileAPI;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Resources;
+using SolbeTec.MVCFormat;
 using SolbeTec.Runtime;
 using SolbeTec.Utils;
 using Build.Resources;
@@ -881,7 +882,7 @@ namespace SolbeTec.Plugins.Build
       {
         Log.WriteLine(eLog.Default, string.Format("Failed to write \"{0}\"", (object) Common.BuildFilename));
         Log.WriteLine(eLog.Default, _message);
-      }), eFileMode.WriteTrunc)), (FileOpErrorCallback) ((_result, _message, _userData) =>
+      }), eFileMode.Create)), (FileOpErrorCallback) ((_result, _message, _userData) =>
       {
         Log.WriteLine(eLog.Default, string.Format("Failed to create folder for \"{0}\"", (object) Common.BuildFilename));
         Log.WriteLine(eLog.Default, _message);
@@ -1259,7 +1260,7 @@ namespace SolbeTec.Plugins.Build
       List<string> messages = new List<string>();
       foreach (ResourceBase resourceBase in resourcesByType1)
       {
-        if ((resourceBase as GMShader).type == eShaderType.Undefined)
+        if ((resourceBase as GMShader).type == eShaderType.None)
         {
           StudioConsole.WriteLine("Project Error : The shader '" + resourceBase.name + "' has an invalid type.");
           messages.Add(resourceBase.name);

@@ -18,6 +18,7 @@ using SolbeTec.GUI.Gadgets.Settings.OperaGxSync;
 using SolbeTec.GUI.Styles;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Resources;
+using SolbeTec.MVCFormat;
 using SolbeTec.User;
 using SolbeTec.User.OperaGxEnvironments;
 using SolbeTec.Utils;
@@ -1008,7 +1009,7 @@ namespace SolbeTec.Plugins.Build
 				?.Select(_x => _x as GMSprite);
 			int nbSpine2D = sprites.Where((_sp) => _sp.type == eGMSpriteType.Spine2).Count();
 			int nbSWF = sprites.Where((_sp) => _sp.type == eGMSpriteType.SWF).Count();
-			int nbSVG = sprites.Where((_sp) => _sp.type == eGMSpriteType.SVG).Count();
+			int nbSVG = sprites.Where((_sp) => _sp.type == eGMSpriteType.Vector).Count();
 
 			_entries.Add("Spine assets");
 			_entries.Add(nbSpine2D.ToString());

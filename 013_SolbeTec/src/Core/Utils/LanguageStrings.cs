@@ -95,6 +95,9 @@ namespace SolbeTec.Core.Utils
             }
         }
 
+        /// <summary>The localised text of the key (the key itself when no language has it).</summary>
+        public static string GetString(string _key) => GetString(_key, null);
+
         public static string GetString(string _key, params object[] _args)
         {
             string text;
@@ -104,5 +107,12 @@ namespace SolbeTec.Core.Utils
             }
             return (_args == null || _args.Length == 0) ? text : string.Format(text, _args);
         }
+
+        /// <summary>The localised text of the key, as a format (not filled in).</summary>
+        public static string GetLocalisedFormat(string _key) => GetString(_key);
+
+        /// <summary>The parameters with each string that is a localisation key replaced by its text.</summary>
+        public static object[] GetLocalisedParameters(object[] _parameters) =>
+            _parameters?.Select(p => p is string key && HasString(key) ? GetString(key) : p).ToArray() ?? Array.Empty<object>();
     }
 }

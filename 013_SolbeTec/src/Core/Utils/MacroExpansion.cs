@@ -336,6 +336,13 @@ namespace SolbeTec.Core.Utils
 			ms_macros.add(_macro, _def);
 		}
 		//
+		/// <summary>The macros defined now (name, definition).</summary>
+		public static Dictionary<string, string> GetMacros()
+		{
+			if (ms_macros == null) Initialise();
+			return new Dictionary<string, string>(ms_macros.Lookups);
+		}
+		//
 		public static string Expand(string _text)
 		{
 			// Before Initialise, paths pass through untouched.

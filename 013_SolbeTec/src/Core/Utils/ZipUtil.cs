@@ -19,6 +19,13 @@ namespace SolbeTec.Core.Utils
 /// </summary>
 public static class ZipUtil
 {
+    /// <summary>The size the zip's entries take once uncompressed, in bytes.</summary>
+    public static long TotalUncompressSizeOf(string _zipFile)
+    {
+        using var archive = System.IO.Compression.ZipFile.OpenRead(_zipFile);
+        return archive.Entries.Sum(e => e.Length);
+    }
+
 	public enum ArchiveType
 	{
 		Seven7,
