@@ -243,7 +243,7 @@ namespace SolbeTec
         }
 
         /// <summary>Saves the open project where it is; _onComplete gets whether it was written.</summary>
-        public static void SaveProjectIncremental(Action<bool, Exception> _onComplete)
+        public static void SaveProjectIncremental(Action<bool, Exception> _onComplete = null)
         {
             if (ProjectManager.Current == null)
             {

@@ -27,7 +27,7 @@ namespace SolbeTec.Core.Utils
     /// </summary>
     public class StudioConsole {
         /// <summary>Raised for every write, on the writer's thread.</summary>
-        public static WeakEvent<OutputWriteEvent> OnWrite { get; } = new WeakEvent<OutputWriteEvent>();
+        public static WeakEvent<ConsoleOutput> OnWrite { get; } = new WeakEvent<ConsoleOutput>();
 
         /// <summary>The key a panel takes as "clear the output" (sent by Clear).</summary>
         public static readonly Guid CMD_Clear = Guid.NewGuid();

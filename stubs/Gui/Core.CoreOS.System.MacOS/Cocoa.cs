@@ -48,6 +48,12 @@ namespace Core.CoreOS.System.MacOS
             public long length;
         }
 
+        [DllImport(CoreFoundation)]
+        public static extern void CFRelease(IntPtr _object);
+
+        /// <summary>An NSString of the text (toll-free bridged with CFString).</summary>
+        public static IntPtr ToNSString(string _text) => StringToCFString(_text);
+
         public static IntPtr StringToCFString(string _text) => CFStringCreateWithCharacters(IntPtr.Zero, _text, _text.Length);
 
         public static int CFArrayGetCount(IntPtr _array) => (int)CFArrayGetCountNative(_array);

@@ -6,6 +6,9 @@ namespace SolbeTec.GUI.Gadgets
 {
     public delegate void ValueChanged(string _value);
 
+    /// <summary>The item picked in a drop-down list.</summary>
+    public delegate void SelectionChange(GUIBase _selection);
+
     public class ComboBox : GUIBase
     {
         public List<string> Items { get; } = new List<string>();
@@ -14,7 +17,7 @@ namespace SolbeTec.GUI.Gadgets
 
         public WeakEvent<ValueChanged> OnValueChanged { get; } = new WeakEvent<ValueChanged>();
         /// <summary>Raised with the item picked in the drop-down list.</summary>
-        public WeakEvent<GadgetSelected> OnSelectionChange { get; } = new WeakEvent<GadgetSelected>();
+        public WeakEvent<SelectionChange> OnSelectionChange { get; } = new WeakEvent<SelectionChange>();
 
         public override string DisplayText => SelectedItem;
 
@@ -52,7 +55,7 @@ namespace SolbeTec.GUI.Gadgets
             if (SelectedIndex >= 0 && SelectedIndex < SelectionListBox.ItemCount)
                 SelectionListBox.SelectListItem(SelectedIndex);
             OnValueChanged.Throw(SelectedItem);
-            OnSelectionChange.Throw(SelectionListBox.SelectedItem, SelectedIndex);
+            OnSelectionChange.Throw(SelectionListBox.SelectedItem);
         }
     }
 }

@@ -11,7 +11,17 @@ namespace SolbeTec.GUI.Gadgets
     {
         private readonly List<GUIBase> m_items = new List<GUIBase>();
 
-        public ReadOnlyCollection<GUIBase> Items => m_items.AsReadOnly();
+        public ItemCollection Items => new ItemCollection(m_items);
+
+        /// <summary>The items, read only.</summary>
+        public class ItemCollection : ReadOnlyCollection<GUIBase>
+        {
+            public ItemCollection(IList<GUIBase> _items) : base(_items)
+            {
+            }
+
+            public int FindIndex(Predicate<GUIBase> _match) => Items.ToList().FindIndex(_match);
+        }
         public int ItemCount => m_items.Count;
         public int SelectedIndex { get; private set; } = -1;
         public GUIBase SelectedItem => SelectedIndex >= 0 && SelectedIndex < m_items.Count ? m_items[SelectedIndex] : null;
@@ -27,6 +37,18 @@ namespace SolbeTec.GUI.Gadgets
         public void SelectFirstItem() => SelectListItem(m_items.Count > 0 ? 0 : -1);
 
         public void SelectLastItem() => SelectListItem(m_items.Count - 1);
+
+        public void SelectLastItem(bool _notify) => SelectLastItem();
+
+        public void AddListItem(GUIBase _item, int _index)
+        {
+            AddListItem(_item);
+            if (_index >= 0 && _index < m_items.Count - 1)
+            {
+                m_items.Remove(_item);
+                m_items.Insert(_index, _item);
+            }
+        }
 
         /// <summary>Selects the item showing the text.</summary>
         public void SelectSingleListItem(string _text) => SelectListItem(m_items.FindIndex(i => i.DisplayText == _text));

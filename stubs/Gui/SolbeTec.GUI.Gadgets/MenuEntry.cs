@@ -10,6 +10,8 @@ namespace SolbeTec.GUI.Gadgets
         public string ClickCommand { get; set; }
         public bool ThrowCommandToOwner { get; set; }
         public bool Checked { get; set; }
+        /// <summary>Whether the entry can be picked.</summary>
+        public bool Active { get; set; } = true;
 
         public WeakEvent<EmptyCallback> OnClick { get; } = new WeakEvent<EmptyCallback>();
 

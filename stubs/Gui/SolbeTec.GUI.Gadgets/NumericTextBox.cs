@@ -3,5 +3,11 @@ namespace SolbeTec.GUI.Gadgets
 {
     public class NumericTextBox : TextBox
     {
+        /// <summary>The number in the box (0 when its text is none).</summary>
+        public int Value
+        {
+            get => int.TryParse(Text, out int value) ? value : 0;
+            set => Text = value.ToString();
+        }
     }
 }

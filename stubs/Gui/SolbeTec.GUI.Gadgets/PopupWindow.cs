@@ -32,6 +32,10 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
+        public void UpdateLayout(bool _a, bool _b, rect _area, rect _clip, rect _screen, float _scale, float _x, float _y)
+        {
+        }
+
         public void ActivatePopup()
         {
             if (Active)

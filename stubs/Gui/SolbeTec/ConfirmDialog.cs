@@ -1,6 +1,7 @@
 // Stands in for the GUI toolkit's confirmation dialog (SolbeTec.ConfirmDialog; the class's own file is
 // 013_SolbeTec/src/MessageDialog.cs): a window with the buttons its layout names (YesNoDialog,
 // YesNoCancelDialog, OKCancelDialog...); clicking one closes it and hands the result to the caller.
+using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 
@@ -13,6 +14,8 @@ namespace SolbeTec
             Yes,
             No,
             Cancel,
+            User1,
+            User2,
             OK = Yes,
         }
 
@@ -30,6 +33,9 @@ namespace SolbeTec
         public Button Button_Yes { get; }
         public Button Button_No { get; }
         public Button Button_Cancel { get; }
+        /// <summary>The layout's own extra buttons (its "user1" and "user2").</summary>
+        public Button Button_User1 { get; }
+        public Button Button_User2 { get; }
 
         /// <summary>The preference that would let the user stop this dialog from showing.</summary>
         public string Preference { get; }
@@ -41,6 +47,7 @@ namespace SolbeTec
         {
             m_onResult = _onResult;
             Preference = _preference;
+            m_message = _message;
             var layout = _layout ?? string.Empty;
             if (layout.Contains("OK"))
                 Button_Yes = AddButton("ok", "OK", () => m_onResult?.Invoke(eResult.OK));
@@ -48,6 +55,15 @@ namespace SolbeTec
                 Button_Yes = AddButton("yes", "Yes", () => m_onResult?.Invoke(eResult.Yes));
             if (layout.Contains("YesNo"))
                 Button_No = AddButton("no", "No", () => m_onResult?.Invoke(eResult.No));
+            // A package type choice (e.g. WindowsPackageType): OK, No and two more kinds of package, or Cancel.
+            if (layout.EndsWith("PackageType"))
+            {
+                Button_Yes = AddButton("ok", "OK", () => m_onResult?.Invoke(eResult.OK));
+                Button_No = AddButton("no", "No", () => m_onResult?.Invoke(eResult.No));
+                Button_User1 = AddButton("user1", "User1", () => m_onResult?.Invoke(eResult.User1));
+                Button_User2 = AddButton("user2", "User2", () => m_onResult?.Invoke(eResult.User2));
+                Button_Cancel = AddButton("cancel", "Cancel", () => m_onResult?.Invoke(eResult.Cancel));
+            }
             if (layout.Contains("Cancel"))
                 Button_Cancel = AddButton("cancel", "Cancel", () => m_onResult?.Invoke(eResult.Cancel));
             if (Button_Yes == null && Button_No == null && Button_Cancel == null)
@@ -58,6 +74,22 @@ namespace SolbeTec
         /// Opens the dialog: _layout names its buttons, _message and _title are localisation keys (_args fill the
         /// message's places).
         /// </summary>
+        /// <summary>Sets the title and the message (localisation keys).</summary>
+        public void SetLocalisedText(string _title, string _message)
+        {
+            TitleLabel.LocalisationCaption = _title;
+            m_message = _message;
+            SetText(null, Language.GetString(_message));
+        }
+
+        /// <summary>Fills the message's places.</summary>
+        public void SetLocalisationArguments(string[] _args)
+        {
+            SetText(null, Language.GetString(m_message, _args));
+        }
+
+        private string m_message;
+
         public static ConfirmDialog ShowDialog(string _layout, ConfirmDialogResult _onResult, string _message = null, string _title = null,
             string _preference = null, bool _modal = true, int _width = -1, string[] _args = null, bool _unlocalised = false, Type _type = null)
         {

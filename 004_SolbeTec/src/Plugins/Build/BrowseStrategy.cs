@@ -28,7 +28,7 @@ namespace SolbeTec.Plugins.Build
             
             switch (Platform.OSType)
             {
-                case PlatformTypes.Win32:
+                case global::Core.CoreOS.OSType.Windows:
                     return new BrowseInWindowsExplorerStrategy();
                     
                 case global::Core.CoreOS.OSType.Mac:

@@ -1022,7 +1022,7 @@ namespace SolbeTec.Plugins.Build
         // In a dev workspace, the per-triple libs folder gets a NATIVE subfolder unless the triple
         // is the host's own desktop triple. For example, a Windows host building x86_64-linux-gnu
         // uses libs_x86_64-linux-gnu/NATIVE.
-        if (!flag1 || Platform.OSType != (OSType) num)
+        if (!flag1 || Platform.OSType != (global::Core.CoreOS.OSType) num)
           path = RalvoVel.Combine(path, "NATIVE");
       }
       // Toolchain layout: <toolchain>[/libs_<triple>[/NATIVE]]/<Debug|Release>/bin/gmrt[d][.exe].

@@ -158,7 +158,7 @@ namespace SolbeTec.Plugins.Build
 							OperaGxDoPackage(_runtime, choice, _pf);
 						}, "OperaGXPackageType", "Dialog_Confirm", "machine.Platform Settings.operagx.default_package_choice");
 
-					GadgetGUI gadgetGUI4 = confirmDialog as GadgetGUI;
+					GUIBase gadgetGUI4 = confirmDialog as GUIBase;
 					if (confirmDialog != null)
 					{
 						// The dialog's "No" button carries the wallpaper choice and User1 the
@@ -803,7 +803,7 @@ namespace SolbeTec.Plugins.Build
 			}
 
 			// If an HTTP exception / timeout occurs before the stream content is read, a retry is not performed since these are not expected failures from the `ProgressableStreamContent` provider.
-			bool shouldAttemptStreamReadFallback = uploadGameStrategy.contentStreamReadingStatus != OperaGxUploadGameStrategy.ContentStreamReadingStatus.NotStarted;
+			bool shouldAttemptStreamReadFallback = uploadGameStrategy.contentStreamReadingStatus != ContentStreamReadingStatus.NotStarted;
 			if (!shouldAttemptStreamReadFallback)
 			{
 				return result;
@@ -1007,7 +1007,7 @@ namespace SolbeTec.Plugins.Build
 			// passes over the resources.
 			var sprites = ProjectManager.Current.GetResourcesByType<GMSprite>()
 				?.Select(_x => _x as GMSprite);
-			int nbSpine2D = sprites.Where((_sp) => _sp.type == eGMSpriteType.Spine2).Count();
+			int nbSpine2D = sprites.Where((_sp) => _sp.type == eGMSpriteType.Spine).Count();
 			int nbSWF = sprites.Where((_sp) => _sp.type == eGMSpriteType.SWF).Count();
 			int nbSVG = sprites.Where((_sp) => _sp.type == eGMSpriteType.Vector).Count();
 
@@ -2334,7 +2334,7 @@ namespace SolbeTec.Plugins.Build
 						}, null, null, "machine.Platform Settings.Windows.choice");
 
                     //increase the space for this dialog
-                    GadgetGUI gadgetGUI = confirmDialog as GadgetGUI;
+                    GUIBase gadgetGUI = confirmDialog as GUIBase;
                     // A wider dialog style makes room for the four buttons.
                     gadgetGUI.StyleName = "confirm_dialog_extra_large";
 				}

@@ -538,7 +538,7 @@ namespace SolbeTec.Plugins.Build
             // Any OS other than Windows, including Linux, uses the ps/pgrep route.
             switch (Platform.OSType)
             {
-                case PlatformTypes.Win32:
+                case global::Core.CoreOS.OSType.Windows:
                     StopWindowsProcesses();
                     break;
                 default:

@@ -29,5 +29,5 @@ namespace SolbeTec.Core.Utils
     }
 
     /// <summary>What the console hands each listener of StudioConsole.OnWrite.</summary>
-    public delegate void OutputWriteEvent(eOutputType _type, eOutputStream _stream, Guid _key, object _data);
+    public delegate void ConsoleOutput(eOutputType _type, eOutputStream _stream, Guid _key, object _data);
 }

@@ -56,7 +56,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
 
             // The "button" and "auth_label" gadgets looked up below must exist in this layout, or
             // the button and label lookups return null.
-            GUIBase layout = LayoutManager.RetrieveLayout(LayoutManager.RetrieveLayoutID("settings_layout_updatebutton"));
+            var layout = LayoutManager.RetrieveLayout(LayoutManager.RetrieveLayoutID("settings_layout_updatebutton"));
 
             AddLayout(layout, null);
             LayoutCreated();
