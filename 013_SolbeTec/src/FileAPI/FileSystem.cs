@@ -651,7 +651,7 @@ namespace SolbeTec.FileAPI
 
         //----------------------------------------------------------------------//
 
-        public static IFileRequest CopyDirectory(string _srcdir, string _destdir, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority = 0, object _userData = null, string _excludeExt = null )
+        public static IFileRequest CopyDirectory(string _srcdir, string _destdir, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null, int _priority = 0, object _userData = null, string _excludeExt = null )
 		{
 			if ( ms_FileSystem == null )
 			{

@@ -21,8 +21,8 @@ namespace SolbeTec.Resources
         [DataMember] public bool option_collision_compatibility { get { return GetConfigValue(mOption_collision_compatibility); } set { SetConfigValueAndThrowChange(value, ref mOption_collision_compatibility); } }
         private bool mOption_copy_on_write_enabled = false;
         [DataMember] public bool option_copy_on_write_enabled { get { return GetConfigValue(mOption_copy_on_write_enabled); } set { SetConfigValueAndThrowChange(value, ref mOption_copy_on_write_enabled); } }
-        private Colour mOption_draw_colour = new Colour(0xffffffff);
-        [DataMember] public Colour option_draw_colour { get { return GetConfigValue(mOption_draw_colour); } set { SetConfigValueAndThrowChange(value, ref mOption_draw_colour); } }
+        private uint mOption_draw_colour = 0xffffffff;
+        [DataMember] public uint option_draw_colour { get { return GetConfigValue(mOption_draw_colour); } set { SetConfigValueAndThrowChange(value, ref mOption_draw_colour); } }
         private string mOption_gameguid = System.Guid.NewGuid().ToString();
         [DataMember] public string option_gameguid { get { return GetConfigValue(mOption_gameguid); } set { SetConfigValueAndThrowChange(value, ref mOption_gameguid); } }
         private bool mOption_legacy_json_parsing = false;
@@ -45,8 +45,8 @@ namespace SolbeTec.Resources
         [DataMember] public string option_template_icon { get { return GetConfigValue(mOption_template_icon); } set { SetConfigValueAndThrowChange(value, ref mOption_template_icon); } }
         private string mOption_template_image = "";
         [DataMember] public string option_template_image { get { return GetConfigValue(mOption_template_image); } set { SetConfigValueAndThrowChange(value, ref mOption_template_image); } }
-        private Colour mOption_window_colour = new Colour(0xff000000);
-        [DataMember] public Colour option_window_colour { get { return GetConfigValue(mOption_window_colour); } set { SetConfigValueAndThrowChange(value, ref mOption_window_colour); } }
+        private uint mOption_window_colour = 0xff000000;
+        [DataMember] public uint option_window_colour { get { return GetConfigValue(mOption_window_colour); } set { SetConfigValueAndThrowChange(value, ref mOption_window_colour); } }
     }
     [DataContract] public class GMWindowsOptions : GMOptionsBase
     {

@@ -76,6 +76,8 @@ namespace SolbeTec.GUI
         public rect AbsoluteContentRect => new rect(0, 0, 0, 0);
         public rect RelativeContentRect => new rect(0, 0, 0, 0);
         public rect RelativeClipRect => new rect(0, 0, 0, 0);
+        /// <summary>Set to have the gadget drawn again (headless: kept, nothing is drawn).</summary>
+        public bool RequireRender { get; set; }
         /// <summary>The area the gadget's content scrolls in (headless: none).</summary>
         public rect TotalScrollAreaRect => new rect(0, 0, 0, 0);
         public point ParentAbsolutePosition => new point(0, 0);

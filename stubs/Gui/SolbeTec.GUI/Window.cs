@@ -25,11 +25,6 @@ namespace SolbeTec.GUI
 
         public override string DisplayText => Title ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption) : null);
 
-        /// <summary>Asks for the window to be drawn again (headless: nothing is drawn).</summary>
-        public void RequireRender()
-        {
-        }
-
         public override void Close()
         {
             OnCloseBegin.Throw();

@@ -17,6 +17,8 @@ namespace SolbeTec
 
         public static MessageDialog ShowSuccess(string _caption, string _message, params string[] _args) => Show(_caption, _message, _args);
 
+        public static MessageDialog ShowSuccess(string _caption, string _message, string[] _args, bool _modal) => Show(_caption, _message, _args);
+
         /// <summary>A warning whose message is given as it is (not a localisation key).</summary>
         public static MessageDialog ShowUnlocalisedWarning(string _caption, string _message)
         {

@@ -3,10 +3,11 @@ using System.Net.Http;
 namespace SolbeTec.Plugins.Build
 {
     /// <summary>
-    /// Interrupted means reading the upload content stream stopped before it finished.
+    /// NotStarted until an upload reads the content stream; Interrupted means reading it stopped before it finished.
     /// </summary>
     public enum ContentStreamReadingStatus
     {
+        NotStarted,
         Ok,
         Interrupted
     }

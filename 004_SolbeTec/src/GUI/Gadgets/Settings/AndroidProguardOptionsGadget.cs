@@ -57,7 +57,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
       // before Initialise runs or edits are never copied into mOptions.
       if (OnValueChanged.HasListeners)
       {
-        mMinifying?.OnValueChanged.DoEveryTime((bool value) =>
+        mMinifying?.OnUpdated.DoEveryTime((bool value) =>
         {
           mOptions.option_android_proguard_minifying = mMinifying.Checked;
           // Shrinking requires minifying, so turning minifying off also clears shrinking in both
@@ -67,7 +67,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
           OnValueChanged.Throw(value);
         });
 
-        mShrinking?.OnValueChanged.DoEveryTime((bool value) =>
+        mShrinking?.OnUpdated.DoEveryTime((bool value) =>
         {
           mOptions.option_android_proguard_shrinking = mShrinking.Checked;
           // The reverse rule: checking shrinking forces minifying on, keeping
