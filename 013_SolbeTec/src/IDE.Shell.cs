@@ -225,6 +225,7 @@ namespace SolbeTec
             Exception exception = null;
             try
             {
+                SaveHelper.SaveCodeFiles();
                 success = ProjectLoader.Save(string.Empty, string.Empty);
             }
             catch (Exception e)

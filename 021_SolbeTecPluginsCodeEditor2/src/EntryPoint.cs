@@ -23,6 +23,12 @@ public sealed class EntryPoint : IPlugin
 	public string FeatureFlag => "code-editor";
 
 	/// <summary>
+	/// The editor's folder: its bundle's, which holds CodeEditor2/ (Languages, Servers, Themes), the files the
+	/// editor reads.
+	/// </summary>
+	public static string InstallDirectory => System.IO.Path.GetDirectoryName(typeof(EntryPoint).Assembly.Location) ?? "";
+
+	/// <summary>
 	/// Ids are kept so that disabling the editor can remove every command added here.
 	/// </summary>
 	private static readonly List<long> commandIds = new();
@@ -66,6 +72,7 @@ public sealed class EntryPoint : IPlugin
 			DnD.Arguments.DnDCodeInput.ProxyType = typeof(DnDCodeInput2);
 			SaveHelper.SaveCodeCallback = SaveCodeFile2;
 			SaveHelper.SaveDnDCallback = SaveDnDFile2;
+			SaveHelper.OpenCodeFiles = () => DocumentManager.GetOpenDocuments().Select(d => d.SourceFile);
 			MarkdownPanel.ResolveCodeBlockTokens = MarkdownPanel_ResolveCodeBlockTokens;
 			DocumentHelper.OnDocumentPathUpdated.DoEveryTime(DocumentHelper_OnDocumentPathUpdated);
 			IDE.OnProjectClosed.DoEveryTime(DocumentManager.CloseAll);

@@ -123,7 +123,7 @@ public static class LanguageManager
 
     public static async Task InitializeStandardLanguageClients()
     {
-        IReadOnlyList<LspClient> clients = FindLanguageServers("CodeEditor2/Servers", System.IO.SearchOption.TopDirectoryOnly);
+        IReadOnlyList<LspClient> clients = FindLanguageServers(System.IO.Path.Combine(EntryPoint.InstallDirectory, "CodeEditor2/Servers"), System.IO.SearchOption.TopDirectoryOnly);
         await CycleClients(clients);
     }
 

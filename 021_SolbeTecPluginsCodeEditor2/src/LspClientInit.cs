@@ -21,11 +21,11 @@ public sealed partial class LspClient
 {
 	private void Client_PreInit(LanguageClientOptions options)
 	{
-		// What the client writes goes to the server's standard input; what it reads comes from the
-		// server's standard output.
+		// The client reads what the server writes (ClientOut, the server's standard output) and writes to
+		// the server's standard input (ServerIn).
 		options
-			.WithInput(provider.ServerIn)
-			.WithOutput(provider.ClientOut)
+			.WithInput(provider.ClientOut)
+			.WithOutput(provider.ServerIn)
 			.WithLoggerFactory(new LoggerFactory(provider.Config.LogLevel, Trace))
 			.ConfigureLogging(ConfigureLogging);
 		options.ClientInfo = new ClientInfo { Name = "SolbeTec IDE Code Editor" };

@@ -19,26 +19,14 @@ namespace SolbeTec.Resources
             return SaveCodeCallback?.Invoke(_filename, _deleteIfEmpty, _forceSave) ?? false;
         }
 
-        /// <summary>Writes the code of every document of the project's resources that the editor changed.</summary>
-        public static void SaveCodeFiles(GMProject _project)
+        /// <summary>The code files the editor has open (the code editor sets it).</summary>
+        public static Func<System.Collections.Generic.IEnumerable<string>> OpenCodeFiles { get; set; }
+
+        /// <summary>Writes the code files the editor has open and changed (the project save does, before the project).</summary>
+        public static void SaveCodeFiles()
         {
-            if (_project == null || SaveCodeCallback == null)
-                return;
-            foreach (var weight in _project.resources)
-            {
-                if (weight.id is not IProvideText text)
-                    continue;
-                foreach (var link in text.DocumentLinks ?? Array.Empty<DocumentLink>())
-                {
-                    if (link?.Path == null)
-                        continue;
-                    var path = System.IO.Path.IsPathRooted(link.Path) ? link.Path : System.IO.Path.Combine(_project.pathToResourceFolder ?? string.Empty, link.Path);
-                    if (link.IsDocumentVisualized)
-                        SaveDnDCallback?.Invoke(path, false);
-                    else
-                        SaveCodeCallback(path, false, false);
-                }
-            }
+            foreach (var file in System.Linq.Enumerable.ToList(OpenCodeFiles?.Invoke() ?? Array.Empty<string>()))
+                SaveCodeFile(file);
         }
     }
 }

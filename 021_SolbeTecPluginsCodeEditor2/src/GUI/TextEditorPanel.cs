@@ -291,6 +291,9 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
         }
 
         public GutterRail GetGutterRail(GutterRailId id) => GetGutterRail((int)id);
+
+        /// <summary>The document's text, as the panel shows it.</summary>
+        public override string DisplayText => Document?.Lines.ToString();
         private void TextEditorPanel_FocusEvent(bool focus)
         {
             Focused = focus;
@@ -878,7 +881,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             Options = CodeEditorSettings.LoadFromPreferences();
             
             TextMateThemeManager.Initialize();
-            TextMateGrammarManager.SearchLanguages("CodeEditor2/Languages", System.IO.SearchOption.TopDirectoryOnly);
+            TextMateGrammarManager.SearchLanguages(System.IO.Path.Combine(EntryPoint.InstallDirectory, "CodeEditor2/Languages"), System.IO.SearchOption.TopDirectoryOnly);
 
             LanguageManager.Initialize();
 

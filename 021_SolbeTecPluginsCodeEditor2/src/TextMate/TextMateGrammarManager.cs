@@ -24,7 +24,8 @@ public static class TextMateGrammarManager
         public IRawTheme GetTheme(string scopeName) => null;
         public IRawGrammar GetGrammar(string scopeName) => Grammars.GetValueOrDefault(scopeName);
         public ICollection<string> GetInjections(string scopeName) => null;
-        public IRawTheme GetDefaultTheme() => null;
+        /// <summary>No theme: the editor's own themes (TextMateTheme) style the scopes the grammar gives.</summary>
+        public IRawTheme GetDefaultTheme() => new TextMateSharp.Internal.Themes.ThemeRaw();
     }
 
     private static readonly Options registryOptions = new();

@@ -20,7 +20,7 @@ public static class TextMateThemeManager
 
     public static TextMateTheme Default { get; private set; }
 
-    public static string BuiltInThemeDirectory => Path.Combine(Path.GetDirectoryName(typeof(TextMateThemeManager).Assembly.Location) ?? "", "CodeEditor2", "Themes");
+    public static string BuiltInThemeDirectory => Path.Combine(EntryPoint.InstallDirectory, "CodeEditor2", "Themes");
 
     public static string UserThemeDirectory => Path.Combine(IDE.UserFolder ?? MacroExpansion.Expand("${user_directory}"), "Themes");
 

@@ -20,9 +20,7 @@ namespace SolbeTec.GUI.Gadgets
         public WeakEvent<ActiveStateChangeEvent> OnActiveStateChange { get; } = new WeakEvent<ActiveStateChangeEvent>();
         public WeakEvent<Action<GUIMeasurement[], GUIMeasurement, GUIMeasurement>> OnResize { get; } = new WeakEvent<Action<GUIMeasurement[], GUIMeasurement, GUIMeasurement>>();
 
-        public void AddLayout(System.Xml.XmlElement _layout, LayoutInstanceID _instance = null)
-        {
-        }
+        public void AddLayout(System.Xml.XmlElement _layout, LayoutInstanceID _instance = null) => SolbeTec.GUI.Layout.LayoutManager.AddLayout(this, _layout);
 
         /// <summary>Shows the popup at the point (the window manager lists it).</summary>
         public void ActivateAt(point _position, object _size = null, bool animate = false, bool focus = false, int _desktop = 0, bool _c = false)

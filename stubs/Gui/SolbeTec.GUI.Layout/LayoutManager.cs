@@ -44,6 +44,29 @@ namespace SolbeTec.GUI.Layout
                     parent.AddGadget(child);
         }
 
+        /// <summary>
+        /// Adds the gadgets of a layout in the XML form (RetrieveLayout) to the gadget: each child element is a gadget
+        /// of the type it names, e.g. &lt;StackPanel name="root_panel"/&gt;, its other attributes setting its public
+        /// properties, its child elements its children.
+        /// </summary>
+        public static void AddLayout(GUIBase _gadget, System.Xml.XmlElement _node)
+        {
+            foreach (var element in _node?.ChildNodes.OfType<System.Xml.XmlElement>() ?? Enumerable.Empty<System.Xml.XmlElement>())
+            {
+                var type = FindGadgetType(element.Name) ?? throw new InvalidOperationException($"Layout gadget type not found: {element.Name}");
+                var child = (GUIBase)Activator.CreateInstance(type);
+                foreach (System.Xml.XmlAttribute attribute in element.Attributes)
+                {
+                    if (attribute.Name == "name")
+                        child.LayoutID = new LayoutID(attribute.Value);
+                    else if (type.GetProperty(attribute.Name, BindingFlags.Public | BindingFlags.Instance) is { CanWrite: true } member)
+                        member.SetValue(child, Convert.ChangeType(attribute.Value, member.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
+                }
+                _gadget.AddGadget(child);
+                AddLayout(child, element);
+            }
+        }
+
         public static void BasicLoad<T>(T _gadget, System.Xml.XmlElement _node) where T : GUIBase
         {
         }

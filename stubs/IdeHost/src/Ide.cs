@@ -205,7 +205,8 @@ public partial class Ide
             else if (name == ":key")
             {
                 var keys = string.Join(" ", words.Skip(1));
-                if (KeyboardShortcutManager.Press(keys) == 0)
+                // The focused gadget (an editor) takes the key first, then the shortcuts bound to it run.
+                if (!PressOnFocus(keys) && KeyboardShortcutManager.Press(keys) == 0)
                     m_out.WriteLine($"No shortcut ran for {keys}");
             }
             else if (RunUserAction(name, words.Skip(1).ToList()))

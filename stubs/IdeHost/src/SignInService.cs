@@ -1,5 +1,6 @@
 // Stands in for the maker's sign-in and licence service: the user is not signed in, has the free
-// licence, so no feature flags, and is not an internal developer. It is the account the IDE's shell
+// licence, and is not an internal developer. Its only feature flag is the code editor's ("code-editor",
+// which 021's plugin asks for): the IDE here has no other editor for code. It is the account the IDE's shell
 // holds (IDE.CurrentUser).
 using SolbeTec.User;
 
@@ -7,7 +8,7 @@ namespace IdeHost;
 
 public class SignInService : IUserAccount
 {
-    public IReadOnlyList<string> FeatureFlags => Array.Empty<string>();
+    public IReadOnlyList<string> FeatureFlags => new[] { "code-editor" };
     public bool IsInternalDeveloper => false;
 
     public bool IsLoggedIn => false;

@@ -3,7 +3,9 @@
 //   :open FILE            open a project file (the open project closes first, asking to save changes)
 //   :drop FILE...         drop files from the OS on the IDE
 //   :windows              list the open windows, newest last, with their gadgets (#id type name: text)
-//   :type GADGET TEXT     type text into a text box
+//   :type GADGET TEXT     type text into a text box, or (another gadget, or "." for the focused one) key presses
+//   :edit RESOURCE [EVENT]   open a resource of the open project in its editor, as a double-click in the asset
+//                         browser does; EVENT picks an object's event by its file name (Create_0)
 //   :tick GADGET          tick/untick a check box
 //   :select GADGET ITEM   pick an item of a combo box
 //   :click GADGET         click a gadget (a button's click, or a mouse press on any other)
@@ -17,6 +19,7 @@ using SolbeTec;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
+using Core.CoreOS.Input;
 
 namespace IdeHost;
 
@@ -41,7 +44,14 @@ public partial class Ide
                 ListWindows();
                 return true;
             case ":type":
-                Find<TextBox>(_args[0]).Type(string.Join(" ", _args.Skip(1)));
+                var typed = _args[0] == "." ? IDE.WindowManager.ActiveGadget : Find<GUIBase>(_args[0]);
+                if (typed is TextBox textBox)
+                    textBox.Type(string.Join(" ", _args.Skip(1)));
+                else
+                    typed?.TypeKeys(string.Join(" ", _args.Skip(1)));
+                return true;
+            case ":edit":
+                Edit(_args[0], _args.ElementAtOrDefault(1));
                 return true;
             case ":tick":
                 Find<CheckBox>(_args[0]).Tick();
@@ -123,6 +133,43 @@ public partial class Ide
                 return found;
         }
         throw new InvalidOperationException($"No {typeof(T).Name} named {_name} is open");
+    }
+
+    /// <summary>Opens the resource (or the object's event named by its file name) with its asset type's editor command.</summary>
+    private void Edit(string _name, string? _event)
+    {
+        var resource = SolbeTec.Resources.ProjectInfo.Current?.FindResourceByName(_name)
+            ?? throw new InvalidOperationException($"The open project has no resource {_name}");
+        var assetType = resource.GetType().Name;
+        if (_event != null)
+        {
+            resource = (resource as SolbeTec.Resources.GMObject)?.eventList.FirstOrDefault(e => Path.GetFileNameWithoutExtension(e.GetCodePath()) == _event)
+                ?? throw new InvalidOperationException($"{_name} has no event {_event}");
+        }
+        var command = SolbeTec.Resources.IDEAssetData.GetData(assetType)?.defaultEditorCommand
+            ?? throw new InvalidOperationException($"No editor opens {_name}");
+        SolbeTec.Plugins.Command.execute(command, new List<SolbeTec.Resources.ResourceBase> { resource });
+    }
+
+    /// <summary>
+    /// A key press on the focused gadget ("Ctrl+Z", "Enter"), with the keys the hotkey files bind; false when no
+    /// gadget has the focus or the keys name no key.
+    /// </summary>
+    private static bool PressOnFocus(string _keys)
+    {
+        var gadget = IDE.WindowManager.ActiveGadget;
+        var parts = _keys.Split('+').Select(k => k.Trim()).ToList();
+        var modifiers = KeyModifiers.None;
+        foreach (var part in parts.SkipLast(1))
+            modifiers |= Enum.TryParse<KeyModifiers>(part, true, out var modifier) ? modifier : KeyModifiers.None;
+        var last = parts[^1];
+        if (gadget == null || !(Enum.TryParse<Key>(last.Length == 1 && char.IsDigit(last[0]) ? "_" + last : last, true, out var key)))
+            return false;
+        return SolbeTec.KeyboardShortcuts.KeyboardShortcutManager.PressOnFocus(_keys, () =>
+        {
+            gadget.PressKey(key, modifiers);
+            return true;
+        });
     }
 
     /// <summary>Answers the newest open dialog: a file dialog with a path (or cancel), another by its button.</summary>
