@@ -24,9 +24,13 @@ namespace SolbeTec
         {
             public GMProject Project { get; }
 
-            public ProjectLoadedMessage(GMProject _project)
+            /// <summary>True when the load converted the project to another format version.</summary>
+            public bool WasVersionChanged { get; }
+
+            public ProjectLoadedMessage(GMProject _project, bool _wasVersionChanged = false)
             {
                 Project = _project;
+                WasVersionChanged = _wasVersionChanged;
             }
         }
 
@@ -41,7 +45,7 @@ namespace SolbeTec
 
         public static WeakEvent<Action> OnUserChanged = new WeakEvent<Action>();
         public static WeakEvent<Action> OnLicenseChanged = new WeakEvent<Action>();
-        public static WeakEvent<Action> OnProjectLoadBegun = new WeakEvent<Action>();
+        public static WeakEvent<Action<string>> OnProjectLoadBegun = new WeakEvent<Action<string>>();
         public static WeakEvent<Action> OnCompleteLayoutRestore = new WeakEvent<Action>();
         public static WeakEvent<Action<bool, Exception>> OnProjectSaved = new WeakEvent<Action<bool, Exception>>();
         /// <summary>Raised by Shutdown (with whether the IDE restarts).</summary>
@@ -80,6 +84,7 @@ namespace SolbeTec
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
+            FileIO.SetDefaultFileFunctions();
             Language.Initialise();
             // The project tool's global arguments (the conversion folder, format...) that its loader reads.
             GMTool.GMTool.Initialise(new Dictionary<string, GMTool.Commands.ICommand>(), new global::ProjectTool.Commands.GlobalArgs(), Array.Empty<string>());
@@ -151,12 +156,9 @@ namespace SolbeTec
                 CloseProjectImmediate();
 
             IsProjectLoadingComplete = false;
-            OnProjectLoadBegun.Throw();
+            OnProjectLoadBegun.Throw(_projectPath);
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(_projectPath);
 
-            // The IDE's resource adapters (of this library and the plugins) go on the resources it loads.
-            ResourceInfo.FindAllResources();
-            ResourceInfo.FindAllResourceAdapters();
             string loadPath = _projectPath;
             LoadResult result = ProjectLoader.Load(ref loadPath, "VERS0");
             if (!result.Success || ProjectInfo.Current == null)
@@ -256,6 +258,7 @@ namespace SolbeTec
             Exception exception = null;
             try
             {
+                SaveHelper.SaveCodeFiles();
                 success = ProjectLoader.Save(string.Empty, string.Empty);
             }
             catch (Exception e)

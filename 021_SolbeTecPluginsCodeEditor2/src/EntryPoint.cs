@@ -1,6 +1,7 @@
 using System.Linq;
 using CorePlugins;
 using CorePlugins.Attributes;
+using Log = SolbeTec.Core.Utils.Log;
 using SolbeTec.Core.Utils;
 using SolbeTec.DnD;
 using SolbeTec.GUI;
@@ -20,6 +21,12 @@ public sealed class EntryPoint : IPlugin
 {
 	public string Name => "CodeEditor2";
 	public string FeatureFlag => "code-editor";
+
+	/// <summary>
+	/// The editor's folder: its bundle's, which holds CodeEditor2/ (Languages, Servers, Themes), the files the
+	/// editor reads.
+	/// </summary>
+	public static string InstallDirectory => System.IO.Path.GetDirectoryName(typeof(EntryPoint).Assembly.Location) ?? "";
 
 	/// <summary>
 	/// Ids are kept so that disabling the editor can remove every command added here.
@@ -65,6 +72,7 @@ public sealed class EntryPoint : IPlugin
 			DnD.Arguments.DnDCodeInput.ProxyType = typeof(DnDCodeInput2);
 			SaveHelper.SaveCodeCallback = SaveCodeFile2;
 			SaveHelper.SaveDnDCallback = SaveDnDFile2;
+			SaveHelper.OpenCodeFiles = () => DocumentManager.GetOpenDocuments().Select(d => d.SourceFile);
 			MarkdownPanel.ResolveCodeBlockTokens = MarkdownPanel_ResolveCodeBlockTokens;
 			DocumentHelper.OnDocumentPathUpdated.DoEveryTime(DocumentHelper_OnDocumentPathUpdated);
 			IDE.OnProjectClosed.DoEveryTime(DocumentManager.CloseAll);
@@ -122,7 +130,7 @@ public sealed class EntryPoint : IPlugin
 	{
 		var document = DocumentManager.FindDocument(path);
 		if (document == null)
-			Log.WriteLine(eLog.ERROR, $"WARNING {nameof(Function_RefreshDocument)} :: No open document '{path}'");
+			Log.WriteLine(eLog.Error, $"WARNING {nameof(Function_RefreshDocument)} :: No open document '{path}'");
 		else
 		{
 			document.LoadFromDisk();
@@ -172,7 +180,7 @@ public sealed class EntryPoint : IPlugin
 
 		if (document == null)
 		{
-			Log.WriteLine(eLog.ERROR, $"WARNING {nameof(SaveCodeFile2)} :: No open document '{filename}'");
+			Log.WriteLine(eLog.Error, $"WARNING {nameof(SaveCodeFile2)} :: No open document '{filename}'");
 			return false;
 		}
 		else if (!document.Lines.Modified && !forceSave)
@@ -227,7 +235,7 @@ public sealed class EntryPoint : IPlugin
 
 		if (document == null)
 		{
-			Log.WriteLine(eLog.ERROR, $"WARNING {nameof(DocumentHelper_OnDocumentPathUpdated)} :: No open document '{_previousFile}'");
+			Log.WriteLine(eLog.Error, $"WARNING {nameof(DocumentHelper_OnDocumentPathUpdated)} :: No open document '{_previousFile}'");
 			return;
 		}
 

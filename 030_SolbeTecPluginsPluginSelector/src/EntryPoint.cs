@@ -235,7 +235,7 @@ namespace SolbeTec.Plugins.PluginSelector
                 }
                 description.DisableInput = true;
                 var icon = BundleHeader.FindGadget<Button>("bundle_open_metadata", true);
-                icon.FontIcon = new Graphics.IconTTF("general_icon_font", "icon_gen_record_keys");
+                icon.FontIcon = new global::Graphics.IconTTF("general_icon_font", "icon_gen_record_keys");
                 var dependencyIcon = BundleHeader.FindGadget<Image>("bundle_dependencies", true);
                 var isLoaded = bundleMetadata.IsLoaded;
                 var checkbox = BundleHeader.FindGadget<CheckBox>("bundle_load", true);

@@ -9,12 +9,26 @@ namespace SolbeTec.Runtime
     /// <summary>
     /// A runtime the IDE builds games with (no file declares the class; written from its callers): its version and
     /// the folder it is installed in, whose sub-folders are its platform modules (runtimeLocation/PLATFORM holds the
-    /// platform's runner). Active is the one in use; the shell activates the one in ${runtimeLocation} at its start.
+    /// platform's runner). Active is the one in use: the one activated, else the one in ${runtimeLocation} (version
+    /// ${runtime_version}); null when there is none.
     /// </summary>
     public class RuntimeEntry
     {
-        /// <summary>The runtime in use (null when none is installed).</summary>
-        public static RuntimeEntry Active { get; private set; }
+        private static RuntimeEntry ms_active;
+
+        public static RuntimeEntry Active
+        {
+            get
+            {
+                if (ms_active != null)
+                    return ms_active;
+                string folder = MacroExpansion.Expand("${runtimeLocation}");
+                if (string.IsNullOrEmpty(folder) || folder.Contains("${") || !Directory.Exists(folder))
+                    return null;
+                Version.TryParse(MacroExpansion.Expand("${runtime_version}"), out Version version);
+                return new RuntimeEntry(version ?? new Version(0, 0, 0, 0), folder);
+            }
+        }
 
         public Version Version { get; }
         public string InstallFolder { get; }
@@ -27,12 +41,15 @@ namespace SolbeTec.Runtime
             PublicationDate = _publicationDate;
         }
 
-        /// <summary>Makes the runtime the one in use: ${runtimeLocation} points at its folder.</summary>
+        /// <summary>Makes the runtime the one in use: ${runtimeLocation} and ${runtime_version} name it.</summary>
         public static void Activate(RuntimeEntry _entry)
         {
-            Active = _entry;
+            ms_active = _entry;
             if (_entry != null)
+            {
                 MacroExpansion.SetMacro("runtimeLocation", _entry.InstallFolder);
+                MacroExpansion.SetMacro("runtime_version", _entry.Version.ToString());
+            }
         }
 
         /// <summary>The platform modules installed with the runtime (its sub-folders, lower case).</summary>

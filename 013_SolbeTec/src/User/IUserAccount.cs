@@ -30,5 +30,8 @@ namespace SolbeTec.User
         IEnumerable<string> GetUsersRuntimeModules();
         /// <summary>Whether the licence lets the user make packages for the platform (or product key).</summary>
         bool CanCreatePackage(string _platform);
+
+        /// <summary>The platforms the account may run games on (none unless the account says).</summary>
+        System.Collections.Generic.IReadOnlyList<string> GetAllRunnablePlatforms() => System.Array.Empty<string>();
     }
 }

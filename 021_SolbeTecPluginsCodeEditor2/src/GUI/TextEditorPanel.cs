@@ -6,16 +6,10 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using SolbeTec.GUI.Gadgets.Documents;
-using SolbeTec.GUI.Explorer;
-using SolbeTec.GUI.Utils;
 using SolbeTec.Utils;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
-using SolbeTec.GUI.Debugger;
-using SolbeTec.IO;
-using SolbeTec.IO.Files;
-using SolbeTec.Packages;
 using SolbeTec.Plugins.CodeEditor2.Buffer;
 using SolbeTec.Plugins.CodeEditor2.Components;
 using SolbeTec.Plugins.CodeEditor2.Model;
@@ -25,7 +19,6 @@ using SolbeTec.GUI.Styles;
 using SolbeTec.Graphics;
 using SolbeTec.GUI.Gadgets;
 using Core.CoreOS.Input;
-using Core.CoreOS.Graphics;
 
 namespace SolbeTec.Plugins.CodeEditor2.GUI
 {
@@ -154,7 +147,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 }
                 catch (Exception e)
                 {
-                    Log.WriteLine(eLog.ERROR, $"TextEditorPanel Exception creating component type: {type.Name} : {e.Message}");
+                    Log.WriteLine(eLog.Error, $"TextEditorPanel Exception creating component type: {type.Name} : {e.Message}");
                     // A component that fails to construct aborts the whole panel, after its type
                     // name is logged.
                     throw;
@@ -286,6 +279,21 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
         {
             return gutterRails.FirstOrDefault(x => x.Id == id);
         }
+
+        /// <summary>The gutter's rails by the id their components give (TextEditorComponent.GutterRail).</summary>
+        public enum GutterRailId
+        {
+            /// <summary>Bookmarks and breakpoints, beside the gutter's divider.</summary>
+            GutterDivider = 10,
+            CodeActions = 20,
+            LineNumbers = 30,
+            Fold = 40,
+        }
+
+        public GutterRail GetGutterRail(GutterRailId id) => GetGutterRail((int)id);
+
+        /// <summary>The document's text, as the panel shows it.</summary>
+        public override string DisplayText => Document?.Lines.ToString();
         private void TextEditorPanel_FocusEvent(bool focus)
         {
             Focused = focus;
@@ -375,7 +383,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 
             // The context menu opens on mouse-up only when the release was being captured and the
             // release is not flagged as the right button.
-            if ((SysFlags & eSysFlags.CapturingMouseButtonRelease) == eSysFlags.CapturingMouseButtonRelease && (_buttons & eMouseButtons.RIGHT) == 0)
+            if ((SysFlags & eSysFlags.CapturingMouseButtonRelease) == eSysFlags.CapturingMouseButtonRelease && (_buttons & eMouseButtons.Right) == 0)
             {
                 ShowContextMenu(WindowManager.MouseX, WindowManager.MouseY);
                 return;
@@ -436,7 +444,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 var mouseOverSelectionArea = false;
 
                 // if the mouse has been pressed, then we're in selection process
-                if (((_buttons & eMouseButtons.LEFT) != 0))
+                if (((_buttons & eMouseButtons.Left) != 0))
                 {
                     mouseOverSelectionArea = true;
                 }
@@ -873,7 +881,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             Options = CodeEditorSettings.LoadFromPreferences();
             
             TextMateThemeManager.Initialize();
-            TextMateGrammarManager.SearchLanguages("CodeEditor2/Languages", System.IO.SearchOption.TopDirectoryOnly);
+            TextMateGrammarManager.SearchLanguages(System.IO.Path.Combine(EntryPoint.InstallDirectory, "CodeEditor2/Languages"), System.IO.SearchOption.TopDirectoryOnly);
 
             LanguageManager.Initialize();
 

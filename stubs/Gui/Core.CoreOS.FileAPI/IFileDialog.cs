@@ -15,12 +15,15 @@ namespace Core.CoreOS.FileAPI
         /// data), a cancel to _onerror.
         /// </summary>
         void ShowDialog(FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror);
+
+        void ShowDialog(FileOpCompleteCallback _oncomplete) => ShowDialog(_oncomplete, null);
     }
 
     public interface IOpenFileDialog : IFileDialog
     {
         /// <summary>Picks a folder instead of a file.</summary>
         bool SelectFolder { get; set; }
+        /// <summary>Whether several files may be chosen.</summary>
         bool MultiSelect { get; set; }
     }
 

@@ -12,7 +12,7 @@ namespace SolbeTec.GUI.Gadgets
         public string LocalisedLabel { get; set; }
         /// <summary>The button's picture (a path in the skin).</summary>
         public string Icon { get; set; }
-        public Graphics.IconTTF FontIcon { get; set; }
+        public global::Graphics.IconTTF FontIcon { get; set; }
 
         public WeakEvent<ButtonClick> OnButtonClick { get; } = new WeakEvent<ButtonClick>();
 
@@ -23,6 +23,17 @@ namespace SolbeTec.GUI.Gadgets
         public Button(string _name) : base(_name)
         {
         }
+
+        public Button(eButtonFlags _flags, string _name) : base(_name)
+        {
+            ButtonFlags = _flags;
+        }
+
+        public eButtonFlags ButtonFlags { get; set; }
+        /// <summary>Whether the entry can be chosen (a menu entry).</summary>
+        public bool Active { get => Enabled; set => Enabled = value; }
+        public Colour IconColour { get; set; }
+        public Colour LabelColour { get; set; }
 
         public override string DisplayText => LocalisedLabel != null ? Language.GetString(LocalisedLabel) : Label;
 

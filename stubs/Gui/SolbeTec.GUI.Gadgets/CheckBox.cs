@@ -1,5 +1,5 @@
 // Stands in for the GUI toolkit's check box (SolbeTec.GUI.Gadgets.CheckBox): Tick flips it as the
-// user's click does and raises OnUpdated with the new state.
+// user's click does and raises OnUpdated with the new state (and OnValueChanged with its text).
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
@@ -15,10 +15,10 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>Shown, not changeable by the user.</summary>
         public bool ReadOnly { get; set; }
         public eStackPanelResizeMode ResizeMode { get; set; }
-        public bool AcceptsFlow { get; set; } = true;
         public bool m_canSelectWithKeyboard = true;
 
         public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
+        public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
 
         public override string DisplayText => (Checked ? "[x] " : "[ ] ") + (LocalisedLabel != null ? Language.GetString(LocalisedLabel) : Label);
 
@@ -31,6 +31,7 @@ namespace SolbeTec.GUI.Gadgets
         {
             Checked = !Checked;
             OnUpdated.Throw(Checked);
+            OnValueChanged.Throw(Checked.ToString());
         }
     }
 }

@@ -6,9 +6,6 @@ namespace SolbeTec.GUI.Gadgets
 {
     public delegate void ValueChanged(string _value);
 
-    /// <summary>The item picked in a drop-down list.</summary>
-    public delegate void SelectionChange(GUIBase _selection);
-
     public class ComboBox : GUIBase
     {
         public List<string> Items { get; } = new List<string>();
@@ -16,13 +13,30 @@ namespace SolbeTec.GUI.Gadgets
         public string SelectedItem => SelectedIndex >= 0 && SelectedIndex < Items.Count ? Items[SelectedIndex] : null;
 
         public WeakEvent<ValueChanged> OnValueChanged { get; } = new WeakEvent<ValueChanged>();
-        /// <summary>Raised with the item picked in the drop-down list.</summary>
-        public WeakEvent<SelectionChange> OnSelectionChange { get; } = new WeakEvent<SelectionChange>();
 
-        public override string DisplayText => SelectedItem;
+        public override string DisplayText => SelectedItem ?? DisplayGadget?.DisplayText;
 
-        /// <summary>The drop-down list of the items (each a label showing the item's text).</summary>
-        public ListBox SelectionListBox { get; } = new ListBox();
+        /// <summary>The list the combo box drops down (its items are gadgets); Items are the string items.</summary>
+        public ListBox SelectionListBox { get; } = new ListBox("selection_list");
+        /// <summary>The gadget shown in the box: its text box, or the chosen item.</summary>
+        public GUIBase DisplayGadget { get; private set; }
+        public PopupWindow PopupWindow { get; } = new PopupWindow();
+        public bool AutoHeight { get; set; }
+        public string DropDownSelectorStyle { get; set; }
+        public Image DropDownSelectorIcon { get; } = new Image();
+        public bool Deactivated { get; set; }
+
+        public WeakEvent<ComboBoxSelectionChange> OnSelectionChange { get; } = new WeakEvent<ComboBoxSelectionChange>();
+
+        public ComboBox()
+        {
+        }
+
+        public ComboBox(string _name) : base(_name)
+        {
+        }
+
+        public int GetSelectedItemIndex() => SelectionListBox.SelectedItems.Count == 0 ? -1 : SelectionListBox.Items.IndexOf(SelectionListBox.SelectedItems[0]);
 
         public void AddItem(string _item)
         {
@@ -36,10 +50,10 @@ namespace SolbeTec.GUI.Gadgets
             SelectionListBox.AddListItem(_item);
         }
 
-        public void RemoveAllItems(bool _a = true)
+        public void RemoveAllItems(bool _destroy = true)
         {
             Items.Clear();
-            SelectionListBox.RemoveAllListItems();
+            SelectionListBox.RemoveAllListItems(_destroy);
             SelectedIndex = -1;
         }
 
@@ -48,6 +62,26 @@ namespace SolbeTec.GUI.Gadgets
         {
             SelectedIndex = Items.IndexOf(_value);
         }
+
+        public void SetDisplayGadget(GUIBase _gadget)
+        {
+            if (DisplayGadget != null)
+                RemoveGadget(DisplayGadget);
+            DisplayGadget = _gadget;
+            AddGadget(_gadget);
+        }
+
+        /// <summary>Picks an item gadget as the user does: it becomes the display gadget's choice and OnSelectionChange is raised.</summary>
+        public void SelectGadget(GUIBase _item)
+        {
+            SelectionListBox.SelectSingleGadget(_item);
+            OnSelectionChange.Throw(_item);
+        }
+
+        /// <summary>Whether the list of items is dropped down.</summary>
+        public virtual bool ListVisible { get; protected set; }
+
+        protected virtual void ToggleListBoxVisibility() => ListVisible = !ListVisible;
 
         public void Select(string _item)
         {

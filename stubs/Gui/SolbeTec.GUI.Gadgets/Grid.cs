@@ -1,128 +1,160 @@
-// Stands in for the GUI toolkit's grid (SolbeTec.GUI.Gadgets.Grid): rows and columns of cells, each cell a
-// panel that holds the gadgets put in it ([column, row]); the row and column layouts are kept, nothing is
-// laid out.
+// Stands in for the GUI toolkit's grid (SolbeTec.GUI.Gadgets.Grid): a container whose children sit in cells (column,
+// row); the row and column sizes are kept (nothing is laid out headless).
+using System.Xml;
+using SolbeTec.Core.Utils;
+
 namespace SolbeTec.GUI.Gadgets
 {
-    public enum eGridLayoutMode
-    {
-        Star,
-        Pixels,
-        Auto,
-        EM,
-        REMOVED,
-    }
-
-    public enum eGridResizeMode
-    {
-        SEPARATORS,
-        Dynamic,
-    }
-
-    /// <summary>A row's height or a column's width.</summary>
-    public class GridLayout
-    {
-        public float Size { get; }
-        public eGridLayoutMode Mode { get; }
-        public bool Scaled { get; }
-
-        /// <summary>Layouts from their text ("auto", "*", "2*", "100", "100px").</summary>
-        public static GridLayout[] StringsToArray(string[] _layouts) => _layouts.Select(Parse).ToArray();
-
-        private static GridLayout Parse(string _text)
-        {
-            string text = _text.Trim().ToLowerInvariant();
-            if (text == "auto")
-                return new GridLayout(0, eGridLayoutMode.Auto);
-            if (text.EndsWith("*"))
-                return new GridLayout(text.Length == 1 ? 1 : float.Parse(text.TrimEnd('*'), System.Globalization.CultureInfo.InvariantCulture), eGridLayoutMode.Star);
-            return new GridLayout(float.Parse(text.Replace("px", ""), System.Globalization.CultureInfo.InvariantCulture), eGridLayoutMode.Pixels);
-        }
-
-        public GridLayout(float _size = 1.0f, eGridLayoutMode _mode = eGridLayoutMode.Star, bool _scaled = false)
-        {
-            Size = _size;
-            Mode = _mode;
-            Scaled = _scaled;
-        }
-    }
+    /// <summary>A cell of a grid (column x, row y).</summary>
+    public sealed record GridCell(int x, int y);
 
     public class Grid : GUIBase
     {
-        private readonly List<List<ScrollPanel>> m_rows = new List<List<ScrollPanel>>();
-        private List<GridLayout> m_rowLayout = new List<GridLayout>();
-        private List<GridLayout> m_columnLayout = new List<GridLayout>();
+        /// <summary>A gadget spanning cells.</summary>
+        public sealed class CellSpanInfo
+        {
+            public (int x, int y) cellLocation;
+            public (int x, int y) spanSize = (1, 1);
+            public GUIBase gadget;
+            public int columns;
+            public int rows;
+        }
 
-        public eGridResizeMode GridResizeMode { get; set; }
-        public GUIMeasurement RowSpacing { get; set; }
+        private readonly Dictionary<GUIBase, (int x, int y)> m_cells = new Dictionary<GUIBase, (int x, int y)>();
 
-        public int NumRows => m_rows.Count;
-        public int NumColumns => m_columnLayout.Count;
+        public List<CellSpanInfo> CellSpanGadgets { get; } = new List<CellSpanInfo>();
 
         public Grid() : this(1, 1)
         {
         }
 
-        public Grid(int _columns, int _rows, string _styleName = null)
+        public Grid(int _columns, int _rows, string _name = null) : base(_name)
         {
-            StyleName = _styleName;
-            for (int c = 0; c < _columns; c++)
-                m_columnLayout.Add(new GridLayout());
-            for (int r = 0; r < _rows; r++)
-                InsertRow(r, new GridLayout());
+            GridColumnLayout = Enumerable.Repeat(new GridLayout(1, eGridLayoutMode.Star), _columns).ToArray();
+            GridRowLayout = Enumerable.Repeat(new GridLayout(1, eGridLayoutMode.Star), _rows).ToArray();
         }
 
-        /// <summary>The panel of the cell.</summary>
-        public ScrollPanel this[int _column, int _row] => m_rows[_row][_column];
+        /// <summary>The sizes of the columns and rows (one entry each).</summary>
+        public GridLayout[] GridColumnLayout { get; set; }
+        public GridLayout[] GridRowLayout { get; set; }
 
-        public GridLayout[] GridRowLayout
+        public int NumColumns => GridColumnLayout.Length;
+        public int NumRows => GridRowLayout.Length;
+
+        /// <summary>The gadget in the cell (row, column): an empty cell gadget is made for a cell that has none.</summary>
+        public GUIBase this[int _row, int _column]
         {
-            get => m_rowLayout.ToArray();
-            set => m_rowLayout = value.ToList();
+            get => m_cells.FirstOrDefault(c => c.Value == (_column, _row)).Key ?? AddCell(_row, _column);
+            set
+            {
+                foreach (var old in m_cells.Where(c => c.Value == (_column, _row)).Select(c => c.Key).ToList())
+                    RemoveGadget(old);
+                if (value != null)
+                    AddChildGadget(value, _row, _column);
+            }
         }
 
-        public GridLayout[] GridColumnLayout
+        private GUIBase AddCell(int _row, int _column)
         {
-            get => m_columnLayout.ToArray();
-            set => m_columnLayout = value.ToList();
+            var cell = new GUIBase($"cell_{_row}_{_column}");
+            AddChildGadget(cell, _row, _column);
+            return cell;
+        }
+
+        /// <summary>Adds the gadget in the cell (row, column), spanning the rows and columns.</summary>
+        public void AddGadget(GUIBase _gadget, int _row, int _column, int _rows, int _columns) => AddChildGadget(_gadget, _row, _column, _rows, _columns);
+
+        public void AddChildGadget(GUIBase _gadget, int _row, int _column, int _rows, int _columns)
+        {
+            AddChildGadget(_gadget, _row, _column);
+            if (_columns > 1 || _rows > 1)
+                CellSpanGadgets.Add(new CellSpanInfo { cellLocation = (_column, _row), gadget = _gadget, columns = _columns, rows = _rows, spanSize = (_columns, _rows) });
+        }
+
+        /// <summary>Adds the gadget in the cell (row, column).</summary>
+        public void AddChildGadget(GUIBase _gadget, int _row, int _column)
+        {
+            AddGadget(_gadget);
+            m_cells[_gadget] = (_column, _row);
+        }
+
+        public override void RemoveGadget(GUIBase _gadget)
+        {
+            base.RemoveGadget(_gadget);
+            if (_gadget != null)
+                m_cells.Remove(_gadget);
+        }
+
+        /// <summary>The cell of the gadget (or of the gadget holding it, when recursive); null when it is in none.</summary>
+        public GridCell GadgetGridLocation(GUIBase _gadget, bool _recursive = false)
+        {
+            for (var g = _gadget; g != null; g = _recursive ? g.Parent : null)
+                if (m_cells.TryGetValue(g, out var cell))
+                    return new GridCell(cell.x, cell.y);
+            return null;
+        }
+
+        public void InsertColumn(int _index, GridLayout _layout)
+        {
+            var columns = GridColumnLayout.ToList();
+            columns.Insert(Math.Clamp(_index, 0, columns.Count), _layout);
+            GridColumnLayout = columns.ToArray();
+            foreach (var gadget in m_cells.Keys.ToList())
+                if (m_cells[gadget].x >= _index)
+                    m_cells[gadget] = (m_cells[gadget].x + 1, m_cells[gadget].y);
         }
 
         public void InsertRow(int _index, GridLayout _layout)
         {
-            var row = new List<ScrollPanel>();
-            for (int c = 0; c < Math.Max(1, NumColumns); c++)
-            {
-                var cell = new ScrollPanel();
-                row.Add(cell);
-                AddGadget(cell);
-            }
-            m_rows.Insert(_index, row);
-            m_rowLayout.Insert(_index, _layout);
+            var rows = GridRowLayout.ToList();
+            rows.Insert(Math.Clamp(_index, 0, rows.Count), _layout);
+            GridRowLayout = rows.ToArray();
+            foreach (var gadget in m_cells.Keys.ToList())
+                if (m_cells[gadget].y >= _index)
+                    m_cells[gadget] = (m_cells[gadget].x, m_cells[gadget].y + 1);
         }
 
-        /// <summary>Puts the gadget in the cell (row, column), adding rows and columns up to it.</summary>
-        public void AddChildGadget(GUIBase _gadget, int _row, int _column, int _rowSpan = 1, int _columnSpan = 1)
+        public void RemoveColumn(int _index)
         {
-            while (NumColumns <= _column)
-            {
-                m_columnLayout.Add(new GridLayout());
-                foreach (var row in m_rows)
-                {
-                    var cell = new ScrollPanel();
-                    row.Add(cell);
-                    AddGadget(cell);
-                }
-            }
-            while (NumRows <= _row)
-                InsertRow(NumRows, new GridLayout());
-            this[_column, _row].AddGadget(_gadget);
+            if (_index < 0 || _index >= NumColumns)
+                return;
+            GridColumnLayout = GridColumnLayout.Where((_, i) => i != _index).ToArray();
+            foreach (var gadget in m_cells.Where(c => c.Value.x == _index).Select(c => c.Key).ToList())
+                gadget.Destroy();
+            foreach (var gadget in m_cells.Keys.ToList())
+                if (m_cells[gadget].x > _index)
+                    m_cells[gadget] = (m_cells[gadget].x - 1, m_cells[gadget].y);
         }
 
         public void RemoveRow(int _index)
         {
-            foreach (var cell in m_rows[_index])
-                cell.Destroy();
-            m_rows.RemoveAt(_index);
-            m_rowLayout.RemoveAt(_index);
+            if (_index < 0 || _index >= NumRows)
+                return;
+            GridRowLayout = GridRowLayout.Where((_, i) => i != _index).ToArray();
+            foreach (var gadget in m_cells.Where(c => c.Value.y == _index).Select(c => c.Key).ToList())
+                gadget.Destroy();
+            foreach (var gadget in m_cells.Keys.ToList())
+                if (m_cells[gadget].y > _index)
+                    m_cells[gadget] = (m_cells[gadget].x, m_cells[gadget].y - 1);
+        }
+
+        /// <summary>A splitter between cells (the user drags it to resize them).</summary>
+        public GridSplitter AddSplitter(eGUIDirection _direction, int _x, int _y, int _columns, int _rows)
+        {
+            var splitter = new GridSplitter();
+            AddChildGadget(splitter, _y, _x);
+            return splitter;
+        }
+
+        public void Load(XmlElement _node)
+        {
+        }
+
+        public XmlElement Save(XmlElement _parentNode, XmlDocument _document)
+        {
+            var node = _document.CreateElement("grid");
+            _parentNode?.AppendChild(node);
+            return node;
         }
     }
 }

@@ -1,36 +1,45 @@
-// Stands in for the GUI toolkit's list box (SolbeTec.GUI.Gadgets.ListBox): its items (gadgets) and the selected one;
+// Stands in for the GUI toolkit's list box (SolbeTec.GUI.Gadgets.ListBox): its items (gadgets) and the selected ones;
 // Select picks an item as the user's click does and raises OnGadgetSelected with it and its index.
-using System.Collections.ObjectModel;
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
     public delegate void GadgetSelected(GUIBase _gadget, int _index);
 
-    public class ListBox : GUIBase
+    public class ListBox : ScrollPanel
     {
-        private readonly List<GUIBase> m_items = new List<GUIBase>();
+        private readonly ItemCollection m_items = new ItemCollection();
 
-        public ItemCollection Items => new ItemCollection(m_items);
-
-        /// <summary>The items, read only.</summary>
-        public class ItemCollection : ReadOnlyCollection<GUIBase>
+        public ListBox()
         {
-            public ItemCollection(IList<GUIBase> _items) : base(_items)
-            {
-            }
-
-            public int FindIndex(Predicate<GUIBase> _match) => Items.ToList().FindIndex(_match);
         }
+
+        public ListBox(string _name) : base(_name)
+        {
+        }
+
+        /// <summary>The items, in order.</summary>
+        public ItemCollection Items => m_items;
+
+        public class ItemCollection : List<GUIBase>
+        {
+        }
+
+        public List<GUIBase> SelectedItems { get; } = new List<GUIBase>();
+        public string SearchString { get; set; }
+        public Colour HighlightColour { get; set; }
+
         public int ItemCount => m_items.Count;
-        public int SelectedIndex { get; private set; } = -1;
-        public GUIBase SelectedItem => SelectedIndex >= 0 && SelectedIndex < m_items.Count ? m_items[SelectedIndex] : null;
+        public int SelectedIndex => SelectedItems.Count == 0 ? -1 : m_items.IndexOf(SelectedItems[0]);
+        public GUIBase SelectedItem => SelectedItems.Count == 0 ? null : SelectedItems[0];
 
         public WeakEvent<GadgetSelected> OnGadgetSelected { get; } = new WeakEvent<GadgetSelected>();
         public WeakEvent<GadgetSelected> OnGadgetDoubleClicked { get; } = new WeakEvent<GadgetSelected>();
 
-        /// <summary>The selected items (one at most: the stand-in selects one at a time).</summary>
-        public List<GUIBase> GadgetSelections => SelectedItem == null ? new List<GUIBase>() : new List<GUIBase> { SelectedItem };
+        /// <summary>The selected items.</summary>
+        public List<GUIBase> GadgetSelections => SelectedItems.ToList();
+
+        public override string DisplayText => SelectedItem?.DisplayText;
 
         public int GetListItemIndex(GUIBase _item) => m_items.IndexOf(_item);
 
@@ -40,14 +49,15 @@ namespace SolbeTec.GUI.Gadgets
 
         public void SelectLastItem(bool _notify) => SelectLastItem();
 
+        public void AddListItem(GUIBase _item) => AddListItem(_item, -1);
+
         public void AddListItem(GUIBase _item, int _index)
         {
-            AddListItem(_item);
-            if (_index >= 0 && _index < m_items.Count - 1)
-            {
-                m_items.Remove(_item);
+            if (_index < 0 || _index > m_items.Count)
+                m_items.Add(_item);
+            else
                 m_items.Insert(_index, _item);
-            }
+            AddGadget(_item);
         }
 
         /// <summary>Selects the item showing the text.</summary>
@@ -55,47 +65,53 @@ namespace SolbeTec.GUI.Gadgets
 
         public void RemoveListItem(GUIBase _item)
         {
-            int index = m_items.IndexOf(_item);
-            if (index < 0)
+            if (!m_items.Remove(_item))
                 return;
-            m_items.RemoveAt(index);
             RemoveGadget(_item);
-            if (SelectedIndex == index)
-                SelectedIndex = -1;
-            else if (SelectedIndex > index)
-                SelectedIndex--;
+            SelectedItems.Remove(_item);
         }
 
         /// <summary>Puts the items in the given order.</summary>
         public void ReorderItems(List<GUIBase> _items)
         {
-            GUIBase selected = SelectedItem;
             m_items.Clear();
             m_items.AddRange(_items);
-            SelectedIndex = selected == null ? -1 : m_items.IndexOf(selected);
         }
 
-        public override string DisplayText => SelectedItem?.DisplayText;
-
-        public void AddListItem(GUIBase _item)
+        public void RemoveAllListItems(bool _destroy = true)
         {
-            m_items.Add(_item);
-            AddGadget(_item);
-        }
-
-        public void RemoveAllListItems(bool _a = true)
-        {
-            foreach (var item in m_items)
-                RemoveGadget(item);
+            foreach (var item in m_items.ToList())
+            {
+                if (_destroy)
+                    item.Destroy();
+                else
+                    RemoveGadget(item);
+            }
             m_items.Clear();
-            SelectedIndex = -1;
+            SelectedItems.Clear();
         }
 
         /// <summary>Selects the item (none for -1) and raises OnGadgetSelected.</summary>
         public void SelectListItem(int _index, bool _a = true)
         {
-            SelectedIndex = _index >= 0 && _index < m_items.Count ? _index : -1;
+            SelectedItems.Clear();
+            if (_index >= 0 && _index < m_items.Count)
+                SelectedItems.Add(m_items[_index]);
             OnGadgetSelected.Throw(SelectedItem, SelectedIndex);
+        }
+
+        /// <summary>Selects the items whose text is one of the strings.</summary>
+        public void SelectListItems(List<string> _texts)
+        {
+            SelectedItems.Clear();
+            SelectedItems.AddRange(m_items.Where(i => _texts.Contains(i.DisplayText)));
+        }
+
+        public void SelectSingleGadget(GUIBase _item)
+        {
+            SelectedItems.Clear();
+            if (_item != null)
+                SelectedItems.Add(_item);
         }
 
         /// <summary>The items' texts, in order.</summary>

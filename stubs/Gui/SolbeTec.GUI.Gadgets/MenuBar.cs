@@ -16,6 +16,8 @@ namespace SolbeTec.GUI.Gadgets
             return entry;
         }
 
+        public void AddEntry(MenuBarEntry _entry, int _index) => AddChildGadget(_entry, _index);
+
         /// <summary>Puts _new where _old was (at the end when _old is not in the bar).</summary>
         public void ReplaceEntry(MenuBarEntry _old, MenuBarEntry _new)
         {

@@ -4,6 +4,15 @@ namespace SolbeTec.GUI.Gadgets
     public class MenuBarEntry : GUIBase
     {
         public string LocalisedLabel { get; set; }
+        public Func<ContextMenu> LazyMenu { get; set; }
+
+        public MenuBarEntry()
+        {
+        }
+
+        public MenuBarEntry(string _name) : base(_name)
+        {
+        }
 
         public override string DisplayText => LocalisedLabel;
     }

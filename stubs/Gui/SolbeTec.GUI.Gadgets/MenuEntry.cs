@@ -1,21 +1,24 @@
-// Stands in for the GUI toolkit's menu entry (SolbeTec.GUI.Gadgets.MenuEntry): an item of a menu; a click runs its
+// Stands in for the GUI toolkit's menu entry (SolbeTec.GUI.Gadgets.MenuEntry): a button of a menu; a click runs its
 // command (ClickCommand, handed to the menu's owner when ThrowCommandToOwner) or raises OnClick.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
-    public class MenuEntry : GUIBase
+    public class MenuEntry : Button
     {
-        public string LocalisedLabel { get; set; }
+        public MenuEntry()
+        {
+        }
+
+        public MenuEntry(string _name) : base(_name)
+        {
+        }
+
         public string ClickCommand { get; set; }
         public bool ThrowCommandToOwner { get; set; }
         public bool Checked { get; set; }
-        /// <summary>Whether the entry can be picked.</summary>
-        public bool Active { get; set; } = true;
 
         public WeakEvent<EmptyCallback> OnClick { get; } = new WeakEvent<EmptyCallback>();
-
-        public override string DisplayText => LocalisedLabel != null ? Language.GetString(LocalisedLabel) : null;
 
         public override void MouseDown(eMouseButtons _buttons = eMouseButtons.Left)
         {

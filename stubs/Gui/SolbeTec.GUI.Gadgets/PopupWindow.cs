@@ -1,20 +1,40 @@
-// Stands in for the GUI toolkit's popup window (SolbeTec.GUI.Gadgets.PopupWindow): a window laid out as a grid that
-// opens over the IDE (ActivatePopup) and closes again; the window manager lists it while it is open.
+// Stands in for the GUI toolkit's popup window (SolbeTec.GUI.Gadgets.PopupWindow): a window (laid out as a grid, or
+// from a layout) that opens over the IDE (ActivatePopup, ActivateAt) and closes again; the window manager lists it
+// while it is open; nothing is drawn.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
     public class PopupWindow : Window
     {
-        public Grid Grid { get; } = new Grid();
+        private Grid m_grid;
 
+        public bool ClampToView { get; set; } = true;
+        public bool CloseOnFocusLost { get; set; } = true;
+        public bool DisableCloseAnimation { get; set; }
+        public bool AddToWorkspace { get; set; }
+        public bool AllowRender { get; set; } = true;
+        public GUIContentFlags ContentFlags { get; set; }
+        public GUIBase FocusParent { get; set; }
+        public eResizeFlags Resizing { get; set; }
         public bool Active { get; private set; }
+        public point Position { get; private set; }
 
-        public WeakEvent<Action<bool>> OnActiveStateChange { get; } = new WeakEvent<Action<bool>>();
+        public WeakEvent<ActiveStateChangeEvent> OnActiveStateChange { get; } = new WeakEvent<ActiveStateChangeEvent>();
+        public WeakEvent<Action<GUIMeasurement[], GUIMeasurement, GUIMeasurement>> OnResize { get; } = new WeakEvent<Action<GUIMeasurement[], GUIMeasurement, GUIMeasurement>>();
 
-        public PopupWindow()
+        /// <summary>The grid the popup is laid out in (made on first use).</summary>
+        public Grid Grid
         {
-            AddGadget(Grid);
+            get
+            {
+                if (m_grid == null)
+                {
+                    m_grid = new Grid();
+                    AddGadget(m_grid);
+                }
+                return m_grid;
+            }
         }
 
         public GridLayout[] GridColumnLayout
@@ -25,8 +45,6 @@ namespace SolbeTec.GUI.Gadgets
 
         public void AddChildGadget(GUIBase _gadget, int _row, int _column, int _rowSpan, int _columnSpan) => Grid.AddChildGadget(_gadget, _row, _column, _rowSpan, _columnSpan);
 
-        public void ActivatePopup(bool _focus) => ActivatePopup();
-
         /// <summary>Lays the popup out again (headless: nothing to lay out).</summary>
         public void UpdateLayout()
         {
@@ -36,6 +54,8 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
+        public void ActivatePopup(bool _focus) => ActivatePopup();
+
         public void ActivatePopup()
         {
             if (Active)
@@ -44,6 +64,15 @@ namespace SolbeTec.GUI.Gadgets
             WindowManager.Instance.AddWindow(this);
             OnActiveStateChange.Throw(true);
         }
+
+        /// <summary>Shows the popup at the point (the window manager lists it).</summary>
+        public void ActivateAt(point _position, object _size = null, bool animate = false, bool focus = false, int _desktop = 0, bool _c = false)
+        {
+            Position = _position;
+            ActivatePopup();
+        }
+
+        public void SetPosition(point _position, bool animate = false, bool _b = false) => Position = _position;
 
         public void DeactivatePopup()
         {

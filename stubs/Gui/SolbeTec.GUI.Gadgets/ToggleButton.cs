@@ -1,5 +1,5 @@
-// Stands in for the GUI toolkit's toggle button (SolbeTec.GUI.Gadgets.ToggleButton): a button that stays pressed;
-// a click flips it and raises OnButtonStateChange with the new state.
+// Stands in for the GUI toolkit's toggle button (SolbeTec.GUI.Gadgets.ToggleButton): pressed or not; a click toggles it
+// and raises OnButtonStateChange with the new state.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
@@ -7,9 +7,22 @@ namespace SolbeTec.GUI.Gadgets
     public class ToggleButton : Button
     {
         public bool Pressed { get; set; }
+        public bool Deactivated { get; set; }
 
         /// <summary>The state the next ButtonClicked gives the button.</summary>
         public bool NewPressed { get; set; }
+
+        public WeakEvent<Action<bool>> OnButtonStateChange { get; } = new WeakEvent<Action<bool>>();
+
+        public ToggleButton()
+        {
+        }
+
+        public ToggleButton(string _name) : base(_name)
+        {
+        }
+
+        public override string DisplayText => (Pressed ? "[on] " : "[off] ") + base.DisplayText;
 
         /// <summary>Takes the state NewPressed holds and raises OnButtonStateChange (_notify: also OnButtonClick).</summary>
         public void ButtonClicked(bool _notify)
@@ -20,13 +33,15 @@ namespace SolbeTec.GUI.Gadgets
             OnButtonStateChange.Throw(Pressed);
         }
 
-        public WeakEvent<Action<bool>> OnButtonStateChange { get; } = new WeakEvent<Action<bool>>();
+        public void ClickButton() => Click();
 
         public override void Click()
         {
-            base.Click();
+            if (Deactivated)
+                return;
             Pressed = !Pressed;
             OnButtonStateChange.Throw(Pressed);
+            base.Click();
         }
     }
 }

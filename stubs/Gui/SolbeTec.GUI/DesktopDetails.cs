@@ -1,5 +1,5 @@
 // Stands in for the GUI toolkit's desktop details (SolbeTec.GUI.DesktopDetails): what a desktop holds: its top
-// stack panel (the toolbar's gadgets, e.g. the target select button) and its chrome (menu bar and toolbar).
+// stack panel (the toolbar's gadgets, e.g. the target select button) and its chrome (menu bar, toolbar, tabs).
 using SolbeTec.GUI.Gadgets;
 
 namespace SolbeTec.GUI
@@ -8,6 +8,7 @@ namespace SolbeTec.GUI
     {
         public StackPanel MasterToolbar { get; } = new StackPanel();
         public MenuBar MasterMenuBar { get; } = new MenuBar();
+        public TabControl tabControl { get; set; }
     }
 
     public class DesktopDetails

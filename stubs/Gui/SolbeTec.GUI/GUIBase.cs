@@ -4,6 +4,9 @@
 // auto-properties; the user-action methods (Click, Type, Tick, Select... on the gadget types) change
 // the state and raise the same events a user's input raises.
 using SolbeTec.Core.Utils;
+using Core.CoreOS.Input;
+using SolbeTec.Graphics;
+using SolbeTec.GUI.Styles;
 
 namespace SolbeTec.GUI
 {
@@ -11,15 +14,12 @@ namespace SolbeTec.GUI
 
     public delegate void MouseEvent(float _x, float _y, eMouseButtons _buttons);
 
-    /// <summary>A gadget's drawing step (headless: raised by nothing, listeners are kept).</summary>
-    public delegate void RenderCallback(TimeSpan _deltaTime, rect _contentArea);
-
     public class GUIBase : IGadget
     {
         /// <summary>The gadget's name in its layout (what FindGadget and the host's user actions look it up by).</summary>
         public LayoutID LayoutID { get; set; } = new LayoutID(string.Empty);
 
-        public GUIBase parent { get; private set; }
+        public GUIBase Parent { get; private set; }
 
         /// <summary>The children, in order.</summary>
         public List<GUIBase> Gadgets { get; } = new List<GUIBase>();
@@ -30,34 +30,6 @@ namespace SolbeTec.GUI
         public GUIStyle Style { get; set; }
         public string ToolTip { get; set; }
         public object UserData { get; set; }
-        public object Tag { get; set; }
-
-        /// <summary>Greyed out: shown, but takes no input (as RequestDisabled).</summary>
-        public virtual bool Deactivated { get; set; }
-        public bool RequestDisabled { get; set; }
-
-        /// <summary>Where the gadget would sit and how big it would be; kept, nothing is laid out.</summary>
-        public GUIMeasurement Width { get; set; }
-        public GUIMeasurement Height { get; set; }
-        public GUIMeasurement MinWidth { get; set; }
-        public GUIMeasurement Left { get; set; }
-        public GUIMeasurement Top { get; set; }
-        public GUIMeasurement Right { get; set; }
-        public GUIMeasurement Bottom { get; set; }
-        public eGUIFlags GUIFlags { get; set; }
-        public Colour ContentColour { get; set; }
-
-        /// <summary>Whether the user can act on the gadget: it and the gadgets above it are enabled and not greyed out.</summary>
-        public bool TakesInput
-        {
-            get
-            {
-                for (var g = this; g != null; g = g.parent)
-                    if (!g.Enabled || g.Deactivated || g.RequestDisabled)
-                        return false;
-                return true;
-            }
-        }
 
         /// <summary>True from Close until the gadget is destroyed.</summary>
         public bool Closing { get; protected set; }
@@ -67,28 +39,25 @@ namespace SolbeTec.GUI
         public WeakEvent<MouseEvent> OnMouseDown { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseUp { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseLeftDoubleClick { get; } = new WeakEvent<MouseEvent>();
-        public WeakEvent<RenderCallback> OnRender { get; } = new WeakEvent<RenderCallback>();
-        public WeakEvent<RenderCallback> OnPostRender { get; } = new WeakEvent<RenderCallback>();
-        /// <summary>Raised by LayoutCreated, once the gadgets of the gadget's layout are made.</summary>
-        public WeakEvent<EmptyCallback> OnLayoutCreated { get; } = new WeakEvent<EmptyCallback>();
 
-        /// <summary>Where the gadget's content is on the screen, where its parent is, its clip area (headless: nothing is laid out).</summary>
-        public rect AbsoluteContentRect => new rect(0, 0, 0, 0);
-        public rect RelativeContentRect => new rect(0, 0, 0, 0);
-        public rect RelativeClipRect => new rect(0, 0, 0, 0);
-        /// <summary>Set to have the gadget drawn again (headless: kept, nothing is drawn).</summary>
-        public bool RequireRender { get; set; }
-        /// <summary>The area the gadget's content scrolls in (headless: none).</summary>
-        public rect TotalScrollAreaRect => new rect(0, 0, 0, 0);
+        /// <summary>Greyed out: shown, but takes no input (as RequestDisabled).</summary>
+        public virtual bool Deactivated { get; set; }
+
+        /// <summary>Whether the user can act on the gadget: it and the gadgets above it are enabled and not greyed out.</summary>
+        public bool TakesInput
+        {
+            get
+            {
+                for (var g = this; g != null; g = g.Parent)
+                    if (!g.Enabled || g.Deactivated || g.RequestDisabled)
+                        return false;
+                return true;
+            }
+        }
+
         public point ParentAbsolutePosition => new point(0, 0);
-
-        public string ToolTipLocalisationCaption { get; set; }
         public string[] ToolTipLocalisationArguments { get; set; }
         public string ToolTipCaption { get; set; }
-        public GUIMeasurement MarginLeft { get; set; }
-        public GUIMeasurement MarginRight { get; set; }
-        public GUIMeasurement MarginTop { get; set; }
-        public GUIMeasurement MarginBottom { get; set; }
 
         /// <summary>Draws the gadget (headless: nothing is drawn).</summary>
         public virtual void Render(TimeSpan _deltaTime)
@@ -100,27 +69,16 @@ namespace SolbeTec.GUI
         {
         }
 
-        /// <summary>Whether the gadget takes the mouse (headless: kept).</summary>
-        public bool HandleMouseEvents { get; set; } = true;
+        /// <summary>Adds the gadgets of a layout in the XML form (LayoutManager.RetrieveLayout; none when null) to this gadget.</summary>
+        public void AddLayout(System.Xml.XmlElement _layout, LayoutInstanceID _instance = null) => SolbeTec.GUI.Layout.LayoutManager.AddLayout(this, _layout);
 
-        /// <summary>Draws the gadget's children (headless: nothing is drawn).</summary>
-        public virtual void RenderContent(TimeSpan _deltaTime, rect _contentArea)
+        /// <summary>The window the gadget is in (null when it is in none).</summary>
+        public Window GetParentWindow()
         {
-        }
-
-        /// <summary>Makes the gadgets of the layout in this gadget (or in _parent).</summary>
-        public void AddLayout(LayoutID _layout, GUIBase _parent = null)
-        {
-            if (_layout == null)
-                return;
-            foreach (var gadget in SolbeTec.GUI.Layout.LayoutManager.CreateLayout(_layout.Name))
-                (_parent ?? this).AddGadget(gadget);
-        }
-
-        /// <summary>Tells the listeners of OnLayoutCreated that the layout's gadgets are made.</summary>
-        public void LayoutCreated()
-        {
-            OnLayoutCreated.Throw();
+            for (var g = Parent; g != null; g = g.Parent)
+                if (g is Window window)
+                    return window;
+            return null;
         }
 
         public GUIBase()
@@ -132,6 +90,146 @@ namespace SolbeTec.GUI
             LayoutID = new LayoutID(_name);
         }
 
+        // Layout as the gadget's layout file or code sets it: kept; headless nothing is laid out, and a gadget's areas are
+        // its content area from the origin.
+        public GUIMeasurement Left { get; set; }
+        public GUIMeasurement Top { get; set; }
+        public GUIMeasurement Right { get; set; }
+        public GUIMeasurement Bottom { get; set; }
+        public GUIMeasurement Width { get; set; }
+        public GUIMeasurement Height { get; set; }
+        public GUIMeasurement MinWidth { get; set; }
+        public GUIMeasurement MarginLeft { get; set; }
+        public GUIMeasurement MarginTop { get; set; }
+        public GUIMeasurement MarginRight { get; set; }
+        public GUIMeasurement MarginBottom { get; set; }
+        public GUIMeasurement[] Margin { get; set; }
+        public GUIMeasurement[] Clip { get; set; }
+        public Colour ContentColour { get; set; }
+        public Colour MarginColour { get; set; }
+        public eGUIFlags GUIFlags { get; set; }
+        public eSysFlags SysFlags { get; set; }
+        public bool AcceptsFlow { get; set; }
+        public bool OverridesFlowKey { get; set; }
+        public bool HandleMouseEvents { get; set; } = true;
+        public bool RequireRender { get; set; }
+        public bool ChildLayoutDirty { get; private set; }
+        public string ToolTipLocalisationCaption { get; set; }
+        public int ToolTipShowDelay { get; set; }
+        public object Tag { get; set; }
+
+        /// <summary>Set to hide and disable the gadget (as a layout's "disabled"); Disabled reads it.</summary>
+        public bool RequestDisabled { get; set; }
+        public bool Disabled => RequestDisabled || !Enabled;
+        public bool Closed => Destroyed;
+        public bool HasFocus => WindowManager.Instance.ActiveGadget == this;
+
+        public rect AbsoluteContentRect => new rect(0, 0, HorizontalPageSize, VerticalPageSize);
+        public rect AbsoluteClipRect => AbsoluteContentRect;
+        public rect RelativeContentRect => AbsoluteContentRect;
+        public rect RelativeClipRect => AbsoluteContentRect;
+        public rect ClientRenderRect => AbsoluteContentRect;
+        public GadgetLayout Layout => m_layout ??= new GadgetLayout(this);
+        protected GadgetLayout m_layout;
+
+        /// <summary>What owns the gadget (a module, a workspace).</summary>
+        public object Owner { get; set; }
+
+        /// <summary>The smallest power of two at least the value (texture sizes).</summary>
+        protected static int GetNextPow2(int _value)
+        {
+            int p = 1;
+            while (p < _value)
+                p <<= 1;
+            return p;
+        }
+
+        public virtual void Close(eWindowCloseReason _reason) => Close();
+
+        /// <summary>GUI units per display pixel: one headless.</summary>
+        public float DPIPixelToScreenConversion => 1f;
+        public float ScreenToDPIPixelConversion => 1f;
+        public Dpi DesktopDPI => Dpi.Default;
+
+        /// <summary>The parent, as the toolkit's code also spells it.</summary>
+        public GUIBase parent => Parent;
+        public List<GUIBase> ChildGadgets => Gadgets;
+
+        public WeakEvent<FocusEvent> OnFocus { get; } = new WeakEvent<FocusEvent>();
+        public WeakEvent<KeyPressedEvent> OnKeyPressed { get; } = new WeakEvent<KeyPressedEvent>();
+        public WeakEvent<KeyDownEvent> OnKeyDown { get; } = new WeakEvent<KeyDownEvent>();
+        public WeakEvent<KeyUpEvent> OnKeyUp { get; } = new WeakEvent<KeyUpEvent>();
+        public WeakEvent<ImeTextInputEvent> OnImeTextInput { get; } = new WeakEvent<ImeTextInputEvent>();
+        public WeakEvent<MouseEvent> OnMouseMove { get; } = new WeakEvent<MouseEvent>();
+        public WeakEvent<MouseEvent> OnMouseOver { get; } = new WeakEvent<MouseEvent>();
+        public WeakEvent<MouseEvent> OnEnter { get; } = new WeakEvent<MouseEvent>();
+        public WeakEvent<MouseEvent> OnLeave { get; } = new WeakEvent<MouseEvent>();
+        public WeakEvent<RenderEvent> OnRender { get; } = new WeakEvent<RenderEvent>();
+        public WeakEvent<RenderEvent> OnClientRender { get; } = new WeakEvent<RenderEvent>();
+        public WeakEvent<RenderEvent> OnPostClientRender { get; } = new WeakEvent<RenderEvent>();
+        public WeakEvent<RenderEvent> OnPostRender { get; } = new WeakEvent<RenderEvent>();
+        public WeakEvent<LayoutUpdateEvent> OnLayoutUpdate { get; } = new WeakEvent<LayoutUpdateEvent>();
+        public WeakEvent<LayoutUpdateEvent> OnPostLayoutUpdate { get; } = new WeakEvent<LayoutUpdateEvent>();
+        public WeakEvent<EmptyCallback> OnLayoutCreated { get; } = new WeakEvent<EmptyCallback>();
+
+        public eGridResizeMode GridResizeMode { get; set; }
+
+        /// <summary>Builds the gadget's children from its layout (LayoutManager.AddLayout); raises OnLayoutCreated.</summary>
+        public void LayoutCreated() => OnLayoutCreated.Throw();
+
+        public void EarlyUpdateChildGadget(GUIBase _gadget)
+        {
+        }
+
+        public void DirtyLayout() => RequireRender = true;
+
+        public void DirtyChildLayout() => ChildLayoutDirty = true;
+
+        public void EarlyUpdateGadget(GUIBase _gadget, bool _a, bool _b)
+        {
+        }
+
+        /// <summary>Draws the gadget's content (nothing headless).</summary>
+        public virtual void RenderContent(TimeSpan _deltaTime, rect _contentArea)
+        {
+        }
+
+        public void RemoveFromParent() => Parent?.RemoveGadget(this);
+
+        /// <summary>Runs the action on this gadget and every gadget below it.</summary>
+        public void TraverseGadgets(Func<GUIBase, bool> _action, bool _includeSelf = true)
+        {
+            if (_includeSelf && !_action(this))
+                return;
+            foreach (var child in Descendants().ToList())
+                if (!_action(child))
+                    return;
+        }
+
+        /// <summary>The desktop the gadget shows on (the IDE has one).</summary>
+        public Desktop FindDesktop() => Desktop.Main;
+
+        /// <summary>Types text into the gadget, a key press for each character (as the user's typing does).</summary>
+        public void TypeKeys(string _text)
+        {
+            foreach (var c in _text)
+                OnKeyPressed.Throw(c);
+        }
+
+        /// <summary>A key going down on the gadget (with the modifiers held).</summary>
+        public void PressKey(Key _key, KeyModifiers _modifiers = KeyModifiers.None)
+        {
+            OnKeyDown.Throw(_key, Scancode.None, _modifiers, false);
+        }
+
+        /// <summary>The area the gadget's content scrolls in (its own size when it does not scroll).</summary>
+        public virtual rect TotalScrollAreaRect => new rect(0, 0, HorizontalPageSize, VerticalPageSize);
+        public virtual float HorizontalScrollValue { get; set; }
+        public virtual float VerticalScrollValue { get; set; }
+        /// <summary>The visible width and height of the content.</summary>
+        public virtual float HorizontalPageSize => 0;
+        public virtual float VerticalPageSize => 0;
+
         /// <summary>The text the gadget shows (its caption or content); the host lists it.</summary>
         public virtual string DisplayText => null;
 
@@ -139,54 +237,51 @@ namespace SolbeTec.GUI
         {
             if (_gadget == null)
                 return;
-            _gadget.parent?.Gadgets.Remove(_gadget);
-            _gadget.parent = this;
+            _gadget.Parent?.Gadgets.Remove(_gadget);
+            _gadget.Parent = this;
             Gadgets.Add(_gadget);
         }
 
         public void AddChildGadget(GUIBase _gadget) => AddGadget(_gadget);
 
+        /// <summary>Adds the child (its layout sized to fill this one when _fill).</summary>
+        public void AddChildGadget(GUIBase _gadget, bool _fill) => AddGadget(_gadget);
+
+        /// <summary>Adds the child at the index (at the end for a negative one).</summary>
+        public virtual void AddChildGadget(GUIBase _gadget, int _index)
+        {
+            AddGadget(_gadget);
+            if (_index >= 0 && _index < Gadgets.Count - 1)
+            {
+                Gadgets.Remove(_gadget);
+                Gadgets.Insert(_index, _gadget);
+            }
+        }
+
         public virtual void RemoveGadget(GUIBase _gadget)
         {
             if (_gadget != null && Gadgets.Remove(_gadget))
-                _gadget.parent = null;
+                _gadget.Parent = null;
         }
 
         public void RemoveChildGadget(GUIBase _gadget) => RemoveGadget(_gadget);
 
-        public List<GUIBase> ChildGadgets => Gadgets;
-
-        public void AddChildGadget(GUIBase _gadget, bool _fill) => AddGadget(_gadget);
-
-        public void AddChildGadget(GUIBase _gadget, int _index) => AddGadget(_gadget);
-
-        public void RemoveFromParent() => parent?.RemoveGadget(this);
-
-        /// <summary>The window the gadget is in (null when it is in none).</summary>
-        public Window GetParentWindow()
-        {
-            for (var g = parent; g != null; g = g.parent)
-                if (g is Window window)
-                    return window;
-            return null;
-        }
-
         public int GetGadgetCount() => Gadgets.Count;
 
         /// <summary>The first gadget of the type named _name below this one (children first, then deeper).</summary>
-        public T FindGadget<T>(string _name, bool _recursive = true) where T : class
+        public T FindGadget<T>(string _name, bool recursive = true) where T : class
         {
             foreach (var child in Gadgets)
                 if (child.LayoutID.Name == _name && child is T found)
                     return found;
-            if (_recursive)
+            if (recursive)
                 foreach (var child in Gadgets)
                     if (child.FindGadget<T>(_name, true) is T found)
                         return found;
             return null;
         }
 
-        public GUIBase FindGadget(string _name, bool _recursive = true) => FindGadget<GUIBase>(_name, _recursive);
+        public GUIBase FindGadget(string _name, bool recursive = true) => FindGadget<GUIBase>(_name, recursive);
 
         /// <summary>This gadget and every gadget below it, depth first.</summary>
         public IEnumerable<GUIBase> Descendants()
@@ -202,6 +297,8 @@ namespace SolbeTec.GUI
         /// <summary>A mouse press on the gadget, as the user's click raises it.</summary>
         public virtual void MouseDown(eMouseButtons _buttons = eMouseButtons.Left)
         {
+            // A press gives the gadget the focus (the keys typed next go to it).
+            WindowManager.Instance.SetFocus(this);
             OnMouseDown.Throw(0f, 0f, _buttons);
             OnMouseUp.Throw(0f, 0f, _buttons);
         }
@@ -210,9 +307,6 @@ namespace SolbeTec.GUI
         {
             OnMouseLeftDoubleClick.Throw(0f, 0f, eMouseButtons.Left);
         }
-
-        /// <summary>Closes the gadget (the reason is the caller's; every close is the same here).</summary>
-        public void Close(eWindowCloseReason _reason) => Close();
 
         public virtual void Close()
         {
@@ -227,7 +321,7 @@ namespace SolbeTec.GUI
                 return;
             Destroyed = true;
             Closing = true;
-            parent?.RemoveGadget(this);
+            Parent?.RemoveGadget(this);
             WindowManager.Instance.RemoveWindow(this);
             foreach (var child in Gadgets.ToList())
                 child.Destroy();

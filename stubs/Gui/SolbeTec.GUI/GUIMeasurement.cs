@@ -1,5 +1,4 @@
-// Stands in for the GUI toolkit's measurements (SolbeTec.GUI.GUIMeasurement, GUIAlignmentInput): a size or a
-// position with its unit, kept as given; nothing is laid out.
+// Stands in for the GUI toolkit's measurement (SolbeTec.GUI.GUIMeasurement): a value and its unit.
 namespace SolbeTec.GUI
 {
     public enum eGUIMeasurementMode
@@ -8,6 +7,8 @@ namespace SolbeTec.GUI
         DpiPixels,
         NativePixels,
         Percentage,
+        DesktopDPIX,
+        DPI1,
     }
 
     public enum eGUIAlignmentMode
@@ -17,20 +18,22 @@ namespace SolbeTec.GUI
 
     public class GUIMeasurement
     {
-        public float Value { get; }
-        public eGUIMeasurementMode Mode { get; }
+        public float value;
+        public eGUIMeasurementMode mode;
 
         public GUIMeasurement(float _value, eGUIMeasurementMode _mode)
         {
-            Value = _value;
-            Mode = _mode;
+            value = _value;
+            mode = _mode;
         }
 
         public static GUIMeasurement DpiPixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.DpiPixels);
-        public static GUIMeasurement NativePixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.NativePixels);
+        public static GUIMeasurement NativePixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Pixels);
         public static GUIMeasurement Percentage(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Percentage);
+        public static GUIMeasurement ZeroDpiPixels => DpiPixels(0);
 
-        public override string ToString() => $"{Value} {Mode}";
+        /// <summary>The value in pixels for the gadget (a percentage of its parent's visible size).</summary>
+        public float ToPixels(GUIBase _gadget) => mode == eGUIMeasurementMode.Percentage ? value / 100f * (_gadget?.parent?.VerticalPageSize ?? 0) : value;
     }
 
     /// <summary>A position or size given in alignment units (_scaled: scaled by the screen's DPI).</summary>

@@ -6,13 +6,21 @@ namespace SolbeTec.GUI
 {
     public class Window : GUIBase
     {
-        public string Title { get; set; }
+        public string Caption { get; set; }
+        /// <summary>The title (as Caption).</summary>
+        public string Title { get => Caption; set => Caption = value; }
         public string LocalisationCaption { get; set; }
-        public eWindowFlags Flags { get; }
+        public eWindowFlags Flags => WindowFlags;
 
         public WeakEvent<EmptyCallback> OnCloseBegin { get; } = new WeakEvent<EmptyCallback>();
         /// <summary>Raised once the window has closed.</summary>
         public WeakEvent<EmptyCallback> OnCloseComplete { get; } = new WeakEvent<EmptyCallback>();
+
+        /// <summary>The title's localisation key.</summary>
+        public string LocaliseTitle { get => LocalisationCaption; set => LocalisationCaption = value; }
+        public eWindowFlags WindowFlags { get; set; }
+        /// <summary>The button Enter clicks.</summary>
+        public string AcceptButtonID { get; set; }
 
         public Window()
         {
@@ -20,10 +28,10 @@ namespace SolbeTec.GUI
 
         public Window(eWindowFlags _flags)
         {
-            Flags = _flags;
+            WindowFlags = _flags;
         }
 
-        public override string DisplayText => Title ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption) : null);
+        public override string DisplayText => Caption ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption) : null);
 
         public override void Close()
         {

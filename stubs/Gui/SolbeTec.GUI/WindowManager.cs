@@ -21,10 +21,10 @@ namespace SolbeTec.GUI
         public static WeakEvent<EmptyCallback> OnIDELoaded { get; } = new WeakEvent<EmptyCallback>();
 
         /// <summary>Raised once a frame, in this order: OnPreProcess, OnProcess, OnPostInput, OnPostLayout.</summary>
-        public static WeakEvent<ProcessEvent> OnPreProcess { get; } = new WeakEvent<ProcessEvent>();
+        public static SystemWeakEvent<PreProcessEvent> OnPreProcess { get; } = new SystemWeakEvent<PreProcessEvent>();
         public static WeakEvent<ProcessEvent> OnProcess { get; } = new WeakEvent<ProcessEvent>();
         public static WeakEvent<EmptyCallback> OnPostInput { get; } = new WeakEvent<EmptyCallback>();
-        public static WeakEvent<PostLayoutEvent> OnPostLayout { get; } = new WeakEvent<PostLayoutEvent>();
+        public static SystemWeakEvent<PostLayoutEvent> OnPostLayout { get; } = new SystemWeakEvent<PostLayoutEvent>();
 
         private static readonly Queue<Action> ms_later = new Queue<Action>();
         private static readonly WorkspaceArea ms_workspaceArea = new WorkspaceArea();
@@ -36,13 +36,6 @@ namespace SolbeTec.GUI
         public IReadOnlyList<GUIBase> Windows => m_windows.ToList();
 
         public GUIBase ActiveWindow { get; private set; }
-
-        /// <summary>The gadget with the focus (the window given focus last).</summary>
-        public GUIBase ActiveGadget => ActiveWindow;
-
-        /// <summary>The size of the IDE's main window (headless: a desktop's).</summary>
-        public static float Width => 1280;
-        public static float Height => 720;
 
         /// <summary>Scrolls the desktop to show the gadget (headless: nothing to scroll).</summary>
         public void PanToGadget(GUIBase _gadget)
@@ -56,7 +49,87 @@ namespace SolbeTec.GUI
                 gadget.Visible = _show;
         }
 
+        /// <summary>The gadget with the keyboard focus (it gets the keys the user types).</summary>
+        public GUIBase ActiveGadget { get; private set; }
+
+        /// <summary>The mouse and the desktop window, headless: the mouse rests at the origin, nothing is pressed.</summary>
+        public static int MouseX => DesktopManager.MouseX;
+        public static int MouseY => DesktopManager.MouseY;
+        public static eMouseButtons MouseButtons => DesktopManager.MouseButtons;
+        public static int Width => DesktopManager.CurrentDisplayWidth;
+        public static int Height => DesktopManager.CurrentDisplayHeight;
+        public static int MouseOverDesktopID => 0;
+
+        /// <summary>Raised when the keyboard focus moves: the gadget that has it, the one that had it.</summary>
+        public static WeakEvent<Action<GUIBase, GUIBase>> OnFocusChange { get; } = new WeakEvent<Action<GUIBase, GUIBase>>();
+        public static WeakEvent<Action<TimeSpan, rect>> OnPostRender { get; } = new WeakEvent<Action<TimeSpan, rect>>();
+
+        public static Desktop GetDesktop(int _id) => _id == 0 ? Desktop.Main : null;
+
+        public void SetActiveGadget(GUIBase _gadget) => SetFocus(_gadget);
+
+        /// <summary>The gadget under the mouse (none headless: the mouse is over nothing).</summary>
+        public GUIBase GetMouseOverGadget() => null;
+
+        /// <summary>The desktop holding the gadget (the IDE has one, 0).</summary>
+        public int FindContainingDesktop(GUIBase _gadget) => 0;
+
+
+        public void Throw_MenuUpdated(DesktopDetails _details)
+        {
+        }
+
+        /// <summary>The tab of the main desktop shown last.</summary>
+        public DesktopTab CurrentWorkspace => m_windows.OfType<DesktopTab>().LastOrDefault();
+
+        /// <summary>Opens a tab on the main desktop titled as given.</summary>
+        public DesktopTab OpenDesktopTab(string _name, bool _activate)
+        {
+            var tab = new DesktopTab(_name);
+            AddWindow(tab);
+            if (_activate)
+                tab.ActivateTab();
+            return tab;
+        }
+
+        public void CloseWorkspace(GUIBase _tab) => _tab?.Close();
+
+        private int m_nextCursor = 1;
+
+        /// <summary>Shows the mouse cursor (nothing headless); the id is what RemoveCursor takes.</summary>
+        public int PushCursor(MouseCursor _cursor) => m_nextCursor++;
+
+        public void RemoveCursor(int _id)
+        {
+        }
+
+        /// <summary>The progress bars shown, by id: their value and caption.</summary>
+        public Dictionary<string, (float Value, string Caption)> ProgressBars { get; } = new Dictionary<string, (float, string)>();
+
+        public void UpdateProgressBar(string _id, float _value, bool _show, string _caption)
+        {
+            lock (ProgressBars)
+                ProgressBars[_id] = (_value, _caption);
+        }
+
+        public void CompleteProgressBar(string _id, bool _failed) => CompleteProgressBar(_id);
+
+        /// <summary>Shows (or moves on) the named progress bar; _marquee: no known end (its value -1).</summary>
+        public void UpdateProgressBar(string _id, float _value, bool _marquee = false)
+        {
+            lock (ProgressBars)
+                ProgressBars[_id] = (_marquee ? -1 : _value, ProgressBars.TryGetValue(_id, out var bar) ? bar.Caption : null);
+        }
+
+        public void CompleteProgressBar(string _id)
+        {
+            lock (ProgressBars)
+                ProgressBars.Remove(_id);
+        }
+
         /// <summary>Runs a frame: the actions queued for the main thread, then the frame events.</summary>
+        private static readonly System.Diagnostics.Stopwatch ms_frameClock = System.Diagnostics.Stopwatch.StartNew();
+
         public static void Frame()
         {
             ms_mainThread = Environment.CurrentManagedThreadId;
@@ -71,16 +144,14 @@ namespace SolbeTec.GUI
                 }
                 later();
             }
-            DateTime now = DateTime.UtcNow;
-            TimeSpan elapsed = ms_lastFrame == default ? TimeSpan.Zero : now - ms_lastFrame;
-            ms_lastFrame = now;
-            OnPreProcess.Throw(elapsed);
-            OnProcess.Throw(elapsed);
+            var delta = ms_frameClock.Elapsed;
+            ms_frameClock.Restart();
+            OnPreProcess.Throw(delta);
+            OnProcess.Throw(delta);
             OnPostInput.Throw();
             OnPostLayout.Throw();
         }
 
-        private static DateTime ms_lastFrame;
 
         public static void DoLaterOnMainThread(Action _action)
         {
@@ -126,32 +197,31 @@ namespace SolbeTec.GUI
             m_windows.Remove(_window);
             if (ActiveWindow == _window)
                 ActiveWindow = null;
+            if (ActiveGadget != null && (ActiveGadget == _window || ActiveGadget.Destroyed))
+                ActiveGadget = null;
         }
 
+        /// <summary>
+        /// Gives the gadget the keyboard focus (the gadget that had it loses it); the window holding it becomes the
+        /// active window.
+        /// </summary>
         public void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false)
         {
-            ActiveWindow = _gadget;
+            var window = _gadget;
+            while (window?.Parent != null)
+                window = window.Parent;
+            ActiveWindow = window;
+            var previous = ActiveGadget;
+            if (previous == _gadget)
+                return;
+            ActiveGadget = _gadget;
+            previous?.OnFocus.Throw(false);
+            _gadget?.OnFocus.Throw(true);
+            OnFocusChange.Throw(_gadget, previous);
         }
 
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
         public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name).Cast<IGadget>().ToList();
-
-        /// <summary>The progress bars shown (their name, how far they are; -1 while they have no known end).</summary>
-        public Dictionary<string, float> ProgressBars { get; } = new Dictionary<string, float>();
-
-        public void UpdateProgressBar(string _name, float _progress, bool _marquee = false)
-        {
-            lock (ProgressBars)
-                ProgressBars[_name] = _marquee ? -1 : _progress;
-        }
-
-        public void CompleteProgressBar(string _name, bool _success) => CompleteProgressBar(_name);
-
-        public void CompleteProgressBar(string _name)
-        {
-            lock (ProgressBars)
-                ProgressBars.Remove(_name);
-        }
 
         /// <summary>Opens a tab on the main desktop, titled by the localised string of the key.</summary>
         public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a = false)

@@ -30,6 +30,15 @@ namespace SolbeTec
             Cancel,
         }
 
+        /// <summary>What a "don't ask again" preference of a confirmation holds: ask, or the answer to give without asking.</summary>
+        public enum eStandardConfirmPreference
+        {
+            Ask,
+            NeverAskYes,
+            NeverAskNo,
+            NeverAskCancel,
+        }
+
         public Button Button_Yes { get; }
         public Button Button_No { get; }
         public Button Button_Cancel { get; }
@@ -91,9 +100,9 @@ namespace SolbeTec
         private string m_message;
 
         public static ConfirmDialog ShowDialog(string _layout, ConfirmDialogResult _onResult, string _message = null, string _title = null,
-            string _preference = null, bool _modal = true, int _width = -1, string[] _args = null, bool _unlocalised = false, Type _type = null)
+            string symbolHelpStr = null, bool _modal = true, int _width = -1, string[] _args = null, bool _unlocalised = false, Type _type = null)
         {
-            return new ConfirmDialog(_layout, _onResult, _message, _title, _preference, _args);
+            return new ConfirmDialog(_layout, _onResult, _message, _title, symbolHelpStr, _args);
         }
     }
 }

@@ -19,12 +19,11 @@ namespace SolbeTec
 
         public static MessageDialog ShowSuccess(string _caption, string _message, string[] _args, bool _modal) => Show(_caption, _message, _args);
 
-        /// <summary>A warning whose message is given as it is (not a localisation key).</summary>
-        public static MessageDialog ShowUnlocalisedWarning(string _caption, string _message)
-        {
-            var dialog = Show(_caption, null, null);
-            dialog.SetText(null, _message);
-            return dialog;
-        }
+        /// <summary>A warning whose caption and message are shown as given (not localisation keys).</summary>
+        public static MessageDialog ShowUnlocalisedWarning(string _caption, string _message) => new MessageDialog(_caption, _message.Replace("{", "{{").Replace("}", "}}"), Array.Empty<string>());
+
+        /// <summary>Asks the localised question; Yes runs the action.</summary>
+        public static ConfirmDialog ShowYesNoDialog(string _message, Action _onYes) =>
+            ConfirmDialog.ShowDialog("YesNoDialog", result => { if (result == ConfirmDialog.eResult.Yes) _onYes?.Invoke(); }, _message);
     }
 }

@@ -168,6 +168,9 @@ namespace SolbeTec.Plugins
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(DeferredFilePath)));
             File.WriteAllText(DeferredFilePath, JsonSerializer.Serialize(_operations, new JsonSerializerOptions { WriteIndented = true }));
         }
+        /// <summary>The plugins of the bundles loaded (their assemblies are loaded).</summary>
+        public static IEnumerable<CorePlugins.GmPlugin> LoadedPlugins =>
+            CorePlugins.CorePlugins.Bundles.Where(b => b.IsLoaded).SelectMany(b => b.Plugins).Where(p => p.RequiredAssemblies.All(a => a.IsLoaded));
     }
 
     public class ResourceEditorManager

@@ -3,28 +3,34 @@ using System;
 namespace SolbeTec.Core.Utils
 {
     /// <summary>
-    /// The console's streams (no file declares the enum; written from its callers). A write goes to one or more
-    /// streams; each output panel and parser keeps the writes whose stream shares a bit with the ones it takes.
+    /// The IDE console's streams (what an output window shows is a set of them; the compile errors parser reads the
+    /// writes with the Error bit).
     /// </summary>
     [Flags]
     public enum eOutputStream
     {
         None = 0,
-        Information = 1 << 0,
+        Default = 1 << 0,
         Error = 1 << 1,
         Warning = 1 << 2,
-        Debug = 1 << 3,
-        SysInfo = 1 << 4,
-        Debugger = 1 << 5,
-        SearchAndReplace = 1 << 6,
-        /// <summary>A tool's ordinary output: shown as information and read by the error parsers.</summary>
-        Normal = Information | Error,
+        Information = 1 << 3,
+        SearchAndReplace = 1 << 4,
+        ProjectHealth = 1 << 5,
+        ProjectTool = 1 << 6,
+        YYC_SOURCE_CONTROL = 1 << 7,
+        Build = 1 << 8,
+        Debug = 1 << 9,
+        SysInfo = 1 << 10,
+        Debugger = 1 << 11,
+        /// <summary>A tool's ordinary output: shown in the output window and read by the error parsers.</summary>
+        Normal = Default | Error,
+        All = ~0,
     }
 
-    /// <summary>How a console write is shown: as it is, or as a line of its own.</summary>
+    /// <summary>How a console write is shown: as given, or as a line of its own.</summary>
     public enum eOutputType
     {
-        Raw,
+        Text,
         LinedOutput,
     }
 

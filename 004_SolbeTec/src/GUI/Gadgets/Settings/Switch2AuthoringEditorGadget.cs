@@ -46,7 +46,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             mSwitch2OptionsId = _optionsResourceID;
             // Handlers are registered before AddLayout and LayoutCreated so onLayoutCreated runs
             // for the layout added below.
-            OnRender.DoEveryTime((RenderCallback)this.RenderContent);
+            OnRender.DoEveryTime((RenderEvent)this.RenderContent);
             OnLayoutCreated.DoEveryTime((EmptyCallback)this.onLayoutCreated);
 
             StyleName = "settings_switch_authoring_editor";

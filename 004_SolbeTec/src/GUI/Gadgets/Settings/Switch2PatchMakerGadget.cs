@@ -55,7 +55,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
         public virtual void Initialise(Preference _pref, GMOptionsBase _optionsResourceID)
         {
             m_pref = _pref;
-            OnRender.DoEveryTime((RenderCallback)this.RenderContent);
+            OnRender.DoEveryTime((RenderEvent)this.RenderContent);
             OnLayoutCreated.DoEveryTime((EmptyCallback)this.onLayoutCreated);
             if (global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Windows)
             {

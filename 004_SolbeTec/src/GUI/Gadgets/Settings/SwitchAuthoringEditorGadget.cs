@@ -43,7 +43,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
         {
             m_pref = _pref;
             mSwitchOptionsId = _optionsResourceID;
-            OnRender.DoEveryTime((RenderCallback)this.RenderContent);
+            OnRender.DoEveryTime((RenderEvent)this.RenderContent);
             OnLayoutCreated.DoEveryTime((EmptyCallback)this.onLayoutCreated);
 
             StyleName = "settings_switch_authoring_editor";

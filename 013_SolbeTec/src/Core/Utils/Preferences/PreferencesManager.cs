@@ -14,6 +14,9 @@ namespace SolbeTec.Core.Utils.Preferences
 	/// </summary>
 	public static class PreferencesManager
 	{
+		/// <summary>What OnChange hands its listeners: the keys that changed.</summary>
+		public delegate void PreferenceChangeEvent(List<string> _changed);
+
 		private static readonly Dictionary<string, JsonNode> ms_values = new Dictionary<string, JsonNode>();
 		private static readonly Dictionary<string, JsonNode> ms_defaults = new Dictionary<string, JsonNode>();
 
@@ -44,6 +47,8 @@ namespace SolbeTec.Core.Utils.Preferences
 					property.SetValue(instance, node.Deserialize(property.PropertyType));
 			}
 			ms_instances[_type] = instance;
+			if (!ms_classes.Contains(_type))
+				ms_classes.Add(_type);
 		}
 
 		/// <summary>
@@ -103,27 +108,8 @@ namespace SolbeTec.Core.Utils.Preferences
 			return found;
 		}
 
-		private static int ms_updateDepth;
-
 		/// <summary>The keys changed between UpdateBegin and UpdateEnd (OnChange is raised with them at the end).</summary>
 		public static List<string> m_ChangedList { get; } = new List<string>();
-
-		public static void UpdateBegin()
-		{
-			ms_updateDepth++;
-		}
-
-		public static void UpdateEnd()
-		{
-			if (--ms_updateDepth > 0)
-				return;
-			ms_updateDepth = 0;
-			if (m_ChangedList.Count == 0)
-				return;
-			var changed = new List<string>(m_ChangedList);
-			m_ChangedList.Clear();
-			OnChange.Throw(changed);
-		}
 
 		/// <summary>The file the preferences are kept in (set by Load).</summary>
 		public static string FilePath { get; private set; }
@@ -186,11 +172,80 @@ namespace SolbeTec.Core.Utils.Preferences
 		/// <summary>Keeps the value under the key and raises OnChange when it changed.</summary>
 		public static void Set<T>(string _key, T _value)
 		{
-			var node = JsonSerializer.SerializeToNode(_value);
+			var node = JsonSerializer.SerializeToNode(_value, _value?.GetType() ?? typeof(T));
 			if (ms_values.TryGetValue(_key, out var old) && JsonNode.DeepEquals(old, node))
 				return;
 			ms_values[_key] = node;
-			OnChange.Throw(new List<string> { _key });
+			if (ms_pendingChanges != null)
+				ms_pendingChanges.Add(_key);
+			else
+				OnChange.Throw(new List<string> { _key });
 		}
+
+		// ------------------------------------------------------------------
+		// Settings classes: a class whose properties carry [Prefs]/[HiddenPref] keys is read and written as a whole.
+		// ------------------------------------------------------------------
+
+		private static readonly List<Type> ms_classes = new List<Type>();
+		private static List<string> ms_pendingChanges;
+
+		public static IReadOnlyList<Type> RegisteredClasses => ms_classes;
+
+		/// <summary>Fills the settings object's properties from the values kept under their keys (under the namespace when they are relative).</summary>
+		public static void InitClass(object _settings, string _namespace)
+		{
+			foreach (var (property, key) in PreferenceProperties(_settings.GetType(), _namespace))
+			{
+				if (!ms_values.TryGetValue(key, out var node) || node == null)
+					continue;
+				try
+				{
+					property.SetValue(_settings, node.Deserialize(property.PropertyType));
+				}
+				catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is NotSupportedException || e is ArgumentException)
+				{
+				}
+			}
+		}
+
+		/// <summary>Keeps every preference of the settings object.</summary>
+		public static void Set(object _settings)
+		{
+			foreach (var (property, key) in PreferenceProperties(_settings.GetType(), null))
+				Set(key, property.GetValue(_settings));
+		}
+
+		private static IEnumerable<(System.Reflection.PropertyInfo, string)> PreferenceProperties(Type _type, string _namespace)
+		{
+			foreach (var property in _type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
+			{
+				if (!property.CanRead || !property.CanWrite)
+					continue;
+				var name = property.GetCustomAttributes(typeof(Prefs), true).OfType<Prefs>().FirstOrDefault()?.full_name;
+				if (name == null)
+					continue;
+				yield return (property, string.IsNullOrEmpty(_namespace) || name.StartsWith(_namespace) ? name : _namespace + "." + name);
+			}
+		}
+
+		/// <summary>Gathers the changes of the sets until UpdateEnd, which raises OnChange once with all of them.</summary>
+		public static void UpdateBegin() => ms_pendingChanges ??= new List<string>();
+
+		public static void UpdateEnd()
+		{
+			var changed = ms_pendingChanges;
+			ms_pendingChanges = null;
+			if (m_ChangedList.Count > 0)
+			{
+				changed ??= new List<string>();
+				changed.AddRange(m_ChangedList);
+				m_ChangedList.Clear();
+			}
+			if (changed != null && changed.Count > 0)
+				OnChange.Throw(changed.Distinct().ToList());
+		}
+
+		/// <summary>Writes the preferences to their file (the folder given is where the user's preferences are kept).</summary>
+		public static void Save(string _folder, bool _immediate) => Save(_immediate);
 	}
 }

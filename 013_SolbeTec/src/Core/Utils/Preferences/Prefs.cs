@@ -32,6 +32,8 @@ namespace SolbeTec.Core.Utils.Preferences
 		public string LayoutName { get; set; }
 		/// <summary>The settings page category the preference is shown under.</summary>
 		public string Category { get; }
+		/// <summary>The feature flag without which the preference is not shown.</summary>
+		public string FeatureFlag { get; set; }
 
 		/// <summary>The member the preference was read from (set by whoever lists the preferences).</summary>
 		public Type ReturnType { get; set; }
