@@ -1,7 +1,7 @@
 using SolbeTec.Core.Utils;
 using SolbeTec.Resources;
 using SolbeTec.Utils;
-using SolbeTec.Utils.SearchReplace;
+using static SolbeTec.Utils.SearchReplace;
 
 using System;
 using System.Linq;

@@ -7,13 +7,12 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Styles;
 using SolbeTec.Resources;
-using SolbeTec.User.UserPrefs;
 using SolbeTec.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Core.Utils;
-using SolbeTec.Graphics;
 using SolbeTec.TextEditor.Preferences;
 using FendaRen.Preferences;
+using SolbeTec.Graphics;
 using static SolbeTec.Utils.SearchReplace;
 using Language = SolbeTec.Core.Utils.Language;
 using SolbeTec.KeyboardShortcuts;
@@ -244,7 +243,7 @@ namespace SolbeTec.Plugins.ErrorParsing
             }
         }
 
-        [PluginFunctionAttribute(CMD_COPY, "", "Copy all selected nodes")]
+        [PluginFunction(CMD_COPY, "", "Copy all selected nodes")]
         public void CopySelectedNodes()
         {
             string copyText = String.Empty;
@@ -257,7 +256,7 @@ namespace SolbeTec.Plugins.ErrorParsing
             SystemClipboard.SetText(copyText);
         }
 
-        [PluginFunctionAttribute(CMD_SELECTALL, "", "Select allnodes")]
+        [PluginFunction(CMD_SELECTALL, "", "Select allnodes")]
         public void SelectAllSelectedNodes()
         {
             for (int i = 0; i < m_errors.ItemCount; i++)
@@ -271,7 +270,7 @@ namespace SolbeTec.Plugins.ErrorParsing
 
         #region Message Filters
 
-        [PluginFunctionAttribute("CompileErrors_AddNoErrorsMessage", "build_finished", "Display no errors if build finished and no errors to show")]
+        [PluginFunction("CompileErrors_AddNoErrorsMessage", "build_finished", "Display no errors if build finished and no errors to show")]
         public void AddNoErrorsMessage()
         {
             // Do this after everything else and only execute this once.
@@ -298,7 +297,7 @@ namespace SolbeTec.Plugins.ErrorParsing
                 });
         }
 
-        [PluginFunctionAttribute("CompileErrors_ProcessPrefabs", "build_finished", "Process any missing prefabs found")]
+        [PluginFunction("CompileErrors_ProcessPrefabs", "build_finished", "Process any missing prefabs found")]
         public void ProcessPrefabs()
         {
             // Do this after everything else and only execute this once.

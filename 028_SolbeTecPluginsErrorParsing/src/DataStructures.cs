@@ -1,7 +1,4 @@
 using CorePlugins.Attributes;
-using Graphics;
-using Backends.CoreResources;
-using Utils;
 using System.Collections.Concurrent;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI.Gadgets;

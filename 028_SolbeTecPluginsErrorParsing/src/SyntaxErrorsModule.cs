@@ -1,28 +1,22 @@
-using Backends.CoreResources;
 using CorePlugins.Attributes;
-using Graphics;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml;
-using Utils;
 using SolbeTec.Core.Utils;
+using SolbeTec.TextEditor.Preferences;
+using FendaRen.Preferences;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.DnD;
 using SolbeTec.Graphics;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Input;
-using SolbeTec.GUI.Menus;
 using SolbeTec.GUI.Styles;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Resources;
 using SolbeTec.TextEditor;
-using SolbeTec.TextEditor.Preferences;
-using SolbeTec.User.UserPrefs;
 using SolbeTec.Utils;
-using FendaRen.Preferences;
 
 
 namespace SolbeTec.Plugins.ErrorParsing

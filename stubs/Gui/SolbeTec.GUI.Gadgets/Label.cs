@@ -29,6 +29,20 @@ namespace SolbeTec.GUI.Gadgets
         public eFontAlign HAlignment { get; set; }
         public eFontAlign VAlignment { get; set; }
 
+        /// <summary>The font the caption is shown in (its name, size, smoothing and style; kept, nothing is drawn).</summary>
+        public string FontName { get; private set; }
+        public float FontPointSize { get; private set; }
+        public SolbeTec.Graphics.eAntiAliasMode FontAntiAlias { get; private set; }
+        public SolbeTec.Graphics.eFontStyleFlags FontStyleFlags { get; private set; }
+
+        public void SetFont(string _name, float _size, SolbeTec.Graphics.eAntiAliasMode _antiAlias, SolbeTec.Graphics.eFontStyleFlags _style, object _fallback = null, bool _a = false)
+        {
+            FontName = _name;
+            FontPointSize = _size;
+            FontAntiAlias = _antiAlias;
+            FontStyleFlags = _style;
+        }
+
         public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocalisationArguments ?? Array.Empty<object>()) : Caption;
     }
 }

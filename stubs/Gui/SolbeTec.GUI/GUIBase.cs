@@ -132,6 +132,9 @@ namespace SolbeTec.GUI
         public GadgetLayout Layout => m_layout ??= new GadgetLayout(this);
         protected GadgetLayout m_layout;
 
+        /// <summary>The menu a right click on the gadget opens (none when null).</summary>
+        public SolbeTec.ContextMenu ContextMenu { get; set; }
+
         /// <summary>What owns the gadget (a module, a workspace).</summary>
         public object Owner { get; set; }
 

@@ -1,0 +1,39 @@
+// Stands in for the GUI toolkit's table list (SolbeTec.GUI.Gadgets.TableListBox): a list box whose items are rows
+// (TableRow) of gadgets in columns; rows are picked as list items are.
+namespace SolbeTec.GUI.Gadgets
+{
+    public class TableListBox : ListBox
+    {
+        public TableListBox()
+        {
+        }
+
+        public TableListBox(string _name) : base(_name)
+        {
+        }
+
+        /// <summary>Several rows can be selected at once.</summary>
+        public bool MultiSelect { get; set; }
+
+        public TableRow AddRow(GUIBase[] _gadgets, GridLayout[] _columns)
+        {
+            var row = new TableRow(_gadgets);
+            AddListItem(row);
+            return row;
+        }
+
+        public List<GUIBase> GetRows() => Items.ToList();
+
+        /// <summary>Takes out the row at the index (nothing when there is none there).</summary>
+        public void RemoveRow(int _index)
+        {
+            if (_index >= 0 && _index < Items.Count)
+                RemoveListItem(Items[_index]);
+        }
+
+        /// <summary>Alternating row colours: nothing is drawn.</summary>
+        public void UpdateRowColouring()
+        {
+        }
+    }
+}
