@@ -25,6 +25,7 @@ namespace Core.CoreOS.FileAPI
         bool SelectFolder { get; set; }
         /// <summary>Whether several files may be chosen.</summary>
         bool MultiSelect { get; set; }
+        string Title { get; set; }
     }
 
     public interface ISaveFileDialog : IFileDialog

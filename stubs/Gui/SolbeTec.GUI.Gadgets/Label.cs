@@ -8,15 +8,16 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Caption { get; set; }
         public string LocalisationCaption { get; set; }
+        public Colour ContentColour { get; set; }
 
         public Label()
         {
         }
 
-        public Label(string _name) : base(_name)
+        /// <summary>A label showing the text.</summary>
+        public Label(string _caption)
         {
-            // Code that makes a label with a string gives it its caption.
-            Caption = _name;
+            Caption = _caption;
         }
 
         public string[] LocalisationArguments { get; set; }
@@ -26,8 +27,8 @@ namespace SolbeTec.GUI.Gadgets
         public Colour BGColour { get; set; }
         public int FontSize { get; set; }
         public string FontStyleName { get; set; }
-        public eFontAlign HAlignment { get; set; }
-        public eFontAlign VAlignment { get; set; }
+        public SolbeTec.Graphics.eFontAlign HAlignment { get; set; }
+        public SolbeTec.Graphics.eFontAlign VAlignment { get; set; }
 
         /// <summary>The font the caption is shown in (its name, size, smoothing and style; kept, nothing is drawn).</summary>
         public string FontName { get; private set; }

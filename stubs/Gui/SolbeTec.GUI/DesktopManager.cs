@@ -19,5 +19,7 @@ namespace SolbeTec.GUI
         public static int CurrentDisplayHeight => 1080;
 
         public static bool IsApplicationBackground() => false;
+        public static float CurrentDesktopWidth => 1920;
+        public static float CurrentDesktopHeight => 1080;
     }
 }

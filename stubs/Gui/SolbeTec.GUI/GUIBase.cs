@@ -30,12 +30,20 @@ namespace SolbeTec.GUI
         public GUIStyle Style { get; set; }
         public string ToolTip { get; set; }
         public object UserData { get; set; }
+        /// <summary>Place and size; headless, they are only kept.</summary>
+        public GUIMeasurement MaxHeight { get; set; } = GUIMeasurement.NativePixels(0);
+        public rect AbsoluteMouseInputRect => AbsoluteContentRect;
+
+        /// <summary>The context menu the gadget opens (none here).</summary>
+        public GUIBase ContextMenu { get; set; }
 
         /// <summary>True from Close until the gadget is destroyed.</summary>
         public bool Closing { get; protected set; }
         public bool Destroyed { get; protected set; }
 
         public WeakEvent<DestroyedCallback> OnDestroyed { get; } = new WeakEvent<DestroyedCallback>();
+        /// <summary>Raised once the gadget has closed (after OnDestroyed).</summary>
+        public WeakEvent<EmptyCallback> OnCloseComplete { get; } = new WeakEvent<EmptyCallback>();
         public WeakEvent<MouseEvent> OnMouseDown { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseUp { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseLeftDoubleClick { get; } = new WeakEvent<MouseEvent>();
@@ -92,12 +100,12 @@ namespace SolbeTec.GUI
 
         // Layout as the gadget's layout file or code sets it: kept; headless nothing is laid out, and a gadget's areas are
         // its content area from the origin.
-        public GUIMeasurement Left { get; set; }
-        public GUIMeasurement Top { get; set; }
+        public GUIMeasurement Left { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement Top { get; set; } = GUIMeasurement.NativePixels(0);
         public GUIMeasurement Right { get; set; }
         public GUIMeasurement Bottom { get; set; }
-        public GUIMeasurement Width { get; set; }
-        public GUIMeasurement Height { get; set; }
+        public GUIMeasurement Width { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement Height { get; set; } = GUIMeasurement.NativePixels(0);
         public GUIMeasurement MinWidth { get; set; }
         public GUIMeasurement MarginLeft { get; set; }
         public GUIMeasurement MarginTop { get; set; }
@@ -132,9 +140,6 @@ namespace SolbeTec.GUI
         public GadgetLayout Layout => m_layout ??= new GadgetLayout(this);
         protected GadgetLayout m_layout;
 
-        /// <summary>The menu a right click on the gadget opens (none when null).</summary>
-        public SolbeTec.ContextMenu ContextMenu { get; set; }
-
         /// <summary>What owns the gadget (a module, a workspace).</summary>
         public object Owner { get; set; }
 
@@ -146,8 +151,6 @@ namespace SolbeTec.GUI
                 p <<= 1;
             return p;
         }
-
-        public virtual void Close(eWindowCloseReason _reason) => Close();
 
         /// <summary>GUI units per display pixel: one headless.</summary>
         public float DPIPixelToScreenConversion => 1f;
@@ -196,8 +199,6 @@ namespace SolbeTec.GUI
         public virtual void RenderContent(TimeSpan _deltaTime, rect _contentArea)
         {
         }
-
-        public void RemoveFromParent() => Parent?.RemoveGadget(this);
 
         /// <summary>Runs the action on this gadget and every gadget below it.</summary>
         public void TraverseGadgets(Func<GUIBase, bool> _action, bool _includeSelf = true)
@@ -311,6 +312,18 @@ namespace SolbeTec.GUI
             OnMouseLeftDoubleClick.Throw(0f, 0f, eMouseButtons.Left);
         }
 
+        /// <summary>Why the gadget last closed.</summary>
+        public eWindowCloseReason CloseReason { get; protected set; }
+
+        public virtual void Close(eWindowCloseReason _reason)
+        {
+            CloseReason = _reason;
+            Close();
+        }
+
+        /// <summary>Takes the gadget out of its parent (it stays alive).</summary>
+        public void RemoveFromParent() => Parent?.RemoveGadget(this);
+
         public virtual void Close()
         {
             Closing = true;
@@ -329,6 +342,7 @@ namespace SolbeTec.GUI
             foreach (var child in Gadgets.ToList())
                 child.Destroy();
             OnDestroyed.Throw(this);
+            OnCloseComplete.Throw();
         }
     }
 }

@@ -11,15 +11,14 @@ namespace SolbeTec.GUI
         DPI1,
     }
 
-    public enum eGUIAlignmentMode
-    {
-        PIXEL,
-    }
-
     public class GUIMeasurement
     {
         public float value;
         public eGUIMeasurementMode mode;
+
+        public GUIMeasurement()
+        {
+        }
 
         public GUIMeasurement(float _value, eGUIMeasurementMode _mode)
         {
@@ -34,14 +33,5 @@ namespace SolbeTec.GUI
 
         /// <summary>The value in pixels for the gadget (a percentage of its parent's visible size).</summary>
         public float ToPixels(GUIBase _gadget) => mode == eGUIMeasurementMode.Percentage ? value / 100f * (_gadget?.parent?.VerticalPageSize ?? 0) : value;
-    }
-
-    /// <summary>A position or size given in alignment units (_scaled: scaled by the screen's DPI).</summary>
-    public class GUIAlignmentInput : GUIMeasurement
-    {
-        public GUIAlignmentInput(float _value, eGUIAlignmentMode _mode, bool _scaled = false)
-            : base(_value, _scaled ? eGUIMeasurementMode.DpiPixels : eGUIMeasurementMode.Pixels)
-        {
-        }
     }
 }

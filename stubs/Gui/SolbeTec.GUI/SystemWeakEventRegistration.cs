@@ -7,6 +7,12 @@ namespace SolbeTec.GUI
     /// <summary>The start of a frame: the time since the last one.</summary>
     public delegate void PreProcessEvent(TimeSpan _deltaTime);
 
+    /// <summary>A frame: the time since the last one.</summary>
+    public delegate void ProcessEvent(TimeSpan _deltaTime);
+
+    /// <summary>After the frame's input was handled.</summary>
+    public delegate void PostInputEvent();
+
     public class SystemWeakEvent<T> : WeakEvent<T> where T : class
     {
         public new SystemWeakEventRegistration<T> DoEveryTime(T _delegate)

@@ -9,6 +9,8 @@ using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.GUI
 {
+    public delegate void FocusChange(GUIBase _activeGadget, GUIBase _activeWindow);
+
     public class WindowManager : IWindowInterface
     {
         public static WindowManager Instance { get; } = new WindowManager();
@@ -18,15 +20,18 @@ namespace SolbeTec.GUI
         /// </summary>
         public static bool IDELoaded { get; set; }
 
+        /// <summary>Raised when the focus moves: the gadget and the window that now have it.</summary>
+        public static WeakEvent<FocusChange> OnFocusChange { get; } = new WeakEvent<FocusChange>();
+
         public static WeakEvent<EmptyCallback> OnIDELoaded { get; } = new WeakEvent<EmptyCallback>();
 
         /// <summary>Raised once a frame, in this order: OnPreProcess, OnProcess, OnPostInput, OnPostLayout.</summary>
         public static SystemWeakEvent<PreProcessEvent> OnPreProcess { get; } = new SystemWeakEvent<PreProcessEvent>();
-        public static WeakEvent<ProcessEvent> OnProcess { get; } = new WeakEvent<ProcessEvent>();
-        public static WeakEvent<EmptyCallback> OnPostInput { get; } = new WeakEvent<EmptyCallback>();
-        public static SystemWeakEvent<PostLayoutEvent> OnPostLayout { get; } = new SystemWeakEvent<PostLayoutEvent>();
+        public static SystemWeakEvent<ProcessEvent> OnProcess { get; } = new SystemWeakEvent<ProcessEvent>();
+        public static SystemWeakEvent<PostInputEvent> OnPostInput { get; } = new SystemWeakEvent<PostInputEvent>();
+        public static WeakEvent<EmptyCallback> OnPostLayout { get; } = new WeakEvent<EmptyCallback>();
 
-        private static readonly Queue<Action> ms_later = new Queue<Action>();
+        private static readonly System.Collections.Concurrent.ConcurrentQueue<Action> ms_later = new System.Collections.Concurrent.ConcurrentQueue<Action>();
         private static readonly WorkspaceArea ms_workspaceArea = new WorkspaceArea();
 
         private readonly List<GUIBase> m_windows = new List<GUIBase>();
@@ -60,8 +65,6 @@ namespace SolbeTec.GUI
         public static int Height => DesktopManager.CurrentDisplayHeight;
         public static int MouseOverDesktopID => 0;
 
-        /// <summary>Raised when the keyboard focus moves: the gadget that has it, the one that had it.</summary>
-        public static WeakEvent<Action<GUIBase, GUIBase>> OnFocusChange { get; } = new WeakEvent<Action<GUIBase, GUIBase>>();
         public static WeakEvent<Action<TimeSpan, rect>> OnPostRender { get; } = new WeakEvent<Action<TimeSpan, rect>>();
 
         public static Desktop GetDesktop(int _id) => _id == 0 ? Desktop.Main : null;
@@ -133,17 +136,8 @@ namespace SolbeTec.GUI
         public static void Frame()
         {
             ms_mainThread = Environment.CurrentManagedThreadId;
-            while (true)
-            {
-                Action later;
-                lock (ms_later)
-                {
-                    if (ms_later.Count == 0)
-                        break;
-                    later = ms_later.Dequeue();
-                }
+            while (ms_later.TryDequeue(out var later))
                 later();
-            }
             var delta = ms_frameClock.Elapsed;
             ms_frameClock.Restart();
             OnPreProcess.Throw(delta);
@@ -217,8 +211,11 @@ namespace SolbeTec.GUI
             ActiveGadget = _gadget;
             previous?.OnFocus.Throw(false);
             _gadget?.OnFocus.Throw(true);
-            OnFocusChange.Throw(_gadget, previous);
+            OnFocusChange.Throw(_gadget, ActiveWindow);
         }
+
+        /// <summary>Moves the keyboard's focus to the gadget (as the arrow keys do).</summary>
+        public void MoveFlowTo(GUIBase _gadget) => SetFocus(_gadget);
 
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
         public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name).Cast<IGadget>().ToList();

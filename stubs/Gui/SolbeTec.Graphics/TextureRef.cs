@@ -56,17 +56,4 @@ namespace SolbeTec.Graphics
 
         public static TextureRef CreateRenderTarget(ImageRef _image, RendererTextureFlags _flags) => new TextureRef(_image);
     }
-
-    /// <summary>Images by file (not decoded headless).</summary>
-    public static class ImageManager
-    {
-        public static ImageRef Load(string _path, bool _async = false) => new ImageRef(_path);
-
-        public static ImageRef Load(string _path, Action<ImageRef, bool> _onLoaded)
-        {
-            var image = new ImageRef(_path);
-            _onLoaded?.Invoke(image, File.Exists(_path));
-            return image;
-        }
-    }
 }

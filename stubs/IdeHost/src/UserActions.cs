@@ -7,7 +7,7 @@
 //   :edit RESOURCE [EVENT]   open a resource of the open project in its editor, as a double-click in the asset
 //                         browser does; EVENT picks an object's event by its file name (Create_0)
 //   :tick GADGET          tick/untick a check box
-//   :select GADGET ITEM   pick an item of a combo box
+//   :select GADGET ITEM   pick an item of a combo box, or a list box's row (its number from 1, or a text it shows)
 //   :click GADGET         click a gadget (a button's click, or a mouse press on any other)
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
 //   :close [WINDOW]       close the newest (or the named) window
@@ -57,7 +57,11 @@ public partial class Ide
                 Find<CheckBox>(_args[0]).Tick();
                 return true;
             case ":select":
-                Find<ComboBox>(_args[0]).Select(string.Join(" ", _args.Skip(1)));
+                var item = string.Join(" ", _args.Skip(1));
+                if (Find<GUIBase>(_args[0]) is ListBox list)
+                    list.Select(int.TryParse(item, out var index) ? index - 1 : list.Items.FindIndex(row => RowText(row).Contains(item)));
+                else
+                    Find<ComboBox>(_args[0]).Select(item);
                 return true;
             case ":click":
                 var gadget = Find<GUIBase>(_args[0]);
@@ -84,6 +88,10 @@ public partial class Ide
                 return false;
         }
     }
+
+    /// <summary>The texts a list box row shows (its own and its gadgets').</summary>
+    private static string RowText(GUIBase _row) =>
+        string.Join(" ", new[] { _row }.Concat(_row.Descendants()).Select(g => g.DisplayText).Where(t => t != null));
 
     private void ListWindows()
     {
