@@ -15,9 +15,9 @@ namespace SolbeTec
 
         /// <summary>
         /// Whether the code editor (the feature "code-editor") is the IDE's editor for code: its preference
-        /// "cloud.Code Editor 2.Enabled", on unless the user turned it off.
+        /// "cloud.Code Editor 2.Enabled", which the user turns on (off by default, as the editor's settings have it).
         /// </summary>
-        public static bool IsCodeEditor2Enabled => PreferencesManager.Get("cloud.Code Editor 2.Enabled", true);
+        public static bool IsCodeEditor2Enabled => PreferencesManager.Get("cloud.Code Editor 2.Enabled", false);
 
         /// <summary>The bookmarks the user set in the open documents.</summary>
         public static IBookmarkManager BookmarkManager { get; set; } = new BookmarkManager();

@@ -38,8 +38,6 @@ namespace SolbeTec.Plugins.CodeEditor2
 		/// </summary>
 		public CodeEditorSettings()
 		{
-			// On unless the user turns it off: the plugin only starts for users with its feature ("code-editor").
-			Enabled = true;
 			DefaultDeleteDocumentBehavior = eStandardConfirmPreference.NeverAskCancel;
 			OpenAssetInInspector = true;
 			DebuggerMakesDocumentsReadOnly = true;

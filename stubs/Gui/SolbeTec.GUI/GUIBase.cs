@@ -256,6 +256,8 @@ namespace SolbeTec.GUI
         /// <summary>A mouse press on the gadget, as the user's click raises it.</summary>
         public virtual void MouseDown(eMouseButtons _buttons = eMouseButtons.Left)
         {
+            // A press gives the gadget the focus (the keys typed next go to it).
+            WindowManager.Instance.SetFocus(this);
             OnMouseDown.Throw(0f, 0f, _buttons);
             OnMouseUp.Throw(0f, 0f, _buttons);
         }

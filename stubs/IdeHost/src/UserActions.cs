@@ -103,7 +103,8 @@ public partial class Ide
     {
         m_listed.Add(_gadget);
         var text = _gadget.DisplayText;
-        m_out.WriteLine($"{new string(' ', 2 * _depth)}#{m_listed.Count} {_gadget.GetType().Name} {_gadget.LayoutID.Name}{(text == null ? "" : ": " + text.ReplaceLineEndings(" "))}");
+        var focused = _gadget == IDE.WindowManager.ActiveGadget ? " (focused)" : "";
+        m_out.WriteLine($"{new string(' ', 2 * _depth)}#{m_listed.Count} {_gadget.GetType().Name} {_gadget.LayoutID.Name}{focused}{(text == null ? "" : ": " + text.ReplaceLineEndings(" "))}");
     }
 
     private static int Depth(GUIBase _gadget, GUIBase _window)
