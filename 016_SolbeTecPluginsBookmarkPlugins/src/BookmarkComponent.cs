@@ -5,7 +5,7 @@ using SolbeTec.Graphics;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Styles;
 using SolbeTec.Plugins.CodeEditor2.GUI;
-using SolbeTec.Plugins.CodeEditor2.Model.Folding;
+using static SolbeTec.Plugins.CodeEditor2.Model.Folding;
 using SolbeTec.Utils;
 
 namespace SolbeTec.Plugins.BookmarkPlugins

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Core.CoreOS.Input;
+using Core.CoreOS.System;
 using Graphics.Text;
 using SharpFont;
 using SolbeTec.Core.Utils;
@@ -117,6 +118,16 @@ namespace SolbeTec.Plugins.CodeDiagnostics
 			}
 		}
 
+		/// <summary>The rows shown, one per line: severity, code, message, asset and line, as they are copied.</summary>
+		public override string DisplayText
+		{
+			get
+			{
+				lock (padLock)
+					return string.Join("\n", diagnostics.Select(d => $"{d.Severity.ToString()[0]} {d.Code} {d.Message} {d.AssetName} {d.StartLine}:{d.StartColumn}"));
+			}
+		}
+
 		public int ErrorCount { get; private set; }
 		public int WarnCount { get; private set; }
 		public int SuggestionCount { get; private set; }
@@ -126,8 +137,8 @@ namespace SolbeTec.Plugins.CodeDiagnostics
 			Icons = new Dictionary<DocumentDiagnosticSeverity, TextureRef>
 			{
 				[DocumentDiagnosticSeverity.Error] = LoadTexture("Images", "Feather", "LintError.png"),
-				[DocumentDiagnosticSeverity.Warning] = LoadTexture("Images", "Feather", "LintWarn.png"),
-				[DocumentDiagnosticSeverity.Hint] = LoadTexture("Images", "Feather", "LintSuggestion.png")
+				[DocumentDiagnosticSeverity.Warn] = LoadTexture("Images", "Feather", "LintWarn.png"),
+				[DocumentDiagnosticSeverity.Suggestion] = LoadTexture("Images", "Feather", "LintSuggestion.png")
 			};
 		}
 
@@ -174,9 +185,9 @@ namespace SolbeTec.Plugins.CodeDiagnostics
 						// shown.
 						if (doc.Severity == DocumentDiagnosticSeverity.Error) 
 							errorCount++;
-						else if (doc.Severity == DocumentDiagnosticSeverity.Warning) 
+						else if (doc.Severity == DocumentDiagnosticSeverity.Warn) 
 							warnCount++;
-						else if (doc.Severity == DocumentDiagnosticSeverity.Hint) 
+						else if (doc.Severity == DocumentDiagnosticSeverity.Suggestion) 
 							suggestionCount++;
 						
 						if (IsDiagnosticFiltered(doc))
@@ -263,10 +274,10 @@ namespace SolbeTec.Plugins.CodeDiagnostics
 			int index = diagnostics.IndexOf(selectedDiagnostics.FirstOrDefault());
 			switch (key)
 			{
-				case Key.DownArrow:
+				case Key.Down:
 					index++;
 					break;
-				case Key.UpArrow:
+				case Key.Up:
 					index--;
 					break;
 				case Key.PageDown:
@@ -284,7 +295,7 @@ namespace SolbeTec.Plugins.CodeDiagnostics
 					index = diagnostics.Count - 1;
 					break;
 				case Key.Enter:
-				case Key.KPEnter:
+				case Key.KP_ENTER:
 					foreach (DocumentDiagnostic selectedDiagnostic in selectedDiagnostics)
 					{
 						selectedDiagnostic.GoToInDocument();
@@ -539,7 +550,7 @@ namespace SolbeTec.Plugins.CodeDiagnostics
 				});
 				messageSeverityMenu.AddEntry("Warn", () =>
 				{
-					TextEditorPanel.FeatherSettings.LintRule.Get(message.Code).Type = LintType.Warning;
+					TextEditorPanel.FeatherSettings.LintRule.Get(message.Code).Type = LintType.Warn;
 					TextEditorPanel.FeatherSettings.Save();
 				});
 				messageSeverityMenu.AddEntry("Suggestion", () =>
@@ -715,8 +726,8 @@ namespace SolbeTec.Plugins.CodeDiagnostics
 			{
 				DocumentDiagnosticSeverity.None => true,
 				DocumentDiagnosticSeverity.Error => filterErrors,
-				DocumentDiagnosticSeverity.Warning => filterWarns,
-				DocumentDiagnosticSeverity.Hint => filterSuggestions,
+				DocumentDiagnosticSeverity.Warn => filterWarns,
+				DocumentDiagnosticSeverity.Suggestion => filterSuggestions,
 				_ => false
 			};
 		}

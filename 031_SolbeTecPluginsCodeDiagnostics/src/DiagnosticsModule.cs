@@ -1,15 +1,10 @@
 using CorePlugins;
 using CorePlugins.Attributes;
-using CorePlugins.General;
-using CorePlugins.GUI.Gadgets;
-using CorePlugins.Utils;
-using HotkeyPlugin;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Xml;
-using SolbeTec.Core.Serialisation;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
@@ -17,8 +12,9 @@ using SolbeTec.GUI.Styles;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins.CodeEditor2;
 using SolbeTec.Resources;
-using SolbeTec.User.UserPrefs;
+using static SolbeTec.User.UserPrefs;
 using static SolbeTec.Plugins.CodeEditor2.LanguageManager;
+using Log = SolbeTec.Core.Utils.Log;
 
 namespace SolbeTec.Plugins.CodeDiagnostics;
 
@@ -92,7 +88,7 @@ public sealed class DiagnosticsModule : IProvideIDE, IDisposable, IShortcutConte
 		// doesn't unregister them twice.
 		RemoveShortcuts(m_shortcuts);
 		m_shortcuts = null;
-		window?.Close(eWindowCloseReason.Programmatic);
+		window?.Close(eWindowCloseReason.Code);
 	}
 
 	private void SetSortBy(DiagnosticSortBy sortBy)

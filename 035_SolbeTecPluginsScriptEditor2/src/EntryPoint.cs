@@ -4,10 +4,11 @@ using System.Linq;
 using CorePlugins;
 using CorePlugins.Attributes;
 using SolbeTec.GUI;
-using SolbeTec.GUI.Gadgets.TextEditor2;
+using SolbeTec.Plugins.CodeEditor2;
+using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Resources;
-using SolbeTec.TextEditor2;
+using SolbeTec.Plugins.CodeEditor2.Model;
 using SolbeTec.Utils;
 
 namespace SolbeTec.Plugins.ScriptEditor2
@@ -77,14 +78,14 @@ namespace SolbeTec.Plugins.ScriptEditor2
 										// Placing the cursor at charNum + matched.Length leaves it
 										// at the end of the match, so the selection set next runs
 										// from the match start up to the cursor.
-										textEditor.Cursor.Set(result.lineNum, result.charNum + result.matched.Length, eCursorMode.Update);
+										textEditor.Cursor.Set(result.lineNum, result.charNum + result.matched.Length, eCursorMode.Line);
 										textEditor.Selection.Set(result.lineNum, result.charNum, result.charNum + result.matched.Length);
 									}
 									else
 									{
 										// An empty or null match has no text to select, so only
 										// the cursor moves, to the match start.
-										textEditor.Cursor.Set(result.lineNum, result.charNum, eCursorMode.Update);
+										textEditor.Cursor.Set(result.lineNum, result.charNum, eCursorMode.Line);
 									}
 
 									textEditor.Cursor.ScrollToCursor();

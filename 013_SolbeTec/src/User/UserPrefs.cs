@@ -23,7 +23,10 @@ namespace SolbeTec.User
         /// </summary>
         public static class ProjectLayout
         {
-            public delegate void SaveLayoutDelegate(XmlDocument _doc, XmlNode _node);
+            public delegate void SaveLayoutDelegate(XmlDocument _doc, XmlElement _node);
+
+            /// <summary>True while a saved layout's windows are being opened again.</summary>
+            public static bool RestoringDesktops { get; private set; }
 
             private class Entry
             {
@@ -128,11 +131,19 @@ namespace SolbeTec.User
 
             private static void Restore(XmlDocument _doc)
             {
-                foreach (XmlElement node in _doc.SelectNodes("/ProjectLayout/Window"))
+                RestoringDesktops = true;
+                try
                 {
-                    string command = node.GetAttribute("restore");
-                    if (!string.IsNullOrEmpty(command))
-                        Command.execute(command, node);
+                    foreach (XmlElement node in _doc.SelectNodes("/ProjectLayout/Window"))
+                    {
+                        string command = node.GetAttribute("restore");
+                        if (!string.IsNullOrEmpty(command))
+                            Command.execute(command, node);
+                    }
+                }
+                finally
+                {
+                    RestoringDesktops = false;
                 }
             }
 

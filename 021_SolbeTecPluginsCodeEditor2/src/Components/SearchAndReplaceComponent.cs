@@ -126,7 +126,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 			top = wnd.top - doc.top + this.Panel.Window.ScrollPanel.ScrollBarTopAdjustment;
 			right = doc.right - wnd.right - this.Panel.Window.ScrollPanel.ScrollBarRightAdjustment;
 		}
-		private void CreateWindow(bool isReplace)
+		public void CreateWindow(bool isReplace)
 		{
 			if (this.ForwardToActiveComponent(x => x.CreateWindow(isReplace)))
 				return;

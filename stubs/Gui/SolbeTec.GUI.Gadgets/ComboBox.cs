@@ -42,6 +42,14 @@ namespace SolbeTec.GUI.Gadgets
 
         public void RemoveAllItems(bool _destroy) => SelectionListBox.RemoveAllListItems(_destroy);
 
+        /// <summary>A text box put in the combo box (by its layout) is the box the user types in: its display gadget.</summary>
+        public override void AddGadget(GUIBase _gadget)
+        {
+            base.AddGadget(_gadget);
+            if (DisplayGadget == null && _gadget is TextBox)
+                DisplayGadget = _gadget;
+        }
+
         public void SetDisplayGadget(GUIBase _gadget)
         {
             if (DisplayGadget != null)

@@ -8,6 +8,8 @@ namespace SolbeTec.GUI.Gadgets
     {
         public bool Pressed { get; set; }
         public bool Deactivated { get; set; }
+        /// <summary>The image the button shows (a file of the GUI skin).</summary>
+        public string Icon { get; set; }
 
         public WeakEvent<Action<bool>> OnButtonStateChange { get; } = new WeakEvent<Action<bool>>();
 

@@ -7,9 +7,19 @@ namespace SolbeTec.GUI.Styles
     {
         public string Name { get; }
 
+        public string Description { get; }
+        public eCSSMode Mode { get; }
+
         public CSSAttribute(string _name)
         {
             Name = _name;
+        }
+
+        public CSSAttribute(string _name, string _description, eCSSMode _mode = eCSSMode.Default)
+        {
+            Name = _name;
+            Description = _description;
+            Mode = _mode;
         }
     }
 }

@@ -135,6 +135,8 @@ namespace SolbeTec.GUI
         OK,
         Cancel,
         UserAction,
+        /// <summary>Closed by the program's code.</summary>
+        Code,
     }
 
     public enum GUIContentFlags

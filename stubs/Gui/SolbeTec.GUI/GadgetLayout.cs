@@ -37,5 +37,10 @@ namespace SolbeTec.GUI
         public void AdjustAreaPositions(float _x, float _y)
         {
         }
+
+        /// <summary>Grows the scrolled area by the amounts (headless: nothing is laid out).</summary>
+        public void AdjustAreaDimensions(float _dpiConversion, float _w, float _h, bool _b)
+        {
+        }
     }
 }

@@ -13,6 +13,8 @@ namespace SolbeTec.GUI
 
         /// <summary>The title's localisation key.</summary>
         public string LocaliseTitle { get => LocalisationCaption; set => LocalisationCaption = value; }
+        /// <summary>Whether the window sits in a dock (WindowManager.GetDock) rather than floating.</summary>
+        public bool Docked { get; set; }
         public eWindowFlags WindowFlags { get; set; }
         /// <summary>The button Enter clicks.</summary>
         public string AcceptButtonID { get; set; }

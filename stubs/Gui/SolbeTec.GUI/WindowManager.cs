@@ -41,6 +41,22 @@ namespace SolbeTec.GUI
         public GUIBase ActiveGadget { get; private set; }
 
         /// <summary>The mouse and the desktop window, headless: the mouse rests at the origin, nothing is pressed.</summary>
+        private readonly Dictionary<eDockContainerType, DockContainer> m_docks = new();
+
+        /// <summary>The dock on the side of the desktop (-1: the main one).</summary>
+        public DockContainer GetDock(eDockContainerType _type, int _desktop = -1)
+        {
+            if (!m_docks.TryGetValue(_type, out var dock))
+                m_docks[_type] = dock = new DockContainer(_type);
+            return dock;
+        }
+
+        /// <summary>Shows a docked window's tab and focuses it.</summary>
+        public void ActivateDockedWindow(Window _window) => SetFocus(_window, true);
+
+        /// <summary>Whether the point is over the gadget (headless: the mouse is over nothing).</summary>
+        public static bool MouseIsOverGadget(GUIBase _gadget, int _x, int _y) => false;
+
         public static int MouseX => DesktopManager.MouseX;
         public static int MouseY => DesktopManager.MouseY;
         public static eMouseButtons MouseButtons => DesktopManager.MouseButtons;

@@ -29,6 +29,19 @@ namespace SolbeTec.KeyboardShortcuts
     }
 
     /// <summary>
+    /// A shortcut of a module (its context): it runs for that module.
+    /// </summary>
+    public class ModuleShortcut : Shortcut
+    {
+        public IShortcutContext Context { get; }
+
+        public ModuleShortcut(string name, Action action, IShortcutContext context) : base(name, action)
+        {
+            Context = context;
+        }
+    }
+
+    /// <summary>
     /// A shortcut that runs whatever has focus.
     /// </summary>
     public class GlobalShortcut : Shortcut
@@ -76,6 +89,9 @@ namespace SolbeTec.KeyboardShortcuts
         {
             s_shortcuts.Add(shortcut);
         }
+
+        /// <summary>Takes the shortcut out; false when it was not registered.</summary>
+        public static bool UnregisterShortcut(Shortcut shortcut) => s_shortcuts.Remove(shortcut);
 
         /// <summary>
         /// Reads a hotkey file: a JSON object mapping hotkey names to keys, e.g.

@@ -27,6 +27,11 @@ namespace CorePlugins.Attributes
         /// <summary>The IDE's window manager (the one IDE.WindowManager is).</summary>
         public WindowManager WindowManager => WindowManager.Instance;
 
+        /// <summary>Puts the module's window back where the restored layout had it docked (headless: it stays open).</summary>
+        public void RestoreDockState(Window _window)
+        {
+        }
+
         /// <summary>The arguments of the command that created the module.</summary>
         public object[] Params { get; set; } = Array.Empty<object>();
     }

@@ -1,0 +1,46 @@
+// Stands in for the GUI toolkit's docks (SolbeTec.GUI): the window manager's dock on each side of the desktop, whose
+// tabs hold docked windows; headless, a tab is its name and title and the window docked in it.
+namespace SolbeTec.GUI
+{
+    public enum eDockContainerType
+    {
+        Left,
+        Right,
+        Top,
+        Bottom,
+    }
+
+    public class DockContainer
+    {
+        private readonly List<(string Name, string Title, GUIBase Gadget)> m_tabs = new();
+
+        public eDockContainerType Type { get; }
+
+        public DockContainer(eDockContainerType _type)
+        {
+            Type = _type;
+        }
+
+        /// <summary>The tab's index by its name, or -1.</summary>
+        public int FindDockTab(string _name) => m_tabs.FindIndex(_t => _t.Name == _name);
+
+        /// <summary>Adds a tab; returns its index.</summary>
+        public int CreateTab(string _title, string _name)
+        {
+            m_tabs.Add((_name, _title, null));
+            return m_tabs.Count - 1;
+        }
+
+        public void RenameDockTab(int _index, string _title) => m_tabs[_index] = (m_tabs[_index].Name, _title, m_tabs[_index].Gadget);
+
+        public string GetTabTitle(int _index) => m_tabs[_index].Title;
+
+        /// <summary>Docks the window in the tab (the window stays listed by the window manager).</summary>
+        public void DockGadget(GUIBase _gadget, int _index, bool _animate = true)
+        {
+            m_tabs[_index] = (m_tabs[_index].Name, m_tabs[_index].Title, _gadget);
+            if (_gadget is Window window)
+                window.Docked = true;
+        }
+    }
+}
