@@ -63,6 +63,14 @@ namespace SolbeTec.GUI.Gadgets
             SelectedIndex = Items.IndexOf(_value);
         }
 
+        /// <summary>A text box put in the combo box (by its layout) is the box the user types in: its display gadget.</summary>
+        public override void AddGadget(GUIBase _gadget)
+        {
+            base.AddGadget(_gadget);
+            if (DisplayGadget == null && _gadget is TextBox)
+                DisplayGadget = _gadget;
+        }
+
         public void SetDisplayGadget(GUIBase _gadget)
         {
             if (DisplayGadget != null)

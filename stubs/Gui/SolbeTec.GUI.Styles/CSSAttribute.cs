@@ -9,11 +9,18 @@ namespace SolbeTec.GUI.Styles
 
         /// <summary>What the style value is for.</summary>
         public string Description { get; }
+        public eCSSMode Mode { get; }
 
-        public CSSAttribute(string _name, string _description = null)
+        public CSSAttribute(string _name)
+        {
+            Name = _name;
+        }
+
+        public CSSAttribute(string _name, string _description, eCSSMode _mode = eCSSMode.Default)
         {
             Name = _name;
             Description = _description;
+            Mode = _mode;
         }
     }
 }
