@@ -23,6 +23,20 @@ namespace SolbeTec.DnD
 		private static readonly List<DnDLibrary> s_libraries = new List<DnDLibrary>();
 		private static readonly Dictionary<string, IDndModule> s_modules = new Dictionary<string, IDndModule>();
 
+		/// <summary>
+		/// The name the user reads for a visual code action (its language string "DnD_NAME" when the language has one,
+		/// else the action's name as its library gives it, else the name itself).
+		/// </summary>
+		public static string GetLocalisedDisplayName(string _dndName)
+		{
+			if (string.IsNullOrEmpty(_dndName))
+				return string.Empty;
+			if (Language.HasString("DnD_" + _dndName))
+				return Language.GetString("DnD_" + _dndName);
+			var action = s_libraries.SelectMany(l => l.Sections).SelectMany(s => s.Actions).FirstOrDefault(a => a.QualifiedName == _dndName || a.Name == _dndName);
+			return action?.Name ?? _dndName;
+		}
+
 		/// <summary>Records the visual editor module that has the document open (null to forget it).</summary>
 		public static void SetModule(string _documentFile, IDndModule _module)
 		{

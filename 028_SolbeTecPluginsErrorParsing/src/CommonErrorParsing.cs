@@ -1,4 +1,5 @@
 using SolbeTec.Core.Utils;
+using EventToString = SolbeTec.GMX.EventToString;
 using SolbeTec.Resources;
 using SolbeTec.Utils;
 using static SolbeTec.Utils.SearchReplace;

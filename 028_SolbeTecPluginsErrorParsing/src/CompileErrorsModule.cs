@@ -10,6 +10,8 @@ using SolbeTec.Resources;
 using SolbeTec.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Core.Utils;
+using static SolbeTec.User.UserPrefs;
+using Core.CoreOS.System;
 using SolbeTec.TextEditor.Preferences;
 using FendaRen.Preferences;
 using SolbeTec.Graphics;
@@ -721,7 +723,7 @@ namespace SolbeTec.Plugins.ErrorParsing
             if (_line != null)
             {
                 string localError = null;
-                resultData = CommonErrorParsing.ParseCompileError(_line, out localError);
+                resultData = CommonErrorParsing.ParseCompileError(_line, out localError, out _);
                 // lineNum is zero-based, and -1 means no location was found. The caption shows
                 // lineNum + 1, so index 4 is shown as line 5.
                 if (resultData != null && resultData.lineNum > -1)

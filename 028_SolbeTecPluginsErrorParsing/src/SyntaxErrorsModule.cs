@@ -5,6 +5,8 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using SolbeTec.Core.Utils;
+using static SolbeTec.User.UserPrefs;
+using Core.CoreOS.System;
 using SolbeTec.TextEditor.Preferences;
 using FendaRen.Preferences;
 using SolbeTec.Core.Utils.Preferences;

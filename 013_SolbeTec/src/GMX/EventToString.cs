@@ -20,6 +20,9 @@ namespace SolbeTec.GMX
             return (_eventType >= 0 && _eventType < ms_typeNames.Length) ? ms_typeNames[_eventType] : "Event" + _eventType;
         }
 
+        /// <summary>The event type of the name (as a code file names it: Create, Alarm, Collision...); -1 when it names none.</summary>
+        public static int GetEventNumFromString(string _name) => System.Array.IndexOf(ms_typeNames, _name);
+
         public static string GetEventName_Simple(int _eventType, int _eventNum, string _collisionObjectName)
         {
             if (_eventType == CollisionEvent)

@@ -28,6 +28,21 @@ namespace SolbeTec.Resources
         {
         }
 
+        /// <summary>The open project's resource of the name (null when there is none, or no project is open).</summary>
+        public static ResourceBase RetrieveResourceByName(string _name) =>
+            string.IsNullOrEmpty(_name) ? null : ProjectInfo.Current?.FindResourceByName(_name);
+
+        /// <summary>The event's short name as the user reads it (its language string, with its number or collision object).</summary>
+        public static string GetLocalisedShortName(GMEvent _event)
+        {
+            string key = EventNames.GetShortName(_event, out _, out string unlocalised);
+            string text = SolbeTec.Core.Utils.Language.GetString(key);
+            return unlocalised != null && text.Contains("{0}") ? string.Format(text, unlocalised) : text;
+        }
+
+        /// <summary>Opens the resource in its editor; what to show in it (a sub-resource, a sequence's keyframe data) is the editor's.</summary>
+        public static void OpenResourceEditor(ResourceBase _resource, object _subResource, object _metadata) => OpenResourceEditor(_resource);
+
         public static List<T> RetrieveResourceListByType<T>() where T : ResourceBase
         {
             return ProjectInfo.Current?.GetResourcesByType<T>().OfType<T>().ToList() ?? new List<T>();

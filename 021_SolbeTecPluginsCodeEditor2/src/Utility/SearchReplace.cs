@@ -67,6 +67,9 @@ namespace SolbeTec.Utils
             VERTEXERROR,
             FRAGMENTERROR,
             EXTENSIONEERROR,
+            // The error list's (028) spellings of the kinds above.
+            Instance = INSTANCE,
+            Object = OBJECT,
         }
 
         /// <summary>A place in a resource's code: a hit, an error's location, or (for a search) the file searched.</summary>
@@ -88,6 +91,13 @@ namespace SolbeTec.Utils
             public string DnDHash;
             public int DnDArgIndex;
             public object DocView;
+            /// <summary>An error's message arguments, the visual-code node's name it is in, the room instance variable it names (028).</summary>
+            public string[] args;
+            public string DnDName;
+            public string ObjectVariableName;
+            /// <summary>A sequence error's place: the moment's keyframe and the event's index (028).</summary>
+            public float m_seqMomentKeyframe;
+            public int m_seqEventId;
 
             public Result Copy() => (Result)MemberwiseClone();
 

@@ -38,11 +38,14 @@ namespace SolbeTec.GUI.Gadgets
         public GridLayout[] GridColumnLayout { get; set; }
         public GridLayout[] GridRowLayout { get; set; }
 
+        /// <summary>The space between rows (kept, nothing is laid out).</summary>
+        public GUIMeasurement RowSpacing { get; set; }
+
         public int NumColumns => GridColumnLayout.Length;
         public int NumRows => GridRowLayout.Length;
 
-        /// <summary>The gadget in the cell (row, column): an empty cell gadget is made for a cell that has none.</summary>
-        public GUIBase this[int _row, int _column]
+        /// <summary>The gadget in the cell [column, row] (as the toolkit's callers index it): an empty cell gadget is made for a cell that has none.</summary>
+        public GUIBase this[int _column, int _row]
         {
             get => m_cells.FirstOrDefault(c => c.Value == (_column, _row)).Key ?? AddCell(_row, _column);
             set

@@ -14,6 +14,11 @@ namespace SolbeTec.GUI.Gadgets
         Auto,
         /// <summary>The largest content of the row or column.</summary>
         Max,
+        /// <summary>Between a least and a most size.</summary>
+        MinMax,
+        /// <summary>Font heights.</summary>
+        EM,
+        REMOVED,
     }
 
     public struct GridLayout
@@ -21,10 +26,32 @@ namespace SolbeTec.GUI.Gadgets
         public float value;
         public eGridLayoutMode mode;
 
-        public GridLayout(float _value, eGridLayoutMode _mode)
+        /// <summary>Whether the size is scaled by the screen's DPI.</summary>
+        public bool scaled;
+
+        public GridLayout(float _value, eGridLayoutMode _mode = eGridLayoutMode.Star, bool _scaled = false)
         {
             value = _value;
             mode = _mode;
+            scaled = _scaled;
+        }
+
+        public float Size => value;
+        public eGridLayoutMode Mode => mode;
+
+        /// <summary>Layouts from their text forms: "auto", "*" or "N*" (shares), "N" or "Npx" (pixels).</summary>
+        public static GridLayout[] StringsToArray(string[] _layouts) => _layouts.Select(Parse).ToArray();
+
+        private static GridLayout Parse(string _text)
+        {
+            string text = _text.Trim().ToLowerInvariant();
+            if (text == "auto")
+                return new GridLayout(0, eGridLayoutMode.Auto);
+            if (text.EndsWith("*"))
+                return new GridLayout(text.Length == 1 ? 1 : float.Parse(text.TrimEnd('*'), System.Globalization.CultureInfo.InvariantCulture), eGridLayoutMode.Star);
+            if (text.EndsWith("%"))
+                return new GridLayout(float.Parse(text.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture), eGridLayoutMode.Percentage);
+            return new GridLayout(float.Parse(text.Replace("px", ""), System.Globalization.CultureInfo.InvariantCulture), eGridLayoutMode.Pixels);
         }
 
         public GridLayout WithValue(float _value) => new GridLayout(_value, mode);

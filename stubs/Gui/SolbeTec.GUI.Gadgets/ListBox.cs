@@ -8,7 +8,14 @@ namespace SolbeTec.GUI.Gadgets
 
     public class ListBox : ScrollPanel
     {
-        public List<GUIBase> Items { get; } = new List<GUIBase>();
+        /// <summary>The rows, in order (callers hold them as a list or as a read-only collection).</summary>
+        public ItemCollection Items { get; } = new ItemCollection();
+
+        public class ItemCollection : List<GUIBase>
+        {
+            public static implicit operator System.Collections.ObjectModel.ReadOnlyCollection<GUIBase>(ItemCollection _items) => _items?.AsReadOnly();
+        }
+
         public List<GUIBase> SelectedItems { get; } = new List<GUIBase>();
         public int ItemCount => Items.Count;
         public int SelectedIndex => SelectedItems.Count > 0 ? Items.IndexOf(SelectedItems[0]) : -1;

@@ -23,7 +23,7 @@ namespace SolbeTec.GUI.Layout
         public static float AbsoluteScale => 1.0f;
 
         /// <summary>The top gadgets of the layout; empty when no skin folder holds it.</summary>
-        public static List<IGadget> CreateLayout(string _name) => CreateGadgets(_name).Cast<IGadget>().ToList();
+        public static LayoutGadgets CreateLayout(string _name) => new LayoutGadgets(CreateGadgets(_name));
 
         /// <summary>The id of a named layout (its name).</summary>
         public static LayoutInstanceID RetrieveLayoutID(string _name) => new LayoutInstanceID(_name);

@@ -12,5 +12,8 @@ namespace SolbeTec.GUI.Styles
             if (_gadget is GUIBase gadget)
                 gadget.StyleName = _styleName;
         }
+
+        /// <summary>Publishes the settings object under the style name (the skin's styles are not read headless).</summary>
+        public static void Set<T>(T _settings, string _styleName) => Set((object)_settings, _styleName);
     }
 }

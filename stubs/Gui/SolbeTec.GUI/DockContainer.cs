@@ -8,9 +8,29 @@ namespace SolbeTec.GUI
         Right,
         Top,
         Bottom,
+        /// <summary>The main dock (the output tabs under the workspace).</summary>
+        Main,
+        /// <summary>The debugger's panels.</summary>
+        DEBUG_PANELS,
     }
 
-    public class DockContainer
+    /// <summary>A dock as its users hold it: its tabs and the windows docked in them.</summary>
+    public interface IDockContainer
+    {
+        int FindDockTab(string _name);
+
+        int CreateTab(string _title, string _name);
+
+        void RenameDockTab(int _index, string _title);
+
+        string GetTabTitle(int _index);
+
+        void DockGadget(GUIBase _gadget, int _index, bool _animate = true);
+
+        void DockGadget(GUIBase _gadget, int _index, bool _animate, int _position);
+    }
+
+    public class DockContainer : IDockContainer
     {
         private readonly List<(string Name, string Title, GUIBase Gadget)> m_tabs = new();
 
@@ -34,6 +54,9 @@ namespace SolbeTec.GUI
         public void RenameDockTab(int _index, string _title) => m_tabs[_index] = (m_tabs[_index].Name, _title, m_tabs[_index].Gadget);
 
         public string GetTabTitle(int _index) => m_tabs[_index].Title;
+
+        /// <summary>Docks the window in the tab (_position: where among the tab's windows; one a tab here).</summary>
+        public void DockGadget(GUIBase _gadget, int _index, bool _animate, int _position) => DockGadget(_gadget, _index, _animate);
 
         /// <summary>Docks the window in the tab (the window stays listed by the window manager).</summary>
         public void DockGadget(GUIBase _gadget, int _index, bool _animate = true)

@@ -80,6 +80,16 @@ namespace SolbeTec.GUI
         /// <summary>Adds the gadgets of a layout in the XML form (LayoutManager.RetrieveLayout; none when null) to this gadget.</summary>
         public void AddLayout(System.Xml.XmlElement _layout, LayoutInstanceID _instance = null) => SolbeTec.GUI.Layout.LayoutManager.AddLayout(this, _layout);
 
+        /// <summary>Adds to _found the gadgets below this one (and this one with _includeSelf) that are of the type.</summary>
+        public void FindGadgets(Type _type, List<GUIBase> _found, bool _recursive, bool _includeSelf = false, bool _a = false)
+        {
+            if (_includeSelf && _type.IsInstanceOfType(this))
+                _found.Add(this);
+            foreach (var child in _recursive ? Descendants() : Gadgets)
+                if (_type.IsInstanceOfType(child))
+                    _found.Add(child);
+        }
+
         /// <summary>The window the gadget is in (null when it is in none).</summary>
         public Window GetParentWindow()
         {

@@ -12,6 +12,7 @@ namespace SolbeTec.GUI
         MouseInputEnabled = 1 << 4,
         SENDS_MOUSE_MSGS = 1 << 5,
         ShowToolTip = 1 << 6,
+        TICKABLE = 1 << 7,
     }
 
     [Flags]
@@ -27,6 +28,8 @@ namespace SolbeTec.GUI
     public enum eGridResizeMode
     {
         Free,
+        SEPARATORS,
+        Dynamic,
         AllAvailable,
         Element,
         GRID_SPECIFIED_ONLY,
@@ -74,6 +77,7 @@ namespace SolbeTec.GUI
         CloseButton = 1 << 2,
         CloseOnFocusLost = 1 << 3,
         ModalWindow = 1 << 4,
+        CLOSE_BOX = 1 << 5,
     }
 
     [Flags]

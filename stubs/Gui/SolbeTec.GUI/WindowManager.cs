@@ -29,7 +29,7 @@ namespace SolbeTec.GUI
         public static SystemWeakEvent<PreProcessEvent> OnPreProcess { get; } = new SystemWeakEvent<PreProcessEvent>();
         public static SystemWeakEvent<ProcessEvent> OnProcess { get; } = new SystemWeakEvent<ProcessEvent>();
         public static SystemWeakEvent<PostInputEvent> OnPostInput { get; } = new SystemWeakEvent<PostInputEvent>();
-        public static WeakEvent<EmptyCallback> OnPostLayout { get; } = new WeakEvent<EmptyCallback>();
+        public static SystemWeakEvent<PostLayoutEvent> OnPostLayout { get; } = new SystemWeakEvent<PostLayoutEvent>();
 
         private static readonly System.Collections.Concurrent.ConcurrentQueue<Action> ms_later = new System.Collections.Concurrent.ConcurrentQueue<Action>();
         private static readonly WorkspaceArea ms_workspaceArea = new WorkspaceArea();
@@ -215,6 +215,13 @@ namespace SolbeTec.GUI
         /// Gives the gadget the keyboard focus (the gadget that had it loses it); the window holding it becomes the
         /// active window.
         /// </summary>
+        /// <summary>Puts the window in front of the others (the list's last), without focusing it.</summary>
+        public void BringWindowToFront(GUIBase _window, bool _animate = false)
+        {
+            if (_window != null && m_windows.Remove(_window))
+                m_windows.Add(_window);
+        }
+
         public void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false)
         {
             var window = _gadget;
@@ -234,7 +241,7 @@ namespace SolbeTec.GUI
         public void MoveFlowTo(GUIBase _gadget) => SetFocus(_gadget);
 
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
-        public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name).Cast<IGadget>().ToList();
+        public LayoutGadgets CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
 
         /// <summary>Opens a tab on the main desktop, titled by the localised string of the key.</summary>
         public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a = false)

@@ -37,8 +37,6 @@ namespace SolbeTec
 
         public MenuEntry AddEntry(string _caption, Action _action) => AddEntry(_caption, null, null, _action);
 
-        public MenuEntry AddLocalisedEntry(string _key, IconTTF _icon, string _hotkey, ButtonClick _action) => AddLocalisedEntry(_key, _action);
-
         /// <summary>An entry whose icon is an image file (not drawn headless).</summary>
         public MenuEntry AddLocalisedEntry(string _key, string _icon, string _hotkey, ButtonClick _action) => AddLocalisedEntry(_key, _action);
 

@@ -7,7 +7,7 @@ namespace SolbeTec
 {
     public partial interface IWindowInterface
     {
-        List<IGadget> CreateLayout(string _name);
+        LayoutGadgets CreateLayout(string _name);
 
         void AddWindow(GUIBase _window, bool _modal = false, bool _centre = false, object _desktop = null);
 

@@ -15,7 +15,7 @@ namespace SolbeTec
             Owner = _owner;
         }
 
-        public List<IGadget> CreateLayout(string _name) => WindowManager.CreateLayout(_name);
+        public LayoutGadgets CreateLayout(string _name) => WindowManager.CreateLayout(_name);
 
         public void AddWindow(GUIBase _window, bool _modal = false, bool _centre = false, object _desktop = null) => WindowManager.AddWindow(_window, _modal, _centre, _desktop);
 

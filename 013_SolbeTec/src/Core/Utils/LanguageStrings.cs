@@ -17,6 +17,9 @@ namespace SolbeTec.Core.Utils
         /// <summary>The language whose strings are current.</summary>
         public static string Current { get; private set; }
 
+        /// <summary>Raised after Select has made a language current (the texts shown are read again).</summary>
+        public static WeakEvent<EmptyCallback> OnLanguageUpdated { get; } = new WeakEvent<EmptyCallback>();
+
         /// <summary>The languages whose strings have been read.</summary>
         public static IReadOnlyDictionary<string, Dictionary<string, string>> Languages => ms_languageStrings;
 
@@ -84,6 +87,7 @@ namespace SolbeTec.Core.Utils
                     foreach (var pair in strings)
                         ms_strings[pair.Key] = pair.Value;
             }
+            OnLanguageUpdated.Throw();
         }
 
         /// <summary>Whether the current language holds a string for the key.</summary>

@@ -54,11 +54,11 @@ namespace SolbeTec.GUI.Gadgets.Settings
             // reached on Windows.
             if (global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Windows)
             {
-                AddLayout(Layout.LayoutManager.RetrieveLayout(Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch_authoring_editor_invalid_platform")));
+                AddLayout(SolbeTec.GUI.Layout.LayoutManager.RetrieveLayout(SolbeTec.GUI.Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch_authoring_editor_invalid_platform")));
             }
             else
             {
-                AddLayout(Layout.LayoutManager.RetrieveLayout(Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch2_authoring_editor")));
+                AddLayout(SolbeTec.GUI.Layout.LayoutManager.RetrieveLayout(SolbeTec.GUI.Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch2_authoring_editor")));
             }
             LayoutCreated();
         }

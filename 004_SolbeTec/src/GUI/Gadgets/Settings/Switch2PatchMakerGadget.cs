@@ -60,12 +60,12 @@ namespace SolbeTec.GUI.Gadgets.Settings
             if (global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Windows)
             {
                 StyleName = "settings_switch_patch_maker_invalid_platform";
-                AddLayout(Layout.LayoutManager.RetrieveLayout(Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch_patch_maker_invalid_platform")));
+                AddLayout(SolbeTec.GUI.Layout.LayoutManager.RetrieveLayout(SolbeTec.GUI.Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch_patch_maker_invalid_platform")));
             }
             else
             {
                 StyleName = "settings_switch_patch_maker";
-                AddLayout(Layout.LayoutManager.RetrieveLayout(Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch_patch_maker")));
+                AddLayout(SolbeTec.GUI.Layout.LayoutManager.RetrieveLayout(SolbeTec.GUI.Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch_patch_maker")));
             }
             LayoutCreated();
         }

@@ -55,7 +55,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
             this.OnRender.DoEveryTime(this.RenderContent);
             this.OnLayoutCreated.DoEveryTime(this.MyLayoutCreated);
 
-            AddLayout(Layout.LayoutManager.RetrieveLayout(Layout.LayoutManager.RetrieveLayoutID("settings_layout_androidtoolsversion")), null);
+            AddLayout(SolbeTec.GUI.Layout.LayoutManager.RetrieveLayout(SolbeTec.GUI.Layout.LayoutManager.RetrieveLayoutID("settings_layout_androidtoolsversion")), null);
             LayoutCreated();
         }
 
