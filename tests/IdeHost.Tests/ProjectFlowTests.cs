@@ -69,7 +69,8 @@ public class ProjectFlowTests(StartedIde ide)
         Assert.Equal("Dropped", ProjectManager.Current.name);
         CloseAll();
 
-        Assert.Contains("FileDialog OpenFileDialog: open *.yyp", ide.Run("load_project_dialog") + ide.Run(":windows"));
+        // The listing marks the focused window ("(focused)") since the host's focus change (h17).
+        Assert.Matches(@"FileDialog OpenFileDialog( \(focused\))?: open \*\.yyp", ide.Run("load_project_dialog") + ide.Run(":windows"));
         Assert.Contains("Opened project", ide.Run($":answer \"{path}\""));
         CloseAll();
     }
