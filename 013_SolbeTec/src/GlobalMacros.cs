@@ -20,10 +20,15 @@ namespace SolbeTec {
         public static string CompatibilityLibPath = Path.Combine(GMTool.GMTool.ProgramPath, "Formats", "225", "compatibility");
         public static string ProjectFullFilePath = "";
 
-        /// <summary>The HTML5 runner the build uses: ${html5_runner_path} (empty: the runtime's own).</summary>
+        /// <summary>
+        /// The HTML5 runner the build uses: ${html5_runner_path}. The path is kept expanded (the preference's default
+        /// is the macro itself, which would otherwise name itself); an empty path leaves the runtime's own.
+        /// </summary>
         public static void UpdateHtml5RunnerPath(string _path)
         {
-            SolbeTec.Core.Utils.MacroExpansion.SetMacro("html5_runner_path", _path ?? string.Empty);
+            if (string.IsNullOrEmpty(_path))
+                return;
+            SolbeTec.Core.Utils.MacroExpansion.SetMacro("html5_runner_path", SolbeTec.Core.Utils.MacroExpansion.Expand(_path));
         }
         public static string BaseProject = Path.Combine(GMTool.GMTool.ProgramPath, "Formats", "225", "BaseProject", "BaseProject.yyp");
         /// <summary>

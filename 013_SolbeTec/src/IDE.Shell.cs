@@ -175,6 +175,7 @@ namespace SolbeTec
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(loadPath);
             MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
             MacroExpansion.SetMacro("project_name", ProjectInfo.Current.name);
+            MacroExpansion.SetMacro("project_full_filename", loadPath);
             MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(loadPath)));
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
 
@@ -230,6 +231,7 @@ namespace SolbeTec
                 DefaultMacros.ProjectDir = string.Empty;
                 DefaultMacros.ProjectFullFilePath = string.Empty;
                 MacroExpansion.SetMacro("project_dir", string.Empty);
+                MacroExpansion.SetMacro("project_full_filename", string.Empty);
                 OnProjectClosed.Throw();
             }
             finally

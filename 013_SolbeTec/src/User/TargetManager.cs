@@ -21,10 +21,12 @@ namespace SolbeTec.User
         /// <summary>Raised when a runtime module is installed.</summary>
         public static WeakEvent<Action> OnTargetInstalled { get; } = new WeakEvent<Action>();
 
-        public static string Platform => PreferencesManager.Get<string>(PlatformKey);
+        /// <summary>The platform chosen (until the user chooses one: the desktop platform of the OS the IDE runs on).</summary>
+        public static string Platform => PreferencesManager.Get<string>(PlatformKey, TestPlatform_Actual);
         /// <summary>"VM" or "YYC".</summary>
         public static string Runtime => PreferencesManager.Get<string>(RuntimeKey, "VM");
-        public static string Device => PreferencesManager.Get<string>(DeviceKey);
+        /// <summary>The device chosen ("" until one is: the platform builds for the machine the IDE runs on).</summary>
+        public static string Device => PreferencesManager.Get<string>(DeviceKey, string.Empty) ?? string.Empty;
 
         /// <summary>The platform "Test" builds for: the desktop platform of the OS the IDE runs on.</summary>
         public static string TestPlatform_Actual => OperatingSystem.IsWindows() ? "Windows" : OperatingSystem.IsMacOS() ? "Mac" : "Linux";

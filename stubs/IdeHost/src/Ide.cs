@@ -39,6 +39,8 @@ public partial class Ide
         var user = new SignInService();
         IDE.CurrentUser = user;
         CorePlugins.CorePlugins.UpdateFeatureFlags(user.FeatureFlags.ToList(), new List<string>(), user.IsInternalDeveloper);
+        SetInstallMacros();
+        AddDesktopChrome();
 
         foreach (var directory in pluginsDirectories)
         {
@@ -63,6 +65,40 @@ public partial class Ide
         WindowManager.OnIDELoaded.Throw();
         RunFrames();
         ReportErrors();
+    }
+
+    /// <summary>
+    /// The macros of the IDE's install that the build plugin (004) reads: the build tool beside the program
+    /// (${igor_path}), the runtime folder whose PLATFORM/Runner the tool hands games to (${runtimeLocation}, version
+    /// ${runtime_version}), the temporary folder the games are built in (${temp_directory}) and the asset compiler's
+    /// cache (${asset_compiler_cache_directory}, in the user folder).
+    /// </summary>
+    private static void SetInstallMacros()
+    {
+        string programFolder = AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+        MacroExpansion.SetMacro("igor_path", Path.Combine(programFolder, OperatingSystem.IsWindows() ? "Igor.exe" : "Igor"));
+        MacroExpansion.SetMacro("runtimeLocation", Path.Combine(programFolder, "Runtime"));
+        MacroExpansion.SetMacro("runtime_version", "1.0.0.0");
+        // The HTML5 runner of the runtime (the HTML5 platform preferences' default runner path names it).
+        MacroExpansion.SetMacro("html5_runner_path", Path.Combine(programFolder, "Runtime", "html5", "scripts.html5.zip"));
+        MacroExpansion.SetMacro("temp_directory", Path.Combine(Path.GetTempPath(), "SolbeTec"));
+        MacroExpansion.SetMacro("asset_compiler_cache_directory", Path.Combine(IDE.UserFolder, "Cache", "GMS2CACHE"));
+        MacroExpansion.SetMacro("program_dir_name", "SolbeTec");
+        // The platform options' default files (icons, splash screens) that a new project's options name.
+        MacroExpansion.SetMacro("base_options_dir", Path.Combine(programFolder, "BaseOptions"));
+    }
+
+    /// <summary>
+    /// The main desktop's chrome as the shell makes it before the plugins load: the toolbar with its target
+    /// selector placeholder (target_select_button, which the build plugin replaces with its selector) and the
+    /// menu bar with its Build menu (bar_build, which the build plugin replaces with its own).
+    /// </summary>
+    private static void AddDesktopChrome()
+    {
+        var details = WindowManager.Instance.GetDesktopDetails(DesktopManager.PrimaryDesktop);
+        if (details.stackPanel.FindGadget<SolbeTec.GUI.Gadgets.Button>("target_select_button", true) == null)
+            details.stackPanel.AddGadget(new SolbeTec.GUI.Gadgets.Button("target_select_button") { Label = "Targets" });
+        details.MasterMenuBar.RetrieveBarEntry("bar_build", true).LocalisedLabel = "Build";
     }
 
     /// <summary>
