@@ -118,12 +118,30 @@ namespace SolbeTec.User
                 StudioConsole.WriteLine("Loaded layout from '" + _path + "'");
             }
 
-            /// <summary>Opens the open project's saved layout, if it has one.</summary>
+            /// <summary>
+            /// The windows of the default layout, by the commands that open them: the output dock's compile errors and
+            /// syntax errors windows (those whose plugins are loaded).
+            /// </summary>
+            public static readonly string[] DefaultLayoutCommands = { "show_compile_errors", "show_syntax_errors" };
+
+            /// <summary>Opens the open project's saved layout; a project without one gets the default layout.</summary>
             public static void Restore()
             {
                 string file = LayoutFile;
                 if (file == null || !File.Exists(file))
+                {
+                    RestoringDesktops = true;
+                    try
+                    {
+                        foreach (string command in DefaultLayoutCommands.Where(Command.IsKnown))
+                            Command.execute(command);
+                    }
+                    finally
+                    {
+                        RestoringDesktops = false;
+                    }
                     return;
+                }
                 var doc = new XmlDocument();
                 doc.Load(file);
                 Restore(doc);

@@ -70,6 +70,9 @@ public partial class Ide
                 else
                     gadget.MouseDown();
                 return true;
+            case ":dclick":
+                Find<GUIBase>(_args[0]).DoubleClick();
+                return true;
             case ":answer":
                 Answer(string.Join(" ", _args));
                 return true;
@@ -80,6 +83,9 @@ public partial class Ide
                 else
                     window.Close();
                 return true;
+            case ":wait":
+                Wait(_args[0], _args.Count > 1 && double.TryParse(_args[1], System.Globalization.CultureInfo.InvariantCulture, out var seconds) ? seconds : 60);
+                return true;
             case ":languages":
                 foreach (var (language, strings) in Language.Languages)
                     m_out.WriteLine($"{language}{(language == Language.Current ? " (current)" : "")}: {strings.Count} strings");
@@ -87,6 +93,35 @@ public partial class Ide
             default:
                 return false;
         }
+    }
+
+    /// <summary>
+    /// The user waits, the IDE running its frames, until the console shows a line with the text (a build's end, a
+    /// game's output...) or the seconds have passed (then says so).
+    /// </summary>
+    private void Wait(string _text, double _seconds)
+    {
+        bool seen = false;
+        ConsoleOutput listener = (_type, _stream, _key, _data) =>
+        {
+            if (_data is string line && line.Contains(_text))
+                seen = true;
+        };
+        StudioConsole.OnWrite.DoEveryTime(listener);
+        try
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!seen && clock.Elapsed.TotalSeconds < _seconds)
+                RunFrames();
+            // The frames after it, as after any input.
+            RunFrames();
+        }
+        finally
+        {
+            StudioConsole.OnWrite.Remove(listener);
+        }
+        if (!seen)
+            m_out.WriteLine($"Waited {_seconds} s: no \"{_text}\" on the console");
     }
 
     /// <summary>The texts a list box row shows (its own and its gadgets').</summary>
