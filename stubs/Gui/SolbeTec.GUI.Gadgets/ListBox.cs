@@ -69,7 +69,14 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
+        /// <summary>Selects the row at the index (none for -1) and raises OnGadgetSelected, as the toolkit's list does.</summary>
         public void SelectListItem(int _index, bool _scrollTo = false)
+        {
+            SetSelection(_index);
+            OnGadgetSelected.Throw(SelectedItem, SelectedIndex);
+        }
+
+        private void SetSelection(int _index)
         {
             SelectedItems.Clear();
             if (_index >= 0 && _index < Items.Count)
@@ -97,7 +104,7 @@ namespace SolbeTec.GUI.Gadgets
         {
             if (_index < 0 || _index >= Items.Count)
                 return;
-            SelectListItem(_index);
+            SetSelection(_index);
             if (_raise)
                 OnGadgetSelected.Throw(Items[_index], _index);
         }

@@ -43,6 +43,9 @@ public partial class Ide
             case ":windows":
                 ListWindows();
                 return true;
+            case ":chrome":
+                ListChrome();
+                return true;
             case ":type":
                 var typed = _args[0] == "." ? IDE.WindowManager.ActiveGadget : Find<GUIBase>(_args[0]);
                 if (typed is TextBox textBox)
@@ -142,6 +145,26 @@ public partial class Ide
         }
     }
 
+    /// <summary>The main desktop's toolbar and menu bar (its chrome, not a window).</summary>
+    private static IEnumerable<GUIBase> DesktopChrome()
+    {
+        var details = IDE.WindowManager.GetDesktopDetails(DesktopManager.PrimaryDesktop);
+        yield return details.stackPanel;
+        yield return details.MasterMenuBar;
+    }
+
+    /// <summary>Lists the main desktop's toolbar and menu bar with their gadgets (ids as :windows gives them).</summary>
+    private void ListChrome()
+    {
+        m_listed.Clear();
+        foreach (var bar in DesktopChrome())
+        {
+            m_out.WriteLine(bar is MenuBar ? "Menu bar" : "Toolbar");
+            foreach (var gadget in bar.Descendants().Where(g => g.Visible))
+                List(gadget, Depth(gadget, bar));
+        }
+    }
+
     private void List(GUIBase _gadget, int _depth)
     {
         m_listed.Add(_gadget);
@@ -176,6 +199,11 @@ public partial class Ide
             if (window.FindGadget<T>(name) is T found)
                 return found;
         }
+        // Then the main desktop's chrome: its toolbar and menu bar.
+        if (parts.Length == 1)
+            foreach (var bar in DesktopChrome())
+                if (bar.FindGadget<T>(name) is T found)
+                    return found;
         throw new InvalidOperationException($"No {typeof(T).Name} named {_name} is open");
     }
 
