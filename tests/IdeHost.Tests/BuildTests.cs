@@ -1,0 +1,181 @@
+using System.Diagnostics;
+using SolbeTec.Core.Utils;
+using SolbeTec.Core.Utils.Preferences;
+using SolbeTec.Resources;
+
+namespace IdeHost.Tests;
+
+/// <summary>
+/// The build plugin (004) and the compile errors window (028), driven as a user would through the started IDE on a
+/// project with a room and a script: run (the options file written, the build tool's output on the console, the
+/// game started) and stop; a script with an error fails the build, its error is listed and opens the script at its
+/// line; clean removes the built games; a Linux device added in the device editor, its connection tested and its
+/// password kept encrypted; a console package refused for the free user.
+/// </summary>
+[Collection("started IDE")]
+public class BuildTests(StartedIde ide)
+{
+    /// <summary>A project as the IDE writes it: a room, a script (with a syntax error on its third line when asked), Linux options.</summary>
+    private static string NewProject(string _name, bool _broken = false)
+    {
+        string dir = Directory.CreateTempSubdirectory("build").FullName;
+        void Write(string _path, string _text)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dir, _path))!);
+            File.WriteAllText(Path.Combine(dir, _path), _text);
+        }
+        Write("scripts/scr_move/scr_move.yy", "{\n  \"isCompatibility\": false,\n  \"isDnD\": false,\n  \"name\": \"scr_move\",\n  \"parent\": {\"name\": \"Scripts\", \"path\": \"folders/Scripts.yy\",},\n  \"resourceType\": \"GMScript\",\n  \"resourceVersion\": \"1.0\",\n}");
+        Write("scripts/scr_move/scr_move.gml", _broken ? "function scr_move() {\n    var a = 1;\n    a = ;\n    return a;\n}\n" : "function scr_move() {\n    return 4;\n}\n");
+        Write("rooms/rm_start/rm_start.yy", "{\n  \"creationCodeFile\": \"\",\n  \"inheritCode\": false,\n  \"inheritCreationOrder\": false,\n  \"inheritLayers\": false,\n  \"instanceCreationOrder\": [],\n  \"isDnd\": false,\n  \"layers\": [],\n  \"name\": \"rm_start\",\n  \"parent\": {\"name\": \"" + _name + "\", \"path\": \"" + _name + ".yyp\",},\n  \"parentRoom\": null,\n  \"resourceType\": \"GMRoom\",\n  \"resourceVersion\": \"1.0\",\n  \"roomSettings\": {\"Height\": 768, \"inheritRoomSettings\": false, \"persistent\": false, \"Width\": 1366,},\n  \"sequenceId\": null,\n  \"views\": [],\n  \"volume\": 1.0,\n}");
+        Write("options/linux/options_linux.yy", "{\n  \"name\": \"Linux\",\n  \"option_linux_icon\": \"${base_options_dir}/linux/icons/64.png\",\n  \"resourceType\": \"GMLinuxOptions\",\n  \"resourceVersion\": \"1.0\",\n}");
+        Write(_name + ".yyp", "{\n  \"AudioGroups\": [],\n  \"configs\": {\"children\": [], \"name\": \"Default\",},\n  \"Folders\": [\n    {\"folderPath\":\"folders/Scripts.yy\",\"name\":\"Scripts\",\"resourceType\":\"GMFolder\",\"resourceVersion\":\"1.0\",},\n  ],\n  \"IncludedFiles\": [],\n  \"name\": \"" + _name + "\",\n  \"resources\": [\n    {\"id\":{\"name\":\"rm_start\",\"path\":\"rooms/rm_start/rm_start.yy\",},},\n    {\"id\":{\"name\":\"scr_move\",\"path\":\"scripts/scr_move/scr_move.yy\",},},\n  ],\n  \"resourceType\": \"GMProject\",\n  \"resourceVersion\": \"1.7\",\n  \"RoomOrderNodes\": [\n    {\"roomId\":{\"name\":\"rm_start\",\"path\":\"rooms/rm_start/rm_start.yy\",},},\n  ],\n  \"TextureGroups\": [],\n}");
+        return Path.Combine(dir, _name + ".yyp");
+    }
+
+    private void Open(string _yyp)
+    {
+        if (ProjectManager.Current != null)
+        {
+            ide.Run("close_project_ss");
+            ide.Run(":answer no");
+        }
+        while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
+            ide.Run(":close");
+        Assert.Contains("Opened project", ide.Run($":open \"{_yyp}\""));
+    }
+
+    private static string BuildOptionsFile => Path.Combine(MacroExpansion.Expand("${temp_directory}"), "build.bff");
+
+    [Fact]
+    public void RunWritesTheOptionsFileBuildsAndStartsTheGameAndStopEndsIt()
+    {
+        string yyp = NewProject("Runner");
+        Open(yyp);
+
+        string run = ide.Run("run_program") + ide.Run(":wait \"Runner: code gml_Script_scr_move\" 60");
+        Assert.Contains("Igor: Linux Run - project Runner (" + yyp + ")", run);
+        Assert.Contains("[Progress] 2/4 Checking GML: 1 code files", run);
+        Assert.Contains("Igor complete.", run);
+        Assert.Contains("Runner: running Runner", run);
+
+        // The options file names the open project and the chosen target's settings.
+        var options = SolbeTec.Core.Utils.FileAPI.JsonHelper.DeserializeObject(File.ReadAllText(BuildOptionsFile));
+        Assert.Equal(yyp, options["projectPath"]);
+        Assert.Equal("Runner", options["projectName"]);
+        Assert.Equal("Default", options["config"]);
+        var game = (string)options["compile_output_file_name"];
+        Assert.True(File.Exists(game), game);
+        Assert.Single(Process.GetProcessesByName("Runner"), p => RunnerGame(p) == game);
+
+        string stop = ide.Run("stop_program") + ide.Run(":wait \"Run Program Complete\" 30");
+        Assert.Contains("SUCCESS: Run Program Complete", stop);
+        Assert.DoesNotContain(Process.GetProcessesByName("Runner"), p => RunnerGame(p) == game && !p.HasExited);
+    }
+
+    /// <summary>The game a runner process was handed (its -game argument).</summary>
+    private static string? RunnerGame(Process _process)
+    {
+        try
+        {
+            var args = File.ReadAllText($"/proc/{_process.Id}/cmdline").Split('\0');
+            int at = Array.IndexOf(args, "-game");
+            return at >= 0 && at + 1 < args.Length ? args[at + 1] : null;
+        }
+        catch (IOException)
+        {
+            return null;
+        }
+    }
+
+    [Fact]
+    public void AScriptWithAnErrorFailsTheBuildAndItsErrorIsListedAndOpensTheScriptAtItsLine()
+    {
+        Open(NewProject("Broken", true));
+
+        string run = ide.Run("run_program") + ide.Run(":wait \"Run Program Complete\" 60");
+        Assert.Contains("Error : gml_Script_scr_move(2) : unexpected ';'", run);
+        Assert.Contains("FAILED: Run Program Complete", run);
+
+        string windows = ide.Run(":windows");
+        Assert.Contains("Window OutputPanel", windows);
+        Assert.Contains("TableRow : Script: scr_move at line 3 : unexpected ';'", windows);
+
+        // Picking the error (a double click on its row) opens the script in the code editor (021, on) at that line.
+        PreferencesManager.Set("cloud.Code Editor 2.Enabled", true);
+        var row = System.Text.RegularExpressions.Regex.Match(windows, @"#(\d+) TableRow : Script: scr_move at line 3").Groups[1].Value;
+        ide.Run($":dclick #{row}");
+        // The editor's classes live in the plugin's own load context: read through reflection.
+        dynamic panel = SolbeTec.IDE.WindowManager.Windows.SelectMany(w => w.Descendants()).Single(g => g.GetType().Name == "TextEditorPanel");
+        Assert.EndsWith("scr_move.gml", (string)panel.Document.SourceFile);
+        Assert.Equal(2, (int)panel.Cursor.Line);
+        PreferencesManager.Set("cloud.Code Editor 2.Enabled", false);
+    }
+
+    [Fact]
+    public void CleanRemovesTheBuiltGamesAndTheAssetCache()
+    {
+        string yyp = NewProject("Cleaned");
+        Open(yyp);
+        string run = ide.Run("run_program") + ide.Run(":wait \"Runner: code\" 60");
+        var game = (string)SolbeTec.Core.Utils.FileAPI.JsonHelper.DeserializeObject(File.ReadAllText(BuildOptionsFile))["compile_output_file_name"];
+        Assert.True(File.Exists(game), run);
+        ide.Run("stop_program");
+        ide.Run(":wait \"Run Program Complete\" 30");
+
+        string clean = ide.Run("clean_program") + ide.Run(":wait \"Clean Program Complete\" 30");
+        Assert.Contains("Igor: Linux Clean - project Cleaned", clean);
+        Assert.Contains("SUCCESS: Clean Program Complete", clean);
+        Assert.False(Directory.Exists(Path.GetDirectoryName(game)));
+    }
+
+    [Fact]
+    public void ALinuxDeviceIsAddedTestedAndKeptWithItsPasswordEncrypted()
+    {
+        Open(NewProject("Devices"));
+        ide.Run(":click target_select_button");
+        string popup = ide.Run(":windows");
+        var deviceButton = System.Text.RegularExpressions.Regex.Match(popup, @"#(\d+) Button my_button").Groups[1].Value;
+        Assert.Contains("Window DeviceEditor", ide.Run($":click #{deviceButton}") + ide.Run(":windows"));
+
+        ide.Run(":click add");
+        ide.Run(":type displayname MyBox");
+        ide.Run(":type hostname localhost");
+        ide.Run($":type username {Environment.UserName}");
+        ide.Run(":type password secret");
+        string test = ide.Run(":click check") + ide.Run(":wait \"Connection\" 30");
+        Assert.Contains("-- Test Test", test);
+        Assert.Contains("hello world", test);
+
+        ide.Run(":click save");
+        var devices = File.ReadAllText(Path.Combine(ide.UserFolder, "devices.json"));
+        Assert.Contains("\"MyBox\"", devices);
+        Assert.Contains("\"encrypted_password\"", devices);
+        Assert.DoesNotContain("secret", devices);
+        ide.Run(":close DeviceEditor");
+    }
+
+    [Fact]
+    public void AConsolePackageIsRefusedForTheFreeUser()
+    {
+        Open(NewProject("Console"));
+        // The target a former licence left chosen: PlayStation 5 (the free user's selector doesn't offer it), with its
+        // SDK and tools folders set in the preferences.
+        string sdk = Directory.CreateTempSubdirectory("ps5sdk").FullName, tools = Directory.CreateTempSubdirectory("ps5tools").FullName;
+        Directory.CreateDirectory(Path.Combine(sdk, "target", "sce_module"));
+        Directory.CreateDirectory(Path.Combine(sdk, "host_tools", "bin"));
+        Directory.CreateDirectory(Path.Combine(tools, "Tools", "Target Manager Server", "bin"));
+        PreferencesManager.Set("machine.Platform Settings.PS5.sdk_dir", sdk);
+        PreferencesManager.Set("machine.Platform Settings.PS5.tools_dir", tools);
+        PreferencesManager.Set("machine.Target.platform", "ps5");
+        try
+        {
+            string windows = ide.Run("package_program") + ide.Run(":windows");
+            Assert.Contains("Your licence does not allow packaging for this platform.", windows);
+            ide.Run(":answer ok");
+        }
+        finally
+        {
+            PreferencesManager.Set("machine.Target.platform", "Linux");
+        }
+    }
+}
