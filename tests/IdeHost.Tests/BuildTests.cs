@@ -178,4 +178,27 @@ public class BuildTests(StartedIde ide)
             PreferencesManager.Set("machine.Target.platform", "Linux");
         }
     }
+
+    [Fact]
+    public void TheSyntaxErrorsWindowListsWhatTheSyntaxErrorHookReportsAndClearsIt()
+    {
+        // With the code editor 2 off (its default), the syntax errors window is 028's, opened by the default layout.
+        PreferencesManager.Set("cloud.Code Editor 2.Enabled", false);
+        string yyp = NewProject("Syntax", true);
+        Open(yyp);
+        Assert.Contains("Syntax Errors", ide.Run(":windows"));
+
+        // The parser reports an error in the script's file (the hook's arguments: file, resource, line and column from
+        // 1, message, its arguments, the visual node's hash and name).
+        string file = Path.Combine(Path.GetDirectoryName(yyp)!, "scripts", "scr_move", "scr_move.gml");
+        SolbeTec.Plugins.Command.execute("syntax_error", file, "scr_move", 3, 9, "unexpected ';'", null!, null!, null!);
+        // The window is redrawn on the next frame.
+        ide.Run(":wait \"\" 0.2");
+        string windows = ide.Run(":windows");
+        Assert.Contains("at line 3, column 9 : unexpected ';'", windows);
+
+        SolbeTec.Plugins.Command.execute("clear_syntax_errors", file);
+        ide.Run(":wait \"\" 0.2");
+        Assert.DoesNotContain("unexpected ';'", ide.Run(":windows"));
+    }
 }
