@@ -12,7 +12,7 @@ namespace SolbeTec
     public partial class IDE
     {
         /// <summary>The oldest runtime the IDE builds games with.</summary>
-        public static Version MinimumRuntimeVersion { get; } = new Version(1, 0, 0, 0);
+        public static BuildVersion MinimumRuntimeVersion { get; } = new BuildVersion(1, 0, 0, 0);
 
         /// <summary>Whether a build runs (set by BeginBuildProcess, cleared by EndBuildProcess).</summary>
         public static bool BuildInProgress { get; private set; }
@@ -28,10 +28,8 @@ namespace SolbeTec
         }
 
         /// <summary>Whether the Steam runtime has been set up (no Steam on this machine).</summary>
-        public static bool SteamInitialised => false;
 
         /// <summary>The Reddit target comes with a feature of the licence.</summary>
-        public static bool Reddit_FeatureAllowed => CurrentUser != null && CurrentUser.IsFeatureAllowed("reddit");
 
         // Analytics is the maker's service: the stand-in sends nothing.
         public static class Analytics

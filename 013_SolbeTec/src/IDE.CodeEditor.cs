@@ -31,8 +31,8 @@ namespace SolbeTec
             SaveProjectIncremental((_success, _) => _onComplete?.Invoke(_success, _success ? new List<ResourceBase>() : _resources));
         }
 
-        /// <summary>Opens the address in the browser (or, when _external is false, in the IDE).</summary>
-        public static void OpenBrowser(string _url, bool _external) => OpenBrowser(_url);
+        /// <summary>Opens the address in the browser (alwaysFocus: brought to the front; headless, the address is printed).</summary>
+        public static void OpenBrowser(string _url, bool alwaysFocus) => OpenBrowser(_url);
 
         /// <summary>True while a game runs under the debugger.</summary>
         public static bool Debugging { get; set; }

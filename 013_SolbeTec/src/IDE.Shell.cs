@@ -9,6 +9,7 @@ namespace SolbeTec
     using SolbeTec.Core.Utils.Preferences;
     using SolbeTec.FileAPI;
     using SolbeTec.Plugins;
+    using SolbeTec.Plugins.RecentFiles;
     using SolbeTec.Resources;
     using SolbeTec.User;
 
@@ -41,10 +42,46 @@ namespace SolbeTec
 
         public static readonly int MasterDesktopID = 0;
         public static bool IsNewBeta => false;
+        public static bool IsBeta => false;
+        /// <summary>Whether the store's client library started (this IDE is not the store's build).</summary>
+        public static bool SteamInitialised => false;
+
+        /// <summary>The IDE's own font.</summary>
+        public static string DefaultFont => "Open Sans";
+        public static int DefaultFontSize => 12;
+        public static Graphics.eFontStyleFlags DefaultFontStyle => Graphics.eFontStyleFlags.Normal;
+        public static Graphics.eRenderMode DefaultFontStyleAA => Graphics.eRenderMode.DEFAULT;
+        public static string DefaultFontStyleName => "Regular";
         public static bool IsLTS => false;
+
+        /// <summary>The frames run since the start, and the time between the last two.</summary>
+        public static int FPSLoopCount { get; private set; }
+        public static TimeSpan DeltaTime { get; private set; }
+        /// <summary>Whether the frame loop slept (idle) before the last frame, and how often it has.</summary>
+        public static bool Slept { get; set; }
+        public static int SleptCount { get; set; }
+        /// <summary>Set when a developer changes the skin, before the skin preference is written.</summary>
+        public static bool IsDevSkinReload { get; set; }
+
+        /// <summary>Reads the skin in the folder again (the layouts are read from their files each time they are made).</summary>
+        public static void ReloadSkin(string _skinFolder)
+        {
+            StudioConsole.WriteLine("Reloading skin " + _skinFolder);
+            GUI.Layout.LayoutManager.AddSkinFolder(_skinFolder);
+        }
+
+        private static void CountFrame(TimeSpan _delta)
+        {
+            FPSLoopCount++;
+            DeltaTime = _delta;
+        }
+
+        /// <summary>Publishing to the Reddit platform: a feature of the account's licence.</summary>
+        public static bool Reddit_FeatureAllowed => CurrentUser != null && CurrentUser.IsFeatureAllowed("reddit");
 
         public static WeakEvent<Action> OnUserChanged = new WeakEvent<Action>();
         public static WeakEvent<Action> OnLicenseChanged = new WeakEvent<Action>();
+        /// <summary>Raised with the project file as a project starts to open.</summary>
         public static WeakEvent<Action<string>> OnProjectLoadBegun = new WeakEvent<Action<string>>();
         public static WeakEvent<Action> OnCompleteLayoutRestore = new WeakEvent<Action>();
         public static WeakEvent<Action<bool, Exception>> OnProjectSaved = new WeakEvent<Action<bool, Exception>>();
@@ -70,7 +107,8 @@ namespace SolbeTec
             }
         }
 
-        public static string MyTemplateProjectsFolder => RalvoVel.Combine(MyProjectsFolder, "Templates");
+        /// <summary>The user's project templates (a folder of .yyz each), by default Templates in the projects folder.</summary>
+        public static string MyTemplateProjectsFolder => PreferencesManager.Get<string>("machine.General Settings.Paths.IDE.MyTemplateProjectsFolder");
 
         /// <summary>
         /// Starts the shell's state: the macros, the file system, the localisation and the preferences kept in the
@@ -81,12 +119,21 @@ namespace SolbeTec
             MacroExpansion.Initialise();
             UserFolder = _userFolder ?? MacroExpansion.Expand("${LocalApplicationData}/SolbeTec/IDE");
             MacroExpansion.SetMacro("user_directory", UserFolder);
+            // The IDE's system files (its logs) are kept in the user folder.
+            MacroExpansion.SetMacro("system_directory", UserFolder);
+            Log.StartLogFile("${system_directory}/ui.log");
+            MacroExpansion.SetMacro("temp_directory", MacroExpansion.Expand("${TempPath}/SolbeTec"));
+            GUI.WindowManager.OnProcess.DoEveryTime(CountFrame);
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
             // The caches the IDE keeps of a project (icons...) go under its folder of the project's cache name.
             MacroExpansion.SetMacro("ide_cache_directory", Path.Combine(UserFolder, "Cache"));
+            MacroExpansion.SetMacro("system_cache_directory", Path.Combine(UserFolder, "Cache"));
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
             FileIO.SetDefaultFileFunctions();
+            // The model asks for a save of the open project (after a load, which marks every asset to be written in the
+            // current format, and after changes it makes on its own): the IDE saves it, on the GUI's thread.
+            FileIO.onRequestProjectSave = RequestProjectSave;
             Language.Initialise();
             // The project tool's global arguments (the conversion folder, format...) that its loader reads.
             GMTool.GMTool.Initialise(new Dictionary<string, GMTool.Commands.ICommand>(), new global::ProjectTool.Commands.GlobalArgs(), Array.Empty<string>());
@@ -94,6 +141,42 @@ namespace SolbeTec
             // The shell's own general settings.
             PreferencesManager.Register("machine.General Settings.Help.Manual_Language", "English");
             PreferencesManager.Load(Path.Combine(UserFolder, "preferences.json"));
+            PreferencesManager.Register("machine.General Settings.Paths.IDE.MyTemplateProjectsFolder", RalvoVel.Combine(MyProjectsFolder, "Templates"));
+            MacroExpansion.SetMacro("my_template_projects_directory", MyTemplateProjectsFolder);
+            Directory.CreateDirectory(MyTemplateProjectsFolder);
+            RecentProjects.Load(UserFolder);
+        }
+
+        private static readonly object ms_saveLock = new object();
+        private static List<Action<bool>> ms_saveRequests;
+
+        /// <summary>
+        /// The model's request for a save of the open project: the IDE saves it at its next frame, once for the
+        /// requests made until then, and hands each whether it was written (a project closed meanwhile is not saved,
+        /// and its requests get no answer).
+        /// </summary>
+        private static void RequestProjectSave(Action<bool> _onCompletion)
+        {
+            lock (ms_saveLock)
+            {
+                if (ms_saveRequests != null)
+                {
+                    ms_saveRequests.Add(_onCompletion);
+                    return;
+                }
+                ms_saveRequests = new List<Action<bool>> { _onCompletion };
+            }
+            GUI.WindowManager.DoLaterOnMainThread(() =>
+            {
+                List<Action<bool>> requests;
+                lock (ms_saveLock)
+                {
+                    requests = ms_saveRequests;
+                    ms_saveRequests = null;
+                }
+                if (ProjectManager.Current != null)
+                    SaveProjectIncremental((_success, _exception) => requests.ForEach(_request => _request?.Invoke(_success)));
+            });
         }
 
         public static bool IsFeatureEnabled(string _featureFlag, bool _default = false) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
@@ -178,6 +261,7 @@ namespace SolbeTec
             MacroExpansion.SetMacro("project_full_filename", loadPath);
             MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(loadPath)));
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
+            RecentProjects.Add(loadPath, ProjectInfo.Current.name);
 
             // The project's changes are recorded for undo from now on (not while it loaded).
             ProjectInfo.Current.ProjectUndo.IsActive = true;
@@ -193,7 +277,7 @@ namespace SolbeTec
         /// Closes the open project through the shell's close request (which asks to save a changed project when
         /// _requestSave), then runs _onClosed. Without a project, _onClosed runs at once.
         /// </summary>
-        public static void CloseProject(Action _onClosed, bool _requestSave)
+        public static void CloseProject(Action _onClosed, bool _requestSave = true)
         {
             if (ProjectManager.Current == null)
             {
@@ -328,8 +412,15 @@ namespace SolbeTec
             StudioConsole.WriteLine("Open in browser: " + MacroExpansion.Expand(_url));
         }
 
+        /// <summary>The IDE window's title for the page or project shown.</summary>
+        public static string FormatWindowTitle(string _name) => _name + " - SolbeTec";
+
         // Analytics is the maker's service: the stand-in sends nothing.
         public static void Analytics_Send(string _event, params object[] _args)
+        {
+        }
+
+        public static void LogUsageCountAnalytic(string _event)
         {
         }
 

@@ -16,6 +16,8 @@ namespace SolbeTec.Core.Utils
     Debug,
     ePackages,
     Network,
-    ConsoleOnly
+    ConsoleOnly,
+    Warn,
+    cloud
   }
 }

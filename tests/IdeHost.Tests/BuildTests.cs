@@ -34,6 +34,8 @@ public class BuildTests(StartedIde ide)
 
     private void Open(string _yyp)
     {
+        // The IDE's runtime beside the program (another test may have pointed the runtime macro elsewhere).
+        MacroExpansion.SetMacro("runtime_location", Path.Combine(AppContext.BaseDirectory, "Runtime"));
         if (ProjectManager.Current != null)
         {
             ide.Run("close_project_ss");

@@ -104,6 +104,9 @@ namespace SolbeTec.Resources
 			return onCopyFile(_from, _to);
 		}
 
+		/// <summary>Writes the lines to the file (replacing it), one a line.</summary>
+		public static bool WriteAllLines(string _path, IEnumerable<string> _lines) => onWriteAllLines(_path, _lines);
+
 		public static bool CopyFolder(string _from, string _to, string _excludeExt = null)
 		{
 			return onCopyFolder(_from, _to, _excludeExt);
@@ -367,8 +370,8 @@ namespace SolbeTec.Resources
 			};
 
 			// Does nothing and never calls _onComplete. A host must replace it for saving to
-			// happen.
-			onRequestProjectSave = (Action<bool> _onComplete) =>
+			// happen (a host's own, set before, is kept).
+			onRequestProjectSave ??= (Action<bool> _onComplete) =>
 			  {
 			  };
 

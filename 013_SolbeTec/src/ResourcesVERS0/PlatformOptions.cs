@@ -23,7 +23,8 @@ namespace SolbeTec.Resources
         [DataMember] public bool option_copy_on_write_enabled { get { return GetConfigValue(mOption_copy_on_write_enabled); } set { SetConfigValueAndThrowChange(value, ref mOption_copy_on_write_enabled); } }
         private uint mOption_draw_colour = 0xffffffff;
         [DataMember] public uint option_draw_colour { get { return GetConfigValue(mOption_draw_colour); } set { SetConfigValueAndThrowChange(value, ref mOption_draw_colour); } }
-        private string mOption_gameguid = System.Guid.NewGuid().ToString();
+        private string mOption_gameguid = "";
+        /// <summary>The game's own id (a project made from a template gets a new one).</summary>
         [DataMember] public string option_gameguid { get { return GetConfigValue(mOption_gameguid); } set { SetConfigValueAndThrowChange(value, ref mOption_gameguid); } }
         private bool mOption_legacy_json_parsing = false;
         [DataMember] public bool option_legacy_json_parsing { get { return GetConfigValue(mOption_legacy_json_parsing); } set { SetConfigValueAndThrowChange(value, ref mOption_legacy_json_parsing); } }

@@ -9,8 +9,8 @@ namespace SolbeTec.Runtime
     /// <summary>
     /// A runtime the IDE builds games with (no file declares the class; written from its callers): its version and
     /// the folder it is installed in, whose sub-folders are its platform modules (runtimeLocation/PLATFORM holds the
-    /// platform's runner). Active is the one in use: the one activated, else the one in ${runtimeLocation} (version
-    /// ${runtime_version}); null when there is none.
+    /// platform's runner). Active is the one in use: the one activated, else the IDE's runtime, the macros
+    /// ${runtime_location} (the build's ${runtimeLocation} names it too) and ${runtime_version}.
     /// </summary>
     public class RuntimeEntry
     {
@@ -22,19 +22,20 @@ namespace SolbeTec.Runtime
             {
                 if (ms_active != null)
                     return ms_active;
-                string folder = MacroExpansion.Expand("${runtimeLocation}");
+                string folder = MacroExpansion.Expand("${runtime_location}");
+                if (string.IsNullOrEmpty(folder) || folder.Contains("${"))
+                    folder = MacroExpansion.Expand("${runtimeLocation}");
                 if (string.IsNullOrEmpty(folder) || folder.Contains("${") || !Directory.Exists(folder))
                     return null;
-                Version.TryParse(MacroExpansion.Expand("${runtime_version}"), out Version version);
-                return new RuntimeEntry(version ?? new Version(0, 0, 0, 0), folder);
+                return new RuntimeEntry(BuildVersion.Parse(MacroExpansion.Expand("${runtime_version}")), folder);
             }
         }
 
-        public Version Version { get; }
+        public BuildVersion Version { get; }
         public string InstallFolder { get; }
         public DateTime PublicationDate { get; }
 
-        public RuntimeEntry(Version _version, string _installFolder, DateTime _publicationDate = default)
+        public RuntimeEntry(BuildVersion _version, string _installFolder, DateTime _publicationDate = default)
         {
             Version = _version;
             InstallFolder = _installFolder;
@@ -47,6 +48,7 @@ namespace SolbeTec.Runtime
             ms_active = _entry;
             if (_entry != null)
             {
+                MacroExpansion.SetMacro("runtime_location", _entry.InstallFolder);
                 MacroExpansion.SetMacro("runtimeLocation", _entry.InstallFolder);
                 MacroExpansion.SetMacro("runtime_version", _entry.Version.ToString());
             }

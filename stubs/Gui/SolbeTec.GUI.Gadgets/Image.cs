@@ -7,6 +7,7 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string ImagePath { get; set; }
         public string FontImagePath { get; set; }
+        public global::Graphics.IconTTF FontIcon { get; set; }
         public eImageFlags ImageFlags { get; set; }
         public GUIMeasurement VectorIconSize { get; set; }
     }

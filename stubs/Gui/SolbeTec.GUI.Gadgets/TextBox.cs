@@ -19,6 +19,8 @@ namespace SolbeTec.GUI.Gadgets
         public string InvalidChars { get; set; }
         /// <summary>Shown as dots (a password).</summary>
         public bool ObscureText { get; set; }
+        /// <summary>Whether the Enter key stays in the box (else it goes on to OnKeyDown's listeners).</summary>
+        public bool ConsumeEnter { get; set; } = true;
 
         public WeakEvent<TextChanged> OnTextChanged { get; } = new WeakEvent<TextChanged>();
         public WeakEvent<TextChanged> OnInputComplete { get; } = new WeakEvent<TextChanged>();

@@ -23,6 +23,8 @@ namespace SolbeTec.GUI
         RenderingMouseButton = 1 << 1,
         SettingMouseButtonCursor = 1 << 2,
         DragSelectMouseState = 1 << 3,
+        /// <summary>The gadget takes the user's input (it is enabled, not greyed out or hidden).</summary>
+        Enabled = 1 << 4,
     }
 
     public enum eGridResizeMode
@@ -51,6 +53,7 @@ namespace SolbeTec.GUI
         None = 0,
         AutoFillOrthoginalAxis = 1,
         ExpandParentOrthoginalAxisToFit = 2,
+        FitContentSizeAtParentOrthogonal = 4,
     }
 
     public enum eStackPanelResizeMode
@@ -59,6 +62,8 @@ namespace SolbeTec.GUI
         PreservePrimaryDimensionSecondaryWrapsWithParent,
         Expand,
         Contract,
+        SizeOrthogonal,
+        FixedWidth,
     }
 
     [Flags]
@@ -66,6 +71,8 @@ namespace SolbeTec.GUI
     {
         None = 0,
         OnlyFillWhenHover = 1,
+        /// <summary>The button stays pressed like a radio button.</summary>
+        RADIO_CHECK = 2,
     }
 
     [Flags]
@@ -95,6 +102,7 @@ namespace SolbeTec.GUI
         Horizontal = 1 << 8,
         AutoBars = 1 << 9,
         EnableSelection = 1 << 10,
+        LockVertical = 1 << 11,
     }
 
     [Flags]
@@ -120,6 +128,7 @@ namespace SolbeTec.GUI
         KeepAspect = 1 << 6,
         KeepAspectRatio = 1 << 7,
         Tile = 1 << 8,
+        AspectCropped = 1 << 9,
     }
 
     [Flags]

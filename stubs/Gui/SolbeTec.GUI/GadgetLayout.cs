@@ -38,9 +38,12 @@ namespace SolbeTec.GUI
         {
         }
 
-        /// <summary>Grows the scrolled area by the amounts (headless: nothing is laid out).</summary>
-        public void AdjustAreaDimensions(float _dpiConversion, float _w, float _h, bool _b)
+        /// <summary>Grows or shrinks the gadget's area (headless: nothing is laid out).</summary>
+        public void AdjustAreaDimensions(float _dpiFactor, float _width, float _height, bool _fromCentre)
         {
         }
+
+        /// <summary>Asks for the absolute positions to be laid out again.</summary>
+        public bool DirtyAbsoluteLayout { get; set; }
     }
 }

@@ -13,15 +13,4 @@ namespace SolbeTec.Graphics
         MultiSample,
     }
 
-    [Flags]
-    public enum eFontStyleFlags
-    {
-        Normal = 0,
-        Regular = Normal,
-        NORMAL = Normal,
-        Bold = 1,
-        BOLD = Bold,
-        Italic = 2,
-        ITALIC = Italic,
-    }
 }

@@ -9,6 +9,7 @@ namespace SolbeTec.Graphics
         public int width { get; set; }
         public int height { get; set; }
         public ImageRef ImageRef { get; set; }
+        public RendererTextureFlags Filter { get; set; }
 
         public void ClearRegion(irect _region, Colour _colour)
         {
@@ -23,6 +24,11 @@ namespace SolbeTec.Graphics
         public int height => ActualTexture.height;
 
         public WeakEvent<Action<TextureRef>> OnLoad { get; } = new WeakEvent<Action<TextureRef>>();
+
+        /// <summary>Whether the image is there to show (headless nothing is decoded: a file counts once it exists).</summary>
+        public bool IsLoaded => ActualTexture.ImageRef != null || File.Exists(Path);
+
+        public Texture GetActualTexture() => ActualTexture;
 
         public TextureRef(string _path)
         {
@@ -50,10 +56,23 @@ namespace SolbeTec.Graphics
     /// <summary>Textures made from images (blank headless).</summary>
     public static class TextureManager
     {
-        public static TextureRef Create(ImageRef _image) => new TextureRef(_image);
+        private static int ms_made;
 
-        public static TextureRef Load(string _path) => new TextureRef(_path);
+        /// <summary>How many textures the GUI made (none is on a graphics card: nothing is drawn).</summary>
+        public static string GetDebugInfo() => $"Textures: {ms_made} made, 0 loaded";
 
-        public static TextureRef CreateRenderTarget(ImageRef _image, RendererTextureFlags _flags) => new TextureRef(_image);
+        private static TextureRef Made(TextureRef _texture)
+        {
+            Interlocked.Increment(ref ms_made);
+            return _texture;
+        }
+
+        public static TextureRef Create(ImageRef _image) => Made(new TextureRef(_image));
+
+        public static TextureRef Load(string _path) => Made(new TextureRef(_path));
+
+        public static TextureRef Load(string _path, int _flags) => Made(new TextureRef(_path));
+
+        public static TextureRef CreateRenderTarget(ImageRef _image, RendererTextureFlags _flags) => Made(new TextureRef(_image));
     }
 }

@@ -50,5 +50,31 @@ namespace SolbeTec.Core.Utils
         public override int GetHashCode() => ToString().GetHashCode();
         public static bool operator ==(BuildVersion _a, BuildVersion _b) => ReferenceEquals(_a, _b) || (!(_a is null) && _a.Equals(_b));
         public static bool operator !=(BuildVersion _a, BuildVersion _b) => !(_a == _b);
+
+        /// <summary>The parts as System.Version names them (the IDE's and the runtime's versions are read so).</summary>
+        public int Major => major;
+        public int Minor => minor;
+        public int Build => build;
+        public int Revision => revision;
+
+        /// <summary>The version as text ("1.2.3.4"), as a runtime's version is handed to System.Version.</summary>
+        public static implicit operator string(BuildVersion _version) => _version?.ToString();
+
+        /// <summary>Orders by major, minor, build, then revision.</summary>
+        public int CompareTo(BuildVersion _other)
+        {
+            if (_other is null)
+                return 1;
+            int c = major.CompareTo(_other.major);
+            if (c == 0) c = minor.CompareTo(_other.minor);
+            if (c == 0) c = build.CompareTo(_other.build);
+            if (c == 0) c = revision.CompareTo(_other.revision);
+            return c;
+        }
+
+        public static bool operator <(BuildVersion _a, BuildVersion _b) => _a is null ? !(_b is null) : _a.CompareTo(_b) < 0;
+        public static bool operator >(BuildVersion _a, BuildVersion _b) => _b < _a;
+        public static bool operator <=(BuildVersion _a, BuildVersion _b) => !(_a > _b);
+        public static bool operator >=(BuildVersion _a, BuildVersion _b) => !(_a < _b);
     }
 }

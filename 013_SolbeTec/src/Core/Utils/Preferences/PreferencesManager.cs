@@ -246,6 +246,6 @@ namespace SolbeTec.Core.Utils.Preferences
 		}
 
 		/// <summary>Writes the preferences to their file (the folder given is where the user's preferences are kept).</summary>
-		public static void Save(string _folder, bool _immediate) => Save(_immediate);
+		public static void Save(string _folder, bool _immediate = true) => Save(_immediate);
 	}
 }
