@@ -201,7 +201,7 @@ namespace SolbeTec
             });
         }
 
-        public static bool IsFeatureEnabled(string _featureFlag) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
+        public static bool IsFeatureEnabled(string _featureFlag, bool _default = false) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
 
         /// <summary>The package manager comes with every licence, the free one too: it waits only for the account to be known.</summary>
         public static bool PackageManager_FeatureAllowed => CurrentUser != null;
@@ -211,6 +211,15 @@ namespace SolbeTec
 
         /// <summary>Answers whether a package is installed or being installed (the package manager plugin sets it).</summary>
         public static Packages.IAvailablePackageChecker AvailablePackageChecker { get; set; }
+
+        /// <summary>Runs the action once the project's layout has been restored (now when it has been).</summary>
+        public static void OnCompleteLayoutRestoreDo(Action _action)
+        {
+            if (IsProjectLoadingComplete)
+                _action();
+            else
+                OnCompleteLayoutRestore.DoOnce(_action);
+        }
 
         public static void BlockInput()
         {
@@ -397,7 +406,7 @@ namespace SolbeTec
         }
 
         /// <summary>Saves the open project where it is; _onComplete gets whether it was written.</summary>
-        public static void SaveProjectIncremental(Action<bool, Exception> _onComplete)
+        public static void SaveProjectIncremental(Action<bool, Exception> _onComplete = null)
         {
             if (ProjectManager.Current == null)
             {
@@ -410,6 +419,7 @@ namespace SolbeTec
             Exception exception = null;
             try
             {
+                SaveHelper.SaveCodeFiles();
                 success = ProjectLoader.Save(string.Empty, string.Empty);
             }
             catch (Exception e)

@@ -63,8 +63,9 @@ public class HelpAccountAssistantTests(StartedIde ide)
         CloseAll();
         ide.Run("open_environment_variables_viewer");
         var listed = ide.Run(":windows");
-        Assert.Matches($@"TextBox : \$\{{gm_io_api\}}\s+#\d+ TextBox : {System.Text.RegularExpressions.Regex.Escape(Web)}\s", listed);
-        Assert.Matches($@"TextBox : \$\{{user_directory\}}\s+#\d+ TextBox : {System.Text.RegularExpressions.Regex.Escape(ide.UserFolder)}\s", listed);
+        // Each row's columns sit in cells of the row (a table row's cell per column).
+        Assert.Matches($@"TextBox : \$\{{gm_io_api\}}\s+#\d+ GUIBase cell\s+#\d+ TextBox : {System.Text.RegularExpressions.Regex.Escape(Web)}\s", listed);
+        Assert.Matches($@"TextBox : \$\{{user_directory\}}\s+#\d+ GUIBase cell\s+#\d+ TextBox : {System.Text.RegularExpressions.Regex.Escape(ide.UserFolder)}\s", listed);
         CloseAll();
     }
 

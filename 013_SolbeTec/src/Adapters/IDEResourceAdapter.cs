@@ -9,7 +9,7 @@ namespace SolbeTec.Resources
     public class IDEResourceAdapter : ResourceAdapter
     {
         public string iconFile;
-        public string iconPath { get; set; }
+        public virtual string iconPath { get; set; }
 
         /// <summary>Raised when the resource tree wants the resource's icon.</summary>
         public WeakEvent<EmptyCallback> OnIconRequested { get; } = new WeakEvent<EmptyCallback>();

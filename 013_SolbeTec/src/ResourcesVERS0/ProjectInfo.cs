@@ -34,6 +34,7 @@ namespace SolbeTec.Resources
         /// <summary>Has this world been loaded by the GMSC Data Libraries </summary>
         public static bool UsingGMSCSerialiser = false;
 
+
         /// <summary>Are we converting a project </summary>
         public static bool Converting = false;
 

@@ -7,5 +7,7 @@ namespace Core.CoreOS
         Mac,
         Linux,
         Unknown,
+        /// <summary>No particular OS (what the OS is never answered as).</summary>
+        AnyOS,
     }
 }

@@ -11,6 +11,11 @@ namespace SolbeTec.GUI.Gadgets
         public bool Checked { get; set; }
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
+        public string CheckBoxStyle { get; set; }
+        /// <summary>Shown, not changeable by the user.</summary>
+        public bool ReadOnly { get; set; }
+        public eStackPanelResizeMode ResizeMode { get; set; }
+        public bool m_canSelectWithKeyboard = true;
         /// <summary>The gadget that shows the label.</summary>
         public Label LabelGadget { get; } = new Label();
 
@@ -24,9 +29,6 @@ namespace SolbeTec.GUI.Gadgets
         {
             Checked = _checked;
         }
-
-        /// <summary>How the check box sizes in its stack (kept).</summary>
-        public eStackPanelResizeMode ResizeMode { get; set; }
 
         public void Tick()
         {

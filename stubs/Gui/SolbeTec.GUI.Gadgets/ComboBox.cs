@@ -72,9 +72,19 @@ namespace SolbeTec.GUI.Gadgets
 
         public int GetSelectedItemIndex() => SelectionListBox.SelectedIndex;
 
+        public void AddItem(string _item) => SelectionListBox.AddListItem(new Label { Caption = _item, Tag = _item });
+
         public void AddItem(GUIBase _item) => SelectionListBox.AddListItem(_item);
 
-        public void RemoveAllItems(bool _destroy) => SelectionListBox.RemoveAllListItems(_destroy);
+        public void RemoveAllItems(bool _destroy = true) => SelectionListBox.RemoveAllListItems(_destroy);
+
+        /// <summary>A text box put in the combo box (by its layout) is the box the user types in: its display gadget.</summary>
+        public override void AddGadget(GUIBase _gadget)
+        {
+            base.AddGadget(_gadget);
+            if (DisplayGadget == null && _gadget is TextBox)
+                DisplayGadget = _gadget;
+        }
 
         public void SetDisplayGadget(GUIBase _gadget)
         {

@@ -40,9 +40,11 @@ namespace SolbeTec.GUI.Gadgets
         public GridLayout[] GridColumnLayout { get; set; }
         public GridLayout[] GridRowLayout { get; set; }
 
+        /// <summary>The space between rows (kept, nothing is laid out).</summary>
+        public GUIMeasurement RowSpacing { get; set; }
+
         public int NumColumns => GridColumnLayout.Length;
         public int NumRows => GridRowLayout.Length;
-        public GUIMeasurement RowSpacing { get; set; }
 
         /// <summary>The gadget in the cell (column, row): an empty cell gadget is made for a cell that has none.</summary>
         public GUIBase this[int _column, int _row]

@@ -9,7 +9,14 @@ namespace SolbeTec.GUI.Gadgets
 
     public class ListBox : ScrollPanel
     {
-        public List<GUIBase> Items { get; } = new List<GUIBase>();
+        /// <summary>The rows, in order (callers hold them as a list or as a read-only collection).</summary>
+        public ItemCollection Items { get; } = new ItemCollection();
+
+        public class ItemCollection : List<GUIBase>
+        {
+            public static implicit operator System.Collections.ObjectModel.ReadOnlyCollection<GUIBase>(ItemCollection _items) => _items?.AsReadOnly();
+        }
+
         public List<GUIBase> GadgetSelections { get; } = new List<GUIBase>();
         public int ItemCount => Items.Count;
         public int SelectedIndex => GadgetSelections.Count > 0 ? Items.IndexOf(GadgetSelections[0]) : -1;
@@ -23,6 +30,7 @@ namespace SolbeTec.GUI.Gadgets
         public float ToolTipShowDelay { get; set; }
 
         public WeakEvent<GadgetSelected> OnGadgetSelected { get; } = new WeakEvent<GadgetSelected>();
+        public WeakEvent<GadgetSelected> OnGadgetDoubleClicked { get; } = new WeakEvent<GadgetSelected>();
         public WeakEvent<MouseEvent> OnMouseOverToolTip { get; } = new WeakEvent<MouseEvent>();
 
         public ListBox()
@@ -56,7 +64,7 @@ namespace SolbeTec.GUI.Gadgets
             RemoveGadget(_item);
         }
 
-        public void RemoveAllListItems(bool _destroy)
+        public void RemoveAllListItems(bool _destroy = true)
         {
             foreach (var item in Items.ToList())
             {
@@ -142,6 +150,27 @@ namespace SolbeTec.GUI.Gadgets
                 SelectListItem(_index);
             else
                 SelectSingleGadget(Items[_index]);
+        }
+
+        public void SelectLastItem(bool _notify = true) => Select(Items.Count - 1, _notify);
+
+        /// <summary>Puts the items in the given order.</summary>
+        public void ReorderItems(List<GUIBase> _items)
+        {
+            Items.Clear();
+            Items.AddRange(_items);
+        }
+
+        /// <summary>The items' texts, in order.</summary>
+        public List<string> GetStringItems() => Items.Select(i => i.Tag as string ?? i.DisplayText).ToList();
+
+        /// <summary>The user's pick of the item showing the text (or tagged with it).</summary>
+        public void Select(string _text)
+        {
+            int index = Items.FindIndex(i => i.Tag as string == _text || i.DisplayText == _text || (i.DisplayText ?? "").EndsWith("] " + _text));
+            if (index < 0)
+                throw new InvalidOperationException($"The list {LayoutID.Name} has no item {_text}");
+            Select(index);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for the GUI toolkit's menu bar and its entries (SolbeTec.GUI.Gadgets.MenuBar, MenuBarEntry).
+// Stands in for the GUI toolkit's menu bar entry (SolbeTec.GUI.Gadgets.MenuBarEntry): a menu of the menu bar.
 namespace SolbeTec.GUI.Gadgets
 {
     public class MenuBarEntry : GUIBase
@@ -13,12 +13,7 @@ namespace SolbeTec.GUI.Gadgets
         public MenuBarEntry(string _name) : base(_name)
         {
         }
-    }
 
-    public class MenuBar : GUIBase
-    {
-        public MenuBarEntry RetrieveBarEntry(string _name, bool _recursive) => FindGadget<MenuBarEntry>(_name, _recursive);
-
-        public void AddEntry(MenuBarEntry _entry, int _index) => AddChildGadget(_entry, _index);
+        public override string DisplayText => LocalisedLabel;
     }
 }

@@ -1,18 +1,37 @@
-// Stands in for the GUI toolkit's table list box (SolbeTec.GUI.Gadgets.TableListBox): rows of gadgets, one per
-// column; each row is a Grid child of the table (the host lists it).
+// Stands in for the GUI toolkit's table list (SolbeTec.GUI.Gadgets.TableListBox): a list box whose items are rows
+// (TableRow) of gadgets in columns; rows are picked as list items are.
 namespace SolbeTec.GUI.Gadgets
 {
-    public class TableListBox : ScrollPanel
+    public class TableListBox : ListBox
     {
-        public IReadOnlyList<Grid> Rows => Gadgets.OfType<Grid>().ToList();
-
-        public Grid AddRow(GUIBase[] _columns, GridLayout[] _columnLayouts)
+        public TableListBox()
         {
-            var row = new Grid { GridColumnLayout = _columnLayouts };
-            for (int i = 0; i < _columns.Length; i++)
-                row.AddChildGadget(_columns[i], 0, i);
-            AddGadget(row);
+        }
+
+        public TableListBox(string _name) : base(_name)
+        {
+        }
+
+        /// <summary>Several rows can be selected at once.</summary>
+        public bool MultiSelect { get; set; }
+
+        public TableRow AddRow(GUIBase[] _gadgets, GridLayout[] _columns)
+        {
+            var row = new TableRow(_gadgets);
+            AddListItem(row);
             return row;
+        }
+
+        public List<GUIBase> GetRows() => Items.ToList();
+
+        /// <summary>The rows, in order.</summary>
+        public IReadOnlyList<GUIBase> Rows => Items.ToList();
+
+        /// <summary>Takes out the row at the index (nothing when there is none there).</summary>
+        public void RemoveRow(int _index)
+        {
+            if (_index >= 0 && _index < Items.Count)
+                RemoveListItem(Items[_index]);
         }
 
         /// <summary>Alternating row colours: nothing is drawn.</summary>

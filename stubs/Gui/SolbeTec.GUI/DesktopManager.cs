@@ -8,6 +8,11 @@ namespace SolbeTec.GUI
     {
         public static int PrimaryDesktop => 0;
 
+        /// <summary>The desktop shown (the IDE has one).</summary>
+        public static int Current => PrimaryDesktop;
+
+        public static int GetId(int _desktop) => _desktop;
+
         /// <summary>The desktops, front first.</summary>
         public static IEnumerable<int> DesktopDepthOrder => new[] { PrimaryDesktop };
 

@@ -53,6 +53,17 @@ namespace SolbeTec.GUI
         /// <summary>Raised when files are dragged over the gadget from the OS and dropped on it.</summary>
         public WeakEvent<global::Core.CoreOS.System.OSDndEvent> OnOSDnd { get; } = new WeakEvent<global::Core.CoreOS.System.OSDndEvent>();
 
+        public point ParentAbsolutePosition => new point(0, 0);
+        public string ToolTipCaption { get; set; }
+
+        /// <summary>Lets the gadgets handle the mouse events this gadget gets (headless: no mouse to pass on).</summary>
+        public void RetranslateEventsToGadgets(params GUIBase[] _gadgets)
+        {
+        }
+
+        /// <summary>Adds the gadgets of a layout in the XML form (LayoutManager.RetrieveLayout; none when null) to this gadget.</summary>
+        public void AddLayout(System.Xml.XmlElement _layout, LayoutInstanceID _instance = null) => SolbeTec.GUI.Layout.LayoutManager.AddLayout(this, _layout);
+
         public GUIBase()
         {
         }
@@ -88,7 +99,7 @@ namespace SolbeTec.GUI
         }
         private eSysFlags m_sysFlags;
         /// <summary>Shown greyed out: takes no input.</summary>
-        public bool Deactivated { get; set; }
+        public virtual bool Deactivated { get; set; }
         public bool AcceptsFlow { get; set; }
         public bool OverridesFlowKey { get; set; }
         public bool HandleMouseEvents { get; set; } = true;
@@ -180,9 +191,11 @@ namespace SolbeTec.GUI
             OnLayoutUpdate.Throw(_updated, _contentArea, _clipArea);
         }
 
-        /// <summary>Adds to _found every gadget of the type below this one (children first, then deeper when _recursive).</summary>
-        public void FindGadgets(Type _type, List<GUIBase> _found, bool _recursive, bool _a = false, bool _b = false)
+        /// <summary>Adds to _found the gadgets below this one (and this one with _includeSelf) that are of the type.</summary>
+        public void FindGadgets(Type _type, List<GUIBase> _found, bool _recursive, bool _includeSelf = false, bool _a = false)
         {
+            if (_includeSelf && _type.IsInstanceOfType(this))
+                _found.Add(this);
             foreach (var child in _recursive ? Descendants() : Gadgets)
                 if (_type.IsInstanceOfType(child))
                     _found.Add(child);
@@ -195,7 +208,7 @@ namespace SolbeTec.GUI
         }
 
         /// <summary>Draws the gadget's content (nothing headless).</summary>
-        public void RenderContent(TimeSpan _deltaTime, rect _contentArea)
+        public virtual void RenderContent(TimeSpan _deltaTime, rect _contentArea)
         {
         }
 
@@ -212,7 +225,7 @@ namespace SolbeTec.GUI
         /// Draws the gadget where it asked for it (RequireRender), then the gadgets below it: its render events run, and the
         /// text drawn on it is kept (headless: no pixels). The window manager draws the open windows after each frame.
         /// </summary>
-        public void Render(TimeSpan _deltaTime)
+        public virtual void Render(TimeSpan _deltaTime)
         {
             if (RequireRender)
             {
@@ -363,6 +376,8 @@ namespace SolbeTec.GUI
         /// <summary>A mouse press on the gadget, as the user's click raises it.</summary>
         public virtual void MouseDown(eMouseButtons _buttons = eMouseButtons.Left)
         {
+            // A press gives the gadget the focus (the keys typed next go to it).
+            WindowManager.Instance.SetFocus(this);
             OnMouseDown.Throw(0f, 0f, _buttons);
             OnMouseUp.Throw(0f, 0f, _buttons);
         }

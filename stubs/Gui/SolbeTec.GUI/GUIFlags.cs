@@ -30,13 +30,14 @@ namespace SolbeTec.GUI
     public enum eGridResizeMode
     {
         Free,
+        SEPARATORS,
+        Dynamic,
         AllAvailable,
         Element,
         GRID_SPECIFIED_ONLY,
         LayoutRatios,
         Pad,
         Stretch,
-        SEPARATORS,
     }
 
     public enum eStackOrder
@@ -59,6 +60,8 @@ namespace SolbeTec.GUI
     {
         None,
         PreservePrimaryDimensionSecondaryWrapsWithParent,
+        Expand,
+        Contract,
         SizeOrthogonal,
         FixedWidth,
     }
@@ -95,8 +98,11 @@ namespace SolbeTec.GUI
         ScrollHorizontal = 1 << 4,
         VScrollEnabled = 1 << 5,
         VScrollbar = 1 << 6,
-        LockVertical = 1 << 7,
-        Vertical = 1 << 8,
+        Vertical = 1 << 7,
+        Horizontal = 1 << 8,
+        AutoBars = 1 << 9,
+        EnableSelection = 1 << 10,
+        LockVertical = 1 << 11,
     }
 
     [Flags]

@@ -5,6 +5,7 @@ namespace SolbeTec.GUI
     {
         Pixels,
         DpiPixels,
+        NativePixels,
         Percentage,
         DesktopDPIX,
         DPI1,

@@ -10,11 +10,14 @@ namespace SolbeTec.GUI
     {
         public string Title { get; set; }
         public string LocalisationCaption { get; set; }
+        public eWindowFlags Flags => WindowFlags;
 
         /// <summary>The localised title's arguments.</summary>
         public string[] LocaliseArgs { get; set; }
 
         public WeakEvent<EmptyCallback> OnCloseBegin { get; } = new WeakEvent<EmptyCallback>();
+        /// <summary>Raised once the window has closed.</summary>
+        public WeakEvent<EmptyCallback> OnCloseComplete { get; } = new WeakEvent<EmptyCallback>();
         public WeakEvent<ResizeEvent> OnResize { get; } = new WeakEvent<ResizeEvent>();
 
         /// <summary>The title bar (the window's own part) and the client area (its gadgets are the window's own).</summary>
@@ -23,6 +26,8 @@ namespace SolbeTec.GUI
 
         /// <summary>The title's localisation key.</summary>
         public virtual string LocaliseTitle { get => LocalisationCaption; set => LocalisationCaption = value; }
+        /// <summary>Whether the window sits in a dock (WindowManager.GetDock) rather than floating.</summary>
+        public bool Docked { get; set; }
         public eWindowFlags WindowFlags { get; set; }
         /// <summary>The button Enter clicks.</summary>
         public string AcceptButtonID { get; set; }

@@ -6,8 +6,12 @@ namespace SolbeTec.Graphics
     public enum eFontStyleFlags
     {
         Normal = 0,
+        Regular = Normal,
+        NORMAL = Normal,
         Bold = 1,
+        BOLD = Bold,
         Italic = 2,
+        ITALIC = Italic,
     }
 
     public enum eRenderMode

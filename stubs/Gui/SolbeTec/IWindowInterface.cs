@@ -6,7 +6,7 @@ namespace SolbeTec
 {
     public partial interface IWindowInterface
     {
-        List<IGadget> CreateLayout(string _name);
+        LayoutGadgets CreateLayout(string _name);
         void AddLayout(GUIBase _gadget, LayoutID _layout);
         void AddWindow(GUIBase _window, bool isModal = false, bool isPersistent = false, object closeButtonId = null);
         void RemoveWindow(GUIBase _window);
@@ -15,5 +15,10 @@ namespace SolbeTec
         /// <summary>Asks the user to sign in (the sign-in page; _legacy: the older sign-in).</summary>
         void LoginUser(bool _legacy);
         void RemoveCursor(int _id);
+
+        /// <summary>Shows (or moves on) the named progress bar; _marquee: no known end.</summary>
+        void UpdateProgressBar(string _name, float _progress, bool _marquee = false);
+
+        void CompleteProgressBar(string _name);
     }
 }

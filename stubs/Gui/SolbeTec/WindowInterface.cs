@@ -15,7 +15,7 @@ namespace SolbeTec
             Owner = _owner;
         }
 
-        public List<IGadget> CreateLayout(string _name) => SolbeTec.GUI.Layout.LayoutManager.CreateLayout(_name);
+        public LayoutGadgets CreateLayout(string _name) => SolbeTec.GUI.Layout.LayoutManager.CreateLayout(_name);
         public void AddLayout(GUIBase _gadget, LayoutID _layout) => WindowManager.AddLayout(_gadget, _layout);
         public void AddWindow(GUIBase _window, bool isModal = false, bool isPersistent = false, object closeButtonId = null) => WindowManager.AddWindow(_window, isModal, isPersistent, closeButtonId);
         public void RemoveWindow(GUIBase _window) => WindowManager.RemoveWindow(_window);
@@ -24,5 +24,9 @@ namespace SolbeTec
         public void SetFocus(GUIBase _gadget, bool isModal = true, bool applySceneFocus = false, bool disableOnLoseFocus = false) => WindowManager.SetFocus(_gadget, isModal, applySceneFocus, disableOnLoseFocus);
         public int AddCursor(string _cursor) => WindowManager.AddCursor(_cursor);
         public void RemoveCursor(int _id) => WindowManager.RemoveCursor(_id);
+
+        public void UpdateProgressBar(string _name, float _progress, bool _marquee = false) => WindowManager.UpdateProgressBar(_name, _progress, _marquee);
+
+        public void CompleteProgressBar(string _name) => WindowManager.CompleteProgressBar(_name);
     }
 }

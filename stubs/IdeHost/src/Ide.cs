@@ -45,6 +45,8 @@ public partial class Ide
         IDE.CurrentUser = user;
         WindowManager.OnLoginUser.DoEveryTime(user.SignIn);
         CorePlugins.CorePlugins.UpdateFeatureFlags(user.FeatureFlags.ToList(), new List<string>(), user.IsInternalDeveloper);
+        SetInstallMacros();
+        AddDesktopChrome();
 
         // The plugins the user chose to load, and the plugin folders to install or delete now (those of plugin
         // packages changed while their plugin was loaded); the plugin packages are installed in the system folder.
@@ -77,6 +79,39 @@ public partial class Ide
         WindowManager.OnIDELoaded.Throw();
         RunFrames();
         ReportErrors();
+    }
+
+    /// <summary>
+    /// The macros of the IDE's install that the build plugin (004) reads: the build tool beside the program
+    /// (${igor_path}), the runtime folder whose PLATFORM/Runner the tool hands games to (${runtimeLocation}: the IDE's
+    /// runtime, ${runtime_location}) and the asset compiler's cache (${asset_compiler_cache_directory}, in the user
+    /// folder).
+    /// </summary>
+    private static void SetInstallMacros()
+    {
+        string programFolder = AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+        MacroExpansion.SetMacro("igor_path", Path.Combine(programFolder, OperatingSystem.IsWindows() ? "Igor.exe" : "Igor"));
+        // The build's name of the runtime folder: the IDE's runtime (${runtime_location}, see SetRuntimeMacros).
+        MacroExpansion.SetMacro("runtimeLocation", "${runtime_location}");
+        // The HTML5 runner of the runtime (the HTML5 platform preferences' default runner path names it).
+        MacroExpansion.SetMacro("html5_runner_path", "${runtime_location}/html5/scripts.html5.zip");
+        MacroExpansion.SetMacro("asset_compiler_cache_directory", Path.Combine(IDE.UserFolder, "Cache", "GMS2CACHE"));
+        MacroExpansion.SetMacro("program_dir_name", "SolbeTec");
+        // The platform options' default files (icons, splash screens) that a new project's options name.
+        MacroExpansion.SetMacro("base_options_dir", Path.Combine(programFolder, "BaseOptions"));
+    }
+
+    /// <summary>
+    /// The main desktop's chrome as the shell makes it before the plugins load: the toolbar with its target
+    /// selector placeholder (target_select_button, which the build plugin replaces with its selector) and the
+    /// menu bar with its Build menu (bar_build, which the build plugin replaces with its own).
+    /// </summary>
+    private static void AddDesktopChrome()
+    {
+        var details = WindowManager.Instance.GetDesktopDetails(DesktopManager.PrimaryDesktop);
+        if (details.stackPanel.FindGadget<SolbeTec.GUI.Gadgets.Button>("target_select_button", true) == null)
+            details.stackPanel.AddGadget(new SolbeTec.GUI.Gadgets.Button("target_select_button") { Label = "Targets" });
+        details.MasterMenuBar.RetrieveBarEntry("bar_build", true).LocalisedLabel = "Build";
     }
 
     /// <summary>
@@ -225,7 +260,8 @@ public partial class Ide
             else if (name == ":key")
             {
                 var keys = string.Join(" ", words.Skip(1));
-                if (KeyboardShortcutManager.Press(keys) == 0)
+                // The focused gadget (an editor) takes the key first, then the shortcuts bound to it run.
+                if (!PressOnFocus(keys) && KeyboardShortcutManager.Press(keys) == 0)
                     m_out.WriteLine($"No shortcut ran for {keys}");
             }
             else if (RunUserAction(name, words.Skip(1).ToList()))

@@ -2,19 +2,24 @@
 // same state changes and events a user's input raises in the GUI stand-in (stubs/Gui); nothing else.
 //   :open FILE            open a project file (the open project closes first, asking to save changes)
 //   :drop FILE...         drop files from the OS on the IDE
-//   :windows              list the open windows, newest last, with their gadgets (#id type name: text, and
-//                         "(disabled)" for a greyed-out or disabled one)
-//   :type GADGET TEXT     type text into a text box
+//   :windows              list the open windows, newest last, with their gadgets (#id type name: text, "(focused)"
+//                         for the one with the keyboard focus, and "(disabled)" for a greyed-out or disabled one)
+//   :chrome               list the main desktop's toolbar and menu bar with their gadgets (ids as :windows gives them)
+//   :type GADGET TEXT     type text into a text box, or (another gadget, or "." for the focused one) key presses
+//   :edit RESOURCE [EVENT]   open a resource of the open project in its editor, as a double-click in the asset
+//                         browser does; EVENT picks an object's event by its file name (Create_0)
 //   :tick GADGET          tick/untick a check box
 //   :select GADGET ITEM   pick an item of a combo box, or a list box's row (its number from 1, or a text it shows)
 //   :click GADGET         move the mouse onto a gadget and click it (a button's click, or a mouse press on any other):
 //                         the click lands on the first gadget from it upwards that takes mouse presses; a greyed-out
 //                         or hidden one (or one in a greyed-out or disabled gadget) takes none
 //   :pick LIST TEXT       click the item of a list that shows the text (itself or a gadget in it)
+//   :dclick GADGET        double-click a gadget (a list's row opens what it names)
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
 //   :close [WINDOW]       close the newest (or the named) window
 //   :languages            the languages read and their strings
 //   :wait SECONDS         wait while the IDE runs (its ticks and frames), e.g. for an install to finish
+//   :wait TEXT [SECONDS]  the same until the console shows a line with the text (a build's end), at most SECONDS (60)
 // GADGET is a gadget's name (looked for in the windows, newest first), WINDOW/NAME, a #id of the
 // last :windows listing, or the text a gadget shows. :windows lists what is shown (no hidden panel).
 using Core.CoreOS.FileAPI;
@@ -23,6 +28,7 @@ using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Plugins;
+using Core.CoreOS.Input;
 
 namespace IdeHost;
 
@@ -46,8 +52,18 @@ public partial class Ide
             case ":windows":
                 ListWindows();
                 return true;
+            case ":chrome":
+                ListChrome();
+                return true;
             case ":type":
-                Usable(Find<TextBox>(_args[0]))?.Type(string.Join(" ", _args.Skip(1)));
+                var typed = _args[0] == "." ? IDE.WindowManager.ActiveGadget : Find<GUIBase>(_args[0]);
+                if (typed is TextBox textBox)
+                    Usable(textBox)?.Type(string.Join(" ", _args.Skip(1)));
+                else if (typed != null)
+                    Usable(typed)?.TypeKeys(string.Join(" ", _args.Skip(1)));
+                return true;
+            case ":edit":
+                Edit(_args[0], _args.ElementAtOrDefault(1));
                 return true;
             case ":tick":
                 Usable(Find<CheckBox>(_args[0]))?.Tick();
@@ -60,12 +76,10 @@ public partial class Ide
                     Usable(Find<ComboBox>(_args[0]))?.Select(item);
                 return true;
             case ":wait":
-                var until = DateTime.UtcNow.AddSeconds(double.Parse(_args[0], System.Globalization.CultureInfo.InvariantCulture));
-                while (DateTime.UtcNow < until)
-                {
-                    Command.execute("ide_tick");
-                    RunFrames();
-                }
+                if (_args.Count == 1 && double.TryParse(_args[0], System.Globalization.CultureInfo.InvariantCulture, out var wait))
+                    Wait(null, wait);
+                else
+                    Wait(_args[0], _args.Count > 1 && double.TryParse(_args[1], System.Globalization.CultureInfo.InvariantCulture, out var seconds) ? seconds : 60);
                 return true;
             case ":click":
                 Click(Find<GUIBase>(string.Join(" ", _args)));
@@ -78,6 +92,9 @@ public partial class Ide
                     m_out.WriteLine($"{_args[0]} shows no {text}");
                 else
                     Click(picked);
+                return true;
+            case ":dclick":
+                Find<GUIBase>(_args[0]).DoubleClick();
                 return true;
             case ":answer":
                 Answer(string.Join(" ", _args));
@@ -96,6 +113,39 @@ public partial class Ide
             default:
                 return false;
         }
+    }
+
+    /// <summary>
+    /// The user waits, the IDE running its ticks and frames, for the seconds, or (with a text) until the console shows a
+    /// line with the text (a build's end, a game's output...); when the seconds pass first, says so.
+    /// </summary>
+    private void Wait(string? _text, double _seconds)
+    {
+        bool seen = false;
+        ConsoleOutput listener = (_type, _stream, _key, _data) =>
+        {
+            if (_text != null && _data is string line && line.Contains(_text))
+                seen = true;
+        };
+        StudioConsole.OnWrite.DoEveryTime(listener);
+        try
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!seen && clock.Elapsed.TotalSeconds < _seconds)
+            {
+                Command.execute("ide_tick");
+                RunFrames();
+            }
+            // The frames after it, as after any input.
+            if (_text != null)
+                RunFrames();
+        }
+        finally
+        {
+            StudioConsole.OnWrite.Remove(listener);
+        }
+        if (!seen && _text != null)
+            m_out.WriteLine($"Waited {_seconds} s: no \"{_text}\" on the console");
     }
 
     /// <summary>The user's click: the mouse moves onto the gadget that takes it, which is clicked if it takes input.</summary>
@@ -154,12 +204,33 @@ public partial class Ide
         }
     }
 
+    /// <summary>The main desktop's toolbar and menu bar (its chrome, not a window).</summary>
+    private static IEnumerable<GUIBase> DesktopChrome()
+    {
+        var details = IDE.WindowManager.GetDesktopDetails(DesktopManager.PrimaryDesktop);
+        yield return details.stackPanel;
+        yield return details.MasterMenuBar;
+    }
+
+    /// <summary>Lists the main desktop's toolbar and menu bar with their gadgets (ids as :windows gives them).</summary>
+    private void ListChrome()
+    {
+        m_listed.Clear();
+        foreach (var bar in DesktopChrome())
+        {
+            m_out.WriteLine(bar is MenuBar ? "Menu bar" : "Toolbar");
+            foreach (var gadget in bar.Descendants().Where(g => g.Visible))
+                List(gadget, Depth(gadget, bar));
+        }
+    }
+
     private void List(GUIBase _gadget, int _depth)
     {
         m_listed.Add(_gadget);
         var text = _gadget.DisplayText;
+        var focused = _gadget == IDE.WindowManager.ActiveGadget ? " (focused)" : "";
         var disabled = _gadget.Deactivated || _gadget.RequestDisabled ? " (disabled)" : "";
-        m_out.WriteLine($"{new string(' ', 2 * _depth)}#{m_listed.Count} {_gadget.GetType().Name} {_gadget.LayoutID.Name}{(text == null ? "" : ": " + text.ReplaceLineEndings(" "))}{disabled}");
+        m_out.WriteLine($"{new string(' ', 2 * _depth)}#{m_listed.Count} {_gadget.GetType().Name} {_gadget.LayoutID.Name}{focused}{(text == null ? "" : ": " + text.ReplaceLineEndings(" "))}{disabled}");
     }
 
     private static int Depth(GUIBase _gadget, GUIBase _window)
@@ -193,7 +264,49 @@ public partial class Ide
         foreach (var window in windows)
             if (window.Descendants().Where(Shown).OfType<T>().FirstOrDefault(g => (g as GUIBase)?.DisplayText == name) is T shown)
                 return shown;
+        // Then the main desktop's chrome: its toolbar and menu bar.
+        if (parts.Length == 1)
+            foreach (var bar in DesktopChrome())
+                if (bar.FindGadget<T>(name) is T found)
+                    return found;
         throw new InvalidOperationException($"No {typeof(T).Name} named {_name} is open");
+    }
+
+    /// <summary>Opens the resource (or the object's event named by its file name) with its asset type's editor command.</summary>
+    private void Edit(string _name, string? _event)
+    {
+        var resource = SolbeTec.Resources.ProjectInfo.Current?.FindResourceByName(_name)
+            ?? throw new InvalidOperationException($"The open project has no resource {_name}");
+        var assetType = resource.GetType().Name;
+        if (_event != null)
+        {
+            resource = (resource as SolbeTec.Resources.GMObject)?.eventList.FirstOrDefault(e => Path.GetFileNameWithoutExtension(e.GetCodePath()) == _event)
+                ?? throw new InvalidOperationException($"{_name} has no event {_event}");
+        }
+        var command = SolbeTec.Resources.IDEAssetData.GetData(assetType)?.defaultEditorCommand
+            ?? throw new InvalidOperationException($"No editor opens {_name}");
+        SolbeTec.Plugins.Command.execute(command, new List<SolbeTec.Resources.ResourceBase> { resource });
+    }
+
+    /// <summary>
+    /// A key press on the focused gadget ("Ctrl+Z", "Enter"), with the keys the hotkey files bind; false when no
+    /// gadget has the focus or the keys name no key.
+    /// </summary>
+    private static bool PressOnFocus(string _keys)
+    {
+        var gadget = IDE.WindowManager.ActiveGadget;
+        var parts = _keys.Split('+').Select(k => k.Trim()).ToList();
+        var modifiers = KeyModifiers.None;
+        foreach (var part in parts.SkipLast(1))
+            modifiers |= Enum.TryParse<KeyModifiers>(part, true, out var modifier) ? modifier : KeyModifiers.None;
+        var last = parts[^1];
+        if (gadget == null || !(Enum.TryParse<Key>(last.Length == 1 && char.IsDigit(last[0]) ? "_" + last : last, true, out var key)))
+            return false;
+        return SolbeTec.KeyboardShortcuts.KeyboardShortcutManager.PressOnFocus(_keys, () =>
+        {
+            gadget.PressKey(key, modifiers);
+            return true;
+        });
     }
 
     /// <summary>Answers the newest open dialog: a file dialog with a path (or cancel), another by its button.</summary>

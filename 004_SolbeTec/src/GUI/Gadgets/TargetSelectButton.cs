@@ -7,12 +7,9 @@ using Core.CoreOS.System;
 using SolbeTec.GUI.Layout;
 using SolbeTec.Graphics;
 using SolbeTec.GUI.Gadgets.Settings;
-using SolbeTec.GUI.Gadgets.Dialogs;
 using SolbeTec.GUI.Styles;
-using SolbeTec.Preferences;
 using SolbeTec.Resources;
 using SolbeTec.Core.Utils;
-using SolbeTec.Core.Utils.Async;
 using SolbeTec.Plugins;
 using SolbeTec.Runtime;
 using SolbeTec.User;
@@ -380,7 +377,7 @@ namespace SolbeTec.GUI.Gadgets
 				if ((IDE.CurrentUser.InternalDeveloper || TargetManager.UserAllowedPlatforms.Contains("cronus")))
 				{
 					// Free licenses never get Cronus, even for internal developers.
-					if (!IDE.CurrentUser.IsFreeLicense() && IDE.CurrentUser.IsFeatureAllowed("cronus", _platform))
+					if (!IDE.CurrentUser.IsFreeLicense && IDE.CurrentUser.IsFeatureAllowed("cronus", _platform))
 						return true;
 				}
 			}
@@ -437,7 +434,7 @@ namespace SolbeTec.GUI.Gadgets
 			if (null != project)
 			{
 				TargetSelect_UpdateConfigs(project.GetAvailableConfigs());
-				TargetSelect_SetSelectedConfig(project.ActiveConfig);
+				TargetSelect_SetSelectedConfig(project.config);
 			}
 		}
 
@@ -460,11 +457,11 @@ namespace SolbeTec.GUI.Gadgets
 
 			//Add all platforms, order matters; the desktop platform of the current OS comes first
 			string[] orderOfPlatforms;
-			if (global::Core.CoreOS.System.Platform.OSType == eOSType.MacOSX)
+			if (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Mac)
 			{
 				orderOfPlatforms = new string[] { "operagx", "wasm", "Test", "Mac", "Windows", "Linux", "reddit", "HTML5", "android", "ios", "tvos", "ps4", "ps5", "xboxseriesxs", "switch", "switch2" };
 			}
-			else if (global::Core.CoreOS.System.Platform.OSType == eOSType.Linux)
+			else if (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Linux)
 			{
 				orderOfPlatforms = new string[] { "operagx", "wasm", "Test", "Linux", "Windows", "Mac", "reddit", "HTML5", "android", "ios", "tvos", "ps4", "ps5", "xboxseriesxs", "switch", "switch2" };
 			}
@@ -747,7 +744,7 @@ namespace SolbeTec.GUI.Gadgets
 			    || _platform == "xboxseriesxs"
 			    || _platform == "wasm"
 			    || _platform == "reddit"
-			    || (global::Core.CoreOS.System.Platform.OSType == eOSType.MacOSX && (_platform == "Mac" || _platform == "switch"))
+			    || (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Mac && (_platform == "Mac" || _platform == "switch"))
 			    )
 			{
 				m_deviceEditorButton.Deactivated = true;
@@ -1027,7 +1024,7 @@ namespace SolbeTec.GUI.Gadgets
 			if (parent != null)
 			{
 				point target = ParentAbsolutePosition;
-				float scale = Layout.AbsoluteScale;
+				float scale = LayoutManager.AbsoluteScale;
 				// A matrix is pushed only for a nonzero offset or a scale other than 1, and it is
 				// popped only under the same condition, so the push and pop stay paired.
 				bgMatrix = (target.x != 0 || target.y != 0 || scale!=1.0f); //if there is a matrix worth saving, then do so

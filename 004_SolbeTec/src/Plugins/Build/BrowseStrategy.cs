@@ -28,13 +28,13 @@ namespace SolbeTec.Plugins.Build
             
             switch (Platform.OSType)
             {
-                case PlatformTypes.Win32:
+                case global::Core.CoreOS.OSType.Windows:
                     return new BrowseInWindowsExplorerStrategy();
                     
-                case PlatformTypes.OSX:
+                case global::Core.CoreOS.OSType.Mac:
                     return new UniversalBrowseStrategy();
                     
-                case PlatformTypes.Linux:
+                case global::Core.CoreOS.OSType.Linux:
                     // On Linux only these targets produce packages that get revealed. Other
                     // targets browse nothing.
                     return GetStrategyToBrowseFor("android", "HTML5", "operagx", "reddit");

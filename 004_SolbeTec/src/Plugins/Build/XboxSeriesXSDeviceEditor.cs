@@ -6,23 +6,13 @@ using System.Xml;
 using System;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI;
-using SolbeTec.Core.Graphics;
 using SolbeTec.Core.Utils;
-using SolbeTec.Plugins.AssetManagement;
-using SolbeTec.ResourceTree;
 using SolbeTec.Core;
-using Codeblast;
-using Codeblast.Collections;
 using System.Linq;
 using System.Threading;
-using SolbeTec.Core.Net;
 using System.Net.Http;
-using SolbeTec.Core.Project;
-using static CorePlugins.Attributes.ThisPluginFunctionAttribute;
-using static CorePlugins.Attributes.ModuleAttribute;
 using SolbeTec.User;
 using System.Diagnostics;
-using SolbeTec.Debugger;
 using SolbeTec.KeyboardShortcuts;
 
 namespace SolbeTec.Plugins.Build
@@ -46,7 +36,7 @@ namespace SolbeTec.Plugins.Build
       // is focused instead. m_ide stays unset on this path.
       if (m_editorWindow != null)
       {
-        CorePlugins.PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
+        SolbeTec.Plugins.PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
         _ide.WindowManager.SetFocus(m_editorWindow, true);
         _ide.WindowManager.PanToGadget(m_editorWindow);
       }
@@ -73,17 +63,17 @@ namespace SolbeTec.Plugins.Build
       }
     }
 
-    private SolbeTec.GUI.Gadgets.Window OpenEditor()
+    private SolbeTec.GUI.Window OpenEditor()
     {
 
       List<IGadget> windows = m_ide.WindowManager.CreateLayout("XboxSeriesXSDeviceEditor");
       // The "XboxSeriesXSDeviceEditor" layout must yield exactly one Window; anything else throws.
-      if (windows == null || windows.Count != 1 || !(windows[0] is SolbeTec.GUI.Gadgets.Window))
+      if (windows == null || windows.Count != 1 || !(windows[0] is SolbeTec.GUI.Window))
         throw new System.Exception();
 
       if (m_editorWindow == null)
       {
-        m_editorWindow = windows[0] as SolbeTec.GUI.Gadgets.Window;
+        m_editorWindow = windows[0] as SolbeTec.GUI.Window;
         m_ide.WindowManager.AddWindow(m_editorWindow, false);
         
         // Clearing the static window on destroy is what lets a later Initialise open a fresh
@@ -115,7 +105,7 @@ namespace SolbeTec.Plugins.Build
     private void OnDestroyed()
     {
       m_editorWindow = null;
-      CorePlugins.PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
+      SolbeTec.Plugins.PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
     }
 
     private void OnCloseBegin()
@@ -175,7 +165,7 @@ namespace SolbeTec.Plugins.Build
     {
       if (m_editorWindow != null)
       {
-        m_editorWindow.Close(eWindowCloseReason.eProgrammatic);
+        m_editorWindow.Close(eWindowCloseReason.Code);
       }
     }
 
@@ -347,11 +337,11 @@ namespace SolbeTec.Plugins.Build
         // ReadToEnd returns only once plink closes stdout, so a hanging connection blocks here.
         if (reader.ReadToEnd().Contains("hello world"))
         {
-          StudioConsole.Write(eOutputStream.StdOut, "Connection successful!" + Environment.NewLine);
+          StudioConsole.Write(eOutputStream.Information, "Connection successful!" + Environment.NewLine);
         }
         else
         {
-          StudioConsole.Write(eOutputStream.StdOut, "Connection to host " + _host + " failed!" + Environment.NewLine);
+          StudioConsole.Write(eOutputStream.Information, "Connection to host " + _host + " failed!" + Environment.NewLine);
         }
       }
 
@@ -371,7 +361,7 @@ namespace SolbeTec.Plugins.Build
     {
       // putty -cleanup removes PuTTY's stored host keys and settings, so the next connection
       // prompts about the host key again.
-      new CmdProcess(@"${runtimeLocation}/bin/putty/putty.exe", "-cleanup", eOutputStream.StdOut, true, null, null).RunAsync();
+      new CmdProcess(@"${runtimeLocation}/bin/putty/putty.exe", "-cleanup", eOutputStream.Information, true, null, null).RunAsync();
     }
 
     #region IDisposable Members

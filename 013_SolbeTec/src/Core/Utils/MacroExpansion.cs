@@ -336,6 +336,8 @@ namespace SolbeTec.Core.Utils
 			ms_macros.add(_macro, _def);
 		}
 		//
+		/// <summary>The macros defined now (name, definition).</summary>
+		//
 		/// <summary>
 		/// The path with the macro's value at its start put back as the macro ("/home/u/Game/scripts/a.gml" with
 		/// project_dir "/home/u/Game" gives "${project_dir}/scripts/a.gml"); the path as it is when it does not start

@@ -22,8 +22,8 @@ namespace SolbeTec.Core.Utils
         Debug = 1 << 9,
         SysInfo = 1 << 10,
         Debugger = 1 << 11,
-        /// <summary>A tool's ordinary output: shown as information and read by the error parsers.</summary>
-        Normal = Information | Error,
+        /// <summary>A tool's ordinary output: shown in the output window and read by the error parsers.</summary>
+        Normal = Default | Error,
         All = ~0,
     }
 
@@ -33,4 +33,7 @@ namespace SolbeTec.Core.Utils
         Text,
         LinedOutput,
     }
+
+    /// <summary>What the console hands each listener of StudioConsole.OnWrite.</summary>
+    public delegate void ConsoleOutput(eOutputType _type, eOutputStream _stream, Guid _key, object _data);
 }

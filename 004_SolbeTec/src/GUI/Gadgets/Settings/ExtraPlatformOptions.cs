@@ -12,19 +12,15 @@ using SolbeTec.FileAPI;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
-using SolbeTec.GUI.Renderer;
-using SolbeTec.GUI.Settings;
 using SolbeTec.GUI.Styles;
-using SolbeTec.UI;
 using SolbeTec.User;
-using static SolbeTec.GUI.Gadgets.FileSelector;
 
 namespace SolbeTec.GUI.Gadgets.Settings
 {
     /// <summary>
     /// The gadget used (See ePrefType) when switch patch functionality
     /// </summary>
-    [SettingsGadget(ePrefType.SwitchPatchMakerGadget)]
+    [SettingsGadget(ePrefType.switch_patch_maker)]
     public class SwitchPatchMakerGadget : Grid, ISettingsGadget
     {
         WeakEventStruct<InputValueChanged> m_backing_OnValueChanged = new WeakEventStruct<InputValueChanged>();
@@ -47,7 +43,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             OnRender.DoEveryTime(RenderContent);
             OnLayoutCreated.DoEveryTime(onLayoutCreated);
 
-            if (global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.System.eOSType.Windows)
+            if (global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Windows)
             {
                 StyleName = "settings_switch_patch_maker_invalid_platform";
                 AddLayout(LayoutManager.RetrieveLayout(LayoutManager.RetrieveLayoutID("settings_layout_switch_patch_maker_invalid_platform")));
@@ -96,12 +92,12 @@ namespace SolbeTec.GUI.Gadgets.Settings
             string original = m_original.Text;
 
             //Always require an original
-            if (string.IsNullOrWhiteSpace(original) || FileSystem.FileExists(original).wait() == FileError.NotFound)
+            if (string.IsNullOrWhiteSpace(original) || FileSystem.FileExists(original).wait() == FileError.FileNotFound)
             {
                 MessageDialog.ShowWarning("preferences_patch_error", "preferences_patch_original_file_missing");
                 return;
             }
-            if (string.IsNullOrWhiteSpace(current) || FileSystem.FileExists(current).wait() == FileError.NotFound)
+            if (string.IsNullOrWhiteSpace(current) || FileSystem.FileExists(current).wait() == FileError.FileNotFound)
             {
                 MessageDialog.ShowWarning("preferences_patch_error", "preferences_patch_current_file_missing");
                 return;
@@ -109,13 +105,13 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
             //Allow previous to be missing
             bool previousPatch = true;
-            if (string.IsNullOrWhiteSpace(previous) || FileSystem.FileExists(previous).wait() == FileError.NotFound)
+            if (string.IsNullOrWhiteSpace(previous) || FileSystem.FileExists(previous).wait() == FileError.FileNotFound)
             {
                 previousPatch = false;
             }
 
             //Objs exist, check for auth tool
-            if (FileSystem.FileExists(authoringtool).wait() == FileError.NotFound)
+            if (FileSystem.FileExists(authoringtool).wait() == FileError.FileNotFound)
             {                
                 // Opening the preferences tree at the SDK directory setting points the user at the
                 // value most likely wrong, since the tool path is built entirely from it.
@@ -186,7 +182,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             string patch = m_patch.Text;
 
             //patch, ensure a patch has been set, and that it exists
-            if (string.IsNullOrWhiteSpace(patch) || FileSystem.FileExists(patch).wait() == FileError.NotFound)
+            if (string.IsNullOrWhiteSpace(patch) || FileSystem.FileExists(patch).wait() == FileError.FileNotFound)
             {
                 MessageDialog.ShowWarning("preferences_patch_error", "preferences_patch_file_missing");
                 return;
@@ -209,7 +205,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 // The DevMenuCommand package is passed to RunOnTarget as the program to run;
                 // everything after "--" is handed to that program as its own arguments.
                 string args = args_devMenu + runOnTargetAddition + " -- patch install \"" + patch + "\"";
-                if (FileSystem.FileExists(args_runOnTarget).wait() == FileError.NotFound)
+                if (FileSystem.FileExists(args_runOnTarget).wait() == FileError.FileNotFound)
                 {
                     Plugins.Command.execute("open_prefs_tree", "machine.Platform Settings.Switch.sdk_dir");
                     MessageDialog.ShowWarning("switch_tool_error", "switch_runontarget_tool_not_exist");
@@ -228,13 +224,13 @@ namespace SolbeTec.GUI.Gadgets.Settings
             String defaultTargetsCmdArgs = "get-default --xml";
             // Both ControlTarget and RunOnTarget are checked before the background task starts,
             // because the task itself reports no missing-tool errors.
-            if (FileSystem.FileExists(args_controlTarget).wait() == FileError.NotFound)
+            if (FileSystem.FileExists(args_controlTarget).wait() == FileError.FileNotFound)
             {
                 Plugins.Command.execute("open_prefs_tree", "machine.Platform Settings.Switch.sdk_dir");
                 MessageDialog.ShowWarning("switch_tool_error", "switch_controltarget_tool_doesnt_exist");
                 return;
             }
-            if (FileSystem.FileExists(args_runOnTarget).wait() == FileError.NotFound)
+            if (FileSystem.FileExists(args_runOnTarget).wait() == FileError.FileNotFound)
             {
                 Plugins.Command.execute("open_prefs_tree", "machine.Platform Settings.Switch.sdk_dir");
                 MessageDialog.ShowWarning("switch_tool_error", "switch_runontarget_tool_not_exist");
@@ -291,7 +287,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
         public void UpdateValue(Preference _pref) { }
     }
 
-    [SettingsGadget(ePrefType.TexturePageGadget)]
+    [SettingsGadget(ePrefType.texture_page_gadget)]
     public class TexturePageGadget : StackPanel, ISettingsGadget
     {
         WeakEventStruct<InputValueChanged> m_backing_OnValueChanged = new WeakEventStruct<InputValueChanged>();
@@ -471,7 +467,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 {
                     args += " /ps5sdk=\"" + PreferencesManager.Get<string>("machine.Platform Settings.PS5.sdk_dir") + "\"";
                 }
-                CmdProcess command = new CmdProcess(IDE.GetAssetCompilerEXEPath(), args, eOutputStream.Output, true);
+                CmdProcess command = new CmdProcess(IDE.GetAssetCompilerEXEPath(), args, eOutputStream.Information, true);
                 CmdProcess.OnCmdCompletion completion = (int _exitcode) =>
                 {
                     // The html5 adjustment happens inside the completion callback because it
@@ -489,7 +485,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                     string outputfile = RalvoVel.Combine(destdir, textureFile);
                     SolbeTec.FileAPI.FileSystem.FileExists(outputfile, (_fileResult, _userData) =>
                     {
-                        if ((FileError)_fileResult == FileError.Ok)
+                        if ((FileError)_fileResult == FileError.OK)
                         {
                             try
                             {
@@ -536,7 +532,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
         /// The installer scripts setting is stored under game.Windows.Installer and edited through
         /// the NSISInstallScripts gadget type.
         /// </summary>
-        [Prefs("game.Windows.Installer", "NSIS Installer Scripts", "nsis_installer_scripts", ePrefType.NSISInstallScripts)]
+        [Prefs("game.Windows.Installer", "NSIS Installer Scripts", "nsis_installer_scripts", ePrefType.text_file_copy)]
         public NSISInstallScripts InstallScripts { get; set; }
 
         public NSISInstallScriptsProxy()

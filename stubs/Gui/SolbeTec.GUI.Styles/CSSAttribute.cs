@@ -1,23 +1,15 @@
-// Stands in for the GUI toolkit's style sheet binding (SolbeTec.GUI.Styles.CSS): a gadget's property named after the
-// style sheet property that sets it. Nothing reads style sheets headless.
+// Stands in for the GUI toolkit's style attribute (SolbeTec.GUI.Styles.CSS): names the skin's style value a
+// property takes (the stand-in reads no skin styles, so the property keeps its own value).
 namespace SolbeTec.GUI.Styles
 {
-    /// <summary>How a style value applies (kept).</summary>
-    public enum eCSSMode
-    {
-        None,
-        Default,
-        /// <summary>The value is a colour.</summary>
-        Colour,
-    }
-
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Class)]
     public class CSSAttribute : Attribute
     {
         public string Name { get; }
 
+        /// <summary>What the style value is for.</summary>
         public string Description { get; }
-        public eCSSMode Mode { get; } = eCSSMode.Default;
+        public eCSSMode Mode { get; }
 
         public CSSAttribute(string _name)
         {
