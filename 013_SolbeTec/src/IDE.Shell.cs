@@ -4,6 +4,7 @@ namespace SolbeTec
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.IO;
+    using System.Linq;
     using ProjectTool;
     using SolbeTec.Core.Utils;
     using SolbeTec.Core.Utils.Preferences;
@@ -127,15 +128,17 @@ namespace SolbeTec
 
         /// <summary>
         /// Starts the shell's state: the macros, the file system, the localisation and the preferences kept in the
-        /// user folder (${LocalApplicationData}/SolbeTec/IDE unless given).
+        /// user folder (${LocalApplicationData}/SolbeTec/IDE unless given); the IDE's own folder for all its users is
+        /// ${CommonApplicationData}/SolbeTec unless given.
         /// </summary>
-        public static void Initialise(string _userFolder = null)
+        public static void Initialise(string _userFolder = null, string _systemFolder = null)
         {
             MacroExpansion.Initialise();
             UserFolder = _userFolder ?? MacroExpansion.Expand("${LocalApplicationData}/SolbeTec/IDE");
             MacroExpansion.SetMacro("user_directory", UserFolder);
-            // The IDE's system files (its logs) are kept in the user folder.
-            MacroExpansion.SetMacro("system_directory", UserFolder);
+            // The IDE's own folder for all its users: its system files (its logs), the plugin packages installed as
+            // plugins, the central prefab libraries.
+            MacroExpansion.SetMacro("system_directory", _systemFolder ?? MacroExpansion.Expand("${CommonApplicationData}/SolbeTec"));
             Log.StartLogFile("${system_directory}/ui.log");
             MacroExpansion.SetMacro("temp_directory", MacroExpansion.Expand("${TempPath}/SolbeTec"));
             GUI.WindowManager.OnProcess.DoEveryTime(CountFrame);
@@ -143,6 +146,10 @@ namespace SolbeTec
             MacroExpansion.SetMacro("project_dir", string.Empty);
             // The caches the IDE keeps of a project (icons...) go under its folder of the project's cache name.
             MacroExpansion.SetMacro("ide_cache_directory", Path.Combine(UserFolder, "Cache"));
+            // The package manager (gmpm, this tree's 019, beside the program).
+            MacroExpansion.SetMacro("gmpm_path", Path.Combine(AppContext.BaseDirectory, "gmpm.dll"));
+            // The central folder of the prefab libraries installed for the IDE.
+            ProjectInfo.PrefabCentralPaths = new Resources.Prefabs.PrefabCentralPaths(MacroExpansion.Expand("${system_directory}/Prefabs"));
             MacroExpansion.SetMacro("system_cache_directory", Path.Combine(UserFolder, "Cache"));
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
             FileIO.SetDefaultFileFunctions();
@@ -191,12 +198,30 @@ namespace SolbeTec
                     requests = ms_saveRequests;
                     ms_saveRequests = null;
                 }
-                if (ProjectManager.Current != null)
+                if (ProjectManager.Current != null && requests.Count > 0)
                     SaveProjectIncremental((_success, _exception) => requests.ForEach(_request => _request?.Invoke(_success)));
             });
         }
 
-        public static bool IsFeatureEnabled(string _featureFlag) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
+        public static bool IsFeatureEnabled(string _featureFlag, bool considerDevelopmentMode = false) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
+
+        /// <summary>The package manager comes with every licence, the free one too: it waits only for the account to be known.</summary>
+        public static bool PackageManager_FeatureAllowed => CurrentUser != null;
+
+        /// <summary>The new runtime's packages: a feature of the account's licence.</summary>
+        public static bool GMRT_FeatureAllowed => CurrentUser != null && CurrentUser.IsFeatureAllowed("gmrt");
+
+        /// <summary>Answers whether a package is installed or being installed (the package manager plugin sets it).</summary>
+        public static Packages.IAvailablePackageChecker AvailablePackageChecker { get; set; }
+
+        /// <summary>Runs the action once the project's layout has been restored (now when it has been).</summary>
+        public static void OnCompleteLayoutRestoreDo(Action _action)
+        {
+            if (IsProjectLoadingComplete)
+                _action();
+            else
+                OnCompleteLayoutRestore.DoOnce(_action);
+        }
 
         public static void BlockInput()
         {
@@ -247,14 +272,77 @@ namespace SolbeTec
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
             RecentProjects.Add(loadPath, ProjectInfo.Current.name);
 
+            // Its links into prefab libraries are resolved (as the model's prefab loader does) when the libraries are all
+            // there; else they stay open for the missing-prefab handler.
+            if (MissingPrefabLibraries(ProjectInfo.Current).Count == 0)
+            {
+                try
+                {
+                    ProjectInfo.Current.ResolvePrefabLinks(new Resources.YYPSerialiser.SerialiserSettings(), new Resources.Prefabs.PrefabSearchPaths(ProjectInfo.PrefabCentralPaths, ProjectInfo.Current.LocalPrefabsPath));
+                }
+                catch (Resources.YYPSerialiser.ExceptionTypes.YYPSerialiserLoadingAggregateException e)
+                {
+                    StudioConsole.WriteLine("Prefab links of '" + loadPath + "' not resolved: " + string.Join("; ", e.Exceptions.Select(_e => _e.Message)));
+                }
+            }
+
             // The project's changes are recorded for undo from now on (not while it loaded).
             ProjectInfo.Current.ProjectUndo.IsActive = true;
             IsProjectLoadingComplete = true;
             OnProjectLoaded.Throw(new ProjectLoadedMessage(ProjectInfo.Current));
+            OfferMissingPrefabLibraries(loadPath);
             UserPrefs.ProjectLayout.Restore();
             OnCompleteLayoutRestore.Throw();
             Analytics_Send(_analyticsEvent);
             return true;
+        }
+
+        /// <summary>
+        /// The prefab libraries the project links that no prefab folder holds (neither the project's "prefabs" folder
+        /// nor the central one), by package ID and version.
+        /// </summary>
+        public static List<string> MissingPrefabLibraries(GMProject _project)
+        {
+            var search = new Resources.Prefabs.PrefabSearchPaths(ProjectInfo.PrefabCentralPaths, _project.LocalPrefabsPath);
+            var missing = new List<string>();
+            foreach (string link in _project.PatchupReferences.Keys)
+            {
+                if (Resources.Prefabs.PrefabLink.TryParse(link, out string library, out _) && !missing.Contains(library) && search.FindLibraryYYP(library) == null)
+                    missing.Add(library);
+            }
+            return missing;
+        }
+
+        /// <summary>
+        /// Hands the open project's missing prefab libraries to the missing-prefab handler, which offers to reinstall
+        /// them from the package registry. When it is done the project opens again if they all came back; else the
+        /// user is offered to open it with the links into the libraries still missing removed (set to null, as the
+        /// project tool's LINKS NULL does).
+        /// </summary>
+        private static void OfferMissingPrefabLibraries(string _projectPath)
+        {
+            var missing = MissingPrefabLibraries(ProjectInfo.Current);
+            if (missing.Count == 0 || !Command.IsKnown("HandleMissingPrefabs"))
+                return;
+            // The project opens again (or has its links removed) once the handler is done: the save the load asked for
+            // is not made meanwhile, as it would write the links into the missing libraries as null.
+            lock (ms_saveLock)
+                ms_saveRequests?.Clear();
+            Command.execute("HandleMissingPrefabs", missing, _projectPath, (Action<Dictionary<string, bool>>)(_found =>
+            {
+                var stillMissing = missing.Where(_library => !_found.TryGetValue(_library, out bool found) || !found).ToList();
+                if (stillMissing.Count == 0)
+                {
+                    CloseProject(() => OpenProject(_projectPath, "open_project"), false);
+                    return;
+                }
+                MessageDialog.ShowYesNoDialog("ProjectMissingPrefabs_RemoveLinks", () =>
+                {
+                    CloseProjectImmediate();
+                    Resources.ProjectTool.Run($"LINKS NULL SOURCE=\"{_projectPath}\" PREFABSFOLDER=\"{ProjectInfo.PrefabCentralPaths.EnvironmentPackagesFolderPath}\"", null);
+                    OpenProject(_projectPath, "open_project");
+                }, null, "", null, new[] { Path.GetFileNameWithoutExtension(_projectPath), string.Join(", ", stillMissing) });
+            }));
         }
 
         /// <summary>
@@ -320,7 +408,7 @@ namespace SolbeTec
         }
 
         /// <summary>Saves the open project where it is; _onComplete gets whether it was written.</summary>
-        public static void SaveProjectIncremental(Action<bool, Exception> _onComplete)
+        public static void SaveProjectIncremental(Action<bool, Exception> _onComplete = null)
         {
             if (ProjectManager.Current == null)
             {
@@ -333,6 +421,7 @@ namespace SolbeTec
             Exception exception = null;
             try
             {
+                SaveHelper.SaveCodeFiles();
                 success = ProjectLoader.Save(string.Empty, string.Empty);
             }
             catch (Exception e)

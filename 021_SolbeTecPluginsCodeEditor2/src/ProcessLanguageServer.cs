@@ -166,11 +166,11 @@ public sealed class ProcessLanguageServer : ILanguageProvider
         string cachedNodeDirectory = RalvoVel.Combine(userDirectory, "node");
         switch (Platform.OSType)
         {
-            case eOSType.Windows:
+            case OSType.Windows:
                 return Path.Combine(cachedNodeDirectory, "node", "node.exe");
 
-            case eOSType.Mac:
-            case eOSType.Linux:
+            case OSType.Mac:
+            case OSType.Linux:
                 return Path.Combine(cachedNodeDirectory, "node", "bin", "node");
 
             default:

@@ -1,7 +1,8 @@
 using SolbeTec.Core.Utils;
+using EventToString = SolbeTec.GMX.EventToString;
 using SolbeTec.Resources;
 using SolbeTec.Utils;
-using SolbeTec.Utils.SearchReplace;
+using static SolbeTec.Utils.SearchReplace;
 
 using System;
 using System.Linq;

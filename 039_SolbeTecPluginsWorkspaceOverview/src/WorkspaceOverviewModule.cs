@@ -460,8 +460,8 @@ namespace SolbeTec.Plugins.WorkspaceOverview
             }
             
             // if home key is down
-            Key key_home = Platform.OSType == eOSType.Windows ? Key.Home : Key.Home;
-            Key key_end = Platform.OSType == eOSType.Windows ? Key.End : Key.End;
+            Key key_home = Platform.OSType == global::Core.CoreOS.OSType.Windows ? Key.Home : Key.Home;
+            Key key_end = Platform.OSType == global::Core.CoreOS.OSType.Windows ? Key.End : Key.End;
             
             // Home jumps to the first workspace and End to the first active entry. The key codes
             // differ on Mac.

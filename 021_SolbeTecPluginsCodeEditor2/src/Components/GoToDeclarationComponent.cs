@@ -18,6 +18,7 @@ using SolbeTec.Resources;
 using static SolbeTec.Utils.SearchReplace;
 
 using Core.CoreOS.Input;
+using Core.CoreOS;
 using Core.CoreOS.System;
 using SolbeTec.Core.Utils;
 using SolbeTec.Plugins.CodeEditor2.Buffer;
@@ -39,7 +40,7 @@ public sealed class GoToDeclarationComponent : TextEditorComponent
   public override bool OnKeyDown(Key key, Scancode scanCode, KeyModifiers modifiers, bool repeat)
   {
     // On macOS the Command key acts as the Control modifier for link hovering.
-    KeyModifiers modCtrl = Platform.OSType == eOSType.Mac ? KeyModifiers.LeftMeta | KeyModifiers.RightMeta : KeyModifiers.LeftControl | KeyModifiers.RightControl;
+    KeyModifiers modCtrl = Platform.OSType == OSType.Mac ? KeyModifiers.LeftMeta | KeyModifiers.RightMeta : KeyModifiers.LeftControl | KeyModifiers.RightControl;
     // Once the modifier is released, any hand cursor pushed by OnMouseMove is removed so it does
     // not stay after Ctrl-hover ends.
     if ((modifiers & modCtrl) == KeyModifiers.None && cursorId != -1)

@@ -30,6 +30,7 @@ namespace Core.CoreOS.FileAPI
 
     public interface ISaveFileDialog : IFileDialog
     {
+        /// <summary>The text the dialog shows the user.</summary>
         string MessageString { get; set; }
     }
 }

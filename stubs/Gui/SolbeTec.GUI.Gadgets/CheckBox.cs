@@ -1,17 +1,26 @@
 // Stands in for the GUI toolkit's check box (SolbeTec.GUI.Gadgets.CheckBox): Tick flips it as the
-// user's click does and raises OnValueChanged with the new state ("True"/"False").
+// user's click does and raises OnUpdated with the new state and OnValueChanged with it as text ("True"/"False").
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
+    public delegate void CheckChanged(bool _checked);
+
     public class CheckBox : GUIBase
     {
         public bool Checked { get; set; }
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
+        public string CheckBoxStyle { get; set; }
+        /// <summary>Shown, not changeable by the user.</summary>
+        public bool ReadOnly { get; set; }
+        public eStackPanelResizeMode ResizeMode { get; set; }
+        public bool m_canSelectWithKeyboard = true;
         /// <summary>The gadget that shows the label.</summary>
         public Label LabelGadget { get; } = new Label();
 
+        /// <summary>Raised with the new state when the user ticks the box.</summary>
+        public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
         public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
 
         public override string DisplayText => (Checked ? "[x] " : "[ ] ") + (LocalisedLabel != null ? Language.GetString(LocalisedLabel) : Label);
@@ -21,17 +30,11 @@ namespace SolbeTec.GUI.Gadgets
             Checked = _checked;
         }
 
-        /// <summary>How the check box sizes in its stack (kept).</summary>
-        public eStackPanelResizeMode ResizeMode { get; set; }
-
-        /// <summary>Raised with the new state when the user ticks the box.</summary>
-        public WeakEvent<Action<bool>> OnUpdated { get; } = new WeakEvent<Action<bool>>();
-
         public void Tick()
         {
             Checked = !Checked;
-            OnValueChanged.Throw(Checked.ToString());
             OnUpdated.Throw(Checked);
+            OnValueChanged.Throw(Checked.ToString());
         }
     }
 }

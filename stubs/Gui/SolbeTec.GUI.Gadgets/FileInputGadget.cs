@@ -31,5 +31,12 @@ namespace SolbeTec.GUI.Gadgets
         public string ValueToString() => Text;
 
         public void ValueFromString(string _value) => Text = _value ?? string.Empty;
+
+        /// <summary>Opens the file dialog for the path (headless: the user answers it with :answer).</summary>
+        public void Browse()
+        {
+            var dialog = new global::Core.CoreOS.FileAPI.FileDialog(false);
+            dialog.ShowDialog((_path, _filter) => Type(_path as string), null);
+        }
     }
 }

@@ -8,7 +8,6 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Caption { get; set; }
         public string LocalisationCaption { get; set; }
-        public Colour ContentColour { get; set; }
 
         public Label()
         {
@@ -31,6 +30,20 @@ namespace SolbeTec.GUI.Gadgets
         public string FontStyleName { get; set; }
         public SolbeTec.Graphics.eFontAlign HAlignment { get; set; }
         public SolbeTec.Graphics.eFontAlign VAlignment { get; set; }
+
+        /// <summary>The font the caption is shown in (its name, size, smoothing and style; kept, nothing is drawn).</summary>
+        public string FontName { get; private set; }
+        public float FontPointSize { get; private set; }
+        public SolbeTec.Graphics.eAntiAliasMode FontAntiAlias { get; private set; }
+        public SolbeTec.Graphics.eFontStyleFlags FontStyleFlags { get; private set; }
+
+        public void SetFont(string _name, float _size, SolbeTec.Graphics.eAntiAliasMode _antiAlias, SolbeTec.Graphics.eFontStyleFlags _style, object _fallback = null, bool _a = false)
+        {
+            FontName = _name;
+            FontPointSize = _size;
+            FontAntiAlias = _antiAlias;
+            FontStyleFlags = _style;
+        }
 
         public SolbeTec.Graphics.FontTTF Font { get; set; } = new SolbeTec.Graphics.FontTTF("default", 16);
 

@@ -3,7 +3,12 @@ namespace SolbeTec.GUI.Gadgets
 {
     public class NumericTextBox : TextBox
     {
-        public double Value => double.TryParse(Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0;
+        /// <summary>The number in the box (0 when its text is none); setting it writes the text.</summary>
+        public double Value
+        {
+            get => double.TryParse(Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0;
+            set => Text = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
 
         public bool AlwaysSelectOnFocus { get; set; }
         public eNumericInputType InputType { get; set; }

@@ -10,13 +10,16 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Text { get; set; } = string.Empty;
         public string HintText { get; set; }
+        public string FontStyleName { get; set; }
         public bool ReadOnly { get; set; }
-        /// <summary>Shown as dots (a password).</summary>
-        public bool ObscureText { get; set; }
+        /// <summary>Shown only: the user can't type in it.</summary>
+        public bool DisableInput { get; set; }
         /// <summary>Raised with the text once the user has typed it (after OnTextChanged).</summary>
         public WeakEvent<TextChanged> OnTextUpdated { get; } = new WeakEvent<TextChanged>();
-        /// <summary>Characters the box does not take.</summary>
+        /// <summary>The characters the user's typing leaves out.</summary>
         public string InvalidChars { get; set; }
+        /// <summary>Shown as dots (a password).</summary>
+        public bool ObscureText { get; set; }
         /// <summary>Whether the Enter key stays in the box (else it goes on to OnKeyDown's listeners).</summary>
         public bool ConsumeEnter { get; set; } = true;
 

@@ -28,5 +28,8 @@ namespace SolbeTec.GUI.Styles
                     property.SetValue(_gadget, value.Deserialize(property.PropertyType));
             }
         }
+
+        /// <summary>Publishes the settings object under the style name (the skin's styles are not read headless).</summary>
+        public static void Set<T>(T _settings, string _styleName) => Set((object)_settings, _styleName);
     }
 }

@@ -1,13 +1,9 @@
 // Stands in for the GUI toolkit's docks (SolbeTec.GUI): the window manager's dock on each side of the desktop, whose
-// tabs hold docked windows; headless, a tab is its name and title and the window docked in it, and the dock keeps the
-// windows docked in it in the order they docked.
+// tabs hold docked windows; headless, a tab is its name and title and the window docked in it.
 namespace SolbeTec.GUI
 {
     public enum eDockContainerType
     {
-        LeftDockContainer,
-        RightDockContainer,
-        BottomDockContainer,
         Left,
         Right,
         Top,
@@ -16,6 +12,9 @@ namespace SolbeTec.GUI
         Main,
         /// <summary>The debugger's panels.</summary>
         DEBUG_PANELS,
+        LeftDockContainer = Left,
+        RightDockContainer = Right,
+        BottomDockContainer = Bottom,
         /// <summary>No dock (a window that docks where it likes).</summary>
         DockInvalid,
     }
@@ -54,15 +53,6 @@ namespace SolbeTec.GUI
 
         public eDockContainerType Type { get; }
 
-        /// <summary>The windows docked here, in the order they docked.</summary>
-        public List<GUIBase> Docked { get; } = new List<GUIBase>();
-
-        public void DockGadget(GUIBase _gadget)
-        {
-            if (!Docked.Contains(_gadget))
-                Docked.Add(_gadget);
-        }
-
         /// <summary>Headless, every dock is open.</summary>
         public eDockState DockState => eDockState.Docked;
 
@@ -85,20 +75,29 @@ namespace SolbeTec.GUI
 
         public string GetTabTitle(int _index) => m_tabs[_index].Title;
 
+        /// <summary>The windows docked here, in the order they docked.</summary>
+        public List<GUIBase> Docked => m_tabs.Select(_t => _t.Gadget).Where(_g => _g != null).ToList();
+
+        /// <summary>Docks the window in a new tab of its own (named after the window).</summary>
+        public void DockGadget(GUIBase _gadget)
+        {
+            if (Docked.Contains(_gadget))
+                return;
+            DockGadget(_gadget, CreateTab((_gadget as Window)?.Title, _gadget.LayoutID.Name));
+        }
+
         /// <summary>Docks the window in the tab (_position: where among the tab's windows; one a tab here).</summary>
         public void DockGadget(GUIBase _gadget, int _index, bool _animate, int _position) => DockGadget(_gadget, _index, _animate);
 
-        /// <summary>Docks the window in the tab (a new tab for -1), showing it when _activate.</summary>
-        public void DockGadget(GUIBase _gadget, int _index, bool _animate, int _position, bool _activate) =>
-            DockGadget(_gadget, _index < 0 ? CreateTab(null, null) : _index, _animate);
+        /// <summary>Docks the window in the tab, showing it when _activate.</summary>
+        public void DockGadget(GUIBase _gadget, int _index, bool _animate, int _position, bool _activate) => DockGadget(_gadget, _index, _animate);
 
         /// <summary>Docks the window in the tab, a new tab for -1 (the window stays listed by the window manager).</summary>
         public void DockGadget(GUIBase _gadget, int _index, bool _animate = true)
         {
             if (_index < 0)
-                _index = CreateTab(null, null);
+                _index = CreateTab((_gadget as Window)?.Title, _gadget.LayoutID?.Name);
             m_tabs[_index] = (m_tabs[_index].Name, m_tabs[_index].Title, _gadget);
-            DockGadget(_gadget);
             if (_gadget is Window window)
                 window.Docked = true;
         }

@@ -12,6 +12,7 @@ namespace SolbeTec.GUI
         MouseInputEnabled = 1 << 4,
         SENDS_MOUSE_MSGS = 1 << 5,
         ShowToolTip = 1 << 6,
+        TICKABLE = 1 << 7,
     }
 
     [Flags]
@@ -29,6 +30,8 @@ namespace SolbeTec.GUI
     public enum eGridResizeMode
     {
         Free,
+        SEPARATORS,
+        Dynamic,
         AllAvailable,
         Element,
         GRID_SPECIFIED_ONLY,
@@ -57,6 +60,8 @@ namespace SolbeTec.GUI
     {
         None,
         PreservePrimaryDimensionSecondaryWrapsWithParent,
+        Expand,
+        Contract,
         SizeOrthogonal,
         FixedWidth,
     }
@@ -79,10 +84,11 @@ namespace SolbeTec.GUI
         CloseButton = 1 << 2,
         CloseOnFocusLost = 1 << 3,
         ModalWindow = 1 << 4,
-        Sizeable = 1 << 5,
-        DockingTabs = 1 << 6,
-        TitleBar = 1 << 7,
-        TitleBarShowMinimise = 1 << 8,
+        CLOSE_BOX = 1 << 5,
+        Sizeable = 1 << 6,
+        DockingTabs = 1 << 7,
+        TitleBar = 1 << 8,
+        TitleBarShowMinimise = 1 << 9,
     }
 
     [Flags]
@@ -96,7 +102,11 @@ namespace SolbeTec.GUI
         ScrollHorizontal = 1 << 4,
         VScrollEnabled = 1 << 5,
         VScrollbar = 1 << 6,
-        LockVertical = 1 << 7,
+        Vertical = 1 << 7,
+        Horizontal = 1 << 8,
+        AutoBars = 1 << 9,
+        EnableSelection = 1 << 10,
+        LockVertical = 1 << 11,
     }
 
     [Flags]

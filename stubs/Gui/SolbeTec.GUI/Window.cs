@@ -8,29 +8,33 @@ namespace SolbeTec.GUI
 
     public class Window : GUIBase
     {
-        public string Caption { get; set; }
-        /// <summary>The title shown (the caption).</summary>
-        public string Title { get => Caption; set => Caption = value; }
+        public string Title { get; set; }
+        /// <summary>The caption shown (the title).</summary>
+        public string Caption { get => Title; set => Title = value; }
         public string LocalisationCaption { get; set; }
+        public eWindowFlags Flags => WindowFlags;
+
+        /// <summary>The localised title's arguments.</summary>
+        public string[] LocaliseArgs { get; set; }
 
         public WeakEvent<EmptyCallback> OnCloseBegin { get; } = new WeakEvent<EmptyCallback>();
+        /// <summary>Raised once the window has closed.</summary>
+        public WeakEvent<EmptyCallback> OnCloseComplete { get; } = new WeakEvent<EmptyCallback>();
         public WeakEvent<ResizeEvent> OnResize { get; } = new WeakEvent<ResizeEvent>();
 
-        /// <summary>The title bar and the client area (the window's own parts).</summary>
+        /// <summary>The title bar (the window's own part) and the client area (its gadgets are the window's own).</summary>
         public GUIBase WindowTitleBar { get; } = new GUIBase("titlebar");
-        public GUIBase ClientPanel { get; } = new GUIBase("client");
+        public GUIBase ClientPanel => this;
 
         /// <summary>The title's localisation key.</summary>
-        public string LocaliseTitle { get => LocalisationCaption; set => LocalisationCaption = value; }
+        public virtual string LocaliseTitle { get => LocalisationCaption; set => LocalisationCaption = value; }
+        /// <summary>Whether the window sits in a dock (WindowManager.GetDock) rather than floating.</summary>
+        public bool Docked { get; set; }
         public eWindowFlags WindowFlags { get; set; }
         /// <summary>The button Enter clicks.</summary>
         public string AcceptButtonID { get; set; }
-        /// <summary>The localised title's arguments.</summary>
-        public string[] LocaliseArgs { get; set; }
         /// <summary>The localisation key of the title of the dock tab the window is docked in.</summary>
         public string DockTitle { get; set; }
-        /// <summary>Docked in a dock's tab.</summary>
-        public bool Docked { get; set; }
         public bool Minimized { get; set; }
 
         /// <summary>Lays the window's gadgets out again (headless: nothing is laid out).</summary>
@@ -51,7 +55,7 @@ namespace SolbeTec.GUI
             WindowFlags = _flags;
         }
 
-        public override string DisplayText => Caption ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption) : null);
+        public override string DisplayText => Title ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocaliseArgs ?? Array.Empty<object>()) : null);
 
         public override void Close()
         {

@@ -29,7 +29,7 @@ namespace SolbeTec.GUI
         public static SystemWeakEvent<PreProcessEvent> OnPreProcess { get; } = new SystemWeakEvent<PreProcessEvent>();
         public static SystemWeakEvent<ProcessEvent> OnProcess { get; } = new SystemWeakEvent<ProcessEvent>();
         public static SystemWeakEvent<PostInputEvent> OnPostInput { get; } = new SystemWeakEvent<PostInputEvent>();
-        public static WeakEvent<EmptyCallback> OnPostLayout { get; } = new WeakEvent<EmptyCallback>();
+        public static SystemWeakEvent<PostLayoutEvent> OnPostLayout { get; } = new SystemWeakEvent<PostLayoutEvent>();
 
         private static readonly System.Collections.Concurrent.ConcurrentQueue<Action> ms_later = new System.Collections.Concurrent.ConcurrentQueue<Action>();
         private static readonly WorkspaceArea ms_workspaceArea = new WorkspaceArea();
@@ -41,6 +41,18 @@ namespace SolbeTec.GUI
         public IReadOnlyList<GUIBase> Windows => m_windows.ToList();
 
         public GUIBase ActiveWindow { get; private set; }
+
+        /// <summary>Scrolls the desktop to show the gadget (headless: nothing to scroll).</summary>
+        public void PanToGadget(GUIBase _gadget)
+        {
+        }
+
+        /// <summary>Shows (or hides) the gadgets of a desktop's toolbar.</summary>
+        public static void ToggleGadgetsLoadClose(DesktopDetails _details, IList<GUIBase> _gadgets, bool _show)
+        {
+            foreach (var gadget in _gadgets)
+                gadget.Visible = _show;
+        }
 
         /// <summary>The gadget with the keyboard focus (it gets the keys the user types).</summary>
         public GUIBase ActiveGadget { get; private set; }
@@ -54,6 +66,12 @@ namespace SolbeTec.GUI
                 m_docks[_type] = dock = new DockContainer(_type);
             return dock;
         }
+
+        /// <summary>Shows a docked window's tab and focuses it.</summary>
+        public void ActivateDockedWindow(Window _window) => SetFocus(_window, true);
+
+        /// <summary>Whether the point is over the gadget (headless: the mouse is over nothing).</summary>
+        public static bool MouseIsOverGadget(GUIBase _gadget, int _x, int _y) => false;
 
         /// <summary>The mouse and the desktop window, headless: the mouse rests at the origin, nothing is pressed.</summary>
         public static int MouseX => DesktopManager.MouseX;
@@ -83,8 +101,6 @@ namespace SolbeTec.GUI
         /// <summary>The desktop holding the gadget (the IDE has one, 0).</summary>
         public int FindContainingDesktop(GUIBase _gadget) => 0;
 
-        /// <summary>The details of a desktop's window chrome: none headless (no menu bar).</summary>
-        public DesktopDetails GetDesktopDetails(int _id) => null;
 
         public void Throw_MenuUpdated(DesktopDetails _details)
         {
@@ -131,7 +147,7 @@ namespace SolbeTec.GUI
         public void EnableIDEMenuBars(bool _enable) => IDEMenuBarsEnabled = _enable;
 
         /// <summary>Puts the gadgets of the layout in the gadget.</summary>
-        public void AddLayout(GUIBase _gadget, LayoutInstanceID _layout) => LayoutManager.AddLayout(_gadget, _layout);
+        public void AddLayout(GUIBase _gadget, LayoutID _layout) => LayoutManager.AddLayout(_gadget, _layout);
 
         /// <summary>The gadget under the mouse pointer.</summary>
         public GUIBase Hovered { get; private set; }
@@ -150,15 +166,33 @@ namespace SolbeTec.GUI
         /// <summary>The progress bars shown, by id: their value and caption.</summary>
         public Dictionary<string, (float Value, string Caption)> ProgressBars { get; } = new Dictionary<string, (float, string)>();
 
-        public void UpdateProgressBar(string _id, float _value, bool _show = true, string _caption = null) => ProgressBars[_id] = (_value, _caption);
+        public void UpdateProgressBar(string _id, float _value, bool _show, string _caption)
+        {
+            lock (ProgressBars)
+                ProgressBars[_id] = (_value, _caption);
+        }
 
-        public void CompleteProgressBar(string _id, bool _failed = false) => ProgressBars.Remove(_id);
+        public void CompleteProgressBar(string _id, bool _failed) => CompleteProgressBar(_id);
+
+        /// <summary>Shows (or moves on) the named progress bar; _marquee: no known end (its value -1).</summary>
+        public void UpdateProgressBar(string _id, float _value, bool _marquee = false)
+        {
+            lock (ProgressBars)
+                ProgressBars[_id] = (_marquee ? -1 : _value, ProgressBars.TryGetValue(_id, out var bar) ? bar.Caption : null);
+        }
+
+        public void CompleteProgressBar(string _id)
+        {
+            lock (ProgressBars)
+                ProgressBars.Remove(_id);
+        }
 
         /// <summary>Runs a frame: the actions queued for the main thread, then the frame events.</summary>
         private static readonly System.Diagnostics.Stopwatch ms_frameClock = System.Diagnostics.Stopwatch.StartNew();
 
         public static void Frame()
         {
+            ms_mainThread = Environment.CurrentManagedThreadId;
             while (ms_later.TryDequeue(out var later))
                 later();
             var delta = ms_frameClock.Elapsed;
@@ -173,9 +207,34 @@ namespace SolbeTec.GUI
 
         public static void DoLaterOnMainThread(Action _action) => ms_later.Enqueue(_action);
 
+        /// <summary>The thread the GUI runs on (the one that first ran a frame).</summary>
+        private static int ms_mainThread = -1;
+
+        /// <summary>Runs the action now on the GUI's thread; from another thread, at the next frame.</summary>
+        public static void DoNowIfOnMainThreadOrDefer(PostLayoutEvent _action)
+        {
+            if (Environment.CurrentManagedThreadId == ms_mainThread)
+                _action();
+            else
+                DoLaterOnMainThread(() => _action());
+        }
+
         public static WorkspaceArea GetCurrentWorkspaceArea() => ms_workspaceArea;
 
-        public void AddWindow(GUIBase _window, bool isModal = false, bool isPersistent = false, object closeButtonId = null)
+        private static readonly Dictionary<int, DesktopDetails> ms_desktops = new Dictionary<int, DesktopDetails>();
+
+        /// <summary>The desktop's details (its toolbar and chrome), made on first use.</summary>
+        public DesktopDetails GetDesktopDetails(int _desktop)
+        {
+            lock (ms_desktops)
+            {
+                if (!ms_desktops.TryGetValue(_desktop, out var details))
+                    ms_desktops[_desktop] = details = new DesktopDetails();
+                return details;
+            }
+        }
+
+        public void AddWindow(GUIBase _window, bool _modal = false, bool _centre = false, object _desktop = null)
         {
             if (_window != null && !m_windows.Contains(_window))
                 m_windows.Add(_window);
@@ -194,7 +253,14 @@ namespace SolbeTec.GUI
         /// Gives the gadget the keyboard focus (the gadget that had it loses it); the window holding it becomes the
         /// active window.
         /// </summary>
-        public void SetFocus(GUIBase _gadget, bool isModal = true, bool applySceneFocus = false, bool disableOnLoseFocus = false)
+        /// <summary>Puts the window in front of the others (the list's last), without focusing it.</summary>
+        public void BringWindowToFront(GUIBase _window, bool _animate = false)
+        {
+            if (_window != null && m_windows.Remove(_window))
+                m_windows.Add(_window);
+        }
+
+        public void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false)
         {
             var window = _gadget;
             while (window?.Parent != null)
@@ -207,11 +273,6 @@ namespace SolbeTec.GUI
             previous?.OnFocus.Throw(false);
             _gadget?.OnFocus.Throw(true);
             OnFocusChange.Throw(_gadget, ActiveWindow);
-        }
-
-        /// <summary>Scrolls the desktop to show the gadget (headless, every gadget shows).</summary>
-        public void PanToGadget(GUIBase _gadget)
-        {
         }
 
         /// <summary>Moves the keyboard's focus to the gadget (as the arrow keys do).</summary>
@@ -240,7 +301,7 @@ namespace SolbeTec.GUI
         }
 
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
-        public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
+        public LayoutGadgets CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
 
         /// <summary>The gadgets of a layout the id names (a plugin's, see LayoutManager; an XML one given is not read).</summary>
         public List<IGadget> CreateGadgets(System.Xml.XmlElement _layout, LayoutID _id) => LayoutManager.CreateLayout(_id?.Name);

@@ -70,6 +70,12 @@ namespace SolbeTec.Graphics
         {
         }
 
+        private static readonly Stack<rect> ms_clips = new Stack<rect>();
+
+        public static void PushClipRect(rect _clip) => ms_clips.Push(_clip);
+
+        public static void PopClipRect() => ms_clips.Pop();
+
         public static void PushRenderTarget(TextureRef _target, bool _clear = false)
         {
         }

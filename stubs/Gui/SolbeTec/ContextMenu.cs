@@ -37,8 +37,6 @@ namespace SolbeTec
 
         public MenuEntry AddEntry(string _caption, Action _action) => AddEntry(_caption, null, null, _action);
 
-        public MenuEntry AddLocalisedEntry(string _key, IconTTF _icon, string _hotkey, ButtonClick _action) => AddLocalisedEntry(_key, _action);
-
         /// <summary>An entry whose icon is an image file (not drawn headless).</summary>
         public MenuEntry AddLocalisedEntry(string _key, string _icon, string _hotkey, ButtonClick _action) => AddLocalisedEntry(_key, _action);
 
@@ -58,7 +56,7 @@ namespace SolbeTec
 
         public ContextMenu AddSubMenu(string _caption)
         {
-            var sub = new ContextMenu { Caption = _caption };
+            var sub = new ContextMenu { Title = _caption };
             var entry = new Button(_caption) { Label = _caption };
             entry.OnButtonClick.DoEveryTime(() => sub.ActivateMenuAtGadgetPos(entry, false));
             AddGadget(entry);

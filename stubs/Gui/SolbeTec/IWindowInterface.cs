@@ -6,11 +6,11 @@ namespace SolbeTec
 {
     public partial interface IWindowInterface
     {
-        List<IGadget> CreateLayout(string _name);
+        LayoutGadgets CreateLayout(string _name);
+        void AddLayout(GUIBase _gadget, LayoutID _layout);
         /// <summary>The gadgets of a layout: the one given in the XML form, else (null) the one the id names.</summary>
         List<IGadget> CreateGadgets(System.Xml.XmlElement _layout, LayoutID _id);
         GUIBase ActiveWindow { get; }
-        void AddLayout(GUIBase _gadget, LayoutInstanceID _layout);
         void AddWindow(GUIBase _window, bool isModal = false, bool isPersistent = false, object closeButtonId = null);
         void RemoveWindow(GUIBase _window);
         void SetFocus(GUIBase _gadget, bool isModal = true, bool applySceneFocus = false, bool disableOnLoseFocus = false);
@@ -18,5 +18,10 @@ namespace SolbeTec
         /// <summary>Asks the user to sign in (the sign-in page; _legacy: the older sign-in).</summary>
         void LoginUser(bool _legacy);
         void RemoveCursor(int _id);
+
+        /// <summary>Shows (or moves on) the named progress bar; _marquee: no known end.</summary>
+        void UpdateProgressBar(string _name, float _progress, bool _marquee = false);
+
+        void CompleteProgressBar(string _name);
     }
 }

@@ -15,10 +15,10 @@ namespace SolbeTec
             Owner = _owner;
         }
 
-        public List<IGadget> CreateLayout(string _name) => WindowManager.CreateLayout(_name);
+        public LayoutGadgets CreateLayout(string _name) => SolbeTec.GUI.Layout.LayoutManager.CreateLayout(_name);
+        public void AddLayout(GUIBase _gadget, LayoutID _layout) => WindowManager.AddLayout(_gadget, _layout);
         public List<IGadget> CreateGadgets(System.Xml.XmlElement _layout, LayoutID _id) => WindowManager.CreateGadgets(_layout, _id);
         public GUIBase ActiveWindow => WindowManager.ActiveWindow;
-        public void AddLayout(GUIBase _gadget, LayoutInstanceID _layout) => WindowManager.AddLayout(_gadget, _layout);
         public void AddWindow(GUIBase _window, bool isModal = false, bool isPersistent = false, object closeButtonId = null) => WindowManager.AddWindow(_window, isModal, isPersistent, closeButtonId);
         public void RemoveWindow(GUIBase _window) => WindowManager.RemoveWindow(_window);
         public void LoginUser(bool _legacy) => WindowManager.LoginUser(_legacy);
@@ -26,5 +26,9 @@ namespace SolbeTec
         public void SetFocus(GUIBase _gadget, bool isModal = true, bool applySceneFocus = false, bool disableOnLoseFocus = false) => WindowManager.SetFocus(_gadget, isModal, applySceneFocus, disableOnLoseFocus);
         public int AddCursor(string _cursor) => WindowManager.AddCursor(_cursor);
         public void RemoveCursor(int _id) => WindowManager.RemoveCursor(_id);
+
+        public void UpdateProgressBar(string _name, float _progress, bool _marquee = false) => WindowManager.UpdateProgressBar(_name, _progress, _marquee);
+
+        public void CompleteProgressBar(string _name) => WindowManager.CompleteProgressBar(_name);
     }
 }

@@ -27,6 +27,9 @@ public partial class Ide
     /// <summary>The user's folder of the IDE (its preferences, layouts); null: the default one.</summary>
     public string? UserFolder { get; init; }
 
+    /// <summary>The IDE's folder for all its users (its log, installed plugin packages, prefab libraries); null: the default one.</summary>
+    public string? SystemFolder { get; init; }
+
     public Ide(TextWriter output)
     {
         m_out = output;
@@ -35,15 +38,24 @@ public partial class Ide
     public void Start(params string[] pluginsDirectories)
     {
         // The shell's own state: macros, file system, localisation, the preferences kept in the user folder.
-        IDE.Initialise(UserFolder);
+        IDE.Initialise(UserFolder, SystemFolder);
         SetWebServiceMacros();
         SetRuntimeMacros();
         var user = new SignInService();
         IDE.CurrentUser = user;
         WindowManager.OnLoginUser.DoEveryTime(user.SignIn);
         CorePlugins.CorePlugins.UpdateFeatureFlags(user.FeatureFlags.ToList(), new List<string>(), user.IsInternalDeveloper);
+        SetInstallMacros();
+        AddDesktopChrome();
 
-        foreach (var directory in pluginsDirectories)
+        // The plugins the user chose to load, and the plugin folders to install or delete now (those of plugin
+        // packages changed while their plugin was loaded); the plugin packages are installed in the system folder.
+        PluginManager.UserPluginFilePath = Path.Combine(IDE.UserFolder, "plugins.json");
+        PluginManager.ApplyDeferredOperations();
+        PluginManager.TryLoadUserPluginFile(PluginManager.UserPluginFilePath);
+        var installedPlugins = Directory.CreateDirectory(MacroExpansion.Expand("${system_directory}/Plugins")).FullName;
+
+        foreach (var directory in pluginsDirectories.Append(installedPlugins))
         {
             if (!CorePlugins.CorePlugins.AddDiscoveryDirectory(directory))
                 m_out.WriteLine($"Plugins folder not found: {directory}");
@@ -54,6 +66,7 @@ public partial class Ide
         LoadBundlesOfType(PluginLoaderManager.LoaderLoaderType);
         HookLoaders();
         LoadBundlesOfType("startup");
+        PluginManager.LoadUserBundles();
         // The resource model's types, then the adapters the loaded bundles provide for them (ResourceAdapterProvider
         // classes, e.g. ShapePlugin's GMShapeAdapter for GMShape): each resource made from then on gets its adapter.
         SolbeTec.Resources.ResourceInfo.FindAllResources();
@@ -66,6 +79,39 @@ public partial class Ide
         WindowManager.OnIDELoaded.Throw();
         RunFrames();
         ReportErrors();
+    }
+
+    /// <summary>
+    /// The macros of the IDE's install that the build plugin (004) reads: the build tool beside the program
+    /// (${igor_path}), the runtime folder whose PLATFORM/Runner the tool hands games to (${runtimeLocation}: the IDE's
+    /// runtime, ${runtime_location}) and the asset compiler's cache (${asset_compiler_cache_directory}, in the user
+    /// folder).
+    /// </summary>
+    private static void SetInstallMacros()
+    {
+        string programFolder = AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+        MacroExpansion.SetMacro("igor_path", Path.Combine(programFolder, OperatingSystem.IsWindows() ? "Igor.exe" : "Igor"));
+        // The build's name of the runtime folder: the IDE's runtime (${runtime_location}, see SetRuntimeMacros).
+        MacroExpansion.SetMacro("runtimeLocation", "${runtime_location}");
+        // The HTML5 runner of the runtime (the HTML5 platform preferences' default runner path names it).
+        MacroExpansion.SetMacro("html5_runner_path", "${runtime_location}/html5/scripts.html5.zip");
+        MacroExpansion.SetMacro("asset_compiler_cache_directory", Path.Combine(IDE.UserFolder, "Cache", "GMS2CACHE"));
+        MacroExpansion.SetMacro("program_dir_name", "SolbeTec");
+        // The platform options' default files (icons, splash screens) that a new project's options name.
+        MacroExpansion.SetMacro("base_options_dir", Path.Combine(programFolder, "BaseOptions"));
+    }
+
+    /// <summary>
+    /// The main desktop's chrome as the shell makes it before the plugins load: the toolbar with its target
+    /// selector placeholder (target_select_button, which the build plugin replaces with its selector) and the
+    /// menu bar with its Build menu (bar_build, which the build plugin replaces with its own).
+    /// </summary>
+    private static void AddDesktopChrome()
+    {
+        var details = WindowManager.Instance.GetDesktopDetails(DesktopManager.PrimaryDesktop);
+        if (details.stackPanel.FindGadget<SolbeTec.GUI.Gadgets.Button>("target_select_button", true) == null)
+            details.stackPanel.AddGadget(new SolbeTec.GUI.Gadgets.Button("target_select_button") { Label = "Targets" });
+        details.MasterMenuBar.RetrieveBarEntry("bar_build", true).LocalisedLabel = "Build";
     }
 
     /// <summary>

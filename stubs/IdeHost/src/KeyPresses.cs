@@ -17,8 +17,9 @@ public partial class Ide
             KeyboardManager.SetKeyDown(key, true);
         try
         {
+            // The focused gadget (an editor) takes the key first, then the shortcuts bound to it run.
             foreach (var chord in chords)
-                if (KeyboardShortcutManager.Press(chord) == 0)
+                if (!PressOnFocus(chord) && KeyboardShortcutManager.Press(chord) == 0)
                     m_out.WriteLine($"No shortcut ran for {chord}");
         }
         finally

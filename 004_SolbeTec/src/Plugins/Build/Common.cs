@@ -18,21 +18,18 @@ using System.Xml.Linq;
 using Core.CoreOS.FileAPI;
 using Core.CoreOS.System;
 using SolbeTec;
-using SolbeTec.Build.Targets;
 using SolbeTec.Core.Utils;
 using SolbeTec.FileAPI;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.IO;
 using SolbeTec.GUI.Gadgets.Settings;
 using SolbeTec.GUI.Gadgets.Settings.OperaGxSync;
-using SolbeTec.Model;
-using SolbeTec.Packages;
 using SolbeTec.Plugins.ErrorParsing;
 using SolbeTec.User;
 using SolbeTec.Core.Utils.FileAPI;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Resources;
+using SolbeTec.MVCFormat;
 using SolbeTec.Runtime;
 using SolbeTec.Utils;
 using Build.Resources;
@@ -883,12 +880,12 @@ namespace SolbeTec.Plugins.Build
         Common.BuildProcess.RunAsync();
       }), (FileOpErrorCallback) ((_result, _message, _userData) =>
       {
-        Log.WriteLine(eLog.Production, string.Format("Failed to write \"{0}\"", (object) Common.BuildFilename));
-        Log.WriteLine(eLog.Production, _message);
-      }), eFileMode.WriteTrunc)), (FileOpErrorCallback) ((_result, _message, _userData) =>
+        Log.WriteLine(eLog.Default, string.Format("Failed to write \"{0}\"", (object) Common.BuildFilename));
+        Log.WriteLine(eLog.Default, _message);
+      }), eFileMode.Create)), (FileOpErrorCallback) ((_result, _message, _userData) =>
       {
-        Log.WriteLine(eLog.Production, string.Format("Failed to create folder for \"{0}\"", (object) Common.BuildFilename));
-        Log.WriteLine(eLog.Production, _message);
+        Log.WriteLine(eLog.Default, string.Format("Failed to create folder for \"{0}\"", (object) Common.BuildFilename));
+        Log.WriteLine(eLog.Default, _message);
       }));
     }
 
@@ -932,7 +929,7 @@ namespace SolbeTec.Plugins.Build
               if (Common.IsGMRTDevPath(_toolchainDir))
               {
                 _toolchainDir = RalvoVel.Combine(_toolchainDir, "libs_" + "x86_64-linux-gnu");
-                if (Platform.OSType != OSType.Linux)
+                if (Platform.OSType != global::Core.CoreOS.OSType.Linux)
                   _toolchainDir = RalvoVel.Combine(_toolchainDir, "NATIVE");
               }
               _buildJobs = "Clean-linux-x64";
@@ -941,7 +938,7 @@ namespace SolbeTec.Plugins.Build
               if (Common.IsGMRTDevPath(_toolchainDir))
               {
                 _toolchainDir = RalvoVel.Combine(_toolchainDir, "libs_" + "arm64-apple-darwin");
-                if (Platform.OSType != OSType.Mac)
+                if (Platform.OSType != global::Core.CoreOS.OSType.Mac)
                   _toolchainDir = RalvoVel.Combine(_toolchainDir, "NATIVE");
               }
               _buildJobs = "Clean-macos-arm64";
@@ -993,7 +990,7 @@ namespace SolbeTec.Plugins.Build
       string environmentVariable = Environment.GetEnvironmentVariable("YYC_WORKSPACE");
       if (string.IsNullOrEmpty(environmentVariable))
         return false;
-      Log.WriteLine(eLog.JavaScript, "GMRT Dev workspace found: " + environmentVariable);
+      Log.WriteLine(eLog.Debug, "GMRT Dev workspace found: " + environmentVariable);
       string fullPath1 = Path.GetFullPath(environmentVariable);
       string fullPath2 = Path.GetFullPath(path);
       return fullPath2.StartsWith(fullPath1 + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
@@ -1025,14 +1022,14 @@ namespace SolbeTec.Plugins.Build
         // In a dev workspace, the per-triple libs folder gets a NATIVE subfolder unless the triple
         // is the host's own desktop triple. For example, a Windows host building x86_64-linux-gnu
         // uses libs_x86_64-linux-gnu/NATIVE.
-        if (!flag1 || Platform.OSType != (OSType) num)
+        if (!flag1 || Platform.OSType != (global::Core.CoreOS.OSType) num)
           path = RalvoVel.Combine(path, "NATIVE");
       }
       // Toolchain layout: <toolchain>[/libs_<triple>[/NATIVE]]/<Debug|Release>/bin/gmrt[d][.exe].
       // CheckPlatformSettings builds the same path to test that the executable exists, so the two
       // must stay in step. A Debug build on Windows gives .../Debug/bin/gmrtd.exe.
       string str1 = RalvoVel.Combine(path, flag2 ? "Debug" : "Release", "bin");
-      string str3 = RalvoVel.Combine(str1, "gmrt" + (flag2 ? "d" : "") + (Platform.OSType == OSType.Windows ? ".exe" : ""));
+      string str3 = RalvoVel.Combine(str1, "gmrt" + (flag2 ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
       string str4 = RalvoVel.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
       Dictionary<string, string> env = new Dictionary<string, string>()
       {
@@ -1141,13 +1138,13 @@ namespace SolbeTec.Plugins.Build
           string str6;
           switch (Platform.OSType)
           {
-            case OSType.Windows:
+            case global::Core.CoreOS.OSType.Windows:
               str6 = "win64";
               break;
-            case OSType.Linux:
+            case global::Core.CoreOS.OSType.Linux:
               str6 = "linux64";
               break;
-            case OSType.Mac:
+            case global::Core.CoreOS.OSType.Mac:
               str6 = "macarm64";
               break;
             default:
@@ -1206,14 +1203,17 @@ namespace SolbeTec.Plugins.Build
         Common.BuildProcess.RunAsync();
       }), (FileOpErrorCallback) ((_result, _message, _userData) =>
       {
-        Log.WriteLine(eLog.Production, string.Format("Failed to create folder for \"{0}\"", (object) Common.BuildFilename));
-        Log.WriteLine(eLog.Production, _message);
+        Log.WriteLine(eLog.Default, string.Format("Failed to create folder for \"{0}\"", (object) Common.BuildFilename));
+        Log.WriteLine(eLog.Default, _message);
       }));
     }
 
     internal static string ToLiteral(string input) => input;
 
     internal static GMMainOptions GetMainOptions() => ProjectInfo.Current.GetMainOptions();
+
+    /// <summary>The open project's options of the platform (null without a project).</summary>
+    internal static T GetPlatformOptions<T>() where T : GMOptionsBase => ProjectInfo.Current?.GetOptions<T>();
 
     /// <summary>
     /// Runs after the next layout pass and replaces any open warning dialog, so only one is shown.
@@ -1223,7 +1223,7 @@ namespace SolbeTec.Plugins.Build
       WindowManager.OnPostLayout.DoOnce((PostLayoutEvent) (() =>
       {
         if (Common.ms_warningDialog != null && !Common.ms_warningDialog.Destroyed)
-          Common.ms_warningDialog.Close(eWindowCloseReason.Periodic);
+          Common.ms_warningDialog.Close(eWindowCloseReason.Code);
         Common.ms_warningDialog = MessageDialog.ShowWarning(_title, _message, _locArgs, true, (string) null, -1 );
         if (Common.ms_warningDialog == null)
           return;
@@ -1260,7 +1260,7 @@ namespace SolbeTec.Plugins.Build
       List<string> messages = new List<string>();
       foreach (ResourceBase resourceBase in resourcesByType1)
       {
-        if ((resourceBase as GMShader).type == eShaderType.Undefined)
+        if ((resourceBase as GMShader).type == eShaderType.None)
         {
           StudioConsole.WriteLine("Project Error : The shader '" + resourceBase.name + "' has an invalid type.");
           messages.Add(resourceBase.name);
@@ -1337,7 +1337,7 @@ namespace SolbeTec.Plugins.Build
       return true;
     }
 
-    internal static bool CheckPlatformSettings(string runtime, bool package, string _override = "")
+    internal static bool CheckPlatformSettings(string runtime, bool package = false, string _override = "")
     {
       string str1 = SolbeTec.User.TargetManager.Platform.ToLower();
       if (!string.IsNullOrEmpty(_override))
@@ -1351,7 +1351,7 @@ namespace SolbeTec.Plugins.Build
       if (SolbeTec.User.TargetManager.Runtime.StartsWith("Cronus") && !string.IsNullOrEmpty(_toolchainDir))
       {
         bool flag = Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug";
-        string str2 = RalvoVel.Combine(RalvoVel.Combine(_toolchainDir, flag ? "Debug" : "Release", "bin"), "gmrt" + (flag ? "d" : "") + (Platform.OSType == OSType.Windows ? ".exe" : ""));
+        string str2 = RalvoVel.Combine(RalvoVel.Combine(_toolchainDir, flag ? "Debug" : "Release", "bin"), "gmrt" + (flag ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
         if (!FileIO.CheckFileExists(str2))
         {
           // Dev workspaces get a message naming the build type and the missing path. Installed
@@ -1372,7 +1372,7 @@ namespace SolbeTec.Plugins.Build
         if (!string.IsNullOrEmpty(_toolchainDir))
         {
           bool flag = Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug";
-          if (!FileIO.CheckFileExists(RalvoVel.Combine(RalvoVel.Combine(_toolchainDir, flag ? "Debug" : "Release", "bin"), "gmrt" + (flag ? "d" : "") + (Platform.OSType == OSType.Windows ? ".exe" : ""))))
+          if (!FileIO.CheckFileExists(RalvoVel.Combine(RalvoVel.Combine(_toolchainDir, flag ? "Debug" : "Release", "bin"), "gmrt" + (flag ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""))))
           {
             Common.ShowWarningDialog("Runtime_Error", "GMRTNotInstalled");
             return false;
@@ -1682,7 +1682,7 @@ namespace SolbeTec.Plugins.Build
       if (simulator)
         target = "iphonesimulator-arm64";
       // Requires a Mac host. With simulatorOnly set, a physical device is refused as well.
-      if (Platform.OSType != OSType.Mac || simulatorOnly && !simulator)
+      if (Platform.OSType != global::Core.CoreOS.OSType.Mac || simulatorOnly && !simulator)
       {
         StudioConsole.WriteLine(eOutputStream.Warning, "GMRT iOS run requires a simulator on the local Mac.");
         return false;
@@ -1735,7 +1735,7 @@ namespace SolbeTec.Plugins.Build
       if (dictionary2.ContainsKey("hostmac"))
       {
         Dictionary<string, object> macDetails = (SolbeTec.User.DeviceManager.GetPlatformDeviceManager("Mac") as MacDeviceManager).GetMacDetails(dictionary2["hostmac"] as string);
-        if (macDetails == null && Platform.OSType == OSType.Mac)
+        if (macDetails == null && Platform.OSType == global::Core.CoreOS.OSType.Mac)
           macDetails = new Dictionary<string, object>();
         foreach (KeyValuePair<string, object> keyValuePair in macDetails)
         {
@@ -1901,7 +1901,7 @@ namespace SolbeTec.Plugins.Build
       IPlatformDeviceManager platformDeviceManager = SolbeTec.User.DeviceManager.GetPlatformDeviceManager("Linux");
       Dictionary<string, object> dictionary = platformDeviceManager.Save();
       List<string> defaultDevices = platformDeviceManager.DefaultDevices;
-      if (Platform.OSType != OSType.Linux && dictionary.Count == 0 && defaultDevices.Count == 0)
+      if (Platform.OSType != global::Core.CoreOS.OSType.Linux && dictionary.Count == 0 && defaultDevices.Count == 0)
       {
         StudioConsole.WriteLine(Language.GetString("ConfigurationProblem_LinuxDevice"));
         return false;
@@ -1920,7 +1920,7 @@ namespace SolbeTec.Plugins.Build
     public static bool CheckMacPlatformSettings()
     {
       // A Mac device is required only when the host is not a Mac.
-      if ((SolbeTec.User.DeviceManager.GetPlatformDeviceManager("Mac").Save()).Count == 0 && Platform.OSType != OSType.Mac)
+      if ((SolbeTec.User.DeviceManager.GetPlatformDeviceManager("Mac").Save()).Count == 0 && Platform.OSType != global::Core.CoreOS.OSType.Mac)
       {
         string str = CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_MacDevice";
         StudioConsole.WriteLine(eOutputStream.Error, str);
@@ -2152,7 +2152,7 @@ namespace SolbeTec.Plugins.Build
       if (dictionary2.ContainsKey("hostmac"))
       {
         Dictionary<string, object> macDetails = (SolbeTec.User.DeviceManager.GetPlatformDeviceManager("Mac") as MacDeviceManager).GetMacDetails(dictionary2["hostmac"] as string);
-        if (macDetails == null && Platform.OSType == OSType.Mac)
+        if (macDetails == null && Platform.OSType == global::Core.CoreOS.OSType.Mac)
           macDetails = new Dictionary<string, object>();
         foreach (KeyValuePair<string, object> keyValuePair in macDetails)
         {

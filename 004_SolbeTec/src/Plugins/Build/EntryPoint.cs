@@ -1,15 +1,14 @@
 #nullable disable
 using System.Collections.Generic;
 using SolbeTec.Core.Utils;
-using SolbeTec.CorePlugins;
-using SolbeTec.CorePlugins.Attributes;
+using CorePlugins;
+using CorePlugins.Attributes;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Styles;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.KeyboardShortcuts;
-using SolbeTec.Plugins.Build.Preferences;
-using SolbeTec.Core.Utils.Platforms;
+using static SolbeTec.Plugins.Build.Preferences;
 using SolbeTec.Plugins.PackageManager;
 using System;
 
@@ -47,12 +46,12 @@ namespace SolbeTec.Plugins.Build
             _ = CreateKeyboardShortcut("Package", "package_program");
 
             // The search is recursive. If no such button exists, the selector is not replaced.
-            Button oldHackedButton = WindowManager.GetDesktopDetails(Graphics.DesktopManager.PrimaryDesktop).stackPanel.FindGadget<Button>("target_select_button", true);
+            Button oldHackedButton = IDE.WindowManager.GetDesktopDetails(GUI.DesktopManager.PrimaryDesktop).stackPanel.FindGadget<Button>("target_select_button", true);
             if (oldHackedButton!=null)
             {
                 var build_target_select_new = new TargetSelectButton();
                 // Index 0 puts the new selector first among its parent's children.
-                oldHackedButton.parent.AddGadget(build_target_select_new, 0);
+                oldHackedButton.parent.AddChildGadget(build_target_select_new, 0);
                 oldHackedButton.RemoveFromParent();
                 oldHackedButton.Destroy();
                 // The LayoutID is assigned only after the old button is removed and destroyed, so
@@ -69,7 +68,7 @@ namespace SolbeTec.Plugins.Build
       
         void InitBuildMenu()
         {
-            DesktopDetails details = WindowManager.GetDesktopDetails(SolbeTec.IDE.MasterDesktopID);
+            DesktopDetails details = IDE.WindowManager.GetDesktopDetails(SolbeTec.IDE.MasterDesktopID);
             // A desktop without chrome has no menu bar, so the build menu is left as it is.
             if (details.HasChrome())
             {

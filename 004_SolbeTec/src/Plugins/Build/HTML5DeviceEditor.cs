@@ -154,13 +154,13 @@ namespace SolbeTec.Plugins.Build
 				{
 					switch (Platform.OSType)
 					{
-						case global::Core.CoreOS.ePlatform.WINDOWS:
+						case global::Core.CoreOS.OSType.Windows:
 							DetectWindowsDevices(_stack);
 							break;
-						case global::Core.CoreOS.ePlatform.MACOS:
+						case global::Core.CoreOS.OSType.Mac:
 							DetectMacDevices(_stack);
 							break;
-						case global::Core.CoreOS.ePlatform.LINUX:
+						case global::Core.CoreOS.OSType.Linux:
 							DetectLinuxDevices(_stack);
 							break;
 					}
@@ -181,7 +181,7 @@ namespace SolbeTec.Plugins.Build
 					IntPtr value  = Cocoa.CFArrayGetValueAtIndex(httpProtocol, i);
 					var browser = Cocoa.CFStringToString(value);
 
-					Log.WriteLine(eLog.DEBUG, "Found browser '" + browser + "'");
+					Log.WriteLine(eLog.Debug, "Found browser '" + browser + "'");
 					IntPtr workSpace = Cocoa.SendIntPtr(Cocoa.GetClass("NSWorkspace"), Cocoa.GetSelector("sharedWorkspace"));
 					IntPtr appSelect = Cocoa.GetSelector("absolutePathForAppBundleWithIdentifier:");
 
@@ -191,7 +191,7 @@ namespace SolbeTec.Plugins.Build
 					if(browserPath != IntPtr.Zero) 
 					{
 						string appPath = Cocoa.CFStringToString(browserPath);
-						Log.WriteLine(eLog.DEBUG, "Found path '" + appPath + "'");
+						Log.WriteLine(eLog.Debug, "Found path '" + appPath + "'");
 
 						//Try to get the name from the App path
 						string devname = Path.GetFileNameWithoutExtension(appPath);

@@ -10,7 +10,7 @@ using Core.CoreOS.FileAPI;
 using CorePlugins.Attributes;
 using Newtonsoft.Json;
 using SolbeTec.Core.Utils;
-using SolbeTec.Core.Utils.CmdProcess;
+using static SolbeTec.Core.Utils.CmdProcess;
 using SolbeTec.FileAPI;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
@@ -18,11 +18,11 @@ using SolbeTec.GUI.Gadgets.Settings.OperaGxSync;
 using SolbeTec.GUI.Styles;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Resources;
+using SolbeTec.MVCFormat;
 using SolbeTec.User;
 using SolbeTec.User.OperaGxEnvironments;
 using SolbeTec.Utils;
-using SolbeTecOperaCommon;
-using static SolbeTec.GUI.Gadgets.ConfirmDialog;
+using static SolbeTec.ConfirmDialog;
 using static SolbeTec.User.TargetManager;
 using Path = System.IO.Path;
 using FileAPIPath = SolbeTec.Core.Utils.RalvoVel;
@@ -107,9 +107,9 @@ namespace SolbeTec.Plugins.Build
 
 				// Wallpaper and gamestrip mods are offered only on Windows hosts with the matching
 				// feature flag on.
-				bool is_wallpaper_feature_enabled = CoreApp.OSType == CorePlatformId.Windows
+				bool is_wallpaper_feature_enabled = CoreApp.OSType == global::Core.CoreOS.OSType.Windows
 					&& IDE.IsFeatureEnabled("gx_mod_wallpaper");
-				bool is_gamestrip_feature_enabled = CoreApp.OSType == CorePlatformId.Windows
+				bool is_gamestrip_feature_enabled = CoreApp.OSType == global::Core.CoreOS.OSType.Windows
 					&& IDE.IsFeatureEnabled("gx_mod_gamestrip");
 				
 				// A saved default that points at a feature no longer available is reset to asking,
@@ -158,7 +158,7 @@ namespace SolbeTec.Plugins.Build
 							OperaGxDoPackage(_runtime, choice, _pf);
 						}, "OperaGXPackageType", "Dialog_Confirm", "machine.Platform Settings.operagx.default_package_choice");
 
-					GadgetGUI gadgetGUI4 = confirmDialog as GadgetGUI;
+					GUIBase gadgetGUI4 = confirmDialog as GUIBase;
 					if (confirmDialog != null)
 					{
 						// The dialog's "No" button carries the wallpaper choice and User1 the
@@ -410,7 +410,7 @@ namespace SolbeTec.Plugins.Build
 					if (operaGxSynchronizationCancelled)
 					{
 						// close the entire Opera GX upload window
-						WindowManager.OnPostInput.DoOnce(() => OperaGxWindow?.Close(eWindowCloseReason.Explicit));
+						WindowManager.OnPostInput.DoOnce(() => OperaGxWindow?.Close(eWindowCloseReason.UserAction));
 					}
 					else
 					{
@@ -423,7 +423,7 @@ namespace SolbeTec.Plugins.Build
 				// and go straight to compiling.
 				if (GamePackageOperaGx && !mediator.ValidateUniqueProjectIdAndWait())
 				{
-					WindowManager.OnPostInput.DoOnce(() => OperaGxWindow?.Close(eWindowCloseReason.Explicit));
+					WindowManager.OnPostInput.DoOnce(() => OperaGxWindow?.Close(eWindowCloseReason.UserAction));
 					return false;
 				}
 			}
@@ -487,7 +487,7 @@ namespace SolbeTec.Plugins.Build
 
                     // The file name is "gmrt", with a "d" for Debug and ".exe" only on Windows,
                     // e.g. a Release build on Windows gives "gmrt.exe".
-                    string toolchain = FileAPIPath.Combine(toolchain_dir, "gmrt" + (isDebug ? "d" : "") + (CoreApp.OSType == CorePlatformId.Windows ? ".exe" : ""));
+                    string toolchain = FileAPIPath.Combine(toolchain_dir, "gmrt" + (isDebug ? "d" : "") + (CoreApp.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
 
 					string cache = FileAPIPath.Combine(
 						Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
@@ -518,13 +518,13 @@ namespace SolbeTec.Plugins.Build
 						string node_executable = "";
 						switch (CoreApp.OSType)
 						{
-							case CorePlatformId.Windows:
+							case global::Core.CoreOS.OSType.Windows:
 								node_executable = Path.Combine(node_dir, "node", "node.exe");
 								break;
-							case CorePlatformId.Mac:
+							case global::Core.CoreOS.OSType.Mac:
 								node_executable = Path.Combine(node_dir, "node", "bin", "node");
 								break;
-							case CorePlatformId.Linux:
+							case global::Core.CoreOS.OSType.Linux:
 								node_executable = Path.Combine(node_dir, "node", "bin", "node");
 								break;
 							default:
@@ -755,7 +755,7 @@ namespace SolbeTec.Plugins.Build
 				bool ret = this.DoGameCompileAndUploadWithStateReset();
 
 				// close everything
-				OperaGxWindow.Close(eWindowCloseReason.Explicit);
+				OperaGxWindow.Close(eWindowCloseReason.UserAction);
 				
 				return ret;
 
@@ -803,7 +803,7 @@ namespace SolbeTec.Plugins.Build
 			}
 
 			// If an HTTP exception / timeout occurs before the stream content is read, a retry is not performed since these are not expected failures from the `ProgressableStreamContent` provider.
-			bool shouldAttemptStreamReadFallback = uploadGameStrategy.contentStreamReadingStatus != OperaGxUploadGameStrategy.ContentStreamReadingStatus.NotStarted;
+			bool shouldAttemptStreamReadFallback = uploadGameStrategy.contentStreamReadingStatus != ContentStreamReadingStatus.NotStarted;
 			if (!shouldAttemptStreamReadFallback)
 			{
 				return result;
@@ -880,12 +880,12 @@ namespace SolbeTec.Plugins.Build
 		{
 			if (_exitcode == 0)
 			{
-				StudioConsole.WriteLine(eOutputStream.Console, PACKAGE_COMPLETE);
+				StudioConsole.WriteLine(eOutputStream.Information, PACKAGE_COMPLETE);
 			}
 			else
 			{
-				StudioConsole.WriteLine(eOutputStream.Console, PACKAGE_FAILED);
-				StudioConsole.WriteLine(eOutputStream.Console, PACKAGE_FAILED_MORE_INFO);
+				StudioConsole.WriteLine(eOutputStream.Information, PACKAGE_FAILED);
+				StudioConsole.WriteLine(eOutputStream.Information, PACKAGE_FAILED_MORE_INFO);
 			}
 		}
 
@@ -982,7 +982,7 @@ namespace SolbeTec.Plugins.Build
 			_entries.Add(platform);
 			
 			_entries.Add("runtime");
-			_entries.Add(Runtime);
+			_entries.Add(TargetManager.Runtime);
 
 			_entries.Add("device");
 			_entries.Add(Device);
@@ -1007,9 +1007,9 @@ namespace SolbeTec.Plugins.Build
 			// passes over the resources.
 			var sprites = ProjectManager.Current.GetResourcesByType<GMSprite>()
 				?.Select(_x => _x as GMSprite);
-			int nbSpine2D = sprites.Where((_sp) => _sp.type == eGMSpriteType.Spine2).Count();
+			int nbSpine2D = sprites.Where((_sp) => _sp.type == eGMSpriteType.Spine).Count();
 			int nbSWF = sprites.Where((_sp) => _sp.type == eGMSpriteType.SWF).Count();
-			int nbSVG = sprites.Where((_sp) => _sp.type == eGMSpriteType.SVG).Count();
+			int nbSVG = sprites.Where((_sp) => _sp.type == eGMSpriteType.Vector).Count();
 
 			_entries.Add("Spine assets");
 			_entries.Add(nbSpine2D.ToString());
@@ -1516,23 +1516,23 @@ namespace SolbeTec.Plugins.Build
 
 			if (ProjectInfo.Current == null) 
 			{
-				StudioConsole.WriteLine(eOutputStream.Build, "FAILED : Package Program Complete");
+				StudioConsole.WriteLine(eOutputStream.Information, "FAILED : Package Program Complete");
                 PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
                 return;
             }
 
 			if (!Common.CheckProject())
             {
-				StudioConsole.WriteLine(eOutputStream.Build, "FAILED : Package Program Complete");
+				StudioConsole.WriteLine(eOutputStream.Information, "FAILED : Package Program Complete");
 				return;
             }
 
-			string runtime = Runtime;
+			string runtime = TargetManager.Runtime;
 
 			if (!Common.CheckSpineLicence("try_package_program", _ide.Params) 
 				|| !Common.CheckPlatformSettings(runtime))
 			{
-				StudioConsole.WriteLine(eOutputStream.Build, "FAILED : Package Program Complete");
+				StudioConsole.WriteLine(eOutputStream.Information, "FAILED : Package Program Complete");
 				return;
 			}
 
@@ -1957,7 +1957,7 @@ namespace SolbeTec.Plugins.Build
 
 					string toolchain_third_party_dir = FileAPIPath.Combine(toolchain_path, "third_party");
 
-                    string toolchain = FileAPIPath.Combine(toolchain_dir, "gmrt" + (isDebug ? "d" : "") + (CoreApp.OSType == CorePlatformId.Windows ? ".exe" : ""));
+                    string toolchain = FileAPIPath.Combine(toolchain_dir, "gmrt" + (isDebug ? "d" : "") + (CoreApp.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
 
 					string cache = FileAPIPath.Combine(
 						Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
@@ -1983,13 +1983,13 @@ namespace SolbeTec.Plugins.Build
 						string node_executable = "";
 						switch (CoreApp.OSType)
 						{
-							case CorePlatformId.Windows:
+							case global::Core.CoreOS.OSType.Windows:
 								node_executable = Path.Combine(node_dir, "node", "node.exe");
 								break;
-							case CorePlatformId.Mac:
+							case global::Core.CoreOS.OSType.Mac:
 								node_executable = Path.Combine(node_dir, "node", "bin", "node");
 								break;
-							case CorePlatformId.Linux:
+							case global::Core.CoreOS.OSType.Linux:
 								node_executable = Path.Combine(node_dir, "node", "bin", "node");
 								break;
 							default:
@@ -2334,7 +2334,7 @@ namespace SolbeTec.Plugins.Build
 						}, null, null, "machine.Platform Settings.Windows.choice");
 
                     //increase the space for this dialog
-                    GadgetGUI gadgetGUI = confirmDialog as GadgetGUI;
+                    GUIBase gadgetGUI = confirmDialog as GUIBase;
                     // A wider dialog style makes room for the four buttons.
                     gadgetGUI.StyleName = "confirm_dialog_extra_large";
 				}
@@ -2373,7 +2373,7 @@ namespace SolbeTec.Plugins.Build
 					toolchain_path = FileAPIPath.Combine(toolchain_path, "libs_x86_64-pc-windows-msvc");
 					// On non-Windows hosts the development toolchain keeps its binaries in a
 					// further NATIVE subfolder.
-					if (CoreApp.OSType != CorePlatformId.Windows)
+					if (CoreApp.OSType != global::Core.CoreOS.OSType.Windows)
 					{
 						toolchain_path = FileAPIPath.Combine(toolchain_path, "NATIVE");
 					}
@@ -2383,7 +2383,7 @@ namespace SolbeTec.Plugins.Build
 
 				string toolchain_third_party_dir = FileAPIPath.Combine(toolchain_path, "third_party");
 
-				string toolchain = FileAPIPath.Combine(toolchain_dir, "gmrt" + (isDebug ? "d" : "") + (CoreApp.OSType == CorePlatformId.Windows ? ".exe" : ""));
+				string toolchain = FileAPIPath.Combine(toolchain_dir, "gmrt" + (isDebug ? "d" : "") + (CoreApp.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
 
 				string cache = FileAPIPath.Combine(
 						Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),

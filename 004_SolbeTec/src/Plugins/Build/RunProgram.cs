@@ -1,21 +1,17 @@
 using System;
 using System.IO;
 using System.Linq;
-using OSCore;
 using System.Security.Cryptography;
 using CorePlugins.Attributes;
 using SolbeTec.Graphics;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Dialog_Boxes;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.FileAPI;
-using PluginManager;
 using SolbeTec.Resources;
 using System.Collections.Generic;
 using SolbeTec.Utils;
 using SolbeTec.User;
-using SolbeTec.Errors.Parsing;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 
@@ -285,7 +281,7 @@ namespace SolbeTec.Plugins.Build
 					
 					string buildGraphJobsString = "";
 					// A WSL2 device on a Windows host adds the extra "wsl" job argument.
-					if ((global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.System.Platform.eOSPlatform.Windows)
+					if ((global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Windows)
 						&& (TargetManager.Device == "WSL2"))
 					{
 						buildGraphJobsString = Common.ConstructBuildGraphJobsList("linux", runtime, true, false, true, false, "x64", "", "wsl");
@@ -377,7 +373,7 @@ namespace SolbeTec.Plugins.Build
 					environment["debug"] = m_debug.ToString();
 					environment["rerun"] = m_rerun.ToString();
 
-					if(global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.System.Platform.eOSPlatform.Mac)
+					if(global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Mac)
 					{
 						// Prepare the remote stop command for the host Mac
 						StopProgram.StopRemoteAction =
@@ -458,13 +454,13 @@ namespace SolbeTec.Plugins.Build
 						string nodeLocation = "";
 						switch(global::Core.CoreOS.System.Platform.OSType)
 						{
-							case global::Core.CoreOS.System.Platform.eOSPlatform.Windows:
+							case global::Core.CoreOS.OSType.Windows:
 								nodeLocation = Path.Combine(nodeRoot, "node", "node.exe");
 								break;
-							case global::Core.CoreOS.System.Platform.eOSPlatform.Mac:
+							case global::Core.CoreOS.OSType.Mac:
 								nodeLocation = Path.Combine(nodeRoot, "node", "bin", "node");
 								break;
-							case global::Core.CoreOS.System.Platform.eOSPlatform.Linux:
+							case global::Core.CoreOS.OSType.Linux:
 								nodeLocation = Path.Combine(nodeRoot, "node", "bin", "node");
 								break;
 							default:
@@ -618,13 +614,13 @@ namespace SolbeTec.Plugins.Build
 						string nodeLocation = "";
 						switch(global::Core.CoreOS.System.Platform.OSType)
 						{
-							case global::Core.CoreOS.System.Platform.eOSPlatform.Windows:
+							case global::Core.CoreOS.OSType.Windows:
 								nodeLocation = Path.Combine(nodeRoot, "node", "node.exe");
 								break;
-							case global::Core.CoreOS.System.Platform.eOSPlatform.Mac:
+							case global::Core.CoreOS.OSType.Mac:
 								nodeLocation = Path.Combine(nodeRoot, "node", "bin", "node");
 								break;
-							case global::Core.CoreOS.System.Platform.eOSPlatform.Linux:
+							case global::Core.CoreOS.OSType.Linux:
 								nodeLocation = Path.Combine(nodeRoot, "node", "bin", "node");
 								break;
 							default:
@@ -694,12 +690,12 @@ namespace SolbeTec.Plugins.Build
 			// A forced stop counts as success, so stopping the game does not print a failure.
 			if((_exitcode == 0) || (Common.BuildActive == eBuildType.ForceStop))
 			{
-				StudioConsole.WriteLine(eOutputStream.system, RUN_COMPLETE);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_COMPLETE);
 			}
 			else
 			{
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED);
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED_MORE_INFO);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED_MORE_INFO);
 			}
 			Common.BuildActive = eBuildType.Nothing;
 		}
@@ -726,8 +722,8 @@ namespace SolbeTec.Plugins.Build
 			if(!Common.CheckProject())
 			{
 				m_state = BuildState.IDLE;
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED);
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED_MORE_INFO);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED_MORE_INFO);
 				return;
 			}
 
@@ -738,16 +734,16 @@ namespace SolbeTec.Plugins.Build
 			if(!SolbeTec.Runtime.MissingRuntimeModuleLoader.CheckModuleForTargetPlatform())
 			{
 				m_state = BuildState.IDLE;
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED);
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED_MORE_INFO);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED_MORE_INFO);
 				return;
 			}
 
 			if(!Common.CheckSpineLicence("run_program", m_ide.Params) || !Common.CheckPlatformSettings(basedRuntime))
 			{
 				m_state = BuildState.IDLE;
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED);
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED_MORE_INFO);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED_MORE_INFO);
 				return;
 			}
 
@@ -757,8 +753,8 @@ namespace SolbeTec.Plugins.Build
 			{
 				// bow out here if we are doing an iphone run where debug is active and IP address is empty
 				m_state = BuildState.IDLE;
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED);
-				StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED_MORE_INFO);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED);
+				StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED_MORE_INFO);
 				return;
 			}
 
@@ -854,7 +850,7 @@ namespace SolbeTec.Plugins.Build
 		{
 			// Applies to tvos always, and to ios only when the host is not a Mac. A device missing
 			// from the saved list returns false, and the run continues.
-			if(TargetManager.Platform == "tvos" || (TargetManager.Platform == "ios" && global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.System.Platform.eOSPlatform.Mac))
+			if(TargetManager.Platform == "tvos" || (TargetManager.Platform == "ios" && global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Mac))
 			{
 				Dictionary<string, object> IOSDevices = DeviceManager.GetPlatformDeviceManager((TargetManager.Platform == "tvos") ? "tvos" : "ios").Save();
 				Dictionary<string, object> CurrentDevice = (IOSDevices.ContainsKey(TargetManager.Device) ? IOSDevices[TargetManager.Device] : null) as Dictionary<string, object>;
@@ -1188,7 +1184,7 @@ namespace SolbeTec.Plugins.Build
 		/// <summary>
 		/// At most one warning dialog at a time. It is cleared when the dialog is destroyed.
 		/// </summary>
-		private GUI.Gadgets.ConfirmDialog FileSystemWarningDialog;
+		private ConfirmDialog FileSystemWarningDialog;
 		private const string tvOS_WARNING_PHRASE = "NSUserDefaults warning.";
 		/// <summary>
 		/// Only error-stream lines are checked, and only an exact whole-line match with the phrase
@@ -1196,7 +1192,7 @@ namespace SolbeTec.Plugins.Build
 		/// </summary>
 		private void ParseOutputChannel(eOutputType _type, eOutputStream _stream, Guid _key, object _text)
 		{
-			if((_stream & eOutputStream.error) == 0)
+			if((_stream & eOutputStream.Error) == 0)
 				return;
 
 			if((string)_text == tvOS_WARNING_PHRASE)
@@ -1289,7 +1285,7 @@ namespace SolbeTec.Plugins.Build
 					m_stopFirstDialog = null;
 
 					// This is the only runner that reports a save failure to the console.
-					StudioConsole.WriteLine(eOutputStream.system, RUN_FAILED_SAVE);
+					StudioConsole.WriteLine(eOutputStream.SysInfo, RUN_FAILED_SAVE);
 					return;
 				}
 
@@ -1373,7 +1369,7 @@ namespace SolbeTec.Plugins.Build
 						// non-numeric id leaves WinYYCRunnerProcess unset.
 						findRunnerProcess = (_type, _stream, _key, _text) =>
 						{
-							if((_stream & eOutputStream.error) == 0 || foundPhrase) return;
+							if((_stream & eOutputStream.Error) == 0 || foundPhrase) return;
 
 							string text = _text as string;
 							if(!string.IsNullOrEmpty(text))

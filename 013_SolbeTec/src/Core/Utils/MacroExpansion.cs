@@ -297,7 +297,7 @@ namespace SolbeTec.Core.Utils
 			// Every special folder becomes a macro by enum name, e.g. ${MyDocuments}.
 			foreach (Environment.SpecialFolder _folder in Enum.GetValues(typeof(Environment.SpecialFolder)))
 			{
-				string _value = Environment.GetFolderPath(_folder);
+				string _value = Environment.GetFolderPath(_folder, Environment.SpecialFolderOption.DoNotVerify);
 				ms_macros.add(_folder.ToString(), _value);
 			}
 
@@ -335,6 +335,8 @@ namespace SolbeTec.Core.Utils
 			if (ms_macros == null) Initialise();
 			ms_macros.add(_macro, _def);
 		}
+		//
+		/// <summary>The macros defined now (name, definition).</summary>
 		//
 		/// <summary>
 		/// The path with the macro's value at its start put back as the macro ("/home/u/Game/scripts/a.gml" with

@@ -19,11 +19,43 @@ namespace SolbeTec.Core.Utils
 /// </summary>
 public static class ZipUtil
 {
+    /// <summary>The size the zip's entries take once uncompressed, in bytes.</summary>
+    public static long TotalUncompressSizeOf(string _zipFile)
+    {
+        using var archive = System.IO.Compression.ZipFile.OpenRead(_zipFile);
+        return archive.Entries.Sum(e => e.Length);
+    }
+
 	public enum ArchiveType
 	{
 		Seven7,
 		Zip
 	};
+
+	public delegate void ResultCallback(bool _success, string _errorMsg);
+	public delegate void ProgressCallback(int _percentComplete);
+
+	/// <summary>
+	/// Extracts the archive on a worker thread; the progress (0, then 100) and the result (success, or the error's
+	/// message) are handed to the callbacks on the IDE's thread.
+	/// </summary>
+	public static void ExtractAsync(String _archiveFullName, String _extractDir, ResultCallback _onResult, ProgressCallback _onProgress, ArchiveType _type)
+	{
+		_onProgress?.Invoke(0);
+		System.Threading.Tasks.Task.Run(() =>
+		{
+			String errorMsg = null;
+			bool success = _type == ArchiveType.Zip
+				? ExtractZipArchive(_archiveFullName, _extractDir, ref errorMsg)
+				: Extract7zArchive(_archiveFullName, _extractDir, ref errorMsg);
+			SolbeTec.GUI.WindowManager.DoNowIfOnMainThreadOrDefer(() =>
+			{
+				if (success)
+					_onProgress?.Invoke(100);
+				_onResult?.Invoke(success, errorMsg);
+			});
+		});
+	}
 
 	public static bool Extract7zArchive(String _archiveFullName, String _extractDir, ref String _outErrorMsg)
 	{

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -24,6 +25,77 @@ namespace SolbeTec.Core.Utils.Preferences
 		{
 			ms_defaults[_key] = JsonSerializer.SerializeToNode(_default);
 		}
+
+		private static readonly Dictionary<Type, object> ms_instances = new Dictionary<Type, object>();
+
+		/// <summary>
+		/// Declares the preferences of a class: each property with a Prefs attribute is a preference under the
+		/// attribute's name, whose default is the value a new instance holds. The instance (made now) takes the values
+		/// kept and stays for as long as the IDE runs.
+		/// </summary>
+		public static void Register(Type _type)
+		{
+			object instance = Activator.CreateInstance(_type);
+			foreach (PropertyInfo property in _type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+			{
+				Prefs pref = property.GetCustomAttribute<Prefs>();
+				if (pref == null || !property.CanRead)
+					continue;
+				Register(pref.full_name, property.GetValue(instance));
+				pref.ReturnType ??= property.PropertyType;
+				ms_attributes[pref.full_name] = pref;
+				if (property.CanWrite && ms_values.TryGetValue(pref.full_name, out JsonNode node) && node != null)
+					property.SetValue(instance, node.Deserialize(property.PropertyType));
+			}
+			ms_instances[_type] = instance;
+			if (!ms_classes.Contains(_type))
+				ms_classes.Add(_type);
+		}
+
+		/// <summary>
+		/// The preferences of a registered class as they are now: a new instance whose Prefs properties hold the values
+		/// kept (or the defaults).
+		/// </summary>
+		public static T Get<T>()
+		{
+			object instance = Activator.CreateInstance(typeof(T), true);
+			foreach (PropertyInfo property in typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance))
+			{
+				Prefs pref = property.GetCustomAttribute<Prefs>();
+				if (pref == null || !property.CanWrite || pref.full_name == null)
+					continue;
+				if (ms_values.TryGetValue(pref.full_name, out JsonNode node) && node != null)
+				{
+					try
+					{
+						property.SetValue(instance, node.Deserialize(property.PropertyType));
+					}
+					catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is NotSupportedException)
+					{
+					}
+				}
+			}
+			ms_instances[typeof(T)] = instance;
+			return (T)instance;
+		}
+
+		/// <summary>Declares the preference with the value it has until the user sets one (in the zone it is kept in).</summary>
+		public static void Add(string _key, object _value, ePrefZone _zone = ePrefZone.GLOBAL)
+		{
+			Register(_key, _value);
+		}
+
+		/// <summary>Copies the property's value from _source to _target (a gadget keeps its edits on the preference's value).</summary>
+		public static void SetValue(object _target, object _source, PropertyInfo _property)
+		{
+			if (_target != null && _source != null && _property.CanWrite)
+				_property.SetValue(_target, _property.GetValue(_source));
+		}
+
+		private static readonly Dictionary<string, Prefs> ms_attributes = new Dictionary<string, Prefs>();
+
+		/// <summary>The keys changed between UpdateBegin and UpdateEnd (OnChange is raised with them at the end).</summary>
+		public static List<string> m_ChangedList { get; } = new List<string>();
 
 		/// <summary>The file the preferences are kept in (set by Load).</summary>
 		public static string FilePath { get; private set; }
@@ -105,29 +177,7 @@ namespace SolbeTec.Core.Utils.Preferences
 		private static readonly List<Type> ms_classes = new List<Type>();
 		private static List<string> ms_pendingChanges;
 
-		/// <summary>Records a settings class (the settings pages list its preferences).</summary>
-		public static void Register(Type _type)
-		{
-			if (!ms_classes.Contains(_type))
-				ms_classes.Add(_type);
-			// The values a new one holds are its preferences' defaults.
-			if (_type.GetConstructor(Type.EmptyTypes) is { } constructor)
-			{
-				object defaults = constructor.Invoke(null);
-				foreach (var (property, key) in PreferenceProperties(_type, null))
-					Register(key, property.GetValue(defaults));
-			}
-		}
-
 		public static IReadOnlyList<Type> RegisteredClasses => ms_classes;
-
-		/// <summary>A settings class with its defaults (its constructor's), and the values kept under its keys.</summary>
-		public static T Get<T>() where T : class, new()
-		{
-			var settings = new T();
-			InitClass(settings, null);
-			return settings;
-		}
 
 		/// <summary>Fills the settings object's properties from the values kept under their keys (under the namespace when they are relative).</summary>
 		public static void InitClass(object _settings, string _namespace)
@@ -173,6 +223,12 @@ namespace SolbeTec.Core.Utils.Preferences
 		{
 			var changed = ms_pendingChanges;
 			ms_pendingChanges = null;
+			if (m_ChangedList.Count > 0)
+			{
+				changed ??= new List<string>();
+				changed.AddRange(m_ChangedList);
+				m_ChangedList.Clear();
+			}
 			if (changed != null && changed.Count > 0)
 				OnChange.Throw(changed.Distinct().ToList());
 		}
@@ -187,18 +243,7 @@ namespace SolbeTec.Core.Utils.Preferences
 		/// </summary>
 		public static List<KeyValuePair<string, Preference>> Find(string _pattern, PrefSearchOptions _options = PrefSearchOptions.None)
 		{
-			var described = new Dictionary<string, Prefs>();
-			foreach (var type in ms_classes)
-			{
-				foreach (var property in type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
-				{
-					var prefs = property.GetCustomAttributes(typeof(Prefs), true).OfType<Prefs>().FirstOrDefault();
-					if (prefs?.full_name == null)
-						continue;
-					prefs.ReturnType ??= property.PropertyType;
-					described[prefs.full_name] = prefs;
-				}
-			}
+			var described = new Dictionary<string, Prefs>(ms_attributes);
 			foreach (var prefs in described.Values)
 				prefs.hasChild = described.Keys.Any(k => k.StartsWith(prefs.full_name + ".", StringComparison.Ordinal));
 
@@ -211,9 +256,22 @@ namespace SolbeTec.Core.Utils.Preferences
 					: below ? key.StartsWith(path, StringComparison.Ordinal) && (_options.HasFlag(PrefSearchOptions.eSearch_IncludeSubsettings) || !key.Substring(path.Length).Contains('.'))
 					: key == path;
 				if (match)
-					found.Add(new KeyValuePair<string, Preference>(key, new Preference(key, prefs, Get<object>(key) is System.Text.Json.JsonElement value ? value.Deserialize(prefs.ReturnType) : null)));
+					found.Add(new KeyValuePair<string, Preference>(key, new Preference(key, prefs, ValueOf(key, prefs.ReturnType))));
 			}
 			return found;
+		}
+
+		/// <summary>The value kept under the key as the preference's type (null when none is kept or it does not read as one).</summary>
+		private static object ValueOf(string _key, Type _type)
+		{
+			try
+			{
+				return Get<object>(_key) is JsonElement value ? value.Deserialize(_type) : null;
+			}
+			catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is NotSupportedException)
+			{
+				return null;
+			}
 		}
 
 		/// <summary>Gives the preference its default value again (the value kept is forgotten).</summary>

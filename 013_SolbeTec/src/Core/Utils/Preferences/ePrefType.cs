@@ -5,7 +5,7 @@ namespace SolbeTec.Core.Utils.Preferences
     {
         /// <summary>
         /// Built-in kinds number from 0 in declaration order, ending with min_range at
-        /// 79. Inserting a member shifts every later value, so add new built-in kinds just before
+        /// 82. Inserting a member shifts every later value, so add new built-in kinds just before
         /// user_start.
         /// </summary>
         boolean,
@@ -86,6 +86,9 @@ namespace SolbeTec.Core.Utils.Preferences
         sso_id_name_dropdown_list,
         sso_groupName,
         opera_env_radio_group,
+        text_style,
+        android_keystore,
+        android_proguard,
         helptaglink,
         min_range,
 

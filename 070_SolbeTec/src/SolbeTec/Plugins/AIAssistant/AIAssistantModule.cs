@@ -108,15 +108,16 @@ namespace SolbeTec.Plugins.AIAssistant
 		{
 			m_chats.Clear();
 			m_chats.AddRange( ChatManager.GetAllChats() );
-			m_chatList.Items.Clear();
-			m_chatList.Items.AddRange( m_chats.Select( _chat => _chat.displayName ) );
+			m_chatList.RemoveAllItems( true );
+			foreach ( var chat in m_chats )
+				m_chatList.AddItem( new Label( chat.displayName ) );
 			if ( m_chat != null && !m_chats.Contains( m_chat ) )
 			{
 				m_chat = null;
 				m_chatName.Text = string.Empty;
 				ShowEntries();
 			}
-			m_chatList.SelectedIndex = m_chat != null ? m_chats.IndexOf( m_chat ) : -1;
+			m_chatList.SelectionListBox.SelectSingleGadget( m_chat != null ? m_chatList.SelectionListBox.Items[m_chats.IndexOf( m_chat )] : null );
 		}
 
 		private void SelectChat( GMAIChat? _chat )
