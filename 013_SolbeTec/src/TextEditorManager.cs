@@ -30,6 +30,9 @@ namespace SolbeTec
 			}
 		}
 
+		/// <summary>The script's open views in the older text editor: none (its gadgets are not in the build; the code editor 021 shows scripts).</summary>
+		public static System.Collections.Generic.IReadOnlyList<FendaRen.DocumentView> GetDocumentViews(string _script) => System.Array.Empty<FendaRen.DocumentView>();
+
 		/// <summary>
 		/// Returns just access to code definition for dependents for now
 		/// </summary>

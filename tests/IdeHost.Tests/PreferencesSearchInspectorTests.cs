@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using SolbeTec.Resources;
 
 namespace IdeHost.Tests;
 
@@ -43,5 +44,42 @@ public class PreferencesSearchInspectorTests(StartedIde ide)
         var second = RunProgram(home, "open_prefs_tree", ":click \"Start Page\"", ":windows");
         Assert.Contains("CheckBox setting_value: [ ] SS_Pref_ShowSetupWizard", second);
         Directory.Delete(home, true);
+    }
+
+    private void Open(string yyp)
+    {
+        if (ProjectManager.Current != null)
+        {
+            ide.Run("close_project_ss");
+            ide.Run(":answer no");
+        }
+        while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
+            ide.Run(":close");
+        Assert.Contains("Opened project", ide.Run($":open \"{yyp}\""));
+    }
+
+    [Fact]
+    public void SearchFindsEveryMatchInTheProjectsCodeAndReplaceAllChangesTheFiles()
+    {
+        string yyp = NavigationAndHistoryTests.NewProject(), dir = Path.GetDirectoryName(yyp)!;
+        Open(yyp);
+
+        ide.Run(":key Ctrl+Shift+H");
+        ide.Run(":type search_text speed");
+        var found = ide.Run(":click FindAllButton") + ide.Run(":windows");
+        // Both scripts and both objects' Create events, listed in the search output panel.
+        foreach (var row in new[] { "scr_move", "scr_helper", "obj_player: Event_Create(1): speed = 4;", "obj_enemy: Event_Create(1): speed = 4;" })
+            Assert.Contains(row, found);
+        Assert.Contains("search_status: SearchReplace_Complete", found);
+
+        ide.Run(":type replace_text velocity");
+        Assert.Contains("SearchReplace_ReplaceAllQuery", ide.Run(":click ReplaceAllButton") + ide.Run(":windows"));
+        ide.Run(":answer yes");
+        ide.Run("close_project_ss");
+        ide.Run(":answer yes");
+        Assert.Equal("function scr_move() { return velocity; }\n", File.ReadAllText(Path.Combine(dir, "scripts", "scr_move", "scr_move.gml")));
+        Assert.Equal("velocity = 4;\n", File.ReadAllText(Path.Combine(dir, "objects", "obj_enemy", "Create_0.gml")));
+        while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
+            ide.Run(":close");
     }
 }

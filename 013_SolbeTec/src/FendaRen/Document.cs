@@ -4,5 +4,8 @@ namespace FendaRen
     public abstract class Document
     {
         public abstract string GetTextForLine(int _line);
+
+        /// <summary>Raised with the view that changed the document.</summary>
+        public SolbeTec.Core.Utils.WeakEvent<System.Action<DocumentView>> OnDocumentChanged { get; } = new SolbeTec.Core.Utils.WeakEvent<System.Action<DocumentView>>();
     }
 }

@@ -4,5 +4,21 @@ namespace FendaRen
     public abstract class DocumentView
     {
         public abstract Document GetDocument();
+
+        /// <summary>The view edits nothing.</summary>
+        public abstract bool ReadOnly { get; }
+
+        public abstract bool HasSelection();
+
+        public abstract string GetSelectedText();
+
+        /// <summary>Where the selection starts (false when there is none).</summary>
+        public abstract bool GetSelectionStart(out int _line, out int _column);
+
+        /// <summary>Shows the text matched at the line and column, selected.</summary>
+        public abstract void GotoPositionInEditor(string _matched, int _line, int _column);
+
+        /// <summary>Replaces the selected match with the text (_undoable: as one step of the undo history).</summary>
+        public abstract void ReplaceSearchString(string _text, bool _undoable);
     }
 }
