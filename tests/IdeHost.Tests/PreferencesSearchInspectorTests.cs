@@ -82,4 +82,33 @@ public class PreferencesSearchInspectorTests(StartedIde ide)
         while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
             ide.Run(":close");
     }
+
+    [Fact]
+    public void TheInspectorShowsTheEditedResourceAndARenameInItIsSaved()
+    {
+        string yyp = NavigationAndHistoryTests.NewProject(), dir = Path.GetDirectoryName(yyp)!;
+        bool editorWasOn = SolbeTec.Core.Utils.Preferences.PreferencesManager.Get("cloud.Code Editor 2.Enabled", false);
+        SolbeTec.Core.Utils.Preferences.PreferencesManager.Set("cloud.Code Editor 2.Enabled", true);
+        try
+        {
+            Open(yyp);
+            // The script opened in the code editor is the one inspected: the inspector opens on it.
+            ide.Run(":edit scr_move");
+            var windows = ide.Run(":windows");
+            Assert.Contains("TextBox name_textbox: scr_move", windows);
+            Assert.Contains("ScriptPath: " + Path.Combine(dir, "scripts", "scr_move", "scr_move.gml"), windows);
+
+            ide.Run(":type name_textbox scr_run");
+            ide.Run("close_project_ss");
+            ide.Run(":answer yes");
+            Assert.True(File.Exists(Path.Combine(dir, "scripts", "scr_run", "scr_run.gml")));
+            Assert.Contains("\"name\":\"scr_run\",\"path\":\"scripts/scr_run/scr_run.yy\"", File.ReadAllText(yyp));
+        }
+        finally
+        {
+            SolbeTec.Core.Utils.Preferences.PreferencesManager.Set("cloud.Code Editor 2.Enabled", editorWasOn);
+            while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
+                ide.Run(":close");
+        }
+    }
 }
