@@ -111,4 +111,30 @@ public class PreferencesSearchInspectorTests(StartedIde ide)
                 ide.Run(":close");
         }
     }
+
+    [Fact]
+    public void TheWorkspaceOverviewSwitchesToTheDocumentPicked()
+    {
+        bool editorWasOn = SolbeTec.Core.Utils.Preferences.PreferencesManager.Get("cloud.Code Editor 2.Enabled", false);
+        SolbeTec.Core.Utils.Preferences.PreferencesManager.Set("cloud.Code Editor 2.Enabled", true);
+        try
+        {
+            Open(NavigationAndHistoryTests.NewProject());
+            ide.Run(":edit scr_move");
+            ide.Run(":edit scr_helper");
+            Assert.DoesNotContain("text_editor_panel2 (focused): function scr_move()", ide.Run(":windows"));
+
+            // Ctrl held: Tab opens the overview, Tab again moves on to the other document; letting go switches to it.
+            ide.Run(":key Ctrl+Tab Ctrl+Tab");
+            var windows = ide.Run(":windows");
+            Assert.Contains("text_editor_panel2 (focused): function scr_move()", windows);
+            Assert.DoesNotContain("WorkspaceOverviewWindow", windows);
+        }
+        finally
+        {
+            SolbeTec.Core.Utils.Preferences.PreferencesManager.Set("cloud.Code Editor 2.Enabled", editorWasOn);
+            while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
+                ide.Run(":close");
+        }
+    }
 }

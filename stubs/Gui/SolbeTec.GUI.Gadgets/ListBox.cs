@@ -88,14 +88,16 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>The index of the item gadget, or -1.</summary>
         public int GetListItemIndex(GUIBase _item) => Items.IndexOf(_item);
 
-        /// <summary>Selects the row at the index (none when out of range) and raises OnGadgetSelected.</summary>
+        /// <summary>Selects the row at the index (none when out of range) and raises OnGadgetSelected (unless nothing was and is selected).</summary>
         public void SelectListItem(int _index, bool _scrollTo = false)
         {
+            bool hadSelection = GadgetSelections.Count > 0;
             GadgetSelections.Clear();
             var item = _index >= 0 && _index < Items.Count ? Items[_index] : null;
             if (item != null)
                 GadgetSelections.Add(item);
-            OnGadgetSelected.Throw(item, item == null ? -1 : _index);
+            if (item != null || hadSelection)
+                OnGadgetSelected.Throw(item, item == null ? -1 : _index);
         }
 
         /// <summary>Several items can be selected at once.</summary>

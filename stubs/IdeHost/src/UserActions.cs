@@ -302,11 +302,8 @@ public partial class Ide
         var last = parts[^1];
         if (gadget == null || !(Enum.TryParse<Key>(last.Length == 1 && char.IsDigit(last[0]) ? "_" + last : last, true, out var key)))
             return false;
-        return SolbeTec.KeyboardShortcuts.KeyboardShortcutManager.PressOnFocus(_keys, () =>
-        {
-            gadget.PressKey(key, modifiers);
-            return true;
-        });
+        return SolbeTec.KeyboardShortcuts.KeyboardShortcutManager.PressOnFocus(_keys,
+            () => gadget.OnKeyDown.ThrowInterrupt(_taken => _taken is true, key, Scancode.None, modifiers, false) is true);
     }
 
     /// <summary>Answers the newest open dialog: a file dialog with a path (or cancel), another by its button.</summary>
