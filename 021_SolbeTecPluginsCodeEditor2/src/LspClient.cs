@@ -1680,7 +1680,7 @@ public sealed partial class LspClient
 			var platforms = IDE.CurrentUser.GetAllRunnablePlatforms();
 			var runtime = RuntimeEntry.Active;
 			config["RuntimeDirectory"] = runtime.InstallFolder;
-			config["RuntimeVersion"] = runtime.Version;
+			config["RuntimeVersion"] = runtime.Version?.ToString();
 			config["Platforms"] = platforms;
 		}
 

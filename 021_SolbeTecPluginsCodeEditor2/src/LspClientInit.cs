@@ -89,7 +89,7 @@ public sealed partial class LspClient
 		{
 			["Feather"] = TextEditorPanel.FeatherSettings,
 			["RuntimeDirectory"] = runtime.InstallFolder,
-			["RuntimeVersion"] = runtime.Version,
+			["RuntimeVersion"] = runtime.Version?.ToString(),
 			["Platforms"] = IDE.CurrentUser?.GetAllRunnablePlatforms()?.ToList() ?? new List<string>(),
 			["Modules"] = GMProject.LicenseModules?.Modules?.ToList() ?? new List<string>(),
 			["PrefabLibraryPath"] = ProjectInfo.PrefabCentralPaths?.EnvironmentPackagesFolderPath,

@@ -70,6 +70,28 @@ public class NavigationAndHistoryTests(StartedIde ide)
     }
 
     [Fact]
+    public void GoToFindsTheProjectsFunctionsAndOpensTheOnePicked()
+    {
+        // The IDE program started with the code editor on (it starts the language server, whose workspace symbols
+        // the Go To window lists).
+        string home = Directory.CreateTempSubdirectory("goto-home").FullName;
+        Directory.CreateDirectory(Path.Combine(home, "SolbeTec", "IDE"));
+        File.WriteAllText(Path.Combine(home, "SolbeTec", "IDE", "preferences.json"), "{\"cloud.Code Editor 2.Enabled\": true}");
+        var output = PreferencesSearchInspectorTests.RunProgram(home, $":open \"{NewProject()}\"", ":edit scr_helper", ":wait 20",
+            "goto_type", ":type textbox scr", ":wait 1", ":windows", ":select listbox scr_move", ":wait 1", ":windows");
+
+        int picked = output.LastIndexOf("GoToType_Window", StringComparison.Ordinal);
+        Assert.True(picked > 0, output);
+        Assert.Contains("Label caption: scr_helper", output[picked..]);
+        Assert.Contains("Label caption: scr_move", output[picked..]);
+        // After the pick: the window is gone and the script is open in the code editor, focused.
+        var after = output[output.LastIndexOf("#1 ", StringComparison.Ordinal)..];
+        Assert.DoesNotContain("GoToType_Window", after);
+        Assert.Contains("text_editor_panel2 (focused): function scr_move()", after);
+        Directory.Delete(home, true);
+    }
+
+    [Fact]
     public void TheUndoHistorySwitchesTheProjectsUndoAndKeepsOneWindow()
     {
         Open(NewProject());

@@ -11,7 +11,7 @@ namespace IdeHost.Tests;
 public class PreferencesSearchInspectorTests(StartedIde ide)
 {
     /// <summary>Starts the IDE program with the user's home given, types the lines and returns what it wrote.</summary>
-    private static string RunProgram(string _dataHome, params string[] _lines)
+    internal static string RunProgram(string _dataHome, params string[] _lines)
     {
         var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "IdeHost.dll"))
         {
