@@ -66,10 +66,19 @@ public partial class Ide
     /// Runs the frames that follow an input (the GUI's frame events; what a handler puts off to a later frame
     /// runs in the next).
     /// </summary>
-    private static void RunFrames()
+    private void RunFrames()
     {
         for (int i = 0; i < 3; i++)
-            WindowManager.Frame();
+        {
+            try
+            {
+                WindowManager.Frame();
+            }
+            catch (Exception e)
+            {
+                m_out.WriteLine($"Error: {e.Message}");
+            }
+        }
     }
 
     private static void LoadBundlesOfType(string type)
@@ -140,8 +149,10 @@ public partial class Ide
         }
     }
 
+    /// <summary>A command table entry: a function answers to its method (a command or event name), or, when it
+    /// names none, to its own name.</summary>
     private static Function ToFunction(CorePlugins.Attributes.PluginFunction f) =>
-        new Function(f.function, f.method, f.description, f.category, f.pType as Type);
+        new Function(f.function, string.IsNullOrEmpty(f.method) ? f.function : f.method, f.description, f.category, f.pType as Type);
 
     public void ReportErrors()
     {
@@ -207,6 +218,8 @@ public partial class Ide
         catch (Exception e)
         {
             m_out.WriteLine($"Command {name} failed: {(e.InnerException ?? e).Message}");
+            if (Environment.GetEnvironmentVariable("IDEHOST_TRACE") == "1")
+                m_out.WriteLine(e);
         }
 
         ReportErrors();
@@ -222,6 +235,9 @@ public partial class Ide
         {
         }
 
+        // The user leaves the IDE: the open project closes and the preferences are written.
+        if (!IDE.Exiting)
+            IDE.Shutdown(false, false, true);
         foreach (var plugin in m_plugins)
             plugin.PluginInterface.Unload();
     }
