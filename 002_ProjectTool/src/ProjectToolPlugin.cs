@@ -5,7 +5,6 @@ using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Plugins;
-using SolbeTec.Utils;
 using Attrib = CorePlugins.Attributes;
 using CORE = SolbeTec.Core.Utils.Preferences;
 

@@ -74,11 +74,14 @@ namespace SolbeTec
         /// </summary>
         public static void Initialise(string _userFolder = null)
         {
+            ms_mainThread = System.Threading.Thread.CurrentThread;
             MacroExpansion.Initialise();
             UserFolder = _userFolder ?? MacroExpansion.Expand("${LocalApplicationData}/SolbeTec/IDE");
             MacroExpansion.SetMacro("user_directory", UserFolder);
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
+            MacroExpansion.SetMacro("temp_directory", Path.Combine(Path.GetTempPath(), "SolbeTec", "IDE"));
+            MacroExpansion.SetMacro("my_template_projects_directory", MyTemplateProjectsFolder);
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
             Language.Initialise();
             // The project tool's global arguments (the conversion folder, format...) that its loader reads.
@@ -88,6 +91,11 @@ namespace SolbeTec
             PreferencesManager.Register("machine.General Settings.Help.Manual_Language", "English");
             PreferencesManager.Load(Path.Combine(UserFolder, "preferences.json"));
         }
+
+        private static System.Threading.Thread ms_mainThread;
+
+        /// <summary>Whether the caller runs on the IDE's main thread (the one that started it).</summary>
+        public static bool IsMainThread => System.Threading.Thread.CurrentThread == ms_mainThread;
 
         public static bool IsFeatureEnabled(string _featureFlag) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
 
@@ -210,7 +218,7 @@ namespace SolbeTec
         }
 
         /// <summary>Saves the open project where it is; _onComplete gets whether it was written.</summary>
-        public static void SaveProjectIncremental(Action<bool, Exception> _onComplete)
+        public static void SaveProjectIncremental(Action<bool, Exception> _onComplete = null)
         {
             if (ProjectManager.Current == null)
             {
@@ -280,10 +288,15 @@ namespace SolbeTec
         }
 
         /// <summary>Hands the address to the OS's browser (headless: shown on the console).</summary>
+        public static void OpenBrowser(string _url, bool _external) => OpenBrowser(_url);
+
         public static void OpenBrowser(string _url)
         {
             StudioConsole.WriteLine("Open in browser: " + MacroExpansion.Expand(_url));
         }
+
+        /// <summary>The name of a project's kind (its default script type), as analytics and templates name it.</summary>
+        public static string ProjectTypeName(eDefaultScriptType _scriptType) => _scriptType.ToString();
 
         // Analytics is the maker's service: the stand-in sends nothing.
         public static void Analytics_Send(string _event, params object[] _args)

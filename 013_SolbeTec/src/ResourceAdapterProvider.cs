@@ -11,5 +11,7 @@ public class ResourceAdapterProvider : IProvideResourceAdapters
     public IEnumerable<Tuple<Type, Type>> ProvidedResourceAdapters()
     {
         yield return Tuple.Create(typeof(GMExtensionFunction), typeof(GMExtensionFunctionAdapter));
+        yield return Tuple.Create(typeof(GMProject), typeof(GMProjectAdapter));
+        yield return Tuple.Create(typeof(GMSprite), typeof(GMSpriteAdapter));
     }
 }

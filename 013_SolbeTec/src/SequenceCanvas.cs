@@ -25,18 +25,18 @@ namespace SolbeTec {
     /// <summary>
     /// Creates a context menu
     /// </summary>
-    public class ContextMenu {
+    public partial class ContextMenu {
        
     }
     /// <summary>
     /// Creates an image reference
     /// </summary>
-    public class ImageRef {
+    public partial class ImageRef {
        
     }
     /// <summary>
     /// The editor window a sequence tag or extension works in
     /// </summary>
-    public interface IWindowInterface {
+    public partial interface IWindowInterface {
     }
 }

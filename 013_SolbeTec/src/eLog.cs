@@ -13,6 +13,10 @@ namespace SolbeTec.Core.Utils
     PluginDev,
     Error,
     Info,
-    Debug
+    Debug,
+    Warn,
+    ePackages,
+    eMarketplace,
+    eFileSystem
   }
 }

@@ -25,7 +25,7 @@ namespace SolbeTec.Plugins.LocalPackage
             m_jobs.Enqueue(new Job(_jobDel, _name));
         }
 
-        public void Run(JobResultCallback _result, JobProgressCallback _progressCallback)
+        public void Run(JobResultCallback _result, JobProgressCallback _progressCallback = null)
         {
             m_resultCallback = _result;
             m_progressCallback = _progressCallback;
@@ -49,7 +49,7 @@ namespace SolbeTec.Plugins.LocalPackage
 
             Job job = m_jobs.Dequeue();
 
-            Log.WriteLine(eLog.ePackageManager, "Starting job:{0}...", job.m_name);
+            Log.WriteLine(eLog.ePackages, "Starting job:{0}...", job.m_name);
 
             try
             {
@@ -71,11 +71,11 @@ namespace SolbeTec.Plugins.LocalPackage
                     }
                     else
                     {
-                        Log.WriteLine(eLog.ePackageManager, "FAILED job:{0}", job.m_name);
+                        Log.WriteLine(eLog.ePackages, "FAILED job:{0}", job.m_name);
                         string msg = _msg as string;
                         if (msg != null)
                         {
-                            Log.WriteLine(eLog.ePackageManager, "- with error:{0}", msg);
+                            Log.WriteLine(eLog.ePackages, "- with error:{0}", msg);
                         }
                         // The run stops at the first failure; jobs left in the queue are not run
                         // and stay queued.
@@ -86,7 +86,7 @@ namespace SolbeTec.Plugins.LocalPackage
             }
             catch (Exception ex)
             {
-                Log.WriteLine(eLog.ePackageManager, "FAILED job:{0} with exception:{1}", job.m_name, ex.ToString());
+                Log.WriteLine(eLog.ePackages, "FAILED job:{0} with exception:{1}", job.m_name, ex.ToString());
                 FailedJob = job.m_name;
                 m_resultCallback(false, ex.Message);
             }

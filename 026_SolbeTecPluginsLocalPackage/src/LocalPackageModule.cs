@@ -16,7 +16,7 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Resources;
-using SolbeTec.Resources.ProjectInfo;
+using static SolbeTec.Resources.ProjectInfo;
 using SolbeTec.User.Packaging;
 
 namespace SolbeTec.Plugins.LocalPackage
@@ -25,7 +25,7 @@ namespace SolbeTec.Plugins.LocalPackage
     /// Handles import of packages and prefab archives and export of local packages.
     /// </summary>
     [Module("LocalPackage", "Local package/gmez import/export handling")]
-    internal class LocalPackageModule : IProvideIDE, IDisposable, IShortcutContext
+    public class LocalPackageModule : IProvideIDE, IDisposable, IShortcutContext
     {
         public ModulePackage Package
         {

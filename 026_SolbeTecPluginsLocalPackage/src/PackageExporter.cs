@@ -10,7 +10,7 @@ using SolbeTec.FileAPI;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Resources;
-using SolbeTec.Resources.ProjectInfo;
+using static SolbeTec.Resources.ProjectInfo;
 using SolbeTec.Resources.YYPSerialiser;
 using SolbeTec.User.Packaging;
 
@@ -259,7 +259,7 @@ namespace SolbeTec.Plugins.LocalPackage
 
                         // Arguments are quoted without escaping, so a value containing a quote
                         // breaks the command line.
-                        ProjectTool.Run("EXPORT "
+                        SolbeTec.Resources.ProjectTool.Run("EXPORT "
                          + "SOURCE=\"" + ProjectManager.Current.pathToYYP + "\" "
                          + "DESTINATION=\"" + m_localPackageSavePath + "\" "
                          + "PACKAGETYPE=PACKAGE "

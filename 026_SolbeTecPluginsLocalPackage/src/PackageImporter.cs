@@ -316,7 +316,7 @@ namespace SolbeTec.Plugins.LocalPackage
                     {
                         ProjectInfo.PauseFileWatcher(true);
                     }
-                    Log.WriteLine(SolbeTec.Core.Utils.eLog.MAIN, "PackageImporter: retrying failed resource file copies...");
+                    Log.WriteLine(SolbeTec.Core.Utils.eLog.Default, "PackageImporter: retrying failed resource file copies...");
                     int nRetryCount = 3;
                     // Pre-decrement gives at most three retry passes (counter 3→2, 1, 0, then -1
                     // stops), and the loop ends early once every copy succeeds.
@@ -331,7 +331,7 @@ namespace SolbeTec.Plugins.LocalPackage
                         foreach(var copyInfo in copies.ToList() )
                         {
                             var bRetryCopySuccess = copyInfo.Resource.CopyResourceFiles(copyInfo.SrcProjectDir, copyInfo.DestProjectDir, copyInfo.OrigName);
-                            Log.WriteLine(SolbeTec.Core.Utils.eLog.MAIN, "Retry result:{0} for: {1}", bRetryCopySuccess, copyInfo.Resource.GetHostedFilePath());
+                            Log.WriteLine(SolbeTec.Core.Utils.eLog.Default, "Retry result:{0} for: {1}", bRetryCopySuccess, copyInfo.Resource.GetHostedFilePath());
                             if( bRetryCopySuccess )
                             {
                                 copies.Remove(copyInfo);
@@ -500,7 +500,7 @@ namespace SolbeTec.Plugins.LocalPackage
 
                 IDE.SaveProjectIncremental();
 
-                Log.WriteLine(eLog.MAIN, "Import Completed successfully '{0}'", m_packageName);
+                Log.WriteLine(eLog.Default, "Import Completed successfully '{0}'", m_packageName);
                 m_completionCallback?.Invoke();
             }
             else

@@ -93,7 +93,7 @@ namespace SolbeTec.Plugins.LocalPackage
                 keepCheck = new CheckBox();
                 AddChildGadget(keepCheck, 0, 1, 1, 1);
                 resLabel = new Label();
-                resLabel.Left = new GUIAlignmentInput(0F, eGUIAlignmentMode.Pixel, false);
+                resLabel.Left = new GUIAlignmentInput(0F, eGUIAlignmentMode.PIXEL, false);
                 AddChildGadget(resLabel, 0, 2, 1, 1);
                 resLabel.Caption = pathName;
             
@@ -729,7 +729,7 @@ namespace SolbeTec.Plugins.LocalPackage
             Image image = new Image();
             image.StyleName = "resource_selector_icon";
             image.FontImagePath = _iconPath;
-            image.MarginTop = new GUIAlignmentInput(2F, eGUIAlignmentMode.Pixel, false);
+            image.MarginTop = new GUIAlignmentInput(2F, eGUIAlignmentMode.PIXEL, false);
             image.HandleMouseEvents = false;
 
             folderPanel.AddChildGadget(image);

@@ -1,26 +1,18 @@
 using System;
 using System.IO;
-using SolbeTec.Core.Assets;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.SourceControl;
 using SolbeTec.FileAPI;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Styles;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Resources;
-using SolbeTec.Resources.JsonSerialiser;
 using CorePlugins.Attributes;
 using Core.CoreOS.FileAPI;
 using System.Threading.Tasks;
 using System.Collections.Immutable;
 using System.Collections.Generic;
-using SolbeTec.OSCore;
-using SolbeTec.OSCore.Display;
-using SolbeTec.OSCore.Input;
 using System.Linq;
-using SolbeTec.Linking;
-using SolbeTec.Core.OSCore;
 using SolbeTec.Core;
 
 namespace SolbeTec.Plugins.YYZImportExport
@@ -159,7 +151,7 @@ namespace SolbeTec.Plugins.YYZImportExport
             // Keeps drawing random folder names under the temp directory until one does not exist,
             // so an export never writes into a folder that is already there.
             m_tempPath = FileSystem.PlatformSafePath(MacroExpansion.Expand(RalvoVel.Combine("${temp_directory}", rand.Next().ToString())));
-            while (FileAPI.FileSystem.DirectoryExists(m_tempPath).wait() != FileError.DoesNotExist)
+            while (FileAPI.FileSystem.DirectoryExists(m_tempPath).wait() != FileError.DirectoryNotFound)
             {
                 m_tempPath = FileSystem.PlatformSafePath(MacroExpansion.Expand(RalvoVel.Combine("${temp_directory}", rand.Next().ToString())));
             }

@@ -558,7 +558,7 @@ namespace SolbeTec.FileAPI
             return ms_FileSystem.GetDirectoryEntries( _path, _searchPattern, _searchOption, _oncomplete, _onerror, _userdata );
 		}
 		
-		public static IFileRequest GetDirectoryEntries( string _path, string _searchPattern, SearchOption _searchOption, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror )
+		public static IFileRequest GetDirectoryEntries( string _path, string _searchPattern, SearchOption _searchOption, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror = null )
 		{
 			return GetDirectoryEntries( _path, _searchPattern, _searchOption, _oncomplete, _onerror, null );
 		}
@@ -682,6 +682,17 @@ namespace SolbeTec.FileAPI
 		}
 		
 		//----------------------------------------------------------------------//
+
+		public static IFileRequest DeleteFile( string _srcfile, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null )
+		{
+			return DeleteFile( _srcfile, _oncomplete, _onerror, PRIORITY_NORMAL, null );
+		}
+
+		/// <summary>Shows the folder (or a file's folder) in the OS's file browser (headless: named on the console).</summary>
+		public static void OpenLocation( string _path )
+		{
+			StudioConsole.WriteLine( "Open location: " + MacroExpansion.Expand( _path ) );
+		}
 
 		public static IFileRequest DeleteFile( string _srcfile, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority, object _userData )
 		{

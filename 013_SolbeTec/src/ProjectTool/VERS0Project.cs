@@ -37,8 +37,11 @@ namespace ProjectTool
 			{
 				mProject.Watcher.StopWatching();
 				ProjectInfo.CloseProject(mProject);
-				ProjectInfo.Current.Delete();
-				ProjectInfo.Current = null;
+				// The project closed is this one: a converted project that the conversion chain closes after
+				// loading the result must leave that result current.
+				mProject.Delete();
+				if (ProjectInfo.Current == mProject)
+					ProjectInfo.Current = null;
 				return true;
 			}
 			return false;

@@ -89,6 +89,11 @@ namespace SolbeTec.Resources
 			return onWriteTextFile(_path, _data);
 		}
 
+		public static bool WriteAllLines(string _path, IEnumerable<string> _lines)
+		{
+			return onWriteAllLines(_path, _lines);
+		}
+
 		public static byte[] ReadDataFile(string _path)
 		{
 			return onReadDataFile(_path);

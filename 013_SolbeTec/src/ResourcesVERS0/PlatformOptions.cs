@@ -10,6 +10,13 @@ namespace SolbeTec.Resources
         private int mOption_game_speed = 60;
         /// <summary>Game frames per second (the 2.2 conversion copies it and times sprite sequences by it).</summary>
         [DataMember] public int option_game_speed { get { return GetConfigValue(mOption_game_speed); } set { SetConfigValueAndThrowChange(value, ref mOption_game_speed); } }
+        private string mOption_template_image = "${base_options_dir}/main/template_image.png";
+        private string mOption_template_icon = "${base_options_dir}/main/template_icon.png";
+        private string mOption_template_description = null;
+        /// <summary>The template's picture, icon and description, shown for the project once it is exported as a template.</summary>
+        [DataMember] public string option_template_image { get { return GetConfigValue(mOption_template_image); } set { SetConfigOptionPath(value, ref mOption_template_image); } }
+        [DataMember] public string option_template_icon { get { return GetConfigValue(mOption_template_icon); } set { SetConfigOptionPath(value, ref mOption_template_icon); } }
+        [DataMember] public string option_template_description { get { return GetConfigValue(mOption_template_description); } set { SetConfigValueAndThrowChange(value, ref mOption_template_description); } }
     }
     [DataContract] public class GMWindowsOptions : GMOptionsBase { }
     [DataContract] public class GMMacOptions : GMOptionsBase { }

@@ -25,6 +25,9 @@ namespace SolbeTec.Resources
 		public static void FullSaveProject(GMProject _project, Action<GMProject, bool, Exception> _onComplete, string _relocatedFrom = "")
 		{
 			bool done = false, success = false;
+			// A project saved to a new place takes its resources' files (code, images...) from where it was.
+			if (!string.IsNullOrEmpty(_relocatedFrom) && _relocatedFrom != _project.pathToProjectFolder)
+				_project.CopyResourceFilesFrom(_relocatedFrom);
 			_project.FullSave(_res => { success = true; done = true; }, null, _res => { done = true; });
 			while (!done)
 			{

@@ -93,6 +93,16 @@ namespace SolbeTec.Resources
 
     public static partial class ProjectInfo
     {
+        /// <summary>
+        /// LoadProjectOnTask as the IDE's tools call it, with whether the load may change the project's resource
+        /// versions. This model loads every version as it is and changes none: what the callers' denials ask.
+        /// </summary>
+        public static Task LoadProjectOnTask(string fileName, bool versioned, ResourceBase.OnLoadSuccess onLoadSuccess, ResourceBase.OnProgressBarUpdate onProgress,
+            ResourceBase.OnLoadFailed onLoadFailed, bool keepOpen, Service.VersionChangePermission mayChangeVersion, Service.ProjectToolVersionChange mayChangeWithProjectTool)
+        {
+            return LoadProjectOnTask(fileName, versioned, null, keepOpen, onLoadSuccess, onProgress, onLoadFailed);
+        }
+
         /// <summary>True when the model runs inside a tool that edits projects as the IDE does.</summary>
         public static bool IsIDE { get; set; }
 

@@ -268,7 +268,7 @@ namespace SolbeTec.Resources
 					    config = mProject.configs.name;
 				    }
 				    
-				    if(ResourceState.Uninitialised == State)
+				    if(ResourceState.Uninitialised == State || ResourceState.Created == State)
 				    {
 					    State = ResourceState.Active;
 				    }

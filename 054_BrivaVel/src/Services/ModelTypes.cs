@@ -2,20 +2,8 @@ using System.Reflection;
 
 namespace SolbeTec.Resources
 {
-    /// <summary>
-    /// Resource-model types the language server names and the 013 model does not hold (yet),
-    /// written from the server's callers.
-    /// </summary>
-    public class GMRUIContainer : ResourceBase
-    {
-        public ResourceList<ResourceBase> children { get; set; } = new();
-    }
-
-    /// <summary>A UI room (folder "roomui"): a container of instances with creation code.</summary>
-    public class GMRoomUI : GMRUIContainer
-    {
-        public override string GetDirectory(string _name = null) => FileIO.PathCombine("roomui", _name ?? name ?? string.Empty);
-    }
+    // Resource-model types the language server names and the 013 model does not hold (yet), written from the
+    // server's callers (the UI room, GMRoomUI, is now in the 013 model).
 
     /// <summary>A resource to copy into the current project, and the folder path to put it in.</summary>
     public sealed record DuplicationItem(ResourceBase Resource, string TargetFolderPath);

@@ -1,6 +1,8 @@
 // Stands in for the OS layer's file dialog, headless: ShowDialog opens it as a window of the window
 // manager until the user answers it with a path (Choose) or cancels it (Close).
 using SolbeTec.GUI;
+using SolbeTec.GUI.Gadgets;
+using SolbeTec.GUI.Layout;
 
 namespace Core.CoreOS.FileAPI
 {
@@ -9,6 +11,7 @@ namespace Core.CoreOS.FileAPI
         public List<Tuple<string, string>> Filters { get; } = new List<Tuple<string, string>>();
         public string InitialDirectory { get; set; }
         public string FileName { get; set; }
+        public bool MultiSelect { get; set; }
         public Func<string> FindInitialDirectoryStrategy { get; set; }
         public bool Save { get; }
 
@@ -25,7 +28,7 @@ namespace Core.CoreOS.FileAPI
             $"{(Save ? "save" : "open")} {string.Join(" ", Filters.Select(f => f.Item2))} in {InitialDirectory ?? FindInitialDirectoryStrategy?.Invoke()}" +
             (string.IsNullOrEmpty(FileName) ? "" : $" name {FileName}");
 
-        public void ShowDialog(FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror)
+        public void ShowDialog(FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror = null)
         {
             m_oncomplete = _oncomplete;
             m_onerror = _onerror;

@@ -14,11 +14,13 @@ namespace Core.CoreOS.FileAPI
         /// Shows the dialog; the chosen path goes to _oncomplete (with the index of the filter it matches as user
         /// data), a cancel to _onerror.
         /// </summary>
-        void ShowDialog(FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror);
+        void ShowDialog(FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror = null);
     }
 
     public interface IOpenFileDialog : IFileDialog
     {
+        /// <summary>Whether the user may pick more than one file.</summary>
+        bool MultiSelect { get; set; }
     }
 
     public interface ISaveFileDialog : IFileDialog

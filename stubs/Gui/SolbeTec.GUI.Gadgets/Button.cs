@@ -25,6 +25,8 @@ namespace SolbeTec.GUI.Gadgets
 
         public virtual void Click()
         {
+            if (Deactivated)
+                return;
             MouseDown();
             OnButtonClick.Throw();
         }

@@ -1,5 +1,5 @@
 // Stands in for the GUI toolkit's check box (SolbeTec.GUI.Gadgets.CheckBox): Tick flips it as the
-// user's click does and raises OnValueChanged with the new state.
+// user's click does and raises OnUpdated with the new state.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
@@ -12,7 +12,7 @@ namespace SolbeTec.GUI.Gadgets
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
 
-        public WeakEvent<CheckChanged> OnValueChanged { get; } = new WeakEvent<CheckChanged>();
+        public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
 
         public override string DisplayText => (Checked ? "[x] " : "[ ] ") + (LocalisedLabel != null ? Language.GetString(LocalisedLabel) : Label);
 
@@ -24,7 +24,7 @@ namespace SolbeTec.GUI.Gadgets
         public void Tick()
         {
             Checked = !Checked;
-            OnValueChanged.Throw(Checked);
+            OnUpdated.Throw(Checked);
         }
     }
 }

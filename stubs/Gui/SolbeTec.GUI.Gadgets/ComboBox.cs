@@ -1,5 +1,6 @@
 // Stands in for the GUI toolkit's combo box (SolbeTec.GUI.Gadgets.ComboBox): its items and the
-// selected one; Select picks an item as the user does and raises OnValueChanged with its text.
+// selected one; Select picks an item as the user does and raises OnValueChanged with its text. Items added as
+// gadgets (AddItem) go to its drop-down list (SelectionListBox), which raises OnSelectionChange.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
@@ -14,10 +15,20 @@ namespace SolbeTec.GUI.Gadgets
 
         public WeakEvent<ValueChanged> OnValueChanged { get; } = new WeakEvent<ValueChanged>();
 
-        public override string DisplayText => SelectedItem;
+        /// <summary>The drop-down list of the items added as gadgets.</summary>
+        public ListBox SelectionListBox { get; } = new ListBox();
+        public WeakEvent<SelectionChange> OnSelectionChange => SelectionListBox.OnSelectionChange;
+
+        public override string DisplayText => SelectedItem ?? SelectionListBox.DisplayText;
+
+        public void AddItem(GUIBase _item) => SelectionListBox.AddListItem(_item);
+
+        public int GetSelectedItemIndex() => SelectionListBox.SelectedIndex;
 
         public void Select(string _item)
         {
+            if (!Items.Contains(_item) && SelectionListBox.Select(_item))
+                return;
             SelectedIndex = Items.IndexOf(_item);
             OnValueChanged.Throw(SelectedItem);
         }

@@ -8,15 +8,19 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Caption { get; set; }
         public string LocalisationCaption { get; set; }
+        /// <summary>Fill the localised caption's places.</summary>
+        public string[] LocalisationArguments { get; set; }
 
         public Label()
         {
         }
 
-        public Label(string _name) : base(_name)
+        /// <summary>A label showing the text.</summary>
+        public Label(string _caption)
         {
+            Caption = _caption;
         }
 
-        public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption) : Caption;
+        public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocalisationArguments ?? Array.Empty<object>()) : Caption;
     }
 }

@@ -1,6 +1,8 @@
 // Stands in for the GUI toolkit's desktop tab (a tab of the IDE's main desktop): its panel holds
 // the gadgets; closing it raises OnTabClosing.
 using SolbeTec.Core.Utils;
+using SolbeTec.GUI.Gadgets;
+using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.GUI
 {

@@ -4,6 +4,7 @@
 // auto-properties; the user-action methods (Click, Type, Tick, Select... on the gadget types) change
 // the state and raise the same events a user's input raises.
 using SolbeTec.Core.Utils;
+using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.GUI
 {
@@ -27,6 +28,20 @@ namespace SolbeTec.GUI
         public GUIStyle Style { get; set; }
         public string ToolTip { get; set; }
         public object UserData { get; set; }
+        /// <summary>A deactivated gadget takes no input (a deactivated button no click).</summary>
+        public bool Deactivated { get; set; }
+        /// <summary>Asks for the gadget to be hidden from the layout.</summary>
+        public bool RequestDisabled { get; set; }
+        public bool HandleMouseEvents { get; set; } = true;
+        /// <summary>The colour the gadget's content is drawn in.</summary>
+        public Colour ContentColour { get; set; } = Colour.White;
+        /// <summary>Position, size and margins (kept; headless, nothing is laid out).</summary>
+        public GUIMeasurement Left { get; set; }
+        public GUIMeasurement Top { get; set; }
+        public GUIMeasurement Width { get; set; }
+        public GUIMeasurement Height { get; set; }
+        public GUIMeasurement MarginTop { get; set; }
+        public GUIMeasurement MarginBottom { get; set; }
 
         /// <summary>True from Close until the gadget is destroyed.</summary>
         public bool Closing { get; protected set; }
@@ -58,7 +73,11 @@ namespace SolbeTec.GUI
             Gadgets.Add(_gadget);
         }
 
-        public void AddChildGadget(GUIBase _gadget) => AddGadget(_gadget);
+        public bool AddChildGadget(GUIBase _gadget)
+        {
+            AddGadget(_gadget);
+            return _gadget != null;
+        }
 
         public virtual void RemoveGadget(GUIBase _gadget)
         {

@@ -9,7 +9,12 @@ using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.GUI
 {
-    public class WindowManager
+    /// <summary>A frame's first event, with the time since the last frame.</summary>
+    public delegate void PreProcessEvent(TimeSpan _deltaTime);
+
+    public delegate void PostLayoutEvent();
+
+    public class WindowManager : IWindowInterface
     {
         public static WindowManager Instance { get; } = new WindowManager();
 
@@ -21,15 +26,18 @@ namespace SolbeTec.GUI
         public static WeakEvent<EmptyCallback> OnIDELoaded { get; } = new WeakEvent<EmptyCallback>();
 
         /// <summary>Raised once a frame, in this order: OnPreProcess, OnProcess, OnPostInput, OnPostLayout.</summary>
-        public static WeakEvent<EmptyCallback> OnPreProcess { get; } = new WeakEvent<EmptyCallback>();
+        public static WeakEvent<PreProcessEvent> OnPreProcess { get; } = new WeakEvent<PreProcessEvent>();
         public static WeakEvent<EmptyCallback> OnProcess { get; } = new WeakEvent<EmptyCallback>();
         public static WeakEvent<EmptyCallback> OnPostInput { get; } = new WeakEvent<EmptyCallback>();
-        public static WeakEvent<EmptyCallback> OnPostLayout { get; } = new WeakEvent<EmptyCallback>();
+        public static WeakEvent<PostLayoutEvent> OnPostLayout { get; } = new WeakEvent<PostLayoutEvent>();
 
         private static readonly Queue<Action> ms_later = new Queue<Action>();
+        private static DateTime ms_lastFrame;
         private static readonly WorkspaceArea ms_workspaceArea = new WorkspaceArea();
 
         private readonly List<GUIBase> m_windows = new List<GUIBase>();
+        private static readonly DesktopDetails ms_desktop = new DesktopDetails();
+        private readonly Dictionary<string, float> m_progressBars = new Dictionary<string, float>();
         private readonly List<OSDndEvent> m_unhandledOsDrop = new List<OSDndEvent>();
 
         /// <summary>The open windows, dialogs and desktop tabs, oldest first.</summary>
@@ -42,7 +50,9 @@ namespace SolbeTec.GUI
         {
             while (ms_later.Count > 0)
                 ms_later.Dequeue()();
-            OnPreProcess.Throw();
+            var now = DateTime.UtcNow;
+            OnPreProcess.Throw(ms_lastFrame == default ? TimeSpan.Zero : now - ms_lastFrame);
+            ms_lastFrame = now;
             OnProcess.Throw();
             OnPostInput.Throw();
             OnPostLayout.Throw();
@@ -73,13 +83,32 @@ namespace SolbeTec.GUI
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
         public List<GUIBase> CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
 
+        List<IGadget> IWindowInterface.CreateLayout(string _name) => CreateLayout(_name).Cast<IGadget>().ToList();
+
         /// <summary>Opens a tab on the main desktop, titled by the localised string of the key.</summary>
-        public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a = false)
+        public TabItem OpenLocalisedDesktopTab(string _localisedName, bool _a = false)
         {
-            var tab = new DesktopTab(_localisedName);
+            var tab = new TabItem(_localisedName);
             AddWindow(tab);
             return tab;
         }
+
+        /// <summary>Opens a tab on the main desktop holding the content.</summary>
+        public TabItem OpenLocalisedDesktopTab(string _localisedName, GUIBase _content, bool _a)
+        {
+            var tab = OpenLocalisedDesktopTab(_localisedName);
+            tab.TabPanel.AddGadget(_content);
+            return tab;
+        }
+
+        public DesktopDetails GetDesktopDetails(int _desktopId) => ms_desktop;
+
+        /// <summary>The progress bars shown (id and progress 0..1; below 0 while it only spins).</summary>
+        public IReadOnlyDictionary<string, float> ProgressBars => new Dictionary<string, float>(m_progressBars);
+
+        public void UpdateProgressBar(string _id, float _progress, bool _show) => m_progressBars[_id] = _progress;
+
+        public void CompleteProgressBar(string _id, bool _a = false) => m_progressBars.Remove(_id);
 
         public void AddUnhandledOsDropDelegate(OSDndEvent _handler) => m_unhandledOsDrop.Add(_handler);
 

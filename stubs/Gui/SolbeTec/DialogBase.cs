@@ -3,13 +3,14 @@
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
+using SolbeTec.GUI.Layout;
 
 namespace SolbeTec
 {
     public class DialogBase : Window
     {
-        public Label TitleLabel { get; } = new Label("title");
-        public Label MessageLabel { get; } = new Label("message");
+        public Label TitleLabel { get; } = new Label { LayoutID = new LayoutID("title") };
+        public Label MessageLabel { get; } = new Label { LayoutID = new LayoutID("message") };
 
         protected DialogBase(string _layout, string _title, string _message, string[] _args)
         {
@@ -21,6 +22,9 @@ namespace SolbeTec
             WindowManager.Instance.AddWindow(this);
             WindowManager.Instance.SetFocus(this);
         }
+
+        /// <summary>A dialog kept open stays when a button is clicked (the caller closes it).</summary>
+        public bool KeepOpen { get; set; }
 
         public override string DisplayText => TitleLabel.DisplayText;
 
@@ -38,7 +42,8 @@ namespace SolbeTec
             var button = new Button(_name) { LocalisedLabel = _label };
             button.OnButtonClick.DoEveryTime(() =>
             {
-                Close();
+                if (!KeepOpen)
+                    Close();
                 _onClick();
             });
             AddGadget(button);

@@ -4,12 +4,26 @@ namespace SolbeTec
 {
     public partial class MessageDialog : DialogBase
     {
-        private MessageDialog(string _caption, string _message, string[] _args)
-            : base("MessageDialog", _caption, _message, _args)
+        private MessageDialog(string _caption, string _message, string[] _args, string _layout = "MessageDialog")
+            : base(_layout, _caption, _message, _args)
         {
             AddButton("ok", "OK", () => { });
         }
 
+        /// <summary>The title's localisation key.</summary>
+        public string LocaliseTitle { get => TitleLabel.LocalisationCaption; set => TitleLabel.LocalisationCaption = value; }
+
         private static MessageDialog Show(string _caption, string _message, string[] _args) => new MessageDialog(_caption, _message, _args);
+
+        public static MessageDialog ShowWarning(string _caption, string _message, string[] _args, bool _modal, object _owner = null, int _width = -1) =>
+            Show(_caption, _message, _args);
+
+        public static MessageDialog ShowError(string _message, string _caption, params string[] _args) => Show(_caption, _message, _args);
+
+        public static MessageDialog ShowSuccess(string _caption, string _message, params string[] _args) => Show(_caption, _message, _args);
+
+        /// <summary>A message box of the named layout (its buttons beyond OK are not made headless).</summary>
+        public static MessageDialog ShowLayout(string _layout, string _caption, string _message, params string[] _args) =>
+            new MessageDialog(_caption, _message, _args, _layout);
     }
 }

@@ -5,7 +5,7 @@
 //   :windows              list the open windows, newest last, with their gadgets (#id type name: text)
 //   :type GADGET TEXT     type text into a text box
 //   :tick GADGET          tick/untick a check box
-//   :select GADGET ITEM   pick an item of a combo box
+//   :select GADGET ITEM   pick an item of a combo box, or the node of a tree view showing ITEM
 //   :click GADGET         click a gadget (a button's click, or a mouse press on any other)
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
 //   :close [WINDOW]       close the newest (or the named) window
@@ -47,7 +47,13 @@ public partial class Ide
                 Find<CheckBox>(_args[0]).Tick();
                 return true;
             case ":select":
-                Find<ComboBox>(_args[0]).Select(string.Join(" ", _args.Skip(1)));
+                if (Find<GUIBase>(_args[0]) is TreeView tree)
+                {
+                    if (!tree.SelectNode(string.Join(" ", _args.Skip(1))))
+                        m_out.WriteLine($"{_args[0]} has no node {string.Join(" ", _args.Skip(1))}");
+                }
+                else
+                    Find<ComboBox>(_args[0]).Select(string.Join(" ", _args.Skip(1)));
                 return true;
             case ":click":
                 var gadget = Find<GUIBase>(_args[0]);

@@ -232,6 +232,57 @@ public static class ZipUtil
 		return _is;
 	}
 
+	/// <summary>Extracts the zip archive as ExtractZipArchive does, reporting 1 (done) to _progress once it has.</summary>
+	public static bool ExtractZipArchive(String _archiveFullName, String _extractDir, ref String _outErrorMsg, Action<float> _progress)
+	{
+		bool success = ExtractZipArchive(_archiveFullName, _extractDir, ref _outErrorMsg);
+		if (success)
+			_progress?.Invoke(1.0f);
+		return success;
+	}
+
+	/// <summary>The names of the files in the zip archive (paths inside it, '/' separated); empty when it cannot be read.</summary>
+	public static System.Collections.Generic.List<string> GetZipArchiveFilelist(String _archiveFullName)
+	{
+		try
+		{
+			using (var zip = System.IO.Compression.ZipFile.OpenRead(_archiveFullName))
+				return zip.Entries.Where(_e => !_e.FullName.EndsWith("/")).Select(_e => _e.FullName.Replace('\\', '/')).ToList();
+		}
+		catch (Exception _e)
+		{
+			Log.WriteLine(eLog.Default, "Zip file list [{0}] failed: {1}", _archiveFullName, _e.Message);
+			return new System.Collections.Generic.List<string>();
+		}
+	}
+
+	/// <summary>
+	/// Writes every file under _sourceDir into a new zip archive at _zipPath (paths relative to the folder), reporting
+	/// the share done (0..1) to _progress; false, with the reason in _outErrorMsg, when it fails.
+	/// </summary>
+	public static bool CompressDirectoryToZip(String _zipPath, String _sourceDir, Action<float> _progress, ref String _outErrorMsg)
+	{
+		try
+		{
+			string[] files = Directory.GetFiles(_sourceDir, "*", SearchOption.AllDirectories);
+			using (var zip = System.IO.Compression.ZipFile.Open(_zipPath, System.IO.Compression.ZipArchiveMode.Create))
+			{
+				for (int i = 0; i < files.Length; i++)
+				{
+					string entry = Path.GetRelativePath(_sourceDir, files[i]).Replace('\\', '/');
+					System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(zip, files[i], entry);
+					_progress?.Invoke((float)(i + 1) / files.Length);
+				}
+			}
+			return true;
+		}
+		catch (Exception _e)
+		{
+			_outErrorMsg = _e.Message;
+			return false;
+		}
+	}
+
 	public static bool CompressDirectory(String _source, String _dest)
 	{
 		bool _success = false;

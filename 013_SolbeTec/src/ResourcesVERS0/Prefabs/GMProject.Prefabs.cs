@@ -318,6 +318,17 @@ namespace SolbeTec.Resources.YYPSerialiser
     /// <summary>The serialiser's entry points for prefab libraries and their metadata.</summary>
     public static class Service
     {
+        /// <summary>Whether a load may change the resource versions of the project at the path.</summary>
+        public delegate bool VersionChangePermission(string _projectPath);
+
+        /// <summary>Whether a load may have ProjectTool change the versions of the project at the path.</summary>
+        public delegate bool ProjectToolVersionChange(string _projectPath);
+
+        /// <summary>Never change a project's versions (the user's own project, or a package being imported).</summary>
+        public static readonly VersionChangePermission VersionChangePermissionDenied = _path => false;
+
+        public static readonly ProjectToolVersionChange NoVersionChangingWithProjectTool = _path => false;
+
         /// <summary>The disk, through FileIO.</summary>
         public static SerialiserFileIORedirect GetFileIOFunctions() => new FileIOSerialiserFileIO();
 

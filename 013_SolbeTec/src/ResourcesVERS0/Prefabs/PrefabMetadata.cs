@@ -22,6 +22,9 @@ namespace SolbeTec.Resources
         /// <summary>The library's .yyp (not stored in prefab.json: it follows from where the file was found).</summary>
         public string PathToYYP { get; set; }
 
+        /// <summary>Whether the metadata was changed since it was read (not stored in prefab.json).</summary>
+        public bool IsModified { get; set; }
+
         /// <summary>The loaded library project, once loaded.</summary>
         public GMProject Project { get; set; }
 

@@ -22,6 +22,52 @@ namespace SolbeTec.Core.Utils.Preferences
 			ms_defaults[_key] = JsonSerializer.SerializeToNode(_default);
 		}
 
+		/// <summary>
+		/// Declares the preferences a class describes: each property with a Prefs attribute, under the attribute's
+		/// key, with the value a new instance of the class has.
+		/// </summary>
+		public static void Register(Type _prefsClass)
+		{
+			object defaults = Activator.CreateInstance(_prefsClass, true);
+			foreach (var (key, property) in PrefsProperties(_prefsClass))
+				Register(key, property.GetValue(defaults));
+		}
+
+		/// <summary>Takes back the defaults that Register declared for the class (values the user set stay).</summary>
+		public static void Unregister(Type _prefsClass)
+		{
+			foreach (var (key, _) in PrefsProperties(_prefsClass))
+				ms_defaults.Remove(key);
+		}
+
+		/// <summary>An instance of the class with each of its preferences read (or its own default where none is kept).</summary>
+		public static T Get<T>() where T : class
+		{
+			T prefs = (T)Activator.CreateInstance(typeof(T), true);
+			foreach (var (key, property) in PrefsProperties(typeof(T)))
+			{
+				if ((!ms_values.TryGetValue(key, out var node) || node == null) && !ms_defaults.TryGetValue(key, out node))
+					continue;
+				try
+				{
+					property.SetValue(prefs, node.Deserialize(property.PropertyType));
+				}
+				catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is NotSupportedException)
+				{
+				}
+			}
+			return prefs;
+		}
+
+		private static IEnumerable<(string, System.Reflection.PropertyInfo)> PrefsProperties(Type _prefsClass)
+		{
+			foreach (var property in _prefsClass.GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+			{
+				if (property.CanWrite && Attribute.GetCustomAttribute(property, typeof(Prefs)) is Prefs prefs)
+					yield return (prefs.Name, property);
+			}
+		}
+
 		/// <summary>The file the preferences are kept in (set by Load).</summary>
 		public static string FilePath { get; private set; }
 

@@ -4,8 +4,8 @@ namespace SolbeTec.Core.Utils.Preferences
     public enum ePrefType
     {
         /// <summary>
-        /// Built-in kinds number from 0 in declaration order, ending with opera_env_radio_group at
-        /// 77. Inserting a member shifts every later value, so add new built-in kinds just before
+        /// Built-in kinds number from 0 in declaration order, ending with ConfirmPref at
+        /// 78. Inserting a member shifts every later value, so add new built-in kinds just before
         /// user_start.
         /// </summary>
         boolean,
@@ -86,6 +86,7 @@ namespace SolbeTec.Core.Utils.Preferences
         sso_id_name_dropdown_list,
         sso_groupName,
         opera_env_radio_group,
+        ConfirmPref,
 
         /// <summary>
         /// Kinds from 1000 upward lie outside the built-in range, leaving room below for built-in

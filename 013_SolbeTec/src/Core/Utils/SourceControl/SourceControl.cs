@@ -12,6 +12,19 @@ namespace SolbeTec.Core.Utils.SourceControl
         /// <summary>The paths a status request names to ask about every file of the project.</summary>
         public static readonly List<string> STATUS_ALL = new List<string>();
 
+        /// <summary>True from Pause to UnPause (while the IDE writes a copy of the project, e.g. an export).</summary>
+        public static bool Paused { get; private set; }
+
+        public static void Pause()
+        {
+            Paused = true;
+        }
+
+        public static void UnPause()
+        {
+            Paused = false;
+        }
+
         public static bool HasConflicts()
         {
             return false;

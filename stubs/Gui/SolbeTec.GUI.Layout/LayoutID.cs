@@ -1,5 +1,5 @@
-// Stands in for the GUI toolkit's layout id (SolbeTec.GUI.LayoutID): the name a gadget has in its layout.
-namespace SolbeTec.GUI
+// Stands in for the GUI toolkit's layout id (SolbeTec.GUI.Layout.LayoutID): the name a gadget has in its layout.
+namespace SolbeTec.GUI.Layout
 {
     public class LayoutID
     {

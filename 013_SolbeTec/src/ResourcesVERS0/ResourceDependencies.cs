@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Linq;
+
+namespace SolbeTec.Resources
+{
+    // What the IDE's package and prefab tools ask of a resource and its project (no file declares these members;
+    // written from their callers), on the model's own references (m_refPatchList: what a resource points at).
+
+    public abstract partial class ResourceBase
+    {
+        /// <summary>The resources this one points at, and those they point at, each once, without itself.</summary>
+        public IEnumerable<ResourceBase> ResourcesTransitivelyNeeded() => GetDependentResources();
+
+        private IEnumerable<ResourceBase> DirectlyNeeded() =>
+            m_refPatchList?.Select(_r => _r.resource).Where(_r => _r != null) ?? Enumerable.Empty<ResourceBase>();
+
+        /// <summary>What an export of this resource must take along: all it needs (_transitive), or what it points at.</summary>
+        public ImmutableArray<ResourceBase> GetExportDependencies(bool _transitive)
+        {
+            return (_transitive ? ResourcesTransitivelyNeeded() : DirectlyNeeded().Where(_r => _r != this).Distinct()).ToImmutableArray();
+        }
+
+        /// <summary>Takes the resource out of its project.</summary>
+        public void RemoveResourceFromProject()
+        {
+            ProjectManager.RemoveResourceFromProject(this);
+        }
+
+        /// <summary>Copies the resource's files from one project folder to another (see GMProject.CopyResourceFiles).</summary>
+        public bool CopyResourceFiles(string _srcProjectDir, string _destProjectDir, string _origName = null)
+        {
+            return GMProject.CopyResourceFiles(this, _srcProjectDir, _destProjectDir, _origName);
+        }
+    }
+
+    public partial class GMRoom
+    {
+        /// <summary>The room's place in its project's room order, or null.</summary>
+        public GMRoomOrderNode FindRoomOrderNode()
+        {
+            return project?.RoomOrderNodes.FirstOrDefault(_node => _node.roomId == this);
+        }
+    }
+
+    public static partial class ProjectInfo
+    {
+        /// <summary>The developer leniency flag a load is given (this model's loader is lenient already and reads none).</summary>
+        public static bool SerialiserDeveloperLeniencyMode { get; set; }
+    }
+
+    public static class ResourceContainerExtensions
+    {
+        /// <summary>The container's own resources (not those of containers in it).</summary>
+        public static IEnumerable<ResourceBase> GetResources(this IResourceContainer _container, ContainerSortDelegate _sort) =>
+            _container.GetResources(_sort, false);
+
+        public static IEnumerable<ResourceBase> GetProjectResources(this GMProject _project, ContainerSortDelegate _sort) =>
+            _project.GetProjectResources(_sort, false);
+    }
+}

@@ -1,0 +1,28 @@
+// Stands in for the GUI toolkit's file input gadget (SolbeTec.GUI.Gadgets.FileInputGadget): a text box
+// holding a file path (its browse button's dialog is not opened headless: the user types the path); a
+// typed path raises OnValueChanged.
+using SolbeTec.Core.Utils;
+
+namespace SolbeTec.GUI.Gadgets
+{
+    public class FileInputGadget : TextBox
+    {
+        /// <summary>The filter the browse dialog would offer: (localisation key, patterns).</summary>
+        public Tuple<string, string> Filter { get; private set; }
+
+        public WeakEvent<ValueChanged> OnValueChanged { get; } = new WeakEvent<ValueChanged>();
+
+        public FileInputGadget()
+        {
+            OnInputComplete.DoEveryTime(RaiseValueChanged);
+        }
+
+        private void RaiseValueChanged(string _text) => OnValueChanged.Throw(_text);
+
+        public void SetFilterType(string _localisedName, string _patterns) => Filter = Tuple.Create(_localisedName, _patterns);
+
+        public string ValueToString() => Text;
+
+        public void ValueFromString(string _value) => Text = _value ?? string.Empty;
+    }
+}
