@@ -90,9 +90,14 @@ namespace SolbeTec
             // The shell's own general settings.
             PreferencesManager.Register("machine.General Settings.Help.Manual_Language", "English");
             PreferencesManager.Load(Path.Combine(UserFolder, "preferences.json"));
+            // The central prefab libraries (installed prefab packages) are kept in the user folder.
+            ProjectInfo.Init(Path.Combine(UserFolder, "Prefabs"));
         }
 
         private static System.Threading.Thread ms_mainThread;
+
+        /// <summary>The time the last frame took.</summary>
+        public static TimeSpan DeltaTime => GUI.WindowManager.DeltaTime;
 
         /// <summary>Whether the caller runs on the IDE's main thread (the one that started it).</summary>
         public static bool IsMainThread => System.Threading.Thread.CurrentThread == ms_mainThread;
@@ -134,6 +139,8 @@ namespace SolbeTec
             ResourceInfo.FindAllResourceAdapters();
             string loadPath = _projectPath;
             LoadResult result = ProjectLoader.Load(ref loadPath, "VERS0");
+            // The loader's first load registers the model's types anew: their adapters again.
+            ResourceInfo.FindAllResourceAdapters();
             if (!result.Success || ProjectInfo.Current == null)
             {
                 StudioConsole.WriteLine("Could not open project '" + _projectPath + "': " + result.Message);

@@ -12,6 +12,11 @@ namespace SolbeTec.Core.Utils
             System.Console.WriteLine(_string);
         }
 
+        /// <summary>Writes the string without ending the line.</summary>
+        public static void Write(eLog _level, string _string) {
+            System.Console.Write(_string);
+        }
+
         /// <summary>
         /// Composite formatting: when _args is passed, a literal brace in _string must be doubled
         /// or Console.WriteLine throws FormatException.

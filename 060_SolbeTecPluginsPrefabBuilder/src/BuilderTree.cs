@@ -1,17 +1,13 @@
 using SolbeTec.GUI;
-using SolbeTec.GUI.JSON;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.Resources;
-using SolbeTec.GUI.Messages;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Styles;
-using SolbeTec.Utils;
 using SolbeTec.Core.Utils;
 
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Core.Collections.Immutable;
 
 namespace SolbeTec.Plugins.PrefabBuilder
 {
@@ -320,7 +316,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			{
 				// Columns are icon, stretching label, Included check and Visible check. The column
 				// indices passed to AddChildGadget below rely on this order.
-				GridColumnLayout = new GridLayout[] { new GridLayout(24, eGridLayoutMode.Pixels), new GridLayout(1, eGridLayoutMode.Stars), new GridLayout(50, eGridLayoutMode.Pixels), new GridLayout(50, eGridLayoutMode.Pixels) };
+				GridColumnLayout = new GridLayout[] { new GridLayout(24, eGridLayoutMode.Pixels), new GridLayout(1, eGridLayoutMode.Star), new GridLayout(50, eGridLayoutMode.Pixels), new GridLayout(50, eGridLayoutMode.Pixels) };
 				this.mOwner = _owner;
 
 				HandleMouseEvents = false;

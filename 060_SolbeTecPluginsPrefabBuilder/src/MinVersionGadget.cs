@@ -1,8 +1,7 @@
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Gadgets.Dialogs;
 using SolbeTec.GUI.Layout;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 
 namespace SolbeTec.Plugins.PrefabBuilder
 {

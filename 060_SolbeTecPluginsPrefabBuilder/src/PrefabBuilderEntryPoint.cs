@@ -1,18 +1,12 @@
 using System.Collections.Generic;
 using SolbeTec;
 using SolbeTec.GUI;
-using SolbeTec.GUI.DocumentManager;
-using SolbeTec.GUI.JSON;
 using SolbeTec.GUI.Layout;
 using SolbeTec.Resources;
-using SolbeTec.IDE;
-using SolbeTec.Utils;
+using static SolbeTec.IDE;
 
-using SolbeTec.Core.FileTransfers;
 using SolbeTec.Plugins.PrefabBuilder;
-using SolbeTec.Plugins.GameMaker;
 using Core;
-using Core.Collections.Immutable;
 
 using CorePlugins;
 using CorePlugins.Attributes;

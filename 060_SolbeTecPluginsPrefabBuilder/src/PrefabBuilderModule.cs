@@ -4,7 +4,8 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
+using Assembly = System.Reflection.Assembly;
+using Log = SolbeTec.Core.Utils.Log;
 using System.Text;
 using System.Text.RegularExpressions;
 using CorePlugins;
@@ -369,7 +370,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			{
 				// Use asset selection from a previous prefab requirements test run.
 				HashSet<ResourceBase> resourceSet = new(resourceSelection);
-				_ = m_tree.VisitNodes((_node) =>
+				m_tree.VisitNodes((_node) =>
 				{
 					if (!_node.IsFolder && _node.Resource != null && resourceSet.Contains(_node.Resource))
 					{
@@ -387,7 +388,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			}
 			if (filledInFromSaveData)
 			{
-				_ = m_tree.UpdateFolderStates();
+				m_tree.UpdateFolderStates();
 				RecalculateDeps();
 				m_tree.RefreshGadgets();
 			}
@@ -422,7 +423,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			}
 			catch(Exception e)
 			{
-				Log.Write(eLog.error, e.ToString());
+				Log.Write(eLog.Error, e.ToString());
 			}
 		}
 
@@ -572,7 +573,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 				foreach (SolbeTec.IDE.eBuildType buildType in allBuildTypes)
 				{
 					// debug is skipped
-					if (buildType == SolbeTec.IDE.eBuildType.Debug && SolbeTec.IDE.CurrentUser.InternalDeveloper == false)
+					if (buildType == SolbeTec.IDE.eBuildType.eBuildType_Debug && SolbeTec.IDE.CurrentUser.InternalDeveloper == false)
 					{
 						continue;
 					}
@@ -860,7 +861,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			}
 			catch (Exception e)
 			{
-				Log.WriteLine(eLog.error, $"PrefabBuilder.WriteAssetSelections exception: {e.Message}");
+				Log.WriteLine(eLog.Error, $"PrefabBuilder.WriteAssetSelections exception: {e.Message}");
 			}
 		}
 
@@ -1205,7 +1206,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			}
 			else
 			{
-				Log.WriteLine(eLog.error, "FAILED creating package at: {0}", m_localPackageSavePath);
+				Log.WriteLine(eLog.Error, "FAILED creating package at: {0}", m_localPackageSavePath);
 				ShowMessage("Marketplace_Package_CreateError");
 			}
 			WindowInterface.CompleteProgressBar("Export");
@@ -1381,8 +1382,8 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			if (_collectionRef)
 			{
 				entry.GridColumnLayout = new GridLayout[] {
-					new GridLayout(1.0f, eGridLayoutMode.Proportional),
-					new GridLayout(24.0f, eGridLayoutMode.Static),
+					new GridLayout(1.0f, eGridLayoutMode.Star),
+					new GridLayout(24.0f, eGridLayoutMode.Pixels),
 				};
 			}
 
@@ -1430,9 +1431,9 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			{
 				Grid entry = new Grid { Height = GUIMeasurement.DpiPixels(20), MarginBottom = GUIMeasurement.DpiPixels(4) };
 				entry.GridColumnLayout = new GridLayout[] {
-					new GridLayout(20.0f, eGridLayoutMode.Static),
-					new GridLayout(1.0f, eGridLayoutMode.Proportional),
-					new GridLayout(20.0f, eGridLayoutMode.Automatic),
+					new GridLayout(20.0f, eGridLayoutMode.Pixels),
+					new GridLayout(1.0f, eGridLayoutMode.Star),
+					new GridLayout(20.0f, eGridLayoutMode.Auto),
 				};
 				var icon = new CachedResourceImage()
 				{
@@ -1580,7 +1581,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			}
 			catch (Exception e)
 			{
-				Log.WriteLine(eLog.error, $"PrefabBuilder.WritePackageJson exception: {e.Message}");
+				Log.WriteLine(eLog.Error, $"PrefabBuilder.WritePackageJson exception: {e.Message}");
 			}
 
 			return additionalFiles;
@@ -1600,7 +1601,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			}
 			catch (Exception e)
 			{
-				Log.WriteLine(eLog.error, $"PrefabBuilder.LoadPackageJson exception : {e.Message}");
+				Log.WriteLine(eLog.Error, $"PrefabBuilder.LoadPackageJson exception : {e.Message}");
 			}
 			return packageJson;
 		}
@@ -1648,7 +1649,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			}
 			catch (Exception e)
 			{
-				Log.WriteLine(eLog.error, "PrefabBuilder:Error saving registry entries:{0}", e.Message);
+				Log.WriteLine(eLog.Error, "PrefabBuilder:Error saving registry entries:{0}", e.Message);
 			}
 			RegistryEntriesDirty = false;
 		}
@@ -1668,7 +1669,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 				}
 				catch (Exception e)
 				{
-					Log.WriteLine(eLog.error, "PrefabBuilder:Error loading regsitry entries:{0}", e.Message);
+					Log.WriteLine(eLog.Error, "PrefabBuilder:Error loading regsitry entries:{0}", e.Message);
 				}
 			}
 		}
@@ -1764,7 +1765,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 				passwordTextbox.Text = passString;
 			}
 
-			showPassword.OnValueChanged.DoEveryTime((value) =>
+			showPassword.OnUpdated.DoEveryTime((value) =>
 			{
 				if (showPassword.Checked)
 				{
@@ -1799,7 +1800,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 				_entry.Username = usernameTextbox.Text;
 				_entry.Password = EncryptionUtil.Encrypt(passwordTextbox.ValueToString(), eEncryptionApproach.DoNothing, CurrentUser.EncryptionSalt);
 
-				window.Close(eWindowCloseReason.Ok);
+				window.Close(eWindowCloseReason.OK);
 
 				PopulateRegistryList();
 				SaveRegistryEntries();

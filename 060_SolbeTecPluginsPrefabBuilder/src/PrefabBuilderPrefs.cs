@@ -24,14 +24,14 @@ namespace SolbeTec.Plugins.PrefabBuilder
             UserDir
         }
 
-        [Prefs( SaveLocationPref, 10, "form data save location", "pfbuilder_saveLocation", ePrefType.Choice, "pfbuilder_projectdir", "pfbuilder_userdir" )]
+        [Prefs( SaveLocationPref, 10, "form data save location", "pfbuilder_saveLocation", ePrefType.Enum, "pfbuilder_projectdir", "pfbuilder_userdir" )]
         public eSaveLocation SaveLocation
         {
             get;
             set;
         }
 
-        [Prefs( InvalidPkgNameConfirmPref, 100, "invalid package name confirm pref", "pfbuilder_pkgNameConfirm", ePrefType.ConfirmDialogResult )]
-        public ConfirmDialog.eStandardAcceptancePreference InvalidPkgNameConfirm { get; set; } = ConfirmDialog.eStandardAcceptancePreference.ExplicitAcceptanceRequired;
+        [Prefs( InvalidPkgNameConfirmPref, 100, "invalid package name confirm pref", "pfbuilder_pkgNameConfirm", ePrefType.ConfirmPref )]
+        public ConfirmDialog.eStandardAcceptancePreference InvalidPkgNameConfirm { get; set; } = ConfirmDialog.eStandardAcceptancePreference.ASK;
     }
 }

@@ -694,6 +694,12 @@ namespace SolbeTec.FileAPI
 			StudioConsole.WriteLine( "Open location: " + MacroExpansion.Expand( _path ) );
 		}
 
+		/// <summary>Opens the file in the OS's program for it (headless: named on the console).</summary>
+		public static void OpenFile( string _path )
+		{
+			StudioConsole.WriteLine( "Open file: " + MacroExpansion.Expand( _path ) );
+		}
+
 		public static IFileRequest DeleteFile( string _srcfile, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority, object _userData )
 		{
 			if ( ms_FileSystem == null )

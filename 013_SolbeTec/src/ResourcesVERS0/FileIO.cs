@@ -99,6 +99,14 @@ namespace SolbeTec.Resources
 			return onReadDataFile(_path);
 		}
 
+		/// <summary>WriteDataFile, creating the file's folder first when _createFolder.</summary>
+		public static bool WriteDataFile(string _path, byte[] _data, bool _createFolder)
+		{
+			if (_createFolder)
+				CreateFolder(FolderName(_path));
+			return WriteDataFile(_path, _data);
+		}
+
 		public static bool WriteDataFile(string _path, byte[] _data)
 		{
 			return onWriteDataFile(_path, _data);

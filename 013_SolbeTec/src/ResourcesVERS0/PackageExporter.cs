@@ -175,6 +175,14 @@ public partial class PackageExporter
         // The export project gets a metadata dictionary even if it had none.
         exportProject.MetaData = cmetadata;
 
+        // A prefab package is a prefab library: its prefab.json names the package and the assets it exports
+        // (PREFABASSETS: "asset;dependency;..."), and its .yyp is named after the package ID and version.
+        if (ProjectExportDetails.ExportType.Prefab == _details.packageType)
+        {
+            exportProject.mPrefabMetadata = MakePrefabMetadata(_details.prefabs);
+            exportProject.name = DefaultMacros.PackageID + "-" + DefaultMacros.PackageVersion;
+        }
+
         // Set before Run. The loop below only ends once OnCreatePackageDone clears it, so the job
         // queue must call that callback on every path.
         isExporting = true;
@@ -183,6 +191,15 @@ public partial class PackageExporter
         jobQueue.AddJob("CopyProjectFiles", cb => CopyProjectFiles(exportProject, srcProject, pkgDir, cb));
 
         jobQueue.AddJob("Removals", cb => RemoveProjectFiles(pkgDir, _details, cb));
+
+        if (exportProject.IsPrefabProject())
+        {
+            jobQueue.AddJob("WritePrefabMetadata", cb =>
+            {
+                FileSystem.WriteText(RalvoVel.Combine(pkgDir, "prefab.json"), JsonConvert.SerializeObject(exportProject.mPrefabMetadata, Newtonsoft.Json.Formatting.Indented), eFileMode.Create).wait();
+                cb(true, null);
+            });
+        }
 
         // Runs before zipping, so the manifest ends up inside the archive.
         if (!string.IsNullOrWhiteSpace(DefaultMacros.MarketplaceCertificateFile))
@@ -288,6 +305,36 @@ public partial class PackageExporter
         }
 
         _cb(true, null);
+    }
+
+    /// <summary>
+    /// The prefab library's metadata: the package's ID, version, name, publisher and description, and an export for
+    /// each selected asset named first in an entry of _prefabs ("asset;dependency;..."), with its dependencies.
+    /// </summary>
+    private PrefabMetadata MakePrefabMetadata(List<string> _prefabs)
+    {
+        var meta = new PrefabMetadata
+        {
+            PackageId = DefaultMacros.PackageID,
+            Version = DefaultMacros.PackageVersion,
+            DisplayName = DefaultMacros.PackageName,
+            Author = DefaultMacros.PublisherName,
+        };
+        if (!string.IsNullOrWhiteSpace(DefaultMacros.PackageDescription))
+            meta.Description = DefaultMacros.PackageDescription.Replace("\\r", "\r").Replace("\\n", "\n");
+        foreach (string set in _prefabs)
+        {
+            List<string> names = set.Split(';').ToList();
+            ResourceBase asset = m_resourcesSet.FirstOrDefault(x => x.name == names[0]);
+            if (asset == null)
+                continue;
+            meta.Exports.Add(new PrefabExportMetadata
+            {
+                Asset = asset,
+                DependencyAssets = m_resourcesSet.Where(x => names.Skip(1).Contains(x.name)).ToList(),
+            });
+        }
+        return meta;
     }
 
     /// <summary>

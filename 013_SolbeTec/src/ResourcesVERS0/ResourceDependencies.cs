@@ -7,8 +7,17 @@ namespace SolbeTec.Resources
     // What the IDE's package and prefab tools ask of a resource and its project (no file declares these members;
     // written from their callers), on the model's own references (m_refPatchList: what a resource points at).
 
-    public abstract partial class ResourceBase
+    /// <summary>A resource that can be exported as a prefab.</summary>
+    public interface IAmPrefabbable
     {
+        bool isPrefabSelectable { get; }
+    }
+
+    public abstract partial class ResourceBase : IAmPrefabbable
+    {
+        /// <summary>Whether the resource may be chosen as a prefab export: the project's own primary resources.</summary>
+        public virtual bool isPrefabSelectable => IsPrimary && HasOwnDirectory();
+
         /// <summary>The resources this one points at, and those they point at, each once, without itself.</summary>
         public IEnumerable<ResourceBase> ResourcesTransitivelyNeeded() => GetDependentResources();
 
@@ -57,5 +66,21 @@ namespace SolbeTec.Resources
 
         public static IEnumerable<ResourceBase> GetProjectResources(this GMProject _project, ContainerSortDelegate _sort) =>
             _project.GetProjectResources(_sort, false);
+
+        /// <summary>The container's own resources; this model has no hidden containers, so none is left out.</summary>
+        public static IEnumerable<ResourceBase> GetResources(this IResourceContainer _container, ContainerSortDelegate _sort, bool editableHiddenContainersOnly) =>
+            _container.GetResources(_sort, false);
+
+        /// <summary>
+        /// The folder's children (as _getChildren lists them) that match the predicate, and the folders among them that
+        /// lead to such a resource.
+        /// </summary>
+        public static List<ResourceBase> GetChildrenIfLeadsToResourceThatMatchesPredicate(this GMFolder _folder, System.Func<ResourceBase, bool> _predicate,
+            System.Func<GMFolder, List<ResourceBase>> _getChildren)
+        {
+            return _getChildren(_folder).Where(_child => _child is GMFolder folder
+                ? folder.GetChildrenIfLeadsToResourceThatMatchesPredicate(_predicate, _getChildren).Any()
+                : _predicate(_child)).ToList();
+        }
     }
 }

@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using SolbeTec.GUI;
+using SolbeTec.GUI.Gadgets;
+using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.Resources
 {
@@ -10,6 +14,36 @@ namespace SolbeTec.Resources
         public static List<T> RetrieveResourceListByType<T>() where T : ResourceBase
         {
             return ProjectInfo.Current?.GetResourcesByType<T>().OfType<T>().ToList() ?? new List<T>();
+        }
+
+        /// <summary>The resource types of a project's own assets (this model has no hidden types to add).</summary>
+        public static List<SerialiseMetaData> GetPrimaryResourceTypes(bool _includeHidden) => ProjectManager.GetPrimaryResourceTypes();
+
+        /// <summary>
+        /// Opens the asset explorer: a window listing the extra items and the open project's resources of the given
+        /// types that pass the filter; picking one closes it and hands the resource to _onSelected.
+        /// </summary>
+        public static Window ShowResourceAssetExplorer(ResourceListViewParams _params, Action<ResourceBase> _onSelected)
+        {
+            var window = new Window { LayoutID = new LayoutID("ResourceAssetExplorer"), LocalisationCaption = _params.LocalisationCaption };
+            var list = new ListBox { LayoutID = new LayoutID("asset_list") };
+            foreach (var item in _params.ExtraListItems ?? new List<ListViewItem>())
+                list.AddListItem(item);
+            var resources = ProjectInfo.Current?.GetProjectResources(_in => _in, false) ?? Enumerable.Empty<ResourceBase>();
+            foreach (var res in resources.Where(_r => _params.ResourceTypes.Contains(_r.GetType()) && (_params.FilterFunction == null || _params.FilterFunction(_r))).OrderBy(_r => _r.name))
+                list.AddListItem(new ListViewItem(res, null, res.name) { Tag = res });
+            list.OnSelectionChange.DoEveryTime(_item =>
+            {
+                if ((_item as ListViewItem)?.Tag is ResourceBase res)
+                {
+                    window.Close();
+                    _onSelected(res);
+                }
+            });
+            window.AddGadget(list);
+            WindowManager.Instance.AddWindow(window);
+            WindowManager.Instance.SetFocus(window);
+            return window;
         }
 
         /// <summary>The icon a resource is shown with: ResourceIcons/icon_RT_TYPE.png (the skin's art; blank headless).</summary>

@@ -14,5 +14,7 @@ namespace SolbeTec.User
         /// <summary>Where the start page's banner feed is read (may hold macros).</summary>
         string CarouselURI { get; }
         bool IsFeatureAllowed(string _feature);
+        /// <summary>The salt the user's stored secrets are encrypted with.</summary>
+        string EncryptionSalt { get; }
     }
 }

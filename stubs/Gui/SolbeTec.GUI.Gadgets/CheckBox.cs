@@ -11,6 +11,10 @@ namespace SolbeTec.GUI.Gadgets
         public bool Checked { get; set; }
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
+        /// <summary>Shown ticked but greyed (as a tick the user did not give).</summary>
+        public bool Inactive { get; set; }
+        /// <summary>The style suffix of its half-ticked look.</summary>
+        public string SemiTickStyleAppend { get; set; }
 
         public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
 

@@ -10,6 +10,8 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Text { get; set; } = string.Empty;
         public string HintText { get; set; }
+        /// <summary>Shows the text as dots (a password).</summary>
+        public bool ObscureText { get; set; }
 
         public WeakEvent<TextChanged> OnTextChanged { get; } = new WeakEvent<TextChanged>();
         public WeakEvent<TextChanged> OnInputComplete { get; } = new WeakEvent<TextChanged>();
@@ -22,7 +24,9 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
-        public override string DisplayText => Text;
+        public override string DisplayText => ObscureText ? new string('*', Text.Length) : Text;
+
+        public string ValueToString() => Text;
 
         public void Type(string _text)
         {

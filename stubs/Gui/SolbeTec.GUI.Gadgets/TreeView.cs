@@ -52,15 +52,22 @@ namespace SolbeTec.GUI.Gadgets
         public void ClearSelectedNodes() => SelectedNodes.Clear();
 
         /// <summary>The user selects the node showing the text (the first found, depth first).</summary>
-        public bool SelectNode(string _text)
+        public virtual bool SelectNode(string _text)
         {
-            TreeViewNode found = null;
-            VisitNodes(RootNode, _node => found ??= _node != RootNode && _node.DisplayText == _text ? _node : null);
+            TreeViewNode found = FindNode(_text);
             if (found == null)
                 return false;
             SelectedNode = found;
             OnSelectedNodesChanged.Throw(SelectedNodes);
             return true;
+        }
+
+        /// <summary>The first node showing the text, depth first, or null.</summary>
+        protected TreeViewNode FindNode(string _text)
+        {
+            TreeViewNode found = null;
+            VisitNodes(RootNode, _node => found ??= _node != RootNode && _node.DisplayText == _text ? _node : null);
+            return found;
         }
 
         /// <summary>Calls _visit on the node and every node below it, depth first.</summary>

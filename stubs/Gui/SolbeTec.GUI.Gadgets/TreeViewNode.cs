@@ -1,5 +1,5 @@
 // Stands in for the GUI toolkit's tree view node (SolbeTec.GUI.Gadgets.TreeViewNode): shows its content gadget
-// (its text is the content's first label); its child nodes are its children.
+// (its text is the content's first label); the content and the child nodes are its children.
 namespace SolbeTec.GUI.Gadgets
 {
     public class TreeViewNode : GUIBase
@@ -17,6 +17,7 @@ namespace SolbeTec.GUI.Gadgets
         public TreeViewNode(GUIBase _content, string _name, string _style)
         {
             Content = _content;
+            AddGadget(_content);
             LayoutID = new Layout.LayoutID(_name);
             StyleName = _style;
         }

@@ -19,6 +19,15 @@ namespace SolbeTec.GUI.Layout
                 ms_folders.Add(_folder);
         }
 
+        public static LayoutID RetrieveLayoutID(string _name) => new LayoutID(_name);
+
+        /// <summary>Adds the top gadgets of the layout to the gadget.</summary>
+        public static void AddLayout(GUIBase _into, LayoutID _layout)
+        {
+            foreach (var gadget in CreateLayout(_layout.Name))
+                _into.AddGadget(gadget);
+        }
+
         /// <summary>The top gadgets of the layout; empty when no skin folder holds it.</summary>
         public static List<GUIBase> CreateLayout(string _name)
         {

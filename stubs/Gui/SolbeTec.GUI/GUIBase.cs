@@ -12,6 +12,8 @@ namespace SolbeTec.GUI
 
     public delegate void MouseEvent(float _x, float _y, eMouseButtons _buttons);
 
+    public delegate void RenderEvent(float _deltaTime, rect _contentArea);
+
     public class GUIBase : IGadget
     {
         /// <summary>The gadget's name in its layout (what FindGadget and the host's user actions look it up by).</summary>
@@ -42,6 +44,14 @@ namespace SolbeTec.GUI
         public GUIMeasurement Height { get; set; }
         public GUIMeasurement MarginTop { get; set; }
         public GUIMeasurement MarginBottom { get; set; }
+        public string ToolTipLocalisationCaption { get; set; }
+        /// <summary>Where the gadget's content is on the screen (headless: nothing is laid out).</summary>
+        public rect AbsoluteContentRect { get; set; }
+        /// <summary>Screen pixels to DPI pixels (headless: one to one).</summary>
+        public float ScreenToDPIPixelConversion => 1f;
+
+        /// <summary>Raised when the gadget is drawn (never, headless).</summary>
+        public WeakEvent<RenderEvent> OnRender { get; } = new WeakEvent<RenderEvent>();
 
         /// <summary>True from Close until the gadget is destroyed.</summary>
         public bool Closing { get; protected set; }

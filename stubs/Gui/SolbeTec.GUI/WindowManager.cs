@@ -23,6 +23,13 @@ namespace SolbeTec.GUI
         /// </summary>
         public static bool IDELoaded { get; set; }
 
+        /// <summary>The time since the frame before the last (zero at the first).</summary>
+        public static TimeSpan DeltaTime { get; private set; }
+
+        /// <summary>The size of the IDE's main window (headless: a fixed size).</summary>
+        public static float Width => 1920f;
+        public static float Height => 1080f;
+
         public static WeakEvent<EmptyCallback> OnIDELoaded { get; } = new WeakEvent<EmptyCallback>();
 
         /// <summary>Raised once a frame, in this order: OnPreProcess, OnProcess, OnPostInput, OnPostLayout.</summary>
@@ -51,7 +58,8 @@ namespace SolbeTec.GUI
             while (ms_later.Count > 0)
                 ms_later.Dequeue()();
             var now = DateTime.UtcNow;
-            OnPreProcess.Throw(ms_lastFrame == default ? TimeSpan.Zero : now - ms_lastFrame);
+            DeltaTime = ms_lastFrame == default ? TimeSpan.Zero : now - ms_lastFrame;
+            OnPreProcess.Throw(DeltaTime);
             ms_lastFrame = now;
             OnProcess.Throw();
             OnPostInput.Throw();

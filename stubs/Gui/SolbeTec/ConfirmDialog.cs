@@ -16,6 +16,12 @@ namespace SolbeTec
             OK = Yes,
         }
 
+        /// <summary>What a confirmation preference answers for the user: ASK shows the dialog.</summary>
+        public enum eStandardAcceptancePreference
+        {
+            ASK,
+        }
+
         public delegate void ConfirmDialogResult(eResult _result);
 
         public Button Button_Yes { get; }

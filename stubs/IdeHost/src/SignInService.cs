@@ -19,4 +19,6 @@ public class SignInService : IUserAccount
     /// <summary>The start page's banner feed (the maker's web service: a setting points it at this machine).</summary>
     public string CarouselURI => "${carousel_url}";
     public bool IsFeatureAllowed(string _feature) => FeatureFlags.Contains(_feature);
+    /// <summary>No account, so no salt of its own.</summary>
+    public string EncryptionSalt => string.Empty;
 }

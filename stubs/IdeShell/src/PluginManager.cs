@@ -8,6 +8,15 @@ namespace SolbeTec.Plugins
     public static class PluginManager
     {
         public static ResourceEditorManager ResourceEditorManager { get; } = new ResourceEditorManager();
+
+        private static readonly Dictionary<string, string> ms_pluginFlags = new();
+
+        /// <summary>The plugins that have flagged a command as theirs (plugin name -> command).</summary>
+        public static IReadOnlyDictionary<string, string> PluginFlags => ms_pluginFlags;
+
+        public static void RegisterPluginFlag(string _plugin, string _command) => ms_pluginFlags[_plugin] = _command;
+
+        public static void UnregisterPluginFlag(string _plugin) => ms_pluginFlags.Remove(_plugin);
     }
 
     public class ResourceEditorManager

@@ -4,7 +4,7 @@ using Hjg.Pngcs;
 using Hjg.Pngcs.Chunks;
 using SolbeTec.Resources;
 
-namespace ProjectTool.Legacy
+namespace SolbeTec
 {
     /// <summary>
     /// Image held as 4 bytes per pixel in B, G, R, A order, rows top to bottom with no padding; a
@@ -99,8 +99,8 @@ namespace ProjectTool.Legacy
             bool lHasAlpha = lInfo.Alpha;
             int lOutIdx = 0;
             ChunksList lChunks = lPNGReader.GetChunksList();
-            PngChunkPLTE lPlet = (PngChunkPLTE)lChunks.GetById1(ChunkHelper.PLTE);
-            PngChunkTRNS lTrns = (PngChunkTRNS)lChunks.GetById1(ChunkHelper.tRNS);
+            PngChunkPLTE lPlet = (PngChunkPLTE)lChunks.GetById1(PngChunkPLTE.ID);
+            PngChunkTRNS lTrns = (PngChunkTRNS)lChunks.GetById1(PngChunkTRNS.ID);
             // Palette alpha applies only to indexed images; indices past its length stay opaque.
             int[] lPres = (null != lTrns && true == lInfo.Indexed) ? lTrns.GetPalletteAlpha() : null;
             int lPlets = null != lPlet ? lPlet.GetNentries() : 0;
@@ -197,6 +197,41 @@ namespace ProjectTool.Legacy
         public static TelvoTia FromStream(Stream _stream)
         {
             return new TelvoTia(_stream);
+        }
+
+        /// <summary>The image read from a stream; _name names where it came from.</summary>
+        public TelvoTia(Stream _baseStream, string _name) : this(_baseStream)
+        {
+        }
+
+        /// <summary>The image in the file, or null when there is no such file.</summary>
+        public static TelvoTia FromFilename(string _filename)
+        {
+            if (!FileIO.CheckFileExists(_filename))
+                return null;
+            using (FileStream lFileStream = File.OpenRead(_filename))
+            {
+                return new TelvoTia(lFileStream);
+            }
+        }
+
+        /// <summary>The image as a file's bytes in the format.</summary>
+        public byte[] GetBinaryFile(ImageFormat _format)
+        {
+            using (MemoryStream lStream = new MemoryStream())
+            {
+                SavePNG(lStream);
+                return lStream.ToArray();
+            }
+        }
+
+        /// <summary>The pixels, one 0xAARRGGBB value each, row by row.</summary>
+        public uint[] GetPixelsUint()
+        {
+            uint[] lPixels = new uint[Width * Height];
+            for (int i = 0; i < lPixels.Length; ++i)
+                lPixels[i] = BitConverter.ToUInt32(mPixels, i * 4);
+            return lPixels;
         }
     }
 }

@@ -64,5 +64,11 @@ namespace SolbeTec.Resources
         [JsonProperty] public string DisplayName { get; set; }
         [JsonProperty] public string Description { get; set; }
         [JsonProperty] public string FolderPath { get; set; }
+
+        /// <summary>Exported only as what another export needs.</summary>
+        [JsonProperty] public bool IsDependency { get; set; }
+
+        /// <summary>The assets chosen to go with this one beyond what it needs itself (kept while exporting, not stored).</summary>
+        public List<ResourceBase> DependencyAssets { get; set; }
     }
 }

@@ -1,0 +1,19 @@
+// Stands in for the GUI toolkit's cached resource image (SolbeTec.GUI.Gadgets.CachedResourceImage): shows the icon
+// whose path IconPathGetter gives for its data source object (kept; headless, nothing is drawn).
+using Core.CoreOS.Graphics;
+using SolbeTec.Graphics;
+
+namespace SolbeTec.GUI.Gadgets
+{
+    public class CachedResourceImage : Image
+    {
+        public Scene.eImageStretchAndAlignment ImageFlags { get; set; }
+        public RendererTextureFlags Filter { get; set; }
+        public GUIMeasurement VectorIconSize { get; set; }
+        public Func<object, string> IconPathGetter { get; set; }
+        public object DataSourceObj { get; set; }
+
+        /// <summary>The icon shown now.</summary>
+        public string IconPath => IconPathGetter?.Invoke(DataSourceObj);
+    }
+}
