@@ -83,6 +83,7 @@ namespace SolbeTec
             MacroExpansion.SetMacro("temp_directory", Path.Combine(Path.GetTempPath(), "SolbeTec", "IDE"));
             MacroExpansion.SetMacro("my_template_projects_directory", MyTemplateProjectsFolder);
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
+            FileIO.SetDefaultFileFunctions();
             Language.Initialise();
             // The project tool's global arguments (the conversion folder, format...) that its loader reads.
             GMTool.GMTool.Initialise(new Dictionary<string, GMTool.Commands.ICommand>(), new global::ProjectTool.Commands.GlobalArgs(), Array.Empty<string>());
@@ -134,9 +135,6 @@ namespace SolbeTec
             OnProjectLoadBegun.Throw();
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(_projectPath);
 
-            // The IDE's resource adapters (of this library and the plugins) go on the resources it loads.
-            ResourceInfo.FindAllResources();
-            ResourceInfo.FindAllResourceAdapters();
             string loadPath = _projectPath;
             LoadResult result = ProjectLoader.Load(ref loadPath, "VERS0");
             // The loader's first load registers the model's types anew: their adapters again.
