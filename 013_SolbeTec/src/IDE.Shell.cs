@@ -137,8 +137,6 @@ namespace SolbeTec
 
             string loadPath = _projectPath;
             LoadResult result = ProjectLoader.Load(ref loadPath, "VERS0");
-            // The loader's first load registers the model's types anew: their adapters again.
-            ResourceInfo.FindAllResourceAdapters();
             if (!result.Success || ProjectInfo.Current == null)
             {
                 StudioConsole.WriteLine("Could not open project '" + _projectPath + "': " + result.Message);

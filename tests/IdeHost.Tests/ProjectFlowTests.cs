@@ -126,7 +126,7 @@ public class ProjectFlowTests(StartedIde ide)
         ide.Run($":open \"{NewProject("Tour")}\"");
         ide.Run("open_on_boarding");
         var windows = ide.Run(":windows");
-        Assert.Contains("DesktopTab IDEOnBoarding_Tab_Name", windows);
+        Assert.Contains("TabItem IDEOnBoarding_Tab_Name", windows);
         Assert.Contains("MarkdownPanel onboarding_help_text: IDEOnBoarding_Help_Text", windows);
 
         var prefs = Path.Combine(ide.UserFolder, "preferences.json");

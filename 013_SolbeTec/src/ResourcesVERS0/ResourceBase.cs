@@ -165,8 +165,6 @@ namespace SolbeTec.Resources
 	    [MethodImpl(MethodImplOptions.AggressiveInlining)]
 	    public T adapter<T>() where T : ResourceAdapter
 	    {
-		    // A resource made before its type's adapter was registered gets it on first use.
-		    mAdapter ??= (SerialiseInfo.GetMetaData(GetType().Name) as ResourceMetaData)?.CreateAdapter(this);
 		    return mAdapter as T;
 	    }
 	    
