@@ -5,7 +5,7 @@
 //   :windows              list the open windows, newest last, with their gadgets (#id type name: text)
 //   :type GADGET TEXT     type text into a text box
 //   :tick GADGET          tick/untick a check box
-//   :select GADGET ITEM   pick an item of a combo box, or the node of a tree view showing ITEM
+//   :select GADGET ITEM   pick an item of a combo box or list box, or the node of a tree view showing ITEM
 //   :click GADGET         click a gadget (a button's click, or a mouse press on any other)
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
 //   :close [WINDOW]       close the newest (or the named) window
@@ -47,10 +47,16 @@ public partial class Ide
                 Find<CheckBox>(_args[0]).Tick();
                 return true;
             case ":select":
-                if (Find<GUIBase>(_args[0]) is TreeView tree)
+                var choice = Find<GUIBase>(_args[0]);
+                if (choice is TreeView tree)
                 {
                     if (!tree.SelectNode(string.Join(" ", _args.Skip(1))))
                         m_out.WriteLine($"{_args[0]} has no node {string.Join(" ", _args.Skip(1))}");
+                }
+                else if (choice is ListBox list)
+                {
+                    if (!list.Select(string.Join(" ", _args.Skip(1))))
+                        m_out.WriteLine($"{_args[0]} has no item {string.Join(" ", _args.Skip(1))}");
                 }
                 else
                     Find<ComboBox>(_args[0]).Select(string.Join(" ", _args.Skip(1)));
