@@ -24,9 +24,13 @@ namespace SolbeTec
         {
             public GMProject Project { get; }
 
-            public ProjectLoadedMessage(GMProject _project)
+            /// <summary>True when the load converted the project to another format version.</summary>
+            public bool WasVersionChanged { get; }
+
+            public ProjectLoadedMessage(GMProject _project, bool _wasVersionChanged = false)
             {
                 Project = _project;
+                WasVersionChanged = _wasVersionChanged;
             }
         }
 
@@ -41,7 +45,7 @@ namespace SolbeTec
 
         public static WeakEvent<Action> OnUserChanged = new WeakEvent<Action>();
         public static WeakEvent<Action> OnLicenseChanged = new WeakEvent<Action>();
-        public static WeakEvent<Action> OnProjectLoadBegun = new WeakEvent<Action>();
+        public static WeakEvent<Action<string>> OnProjectLoadBegun = new WeakEvent<Action<string>>();
         public static WeakEvent<Action> OnCompleteLayoutRestore = new WeakEvent<Action>();
         public static WeakEvent<Action<bool, Exception>> OnProjectSaved = new WeakEvent<Action<bool, Exception>>();
         /// <summary>Raised by Shutdown (with whether the IDE restarts).</summary>
@@ -74,7 +78,6 @@ namespace SolbeTec
         /// </summary>
         public static void Initialise(string _userFolder = null)
         {
-            ms_mainThread = System.Threading.Thread.CurrentThread;
             MacroExpansion.Initialise();
             UserFolder = _userFolder ?? MacroExpansion.Expand("${LocalApplicationData}/SolbeTec/IDE");
             MacroExpansion.SetMacro("user_directory", UserFolder);
@@ -82,6 +85,8 @@ namespace SolbeTec
             MacroExpansion.SetMacro("project_dir", string.Empty);
             MacroExpansion.SetMacro("temp_directory", Path.Combine(Path.GetTempPath(), "SolbeTec", "IDE"));
             MacroExpansion.SetMacro("my_template_projects_directory", MyTemplateProjectsFolder);
+            // The caches the IDE keeps of a project (icons...) go under its folder of the project's cache name.
+            MacroExpansion.SetMacro("ide_cache_directory", Path.Combine(UserFolder, "Cache"));
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
             FileIO.SetDefaultFileFunctions();
             Language.Initialise();
@@ -95,13 +100,8 @@ namespace SolbeTec
             ProjectInfo.Init(Path.Combine(UserFolder, "Prefabs"));
         }
 
-        private static System.Threading.Thread ms_mainThread;
-
         /// <summary>The time the last frame took.</summary>
         public static TimeSpan DeltaTime => GUI.WindowManager.DeltaTime;
-
-        /// <summary>Whether the caller runs on the IDE's main thread (the one that started it).</summary>
-        public static bool IsMainThread => System.Threading.Thread.CurrentThread == ms_mainThread;
 
         public static bool IsFeatureEnabled(string _featureFlag) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
 
@@ -132,7 +132,7 @@ namespace SolbeTec
                 CloseProjectImmediate();
 
             IsProjectLoadingComplete = false;
-            OnProjectLoadBegun.Throw();
+            OnProjectLoadBegun.Throw(_projectPath);
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(_projectPath);
 
             string loadPath = _projectPath;
@@ -149,8 +149,11 @@ namespace SolbeTec
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(loadPath);
             MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
             MacroExpansion.SetMacro("project_name", ProjectInfo.Current.name);
+            MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(loadPath)));
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
 
+            // The project's changes are recorded for undo from now on (not while it loaded).
+            ProjectInfo.Current.ProjectUndo.IsActive = true;
             IsProjectLoadingComplete = true;
             OnProjectLoaded.Throw(new ProjectLoadedMessage(ProjectInfo.Current));
             UserPrefs.ProjectLayout.Restore();
@@ -291,8 +294,6 @@ namespace SolbeTec
         }
 
         /// <summary>Hands the address to the OS's browser (headless: shown on the console).</summary>
-        public static void OpenBrowser(string _url, bool _external) => OpenBrowser(_url);
-
         public static void OpenBrowser(string _url)
         {
             StudioConsole.WriteLine("Open in browser: " + MacroExpansion.Expand(_url));

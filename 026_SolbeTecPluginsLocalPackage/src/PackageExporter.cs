@@ -71,7 +71,7 @@ namespace SolbeTec.Plugins.LocalPackage
             if (m_messageDialog != null)
             {
                 m_messageDialog.OnDestroyed.ClearListeners();
-                m_messageDialog.Close(eWindowCloseReason.UserClose);
+                m_messageDialog.Close(eWindowCloseReason.UserAction);
                 m_messageDialog = null;
             }
         }
@@ -308,7 +308,7 @@ namespace SolbeTec.Plugins.LocalPackage
                     openButton.OnButtonClick.DoEveryTime(() =>
                     {
                         FileSystem.OpenLocation(m_localPackageSavePath);
-                        dialog.Close(eWindowCloseReason.UserClose);
+                        dialog.Close(eWindowCloseReason.UserAction);
                     });
                 }
 

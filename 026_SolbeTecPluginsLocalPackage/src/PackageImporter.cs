@@ -80,8 +80,8 @@ namespace SolbeTec.Plugins.LocalPackage
         }
 
         private bool m_bImportInProgress;
-        private GUI.Gadgets.Window m_activeWindow;
-        private GUI.Gadgets.Window ActiveWindow
+        private GUI.Window m_activeWindow;
+        private GUI.Window ActiveWindow
         {
             get { return m_activeWindow; }
             set { m_activeWindow = value; }

@@ -157,7 +157,7 @@ namespace SolbeTec.Plugins.LocalPackage
         {
             if (m_msgBox != null)
             {
-                m_msgBox.Close(eWindowCloseReason.Forced);
+                m_msgBox.Close(eWindowCloseReason.Code);
             }
 
             m_msgBox = MessageDialog.ShowWarning(
@@ -197,7 +197,7 @@ namespace SolbeTec.Plugins.LocalPackage
         {
             if (m_msgBox != null)
             {
-                m_msgBox.Close(eWindowCloseReason.Forced);
+                m_msgBox.Close(eWindowCloseReason.Code);
                 m_msgBox = null;
             }
         }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
+using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Layout;
 using SolbeTec.Resources;
 
 namespace SolbeTec.Plugins.LocalPackage

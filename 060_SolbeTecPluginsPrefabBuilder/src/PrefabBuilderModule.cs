@@ -132,7 +132,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 		Label? m_assetDepsLabel;
 		Button? m_btnAddAssetDeps;
 		ListBox? m_pkgDepsListbox;
-		SolbeTec.GUI.Gadgets.Window? m_msgBox;
+		SolbeTec.GUI.Window? m_msgBox;
 		Button? m_refreshButton;
 		private double m_refreshCounter = 0.0;
 		GMProject[] mCollectionReferences = Array.Empty<GMProject>();
@@ -1765,7 +1765,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 				passwordTextbox.Text = passString;
 			}
 
-			showPassword.OnUpdated.DoEveryTime((value) =>
+			showPassword.OnValueChanged.DoEveryTime((value) =>
 			{
 				if (showPassword.Checked)
 				{

@@ -178,11 +178,11 @@ public class PackagesFromProjectsTests(StartedIde ide) : IDisposable
         try
         {
             Run($":open {Game("Rules", "scr_hello")}", "open_prefab_builder", ":click btn_add_minver");
-            var menu = Regex.Match(Run(":windows"), @"ContextMenu ContextMenu[\s\S]*").Value;
+            var menu = Regex.Match(Run(":windows"), @"ContextMenu context_menu[\s\S]*").Value;
             Assert.Contains("MenuEntry Stable", menu);
             Assert.Contains("MenuEntry Monthly", menu);
             Assert.DoesNotContain("Debug", menu);
-            Run(":close ContextMenu");
+            Run(":close context_menu");
 
             Run(":type collection_name Rules", ":type package_id com.test.rules", ":type package_name Rules-Upper", ":click btn_package_install");
             Assert.Contains("PFB_Dialog_PackageNameWarning", Run(":windows"));

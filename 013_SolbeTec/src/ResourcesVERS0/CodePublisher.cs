@@ -1,14 +1,18 @@
 namespace SolbeTec.Resources
 {
     /// <summary>
-    /// Publishes the project's code changes to the IDE's code services (no file declares the class; written from its
-    /// callers): a bulk change (an import) suspends it until done.
+    /// The publisher of code to the older text editor (its symbols and completion); off while the code editor
+    /// (021) is the IDE's editor.
     /// </summary>
     public static class CodePublisher
     {
+        public static bool Active { get; private set; } = true;
+
+        public static void SetActive(bool _active) => Active = _active;
+
         private static int ms_suspended;
 
-        /// <summary>Whether publishing is suspended (by any caller).</summary>
+        /// <summary>Whether publishing is suspended (by any caller: a bulk change such as an import).</summary>
         public static bool Suspended => ms_suspended > 0;
 
         /// <summary>Suspends publishing (true) or ends one suspension (false).</summary>

@@ -1,12 +1,9 @@
-using System.Collections.Generic;
-using System.Linq;
-
 namespace SolbeTec.Resources
 {
-    // The UI room and its layers (no file declares them; written from their callers: the language server, the
-    // package import/export selectors and the prefab builder).
-
-    /// <summary>A container of UI instances with creation code.</summary>
+    /// <summary>
+    /// A container of UI room layers (no file declares the class; written from its callers, the language server,
+    /// the code editor and the debugger).
+    /// </summary>
     public class GMRUIContainer : ResourceBase
     {
         public ResourceList<ResourceBase> children { get; set; } = new();
@@ -18,10 +15,10 @@ namespace SolbeTec.Resources
         public override string GetDirectory(string _name = null) => FileIO.PathCombine("roomui", _name ?? name ?? string.Empty);
 
         /// <summary>The room's layers.</summary>
-        public IEnumerable<GMRUILayer> GetUILayers() => children.OfType<GMRUILayer>();
+        public System.Collections.Generic.IEnumerable<GMRUILayer> GetUILayers() => System.Linq.Enumerable.OfType<GMRUILayer>(children);
     }
 
-    /// <summary>A layer of the UI room.</summary>
+    /// <summary>A layer of the UI room (written from its callers: the package selectors and the prefab builder).</summary>
     public class GMRUILayer : GMRUIContainer
     {
     }

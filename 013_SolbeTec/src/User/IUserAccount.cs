@@ -16,5 +16,8 @@ namespace SolbeTec.User
         bool IsFeatureAllowed(string _feature);
         /// <summary>The salt the user's stored secrets are encrypted with.</summary>
         string EncryptionSalt { get; }
+
+        /// <summary>The platforms the account may run games on (none unless the account says).</summary>
+        System.Collections.Generic.IReadOnlyList<string> GetAllRunnablePlatforms() => System.Array.Empty<string>();
     }
 }

@@ -1,6 +1,5 @@
 using System.Globalization;
 using Core.CoreOS.System;
-using SolbeTec.Core.Logging;
 
 namespace SolbeTec.Plugins.CodeEditor2.Utility;
 
@@ -43,11 +42,11 @@ public class TextUtility
 
         switch (Platform.OSType)
         {
-            case PlatformType.Windows:
+            case eOSType.Windows:
                 return WindowsImpl();
-            case PlatformType.MacOS:
+            case eOSType.Mac:
                 return MacOSImpl();
-            case PlatformType.Unknown:
+            case eOSType.Unknown:
             default:
                 return WindowsImpl();
         }
@@ -128,11 +127,11 @@ public class TextUtility
 
         switch (Platform.OSType)
         {
-            case PlatformType.Windows:
+            case eOSType.Windows:
                 return WindowsImpl();
-            case PlatformType.MacOS:
+            case eOSType.Mac:
                 return MacOSImpl();
-            case PlatformType.Unknown:
+            case eOSType.Unknown:
             default:
                 return WindowsImpl();
         }

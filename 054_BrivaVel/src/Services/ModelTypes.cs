@@ -2,9 +2,7 @@ using System.Reflection;
 
 namespace SolbeTec.Resources
 {
-    // Resource-model types the language server names and the 013 model does not hold (yet), written from the
-    // server's callers (the UI room, GMRoomUI, is now in the 013 model).
-
+    // The UI room types (GMRUIContainer, GMRoomUI) are in the 013 model (ResourcesVERS0/GMRoomUI.cs).
     /// <summary>A resource to copy into the current project, and the folder path to put it in.</summary>
     public sealed record DuplicationItem(ResourceBase Resource, string TargetFolderPath);
 

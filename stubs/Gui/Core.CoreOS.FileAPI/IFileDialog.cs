@@ -14,16 +14,20 @@ namespace Core.CoreOS.FileAPI
         /// Shows the dialog; the chosen path goes to _oncomplete (with the index of the filter it matches as user
         /// data), a cancel to _onerror.
         /// </summary>
-        void ShowDialog(FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror = null);
+        void ShowDialog(FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror);
+
+        void ShowDialog(FileOpCompleteCallback _oncomplete) => ShowDialog(_oncomplete, null);
     }
 
     public interface IOpenFileDialog : IFileDialog
     {
-        /// <summary>Whether the user may pick more than one file.</summary>
+        /// <summary>Whether several files may be chosen.</summary>
         bool MultiSelect { get; set; }
+        string Title { get; set; }
     }
 
     public interface ISaveFileDialog : IFileDialog
     {
+        string MessageString { get; set; }
     }
 }

@@ -8,6 +8,8 @@ namespace SolbeTec.GUI.Gadgets
 
     public class Button : GUIBase
     {
+        /// <summary>A deactivated button takes no click.</summary>
+        public bool Deactivated { get; set; }
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
 
@@ -20,6 +22,17 @@ namespace SolbeTec.GUI.Gadgets
         public Button(string _name) : base(_name)
         {
         }
+
+        public Button(eButtonFlags _flags, string _name) : base(_name)
+        {
+            ButtonFlags = _flags;
+        }
+
+        public eButtonFlags ButtonFlags { get; set; }
+        /// <summary>Whether the entry can be chosen (a menu entry).</summary>
+        public bool Active { get => Enabled; set => Enabled = value; }
+        public Colour IconColour { get; set; }
+        public Colour LabelColour { get; set; }
 
         public override string DisplayText => LocalisedLabel != null ? Language.GetString(LocalisedLabel) : Label;
 

@@ -1,5 +1,5 @@
 // Stands in for the GUI toolkit's check box (SolbeTec.GUI.Gadgets.CheckBox): Tick flips it as the
-// user's click does and raises OnUpdated with the new state.
+// user's click does and raises OnValueChanged with the new state ("True"/"False").
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
@@ -11,12 +11,16 @@ namespace SolbeTec.GUI.Gadgets
         public bool Checked { get; set; }
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
+
+        public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
+        /// <summary>Raised with the new state when the user ticks or unticks it.</summary>
+        public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
+        /// <summary>A deactivated check box takes no tick.</summary>
+        public bool Deactivated { get; set; }
         /// <summary>Shown ticked but greyed (as a tick the user did not give).</summary>
         public bool Inactive { get; set; }
         /// <summary>The style suffix of its half-ticked look.</summary>
         public string SemiTickStyleAppend { get; set; }
-
-        public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
 
         public override string DisplayText => (Checked ? "[x] " : "[ ] ") + (LocalisedLabel != null ? Language.GetString(LocalisedLabel) : Label);
 
@@ -27,7 +31,10 @@ namespace SolbeTec.GUI.Gadgets
 
         public void Tick()
         {
+            if (Deactivated)
+                return;
             Checked = !Checked;
+            OnValueChanged.Throw(Checked.ToString());
             OnUpdated.Throw(Checked);
         }
     }

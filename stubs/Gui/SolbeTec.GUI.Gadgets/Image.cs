@@ -1,18 +1,21 @@
-// Stands in for the GUI toolkit's image gadget (SolbeTec.GUI.Gadgets.Image): what it would show, kept.
+// Stands in for the GUI toolkit's image gadget (SolbeTec.GUI.Gadgets.Image): the image it shows, by path.
+using SolbeTec.GUI;
+
 namespace SolbeTec.GUI.Gadgets
 {
     public class Image : GUIBase
     {
         public string ImagePath { get; set; }
-        /// <summary>An icon of the icon font (or skin) to show instead of an image file.</summary>
         public string FontImagePath { get; set; }
+        public eImageFlags ImageFlags { get; set; }
+        public GUIMeasurement VectorIconSize { get; set; }
         /// <summary>The image shown from an image reference (and its frame), instead of a file.</summary>
-        public ImageRef ImageRef { get; private set; }
+        public ImageRef FrameImage { get; private set; }
         public int Frame { get; private set; }
 
         public void SetFrame(ImageRef _image, int _frame)
         {
-            ImageRef = _image;
+            FrameImage = _image;
             Frame = _frame;
         }
     }

@@ -8,8 +8,7 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Caption { get; set; }
         public string LocalisationCaption { get; set; }
-        /// <summary>Fill the localised caption's places.</summary>
-        public string[] LocalisationArguments { get; set; }
+        public Colour ContentColour { get; set; }
 
         public Label()
         {
@@ -20,6 +19,16 @@ namespace SolbeTec.GUI.Gadgets
         {
             Caption = _caption;
         }
+
+        public string[] LocalisationArguments { get; set; }
+        public bool AutoSize { get; set; }
+        public bool AutoEllipsis { get; set; }
+        public bool WordWrap { get; set; }
+        public Colour BGColour { get; set; }
+        public int FontSize { get; set; }
+        public string FontStyleName { get; set; }
+        public SolbeTec.Graphics.eFontAlign HAlignment { get; set; }
+        public SolbeTec.Graphics.eFontAlign VAlignment { get; set; }
 
         public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocalisationArguments ?? Array.Empty<object>()) : Caption;
     }

@@ -18,7 +18,7 @@ namespace SolbeTec.GUI.Gadgets
         {
             Content = _content;
             AddGadget(_content);
-            LayoutID = new Layout.LayoutID(_name);
+            LayoutID = new LayoutID(_name);
             StyleName = _style;
         }
 

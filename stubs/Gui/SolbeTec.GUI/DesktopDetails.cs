@@ -1,13 +1,18 @@
-// Stands in for the GUI toolkit's desktop details (SolbeTec.GUI.DesktopDetails): the headless IDE's one
-// desktop has no chrome (no menu bar is drawn; the user runs a menu entry's command by its name).
+// Stands in for the GUI toolkit's desktop window details (SolbeTec.GUI.DesktopDetails): its chrome and menu bar.
 using SolbeTec.GUI.Gadgets;
 
 namespace SolbeTec.GUI
 {
+    public class DesktopChrome
+    {
+        public TabControl tabControl { get; set; }
+    }
+
     public class DesktopDetails
     {
-        public MenuBar MasterMenuBar { get; } = new MenuBar();
+        public MenuBar MasterMenuBar { get; set; }
+        public DesktopChrome Chrome { get; set; }
 
-        public bool HasChrome() => false;
+        public bool HasChrome() => MasterMenuBar != null;
     }
 }

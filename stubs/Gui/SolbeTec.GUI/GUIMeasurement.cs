@@ -1,41 +1,37 @@
-// Stands in for the GUI toolkit's measurements (SolbeTec.GUI.GUIMeasurement, GUIAlignmentInput): a size or position
-// and its unit; kept, not laid out (headless).
+// Stands in for the GUI toolkit's measurement (SolbeTec.GUI.GUIMeasurement): a value and its unit.
 namespace SolbeTec.GUI
 {
-    public enum eGUIAlignmentMode
+    public enum eGUIMeasurementMode
     {
-        PIXEL,
-        DPI,
+        Pixels,
+        DpiPixels,
+        Percentage,
+        DesktopDPIX,
+        DPI1,
     }
 
     public class GUIMeasurement
     {
-        public float Value { get; }
-        public eGUIAlignmentMode Mode { get; }
+        public float value;
+        public eGUIMeasurementMode mode;
 
-        public GUIMeasurement(float _value, eGUIAlignmentMode _mode)
+        public GUIMeasurement()
         {
-            Value = _value;
-            Mode = _mode;
         }
 
-        public static GUIMeasurement ZeroNativePixels => new GUIMeasurement(0f, eGUIAlignmentMode.PIXEL);
-
-        public static GUIMeasurement NativePixels(float _value) => new GUIMeasurement(_value, eGUIAlignmentMode.PIXEL);
-
-        public static GUIMeasurement DpiPixels(float _value) => new GUIMeasurement(_value, eGUIAlignmentMode.DPI);
-
-        /// <summary>The measurement in pixels (headless: one pixel per DPI pixel).</summary>
-        public float ToPixels(GUIBase _relativeTo) => Value;
-    }
-
-    public class GUIAlignmentInput : GUIMeasurement
-    {
-        public bool Relative { get; }
-
-        public GUIAlignmentInput(float _value, eGUIAlignmentMode _mode, bool _relative) : base(_value, _mode)
+        public GUIMeasurement(float _value, eGUIMeasurementMode _mode)
         {
-            Relative = _relative;
+            value = _value;
+            mode = _mode;
         }
+
+        public static GUIMeasurement DpiPixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.DpiPixels);
+        public static GUIMeasurement NativePixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Pixels);
+        public static GUIMeasurement Percentage(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Percentage);
+        public static GUIMeasurement ZeroDpiPixels => DpiPixels(0);
+        public static GUIMeasurement ZeroNativePixels => NativePixels(0);
+
+        /// <summary>The value in pixels for the gadget (a percentage of its parent's visible size).</summary>
+        public float ToPixels(GUIBase _gadget) => mode == eGUIMeasurementMode.Percentage ? value / 100f * (_gadget?.Parent?.VerticalPageSize ?? 0) : value;
     }
 }

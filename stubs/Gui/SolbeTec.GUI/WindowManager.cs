@@ -9,10 +9,7 @@ using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.GUI
 {
-    /// <summary>A frame's first event, with the time since the last frame.</summary>
-    public delegate void PreProcessEvent(TimeSpan _deltaTime);
-
-    public delegate void PostLayoutEvent();
+    public delegate void FocusChange(GUIBase _activeGadget, GUIBase _activeWindow);
 
     public class WindowManager : IWindowInterface
     {
@@ -23,28 +20,24 @@ namespace SolbeTec.GUI
         /// </summary>
         public static bool IDELoaded { get; set; }
 
-        /// <summary>The time since the frame before the last (zero at the first).</summary>
+        /// <summary>The time the last frame took.</summary>
         public static TimeSpan DeltaTime { get; private set; }
 
-        /// <summary>The size of the IDE's main window (headless: a fixed size).</summary>
-        public static float Width => 1920f;
-        public static float Height => 1080f;
+        /// <summary>Raised when the focus moves: the gadget and the window that now have it.</summary>
+        public static WeakEvent<FocusChange> OnFocusChange { get; } = new WeakEvent<FocusChange>();
 
         public static WeakEvent<EmptyCallback> OnIDELoaded { get; } = new WeakEvent<EmptyCallback>();
 
         /// <summary>Raised once a frame, in this order: OnPreProcess, OnProcess, OnPostInput, OnPostLayout.</summary>
-        public static WeakEvent<PreProcessEvent> OnPreProcess { get; } = new WeakEvent<PreProcessEvent>();
-        public static WeakEvent<EmptyCallback> OnProcess { get; } = new WeakEvent<EmptyCallback>();
-        public static WeakEvent<EmptyCallback> OnPostInput { get; } = new WeakEvent<EmptyCallback>();
+        public static SystemWeakEvent<PreProcessEvent> OnPreProcess { get; } = new SystemWeakEvent<PreProcessEvent>();
+        public static SystemWeakEvent<ProcessEvent> OnProcess { get; } = new SystemWeakEvent<ProcessEvent>();
+        public static SystemWeakEvent<PostInputEvent> OnPostInput { get; } = new SystemWeakEvent<PostInputEvent>();
         public static WeakEvent<PostLayoutEvent> OnPostLayout { get; } = new WeakEvent<PostLayoutEvent>();
 
-        private static readonly Queue<Action> ms_later = new Queue<Action>();
-        private static DateTime ms_lastFrame;
+        private static readonly System.Collections.Concurrent.ConcurrentQueue<Action> ms_later = new System.Collections.Concurrent.ConcurrentQueue<Action>();
         private static readonly WorkspaceArea ms_workspaceArea = new WorkspaceArea();
 
         private readonly List<GUIBase> m_windows = new List<GUIBase>();
-        private static readonly DesktopDetails ms_desktop = new DesktopDetails();
-        private readonly Dictionary<string, float> m_progressBars = new Dictionary<string, float>();
         private readonly List<OSDndEvent> m_unhandledOsDrop = new List<OSDndEvent>();
 
         /// <summary>The open windows, dialogs and desktop tabs, oldest first.</summary>
@@ -52,16 +45,82 @@ namespace SolbeTec.GUI
 
         public GUIBase ActiveWindow { get; private set; }
 
+        /// <summary>The gadget with the keyboard focus (it gets the keys the user types).</summary>
+        public GUIBase ActiveGadget { get; private set; }
+
+        /// <summary>The mouse and the desktop window, headless: the mouse rests at the origin, nothing is pressed.</summary>
+        public static int MouseX => DesktopManager.MouseX;
+        public static int MouseY => DesktopManager.MouseY;
+        public static eMouseButtons MouseButtons => DesktopManager.MouseButtons;
+        public static int Width => DesktopManager.CurrentDisplayWidth;
+        public static int Height => DesktopManager.CurrentDisplayHeight;
+        public static int MouseOverDesktopID => 0;
+
+        public static WeakEvent<Action<TimeSpan, rect>> OnPostRender { get; } = new WeakEvent<Action<TimeSpan, rect>>();
+
+        public static Desktop GetDesktop(int _id) => _id == 0 ? Desktop.Main : null;
+
+        public void SetActiveGadget(GUIBase _gadget) => SetFocus(_gadget);
+
+        /// <summary>The gadget under the mouse (none headless: the mouse is over nothing).</summary>
+        public GUIBase GetMouseOverGadget() => null;
+
+        /// <summary>The desktop holding the gadget (the IDE has one, 0).</summary>
+        public int FindContainingDesktop(GUIBase _gadget) => 0;
+
+        /// <summary>The details of a desktop's window chrome: none headless (no menu bar).</summary>
+        /// <summary>The desktop's details: headless, no menu bar (no chrome).</summary>
+        public DesktopDetails GetDesktopDetails(int _id) => ms_desktopDetails;
+
+        private static readonly DesktopDetails ms_desktopDetails = new DesktopDetails();
+
+        public void Throw_MenuUpdated(DesktopDetails _details)
+        {
+        }
+
+        /// <summary>The tab of the main desktop shown last.</summary>
+        public DesktopTab CurrentWorkspace => m_windows.OfType<DesktopTab>().LastOrDefault();
+
+        /// <summary>Opens a tab on the main desktop titled as given.</summary>
+        public DesktopTab OpenDesktopTab(string _name, bool _activate)
+        {
+            var tab = new DesktopTab(_name);
+            AddWindow(tab);
+            if (_activate)
+                tab.ActivateTab();
+            return tab;
+        }
+
+        public void CloseWorkspace(GUIBase _tab) => _tab?.Close();
+
+        private int m_nextCursor = 1;
+
+        /// <summary>Shows the mouse cursor (nothing headless); the id is what RemoveCursor takes.</summary>
+        public int PushCursor(MouseCursor _cursor) => m_nextCursor++;
+
+        public void RemoveCursor(int _id)
+        {
+        }
+
+        /// <summary>The progress bars shown, by id: their value and caption.</summary>
+        public Dictionary<string, (float Value, string Caption)> ProgressBars { get; } = new Dictionary<string, (float, string)>();
+
+        public void UpdateProgressBar(string _id, float _value, bool _show = true, string _caption = null) => ProgressBars[_id] = (_value, _caption);
+
+        public void CompleteProgressBar(string _id, bool _failed = false) => ProgressBars.Remove(_id);
+
         /// <summary>Runs a frame: the actions queued for the main thread, then the frame events.</summary>
+        private static readonly System.Diagnostics.Stopwatch ms_frameClock = System.Diagnostics.Stopwatch.StartNew();
+
         public static void Frame()
         {
-            while (ms_later.Count > 0)
-                ms_later.Dequeue()();
-            var now = DateTime.UtcNow;
-            DeltaTime = ms_lastFrame == default ? TimeSpan.Zero : now - ms_lastFrame;
-            OnPreProcess.Throw(DeltaTime);
-            ms_lastFrame = now;
-            OnProcess.Throw();
+            while (ms_later.TryDequeue(out var later))
+                later();
+            var delta = ms_frameClock.Elapsed;
+            ms_frameClock.Restart();
+            DeltaTime = delta;
+            OnPreProcess.Throw(delta);
+            OnProcess.Throw(delta);
             OnPostInput.Throw();
             OnPostLayout.Throw();
         }
@@ -81,42 +140,54 @@ namespace SolbeTec.GUI
             m_windows.Remove(_window);
             if (ActiveWindow == _window)
                 ActiveWindow = null;
+            if (ActiveGadget != null && (ActiveGadget == _window || ActiveGadget.Destroyed))
+                ActiveGadget = null;
         }
 
+        /// <summary>
+        /// Gives the gadget the keyboard focus (the gadget that had it loses it); the window holding it becomes the
+        /// active window.
+        /// </summary>
         public void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false)
         {
-            ActiveWindow = _gadget;
+            var window = _gadget;
+            while (window?.Parent != null)
+                window = window.Parent;
+            ActiveWindow = window;
+            var previous = ActiveGadget;
+            if (previous == _gadget)
+                return;
+            ActiveGadget = _gadget;
+            previous?.OnFocus.Throw(false);
+            _gadget?.OnFocus.Throw(true);
+            OnFocusChange.Throw(_gadget, ActiveWindow);
         }
 
-        /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
-        public List<GUIBase> CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
+        /// <summary>Moves the keyboard's focus to the gadget (as the arrow keys do).</summary>
+        public void MoveFlowTo(GUIBase _gadget) => SetFocus(_gadget);
 
-        List<IGadget> IWindowInterface.CreateLayout(string _name) => CreateLayout(_name).Cast<IGadget>().ToList();
+        /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
+        public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
 
         /// <summary>Opens a tab on the main desktop, titled by the localised string of the key.</summary>
-        public TabItem OpenLocalisedDesktopTab(string _localisedName, bool _a = false)
+        public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a = false)
         {
-            var tab = new TabItem(_localisedName);
+            var tab = new DesktopTab(_localisedName);
             AddWindow(tab);
             return tab;
         }
 
         /// <summary>Opens a tab on the main desktop holding the content.</summary>
-        public TabItem OpenLocalisedDesktopTab(string _localisedName, GUIBase _content, bool _a)
+        public DesktopTab OpenLocalisedDesktopTab(string _localisedName, GUIBase _content, bool _a)
         {
             var tab = OpenLocalisedDesktopTab(_localisedName);
             tab.TabPanel.AddGadget(_content);
             return tab;
         }
 
-        public DesktopDetails GetDesktopDetails(int _desktopId) => ms_desktop;
+        Gadgets.TabItem IWindowInterface.OpenLocalisedDesktopTab(string _localisedName, bool _a) => OpenLocalisedDesktopTab(_localisedName, _a);
 
-        /// <summary>The progress bars shown (id and progress 0..1; below 0 while it only spins).</summary>
-        public IReadOnlyDictionary<string, float> ProgressBars => new Dictionary<string, float>(m_progressBars);
-
-        public void UpdateProgressBar(string _id, float _progress, bool _show) => m_progressBars[_id] = _progress;
-
-        public void CompleteProgressBar(string _id, bool _a = false) => m_progressBars.Remove(_id);
+        Gadgets.TabItem IWindowInterface.OpenLocalisedDesktopTab(string _localisedName, GUIBase _content, bool _a) => OpenLocalisedDesktopTab(_localisedName, _content, _a);
 
         public void AddUnhandledOsDropDelegate(OSDndEvent _handler) => m_unhandledOsDrop.Add(_handler);
 

@@ -10,10 +10,10 @@ namespace SolbeTec
             AddButton("ok", "OK", () => { });
         }
 
+        private static MessageDialog Show(string _caption, string _message, string[] _args) => new MessageDialog(_caption, _message, _args);
+
         /// <summary>The title's localisation key.</summary>
         public string LocaliseTitle { get => TitleLabel.LocalisationCaption; set => TitleLabel.LocalisationCaption = value; }
-
-        private static MessageDialog Show(string _caption, string _message, string[] _args) => new MessageDialog(_caption, _message, _args);
 
         public static MessageDialog ShowWarning(string _caption, string _message, string[] _args, bool _modal, object _owner = null, int _width = -1) =>
             Show(_caption, _message, _args);
@@ -25,5 +25,12 @@ namespace SolbeTec
         /// <summary>A message box of the named layout (its buttons beyond OK are not made headless).</summary>
         public static MessageDialog ShowLayout(string _layout, string _caption, string _message, params string[] _args) =>
             new MessageDialog(_caption, _message, _args, _layout);
+
+        /// <summary>A warning whose caption and message are shown as given (not localisation keys).</summary>
+        public static MessageDialog ShowUnlocalisedWarning(string _caption, string _message) => new MessageDialog(_caption, _message.Replace("{", "{{").Replace("}", "}}"), Array.Empty<string>());
+
+        /// <summary>Asks the localised question; Yes runs the action.</summary>
+        public static ConfirmDialog ShowYesNoDialog(string _message, Action _onYes) =>
+            ConfirmDialog.ShowDialog("YesNoDialog", result => { if (result == ConfirmDialog.eResult.Yes) _onYes?.Invoke(); }, _message);
     }
 }

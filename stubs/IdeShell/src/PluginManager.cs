@@ -9,6 +9,10 @@ namespace SolbeTec.Plugins
     {
         public static ResourceEditorManager ResourceEditorManager { get; } = new ResourceEditorManager();
 
+        /// <summary>The plugins of the bundles loaded (their assemblies are loaded).</summary>
+        public static IEnumerable<CorePlugins.GmPlugin> LoadedPlugins =>
+            CorePlugins.CorePlugins.Bundles.Where(b => b.IsLoaded).SelectMany(b => b.Plugins).Where(p => p.RequiredAssemblies.All(a => a.IsLoaded));
+
         private static readonly Dictionary<string, string> ms_pluginFlags = new();
 
         /// <summary>The plugins that have flagged a command as theirs (plugin name -> command).</summary>
@@ -48,12 +52,12 @@ namespace SolbeTec.Plugins
         }
 
         /// <summary>
-        /// Takes the module out of the active ones: its methods no longer answer commands or events.
+        /// Takes the module out of the active ones: its methods no longer answer commands or events, and it is disposed.
         /// </summary>
         public void DeactivateModule(Type moduleType, object module)
         {
-            if (m_activeModules.TryGetValue(moduleType, out var list))
-                list.Remove(module);
+            if (m_activeModules.TryGetValue(moduleType, out var list) && list.Remove(module))
+                (module as IDisposable)?.Dispose();
         }
 
         /// <summary>

@@ -13,6 +13,9 @@ namespace SolbeTec.Core.Utils.Preferences
 	/// </summary>
 	public static class PreferencesManager
 	{
+		/// <summary>What OnChange hands its listeners: the keys that changed.</summary>
+		public delegate void PreferenceChangeEvent(List<string> _changed);
+
 		private static readonly Dictionary<string, JsonNode> ms_values = new Dictionary<string, JsonNode>();
 		private static readonly Dictionary<string, JsonNode> ms_defaults = new Dictionary<string, JsonNode>();
 
@@ -20,52 +23,6 @@ namespace SolbeTec.Core.Utils.Preferences
 		public static void Register(string _key, object _default)
 		{
 			ms_defaults[_key] = JsonSerializer.SerializeToNode(_default);
-		}
-
-		/// <summary>
-		/// Declares the preferences a class describes: each property with a Prefs attribute, under the attribute's
-		/// key, with the value a new instance of the class has.
-		/// </summary>
-		public static void Register(Type _prefsClass)
-		{
-			object defaults = Activator.CreateInstance(_prefsClass, true);
-			foreach (var (key, property) in PrefsProperties(_prefsClass))
-				Register(key, property.GetValue(defaults));
-		}
-
-		/// <summary>Takes back the defaults that Register declared for the class (values the user set stay).</summary>
-		public static void Unregister(Type _prefsClass)
-		{
-			foreach (var (key, _) in PrefsProperties(_prefsClass))
-				ms_defaults.Remove(key);
-		}
-
-		/// <summary>An instance of the class with each of its preferences read (or its own default where none is kept).</summary>
-		public static T Get<T>() where T : class
-		{
-			T prefs = (T)Activator.CreateInstance(typeof(T), true);
-			foreach (var (key, property) in PrefsProperties(typeof(T)))
-			{
-				if ((!ms_values.TryGetValue(key, out var node) || node == null) && !ms_defaults.TryGetValue(key, out node))
-					continue;
-				try
-				{
-					property.SetValue(prefs, node.Deserialize(property.PropertyType));
-				}
-				catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is NotSupportedException)
-				{
-				}
-			}
-			return prefs;
-		}
-
-		private static IEnumerable<(string, System.Reflection.PropertyInfo)> PrefsProperties(Type _prefsClass)
-		{
-			foreach (var property in _prefsClass.GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
-			{
-				if (property.CanWrite && Attribute.GetCustomAttribute(property, typeof(Prefs)) is Prefs prefs)
-					yield return (prefs.Name, property);
-			}
 		}
 
 		/// <summary>The file the preferences are kept in (set by Load).</summary>
@@ -129,11 +86,97 @@ namespace SolbeTec.Core.Utils.Preferences
 		/// <summary>Keeps the value under the key and raises OnChange when it changed.</summary>
 		public static void Set<T>(string _key, T _value)
 		{
-			var node = JsonSerializer.SerializeToNode(_value);
+			var node = JsonSerializer.SerializeToNode(_value, _value?.GetType() ?? typeof(T));
 			if (ms_values.TryGetValue(_key, out var old) && JsonNode.DeepEquals(old, node))
 				return;
 			ms_values[_key] = node;
-			OnChange.Throw(new List<string> { _key });
+			if (ms_pendingChanges != null)
+				ms_pendingChanges.Add(_key);
+			else
+				OnChange.Throw(new List<string> { _key });
 		}
+
+		// ------------------------------------------------------------------
+		// Settings classes: a class whose properties carry [Prefs]/[HiddenPref] keys is read and written as a whole.
+		// ------------------------------------------------------------------
+
+		private static readonly List<Type> ms_classes = new List<Type>();
+		private static List<string> ms_pendingChanges;
+
+		/// <summary>Records a settings class (the settings pages list its preferences).</summary>
+		public static void Register(Type _type)
+		{
+			if (!ms_classes.Contains(_type))
+				ms_classes.Add(_type);
+		}
+
+		/// <summary>Takes the settings class back, with the defaults Register declared (values the user set stay).</summary>
+		public static void Unregister(Type _type)
+		{
+			ms_classes.Remove(_type);
+			foreach (var (_, key) in PreferenceProperties(_type, null))
+				ms_defaults.Remove(key);
+		}
+
+		public static IReadOnlyList<Type> RegisteredClasses => ms_classes;
+
+		/// <summary>A settings class with its defaults (its constructor's), and the values kept under its keys.</summary>
+		public static T Get<T>() where T : class, new()
+		{
+			var settings = new T();
+			InitClass(settings, null);
+			return settings;
+		}
+
+		/// <summary>Fills the settings object's properties from the values kept under their keys (under the namespace when they are relative).</summary>
+		public static void InitClass(object _settings, string _namespace)
+		{
+			foreach (var (property, key) in PreferenceProperties(_settings.GetType(), _namespace))
+			{
+				if (!ms_values.TryGetValue(key, out var node) || node == null)
+					continue;
+				try
+				{
+					property.SetValue(_settings, node.Deserialize(property.PropertyType));
+				}
+				catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is NotSupportedException || e is ArgumentException)
+				{
+				}
+			}
+		}
+
+		/// <summary>Keeps every preference of the settings object.</summary>
+		public static void Set(object _settings)
+		{
+			foreach (var (property, key) in PreferenceProperties(_settings.GetType(), null))
+				Set(key, property.GetValue(_settings));
+		}
+
+		private static IEnumerable<(System.Reflection.PropertyInfo, string)> PreferenceProperties(Type _type, string _namespace)
+		{
+			foreach (var property in _type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
+			{
+				if (!property.CanRead || !property.CanWrite)
+					continue;
+				var name = property.GetCustomAttributes(typeof(Prefs), true).OfType<Prefs>().FirstOrDefault()?.Name;
+				if (name == null)
+					continue;
+				yield return (property, string.IsNullOrEmpty(_namespace) || name.StartsWith(_namespace) ? name : _namespace + "." + name);
+			}
+		}
+
+		/// <summary>Gathers the changes of the sets until UpdateEnd, which raises OnChange once with all of them.</summary>
+		public static void UpdateBegin() => ms_pendingChanges ??= new List<string>();
+
+		public static void UpdateEnd()
+		{
+			var changed = ms_pendingChanges;
+			ms_pendingChanges = null;
+			if (changed != null && changed.Count > 0)
+				OnChange.Throw(changed.Distinct().ToList());
+		}
+
+		/// <summary>Writes the preferences to their file (the folder given is where the user's preferences are kept).</summary>
+		public static void Save(string _folder, bool _immediate) => Save(_immediate);
 	}
 }
