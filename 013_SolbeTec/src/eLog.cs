@@ -17,6 +17,7 @@ namespace SolbeTec.Core.Utils
     Warn,
     ePackages,
     eMarketplace,
-    eFileSystem
+    eFileSystem,
+    cloud
   }
 }

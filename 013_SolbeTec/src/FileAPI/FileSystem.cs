@@ -702,7 +702,7 @@ namespace SolbeTec.FileAPI
 			StudioConsole.WriteLine( "Open file: " + MacroExpansion.Expand( _path ) );
 		}
 
-		public static IFileRequest DeleteFile( string _srcfile, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority, object _userData )
+		public static IFileRequest DeleteFile( string _srcfile, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority = PRIORITY_NORMAL, object _userData = null )
 		{
 			if ( ms_FileSystem == null )
 			{

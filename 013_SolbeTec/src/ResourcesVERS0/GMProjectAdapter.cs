@@ -1,9 +1,7 @@
-using System.Linq;
-
 namespace SolbeTec.Resources
 {
     /// <summary>
-    /// The IDE's adapter of a project (no file declares the class; written from its callers): the project's options.
+    /// The IDE's adapter of a project (no file declares the class; written from its callers): its options resources.
     /// </summary>
     public class GMProjectAdapter : ResourceAdapter
     {
@@ -11,10 +9,7 @@ namespace SolbeTec.Resources
         {
         }
 
-        /// <summary>The project's main options, or null when it has none.</summary>
-        public GMMainOptions GetMainOptions()
-        {
-            return ((GMProject)Resource).Options.OfType<GMMainOptions>().FirstOrDefault();
-        }
+        /// <summary>The project's main options (options/main/options_main.yy), or null.</summary>
+        public GMMainOptions GetMainOptions() => ((GMProject)Resource).GetOptions<GMMainOptions>();
     }
 }

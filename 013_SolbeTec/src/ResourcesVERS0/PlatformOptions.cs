@@ -17,6 +17,9 @@ namespace SolbeTec.Resources
         [DataMember] public string option_template_image { get { return GetConfigValue(mOption_template_image); } set { SetConfigOptionPath(value, ref mOption_template_image); } }
         [DataMember] public string option_template_icon { get { return GetConfigValue(mOption_template_icon); } set { SetConfigOptionPath(value, ref mOption_template_icon); } }
         [DataMember] public string option_template_description { get { return GetConfigValue(mOption_template_description); } set { SetConfigValueAndThrowChange(value, ref mOption_template_description); } }
+        private string mOption_gameguid = "";
+        /// <summary>The game's own id (a project made from a template gets a new one).</summary>
+        [DataMember] public string option_gameguid { get { return GetConfigValue(mOption_gameguid); } set { SetConfigValueAndThrowChange(value, ref mOption_gameguid); } }
     }
     [DataContract] public class GMWindowsOptions : GMOptionsBase { }
     [DataContract] public class GMMacOptions : GMOptionsBase { }

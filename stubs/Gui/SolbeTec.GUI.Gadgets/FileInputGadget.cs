@@ -12,6 +12,13 @@ namespace SolbeTec.GUI.Gadgets
 
         public WeakEvent<ValueChanged> OnValueChanged { get; } = new WeakEvent<ValueChanged>();
 
+        /// <summary>The browse dialog would pick a folder (and offer to make a new one).</summary>
+        public bool FolderOnly { get; set; }
+        public bool ShowNewFolder { get; set; }
+
+        /// <summary>The text box the path is typed in (the gadget itself).</summary>
+        public TextBox TextBox => this;
+
         public FileInputGadget()
         {
             OnInputComplete.DoEveryTime(RaiseValueChanged);

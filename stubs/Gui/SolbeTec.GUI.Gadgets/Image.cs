@@ -7,6 +7,7 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string ImagePath { get; set; }
         public string FontImagePath { get; set; }
+        public global::Graphics.IconTTF FontIcon { get; set; }
         public eImageFlags ImageFlags { get; set; }
         public GUIMeasurement VectorIconSize { get; set; }
         /// <summary>The image shown from an image reference (and its frame), instead of a file.</summary>

@@ -61,6 +61,16 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
+        /// <summary>Adds an item (a label with the member's name) for each member of the enum, in order.</summary>
+        public void AddEnumList(Type _enum)
+        {
+            foreach (var name in Enum.GetNames(_enum))
+                AddListItem(new Label(name));
+        }
+
+        /// <summary>The index of the item gadget, or -1.</summary>
+        public int GetListItemIndex(GUIBase _item) => Items.IndexOf(_item);
+
         public void SelectListItem(int _index, bool _scrollTo = false)
         {
             SelectedItems.Clear();
@@ -86,17 +96,8 @@ namespace SolbeTec.GUI.Gadgets
 
         public void SelectLastItem(bool _raise) => Select(Items.Count - 1, _raise);
 
-        public int GetListItemIndex(GUIBase _item) => Items.IndexOf(_item);
-
         /// <summary>Not drawn headless either way.</summary>
         public bool DisableHighlightRendering { get; set; }
-
-        /// <summary>One label row per name of the enum, in order.</summary>
-        public void AddEnumList(Type _enum)
-        {
-            foreach (var name in Enum.GetNames(_enum))
-                AddListItem(new Label(name));
-        }
 
         /// <summary>Selects the row at the index, as the user's click does.</summary>
         public void Select(int _index, bool _raise = true)

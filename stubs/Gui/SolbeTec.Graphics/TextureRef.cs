@@ -9,6 +9,7 @@ namespace SolbeTec.Graphics
         public int width { get; set; }
         public int height { get; set; }
         public ImageRef ImageRef { get; set; }
+        public RendererTextureFlags Filter { get; set; }
 
         public void ClearRegion(irect _region, Colour _colour)
         {
@@ -23,6 +24,11 @@ namespace SolbeTec.Graphics
         public int height => ActualTexture.height;
 
         public WeakEvent<Action<TextureRef>> OnLoad { get; } = new WeakEvent<Action<TextureRef>>();
+
+        /// <summary>Whether the image is there to show (headless nothing is decoded: a file counts once it exists).</summary>
+        public bool IsLoaded => ActualTexture.ImageRef != null || File.Exists(Path);
+
+        public Texture GetActualTexture() => ActualTexture;
 
         public TextureRef(string _path)
         {
@@ -53,6 +59,8 @@ namespace SolbeTec.Graphics
         public static TextureRef Create(ImageRef _image) => new TextureRef(_image);
 
         public static TextureRef Load(string _path) => new TextureRef(_path);
+
+        public static TextureRef Load(string _path, int _flags) => new TextureRef(_path);
 
         public static TextureRef CreateRenderTarget(ImageRef _image, RendererTextureFlags _flags) => new TextureRef(_image);
     }

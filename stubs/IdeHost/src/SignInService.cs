@@ -21,4 +21,6 @@ public class SignInService : IUserAccount
     public bool IsFeatureAllowed(string _feature) => FeatureFlags.Contains(_feature);
     /// <summary>No account, so no salt of its own.</summary>
     public string EncryptionSalt => string.Empty;
+    /// <summary>Not signed in, so not known as a new user.</summary>
+    public bool IsNewLocalUser => false;
 }
