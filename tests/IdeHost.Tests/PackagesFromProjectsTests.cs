@@ -152,9 +152,16 @@ public class PackagesFromProjectsTests(StartedIde ide) : IDisposable
             Assert.Contains("\"name\": \"test-prefab\"", File.ReadAllText(P("Prefab", "package.json")));
             Assert.Contains("\"name\": \"scr_hello\"", File.ReadAllText(P("Prefab", "prefab_assets.json")));
 
+            // The asset explorer adds scr_world as a dependency of the chosen asset.
+            Run(":click btn_add_asset_deps");
+            Assert.Contains("ListBox asset_list", Run(":windows"));
+            Run(":select asset_list scr_world");
+            Assert.Matches(@"StackPanel deps_cell\s*#\d+ ListBox :\s*#\d+ Grid\s*#\d+ CachedResourceImage\s*#\d+ Label : scr_world", Run(":windows"));
+
             var output = Run(":click btn_package_install", $":answer {P("out", "com.test.prefab-1.0.0.yymps")}");
             Assert.Contains("PACKAGETYPE=PREFAB PACKAGEID=\"com.test.prefab\"", output);
-            Assert.Contains("PREFABASSETS=\"scr_hello\"", output);
+            // The dependency goes into the package with the asset.
+            Assert.Contains("PREFABASSETS=\"scr_hello;scr_world\"", output);
             Run(":answer ok");
 
             var prefab = File.ReadAllText(Path.Combine(installed, "prefab.json"));

@@ -34,7 +34,7 @@ namespace SolbeTec.GUI.Gadgets.Explorer
                 return;
             var candidates = new List<ResourceBase>(_params.AllowedAssetInstances ?? Array.Empty<ResourceBase>());
             foreach (var type in _params.AllowedAssetTypes ?? Array.Empty<Type>())
-                candidates.AddRange(project.GetResourcesByType(type));
+                candidates.AddRange(project.GetResourcesByType(type) ?? new List<ResourceBase>());
             foreach (var resource in candidates)
                 if (_params.FilterFunction == null || _params.FilterFunction(resource))
                     m_nodes.Add(new AssetExpNode { Resource = resource });

@@ -19,16 +19,8 @@ namespace SolbeTec.Resources
                 SolbeTec.Plugins.Command.execute(command, new List<ResourceBase> { _resource });
         }
 
-        /// <summary>Shows the asset explorer popup of the parameters; the user's pick goes to _onSelection.</summary>
-        public static GUI.Gadgets.Explorer.AssetExplorer ShowResourceAssetExplorer(GUI.Gadgets.Explorer.ResourceListViewParams _params, Action<ResourceBase> _onSelection)
-        {
-            var explorer = new GUI.Gadgets.Explorer.AssetExplorer();
-            explorer.ActivateAt(new SolbeTec.Core.Utils.point(), _params?.FocusParent);
-            return explorer;
-        }
-
         /// <summary>Asks the user for a new asset of the parameters' types (no asset is made headless without a pick).</summary>
-        public static void InvokeCreateNewAsset(GUI.Gadgets.Explorer.ResourceListViewParams _params, GUI.GUIBase _focusParent, Action<ResourceBase> _onCreated)
+        public static void InvokeCreateNewAsset(ResourceListViewParams _params, GUI.GUIBase _focusParent, Action<ResourceBase> _onCreated)
         {
         }
 
@@ -41,30 +33,33 @@ namespace SolbeTec.Resources
         public static List<SerialiseMetaData> GetPrimaryResourceTypes(bool _includeHidden) => ProjectManager.GetPrimaryResourceTypes();
 
         /// <summary>
-        /// Opens the asset explorer: a window listing the extra items and the open project's resources of the given
-        /// types that pass the filter; picking one closes it and hands the resource to _onSelected.
+        /// Opens the asset explorer popup: a list ("asset_list") of the extra items, then the allowed resources and the
+        /// open project's resources of the allowed types that pass the filter; picking one closes the popup and hands
+        /// the resource to _onSelection.
         /// </summary>
-        public static Window ShowResourceAssetExplorer(ResourceListViewParams _params, Action<ResourceBase> _onSelected)
+        public static GUI.Gadgets.Explorer.AssetExplorer ShowResourceAssetExplorer(ResourceListViewParams _params, Action<ResourceBase> _onSelection)
         {
-            var window = new Window { LayoutID = new LayoutID("ResourceAssetExplorer"), LocalisationCaption = _params.LocalisationCaption };
+            var explorer = new GUI.Gadgets.Explorer.AssetExplorer { LayoutID = new LayoutID("ResourceAssetExplorer"), LocalisationCaption = _params?.LocalisationCaption, FocusParent = _params?.FocusParent };
             var list = new ListBox { LayoutID = new LayoutID("asset_list") };
-            foreach (var item in _params.ExtraListItems ?? new List<ListViewItem>())
+            foreach (var item in _params?.ExtraListItems ?? new List<ListViewItem>())
                 list.AddListItem(item);
-            var resources = ProjectInfo.Current?.GetProjectResources(_in => _in, false) ?? Enumerable.Empty<ResourceBase>();
-            foreach (var res in resources.Where(_r => _params.ResourceTypes.Contains(_r.GetType()) && (_params.FilterFunction == null || _params.FilterFunction(_r))).OrderBy(_r => _r.name))
+            var tree = new GUI.Gadgets.Explorer.AssetExpTree();
+            tree.BuildNodes(_params);
+            foreach (var res in tree.Nodes.Select(_n => _n.Resource).Distinct().OrderBy(_r => _r.name))
                 list.AddListItem(new ListViewItem(res, null, res.name) { Tag = res });
             list.OnGadgetSelected.DoEveryTime((_item, _index) =>
             {
                 if ((_item as ListViewItem)?.Tag is ResourceBase res)
                 {
-                    window.Close();
-                    _onSelected(res);
+                    explorer.DeactivatePopup();
+                    explorer.Close();
+                    _onSelection?.Invoke(res);
                 }
             });
-            window.AddGadget(list);
-            WindowManager.Instance.AddWindow(window);
-            WindowManager.Instance.SetFocus(window);
-            return window;
+            explorer.AddGadget(list);
+            explorer.ActivateAt(new SolbeTec.Core.Utils.point());
+            WindowManager.Instance.SetFocus(explorer);
+            return explorer;
         }
 
         /// <summary>The icon a resource is shown with: ResourceIcons/icon_RT_TYPE.png (the skin's art; blank headless).</summary>
