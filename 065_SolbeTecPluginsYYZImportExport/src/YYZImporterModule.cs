@@ -13,9 +13,9 @@ namespace SolbeTec.Plugins.YYZImportExport
 {
     /// <summary>
     /// One module instance drives one import (no file declares the class; written from its callers, the mirror of
-    /// YYZExporterModule): it extracts the archive into a temp folder, opens the project found there and saves it
-    /// as the new project at the destination (bringing the bundled prefab libraries beside it), runs the caller's
-    /// final actions and then deactivates itself.
+    /// YYZExporterModule): it extracts the archive into a temp folder, copies the project found there to the
+    /// destination as the new project (ProjectManager.OpenNewProjectFromPackage, with the bundled prefab libraries)
+    /// and opens it, runs the caller's final actions and then deactivates itself.
     /// Params: the .yyz path, the destination .yyp, whether the open counts as the user opening a project, and an
     /// Action to run on the new project.
     /// </summary>
@@ -90,23 +90,9 @@ namespace SolbeTec.Plugins.YYZImportExport
                 return;
             }
 
-            if (!IDE.OpenProject(tempProjectPath, m_bSendOpenAnalytic ? "open_project" : null))
-            {
-                Finish(false);
-                return;
-            }
-
-            // The exporter bundles the prefab libraries the project needs in its prefabs folder: they go beside the new
-            // project, where its links look for them.
-            string prefabs = RalvoVel.Combine(m_tempPath, "prefabs");
-            if (FileIO.CheckFolderExists(prefabs))
-            {
-                FileIO.CopyFolder(prefabs, RalvoVel.Combine(RalvoVel.GetDirectoryName(m_destinationPath), "prefabs"), null);
-            }
-
-            IDE.OnProjectSaved.DoOnce(OnProjectSaved);
-            // Saves the project as the new one at the destination, where it stays open.
-            Command.execute("save_project", m_destinationPath, tempProjectPath, true);
+            // The project is copied to the destination folder (with the prefab libraries the exporter bundled in its
+            // prefabs folder, beside the new project where its links look for them), renamed, and opened there.
+            ProjectManager.OpenNewProjectFromPackage(tempProjectPath, m_destinationPath, OnProjectOpened, m_bSendOpenAnalytic);
         }
 
         private void OnProgress(float _progress)
@@ -114,9 +100,9 @@ namespace SolbeTec.Plugins.YYZImportExport
             IDE.WindowManager.UpdateProgressBar("Extracting", _progress, true);
         }
 
-        private void OnProjectSaved(bool _success, Exception _serialiseException)
+        private void OnProjectOpened(GMProject _project)
         {
-            if (_success)
+            if (_project != null)
             {
                 StudioConsole.WriteLine("YYZ Import: " + m_importPath + " imported as " + m_destinationPath);
                 m_onComplete?.Invoke();
@@ -126,7 +112,7 @@ namespace SolbeTec.Plugins.YYZImportExport
             {
                 MessageDialog.ShowWarning("yyzimport_message", "yyzimport_failed");
             }
-            Finish(_success);
+            Finish(_project != null);
         }
 
         private void Finish(bool _success)

@@ -2537,7 +2537,10 @@ namespace SolbeTec.Resources
                             {
                                 Watcher.UnignoreResource(res);
                             }
-                            break;
+                            // This save is over: once the state is Stopped and the callback has run, the caller may
+                            // have begun the next save, whose state this loop must not go on to run (with this save's
+                            // callbacks, leaving the next save's task with nothing to do and its callers waiting).
+                            return;
                         default:
                             break;
                     }
