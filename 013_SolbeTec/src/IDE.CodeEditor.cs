@@ -15,9 +15,9 @@ namespace SolbeTec
 
         /// <summary>
         /// Whether the code editor (the feature "code-editor") is the IDE's editor for code: its preference
-        /// "cloud.Code Editor 2.Enabled", on unless the user turned it off.
+        /// "cloud.Code Editor 2.Enabled", which the user turns on (off by default, as the editor's settings have it).
         /// </summary>
-        public static bool IsCodeEditor2Enabled => PreferencesManager.Get("cloud.Code Editor 2.Enabled", true);
+        public static bool IsCodeEditor2Enabled => PreferencesManager.Get("cloud.Code Editor 2.Enabled", false);
 
         /// <summary>The bookmarks the user set in the open documents.</summary>
         public static IBookmarkManager BookmarkManager { get; set; } = new BookmarkManager();
@@ -31,11 +31,8 @@ namespace SolbeTec
             SaveProjectIncremental((_success, _) => _onComplete?.Invoke(_success, _success ? new List<ResourceBase>() : _resources));
         }
 
-        /// <summary>Whether the feature is on for the user (no development mode in this IDE: the flags decide).</summary>
-        public static bool IsFeatureEnabled(string _featureFlag, bool considerDevelopmentMode) => IsFeatureEnabled(_featureFlag);
-
-        /// <summary>Opens the address in the browser (or, when _external is false, in the IDE).</summary>
-        public static void OpenBrowser(string _url, bool _external) => OpenBrowser(_url);
+        /// <summary>Opens the address in the browser (alwaysFocus: brought to the front; headless, the address is printed).</summary>
+        public static void OpenBrowser(string _url, bool alwaysFocus) => OpenBrowser(_url);
 
         /// <summary>True while a game runs under the debugger.</summary>
         public static bool Debugging { get; set; }

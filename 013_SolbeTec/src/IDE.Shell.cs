@@ -4,6 +4,7 @@ namespace SolbeTec
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.IO;
+    using System.Linq;
     using ProjectTool;
     using SolbeTec.Core.Utils;
     using SolbeTec.Core.Utils.Preferences;
@@ -42,7 +43,63 @@ namespace SolbeTec
 
         public static readonly int MasterDesktopID = 0;
         public static bool IsNewBeta => false;
+        public static bool IsBeta => false;
+        /// <summary>Whether the store's client library started (this IDE is not the store's build).</summary>
+        public static bool SteamInitialised => false;
+
+        /// <summary>The IDE's own font.</summary>
+        public static string DefaultFont => "Open Sans";
+        public static int DefaultFontSize => 12;
+        public static Graphics.eFontStyleFlags DefaultFontStyle => Graphics.eFontStyleFlags.Normal;
+        public static Graphics.eRenderMode DefaultFontStyleAA => Graphics.eRenderMode.DEFAULT;
+        public static string DefaultFontStyleName => "Regular";
         public static bool IsLTS => false;
+
+        /// <summary>The frames run since the start, and the time between the last two.</summary>
+        public static int FPSLoopCount { get; private set; }
+        public static TimeSpan DeltaTime { get; private set; }
+        /// <summary>Whether the frame loop slept (idle) before the last frame, and how often it has.</summary>
+        public static bool Slept { get; set; }
+        public static int SleptCount { get; set; }
+        /// <summary>Set when a developer changes the skin, before the skin preference is written.</summary>
+        public static bool IsDevSkinReload { get; set; }
+
+        /// <summary>Reads the skin in the folder again (the layouts are read from their files each time they are made).</summary>
+        public static void ReloadSkin(string _skinFolder)
+        {
+            StudioConsole.WriteLine("Reloading skin " + _skinFolder);
+            GUI.Layout.LayoutManager.AddSkinFolder(_skinFolder);
+        }
+
+        private static void CountFrame(TimeSpan _delta)
+        {
+            FPSLoopCount++;
+            DeltaTime = _delta;
+        }
+
+        /// <summary>
+        /// The IDE's release channels; IDE, Stable and Monthly: the kinds of IDE build a package can set a minimum
+        /// version for (the running IDE, the stable and monthly releases).
+        /// </summary>
+        public enum eBuildType
+        {
+            eBuildType_Public,
+            eBuildType_LTS,
+            eBuildType_Beta,
+            eBuildType_Alpha,
+            eBuildType_Debug,
+            IDE,
+            Stable,
+            Monthly,
+        }
+
+        public static eBuildType GetIDEBuildType() => IsLTS ? eBuildType.eBuildType_LTS : IsNewBeta ? eBuildType.eBuildType_Beta : eBuildType.eBuildType_Public;
+
+        /// <summary>The IDE's version: the version of its program.</summary>
+        public static Version IDEVersion => (System.Reflection.Assembly.GetEntryAssembly() ?? typeof(IDE).Assembly).GetName().Version;
+
+        /// <summary>Publishing to the Reddit platform: a feature of the account's licence.</summary>
+        public static bool Reddit_FeatureAllowed => CurrentUser != null && CurrentUser.IsFeatureAllowed("reddit");
 
         public static WeakEvent<Action> OnUserChanged = new WeakEvent<Action>();
         public static WeakEvent<Action> OnLicenseChanged = new WeakEvent<Action>();
@@ -77,19 +134,30 @@ namespace SolbeTec
 
         /// <summary>
         /// Starts the shell's state: the macros, the file system, the localisation and the preferences kept in the
-        /// user folder (${LocalApplicationData}/SolbeTec/IDE unless given).
+        /// user folder (${LocalApplicationData}/SolbeTec/IDE unless given); the IDE's own folder for all its users is
+        /// ${CommonApplicationData}/SolbeTec unless given.
         /// </summary>
-        public static void Initialise(string _userFolder = null)
+        public static void Initialise(string _userFolder = null, string _systemFolder = null)
         {
             MacroExpansion.Initialise();
             UserFolder = _userFolder ?? MacroExpansion.Expand("${LocalApplicationData}/SolbeTec/IDE");
             MacroExpansion.SetMacro("user_directory", UserFolder);
+            // The IDE's own folder for all its users: its system files (its logs), the plugin packages installed as
+            // plugins, the central prefab libraries.
+            MacroExpansion.SetMacro("system_directory", _systemFolder ?? MacroExpansion.Expand("${CommonApplicationData}/SolbeTec"));
+            Log.StartLogFile("${system_directory}/ui.log");
+            MacroExpansion.SetMacro("temp_directory", MacroExpansion.Expand("${TempPath}/SolbeTec"));
+            GUI.WindowManager.OnProcess.DoEveryTime(CountFrame);
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
             MacroExpansion.SetMacro("temp_directory", Path.Combine(Path.GetTempPath(), "SolbeTec", "IDE"));
             MacroExpansion.SetMacro("my_template_projects_directory", MyTemplateProjectsFolder);
             // The caches the IDE keeps of a project (icons...) go under its folder of the project's cache name.
             MacroExpansion.SetMacro("ide_cache_directory", Path.Combine(UserFolder, "Cache"));
+            // The package manager (gmpm, this tree's 019, beside the program).
+            MacroExpansion.SetMacro("gmpm_path", Path.Combine(AppContext.BaseDirectory, "gmpm.dll"));
+            // The central folder of the prefab libraries installed for the IDE.
+            ProjectInfo.PrefabCentralPaths = new Resources.Prefabs.PrefabCentralPaths(MacroExpansion.Expand("${system_directory}/Prefabs"));
             MacroExpansion.SetMacro("system_cache_directory", Path.Combine(UserFolder, "Cache"));
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
             FileIO.SetDefaultFileFunctions();
@@ -103,8 +171,6 @@ namespace SolbeTec
             // The shell's own general settings.
             PreferencesManager.Register("machine.General Settings.Help.Manual_Language", "English");
             PreferencesManager.Load(Path.Combine(UserFolder, "preferences.json"));
-            // The central prefab libraries (installed prefab packages) are kept in the user folder.
-            ProjectInfo.Init(Path.Combine(UserFolder, "Prefabs"));
             PreferencesManager.Register("machine.General Settings.Paths.IDE.MyTemplateProjectsFolder", RalvoVel.Combine(MyProjectsFolder, "Templates"));
             MacroExpansion.SetMacro("my_template_projects_directory", MyTemplateProjectsFolder);
             Directory.CreateDirectory(MyTemplateProjectsFolder);
@@ -138,15 +204,30 @@ namespace SolbeTec
                     requests = ms_saveRequests;
                     ms_saveRequests = null;
                 }
-                if (ProjectManager.Current != null)
+                if (ProjectManager.Current != null && requests.Count > 0)
                     SaveProjectIncremental((_success, _exception) => requests.ForEach(_request => _request?.Invoke(_success)));
             });
         }
 
-        /// <summary>The time the last frame took.</summary>
-        public static TimeSpan DeltaTime => GUI.WindowManager.DeltaTime;
+        public static bool IsFeatureEnabled(string _featureFlag, bool _default = false) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
 
-        public static bool IsFeatureEnabled(string _featureFlag) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
+        /// <summary>The package manager comes with every licence, the free one too: it waits only for the account to be known.</summary>
+        public static bool PackageManager_FeatureAllowed => CurrentUser != null;
+
+        /// <summary>The new runtime's packages: a feature of the account's licence.</summary>
+        public static bool GMRT_FeatureAllowed => CurrentUser != null && CurrentUser.IsFeatureAllowed("gmrt");
+
+        /// <summary>Answers whether a package is installed or being installed (the package manager plugin sets it).</summary>
+        public static Packages.IAvailablePackageChecker AvailablePackageChecker { get; set; }
+
+        /// <summary>Runs the action once the project's layout has been restored (now when it has been).</summary>
+        public static void OnCompleteLayoutRestoreDo(Action _action)
+        {
+            if (IsProjectLoadingComplete)
+                _action();
+            else
+                OnCompleteLayoutRestore.DoOnce(_action);
+        }
 
         public static void BlockInput()
         {
@@ -192,18 +273,82 @@ namespace SolbeTec
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(loadPath);
             MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
             MacroExpansion.SetMacro("project_name", ProjectInfo.Current.name);
+            MacroExpansion.SetMacro("project_full_filename", loadPath);
             MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(loadPath)));
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
             RecentProjects.Add(loadPath, ProjectInfo.Current.name);
+
+            // Its links into prefab libraries are resolved (as the model's prefab loader does) when the libraries are all
+            // there; else they stay open for the missing-prefab handler.
+            if (MissingPrefabLibraries(ProjectInfo.Current).Count == 0)
+            {
+                try
+                {
+                    ProjectInfo.Current.ResolvePrefabLinks(new Resources.YYPSerialiser.SerialiserSettings(), new Resources.Prefabs.PrefabSearchPaths(ProjectInfo.PrefabCentralPaths, ProjectInfo.Current.LocalPrefabsPath));
+                }
+                catch (Resources.YYPSerialiser.ExceptionTypes.YYPSerialiserLoadingAggregateException e)
+                {
+                    StudioConsole.WriteLine("Prefab links of '" + loadPath + "' not resolved: " + string.Join("; ", e.Exceptions.Select(_e => _e.Message)));
+                }
+            }
 
             // The project's changes are recorded for undo from now on (not while it loaded).
             ProjectInfo.Current.ProjectUndo.IsActive = true;
             IsProjectLoadingComplete = true;
             OnProjectLoaded.Throw(new ProjectLoadedMessage(ProjectInfo.Current));
+            OfferMissingPrefabLibraries(loadPath);
             UserPrefs.ProjectLayout.Restore();
             OnCompleteLayoutRestore.Throw();
             Analytics_Send(_analyticsEvent);
             return true;
+        }
+
+        /// <summary>
+        /// The prefab libraries the project links that no prefab folder holds (neither the project's "prefabs" folder
+        /// nor the central one), by package ID and version.
+        /// </summary>
+        public static List<string> MissingPrefabLibraries(GMProject _project)
+        {
+            var search = new Resources.Prefabs.PrefabSearchPaths(ProjectInfo.PrefabCentralPaths, _project.LocalPrefabsPath);
+            var missing = new List<string>();
+            foreach (string link in _project.PatchupReferences.Keys)
+            {
+                if (Resources.Prefabs.PrefabLink.TryParse(link, out string library, out _) && !missing.Contains(library) && search.FindLibraryYYP(library) == null)
+                    missing.Add(library);
+            }
+            return missing;
+        }
+
+        /// <summary>
+        /// Hands the open project's missing prefab libraries to the missing-prefab handler, which offers to reinstall
+        /// them from the package registry. When it is done the project opens again if they all came back; else the
+        /// user is offered to open it with the links into the libraries still missing removed (set to null, as the
+        /// project tool's LINKS NULL does).
+        /// </summary>
+        private static void OfferMissingPrefabLibraries(string _projectPath)
+        {
+            var missing = MissingPrefabLibraries(ProjectInfo.Current);
+            if (missing.Count == 0 || !Command.IsKnown("HandleMissingPrefabs"))
+                return;
+            // The project opens again (or has its links removed) once the handler is done: the save the load asked for
+            // is not made meanwhile, as it would write the links into the missing libraries as null.
+            lock (ms_saveLock)
+                ms_saveRequests?.Clear();
+            Command.execute("HandleMissingPrefabs", missing, _projectPath, (Action<Dictionary<string, bool>>)(_found =>
+            {
+                var stillMissing = missing.Where(_library => !_found.TryGetValue(_library, out bool found) || !found).ToList();
+                if (stillMissing.Count == 0)
+                {
+                    CloseProject(() => OpenProject(_projectPath, "open_project"), false);
+                    return;
+                }
+                MessageDialog.ShowYesNoDialog("ProjectMissingPrefabs_RemoveLinks", () =>
+                {
+                    CloseProjectImmediate();
+                    Resources.ProjectTool.Run($"LINKS NULL SOURCE=\"{_projectPath}\" PREFABSFOLDER=\"{ProjectInfo.PrefabCentralPaths.EnvironmentPackagesFolderPath}\"", null);
+                    OpenProject(_projectPath, "open_project");
+                }, null, "", null, new[] { Path.GetFileNameWithoutExtension(_projectPath), string.Join(", ", stillMissing) });
+            }));
         }
 
         /// <summary>
@@ -248,6 +393,7 @@ namespace SolbeTec
                 DefaultMacros.ProjectDir = string.Empty;
                 DefaultMacros.ProjectFullFilePath = string.Empty;
                 MacroExpansion.SetMacro("project_dir", string.Empty);
+                MacroExpansion.SetMacro("project_full_filename", string.Empty);
                 OnProjectClosed.Throw();
             }
             finally
@@ -281,6 +427,7 @@ namespace SolbeTec
             Exception exception = null;
             try
             {
+                SaveHelper.SaveCodeFiles();
                 success = ProjectLoader.Save(string.Empty, string.Empty);
             }
             catch (Exception e)
@@ -351,6 +498,10 @@ namespace SolbeTec
 
         // Analytics is the maker's service: the stand-in sends nothing.
         public static void Analytics_Send(string _event, params object[] _args)
+        {
+        }
+
+        public static void LogUsageCountAnalytic(string _event)
         {
         }
 

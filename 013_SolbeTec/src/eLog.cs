@@ -14,8 +14,10 @@ namespace SolbeTec.Core.Utils
     Error,
     Info,
     Debug,
-    Warn,
     ePackages,
+    Network,
+    ConsoleOnly,
+    Warn,
     eMarketplace,
     eFileSystem,
     cloud

@@ -7,13 +7,14 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Styles;
 using SolbeTec.Resources;
-using SolbeTec.User.UserPrefs;
 using SolbeTec.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Core.Utils;
-using SolbeTec.Graphics;
+using static SolbeTec.User.UserPrefs;
+using Core.CoreOS.System;
 using SolbeTec.TextEditor.Preferences;
 using FendaRen.Preferences;
+using SolbeTec.Graphics;
 using static SolbeTec.Utils.SearchReplace;
 using Language = SolbeTec.Core.Utils.Language;
 using SolbeTec.KeyboardShortcuts;
@@ -240,11 +241,11 @@ namespace SolbeTec.Plugins.ErrorParsing
             foreach (var shortcut in shortcuts)
             {
                 if (!KeyboardShortcutManager.UnregisterShortcut(shortcut))
-                    Log.WriteLine(eLog.error, @"Error removing shortcut from CompileErrorsModule");
+                    Log.WriteLine(eLog.Error, @"Error removing shortcut from CompileErrorsModule");
             }
         }
 
-        [PluginFunctionAttribute(CMD_COPY, "", "Copy all selected nodes")]
+        [PluginFunction(CMD_COPY, "", "Copy all selected nodes")]
         public void CopySelectedNodes()
         {
             string copyText = String.Empty;
@@ -257,7 +258,7 @@ namespace SolbeTec.Plugins.ErrorParsing
             SystemClipboard.SetText(copyText);
         }
 
-        [PluginFunctionAttribute(CMD_SELECTALL, "", "Select allnodes")]
+        [PluginFunction(CMD_SELECTALL, "", "Select allnodes")]
         public void SelectAllSelectedNodes()
         {
             for (int i = 0; i < m_errors.ItemCount; i++)
@@ -271,7 +272,7 @@ namespace SolbeTec.Plugins.ErrorParsing
 
         #region Message Filters
 
-        [PluginFunctionAttribute("CompileErrors_AddNoErrorsMessage", "build_finished", "Display no errors if build finished and no errors to show")]
+        [PluginFunction("CompileErrors_AddNoErrorsMessage", "build_finished", "Display no errors if build finished and no errors to show")]
         public void AddNoErrorsMessage()
         {
             // Do this after everything else and only execute this once.
@@ -298,7 +299,7 @@ namespace SolbeTec.Plugins.ErrorParsing
                 });
         }
 
-        [PluginFunctionAttribute("CompileErrors_ProcessPrefabs", "build_finished", "Process any missing prefabs found")]
+        [PluginFunction("CompileErrors_ProcessPrefabs", "build_finished", "Process any missing prefabs found")]
         public void ProcessPrefabs()
         {
             // Do this after everything else and only execute this once.
@@ -363,7 +364,7 @@ namespace SolbeTec.Plugins.ErrorParsing
 
         public static void Write(eOutputType _WriteType, eOutputStream _stream, Guid _key, object _obj)
         {
-            if ((_stream & eOutputStream.ErrorStream) == 0)
+            if ((_stream & eOutputStream.Error) == 0)
                 return;
 
             if (!CompileErrorCheckingActive)
@@ -614,7 +615,7 @@ namespace SolbeTec.Plugins.ErrorParsing
             if (spriteResource == null)
             {
                 StudioConsole.WriteLine("Sprite {0} with spine error doesn't exist in project", assetNameStr);
-                Log.WriteLine(eLog.warning, "Sprite {0} with spine error doesn't exist in project", assetNameStr);
+                Log.WriteLine(eLog.Default, "Sprite {0} with spine error doesn't exist in project", assetNameStr);
             }
             else
             {
@@ -646,7 +647,7 @@ namespace SolbeTec.Plugins.ErrorParsing
             if (sequenceResource == null)
             {
                 StudioConsole.WriteLine("Sequence error cannot find the sequence in project", assetNameStr);
-                Log.WriteLine(eLog.warning, "Sequence error cannot find the sequence in project", assetNameStr);
+                Log.WriteLine(eLog.Default, "Sequence error cannot find the sequence in project", assetNameStr);
             }
             else
             {
@@ -722,7 +723,7 @@ namespace SolbeTec.Plugins.ErrorParsing
             if (_line != null)
             {
                 string localError = null;
-                resultData = CommonErrorParsing.ParseCompileError(_line, out localError);
+                resultData = CommonErrorParsing.ParseCompileError(_line, out localError, out _);
                 // lineNum is zero-based, and -1 means no location was found. The caption shows
                 // lineNum + 1, so index 4 is shown as line 5.
                 if (resultData != null && resultData.lineNum > -1)
@@ -936,7 +937,7 @@ namespace SolbeTec.Plugins.ErrorParsing
                     // The destroy handler is detached before Close, so closing here does not call
                     // back into Shutdown. The Instance check also makes repeated calls do nothing.
                     ms_window.OnDestroyed.Remove(OnWindowDestroyed);
-                    ms_window.Close(eWindowCloseReason.UserCommand);
+                    ms_window.Close(eWindowCloseReason.UserAction);
                     ms_window = null;
                 }
 
@@ -982,7 +983,7 @@ namespace SolbeTec.Plugins.ErrorParsing
         {
             if (action == null)
             {
-                Log.WriteLine(eLog.error, $"Error registering shortcut '{hotkeyName}' in {nameof(CompileErrorsModule)} - Action is required");
+                Log.WriteLine(eLog.Error, $"Error registering shortcut '{hotkeyName}' in {nameof(CompileErrorsModule)} - Action is required");
                 return null;
             }
 

@@ -1,28 +1,24 @@
-using Backends.CoreResources;
 using CorePlugins.Attributes;
-using Graphics;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml;
-using Utils;
 using SolbeTec.Core.Utils;
+using static SolbeTec.User.UserPrefs;
+using Core.CoreOS.System;
+using SolbeTec.TextEditor.Preferences;
+using FendaRen.Preferences;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.DnD;
 using SolbeTec.Graphics;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Input;
-using SolbeTec.GUI.Menus;
 using SolbeTec.GUI.Styles;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Resources;
 using SolbeTec.TextEditor;
-using SolbeTec.TextEditor.Preferences;
-using SolbeTec.User.UserPrefs;
 using SolbeTec.Utils;
-using FendaRen.Preferences;
 
 
 namespace SolbeTec.Plugins.ErrorParsing
@@ -40,7 +36,7 @@ namespace SolbeTec.Plugins.ErrorParsing
         /// </summary>
         private class OutputWindowSettings
         {
-            [Prefs(TextSettingsPref, "Default Output Window Text Style", "SyntaxErrorsTextSettings", ePrefType.TextStyle, new object[] { false })]
+            [Prefs(TextSettingsPref, "Default Output Window Text Style", "SyntaxErrorsTextSettings", ePrefType.text_style, new object[] { false })]
             public TextStyle TextSettings { get; set; }
 
             public OutputWindowSettings()
@@ -307,7 +303,7 @@ namespace SolbeTec.Plugins.ErrorParsing
             {
                 if (!KeyboardShortcutManager.UnregisterShortcut(shortcut))
                 {
-                    Log.WriteLine(eLog.ERROR, "Error removing shortcut from SyntaxErrorsModule");
+                    Log.WriteLine(eLog.Error, "Error removing shortcut from SyntaxErrorsModule");
                 }
             }
         }
@@ -514,7 +510,7 @@ namespace SolbeTec.Plugins.ErrorParsing
             {
                 // Failures are logged and swallowed, so one bad report does not break the caller's
                 // error loop.
-                Log.WriteLine(eLog.ERROR, "ParserError exception:{0}", ex.Message);
+                Log.WriteLine(eLog.Error, "ParserError exception:{0}", ex.Message);
             }
         }
 
@@ -688,7 +684,7 @@ namespace SolbeTec.Plugins.ErrorParsing
                         // Unhooked first so closing the window does not call Shutdown again
                         // through OnWindowDestroyed.
                         ms_window.OnDestroyed.Remove(OnWindowDestroyed);
-                        ms_window.Close(eWindowCloseReason.CLOSED_EXPLICIT);
+                        ms_window.Close(eWindowCloseReason.UserAction);
                         ms_window = null;
                     }
                 }
@@ -709,7 +705,7 @@ namespace SolbeTec.Plugins.ErrorParsing
         {
             if (action == null)
             {
-                Log.WriteLine(eLog.ERROR, $"Error registering shortcut '{hotkeyName}' in {nameof(SyntaxErrorsModule)} - Action is required");
+                Log.WriteLine(eLog.Error, $"Error registering shortcut '{hotkeyName}' in {nameof(SyntaxErrorsModule)} - Action is required");
                 return null;
             }
 

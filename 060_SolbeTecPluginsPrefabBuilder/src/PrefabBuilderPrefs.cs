@@ -32,6 +32,6 @@ namespace SolbeTec.Plugins.PrefabBuilder
         }
 
         [Prefs( InvalidPkgNameConfirmPref, 100, "invalid package name confirm pref", "pfbuilder_pkgNameConfirm", ePrefType.ConfirmPref )]
-        public ConfirmDialog.eStandardAcceptancePreference InvalidPkgNameConfirm { get; set; } = ConfirmDialog.eStandardAcceptancePreference.ASK;
+        public ConfirmDialog.eStandardAcceptancePreference InvalidPkgNameConfirm { get; set; } = ConfirmDialog.eStandardAcceptancePreference.NotSet;
     }
 }

@@ -130,7 +130,7 @@ public class PackagesFromProjectsTests(StartedIde ide) : IDisposable
     public void APrefabIsBuiltWithProjectToolAndInstalled()
     {
         string game = Game("Prefab", "scr_hello", "scr_world");
-        string installed = Path.Combine(IDE.UserFolder, "Prefabs", "com.test.prefab-1.0.0");
+        string installed = Path.Combine(SolbeTec.Resources.ProjectInfo.PrefabCentralPaths.EnvironmentPackagesFolderPath, "com.test.prefab-1.0.0");
         if (Directory.Exists(installed))
             Directory.Delete(installed, true);
 

@@ -24,6 +24,9 @@ namespace SolbeTec.FileAPI
 		/// <summary>Shows the file or folder in the OS's file browser (headless: the IDE console says where).</summary>
 		public static void OpenLocation(string _path) => StudioConsole.WriteLine("Open location: " + MacroExpansion.Expand(_path));
 
+		/// <summary>Opens the file with the OS's program for it (headless: the IDE console says which).</summary>
+		public static void OpenFile(string _path) => StudioConsole.WriteLine("Open file: " + MacroExpansion.Expand(_path));
+
 		/// <summary>A dialog for the user to pick where to save a file.</summary>
 		public static ISaveFileDialog SaveFileDialog() => new FileDialog(true);
 		public static WeakEvent<Action> OnFileProcessed { get { return ms_FileSystem.OnFileProcessed; } }
@@ -647,7 +650,7 @@ namespace SolbeTec.FileAPI
 
         //----------------------------------------------------------------------//
 
-        public static IFileRequest CopyDirectory(string _srcdir, string _destdir, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority, object _userData, string _excludeExt = null )
+        public static IFileRequest CopyDirectory(string _srcdir, string _destdir, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null, int _priority = 0, object _userData = null, string _excludeExt = null )
 		{
 			if ( ms_FileSystem == null )
 			{
@@ -691,18 +694,7 @@ namespace SolbeTec.FileAPI
 		
 		//----------------------------------------------------------------------//
 
-		public static IFileRequest DeleteFile( string _srcfile )
-		{
-			return DeleteFile( _srcfile, null, null, 0, null );
-		}
-
-		/// <summary>Opens the file in the OS's program for it (headless: named on the console).</summary>
-		public static void OpenFile( string _path )
-		{
-			StudioConsole.WriteLine( "Open file: " + MacroExpansion.Expand( _path ) );
-		}
-
-		public static IFileRequest DeleteFile( string _srcfile, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority = PRIORITY_NORMAL, object _userData = null )
+		public static IFileRequest DeleteFile( string _srcfile, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null, int _priority = 0, object _userData = null )
 		{
 			if ( ms_FileSystem == null )
 			{

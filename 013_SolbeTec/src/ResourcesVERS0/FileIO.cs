@@ -89,11 +89,6 @@ namespace SolbeTec.Resources
 			return onWriteTextFile(_path, _data);
 		}
 
-		public static bool WriteAllLines(string _path, IEnumerable<string> _lines)
-		{
-			return onWriteAllLines(_path, _lines);
-		}
-
 		public static byte[] ReadDataFile(string _path)
 		{
 			return onReadDataFile(_path);
@@ -116,6 +111,9 @@ namespace SolbeTec.Resources
 		{
 			return onCopyFile(_from, _to);
 		}
+
+		/// <summary>Writes the lines to the file (replacing it), one a line.</summary>
+		public static bool WriteAllLines(string _path, IEnumerable<string> _lines) => onWriteAllLines(_path, _lines);
 
 		public static bool CopyFolder(string _from, string _to, string _excludeExt = null)
 		{

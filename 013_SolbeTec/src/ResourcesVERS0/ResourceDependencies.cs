@@ -30,12 +30,6 @@ namespace SolbeTec.Resources
             return (_transitive ? ResourcesTransitivelyNeeded() : DirectlyNeeded().Where(_r => _r != this).Distinct()).ToImmutableArray();
         }
 
-        /// <summary>Takes the resource out of its project.</summary>
-        public void RemoveResourceFromProject()
-        {
-            ProjectManager.RemoveResourceFromProject(this);
-        }
-
         /// <summary>Copies the resource's files from one project folder to another (see GMProject.CopyResourceFiles).</summary>
         public bool CopyResourceFiles(string _srcProjectDir, string _destProjectDir, string _origName = null)
         {
@@ -50,12 +44,6 @@ namespace SolbeTec.Resources
         {
             return project?.RoomOrderNodes.FirstOrDefault(_node => _node.roomId == this);
         }
-    }
-
-    public static partial class ProjectInfo
-    {
-        /// <summary>The developer leniency flag a load is given (this model's loader is lenient already and reads none).</summary>
-        public static bool SerialiserDeveloperLeniencyMode { get; set; }
     }
 
     public static class ResourceContainerExtensions

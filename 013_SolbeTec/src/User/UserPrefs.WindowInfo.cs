@@ -18,6 +18,8 @@ namespace SolbeTec.User
             public GUIMeasurement top;
             public GUIMeasurement width;
             public GUIMeasurement height;
+            /// <summary>Whether the window sat in a dock.</summary>
+            public bool docked;
 
             public WindowInfo(string _name)
             {
@@ -31,6 +33,7 @@ namespace SolbeTec.User
                 top = _window?.Top;
                 width = _window?.Width;
                 height = _window?.Height;
+                docked = _window is Window window && window.Docked;
             }
 
             public void SaveLayout(XmlDocument _doc, XmlElement _node)
@@ -40,6 +43,7 @@ namespace SolbeTec.User
                 element.SetAttribute("top", Pixels(top));
                 element.SetAttribute("width", Pixels(width));
                 element.SetAttribute("height", Pixels(height));
+                element.SetAttribute("docked", docked ? "true" : "false");
                 _node.AppendChild(element);
             }
 
@@ -52,6 +56,7 @@ namespace SolbeTec.User
                 top = Read(element, "top");
                 width = Read(element, "width");
                 height = Read(element, "height");
+                docked = element.GetAttribute("docked") == "true";
                 return element;
             }
 

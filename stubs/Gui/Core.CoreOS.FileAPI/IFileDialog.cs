@@ -21,6 +21,8 @@ namespace Core.CoreOS.FileAPI
 
     public interface IOpenFileDialog : IFileDialog
     {
+        /// <summary>Picks a folder instead of a file.</summary>
+        bool SelectFolder { get; set; }
         /// <summary>Whether several files may be chosen.</summary>
         bool MultiSelect { get; set; }
         string Title { get; set; }
@@ -28,6 +30,7 @@ namespace Core.CoreOS.FileAPI
 
     public interface ISaveFileDialog : IFileDialog
     {
+        /// <summary>The text the dialog shows the user.</summary>
         string MessageString { get; set; }
     }
 }

@@ -12,6 +12,9 @@ namespace SolbeTec.GUI.Gadgets
         public bool Deactivated { get; set; }
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
+        /// <summary>The button's picture (a path in the skin).</summary>
+        public string Icon { get; set; }
+        public global::Graphics.IconTTF FontIcon { get; set; }
 
         public WeakEvent<ButtonClick> OnButtonClick { get; } = new WeakEvent<ButtonClick>();
 

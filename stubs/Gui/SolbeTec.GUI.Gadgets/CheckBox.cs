@@ -1,5 +1,5 @@
 // Stands in for the GUI toolkit's check box (SolbeTec.GUI.Gadgets.CheckBox): Tick flips it as the
-// user's click does and raises OnValueChanged with the new state ("True"/"False").
+// user's click does and raises OnUpdated with the new state and OnValueChanged with it as text ("True"/"False").
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
@@ -11,12 +11,17 @@ namespace SolbeTec.GUI.Gadgets
         public bool Checked { get; set; }
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
+        public string CheckBoxStyle { get; set; }
+        /// <summary>Shown, not changeable by the user.</summary>
+        public bool ReadOnly { get; set; }
+        public eStackPanelResizeMode ResizeMode { get; set; }
+        public bool m_canSelectWithKeyboard = true;
         /// <summary>The gadget that shows the label.</summary>
         public Label LabelGadget { get; } = new Label();
 
-        public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
-        /// <summary>Raised with the new state when the user ticks or unticks it.</summary>
+        /// <summary>Raised with the new state when the user ticks the box.</summary>
         public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
+        public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
         /// <summary>A deactivated check box takes no tick.</summary>
         public bool Deactivated { get; set; }
         /// <summary>Shown ticked but greyed (as a tick the user did not give).</summary>
@@ -36,8 +41,8 @@ namespace SolbeTec.GUI.Gadgets
             if (Deactivated)
                 return;
             Checked = !Checked;
-            OnValueChanged.Throw(Checked.ToString());
             OnUpdated.Throw(Checked);
+            OnValueChanged.Throw(Checked.ToString());
         }
     }
 }

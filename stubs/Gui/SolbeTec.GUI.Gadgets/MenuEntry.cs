@@ -1,4 +1,7 @@
-// Stands in for the GUI toolkit's menu entry (SolbeTec.GUI.Gadgets.MenuEntry): a button of a menu.
+// Stands in for the GUI toolkit's menu entry (SolbeTec.GUI.Gadgets.MenuEntry): a button of a menu; a click runs its
+// command (ClickCommand, handed to the menu's owner when ThrowCommandToOwner) or raises OnClick.
+using SolbeTec.Core.Utils;
+
 namespace SolbeTec.GUI.Gadgets
 {
     public class MenuEntry : Button
@@ -14,6 +17,18 @@ namespace SolbeTec.GUI.Gadgets
 
         public MenuEntry(string _name) : base(_name)
         {
+        }
+
+        public string ClickCommand { get; set; }
+        public bool ThrowCommandToOwner { get; set; }
+        public bool Checked { get; set; }
+
+        public WeakEvent<EmptyCallback> OnClick { get; } = new WeakEvent<EmptyCallback>();
+
+        public override void MouseDown(eMouseButtons _buttons = eMouseButtons.Left)
+        {
+            base.MouseDown(_buttons);
+            OnClick.Throw();
         }
     }
 }

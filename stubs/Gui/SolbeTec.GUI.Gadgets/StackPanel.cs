@@ -22,6 +22,8 @@ namespace SolbeTec.GUI.Gadgets
 
         public IReadOnlyList<GUIBase> StackedGadgets => Gadgets;
 
+        public void RemoveStackedGadgets() => RemoveStackedGadgets(false);
+
         public void RemoveStackedGadgets(bool _destroy)
         {
             foreach (var gadget in Gadgets.ToList())

@@ -10,10 +10,14 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Text { get; set; } = string.Empty;
         public string HintText { get; set; }
-        /// <summary>Shows the text as dots (a password).</summary>
-        public bool ObscureText { get; set; }
-        /// <summary>Characters the box does not take.</summary>
+        public string FontStyleName { get; set; }
+        public bool ReadOnly { get; set; }
+        /// <summary>Shown only: the user can't type in it.</summary>
+        public bool DisableInput { get; set; }
+        /// <summary>The characters the user's typing leaves out.</summary>
         public string InvalidChars { get; set; }
+        /// <summary>Shown as dots (a password).</summary>
+        public bool ObscureText { get; set; }
         /// <summary>Whether the Enter key stays in the box (else it goes on to OnKeyDown's listeners).</summary>
         public bool ConsumeEnter { get; set; } = true;
 
@@ -50,7 +54,7 @@ namespace SolbeTec.GUI.Gadgets
 
         public void Type(string _text)
         {
-            Text = _text;
+            Text = InvalidChars == null ? _text : new string(_text.Where(c => !InvalidChars.Contains(c)).ToArray());
             OnTextChanged.Throw(Text);
             OnInputComplete.Throw(Text);
         }

@@ -19,14 +19,17 @@ namespace SolbeTec.GUI.Layout
                 ms_folders.Add(_folder);
         }
 
+        /// <summary>How much the layout is scaled on the screen (headless: not at all).</summary>
+        public static float AbsoluteScale => 1.0f;
+
         /// <summary>The top gadgets of the layout; empty when no skin folder holds it.</summary>
-        public static List<IGadget> CreateLayout(string _name) => CreateGadgets(_name).Cast<IGadget>().ToList();
+        public static LayoutGadgets CreateLayout(string _name) => new LayoutGadgets(CreateGadgets(_name));
 
         /// <summary>The id of a named layout (its name).</summary>
-        public static LayoutInstanceID RetrieveLayoutID(string _name) => new LayoutInstanceID(_name);
+        public static LayoutID RetrieveLayoutID(string _name) => new LayoutID(_name);
 
         /// <summary>A layout in the toolkit's XML form (&lt;name&gt;.xml in a skin folder), or null when none ships.</summary>
-        public static System.Xml.XmlElement RetrieveLayout(LayoutInstanceID _id)
+        public static System.Xml.XmlElement RetrieveLayout(LayoutID _id)
         {
             var path = ms_folders.Select(f => Path.Combine(f, _id?.Name + ".xml")).LastOrDefault(File.Exists);
             if (path == null)
@@ -37,11 +40,34 @@ namespace SolbeTec.GUI.Layout
         }
 
         /// <summary>Adds the layout's gadgets to the gadget as its children.</summary>
-        public static void AddLayout(IGadget _gadget, LayoutInstanceID _id)
+        public static void AddLayout(IGadget _gadget, LayoutID _id)
         {
             if (_gadget is GUIBase parent && _id != null)
                 foreach (var child in CreateGadgets(_id.Name))
                     parent.AddGadget(child);
+        }
+
+        /// <summary>
+        /// Adds the gadgets of a layout in the XML form (RetrieveLayout) to the gadget: each child element is a gadget
+        /// of the type it names, e.g. &lt;StackPanel name="root_panel"/&gt;, its other attributes setting its public
+        /// properties, its child elements its children.
+        /// </summary>
+        public static void AddLayout(GUIBase _gadget, System.Xml.XmlElement _node)
+        {
+            foreach (var element in _node?.ChildNodes.OfType<System.Xml.XmlElement>() ?? Enumerable.Empty<System.Xml.XmlElement>())
+            {
+                var type = FindGadgetType(element.Name) ?? throw new InvalidOperationException($"Layout gadget type not found: {element.Name}");
+                var child = (GUIBase)Activator.CreateInstance(type);
+                foreach (System.Xml.XmlAttribute attribute in element.Attributes)
+                {
+                    if (attribute.Name == "name")
+                        child.LayoutID = new LayoutID(attribute.Value);
+                    else if (type.GetProperty(attribute.Name, BindingFlags.Public | BindingFlags.Instance) is { CanWrite: true } member)
+                        member.SetValue(child, Convert.ChangeType(attribute.Value, member.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
+                }
+                _gadget.AddGadget(child);
+                AddLayout(child, element);
+            }
         }
 
         public static void BasicLoad<T>(T _gadget, System.Xml.XmlElement _node) where T : GUIBase

@@ -14,7 +14,7 @@ namespace SolbeTec.GUI
 
     public delegate void MouseEvent(float _x, float _y, eMouseButtons _buttons);
 
-    public class GUIBase : IGadget
+    public class GUIBase : GUIStyle, IGadget
     {
         /// <summary>The gadget's name in its layout (what FindGadget and the host's user actions look it up by).</summary>
         public LayoutID LayoutID { get; set; } = new LayoutID(string.Empty);
@@ -29,9 +29,12 @@ namespace SolbeTec.GUI
         public string StyleName { get; set; }
         public GUIStyle Style { get; set; }
         public string ToolTip { get; set; }
+        public string[] ToolTipLocalisationArguments { get; set; }
         public object UserData { get; set; }
         /// <summary>Place and size; headless, they are only kept.</summary>
         public GUIMeasurement MaxHeight { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement MaxWidth { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement MinHeight { get; set; } = GUIMeasurement.NativePixels(0);
         public rect AbsoluteMouseInputRect => AbsoluteContentRect;
 
         /// <summary>The context menu the gadget opens (none here).</summary>
@@ -47,6 +50,19 @@ namespace SolbeTec.GUI
         public WeakEvent<MouseEvent> OnMouseDown { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseUp { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseLeftDoubleClick { get; } = new WeakEvent<MouseEvent>();
+        /// <summary>Raised when files are dragged over the gadget from the OS and dropped on it.</summary>
+        public WeakEvent<global::Core.CoreOS.System.OSDndEvent> OnOSDnd { get; } = new WeakEvent<global::Core.CoreOS.System.OSDndEvent>();
+
+        public point ParentAbsolutePosition => new point(0, 0);
+        public string ToolTipCaption { get; set; }
+
+        /// <summary>Lets the gadgets handle the mouse events this gadget gets (headless: no mouse to pass on).</summary>
+        public void RetranslateEventsToGadgets(params GUIBase[] _gadgets)
+        {
+        }
+
+        /// <summary>Adds the gadgets of a layout in the XML form (LayoutManager.RetrieveLayout; none when null) to this gadget.</summary>
+        public void AddLayout(System.Xml.XmlElement _layout, LayoutInstanceID _instance = null) => SolbeTec.GUI.Layout.LayoutManager.AddLayout(this, _layout);
 
         public GUIBase()
         {
@@ -83,7 +99,7 @@ namespace SolbeTec.GUI
         }
         private eSysFlags m_sysFlags;
         /// <summary>Shown greyed out: takes no input.</summary>
-        public bool Deactivated { get; set; }
+        public virtual bool Deactivated { get; set; }
         public bool AcceptsFlow { get; set; }
         public bool OverridesFlowKey { get; set; }
         public bool HandleMouseEvents { get; set; } = true;
@@ -96,6 +112,18 @@ namespace SolbeTec.GUI
         /// <summary>Set to hide and disable the gadget (as a layout's "disabled"); Disabled reads it.</summary>
         public bool RequestDisabled { get; set; }
         public bool Disabled => RequestDisabled || !Enabled;
+
+        /// <summary>Whether the user can act on the gadget: it and the gadgets above it are enabled and not greyed out.</summary>
+        public bool TakesInput
+        {
+            get
+            {
+                for (var g = this; g != null; g = g.Parent)
+                    if (!g.Enabled || g.Deactivated || g.RequestDisabled)
+                        return false;
+                return true;
+            }
+        }
         public bool Closed => Destroyed;
         public bool HasFocus => WindowManager.Instance.ActiveGadget == this;
 
@@ -163,9 +191,11 @@ namespace SolbeTec.GUI
             OnLayoutUpdate.Throw(_updated, _contentArea, _clipArea);
         }
 
-        /// <summary>Adds to _found every gadget of the type below this one (children first, then deeper when _recursive).</summary>
-        public void FindGadgets(Type _type, List<GUIBase> _found, bool _recursive, bool _a = false, bool _b = false)
+        /// <summary>Adds to _found the gadgets below this one (and this one with _includeSelf) that are of the type.</summary>
+        public void FindGadgets(Type _type, List<GUIBase> _found, bool _recursive, bool _includeSelf = false, bool _a = false)
         {
+            if (_includeSelf && _type.IsInstanceOfType(this))
+                _found.Add(this);
             foreach (var child in _recursive ? Descendants() : Gadgets)
                 if (_type.IsInstanceOfType(child))
                     _found.Add(child);
@@ -178,9 +208,47 @@ namespace SolbeTec.GUI
         }
 
         /// <summary>Draws the gadget's content (nothing headless).</summary>
-        public void RenderContent(TimeSpan _deltaTime, rect _contentArea)
+        public virtual void RenderContent(TimeSpan _deltaTime, rect _contentArea)
         {
         }
+
+        /// <summary>The kind of gadget (its class).</summary>
+        public string Type => GetType().Name;
+
+        /// <summary>The text drawn on the gadget in its last render (Graphics.TextRenderer); shown as its text.</summary>
+        public string RenderedText { get; set; }
+
+        /// <summary>The gadget being drawn (what TextRenderer draws on).</summary>
+        public static GUIBase Rendering { get; private set; }
+
+        /// <summary>
+        /// Draws the gadget where it asked for it (RequireRender), then the gadgets below it: its render events run, and the
+        /// text drawn on it is kept (headless: no pixels). The window manager draws the open windows after each frame.
+        /// </summary>
+        public virtual void Render(TimeSpan _deltaTime)
+        {
+            if (RequireRender)
+            {
+                RequireRender = false;
+                Rendering = this;
+                RenderedText = null;
+                try
+                {
+                    OnRender.Throw(_deltaTime, RelativeContentRect);
+                    OnClientRender.Throw(_deltaTime, RelativeContentRect);
+                    OnPostRender.Throw(_deltaTime, RelativeContentRect);
+                }
+                finally
+                {
+                    Rendering = null;
+                }
+            }
+            foreach (var child in Gadgets.ToList())
+                child.Render(_deltaTime);
+        }
+
+        /// <summary>The number of gadgets the gadget is made of (itself and every gadget below it).</summary>
+        public static int GetGadgetCount(GUIBase _gadget) => 1 + _gadget.Descendants().Count();
 
         /// <summary>Runs the action on this gadget and every gadget below it.</summary>
         public void TraverseGadgets(Func<GUIBase, bool> _action, bool _includeSelf = true)
@@ -217,7 +285,7 @@ namespace SolbeTec.GUI
         public virtual float VerticalPageSize => 0;
 
         /// <summary>The text the gadget shows (its caption or content); the host lists it.</summary>
-        public virtual string DisplayText => null;
+        public virtual string DisplayText => RenderedText;
 
         public virtual void AddGadget(GUIBase _gadget)
         {
@@ -256,17 +324,37 @@ namespace SolbeTec.GUI
 
         public void RemoveChildGadget(GUIBase _gadget) => RemoveGadget(_gadget);
 
+        /// <summary>The window the gadget is in (null when it is in none).</summary>
+        public Window GetParentWindow()
+        {
+            for (var g = Parent; g != null; g = g.Parent)
+                if (g is Window window)
+                    return window;
+            return null;
+        }
+
         public int GetGadgetCount() => Gadgets.Count;
 
-        /// <summary>The first gadget of the type named _name below this one (children first, then deeper).</summary>
-        public T FindGadget<T>(string _name, bool recursive = true) where T : class
+        /// <summary>
+        /// The first gadget of the type named _name below this one (children first, then deeper); ReportMissing tells
+        /// on the console when there is none.
+        /// </summary>
+        public T FindGadget<T>(string _name, bool recursive = true, bool ReportMissing = false) where T : class
+        {
+            var gadget = FindGadgetBelow<T>(_name, recursive);
+            if (gadget == null && ReportMissing)
+                Console.WriteLine($"Gadget {_name} ({typeof(T).Name}) not found in {LayoutID.Name}");
+            return gadget;
+        }
+
+        private T FindGadgetBelow<T>(string _name, bool _recursive) where T : class
         {
             foreach (var child in Gadgets)
                 if (child.LayoutID.Name == _name && child is T found)
                     return found;
-            if (recursive)
+            if (_recursive)
                 foreach (var child in Gadgets)
-                    if (child.FindGadget<T>(_name, true) is T found)
+                    if (child.FindGadgetBelow<T>(_name, true) is T found)
                         return found;
             return null;
         }
@@ -292,6 +380,8 @@ namespace SolbeTec.GUI
         /// <summary>A mouse press on the gadget, as the user's click raises it.</summary>
         public virtual void MouseDown(eMouseButtons _buttons = eMouseButtons.Left)
         {
+            // A press gives the gadget the focus (the keys typed next go to it).
+            WindowManager.Instance.SetFocus(this);
             OnMouseDown.Throw(0f, 0f, _buttons);
             OnMouseUp.Throw(0f, 0f, _buttons);
         }

@@ -22,9 +22,6 @@ namespace SolbeTec.GUI
 
     public delegate void ComboBoxSelectionChange(GUIBase _selection);
 
-    /// <summary>A handler run after the frame's layout.</summary>
-    public delegate void PostLayoutEvent();
-
     public delegate void ScrollEvent(eGUIDirection _direction, float _value);
 
     public delegate void ActiveStateChangeEvent(bool _active);

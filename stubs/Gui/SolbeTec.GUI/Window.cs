@@ -8,21 +8,39 @@ namespace SolbeTec.GUI
 
     public class Window : GUIBase
     {
-        public string Caption { get; set; }
+        public string Title { get; set; }
         public string LocalisationCaption { get; set; }
+        public eWindowFlags Flags => WindowFlags;
+
+        /// <summary>The localised title's arguments.</summary>
+        public string[] LocaliseArgs { get; set; }
 
         public WeakEvent<EmptyCallback> OnCloseBegin { get; } = new WeakEvent<EmptyCallback>();
+        /// <summary>Raised once the window has closed.</summary>
+        public WeakEvent<EmptyCallback> OnCloseComplete { get; } = new WeakEvent<EmptyCallback>();
         public WeakEvent<ResizeEvent> OnResize { get; } = new WeakEvent<ResizeEvent>();
 
-        /// <summary>The title bar and the client area (the window's own parts).</summary>
+        /// <summary>The title bar (the window's own part) and the client area (its gadgets are the window's own).</summary>
         public Gadgets.Label WindowTitleBar { get; } = new Gadgets.Label { LayoutID = new LayoutID("titlebar") };
-        public GUIBase ClientPanel { get; } = new GUIBase("client");
+        public GUIBase ClientPanel => this;
 
         /// <summary>The title's localisation key.</summary>
-        public string LocaliseTitle { get => LocalisationCaption; set => LocalisationCaption = value; }
+        public virtual string LocaliseTitle { get => LocalisationCaption; set => LocalisationCaption = value; }
+        /// <summary>Whether the window sits in a dock (WindowManager.GetDock) rather than floating.</summary>
+        public bool Docked { get; set; }
         public eWindowFlags WindowFlags { get; set; }
         /// <summary>The button Enter clicks.</summary>
         public string AcceptButtonID { get; set; }
+        public bool Minimized { get; set; }
+
+        /// <summary>Lays the window's gadgets out again (headless: nothing is laid out).</summary>
+        public void UpdateLayout()
+        {
+        }
+        /// <summary>The localisation keys of the tooltips of a dialog's yes/no/cancel buttons.</summary>
+        public string ButtonTipMessage_Yes { get; set; }
+        public string ButtonTipMessage_No { get; set; }
+        public string ButtonTipMessage_Cancel { get; set; }
 
         public Window()
         {
@@ -33,12 +51,13 @@ namespace SolbeTec.GUI
             WindowFlags = _flags;
         }
 
-        public override string DisplayText => Caption ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption) : null);
+        public override string DisplayText => Title ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocaliseArgs ?? Array.Empty<object>()) : null);
 
         public override void Close()
         {
             OnCloseBegin.Throw();
             base.Close();
+            OnCloseComplete.Throw();
         }
     }
 }

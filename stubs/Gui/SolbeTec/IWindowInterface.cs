@@ -7,16 +7,21 @@ namespace SolbeTec
 {
     public partial interface IWindowInterface
     {
-        List<IGadget> CreateLayout(string _name);
-        void AddLayout(GUIBase _gadget, LayoutInstanceID _layout);
-        void AddWindow(GUIBase _window, bool _modal = false, bool _centre = false, object _desktop = null);
+        LayoutGadgets CreateLayout(string _name);
+        void AddLayout(GUIBase _gadget, LayoutID _layout);
+        void AddWindow(GUIBase _window, bool isModal = false, bool isPersistent = false, object closeButtonId = null);
         void RemoveWindow(GUIBase _window);
-        void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false);
+        void SetFocus(GUIBase _gadget, bool isModal = true, bool applySceneFocus = false, bool disableOnLoseFocus = false);
         int AddCursor(string _cursor);
+        /// <summary>Asks the user to sign in (the sign-in page; _legacy: the older sign-in).</summary>
+        void LoginUser(bool _legacy);
         void RemoveCursor(int _id);
         TabItem OpenLocalisedDesktopTab(string _localisedName, bool _a = false);
         TabItem OpenLocalisedDesktopTab(string _localisedName, GUIBase _content, bool _a);
-        void UpdateProgressBar(string _id, float _value, bool _show = true, string _caption = null);
-        void CompleteProgressBar(string _id, bool _failed = false);
+
+        /// <summary>Shows (or moves on) the named progress bar; _marquee: no known end.</summary>
+        void UpdateProgressBar(string _name, float _progress, bool _marquee = false);
+
+        void CompleteProgressBar(string _name);
     }
 }

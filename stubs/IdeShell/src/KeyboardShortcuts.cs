@@ -29,17 +29,7 @@ namespace SolbeTec.KeyboardShortcuts
     }
 
     /// <summary>
-    /// A shortcut that runs whatever has focus.
-    /// </summary>
-    public class GlobalShortcut : Shortcut
-    {
-        public GlobalShortcut(string name, Action action) : base(name, action)
-        {
-        }
-    }
-
-    /// <summary>
-    /// A shortcut of a module (its context): it runs while the module lives.
+    /// A shortcut of a module (its context): it runs for that module.
     /// </summary>
     public class ModuleShortcut : Shortcut
     {
@@ -48,6 +38,16 @@ namespace SolbeTec.KeyboardShortcuts
         public ModuleShortcut(string name, Action action, IShortcutContext context) : base(name, action)
         {
             Context = context;
+        }
+    }
+
+    /// <summary>
+    /// A shortcut that runs whatever has focus.
+    /// </summary>
+    public class GlobalShortcut : Shortcut
+    {
+        public GlobalShortcut(string name, Action action) : base(name, action)
+        {
         }
     }
 

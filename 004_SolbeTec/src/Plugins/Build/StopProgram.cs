@@ -1,4 +1,3 @@
-using CorePlugins;
 using CorePlugins.Attributes;
 using Core.CoreOS;
 using System;
@@ -7,12 +6,9 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using SolbeTec.KeyboardShortcuts;
-using SolbeTec.Core.Handles.MQTT;
 using SolbeTec.Core.Utils;
 using System.Threading.Tasks;
 using System.Threading;
-using SolbeTec.Core.Handles;
-using SolbeTec.Core.Handles.Runtime;
 using Platform = global::Core.CoreOS.System.Platform;
 
 namespace SolbeTec.Plugins.Build
@@ -542,7 +538,7 @@ namespace SolbeTec.Plugins.Build
             // Any OS other than Windows, including Linux, uses the ps/pgrep route.
             switch (Platform.OSType)
             {
-                case PlatformTypes.Win32:
+                case global::Core.CoreOS.OSType.Windows:
                     StopWindowsProcesses();
                     break;
                 default:
@@ -647,7 +643,7 @@ namespace SolbeTec.Plugins.Build
                 string shortProcessName = process;
 
 				// Process names are only reported up to 15 chars here
-				if (Platform.OSType == PlatformTypes.Linux) {
+				if (Platform.OSType == global::Core.CoreOS.OSType.Linux) {
 					// Example: a process named "GMAssetCompiler" is 15 characters and kept whole,
 					// while "gmrtdebugger" is only 12 and is unaffected.
 					shortProcessName = new string(shortProcessName.Take(15).ToArray());

@@ -297,7 +297,7 @@ namespace SolbeTec.Core.Utils
 			// Every special folder becomes a macro by enum name, e.g. ${MyDocuments}.
 			foreach (Environment.SpecialFolder _folder in Enum.GetValues(typeof(Environment.SpecialFolder)))
 			{
-				string _value = Environment.GetFolderPath(_folder);
+				string _value = Environment.GetFolderPath(_folder, Environment.SpecialFolderOption.DoNotVerify);
 				ms_macros.add(_folder.ToString(), _value);
 			}
 
@@ -336,6 +336,8 @@ namespace SolbeTec.Core.Utils
 			ms_macros.add(_macro, _def);
 		}
 		//
+		/// <summary>The macros defined now (name, definition).</summary>
+		//
 		/// <summary>
 		/// The path with the macro's value at its start put back as the macro ("/home/u/Game/scripts/a.gml" with
 		/// project_dir "/home/u/Game" gives "${project_dir}/scripts/a.gml"); the path as it is when it does not start
@@ -353,6 +355,16 @@ namespace SolbeTec.Core.Utils
 			return "${" + _macro + "}" + path.Substring(expanded.Length);
 		}
 
+		/// <summary>Every macro by name, with its value expanded.</summary>
+		public static Dictionary<string, string> GetMacros()
+		{
+			if (ms_macros == null) Initialise();
+			var macros = new Dictionary<string, string>();
+			foreach (var macro in ms_macros.Lookups)
+				macros[macro.Key] = Expand(macro.Value);
+			return macros;
+		}
+		//
 		public static string Expand(string _text)
 		{
 			// Before Initialise, paths pass through untouched.

@@ -19,11 +19,43 @@ namespace SolbeTec.Core.Utils
 /// </summary>
 public static class ZipUtil
 {
+    /// <summary>The size the zip's entries take once uncompressed, in bytes.</summary>
+    public static long TotalUncompressSizeOf(string _zipFile)
+    {
+        using var archive = System.IO.Compression.ZipFile.OpenRead(_zipFile);
+        return archive.Entries.Sum(e => e.Length);
+    }
+
 	public enum ArchiveType
 	{
 		Seven7,
 		Zip
 	};
+
+	public delegate void ResultCallback(bool _success, string _errorMsg);
+	public delegate void ProgressCallback(int _percentComplete);
+
+	/// <summary>
+	/// Extracts the archive on a worker thread; the progress (0, then 100) and the result (success, or the error's
+	/// message) are handed to the callbacks on the IDE's thread.
+	/// </summary>
+	public static void ExtractAsync(String _archiveFullName, String _extractDir, ResultCallback _onResult, ProgressCallback _onProgress, ArchiveType _type)
+	{
+		_onProgress?.Invoke(0);
+		System.Threading.Tasks.Task.Run(() =>
+		{
+			String errorMsg = null;
+			bool success = _type == ArchiveType.Zip
+				? ExtractZipArchive(_archiveFullName, _extractDir, ref errorMsg)
+				: Extract7zArchive(_archiveFullName, _extractDir, ref errorMsg);
+			SolbeTec.GUI.WindowManager.DoNowIfOnMainThreadOrDefer(() =>
+			{
+				if (success)
+					_onProgress?.Invoke(100);
+				_onResult?.Invoke(success, errorMsg);
+			});
+		});
+	}
 
 	public static bool Extract7zArchive(String _archiveFullName, String _extractDir, ref String _outErrorMsg)
 	{
@@ -257,20 +289,21 @@ public static class ZipUtil
 	}
 
 	/// <summary>
-	/// Writes every file under _sourceDir into a new zip archive at _zipPath (paths relative to the folder), reporting
-	/// the share done (0..1) to _progress; false, with the reason in _outErrorMsg, when it fails.
+	/// Zips the folder's files (paths inside the zip relative to it) into _dest, replacing it; _progress gets the share
+	/// done (0 to 1) after each file. False, with the reason in _error, when it fails.
 	/// </summary>
-	public static bool CompressDirectoryToZip(String _zipPath, String _sourceDir, Action<float> _progress, ref String _outErrorMsg)
+	public static bool CompressDirectoryToZip(String _dest, String _source, Action<float> _progress, ref String _error)
 	{
 		try
 		{
-			string[] files = Directory.GetFiles(_sourceDir, "*", SearchOption.AllDirectories);
-			using (var zip = System.IO.Compression.ZipFile.Open(_zipPath, System.IO.Compression.ZipArchiveMode.Create))
+			var files = Directory.GetFiles(_source, "*", SearchOption.AllDirectories);
+			if (File.Exists(_dest))
+				File.Delete(_dest);
+			using (var zip = System.IO.Compression.ZipFile.Open(_dest, System.IO.Compression.ZipArchiveMode.Create))
 			{
 				for (int i = 0; i < files.Length; i++)
 				{
-					string entry = Path.GetRelativePath(_sourceDir, files[i]).Replace('\\', '/');
-					System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(zip, files[i], entry);
+					System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(zip, files[i], Path.GetRelativePath(_source, files[i]).Replace('\\', '/'));
 					_progress?.Invoke((float)(i + 1) / files.Length);
 				}
 			}
@@ -278,7 +311,7 @@ public static class ZipUtil
 		}
 		catch (Exception _e)
 		{
-			_outErrorMsg = _e.Message;
+			_error = _e.Message;
 			return false;
 		}
 	}

@@ -32,6 +32,9 @@ namespace SolbeTec
 
         public byte[] Pixels => mPixels;
 
+        /// <summary>The format the image was read in (Unknown when it could not be read).</summary>
+        public ImageFormat Format { get; private set; } = ImageFormat.Unknown;
+
         public static readonly byte[] PNG_ID_SIGNATURE = new byte[] 
             { 
                 0x89,
@@ -60,6 +63,7 @@ namespace SolbeTec
             if (SigMatch(lHeader, PNG_ID_SIGNATURE))
             {
                 ReadPNG(_baseStream);
+                Format = ImageFormat.PNG;
             }
             else
             {

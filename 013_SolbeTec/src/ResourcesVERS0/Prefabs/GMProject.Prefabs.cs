@@ -321,16 +321,11 @@ namespace SolbeTec.Resources.YYPSerialiser
     /// <summary>The serialiser's entry points for prefab libraries and their metadata.</summary>
     public static class Service
     {
-        /// <summary>Whether a load may change the resource versions of the project at the path.</summary>
-        public delegate bool VersionChangePermission(string _projectPath);
+        /// <summary>A load's answer that it may not change the project's version.</summary>
+        public static readonly VersionChangePermission VersionChangePermissionDenied = _project => false;
 
-        /// <summary>Whether a load may have ProjectTool change the versions of the project at the path.</summary>
-        public delegate bool ProjectToolVersionChange(string _projectPath);
-
-        /// <summary>Never change a project's versions (the user's own project, or a package being imported).</summary>
-        public static readonly VersionChangePermission VersionChangePermissionDenied = _path => false;
-
-        public static readonly ProjectToolVersionChange NoVersionChangingWithProjectTool = _path => false;
+        /// <summary>A load's answer that ProjectTool may not change the project's version.</summary>
+        public static readonly VersionChangePermission NoVersionChangingWithProjectTool = _project => false;
 
         /// <summary>The disk, through FileIO.</summary>
         public static SerialiserFileIORedirect GetFileIOFunctions() => new FileIOSerialiserFileIO();

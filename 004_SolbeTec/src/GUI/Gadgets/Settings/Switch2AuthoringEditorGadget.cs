@@ -16,7 +16,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
     /// <summary>
     /// Settings gadget interface for Switch 2
     /// </summary>
-    [SettingsGadget(ePrefType._Switch2AuthoringEditorGadget)]
+    [SettingsGadget(ePrefType.switch_authoring_editor)]
     public class Switch2AuthoringEditorGadget : Grid, ISettingsGadget
     {
         //! demangle settings gadget input interface
@@ -46,19 +46,19 @@ namespace SolbeTec.GUI.Gadgets.Settings
             mSwitch2OptionsId = _optionsResourceID;
             // Handlers are registered before AddLayout and LayoutCreated so onLayoutCreated runs
             // for the layout added below.
-            OnRender.DoEveryTime((RenderCallback)this.RenderContent);
+            OnRender.DoEveryTime((RenderEvent)this.RenderContent);
             OnLayoutCreated.DoEveryTime((EmptyCallback)this.onLayoutCreated);
 
             StyleName = "settings_switch_authoring_editor";
             // Non-Windows hosts get a layout without the open button, so onOpen can only be
             // reached on Windows.
-            if (Core.CoreOS.System.Platform.OSType != Core.CoreOS.System.eOSType.Windows)
+            if (global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Windows)
             {
-                AddLayout(Layout.LayoutManager.RetrieveLayout(Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch_authoring_editor_invalid_platform")));
+                AddLayout(SolbeTec.GUI.Layout.LayoutManager.RetrieveLayout(SolbeTec.GUI.Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch_authoring_editor_invalid_platform")));
             }
             else
             {
-                AddLayout(Layout.LayoutManager.RetrieveLayout(Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch2_authoring_editor")));
+                AddLayout(SolbeTec.GUI.Layout.LayoutManager.RetrieveLayout(SolbeTec.GUI.Layout.LayoutManager.RetrieveLayoutID("settings_layout_switch2_authoring_editor")));
             }
             LayoutCreated();
         }
@@ -135,7 +135,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
             // The editor is checked after seeding, so a missing SDK still leaves the nmeta copy in
             // place.
-            if (-1 == FileSystem.FileExists(aetool).wait())
+            if (FileError.FileNotFound == FileSystem.FileExists(aetool).wait())
             {
                 // Open the preferences to the custom preference. Ideally this should be the Loc Value
                 Command.execute("open_prefs_tree", "machine.Platform Settings.Switch2.sdk_dir");

@@ -1,0 +1,161 @@
+using System.Text.RegularExpressions;
+
+namespace IdeHost.Tests;
+
+[CollectionDefinition("package registry", DisableParallelization = true)]
+public class PackageRegistryCollection : ICollectionFixture<PackageRegistry> { }
+
+/// <summary>
+/// The package manager's jobs through the IDE's start, the user's part typed: the Package Manager window lists the
+/// registry's packages, installs one with its dependency (through gmpm), uninstalls it; a plugin package installed and
+/// enabled loads at the next start, disabled it does not; the startup packages are installed at start.
+/// </summary>
+[Collection("package registry")]
+public class PackageManagerTests(PackageRegistry registry)
+{
+    private static string Packages(string home) => Path.Combine(home, "gmpm", "packages");
+
+    /// <summary>The #id (of the listing) of the check box in the package's row.</summary>
+    private static string CheckBoxOf(string _windows, string _package)
+    {
+        var lines = _windows.Split('\n');
+        var row = Array.FindIndex(lines, l => l.TrimEnd().EndsWith("Label name: " + _package));
+        var line = lines.Take(row).Last(l => l.Contains("CheckBox checkbox"));
+        return line.Trim().Split(' ')[0];
+    }
+
+    /// <summary>
+    /// Opens the Package Manager once the package sources are set up (the console tells; a window opened before
+    /// shows none), and waits until its list shows the package.
+    /// </summary>
+    private static void OpenPackageManager(IdeProcess ide, string package)
+    {
+        ide.WaitFor(":wait 0.5", _ => ide.Output.Contains("Package sources initialized"));
+        ide.Run("open_package_manager");
+        ide.WaitFor(":windows", shown => shown.Contains("Label name: " + package));
+    }
+
+    [Fact]
+    public void InstallingAPackageInstallsItsDependencyAndUninstallingRemovesBoth()
+    {
+        var home = registry.NewUser();
+        using var ide = registry.StartIde(home);
+        OpenPackageManager(ide, "tools");
+        ide.Run(":pick packages_list_box tools");
+        Assert.Contains("Button btn_addupdate: PackageMan_Install", ide.Run(":windows"));
+
+        ide.Run(":click btn_addupdate");
+        var shown = ide.WaitFor(":windows", s => s.Contains("MessageDialog"));
+        Assert.Contains("Label message: GMPM_Success", shown);
+        Assert.Equal("tools", File.ReadAllText(Path.Combine(Packages(home), "acme", "tools", "tools.gml")));
+        Assert.Equal("lib", File.ReadAllText(Path.Combine(Packages(home), "acme", "lib", "lib.gml")));
+        ide.Run(":answer ok");
+        // Both rows show the installed version.
+        Assert.Equal(2, Regex.Matches(ide.Run(":windows"), @"Label version_installed: 1\.0\.0\r?$", RegexOptions.Multiline).Count);
+
+        // The dependency can't go while the package that needs it is installed.
+        ide.Run(":pick packages_list_box lib");
+        ide.Run(":click btn_uninstall");
+        Assert.Contains("Label message: PackageMan_UninstallDependencyFailure", ide.Run(":windows"));
+        ide.Run(":answer ok");
+        Assert.True(Directory.Exists(Path.Combine(Packages(home), "acme", "lib")));
+
+        // Uninstalling the package removes its dependency too (its removal option: always).
+        ide.Run(":pick packages_list_box tools");
+        ide.Run(":click btn_uninstall");
+        ide.WaitFor(":wait 0.5", _ => !Directory.Exists(Path.Combine(Packages(home), "acme")));
+        Assert.Empty(Directory.GetFiles(Packages(home), "*.manifest"));
+        ide.Quit();
+    }
+
+    [Fact]
+    public void APluginPackageDisabledIsNotLoadedAtTheNextStart()
+    {
+        var home = registry.NewUser();
+        using (var ide = registry.StartIde(home))
+        {
+            OpenPackageManager(ide, "hello");
+            ide.Run(":pick packages_list_box hello");
+            ide.Run(":click btn_addupdate");
+            ide.WaitFor(":windows", s => s.Contains("Label message: GMPM_Success"));
+            ide.Run(":answer ok");
+            // Installed (its bundle checked and known), not loaded yet: the user enables it for the next start.
+            var windows = ide.Run(":windows");
+            Assert.Contains($"{CheckBoxOf(windows, "hello")} CheckBox checkbox: [ ]", windows);
+            ide.Run(":tick " + CheckBoxOf(windows, "hello"));
+            Assert.Contains("Plugin_RestartPrompt", ide.Run(":windows"));
+            ide.Run(":answer ok");
+            Assert.DoesNotContain("Loaded bundle HelloPlugin", ide.Quit());
+        }
+
+        using (var ide = registry.StartIde(home))
+        {
+            Assert.Contains("Loaded bundle HelloPlugin 1.0.0 - acme", ide.Run(":windows"));
+            OpenPackageManager(ide, "hello");
+            var windows = ide.Run(":windows");
+            Assert.Contains($"{CheckBoxOf(windows, "hello")} CheckBox checkbox: [x]", windows);
+            ide.Run(":tick " + CheckBoxOf(windows, "hello"));
+            ide.Run(":answer ok");
+            ide.Quit();
+        }
+
+        using (var ide = registry.StartIde(home))
+        {
+            ide.Run(":windows");
+            Assert.DoesNotContain("Loaded bundle HelloPlugin", ide.Output);
+            Assert.Contains("Loaded bundle PackageManager 1.0.0", ide.Output);
+            ide.Quit();
+        }
+    }
+
+    [Fact]
+    public void TheNotifierReportsAnUpdateAndTheQuickUpdateInstallsIt()
+    {
+        var home = registry.NewUser();
+        using (var ide = registry.StartIde(home))
+        {
+            OpenPackageManager(ide, "news");
+            ide.Run(":pick packages_list_box news");
+            ide.Run(":click btn_addupdate");
+            ide.WaitFor(":windows", s => s.Contains("Label message: GMPM_Success"));
+            ide.Quit();
+        }
+        var installed = Path.Combine(Packages(home), "acme", "news", "news.gml");
+        Assert.Equal("1.0.0", File.ReadAllText(installed));
+        registry.Publish("news", PackageRegistry.News("1.1.0"), ("news.gml", "1.1.0"));
+
+        using (var ide = registry.StartIde(home))
+        {
+            var notice = ide.WaitFor(":windows", s => s.Contains("Notification"));
+            Assert.Contains("Label message: Notification_PackageUpdateAvailable", notice);
+            ide.Run(":click open");
+            Assert.Contains("Label label_version: 1.1.0", ide.Run(":windows"));
+            ide.Run(":click btn_update");
+            ide.WaitFor(":windows", s => s.Contains("Label label_result: PackageMan_UpdateSuccessful"));
+            Assert.Equal("1.1.0", File.ReadAllText(installed));
+            ide.Quit();
+        }
+    }
+
+    [Fact]
+    public void ManagePluginsIsForInternalDevelopersOnly()
+    {
+        using var ide = registry.StartIde(registry.NewUser());
+        ide.Run("manage_plugins");
+        Assert.DoesNotContain("PluginEditorGadget", ide.Run(":windows"));
+        ide.Quit();
+    }
+
+    [Fact]
+    public void TheStartupPackagesAreInstalledAtStart()
+    {
+        var home = registry.NewUser();
+        var folder = Directory.CreateDirectory(Path.Combine(home, "ide")).FullName;
+        File.WriteAllText(Path.Combine(folder, "startup_packages.json"),
+            """{ "Packages": [ { "Package": "@acme/lib@^1.0.0", "Platforms": "Windows, Linux, MacOs" } ] }""");
+        using var ide = registry.StartIde(home, folder);
+        ide.WaitFor(":wait 0.5", _ => File.Exists(Path.Combine(Packages(home), "acme", "lib", "lib.gml")));
+        Assert.False(Directory.Exists(Path.Combine(Packages(home), "acme", "tools")));
+        ide.Quit();
+    }
+}
