@@ -120,13 +120,16 @@ public class StartPageTests(StartedIde ide)
         ide.Run($":type location_browse \"{folder}\"");
         var output = ide.Run(":click go_button");
 
-        // The project's folder is made and the template's package downloaded, for the package import to make the
-        // project there.
+        // The project's folder is made and the template's package downloaded; the package import (026) makes the
+        // project there and opens it, and the page's final actions give it its kind.
         Assert.True(Directory.Exists(Path.Combine(folder, "Runner")), output);
         var package = Path.Combine(Cache("TemplateFiles"), "Platformer.yymps");
         WaitFor(_ => File.Exists(package));
         using var zip = System.IO.Compression.ZipFile.OpenRead(package);
         Assert.Contains(zip.Entries, e => e.FullName == "Platformer.yyp");
+        WaitFor(_ => ProjectManager.Current?.templateType == "game");
+        Assert.Equal(Path.Combine(folder, "Runner", "Runner.yyp"), SolbeTec.DefaultMacros.ProjectFullFilePath);
+        Assert.Equal("Runner", ProjectManager.Current!.name);
     }
 
     [Fact]
@@ -146,8 +149,12 @@ public class StartPageTests(StartedIde ide)
         var folder = NewFolder();
         ide.Run(":type name_textbox Blank");
         ide.Run($":type location_browse \"{folder}\"");
-        ide.Run(":click go_button");
-        Assert.True(Directory.Exists(Path.Combine(folder, "Blank")));
+        var output = ide.Run(":click go_button");
+        // The blank game (065 imports the shipped .yyz) is made there and opened; the page's final actions (a new game
+        // id in its main options, then its kind) run on it.
+        WaitFor(_ => ProjectManager.Current?.templateType == "game");
+        Assert.Equal(Path.Combine(folder, "Blank", "Blank.yyp"), SolbeTec.DefaultMacros.ProjectFullFilePath);
+        Assert.DoesNotContain("failed", output);
     }
 
     [Fact]
