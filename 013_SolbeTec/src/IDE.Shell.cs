@@ -77,6 +77,7 @@ namespace SolbeTec
             MacroExpansion.Initialise();
             UserFolder = _userFolder ?? MacroExpansion.Expand("${LocalApplicationData}/SolbeTec/IDE");
             MacroExpansion.SetMacro("user_directory", UserFolder);
+            MacroExpansion.SetMacro("ide_cache_directory", RalvoVel.Combine(UserFolder, "Cache"));
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
@@ -136,6 +137,10 @@ namespace SolbeTec
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(loadPath);
             MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
             MacroExpansion.SetMacro("project_name", ProjectInfo.Current.name);
+            // The project's folder in the IDE's caches: its name, and a hash of its path (so that two projects of one
+            // name keep their caches apart).
+            MacroExpansion.SetMacro("project_cache_directory_name", ProjectInfo.Current.name + "_" +
+                Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(loadPath)))[..8]);
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
 
             IsProjectLoadingComplete = true;

@@ -46,5 +46,5 @@ public class Asset : IProvideIDE
     /// change is applied.
     /// </summary>
     [PluginFunction("audio_asset_set_gain", "", "audio_asset_set_gain", "command")]
-    static public void SetGain(int handle, float gain, int rampTimeMs) => YYAL.AudioSetGain(handle, gain, rampTimeMs);
+    static public void SetGain(int handle, float gain, int rampTimeMs = 0) => YYAL.AudioSetGain(handle, gain, rampTimeMs);
 }

@@ -10,9 +10,11 @@ using System.Threading.Tasks;
 using SolbeTec.Core.Utils;
 using CorePlugins.Attributes;
 using SolbeTec.GUI;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Resources;
+using SolbeTec.MVCFormat;
+using SolbeTec.Core;
 using static global::Core.CoreOS.System.Platform;
 using Platform = Core.CoreOS.System.Platform;
 
@@ -128,7 +130,7 @@ namespace SolbeTec.Plugins.Audio
 
         public void Initialise(ModulePackage modulePackage)
         {
-            Log.WriteLine(eLog.UNDEFINED, $"AudioCache:Initialise:{initialised}");
+            Log.WriteLine(eLog.Default, $"AudioCache:Initialise:{initialised}");
             if (initialised)
                 return;
 
@@ -156,7 +158,7 @@ namespace SolbeTec.Plugins.Audio
         private static void AudioCache_OnProjectLoaded(ProjectLoadedMessage projectLoadedMessage)
         {
             cacheDir = MacroExpansion.Expand(RalvoVel.Combine("${ide_cache_directory}", "${project_cache_directory_name}", "Audio"));
-            Log.WriteLine(eLog.UNDEFINED, "AudioCache set cacheDir:'" + cacheDir + "'");
+            Log.WriteLine(eLog.Default, "AudioCache set cacheDir:'" + cacheDir + "'");
 
             try
             {
@@ -164,26 +166,26 @@ namespace SolbeTec.Plugins.Audio
             }
             catch (Exception e)
             {
-                Log.WriteLine(eLog.UNDEFINED, $"AudioCache:Error creating cacheDir '{cacheDir}' : {e}");
+                Log.WriteLine(eLog.Default, $"AudioCache:Error creating cacheDir '{cacheDir}' : {e}");
             }
         }
 
         private static void Init()
         {
-            Log.WriteLine(eLog.UNDEFINED, "AudioCache:Init");
+            Log.WriteLine(eLog.Default, "AudioCache:Init");
 
             OnProjectLoaded.DoEveryTime(AudioCache_OnProjectLoaded);
 
-            if (Platform.OSType == OperatingSystem.Windows)
+            if (Platform.OSType == global::Core.CoreOS.System.OSType.Windows)
                 ffMpegDir = MacroExpansion.Expand(RalvoVel.Combine("${runtimeLocation}", "bin", "ffmpeg", "windows"));
-            else if (Platform.OSType == OperatingSystem.Mac)
+            else if (Platform.OSType == global::Core.CoreOS.System.OSType.Mac)
                 ffMpegDir = MacroExpansion.Expand(RalvoVel.Combine("${runtimeLocation}", "bin", "ffmpeg", "macos"));
-            else if (Platform.OSType == OperatingSystem.Linux)
+            else if (Platform.OSType == global::Core.CoreOS.System.OSType.Linux)
                 ffMpegDir = "/usr/bin/";
 
             // Only Windows needs the extension; the Linux path relies on a system-installed
             // ffmpeg.
-            string exeExt = (OSType == OperatingSystem.Windows ? ".exe" : string.Empty);
+            string exeExt = (OSType == global::Core.CoreOS.System.OSType.Windows ? ".exe" : string.Empty);
             ffMpeg = FileIO.PlatformSafePath(ffMpegDir + "/ffmpeg" + exeExt);
         }
 
@@ -215,22 +217,22 @@ namespace SolbeTec.Plugins.Audio
         {
             try
             {
-                int numChannels = (asset.channelFormat == eGMSoundChannelFormat.Stereo ? 2 : 1);
+                int numChannels = (asset.type == eGMSoundType.Stereo ? 2 : 1);
                 // Example: stereo at 44100 gives "boom-2ch-44100hz", then "-16bit.wav" or
                 // "-5q.ogg".
                 string str = $"{asset.name}-{numChannels}ch-{asset.sampleRate}hz";
 
                 switch (asset.compression)
                 {
-                    case eGMSoundCompression.Decompressed:
+                    case eGMSoundCompression.Uncompressed:
                         {
                             // wav file
-                            int bitDepth = (asset.bitDepth == eGMSoundBitDepth._8 ? 8 : 16);
+                            int bitDepth = (asset.bitDepth == eGMSoundBitDepth._8bit ? 8 : 16);
                             return RalvoVel.Combine(cacheDir, $"{str}-{bitDepth}bit" + ".wav");
                         }
                     case eGMSoundCompression.Compressed:
-                    case eGMSoundCompression.StreamedDecompress:
-                    case eGMSoundCompression.StreamedCompress:
+                    case eGMSoundCompression.DecompressOnLoad:
+                    case eGMSoundCompression.CompressedAndStreamed:
                         {
                             // ogg file
                             return RalvoVel.Combine(cacheDir, $"{str}-{asset.compressionQuality}q" + ".ogg");
@@ -239,7 +241,7 @@ namespace SolbeTec.Plugins.Audio
             }
             catch (Exception e)
             {
-                Log.WriteLine(eLog.UNDEFINED, $"GetAudioCachePath failed for asset:'{asset?.name}' cacheDir:'{cacheDir}'\n" + e);
+                Log.WriteLine(eLog.Default, $"GetAudioCachePath failed for asset:'{asset?.name}' cacheDir:'{cacheDir}'\n" + e);
             }
 
             return null;
@@ -290,7 +292,7 @@ namespace SolbeTec.Plugins.Audio
             }
             catch (Exception e)
             {
-                Log.WriteLine(eLog.UNDEFINED, $"ConvertInternal(1) {e}");
+                Log.WriteLine(eLog.Default, $"ConvertInternal(1) {e}");
                 task.completionSource.SetResult(new Tuple<ConversionResult, string>(ConversionResult.Failed, task.dstPath));
                 return;
             }
@@ -344,7 +346,7 @@ namespace SolbeTec.Plugins.Audio
                 }
                 catch (Exception ex)
                 {
-                    Log.WriteLine(eLog.UNDEFINED, "ConvertInternal(2): " + ex);
+                    Log.WriteLine(eLog.Default, "ConvertInternal(2): " + ex);
                 }
 
                 // Handle failed conversion
@@ -363,7 +365,7 @@ namespace SolbeTec.Plugins.Audio
             }
             catch (Exception e)
             {
-                Log.WriteLine(eLog.UNDEFINED, $"ConvertInternal(3): {e}");
+                Log.WriteLine(eLog.Default, $"ConvertInternal(3): {e}");
                 task.completionSource.SetResult(new Tuple<ConversionResult, string>(ConversionResult.Failed, null));
             }
         }
@@ -398,7 +400,7 @@ namespace SolbeTec.Plugins.Audio
             }
             catch (Exception e)
             {
-                Log.WriteLine(eLog.UNDEFINED, "AudioCache:ConvertImage(1): " + e);
+                Log.WriteLine(eLog.Default, "AudioCache:ConvertImage(1): " + e);
                 OnImageConversion.Throw(string.Empty);
                 return;
             }
@@ -419,7 +421,7 @@ namespace SolbeTec.Plugins.Audio
             {
                 // treat it as an async function so that the system has a moment to
                 // release whatever locks it might have had
-                WindowManager.OnPostInput.DoOnce(
+                GUI.WindowManager.OnPostInput.DoOnce(
                     new PostInputEvent(() =>
                         {
                             // Deferred to after input handling; an empty string signals that
@@ -438,8 +440,8 @@ namespace SolbeTec.Plugins.Audio
             }
             catch (Exception e)
             {
-                Log.WriteLine(eLog.UNDEFINED, "AudioCache:ConvertImage(2): " + e.Message);
-                Log.WriteLine(eLog.UNDEFINED, e.StackTrace);
+                Log.WriteLine(eLog.Default, "AudioCache:ConvertImage(2): " + e.Message);
+                Log.WriteLine(eLog.Default, e.StackTrace);
             }
 
             OnImageConversion.Throw(result);
@@ -461,7 +463,7 @@ namespace SolbeTec.Plugins.Audio
             }
             catch (Exception e)
             {
-                Log.WriteLine(eLog.UNDEFINED, $"AudioCache:PurgeAsync failed: cacheDir='{cacheDir}' baseName='{baseName}'\n  {e.Message}");
+                Log.WriteLine(eLog.Default, $"AudioCache:PurgeAsync failed: cacheDir='{cacheDir}' baseName='{baseName}'\n  {e.Message}");
                 return;
             }
             
@@ -501,7 +503,7 @@ namespace SolbeTec.Plugins.Audio
             }
             catch (Exception e) // fine, maybe next time! :')
             {
-                Log.WriteLine(eLog.UNDEFINED, $"AudioCache:TombstoneFile failed: src='{src}' dst='{tombstone}'\n  {e.Message}");
+                Log.WriteLine(eLog.Default, $"AudioCache:TombstoneFile failed: src='{src}' dst='{tombstone}'\n  {e.Message}");
             }
         }
 
@@ -517,7 +519,7 @@ namespace SolbeTec.Plugins.Audio
             }
             catch (Exception e)
             {
-                Log.WriteLine(eLog.UNDEFINED, "AudioCache:CleanTombstones failed: cacheDir='" + cacheDir +"'\n  " + e.Message);
+                Log.WriteLine(eLog.Default, "AudioCache:CleanTombstones failed: cacheDir='" + cacheDir +"'\n  " + e.Message);
                 return;
             }
             
@@ -534,7 +536,7 @@ namespace SolbeTec.Plugins.Audio
                     {
                         // if it fails, we'll get it next time!
                         // and in the meantime, it doesn't exist as far as anything about it likely to know
-                        Log.WriteLine(eLog.UNDEFINED, "AudioCache:CleanTombstones failed: f='" + f + "'\n  " + e.Message);
+                        Log.WriteLine(eLog.Default, "AudioCache:CleanTombstones failed: f='" + f + "'\n  " + e.Message);
                     }
                 }
 
@@ -584,10 +586,10 @@ namespace SolbeTec.Plugins.Audio
                 $"-ar {asset.sampleRate}" // sample rate
             };
 
-            if (asset.compression == eGMSoundCompression.Decompressed)
+            if (asset.compression == eGMSoundCompression.Uncompressed)
             {
                 // wav file output
-                if (asset.bitDepth == eGMSoundBitDepth._8)
+                if (asset.bitDepth == eGMSoundBitDepth._8bit)
                     args.Add("-acodec pcm_u8");
                 else
                     args.Add("-acodec pcm_s16le"); // AKA signed 16bit
@@ -600,7 +602,7 @@ namespace SolbeTec.Plugins.Audio
             }
 
             // channel handling
-            int numChannels = (asset.channelFormat == eGMSoundChannelFormat.Stereo ? 2 : 1);
+            int numChannels = (asset.type == eGMSoundType.Stereo ? 2 : 1);
             // Forces the channel layout to match the cache path's "1ch"/"2ch" regardless of the
             // source's layout.
             args.Add($"-filter_complex \"aresample=ochl={numChannels}c\"");

@@ -5,7 +5,7 @@ using Core.CoreOS.System;
 using CorePlugins.Attributes;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Resources;
 using static Core.CoreOS.System.SystemPlatform;
@@ -84,12 +84,12 @@ namespace SolbeTec.Plugins.Audio
                 {
                     // First run: stores the current preferred device's name as the initial value.
                     Preference where = PreferencesManager.Add(SelectedDevicePreference, PreferredDevice, ePrefZone.Machine);
-                    where.Attributes = new Prefs(SelectedDevicePreference, 2, "Default Audio Device", "defaultaudiodevice", ePrefType.String);
+                    where.Attributes = new Prefs(SelectedDevicePreference, 2, "Default Audio Device", "defaultaudiodevice", ePrefType.text_string);
                 }
                 else if (prefs?.Count == 1)
                 {
                     string key = prefs.First().Key;
-                    PreferencesManager.AddPrefsAttributeToPreference(key, new Prefs(SelectedDevicePreference, 2, "Default Audio Device", "defaultaudiodevice", ePrefType.String));
+                    PreferencesManager.AddPrefsAttributeToPreference(key, new Prefs(SelectedDevicePreference, 2, "Default Audio Device", "defaultaudiodevice", ePrefType.text_string));
                 }
             });
 
@@ -110,7 +110,7 @@ namespace SolbeTec.Plugins.Audio
             {
                 string device = SystemPlatform.GetAudioOutputName(i);
 
-                Log.WriteLine(eLog.UNDEFINED, "Audio output found: " + device);
+                Log.WriteLine(eLog.Default, "Audio output found: " + device);
 
                 devices.Add(new Device(device));
             }
@@ -127,14 +127,14 @@ namespace SolbeTec.Plugins.Audio
 
             if (_connectedDisconnected)
             {
-                Log.WriteLine(eLog.UNDEFINED, "Audio output connected: " + _deviceName);
+                Log.WriteLine(eLog.Default, "Audio output connected: " + _deviceName);
                 // A reconnect adds a new entry without checking for an existing one, so duplicates
                 // are possible.
                 devices.Add(new Device(_deviceName));
             }
             else
             {
-                Log.WriteLine(eLog.UNDEFINED, "Audio output disconnected: " + _deviceName);
+                Log.WriteLine(eLog.Default, "Audio output disconnected: " + _deviceName);
                 // Only the first matching name is removed.
                 Device device = devices.FirstOrDefault(x => x.FriendlyName == _deviceName);
                 if (device != null)

@@ -281,7 +281,7 @@ public class SoundInstance {
 		OnConversionStart.Throw();
 		GMSound? src = playbackConfig.sound;
 		if (src == null || string.IsNullOrEmpty(src.soundFile) || !File.Exists(src.GetFullSoundPath())) {
-			Log.WriteLine(eLog.audio, "Rejected audio conversion request as source asset is invalid");
+			Log.WriteLine(eLog.Default, "Rejected audio conversion request as source asset is invalid");
 			internalState = InternalState.ConversionFailed;
 			OnConversionEmptyAsset.Throw();
 			return;
@@ -293,7 +293,7 @@ public class SoundInstance {
 		
 		// Conversion task somehow failed
 		if (result == null) {
-			Log.WriteLine(eLog.audio, "Audio conversion task returned a null result");
+			Log.WriteLine(eLog.Default, "Audio conversion task returned a null result");
 			internalState = InternalState.ConversionFailed;
 			OnConversionFailure.Throw();
 			return;
@@ -301,26 +301,26 @@ public class SoundInstance {
 		// Our SoundInstance's source asset got changed while the conversion task was running,
 		// We don't have access to the old CancellationToken so we just bail (conversion is still running)
 		if (src != playbackConfig.sound) {
-			Log.WriteLine(eLog.audio, "Sound asset changed during conversion - discarding stale conversion result");
+			Log.WriteLine(eLog.Default, "Sound asset changed during conversion - discarding stale conversion result");
 			return;
 		}
 		
 		switch (result.Item1) {
 			// We were replaced by a newer conversion task
 			case Cache.ConversionResult.Replaced: {
-				Log.WriteLine(eLog.audio, "Audio conversion task was replaced - discarding stale task result");
+				Log.WriteLine(eLog.Default, "Audio conversion task was replaced - discarding stale task result");
 				// State stays Converting; the newer conversion task sets it when it completes.
 				break;
 			}
 			case Cache.ConversionResult.Succeeded: {
 				this.convertedPath = result.Item2;
-				Log.WriteLine(eLog.audio, "Converted audio path: " + (convertedPath ?? "<null>"));
+				Log.WriteLine(eLog.Default, "Converted audio path: " + (convertedPath ?? "<null>"));
 				// RefAsset returns -1 on failure. A successful reference is released by UnrefAsset
 				// when the asset is swapped or its properties change.
 				bool result2 = YYAL.RefAsset(this.convertedPath) != -1;
 
 				if (!result2) {
-					Log.WriteLine(eLog.audio, "Failed to add reference to converted audio asset");
+					Log.WriteLine(eLog.Default, "Failed to add reference to converted audio asset");
 					internalState = InternalState.ConversionFailed;
 					OnConversionFailure.Throw();
 				} else {
@@ -332,7 +332,7 @@ public class SoundInstance {
 				break;
 			}
 			default: {
-				Log.WriteLine(eLog.audio, "Audio conversion result was unhandled - treating it as a failure");
+				Log.WriteLine(eLog.Default, "Audio conversion result was unhandled - treating it as a failure");
 				internalState = InternalState.ConversionFailed;
 				OnConversionFailure.Throw();
 				break;

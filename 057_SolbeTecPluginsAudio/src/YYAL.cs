@@ -44,7 +44,7 @@ internal static class YYAL
             try { Stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Delete); }
             catch (Exception e)
             {
-                Log.WriteLine(eLog.Warn, $"[yyal] Exception thrown when opening file: {e.Message}");
+                Log.WriteLine(eLog.Error, $"[yyal] Exception thrown when opening file: {e.Message}");
                 Stream = null;
             }
         }
@@ -105,7 +105,7 @@ internal static class YYAL
                 // down.
                 Result.Check(NativeMethods.GroupCreate("default", "", ref defaultGroupHandle));
                 
-                playbackConfigPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf<PlaybackConfiguration>());
+                playbackConfigPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf<Internal.PlaybackConfiguration>());
                 playbackEventPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf<EndOfPlaybackEvent>());
                 
                 Initialised = true;
@@ -252,7 +252,7 @@ internal static class YYAL
     /// </summary>
     private static void LogCallback(int level, nint msg)
     {
-        Log.WriteLine(eLog.Warn, "[yyal] " + System.Runtime.InteropServices.Marshal.PtrToStringAnsi(msg));
+        Log.WriteLine(eLog.Error, "[yyal] " + System.Runtime.InteropServices.Marshal.PtrToStringAnsi(msg));
     }
 
     /// <summary>
@@ -263,7 +263,7 @@ internal static class YYAL
     {
         lock (lockObj)
         {
-            return Initialised ? Asset.AddRef(path) : -1;
+            return Initialised ? Internal.Asset.AddRef(path) : -1;
         }
     }
 
@@ -271,7 +271,7 @@ internal static class YYAL
     {
         lock (lockObj)
         {
-            if (Initialised) Asset.ReleaseRef(path);
+            if (Initialised) Internal.Asset.ReleaseRef(path);
         }
     }
 
@@ -320,7 +320,7 @@ internal static class YYAL
     {
         lock (lockObj)
         {
-            return Asset.GetHandle(path);
+            return Internal.Asset.GetHandle(path);
         }
     }
     
@@ -419,7 +419,7 @@ internal static class YYAL
     /// <summary>
     /// rampTimeMs is passed straight through as the gain-change ramp length.
     /// </summary>
-    internal static void AudioSetGain(int handle, float gain, int rampTimeMs)
+    internal static void AudioSetGain(int handle, float gain, int rampTimeMs = 0)
     {
         lock (lockObj)
         {

@@ -196,5 +196,14 @@ namespace SolbeTec.Resources
                 default: return null;
             }
         }
+
+        /// <summary>
+        /// The audio engine's effect functions: the effects made from now on are the engine's (the stubs are off).
+        /// </summary>
+        public static void SetImpl(Func<eAudioEffectType, double[], int> _create, Action<int> _free, Action<int, int, double> _setParameter)
+        {
+            (ImplAudioEffect.Create, ImplAudioEffect.Free, ImplAudioEffect.SetParameterFn) = (_create, _free, _setParameter);
+            YYALStubSwitch.UseStubs = false;
+        }
     }
 }

@@ -103,5 +103,17 @@ namespace SolbeTec.Resources
 
             Backend.SetBus(Handle, bus.Handle);
         }
+
+        /// <summary>
+        /// The audio engine's emitter functions: the emitters made from now on are the engine's (the stubs are off).
+        /// </summary>
+        public static void SetImpl(Func<int> _create, Action<int> _free, Action<int, double, double, double> _setPosition,
+            Action<int, double, double, double> _setFalloff, Action<int, double> _setGain, Action<int, double> _setPitch,
+            Action<int, int> _setBus)
+        {
+            (ImplAudioEmitter.Create, ImplAudioEmitter.Free, ImplAudioEmitter.SetPosition, ImplAudioEmitter.SetFalloff) = (_create, _free, _setPosition, _setFalloff);
+            (ImplAudioEmitter.SetGain, ImplAudioEmitter.SetPitch, ImplAudioEmitter.SetBusFn) = (_setGain, _setPitch, _setBus);
+            YYALStubSwitch.UseStubs = false;
+        }
     }
 }

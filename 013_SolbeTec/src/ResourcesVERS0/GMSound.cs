@@ -117,6 +117,15 @@ public class GMSound : ResourceBase {
 	/// e.g. soundFile "a.wav" and name "b" give "b.wav".
 	/// </summary>
 	public string GetSoundPath( string? _name = null ) => (_name ?? this.name ?? string.Empty) + (!string.IsNullOrWhiteSpace(this.soundFile) ? FileIO.GetExtension(this.soundFile) : string.Empty);
+
+	/// <summary>The sound file's full path, in its project's folder.</summary>
+	public string GetFullSoundPath() => FileIO.PathCombine(this.project?.pathToProjectFolder ?? "", this.GetDirectory(), this.GetSoundPath());
+
+	/// <summary>
+	/// The compressed form's quality step (0 to 6), from the bit rate: 64 per step, as the conversion of
+	/// older projects works it out.
+	/// </summary>
+	public int compressionQuality => Math.Min(this.bitRate / 64, 6);
 	
 	/// <summary>
 	/// soundFile must still hold the old extension when the paths are built; it is only reset after

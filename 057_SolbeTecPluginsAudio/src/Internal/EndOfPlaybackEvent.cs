@@ -10,5 +10,5 @@ internal struct EndOfPlaybackEvent
 {
     public int instHandle;
     public int assetHandle;
-    [MarshalAs(UnmanagedType.U4)] public bool wasStopped;
+    [MarshalAs(UnmanagedType.Bool)] public bool wasStopped;
 }

@@ -17,7 +17,7 @@ internal struct PlaybackConfiguration {
     /// <summary>
     /// Marshalled as a 4-byte integer to match the native bool size.
     /// </summary>
-    [MarshalAs(UnmanagedType.U4)]
+    [MarshalAs(UnmanagedType.Bool)]
     public bool 		loop;
 
     public double		gain;
@@ -40,8 +40,8 @@ internal struct PlaybackConfiguration {
         PlaybackConfiguration result = new()
         {
             type = config.emitterHandle == -1
-                ? PositionType.Stereo
-                : PositionType.Emitter,
+                ? PositionType.NonPositional
+                : PositionType.PositionalEmitter,
             assetHandle = YYAL.GetAssetHandleFromPath(path),
             priority = config.priority,
             loop = config.loop,

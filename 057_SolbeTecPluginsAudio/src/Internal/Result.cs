@@ -29,7 +29,7 @@ internal static class Result
             case ErrorCode.Idx:
             case ErrorCode.Inst:
             case ErrorCode.Val:
-                Log.WriteLine(eLog.Warn, traceAndMessage);
+                Log.WriteLine(eLog.Error, traceAndMessage);
                 break;
         }
         return err;

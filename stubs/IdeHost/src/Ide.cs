@@ -36,6 +36,7 @@ public partial class Ide
     {
         // The shell's own state: macros, file system, localisation, the preferences kept in the user folder.
         IDE.Initialise(UserFolder);
+        SolbeTec.Plugins.Attributes.MethodContainer.ConvertArgument = ConvertArgument;
         var user = new SignInService();
         IDE.CurrentUser = user;
         CorePlugins.CorePlugins.UpdateFeatureFlags(user.FeatureFlags.ToList(), new List<string>(), user.IsInternalDeveloper);
@@ -217,9 +218,7 @@ public partial class Ide
             }
             else
             {
-                var result = Command.execute(name, args);
-                if (result is string or ValueType)
-                    m_out.WriteLine(result);
+                ShowResult(Command.execute(name, args));
             }
         }
         catch (Exception e)

@@ -10,6 +10,7 @@
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
 //   :close [WINDOW]       close the newest (or the named) window
 //   :languages            the languages read and their strings
+//   :wait SECONDS         let time pass (the frames run)
 // GADGET is a gadget's name (looked for in the windows, newest first), WINDOW/NAME, or a #id of the
 // last :windows listing.
 using Core.CoreOS.FileAPI;
@@ -65,6 +66,12 @@ public partial class Ide
                     m_out.WriteLine("No window is open");
                 else
                     window.Close();
+                return true;
+            case ":wait":
+                // Time passes: the frames run meanwhile.
+                var until = DateTime.Now.AddSeconds(double.Parse(_args[0], System.Globalization.CultureInfo.InvariantCulture));
+                while (DateTime.Now < until)
+                    RunFrames();
                 return true;
             case ":languages":
                 foreach (var (language, strings) in Language.Languages)

@@ -34,6 +34,12 @@ namespace SolbeTec.Plugins.Attributes
     {
         public MethodInfo Method { get; }
 
+        /// <summary>
+        /// Turns an argument into the parameter's type where the caller handed another form (the start sets it: the
+        /// user's typed words to numbers, resources of the open project, earlier results); null: as handed.
+        /// </summary>
+        public static Func<object, Type, object> ConvertArgument { get; set; }
+
         public MethodContainer(MethodInfo method)
         {
             Method = method;
@@ -52,7 +58,7 @@ namespace SolbeTec.Plugins.Attributes
                 // Missing trailing arguments take the parameter's default (or null).
                 callArgs = new object[parameters.Length];
                 for (int i = 0; i < parameters.Length; i++)
-                    callArgs[i] = i < args.Length ? args[i] : (parameters[i].HasDefaultValue ? parameters[i].DefaultValue : null);
+                    callArgs[i] = i < args.Length ? (ConvertArgument?.Invoke(args[i], parameters[i].ParameterType) ?? args[i]) : (parameters[i].HasDefaultValue ? parameters[i].DefaultValue : null);
             }
             return Method.Invoke(Method.IsStatic ? null : target, callArgs);
         }

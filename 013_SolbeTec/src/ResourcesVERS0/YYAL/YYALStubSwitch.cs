@@ -17,9 +17,9 @@ public static class YYALStubSwitch
     private static readonly Dictionary<Type, Type> Impls =
         new()
         {
-            { typeof(IAudioBus), typeof(YYALAudioBus) },
-            { typeof(IAudioEffect), typeof(YYALAudioEffect) },
-            { typeof(IAudioEmitter), typeof(YYALAudioEmitter) },
+            { typeof(IAudioBus), typeof(ImplAudioBus) },
+            { typeof(IAudioEffect), typeof(ImplAudioEffect) },
+            { typeof(IAudioEmitter), typeof(ImplAudioEmitter) },
         };
 
     private static readonly Dictionary<Type, Type> Stubs =

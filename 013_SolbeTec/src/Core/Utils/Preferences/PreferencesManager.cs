@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -15,6 +17,7 @@ namespace SolbeTec.Core.Utils.Preferences
 	{
 		private static readonly Dictionary<string, JsonNode> ms_values = new Dictionary<string, JsonNode>();
 		private static readonly Dictionary<string, JsonNode> ms_defaults = new Dictionary<string, JsonNode>();
+		private static readonly Dictionary<string, Preference> ms_preferences = new Dictionary<string, Preference>();
 
 		/// <summary>Declares a preference with the value it has until the user sets one.</summary>
 		public static void Register(string _key, object _default)
@@ -89,5 +92,37 @@ namespace SolbeTec.Core.Utils.Preferences
 			ms_values[_key] = node;
 			OnChange.Throw(new List<string> { _key });
 		}
-	}
+	
+		/// <summary>
+		/// The preferences kept or described whose key is the pattern (SearchExactMatch) or matches it from its
+		/// start (a regular expression, e.g. "machine.*").
+		/// </summary>
+		public static List<KeyValuePair<string, Preference>> Find(string _pattern, PrefSearchOptions _options)
+		{
+			return ms_values.Keys.Union(ms_defaults.Keys).Union(ms_preferences.Keys)
+				.Where(key => _options.HasFlag(PrefSearchOptions.SearchExactMatch) ? key == _pattern : Regex.IsMatch(key, "^(?:" + _pattern + ")"))
+				.Select(key => new KeyValuePair<string, Preference>(key, GetPreference(key)))
+				.ToList();
+		}
+
+		/// <summary>Keeps the value under the key (in the one file, whatever the zone) and returns its preference.</summary>
+		public static Preference Add(string _key, string _value, ePrefZone _zone)
+		{
+			Set(_key, _value);
+			return GetPreference(_key);
+		}
+
+		/// <summary>Describes the preference under the key for the settings pages.</summary>
+		public static void AddPrefsAttributeToPreference(string _key, Prefs _attributes)
+		{
+			GetPreference(_key).Attributes = _attributes;
+		}
+
+		private static Preference GetPreference(string _key)
+		{
+			if (!ms_preferences.TryGetValue(_key, out var preference))
+				ms_preferences[_key] = preference = new Preference(_key);
+			return preference;
+		}
+}
 }

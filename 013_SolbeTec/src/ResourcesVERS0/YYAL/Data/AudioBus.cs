@@ -81,4 +81,16 @@ public class AudioBus : IHasAudioParam
     {
         return "Bus";
     }
+
+    /// <summary>
+    /// The audio engine's bus functions: the buses made from now on are the engine's (the stubs are off).
+    /// </summary>
+    public static void SetImpl(Func<int> _create, Action<int> _free, Func<int, int, double> _getParameter,
+        Action<int, int, double> _setParameter, Func<int, int, int> _getEffect, Action<int, int, int> _setEffect,
+        Action<int, int> _clearEffect)
+    {
+        (ImplAudioBus.Create, ImplAudioBus.Free, ImplAudioBus.GetParameterFn, ImplAudioBus.SetParameterFn) = (_create, _free, _getParameter, _setParameter);
+        (ImplAudioBus.GetEffect, ImplAudioBus.SetEffectFn, ImplAudioBus.ClearEffectFn) = (_getEffect, _setEffect, _clearEffect);
+        YYALStubSwitch.UseStubs = false;
+    }
 }

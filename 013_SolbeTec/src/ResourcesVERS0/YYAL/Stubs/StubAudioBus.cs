@@ -6,7 +6,7 @@ namespace SolbeTec.Resources.YYAL.Stubs;
 /// Do-nothing bus used when the stub switch is on; every handle it returns is -1, so no real bus
 /// ever exists.
 /// </summary>
-internal class StubAudioBus : IAudioBus
+public class StubAudioBus : IAudioBus
 {
     /// <summary>
     /// The handle of the main project bus.
@@ -35,7 +35,7 @@ internal class StubAudioBus : IAudioBus
     /// <param name="busHandle">The handle of the audio bus to check</param>
     /// <param name="parameter">The parameter to check</param>
     /// <returns></returns>
-    public double GetParameter(int busHandle, int parameter)
+    double IAudioBus.GetParameter(int busHandle, int parameter)
     {
         // Always -1 regardless of handle or parameter; callers cannot tell this from a real
         // reading.
@@ -48,17 +48,26 @@ internal class StubAudioBus : IAudioBus
     /// <param name="busHandle">The handle of the audio bus to modify</param>
     /// <param name="parameter">The parameter to modify</param>
     /// <param name="val">The value to set</param>
-    public void SetParameter(int busHandle, int parameter, double val)
+    void IAudioBus.SetParameter(int busHandle, int parameter, double val)
     {}
 
-    public void SetEffect(int busHandle, int effectSlot, int _effectHandle)
+    void IAudioBus.SetEffect(int busHandle, int effectSlot, int _effectHandle)
     {}
 
     /// <summary>
     /// Returns -1 for every slot; AudioBus.SetLayout ignores the result.
     /// </summary>
-    public int ClearEffect(int busHandle, int effectSlot)
+    int IAudioBus.ClearEffect(int busHandle, int effectSlot)
     {
         return -1;
     }
+
+    // The same, as the functions the audio plugin hands back to AudioBus.SetImpl when it stops.
+    public static int Create() => -1;
+    public static void Free(int busHandle) {}
+    public static double GetParameter(int busHandle, int parameter) => -1;
+    public static void SetParameter(int busHandle, int parameter, double val) {}
+    public static int GetEffect(int busHandle, int effectSlot) => -1;
+    public static void SetEffect(int busHandle, int effectSlot, int effectHandle) {}
+    public static void ClearEffect(int busHandle, int effectSlot) {}
 }

@@ -6,7 +6,7 @@ namespace SolbeTec.Resources.YYAL.Stubs;
 /// <summary>
 /// Do-nothing effect backend; every handle it creates is -1.
 /// </summary>
-internal class StubAudioEffect : IAudioEffect
+public class StubAudioEffect : IAudioEffect
 {
     public int CreateEffect(eAudioEffectType type, double[] parameters)
     {
@@ -16,6 +16,11 @@ internal class StubAudioEffect : IAudioEffect
     public void FreeEffect(int handle)
     {}
 
-    public void SetParameter(int handle, int parameter, double value)
+    void IAudioEffect.SetParameter(int handle, int parameter, double value)
     {}
+
+    // The same, as the functions the audio plugin hands back to GMAudioEffect.SetImpl when it stops.
+    public static int Create(eAudioEffectType type, double[] parameters) => -1;
+    public static void Free(int handle) {}
+    public static void SetParameter(int handle, int parameter, double value) {}
 }
