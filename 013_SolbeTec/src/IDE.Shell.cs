@@ -86,12 +86,41 @@ namespace SolbeTec
             // The project tool's global arguments (the conversion folder, format...) that its loader reads.
             GMTool.GMTool.Initialise(new Dictionary<string, GMTool.Commands.ICommand>(), new global::ProjectTool.Commands.GlobalArgs(), Array.Empty<string>());
             TextEditorManager.Initialise();
+            Command.add((Action)BlockSave, "save_blocked", "save_blocked", "Project saving waits");
+            Command.add((Action)UnblockSave, "save_unblocked", "save_unblocked", "Project saving may go on");
             // The shell's own general settings.
             PreferencesManager.Register("machine.General Settings.Help.Manual_Language", "English");
             PreferencesManager.Load(Path.Combine(UserFolder, "preferences.json"));
         }
 
         public static bool IsFeatureEnabled(string _featureFlag) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
+
+        /// <summary>Whether the signed-in user may target the Reddit platform.</summary>
+        public static bool Reddit_FeatureAllowed => CurrentUser?.IsFeatureAllowed("reddit") == true;
+
+        /// <summary>Shows the bookmarks set in the editors (none in this IDE: no bookmark manager is in the tree).</summary>
+        public static Utils.IBookmarkManager BookmarkManager { get; set; }
+
+        /// <summary>Runs the action once the project's layout has been restored (the windows of the layout opened).</summary>
+        public static void OnCompleteLayoutRestoreDo(Action _action) => OnCompleteLayoutRestore.DoOnce(_action);
+
+        /// <summary>While a background job writes project files (save_blocked ... save_unblocked), a save waits for it.</summary>
+        public static bool SaveBlocked { get; private set; }
+
+        private static Action ms_saveWaiting;
+
+        private static void BlockSave()
+        {
+            SaveBlocked = true;
+        }
+
+        private static void UnblockSave()
+        {
+            SaveBlocked = false;
+            var save = ms_saveWaiting;
+            ms_saveWaiting = null;
+            save?.Invoke();
+        }
 
         public static void BlockInput()
         {
@@ -218,6 +247,12 @@ namespace SolbeTec
             if (ProjectManager.Current == null)
             {
                 _onComplete?.Invoke(false, null);
+                return;
+            }
+            if (SaveBlocked)
+            {
+                StudioConsole.WriteLine("Saving waits for the project's files being written");
+                ms_saveWaiting = () => SaveProjectIncremental(_onComplete);
                 return;
             }
 

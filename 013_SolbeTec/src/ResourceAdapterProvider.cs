@@ -11,5 +11,6 @@ public class ResourceAdapterProvider : IProvideResourceAdapters
     public IEnumerable<Tuple<Type, Type>> ProvidedResourceAdapters()
     {
         yield return Tuple.Create(typeof(GMExtensionFunction), typeof(GMExtensionFunctionAdapter));
+        yield return Tuple.Create(typeof(GMTileSet), typeof(GMTileSetAdapter));
     }
 }

@@ -25,7 +25,7 @@ namespace SolbeTec {
     /// <summary>
     /// Creates a context menu
     /// </summary>
-    public class ContextMenu {
+    public partial class ContextMenu {
        
     }
     /// <summary>

@@ -4,19 +4,16 @@ using System.Linq;
 using CorePlugins.Attributes;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Resources;
-using SolbeTec.User.UserPrefs;
+using SolbeTec.MVCFormat;
+using static SolbeTec.User.UserPrefs;
 using SolbeTec.Utils;
 using System.Xml;
-using SolbeTec.Core.Serialization;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets.Explorer;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins.AudioTextureGroups.GroupsPlugins;
-using SolbeTec.Resources.Audio;
-using SolbeTec.Undo;
-using Command = CorePlugins.Command;
-using SolbeTec.GUI.StandardCommands;
+using Command = SolbeTec.Plugins.Command;
 
 namespace SolbeTec.Plugins.AudioTextureGroups
 {

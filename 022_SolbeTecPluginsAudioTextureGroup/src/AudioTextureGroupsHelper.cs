@@ -5,8 +5,8 @@ using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Gadgets.Explorer;
-using SolbeTec.IDE.Persistence;
 using SolbeTec.Resources;
+using CorePlugins.Attributes;
 using static SolbeTec.IDE;
 
 namespace SolbeTec.Plugins.AudioTextureGroups {

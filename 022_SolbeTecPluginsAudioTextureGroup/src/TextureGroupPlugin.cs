@@ -14,11 +14,9 @@ using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins.AudioTextureGroups.GroupsPlugins;
 using SolbeTec.Resources;
 using SolbeTec.User;
-using SolbeTec.User.UserPrefs;
+using static SolbeTec.User.UserPrefs;
 using SolbeTec.Utils;
-using SolbeTec.Utils.UI;
 using CorePlugins.Attributes;
-using System.Reflection;
 
 
 namespace SolbeTec.Plugins.AudioTextureGroups;
@@ -722,7 +720,7 @@ public class TextureGroupPlugin : IProvideIDE, IDisposable, IShortcutContext, IA
         }
 
         // append any groups in the remote resource list
-        ImmutableArray<ResourceBase> remreses =  ProjectManager.Current.FindRemoteResources();
+        var remreses =  ProjectManager.Current.FindRemoteResources();
         // Remote resources are included so that deleting a group also resets members that come
         // from outside the project list.
         IEnumerable<GMSprite> remSprites = remreses.OfType<GMSprite>().Where(_spr => _spr.textureGroupId == CurrentGroup);
@@ -1234,7 +1232,7 @@ public class TextureGroupPlugin : IProvideIDE, IDisposable, IShortcutContext, IA
         // needed because of lazy load on sprites
         string fullFontTexturePath = _font.GetFullFontTexturePath();
         // A texture already on disk is loaded; otherwise one is generated from the font settings.
-        if (FileSystem.FileExists(fullFontTexturePath).wait() == global::Core.CoreOS.FileAPI.FileError.NO_ERROR)
+        if (FileSystem.FileExists(fullFontTexturePath).wait() == global::Core.CoreOS.FileAPI.FileError.OK)
         {
             // load texture from project
             tex = TextureManager.Load(fullFontTexturePath);
@@ -1249,7 +1247,7 @@ public class TextureGroupPlugin : IProvideIDE, IDisposable, IShortcutContext, IA
         return tex;
     }
 
-    private void PreviewTextureLoaded(ImageRef _sender)
+    private void PreviewTextureLoaded(Core.Utils.ImageRef _sender)
     {
         if (m_previewArea is not null && !m_previewArea.Destroyed)
         {

@@ -224,15 +224,15 @@ namespace SolbeTec.Plugins.Audio
 
                 switch (asset.compression)
                 {
-                    case eGMSoundCompression.Uncompressed:
+                    case eGMSoundCompression.Decompressed:
                         {
                             // wav file
-                            int bitDepth = (asset.bitDepth == eGMSoundBitDepth._8bit ? 8 : 16);
+                            int bitDepth = (asset.bitDepth == eGMSoundBitDepth._8 ? 8 : 16);
                             return RalvoVel.Combine(cacheDir, $"{str}-{bitDepth}bit" + ".wav");
                         }
                     case eGMSoundCompression.Compressed:
                     case eGMSoundCompression.DecompressOnLoad:
-                    case eGMSoundCompression.CompressedAndStreamed:
+                    case eGMSoundCompression.Streaming:
                         {
                             // ogg file
                             return RalvoVel.Combine(cacheDir, $"{str}-{asset.compressionQuality}q" + ".ogg");
@@ -586,10 +586,10 @@ namespace SolbeTec.Plugins.Audio
                 $"-ar {asset.sampleRate}" // sample rate
             };
 
-            if (asset.compression == eGMSoundCompression.Uncompressed)
+            if (asset.compression == eGMSoundCompression.Decompressed)
             {
                 // wav file output
-                if (asset.bitDepth == eGMSoundBitDepth._8bit)
+                if (asset.bitDepth == eGMSoundBitDepth._8)
                     args.Add("-acodec pcm_u8");
                 else
                     args.Add("-acodec pcm_s16le"); // AKA signed 16bit

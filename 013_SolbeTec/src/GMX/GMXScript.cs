@@ -101,16 +101,16 @@ namespace SolbeTec.GMX
                     case "bitRates": sound.bitRate = Convert.ToInt32(n.SelectSingleNode("bitRate")?.InnerText ?? "192"); break;
                     case "sampleRates": sound.sampleRate = Convert.ToInt32(n.SelectSingleNode("sampleRate")?.InnerText ?? "44100"); break;
                     case "types": sound.type = (eGMSoundType)Convert.ToInt32(n.SelectSingleNode("type")?.InnerText ?? "0"); break;
-                    case "bitDepths": sound.bitDepth = (n.SelectSingleNode("bitDepth")?.InnerText == "8") ? eGMSoundBitDepth._8bit : eGMSoundBitDepth._16bit; break;
+                    case "bitDepths": sound.bitDepth = (n.SelectSingleNode("bitDepth")?.InnerText == "8") ? eGMSoundBitDepth._8 : eGMSoundBitDepth._16bit; break;
                     case "compressed": compressed = GMXHelper.GetBoolean(n.InnerText); break;
                     case "streamed": streamed = GMXHelper.GetBoolean(n.InnerText); break;
                     case "uncompressOnLoad": uncompressOnLoad = GMXHelper.GetBoolean(n.InnerText); break;
                     case "audioGroup": group = Convert.ToInt32(n.InnerText); break;
                 }
             }
-            sound.kind = streamed ? eGMSoundCompression.CompressedAndStreamed
+            sound.kind = streamed ? eGMSoundCompression.Streaming
                 : uncompressOnLoad ? eGMSoundCompression.DecompressOnLoad
-                : compressed ? eGMSoundCompression.Compressed : eGMSoundCompression.Uncompressed;
+                : compressed ? eGMSoundCompression.Compressed : eGMSoundCompression.Decompressed;
             ResourceManager.ResourceImported(sound, ResourceTreePath, ResourceIndex);
             if (SoundGroupIndexLookup != null)
                 SoundGroupIndexLookup[sound.controller] = group;

@@ -2,7 +2,7 @@ namespace SolbeTec.MVCFormat
 {
     public enum eGMSoundBitDepth
     {
-        _8bit,
+        _8,
         _16bit
     }
 }

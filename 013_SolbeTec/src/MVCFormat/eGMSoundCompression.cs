@@ -2,9 +2,9 @@ namespace SolbeTec.MVCFormat
 {
     public enum eGMSoundCompression
     {
-        Uncompressed,
+        Decompressed,
         Compressed,
         DecompressOnLoad,
-        CompressedAndStreamed
+        Streaming
     }
 }

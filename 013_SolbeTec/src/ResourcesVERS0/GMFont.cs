@@ -359,6 +359,9 @@ namespace SolbeTec.Resources
 			return FileIO.PathCombine(@"fonts", _name ?? name ?? string.Empty);
 		}
 
+		/// <summary>The font's glyph texture file in the project's folder.</summary>
+		public string GetFullFontTexturePath() => FileIO.PathCombine(project?.pathToProjectFolder ?? "", GetDirectory(), GetFontTexturePath());
+
 		public string GetFontTexturePath(string _name = null)
 		{
 			return (_name ?? name) + ".png";

@@ -42,6 +42,11 @@ namespace SolbeTec.Resources
             // sprite's folder.
             return string.Empty;
         }
+
+        /// <summary>The frame's composite image file: sprites/SPRITE/FRAME.png in the project's folder.</summary>
+        public string GetFullCompositePath() => FileIO.PathCombine(project?.pathToProjectFolder ?? "", parent?.GetDirectory() ?? "", name + ".png");
+
+        public SolbeTec.Core.Utils.ImageRef GetCompositeImage() => SolbeTec.Core.Utils.ImageManager.Load(GetFullCompositePath(), false);
         public override void PostDeserialise(GMProject _project)
         {
             base.PostDeserialise( _project );

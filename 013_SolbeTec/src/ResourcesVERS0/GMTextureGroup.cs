@@ -109,7 +109,7 @@ public class GMTextureGroup : GMBaseGroup {
 			// Throws when the older data has no targets field.
 			var targetsStr = json["targets"]!.Value<Int64>();
 			var targets = (eTargetPlatforms)targetsStr;
-			targets |= eTargetPlatforms.Windows | eTargetPlatforms.Windows8 | eTargetPlatforms.Windows10 | eTargetPlatforms.MacOS | eTargetPlatforms.Linux | eTargetPlatforms.IOS | eTargetPlatforms.Android | eTargetPlatforms.CurrentTarget;
+			targets |= eTargetPlatforms.Windows | eTargetPlatforms.Windows8 | eTargetPlatforms.Windows10 | eTargetPlatforms.Mac | eTargetPlatforms.Ubuntu | eTargetPlatforms.iOS | eTargetPlatforms.Android | eTargetPlatforms.CurrentTarget;
 			// The widened value is written back as a string of the integer.
 			json["targets"] = ((Int64)targets).ToString();
 		}

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using SolbeTec.Core;
 using SolbeTec.Core.Utils;
 
-using Utils = SolbeTec.Core.Utils;
 using FileError = Core.CoreOS.FileAPI.FileError;
 using FileOpCompleteCallback = Core.CoreOS.FileAPI.FileOpCompleteCallback;
 using FileOpErrorCallback = Core.CoreOS.FileAPI.FileOpErrorCallback;
@@ -28,6 +27,8 @@ using SolbeTec.GMX;
 */
 namespace SolbeTec.Resources
 {
+    using Utils = SolbeTec.Core.Utils;
+
     public static class ProjectConversion
     {
         public delegate void ConversionCallback(GMProject _project, bool _wasSuccessful);

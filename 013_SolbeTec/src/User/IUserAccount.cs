@@ -14,5 +14,7 @@ namespace SolbeTec.User
         /// <summary>Where the start page's banner feed is read (may hold macros).</summary>
         string CarouselURI { get; }
         bool IsFeatureAllowed(string _feature);
+        /// <summary>Whether the user's licence lets them build for the platform (e.g. "tvos").</summary>
+        bool CanRunPlatform(string _platform);
     }
 }

@@ -12,6 +12,9 @@ using SolbeTec.Resources;
 
 namespace SolbeTec.User
 {
+    /// <summary>Writes a window's state into its node of the project layout.</summary>
+    public delegate void SaveProjectLayout(XmlDocument _doc, XmlElement _node);
+
     /// <summary>The user's settings of the IDE kept in the user folder (no file declares the class; written from its callers).</summary>
     public partial class UserPrefs
     {
@@ -23,13 +26,11 @@ namespace SolbeTec.User
         /// </summary>
         public static class ProjectLayout
         {
-            public delegate void SaveLayoutDelegate(XmlDocument _doc, XmlNode _node);
-
             private class Entry
             {
                 public GUIBase Window;
                 public object Owner;
-                public SaveLayoutDelegate Save;
+                public SaveProjectLayout Save;
                 public string RestoreCommand;
             }
 
@@ -39,7 +40,7 @@ namespace SolbeTec.User
             /// Keeps the window in the layout while it is open: _save writes its state under its node, and
             /// _restoreCommand (run with that node) opens it again.
             /// </summary>
-            public static void RegisterForSave(GUIBase _window, object _owner, SaveLayoutDelegate _save, string _restoreCommand)
+            public static void RegisterForSave(GUIBase _window, object _owner, SaveProjectLayout _save, string _restoreCommand)
             {
                 ms_entries.RemoveAll(_e => _e.Window == _window);
                 ms_entries.Add(new Entry { Window = _window, Owner = _owner, Save = _save, RestoreCommand = _restoreCommand });

@@ -13,6 +13,11 @@ namespace SolbeTec.GUI.Gadgets
         public string LocalisedLabel { get; set; }
 
         public WeakEvent<CheckChanged> OnValueChanged { get; } = new WeakEvent<CheckChanged>();
+        /// <summary>Raised with the new state when the user ticks or unticks it.</summary>
+        public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
+        public string CheckBoxStyle { get; set; }
+        /// <summary>A read-only check box ignores the user's ticks.</summary>
+        public bool ReadOnly { get; set; }
 
         public override string DisplayText => (Checked ? "[x] " : "[ ] ") + (LocalisedLabel != null ? Language.GetString(LocalisedLabel) : Label);
 
@@ -23,8 +28,11 @@ namespace SolbeTec.GUI.Gadgets
 
         public void Tick()
         {
+            if (ReadOnly)
+                return;
             Checked = !Checked;
             OnValueChanged.Throw(Checked);
+            OnUpdated.Throw(Checked);
         }
     }
 }

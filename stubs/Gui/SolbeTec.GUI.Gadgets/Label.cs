@@ -8,6 +8,8 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Caption { get; set; }
         public string LocalisationCaption { get; set; }
+        /// <summary>The property of the bound model object (BindModelObject) that the label shows.</summary>
+        public string BindPropertyName { get; set; }
 
         public Label()
         {
@@ -17,6 +19,8 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
-        public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption) : Caption;
+        public override string DisplayText => BindPropertyName != null && ModelObject != null
+            ? ModelObject.GetType().GetProperty(BindPropertyName)?.GetValue(ModelObject)?.ToString()
+            : LocalisationCaption != null ? Language.GetString(LocalisationCaption) : Caption;
     }
 }

@@ -1,5 +1,5 @@
 // Stands in for the GUI toolkit's text box (SolbeTec.GUI.Gadgets.TextBox): its text; Type replaces
-// it as the user's typing does, raising OnTextChanged and then OnInputComplete.
+// it as the user's typing does, raising OnTextChanged, then OnInputComplete and OnDelayedTextChanged.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
@@ -13,6 +13,8 @@ namespace SolbeTec.GUI.Gadgets
 
         public WeakEvent<TextChanged> OnTextChanged { get; } = new WeakEvent<TextChanged>();
         public WeakEvent<TextChanged> OnInputComplete { get; } = new WeakEvent<TextChanged>();
+        /// <summary>Raised once the user has stopped typing.</summary>
+        public WeakEvent<TextChanged> OnDelayedTextChanged { get; } = new WeakEvent<TextChanged>();
 
         public TextBox()
         {
@@ -24,11 +26,12 @@ namespace SolbeTec.GUI.Gadgets
 
         public override string DisplayText => Text;
 
-        public void Type(string _text)
+        public virtual void Type(string _text)
         {
             Text = _text;
             OnTextChanged.Throw(Text);
             OnInputComplete.Throw(Text);
+            OnDelayedTextChanged.Throw(Text);
         }
     }
 }

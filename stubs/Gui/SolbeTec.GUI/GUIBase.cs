@@ -11,6 +11,8 @@ namespace SolbeTec.GUI
 
     public delegate void MouseEvent(float _x, float _y, eMouseButtons _buttons);
 
+    public delegate void RenderEvent(TimeSpan _delta, rect _contentArea);
+
     public class GUIBase : IGadget
     {
         /// <summary>The gadget's name in its layout (what FindGadget and the host's user actions look it up by).</summary>
@@ -27,6 +29,19 @@ namespace SolbeTec.GUI
         public GUIStyle Style { get; set; }
         public string ToolTip { get; set; }
         public object UserData { get; set; }
+        public object Tag { get; set; }
+        public GUIMeasurement Left { get; set; }
+        public bool HandleMouseEvents { get; set; } = true;
+        /// <summary>Asks for the gadget to be shown disabled (it keeps taking the user's clicks here).</summary>
+        public bool RequestDisabled { get; set; }
+        public bool RequireRender { get; set; }
+        /// <summary>A deactivated gadget ignores the user's input.</summary>
+        public bool Deactivated { get; set; }
+        public GUIMeasurement MarginLeft { get; set; }
+        /// <summary>The menu the user opens on the gadget (ContextMenu.AttachToGadget).</summary>
+        public SolbeTec.ContextMenu ContextMenu { get; set; }
+        /// <summary>The model object the gadget shows (BindModelObject).</summary>
+        public object ModelObject { get; private set; }
 
         /// <summary>True from Close until the gadget is destroyed.</summary>
         public bool Closing { get; protected set; }
@@ -36,6 +51,8 @@ namespace SolbeTec.GUI
         public WeakEvent<MouseEvent> OnMouseDown { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseUp { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseLeftDoubleClick { get; } = new WeakEvent<MouseEvent>();
+        /// <summary>Raised when the gadget would be drawn (never, headless).</summary>
+        public WeakEvent<RenderEvent> OnRender { get; } = new WeakEvent<RenderEvent>();
 
         public GUIBase()
         {
@@ -56,6 +73,9 @@ namespace SolbeTec.GUI
             _gadget.Parent?.Gadgets.Remove(_gadget);
             _gadget.Parent = this;
             Gadgets.Add(_gadget);
+            // A context menu laid out inside a gadget is the gadget's menu.
+            if (_gadget is SolbeTec.ContextMenu menu)
+                ContextMenu ??= menu;
         }
 
         public void AddChildGadget(GUIBase _gadget) => AddGadget(_gadget);
@@ -69,6 +89,10 @@ namespace SolbeTec.GUI
         public void RemoveChildGadget(GUIBase _gadget) => RemoveGadget(_gadget);
 
         public int GetGadgetCount() => Gadgets.Count;
+
+        public void BindModelObject(object _model) => ModelObject = _model;
+
+        public void UnbindModelObject() => ModelObject = null;
 
         /// <summary>The first gadget of the type named _name below this one (children first, then deeper).</summary>
         public T FindGadget<T>(string _name, bool _recursive = true) where T : class

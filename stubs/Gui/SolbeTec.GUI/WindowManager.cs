@@ -21,12 +21,13 @@ namespace SolbeTec.GUI
         public static WeakEvent<EmptyCallback> OnIDELoaded { get; } = new WeakEvent<EmptyCallback>();
 
         /// <summary>Raised once a frame, in this order: OnPreProcess, OnProcess, OnPostInput, OnPostLayout.</summary>
-        public static WeakEvent<EmptyCallback> OnPreProcess { get; } = new WeakEvent<EmptyCallback>();
-        public static WeakEvent<EmptyCallback> OnProcess { get; } = new WeakEvent<EmptyCallback>();
+        public static WeakEvent<PreProcessEvent> OnPreProcess { get; } = new WeakEvent<PreProcessEvent>();
+        public static WeakEvent<ProcessEvent> OnProcess { get; } = new WeakEvent<ProcessEvent>();
         public static WeakEvent<PostInputEvent> OnPostInput { get; } = new WeakEvent<PostInputEvent>();
         public static WeakEvent<EmptyCallback> OnPostLayout { get; } = new WeakEvent<EmptyCallback>();
 
         private static readonly Queue<Action> ms_later = new Queue<Action>();
+        private static DateTime ms_lastFrame;
         private static readonly WorkspaceArea ms_workspaceArea = new WorkspaceArea();
 
         private readonly List<GUIBase> m_windows = new List<GUIBase>();
@@ -36,14 +37,24 @@ namespace SolbeTec.GUI
         public IReadOnlyList<GUIBase> Windows => m_windows.ToList();
 
         public GUIBase ActiveWindow { get; private set; }
+        /// <summary>The gadget that has the input focus.</summary>
+        public GUIBase ActiveGadget { get; private set; }
+
+        /// <summary>The workspace tab in front, where editors open.</summary>
+        public TabItem CurrentWorkspace { get; } = new TabItem("workspace");
+
+        private readonly List<WorkspaceChain> m_chains = new List<WorkspaceChain>();
 
         /// <summary>Runs a frame: the actions queued for the main thread, then the frame events.</summary>
         public static void Frame()
         {
             while (ms_later.Count > 0)
                 ms_later.Dequeue()();
-            OnPreProcess.Throw();
-            OnProcess.Throw();
+            var now = DateTime.Now;
+            var delta = ms_lastFrame == default ? TimeSpan.Zero : now - ms_lastFrame;
+            ms_lastFrame = now;
+            OnPreProcess.Throw(delta);
+            OnProcess.Throw(delta);
             OnPostInput.Throw();
             OnPostLayout.Throw();
         }
@@ -68,10 +79,28 @@ namespace SolbeTec.GUI
         public void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false)
         {
             ActiveWindow = _gadget;
+            ActiveGadget = _gadget;
+        }
+
+        /// <summary>Opens the editor window as the root of a new chain in the workspace.</summary>
+        public WorkspaceChain AddChainRoot(GUIBase _window, TabItem _workspace)
+        {
+            AddWindow(_window);
+            var chain = new WorkspaceChain(_window, _workspace ?? CurrentWorkspace);
+            m_chains.Add(chain);
+            _window.OnDestroyed.DoOnce(_ => m_chains.Remove(chain));
+            return chain;
+        }
+
+        public WorkspaceChain FindParentChain(GUIBase _window) => m_chains.FirstOrDefault(c => c.Windows.Contains(_window));
+
+        /// <summary>Scrolls the workspace to show the gadget (headless: nothing to scroll).</summary>
+        public void PanToGadget(GUIBase _gadget)
+        {
         }
 
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
-        public List<GUIBase> CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
+        public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name).Cast<IGadget>().ToList();
 
         /// <summary>Opens a tab on the main desktop, titled by the localised string of the key.</summary>
         public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a = false)

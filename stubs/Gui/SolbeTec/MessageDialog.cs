@@ -11,5 +11,8 @@ namespace SolbeTec
         }
 
         private static MessageDialog Show(string _caption, string _message, string[] _args) => new MessageDialog(_caption, _message, _args);
+
+        /// <summary>As ShowWarning; the user is never offered "don't show again" here (_dontShowAgainPref).</summary>
+        public static MessageDialog ShowWarning(string _caption, string _message, string[] _args, bool _modal, string _dontShowAgainPref, int _width = -1) => Show(_caption, _message, _args);
     }
 }

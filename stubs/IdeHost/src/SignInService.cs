@@ -19,4 +19,6 @@ public class SignInService : IUserAccount
     /// <summary>The start page's banner feed (the maker's web service: a setting points it at this machine).</summary>
     public string CarouselURI => "${carousel_url}";
     public bool IsFeatureAllowed(string _feature) => FeatureFlags.Contains(_feature);
+    /// <summary>The licence's platforms come with its feature flags: the free licence without any has none of them.</summary>
+    public bool CanRunPlatform(string _platform) => IsFeatureAllowed(_platform);
 }

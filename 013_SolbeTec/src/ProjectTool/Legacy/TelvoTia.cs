@@ -4,7 +4,7 @@ using Hjg.Pngcs;
 using Hjg.Pngcs.Chunks;
 using SolbeTec.Resources;
 
-namespace ProjectTool.Legacy
+namespace SolbeTec.Core.Utils
 {
     /// <summary>
     /// Image held as 4 bytes per pixel in B, G, R, A order, rows top to bottom with no padding; a
@@ -99,8 +99,8 @@ namespace ProjectTool.Legacy
             bool lHasAlpha = lInfo.Alpha;
             int lOutIdx = 0;
             ChunksList lChunks = lPNGReader.GetChunksList();
-            PngChunkPLTE lPlet = (PngChunkPLTE)lChunks.GetById1(ChunkHelper.PLTE);
-            PngChunkTRNS lTrns = (PngChunkTRNS)lChunks.GetById1(ChunkHelper.tRNS);
+            PngChunkPLTE lPlet = (PngChunkPLTE)lChunks.GetById1(PngChunkPLTE.ID);
+            PngChunkTRNS lTrns = (PngChunkTRNS)lChunks.GetById1(PngChunkTRNS.ID);
             // Palette alpha applies only to indexed images; indices past its length stay opaque.
             int[] lPres = (null != lTrns && true == lInfo.Indexed) ? lTrns.GetPalletteAlpha() : null;
             int lPlets = null != lPlet ? lPlet.GetNentries() : 0;
