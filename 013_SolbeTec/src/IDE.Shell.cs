@@ -41,7 +41,7 @@ namespace SolbeTec
 
         public static WeakEvent<Action> OnUserChanged = new WeakEvent<Action>();
         public static WeakEvent<Action> OnLicenseChanged = new WeakEvent<Action>();
-        public static WeakEvent<Action> OnProjectLoadBegun = new WeakEvent<Action>();
+        public static WeakEvent<Action<string>> OnProjectLoadBegun = new WeakEvent<Action<string>>();
         public static WeakEvent<Action> OnCompleteLayoutRestore = new WeakEvent<Action>();
         public static WeakEvent<Action<bool, Exception>> OnProjectSaved = new WeakEvent<Action<bool, Exception>>();
         /// <summary>Raised by Shutdown (with whether the IDE restarts).</summary>
@@ -149,7 +149,7 @@ namespace SolbeTec
                 CloseProjectImmediate();
 
             IsProjectLoadingComplete = false;
-            OnProjectLoadBegun.Throw();
+            OnProjectLoadBegun.Throw(_projectPath);
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(_projectPath);
 
             string loadPath = _projectPath;

@@ -403,7 +403,7 @@ namespace SolbeTec.Plugins.TilesetGeneration
             // UpdateTileSet calls are not ignored.
             m_loading = false;
 
-            List <GMTileSet> resourceIdList = ResourcesHelper.RetrieveResourceIdListByType<GMTileSet>();
+            List <GMTileSet> resourceIdList = ResourcesHelper.RetrieveResourceListByType<GMTileSet>();
             foreach (GMTileSet gmTileset in resourceIdList)
             {
                 OnResourceAdded(gmTileset);

@@ -10,7 +10,7 @@
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
 //   :close [WINDOW]       close the newest (or the named) window
 //   :languages            the languages read and their strings
-//   :wait SECONDS         let time pass (the frames run)
+//   :wait SECONDS         let time pass (the ticks and frames run)
 // GADGET is a gadget's name (looked for in the windows, newest first), WINDOW/NAME, or a #id of the
 // last :windows listing.
 using Core.CoreOS.FileAPI;
@@ -18,6 +18,7 @@ using SolbeTec;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
+using SolbeTec.Plugins;
 
 namespace IdeHost;
 
@@ -68,10 +69,13 @@ public partial class Ide
                     window.Close();
                 return true;
             case ":wait":
-                // Time passes: the frames run meanwhile.
+                // Time passes: the IDE's ticks and frames run meanwhile.
                 var until = DateTime.Now.AddSeconds(double.Parse(_args[0], System.Globalization.CultureInfo.InvariantCulture));
                 while (DateTime.Now < until)
+                {
+                    Command.execute("ide_tick");
                     RunFrames();
+                }
                 return true;
             case ":languages":
                 foreach (var (language, strings) in Language.Languages)
