@@ -24,9 +24,13 @@ namespace SolbeTec
         {
             public GMProject Project { get; }
 
-            public ProjectLoadedMessage(GMProject _project)
+            /// <summary>True when the load converted the project to another format version.</summary>
+            public bool WasVersionChanged { get; }
+
+            public ProjectLoadedMessage(GMProject _project, bool _wasVersionChanged = false)
             {
                 Project = _project;
+                WasVersionChanged = _wasVersionChanged;
             }
         }
 
@@ -77,9 +81,10 @@ namespace SolbeTec
             MacroExpansion.Initialise();
             UserFolder = _userFolder ?? MacroExpansion.Expand("${LocalApplicationData}/SolbeTec/IDE");
             MacroExpansion.SetMacro("user_directory", UserFolder);
-            MacroExpansion.SetMacro("ide_cache_directory", RalvoVel.Combine(UserFolder, "Cache"));
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
+            // The caches the IDE keeps of a project (icons...) go under its folder of the project's cache name.
+            MacroExpansion.SetMacro("ide_cache_directory", Path.Combine(UserFolder, "Cache"));
             FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(8)));
             FileIO.SetDefaultFileFunctions();
             Language.Initialise();
@@ -93,16 +98,40 @@ namespace SolbeTec
             PreferencesManager.Load(Path.Combine(UserFolder, "preferences.json"));
         }
 
-        public static bool IsFeatureEnabled(string _featureFlag) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
+        public static bool IsFeatureEnabled(string _featureFlag, bool _default = false) => CorePlugins.CorePlugins.IsFeatureEnabled(_featureFlag);
 
-        /// <summary>Whether the signed-in user may target the Reddit platform.</summary>
-        public static bool Reddit_FeatureAllowed => CurrentUser?.IsFeatureAllowed("reddit") == true;
+        /// <summary>The IDE's release channels (the package manager's install folder and packages' IDE ranges differ by them).</summary>
+        public enum eBuildType
+        {
+            eBuildType_Public,
+            eBuildType_LTS,
+            eBuildType_Beta,
+            eBuildType_Alpha,
+            eBuildType_Debug,
+        }
 
-        /// <summary>Shows the bookmarks set in the editors (none in this IDE: no bookmark manager is in the tree).</summary>
-        public static Utils.IBookmarkManager BookmarkManager { get; set; }
+        public static eBuildType GetIDEBuildType() => IsLTS ? eBuildType.eBuildType_LTS : IsNewBeta ? eBuildType.eBuildType_Beta : eBuildType.eBuildType_Public;
 
-        /// <summary>Runs the action once the project's layout has been restored (the windows of the layout opened).</summary>
-        public static void OnCompleteLayoutRestoreDo(Action _action) => OnCompleteLayoutRestore.DoOnce(_action);
+        /// <summary>The IDE's version: the version of its program.</summary>
+        public static BuildVersion IDEVersion => BuildVersion.Parse((System.Reflection.Assembly.GetEntryAssembly() ?? typeof(IDE).Assembly).GetName().Version?.ToString());
+
+        /// <summary>The package manager comes with every licence, the free one too: it waits only for the account to be known.</summary>
+        public static bool PackageManager_FeatureAllowed => CurrentUser != null;
+
+        /// <summary>The new runtime's packages: a feature of the account's licence.</summary>
+        public static bool GMRT_FeatureAllowed => CurrentUser != null && CurrentUser.IsFeatureAllowed("gmrt");
+
+        /// <summary>Answers whether a package is installed or being installed (the package manager plugin sets it).</summary>
+        public static Packages.IAvailablePackageChecker AvailablePackageChecker { get; set; }
+
+        /// <summary>Runs the action once the project's layout has been restored (now when it has been).</summary>
+        public static void OnCompleteLayoutRestoreDo(Action _action)
+        {
+            if (IsProjectLoadingComplete)
+                _action();
+            else
+                OnCompleteLayoutRestore.DoOnce(_action);
+        }
 
         /// <summary>While a background job writes project files (save_blocked ... save_unblocked), a save waits for it.</summary>
         public static bool SaveBlocked { get; private set; }
@@ -166,12 +195,12 @@ namespace SolbeTec
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(loadPath);
             MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
             MacroExpansion.SetMacro("project_name", ProjectInfo.Current.name);
-            // The project's folder in the IDE's caches: its name, and a hash of its path (so that two projects of one
-            // name keep their caches apart).
-            MacroExpansion.SetMacro("project_cache_directory_name", ProjectInfo.Current.name + "_" +
-                Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(loadPath)))[..8]);
+            MacroExpansion.SetMacro("project_full_filename", loadPath);
+            MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(loadPath)));
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
 
+            // The project's changes are recorded for undo from now on (not while it loaded).
+            ProjectInfo.Current.ProjectUndo.IsActive = true;
             IsProjectLoadingComplete = true;
             OnProjectLoaded.Throw(new ProjectLoadedMessage(ProjectInfo.Current));
             UserPrefs.ProjectLayout.Restore();
@@ -222,6 +251,7 @@ namespace SolbeTec
                 DefaultMacros.ProjectDir = string.Empty;
                 DefaultMacros.ProjectFullFilePath = string.Empty;
                 MacroExpansion.SetMacro("project_dir", string.Empty);
+                MacroExpansion.SetMacro("project_full_filename", string.Empty);
                 OnProjectClosed.Throw();
             }
             finally
@@ -242,7 +272,7 @@ namespace SolbeTec
         }
 
         /// <summary>Saves the open project where it is; _onComplete gets whether it was written.</summary>
-        public static void SaveProjectIncremental(Action<bool, Exception> _onComplete)
+        public static void SaveProjectIncremental(Action<bool, Exception> _onComplete = null)
         {
             if (ProjectManager.Current == null)
             {
@@ -261,6 +291,7 @@ namespace SolbeTec
             Exception exception = null;
             try
             {
+                SaveHelper.SaveCodeFiles();
                 success = ProjectLoader.Save(string.Empty, string.Empty);
             }
             catch (Exception e)

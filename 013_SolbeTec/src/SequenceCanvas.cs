@@ -31,12 +31,12 @@ namespace SolbeTec {
     /// <summary>
     /// Creates an image reference
     /// </summary>
-    public class ImageRef {
+    public partial class ImageRef {
        
     }
     /// <summary>
     /// The editor window a sequence tag or extension works in
     /// </summary>
-    public interface IWindowInterface {
+    public partial interface IWindowInterface {
     }
 }

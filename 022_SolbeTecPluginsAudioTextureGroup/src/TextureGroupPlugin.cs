@@ -1247,7 +1247,7 @@ public class TextureGroupPlugin : IProvideIDE, IDisposable, IShortcutContext, IA
         return tex;
     }
 
-    private void PreviewTextureLoaded(Core.Utils.ImageRef _sender)
+    private void PreviewTextureLoaded(ImageRef _sender)
     {
         if (m_previewArea is not null && !m_previewArea.Destroyed)
         {

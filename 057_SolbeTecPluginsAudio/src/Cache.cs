@@ -176,16 +176,16 @@ namespace SolbeTec.Plugins.Audio
 
             OnProjectLoaded.DoEveryTime(AudioCache_OnProjectLoaded);
 
-            if (Platform.OSType == global::Core.CoreOS.System.OSType.Windows)
+            if (Platform.OSType == global::Core.CoreOS.OSType.Windows)
                 ffMpegDir = MacroExpansion.Expand(RalvoVel.Combine("${runtimeLocation}", "bin", "ffmpeg", "windows"));
-            else if (Platform.OSType == global::Core.CoreOS.System.OSType.Mac)
+            else if (Platform.OSType == global::Core.CoreOS.OSType.Mac)
                 ffMpegDir = MacroExpansion.Expand(RalvoVel.Combine("${runtimeLocation}", "bin", "ffmpeg", "macos"));
-            else if (Platform.OSType == global::Core.CoreOS.System.OSType.Linux)
+            else if (Platform.OSType == global::Core.CoreOS.OSType.Linux)
                 ffMpegDir = "/usr/bin/";
 
             // Only Windows needs the extension; the Linux path relies on a system-installed
             // ffmpeg.
-            string exeExt = (OSType == global::Core.CoreOS.System.OSType.Windows ? ".exe" : string.Empty);
+            string exeExt = (OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : string.Empty);
             ffMpeg = FileIO.PlatformSafePath(ffMpegDir + "/ffmpeg" + exeExt);
         }
 

@@ -21,6 +21,12 @@ namespace SolbeTec.FileAPI
 		/// <summary>A dialog for the user to pick a file to open (the OS layer's; see Core.CoreOS.FileAPI.FileDialog).</summary>
 		public static IOpenFileDialog OpenFileDialog() => new FileDialog(false);
 
+		/// <summary>Shows the file or folder in the OS's file browser (headless: the IDE console says where).</summary>
+		public static void OpenLocation(string _path) => StudioConsole.WriteLine("Open location: " + MacroExpansion.Expand(_path));
+
+		/// <summary>Opens the file with the OS's program for it (headless: the IDE console says which).</summary>
+		public static void OpenFile(string _path) => StudioConsole.WriteLine("Open file: " + MacroExpansion.Expand(_path));
+
 		/// <summary>A dialog for the user to pick where to save a file.</summary>
 		public static ISaveFileDialog SaveFileDialog() => new FileDialog(true);
 		public static WeakEvent<Action> OnFileProcessed { get { return ms_FileSystem.OnFileProcessed; } }
@@ -144,6 +150,11 @@ namespace SolbeTec.FileAPI
 			// The short overloads pass priority 0, which equals PRIORITY_NORMAL, and null
 			// callbacks and user data.
 			return ReadText( _path, null, null, 0, null, null );
+		}
+
+		public static IFileRequest ReadText( string _path, FileOpCompleteCallback _oncomplete )
+		{
+			return ReadText( _path, _oncomplete, null, 0, null, null );
 		}
 
 		public static IFileRequest ReadText( string _path, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror )
@@ -558,7 +569,7 @@ namespace SolbeTec.FileAPI
             return ms_FileSystem.GetDirectoryEntries( _path, _searchPattern, _searchOption, _oncomplete, _onerror, _userdata );
 		}
 		
-		public static IFileRequest GetDirectoryEntries( string _path, string _searchPattern, SearchOption _searchOption, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror )
+		public static IFileRequest GetDirectoryEntries( string _path, string _searchPattern, SearchOption _searchOption, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror = null )
 		{
 			return GetDirectoryEntries( _path, _searchPattern, _searchOption, _oncomplete, _onerror, null );
 		}
@@ -639,7 +650,7 @@ namespace SolbeTec.FileAPI
 
         //----------------------------------------------------------------------//
 
-        public static IFileRequest CopyDirectory(string _srcdir, string _destdir, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority, object _userData, string _excludeExt = null )
+        public static IFileRequest CopyDirectory(string _srcdir, string _destdir, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null, int _priority = 0, object _userData = null, string _excludeExt = null )
 		{
 			if ( ms_FileSystem == null )
 			{
@@ -683,7 +694,7 @@ namespace SolbeTec.FileAPI
 		
 		//----------------------------------------------------------------------//
 
-		public static IFileRequest DeleteFile( string _srcfile, FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, int _priority, object _userData )
+		public static IFileRequest DeleteFile( string _srcfile, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null, int _priority = 0, object _userData = null )
 		{
 			if ( ms_FileSystem == null )
 			{

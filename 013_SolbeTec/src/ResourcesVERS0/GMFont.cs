@@ -359,12 +359,15 @@ namespace SolbeTec.Resources
 			return FileIO.PathCombine(@"fonts", _name ?? name ?? string.Empty);
 		}
 
-		/// <summary>The font's glyph texture file in the project's folder.</summary>
-		public string GetFullFontTexturePath() => FileIO.PathCombine(project?.pathToProjectFolder ?? "", GetDirectory(), GetFontTexturePath());
-
 		public string GetFontTexturePath(string _name = null)
 		{
 			return (_name ?? name) + ".png";
+		}
+
+		/// <summary>The font's texture file in the project (its folder in the project's folder).</summary>
+		public string GetFullFontTexturePath()
+		{
+			return FileIO.PathCombine(SolbeTec.Core.Utils.MacroExpansion.Expand("${project_dir}"), GetDirectory(), GetFontTexturePath());
 		}
 
 		/// <summary>

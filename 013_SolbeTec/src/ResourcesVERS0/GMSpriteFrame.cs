@@ -46,7 +46,7 @@ namespace SolbeTec.Resources
         /// <summary>The frame's composite image file: sprites/SPRITE/FRAME.png in the project's folder.</summary>
         public string GetFullCompositePath() => FileIO.PathCombine(project?.pathToProjectFolder ?? "", parent?.GetDirectory() ?? "", name + ".png");
 
-        public SolbeTec.Core.Utils.ImageRef GetCompositeImage() => SolbeTec.Core.Utils.ImageManager.Load(GetFullCompositePath(), false);
+        public SolbeTec.ImageRef GetCompositeImage() => SolbeTec.Core.Utils.ImageManager.Load(GetFullCompositePath(), false);
         public override void PostDeserialise(GMProject _project)
         {
             base.PostDeserialise( _project );

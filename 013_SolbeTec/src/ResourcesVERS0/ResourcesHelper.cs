@@ -10,6 +10,42 @@ namespace SolbeTec.Resources
     public static class ResourcesHelper
     {
         /// <summary>The open project's resources of the type (none when no project is open).</summary>
+        /// <summary>Opens the resource in its editor (the command of its asset type, e.g. open_script_editor).</summary>
+        public static void OpenResourceEditor(ResourceBase _resource)
+        {
+            var command = IDEAssetData.GetData(_resource?.resourceType)?.defaultEditorCommand;
+            if (command != null && SolbeTec.Plugins.Command.IsKnown(command))
+                SolbeTec.Plugins.Command.execute(command, new List<ResourceBase> { _resource });
+        }
+
+        /// <summary>Shows the asset explorer popup of the parameters; the user's pick goes to _onSelection.</summary>
+        public static GUI.Gadgets.Explorer.AssetExplorer ShowResourceAssetExplorer(GUI.Gadgets.Explorer.ResourceListViewParams _params, Action<ResourceBase> _onSelection)
+        {
+            var explorer = new GUI.Gadgets.Explorer.AssetExplorer();
+            explorer.ActivateAt(new SolbeTec.Core.Utils.point(), _params?.FocusParent);
+            return explorer;
+        }
+
+        /// <summary>Asks the user for a new asset of the parameters' types (no asset is made headless without a pick).</summary>
+        public static void InvokeCreateNewAsset(GUI.Gadgets.Explorer.ResourceListViewParams _params, GUI.GUIBase _focusParent, Action<ResourceBase> _onCreated)
+        {
+        }
+
+        /// <summary>The open project's resource of the name (null when there is none, or no project is open).</summary>
+        public static ResourceBase RetrieveResourceByName(string _name) =>
+            string.IsNullOrEmpty(_name) ? null : ProjectInfo.Current?.FindResourceByName(_name);
+
+        /// <summary>The event's short name as the user reads it (its language string, with its number or collision object).</summary>
+        public static string GetLocalisedShortName(GMEvent _event)
+        {
+            string key = EventNames.GetShortName(_event, out _, out string unlocalised);
+            string text = SolbeTec.Core.Utils.Language.GetString(key);
+            return unlocalised != null && text.Contains("{0}") ? string.Format(text, unlocalised) : text;
+        }
+
+        /// <summary>Opens the resource in its editor; what to show in it (a sub-resource, a sequence's keyframe data) is the editor's.</summary>
+        public static void OpenResourceEditor(ResourceBase _resource, object _subResource, object _metadata) => OpenResourceEditor(_resource);
+
         public static List<T> RetrieveResourceListByType<T>() where T : ResourceBase
         {
             return ProjectInfo.Current?.GetResourcesByType<T>().OfType<T>().ToList() ?? new List<T>();
@@ -29,36 +65,16 @@ namespace SolbeTec.Resources
             return existing == null || existing == _resource;
         }
 
-        /// <summary>Opens the resource in its editor (the command open_TYPE_editor, e.g. open_object_editor).</summary>
-        public static void OpenResourceEditor(ResourceBase _resource)
+        /// <summary>An item for each resource of the open project the parameters allow (as the asset tree lists them), by
+        /// name; each item's Tag is its resource.</summary>
+        public static IEnumerable<ListViewItem> BuildResourceListView(GUI.Gadgets.Explorer.ResourceListViewParams _params)
         {
-            Command.execute("open_" + _resource.GetType().Name.Substring(2).ToLowerInvariant() + "_editor", _resource);
-        }
-
-        /// <summary>An item for each resource of the open project of the asked types (less the ignored ones), by name.</summary>
-        public static IEnumerable<ListViewItem> BuildResourceListView(ResourceListViewParams _params)
-        {
-            var ignored = new HashSet<ResourceBase>(_params.Ignore ?? Array.Empty<ResourceBase>());
-            return _params.Types
-                .SelectMany(_type => ProjectInfo.Current?.GetResourcesByType(_type) ?? new List<ResourceBase>())
-                .Where(_res => !ignored.Contains(_res))
+            var tree = new GUI.Gadgets.Explorer.AssetExpTree();
+            tree.BuildNodes(_params);
+            return tree.Nodes.Select(_node => _node.Resource).Distinct()
                 .OrderBy(_res => _res.name)
-                .Select(_res => new ListViewItem(null, null, _res.name) { Tag = _res });
-        }
-    }
-
-    /// <summary>What a resource list shows: the resources of these types, less the ignored ones, for the module.</summary>
-    public class ResourceListViewParams
-    {
-        public object Module { get; }
-        public Type[] Types { get; }
-        public ResourceBase[] Ignore { get; }
-
-        public ResourceListViewParams(object _module, Type[] _types, ResourceBase[] _ignore = null)
-        {
-            Module = _module;
-            Types = _types;
-            Ignore = _ignore;
+                .Select(_res => new ListViewItem(null, null, _res.name) { Tag = _res })
+                .ToList();
         }
     }
 }

@@ -12,12 +12,12 @@ using SolbeTec.Resources;
 
 namespace SolbeTec.User
 {
-    /// <summary>Writes a window's state into its node of the project layout.</summary>
-    public delegate void SaveProjectLayout(XmlDocument _doc, XmlElement _node);
-
     /// <summary>The user's settings of the IDE kept in the user folder (no file declares the class; written from its callers).</summary>
     public partial class UserPrefs
     {
+        /// <summary>What a window registered in the project's layout writes of itself under its node.</summary>
+        public delegate void SaveProjectLayout(XmlDocument _doc, XmlElement _node);
+
         /// <summary>
         /// The window layout of a project: the windows open in it, kept as XML. Each window that can be restored
         /// registers with RegisterForSave (its restore command and what it writes of itself); the layout is written
@@ -26,6 +26,9 @@ namespace SolbeTec.User
         /// </summary>
         public static class ProjectLayout
         {
+            /// <summary>True while a saved layout's windows are being opened again.</summary>
+            public static bool RestoringDesktops { get; private set; }
+
             private class Entry
             {
                 public GUIBase Window;
@@ -116,12 +119,30 @@ namespace SolbeTec.User
                 StudioConsole.WriteLine("Loaded layout from '" + _path + "'");
             }
 
-            /// <summary>Opens the open project's saved layout, if it has one.</summary>
+            /// <summary>
+            /// The windows of the default layout, by the commands that open them: the output dock's compile errors and
+            /// syntax errors windows (those whose plugins are loaded).
+            /// </summary>
+            public static readonly string[] DefaultLayoutCommands = { "show_compile_errors", "show_syntax_errors" };
+
+            /// <summary>Opens the open project's saved layout; a project without one gets the default layout.</summary>
             public static void Restore()
             {
                 string file = LayoutFile;
                 if (file == null || !File.Exists(file))
+                {
+                    RestoringDesktops = true;
+                    try
+                    {
+                        foreach (string command in DefaultLayoutCommands.Where(Command.IsKnown))
+                            Command.execute(command);
+                    }
+                    finally
+                    {
+                        RestoringDesktops = false;
+                    }
                     return;
+                }
                 var doc = new XmlDocument();
                 doc.Load(file);
                 Restore(doc);
@@ -129,11 +150,19 @@ namespace SolbeTec.User
 
             private static void Restore(XmlDocument _doc)
             {
-                foreach (XmlElement node in _doc.SelectNodes("/ProjectLayout/Window"))
+                RestoringDesktops = true;
+                try
                 {
-                    string command = node.GetAttribute("restore");
-                    if (!string.IsNullOrEmpty(command))
-                        Command.execute(command, node);
+                    foreach (XmlElement node in _doc.SelectNodes("/ProjectLayout/Window"))
+                    {
+                        string command = node.GetAttribute("restore");
+                        if (!string.IsNullOrEmpty(command))
+                            Command.execute(command, node);
+                    }
+                }
+                finally
+                {
+                    RestoringDesktops = false;
                 }
             }
 

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using Core.CoreOS.Graphics;
 using Core.CoreOS.Input;
+using Core.CoreOS.System;
 using Newtonsoft.Json.Linq;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 using SolbeTec.Core.Utils;
@@ -14,7 +14,6 @@ using SolbeTec.Plugins.CodeEditor2.Model;
 using SolbeTec.Plugins.CodeEditor2.TextMate;
 using SolbeTec.Plugins.CodeEditor2.Utility;
 using SolbeTec.Utils;
-using static SolbeTec.Plugins.CodeEditor2.Globals;
 using KeyMod = Core.CoreOS.Input.KeyModifiers;
 
 namespace SolbeTec.Plugins.CodeEditor2.Components

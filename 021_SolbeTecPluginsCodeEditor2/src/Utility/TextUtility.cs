@@ -1,6 +1,5 @@
 using System.Globalization;
 using Core.CoreOS.System;
-using SolbeTec.Core.Logging;
 
 namespace SolbeTec.Plugins.CodeEditor2.Utility;
 
@@ -43,11 +42,11 @@ public class TextUtility
 
         switch (Platform.OSType)
         {
-            case PlatformType.Windows:
+            case global::Core.CoreOS.OSType.Windows:
                 return WindowsImpl();
-            case PlatformType.MacOS:
+            case global::Core.CoreOS.OSType.Mac:
                 return MacOSImpl();
-            case PlatformType.Unknown:
+            case global::Core.CoreOS.OSType.AnyOS:
             default:
                 return WindowsImpl();
         }
@@ -128,11 +127,11 @@ public class TextUtility
 
         switch (Platform.OSType)
         {
-            case PlatformType.Windows:
+            case global::Core.CoreOS.OSType.Windows:
                 return WindowsImpl();
-            case PlatformType.MacOS:
+            case global::Core.CoreOS.OSType.Mac:
                 return MacOSImpl();
-            case PlatformType.Unknown:
+            case global::Core.CoreOS.OSType.AnyOS:
             default:
                 return WindowsImpl();
         }

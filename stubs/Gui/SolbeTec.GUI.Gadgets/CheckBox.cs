@@ -1,5 +1,5 @@
 // Stands in for the GUI toolkit's check box (SolbeTec.GUI.Gadgets.CheckBox): Tick flips it as the
-// user's click does and raises OnValueChanged with the new state.
+// user's click does and raises OnUpdated with the new state (and OnValueChanged with its text).
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
@@ -11,13 +11,14 @@ namespace SolbeTec.GUI.Gadgets
         public bool Checked { get; set; }
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
-
-        public WeakEvent<CheckChanged> OnValueChanged { get; } = new WeakEvent<CheckChanged>();
-        /// <summary>Raised with the new state when the user ticks or unticks it.</summary>
-        public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
         public string CheckBoxStyle { get; set; }
-        /// <summary>A read-only check box ignores the user's ticks.</summary>
+        /// <summary>Shown, not changeable by the user.</summary>
         public bool ReadOnly { get; set; }
+        public eStackPanelResizeMode ResizeMode { get; set; }
+        public bool m_canSelectWithKeyboard = true;
+
+        public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
+        public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
 
         public override string DisplayText => (Checked ? "[x] " : "[ ] ") + (LocalisedLabel != null ? Language.GetString(LocalisedLabel) : Label);
 
@@ -28,11 +29,9 @@ namespace SolbeTec.GUI.Gadgets
 
         public void Tick()
         {
-            if (ReadOnly)
-                return;
             Checked = !Checked;
-            OnValueChanged.Throw(Checked);
             OnUpdated.Throw(Checked);
+            OnValueChanged.Throw(Checked.ToString());
         }
     }
 }

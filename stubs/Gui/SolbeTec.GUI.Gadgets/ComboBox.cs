@@ -1,75 +1,154 @@
 // Stands in for the GUI toolkit's combo box (SolbeTec.GUI.Gadgets.ComboBox): its items (gadgets, in its
-// SelectionListBox), the one shown (DisplayGadget) and, when editable, the text typed in it. Select picks an
-// item as the user does, raising OnSelectionChange with it and OnValueChanged with its text.
+// SelectionListBox) and the selected one, shown by its display gadget (an editable combo shows a text box with the
+// item's text, which the user can type a new one in: OnGadgetEdited). Picking an item in its list, as Select or the
+// list's SelectListItem do, raises OnSelectionChange with the item and OnValueChanged with its text.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
     public delegate void ValueChanged(string _value);
-    public delegate void SelectionChanged(GUIBase _item);
     public delegate void GadgetEdited(GUIBase _gadget);
 
     public class ComboBox : GUIBase
     {
-        public ListBox SelectionListBox { get; } = new ListBox();
-        public List<string> Items => SelectionListBox.Items.Select(i => i.DisplayText).ToList();
-        public int SelectedIndex => SelectionListBox.Items.IndexOf(DisplayGadget);
-        public string SelectedItem => DisplayGadget?.DisplayText;
-        /// <summary>The item shown; an editable combo shows a text box with the typed name.</summary>
-        public GUIBase DisplayGadget { get; private set; }
-        public bool Editable { get; set; }
+        public List<string> Items { get; } = new List<string>();
+        public int SelectedIndex { get; set; } = -1;
+        public string SelectedItem => SelectedIndex >= 0 && SelectedIndex < SelectionListBox.ItemCount
+            ? SelectionListBox.Items[SelectedIndex].Tag as string ?? SelectionListBox.Items[SelectedIndex].DisplayText
+            : SelectedIndex >= 0 && SelectedIndex < Items.Count ? Items[SelectedIndex] : null;
 
         public WeakEvent<ValueChanged> OnValueChanged { get; } = new WeakEvent<ValueChanged>();
-        public WeakEvent<SelectionChanged> OnSelectionChange { get; } = new WeakEvent<SelectionChanged>();
-        /// <summary>Raised when the user has typed a new text into an editable combo.</summary>
+
+        public override string DisplayText => SelectedItem ?? DisplayGadget?.DisplayText;
+
+        /// <summary>The list the combo box drops down (its items are gadgets); Items are the string items.</summary>
+        public ListBox SelectionListBox { get; } = new ListBox("selection_list");
+        /// <summary>The gadget shown in the box: its text box, or the chosen item.</summary>
+        public GUIBase DisplayGadget { get; private set; }
+        public PopupWindow PopupWindow { get; } = new PopupWindow();
+        public bool AutoHeight { get; set; }
+        public string DropDownSelectorStyle { get; set; }
+        public Image DropDownSelectorIcon { get; } = new Image();
+        public bool Deactivated { get; set; }
+
+        public WeakEvent<ComboBoxSelectionChange> OnSelectionChange { get; } = new WeakEvent<ComboBoxSelectionChange>();
+        /// <summary>Raised when the user has typed a new text into an editable combo box.</summary>
         public WeakEvent<GadgetEdited> OnGadgetEdited { get; } = new WeakEvent<GadgetEdited>();
+
+        /// <summary>Whether the user can type in the box (its display gadget is then a text box).</summary>
+        public bool Editable { get; set; }
 
         public ComboBox()
         {
-            SelectionListBox.OnGadgetSelected.DoEveryTime((_item, _index) =>
+            SelectionListBox.OnGadgetSelected.DoEveryTime(ItemPicked);
+        }
+
+        public ComboBox(string _name) : base(_name)
+        {
+            SelectionListBox.OnGadgetSelected.DoEveryTime(ItemPicked);
+        }
+
+        /// <summary>An item of the list was picked: the box shows it and tells its listeners.</summary>
+        private void ItemPicked(GUIBase _item, int _index)
+        {
+            SelectedIndex = _index;
+            if (_item == null)
+                return;
+            if (Editable)
             {
-                SetDisplayGadget(_item);
-                OnSelectionChange.Throw(_item);
-                OnValueChanged.Throw(_item.DisplayText);
-            });
+                if (DisplayGadget is TextBox text)
+                    text.Text = _item.DisplayText;
+                else
+                    DisplayGadget = new TextBox { Text = _item.DisplayText, Tag = _item.Tag };
+            }
+            else if (DisplayGadget == null || DisplayGadget.Parent != this)
+                DisplayGadget = _item;
+            OnSelectionChange.Throw(_item);
+            OnValueChanged.Throw(_item.DisplayText);
         }
 
-        public override string DisplayText => DisplayGadget?.DisplayText;
+        /// <summary>The text the box shows (an editable one: the text typed).</summary>
+        public string ValueToString() => DisplayGadget is TextBox text ? text.Text : DisplayGadget?.DisplayText ?? SelectedItem ?? string.Empty;
 
-        public void AddItem(GUIBase _item) => SelectionListBox.AddListItem(_item);
-
-        /// <summary>Shows the item (without raising the selection events).</summary>
-        public void SetDisplayGadget(GUIBase _item)
-        {
-            DisplayGadget = Editable && _item != null ? new TextBox { Text = _item.DisplayText, Tag = _item.Tag } : _item;
-        }
-
-        public string ValueToString() => DisplayGadget?.DisplayText ?? string.Empty;
-
-        public void ValueFromString(string _value)
-        {
-            if (DisplayGadget is TextBox text)
-                text.Text = _value;
-            else
-                DisplayGadget = new Label { Caption = _value };
-        }
-
-        /// <summary>The user picks the item with this text.</summary>
-        public void Select(string _item)
-        {
-            var index = SelectionListBox.Items.FindIndex(i => i.DisplayText == _item);
-            if (index < 0)
-                throw new InvalidOperationException($"The combo box has no item {_item}");
-            SelectionListBox.SelectListItem(index, true);
-        }
-
-        /// <summary>The user types a text into an editable combo (e.g. a new name for the item shown).</summary>
+        /// <summary>The user types a text into the editable box (e.g. a new name for the item shown).</summary>
         public void Edit(string _text)
         {
             if (!Editable)
-                throw new InvalidOperationException("The combo box cannot be edited");
-            DisplayGadget = new TextBox { Text = _text, Tag = DisplayGadget?.Tag };
+                throw new InvalidOperationException($"The combo box {LayoutID.Name} cannot be edited");
+            if (DisplayGadget is TextBox text)
+                text.Text = _text;
+            else
+                DisplayGadget = new TextBox { Text = _text, Tag = DisplayGadget?.Tag };
             OnGadgetEdited.Throw(this);
+        }
+
+        public int GetSelectedItemIndex() => SelectionListBox.SelectedItems.Count == 0 ? -1 : SelectionListBox.Items.IndexOf(SelectionListBox.SelectedItems[0]);
+
+        public void AddItem(string _item)
+        {
+            Items.Add(_item);
+            SelectionListBox.AddListItem(new Label { Caption = _item, Tag = _item });
+        }
+
+        public void AddItem(GUIBase _item)
+        {
+            Items.Add(_item.DisplayText);
+            SelectionListBox.AddListItem(_item);
+        }
+
+        public void RemoveAllItems(bool _destroy = true)
+        {
+            Items.Clear();
+            SelectionListBox.RemoveAllListItems(_destroy);
+            SelectedIndex = -1;
+        }
+
+        /// <summary>Shows the item with the text (none when there is no such item), without raising OnValueChanged.</summary>
+        public void ValueFromString(string _value)
+        {
+            SelectedIndex = Items.IndexOf(_value);
+        }
+
+        /// <summary>A text box put in the combo box (by its layout) is the box the user types in: its display gadget.</summary>
+        public override void AddGadget(GUIBase _gadget)
+        {
+            base.AddGadget(_gadget);
+            if (DisplayGadget == null && _gadget is TextBox)
+                DisplayGadget = _gadget;
+        }
+
+        public void SetDisplayGadget(GUIBase _gadget)
+        {
+            if (DisplayGadget != null)
+                RemoveGadget(DisplayGadget);
+            DisplayGadget = _gadget;
+            AddGadget(_gadget);
+        }
+
+        /// <summary>Picks an item gadget as the user does: it becomes the display gadget's choice and OnSelectionChange is raised.</summary>
+        public void SelectGadget(GUIBase _item)
+        {
+            SelectionListBox.SelectSingleGadget(_item);
+            OnSelectionChange.Throw(_item);
+        }
+
+        /// <summary>Whether the list of items is dropped down.</summary>
+        public virtual bool ListVisible { get; protected set; }
+
+        protected virtual void ToggleListBoxVisibility() => ListVisible = !ListVisible;
+
+        /// <summary>The user picks the item with the text (its list raises the selection).</summary>
+        public void Select(string _item)
+        {
+            int index = SelectionListBox.Items.FindIndex(i => i.Tag as string == _item || i.DisplayText == _item);
+            if (index >= 0 && index < SelectionListBox.ItemCount)
+            {
+                SelectionListBox.SelectListItem(index);
+                return;
+            }
+            SelectedIndex = -1;
+            OnValueChanged.Throw(SelectedItem);
+            OnSelectionChange.Throw(SelectionListBox.SelectedItem);
         }
     }
 }

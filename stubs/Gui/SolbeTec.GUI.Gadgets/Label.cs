@@ -8,6 +8,7 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Caption { get; set; }
         public string LocalisationCaption { get; set; }
+        public Colour ContentColour { get; set; }
         /// <summary>The property of the bound model object (BindModelObject) that the label shows.</summary>
         public string BindPropertyName { get; set; }
 
@@ -15,12 +16,38 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
-        public Label(string _name) : base(_name)
+        /// <summary>A label showing the text.</summary>
+        public Label(string _caption)
         {
+            Caption = _caption;
+        }
+
+        public string[] LocalisationArguments { get; set; }
+        public bool AutoSize { get; set; }
+        public bool AutoEllipsis { get; set; }
+        public bool WordWrap { get; set; }
+        public Colour BGColour { get; set; }
+        public int FontSize { get; set; }
+        public string FontStyleName { get; set; }
+        public SolbeTec.Graphics.eFontAlign HAlignment { get; set; }
+        public SolbeTec.Graphics.eFontAlign VAlignment { get; set; }
+
+        /// <summary>The font the caption is shown in (its name, size, smoothing and style; kept, nothing is drawn).</summary>
+        public string FontName { get; private set; }
+        public float FontPointSize { get; private set; }
+        public SolbeTec.Graphics.eAntiAliasMode FontAntiAlias { get; private set; }
+        public SolbeTec.Graphics.eFontStyleFlags FontStyleFlags { get; private set; }
+
+        public void SetFont(string _name, float _size, SolbeTec.Graphics.eAntiAliasMode _antiAlias, SolbeTec.Graphics.eFontStyleFlags _style, object _fallback = null, bool _a = false)
+        {
+            FontName = _name;
+            FontPointSize = _size;
+            FontAntiAlias = _antiAlias;
+            FontStyleFlags = _style;
         }
 
         public override string DisplayText => BindPropertyName != null && ModelObject != null
             ? ModelObject.GetType().GetProperty(BindPropertyName)?.GetValue(ModelObject)?.ToString()
-            : LocalisationCaption != null ? Language.GetString(LocalisationCaption) : Caption;
+            : LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocalisationArguments ?? Array.Empty<object>()) : Caption;
     }
 }

@@ -1,62 +1,158 @@
-// Stands in for the GUI toolkit's list box (SolbeTec.GUI.Gadgets.ListBox): its items (gadgets) and the
-// selected ones; SelectListItem picks one as the user's click does, raising OnGadgetSelected.
+// Stands in for the GUI toolkit's list box (SolbeTec.GUI.Gadgets.ListBox): its items are gadgets (rows) and the
+// selected ones; Select picks one as the user's click does and raises OnGadgetSelected with the row and its index.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
-    public delegate void GadgetSelected(GUIBase _gadget, int _index);
+    public delegate void GadgetSelected(GUIBase _item, int _index);
 
-    public class ListBox : GUIBase
+    public class ListBox : ScrollPanel
     {
-        public List<GUIBase> Items { get; } = new List<GUIBase>();
-        public List<GUIBase> GadgetSelections { get; } = new List<GUIBase>();
-        public int ItemCount => Items.Count;
+        /// <summary>The rows, in order (callers hold them as a list or as a read-only collection).</summary>
+        public ItemCollection Items { get; } = new ItemCollection();
 
-        public WeakEvent<GadgetSelected> OnGadgetSelected { get; } = new WeakEvent<GadgetSelected>();
-
-        /// <summary>Adds the item; the user's click on it selects it.</summary>
-        public void AddListItem(GUIBase _item)
+        public class ItemCollection : List<GUIBase>
         {
-            Items.Add(_item);
-            AddGadget(_item);
-            _item.OnMouseDown.DoEveryTime((_x, _y, _buttons) =>
-            {
-                if (Items.Contains(_item))
-                    SelectListItem(Items.IndexOf(_item), true);
-            });
+            public static implicit operator System.Collections.ObjectModel.ReadOnlyCollection<GUIBase>(ItemCollection _items) => _items?.AsReadOnly();
         }
 
-        public GUIBase GetListItem(int _index) => _index >= 0 && _index < Items.Count ? Items[_index] : null;
+        public List<GUIBase> SelectedItems { get; } = new List<GUIBase>();
+        public int ItemCount => Items.Count;
+        public int SelectedIndex => SelectedItems.Count > 0 ? Items.IndexOf(SelectedItems[0]) : -1;
+        public GUIBase SelectedItem => SelectedItems.FirstOrDefault();
+        public string SearchString { get; set; }
+        public Colour HighlightColour { get; set; }
+        public ScrollBar[] ScrollBars { get; } = { new ScrollBar(eGUIDirection.Vertical), new ScrollBar(eGUIDirection.Horizontal) };
+        public bool LeftSelectOnly { get; set; }
+        public GUIBase MouseOverGadget { get; set; }
+        public string ToolTipCaption { get; set; }
+        public float ToolTipShowDelay { get; set; }
 
-        public void RemoveAllListItems(bool _destroy)
+        public WeakEvent<GadgetSelected> OnGadgetSelected { get; } = new WeakEvent<GadgetSelected>();
+        public WeakEvent<GadgetSelected> OnGadgetDoubleClicked { get; } = new WeakEvent<GadgetSelected>();
+        public WeakEvent<MouseEvent> OnMouseOverToolTip { get; } = new WeakEvent<MouseEvent>();
+
+        public ListBox()
+        {
+        }
+
+        public ListBox(string _name) : base(_name)
+        {
+        }
+
+        public override string DisplayText => string.Join(", ", Items.Select(i => i.DisplayText));
+
+        public void AddListItem(GUIBase _item, int _index = -1)
+        {
+            if (_index < 0 || _index > Items.Count)
+                Items.Add(_item);
+            else
+                Items.Insert(_index, _item);
+            AddGadget(_item);
+        }
+
+        public void RemoveAllListItems(bool _destroy = true)
         {
             foreach (var item in Items.ToList())
             {
-                RemoveGadget(item);
                 if (_destroy)
                     item.Destroy();
+                else
+                    RemoveGadget(item);
             }
             Items.Clear();
-            GadgetSelections.Clear();
+            SelectedItems.Clear();
         }
 
-        /// <summary>Selects the item (the only selection); _notify (the default) raises OnGadgetSelected.</summary>
-        public virtual void SelectListItem(int _index, bool _notify = true)
+        /// <summary>Drops the handlers a row gadget had from an earlier list (rows are reused).</summary>
+        public static void ClearItemDelegates(GUIBase _item)
         {
-            var item = GetListItem(_index);
-            GadgetSelections.Clear();
-            if (item == null)
-                return;
-            GadgetSelections.Add(item);
-            if (_notify)
-                OnGadgetSelected.Throw(item, _index);
         }
 
-        public void SelectFirstItem(bool _notify = true) => SelectListItem(0, _notify);
+        /// <summary>Selects the row at the index (none for -1) and raises OnGadgetSelected, as the toolkit's list does.</summary>
+        public void SelectListItem(int _index, bool _scrollTo = false)
+        {
+            SetSelection(_index);
+            OnGadgetSelected.Throw(SelectedItem, SelectedIndex);
+        }
 
-        public void SelectLastItem(bool _notify = true) => SelectListItem(Items.Count - 1, _notify);
+        private void SetSelection(int _index)
+        {
+            SelectedItems.Clear();
+            if (_index >= 0 && _index < Items.Count)
+                SelectedItems.Add(Items[_index]);
+        }
+
+        /// <summary>Selects the items whose text is one of the strings.</summary>
+        public void SelectListItems(List<string> _texts)
+        {
+            SelectedItems.Clear();
+            SelectedItems.AddRange(Items.Where(i => _texts.Contains(i.DisplayText)));
+        }
+
+        public void SelectSingleGadget(GUIBase _item)
+        {
+            SelectedItems.Clear();
+            if (_item != null)
+                SelectedItems.Add(_item);
+        }
+
+        public void SelectFirstItem(bool _raise) => Select(0, _raise);
+
+        /// <summary>Selects the row at the index, as the user's click does.</summary>
+        public void Select(int _index, bool _raise = true)
+        {
+            if (_index < 0 || _index >= Items.Count)
+                return;
+            SetSelection(_index);
+            if (_raise)
+                OnGadgetSelected.Throw(Items[_index], _index);
+        }
+
+        /// <summary>The selected items.</summary>
+        public List<GUIBase> GadgetSelections => SelectedItems.ToList();
+
+        public int GetListItemIndex(GUIBase _item) => Items.IndexOf(_item);
+
+        public GUIBase GetListItem(int _index) => _index >= 0 && _index < Items.Count ? Items[_index] : null;
 
         /// <summary>The text of the selected item.</summary>
-        public string SelectedCaption() => GadgetSelections.FirstOrDefault()?.DisplayText;
+        public string SelectedCaption() => SelectedItem?.DisplayText;
+
+        public void SelectFirstItem() => Select(0);
+
+        public void SelectLastItem() => Select(Items.Count - 1);
+
+        public void SelectLastItem(bool _notify) => Select(Items.Count - 1, _notify);
+
+        /// <summary>Selects the item showing the text.</summary>
+        public void SelectSingleListItem(string _text) => Select(Items.FindIndex(i => i.DisplayText == _text));
+
+        public void RemoveListItem(GUIBase _item)
+        {
+            if (!Items.Remove(_item))
+                return;
+            RemoveGadget(_item);
+            SelectedItems.Remove(_item);
+        }
+
+        /// <summary>Puts the items in the given order.</summary>
+        public void ReorderItems(List<GUIBase> _items)
+        {
+            Items.Clear();
+            Items.AddRange(_items);
+        }
+
+        /// <summary>The items' texts, in order.</summary>
+        public List<string> GetStringItems() => Items.Select(i => i.Tag as string ?? i.DisplayText).ToList();
+
+        /// <summary>The user's pick of the item showing the text (or tagged with it).</summary>
+        public void Select(string _text)
+        {
+            int index = Items.FindIndex(i => i.Tag as string == _text || i.DisplayText == _text || (i.DisplayText ?? "").EndsWith("] " + _text));
+            if (index < 0)
+                throw new InvalidOperationException($"The list {LayoutID.Name} has no item {_text}");
+            Select(index);
+        }
     }
 }

@@ -1,17 +1,11 @@
-// Stands in for the GUI toolkit's menu entry (SolbeTec.GUI.Gadgets.MenuEntry): a label; a click raises
-// OnButtonClick unless it is deactivated.
+// Stands in for the GUI toolkit's menu entry (SolbeTec.GUI.Gadgets.MenuEntry): a button of a menu; a click runs its
+// command (ClickCommand, handed to the menu's owner when ThrowCommandToOwner) or raises OnClick.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
     public class MenuEntry : Button
     {
-        public bool Active
-        {
-            get => !Deactivated;
-            set => Deactivated = !value;
-        }
-
         public MenuEntry()
         {
         }
@@ -20,10 +14,16 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
-        public override void Click()
+        public string ClickCommand { get; set; }
+        public bool ThrowCommandToOwner { get; set; }
+        public bool Checked { get; set; }
+
+        public WeakEvent<EmptyCallback> OnClick { get; } = new WeakEvent<EmptyCallback>();
+
+        public override void MouseDown(eMouseButtons _buttons = eMouseButtons.Left)
         {
-            if (!Deactivated)
-                base.Click();
+            base.MouseDown(_buttons);
+            OnClick.Throw();
         }
     }
 }

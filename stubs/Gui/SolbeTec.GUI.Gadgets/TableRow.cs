@@ -1,4 +1,5 @@
-// Stands in for the GUI toolkit's table row (SolbeTec.GUI.Gadgets.TableRow): a row of gadgets, one a column.
+// Stands in for the GUI toolkit's table row (SolbeTec.GUI.Gadgets.TableRow): a row of a table list, a cell per column,
+// each cell holding that column's gadget (row.Gadgets[c].Gadgets[0]).
 namespace SolbeTec.GUI.Gadgets
 {
     public class TableRow : GUIBase
@@ -6,11 +7,16 @@ namespace SolbeTec.GUI.Gadgets
         public TableRow(GUIBase[] _gadgets)
         {
             foreach (var gadget in _gadgets)
-                AddGadget(gadget);
+            {
+                var cell = new GUIBase("cell");
+                cell.AddGadget(gadget);
+                AddGadget(cell);
+            }
         }
 
-        public GUIBase GetGadget(int _column) => _column < Gadgets.Count ? Gadgets[_column] : null;
+        /// <summary>The gadget of the column (null past the last).</summary>
+        public GUIBase GetGadget(int _column) => _column < Gadgets.Count ? Gadgets[_column].Gadgets.FirstOrDefault() : null;
 
-        public override string DisplayText => string.Join(" | ", Gadgets.Select(g => g.DisplayText));
+        public override string DisplayText => string.Join(" | ", Gadgets.Select(c => c.Gadgets.FirstOrDefault()?.DisplayText));
     }
 }

@@ -10,6 +10,15 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Text { get; set; } = string.Empty;
         public string HintText { get; set; }
+        /// <summary>Shown, not editable by the user.</summary>
+        public bool ReadOnly { get; set; }
+        public string FontStyleName { get; set; }
+        /// <summary>Shown only: the user can't type in it.</summary>
+        public bool DisableInput { get; set; }
+        /// <summary>The characters the user's typing leaves out.</summary>
+        public string InvalidChars { get; set; }
+        /// <summary>Shown as dots (a password).</summary>
+        public bool ObscureText { get; set; }
 
         public WeakEvent<TextChanged> OnTextChanged { get; } = new WeakEvent<TextChanged>();
         public WeakEvent<TextChanged> OnInputComplete { get; } = new WeakEvent<TextChanged>();
@@ -24,11 +33,27 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
-        public override string DisplayText => Text;
+        public override string DisplayText => ObscureText ? new string('*', Text.Length) : Text;
+
+        public bool BlockEscapeCancel { get; set; }
+        public int OverrideFlowIndex { get; set; }
+        public Colour TextColour { get; set; }
+        /// <summary>The selected part of the text (all of it after SelectAll).</summary>
+        public int SelectionStart { get; private set; }
+        public int SelectionLength { get; private set; }
+        public int CursorPosition { get; private set; }
+
+        public void SelectAll()
+        {
+            SelectionStart = 0;
+            SelectionLength = Text.Length;
+        }
+
+        public void SetTextCursorToEnd() => CursorPosition = Text.Length;
 
         public virtual void Type(string _text)
         {
-            Text = _text;
+            Text = InvalidChars == null ? _text : new string(_text.Where(c => !InvalidChars.Contains(c)).ToArray());
             OnTextChanged.Throw(Text);
             OnInputComplete.Throw(Text);
             OnDelayedTextChanged.Throw(Text);

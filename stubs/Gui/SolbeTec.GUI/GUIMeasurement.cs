@@ -1,17 +1,37 @@
-// Stands in for the GUI toolkit's measurement (SolbeTec.GUI.GUIMeasurement): a length and its unit, kept.
+// Stands in for the GUI toolkit's measurement (SolbeTec.GUI.GUIMeasurement): a value and its unit.
 namespace SolbeTec.GUI
 {
-    public struct GUIMeasurement
+    public enum eGUIMeasurementMode
     {
-        public float Value { get; }
+        Pixels,
+        DpiPixels,
+        NativePixels,
+        Percentage,
+        DesktopDPIX,
+        DPI1,
+    }
 
-        private GUIMeasurement(float _value)
+    public class GUIMeasurement
+    {
+        public float value;
+        public eGUIMeasurementMode mode;
+
+        public GUIMeasurement()
         {
-            Value = _value;
         }
 
-        public static GUIMeasurement NativePixels(float _value) => new GUIMeasurement(_value);
+        public GUIMeasurement(float _value, eGUIMeasurementMode _mode)
+        {
+            value = _value;
+            mode = _mode;
+        }
 
-        public static GUIMeasurement DpiPixels(float _value) => new GUIMeasurement(_value);
+        public static GUIMeasurement DpiPixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.DpiPixels);
+        public static GUIMeasurement NativePixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Pixels);
+        public static GUIMeasurement Percentage(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Percentage);
+        public static GUIMeasurement ZeroDpiPixels => DpiPixels(0);
+
+        /// <summary>The value in pixels for the gadget (a percentage of its parent's visible size).</summary>
+        public float ToPixels(GUIBase _gadget) => mode == eGUIMeasurementMode.Percentage ? value / 100f * (_gadget?.parent?.VerticalPageSize ?? 0) : value;
     }
 }

@@ -5,11 +5,14 @@
 using Core.CoreOS.System;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI.Gadgets.Containers;
+using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.GUI
 {
-    public class WindowManager
+    public delegate void FocusChange(GUIBase _activeGadget, GUIBase _activeWindow);
+
+    public class WindowManager : IWindowInterface
     {
         public static WindowManager Instance { get; } = new WindowManager();
 
@@ -18,16 +21,18 @@ namespace SolbeTec.GUI
         /// </summary>
         public static bool IDELoaded { get; set; }
 
+        /// <summary>Raised when the focus moves: the gadget and the window that now have it.</summary>
+        public static WeakEvent<FocusChange> OnFocusChange { get; } = new WeakEvent<FocusChange>();
+
         public static WeakEvent<EmptyCallback> OnIDELoaded { get; } = new WeakEvent<EmptyCallback>();
 
         /// <summary>Raised once a frame, in this order: OnPreProcess, OnProcess, OnPostInput, OnPostLayout.</summary>
-        public static WeakEvent<PreProcessEvent> OnPreProcess { get; } = new WeakEvent<PreProcessEvent>();
-        public static WeakEvent<ProcessEvent> OnProcess { get; } = new WeakEvent<ProcessEvent>();
-        public static WeakEvent<PostInputEvent> OnPostInput { get; } = new WeakEvent<PostInputEvent>();
-        public static WeakEvent<EmptyCallback> OnPostLayout { get; } = new WeakEvent<EmptyCallback>();
+        public static SystemWeakEvent<PreProcessEvent> OnPreProcess { get; } = new SystemWeakEvent<PreProcessEvent>();
+        public static SystemWeakEvent<ProcessEvent> OnProcess { get; } = new SystemWeakEvent<ProcessEvent>();
+        public static SystemWeakEvent<PostInputEvent> OnPostInput { get; } = new SystemWeakEvent<PostInputEvent>();
+        public static SystemWeakEvent<PostLayoutEvent> OnPostLayout { get; } = new SystemWeakEvent<PostLayoutEvent>();
 
-        private static readonly Queue<Action> ms_later = new Queue<Action>();
-        private static DateTime ms_lastFrame;
+        private static readonly System.Collections.Concurrent.ConcurrentQueue<Action> ms_later = new System.Collections.Concurrent.ConcurrentQueue<Action>();
         private static readonly WorkspaceArea ms_workspaceArea = new WorkspaceArea();
 
         private readonly List<GUIBase> m_windows = new List<GUIBase>();
@@ -37,31 +42,175 @@ namespace SolbeTec.GUI
         public IReadOnlyList<GUIBase> Windows => m_windows.ToList();
 
         public GUIBase ActiveWindow { get; private set; }
-        /// <summary>The gadget that has the input focus.</summary>
-        public GUIBase ActiveGadget { get; private set; }
 
-        /// <summary>The workspace tab in front, where editors open.</summary>
-        public TabItem CurrentWorkspace { get; } = new TabItem("workspace");
-
+        /// <summary>Scrolls the desktop to show the gadget (headless: nothing to scroll).</summary>
         private readonly List<WorkspaceChain> m_chains = new List<WorkspaceChain>();
 
+        /// <summary>Opens the window as the first of a new chain in the workspace (the current one when none is given).</summary>
+        public WorkspaceChain AddChainRoot(GUIBase _window, TabItem _workspace)
+        {
+            AddWindow(_window);
+            var chain = new WorkspaceChain(_window, _workspace ?? CurrentWorkspace);
+            m_chains.Add(chain);
+            _window.OnDestroyed.DoOnce(_ => m_chains.Remove(chain));
+            return chain;
+        }
+
+        /// <summary>The chain the window is in (none when it is in none).</summary>
+        public WorkspaceChain FindParentChain(GUIBase _window) => m_chains.FirstOrDefault(c => c.Windows.Contains(_window));
+
+        public void PanToGadget(GUIBase _gadget)
+        {
+        }
+
+        /// <summary>Shows (or hides) the gadgets of a desktop's toolbar.</summary>
+        public static void ToggleGadgetsLoadClose(DesktopDetails _details, IList<GUIBase> _gadgets, bool _show)
+        {
+            foreach (var gadget in _gadgets)
+                gadget.Visible = _show;
+        }
+
+        /// <summary>The gadget with the keyboard focus (it gets the keys the user types).</summary>
+        public GUIBase ActiveGadget { get; private set; }
+
+        /// <summary>The mouse and the desktop window, headless: the mouse rests at the origin, nothing is pressed.</summary>
+        private readonly Dictionary<eDockContainerType, DockContainer> m_docks = new();
+
+        /// <summary>The dock on the side of the desktop (-1: the main one).</summary>
+        public DockContainer GetDock(eDockContainerType _type, int _desktop = -1)
+        {
+            if (!m_docks.TryGetValue(_type, out var dock))
+                m_docks[_type] = dock = new DockContainer(_type);
+            return dock;
+        }
+
+        /// <summary>Shows a docked window's tab and focuses it.</summary>
+        public void ActivateDockedWindow(Window _window) => SetFocus(_window, true);
+
+        /// <summary>Whether the point is over the gadget (headless: the mouse is over nothing).</summary>
+        public static bool MouseIsOverGadget(GUIBase _gadget, int _x, int _y) => false;
+
+        public static int MouseX => DesktopManager.MouseX;
+        public static int MouseY => DesktopManager.MouseY;
+        public static eMouseButtons MouseButtons => DesktopManager.MouseButtons;
+        public static int Width => DesktopManager.CurrentDisplayWidth;
+        public static int Height => DesktopManager.CurrentDisplayHeight;
+        public static int MouseOverDesktopID => 0;
+
+        public static WeakEvent<Action<TimeSpan, rect>> OnPostRender { get; } = new WeakEvent<Action<TimeSpan, rect>>();
+
+        public static Desktop GetDesktop(int _id) => _id == 0 ? Desktop.Main : null;
+
+        public void SetActiveGadget(GUIBase _gadget) => SetFocus(_gadget);
+
+        /// <summary>The gadget under the mouse (none headless: the mouse is over nothing).</summary>
+        public GUIBase GetMouseOverGadget() => null;
+
+        /// <summary>The desktop holding the gadget (the IDE has one, 0).</summary>
+        public int FindContainingDesktop(GUIBase _gadget) => 0;
+
+
+        public void Throw_MenuUpdated(DesktopDetails _details)
+        {
+        }
+
+        /// <summary>The tab of the main desktop shown last.</summary>
+        public DesktopTab CurrentWorkspace => m_windows.OfType<DesktopTab>().LastOrDefault();
+
+        /// <summary>Opens a tab on the main desktop titled as given.</summary>
+        public DesktopTab OpenDesktopTab(string _name, bool _activate)
+        {
+            var tab = new DesktopTab(_name);
+            AddWindow(tab);
+            if (_activate)
+                tab.ActivateTab();
+            return tab;
+        }
+
+        public void CloseWorkspace(GUIBase _tab) => _tab?.Close();
+
+        private int m_nextCursor = 1;
+
+        /// <summary>Shows the mouse cursor (nothing headless); the id is what RemoveCursor takes.</summary>
+        public int PushCursor(MouseCursor _cursor) => m_nextCursor++;
+
+        public void RemoveCursor(int _id)
+        {
+        }
+
+        /// <summary>The progress bars shown, by id: their value and caption.</summary>
+        public Dictionary<string, (float Value, string Caption)> ProgressBars { get; } = new Dictionary<string, (float, string)>();
+
+        public void UpdateProgressBar(string _id, float _value, bool _show, string _caption)
+        {
+            lock (ProgressBars)
+                ProgressBars[_id] = (_value, _caption);
+        }
+
+        public void CompleteProgressBar(string _id, bool _failed) => CompleteProgressBar(_id);
+
+        /// <summary>Shows (or moves on) the named progress bar; _marquee: no known end (its value -1).</summary>
+        public void UpdateProgressBar(string _id, float _value, bool _marquee = false)
+        {
+            lock (ProgressBars)
+                ProgressBars[_id] = (_marquee ? -1 : _value, ProgressBars.TryGetValue(_id, out var bar) ? bar.Caption : null);
+        }
+
+        public void CompleteProgressBar(string _id)
+        {
+            lock (ProgressBars)
+                ProgressBars.Remove(_id);
+        }
+
         /// <summary>Runs a frame: the actions queued for the main thread, then the frame events.</summary>
+        private static readonly System.Diagnostics.Stopwatch ms_frameClock = System.Diagnostics.Stopwatch.StartNew();
+
         public static void Frame()
         {
-            while (ms_later.Count > 0)
-                ms_later.Dequeue()();
-            var now = DateTime.Now;
-            var delta = ms_lastFrame == default ? TimeSpan.Zero : now - ms_lastFrame;
-            ms_lastFrame = now;
+            ms_mainThread = Environment.CurrentManagedThreadId;
+            while (ms_later.TryDequeue(out var later))
+                later();
+            var delta = ms_frameClock.Elapsed;
+            ms_frameClock.Restart();
             OnPreProcess.Throw(delta);
             OnProcess.Throw(delta);
             OnPostInput.Throw();
             OnPostLayout.Throw();
         }
 
-        public static void DoLaterOnMainThread(Action _action) => ms_later.Enqueue(_action);
+
+        public static void DoLaterOnMainThread(Action _action)
+        {
+            lock (ms_later)
+                ms_later.Enqueue(_action);
+        }
+
+        /// <summary>The thread the GUI runs on (the one that first ran a frame).</summary>
+        private static int ms_mainThread = -1;
+
+        /// <summary>Runs the action now on the GUI's thread; from another thread, at the next frame.</summary>
+        public static void DoNowIfOnMainThreadOrDefer(PostLayoutEvent _action)
+        {
+            if (Environment.CurrentManagedThreadId == ms_mainThread)
+                _action();
+            else
+                DoLaterOnMainThread(() => _action());
+        }
 
         public static WorkspaceArea GetCurrentWorkspaceArea() => ms_workspaceArea;
+
+        private static readonly Dictionary<int, DesktopDetails> ms_desktops = new Dictionary<int, DesktopDetails>();
+
+        /// <summary>The desktop's details (its toolbar and chrome), made on first use.</summary>
+        public DesktopDetails GetDesktopDetails(int _desktop)
+        {
+            lock (ms_desktops)
+            {
+                if (!ms_desktops.TryGetValue(_desktop, out var details))
+                    ms_desktops[_desktop] = details = new DesktopDetails();
+                return details;
+            }
+        }
 
         public void AddWindow(GUIBase _window, bool _modal = false, bool _centre = false, object _desktop = null)
         {
@@ -74,33 +223,41 @@ namespace SolbeTec.GUI
             m_windows.Remove(_window);
             if (ActiveWindow == _window)
                 ActiveWindow = null;
+            if (ActiveGadget != null && (ActiveGadget == _window || ActiveGadget.Destroyed))
+                ActiveGadget = null;
+        }
+
+        /// <summary>
+        /// Gives the gadget the keyboard focus (the gadget that had it loses it); the window holding it becomes the
+        /// active window.
+        /// </summary>
+        /// <summary>Puts the window in front of the others (the list's last), without focusing it.</summary>
+        public void BringWindowToFront(GUIBase _window, bool _animate = false)
+        {
+            if (_window != null && m_windows.Remove(_window))
+                m_windows.Add(_window);
         }
 
         public void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false)
         {
-            ActiveWindow = _gadget;
+            var window = _gadget;
+            while (window?.Parent != null)
+                window = window.Parent;
+            ActiveWindow = window;
+            var previous = ActiveGadget;
+            if (previous == _gadget)
+                return;
             ActiveGadget = _gadget;
+            previous?.OnFocus.Throw(false);
+            _gadget?.OnFocus.Throw(true);
+            OnFocusChange.Throw(_gadget, ActiveWindow);
         }
 
-        /// <summary>Opens the editor window as the root of a new chain in the workspace.</summary>
-        public WorkspaceChain AddChainRoot(GUIBase _window, TabItem _workspace)
-        {
-            AddWindow(_window);
-            var chain = new WorkspaceChain(_window, _workspace ?? CurrentWorkspace);
-            m_chains.Add(chain);
-            _window.OnDestroyed.DoOnce(_ => m_chains.Remove(chain));
-            return chain;
-        }
-
-        public WorkspaceChain FindParentChain(GUIBase _window) => m_chains.FirstOrDefault(c => c.Windows.Contains(_window));
-
-        /// <summary>Scrolls the workspace to show the gadget (headless: nothing to scroll).</summary>
-        public void PanToGadget(GUIBase _gadget)
-        {
-        }
+        /// <summary>Moves the keyboard's focus to the gadget (as the arrow keys do).</summary>
+        public void MoveFlowTo(GUIBase _gadget) => SetFocus(_gadget);
 
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
-        public List<IGadget> CreateLayout(string _name) => LayoutManager.CreateLayout(_name).Cast<IGadget>().ToList();
+        public LayoutGadgets CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
 
         /// <summary>Opens a tab on the main desktop, titled by the localised string of the key.</summary>
         public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a = false)

@@ -1,5 +1,7 @@
 // Stands in for the GUI toolkit's workspace chain (SolbeTec.GUI.WorkspaceChain): the editor windows docked one
 // after another in a workspace, from the chain's root window.
+using SolbeTec.GUI.Gadgets;
+
 namespace SolbeTec.GUI
 {
     public class WorkspaceChain

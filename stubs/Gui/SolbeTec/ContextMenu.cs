@@ -1,32 +1,36 @@
 // Stands in for the GUI toolkit's context menu (SolbeTec.ContextMenu; the class's own file is
-// 013_SolbeTec/src/SequenceCanvas.cs): its entries (MenuEntry, SubMenuEntry) and the gadgets it is attached to;
-// Open shows it as the user's right click does.
+// 013_SolbeTec/src/SequenceCanvas.cs): its entries (caption and action), sub-menus and separators. Shown, it is listed
+// by the window manager with a button per entry: clicking one runs its action and closes the menu. It can be attached
+// to gadgets (their right click opens it); OnActiveStateChange tells its showing and closing.
+using Graphics;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 
 namespace SolbeTec
 {
-    public delegate void ActiveStateChanged(bool _active);
-
-    public partial class ContextMenu : GUIBase
+    /// <summary>A separator line between the entries of a menu.</summary>
+    public class HorizontalSeparator : GUIBase
     {
-        public int EntryCount => Gadgets.Count;
+    }
 
-        public WeakEvent<ActiveStateChanged> OnActiveStateChange { get; } = new WeakEvent<ActiveStateChanged>();
+    public partial class ContextMenu : Window
+    {
+        public GUIBase FocusParent { get; set; }
+        public Func<ContextMenu> LazyMenu { get; set; }
 
+        public ContextMenu()
+        {
+            LayoutID = new LayoutID("context_menu");
+        }
+
+        public WeakEvent<ActiveStateChangeEvent> OnActiveStateChange { get; } = new WeakEvent<ActiveStateChangeEvent>();
+
+        /// <summary>The gadget's right click opens this menu.</summary>
         public void AttachToGadget(GUIBase _gadget) => _gadget.ContextMenu = this;
 
-        /// <summary>The entry of that name.</summary>
-        public MenuEntry RetrieveEntry(string _name) => FindGadget<MenuEntry>(_name, false);
-
-        public MenuEntry AddEntry(string _label, Action _onClick)
-        {
-            var entry = new MenuEntry(_label) { Label = _label };
-            entry.OnButtonClick.DoEveryTime(() => _onClick());
-            AddGadget(entry);
-            return entry;
-        }
+        /// <summary>The entry of that name (or caption).</summary>
+        public MenuEntry RetrieveEntry(string _name) => Gadgets.OfType<MenuEntry>().FirstOrDefault(e => e.LayoutID.Name == _name || e.Label == _name || e.LocalisedLabel == _name);
 
         public void RemoveAllEntries()
         {
@@ -34,6 +38,77 @@ namespace SolbeTec
                 RemoveGadget(entry);
         }
 
-        public void Open() => OnActiveStateChange.Throw(true);
+        public IReadOnlyList<GUIBase> Entries => Gadgets;
+        public int EntryCount => Gadgets.Count;
+
+        /// <summary>An entry: a button with the caption that runs the action.</summary>
+        public MenuEntry AddEntry(string _caption, IconTTF _icon, string _hotkey, Action _action)
+        {
+            var entry = new MenuEntry(_caption) { Label = _caption };
+            entry.OnButtonClick.DoEveryTime(() => { Close(); _action?.Invoke(); });
+            AddGadget(entry);
+            return entry;
+        }
+
+        public MenuEntry AddEntry(string _caption, Action _action) => AddEntry(_caption, null, null, _action);
+
+        /// <summary>An entry whose icon is an image file (not drawn headless).</summary>
+        public MenuEntry AddLocalisedEntry(string _key, string _icon, string _hotkey, ButtonClick _action) => AddLocalisedEntry(_key, _action);
+
+        public MenuEntry AddLocalisedEntry(string _key, ButtonClick _action)
+        {
+            var entry = AddEntry(_key, null, null, () => _action?.Invoke());
+            entry.Label = null;
+            entry.LocalisedLabel = _key;
+            return entry;
+        }
+
+        public MenuEntry AddCheckBoxEntry(string _caption, bool _checked, Action<bool> _onChange)
+        {
+            bool value = _checked;
+            return AddEntry(_caption, null, null, () => { value = !value; _onChange?.Invoke(value); });
+        }
+
+        public ContextMenu AddSubMenu(string _caption)
+        {
+            var sub = new ContextMenu { Caption = _caption };
+            var entry = new Button(_caption) { Label = _caption };
+            entry.OnButtonClick.DoEveryTime(() => sub.ActivateMenuAtGadgetPos(entry, false));
+            AddGadget(entry);
+            return sub;
+        }
+
+        public ContextMenu AddLocalisedSubMenu(string _key) => AddSubMenu(Language.GetString(_key));
+
+        public HorizontalSeparator AddSeparator()
+        {
+            var separator = new HorizontalSeparator();
+            AddGadget(separator);
+            return separator;
+        }
+
+        public void RemoveEntry(GUIBase _entry) => RemoveGadget(_entry);
+
+        /// <summary>Shows the menu (the window manager lists it until an entry is chosen or it is closed).</summary>
+        public void ActivateMenuAtDesktopPos(int _x, int _y, GUIBase _focusParent = null, bool _a = false) => Show();
+
+        public void ActivateMenuAtGadgetPos(GUIBase _gadget, bool _below = true) => Show();
+
+        public void ActivateMenuAtMousePos(GUIBase _gadget, bool _a = false) => Show();
+
+        private void Show()
+        {
+            Closing = false;
+            WindowManager.Instance.AddWindow(this);
+            OnActiveStateChange.Throw(true);
+        }
+
+        public override void Close()
+        {
+            bool shown = WindowManager.Instance.Windows.Contains(this);
+            WindowManager.Instance.RemoveWindow(this);
+            if (shown)
+                OnActiveStateChange.Throw(false);
+        }
     }
 }

@@ -12,7 +12,18 @@ namespace SolbeTec
 
         private static MessageDialog Show(string _caption, string _message, string[] _args) => new MessageDialog(_caption, _message, _args);
 
-        /// <summary>As ShowWarning; the user is never offered "don't show again" here (_dontShowAgainPref).</summary>
-        public static MessageDialog ShowWarning(string _caption, string _message, string[] _args, bool _modal, string _dontShowAgainPref, int _width = -1) => Show(_caption, _message, _args);
+        /// <summary>A warning, modal or not, that a preference could stop from showing (_width: its width).</summary>
+        public static MessageDialog ShowWarning(string _caption, string _message, string[] _args, bool _modal, string _preference = null, int _width = -1) => Show(_caption, _message, _args);
+
+        public static MessageDialog ShowSuccess(string _caption, string _message, params string[] _args) => Show(_caption, _message, _args);
+
+        public static MessageDialog ShowSuccess(string _caption, string _message, string[] _args, bool _modal) => Show(_caption, _message, _args);
+
+        /// <summary>A warning whose caption and message are shown as given (not localisation keys).</summary>
+        public static MessageDialog ShowUnlocalisedWarning(string _caption, string _message) => new MessageDialog(_caption, _message.Replace("{", "{{").Replace("}", "}}"), Array.Empty<string>());
+
+        /// <summary>Asks the localised question; Yes runs the action.</summary>
+        public static ConfirmDialog ShowYesNoDialog(string _message, Action _onYes) =>
+            ConfirmDialog.ShowDialog("YesNoDialog", result => { if (result == ConfirmDialog.eResult.Yes) _onYes?.Invoke(); }, _message);
     }
 }

@@ -3,14 +3,17 @@
 //   :open FILE            open a project file (the open project closes first, asking to save changes)
 //   :drop FILE...         drop files from the OS on the IDE
 //   :windows              list the open windows, newest last, with their gadgets (#id type name: text)
-//   :type GADGET TEXT     type text into a text box
+//   :type GADGET TEXT     type text into a text box, or (another gadget, or "." for the focused one) key presses
+//   :edit RESOURCE [EVENT]   open a resource of the open project in its editor, as a double-click in the asset
+//                         browser does; EVENT picks an object's event by its file name (Create_0)
 //   :tick GADGET          tick/untick a check box
-//   :select GADGET ITEM   pick an item of a combo box
+//   :select GADGET ITEM   pick an item of a combo box, or a list box's row (its number from 1, or a text it shows)
 //   :click GADGET         click a gadget (a button's click, or a mouse press on any other)
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
 //   :close [WINDOW]       close the newest (or the named) window
 //   :languages            the languages read and their strings
 //   :wait SECONDS         let time pass (the ticks and frames run)
+//   :wait TEXT [SECONDS]  run the frames until the console shows a line with TEXT (60 s at most by default)
 // GADGET is a gadget's name (looked for in the windows, newest first), WINDOW/NAME, or a #id of the
 // last :windows listing.
 using Core.CoreOS.FileAPI;
@@ -19,6 +22,7 @@ using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Plugins;
+using Core.CoreOS.Input;
 
 namespace IdeHost;
 
@@ -42,14 +46,28 @@ public partial class Ide
             case ":windows":
                 ListWindows();
                 return true;
+            case ":chrome":
+                ListChrome();
+                return true;
             case ":type":
-                Find<TextBox>(_args[0]).Type(string.Join(" ", _args.Skip(1)));
+                var typed = _args[0] == "." ? IDE.WindowManager.ActiveGadget : Find<GUIBase>(_args[0]);
+                if (typed is TextBox textBox)
+                    textBox.Type(string.Join(" ", _args.Skip(1)));
+                else
+                    typed?.TypeKeys(string.Join(" ", _args.Skip(1)));
+                return true;
+            case ":edit":
+                Edit(_args[0], _args.ElementAtOrDefault(1));
                 return true;
             case ":tick":
                 Find<CheckBox>(_args[0]).Tick();
                 return true;
             case ":select":
-                Find<ComboBox>(_args[0]).Select(string.Join(" ", _args.Skip(1)));
+                var item = string.Join(" ", _args.Skip(1));
+                if (Find<GUIBase>(_args[0]) is ListBox list)
+                    list.Select(int.TryParse(item, out var index) ? index - 1 : list.Items.FindIndex(row => RowText(row).Contains(item)));
+                else
+                    Find<ComboBox>(_args[0]).Select(item);
                 return true;
             case ":click":
                 var gadget = Find<GUIBase>(_args[0]);
@@ -57,6 +75,9 @@ public partial class Ide
                     button.Click();
                 else
                     gadget.MouseDown();
+                return true;
+            case ":dclick":
+                Find<GUIBase>(_args[0]).DoubleClick();
                 return true;
             case ":answer":
                 Answer(string.Join(" ", _args));
@@ -69,13 +90,18 @@ public partial class Ide
                     window.Close();
                 return true;
             case ":wait":
-                // Time passes: the IDE's ticks and frames run meanwhile.
-                var until = DateTime.Now.AddSeconds(double.Parse(_args[0], System.Globalization.CultureInfo.InvariantCulture));
-                while (DateTime.Now < until)
+                if (_args.Count == 1 && double.TryParse(_args[0], System.Globalization.CultureInfo.InvariantCulture, out var pause))
                 {
-                    Command.execute("ide_tick");
-                    RunFrames();
+                    // Time passes: the IDE's ticks and frames run meanwhile.
+                    var until = DateTime.UtcNow.AddSeconds(pause);
+                    while (DateTime.UtcNow < until)
+                    {
+                        Command.execute("ide_tick");
+                        RunFrames();
+                    }
                 }
+                else
+                    Wait(_args[0], _args.Count > 1 && double.TryParse(_args[1], System.Globalization.CultureInfo.InvariantCulture, out var seconds) ? seconds : 60);
                 return true;
             case ":languages":
                 foreach (var (language, strings) in Language.Languages)
@@ -85,6 +111,39 @@ public partial class Ide
                 return false;
         }
     }
+
+    /// <summary>
+    /// The user waits, the IDE running its frames, until the console shows a line with the text (a build's end, a
+    /// game's output...) or the seconds have passed (then says so).
+    /// </summary>
+    private void Wait(string _text, double _seconds)
+    {
+        bool seen = false;
+        ConsoleOutput listener = (_type, _stream, _key, _data) =>
+        {
+            if (_data is string line && line.Contains(_text))
+                seen = true;
+        };
+        StudioConsole.OnWrite.DoEveryTime(listener);
+        try
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!seen && clock.Elapsed.TotalSeconds < _seconds)
+                RunFrames();
+            // The frames after it, as after any input.
+            RunFrames();
+        }
+        finally
+        {
+            StudioConsole.OnWrite.Remove(listener);
+        }
+        if (!seen)
+            m_out.WriteLine($"Waited {_seconds} s: no \"{_text}\" on the console");
+    }
+
+    /// <summary>The texts a list box row shows (its own and its gadgets').</summary>
+    private static string RowText(GUIBase _row) =>
+        string.Join(" ", new[] { _row }.Concat(_row.Descendants()).Select(g => g.DisplayText).Where(t => t != null));
 
     private void ListWindows()
     {
@@ -100,17 +159,38 @@ public partial class Ide
         }
     }
 
+    /// <summary>The main desktop's toolbar and menu bar (its chrome, not a window).</summary>
+    private static IEnumerable<GUIBase> DesktopChrome()
+    {
+        var details = IDE.WindowManager.GetDesktopDetails(DesktopManager.PrimaryDesktop);
+        yield return details.stackPanel;
+        yield return details.MasterMenuBar;
+    }
+
+    /// <summary>Lists the main desktop's toolbar and menu bar with their gadgets (ids as :windows gives them).</summary>
+    private void ListChrome()
+    {
+        m_listed.Clear();
+        foreach (var bar in DesktopChrome())
+        {
+            m_out.WriteLine(bar is MenuBar ? "Menu bar" : "Toolbar");
+            foreach (var gadget in bar.Descendants().Where(g => g.Visible))
+                List(gadget, Depth(gadget, bar));
+        }
+    }
+
     private void List(GUIBase _gadget, int _depth)
     {
         m_listed.Add(_gadget);
         var text = _gadget.DisplayText;
-        m_out.WriteLine($"{new string(' ', 2 * _depth)}#{m_listed.Count} {_gadget.GetType().Name} {_gadget.LayoutID.Name}{(text == null ? "" : ": " + text.ReplaceLineEndings(" "))}");
+        var focused = _gadget == IDE.WindowManager.ActiveGadget ? " (focused)" : "";
+        m_out.WriteLine($"{new string(' ', 2 * _depth)}#{m_listed.Count} {_gadget.GetType().Name} {_gadget.LayoutID.Name}{focused}{(text == null ? "" : ": " + text.ReplaceLineEndings(" "))}");
     }
 
     private static int Depth(GUIBase _gadget, GUIBase _window)
     {
         int depth = 0;
-        for (var g = _gadget; g != null && g != _window; g = g.Parent)
+        for (var g = _gadget; g != null && g != _window; g = g.parent)
             depth++;
         return depth;
     }
@@ -133,7 +213,49 @@ public partial class Ide
             if (window.FindGadget<T>(name) is T found)
                 return found;
         }
+        // Then the main desktop's chrome: its toolbar and menu bar.
+        if (parts.Length == 1)
+            foreach (var bar in DesktopChrome())
+                if (bar.FindGadget<T>(name) is T found)
+                    return found;
         throw new InvalidOperationException($"No {typeof(T).Name} named {_name} is open");
+    }
+
+    /// <summary>Opens the resource (or the object's event named by its file name) with its asset type's editor command.</summary>
+    private void Edit(string _name, string? _event)
+    {
+        var resource = SolbeTec.Resources.ProjectInfo.Current?.FindResourceByName(_name)
+            ?? throw new InvalidOperationException($"The open project has no resource {_name}");
+        var assetType = resource.GetType().Name;
+        if (_event != null)
+        {
+            resource = (resource as SolbeTec.Resources.GMObject)?.eventList.FirstOrDefault(e => Path.GetFileNameWithoutExtension(e.GetCodePath()) == _event)
+                ?? throw new InvalidOperationException($"{_name} has no event {_event}");
+        }
+        var command = SolbeTec.Resources.IDEAssetData.GetData(assetType)?.defaultEditorCommand
+            ?? throw new InvalidOperationException($"No editor opens {_name}");
+        SolbeTec.Plugins.Command.execute(command, new List<SolbeTec.Resources.ResourceBase> { resource });
+    }
+
+    /// <summary>
+    /// A key press on the focused gadget ("Ctrl+Z", "Enter"), with the keys the hotkey files bind; false when no
+    /// gadget has the focus or the keys name no key.
+    /// </summary>
+    private static bool PressOnFocus(string _keys)
+    {
+        var gadget = IDE.WindowManager.ActiveGadget;
+        var parts = _keys.Split('+').Select(k => k.Trim()).ToList();
+        var modifiers = KeyModifiers.None;
+        foreach (var part in parts.SkipLast(1))
+            modifiers |= Enum.TryParse<KeyModifiers>(part, true, out var modifier) ? modifier : KeyModifiers.None;
+        var last = parts[^1];
+        if (gadget == null || !(Enum.TryParse<Key>(last.Length == 1 && char.IsDigit(last[0]) ? "_" + last : last, true, out var key)))
+            return false;
+        return SolbeTec.KeyboardShortcuts.KeyboardShortcutManager.PressOnFocus(_keys, () =>
+        {
+            gadget.PressKey(key, modifiers);
+            return true;
+        });
     }
 
     /// <summary>Answers the newest open dialog: a file dialog with a path (or cancel), another by its button.</summary>

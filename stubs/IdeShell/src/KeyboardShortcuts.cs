@@ -29,6 +29,19 @@ namespace SolbeTec.KeyboardShortcuts
     }
 
     /// <summary>
+    /// A shortcut of a module (its context): it runs for that module.
+    /// </summary>
+    public class ModuleShortcut : Shortcut
+    {
+        public IShortcutContext Context { get; }
+
+        public ModuleShortcut(string name, Action action, IShortcutContext context) : base(name, action)
+        {
+            Context = context;
+        }
+    }
+
+    /// <summary>
     /// A shortcut that runs whatever has focus.
     /// </summary>
     public class GlobalShortcut : Shortcut
@@ -45,10 +58,40 @@ namespace SolbeTec.KeyboardShortcuts
 
         public static IReadOnlyDictionary<string, string> Hotkeys => s_keysByName;
 
+        /// <summary>The keys of the press being handled (e.g. "Ctrl+Z"), while a gadget handles it; else null.</summary>
+        public static string CurrentKeys { get; private set; }
+
+        /// <summary>The hotkey of the name and the keys bound to it (null keys when none are).</summary>
+        public static Hotkey GetHotkeyByName(string name) => new Hotkey(name, s_keysByName.GetValueOrDefault(name));
+
+        /// <summary>
+        /// Hands a key press to the gadget with the focus (its key handlers may ask Hotkey.IsPressed which hotkeys the
+        /// keys are). Returns whether a handler took it.
+        /// </summary>
+        public static bool PressOnFocus(string keys, Func<bool> deliver)
+        {
+            var previous = CurrentKeys;
+            CurrentKeys = Normalise(keys);
+            try
+            {
+                return deliver();
+            }
+            finally
+            {
+                CurrentKeys = previous;
+            }
+        }
+
+        /// <summary>"ctrl + z" and "Ctrl+Z" alike: the parts trimmed, joined by '+', compared without case.</summary>
+        internal static string Normalise(string keys) => keys == null ? null : string.Join("+", keys.Split('+').Select(k => k.Trim()));
+
         public static void RegisterShortcut(Shortcut shortcut)
         {
             s_shortcuts.Add(shortcut);
         }
+
+        /// <summary>Takes the shortcut off; false when it was not registered.</summary>
+        public static bool UnregisterShortcut(Shortcut shortcut) => s_shortcuts.Remove(shortcut);
 
         /// <summary>
         /// Reads a hotkey file: a JSON object mapping hotkey names to keys, e.g.

@@ -6,12 +6,11 @@ using System.Xml;
 using CorePlugins.Attributes;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
-using SolbeTec.Core.Utils.YYC;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.User;
-using Window = SolbeTec.GUI.Gadgets.Window;
+using Window = SolbeTec.GUI.Window;
 
 namespace SolbeTec.Plugins.Build
 {
@@ -160,7 +159,7 @@ namespace SolbeTec.Plugins.Build
         {
             if(m_editorWindow != null)
             {
-                m_editorWindow.Close(eWindowCloseReason.Cancelled);
+                m_editorWindow.Close(eWindowCloseReason.UserAction);
             }
         }
 

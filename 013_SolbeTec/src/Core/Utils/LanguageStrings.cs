@@ -17,6 +17,9 @@ namespace SolbeTec.Core.Utils
         /// <summary>The language whose strings are current.</summary>
         public static string Current { get; private set; }
 
+        /// <summary>Raised after Select has made a language current (the texts shown are read again).</summary>
+        public static WeakEvent<EmptyCallback> OnLanguageUpdated { get; } = new WeakEvent<EmptyCallback>();
+
         /// <summary>The languages whose strings have been read.</summary>
         public static IReadOnlyDictionary<string, Dictionary<string, string>> Languages => ms_languageStrings;
 
@@ -84,6 +87,7 @@ namespace SolbeTec.Core.Utils
                     foreach (var pair in strings)
                         ms_strings[pair.Key] = pair.Value;
             }
+            OnLanguageUpdated.Throw();
         }
 
         /// <summary>Whether the current language holds a string for the key.</summary>
@@ -95,6 +99,9 @@ namespace SolbeTec.Core.Utils
             }
         }
 
+        /// <summary>The localised text of the key (the key itself when no language has it).</summary>
+        public static string GetString(string _key) => GetString(_key, null);
+
         public static string GetString(string _key, params object[] _args)
         {
             string text;
@@ -104,5 +111,12 @@ namespace SolbeTec.Core.Utils
             }
             return (_args == null || _args.Length == 0) ? text : string.Format(text, _args);
         }
+
+        /// <summary>The localised text of the key, as a format (not filled in).</summary>
+        public static string GetLocalisedFormat(string _key) => GetString(_key);
+
+        /// <summary>The parameters with each string that is a localisation key replaced by its text.</summary>
+        public static object[] GetLocalisedParameters(object[] _parameters) =>
+            _parameters?.Select(p => p is string key && HasString(key) ? GetString(key) : p).ToArray() ?? Array.Empty<object>();
     }
 }

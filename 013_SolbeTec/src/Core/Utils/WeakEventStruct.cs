@@ -3,9 +3,8 @@ using System;
 namespace SolbeTec.Core.Utils
 {
     /// <summary>
-    /// The value-type form of WeakEvent, held in a field and handed out by ref (ref WeakEventStruct&lt;T&gt;
-    /// properties): the listeners live in a WeakEvent made on the first one added, so a default instance
-    /// raises nothing.
+    /// A WeakEvent held in a value (a static or instance field, or a ref to one): the event object is made by the
+    /// constructor, or on first use for a default value. Same members as WeakEvent.
     /// </summary>
     public struct WeakEventStruct<TEvent> where TEvent : class
     {
@@ -18,7 +17,7 @@ namespace SolbeTec.Core.Utils
 
         private WeakEvent<TEvent> Event => m_event ??= new WeakEvent<TEvent>();
 
-        public bool HasListeners => m_event?.HasListeners ?? false;
+        public bool HasListeners => m_event != null && m_event.HasListeners;
 
         public void DoEveryTime(TEvent _delegate) => Event.DoEveryTime(_delegate);
 
@@ -30,6 +29,6 @@ namespace SolbeTec.Core.Utils
 
         public object Throw(params object[] _args) => m_event?.Throw(_args);
 
-        public object ThrowInterrupt(Func<object, bool> interruptDecision, params object[] _args) => m_event?.ThrowInterrupt(interruptDecision, _args);
+        public object ThrowInterrupt(Func<object, bool> _interruptDecision, params object[] _args) => m_event?.ThrowInterrupt(_interruptDecision, _args);
     }
 }

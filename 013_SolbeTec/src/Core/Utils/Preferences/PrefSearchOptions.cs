@@ -2,11 +2,13 @@ using System;
 
 namespace SolbeTec.Core.Utils.Preferences
 {
-	/// <summary>How PreferencesManager.Find matches keys: by a pattern (regular expression) unless exactly.</summary>
-	[Flags]
-	public enum PrefSearchOptions
-	{
-		None = 0,
-		SearchExactMatch = 1,
-	}
+    /// <summary>How PreferencesManager.Find matches keys.</summary>
+    [Flags]
+    public enum PrefSearchOptions
+    {
+        None = 0,
+        UseRegex = 1,
+        /// <summary>Only the key itself.</summary>
+        SearchExactMatch = 2,
+    }
 }

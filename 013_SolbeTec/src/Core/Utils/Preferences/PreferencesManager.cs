@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Text.RegularExpressions;
+using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -15,15 +14,119 @@ namespace SolbeTec.Core.Utils.Preferences
 	/// </summary>
 	public static class PreferencesManager
 	{
+		/// <summary>What OnChange hands its listeners: the keys that changed.</summary>
+		public delegate void PreferenceChangeEvent(List<string> _changed);
+
 		private static readonly Dictionary<string, JsonNode> ms_values = new Dictionary<string, JsonNode>();
 		private static readonly Dictionary<string, JsonNode> ms_defaults = new Dictionary<string, JsonNode>();
-		private static readonly Dictionary<string, Preference> ms_preferences = new Dictionary<string, Preference>();
 
 		/// <summary>Declares a preference with the value it has until the user sets one.</summary>
 		public static void Register(string _key, object _default)
 		{
 			ms_defaults[_key] = JsonSerializer.SerializeToNode(_default);
 		}
+
+		private static readonly Dictionary<Type, object> ms_instances = new Dictionary<Type, object>();
+
+		/// <summary>
+		/// Declares the preferences of a class: each property with a Prefs attribute is a preference under the
+		/// attribute's name, whose default is the value a new instance holds. The instance (made now) takes the values
+		/// kept and stays for as long as the IDE runs.
+		/// </summary>
+		public static void Register(Type _type)
+		{
+			object instance = Activator.CreateInstance(_type);
+			foreach (PropertyInfo property in _type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+			{
+				Prefs pref = property.GetCustomAttribute<Prefs>();
+				if (pref == null || !property.CanRead)
+					continue;
+				Register(pref.full_name, property.GetValue(instance));
+				ms_attributes[pref.full_name] = pref;
+				if (property.CanWrite && ms_values.TryGetValue(pref.full_name, out JsonNode node) && node != null)
+					property.SetValue(instance, node.Deserialize(property.PropertyType));
+			}
+			ms_instances[_type] = instance;
+			if (!ms_classes.Contains(_type))
+				ms_classes.Add(_type);
+		}
+
+		/// <summary>
+		/// The preferences of a registered class as they are now: a new instance whose Prefs properties hold the values
+		/// kept (or the defaults).
+		/// </summary>
+		public static T Get<T>()
+		{
+			object instance = Activator.CreateInstance(typeof(T), true);
+			foreach (PropertyInfo property in typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance))
+			{
+				Prefs pref = property.GetCustomAttribute<Prefs>();
+				if (pref == null || !property.CanWrite || pref.full_name == null)
+					continue;
+				if (ms_values.TryGetValue(pref.full_name, out JsonNode node) && node != null)
+				{
+					try
+					{
+						property.SetValue(instance, node.Deserialize(property.PropertyType));
+					}
+					catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is NotSupportedException)
+					{
+					}
+				}
+			}
+			ms_instances[typeof(T)] = instance;
+			return (T)instance;
+		}
+
+		/// <summary>Declares the preference with the value it has until the user sets one (in the zone it is kept in).</summary>
+		public static Preference Add(string _key, object _value, ePrefZone _zone = ePrefZone.GLOBAL)
+		{
+			Register(_key, _value);
+			ms_attributes.TryGetValue(_key, out Prefs attributes);
+			return new Preference(_key, null, Get<object>(_key), _zone, attributes);
+		}
+
+		/// <summary>Gives the preference its description (the Prefs a settings page shows it by).</summary>
+		public static void AddPrefsAttributeToPreference(string _key, Prefs _attributes)
+		{
+			ms_attributes[_key] = _attributes;
+		}
+
+		/// <summary>Copies the property's value from _source to _target (a gadget keeps its edits on the preference's value).</summary>
+		public static void SetValue(object _target, object _source, PropertyInfo _property)
+		{
+			if (_target != null && _source != null && _property.CanWrite)
+				_property.SetValue(_target, _property.GetValue(_source));
+		}
+
+		private static readonly Dictionary<string, Prefs> ms_attributes = new Dictionary<string, Prefs>();
+
+		/// <summary>The preferences known (declared, described or kept) whose key matches: a regular expression with
+		/// UseRegex, the key itself with SearchExactMatch, else a prefix.</summary>
+		public static List<KeyValuePair<string, Preference>> Find(string _pattern, PrefSearchOptions _options = PrefSearchOptions.None)
+		{
+			var found = new List<KeyValuePair<string, Preference>>();
+			var keys = new SortedSet<string>(ms_attributes.Keys, StringComparer.Ordinal);
+			keys.UnionWith(ms_defaults.Keys);
+			keys.UnionWith(ms_values.Keys);
+			foreach (var key in keys)
+			{
+				bool match = _options.HasFlag(PrefSearchOptions.UseRegex)
+					? System.Text.RegularExpressions.Regex.IsMatch(key, _pattern)
+					: _options.HasFlag(PrefSearchOptions.SearchExactMatch)
+						? key == _pattern
+						: key.StartsWith(_pattern, StringComparison.Ordinal);
+				if (match)
+				{
+					ms_attributes.TryGetValue(key, out Prefs attributes);
+					found.Add(new KeyValuePair<string, Preference>(key, new Preference(key, attributes, Get<object>(key))));
+				}
+			}
+			return found;
+		}
+
+		/// <summary>The keys changed between UpdateBegin and UpdateEnd (OnChange is raised with them at the end).</summary>
+		public static List<string> m_ChangedList { get; } = new List<string>();
 
 		/// <summary>The file the preferences are kept in (set by Load).</summary>
 		public static string FilePath { get; private set; }
@@ -86,43 +189,80 @@ namespace SolbeTec.Core.Utils.Preferences
 		/// <summary>Keeps the value under the key and raises OnChange when it changed.</summary>
 		public static void Set<T>(string _key, T _value)
 		{
-			var node = JsonSerializer.SerializeToNode(_value);
+			var node = JsonSerializer.SerializeToNode(_value, _value?.GetType() ?? typeof(T));
 			if (ms_values.TryGetValue(_key, out var old) && JsonNode.DeepEquals(old, node))
 				return;
 			ms_values[_key] = node;
-			OnChange.Throw(new List<string> { _key });
-		}
-	
-		/// <summary>
-		/// The preferences kept or described whose key is the pattern (SearchExactMatch) or matches it from its
-		/// start (a regular expression, e.g. "machine.*").
-		/// </summary>
-		public static List<KeyValuePair<string, Preference>> Find(string _pattern, PrefSearchOptions _options)
-		{
-			return ms_values.Keys.Union(ms_defaults.Keys).Union(ms_preferences.Keys)
-				.Where(key => _options.HasFlag(PrefSearchOptions.SearchExactMatch) ? key == _pattern : Regex.IsMatch(key, "^(?:" + _pattern + ")"))
-				.Select(key => new KeyValuePair<string, Preference>(key, GetPreference(key)))
-				.ToList();
+			if (ms_pendingChanges != null)
+				ms_pendingChanges.Add(_key);
+			else
+				OnChange.Throw(new List<string> { _key });
 		}
 
-		/// <summary>Keeps the value under the key (in the one file, whatever the zone) and returns its preference.</summary>
-		public static Preference Add(string _key, string _value, ePrefZone _zone)
+		// ------------------------------------------------------------------
+		// Settings classes: a class whose properties carry [Prefs]/[HiddenPref] keys is read and written as a whole.
+		// ------------------------------------------------------------------
+
+		private static readonly List<Type> ms_classes = new List<Type>();
+		private static List<string> ms_pendingChanges;
+
+		public static IReadOnlyList<Type> RegisteredClasses => ms_classes;
+
+		/// <summary>Fills the settings object's properties from the values kept under their keys (under the namespace when they are relative).</summary>
+		public static void InitClass(object _settings, string _namespace)
 		{
-			Set(_key, _value);
-			return GetPreference(_key);
+			foreach (var (property, key) in PreferenceProperties(_settings.GetType(), _namespace))
+			{
+				if (!ms_values.TryGetValue(key, out var node) || node == null)
+					continue;
+				try
+				{
+					property.SetValue(_settings, node.Deserialize(property.PropertyType));
+				}
+				catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is NotSupportedException || e is ArgumentException)
+				{
+				}
+			}
 		}
 
-		/// <summary>Describes the preference under the key for the settings pages.</summary>
-		public static void AddPrefsAttributeToPreference(string _key, Prefs _attributes)
+		/// <summary>Keeps every preference of the settings object.</summary>
+		public static void Set(object _settings)
 		{
-			GetPreference(_key).Attributes = _attributes;
+			foreach (var (property, key) in PreferenceProperties(_settings.GetType(), null))
+				Set(key, property.GetValue(_settings));
 		}
 
-		private static Preference GetPreference(string _key)
+		private static IEnumerable<(System.Reflection.PropertyInfo, string)> PreferenceProperties(Type _type, string _namespace)
 		{
-			if (!ms_preferences.TryGetValue(_key, out var preference))
-				ms_preferences[_key] = preference = new Preference(_key);
-			return preference;
+			foreach (var property in _type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
+			{
+				if (!property.CanRead || !property.CanWrite)
+					continue;
+				var name = property.GetCustomAttributes(typeof(Prefs), true).OfType<Prefs>().FirstOrDefault()?.full_name;
+				if (name == null)
+					continue;
+				yield return (property, string.IsNullOrEmpty(_namespace) || name.StartsWith(_namespace) ? name : _namespace + "." + name);
+			}
 		}
-}
+
+		/// <summary>Gathers the changes of the sets until UpdateEnd, which raises OnChange once with all of them.</summary>
+		public static void UpdateBegin() => ms_pendingChanges ??= new List<string>();
+
+		public static void UpdateEnd()
+		{
+			var changed = ms_pendingChanges;
+			ms_pendingChanges = null;
+			if (m_ChangedList.Count > 0)
+			{
+				changed ??= new List<string>();
+				changed.AddRange(m_ChangedList);
+				m_ChangedList.Clear();
+			}
+			if (changed != null && changed.Count > 0)
+				OnChange.Throw(changed.Distinct().ToList());
+		}
+
+		/// <summary>Writes the preferences to their file (the folder given is where the user's preferences are kept).</summary>
+		public static void Save(string _folder, bool _immediate) => Save(_immediate);
+	}
 }

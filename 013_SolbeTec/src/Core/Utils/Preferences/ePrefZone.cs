@@ -1,8 +1,10 @@
 namespace SolbeTec.Core.Utils.Preferences
 {
-	/// <summary>Where a preference applies (the one preferences file keeps every zone).</summary>
-	public enum ePrefZone
-	{
-		Machine,
-	}
+    /// <summary>Where a preference is kept: with the user's settings everywhere, on this machine, or locally only.</summary>
+    public enum ePrefZone
+    {
+        GLOBAL,
+        Machine,
+        Local,
+    }
 }
