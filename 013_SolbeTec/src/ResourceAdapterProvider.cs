@@ -15,5 +15,6 @@ public class ResourceAdapterProvider : IProvideResourceAdapters
         yield return Tuple.Create(typeof(GMSprite), typeof(GMSpriteAdapter));
         yield return Tuple.Create(typeof(GMSpriteFrame), typeof(GMSpriteFrameAdapter));
         yield return Tuple.Create(typeof(GMTileSet), typeof(GMTileSetAdapter));
+        yield return Tuple.Create(typeof(GMSound), typeof(GMSoundAdapter));
     }
 }

@@ -7,9 +7,11 @@ using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
+using CorePlugins.Attributes;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Resources;
+using SolbeTec.MVCFormat;
 
 namespace SolbeTec.Plugins.ExternalEditors
 {
@@ -44,11 +46,11 @@ namespace SolbeTec.Plugins.ExternalEditors
                 {
                     string editor = null;
 
-                    if (spr.type == eGMSpriteType.Swf)
+                    if (spr.type == eGMSpriteType.SWF)
                     {
                         editor = PreferencesManager.Get<string>("machine.General Settings.Paths.External Editors.SWF_Editor");
                     }
-                    else if (spr.type == eGMSpriteType.Svg)
+                    else if (spr.type == eGMSpriteType.Vector)
                     {
                         editor = PreferencesManager.Get<string>("machine.General Settings.Paths.External Editors.SVG_Editor");
                     }
@@ -64,9 +66,9 @@ namespace SolbeTec.Plugins.ExternalEditors
                     // Bitmap sprites fall through to Undefined, which is taken to mean the frame's
                     // own image file rather than a companion file.
                     eSpriteAssociatedFile associated_file =
-                        spr.type == eGMSpriteType.Swf ? eSpriteAssociatedFile.SWF :
-                        spr.type == eGMSpriteType.Spine ? eSpriteAssociatedFile.Spine :
-                        spr.type == eGMSpriteType.Svg ? eSpriteAssociatedFile.Svg : eSpriteAssociatedFile.Undefined;
+                        spr.type == eGMSpriteType.SWF ? eSpriteAssociatedFile.SWF :
+                        spr.type == eGMSpriteType.Spine ? eSpriteAssociatedFile.Json :
+                        spr.type == eGMSpriteType.Vector ? eSpriteAssociatedFile.Svg : eSpriteAssociatedFile.Undefined;
 
                     // Only the first frame's associated file is opened, so a sprite with no frames
                     // throws here before any editor check.

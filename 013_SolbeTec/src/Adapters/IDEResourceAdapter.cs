@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using SolbeTec.Core.Utils;
+using SolbeTec.MVCFormat;
 
 namespace SolbeTec.Resources
 {
@@ -52,5 +56,33 @@ namespace SolbeTec.Resources
             string folder = project != null ? RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(project)) : DefaultMacros.ProjectDir;
             return RalvoVel.Combine(folder, sprite?.GetDirectory() ?? string.Empty, frame.name + ".png");
         }
+
+        /// <summary>The full paths of the frame's file of that kind beside its image in the sprite's folder
+        /// (FRAME.swf, .json, .atlas, .svg, the Spine textures; its own image for Undefined).</summary>
+        public List<string> GetAssociatedFilePath(eSpriteAssociatedFile _file)
+        {
+            string image = GetCompositePath();
+            string folder = Path.GetDirectoryName(image);
+            switch (_file)
+            {
+                case eSpriteAssociatedFile.SWF: return new List<string> { Path.ChangeExtension(image, ".swf") };
+                case eSpriteAssociatedFile.Json: return new List<string> { Path.ChangeExtension(image, ".json") };
+                case eSpriteAssociatedFile.Atlas: return new List<string> { Path.ChangeExtension(image, ".atlas") };
+                case eSpriteAssociatedFile.Svg: return new List<string> { Path.ChangeExtension(image, ".svg") };
+                case eSpriteAssociatedFile.SpineTexture:
+                    return Directory.Exists(folder) ? Directory.GetFiles(folder, "*.png").Where(_f => _f != image).ToList() : new List<string>();
+                default: return new List<string> { image };
+            }
+        }
+    }
+
+    /// <summary>The IDE's adapter of a sound (no file declares the class; written from its callers): its sound file.</summary>
+    public class GMSoundAdapter : IDEResourceAdapter
+    {
+        public GMSoundAdapter(ResourceBase _resource) : base(_resource)
+        {
+        }
+
+        public string GetSoundPath() => ((GMSound)Resource).GetFullSoundPath();
     }
 }

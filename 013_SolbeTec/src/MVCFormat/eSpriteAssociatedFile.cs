@@ -8,6 +8,9 @@ namespace SolbeTec.MVCFormat
         SWF = 0,
         Json = 1,
         Atlas = 2,
-        SpineTexture = 3
+        SpineTexture = 3,
+        Svg = 4,
+        /// <summary>No companion file: the frame's own image.</summary>
+        Undefined = 255
     }
 }

@@ -217,7 +217,7 @@ public partial class Ide
             return true;
 
         var name = words[0];
-        var args = words.Skip(1).Cast<object>().ToArray();
+        var args = words.Skip(1).Select(Argument).ToArray();
         if (name == ":quit")
             return false;
 

@@ -1,6 +1,7 @@
 // Part of the IDE start stand-in: what a typed command's words become and what it answers. A word becomes the
 // parameter's type: a number, true/false, an enum's member, the open project's resource of that name, or $N, the
-// N-th object an earlier command answered. A command's answer is shown: a value as it is, a list one item a line,
+// N-th object an earlier command answered; @NAME is the open project's resource of that name whatever the command
+// takes (as the user picks a resource in the asset browser and runs a command on it). A command's answer is shown: a value as it is, a list one item a line,
 // another object as $N (kept for later commands); a command that runs on (a task) is waited for, frames running.
 using System.Collections;
 using System.Globalization;
@@ -11,6 +12,13 @@ namespace IdeHost;
 public partial class Ide
 {
     private readonly List<object> m_results = new();
+
+    private static object Argument(string _word)
+    {
+        if (_word.Length > 1 && _word[0] == '@')
+            return ProjectManager.Current?.FindResourceByName(_word[1..]) ?? throw new InvalidOperationException($"The project has no resource named {_word[1..]}");
+        return _word;
+    }
 
     private object ConvertArgument(object _arg, Type _type)
     {
