@@ -11,5 +11,9 @@ namespace Core.CoreOS.System
 
         /// <summary>The OS's name as the IDE shows it.</summary>
         public static string OSTypeFullName => OSType == OSType.Windows ? "Windows" : OSType == OSType.Mac ? "macOS" : "Linux";
+        public static string OSVersionNumber => Environment.OSVersion.Version.ToString();
+
+        /// <summary>"WINE" when the IDE runs on Windows through Wine, else null.</summary>
+        public static string CheckIfRunningOnWINE() => OperatingSystem.IsWindows() && Environment.GetEnvironmentVariable("WINEPREFIX") != null ? "WINE" : null;
     }
 }

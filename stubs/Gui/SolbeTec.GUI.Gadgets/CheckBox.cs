@@ -16,6 +16,8 @@ namespace SolbeTec.GUI.Gadgets
         public bool ReadOnly { get; set; }
         public eStackPanelResizeMode ResizeMode { get; set; }
         public bool m_canSelectWithKeyboard = true;
+        /// <summary>The gadget that shows the label.</summary>
+        public Label LabelGadget { get; } = new Label();
 
         public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
         public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();

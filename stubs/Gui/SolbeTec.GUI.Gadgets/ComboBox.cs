@@ -19,7 +19,7 @@ namespace SolbeTec.GUI.Gadgets
 
         public WeakEvent<ValueChanged> OnValueChanged { get; } = new WeakEvent<ValueChanged>();
 
-        public override string DisplayText => SelectedItem ?? DisplayGadget?.DisplayText;
+        public override string DisplayText => SelectedItem ?? DisplayGadget?.DisplayText ?? SelectionListBox.SelectedItem?.DisplayText ?? (DefaultCaption != null ? Language.GetString(DefaultCaption) : null);
 
         /// <summary>The list the combo box drops down (its items are gadgets); Items are the string items.</summary>
         public ListBox SelectionListBox { get; } = new ListBox("selection_list");
@@ -29,7 +29,6 @@ namespace SolbeTec.GUI.Gadgets
         public bool AutoHeight { get; set; }
         public string DropDownSelectorStyle { get; set; }
         public Image DropDownSelectorIcon { get; } = new Image();
-        public bool Deactivated { get; set; }
 
         public WeakEvent<ComboBoxSelectionChange> OnSelectionChange { get; } = new WeakEvent<ComboBoxSelectionChange>();
         /// <summary>Raised when the user has typed a new text into an editable combo box.</summary>
@@ -37,6 +36,34 @@ namespace SolbeTec.GUI.Gadgets
 
         /// <summary>Whether the user can type in the box (its display gadget is then a text box).</summary>
         public bool Editable { get; set; }
+
+        /// <summary>The localisation key shown while nothing is picked.</summary>
+        public string DefaultCaption { get; set; }
+
+        /// <summary>The picked item's value: its tag (an enum item's name), else its text; null when none is picked. An
+        /// editable box's value is the text typed in it.</summary>
+        public string ValueToString()
+        {
+            if (Editable && DisplayGadget is TextBox text)
+                return text.Text;
+            var item = SelectionListBox.SelectedItem;
+            return item == null ? SelectedItem : item.Tag as string ?? item.DisplayText;
+        }
+
+        /// <summary>Shows the item of that value (as ValueToString gives it), without raising an event.</summary>
+        public void ValueFromString(string _value)
+        {
+            SelectedIndex = Items.IndexOf(_value);
+            SelectionListBox.SelectSingleGadget(SelectionListBox.Items.FirstOrDefault(i => i.Tag as string == _value || i.DisplayText == _value));
+        }
+
+        /// <summary>Adds the enum's names as items, each with its tooltip (a localisation key).</summary>
+        public void AddEnumListWithHelpWrapped(Type _enum, string[] _tooltips)
+        {
+            var names = Enum.GetNames(_enum);
+            for (int i = 0; i < names.Length; i++)
+                AddItem(new Label(names[i]) { Caption = names[i], Tag = names[i], ToolTip = _tooltips != null && i < _tooltips.Length ? _tooltips[i] : null });
+        }
 
         public ComboBox()
         {
@@ -66,9 +93,6 @@ namespace SolbeTec.GUI.Gadgets
             OnSelectionChange.Throw(_item);
             OnValueChanged.Throw(_item.DisplayText);
         }
-
-        /// <summary>The text the box shows (an editable one: the text typed).</summary>
-        public string ValueToString() => DisplayGadget is TextBox text ? text.Text : DisplayGadget?.DisplayText ?? SelectedItem ?? string.Empty;
 
         /// <summary>The user types a text into the editable box (e.g. a new name for the item shown).</summary>
         public void Edit(string _text)
@@ -101,12 +125,6 @@ namespace SolbeTec.GUI.Gadgets
             Items.Clear();
             SelectionListBox.RemoveAllListItems(_destroy);
             SelectedIndex = -1;
-        }
-
-        /// <summary>Shows the item with the text (none when there is no such item), without raising OnValueChanged.</summary>
-        public void ValueFromString(string _value)
-        {
-            SelectedIndex = Items.IndexOf(_value);
         }
 
         /// <summary>A text box put in the combo box (by its layout) is the box the user types in: its display gadget.</summary>
@@ -146,7 +164,8 @@ namespace SolbeTec.GUI.Gadgets
                 SelectionListBox.SelectListItem(index);
                 return;
             }
-            SelectedIndex = -1;
+            // A string item (Items) without a gadget in the list.
+            SelectedIndex = Items.IndexOf(_item);
             OnValueChanged.Throw(SelectedItem);
             OnSelectionChange.Throw(SelectionListBox.SelectedItem);
         }

@@ -24,6 +24,9 @@ namespace SolbeTec.GUI.Gadgets
 
         public List<GUIBase> GetRows() => Items.ToList();
 
+        /// <summary>The rows, in order.</summary>
+        public IReadOnlyList<GUIBase> Rows => Items.ToList();
+
         /// <summary>Takes out the row at the index (nothing when there is none there).</summary>
         public void RemoveRow(int _index)
         {

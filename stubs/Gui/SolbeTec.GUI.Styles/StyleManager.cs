@@ -6,6 +6,7 @@ namespace SolbeTec.GUI.Styles
     public static class StyleManager
     {
         public static Colour DefaultFontIconColour => Colour.White;
+        public static Colour DefaultBGColour => Colour.NOALPHA_Black;
 
         public static void Set(object _gadget, string _styleName)
         {

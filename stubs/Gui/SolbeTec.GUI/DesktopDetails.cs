@@ -16,6 +16,8 @@ namespace SolbeTec.GUI
         public StackPanel stackPanel { get; } = new StackPanel();
         public DesktopChrome Chrome { get; } = new DesktopChrome();
         public MenuBar MasterMenuBar => Chrome.MasterMenuBar;
+        /// <summary>The tool bar at the top of the desktop's window (its stack panel).</summary>
+        public GUIBase MasterToolBar => stackPanel;
 
         public bool HasChrome() => Chrome != null;
     }

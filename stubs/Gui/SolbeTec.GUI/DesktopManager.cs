@@ -12,6 +12,18 @@ namespace SolbeTec.GUI
         public static int Current => PrimaryDesktop;
 
         public static int GetId(int _desktop) => _desktop;
+
+        /// <summary>The desktops, front first.</summary>
+        public static IEnumerable<int> DesktopDepthOrder => new[] { PrimaryDesktop };
+
+        /// <summary>Where the mouse is on the screen.</summary>
+        public static fpoint ScreenMouse => new fpoint(MouseX, MouseY);
+
+        /// <summary>The screen point in the desktop's client area (the one desktop covers the screen).</summary>
+        public static ipoint PointToClient(int _desktop, fpoint _point) => new ipoint((int)_point.x, (int)_point.y);
+
+        public static Desktop Get(int _id) => WindowManager.GetDesktop(_id);
+
         public static int MouseX { get; set; }
         public static int MouseY { get; set; }
         public static eMouseButtons MouseButtons { get; set; }

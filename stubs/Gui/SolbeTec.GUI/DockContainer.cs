@@ -12,6 +12,9 @@ namespace SolbeTec.GUI
         Main,
         /// <summary>The debugger's panels.</summary>
         DEBUG_PANELS,
+        LeftDockContainer = Left,
+        RightDockContainer = Right,
+        BottomDockContainer = Bottom,
     }
 
     /// <summary>A dock as its users hold it: its tabs and the windows docked in them.</summary>
@@ -54,6 +57,17 @@ namespace SolbeTec.GUI
         public void RenameDockTab(int _index, string _title) => m_tabs[_index] = (m_tabs[_index].Name, _title, m_tabs[_index].Gadget);
 
         public string GetTabTitle(int _index) => m_tabs[_index].Title;
+
+        /// <summary>The windows docked here, in the order they docked.</summary>
+        public List<GUIBase> Docked => m_tabs.Select(_t => _t.Gadget).Where(_g => _g != null).ToList();
+
+        /// <summary>Docks the window in a new tab of its own (named after the window).</summary>
+        public void DockGadget(GUIBase _gadget)
+        {
+            if (Docked.Contains(_gadget))
+                return;
+            DockGadget(_gadget, CreateTab((_gadget as Window)?.Caption, _gadget.LayoutID.Name));
+        }
 
         /// <summary>Docks the window in the tab (_position: where among the tab's windows; one a tab here).</summary>
         public void DockGadget(GUIBase _gadget, int _index, bool _animate, int _position) => DockGadget(_gadget, _index, _animate);

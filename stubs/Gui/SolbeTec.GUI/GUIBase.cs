@@ -14,7 +14,7 @@ namespace SolbeTec.GUI
 
     public delegate void MouseEvent(float _x, float _y, eMouseButtons _buttons);
 
-    public class GUIBase : IGadget
+    public class GUIBase : GUIStyle, IGadget
     {
         /// <summary>The gadget's name in its layout (what FindGadget and the host's user actions look it up by).</summary>
         public LayoutID LayoutID { get; set; } = new LayoutID(string.Empty);
@@ -32,6 +32,8 @@ namespace SolbeTec.GUI
         public object UserData { get; set; }
         /// <summary>Place and size; headless, they are only kept.</summary>
         public GUIMeasurement MaxHeight { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement MaxWidth { get; set; } = GUIMeasurement.NativePixels(0);
+        public GUIMeasurement MinHeight { get; set; } = GUIMeasurement.NativePixels(0);
         public rect AbsoluteMouseInputRect => AbsoluteContentRect;
 
         /// <summary>The model object the gadget shows (BindModelObject); bound gadgets show its properties.</summary>
@@ -54,6 +56,8 @@ namespace SolbeTec.GUI
         public WeakEvent<MouseEvent> OnMouseDown { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseUp { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnMouseLeftDoubleClick { get; } = new WeakEvent<MouseEvent>();
+        /// <summary>Raised when files are dragged over the gadget from the OS and dropped on it.</summary>
+        public WeakEvent<global::Core.CoreOS.System.OSDndEvent> OnOSDnd { get; } = new WeakEvent<global::Core.CoreOS.System.OSDndEvent>();
 
         /// <summary>Greyed out: shown, but takes no input (as RequestDisabled).</summary>
         public virtual bool Deactivated { get; set; }
@@ -73,11 +77,6 @@ namespace SolbeTec.GUI
         public point ParentAbsolutePosition => new point(0, 0);
         public string[] ToolTipLocalisationArguments { get; set; }
         public string ToolTipCaption { get; set; }
-
-        /// <summary>Draws the gadget (headless: nothing is drawn).</summary>
-        public virtual void Render(TimeSpan _deltaTime)
-        {
-        }
 
         /// <summary>Lets the gadgets handle the mouse events this gadget gets (headless: no mouse to pass on).</summary>
         public void RetranslateEventsToGadgets(params GUIBase[] _gadgets)
@@ -133,7 +132,13 @@ namespace SolbeTec.GUI
         public Colour ContentColour { get; set; }
         public Colour MarginColour { get; set; }
         public eGUIFlags GUIFlags { get; set; }
-        public eSysFlags SysFlags { get; set; }
+        /// <summary>The state flags; Enabled while the gadget takes input (enabled, not greyed out or hidden).</summary>
+        public eSysFlags SysFlags
+        {
+            get => m_sysFlags | (Enabled && !Deactivated && !RequestDisabled ? eSysFlags.Enabled : eSysFlags.None);
+            set => m_sysFlags = value & ~eSysFlags.Enabled;
+        }
+        private eSysFlags m_sysFlags;
         public bool AcceptsFlow { get; set; }
         public bool OverridesFlowKey { get; set; }
         public bool HandleMouseEvents { get; set; } = true;
@@ -188,6 +193,7 @@ namespace SolbeTec.GUI
         public WeakEvent<MouseEvent> OnEnter { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnLeave { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<RenderEvent> OnRender { get; } = new WeakEvent<RenderEvent>();
+        public WeakEvent<RenderEvent> OnPreRender { get; } = new WeakEvent<RenderEvent>();
         public WeakEvent<RenderEvent> OnClientRender { get; } = new WeakEvent<RenderEvent>();
         public WeakEvent<RenderEvent> OnPostClientRender { get; } = new WeakEvent<RenderEvent>();
         public WeakEvent<RenderEvent> OnPostRender { get; } = new WeakEvent<RenderEvent>();
@@ -206,6 +212,12 @@ namespace SolbeTec.GUI
 
         public void DirtyLayout() => RequireRender = true;
 
+        /// <summary>A layout pass over the area given (headless, one the code asks for): raises OnLayoutUpdate.</summary>
+        public void UpdateLayout(bool _updated, bool _force, rect _contentArea, rect _clipArea, rect _parentArea, float _scale, float _x, float _y)
+        {
+            OnLayoutUpdate.Throw(_updated, _contentArea, _clipArea);
+        }
+
         public void DirtyChildLayout() => ChildLayoutDirty = true;
 
         public void EarlyUpdateGadget(GUIBase _gadget, bool _a, bool _b)
@@ -216,6 +228,44 @@ namespace SolbeTec.GUI
         public virtual void RenderContent(TimeSpan _deltaTime, rect _contentArea)
         {
         }
+
+        /// <summary>The kind of gadget (its class).</summary>
+        public string Type => GetType().Name;
+
+        /// <summary>The text drawn on the gadget in its last render (Graphics.TextRenderer); shown as its text.</summary>
+        public string RenderedText { get; set; }
+
+        /// <summary>The gadget being drawn (what TextRenderer draws on).</summary>
+        public static GUIBase Rendering { get; private set; }
+
+        /// <summary>
+        /// Draws the gadget where it asked for it (RequireRender), then the gadgets below it: its render events run, and the
+        /// text drawn on it is kept (headless: no pixels). The window manager draws the open windows after each frame.
+        /// </summary>
+        public virtual void Render(TimeSpan _deltaTime)
+        {
+            if (RequireRender)
+            {
+                RequireRender = false;
+                Rendering = this;
+                RenderedText = null;
+                try
+                {
+                    OnRender.Throw(_deltaTime, RelativeContentRect);
+                    OnClientRender.Throw(_deltaTime, RelativeContentRect);
+                    OnPostRender.Throw(_deltaTime, RelativeContentRect);
+                }
+                finally
+                {
+                    Rendering = null;
+                }
+            }
+            foreach (var child in Gadgets.ToList())
+                child.Render(_deltaTime);
+        }
+
+        /// <summary>The number of gadgets the gadget is made of (itself and every gadget below it).</summary>
+        public static int GetGadgetCount(GUIBase _gadget) => 1 + _gadget.Descendants().Count();
 
         /// <summary>Runs the action on this gadget and every gadget below it.</summary>
         public void TraverseGadgets(Func<GUIBase, bool> _action, bool _includeSelf = true)
@@ -252,7 +302,7 @@ namespace SolbeTec.GUI
         public virtual float VerticalPageSize => 0;
 
         /// <summary>The text the gadget shows (its caption or content); the host lists it.</summary>
-        public virtual string DisplayText => null;
+        public virtual string DisplayText => RenderedText;
 
         public virtual void AddGadget(GUIBase _gadget)
         {
@@ -317,6 +367,11 @@ namespace SolbeTec.GUI
                     yield return below;
             }
         }
+
+        /// <summary>The mouse pointer moves onto the gadget (OnEnter) or off it (OnLeave).</summary>
+        public void MouseEnter() => OnEnter.Throw(0f, 0f, eMouseButtons.None);
+
+        public void MouseLeave() => OnLeave.Throw(0f, 0f, eMouseButtons.None);
 
         /// <summary>A mouse press on the gadget, as the user's click raises it.</summary>
         public virtual void MouseDown(eMouseButtons _buttons = eMouseButtons.Left)

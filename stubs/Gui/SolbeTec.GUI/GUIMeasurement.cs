@@ -20,6 +20,11 @@ namespace SolbeTec.GUI
         {
         }
 
+        /// <summary>A size in screen pixels.</summary>
+        public GUIMeasurement(float _value) : this(_value, eGUIMeasurementMode.Pixels)
+        {
+        }
+
         public GUIMeasurement(float _value, eGUIMeasurementMode _mode)
         {
             value = _value;
@@ -30,6 +35,8 @@ namespace SolbeTec.GUI
         public static GUIMeasurement NativePixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Pixels);
         public static GUIMeasurement Percentage(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Percentage);
         public static GUIMeasurement ZeroDpiPixels => DpiPixels(0);
+
+        public override string ToString() => $"{value} {mode}";
 
         /// <summary>The value in pixels for the gadget (a percentage of its parent's visible size).</summary>
         public float ToPixels(GUIBase _gadget) => mode == eGUIMeasurementMode.Percentage ? value / 100f * (_gadget?.parent?.VerticalPageSize ?? 0) : value;

@@ -103,6 +103,14 @@ namespace SolbeTec.GUI
 
         public void SetActiveGadget(GUIBase _gadget) => SetFocus(_gadget);
 
+        /// <summary>The desktop the user works on (headless: the one).</summary>
+        public static int CurrentDesktopID => DesktopManager.PrimaryDesktop;
+
+        /// <summary>Raised when the code asks the user to sign in (with whether the older sign-in is asked for).</summary>
+        public static WeakEvent<Action<bool>> OnLoginUser { get; } = new WeakEvent<Action<bool>>();
+
+        public void LoginUser(bool _legacy) => OnLoginUser.Throw(_legacy);
+
         /// <summary>The gadget under the mouse (none headless: the mouse is over nothing).</summary>
         public GUIBase GetMouseOverGadget() => null;
 
@@ -136,6 +144,31 @@ namespace SolbeTec.GUI
 
         public void RemoveCursor(int _id)
         {
+        }
+
+        /// <summary>Shows the mouse cursor of the name (nothing headless); the id is what RemoveCursor takes.</summary>
+        public int AddCursor(string _cursor) => m_nextCursor++;
+
+        /// <summary>Whether the IDE's menu bars take the user's input.</summary>
+        public bool IDEMenuBarsEnabled { get; private set; }
+
+        public void EnableIDEMenuBars(bool _enable) => IDEMenuBarsEnabled = _enable;
+
+        /// <summary>Puts the gadgets of the layout in the gadget.</summary>
+        public void AddLayout(GUIBase _gadget, LayoutInstanceID _layout) => LayoutManager.AddLayout(_gadget, _layout);
+
+        /// <summary>The gadget under the mouse pointer.</summary>
+        public GUIBase Hovered { get; private set; }
+
+        /// <summary>The user moves the mouse pointer onto the gadget: the one it leaves gets OnLeave, the gadget OnEnter.</summary>
+        public void MoveMouseTo(GUIBase _gadget)
+        {
+            if (_gadget == Hovered)
+                return;
+            var left = Hovered;
+            Hovered = _gadget;
+            left?.MouseLeave();
+            _gadget?.MouseEnter();
         }
 
         /// <summary>The progress bars shown, by id: their value and caption.</summary>
@@ -176,6 +209,8 @@ namespace SolbeTec.GUI
             OnProcess.Throw(delta);
             OnPostInput.Throw();
             OnPostLayout.Throw();
+            foreach (var window in Instance.Windows)
+                window.Render(delta);
         }
 
 
@@ -258,6 +293,7 @@ namespace SolbeTec.GUI
 
         /// <summary>The gadgets of a layout that a plugin ships (see LayoutManager).</summary>
         public LayoutGadgets CreateLayout(string _name) => LayoutManager.CreateLayout(_name);
+
 
         /// <summary>Opens a tab on the main desktop, titled by the localised string of the key.</summary>
         public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a = false)

@@ -41,6 +41,11 @@ namespace SolbeTec.Graphics
         {
         }
 
+        /// <summary>A quad whose corners have the colours (top left, top right, bottom right, bottom left).</summary>
+        public static void DrawQuad(float _x, float _y, float _w, float _h, Colour[] _colours)
+        {
+        }
+
         public static void DrawBox(float _x, float _y, float _w, float _h, Colour _colour, object _builder = null, float _thickness = 1)
         {
         }

@@ -11,6 +11,7 @@ namespace SolbeTec.Graphics
         public ImageRef ImageRef { get; set; }
         /// <summary>Whether its image is read (a file's texture is never read headless).</summary>
         public bool IsLoaded => ImageRef?.IsLoaded ?? false;
+        public RendererTextureFlags Filter { get; set; }
 
         public void ClearRegion(irect _region, Colour _colour)
         {
@@ -23,12 +24,12 @@ namespace SolbeTec.Graphics
         public Texture ActualTexture { get; }
         public int width => ActualTexture.width;
         public int height => ActualTexture.height;
-        public bool IsLoaded => ActualTexture.IsLoaded;
-
-        /// <summary>The texture itself.</summary>
-        public Texture GetActualTexture() => ActualTexture;
-
         public WeakEvent<Action<TextureRef>> OnLoad { get; } = new WeakEvent<Action<TextureRef>>();
+
+        /// <summary>Whether the image is there to show (headless nothing is decoded: a file counts once it exists).</summary>
+        public bool IsLoaded => (Path != null && File.Exists(Path)) || (ActualTexture.ImageRef != null && (ActualTexture.ImageRef.IsLoaded || ActualTexture.ImageRef.Path == null));
+
+        public Texture GetActualTexture() => ActualTexture;
 
         public TextureRef(string _path)
         {
@@ -56,10 +57,23 @@ namespace SolbeTec.Graphics
     /// <summary>Textures made from images (blank headless).</summary>
     public static class TextureManager
     {
-        public static TextureRef Create(ImageRef _image) => new TextureRef(_image);
+        private static int ms_made;
 
-        public static TextureRef Load(string _path) => new TextureRef(_path);
+        /// <summary>How many textures the GUI made (none is on a graphics card: nothing is drawn).</summary>
+        public static string GetDebugInfo() => $"Textures: {ms_made} made, 0 loaded";
 
-        public static TextureRef CreateRenderTarget(ImageRef _image, RendererTextureFlags _flags) => new TextureRef(_image);
+        private static TextureRef Made(TextureRef _texture)
+        {
+            Interlocked.Increment(ref ms_made);
+            return _texture;
+        }
+
+        public static TextureRef Create(ImageRef _image) => Made(new TextureRef(_image));
+
+        public static TextureRef Load(string _path) => Made(new TextureRef(_path));
+
+        public static TextureRef Load(string _path, int _flags) => Made(new TextureRef(_path));
+
+        public static TextureRef CreateRenderTarget(ImageRef _image, RendererTextureFlags _flags) => Made(new TextureRef(_image));
     }
 }

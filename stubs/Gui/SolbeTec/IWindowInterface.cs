@@ -1,6 +1,5 @@
-// Stands in for the GUI toolkit's window interface (SolbeTec.IWindowInterface; the interface's own file is
-// 013_SolbeTec/src/SequenceCanvas.cs): what a module or an editor page is handed to make its layouts and windows and
-// to show progress. The window manager is one.
+// Stands in for the IDE's window interface (SolbeTec.IWindowInterface; its own file is 013_SolbeTec/src/SequenceCanvas.cs):
+// what a module or editor asks of the window manager (WindowManager and WindowInterface implement it).
 using SolbeTec.GUI;
 
 namespace SolbeTec
@@ -8,12 +7,14 @@ namespace SolbeTec
     public partial interface IWindowInterface
     {
         LayoutGadgets CreateLayout(string _name);
-
-        void AddWindow(GUIBase _window, bool _modal = false, bool _centre = false, object _desktop = null);
-
+        void AddLayout(GUIBase _gadget, LayoutInstanceID _layout);
+        void AddWindow(GUIBase _window, bool isModal = false, bool isPersistent = false, object closeButtonId = null);
         void RemoveWindow(GUIBase _window);
-
-        void SetFocus(GUIBase _gadget, bool _bringToFront = true, bool _a = false, bool _b = false);
+        void SetFocus(GUIBase _gadget, bool isModal = true, bool applySceneFocus = false, bool disableOnLoseFocus = false);
+        int AddCursor(string _cursor);
+        /// <summary>Asks the user to sign in (the sign-in page; _legacy: the older sign-in).</summary>
+        void LoginUser(bool _legacy);
+        void RemoveCursor(int _id);
 
         /// <summary>Shows (or moves on) the named progress bar; _marquee: no known end.</summary>
         void UpdateProgressBar(string _name, float _progress, bool _marquee = false);

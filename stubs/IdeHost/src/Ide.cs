@@ -37,8 +37,11 @@ public partial class Ide
         // The shell's own state: macros, file system, localisation, the preferences kept in the user folder.
         IDE.Initialise(UserFolder);
         SolbeTec.Plugins.Attributes.MethodContainer.ConvertArgument = ConvertArgument;
+        SetWebServiceMacros();
+        SetRuntimeMacros();
         var user = new SignInService();
         IDE.CurrentUser = user;
+        WindowManager.OnLoginUser.DoEveryTime(user.SignIn);
         CorePlugins.CorePlugins.UpdateFeatureFlags(user.FeatureFlags.ToList(), new List<string>(), user.IsInternalDeveloper);
         SetInstallMacros();
         AddDesktopChrome();
@@ -70,19 +73,18 @@ public partial class Ide
 
     /// <summary>
     /// The macros of the IDE's install that the build plugin (004) reads: the build tool beside the program
-    /// (${igor_path}), the runtime folder whose PLATFORM/Runner the tool hands games to (${runtimeLocation}, version
-    /// ${runtime_version}), the temporary folder the games are built in (${temp_directory}) and the asset compiler's
-    /// cache (${asset_compiler_cache_directory}, in the user folder).
+    /// (${igor_path}), the runtime folder whose PLATFORM/Runner the tool hands games to (${runtimeLocation}: the IDE's
+    /// runtime, ${runtime_location}) and the asset compiler's cache (${asset_compiler_cache_directory}, in the user
+    /// folder).
     /// </summary>
     private static void SetInstallMacros()
     {
         string programFolder = AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
         MacroExpansion.SetMacro("igor_path", Path.Combine(programFolder, OperatingSystem.IsWindows() ? "Igor.exe" : "Igor"));
-        MacroExpansion.SetMacro("runtimeLocation", Path.Combine(programFolder, "Runtime"));
-        MacroExpansion.SetMacro("runtime_version", "1.0.0.0");
+        // The build's name of the runtime folder: the IDE's runtime (${runtime_location}, see SetRuntimeMacros).
+        MacroExpansion.SetMacro("runtimeLocation", "${runtime_location}");
         // The HTML5 runner of the runtime (the HTML5 platform preferences' default runner path names it).
-        MacroExpansion.SetMacro("html5_runner_path", Path.Combine(programFolder, "Runtime", "html5", "scripts.html5.zip"));
-        MacroExpansion.SetMacro("temp_directory", Path.Combine(Path.GetTempPath(), "SolbeTec"));
+        MacroExpansion.SetMacro("html5_runner_path", "${runtime_location}/html5/scripts.html5.zip");
         MacroExpansion.SetMacro("asset_compiler_cache_directory", Path.Combine(IDE.UserFolder, "Cache", "GMS2CACHE"));
         MacroExpansion.SetMacro("program_dir_name", "SolbeTec");
         // The platform options' default files (icons, splash screens) that a new project's options name.
@@ -110,8 +112,12 @@ public partial class Ide
     {
         for (int i = 0; i < 20; i++)
         {
+            IDE.Slept = i > 0;
             if (i > 0)
+            {
                 Thread.Sleep(5);
+                IDE.SleptCount++;
+            }
             try
             {
                 // The file requests that completed hand their results to their callbacks.
@@ -121,6 +127,8 @@ public partial class Ide
             catch (Exception e)
             {
                 m_out.WriteLine($"Error: {e.Message}");
+                if (Environment.GetEnvironmentVariable("IDEHOST_TRACE") == "1")
+                    m_out.WriteLine(e);
             }
         }
     }

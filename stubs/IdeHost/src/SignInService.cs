@@ -12,6 +12,7 @@ public class SignInService : IUserAccount
     public bool IsInternalDeveloper => false;
 
     public bool IsLoggedIn => false;
+    public string LoginName => string.Empty;
     public bool Offline => false;
     public bool InternalDeveloper => IsInternalDeveloper;
     public bool IsFreeLicense => true;
@@ -33,4 +34,17 @@ public class SignInService : IUserAccount
     /// <summary>The free licence's targets: the desktop platforms and the web ones (no consoles, no mobile).</summary>
     public IEnumerable<string> GetUsersRuntimeModules() => new[] { "windows", "mac", "linux", "html5", "operagx", "wasm" };
     public bool CanCreatePackage(string _platform) => GetUsersRuntimeModules().Contains(_platform.ToLowerInvariant());
+    /// <summary>Not signed in, so not known as a new user.</summary>
+    public bool IsNewLocalUser => false;
+    /// <summary>Not signed in: no token (there is none to refresh), not staff, no enterprise licence, no console platforms.</summary>
+    public bool Staff => false;
+    public bool Enterprise => false;
+    public bool CanRunPlatform(string _platform) => false;
+    public bool RefreshAccessToken() => false;
+
+    /// <summary>The code asks the user to sign in: there is no sign-in service here, the user stays not signed in.</summary>
+    public void SignIn(bool _legacy)
+    {
+        SolbeTec.Core.Utils.StudioConsole.WriteLine("Sign-in is not available: the user stays not signed in");
+    }
 }

@@ -8,14 +8,16 @@
 //                         browser does; EVENT picks an object's event by its file name (Create_0)
 //   :tick GADGET          tick/untick a check box
 //   :select GADGET ITEM   pick an item of a combo box, or a list box's row (its number from 1, or a text it shows)
-//   :click GADGET         click a gadget (a button's click, or a mouse press on any other)
+//   :click GADGET         move the mouse onto a gadget and click it (a button's click, or a mouse press on any other):
+//                         the click lands on the first gadget from it upwards that takes mouse presses; a greyed-out
+//                         or hidden one takes none
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
 //   :close [WINDOW]       close the newest (or the named) window
 //   :languages            the languages read and their strings
 //   :wait SECONDS         let time pass (the ticks and frames run)
 //   :wait TEXT [SECONDS]  run the frames until the console shows a line with TEXT (60 s at most by default)
-// GADGET is a gadget's name (looked for in the windows, newest first), WINDOW/NAME, or a #id of the
-// last :windows listing.
+// GADGET is a gadget's name (looked for in the windows, newest first), WINDOW/NAME, a #id of the
+// last :windows listing, or the text a gadget shows. :windows lists what is shown (no hidden panel).
 using Core.CoreOS.FileAPI;
 using SolbeTec;
 using SolbeTec.Core.Utils;
@@ -70,11 +72,7 @@ public partial class Ide
                     Find<ComboBox>(_args[0]).Select(item);
                 return true;
             case ":click":
-                var gadget = Find<GUIBase>(_args[0]);
-                if (gadget is Button button)
-                    button.Click();
-                else
-                    gadget.MouseDown();
+                Click(Find<GUIBase>(string.Join(" ", _args)));
                 return true;
             case ":dclick":
                 Find<GUIBase>(_args[0]).DoubleClick();
@@ -141,6 +139,35 @@ public partial class Ide
             m_out.WriteLine($"Waited {_seconds} s: no \"{_text}\" on the console");
     }
 
+    /// <summary>The user's click: the mouse moves onto the gadget that takes it, which is clicked if it takes input.</summary>
+    private void Click(GUIBase _gadget)
+    {
+        var target = _gadget;
+        while (target != null && !target.HandleMouseEvents)
+            target = target.Parent;
+        target ??= _gadget;
+        IDE.WindowManager.MoveMouseTo(target);
+        if (!Shown(target) || target.Deactivated || !target.Enabled)
+            m_out.WriteLine($"{target.LayoutID.Name} takes no input");
+        else if (target is Button button)
+        {
+            // A click gives the gadget the focus.
+            IDE.WindowManager.SetFocus(button);
+            button.Click();
+        }
+        else
+            target.MouseDown();
+    }
+
+    /// <summary>Whether the gadget is shown: it and every gadget above it are visible and not taken out of the display.</summary>
+    private static bool Shown(GUIBase _gadget)
+    {
+        for (var g = _gadget; g != null; g = g.Parent)
+            if (!g.Visible || g.RequestDisabled)
+                return false;
+        return true;
+    }
+
     /// <summary>The texts a list box row shows (its own and its gadgets').</summary>
     private static string RowText(GUIBase _row) =>
         string.Join(" ", new[] { _row }.Concat(_row.Descendants()).Select(g => g.DisplayText).Where(t => t != null));
@@ -154,7 +181,7 @@ public partial class Ide
         foreach (var window in windows)
         {
             List(window, 0);
-            foreach (var gadget in window.Descendants().Where(g => g.Visible))
+            foreach (var gadget in window.Descendants().Where(Shown))
                 List(gadget, Depth(gadget, window));
         }
     }
@@ -203,8 +230,10 @@ public partial class Ide
 
         var windows = IDE.WindowManager.Windows.Reverse().ToList();
         var parts = _name.Split('/', 2);
-        if (parts.Length == 2)
+        if (parts.Length == 2 && windows.Any(w => w.LayoutID.Name == parts[0]))
             windows = windows.Where(w => w.LayoutID.Name == parts[0]).ToList();
+        else
+            parts = new[] { _name };
         var name = parts[^1];
         foreach (var window in windows)
         {
@@ -213,6 +242,9 @@ public partial class Ide
             if (window.FindGadget<T>(name) is T found)
                 return found;
         }
+        foreach (var window in windows)
+            if (window.Descendants().Where(Shown).OfType<T>().FirstOrDefault(g => (g as GUIBase)?.DisplayText == name) is T shown)
+                return shown;
         // Then the main desktop's chrome: its toolbar and menu bar.
         if (parts.Length == 1)
             foreach (var bar in DesktopChrome())
