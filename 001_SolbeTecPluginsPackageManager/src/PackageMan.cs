@@ -21,7 +21,20 @@ namespace SolbeTec.Plugins.PackageManager
         /// <summary>
         /// Replaced in unit tests with a stub handler
         /// </summary>
-        public static IPackageHandler PackageHandler { get; set; } = new StubPackageHandler();
+        public static IPackageHandler PackageHandler
+        {
+            get => packageHandler;
+            set
+            {
+                packageHandler = value;
+                if (value is not StubPackageHandler)
+                    packageHandlerSet.TrySetResult();
+            }
+        }
+        private static IPackageHandler packageHandler = new StubPackageHandler();
+
+        /// <summary>Completed once a package handler (gmpm's, set up at start) is in place of the stub.</summary>
+        private static readonly TaskCompletionSource packageHandlerSet = new();
 
         // When the package manager process is currently updating this will hold the request that this package manager instance is tracking
         public static bool IsUpdating => PackageUpdateConsumer.UpdatingPackageRequest != null;
@@ -312,6 +325,9 @@ namespace SolbeTec.Plugins.PackageManager
         {
             Task.Run(async () => {
                 try {
+                    // The updates are looked for in the package sources, set up once the registry config is in, through
+                    // the package handler.
+                    await Task.WhenAll(sourcesLoaded.Task, packageHandlerSet.Task);
 
                     // User specified package updates
                     if (UserPackageUpdater != null)
@@ -435,6 +451,49 @@ namespace SolbeTec.Plugins.PackageManager
             AvailablePackages[sourceRegistry] = new(sourceRegistry, packages);
             ThrowAvailablePackagesUpdated();
             return PackagesInSource(source, packages, filterBySourceScopes);
+        }
+
+        /// <summary>
+        /// Every package the sources offer (each source's registry is asked when its list is not cached yet), each
+        /// knowing the source it was found in.
+        /// </summary>
+        public static IEnumerable<PackageInfo> GetAllKnownPackages()
+        {
+            // The sources are set up once the registry config has been fetched (or found missing); they are read
+            // through the package handler.
+            Task.WaitAll(sourcesLoaded.Task, packageHandlerSet.Task);
+            foreach (var source in PackageSources)
+            {
+                foreach (var package in GetPackagesFromSource(source).Result)
+                    yield return package.InSource(source);
+            }
+        }
+
+        /// <summary>
+        /// The versions of the package its source offers.
+        /// </summary>
+        public static Task<IReadOnlyList<Semver.SemVersion>> GetAvailablePackageVersions(PackageSource source, PackageInfo package)
+            => GetPackageVersionsFromSource(source, package);
+
+        /// <summary>
+        /// Installs the version through the update queue (as the package manager's window does); the task ends with
+        /// the install's result.
+        /// </summary>
+        public static Task<UpdatePackagesResult> InstallPackageVersion(PackageSource source, PackageInfo package, Semver.SemVersion version)
+        {
+            var request = new PackageUpdateRequest(source, package.PackageName, version);
+            var done = new TaskCompletionSource<UpdatePackagesResult>();
+            PackageCompleteUpdate onComplete = null;
+            onComplete = result =>
+            {
+                if (result.Request != request)
+                    return;
+                OnPackageCompleteUpdate.Remove(onComplete);
+                done.TrySetResult(result);
+            };
+            OnPackageCompleteUpdate.DoEveryTime(onComplete);
+            QueuePackageUpdate(request);
+            return done.Task;
         }
 
         /// <summary>
@@ -1571,6 +1630,9 @@ namespace SolbeTec.Plugins.PackageManager
 
         private static RegistryConfig? registryConfig;
 
+        /// <summary>Completed once the package sources have first been set up.</summary>
+        private static readonly TaskCompletionSource sourcesLoaded = new();
+
         /// <summary>
         /// Gets the effective configuration URL (preference override or default)
         /// </summary>
@@ -1636,6 +1698,8 @@ namespace SolbeTec.Plugins.PackageManager
                     Log.WriteLine(eLog.ePackages, $"Source '{source.Name}': defaulting RequiresLicense=true for license-gated registry {source.URL}");
                 }
             }
+
+            sourcesLoaded.TrySetResult();
 
             // The Package Manager Events interface wants to receive notifications about these events to avoid needing a reference to the dll
             // than it does to PackageMan itself

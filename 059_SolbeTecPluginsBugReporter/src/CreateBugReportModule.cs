@@ -322,7 +322,7 @@ namespace SolbeTec.Plugins.BugReporter
         private void CheckRuntimeVersion()
         {
             var verIDE = IDE.IDEVersion;
-            var verRT = new Version(RuntimeEntry.Active.Version);
+            var verRT = RuntimeEntry.Active.Version;
 
             IDE.eBuildType buildType = IDE.GetIDEBuildType();
             bool isMasterIDE = buildType == IDE.eBuildType.eBuildType_Public;

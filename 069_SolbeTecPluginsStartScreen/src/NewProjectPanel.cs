@@ -735,7 +735,7 @@ namespace SolbeTec.Plugins.StartScreen
             }
 
             // make sure drive letter is upper case (see CFDEV-32946)
-            if (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Windows)
+            if (global::Core.CoreOS.System.Platform.OSType == OSType.Windows)
             {
                 // The drive letter is forced to upper case so the same folder always compares
                 // equal with m_lastScanDir and the stored default path.

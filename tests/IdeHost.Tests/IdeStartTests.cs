@@ -15,7 +15,7 @@ public sealed class StartedIde : IDisposable
     public readonly string StartOutput;
     public readonly Ide Ide;
     private readonly string m_testBundles = Directory.CreateTempSubdirectory("idehost-tests").FullName;
-    /// <summary>The IDE's user folder (preferences, layouts) and the projects the tests make.</summary>
+    /// <summary>The IDE's user folder (preferences, layouts), also its system folder (the log), and the projects the tests make.</summary>
     public readonly string UserFolder = Directory.CreateTempSubdirectory("idehost-user").FullName;
     private readonly TextWriter m_console = Console.Out;
     /// <summary>The maker's web services (the stand-in) the IDE is pointed at, serving StartPageContent.</summary>
@@ -63,7 +63,7 @@ public sealed class StartedIde : IDisposable
         StartWebServices();
 
         Console.SetOut(Output);
-        Ide = new Ide(Output) { UserFolder = UserFolder, WebServices = WebServices.Root };
+        Ide = new Ide(Output) { UserFolder = UserFolder, SystemFolder = UserFolder, WebServices = WebServices.Root };
         Ide.Start(shipped, m_testBundles);
         StartOutput = Output.ToString();
     }

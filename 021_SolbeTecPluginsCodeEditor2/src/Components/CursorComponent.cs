@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Core.CoreOS.Input;
+using Core.CoreOS;
 using Core.CoreOS.System;
 using SolbeTec.GUI;
 using SolbeTec.KeyboardShortcuts;
@@ -117,7 +118,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
         {
             // On Mac, CTRL+SHIFT starts box selection and SHIFT starts line selection. Elsewhere
             // ALT starts box selection and SHIFT starts line selection.
-            var isMac = Platform.OSType == global::Core.CoreOS.OSType.Mac;
+            var isMac = Platform.OSType == OSType.Mac;
 
             var isSHIFT = (modifiers & KeyModifiers.Shift) != 0;
             var isALT = (modifiers & KeyModifiers.Alt) != 0;

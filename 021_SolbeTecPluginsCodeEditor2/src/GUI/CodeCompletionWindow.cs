@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Core.CoreOS.Input;
+using Core.CoreOS;
 using Core.CoreOS.System;
 using Graphics;
 using Graphics.Text;
@@ -406,7 +407,7 @@ public class CodeCompletionWindow
     public bool OnKeyDown(Key key, Scancode scanCode, KeyModifiers modifiers, bool repeat)
     {
         KeyModifiers mod_meta =
-            Platform.OSType == global::Core.CoreOS.OSType.Mac ?
+            Platform.OSType == OSType.Mac ?
             KeyModifiers.LeftMeta | KeyModifiers.RightMeta :
             KeyModifiers.LeftControl | KeyModifiers.RightControl;
 

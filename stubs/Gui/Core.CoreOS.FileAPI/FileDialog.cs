@@ -14,7 +14,6 @@ namespace Core.CoreOS.FileAPI
         public Func<string> FindInitialDirectoryStrategy { get; set; }
         public bool Save { get; }
         public bool SelectFolder { get; set; }
-        public string Title { get => Caption; set => Caption = value; }
         public string MessageString { get; set; }
 
         private FileOpCompleteCallback m_oncomplete;

@@ -6,6 +6,7 @@ namespace Core.CoreOS
         Windows,
         Mac,
         Linux,
+        Unknown,
         /// <summary>No particular OS (what the OS is never answered as).</summary>
         AnyOS,
     }

@@ -1,5 +1,5 @@
 // Stands in for the GUI toolkit's check box (SolbeTec.GUI.Gadgets.CheckBox): Tick flips it as the
-// user's click does and raises OnUpdated with the new state (and OnValueChanged with its text).
+// user's click does and raises OnUpdated with the new state and OnValueChanged with it as text ("True"/"False").
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
@@ -19,6 +19,7 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>The gadget that shows the label.</summary>
         public Label LabelGadget { get; } = new Label();
 
+        /// <summary>Raised with the new state when the user ticks the box.</summary>
         public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
         public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
 

@@ -1,7 +1,7 @@
-// Stands in for the GUI toolkit's combo box (SolbeTec.GUI.Gadgets.ComboBox): its items (gadgets, in its
-// SelectionListBox) and the selected one, shown by its display gadget (an editable combo shows a text box with the
-// item's text, which the user can type a new one in: OnGadgetEdited). Picking an item in its list, as Select or the
-// list's SelectListItem do, raises OnSelectionChange with the item and OnValueChanged with its text.
+// Stands in for the GUI toolkit's combo box (SolbeTec.GUI.Gadgets.ComboBox): its items are the gadgets of its
+// selection list (SelectionListBox); selecting one there (or Select with the text it shows or its value, as the user does) raises
+// OnSelectionChange with the item and OnValueChanged with its text. The list never drops down (headless). An editable
+// combo shows a text box with the item's text, which the user can type a new one in (Edit: OnGadgetEdited).
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
@@ -11,17 +11,16 @@ namespace SolbeTec.GUI.Gadgets
 
     public class ComboBox : GUIBase
     {
-        public List<string> Items { get; } = new List<string>();
-        public int SelectedIndex { get; set; } = -1;
-        public string SelectedItem => SelectedIndex >= 0 && SelectedIndex < SelectionListBox.ItemCount
-            ? SelectionListBox.Items[SelectedIndex].Tag as string ?? SelectionListBox.Items[SelectedIndex].DisplayText
-            : SelectedIndex >= 0 && SelectedIndex < Items.Count ? Items[SelectedIndex] : null;
+        /// <summary>The items' texts.</summary>
+        public IReadOnlyList<string> Items => SelectionListBox.Items.Select(i => i.DisplayText).ToList();
+        public int SelectedIndex => GetSelectedItemIndex();
+        public string SelectedItem => SelectionListBox.GadgetSelections.FirstOrDefault()?.DisplayText;
 
         public WeakEvent<ValueChanged> OnValueChanged { get; } = new WeakEvent<ValueChanged>();
 
-        public override string DisplayText => SelectedItem ?? DisplayGadget?.DisplayText ?? SelectionListBox.SelectedItem?.DisplayText ?? (DefaultCaption != null ? Language.GetString(DefaultCaption) : null);
+        public override string DisplayText => SelectedItem ?? DisplayGadget?.DisplayText ?? (DefaultCaption != null ? Language.GetString(DefaultCaption) : null);
 
-        /// <summary>The list the combo box drops down (its items are gadgets); Items are the string items.</summary>
+        /// <summary>The list the combo box drops down (its items are gadgets).</summary>
         public ListBox SelectionListBox { get; } = new ListBox("selection_list");
         /// <summary>The gadget shown in the box: its text box, or the chosen item.</summary>
         public GUIBase DisplayGadget { get; private set; }
@@ -53,7 +52,6 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>Shows the item of that value (as ValueToString gives it), without raising an event.</summary>
         public void ValueFromString(string _value)
         {
-            SelectedIndex = Items.IndexOf(_value);
             SelectionListBox.SelectSingleGadget(SelectionListBox.Items.FirstOrDefault(i => i.Tag as string == _value || i.DisplayText == _value));
         }
 
@@ -67,31 +65,26 @@ namespace SolbeTec.GUI.Gadgets
 
         public ComboBox()
         {
-            SelectionListBox.OnGadgetSelected.DoEveryTime(ItemPicked);
-        }
-
-        public ComboBox(string _name) : base(_name)
-        {
-            SelectionListBox.OnGadgetSelected.DoEveryTime(ItemPicked);
-        }
-
-        /// <summary>An item of the list was picked: the box shows it and tells its listeners.</summary>
-        private void ItemPicked(GUIBase _item, int _index)
-        {
-            SelectedIndex = _index;
-            if (_item == null)
-                return;
-            if (Editable)
+            SelectionListBox.OnGadgetSelected.DoEveryTime((_item, _index) =>
             {
-                if (DisplayGadget is TextBox text)
-                    text.Text = _item.DisplayText;
-                else
-                    DisplayGadget = new TextBox { Text = _item.DisplayText, Tag = _item.Tag };
-            }
-            else if (DisplayGadget == null || DisplayGadget.Parent != this)
-                DisplayGadget = _item;
-            OnSelectionChange.Throw(_item);
-            OnValueChanged.Throw(_item.DisplayText);
+                // An empty list selects nothing: no change.
+                if (_item == null)
+                    return;
+                if (Editable)
+                {
+                    if (DisplayGadget is TextBox text)
+                        text.Text = _item.DisplayText;
+                    else
+                        DisplayGadget = new TextBox { Text = _item.DisplayText, Tag = _item.Tag };
+                }
+                OnSelectionChange.Throw(_item);
+                OnValueChanged.Throw(_item.DisplayText);
+            });
+        }
+
+        public ComboBox(string _name) : this()
+        {
+            LayoutID = new LayoutID(_name);
         }
 
         /// <summary>The user types a text into the editable box (e.g. a new name for the item shown).</summary>
@@ -106,26 +99,13 @@ namespace SolbeTec.GUI.Gadgets
             OnGadgetEdited.Throw(this);
         }
 
-        public int GetSelectedItemIndex() => SelectionListBox.SelectedItems.Count == 0 ? -1 : SelectionListBox.Items.IndexOf(SelectionListBox.SelectedItems[0]);
+        public int GetSelectedItemIndex() => SelectionListBox.SelectedIndex;
 
-        public void AddItem(string _item)
-        {
-            Items.Add(_item);
-            SelectionListBox.AddListItem(new Label { Caption = _item, Tag = _item });
-        }
+        public void AddItem(string _item) => SelectionListBox.AddListItem(new Label { Caption = _item, Tag = _item });
 
-        public void AddItem(GUIBase _item)
-        {
-            Items.Add(_item.DisplayText);
-            SelectionListBox.AddListItem(_item);
-        }
+        public void AddItem(GUIBase _item) => SelectionListBox.AddListItem(_item);
 
-        public void RemoveAllItems(bool _destroy = true)
-        {
-            Items.Clear();
-            SelectionListBox.RemoveAllListItems(_destroy);
-            SelectedIndex = -1;
-        }
+        public void RemoveAllItems(bool _destroy = true) => SelectionListBox.RemoveAllListItems(_destroy);
 
         /// <summary>A text box put in the combo box (by its layout) is the box the user types in: its display gadget.</summary>
         public override void AddGadget(GUIBase _gadget)
@@ -144,30 +124,20 @@ namespace SolbeTec.GUI.Gadgets
         }
 
         /// <summary>Picks an item gadget as the user does: it becomes the display gadget's choice and OnSelectionChange is raised.</summary>
-        public void SelectGadget(GUIBase _item)
-        {
-            SelectionListBox.SelectSingleGadget(_item);
-            OnSelectionChange.Throw(_item);
-        }
+        public void SelectGadget(GUIBase _item) => SelectionListBox.SelectListItem(SelectionListBox.Items.IndexOf(_item));
 
         /// <summary>Whether the list of items is dropped down.</summary>
         public virtual bool ListVisible { get; protected set; }
 
         protected virtual void ToggleListBoxVisibility() => ListVisible = !ListVisible;
 
-        /// <summary>The user picks the item with the text (its list raises the selection).</summary>
+        /// <summary>Picks the item showing the text (or of that value), as the user does.</summary>
         public void Select(string _item)
         {
-            int index = SelectionListBox.Items.FindIndex(i => i.Tag as string == _item || i.DisplayText == _item);
-            if (index >= 0 && index < SelectionListBox.ItemCount)
-            {
-                SelectionListBox.SelectListItem(index);
-                return;
-            }
-            // A string item (Items) without a gadget in the list.
-            SelectedIndex = Items.IndexOf(_item);
-            OnValueChanged.Throw(SelectedItem);
-            OnSelectionChange.Throw(SelectionListBox.SelectedItem);
+            var index = SelectionListBox.Items.FindIndex(i => i.Tag as string == _item || i.DisplayText == _item);
+            if (index < 0)
+                throw new InvalidOperationException($"{LayoutID.Name} has no item {_item}");
+            SelectionListBox.SelectListItem(index);
         }
     }
 }

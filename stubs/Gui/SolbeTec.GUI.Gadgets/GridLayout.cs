@@ -18,6 +18,7 @@ namespace SolbeTec.GUI.Gadgets
         MinMax,
         /// <summary>Font heights.</summary>
         EM,
+        /// <summary>The row or column is taken out (no size).</summary>
         REMOVED,
         /// <summary>A share of the size of the grid, in hundredths (022's rows of target check boxes).</summary>
         Relative,
@@ -27,8 +28,7 @@ namespace SolbeTec.GUI.Gadgets
     {
         public float value;
         public eGridLayoutMode mode;
-
-        /// <summary>Whether the size is scaled by the screen's DPI.</summary>
+        /// <summary>Scaled by the screen's DPI.</summary>
         public bool scaled;
 
         public GridLayout(float _value, eGridLayoutMode _mode = eGridLayoutMode.Star, bool _scaled = false)
@@ -56,6 +56,6 @@ namespace SolbeTec.GUI.Gadgets
             return new GridLayout(float.Parse(text.Replace("px", ""), System.Globalization.CultureInfo.InvariantCulture), eGridLayoutMode.Pixels);
         }
 
-        public GridLayout WithValue(float _value) => new GridLayout(_value, mode);
+        public GridLayout WithValue(float _value) => new GridLayout(_value, mode, scaled);
     }
 }

@@ -8,7 +8,6 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string Caption { get; set; }
         public string LocalisationCaption { get; set; }
-        public Colour ContentColour { get; set; }
         /// <summary>The property of the bound model object (BindModelObject) that the label shows.</summary>
         public string BindPropertyName { get; set; }
 

@@ -23,7 +23,7 @@ namespace SolbeTec.GUI.Gadgets
             AddGadget(TabPanel);
         }
 
-        public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocalisationArguments ?? Array.Empty<object>()) : Caption;
+        public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocalisationArguments ?? Array.Empty<object>()) : Title;
 
         /// <summary>Puts a window (a gadget) in the tab's panel.</summary>
         public void AddWindow(GUIBase _window, bool _fill)

@@ -66,7 +66,7 @@ namespace SolbeTec.GUI
         {
             if (Docked.Contains(_gadget))
                 return;
-            DockGadget(_gadget, CreateTab((_gadget as Window)?.Caption, _gadget.LayoutID.Name));
+            DockGadget(_gadget, CreateTab((_gadget as Window)?.Title, _gadget.LayoutID.Name));
         }
 
         /// <summary>Docks the window in the tab (_position: where among the tab's windows; one a tab here).</summary>

@@ -29,6 +29,7 @@ namespace SolbeTec.GUI
         public string StyleName { get; set; }
         public GUIStyle Style { get; set; }
         public string ToolTip { get; set; }
+        public string[] ToolTipLocalisationArguments { get; set; }
         public object UserData { get; set; }
         /// <summary>Place and size; headless, they are only kept.</summary>
         public GUIMeasurement MaxHeight { get; set; } = GUIMeasurement.NativePixels(0);
@@ -59,23 +60,7 @@ namespace SolbeTec.GUI
         /// <summary>Raised when files are dragged over the gadget from the OS and dropped on it.</summary>
         public WeakEvent<global::Core.CoreOS.System.OSDndEvent> OnOSDnd { get; } = new WeakEvent<global::Core.CoreOS.System.OSDndEvent>();
 
-        /// <summary>Greyed out: shown, but takes no input (as RequestDisabled).</summary>
-        public virtual bool Deactivated { get; set; }
-
-        /// <summary>Whether the user can act on the gadget: it and the gadgets above it are enabled and not greyed out.</summary>
-        public bool TakesInput
-        {
-            get
-            {
-                for (var g = this; g != null; g = g.Parent)
-                    if (!g.Enabled || g.Deactivated || g.RequestDisabled)
-                        return false;
-                return true;
-            }
-        }
-
         public point ParentAbsolutePosition => new point(0, 0);
-        public string[] ToolTipLocalisationArguments { get; set; }
         public string ToolTipCaption { get; set; }
 
         /// <summary>Lets the gadgets handle the mouse events this gadget gets (headless: no mouse to pass on).</summary>
@@ -85,25 +70,6 @@ namespace SolbeTec.GUI
 
         /// <summary>Adds the gadgets of a layout in the XML form (LayoutManager.RetrieveLayout; none when null) to this gadget.</summary>
         public void AddLayout(System.Xml.XmlElement _layout, LayoutInstanceID _instance = null) => SolbeTec.GUI.Layout.LayoutManager.AddLayout(this, _layout);
-
-        /// <summary>Adds to _found the gadgets below this one (and this one with _includeSelf) that are of the type.</summary>
-        public void FindGadgets(Type _type, List<GUIBase> _found, bool _recursive, bool _includeSelf = false, bool _a = false)
-        {
-            if (_includeSelf && _type.IsInstanceOfType(this))
-                _found.Add(this);
-            foreach (var child in _recursive ? Descendants() : Gadgets)
-                if (_type.IsInstanceOfType(child))
-                    _found.Add(child);
-        }
-
-        /// <summary>The window the gadget is in (null when it is in none).</summary>
-        public Window GetParentWindow()
-        {
-            for (var g = Parent; g != null; g = g.Parent)
-                if (g is Window window)
-                    return window;
-            return null;
-        }
 
         public GUIBase()
         {
@@ -139,6 +105,8 @@ namespace SolbeTec.GUI
             set => m_sysFlags = value & ~eSysFlags.Enabled;
         }
         private eSysFlags m_sysFlags;
+        /// <summary>Shown greyed out: takes no input.</summary>
+        public virtual bool Deactivated { get; set; }
         public bool AcceptsFlow { get; set; }
         public bool OverridesFlowKey { get; set; }
         public bool HandleMouseEvents { get; set; } = true;
@@ -151,6 +119,18 @@ namespace SolbeTec.GUI
         /// <summary>Set to hide and disable the gadget (as a layout's "disabled"); Disabled reads it.</summary>
         public bool RequestDisabled { get; set; }
         public bool Disabled => RequestDisabled || !Enabled;
+
+        /// <summary>Whether the user can act on the gadget: it and the gadgets above it are enabled and not greyed out.</summary>
+        public bool TakesInput
+        {
+            get
+            {
+                for (var g = this; g != null; g = g.Parent)
+                    if (!g.Enabled || g.Deactivated || g.RequestDisabled)
+                        return false;
+                return true;
+            }
+        }
         public bool Closed => Destroyed;
         public bool HasFocus => WindowManager.Instance.ActiveGadget == this;
 
@@ -216,6 +196,16 @@ namespace SolbeTec.GUI
         public void UpdateLayout(bool _updated, bool _force, rect _contentArea, rect _clipArea, rect _parentArea, float _scale, float _x, float _y)
         {
             OnLayoutUpdate.Throw(_updated, _contentArea, _clipArea);
+        }
+
+        /// <summary>Adds to _found the gadgets below this one (and this one with _includeSelf) that are of the type.</summary>
+        public void FindGadgets(Type _type, List<GUIBase> _found, bool _recursive, bool _includeSelf = false, bool _a = false)
+        {
+            if (_includeSelf && _type.IsInstanceOfType(this))
+                _found.Add(this);
+            foreach (var child in _recursive ? Descendants() : Gadgets)
+                if (_type.IsInstanceOfType(child))
+                    _found.Add(child);
         }
 
         public void DirtyChildLayout() => ChildLayoutDirty = true;
@@ -340,17 +330,37 @@ namespace SolbeTec.GUI
 
         public void RemoveChildGadget(GUIBase _gadget) => RemoveGadget(_gadget);
 
+        /// <summary>The window the gadget is in (null when it is in none).</summary>
+        public Window GetParentWindow()
+        {
+            for (var g = Parent; g != null; g = g.Parent)
+                if (g is Window window)
+                    return window;
+            return null;
+        }
+
         public int GetGadgetCount() => Gadgets.Count;
 
-        /// <summary>The first gadget of the type named _name below this one (children first, then deeper).</summary>
-        public T FindGadget<T>(string _name, bool recursive = true) where T : class
+        /// <summary>
+        /// The first gadget of the type named _name below this one (children first, then deeper); ReportMissing tells
+        /// on the console when there is none.
+        /// </summary>
+        public T FindGadget<T>(string _name, bool recursive = true, bool ReportMissing = false) where T : class
+        {
+            var gadget = FindGadgetBelow<T>(_name, recursive);
+            if (gadget == null && ReportMissing)
+                Console.WriteLine($"Gadget {_name} ({typeof(T).Name}) not found in {LayoutID.Name}");
+            return gadget;
+        }
+
+        private T FindGadgetBelow<T>(string _name, bool _recursive) where T : class
         {
             foreach (var child in Gadgets)
                 if (child.LayoutID.Name == _name && child is T found)
                     return found;
-            if (recursive)
+            if (_recursive)
                 foreach (var child in Gadgets)
-                    if (child.FindGadget<T>(_name, true) is T found)
+                    if (child.FindGadgetBelow<T>(_name, true) is T found)
                         return found;
             return null;
         }

@@ -39,6 +39,6 @@ namespace SolbeTec.GUI
         public override string ToString() => $"{value} {mode}";
 
         /// <summary>The value in pixels for the gadget (a percentage of its parent's visible size).</summary>
-        public float ToPixels(GUIBase _gadget) => mode == eGUIMeasurementMode.Percentage ? value / 100f * (_gadget?.parent?.VerticalPageSize ?? 0) : value;
+        public float ToPixels(GUIBase _gadget) => mode == eGUIMeasurementMode.Percentage ? value / 100f * (_gadget?.Parent?.VerticalPageSize ?? 0) : value;
     }
 }

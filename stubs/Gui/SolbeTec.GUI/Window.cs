@@ -8,23 +8,24 @@ namespace SolbeTec.GUI
 
     public class Window : GUIBase
     {
-        public string Caption { get; set; }
-        /// <summary>The title (as Caption).</summary>
-        public string Title { get => Caption; set => Caption = value; }
+        public string Title { get; set; }
         public string LocalisationCaption { get; set; }
         public eWindowFlags Flags => WindowFlags;
+
+        /// <summary>The localised title's arguments.</summary>
+        public string[] LocaliseArgs { get; set; }
 
         public WeakEvent<EmptyCallback> OnCloseBegin { get; } = new WeakEvent<EmptyCallback>();
         /// <summary>Raised once the window has closed.</summary>
         public WeakEvent<EmptyCallback> OnCloseComplete { get; } = new WeakEvent<EmptyCallback>();
         public WeakEvent<ResizeEvent> OnResize { get; } = new WeakEvent<ResizeEvent>();
 
-        /// <summary>The title bar and the client area (the window's own parts).</summary>
+        /// <summary>The title bar (the window's own part) and the client area (its gadgets are the window's own).</summary>
         public GUIBase WindowTitleBar { get; } = new GUIBase("titlebar");
-        public GUIBase ClientPanel { get; } = new GUIBase("client");
+        public GUIBase ClientPanel => this;
 
         /// <summary>The title's localisation key.</summary>
-        public string LocaliseTitle { get => LocalisationCaption; set => LocalisationCaption = value; }
+        public virtual string LocaliseTitle { get => LocalisationCaption; set => LocalisationCaption = value; }
         /// <summary>Whether the window sits in a dock (WindowManager.GetDock) rather than floating.</summary>
         public bool Docked { get; set; }
         public eWindowFlags WindowFlags { get; set; }
@@ -50,7 +51,7 @@ namespace SolbeTec.GUI
             WindowFlags = _flags;
         }
 
-        public override string DisplayText => Caption ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption) : null);
+        public override string DisplayText => Title ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocaliseArgs ?? Array.Empty<object>()) : null);
 
         public override void Close()
         {

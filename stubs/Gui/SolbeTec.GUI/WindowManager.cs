@@ -43,7 +43,6 @@ namespace SolbeTec.GUI
 
         public GUIBase ActiveWindow { get; private set; }
 
-        /// <summary>Scrolls the desktop to show the gadget (headless: nothing to scroll).</summary>
         private readonly List<WorkspaceChain> m_chains = new List<WorkspaceChain>();
 
         /// <summary>Opens the window as the first of a new chain in the workspace (the current one when none is given).</summary>
@@ -59,6 +58,7 @@ namespace SolbeTec.GUI
         /// <summary>The chain the window is in (none when it is in none).</summary>
         public WorkspaceChain FindParentChain(GUIBase _window) => m_chains.FirstOrDefault(c => c.Windows.Contains(_window));
 
+        /// <summary>Scrolls the desktop to show the gadget (headless: nothing to scroll).</summary>
         public void PanToGadget(GUIBase _gadget)
         {
         }
@@ -155,7 +155,7 @@ namespace SolbeTec.GUI
         public void EnableIDEMenuBars(bool _enable) => IDEMenuBarsEnabled = _enable;
 
         /// <summary>Puts the gadgets of the layout in the gadget.</summary>
-        public void AddLayout(GUIBase _gadget, LayoutInstanceID _layout) => LayoutManager.AddLayout(_gadget, _layout);
+        public void AddLayout(GUIBase _gadget, LayoutID _layout) => LayoutManager.AddLayout(_gadget, _layout);
 
         /// <summary>The gadget under the mouse pointer.</summary>
         public GUIBase Hovered { get; private set; }
@@ -213,12 +213,7 @@ namespace SolbeTec.GUI
                 window.Render(delta);
         }
 
-
-        public static void DoLaterOnMainThread(Action _action)
-        {
-            lock (ms_later)
-                ms_later.Enqueue(_action);
-        }
+        public static void DoLaterOnMainThread(Action _action) => ms_later.Enqueue(_action);
 
         /// <summary>The thread the GUI runs on (the one that first ran a frame).</summary>
         private static int ms_mainThread = -1;

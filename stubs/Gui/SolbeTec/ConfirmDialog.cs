@@ -1,9 +1,11 @@
 // Stands in for the GUI toolkit's confirmation dialog (SolbeTec.ConfirmDialog; the class's own file is
 // 013_SolbeTec/src/MessageDialog.cs): a window with the buttons its layout names (YesNoDialog,
-// YesNoCancelDialog, OKCancelDialog...); clicking one closes it and hands the result to the caller.
+// YesNoCancelDialog, OKCancelDialog...), or the gadgets of the layout of that name a plugin ships (its buttons
+// named yes, no, ok, cancel); clicking one closes it and hands the result to the caller.
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
+using SolbeTec.GUI.Layout;
 
 namespace SolbeTec
 {
@@ -39,12 +41,12 @@ namespace SolbeTec
             NeverAskCancel,
         }
 
-        public Button Button_Yes { get; }
-        public Button Button_No { get; }
-        public Button Button_Cancel { get; }
+        public Button Button_Yes { get; private set; }
+        public Button Button_No { get; private set; }
+        public Button Button_Cancel { get; private set; }
         /// <summary>The layout's own extra buttons (its "user1" and "user2").</summary>
-        public Button Button_User1 { get; }
-        public Button Button_User2 { get; }
+        public Button Button_User1 { get; private set; }
+        public Button Button_User2 { get; private set; }
 
         /// <summary>The preference that would let the user stop this dialog from showing.</summary>
         public string Preference { get; }
@@ -58,6 +60,24 @@ namespace SolbeTec
             Preference = _preference;
             m_message = _message;
             var layout = _layout ?? string.Empty;
+            foreach (var gadget in LayoutManager.CreateLayout(layout))
+                AddGadget((GUIBase)gadget);
+            foreach (var button in Descendants().OfType<Button>().ToList())
+            {
+                eResult? result = button.LayoutID.Name switch { "yes" => eResult.Yes, "ok" => eResult.OK, "no" => eResult.No, "cancel" => eResult.Cancel, _ => null };
+                if (result == null)
+                    continue;
+                button.OnButtonClick.DoEveryTime(() =>
+                {
+                    Close();
+                    m_onResult?.Invoke(result.Value);
+                });
+                if (result == eResult.No) Button_No = button;
+                else if (result == eResult.Cancel) Button_Cancel = button;
+                else Button_Yes = button;
+            }
+            if (Button_Yes != null || Button_No != null || Button_Cancel != null)
+                return;
             if (layout.Contains("OK"))
                 Button_Yes = AddButton("ok", "OK", () => m_onResult?.Invoke(eResult.OK));
             else if (layout.Contains("Yes"))
@@ -79,10 +99,6 @@ namespace SolbeTec
                 Button_Yes = AddButton("ok", "OK", () => m_onResult?.Invoke(eResult.OK));
         }
 
-        /// <summary>
-        /// Opens the dialog: _layout names its buttons, _message and _title are localisation keys (_args fill the
-        /// message's places).
-        /// </summary>
         /// <summary>Sets the title and the message (localisation keys).</summary>
         public void SetLocalisedText(string _title, string _message)
         {
@@ -99,6 +115,10 @@ namespace SolbeTec
 
         private string m_message;
 
+        /// <summary>
+        /// Opens the dialog: _layout names its buttons, _message and _title are localisation keys (_args fill the
+        /// message's places).
+        /// </summary>
         public static ConfirmDialog ShowDialog(string _layout, ConfirmDialogResult _onResult, string _message = null, string _title = null,
             string symbolHelpStr = null, bool _modal = true, int _width = -1, string[] _args = null, bool _unlocalised = false, Type _type = null)
         {

@@ -71,7 +71,7 @@ namespace SolbeTec
 
         public ContextMenu AddSubMenu(string _caption)
         {
-            var sub = new ContextMenu { Caption = _caption };
+            var sub = new ContextMenu { Title = _caption };
             var entry = new Button(_caption) { Label = _caption };
             entry.OnButtonClick.DoEveryTime(() => sub.ActivateMenuAtGadgetPos(entry, false));
             AddGadget(entry);

@@ -7,7 +7,7 @@ namespace SolbeTec
     public partial interface IWindowInterface
     {
         LayoutGadgets CreateLayout(string _name);
-        void AddLayout(GUIBase _gadget, LayoutInstanceID _layout);
+        void AddLayout(GUIBase _gadget, LayoutID _layout);
         void AddWindow(GUIBase _window, bool isModal = false, bool isPersistent = false, object closeButtonId = null);
         void RemoveWindow(GUIBase _window);
         void SetFocus(GUIBase _gadget, bool isModal = true, bool applySceneFocus = false, bool disableOnLoseFocus = false);

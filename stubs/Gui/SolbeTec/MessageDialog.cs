@@ -4,26 +4,21 @@ namespace SolbeTec
 {
     public partial class MessageDialog : DialogBase
     {
-        private MessageDialog(string _caption, string _message, string[] _args)
+        private MessageDialog(string _caption, string _message, string[] _args, Action _onClose)
             : base("MessageDialog", _caption, _message, _args)
         {
-            AddButton("ok", "OK", () => { });
+            AddButton("ok", "OK", () => _onClose?.Invoke());
         }
 
-        private static MessageDialog Show(string _caption, string _message, string[] _args) => new MessageDialog(_caption, _message, _args);
+        private static MessageDialog Show(string _caption, string _message, string[] _args, Action _onClose = null) => new MessageDialog(_caption, _message, _args, _onClose);
 
         /// <summary>A warning, modal or not, that a preference could stop from showing (_width: its width).</summary>
         public static MessageDialog ShowWarning(string _caption, string _message, string[] _args, bool _modal, string _preference = null, int _width = -1) => Show(_caption, _message, _args);
 
+        /// <summary>A success message whose places the strings given fill.</summary>
         public static MessageDialog ShowSuccess(string _caption, string _message, params string[] _args) => Show(_caption, _message, _args);
 
-        public static MessageDialog ShowSuccess(string _caption, string _message, string[] _args, bool _modal) => Show(_caption, _message, _args);
-
         /// <summary>A warning whose caption and message are shown as given (not localisation keys).</summary>
-        public static MessageDialog ShowUnlocalisedWarning(string _caption, string _message) => new MessageDialog(_caption, _message.Replace("{", "{{").Replace("}", "}}"), Array.Empty<string>());
-
-        /// <summary>Asks the localised question; Yes runs the action.</summary>
-        public static ConfirmDialog ShowYesNoDialog(string _message, Action _onYes) =>
-            ConfirmDialog.ShowDialog("YesNoDialog", result => { if (result == ConfirmDialog.eResult.Yes) _onYes?.Invoke(); }, _message);
+        public static MessageDialog ShowUnlocalisedWarning(string _caption, string _message) => new MessageDialog(_caption, _message.Replace("{", "{{").Replace("}", "}}"), Array.Empty<string>(), null);
     }
 }

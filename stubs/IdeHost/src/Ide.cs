@@ -27,6 +27,9 @@ public partial class Ide
     /// <summary>The user's folder of the IDE (its preferences, layouts); null: the default one.</summary>
     public string? UserFolder { get; init; }
 
+    /// <summary>The IDE's folder for all its users (its log, installed plugin packages, prefab libraries); null: the default one.</summary>
+    public string? SystemFolder { get; init; }
+
     public Ide(TextWriter output)
     {
         m_out = output;
@@ -35,7 +38,7 @@ public partial class Ide
     public void Start(params string[] pluginsDirectories)
     {
         // The shell's own state: macros, file system, localisation, the preferences kept in the user folder.
-        IDE.Initialise(UserFolder);
+        IDE.Initialise(UserFolder, SystemFolder);
         SolbeTec.Plugins.Attributes.MethodContainer.ConvertArgument = ConvertArgument;
         SetWebServiceMacros();
         SetRuntimeMacros();
@@ -46,7 +49,14 @@ public partial class Ide
         SetInstallMacros();
         AddDesktopChrome();
 
-        foreach (var directory in pluginsDirectories)
+        // The plugins the user chose to load, and the plugin folders to install or delete now (those of plugin
+        // packages changed while their plugin was loaded); the plugin packages are installed in the system folder.
+        PluginManager.UserPluginFilePath = Path.Combine(IDE.UserFolder, "plugins.json");
+        PluginManager.ApplyDeferredOperations();
+        PluginManager.TryLoadUserPluginFile(PluginManager.UserPluginFilePath);
+        var installedPlugins = Directory.CreateDirectory(MacroExpansion.Expand("${system_directory}/Plugins")).FullName;
+
+        foreach (var directory in pluginsDirectories.Append(installedPlugins))
         {
             if (!CorePlugins.CorePlugins.AddDiscoveryDirectory(directory))
                 m_out.WriteLine($"Plugins folder not found: {directory}");
@@ -57,6 +67,7 @@ public partial class Ide
         LoadBundlesOfType(PluginLoaderManager.LoaderLoaderType);
         HookLoaders();
         LoadBundlesOfType("startup");
+        PluginManager.LoadUserBundles();
         // The resource model's types, then the adapters the loaded bundles provide for them (ResourceAdapterProvider
         // classes, e.g. ShapePlugin's GMShapeAdapter for GMShape): each resource made from then on gets its adapter.
         SolbeTec.Resources.ResourceInfo.FindAllResources();

@@ -2,7 +2,9 @@
 // same state changes and events a user's input raises in the GUI stand-in (stubs/Gui); nothing else.
 //   :open FILE            open a project file (the open project closes first, asking to save changes)
 //   :drop FILE...         drop files from the OS on the IDE
-//   :windows              list the open windows, newest last, with their gadgets (#id type name: text)
+//   :windows              list the open windows, newest last, with their gadgets (#id type name: text, "(focused)"
+//                         for the one with the keyboard focus, and "(disabled)" for a greyed-out or disabled one)
+//   :chrome               list the main desktop's toolbar and menu bar with their gadgets (ids as :windows gives them)
 //   :type GADGET TEXT     type text into a text box, or (another gadget, or "." for the focused one) key presses
 //   :edit RESOURCE [EVENT]   open a resource of the open project in its editor, as a double-click in the asset
 //                         browser does; EVENT picks an object's event by its file name (Create_0)
@@ -10,12 +12,14 @@
 //   :select GADGET ITEM   pick an item of a combo box, or a list box's row (its number from 1, or a text it shows)
 //   :click GADGET         move the mouse onto a gadget and click it (a button's click, or a mouse press on any other):
 //                         the click lands on the first gadget from it upwards that takes mouse presses; a greyed-out
-//                         or hidden one takes none
+//                         or hidden one (or one in a greyed-out or disabled gadget) takes none
+//   :pick LIST TEXT       click the item of a list that shows the text (itself or a gadget in it)
+//   :dclick GADGET        double-click a gadget (a list's row opens what it names)
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
 //   :close [WINDOW]       close the newest (or the named) window
 //   :languages            the languages read and their strings
-//   :wait SECONDS         let time pass (the ticks and frames run)
-//   :wait TEXT [SECONDS]  run the frames until the console shows a line with TEXT (60 s at most by default)
+//   :wait SECONDS         wait while the IDE runs (its ticks and frames), e.g. for an install to finish
+//   :wait TEXT [SECONDS]  the same until the console shows a line with the text (a build's end), at most SECONDS (60)
 // GADGET is a gadget's name (looked for in the windows, newest first), WINDOW/NAME, a #id of the
 // last :windows listing, or the text a gadget shows. :windows lists what is shown (no hidden panel).
 using Core.CoreOS.FileAPI;
@@ -54,25 +58,40 @@ public partial class Ide
             case ":type":
                 var typed = _args[0] == "." ? IDE.WindowManager.ActiveGadget : Find<GUIBase>(_args[0]);
                 if (typed is TextBox textBox)
-                    textBox.Type(string.Join(" ", _args.Skip(1)));
-                else
-                    typed?.TypeKeys(string.Join(" ", _args.Skip(1)));
+                    Usable(textBox)?.Type(string.Join(" ", _args.Skip(1)));
+                else if (typed != null)
+                    Usable(typed)?.TypeKeys(string.Join(" ", _args.Skip(1)));
                 return true;
             case ":edit":
                 Edit(_args[0], _args.ElementAtOrDefault(1));
                 return true;
             case ":tick":
-                Find<CheckBox>(_args[0]).Tick();
+                Usable(Find<CheckBox>(_args[0]))?.Tick();
                 return true;
             case ":select":
                 var item = string.Join(" ", _args.Skip(1));
                 if (Find<GUIBase>(_args[0]) is ListBox list)
-                    list.Select(int.TryParse(item, out var index) ? index - 1 : list.Items.FindIndex(row => RowText(row).Contains(item)));
+                    Usable(list)?.Select(int.TryParse(item, out var index) ? index - 1 : list.Items.FindIndex(row => RowText(row).Contains(item)));
                 else
-                    Find<ComboBox>(_args[0]).Select(item);
+                    Usable(Find<ComboBox>(_args[0]))?.Select(item);
+                return true;
+            case ":wait":
+                if (_args.Count == 1 && double.TryParse(_args[0], System.Globalization.CultureInfo.InvariantCulture, out var wait))
+                    Wait(null, wait);
+                else
+                    Wait(_args[0], _args.Count > 1 && double.TryParse(_args[1], System.Globalization.CultureInfo.InvariantCulture, out var seconds) ? seconds : 60);
                 return true;
             case ":click":
                 Click(Find<GUIBase>(string.Join(" ", _args)));
+                return true;
+            case ":pick":
+                var container = Find<GUIBase>(_args[0]);
+                var text = string.Join(" ", _args.Skip(1));
+                var picked = container.Gadgets.FirstOrDefault(g => g.DisplayText == text || g.Descendants().Any(d => d.DisplayText == text));
+                if (picked == null)
+                    m_out.WriteLine($"{_args[0]} shows no {text}");
+                else
+                    Click(picked);
                 return true;
             case ":dclick":
                 Find<GUIBase>(_args[0]).DoubleClick();
@@ -87,20 +106,6 @@ public partial class Ide
                 else
                     window.Close();
                 return true;
-            case ":wait":
-                if (_args.Count == 1 && double.TryParse(_args[0], System.Globalization.CultureInfo.InvariantCulture, out var pause))
-                {
-                    // Time passes: the IDE's ticks and frames run meanwhile.
-                    var until = DateTime.UtcNow.AddSeconds(pause);
-                    while (DateTime.UtcNow < until)
-                    {
-                        Command.execute("ide_tick");
-                        RunFrames();
-                    }
-                }
-                else
-                    Wait(_args[0], _args.Count > 1 && double.TryParse(_args[1], System.Globalization.CultureInfo.InvariantCulture, out var seconds) ? seconds : 60);
-                return true;
             case ":languages":
                 foreach (var (language, strings) in Language.Languages)
                     m_out.WriteLine($"{language}{(language == Language.Current ? " (current)" : "")}: {strings.Count} strings");
@@ -111,15 +116,15 @@ public partial class Ide
     }
 
     /// <summary>
-    /// The user waits, the IDE running its frames, until the console shows a line with the text (a build's end, a
-    /// game's output...) or the seconds have passed (then says so).
+    /// The user waits, the IDE running its ticks and frames, for the seconds, or (with a text) until the console shows a
+    /// line with the text (a build's end, a game's output...); when the seconds pass first, says so.
     /// </summary>
-    private void Wait(string _text, double _seconds)
+    private void Wait(string? _text, double _seconds)
     {
         bool seen = false;
         ConsoleOutput listener = (_type, _stream, _key, _data) =>
         {
-            if (_data is string line && line.Contains(_text))
+            if (_text != null && _data is string line && line.Contains(_text))
                 seen = true;
         };
         StudioConsole.OnWrite.DoEveryTime(listener);
@@ -127,15 +132,19 @@ public partial class Ide
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
             while (!seen && clock.Elapsed.TotalSeconds < _seconds)
+            {
+                Command.execute("ide_tick");
                 RunFrames();
+            }
             // The frames after it, as after any input.
-            RunFrames();
+            if (_text != null)
+                RunFrames();
         }
         finally
         {
             StudioConsole.OnWrite.Remove(listener);
         }
-        if (!seen)
+        if (!seen && _text != null)
             m_out.WriteLine($"Waited {_seconds} s: no \"{_text}\" on the console");
     }
 
@@ -147,7 +156,7 @@ public partial class Ide
             target = target.Parent;
         target ??= _gadget;
         IDE.WindowManager.MoveMouseTo(target);
-        if (!Shown(target) || target.Deactivated || !target.Enabled)
+        if (!Shown(target) || !target.TakesInput)
             m_out.WriteLine($"{target.LayoutID.Name} takes no input");
         else if (target is Button button)
         {
@@ -171,6 +180,15 @@ public partial class Ide
     /// <summary>The texts a list box row shows (its own and its gadgets').</summary>
     private static string RowText(GUIBase _row) =>
         string.Join(" ", new[] { _row }.Concat(_row.Descendants()).Select(g => g.DisplayText).Where(t => t != null));
+
+    /// <summary>The gadget, when the user can act on it; a greyed-out one is reported and null returned.</summary>
+    private T? Usable<T>(T _gadget) where T : GUIBase
+    {
+        if (_gadget.TakesInput)
+            return _gadget;
+        m_out.WriteLine($"{_gadget.LayoutID.Name} takes no input");
+        return null;
+    }
 
     private void ListWindows()
     {
@@ -211,13 +229,14 @@ public partial class Ide
         m_listed.Add(_gadget);
         var text = _gadget.DisplayText;
         var focused = _gadget == IDE.WindowManager.ActiveGadget ? " (focused)" : "";
-        m_out.WriteLine($"{new string(' ', 2 * _depth)}#{m_listed.Count} {_gadget.GetType().Name} {_gadget.LayoutID.Name}{focused}{(text == null ? "" : ": " + text.ReplaceLineEndings(" "))}");
+        var disabled = _gadget.Deactivated || _gadget.RequestDisabled ? " (disabled)" : "";
+        m_out.WriteLine($"{new string(' ', 2 * _depth)}#{m_listed.Count} {_gadget.GetType().Name} {_gadget.LayoutID.Name}{focused}{(text == null ? "" : ": " + text.ReplaceLineEndings(" "))}{disabled}");
     }
 
     private static int Depth(GUIBase _gadget, GUIBase _window)
     {
         int depth = 0;
-        for (var g = _gadget; g != null && g != _window; g = g.parent)
+        for (var g = _gadget; g != null && g != _window; g = g.Parent)
             depth++;
         return depth;
     }

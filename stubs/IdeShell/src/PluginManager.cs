@@ -15,6 +15,10 @@ namespace SolbeTec.Plugins
     {
         public static ResourceEditorManager ResourceEditorManager { get; } = new ResourceEditorManager();
 
+        /// <summary>The plugins of the bundles loaded (their assemblies are loaded).</summary>
+        public static IEnumerable<CorePlugins.GmPlugin> LoadedPlugins =>
+            CorePlugins.CorePlugins.Bundles.Where(b => b.IsLoaded).SelectMany(b => b.Plugins).Where(p => p.RequiredAssemblies.All(a => a.IsLoaded));
+
         /// <summary>How the start loads plugins: NORMAL loads the user's choice too; SAFE and MANUAL only the startup bundles.</summary>
         public enum eStartupLoad
         {
@@ -168,9 +172,6 @@ namespace SolbeTec.Plugins
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(DeferredFilePath)));
             File.WriteAllText(DeferredFilePath, JsonSerializer.Serialize(_operations, new JsonSerializerOptions { WriteIndented = true }));
         }
-        /// <summary>The plugins of the bundles loaded (their assemblies are loaded).</summary>
-        public static IEnumerable<CorePlugins.GmPlugin> LoadedPlugins =>
-            CorePlugins.CorePlugins.Bundles.Where(b => b.IsLoaded).SelectMany(b => b.Plugins).Where(p => p.RequiredAssemblies.All(a => a.IsLoaded));
     }
 
     public class ResourceEditorManager

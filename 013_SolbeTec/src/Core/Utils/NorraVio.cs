@@ -50,6 +50,5 @@ namespace SolbeTec.Core.Utils
 
 			Log.WriteLine(eLog.Critical, "{0}: {1} [{2}, {3}, {4}]", _message, _e, _caller, _filepath, _line);
 		}
-
 	}
 }

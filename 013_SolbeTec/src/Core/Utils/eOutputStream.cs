@@ -3,8 +3,8 @@ using System;
 namespace SolbeTec.Core.Utils
 {
     /// <summary>
-    /// The IDE console's streams (what an output window shows is a set of them; the compile errors parser reads the
-    /// writes with the Error bit).
+    /// The IDE console's streams (what an output window shows is a set of them). A write goes to one or more
+    /// streams; each output panel and parser keeps the writes whose stream shares a bit with the ones it takes.
     /// </summary>
     [Flags]
     public enum eOutputStream
