@@ -57,8 +57,8 @@ namespace SolbeTec.Plugins.TilesetGeneration
     public class TileSetGenerationModule : IProvideIDE, IDisposable, IShortcutContext
     {
         private IAsyncQueue m_asyncQueue;
-        private Dictionary<GMTileSet, Core.Utils.ImageRef> m_alltilesets;
-        private List<Core.Utils.ImageRef> m_allimages;
+        private Dictionary<GMTileSet, ImageRef> m_alltilesets;
+        private List<ImageRef> m_allimages;
 
         private List<GMTileSet> m_processingtilesets;
         private List<GMTileSet> m_queuedtilesets;
@@ -96,8 +96,8 @@ namespace SolbeTec.Plugins.TilesetGeneration
             // The queue is given 1, presumably limiting it to one build at a time.
             m_asyncQueue = new AsyncQueue(1);
 
-            m_alltilesets = new Dictionary<GMTileSet, Core.Utils.ImageRef>();
-            m_allimages = new List<Core.Utils.ImageRef>();
+            m_alltilesets = new Dictionary<GMTileSet, ImageRef>();
+            m_allimages = new List<ImageRef>();
             m_processingtilesets = new List<GMTileSet>();
             m_queuedtilesets = new List<GMTileSet>();
             m_awaitingtilesets = new List<GMTileSet>();
@@ -163,7 +163,7 @@ namespace SolbeTec.Plugins.TilesetGeneration
             GMTileSet tileset = _sender as GMTileSet;
             if (tileset != null && m_alltilesets.ContainsKey(tileset))
             {
-                Core.Utils.ImageRef image = m_alltilesets[tileset];
+                ImageRef image = m_alltilesets[tileset];
                 m_alltilesets.Remove(tileset);
                 RemoveTileSetCallbacks(tileset);
                 RemoveImageRefCallback(image);
@@ -175,7 +175,7 @@ namespace SolbeTec.Plugins.TilesetGeneration
             _tileset.StopWatchingForChange(TileSetChanged);
             _tileset.OnDeleted -= new DeleteEventCallback(TileSetDeleted);
         }
-        private void AddImageRefCallback(Core.Utils.ImageRef _image)
+        private void AddImageRefCallback(ImageRef _image)
         {
             if (!m_allimages.Contains(_image))
             {
@@ -184,7 +184,7 @@ namespace SolbeTec.Plugins.TilesetGeneration
             }
         }
 
-        private void RemoveImageRefCallback(Core.Utils.ImageRef _image)
+        private void RemoveImageRefCallback(ImageRef _image)
         {
             // An image is unwatched only when no remaining tileset refers to it; images can be
             // shared between tilesets.
@@ -195,7 +195,7 @@ namespace SolbeTec.Plugins.TilesetGeneration
             }
         }
 
-        private void ImageChanged(Core.Utils.ImageRef _sender, bool _success, bool _manualupdate, Core.Utils.irect _dirtyRect)
+        private void ImageChanged(ImageRef _sender, bool _success, bool _manualupdate, Core.Utils.irect _dirtyRect)
         {
             foreach (var _tileset in m_alltilesets.Where((_tileset) => _tileset.Value == _sender))
             {
@@ -285,8 +285,8 @@ namespace SolbeTec.Plugins.TilesetGeneration
 
                 if (_tileset.adapter<GMTileSetAdapter>().UseGeneratedTileMap())
                 {
-                    Core.Utils.ImageRef newimageroot = Core.Utils.ImageManager.Load(_tileset.spriteId.frames[0].GetFullCompositePath(), false);
-                    Core.Utils.ImageRef oldimageroot = m_alltilesets[_tileset];
+                    ImageRef newimageroot = Core.Utils.ImageManager.Load(_tileset.spriteId.frames[0].GetFullCompositePath(), false);
+                    ImageRef oldimageroot = m_alltilesets[_tileset];
 
                     // If the first frame now loads a different image, the watch moves to it. The
                     // old image keeps its callback while another tileset still uses it.
@@ -319,7 +319,7 @@ namespace SolbeTec.Plugins.TilesetGeneration
             }
         }
 
-        private void SpawnTask(Core.Utils.ImageRef _image, GMTileSet _resource)
+        private void SpawnTask(ImageRef _image, GMTileSet _resource)
         { 
             BlockSave();
             // Moving the tileset from queued to processing happens while save is blocked, so
@@ -364,14 +364,14 @@ namespace SolbeTec.Plugins.TilesetGeneration
         {
             // Every watcher is detached before the lists are cleared. Results from tasks already
             // running still reach TileSetProcessed and then find the lists empty.
-            foreach( KeyValuePair<GMTileSet, Core.Utils.ImageRef> i in m_alltilesets)
+            foreach( KeyValuePair<GMTileSet, ImageRef> i in m_alltilesets)
             {
                 RemoveTileSetCallbacks(i.Key);
             }
 
             m_alltilesets.Clear();
 
-            foreach (Core.Utils.ImageRef i in m_allimages)
+            foreach (ImageRef i in m_allimages)
             {
                 i.OnLoadResult.Remove(ImageChanged);
             }
@@ -403,7 +403,7 @@ namespace SolbeTec.Plugins.TilesetGeneration
             // UpdateTileSet calls are not ignored.
             m_loading = false;
 
-            List <GMTileSet> resourceIdList = ResourcesHelper.RetrieveResourceIdListByType<GMTileSet>();
+            List <GMTileSet> resourceIdList = ResourcesHelper.RetrieveResourceListByType<GMTileSet>();
             foreach (GMTileSet gmTileset in resourceIdList)
             {
                 OnResourceAdded(gmTileset);
@@ -417,7 +417,7 @@ namespace SolbeTec.Plugins.TilesetGeneration
 
         class GenerateTileSetOperation : IAsyncRequest
         {
-            private Core.Utils.ImageRef m_sourceImage;
+            private ImageRef m_sourceImage;
             private GMTileSet m_resource;
             private GenerationComplete m_callback;
 
@@ -427,7 +427,7 @@ namespace SolbeTec.Plugins.TilesetGeneration
             private uint[] m_data;
             public int Priority { get; set; }
 
-            public GenerateTileSetOperation(Core.Utils.ImageRef _image, GMTileSet _resource, GenerationComplete _callback)
+            public GenerateTileSetOperation(ImageRef _image, GMTileSet _resource, GenerationComplete _callback)
             {
                 m_sourceImage = _image;
                 m_resource = _resource;

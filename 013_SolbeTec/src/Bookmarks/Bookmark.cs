@@ -8,6 +8,9 @@ namespace SolbeTec
         public GUI.GUIBase _gadget;
         public object _owner;
 
+        /// <summary>The icon shown beside the bookmark (an image file of the IDE's; none by default).</summary>
+        public virtual string DisplayIcon => null;
+
         /// <summary>Whether the bookmark marks the same place as another.</summary>
         public virtual bool SamePlace(Bookmark _other) => ReferenceEquals(this, _other);
     }

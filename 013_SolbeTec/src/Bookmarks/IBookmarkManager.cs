@@ -21,5 +21,8 @@ namespace SolbeTec
 
         /// <summary>Keeps the resource's bookmarks on their lines when lines startLine..endLine are replaced by the text.</summary>
         void UpdateDocument2(ResourceBase _resource, int _startLine, int _endLine, string _text);
+
+        /// <summary>The bookmarks of the kind that _match picks mark the window again (it was opened anew).</summary>
+        void ApplyActiveBookmarks<T>(GUI.GUIBase _window, Func<T, bool> _match) where T : Bookmark;
     }
 }

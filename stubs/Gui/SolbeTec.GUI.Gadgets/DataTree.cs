@@ -51,7 +51,7 @@ namespace SolbeTec.GUI.Gadgets
         public void RefreshGadgets()
         {
             foreach (var (node, item) in m_items)
-                UpdateNodeGadget?.Invoke(node.Content, item);
+                UpdateNodeGadget?.Invoke(node.Item, item);
         }
 
         public void SelectSingleNodeOnly(T _item)

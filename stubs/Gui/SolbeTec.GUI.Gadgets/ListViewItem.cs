@@ -1,20 +1,24 @@
-// Stands in for the GUI toolkit's list view item (SolbeTec.GUI.Gadgets.ListViewItem): an entry of a list view
-// (an icon path or a resource to take the icon from, and its text); entries below it are its children.
+// Stands in for the GUI toolkit's list-view item (SolbeTec.GUI.Gadgets.ListViewItem): an icon (a path, or the
+// object, e.g. a resource, the icon is taken from) and a caption (text, or a localisation key); named after its
+// caption, so the user's actions find it by that.
+using SolbeTec.Core.Utils;
+
 namespace SolbeTec.GUI.Gadgets
 {
     public class ListViewItem : GUIBase
     {
-        /// <summary>The icon path, or the object (a resource) the icon is taken from.</summary>
         public object Icon { get; }
-        public string Text { get; }
-        public object Tag { get; set; }
+        public string LocalisationCaption { get; }
+        public string Caption { get; }
 
-        public ListViewItem(object _icon, string _localisedText, string _text)
+        public ListViewItem(object _icon, string _localisationCaption, string _caption = null)
+            : base(_caption ?? _localisationCaption)
         {
             Icon = _icon;
-            Text = _text ?? (_localisedText != null ? Core.Utils.Language.GetString(_localisedText) : null);
+            LocalisationCaption = _localisationCaption;
+            Caption = _caption;
         }
 
-        public override string DisplayText => Text;
+        public override string DisplayText => Caption ?? Language.GetString(LocalisationCaption);
     }
 }

@@ -1,4 +1,5 @@
-// Stands in for the GUI toolkit's number box (SolbeTec.GUI.Gadgets.NumericTextBox): a text box holding a number.
+// Stands in for the GUI toolkit's number box (SolbeTec.GUI.Gadgets.NumericTextBox): a text box holding a number;
+// typing raises OnUpdate after the text box's own events.
 namespace SolbeTec.GUI.Gadgets
 {
     public class NumericTextBox : TextBox
@@ -17,6 +18,15 @@ namespace SolbeTec.GUI.Gadgets
 
         /// <summary>Raised with the text when the number typed changes (as OnTextChanged).</summary>
         public SolbeTec.Core.Utils.WeakEvent<TextChanged> OnValueChanged => OnTextChanged;
+
+        /// <summary>Raised when the user has typed a number.</summary>
+        public SolbeTec.Core.Utils.WeakEvent<EmptyCallback> OnUpdate { get; } = new SolbeTec.Core.Utils.WeakEvent<EmptyCallback>();
+
+        public override void Type(string _text)
+        {
+            base.Type(_text);
+            OnUpdate.Throw();
+        }
 
         public NumericTextBox()
         {

@@ -1,9 +1,12 @@
-// Stands in for the GUI toolkit's tree view (SolbeTec.GUI.Gadgets.TreeView): its nodes under a root node and the
-// selected ones; SelectNode picks a node by its text as the user's click does and raises OnSelectedNodesChanged.
+// Stands in for the GUI toolkit's tree view (SolbeTec.GUI.Gadgets.TreeView): nodes under nodes (the top ones under
+// its root node) and the selected ones; a click on a node (or SelectNode by its text) selects it as the user's does,
+// raising OnNodeSelected and OnSelectedNodesChanged.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
+    public delegate void NodeSelected(TreeViewNode _node);
+
     public delegate void SelectedNodesChanged(List<TreeViewNode> _nodes);
 
     public class TreeView : GUIBase
@@ -14,6 +17,7 @@ namespace SolbeTec.GUI.Gadgets
         public bool AcceptDraggedNodes { get; set; }
         public bool RequireRender { get; set; }
 
+        public WeakEvent<NodeSelected> OnNodeSelected { get; } = new WeakEvent<NodeSelected>();
         public WeakEvent<SelectedNodesChanged> OnSelectedNodesChanged { get; } = new WeakEvent<SelectedNodesChanged>();
 
         public TreeView()
@@ -32,15 +36,18 @@ namespace SolbeTec.GUI.Gadgets
             }
         }
 
-        public void AddNode(TreeViewNode _node, TreeViewNode _parent, int _index = -1)
+        /// <summary>Adds a node showing the item (or the node itself) under the parent node (or the root), at the index when given.</summary>
+        public TreeViewNode AddNode(GUIBase _item, TreeViewNode _parent, int _index = -1)
         {
-            (_parent ?? RootNode).AddGadget(_node);
+            var node = _item as TreeViewNode ?? new TreeViewNode(_item);
+            (_parent ?? RootNode).AddGadget(node);
             if (_index >= 0)
             {
                 var siblings = (_parent ?? RootNode).Gadgets;
-                siblings.Remove(_node);
-                siblings.Insert(Math.Min(_index, siblings.Count), _node);
+                siblings.Remove(node);
+                siblings.Insert(Math.Min(_index, siblings.Count), node);
             }
+            return node;
         }
 
         public void RemoveNode(TreeViewNode _node)
@@ -51,14 +58,20 @@ namespace SolbeTec.GUI.Gadgets
 
         public void ClearSelectedNodes() => SelectedNodes.Clear();
 
+        public void SelectNode(TreeViewNode _node)
+        {
+            SelectedNode = _node;
+            OnNodeSelected.Throw(_node);
+            OnSelectedNodesChanged.Throw(SelectedNodes);
+        }
+
         /// <summary>The user selects the node showing the text (the first found, depth first).</summary>
         public virtual bool SelectNode(string _text)
         {
             TreeViewNode found = FindNode(_text);
             if (found == null)
                 return false;
-            SelectedNode = found;
-            OnSelectedNodesChanged.Throw(SelectedNodes);
+            SelectNode(found);
             return true;
         }
 

@@ -5,6 +5,7 @@
 using Core.CoreOS.System;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI.Gadgets.Containers;
+using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.GUI
@@ -44,6 +45,21 @@ namespace SolbeTec.GUI
         public IReadOnlyList<GUIBase> Windows => m_windows.ToList();
 
         public GUIBase ActiveWindow { get; private set; }
+
+        private readonly List<WorkspaceChain> m_chains = new List<WorkspaceChain>();
+
+        /// <summary>Opens the window as the first of a new chain in the workspace (the current one when none is given).</summary>
+        public WorkspaceChain AddChainRoot(GUIBase _window, TabItem _workspace)
+        {
+            AddWindow(_window);
+            var chain = new WorkspaceChain(_window, _workspace ?? CurrentWorkspace);
+            m_chains.Add(chain);
+            _window.OnDestroyed.DoOnce(_ => m_chains.Remove(chain));
+            return chain;
+        }
+
+        /// <summary>The chain the window is in (none when it is in none).</summary>
+        public WorkspaceChain FindParentChain(GUIBase _window) => m_chains.FirstOrDefault(c => c.Windows.Contains(_window));
 
         /// <summary>Scrolls the desktop to show the gadget (headless: nothing to scroll).</summary>
         public void PanToGadget(GUIBase _gadget)

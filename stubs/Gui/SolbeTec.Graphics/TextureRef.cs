@@ -9,6 +9,8 @@ namespace SolbeTec.Graphics
         public int width { get; set; }
         public int height { get; set; }
         public ImageRef ImageRef { get; set; }
+        /// <summary>Whether its image is read (a file's texture is never read headless).</summary>
+        public bool IsLoaded => ImageRef?.IsLoaded ?? false;
         public RendererTextureFlags Filter { get; set; }
 
         public void ClearRegion(irect _region, Colour _colour)
@@ -22,18 +24,17 @@ namespace SolbeTec.Graphics
         public Texture ActualTexture { get; }
         public int width => ActualTexture.width;
         public int height => ActualTexture.height;
-
         public WeakEvent<Action<TextureRef>> OnLoad { get; } = new WeakEvent<Action<TextureRef>>();
 
         /// <summary>Whether the image is there to show (headless nothing is decoded: a file counts once it exists).</summary>
-        public bool IsLoaded => ActualTexture.ImageRef != null || File.Exists(Path);
+        public bool IsLoaded => (Path != null && File.Exists(Path)) || (ActualTexture.ImageRef != null && (ActualTexture.ImageRef.IsLoaded || ActualTexture.ImageRef.Path == null));
 
         public Texture GetActualTexture() => ActualTexture;
 
         public TextureRef(string _path)
         {
             Path = _path;
-            ActualTexture = new Texture();
+            ActualTexture = new Texture { ImageRef = new ImageRef(_path) };
         }
 
         public TextureRef(ImageRef _image)

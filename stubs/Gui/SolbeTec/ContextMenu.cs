@@ -1,6 +1,7 @@
 // Stands in for the GUI toolkit's context menu (SolbeTec.ContextMenu; the class's own file is
 // 013_SolbeTec/src/SequenceCanvas.cs): its entries (caption and action), sub-menus and separators. Shown, it is listed
-// by the window manager with a button per entry: clicking one runs its action and closes the menu.
+// by the window manager with a button per entry: clicking one runs its action and closes the menu. It can be attached
+// to gadgets (their right click opens it); OnActiveStateChange tells its showing and closing.
 using Graphics;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
@@ -21,6 +22,20 @@ namespace SolbeTec
         public ContextMenu()
         {
             LayoutID = new LayoutID("context_menu");
+        }
+
+        public WeakEvent<ActiveStateChangeEvent> OnActiveStateChange { get; } = new WeakEvent<ActiveStateChangeEvent>();
+
+        /// <summary>The gadget's right click opens this menu.</summary>
+        public void AttachToGadget(GUIBase _gadget) => _gadget.ContextMenu = this;
+
+        /// <summary>The entry of that name (or caption).</summary>
+        public MenuEntry RetrieveEntry(string _name) => Gadgets.OfType<MenuEntry>().FirstOrDefault(e => e.LayoutID.Name == _name || e.Label == _name || e.LocalisedLabel == _name);
+
+        public void RemoveAllEntries()
+        {
+            foreach (var entry in Gadgets.ToList())
+                RemoveGadget(entry);
         }
 
         public IReadOnlyList<GUIBase> Entries => Gadgets;
@@ -95,11 +110,15 @@ namespace SolbeTec
         {
             Closing = false;
             WindowManager.Instance.AddWindow(this);
+            OnActiveStateChange.Throw(true);
         }
 
         public override void Close()
         {
+            bool shown = WindowManager.Instance.Windows.Contains(this);
             WindowManager.Instance.RemoveWindow(this);
+            if (shown)
+                OnActiveStateChange.Throw(false);
         }
     }
 }

@@ -39,6 +39,7 @@ public partial class Ide
     {
         // The shell's own state: macros, file system, localisation, the preferences kept in the user folder.
         IDE.Initialise(UserFolder, SystemFolder);
+        SolbeTec.Plugins.Attributes.MethodContainer.ConvertArgument = ConvertArgument;
         SetWebServiceMacros();
         SetRuntimeMacros();
         var user = new SignInService();
@@ -235,7 +236,7 @@ public partial class Ide
             return true;
 
         var name = words[0];
-        var args = words.Skip(1).Cast<object>().ToArray();
+        var args = words.Skip(1).Select(Argument).ToArray();
         if (name == ":quit")
             return false;
 
@@ -273,9 +274,7 @@ public partial class Ide
             }
             else
             {
-                var result = Command.execute(name, args);
-                if (result is string or ValueType)
-                    m_out.WriteLine(result);
+                ShowResult(Command.execute(name, args));
             }
         }
         catch (Exception e)

@@ -8,5 +8,7 @@ namespace SolbeTec.Core.Utils.Preferences
     {
         None = 0,
         UseRegex = 1,
+        /// <summary>Only the key itself.</summary>
+        SearchExactMatch = 2,
     }
 }
