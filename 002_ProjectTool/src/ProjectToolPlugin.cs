@@ -5,7 +5,6 @@ using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Plugins;
-using SolbeTec.Utils;
 using Attrib = CorePlugins.Attributes;
 using CORE = SolbeTec.Core.Utils.Preferences;
 
@@ -63,14 +62,14 @@ namespace ProjectTool
                 if (menuBarTools != null)
                 {
                     menuBarTools.ContextMenu.AddLocalisedEntry("Project Tool", delegate { Command.execute("open_project_tool"); 
-                    }).MenuEntryID = new SolbeTec.GUI.Layout.LayoutID("ProjectTool");
+                    }).MenuEntryID = new SolbeTec.GUI.LayoutID("ProjectTool");
                 };
 
                 MenuBarEntry menuBarViews = menuBar.FindGadget("bar_views", true) as MenuBarEntry;
                 if (menuBarViews != null)
                 {
                     menuBarViews.ContextMenu.AddLocalisedEntry("Project Tool Output", delegate { Command.execute("popup_project_tool_output"); 
-                    }).MenuEntryID = new SolbeTec.GUI.Layout.LayoutID("ProjectToolOutput");
+                    }).MenuEntryID = new SolbeTec.GUI.LayoutID("ProjectToolOutput");
                 };
             }
         }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Plugins;
+using SolbeTec.GUI;
+using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.Resources
 {
@@ -18,16 +20,8 @@ namespace SolbeTec.Resources
                 SolbeTec.Plugins.Command.execute(command, new List<ResourceBase> { _resource });
         }
 
-        /// <summary>Shows the asset explorer popup of the parameters; the user's pick goes to _onSelection.</summary>
-        public static GUI.Gadgets.Explorer.AssetExplorer ShowResourceAssetExplorer(GUI.Gadgets.Explorer.ResourceListViewParams _params, Action<ResourceBase> _onSelection)
-        {
-            var explorer = new GUI.Gadgets.Explorer.AssetExplorer();
-            explorer.ActivateAt(new SolbeTec.Core.Utils.point(), _params?.FocusParent);
-            return explorer;
-        }
-
         /// <summary>Asks the user for a new asset of the parameters' types (no asset is made headless without a pick).</summary>
-        public static void InvokeCreateNewAsset(GUI.Gadgets.Explorer.ResourceListViewParams _params, GUI.GUIBase _focusParent, Action<ResourceBase> _onCreated)
+        public static void InvokeCreateNewAsset(ResourceListViewParams _params, GUI.GUIBase _focusParent, Action<ResourceBase> _onCreated)
         {
         }
 
@@ -67,7 +61,7 @@ namespace SolbeTec.Resources
 
         /// <summary>An item for each resource of the open project the parameters allow (as the asset tree lists them), by
         /// name; each item's Tag is its resource.</summary>
-        public static IEnumerable<ListViewItem> BuildResourceListView(GUI.Gadgets.Explorer.ResourceListViewParams _params)
+        public static IEnumerable<ListViewItem> BuildResourceListView(ResourceListViewParams _params)
         {
             var tree = new GUI.Gadgets.Explorer.AssetExpTree();
             tree.BuildNodes(_params);
@@ -76,5 +70,44 @@ namespace SolbeTec.Resources
                 .Select(_res => new ListViewItem(null, null, _res.name) { Tag = _res })
                 .ToList();
         }
+
+        /// <summary>The resource types of a project's own assets (this model has no hidden types to add).</summary>
+        public static List<SerialiseMetaData> GetPrimaryResourceTypes(bool _includeHidden) => ProjectManager.GetPrimaryResourceTypes();
+
+        /// <summary>
+        /// Opens the asset explorer popup: a list ("asset_list") of the extra items, then the allowed resources and the
+        /// open project's resources of the allowed types that pass the filter; picking one closes the popup and hands
+        /// the resource to _onSelection.
+        /// </summary>
+        public static GUI.Gadgets.Explorer.AssetExplorer ShowResourceAssetExplorer(ResourceListViewParams _params, Action<ResourceBase> _onSelection)
+        {
+            var explorer = new GUI.Gadgets.Explorer.AssetExplorer { LayoutID = new LayoutID("ResourceAssetExplorer"), LocalisationCaption = _params?.LocalisationCaption, FocusParent = _params?.FocusParent };
+            var list = new ListBox { LayoutID = new LayoutID("asset_list") };
+            foreach (var item in _params?.ExtraListItems ?? new List<ListViewItem>())
+                list.AddListItem(item);
+            var tree = new GUI.Gadgets.Explorer.AssetExpTree();
+            tree.BuildNodes(_params);
+            foreach (var res in tree.Nodes.Select(_n => _n.Resource).Distinct().OrderBy(_r => _r.name))
+                list.AddListItem(new ListViewItem(res, null, res.name) { Tag = res });
+            list.OnGadgetSelected.DoEveryTime((_item, _index) =>
+            {
+                if ((_item as ListViewItem)?.Tag is ResourceBase res)
+                {
+                    explorer.DeactivatePopup();
+                    explorer.Close();
+                    _onSelection?.Invoke(res);
+                }
+            });
+            explorer.AddGadget(list);
+            explorer.ActivateAt(new SolbeTec.Core.Utils.point());
+            WindowManager.Instance.SetFocus(explorer);
+            return explorer;
+        }
+
+        /// <summary>The icon a resource is shown with: ResourceIcons/icon_RT_TYPE.png (the skin's art; blank headless).</summary>
+        public static string GetResourceIcon(ResourceBase _resource) => IconPath(_resource.GetType());
+
+        internal static string IconPath(System.Type _type) =>
+            "ResourceIcons/icon_RT_" + (_type.Name.StartsWith("GM") ? _type.Name.Substring(2) : _type.Name).ToLowerInvariant() + ".png";
     }
 }

@@ -3,6 +3,7 @@
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
+using SolbeTec.GUI.Layout;
 
 namespace SolbeTec
 {
@@ -21,6 +22,9 @@ namespace SolbeTec
             WindowManager.Instance.AddWindow(this);
             WindowManager.Instance.SetFocus(this);
         }
+
+        /// <summary>A dialog kept open stays when a button is clicked (the caller closes it).</summary>
+        public bool KeepOpen { get; set; }
 
         public override string DisplayText => TitleLabel.DisplayText;
 
@@ -60,7 +64,8 @@ namespace SolbeTec
             var button = new Button(_name) { LocalisedLabel = _label };
             button.OnButtonClick.DoEveryTime(() =>
             {
-                Close();
+                if (!KeepOpen)
+                    Close();
                 _onClick();
             });
             AddGadget(button);

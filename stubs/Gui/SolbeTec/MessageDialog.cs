@@ -4,8 +4,8 @@ namespace SolbeTec
 {
     public partial class MessageDialog : DialogBase
     {
-        private MessageDialog(string _caption, string _message, string[] _args, Action _onClose)
-            : base("MessageDialog", _caption, _message, _args)
+        private MessageDialog(string _caption, string _message, string[] _args, Action _onClose, string _layout = "MessageDialog")
+            : base(_layout, _caption, _message, _args)
         {
             AddButton("ok", "OK", () => _onClose?.Invoke());
         }
@@ -17,6 +17,10 @@ namespace SolbeTec
 
         /// <summary>A success message whose places the strings given fill.</summary>
         public static MessageDialog ShowSuccess(string _caption, string _message, params string[] _args) => Show(_caption, _message, _args);
+
+        /// <summary>A message box of the named layout (its buttons beyond OK are not made headless).</summary>
+        public static MessageDialog ShowLayout(string _layout, string _caption, string _message, params string[] _args) =>
+            new MessageDialog(_caption, _message, _args, null, _layout);
 
         /// <summary>A warning whose caption and message are shown as given (not localisation keys).</summary>
         public static MessageDialog ShowUnlocalisedWarning(string _caption, string _message) => new MessageDialog(_caption, _message.Replace("{", "{{").Replace("}", "}}"), Array.Empty<string>(), null);

@@ -1,6 +1,7 @@
 // Stands in for the IDE shell's window interface (SolbeTec.WindowInterface; SolbeTec.IWindowInterface's own file is
 // 013_SolbeTec/src/SequenceCanvas.cs): what a module uses to make windows, on the window manager.
 using SolbeTec.GUI;
+using SolbeTec.GUI.Gadgets;
 
 namespace SolbeTec
 {
@@ -24,6 +25,8 @@ namespace SolbeTec
         public void SetFocus(GUIBase _gadget, bool isModal = true, bool applySceneFocus = false, bool disableOnLoseFocus = false) => WindowManager.SetFocus(_gadget, isModal, applySceneFocus, disableOnLoseFocus);
         public int AddCursor(string _cursor) => WindowManager.AddCursor(_cursor);
         public void RemoveCursor(int _id) => WindowManager.RemoveCursor(_id);
+        public TabItem OpenLocalisedDesktopTab(string _localisedName, bool _a = false) => WindowManager.OpenLocalisedDesktopTab(_localisedName, _a);
+        public TabItem OpenLocalisedDesktopTab(string _localisedName, GUIBase _content, bool _a) => WindowManager.OpenLocalisedDesktopTab(_localisedName, _content, _a);
 
         public void UpdateProgressBar(string _name, float _progress, bool _marquee = false) => WindowManager.UpdateProgressBar(_name, _progress, _marquee);
 

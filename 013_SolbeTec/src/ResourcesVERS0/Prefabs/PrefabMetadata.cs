@@ -22,6 +22,9 @@ namespace SolbeTec.Resources
         /// <summary>The library's .yyp (not stored in prefab.json: it follows from where the file was found).</summary>
         public string PathToYYP { get; set; }
 
+        /// <summary>Whether the metadata was changed since it was read (not stored in prefab.json).</summary>
+        public bool IsModified { get; set; }
+
         /// <summary>The loaded library project, once loaded.</summary>
         public GMProject Project { get; set; }
 
@@ -61,5 +64,11 @@ namespace SolbeTec.Resources
         [JsonProperty] public string DisplayName { get; set; }
         [JsonProperty] public string Description { get; set; }
         [JsonProperty] public string FolderPath { get; set; }
+
+        /// <summary>Exported only as what another export needs.</summary>
+        [JsonProperty] public bool IsDependency { get; set; }
+
+        /// <summary>The assets chosen to go with this one beyond what it needs itself (kept while exporting, not stored).</summary>
+        public List<ResourceBase> DependencyAssets { get; set; }
     }
 }
