@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Layout;
 using SolbeTec.Plugins;
+using SolbeTec.GUI;
+using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.Resources
 {
@@ -43,6 +43,32 @@ namespace SolbeTec.Resources
         public static List<T> RetrieveResourceListByType<T>() where T : ResourceBase
         {
             return ProjectInfo.Current?.GetResourcesByType<T>().OfType<T>().ToList() ?? new List<T>();
+        }
+    
+        /// <summary>Whether no other resource of the open project (of the type) has the name.</summary>
+        public static bool ValidateResourceNameIsUnique<T>(string _name, ResourceBase _resource) where T : ResourceBase
+        {
+            var existing = ProjectInfo.Current?.FindResourceByName(_name, typeof(T));
+            return existing == null || existing == _resource;
+        }
+
+        /// <summary>Whether no other resource of the open project has the name.</summary>
+        public static bool ValidateResourceNameIsUnique(string _name, ResourceBase _resource)
+        {
+            var existing = ProjectInfo.Current?.FindResourceByName(_name, _resource?.GetType());
+            return existing == null || existing == _resource;
+        }
+
+        /// <summary>An item for each resource of the open project the parameters allow (as the asset tree lists them), by
+        /// name; each item's Tag is its resource.</summary>
+        public static IEnumerable<ListViewItem> BuildResourceListView(ResourceListViewParams _params)
+        {
+            var tree = new GUI.Gadgets.Explorer.AssetExpTree();
+            tree.BuildNodes(_params);
+            return tree.Nodes.Select(_node => _node.Resource).Distinct()
+                .OrderBy(_res => _res.name)
+                .Select(_res => new ListViewItem(null, null, _res.name) { Tag = _res })
+                .ToList();
         }
 
         /// <summary>The resource types of a project's own assets (this model has no hidden types to add).</summary>
@@ -83,31 +109,5 @@ namespace SolbeTec.Resources
 
         internal static string IconPath(System.Type _type) =>
             "ResourceIcons/icon_RT_" + (_type.Name.StartsWith("GM") ? _type.Name.Substring(2) : _type.Name).ToLowerInvariant() + ".png";
-    
-        /// <summary>Whether no other resource of the open project (of the type) has the name.</summary>
-        public static bool ValidateResourceNameIsUnique<T>(string _name, ResourceBase _resource) where T : ResourceBase
-        {
-            var existing = ProjectInfo.Current?.FindResourceByName(_name, typeof(T));
-            return existing == null || existing == _resource;
-        }
-
-        /// <summary>Whether no other resource of the open project has the name.</summary>
-        public static bool ValidateResourceNameIsUnique(string _name, ResourceBase _resource)
-        {
-            var existing = ProjectInfo.Current?.FindResourceByName(_name, _resource?.GetType());
-            return existing == null || existing == _resource;
-        }
-
-        /// <summary>An item for each resource of the open project the parameters allow (as the asset tree lists them), by
-        /// name; each item's Tag is its resource.</summary>
-        public static IEnumerable<ListViewItem> BuildResourceListView(ResourceListViewParams _params)
-        {
-            var tree = new GUI.Gadgets.Explorer.AssetExpTree();
-            tree.BuildNodes(_params);
-            return tree.Nodes.Select(_node => _node.Resource).Distinct()
-                .OrderBy(_res => _res.name)
-                .Select(_res => new ListViewItem(null, null, _res.name) { Tag = _res })
-                .ToList();
-        }
     }
 }

@@ -1,6 +1,6 @@
-// Stands in for the GUI toolkit's tree view (SolbeTec.GUI.Gadgets.TreeView): nodes under nodes (the top ones under
-// its root node) and the selected ones; a click on a node (or SelectNode by its text) selects it as the user's does,
-// raising OnNodeSelected and OnSelectedNodesChanged.
+// Stands in for the GUI toolkit's tree view (SolbeTec.GUI.Gadgets.TreeView): its nodes under a root node (or under
+// the nodes its layout gives) and the selected ones; a click on a node, or SelectNode by its text, selects it as the
+// user's does, raising OnNodeSelected and OnSelectedNodesChanged.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
@@ -36,7 +36,8 @@ namespace SolbeTec.GUI.Gadgets
             }
         }
 
-        /// <summary>Adds a node showing the item (or the node itself) under the parent node (or the root), at the index when given.</summary>
+        /// <summary>Adds a node showing the item (or the node itself) under the parent node (or the root), at the index
+        /// among its siblings (-1: last).</summary>
         public TreeViewNode AddNode(GUIBase _item, TreeViewNode _parent, int _index = -1)
         {
             var node = _item as TreeViewNode ?? new TreeViewNode(_item);
@@ -79,7 +80,8 @@ namespace SolbeTec.GUI.Gadgets
         protected TreeViewNode FindNode(string _text)
         {
             TreeViewNode found = null;
-            VisitNodes(RootNode, _node => found ??= _node != RootNode && _node.DisplayText == _text ? _node : null);
+            foreach (var top in Gadgets.OfType<TreeViewNode>())
+                VisitNodes(top, _node => found ??= _node != RootNode && _node.DisplayText == _text ? _node : null);
             return found;
         }
 

@@ -1,38 +1,37 @@
-// Stands in for the GUI toolkit's tree node (SolbeTec.GUI.Gadgets.TreeViewNode): what it shows (a gadget: its item,
-// or a content gadget put in the node, whose first label it shows) and the nodes under it; a click selects it in
-// its tree.
+// Stands in for the GUI toolkit's tree view node (SolbeTec.GUI.Gadgets.TreeViewNode): what it shows (its content
+// gadget; its text is the content's first label, or its caption) and the nodes under it; a click selects it in its
+// tree.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
     public class TreeViewNode : GUIBase
     {
-        public GUIBase Item { get; }
+        public GUIBase Content { get; }
         public string Caption { get; set; }
         public bool Expanded { get; private set; }
+
         public List<TreeViewNode> Nodes => Gadgets.OfType<TreeViewNode>().ToList();
 
         public TreeViewNode()
         {
         }
 
-        public TreeViewNode(GUIBase _item)
+        public TreeViewNode(GUIBase _content)
         {
-            Item = _item;
+            Content = _content;
         }
 
-        /// <summary>A node named _name holding the content gadget (among its children), in the style.</summary>
         public TreeViewNode(GUIBase _content, string _name, string _style)
         {
-            Item = _content;
+            Content = _content;
             AddGadget(_content);
             LayoutID = new LayoutID(_name);
             StyleName = _style;
         }
 
-        public override string DisplayText => Item == null ? Caption
-            : Item.Parent == this ? (Item as Label ?? Item.Descendants().OfType<Label>().FirstOrDefault())?.DisplayText ?? Item.DisplayText
-            : Item.DisplayText ?? Caption;
+        public override string DisplayText =>
+            Content == null ? Caption : (Content as Label ?? Content.Descendants().OfType<Label>().FirstOrDefault())?.DisplayText ?? Content.DisplayText;
 
         public void Expand() => Expanded = true;
 
@@ -40,7 +39,7 @@ namespace SolbeTec.GUI.Gadgets
 
         public void RemoveAllNodes(bool _destroy)
         {
-            foreach (var node in Nodes.ToList())
+            foreach (var node in Nodes)
             {
                 RemoveGadget(node);
                 if (_destroy)
