@@ -284,6 +284,8 @@ namespace SolbeTec
             DefaultMacros.ProjectFullFilePath = loadPath;
             DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(loadPath);
             MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
+            // The project's options files (icons, splash screens...) are kept under its options folder.
+            MacroExpansion.SetMacro("options_dir", Path.Combine(DefaultMacros.ProjectDir, "options"));
             MacroExpansion.SetMacro("project_name", ProjectInfo.Current.name);
             MacroExpansion.SetMacro("project_full_filename", loadPath);
             MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(loadPath)));
@@ -405,6 +407,7 @@ namespace SolbeTec
                 DefaultMacros.ProjectDir = string.Empty;
                 DefaultMacros.ProjectFullFilePath = string.Empty;
                 MacroExpansion.SetMacro("project_dir", string.Empty);
+                MacroExpansion.SetMacro("options_dir", string.Empty);
                 MacroExpansion.SetMacro("project_full_filename", string.Empty);
                 OnProjectClosed.Throw();
             }
@@ -522,6 +525,12 @@ namespace SolbeTec
 
         public static void SendFatalErrorAnalytic(string _origin)
         {
+        }
+
+        /// <summary>Tells an internal developer of a fault in the IDE's own data (on the console).</summary>
+        public static void FatalErrorWarning(string _message)
+        {
+            StudioConsole.WriteLine(_message);
         }
 
         public static void SendProjectCreatedAnalytic(params object[] _args)

@@ -18,6 +18,8 @@ namespace SolbeTec.GUI.Gadgets
 
         /// <summary>The text box the path is typed in (the gadget itself).</summary>
         public TextBox TextBox => this;
+        /// <summary>The button that opens the browse dialog (files can be dropped on it too).</summary>
+        public Button BrowseButton { get; } = new Button();
 
         public FileInputGadget()
         {
@@ -31,6 +33,13 @@ namespace SolbeTec.GUI.Gadgets
         public string ValueToString() => Text;
 
         public void ValueFromString(string _value) => Text = _value ?? string.Empty;
+
+        /// <summary>Sets the path (e.g. a file dropped on the gadget) and raises OnValueChanged.</summary>
+        public void UpdateValue(string _value)
+        {
+            ValueFromString(_value);
+            OnValueChanged.Throw(_value);
+        }
 
         /// <summary>Opens the file dialog for the path (headless: the user answers it with :answer).</summary>
         public void Browse()

@@ -26,6 +26,11 @@ namespace SolbeTec.GUI.Styles
             }
         }
 
+        /// <summary>A style has nothing to let go of; a gadget (GUIBase) closes.</summary>
+        public virtual void Destroy()
+        {
+        }
+
         public string ImageStyle { get; set; }
         public string StyleName { get; set; }
         public GUIMeasurement Height { get; set; } = GUIMeasurement.DpiPixels(11);

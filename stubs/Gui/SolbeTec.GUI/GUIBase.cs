@@ -416,7 +416,7 @@ namespace SolbeTec.GUI
         }
 
         /// <summary>Takes the gadget out of its parent (or the window manager) and raises OnDestroyed, once.</summary>
-        public virtual void Destroy()
+        public override void Destroy()
         {
             if (Destroyed)
                 return;

@@ -74,6 +74,9 @@ namespace SolbeTec.Graphics
 
         public static TextureRef Load(string _path, int _flags) => Made(new TextureRef(_path));
 
+        /// <summary>A texture of the image kept out of the texture cache (the caller disposes it).</summary>
+        public static TextureRef CreateUncached(ImageRef _image, RendererTextureFlags _flags) => Made(new TextureRef(_image));
+
         public static TextureRef CreateRenderTarget(ImageRef _image, RendererTextureFlags _flags) => Made(new TextureRef(_image));
     }
 }

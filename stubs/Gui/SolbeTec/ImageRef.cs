@@ -47,6 +47,13 @@ namespace SolbeTec
             height = _height;
         }
 
+        /// <summary>An image of the pixels given (canUnlock: its pixels may be changed later; they are kept either way).</summary>
+        public ImageRef(int _width, int _height, uint[] _pixels, bool canUnlock = false) : this(_width, _height)
+        {
+            Raw = _pixels;
+            IsLoaded = LoadingProcessSuccessful = _pixels != null;
+        }
+
         /// <summary>Replaces the image's size and pixels (_region: the part changed, null for all).</summary>
         public void UpdateData(uint _width, uint _height, uint[] _pixels, object _region)
         {

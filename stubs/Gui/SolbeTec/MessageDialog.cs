@@ -12,8 +12,9 @@ namespace SolbeTec
 
         private static MessageDialog Show(string _caption, string _message, string[] _args, Action _onClose = null) => new MessageDialog(_caption, _message, _args, _onClose);
 
-        /// <summary>A warning, modal or not, that a preference could stop from showing (_width: its width).</summary>
-        public static MessageDialog ShowWarning(string _caption, string _message, string[] _args, bool _modal, string _preference = null, int _width = -1) => Show(_caption, _message, _args);
+        /// <summary>A warning, shown at once or after the current frame (delayed: the same headless), that a preference could
+        /// stop from showing (_width: its width).</summary>
+        public static MessageDialog ShowWarning(string _caption, string _message, string[] _args = null, bool delayed = false, string _preference = null, int _width = -1) => Show(_caption, _message, _args);
 
         /// <summary>A success message whose places the strings given fill.</summary>
         public static MessageDialog ShowSuccess(string _caption, string _message, params string[] _args) => Show(_caption, _message, _args);

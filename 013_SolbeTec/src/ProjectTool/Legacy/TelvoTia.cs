@@ -78,7 +78,7 @@ namespace SolbeTec
         }
 
         /// <summary>The pixels of a frame (an image has one) as 32-bit values, one a pixel, in row order.</summary>
-        public uint[] GetPixelsUint(int _frame)
+        public uint[] GetPixelsUint(int idx)
         {
             var result = new uint[Width * Height];
             if (mPixels != null)
@@ -127,6 +127,73 @@ namespace SolbeTec
             {
                 SavePNG(stream);
                 return stream.ToArray();
+            }
+        }
+
+        /// <summary>The file patterns of the images that can be read (a file dialog's filter).</summary>
+        public static string GetExtensionFilter() => "*.png";
+
+        /// <summary>The image as a file's bytes in the format: PNG, PNG without its alpha channel, a 24-bit BMP, or an ICO
+        /// holding the PNG (an icon of 256 or more is named 0 in its entry).</summary>
+        public byte[] GetBinaryFile(ImageFormat _format)
+        {
+            switch (_format)
+            {
+                case ImageFormat.NoAlphaPNG:
+                    using (var stream = new MemoryStream())
+                    {
+                        var writer = new PngWriter(stream, new ImageInfo(Width, Height, 8, false));
+                        writer.ShouldCloseStream = false;
+                        byte[] row = new byte[Width * 3];
+                        for (int y = 0; y < Height; ++y)
+                        {
+                            for (int x = 0; x < Width; ++x)
+                            {
+                                row[x * 3] = getpixel(x, y, 2);
+                                row[x * 3 + 1] = getpixel(x, y, 1);
+                                row[x * 3 + 2] = getpixel(x, y, 0);
+                            }
+                            writer.WriteRowByte(row, y);
+                        }
+                        writer.End();
+                        return stream.ToArray();
+                    }
+                case ImageFormat.BMP:
+                    using (var stream = new MemoryStream())
+                    using (var writer = new BinaryWriter(stream))
+                    {
+                        int stride = (Width * 3 + 3) & ~3;
+                        writer.Write((byte)'B'); writer.Write((byte)'M');
+                        writer.Write(54 + stride * Height); writer.Write(0); writer.Write(54);
+                        writer.Write(40); writer.Write(Width); writer.Write(Height);
+                        writer.Write((short)1); writer.Write((short)24); writer.Write(0); writer.Write(stride * Height);
+                        writer.Write(2835); writer.Write(2835); writer.Write(0); writer.Write(0);
+                        // Rows bottom to top, B G R, each padded to 4 bytes.
+                        for (int y = Height - 1; y >= 0; --y)
+                        {
+                            for (int x = 0; x < Width; ++x)
+                                writer.Write(mPixels, (y * Width + x) * 4, 3);
+                            for (int p = Width * 3; p < stride; ++p)
+                                writer.Write((byte)0);
+                        }
+                        writer.Flush();
+                        return stream.ToArray();
+                    }
+                case ImageFormat.ICO:
+                    using (var stream = new MemoryStream())
+                    using (var writer = new BinaryWriter(stream))
+                    {
+                        byte[] png = GetBinaryFile();
+                        writer.Write((short)0); writer.Write((short)1); writer.Write((short)1);
+                        writer.Write((byte)(Width >= 256 ? 0 : Width)); writer.Write((byte)(Height >= 256 ? 0 : Height));
+                        writer.Write((byte)0); writer.Write((byte)0); writer.Write((short)1); writer.Write((short)32);
+                        writer.Write(png.Length); writer.Write(6 + 16);
+                        writer.Write(png);
+                        writer.Flush();
+                        return stream.ToArray();
+                    }
+                default:
+                    return GetBinaryFile();
             }
         }
 

@@ -10,7 +10,6 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Styles;
 using SolbeTec.Graphics;
-using SolbeTec.Platform;
 
 
 namespace SolbeTec.Plugins.PlatformImages;

@@ -10,12 +10,10 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Styles;
 using SolbeTec.Graphics;
-using SolbeTec.Platform;
 
 using SolbeTec.Plugins.PlatformImages;
 
 using Core.CoreOS.System;
-using Core.CoreOS.Graphics;
 using CorePlugins.Attributes;
 using System.Threading.Tasks;
 using System.Linq;
@@ -399,7 +397,7 @@ public class PlatformImageGeneratorModule : IProvideIDE, IDisposable, IShortcutC
 	//-------------------------------------------------------------------------
 	private bool ShouldProcessOption(Prefs _optionAttributes)
     {
-		if(_optionAttributes != null && _optionAttributes.SetMethod != null && (_optionAttributes.GadgetType == ePrefType.ImageFilePath))
+		if(_optionAttributes != null && _optionAttributes.SetMethod != null && (_optionAttributes.GadgetType == ePrefType.image_path))
 		{
 			// If its marked as being in a project module and that environment is disabled, avoid it
 			if(_optionAttributes.parameters == null || _optionAttributes.parameters.Count() < 8 || (bool)_optionAttributes.parameters[7] == true)
@@ -455,7 +453,7 @@ public class PlatformImageGeneratorModule : IProvideIDE, IDisposable, IShortcutC
 		{
 			ms_rootWindow.OnCloseBegin.Remove(ImageGeneration_OnWindowCloseBegin);
 			ms_rootWindow.OnDestroyed.Remove(ImageGeneration_OnWindowDestroyed);
-			ms_rootWindow.Close(eWindowCloseReason.User);
+			ms_rootWindow.Close(eWindowCloseReason.UserAction);
 			ms_rootWindow = null;
 		}
 
@@ -523,19 +521,19 @@ public class ImageGenerationOperation : IAsyncRequest, IComparable<IAsyncRequest
 	{
 		var task = Task.Run(() =>
 		{
-			Log.WriteLine(eLog.image, "---------------------------------------- w={0}, h={1}", m_outputImage.Width, m_outputImage.Height);
+			Log.WriteLine(eLog.Verbose, "---------------------------------------- w={0}, h={1}", m_outputImage.Width, m_outputImage.Height);
 			// The image is encoded once for each format, and every location in a group then gets
 			// the same bytes.
 			foreach (KeyValuePair<ImageFormat, List<OptionInfo>> saveGroup in m_saveRequests)
 			{
-				Log.WriteLine(eLog.image, "Converting Image to {2} w={0}, h={1}", m_outputImage.Width, m_outputImage.Height, m_outputImage.Format);
+				Log.WriteLine(eLog.Verbose, "Converting Image to {2} w={0}, h={1}", m_outputImage.Width, m_outputImage.Height, m_outputImage.Format);
 				foreach(OptionInfo optionInfo in saveGroup.Value)
-					Log.WriteLine(eLog.image, "being written to - {0}", optionInfo.Location);
+					Log.WriteLine(eLog.Verbose, "being written to - {0}", optionInfo.Location);
 
 				lock (SyncObject)
 					m_data[saveGroup.Key] = m_outputImage.GetBinaryFile(saveGroup.Key);
 			}
-			Log.WriteLine(eLog.image, "######################################## w={0}, h={1}", m_outputImage.Width, m_outputImage.Height);
+			Log.WriteLine(eLog.Verbose, "######################################## w={0}, h={1}", m_outputImage.Width, m_outputImage.Height);
 		});
 		task.ConfigureAwait(false);
 		

@@ -34,6 +34,8 @@ namespace SolbeTec.Core.Utils.Preferences
 		public string Category { get; }
 		/// <summary>The feature flag without which the preference is not shown.</summary>
 		public string FeatureFlag { get; set; }
+		/// <summary>The feature (on a platform) without which the preference is left out (null: none).</summary>
+		public ExclusionInfo Exclusion { get; set; }
 
 		/// <summary>The member the preference was read from (set by whoever lists the preferences).</summary>
 		public Type ReturnType { get; set; }
