@@ -241,6 +241,11 @@ namespace SolbeTec
             save?.Invoke();
         }
 
+        /// <summary>Shows the progress of a background job (the window manager's bar of that id).</summary>
+        public static void UpdateProgressBar(string _id, float _progress) => WindowManager.UpdateProgressBar(_id, _progress);
+
+        public static void CompleteProgressBar(string _id) => WindowManager.CompleteProgressBar(_id);
+
         public static void BlockInput()
         {
             InputBlocked = true;

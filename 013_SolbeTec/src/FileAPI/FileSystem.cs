@@ -22,6 +22,11 @@ namespace SolbeTec.FileAPI
 		public static IOpenFileDialog OpenFileDialog() => new FileDialog(false);
 
 		/// <summary>Shows the file or folder in the OS's file browser (headless: the IDE console says where).</summary>
+		/// <summary>Lets the changes under _path's sub-folder be reported again (this file system leaves none out).</summary>
+		public static void CancelIgnoreSubDirectoryChanges(string _path, string _subDirectory)
+		{
+		}
+
 		public static void OpenLocation(string _path) => StudioConsole.WriteLine("Open location: " + MacroExpansion.Expand(_path));
 
 		/// <summary>Opens the file with the OS's program for it (headless: the IDE console says which).</summary>

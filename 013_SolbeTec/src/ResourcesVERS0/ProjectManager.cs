@@ -38,6 +38,10 @@ namespace SolbeTec.Resources
 		/// parent means storage is never touched.
 		/// </summary>
 		public static bool AddResourceToProject(GMProject _project, ResourceBase _res, IResourceContainer _parent, bool _isNewResource = true)
+			=> AddResourceToProject(_project, _res, _parent, _isNewResource, _isNewResource);
+
+		/// <summary>The same, _isRandom: whether the resource is given the next sort place in its list.</summary>
+		public static bool AddResourceToProject(GMProject _project, ResourceBase _res, IResourceContainer _parent, bool _isNewResource, bool _isRandom)
 		{
 			bool AddedToStorage = true;
 			if (_project.StorageContains(_res))
@@ -49,7 +53,7 @@ namespace SolbeTec.Resources
 				return false;
 			}
 
-			AddedToStorage = _project.AddResourceToStorage(_res, _isNewResource);
+			AddedToStorage = _project.AddResourceToStorage(_res, _isRandom);
 			return _res != null && AddedToStorage;
 		}
 

@@ -94,6 +94,10 @@ namespace SolbeTec.Resources
         public bool AddResourceToProject(ResourceBase _resource, IResourceContainer _parent, bool _isNewResource = true)
             => ProjectManager.AddResourceToProject(this, _resource, _parent, _isNewResource);
 
+        /// <summary>The same, _isRandom: whether it is given the next sort place in its list (as a new resource is).</summary>
+        public bool AddResourceToProject(ResourceBase _resource, IResourceContainer _parent, bool _isNewResource, bool _isRandom)
+            => ProjectManager.AddResourceToProject(this, _resource, _parent, _isNewResource, _isRandom);
+
         /// <summary>Copies the project's folder (its files and resources) into _folder: a package of it.</summary>
         public void Slim(string _folder) => FileIO.CopyFolder(pathToProjectFolder, _folder);
 

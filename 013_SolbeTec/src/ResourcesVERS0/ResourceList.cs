@@ -46,6 +46,15 @@ namespace SolbeTec.Resources
 
     public static class ResourceListExtensions
     {
+        /// <summary>Whether each item is in order with the next (by the comparison).</summary>
+        public static bool IsOrdered<T>(this List<T> _items, Comparison<T> _comparison)
+        {
+            for (int i = 1; i < _items.Count; i++)
+                if (_comparison(_items[i - 1], _items[i]) > 0)
+                    return false;
+            return true;
+        }
+
         public static ResourceList<T> ToResourceList<T>(this IEnumerable<T> _items) => new ResourceList<T>(_items);
     }
 

@@ -7,7 +7,6 @@ using CorePlugins.Attributes;
 
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins.IncludedFilesEditor;
-using SolbeTec.Plugins.SharedFunctionality;
 
 namespace SolbeTec.Plugins.IncludedFilesEditor
 {

@@ -102,7 +102,7 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
             mFileRefs = new Dictionary<string, GMIncludedFile>();
             
             // Make sure the datafiles directory exists
-            if (FileSystem.DirectoryExists(mDataFilePath).wait() != FileError.SUCCESS)
+            if (FileSystem.DirectoryExists(mDataFilePath).wait() != FileError.OK)
             {
                 FileSystem.CreateDirectory(mDataFilePath).wait();
             }
@@ -393,7 +393,7 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
             var err = FileSystem.FileExists(_path, (_success, _ud) => {
                 if (ProjectInfo.Current == null)
                     return;
-                if ((FileError)_success == FileError.SUCCESS)
+                if ((FileError)_success == FileError.OK)
                 {
                     GMIncludedFile file = null;
                     if (!mFileRefs.TryGetValue(_path, out file))
@@ -534,7 +534,7 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
         /// </summary>
         static private void onDataFileError(string _message)
         {
-            Log.WriteLine(eLog.ERROR, "Included Files Watcher: " + _message);
+            Log.WriteLine(eLog.Error, "Included Files Watcher: " + _message);
 
             // Try again - if the datafile directory can't be found, the project is closed.
             lostFilesHandler.OnDataFileError(mProjectPath, UpdateAfterProjectLoaded);
@@ -572,7 +572,7 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
             }
             catch 
             {
-                Log.WriteLine(eLog.ERROR, "Included Files Watcher: Exception when scanning directories");
+                Log.WriteLine(eLog.Error, "Included Files Watcher: Exception when scanning directories");
                 lostFilesHandler.CloseProjectWithErrorMessageBox();
             }
         }
