@@ -122,7 +122,8 @@ public class ResourceJobsTests(StartedIde ide)
         string Cached(string _pattern) => Directory.GetFiles(cache, _pattern, SearchOption.AllDirectories).FirstOrDefault() ?? "";
         WaitFor(() => Cached("snd_boom-2ch-44100hz-2q.tiff") != "");
         Assert.EndsWith(Path.Combine("Audio", "snd_boom-2ch-44100hz-2q.ogg"), Cached("snd_boom-*.ogg"));
-        Assert.Equal("2", ide.Run($"audio_instance_get_duration {instance}").Trim());
+        // The instance takes the converted file once the conversion has reported it (after its waveform is written).
+        WaitFor(() => ide.Run($"audio_instance_get_duration {instance}").Trim() == "2");
 
         ide.Run($"audio_instance_play {instance}");
         Assert.Equal("True", ide.Run($"audio_instance_is_playing {instance}").Trim());
