@@ -18,6 +18,8 @@ namespace SolbeTec.Core.Utils
     Network,
     ConsoleOnly,
     Warn,
+    eMarketplace,
+    eFileSystem,
     cloud
   }
 }

@@ -59,6 +59,21 @@ namespace SolbeTec.Resources
             _result?.Invoke(info);
         }
 
+        /// <summary>
+        /// Puts the open project's template icon and picture (the files its main options name) in the template's folder,
+        /// beside the .yyz named _name that the export writes there, where GetTemplateInfo finds them.
+        /// </summary>
+        public static void WriteTemplateInfo(string _templateDir, string _name)
+        {
+            GMMainOptions options = ProjectInfo.Current?.adapter<GMProjectAdapter>()?.GetMainOptions();
+            foreach (string option in new[] { options?.option_template_icon, options?.option_template_image })
+            {
+                string source = string.IsNullOrEmpty(option) ? null : Core.Utils.MacroExpansion.Expand(option);
+                if (source != null && FileIO.CheckFileExists(source))
+                    FileIO.CopyFile(source, Path.Combine(_templateDir, Path.GetFileName(source)));
+            }
+        }
+
         private static JObject Read(ZipArchiveEntry _entry)
         {
             using var reader = new StreamReader(_entry.Open());

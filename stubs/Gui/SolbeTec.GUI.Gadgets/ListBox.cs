@@ -111,6 +111,9 @@ namespace SolbeTec.GUI.Gadgets
 
         public void SelectFirstItem(bool _raise = true) => Select(0, _raise);
 
+        /// <summary>Not drawn headless either way.</summary>
+        public bool DisableHighlightRendering { get; set; }
+
         /// <summary>Grows to show every item (kept, nothing is laid out).</summary>
         public bool AutoSizeHeight { get; set; }
 

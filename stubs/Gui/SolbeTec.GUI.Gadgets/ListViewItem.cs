@@ -1,16 +1,18 @@
-// Stands in for the GUI toolkit's list-view item (SolbeTec.GUI.Gadgets.ListViewItem): an icon and a caption
-// (text, or a localisation key); named after its caption, so the user's actions find it by that.
+// Stands in for the GUI toolkit's list view item (SolbeTec.GUI.Gadgets.ListViewItem): an entry of a list view
+// (an icon path or a resource to take the icon from, and its caption: text, or a localisation key); named after its
+// caption, so the user's actions find it by that.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
     public class ListViewItem : GUIBase
     {
-        public string Icon { get; }
+        /// <summary>The icon path, or the object (a resource) the icon is taken from.</summary>
+        public object Icon { get; }
         public string LocalisationCaption { get; }
         public string Caption { get; }
 
-        public ListViewItem(string _icon, string _localisationCaption, string _caption = null)
+        public ListViewItem(object _icon, string _localisationCaption, string _caption = null)
             : base(_caption ?? _localisationCaption)
         {
             Icon = _icon;
@@ -18,6 +20,8 @@ namespace SolbeTec.GUI.Gadgets
             Caption = _caption;
         }
 
-        public override string DisplayText => Caption ?? Language.GetString(LocalisationCaption);
+        public string Text => Caption ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption) : null);
+
+        public override string DisplayText => Text;
     }
 }

@@ -15,6 +15,11 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
+        public StackPanel(string _name, string _style) : base(_name)
+        {
+            StyleName = _style;
+        }
+
         public IReadOnlyList<GUIBase> StackedGadgets => Gadgets;
 
         public void RemoveStackedGadgets() => RemoveStackedGadgets(false);

@@ -13,6 +13,15 @@ namespace SolbeTec.GUI.Gadgets
 
         public WeakEvent<Action<TabControl, TabItem>> OnTabSelected { get; } = new WeakEvent<Action<TabControl, TabItem>>();
 
+        public void ActivateTab(TabItem _tab) => _tab.ActivateTab();
+
+        public void CloseTab(TabItem _tab)
+        {
+            if (SelectedTab == _tab)
+                SelectedTab = null;
+            _tab.Close();
+        }
+
         public void Select(TabItem _tab)
         {
             SelectedTab = _tab;

@@ -36,6 +36,8 @@ namespace SolbeTec.GUI.Gadgets
 
         public override string DisplayText => ObscureText ? new string('*', Text.Length) : Text;
 
+        public string ValueToString() => Text;
+
         public bool BlockEscapeCancel { get; set; }
         public int OverrideFlowIndex { get; set; }
         public Colour TextColour { get; set; }

@@ -1,31 +1,45 @@
-// Stands in for the GUI toolkit's tree node (SolbeTec.GUI.Gadgets.TreeViewNode): what it shows (a gadget) and
-// the nodes under it; a click selects it in its tree.
+// Stands in for the GUI toolkit's tree view node (SolbeTec.GUI.Gadgets.TreeViewNode): what it shows (its content
+// gadget; its text is the content's first label, or its caption) and the nodes under it; a click selects it in its
+// tree.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
     public class TreeViewNode : GUIBase
     {
-        public GUIBase Item { get; }
+        public GUIBase Content { get; }
         public string Caption { get; set; }
-        public IEnumerable<TreeViewNode> Nodes => Gadgets.OfType<TreeViewNode>();
+        public bool Expanded { get; private set; }
+
+        public List<TreeViewNode> Nodes => Gadgets.OfType<TreeViewNode>().ToList();
 
         public TreeViewNode()
         {
         }
 
-        public TreeViewNode(GUIBase _item)
+        public TreeViewNode(GUIBase _content)
         {
-            Item = _item;
+            Content = _content;
         }
 
-        public override string DisplayText => Item?.DisplayText ?? Caption;
+        public TreeViewNode(GUIBase _content, string _name, string _style)
+        {
+            Content = _content;
+            AddGadget(_content);
+            LayoutID = new LayoutID(_name);
+            StyleName = _style;
+        }
+
+        public override string DisplayText =>
+            Content == null ? Caption : (Content as Label ?? Content.Descendants().OfType<Label>().FirstOrDefault())?.DisplayText ?? Content.DisplayText;
+
+        public void Expand() => Expanded = true;
 
         public void RemoveNode(TreeViewNode _node) => RemoveGadget(_node);
 
         public void RemoveAllNodes(bool _destroy)
         {
-            foreach (var node in Nodes.ToList())
+            foreach (var node in Nodes)
             {
                 RemoveGadget(node);
                 if (_destroy)

@@ -35,8 +35,27 @@ namespace SolbeTec.Graphics
         SrcAlpha_InvSrcAlpha,
     }
 
+    public static class CachedTextureManager
+    {
+        public enum DrawImageFromFileResult
+        {
+            Succeeded,
+            NotDrawn,
+        }
+    }
+
     public static class Scene
     {
+        public enum eImageStretchAndAlignment
+        {
+            Middle,
+            Center,
+        }
+
+        /// <summary>Draws the image file in the rectangle: headless, nothing is drawn.</summary>
+        public static CachedTextureManager.DrawImageFromFileResult DrawImageFromFile(string _path, rect _area, eImageStretchAndAlignment _align,
+            global::Core.CoreOS.Graphics.RendererTextureFlags _flags, global::Core.CoreOS.Graphics.RendererTextureMode _mode) => CachedTextureManager.DrawImageFromFileResult.NotDrawn;
+
         public static void DrawQuad(float x, float y, float width, float height, Colour colour, object builder = null)
         {
         }

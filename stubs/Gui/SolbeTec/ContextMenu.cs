@@ -89,6 +89,16 @@ namespace SolbeTec
 
         public void RemoveEntry(GUIBase _entry) => RemoveGadget(_entry);
 
+        /// <summary>Removes the entries of that caption (or id).</summary>
+        public void RemoveEntry(string _caption)
+        {
+            foreach (var entry in Gadgets.OfType<MenuEntry>().Where(e => e.LayoutID.Name == _caption || e.Label == _caption || e.LocalisedLabel == _caption).ToList())
+                RemoveGadget(entry);
+        }
+
+        /// <summary>Destroyed (rather than kept for later) once closed.</summary>
+        public bool DestroyOnClose { get; set; }
+
         /// <summary>Shows the menu (the window manager lists it until an entry is chosen or it is closed).</summary>
         public void ActivateMenuAtDesktopPos(int _x, int _y, GUIBase _focusParent = null, bool _a = false) => Show();
 

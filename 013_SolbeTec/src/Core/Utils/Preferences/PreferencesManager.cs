@@ -206,6 +206,15 @@ namespace SolbeTec.Core.Utils.Preferences
 		private static readonly List<Type> ms_classes = new List<Type>();
 		private static List<string> ms_pendingChanges;
 
+		/// <summary>Takes the settings class back, with the defaults Register declared (values the user set stay).</summary>
+		public static void Unregister(Type _type)
+		{
+			ms_classes.Remove(_type);
+			ms_instances.Remove(_type);
+			foreach (var (_, key) in PreferenceProperties(_type, null))
+				ms_defaults.Remove(key);
+		}
+
 		public static IReadOnlyList<Type> RegisteredClasses => ms_classes;
 
 		/// <summary>Fills the settings object's properties from the values kept under their keys (under the namespace when they are relative).</summary>
