@@ -16,7 +16,7 @@ namespace IdeHost.Tests;
 public class BuildTests(StartedIde ide)
 {
     /// <summary>A project as the IDE writes it: a room, a script (with a syntax error on its third line when asked), Linux options.</summary>
-    private static string NewProject(string _name, bool _broken = false)
+    internal static string NewProject(string _name, bool _broken = false)
     {
         string dir = Directory.CreateTempSubdirectory("build").FullName;
         void Write(string _path, string _text)

@@ -12,6 +12,8 @@
 //                                             Timeline_T_I (I: the index among the room's instances with creation
 //                                             code / the timeline's moment list)
 //   Igor complete.                            the end of the build; the game's own output follows it
+//   [Progress] STEP/STEPS Serving FOLDER at URL   a web platform's (HTML5, OperaGX) game served, then one line a request:
+//   GET /PATH STATUS
 namespace Igor;
 
 using System.Diagnostics;
@@ -93,7 +95,7 @@ internal sealed class BuildJob
         else if (!Compile())
             return Failed();
         Console.WriteLine(DonePhrase);
-        return HandOver(4);
+        return IsWeb ? Serve(4) : HandOver(4);
     }
 
     public int Package()
@@ -128,7 +130,7 @@ internal sealed class BuildJob
         else
             Progress(4, "No package file named: the game is in " + Option("outputFolder"));
         Console.WriteLine(DonePhrase);
-        return launch ? HandOver(5) : 0;
+        return !launch ? 0 : IsWeb ? Serve(5) : HandOver(5);
     }
 
     /// <summary>The files of a package: the built game's folder, with the platform's runner beside the game.</summary>
@@ -172,7 +174,7 @@ internal sealed class BuildJob
         return 0;
     }
 
-    /// <summary>Stops the runner that a run of this project started.</summary>
+    /// <summary>Stops the runner (or web server) that a run of this project started.</summary>
     public int Stop()
     {
         Header(1);
@@ -182,7 +184,7 @@ internal sealed class BuildJob
             try
             {
                 using Process runner = Process.GetProcessById(pid);
-                if (runner.ProcessName == "Runner")
+                if (runner.ProcessName is "Runner" or "GMWebServer")
                 {
                     runner.Kill();
                     runner.WaitForExit();
@@ -321,18 +323,68 @@ internal sealed class BuildJob
         }
     }
 
+    /// <summary>A platform whose games run in a browser, served by the local web server.</summary>
+    private bool IsWeb => m_platform.Equals("HTML5", StringComparison.OrdinalIgnoreCase) || m_platform.Equals("OperaGX", StringComparison.OrdinalIgnoreCase);
+
+    private static Dictionary<string, object> ReadJson(string _file) => File.Exists(_file) ? JsonHelper.DeserializeObject(File.ReadAllText(_file)) : new();
+
     /// <summary>
-    /// Starts the platform's runner on the built game and stays up while it runs (the plugin's run ends when this
-    /// tool ends); a SIGTERM to the tool stops the runner too.
+    /// Where a web platform's run is served: the chosen device's server (an HTML5 device: webserver_address,
+    /// server_port), else the platform's webserver preferences as the plugin wrote them for the run (OperaGX's, in the
+    /// preferences file), else as the IDE keeps them (preferences.json in the user folder), else their defaults.
     /// </summary>
+    private (string address, int port) WebAddress()
+    {
+        var device = ReadJson(Option("targetOptions"));
+        bool operaGX = m_platform.Equals("OperaGX", StringComparison.OrdinalIgnoreCase);
+        var written = operaGX ? ReadJson(Option("preferences")) : new();
+        var kept = ReadJson(Path.Combine(Option("userDir"), "preferences.json"));
+        string prefix = "machine.Platform Settings." + (operaGX ? "operagx" : "HTML5") + ".";
+        string Pick(string _deviceKey, string _preference, string _default)
+        {
+            foreach (var (values, key) in new[] { (device, _deviceKey), (written, _preference), (kept, prefix + _preference) })
+            {
+                if (values.TryGetValue(key, out object value) && !string.IsNullOrWhiteSpace(value?.ToString()))
+                    return value.ToString();
+            }
+            return _default;
+        }
+        return (Pick("webserver_address", "default_web_address", "http://127.0.0.1"), int.Parse(Pick("server_port", "default_webserver_port", "51264")));
+    }
+
+    /// <summary>
+    /// Writes the game's page (the runtime's web runner page, runtimeLocation/PLATFORM/index.html, naming the game and
+    /// its file) beside the built game and hands that folder to the local web server (GMWebServer, beside this tool),
+    /// opening the chosen device's browser on it; stays up while it serves.
+    /// </summary>
+    private int Serve(int _step)
+    {
+        string folder = Path.GetDirectoryName(GameFile);
+        string runnerPage = Path.Combine(RunnerFolder, "index.html");
+        if (!File.Exists(runnerPage))
+        {
+            Console.WriteLine("Web runner page not found: " + runnerPage);
+            return 1;
+        }
+        File.WriteAllText(Path.Combine(folder, "index.html"), File.ReadAllText(runnerPage).Replace("${game_name}", Option("projectName")).Replace("${game_file}", Path.GetFileName(GameFile)));
+
+        var (address, port) = WebAddress();
+        string url = $"{address.TrimEnd('/')}:{port}/";
+        var start = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "GMWebServer.exe" : "GMWebServer")) { UseShellExecute = false };
+        foreach (string arg in new[] { "-root", folder, "-url", url, "-page", "index.html" })
+            start.ArgumentList.Add(arg);
+        var device = ReadJson(Option("targetOptions"));
+        return Watch(start, _step, () =>
+        {
+            if (device.TryGetValue("browser_path", out object browser) && File.Exists(browser?.ToString()))
+                Process.Start(browser.ToString(), (device.TryGetValue("browser_args", out object args) ? args + " " : "") + url);
+        });
+    }
+
+    /// <summary>Starts the platform's runner on the built game and stays up while it runs.</summary>
     private int HandOver(int _step)
     {
         string runner = Path.Combine(RunnerFolder, OperatingSystem.IsWindows() ? "Runner.exe" : "Runner");
-        if (!File.Exists(runner))
-        {
-            Console.WriteLine("Runner not found: " + runner);
-            return 1;
-        }
         var start = new ProcessStartInfo(runner) { UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(GameFile) };
         start.ArgumentList.Add("-game");
         start.ArgumentList.Add(GameFile);
@@ -341,9 +393,24 @@ internal sealed class BuildJob
             start.ArgumentList.Add("-debug");
             start.ArgumentList.Add(Option("debuggerPort"));
         }
-        Progress(_step, $"Starting {runner} {string.Join(" ", start.ArgumentList)}");
-        using Process process = Process.Start(start);
+        return Watch(start, _step);
+    }
+
+    /// <summary>
+    /// Starts the program (the runner, the web server) and stays up while it runs (the plugin's run ends when this tool
+    /// ends); a SIGTERM to the tool stops it too.
+    /// </summary>
+    private int Watch(ProcessStartInfo _start, int _step, Action _started = null)
+    {
+        if (!File.Exists(_start.FileName))
+        {
+            Console.WriteLine(Path.GetFileNameWithoutExtension(_start.FileName) + " not found: " + _start.FileName);
+            return 1;
+        }
+        Progress(_step, $"Starting {_start.FileName} {string.Join(" ", _start.ArgumentList)}");
+        using Process process = Process.Start(_start);
         File.WriteAllText(RunnerPidFile, process.Id.ToString());
+        _started?.Invoke();
         using var stop = PosixSignalRegistration.Create(PosixSignal.SIGTERM, _ =>
         {
             try { process.Kill(); } catch (InvalidOperationException) { }
@@ -351,7 +418,7 @@ internal sealed class BuildJob
         process.WaitForExit();
         if (File.Exists(RunnerPidFile) && File.ReadAllText(RunnerPidFile) == process.Id.ToString())
             File.Delete(RunnerPidFile);
-        Console.WriteLine($"Runner exited with code {process.ExitCode}");
+        Console.WriteLine($"{Path.GetFileNameWithoutExtension(_start.FileName)} exited with code {process.ExitCode}");
         return 0;
     }
 }
