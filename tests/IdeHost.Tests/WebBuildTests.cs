@@ -9,7 +9,8 @@ namespace IdeHost.Tests;
 
 /// <summary>
 /// The build plugin (004) on the web platforms, driven as a user would through the started IDE: a run for OperaGX is
-/// served by the local web server at the port of the platform's webserver preference, and stop ends it.
+/// served by the local web server at the port of the platform's webserver preference, and stop ends it; an OperaGX
+/// game package is tried as the user not signed in and stops at the portal's sign-in.
 /// </summary>
 [Collection("started IDE")]
 public class WebBuildTests(StartedIde ide)
@@ -23,10 +24,10 @@ public class WebBuildTests(StartedIde ide)
         return port;
     }
 
-    [Fact]
-    public void AnOperaGXRunIsServedAtThePreferencePortAndStopEndsIt()
+    /// <summary>Opens a new project (BuildTests') with OperaGX options.</summary>
+    private void OpenOperaGXProject(string _name)
     {
-        string yyp = BuildTests.NewProject("Served");
+        string yyp = BuildTests.NewProject(_name);
         string options = Path.Combine(Path.GetDirectoryName(yyp)!, "options", "operagx");
         Directory.CreateDirectory(options);
         File.WriteAllText(Path.Combine(options, "options_operagx.yy"), "{\n  \"name\": \"operagx\",\n  \"resourceType\": \"GMOperaGXOptions\",\n  \"resourceVersion\": \"1.0\",\n}");
@@ -39,7 +40,12 @@ public class WebBuildTests(StartedIde ide)
         while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
             ide.Run(":close");
         Assert.Contains("Opened project", ide.Run($":open \"{yyp}\""));
+    }
 
+    [Fact]
+    public void AnOperaGXRunIsServedAtThePreferencePortAndStopEndsIt()
+    {
+        OpenOperaGXProject("Served");
         int port = FreePort();
         PreferencesManager.Set("machine.Platform Settings.operagx.default_webserver_port", port);
         try
@@ -60,6 +66,45 @@ public class WebBuildTests(StartedIde ide)
                 stop += ide.Run(":wait \"Run Program Complete\" 30");
             Assert.Contains("SUCCESS: Run Program Complete", stop);
             Assert.ThrowsAny<HttpRequestException>(() => http.GetStringAsync($"http://127.0.0.1:{port}/").GetAwaiter().GetResult());
+        }
+        finally
+        {
+            PickPlatform("Linux");
+        }
+    }
+
+    [Fact]
+    public void AnOperaGXUploadIsTriedAsTheUserNotSignedInAndStopsAtThePortalsSignIn()
+    {
+        OpenOperaGXProject("Published");
+        try
+        {
+            PickPlatform("operagx");
+            string seen = ide.Run("package_program");
+            // The package kind: OK is a game uploaded to the portal; its upload window asks the user to log in.
+            seen += ide.Run(":click ok");
+            Assert.Contains("Window OperaGXPackageUpload", ide.Run(":windows"));
+            seen += ide.Run(":click login_button");
+            string url = "";
+            for (int i = 0; i < 50 && url == ""; i++)
+                url = Regex.Match(seen += ide.Run(":wait 0.2"), @"Open in browser: (\S*/gxc/oauth/authorize/\S*&scope=[^\n]*)").Groups[1].Value.Trim();
+            Assert.StartsWith(ide.Ide.WebServices + "/gxc/oauth/authorize/?response_type=code", url);
+
+            // The browser: the portal has nobody signed in and sends it back to the IDE's listener with the error.
+            using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = TimeSpan.FromSeconds(3) };
+            var answer = browser.GetAsync(url.Replace(" ", "%20")).Result;
+            Assert.Equal(HttpStatusCode.Redirect, answer.StatusCode);
+            string back = answer.Headers.Location!.ToString();
+            Assert.Contains("error=login_required", back);
+            // The IDE's listener takes the error and writes the browser no page.
+            Assert.ThrowsAny<Exception>(() => browser.GetAsync(back).GetAwaiter().GetResult());
+
+            seen += ide.Run(":wait 1");
+            string output = ide.Run(":windows");
+            Assert.Contains("MultiLineTextBox output: Logging in to the Opera GX portal in your browser... Error received login_required - not-signed-in", output);
+            // No token: nothing is compiled or uploaded.
+            Assert.DoesNotContain("Igor: OperaGX", seen);
+            ide.Run(":close OperaGXPackageUpload");
         }
         finally
         {

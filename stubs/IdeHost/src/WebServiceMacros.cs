@@ -20,5 +20,14 @@ public partial class Ide
         MacroExpansion.SetMacro("manualURI", root + "/manual");
         MacroExpansion.SetMacro("marketplaceAPIURI", root);
         MacroExpansion.SetMacro("carousel_url", root + "/api/2/startscreen");
+        // The Opera GX publishing portal (the build plugin's package for operagx) and its sign-in (OAuth): the
+        // browser comes back to the IDE's own listener on this machine, at a port free when the IDE starts.
+        MacroExpansion.SetMacro("gxc_server", root + "/gxc/");
+        MacroExpansion.SetMacro("gxc_oauth_server", root + "/gxc/oauth/");
+        MacroExpansion.SetMacro("gxc_env_scopes", "openid offline");
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        MacroExpansion.SetMacro("oauth_redirect_url", $"http://127.0.0.1:{((System.Net.IPEndPoint)listener.LocalEndpoint).Port}/");
+        listener.Stop();
     }
 }

@@ -14,6 +14,7 @@ public static class Program
         ProjectTemplatesService.Map(server);
         PackageRegistryConfig.Map(server, _registry);
         BugReportService.Map(server);
+        GxcPortalService.Map(server);
         return server;
     }
 

@@ -20,6 +20,9 @@ public record WebRequest(string Method, string Path, IReadOnlyDictionary<string,
 /// <summary>An answer: a status, a content type and the bytes.</summary>
 public record WebResponse(int Status, string ContentType, byte[] Body)
 {
+    /// <summary>Where a redirect (302) sends the client.</summary>
+    public string Location { get; init; }
+
     public static WebResponse Json(object _value) => new(200, "application/json", JsonSerializer.SerializeToUtf8Bytes(_value));
     public static WebResponse File(string _path) => new(200, _path.EndsWith(".png") ? "image/png" : "application/octet-stream", System.IO.File.ReadAllBytes(_path));
     public static WebResponse Bytes(byte[] _data) => new(200, "application/octet-stream", _data);
@@ -91,6 +94,8 @@ public sealed class WebServer : IDisposable
         Console.WriteLine($"{_context.Request.HttpMethod} {_context.Request.Url!.PathAndQuery} -> {response.Status}");
         _context.Response.StatusCode = response.Status;
         _context.Response.ContentType = response.ContentType;
+        if (response.Location != null)
+            _context.Response.RedirectLocation = response.Location;
         _context.Response.ContentLength64 = response.Body.Length;
         _context.Response.OutputStream.Write(response.Body);
         _context.Response.Close();
