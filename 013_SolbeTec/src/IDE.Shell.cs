@@ -77,7 +77,10 @@ namespace SolbeTec
             DeltaTime = _delta;
         }
 
-        /// <summary>The IDE's release channels.</summary>
+        /// <summary>
+        /// The IDE's release channels; IDE, Stable and Monthly: the kinds of IDE build a package can set a minimum
+        /// version for (the running IDE, the stable and monthly releases).
+        /// </summary>
         public enum eBuildType
         {
             eBuildType_Public,
@@ -85,6 +88,9 @@ namespace SolbeTec
             eBuildType_Beta,
             eBuildType_Alpha,
             eBuildType_Debug,
+            IDE,
+            Stable,
+            Monthly,
         }
 
         public static eBuildType GetIDEBuildType() => IsLTS ? eBuildType.eBuildType_LTS : IsNewBeta ? eBuildType.eBuildType_Beta : eBuildType.eBuildType_Public;
@@ -144,6 +150,8 @@ namespace SolbeTec
             GUI.WindowManager.OnProcess.DoEveryTime(CountFrame);
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
+            MacroExpansion.SetMacro("temp_directory", Path.Combine(Path.GetTempPath(), "SolbeTec", "IDE"));
+            MacroExpansion.SetMacro("my_template_projects_directory", MyTemplateProjectsFolder);
             // The caches the IDE keeps of a project (icons...) go under its folder of the project's cache name.
             MacroExpansion.SetMacro("ide_cache_directory", Path.Combine(UserFolder, "Cache"));
             // The package manager (gmpm, this tree's 019, beside the program).
@@ -160,6 +168,8 @@ namespace SolbeTec
             // The project tool's global arguments (the conversion folder, format...) that its loader reads.
             GMTool.GMTool.Initialise(new Dictionary<string, GMTool.Commands.ICommand>(), new global::ProjectTool.Commands.GlobalArgs(), Array.Empty<string>());
             TextEditorManager.Initialise();
+            Command.add((Action)BlockSave, "save_blocked", "save_blocked", "Project saving waits");
+            Command.add((Action)UnblockSave, "save_unblocked", "save_unblocked", "Project saving may go on");
             // The shell's own general settings.
             PreferencesManager.Register("machine.General Settings.Help.Manual_Language", "English");
             PreferencesManager.Load(Path.Combine(UserFolder, "preferences.json"));
@@ -219,6 +229,24 @@ namespace SolbeTec
                 _action();
             else
                 OnCompleteLayoutRestore.DoOnce(_action);
+        }
+
+        /// <summary>While a background job writes project files (save_blocked ... save_unblocked), a save waits for it.</summary>
+        public static bool SaveBlocked { get; private set; }
+
+        private static Action ms_saveWaiting;
+
+        private static void BlockSave()
+        {
+            SaveBlocked = true;
+        }
+
+        private static void UnblockSave()
+        {
+            SaveBlocked = false;
+            var save = ms_saveWaiting;
+            ms_saveWaiting = null;
+            save?.Invoke();
         }
 
         public static void BlockInput()
@@ -413,6 +441,12 @@ namespace SolbeTec
                 _onComplete?.Invoke(false, null);
                 return;
             }
+            if (SaveBlocked)
+            {
+                StudioConsole.WriteLine("Saving waits for the project's files being written");
+                ms_saveWaiting = () => SaveProjectIncremental(_onComplete);
+                return;
+            }
 
             OnProjectSaving.Throw();
             bool success = false;
@@ -481,6 +515,9 @@ namespace SolbeTec
         {
             StudioConsole.WriteLine("Open in browser: " + MacroExpansion.Expand(_url));
         }
+
+        /// <summary>The name of a project's kind (its default script type), as analytics and templates name it.</summary>
+        public static string ProjectTypeName(eDefaultScriptType _scriptType) => _scriptType.ToString();
 
         /// <summary>The IDE window's title for the page or project shown.</summary>
         public static string FormatWindowTitle(string _name) => _name + " - SolbeTec";

@@ -20,6 +20,8 @@ namespace SolbeTec.GUI.Gadgets
         EM,
         /// <summary>The row or column is taken out (no size).</summary>
         REMOVED,
+        /// <summary>A share of the size of the grid, in hundredths (022's rows of target check boxes).</summary>
+        Relative,
     }
 
     public struct GridLayout

@@ -111,6 +111,9 @@ namespace SolbeTec.GUI.Gadgets
 
         public void SelectFirstItem(bool _raise = true) => Select(0, _raise);
 
+        /// <summary>Not drawn headless either way.</summary>
+        public bool DisableHighlightRendering { get; set; }
+
         /// <summary>Grows to show every item (kept, nothing is laid out).</summary>
         public bool AutoSizeHeight { get; set; }
 
@@ -151,6 +154,8 @@ namespace SolbeTec.GUI.Gadgets
             else
                 SelectSingleGadget(Items[_index]);
         }
+
+        public GUIBase GetListItem(int _index) => _index >= 0 && _index < Items.Count ? Items[_index] : null;
 
         public void SelectLastItem(bool _notify = true) => Select(Items.Count - 1, _notify);
 

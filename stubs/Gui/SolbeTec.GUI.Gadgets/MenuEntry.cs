@@ -6,6 +6,11 @@ namespace SolbeTec.GUI.Gadgets
 {
     public class MenuEntry : Button
     {
+        public LayoutID MenuEntryID { get => LayoutID; set => LayoutID = value; }
+
+        /// <summary>An entry that is not active takes no click.</summary>
+        public bool Active { get => !Deactivated; set => Deactivated = !value; }
+
         public MenuEntry()
         {
         }

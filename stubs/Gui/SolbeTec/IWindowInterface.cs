@@ -1,6 +1,7 @@
 // Stands in for the IDE's window interface (SolbeTec.IWindowInterface; its own file is 013_SolbeTec/src/SequenceCanvas.cs):
 // what a module or editor asks of the window manager (WindowManager and WindowInterface implement it).
 using SolbeTec.GUI;
+using SolbeTec.GUI.Gadgets;
 
 namespace SolbeTec
 {
@@ -15,6 +16,8 @@ namespace SolbeTec
         /// <summary>Asks the user to sign in (the sign-in page; _legacy: the older sign-in).</summary>
         void LoginUser(bool _legacy);
         void RemoveCursor(int _id);
+        TabItem OpenLocalisedDesktopTab(string _localisedName, bool _a = false);
+        TabItem OpenLocalisedDesktopTab(string _localisedName, GUIBase _content, bool _a);
 
         /// <summary>Shows (or moves on) the named progress bar; _marquee: no known end.</summary>
         void UpdateProgressBar(string _name, float _progress, bool _marquee = false);

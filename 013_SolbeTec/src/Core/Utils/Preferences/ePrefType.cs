@@ -4,8 +4,8 @@ namespace SolbeTec.Core.Utils.Preferences
     public enum ePrefType
     {
         /// <summary>
-        /// Built-in kinds number from 0 in declaration order, ending with android_proguard at
-        /// 80. Inserting a member shifts every later value, so add new built-in kinds just before
+        /// Built-in kinds number from 0 in declaration order, ending with ConfirmPref at
+        /// 81. Inserting a member shifts every later value, so add new built-in kinds just before
         /// user_start.
         /// </summary>
         boolean,
@@ -89,6 +89,7 @@ namespace SolbeTec.Core.Utils.Preferences
         text_style,
         android_keystore,
         android_proguard,
+        ConfirmPref,
 
         /// <summary>
         /// Kinds from 1000 upward lie outside the built-in range, leaving room below for built-in

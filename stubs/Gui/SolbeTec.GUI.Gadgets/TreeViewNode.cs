@@ -1,0 +1,59 @@
+// Stands in for the GUI toolkit's tree view node (SolbeTec.GUI.Gadgets.TreeViewNode): what it shows (its content
+// gadget; its text is the content's first label, or its caption) and the nodes under it; a click selects it in its
+// tree.
+using SolbeTec.Core.Utils;
+
+namespace SolbeTec.GUI.Gadgets
+{
+    public class TreeViewNode : GUIBase
+    {
+        public GUIBase Content { get; }
+        public string Caption { get; set; }
+        public bool Expanded { get; private set; }
+
+        public List<TreeViewNode> Nodes => Gadgets.OfType<TreeViewNode>().ToList();
+
+        public TreeViewNode()
+        {
+        }
+
+        public TreeViewNode(GUIBase _content)
+        {
+            Content = _content;
+        }
+
+        public TreeViewNode(GUIBase _content, string _name, string _style)
+        {
+            Content = _content;
+            AddGadget(_content);
+            LayoutID = new LayoutID(_name);
+            StyleName = _style;
+        }
+
+        public override string DisplayText =>
+            Content == null ? Caption : (Content as Label ?? Content.Descendants().OfType<Label>().FirstOrDefault())?.DisplayText ?? Content.DisplayText;
+
+        public void Expand() => Expanded = true;
+
+        public void RemoveNode(TreeViewNode _node) => RemoveGadget(_node);
+
+        public void RemoveAllNodes(bool _destroy)
+        {
+            foreach (var node in Nodes)
+            {
+                RemoveGadget(node);
+                if (_destroy)
+                    node.Destroy();
+            }
+        }
+
+        public override void MouseDown(eMouseButtons _buttons = eMouseButtons.Left)
+        {
+            GUIBase tree = Parent;
+            while (tree != null && tree is not TreeView)
+                tree = tree.Parent;
+            (tree as TreeView)?.SelectNode(this);
+            base.MouseDown(_buttons);
+        }
+    }
+}
