@@ -1,0 +1,123 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using SolbeTec.Core.Utils;
+using SolbeTec.Core.Utils.Preferences;
+using SolbeTec.Resources;
+
+namespace IdeHost.Tests;
+
+/// <summary>
+/// The build plugin (004) on the web platforms, driven as a user would through the started IDE: a run for OperaGX is
+/// served by the local web server at the port of the platform's webserver preference, and stop ends it; an OperaGX
+/// game package is tried as the user not signed in and stops at the portal's sign-in.
+/// </summary>
+[Collection("started IDE")]
+public class WebBuildTests(StartedIde ide)
+{
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    /// <summary>Opens a new project (BuildTests') with OperaGX options.</summary>
+    private void OpenOperaGXProject(string _name)
+    {
+        string yyp = BuildTests.NewProject(_name);
+        string options = Path.Combine(Path.GetDirectoryName(yyp)!, "options", "operagx");
+        Directory.CreateDirectory(options);
+        File.WriteAllText(Path.Combine(options, "options_operagx.yy"), "{\n  \"name\": \"operagx\",\n  \"resourceType\": \"GMOperaGXOptions\",\n  \"resourceVersion\": \"1.0\",\n}");
+        MacroExpansion.SetMacro("runtime_location", Path.Combine(AppContext.BaseDirectory, "Runtime"));
+        if (ProjectManager.Current != null)
+        {
+            ide.Run("close_project_ss");
+            ide.Run(":answer no");
+        }
+        while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
+            ide.Run(":close");
+        Assert.Contains("Opened project", ide.Run($":open \"{yyp}\""));
+    }
+
+    [Fact]
+    public void AnOperaGXRunIsServedAtThePreferencePortAndStopEndsIt()
+    {
+        OpenOperaGXProject("Served");
+        int port = FreePort();
+        PreferencesManager.Set("machine.Platform Settings.operagx.default_webserver_port", port);
+        try
+        {
+            PickPlatform("operagx");
+
+            string run = ide.Run("run_program") + ide.Run(":wait \"GMWebServer: serving\" 60");
+            Assert.Contains("Igor: OperaGX Run - project Served", run);
+            Assert.Contains("GMWebServer: serving /", run);
+            Assert.Contains($"at http://127.0.0.1:{port}/", run);
+
+            using var http = new HttpClient();
+            Assert.Contains("<title>Served</title>", http.GetStringAsync($"http://127.0.0.1:{port}/").Result);
+            Assert.Contains("\"platform\": \"OperaGX\"", http.GetStringAsync($"http://127.0.0.1:{port}/Served.win").Result);
+
+            string stop = ide.Run("stop_program");
+            if (!stop.Contains("Run Program Complete"))
+                stop += ide.Run(":wait \"Run Program Complete\" 30");
+            Assert.Contains("SUCCESS: Run Program Complete", stop);
+            Assert.ThrowsAny<HttpRequestException>(() => http.GetStringAsync($"http://127.0.0.1:{port}/").GetAwaiter().GetResult());
+        }
+        finally
+        {
+            PickPlatform("Linux");
+        }
+    }
+
+    [Fact]
+    public void AnOperaGXUploadIsTriedAsTheUserNotSignedInAndStopsAtThePortalsSignIn()
+    {
+        OpenOperaGXProject("Published");
+        try
+        {
+            PickPlatform("operagx");
+            string seen = ide.Run("package_program");
+            // The package kind: OK is a game uploaded to the portal; its upload window asks the user to log in.
+            seen += ide.Run(":click ok");
+            Assert.Contains("Window OperaGXPackageUpload", ide.Run(":windows"));
+            seen += ide.Run(":click login_button");
+            string url = "";
+            for (int i = 0; i < 50 && url == ""; i++)
+                url = Regex.Match(seen += ide.Run(":wait 0.2"), @"Open in browser: (\S*/gxc/oauth/authorize/\S*&scope=[^\n]*)").Groups[1].Value.Trim();
+            Assert.StartsWith(ide.Ide.WebServices + "/gxc/oauth/authorize/?response_type=code", url);
+
+            // The browser: the portal has nobody signed in and sends it back to the IDE's listener with the error.
+            using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = TimeSpan.FromSeconds(3) };
+            var answer = browser.GetAsync(url.Replace(" ", "%20")).Result;
+            Assert.Equal(HttpStatusCode.Redirect, answer.StatusCode);
+            string back = answer.Headers.Location!.ToString();
+            Assert.Contains("error=login_required", back);
+            // The IDE's listener takes the error and writes the browser no page.
+            Assert.ThrowsAny<Exception>(() => browser.GetAsync(back).GetAwaiter().GetResult());
+
+            seen += ide.Run(":wait 1");
+            string output = ide.Run(":windows");
+            Assert.Contains("MultiLineTextBox output: Logging in to the Opera GX portal in your browser... Error received login_required - not-signed-in", output);
+            // No token: nothing is compiled or uploaded.
+            Assert.DoesNotContain("Igor: OperaGX", seen);
+            ide.Run(":close OperaGXPackageUpload");
+        }
+        finally
+        {
+            PickPlatform("Linux");
+        }
+    }
+
+    /// <summary>Picks the platform in the target selector (its popup opened and closed by its button).</summary>
+    private void PickPlatform(string _platform)
+    {
+        string popup = ide.Run(":click target_select_button") + ide.Run(":windows");
+        string platforms = Regex.Match(popup, @"#(\d+) ListBox : [^\n]*TargetSelection_Platform_operagx").Groups[1].Value;
+        ide.Run($":select #{platforms} {_platform}");
+        ide.Run(":click target_select_button");
+    }
+}
