@@ -14,5 +14,7 @@ public class ResourceAdapterProvider : IProvideResourceAdapters
         yield return Tuple.Create(typeof(GMProject), typeof(GMProjectAdapter));
         yield return Tuple.Create(typeof(GMSprite), typeof(GMSpriteAdapter));
         yield return Tuple.Create(typeof(GMSpriteFrame), typeof(GMSpriteFrameAdapter));
+        yield return Tuple.Create(typeof(GMTileSet), typeof(GMTileSetAdapter));
+        yield return Tuple.Create(typeof(GMSound), typeof(GMSoundAdapter));
     }
 }

@@ -28,6 +28,12 @@ namespace SolbeTec
             OnBookmarksChanged?.Invoke();
         }
 
+        public void ApplyActiveBookmarks<T>(GUI.GUIBase _window, Func<T, bool> _match) where T : Bookmark
+        {
+            foreach (var bookmark in m_bookmarks.OfType<T>().Where(b => _match == null || _match(b)))
+                bookmark._gadget = _window;
+        }
+
         public void ClearBookmark(int _id)
         {
             if (m_bookmarks.RemoveAll(b => b._id == _id) > 0)

@@ -17,5 +17,19 @@ namespace SolbeTec.Resources
         public static void ReparseAll(System.Collections.Generic.List<string> _files)
         {
         }
+
+        private static int ms_suspended;
+
+        /// <summary>Whether publishing is suspended (by any caller: a bulk change such as an import).</summary>
+        public static bool Suspended => ms_suspended > 0;
+
+        /// <summary>Suspends publishing (true) or ends one suspension (false).</summary>
+        public static void Suspend(bool _suspend)
+        {
+            if (_suspend)
+                ms_suspended++;
+            else if (ms_suspended > 0)
+                ms_suspended--;
+        }
     }
 }

@@ -25,5 +25,13 @@ namespace SolbeTec.Resources
     public class GMRoomUI : GMRUIContainer
     {
         public override string GetDirectory(string _name = null) => FileIO.PathCombine("roomui", _name ?? name ?? string.Empty);
+
+        /// <summary>The room's layers.</summary>
+        public System.Collections.Generic.IEnumerable<GMRUILayer> GetUILayers() => System.Linq.Enumerable.OfType<GMRUILayer>(children);
+    }
+
+    /// <summary>A layer of the UI room (written from its callers: the package selectors and the prefab builder).</summary>
+    public class GMRUILayer : GMRUIContainer
+    {
     }
 }

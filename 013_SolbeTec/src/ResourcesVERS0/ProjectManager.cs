@@ -25,6 +25,9 @@ namespace SolbeTec.Resources
 		public static void FullSaveProject(GMProject _project, Action<GMProject, bool, Exception> _onComplete, string _relocatedFrom = "")
 		{
 			bool done = false, success = false;
+			// A project saved to a new place takes its resources' files (code, images...) from where it was.
+			if (!string.IsNullOrEmpty(_relocatedFrom) && _relocatedFrom != _project.pathToProjectFolder)
+				_project.CopyResourceFilesFrom(_relocatedFrom);
 			_project.FullSave(_res => { success = true; done = true; }, null, _res => { done = true; });
 			while (!done)
 			{
@@ -38,6 +41,10 @@ namespace SolbeTec.Resources
 		/// parent means storage is never touched.
 		/// </summary>
 		public static bool AddResourceToProject(GMProject _project, ResourceBase _res, IResourceContainer _parent, bool _isNewResource = true)
+			=> AddResourceToProject(_project, _res, _parent, _isNewResource, _isNewResource);
+
+		/// <summary>The same, _isRandom: whether the resource is given the next sort place in its list.</summary>
+		public static bool AddResourceToProject(GMProject _project, ResourceBase _res, IResourceContainer _parent, bool _isNewResource, bool _isRandom)
 		{
 			bool AddedToStorage = true;
 			if (_project.StorageContains(_res))
@@ -49,7 +56,7 @@ namespace SolbeTec.Resources
 				return false;
 			}
 
-			AddedToStorage = _project.AddResourceToStorage(_res, _isNewResource);
+			AddedToStorage = _project.AddResourceToStorage(_res, _isRandom);
 			return _res != null && AddedToStorage;
 		}
 

@@ -27,6 +27,20 @@ namespace Graphics
             Glyph = _glyph;
         }
 
+        /// <summary>The size the glyph is drawn at.</summary>
+        public int VectorIconSizeDPI { get; set; }
+
+        /// <summary>The icon path of a glyph of an icon font: ["font", "glyph"].</summary>
+        public static string ToString(string _fontName, string _glyph) => $"[\"{_fontName}\", \"{_glyph}\"]";
+
+        /// <summary>The font icon the path names, or null when it names an image file.</summary>
+        public static IconTTF TryParse(string _name) => FromString(_name) is { FontName: not null } icon ? icon : null;
+
+        /// <summary>Draws the glyph (nothing headless).</summary>
+        public void Draw(float _x, float _y, bool _centre, Colour _colour)
+        {
+        }
+
         public static IconTTF FromString(string _name)
         {
             if (string.IsNullOrEmpty(_name))
@@ -63,6 +77,18 @@ namespace Graphics
         public IconGlyph(IconTTF _icon)
         {
             Icon = _icon;
+        }
+    }
+}
+
+namespace Graphics
+{
+    /// <summary>Whether a font icon was parsed (callers test TryParse's result as a value that may be missing).</summary>
+    public static class IconTTFExtensions
+    {
+        extension(IconTTF _icon)
+        {
+            public bool HasValue => _icon != null;
         }
     }
 }

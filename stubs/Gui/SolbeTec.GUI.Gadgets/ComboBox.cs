@@ -1,11 +1,13 @@
 // Stands in for the GUI toolkit's combo box (SolbeTec.GUI.Gadgets.ComboBox): its items are the gadgets of its
 // selection list (SelectionListBox); selecting one there (or Select with the text it shows or its value, as the user does) raises
-// OnSelectionChange with the item and OnValueChanged with its text. The list never drops down (headless).
+// OnSelectionChange with the item and OnValueChanged with its text. The list never drops down (headless). An editable
+// combo shows a text box with the item's text, which the user can type a new one in (Edit: OnGadgetEdited).
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
     public delegate void ValueChanged(string _value);
+    public delegate void GadgetEdited(GUIBase _gadget);
 
     public class ComboBox : GUIBase, IInputGadget
     {
@@ -28,13 +30,21 @@ namespace SolbeTec.GUI.Gadgets
         public Image DropDownSelectorIcon { get; } = new Image();
 
         public WeakEvent<ComboBoxSelectionChange> OnSelectionChange { get; } = new WeakEvent<ComboBoxSelectionChange>();
+        /// <summary>Raised when the user has typed a new text into an editable combo box.</summary>
+        public WeakEvent<GadgetEdited> OnGadgetEdited { get; } = new WeakEvent<GadgetEdited>();
+
+        /// <summary>Whether the user can type in the box (its display gadget is then a text box).</summary>
+        public bool Editable { get; set; }
 
         /// <summary>The localisation key shown while nothing is picked.</summary>
         public string DefaultCaption { get; set; }
 
-        /// <summary>The picked item's value: its tag (an enum item's name), else its text; null when none is picked.</summary>
+        /// <summary>The picked item's value: its tag (an enum item's name), else its text; null when none is picked. An
+        /// editable box's value is the text typed in it.</summary>
         public string ValueToString()
         {
+            if (Editable && DisplayGadget is TextBox text)
+                return text.Text;
             var item = SelectionListBox.SelectedItem;
             return item == null ? SelectedItem : item.Tag as string ?? item.DisplayText;
         }
@@ -60,6 +70,13 @@ namespace SolbeTec.GUI.Gadgets
                 // An empty list selects nothing: no change.
                 if (_item == null)
                     return;
+                if (Editable)
+                {
+                    if (DisplayGadget is TextBox text)
+                        text.Text = _item.DisplayText;
+                    else
+                        DisplayGadget = new TextBox { Text = _item.DisplayText, Tag = _item.Tag };
+                }
                 OnSelectionChange.Throw(_item);
                 OnValueChanged.Throw(_item.DisplayText);
             });
@@ -68,6 +85,18 @@ namespace SolbeTec.GUI.Gadgets
         public ComboBox(string _name) : this()
         {
             LayoutID = new LayoutID(_name);
+        }
+
+        /// <summary>The user types a text into the editable box (e.g. a new name for the item shown).</summary>
+        public void Edit(string _text)
+        {
+            if (!Editable)
+                throw new InvalidOperationException($"The combo box {LayoutID.Name} cannot be edited");
+            if (DisplayGadget is TextBox text)
+                text.Text = _text;
+            else
+                DisplayGadget = new TextBox { Text = _text, Tag = DisplayGadget?.Tag };
+            OnGadgetEdited.Throw(this);
         }
 
         public int GetSelectedItemIndex() => SelectionListBox.SelectedIndex;

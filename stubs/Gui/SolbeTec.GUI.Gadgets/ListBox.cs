@@ -57,9 +57,6 @@ namespace SolbeTec.GUI.Gadgets
             });
         }
 
-        /// <summary>The item gadget at the index (null when there is none).</summary>
-        public GUIBase GetListItem(int _index) => _index >= 0 && _index < Items.Count ? Items[_index] : null;
-
         public void RemoveListItem(GUIBase _item)
         {
             Items.Remove(_item);
@@ -136,6 +133,9 @@ namespace SolbeTec.GUI.Gadgets
 
         public void SelectFirstItem(bool _raise = true) => Select(0, _raise);
 
+        /// <summary>Not drawn headless either way.</summary>
+        public bool DisableHighlightRendering { get; set; }
+
         /// <summary>Grows to show every item (kept, nothing is laid out).</summary>
         public bool AutoSizeHeight { get; set; }
 
@@ -176,6 +176,8 @@ namespace SolbeTec.GUI.Gadgets
             else
                 SelectSingleGadget(Items[_index]);
         }
+
+        public GUIBase GetListItem(int _index) => _index >= 0 && _index < Items.Count ? Items[_index] : null;
 
         public void SelectLastItem(bool _notify = true) => Select(Items.Count - 1, _notify);
 

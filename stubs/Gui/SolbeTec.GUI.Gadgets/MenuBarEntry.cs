@@ -5,6 +5,8 @@ namespace SolbeTec.GUI.Gadgets
     {
         public string LocalisedLabel { get; set; }
         public Func<ContextMenu> LazyMenu { get; set; }
+        /// <summary>The menu the entry opens.</summary>
+        public new ContextMenu ContextMenu { get; } = new ContextMenu();
 
         public MenuBarEntry()
         {

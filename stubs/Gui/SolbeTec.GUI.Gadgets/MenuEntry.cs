@@ -9,6 +9,11 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>The check box of a check box entry (null for others).</summary>
         public CheckBox CheckBox { get; set; }
 
+        public LayoutID MenuEntryID { get => LayoutID; set => LayoutID = value; }
+
+        /// <summary>An entry that is not active takes no click.</summary>
+        public bool Active { get => !Deactivated; set => Deactivated = !value; }
+
         public MenuEntry()
         {
         }

@@ -19,7 +19,12 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>Shows the tab, as the user's click on it does.</summary>
         public void ActivateTab(TabItem _tab) => _tab?.ActivateTab();
 
-        public void CloseTab(TabItem _tab) => _tab?.Close();
+        public void CloseTab(TabItem _tab)
+        {
+            if (SelectedTab == _tab)
+                SelectedTab = null;
+            _tab.Close();
+        }
 
         public void Select(TabItem _tab)
         {

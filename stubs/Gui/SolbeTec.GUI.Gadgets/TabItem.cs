@@ -10,6 +10,8 @@ namespace SolbeTec.GUI.Gadgets
         public TabControl TabControlGadget { get; } = TabControl.Main;
         public ContextMenu ContextMenu { get; } = new ContextMenu();
         public bool AllowEditTitle { get; set; } = true;
+        /// <summary>Left out of the saved project layout.</summary>
+        public bool IgnoreLayoutSerialization { get; set; }
         public string LocalisedLabel { get => LocalisationCaption; set => LocalisationCaption = value; }
         public string[] LocalisationArguments { get; set; }
         public bool ReadOnlyIcon { get; private set; }
@@ -36,6 +38,8 @@ namespace SolbeTec.GUI.Gadgets
         }
 
         public void EnableReadOnlyIcon(bool _enable) => ReadOnlyIcon = _enable;
+
+        public void CloseTab() => TabControlGadget.CloseTab(this);
 
         public void ActivateTab()
         {

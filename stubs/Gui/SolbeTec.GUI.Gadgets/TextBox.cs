@@ -1,5 +1,5 @@
 // Stands in for the GUI toolkit's text box (SolbeTec.GUI.Gadgets.TextBox): its text; Type replaces
-// it as the user's typing does, raising OnTextChanged and then OnInputComplete.
+// it as the user's typing does, raising OnTextChanged, then OnInputComplete and OnDelayedTextChanged.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
@@ -25,7 +25,7 @@ namespace SolbeTec.GUI.Gadgets
 
         public WeakEvent<TextChanged> OnTextChanged { get; } = new WeakEvent<TextChanged>();
         public WeakEvent<TextChanged> OnInputComplete { get; } = new WeakEvent<TextChanged>();
-        /// <summary>Raised once the user stopped typing (headless: after each text typed).</summary>
+        /// <summary>Raised once the user has stopped typing.</summary>
         public WeakEvent<TextChanged> OnDelayedTextChanged { get; } = new WeakEvent<TextChanged>();
         /// <summary>Where the text starts in the box (kept).</summary>
         public GUIMeasurement TextHorizontalOffset { get; set; } = GUIMeasurement.NativePixels(0);
@@ -66,13 +66,14 @@ namespace SolbeTec.GUI.Gadgets
 
         public void SetTextCursorToEnd() => CursorPosition = Text.Length;
 
-        public void Type(string _text)
+        public virtual void Type(string _text)
         {
             Text = InvalidChars == null ? _text : new string(_text.Where(c => !InvalidChars.Contains(c)).ToArray());
             OnTextChanged.Throw(Text);
             OnTextUpdated.Throw(Text);
             OnDelayedTextChanged.Throw(Text);
             OnInputComplete.Throw(Text);
+            OnDelayedTextChanged.Throw(Text);
         }
     }
 }

@@ -1,55 +1,81 @@
-// Stands in for the GUI toolkit's tree view (SolbeTec.GUI.Gadgets.TreeView): its nodes, in order (its top nodes are its
-// children), and the node selected; a mouse press on a node selects it as the user's click does (OnNodeSelected).
+// Stands in for the GUI toolkit's tree view (SolbeTec.GUI.Gadgets.TreeView): its nodes under a root node (or under
+// the nodes its layout gives) and the selected ones; a click on a node, or SelectNode by its text, selects it as the
+// user's does, raising OnNodeSelected and OnSelectedNodesChanged.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
     public delegate void NodeSelected(TreeViewNode _node);
 
+    public delegate void SelectedNodesChanged(List<TreeViewNode> _nodes);
+
     public class TreeView : GUIBase
     {
-        /// <summary>The node above the top nodes (not shown); its Nodes are the tree's top nodes.</summary>
-        public TreeViewNode RootNode { get; }
-
-        public TreeView()
-        {
-            RootNode = new TreeViewNode { Tree = this };
-        }
-
+        public TreeViewNode RootNode { get; } = new TreeViewNode();
         public List<TreeViewNode> Nodes => RootNode.Nodes;
-        public TreeViewNode SelectedNode { get; private set; }
+        public List<TreeViewNode> SelectedNodes { get; } = new List<TreeViewNode>();
         public bool AcceptDraggedNodes { get; set; }
+        public bool RequireRender { get; set; }
         public bool ClearSelectionOnEmptyClick { get; set; }
 
         public WeakEvent<NodeSelected> OnNodeSelected { get; } = new WeakEvent<NodeSelected>();
+        public WeakEvent<SelectedNodesChanged> OnSelectedNodesChanged { get; } = new WeakEvent<SelectedNodesChanged>();
 
-        /// <summary>Adds the node under the parent (the top when null), at the index (the end when negative).</summary>
-        public void AddNode(TreeViewNode _node, TreeViewNode _parent, int _index = -1)
+        public TreeView()
         {
-            var parent = _parent ?? RootNode;
-            _node.Tree = this;
-            _node.ParentNode = _parent;
-            parent.Nodes.Remove(_node);
-            parent.Nodes.Insert(_index < 0 || _index > parent.Nodes.Count ? parent.Nodes.Count : _index, _node);
-            (_parent == null ? (GUIBase)this : _parent).AddGadget(_node);
+            AddGadget(RootNode);
+        }
+
+        public TreeViewNode SelectedNode
+        {
+            get => SelectedNodes.FirstOrDefault();
+            set
+            {
+                SelectedNodes.Clear();
+                if (value != null)
+                    SelectedNodes.Add(value);
+            }
+        }
+
+        /// <summary>Adds a node showing the item (or the node itself) under the parent node (or the root), at the index
+        /// among its siblings (-1: last).</summary>
+        public TreeViewNode AddNode(GUIBase _item, TreeViewNode _parent, int _index = -1)
+        {
+            var node = _item as TreeViewNode ?? new TreeViewNode(_item);
+            (_parent ?? RootNode).AddGadget(node);
+            if (_index >= 0)
+            {
+                var siblings = (_parent ?? RootNode).Gadgets;
+                siblings.Remove(node);
+                siblings.Insert(Math.Min(_index, siblings.Count), node);
+            }
+            return node;
         }
 
         public void RemoveNode(TreeViewNode _node)
         {
-            (_node.ParentNode ?? RootNode).Nodes.Remove(_node);
-            _node.RemoveFromParent();
-            if (SelectedNode == _node)
-                SelectedNode = null;
+            SelectedNodes.Remove(_node);
+            _node.Parent?.RemoveGadget(_node);
         }
 
-        /// <summary>Selects the node (raising OnNodeSelected when _notify), as the user's click does.</summary>
-        public void SelectNode(TreeViewNode _node, bool _notify = true, bool _expand = false, bool _scrollTo = false)
+        public void ClearSelectedNodes() => SelectedNodes.Clear();
+
+        public void SelectNode(TreeViewNode _node)
         {
             SelectedNode = _node;
+            OnNodeSelected.Throw(_node);
+            OnSelectedNodesChanged.Throw(SelectedNodes);
+        }
+
+        /// <summary>Selects the node (raising the selection events when _notify), expanded when told, as the user's click does.</summary>
+        public void SelectNode(TreeViewNode _node, bool _notify, bool _expand = false, bool _scrollTo = false)
+        {
             if (_expand)
                 _node?.Expand();
             if (_notify)
-                OnNodeSelected.Throw(_node);
+                SelectNode(_node);
+            else
+                SelectedNode = _node;
         }
 
         /// <summary>The first node (depth first) the test accepts, or null.</summary>
@@ -58,6 +84,35 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>Scrolls the tree to show the node (headless, every node shows).</summary>
         public void ScrollToNode(TreeViewNode _node)
         {
+        }
+
+        /// <summary>The user selects the node showing the text (the first found, depth first).</summary>
+        public virtual bool SelectNode(string _text)
+        {
+            TreeViewNode found = FindNode(_text);
+            if (found == null)
+                return false;
+            SelectNode(found);
+            return true;
+        }
+
+        /// <summary>The first node showing the text, depth first, or null.</summary>
+        protected TreeViewNode FindNode(string _text)
+        {
+            TreeViewNode found = null;
+            foreach (var top in Gadgets.OfType<TreeViewNode>())
+                VisitNodes(top, _node => found ??= _node != RootNode && _node.DisplayText == _text ? _node : null);
+            return found;
+        }
+
+        /// <summary>Calls _visit on the node and every node below it, depth first.</summary>
+        public static void VisitNodes(TreeViewNode _node, Action<TreeViewNode> _visit)
+        {
+            if (_node == null)
+                return;
+            _visit(_node);
+            foreach (var child in _node.Nodes)
+                VisitNodes(child, _visit);
         }
     }
 }

@@ -1,19 +1,43 @@
-// Stands in for the GUI toolkit's tree view node (SolbeTec.GUI.Gadgets.TreeViewNode): the gadgets it shows and the nodes
-// under it, in order; a mouse press on it selects it in its tree.
+// Stands in for the GUI toolkit's tree view node (SolbeTec.GUI.Gadgets.TreeViewNode): what it shows (its content
+// gadget; its text is the content's first label, or its caption) and the nodes under it; a click selects it in its
+// tree.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
     public class TreeViewNode : GUIBase
     {
-        /// <summary>The nodes under this one, in order.</summary>
-        public List<TreeViewNode> Nodes { get; } = new List<TreeViewNode>();
-        public TreeViewNode ParentNode { get; internal set; }
-        public TreeView Tree { get; internal set; }
+        public GUIBase Content { get; }
+        public string Caption { get; set; }
         public bool Expanded { get; private set; }
+
+        public List<TreeViewNode> Nodes => Gadgets.OfType<TreeViewNode>().ToList();
+        /// <summary>The node above (null for a top node).</summary>
+        public TreeViewNode ParentNode => Parent as TreeViewNode;
         public bool Selectable { get; set; } = true;
         public bool ExpandOnDoubleClick { get; set; }
         public GUIMeasurement DefaultInsetMargin { get; set; }
+
+        public TreeViewNode()
+        {
+        }
+
+        public TreeViewNode(GUIBase _content)
+        {
+            Content = _content;
+        }
+
+        public TreeViewNode(GUIBase _content, string _name, string _style)
+        {
+            Content = _content;
+            AddGadget(_content);
+            LayoutID = new LayoutID(_name);
+            StyleName = _style;
+        }
+
+        public override string DisplayText =>
+            Content == null ? Caption ?? Gadgets.Where(g => g is not TreeViewNode).SelectMany(g => g.Descendants().Prepend(g)).OfType<Label>().FirstOrDefault()?.DisplayText
+                : (Content as Label ?? Content.Descendants().OfType<Label>().FirstOrDefault())?.DisplayText ?? Content.DisplayText;
 
         /// <summary>Adds a gadget the node shows (its caption, its value).</summary>
         public void NodeAddGadget(GUIBase _gadget) => AddGadget(_gadget);
@@ -22,6 +46,7 @@ namespace SolbeTec.GUI.Gadgets
 
         public void Collapse() => Expanded = false;
 
+        /// <summary>The first node below this one (depth first) the test accepts, or null.</summary>
         public TreeViewNode FindNode(Func<TreeViewNode, bool> _test)
         {
             foreach (var node in Nodes)
@@ -34,11 +59,26 @@ namespace SolbeTec.GUI.Gadgets
             return null;
         }
 
+        public void RemoveNode(TreeViewNode _node) => RemoveGadget(_node);
+
+        public void RemoveAllNodes(bool _destroy)
+        {
+            foreach (var node in Nodes)
+            {
+                RemoveGadget(node);
+                if (_destroy)
+                    node.Destroy();
+            }
+        }
+
         public override void MouseDown(eMouseButtons _buttons = eMouseButtons.Left)
         {
-            base.MouseDown(_buttons);
+            GUIBase tree = Parent;
+            while (tree != null && tree is not TreeView)
+                tree = tree.Parent;
             if (Selectable)
-                Tree?.SelectNode(this);
+                (tree as TreeView)?.SelectNode(this);
+            base.MouseDown(_buttons);
         }
     }
 }

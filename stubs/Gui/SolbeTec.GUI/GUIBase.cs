@@ -37,8 +37,15 @@ namespace SolbeTec.GUI
         public GUIMeasurement MinHeight { get; set; } = GUIMeasurement.NativePixels(0);
         public rect AbsoluteMouseInputRect => AbsoluteContentRect;
 
-        /// <summary>The context menu the gadget opens (none here).</summary>
-        public GUIBase ContextMenu { get; set; }
+        /// <summary>The model object the gadget shows (BindModelObject); bound gadgets show its properties.</summary>
+        public object ModelObject { get; private set; }
+
+        public void BindModelObject(object _model) => ModelObject = _model;
+
+        public void UnbindModelObject() => ModelObject = null;
+
+        /// <summary>The menu the user opens on the gadget (ContextMenu.AttachToGadget, or one laid out in it).</summary>
+        public SolbeTec.ContextMenu ContextMenu { get; set; }
 
         /// <summary>True from Close until the gadget is destroyed.</summary>
         public bool Closing { get; protected set; }
@@ -310,9 +317,16 @@ namespace SolbeTec.GUI
             _gadget.Parent?.Gadgets.Remove(_gadget);
             _gadget.Parent = this;
             Gadgets.Add(_gadget);
+            // A context menu laid out inside a gadget is the gadget's menu.
+            if (_gadget is SolbeTec.ContextMenu menu)
+                ContextMenu ??= menu;
         }
 
-        public void AddChildGadget(GUIBase _gadget) => AddGadget(_gadget);
+        public bool AddChildGadget(GUIBase _gadget)
+        {
+            AddGadget(_gadget);
+            return _gadget != null;
+        }
 
         /// <summary>Adds the child (its layout sized to fill this one when _fill).</summary>
         public void AddChildGadget(GUIBase _gadget, bool _fill) => AddGadget(_gadget);
@@ -422,7 +436,7 @@ namespace SolbeTec.GUI
         }
 
         /// <summary>Takes the gadget out of its parent (or the window manager) and raises OnDestroyed, once.</summary>
-        public virtual void Destroy()
+        public override void Destroy()
         {
             if (Destroyed)
                 return;

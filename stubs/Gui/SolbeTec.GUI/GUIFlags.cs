@@ -60,6 +60,7 @@ namespace SolbeTec.GUI
     {
         None,
         PreservePrimaryDimensionSecondaryWrapsWithParent,
+        Full,
         Expand,
         Contract,
         SizeOrthogonal,

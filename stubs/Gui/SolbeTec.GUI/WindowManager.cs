@@ -5,6 +5,7 @@
 using Core.CoreOS.System;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI.Gadgets.Containers;
+using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.GUI
@@ -19,6 +20,9 @@ namespace SolbeTec.GUI
         /// Set by the start once the IDE has loaded (after ide_loaded), just before OnIDELoaded is raised.
         /// </summary>
         public static bool IDELoaded { get; set; }
+
+        /// <summary>The time the last frame took.</summary>
+        public static TimeSpan DeltaTime { get; private set; }
 
         /// <summary>Raised when the focus moves: the gadget and the window that now have it.</summary>
         public static WeakEvent<FocusChange> OnFocusChange { get; } = new WeakEvent<FocusChange>();
@@ -41,6 +45,21 @@ namespace SolbeTec.GUI
         public IReadOnlyList<GUIBase> Windows => m_windows.ToList();
 
         public GUIBase ActiveWindow { get; private set; }
+
+        private readonly List<WorkspaceChain> m_chains = new List<WorkspaceChain>();
+
+        /// <summary>Opens the window as the first of a new chain in the workspace (the current one when none is given).</summary>
+        public WorkspaceChain AddChainRoot(GUIBase _window, TabItem _workspace)
+        {
+            AddWindow(_window);
+            var chain = new WorkspaceChain(_window, _workspace ?? CurrentWorkspace);
+            m_chains.Add(chain);
+            _window.OnDestroyed.DoOnce(_ => m_chains.Remove(chain));
+            return chain;
+        }
+
+        /// <summary>The chain the window is in (none when it is in none).</summary>
+        public WorkspaceChain FindParentChain(GUIBase _window) => m_chains.FirstOrDefault(c => c.Windows.Contains(_window));
 
         /// <summary>Scrolls the desktop to show the gadget (headless: nothing to scroll).</summary>
         public void PanToGadget(GUIBase _gadget)
@@ -197,6 +216,7 @@ namespace SolbeTec.GUI
                 later();
             var delta = ms_frameClock.Elapsed;
             ms_frameClock.Restart();
+            DeltaTime = delta;
             OnPreProcess.Throw(delta);
             OnProcess.Throw(delta);
             OnPostInput.Throw();
@@ -316,6 +336,18 @@ namespace SolbeTec.GUI
             AddWindow(tab);
             return tab;
         }
+
+        /// <summary>Opens a tab on the main desktop holding the content.</summary>
+        public DesktopTab OpenLocalisedDesktopTab(string _localisedName, GUIBase _content, bool _a)
+        {
+            var tab = OpenLocalisedDesktopTab(_localisedName);
+            tab.TabPanel.AddGadget(_content);
+            return tab;
+        }
+
+        Gadgets.TabItem IWindowInterface.OpenLocalisedDesktopTab(string _localisedName, bool _a) => OpenLocalisedDesktopTab(_localisedName, _a);
+
+        Gadgets.TabItem IWindowInterface.OpenLocalisedDesktopTab(string _localisedName, GUIBase _content, bool _a) => OpenLocalisedDesktopTab(_localisedName, _content, _a);
 
         public void AddUnhandledOsDropDelegate(OSDndEvent _handler) => m_unhandledOsDrop.Add(_handler);
 

@@ -1,8 +1,25 @@
-// Stands in for the GUI toolkit's chain of windows a workspace's zone holds (SolbeTec.GUI.WorkspaceChain).
+// Stands in for the GUI toolkit's workspace chain (SolbeTec.GUI.WorkspaceChain): the editor windows docked one
+// after another in a workspace, from the chain's root window.
+using SolbeTec.GUI.Gadgets;
+
 namespace SolbeTec.GUI
 {
-    public static class WorkspaceChain
+    public class WorkspaceChain
     {
+        public TabItem Workspace { get; }
+        public List<GUIBase> Windows { get; } = new List<GUIBase>();
+
+        public WorkspaceChain(GUIBase _root, TabItem _workspace)
+        {
+            Workspace = _workspace;
+            Windows.Add(_root);
+        }
+
+        /// <summary>Puts the chain's windows back as the saved info lists them (the ones still open).</summary>
+        public void RestoreWorkspaceChainInfo(WorkspaceChainInfo _info)
+        {
+        }
+
         /// <summary>The first window at or below the gadget (depth first), or null.</summary>
         public static Window GetFirstWindow(GUIBase _gadget) => _gadget as Window ?? _gadget?.Descendants().OfType<Window>().FirstOrDefault();
     }

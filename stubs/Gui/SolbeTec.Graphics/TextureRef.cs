@@ -9,6 +9,8 @@ namespace SolbeTec.Graphics
         public int width { get; set; }
         public int height { get; set; }
         public ImageRef ImageRef { get; set; }
+        /// <summary>Whether its image is read (a file's texture is never read headless).</summary>
+        public bool IsLoaded => ImageRef?.IsLoaded ?? false;
         public RendererTextureFlags Filter { get; set; }
 
         public void ClearRegion(irect _region, Colour _colour)
@@ -22,18 +24,17 @@ namespace SolbeTec.Graphics
         public Texture ActualTexture { get; }
         public int width => ActualTexture.width;
         public int height => ActualTexture.height;
-
         public WeakEvent<Action<TextureRef>> OnLoad { get; } = new WeakEvent<Action<TextureRef>>();
 
         /// <summary>Whether the image is there to show (headless nothing is decoded: a file counts once it exists).</summary>
-        public bool IsLoaded => ActualTexture.ImageRef != null || File.Exists(Path);
+        public bool IsLoaded => (Path != null && File.Exists(Path)) || (ActualTexture.ImageRef != null && (ActualTexture.ImageRef.IsLoaded || ActualTexture.ImageRef.Path == null));
 
         public Texture GetActualTexture() => ActualTexture;
 
         public TextureRef(string _path)
         {
             Path = _path;
-            ActualTexture = new Texture();
+            ActualTexture = new Texture { ImageRef = new ImageRef(_path) };
         }
 
         public TextureRef(ImageRef _image)
@@ -72,6 +73,9 @@ namespace SolbeTec.Graphics
         public static TextureRef Load(string _path) => Made(new TextureRef(_path));
 
         public static TextureRef Load(string _path, int _flags) => Made(new TextureRef(_path));
+
+        /// <summary>A texture of the image kept out of the texture cache (the caller disposes it).</summary>
+        public static TextureRef CreateUncached(ImageRef _image, RendererTextureFlags _flags) => Made(new TextureRef(_image));
 
         public static TextureRef CreateRenderTarget(ImageRef _image, RendererTextureFlags _flags) => Made(new TextureRef(_image));
     }

@@ -1,11 +1,16 @@
 // Stands in for the GUI toolkit's image reference (SolbeTec.ImageRef; the class's own file is
 // 013_SolbeTec/src/SequenceCanvas.cs): an image file or an image of a size, with the pixels its loader
-// (013's ImageManager) or its maker hands it; nothing is drawn.
+// (013's ImageManager) or its maker hands it; nothing is drawn. When its file is read again (it changed on disk)
+// its users are told (OnLoadResult, as an update).
 using SolbeTec.Core.Utils;
+using SolbeTec.Graphics;
 
 namespace SolbeTec.Core.Utils
 {
     public delegate void ImageLoadedHandler(ImageRef _image);
+
+    /// <summary>A read of the image: whether it worked, whether it was an update of an image already read, the part changed.</summary>
+    public delegate void ImageLoadResult(ImageRef _image, bool _success, bool _manualUpdate, irect _dirtyRect);
 }
 
 namespace SolbeTec
@@ -27,6 +32,8 @@ namespace SolbeTec
         public bool LoadingProcessSuccessful { get; private set; }
 
         public WeakEvent<ImageLoadedHandler> OnLoad { get; } = new WeakEvent<ImageLoadedHandler>();
+        /// <summary>Raised after each read of the file, also a failed one.</summary>
+        public WeakEvent<ImageLoadResult> OnLoadResult { get; } = new WeakEvent<ImageLoadResult>();
 
         public ImageRef(string _path, bool _mipmapped = false, bool _filtered = false)
         {
@@ -40,6 +47,13 @@ namespace SolbeTec
             height = _height;
         }
 
+        /// <summary>An image of the pixels given (canUnlock: its pixels may be changed later; they are kept either way).</summary>
+        public ImageRef(int _width, int _height, uint[] _pixels, bool canUnlock = false) : this(_width, _height)
+        {
+            Raw = _pixels;
+            IsLoaded = LoadingProcessSuccessful = _pixels != null;
+        }
+
         /// <summary>Replaces the image's size and pixels (_region: the part changed, null for all).</summary>
         public void UpdateData(uint _width, uint _height, uint[] _pixels, object _region)
         {
@@ -50,8 +64,11 @@ namespace SolbeTec
 
         public void UpdateData(int _width, int _height, uint[] _pixels) => UpdateData((uint)_width, (uint)_height, _pixels, null);
 
-        /// <summary>The loader's result: the pixels read (none when the file could not be read); raises OnLoad on success.</summary>
-        public void Loaded(int _width, int _height, uint[] _pixels)
+        public void UpdateData(int _width, int _height, uint[] _pixels, object _region) => UpdateData((uint)_width, (uint)_height, _pixels, _region);
+
+        /// <summary>The loader's result: the pixels read (none when the file could not be read); raises OnLoad on
+        /// success, and OnLoadResult (_update: the file was read again, having changed).</summary>
+        public void Loaded(int _width, int _height, uint[] _pixels, bool _update = false)
         {
             LoadingProcessSuccessful = _pixels != null && _width > 0;
             if (LoadingProcessSuccessful)
@@ -59,14 +76,22 @@ namespace SolbeTec
             IsLoaded = LoadingProcessSuccessful;
             if (IsLoaded)
                 OnLoad.Throw(this);
+            OnLoadResult.Throw(this, LoadingProcessSuccessful, _update, new irect(0, 0, width, height));
         }
+
+        /// <summary>A texture of the image (blank headless).</summary>
+        public TextureRef GetTexture() => new TextureRef(this);
 
         public void IncRefCount() => RefCount++;
 
         public void DecRefCount()
         {
             if (--RefCount <= 0)
+            {
+                // Released: asked for again, it is read again.
                 Raw = null;
+                IsLoaded = false;
+            }
         }
     }
 }

@@ -9,7 +9,8 @@
 //   :edit RESOURCE [EVENT]   open a resource of the open project in its editor, as a double-click in the asset
 //                         browser does; EVENT picks an object's event by its file name (Create_0)
 //   :tick GADGET          tick/untick a check box
-//   :select GADGET ITEM   pick an item of a combo box, or a list box's row (its number from 1, or a text it shows)
+//   :select GADGET ITEM   pick an item of a combo box, a list box's row (its number from 1, or a text it shows),
+//                         or the node of a tree view showing ITEM
 //   :click GADGET         move the mouse onto a gadget and click it (a button's click, or a mouse press on any other):
 //                         the click lands on the first gadget from it upwards that takes mouse presses; a greyed-out
 //                         or hidden one (or one in a greyed-out or disabled gadget) takes none
@@ -70,7 +71,13 @@ public partial class Ide
                 return true;
             case ":select":
                 var item = string.Join(" ", _args.Skip(1));
-                if (Find<GUIBase>(_args[0]) is ListBox list)
+                var choice = Find<GUIBase>(_args[0]);
+                if (choice is TreeView tree)
+                {
+                    if (!tree.SelectNode(item))
+                        m_out.WriteLine($"{_args[0]} has no node {item}");
+                }
+                else if (choice is ListBox list)
                     Usable(list)?.Select(int.TryParse(item, out var index) ? index - 1 : list.Items.FindIndex(row => RowText(row).Contains(item)));
                 else
                     Usable(Find<ComboBox>(_args[0]))?.Select(item);

@@ -19,6 +19,14 @@ namespace SolbeTec.Plugins
         public static IEnumerable<CorePlugins.GmPlugin> LoadedPlugins =>
             CorePlugins.CorePlugins.Bundles.Where(b => b.IsLoaded).SelectMany(b => b.Plugins).Where(p => p.RequiredAssemblies.All(a => a.IsLoaded));
 
+        private static readonly Dictionary<string, string> ms_pluginFlags = new();
+
+        /// <summary>The plugins that have flagged a command as theirs (plugin name -> command).</summary>
+        public static IReadOnlyDictionary<string, string> PluginFlags => ms_pluginFlags;
+
+        public static void RegisterPluginFlag(string _plugin, string _command) => ms_pluginFlags[_plugin] = _command;
+
+        public static void UnregisterPluginFlag(string _plugin) => ms_pluginFlags.Remove(_plugin);
         /// <summary>How the start loads plugins: NORMAL loads the user's choice too; SAFE and MANUAL only the startup bundles.</summary>
         public enum eStartupLoad
         {

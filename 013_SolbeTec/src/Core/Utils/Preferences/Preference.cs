@@ -9,13 +9,24 @@ namespace SolbeTec.Core.Utils.Preferences
     public class Preference
     {
         public string name { get; }
-        public Prefs Attributes { get; }
+        private Prefs m_attributes;
+
+        /// <summary>Its description; a new one is kept for the key (PreferencesManager.AddPrefsAttributeToPreference).</summary>
+        public Prefs Attributes
+        {
+            get => m_attributes;
+            set
+            {
+                m_attributes = value;
+                PreferencesManager.AddPrefsAttributeToPreference(name, value);
+            }
+        }
         public object value { get; set; }
 
         public Preference(string _name, Prefs _attributes, object _value)
         {
             name = _name;
-            Attributes = _attributes;
+            m_attributes = _attributes;
             value = _value;
         }
 

@@ -80,9 +80,17 @@ namespace SolbeTec.Core.Utils.Preferences
 		}
 
 		/// <summary>Declares the preference with the value it has until the user sets one (in the zone it is kept in).</summary>
-		public static void Add(string _key, object _value, ePrefZone _zone = ePrefZone.GLOBAL)
+		public static Preference Add(string _key, object _value, ePrefZone _zone = ePrefZone.GLOBAL)
 		{
 			Register(_key, _value);
+			ms_attributes.TryGetValue(_key, out Prefs attributes);
+			return new Preference(_key, null, Get<object>(_key), _zone, attributes);
+		}
+
+		/// <summary>Gives the preference its description (the Prefs a settings page shows it by).</summary>
+		public static void AddPrefsAttributeToPreference(string _key, Prefs _attributes)
+		{
+			ms_attributes[_key] = _attributes;
 		}
 
 		/// <summary>Copies the property's value from _source to _target (a gadget keeps its edits on the preference's value).</summary>
@@ -177,6 +185,15 @@ namespace SolbeTec.Core.Utils.Preferences
 		private static readonly List<Type> ms_classes = new List<Type>();
 		private static List<string> ms_pendingChanges;
 
+		/// <summary>Takes the settings class back, with the defaults Register declared (values the user set stay).</summary>
+		public static void Unregister(Type _type)
+		{
+			ms_classes.Remove(_type);
+			ms_instances.Remove(_type);
+			foreach (var (_, key) in PreferenceProperties(_type, null))
+				ms_defaults.Remove(key);
+		}
+
 		public static IReadOnlyList<Type> RegisteredClasses => ms_classes;
 
 		/// <summary>Fills the settings object's properties from the values kept under their keys (under the namespace when they are relative).</summary>
@@ -237,26 +254,36 @@ namespace SolbeTec.Core.Utils.Preferences
 		public static void Save(string _folder, bool shouldSaveLocalPrefsOnly = true) => Save(true);
 
 		/// <summary>
-		/// The preferences of the registered settings classes whose keys match the pattern: "PATH.*" the keys below
-		/// PATH (only its direct ones unless eSearch_IncludeSubsettings), another pattern the key itself (a regular
-		/// expression with UseRegex); each with its description (whether other preferences group under it) and value.
+		/// The preferences whose keys match the pattern: "PATH.*" the described preferences (the registered settings
+		/// classes') below PATH (only its direct ones unless eSearch_IncludeSubsettings); otherwise every preference known
+		/// (declared, described or kept) whose key is matched by the pattern as a regular expression with UseRegex, is it
+		/// with SearchExactMatch, else starts with it. Each with its description (whether other preferences group under
+		/// it) and value, the described ones in their sort order.
 		/// </summary>
 		public static List<KeyValuePair<string, Preference>> Find(string _pattern, PrefSearchOptions _options = PrefSearchOptions.None)
 		{
-			var described = new Dictionary<string, Prefs>(ms_attributes);
-			foreach (var prefs in described.Values)
-				prefs.hasChild = described.Keys.Any(k => k.StartsWith(prefs.full_name + ".", StringComparison.Ordinal));
+			foreach (var prefs in ms_attributes.Values)
+				prefs.hasChild = ms_attributes.Keys.Any(k => k.StartsWith(prefs.full_name + ".", StringComparison.Ordinal));
 
 			bool below = !_options.HasFlag(PrefSearchOptions.UseRegex) && !_options.HasFlag(PrefSearchOptions.SearchExactMatch) && _pattern.EndsWith(".*");
 			string path = below ? _pattern.Substring(0, _pattern.Length - 1) : _pattern;
+			var keys = new HashSet<string>(ms_attributes.Keys);
+			if (!below)
+			{
+				keys.UnionWith(ms_defaults.Keys);
+				keys.UnionWith(ms_values.Keys);
+			}
 			var found = new List<KeyValuePair<string, Preference>>();
-			foreach (var (key, prefs) in described.OrderBy(p => p.Value.weighting).ThenBy(p => p.Key, StringComparer.Ordinal))
+			foreach (var key in keys.OrderBy(k => ms_attributes.TryGetValue(k, out var p) ? p.weighting : int.MaxValue).ThenBy(k => k, StringComparer.Ordinal))
 			{
 				bool match = _options.HasFlag(PrefSearchOptions.UseRegex) ? System.Text.RegularExpressions.Regex.IsMatch(key, _pattern)
+					: _options.HasFlag(PrefSearchOptions.SearchExactMatch) ? key == _pattern
 					: below ? key.StartsWith(path, StringComparison.Ordinal) && (_options.HasFlag(PrefSearchOptions.eSearch_IncludeSubsettings) || !key.Substring(path.Length).Contains('.'))
-					: key == path;
-				if (match)
-					found.Add(new KeyValuePair<string, Preference>(key, new Preference(key, prefs, ValueOf(key, prefs.ReturnType))));
+					: key.StartsWith(_pattern, StringComparison.Ordinal);
+				if (!match)
+					continue;
+				ms_attributes.TryGetValue(key, out Prefs attributes);
+				found.Add(new KeyValuePair<string, Preference>(key, new Preference(key, attributes, attributes?.ReturnType == null ? Get<object>(key) : ValueOf(key, attributes.ReturnType))));
 			}
 			return found;
 		}

@@ -34,6 +34,8 @@ namespace SolbeTec.Core.Utils.Preferences
 		public string Category { get; }
 		/// <summary>The feature flag without which the preference is not shown.</summary>
 		public string FeatureFlag { get; set; }
+		/// <summary>The feature (on a platform) without which the preference is left out (null: none).</summary>
+		public ExclusionInfo Exclusion { get; set; }
 
 		/// <summary>The member the preference was read from (set by whoever lists the preferences).</summary>
 		public Type ReturnType { get; set; }
@@ -46,8 +48,6 @@ namespace SolbeTec.Core.Utils.Preferences
 		public int weighting => (int)Math.Clamp(SortIndex, int.MinValue, int.MaxValue);
 		/// <summary>How the value is kept (a password's encryption).</summary>
 		public SolbeTec.Core.Utils.eEncryptionApproach Encryption { get; set; }
-		/// <summary>The licence feature without which the preference holds a fixed value (null: none).</summary>
-		public ExclusionInfo Exclusion { get; set; }
 
 		public Prefs()
 			: this(null, null)

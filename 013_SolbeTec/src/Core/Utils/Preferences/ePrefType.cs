@@ -5,7 +5,7 @@ namespace SolbeTec.Core.Utils.Preferences
     {
         /// <summary>
         /// Built-in kinds number from 0 in declaration order, ending with min_range at
-        /// 82. Inserting a member shifts every later value, so add new built-in kinds just before
+        /// 83. Inserting a member shifts every later value, so add new built-in kinds just before
         /// user_start.
         /// </summary>
         boolean,
@@ -89,6 +89,7 @@ namespace SolbeTec.Core.Utils.Preferences
         text_style,
         android_keystore,
         android_proguard,
+        ConfirmPref,
         helptaglink,
         min_range,
 

@@ -18,6 +18,19 @@ namespace SolbeTec.Core.Utils.SourceControl
             return false;
         }
 
+        /// <summary>True from Pause to UnPause (while the IDE writes a copy of the project, e.g. an export).</summary>
+        public static bool Paused { get; private set; }
+
+        public static void Pause()
+        {
+            Paused = true;
+        }
+
+        public static void UnPause()
+        {
+            Paused = false;
+        }
+
         public static bool HasConflicts()
         {
             return false;
