@@ -22,6 +22,8 @@ public class PlatformImageProcessor : IDisposable
 	public int m_totalCount;
 	/// <summary>The sizes of this generation.</summary>
 	private int m_requestCount;
+	/// <summary>A generation was asked for and has not been completed yet.</summary>
+	private bool m_generating;
 
 	public Action OnPostProgressStrategy { get; set; }
 	public Action OnPostCompleteGenerationStrategy { get; set; }
@@ -38,6 +40,7 @@ public class PlatformImageProcessor : IDisposable
 	public void ProcessRequests(Dictionary<ipoint, Dictionary<ImageFormat, List<OptionInfo>>> _locationData, TelvoTia _image, TextureRef _texture,
 		int _width, int _height, eImageGenerationType _type, Colour _background)
 	{
+		m_generating = true;
 		if (_image == null)
 			return;
 		foreach (var (size, formats) in _locationData)
@@ -53,6 +56,9 @@ public class PlatformImageProcessor : IDisposable
 	public void DispatchCompletedRequests()
 	{
 		m_asyncQueue?.DispatchCompletedRequests();
+		// A generation whose options asked for no image is complete at once.
+		if (m_generating && m_totalCount == 0)
+			Complete();
 	}
 
 	private void RequestComplete(Dictionary<ImageFormat, byte[]> _data, Dictionary<ImageFormat, List<OptionInfo>> _saveRequests)
@@ -73,10 +79,14 @@ public class PlatformImageProcessor : IDisposable
 		m_totalCount--;
 		OnPostProgressStrategy?.Invoke();
 		if (m_totalCount == 0)
-		{
-			m_requestCount = 0;
-			OnPostCompleteGenerationStrategy?.Invoke();
-		}
+			Complete();
+	}
+
+	private void Complete()
+	{
+		m_generating = false;
+		m_requestCount = 0;
+		OnPostCompleteGenerationStrategy?.Invoke();
 	}
 
 	/// <summary>The source fitted to the size as the type says, on the background colour.</summary>
