@@ -18,6 +18,10 @@ namespace SolbeTec.Core.Utils
     Network,
     ConsoleOnly,
     Warn,
-    cloud
+    cloud,
+    /// <summary>The debugger's messages.</summary>
+    Debugger,
+    /// <summary>A message the user is shown (besides the log).</summary>
+    popup
   }
 }

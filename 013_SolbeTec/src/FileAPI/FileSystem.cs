@@ -231,6 +231,11 @@ namespace SolbeTec.FileAPI
 		
 		//--------------------------------------------------------------------------//
 
+		public static IFileRequest ReadXML( string _path, FileOpCompleteCallback _oncomplete )
+		{
+			return ReadXML( _path, _oncomplete, null, 0, null, null );
+		}
+
 		public static IFileRequest ReadXML( string _path )
 		{
 			return ReadXML( _path, null, null, 0, null, null );
@@ -421,6 +426,11 @@ namespace SolbeTec.FileAPI
 		}
 
 		//--------------------------------------------------------------------------//
+
+		public static IFileRequest WriteXML( string _path, XmlDocument _data )
+		{
+			return WriteXML( _path, _data, null, null, eFileMode.OpenOrCreate, 0, null, null );
+		}
 
 		public static IFileRequest WriteXML( string _path, XmlDocument _data, eFileMode _openMode )
 		{

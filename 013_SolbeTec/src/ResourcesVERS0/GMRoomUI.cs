@@ -13,5 +13,8 @@ namespace SolbeTec.Resources
     public class GMRoomUI : GMRUIContainer
     {
         public override string GetDirectory(string _name = null) => FileIO.PathCombine("roomui", _name ?? name ?? string.Empty);
+
+        /// <summary>The instances on its layers.</summary>
+        public IEnumerable<GMRInstance> allInstances => children.OfType<GMRInstance>();
     }
 }

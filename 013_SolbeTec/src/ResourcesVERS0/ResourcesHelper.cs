@@ -7,6 +7,27 @@ namespace SolbeTec.Resources
     public static class ResourcesHelper
     {
         /// <summary>The open project's resources of the type (none when no project is open).</summary>
+        /// <summary>The code file of a script, or of an object's event (_subresource), in the project's folder; null for others.</summary>
+        public static string GetResourceCodePath(ResourceBase _resource, ResourceBase _subresource)
+        {
+            switch (_subresource ?? _resource)
+            {
+                case GMEvent evnt:
+                    return FileIO.PathCombine(evnt.GetDirectory(), evnt.GetCodePath());
+                case GMScript script:
+                    return FileIO.PathCombine(script.GetDirectory(), script.GetScriptPath());
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>The icon of the resource's asset type (its font icon, else its image), or null.</summary>
+        public static string GetResourceIcon(ResourceBase _resource)
+        {
+            var data = IDEAssetData.GetData(_resource?.resourceType);
+            return data?.fontIcon ?? data?.iconPath;
+        }
+
         /// <summary>Opens the resource in its editor (the command of its asset type, e.g. open_script_editor).</summary>
         public static void OpenResourceEditor(ResourceBase _resource)
         {

@@ -20,10 +20,30 @@ namespace SolbeTec.User
             public GUIMeasurement height;
             /// <summary>Whether the window sat in a dock.</summary>
             public bool docked;
+            public GUIMeasurement bottom;
+            public GUIMeasurement right;
+            /// <summary>The desktop the window shows on.</summary>
+            public int desktop;
+            /// <summary>Where it was docked: the dock, its tab (id, name, title's key and arguments, index), its place in
+            /// the tab and its share of the tab; a floating dock's record.</summary>
+            public eDockContainerType dock_type = eDockContainerType.None;
+            public string dock_tab_id;
+            public string dock_tab_name;
+            public string dock_tab_localise_name;
+            public string[] dock_tab_localise_args;
+            public int dock_tab_index;
+            public int dock_list_index;
+            public float dock_proportion;
+            public FloatingDockInfo floatingDockInfo;
 
             public WindowInfo(string _name)
             {
                 name = _name;
+            }
+
+            public WindowInfo(GUIBase _window)
+                : this(_window, "Window")
+            {
             }
 
             public WindowInfo(GUIBase _window, string _name, bool _docked = false, int _desktop = -1)

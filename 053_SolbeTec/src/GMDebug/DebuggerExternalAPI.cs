@@ -42,7 +42,7 @@ namespace SolbeTec.GMDebug
 			if (_resource.project != Resources.ProjectInfo.UserProject)
 				PrefabProject = _resource.project;
 		}
-		public ScriptLocation(Resources.ResourceBase _owner, Resources.ResourceBase _subresource, int _line)
+		public ScriptLocation(Resources.ResourceBase _owner, Resources.ResourceBase _subresource, int _line = -1)
 		{
 			Resource = _owner;
 			Subresource = _subresource;

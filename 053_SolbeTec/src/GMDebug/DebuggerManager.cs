@@ -13,7 +13,6 @@ using SolbeTec.GUI.Styles;
 using SolbeTec.GUI.Layout;
 using SolbeTec.Plugins;
 using SolbeTec.Plugins.Attributes;
-using SolbeTec.RunnerInterface.BuildStates;
 using SolbeTec.GMDebug.Debugger;
 using SolbeTec.GMDebug.Debugger.Types;
 using SolbeTec.GMDebug.Networking;
@@ -130,7 +129,7 @@ namespace SolbeTec.GMDebug
         private static SystemWeakEventRegistration<ProcessEvent> sm_registration_LaunchTick;
         private static SystemWeakEventRegistration<ProcessEvent> sm_registration_Tick;
         private static ConfirmDialog m_messageDialog;
-        private static GUI.Gadgets.Window m_addDialog;
+        private static GUI.Window m_addDialog;
 
         private static IGMDebugger DebuggerComms { get; set; }
         public static bool IsProfiling { get; private set; }
@@ -1356,7 +1355,7 @@ namespace SolbeTec.GMDebug
                 return;
             }
 
-            m_addDialog = LayoutManager.CreateLayout("Debugger_AttachLayout")[0] as GUI.Gadgets.Window;
+            m_addDialog = LayoutManager.CreateLayout("Debugger_AttachLayout")[0] as GUI.Window;
             m_addDialog.OnDestroyed.DoEveryTime(delegate(GUIBase _g)
             {
                 m_addDialog = null;
@@ -1591,7 +1590,7 @@ namespace SolbeTec.GMDebug
             string uid = _bFileProtocol ? _targetIP : null;
             DebuggerComms.Init(_norraVioFile, uid, false);
 
-            m_targetPort =  Preferences.PreferencesManager.GetSetting<int>("machine.General Settings.Debugging.DebuggerPort");
+            m_targetPort =  SolbeTec.Core.Utils.Preferences.PreferencesManager.GetSetting<int>("machine.General Settings.Debugging.DebuggerPort");
             
             // On these platforms the port is fixed and the connection starts at once. Everywhere
             // else, Tick connects later, once the game reports its server port.

@@ -16,6 +16,9 @@ namespace SolbeTec.GUI.Gadgets
             return entry;
         }
 
+        /// <summary>The menu entry named _name anywhere in the bar's menus (null when none; _recurse: in sub-menus too).</summary>
+        public MenuEntry RetrieveMenuEntry(string _name, bool _recurse = true) => FindGadget<MenuEntry>(_name, _recurse);
+
         public void AddEntry(MenuBarEntry _entry, int _index) => AddChildGadget(_entry, _index);
 
         /// <summary>Puts _new where _old was (at the end when _old is not in the bar).</summary>

@@ -17,6 +17,8 @@ namespace SolbeTec.GUI.Gadgets
         public string ClickCommand { get; set; }
         public bool ThrowCommandToOwner { get; set; }
         public bool Checked { get; set; }
+        /// <summary>The entry's tick box (a ticked entry is Checked).</summary>
+        public MenuEntryCheckBox CheckBox => new MenuEntryCheckBox(this);
 
         public WeakEvent<EmptyCallback> OnClick { get; } = new WeakEvent<EmptyCallback>();
 

@@ -13,6 +13,30 @@ namespace SolbeTec.GUI.Gadgets
 
         public WeakEvent<Action<TabControl, TabItem>> OnTabSelected { get; } = new WeakEvent<Action<TabControl, TabItem>>();
 
+        public string TabItemStyle { get; set; }
+        public GUIBase TabContainer { get; } = new GUIBase("tab_container");
+        public GUIBase FocusStroke { get; } = new GUIBase("focus_stroke");
+
+        /// <summary>The tabs this control holds (the main desktop's tabs are the window manager's).</summary>
+        public List<TabItem> Tabs => Gadgets.OfType<TabItem>().ToList();
+
+        /// <summary>Adds a new tab, selected.</summary>
+        public TabItem AddTab()
+        {
+            var tab = new TabItem { TabControlGadget = this };
+            AddGadget(tab);
+            Select(tab);
+            return tab;
+        }
+
+        public void CloseTab(TabItem _tab) => _tab.Close();
+
+        public void CloseAllTabs()
+        {
+            foreach (var tab in Tabs)
+                CloseTab(tab);
+        }
+
         public void Select(TabItem _tab)
         {
             SelectedTab = _tab;

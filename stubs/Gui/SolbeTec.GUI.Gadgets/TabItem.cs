@@ -7,7 +7,9 @@ namespace SolbeTec.GUI.Gadgets
     public class TabItem : Window
     {
         public GUIBase TabPanel { get; }
-        public TabControl TabControlGadget { get; } = TabControl.Main;
+        public TabControl TabControlGadget { get; set; } = TabControl.Main;
+        /// <summary>The tab is left out of the IDE's saved layout.</summary>
+        public bool IgnoreLayoutSerialization { get; set; }
         public ContextMenu ContextMenu { get; } = new ContextMenu();
         public bool AllowEditTitle { get; set; } = true;
         public string LocalisedLabel { get => LocalisationCaption; set => LocalisationCaption = value; }

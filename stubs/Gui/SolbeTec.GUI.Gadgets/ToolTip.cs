@@ -12,5 +12,18 @@ namespace SolbeTec.GUI.Gadgets
         public void ActivateToolTip() => Shown = true;
 
         public void DeactivateToolTip(bool _immediate) => Shown = false;
+
+        /// <summary>The gadget the tool tip shows for (while it is shown).</summary>
+        protected GUIBase m_attachedGadget;
+
+        /// <summary>Lays the tool tip out for its gadget before it shows.</summary>
+        public virtual void SetupLayout(ToolTipInfo _info)
+        {
+        }
+
+        /// <summary>The gadget shows its tool tip (of its custom class) when hovered.</summary>
+        public static void AttachToGadget(GUIBase _gadget, ToolTipInfo _info) => _info.Attached = true;
+
+        public static void DetachFromGadget(GUIBase _gadget, ToolTipInfo _info) => _info.Attached = false;
     }
 }

@@ -74,9 +74,13 @@ namespace SolbeTec.GUI.Layout
         {
         }
 
+        /// <summary>Adds the gadgets of the layout (the XML form, RetrieveLayout) to the gadget.</summary>
         public static void BasicAddLayout<T>(T _gadget, System.Xml.XmlElement _node, LayoutInstanceID _instance, bool _children = false) where T : GUIBase
         {
+            AddLayout(_gadget, _node);
         }
+
+        public static System.Xml.XmlElement BasicSave(GUIBase _gadget, System.Xml.XmlElement _parentNode, System.Xml.XmlDocument _document) => SaveGadget(_gadget, _parentNode, _document);
 
         public static System.Xml.XmlElement SaveGadget(GUIBase _gadget, System.Xml.XmlElement _parentNode, System.Xml.XmlDocument _document)
         {

@@ -14,7 +14,21 @@ namespace SolbeTec.GUI
         public static int GetId(int _desktop) => _desktop;
 
         /// <summary>The desktops, front first.</summary>
-        public static IEnumerable<int> DesktopDepthOrder => new[] { PrimaryDesktop };
+        public static IList<int> DesktopDepthOrder => new[] { PrimaryDesktop };
+
+        public static bool Exists(int _id) => DesktopDepthOrder.Contains(_id);
+
+        /// <summary>Closes a desktop (the IDE's one desktop stays).</summary>
+        public static void Close(int _id)
+        {
+        }
+
+        public static void BringToFront(int _id)
+        {
+        }
+
+        /// <summary>The desktop under a screen point (the one desktop covers the screen).</summary>
+        public static int FindContainingDesktop(ipoint _point) => PrimaryDesktop;
 
         /// <summary>Where the mouse is on the screen.</summary>
         public static fpoint ScreenMouse => new fpoint(MouseX, MouseY);

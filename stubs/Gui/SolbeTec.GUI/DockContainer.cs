@@ -12,6 +12,8 @@ namespace SolbeTec.GUI
         Main,
         /// <summary>The debugger's panels.</summary>
         DEBUG_PANELS,
+        /// <summary>No dock (a floating window).</summary>
+        None = -1,
         LeftDockContainer = Left,
         RightDockContainer = Right,
         BottomDockContainer = Bottom,
@@ -31,6 +33,32 @@ namespace SolbeTec.GUI
         void DockGadget(GUIBase _gadget, int _index, bool _animate = true);
 
         void DockGadget(GUIBase _gadget, int _index, bool _animate, int _position);
+
+        void DockGadget(GUIBase _gadget, int _index, bool _animate, int _position, bool _focus);
+
+        int CreateTab(string _name, string _localisedName, string[] _localiseArgs, string _id);
+
+        eDockState DockState { get; }
+
+        void Collapse(bool _animate);
+
+        void Hide();
+
+        void Expand(float _size);
+
+        /// <summary>The name of the tab shown (empty when none).</summary>
+        string GetActiveTabID();
+
+        void ActivateTab(int _index);
+
+        void MoveTab(int _from, int _to);
+
+        /// <summary>How many windows the tab holds (one a tab here).</summary>
+        int GetDockedCount(int _tab);
+
+        float GetCellProportion(int _tab, int _cell);
+
+        void SetCellProportions(int _tab, Dictionary<int, float> _proportions);
     }
 
     public class DockContainer : IDockContainer
@@ -71,6 +99,51 @@ namespace SolbeTec.GUI
 
         /// <summary>Docks the window in the tab (_position: where among the tab's windows; one a tab here).</summary>
         public void DockGadget(GUIBase _gadget, int _index, bool _animate, int _position) => DockGadget(_gadget, _index, _animate);
+
+        public int CreateTab(string _name, string _localisedName, string[] _localiseArgs, string _id)
+        {
+            m_tabs.Add((_id, _localisedName != null ? SolbeTec.Core.Utils.Language.GetString(_localisedName, _localiseArgs ?? Array.Empty<object>()) : _name, null));
+            return m_tabs.Count - 1;
+        }
+
+        public void DockGadget(GUIBase _gadget, int _index, bool _animate, int _position, bool _focus)
+        {
+            DockGadget(_gadget, _index, _animate);
+            // A docked window shows on the desktop: the window manager lists it.
+            WindowManager.Instance.AddWindow(_gadget);
+            if (_focus)
+                ActivateTab(_index);
+        }
+
+        public eDockState DockState { get; private set; }
+
+        public void Collapse(bool _animate) => DockState = eDockState.Collapsed;
+
+        public void Hide() => DockState = eDockState.Invisible;
+
+        public void Expand(float _size) => DockState = eDockState.Open;
+
+        private int m_activeTab = -1;
+        private readonly Dictionary<int, Dictionary<int, float>> m_proportions = new();
+
+        public string GetActiveTabID() => m_activeTab >= 0 && m_activeTab < m_tabs.Count ? m_tabs[m_activeTab].Name : string.Empty;
+
+        public void ActivateTab(int _index) => m_activeTab = _index;
+
+        public void MoveTab(int _from, int _to)
+        {
+            if (_from < 0 || _from >= m_tabs.Count || _to < 0 || _to >= m_tabs.Count)
+                return;
+            var tab = m_tabs[_from];
+            m_tabs.RemoveAt(_from);
+            m_tabs.Insert(_to, tab);
+        }
+
+        public int GetDockedCount(int _tab) => _tab >= 0 && _tab < m_tabs.Count && m_tabs[_tab].Gadget != null ? 1 : 0;
+
+        public float GetCellProportion(int _tab, int _cell) => m_proportions.TryGetValue(_tab, out var cells) && cells.TryGetValue(_cell, out var p) ? p : 1f;
+
+        public void SetCellProportions(int _tab, Dictionary<int, float> _proportions) => m_proportions[_tab] = new Dictionary<int, float>(_proportions);
 
         /// <summary>Docks the window in the tab (the window stays listed by the window manager).</summary>
         public void DockGadget(GUIBase _gadget, int _index, bool _animate = true)

@@ -45,6 +45,8 @@ namespace SolbeTec.GUI
         public bool Destroyed { get; protected set; }
 
         public WeakEvent<DestroyedCallback> OnDestroyed { get; } = new WeakEvent<DestroyedCallback>();
+        /// <summary>Raised as the gadget starts being destroyed (before its children go).</summary>
+        public WeakEvent<DestroyedCallback> OnBeginDestroyed { get; } = new WeakEvent<DestroyedCallback>();
         /// <summary>Raised once the gadget has closed (after OnDestroyed).</summary>
         public WeakEvent<EmptyCallback> OnCloseComplete { get; } = new WeakEvent<EmptyCallback>();
         public WeakEvent<MouseEvent> OnMouseDown { get; } = new WeakEvent<MouseEvent>();
@@ -106,6 +108,9 @@ namespace SolbeTec.GUI
         public bool RequireRender { get; set; }
         public bool ChildLayoutDirty { get; private set; }
         public string ToolTipLocalisationCaption { get; set; }
+        /// <summary>The gadget's tool tip: its class (SetCustomTooltip) and whether it is attached.</summary>
+        public ToolTipInfo ToolTipInfo { get; } = new ToolTipInfo();
+        public void SetCustomTooltip(Type _toolTip) => ToolTipInfo.ToolTipType = _toolTip;
         public int ToolTipShowDelay { get; set; }
         public object Tag { get; set; }
 
@@ -302,6 +307,15 @@ namespace SolbeTec.GUI
         public void AddChildGadget(GUIBase _gadget, bool _fill) => AddGadget(_gadget);
 
         /// <summary>Adds the child at the index (at the end for a negative one).</summary>
+        /// <summary>Adds the gadget at the index among the children (-1: last).</summary>
+        public void AddGadget(GUIBase _gadget, int _index)
+        {
+            if (_index < 0)
+                AddGadget(_gadget);
+            else
+                AddChildGadget(_gadget, _index);
+        }
+
         public virtual void AddChildGadget(GUIBase _gadget, int _index)
         {
             AddGadget(_gadget);
@@ -412,6 +426,7 @@ namespace SolbeTec.GUI
                 return;
             Destroyed = true;
             Closing = true;
+            OnBeginDestroyed.Throw(this);
             Parent?.RemoveGadget(this);
             WindowManager.Instance.RemoveWindow(this);
             foreach (var child in Gadgets.ToList())

@@ -85,6 +85,9 @@ namespace SolbeTec.GUI
         CloseOnFocusLost = 1 << 3,
         ModalWindow = 1 << 4,
         CLOSE_BOX = 1 << 5,
+        CanHide = 1 << 6,
+        CanClose = 1 << 7,
+        CanExpand = 1 << 8,
     }
 
     [Flags]
@@ -103,6 +106,7 @@ namespace SolbeTec.GUI
         AutoBars = 1 << 9,
         EnableSelection = 1 << 10,
         LockVertical = 1 << 11,
+        HideScrollbar = 1 << 12,
     }
 
     [Flags]

@@ -9,6 +9,8 @@ namespace SolbeTec.GUI
         Percentage,
         DesktopDPIX,
         DPI1,
+        /// <summary>A size in pixels at every scale.</summary>
+        AllPixels,
     }
 
     public class GUIMeasurement

@@ -68,6 +68,43 @@ namespace SolbeTec.GUI
             return dock;
         }
 
+        /// <summary>The dock of the type (a floating dock by its id; none is kept here, so null for one).</summary>
+        public IDockContainer GetDock(eDockContainerType _type, int _desktop, Guid _floatingDock) => _floatingDock == Guid.Empty ? GetDock(_type, _desktop) : null;
+
+        /// <summary>A floating dock (one of its own, not kept: the desktop has its side docks only).</summary>
+        public IDockContainer CreateFloatingDock(FloatingDockInfo _info, int _desktop) => new DockContainer(eDockContainerType.None);
+
+        /// <summary>The dock holding the window, its tab and cell (null when it is not docked).</summary>
+        public IDockContainer FindContainingDock(GUIBase _window, out int _tab, out int _cell, out int _position)
+        {
+            _cell = 0;
+            _position = 0;
+            foreach (var dock in m_docks.Values)
+            {
+                _tab = dock.Docked.IndexOf(_window);
+                if (_tab >= 0)
+                    return dock;
+            }
+            _tab = -1;
+            return null;
+        }
+
+        /// <summary>A new desktop window (the IDE keeps one desktop: its id).</summary>
+        public int AddDesktop(int _x, int _y, int _width, int _height, string _name, bool _a) => DesktopManager.PrimaryDesktop;
+
+        /// <summary>The menu bar the desktop shows while the gadget that registered it is in front.</summary>
+        public void RegisterMenuBar(SolbeTec.GUI.Gadgets.MenuBar _bar)
+        {
+        }
+
+        /// <summary>The window belongs to the IDE's main window.</summary>
+        public void SetOwner(Window _window)
+        {
+        }
+
+        /// <summary>Opens a tab on the desktop (the IDE has one), titled by the localised string of the key.</summary>
+        public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a, int _desktop) => OpenLocalisedDesktopTab(_localisedName, _a);
+
         /// <summary>Shows a docked window's tab and focuses it.</summary>
         public void ActivateDockedWindow(Window _window) => SetFocus(_window, true);
 

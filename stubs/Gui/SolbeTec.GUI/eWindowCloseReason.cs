@@ -14,5 +14,7 @@ namespace SolbeTec.GUI
         UserAction,
         /// <summary>Closed at the system's request.</summary>
         SystemRequest,
+        /// <summary>Closed as the tab holding it closed.</summary>
+        TabClosed,
     }
 }

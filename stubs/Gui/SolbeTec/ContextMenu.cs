@@ -74,6 +74,12 @@ namespace SolbeTec
 
         public void RemoveEntry(GUIBase _entry) => RemoveGadget(_entry);
 
+        /// <summary>The entry named _name (in a layout's menu), or null.</summary>
+        public MenuEntry RetrieveEntry(string _name) => FindGadget<MenuEntry>(_name, true);
+
+        /// <summary>Raised as the menu is shown (true) or closed (false).</summary>
+        public WeakEvent<Action<bool>> OnActiveStateChange { get; } = new WeakEvent<Action<bool>>();
+
         /// <summary>Shows the menu (the window manager lists it until an entry is chosen or it is closed).</summary>
         public void ActivateMenuAtDesktopPos(int _x, int _y, GUIBase _focusParent = null, bool _a = false) => Show();
 
@@ -85,6 +91,7 @@ namespace SolbeTec
         {
             Closing = false;
             WindowManager.Instance.AddWindow(this);
+            OnActiveStateChange.Throw(true);
         }
 
         public override void Close()

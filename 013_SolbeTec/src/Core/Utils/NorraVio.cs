@@ -42,6 +42,12 @@ namespace SolbeTec.Core.Utils
 			Log.WriteLine(eLog.Error, "Missing layout '{0}' ({1})", _layout, _context ?? _caller);
 		}
 
+		/// <summary>Reports a missing layout, with the source file and line that looked for it.</summary>
+		public static void MissingLayout(string _layout, string _context, string _file, int _line)
+		{
+			Log.WriteLine(eLog.Error, "Missing layout '{0}' ({1}, {2}:{3})", _layout, _context, _file, _line);
+		}
+
 		public static void PrintException(string _message, Exception _e, [CallerMemberName] string _caller = null, [CallerFilePath] string _filepath = null, [CallerLineNumber] int _line = 0)
 		{
 			// Caller information here reflects PrintException itself, while the exception line

@@ -14,5 +14,11 @@ namespace SolbeTec.Core.Utils
             x = _x;
             y = _y;
         }
+
+        /// <summary>The point's whole-number part (screen coordinates given as fractions).</summary>
+        public ipoint(float _x, float _y)
+            : this((int)_x, (int)_y)
+        {
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SolbeTec.Resources;
+using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Core.Utils.Preferences;
 
@@ -20,7 +21,7 @@ static class DebuggerHelpers
     /// Divides by 1024 _size times, and _size of 0 or less leaves the value unchanged. For example,
     /// 1536 with _size 1 and _decimal gives "1.50". Formatting uses the current culture.
     /// </summary>
-    public static string PrettyBytes(double _bytes, int _size, bool _decimal)
+    public static string PrettyBytes(double _bytes, int _size, bool _decimal = false)
     {
         int count = 0;
 
@@ -154,7 +155,7 @@ class DebuggerPreferences
 	/// Realtime debugging open or close
 	/// </summary>
 	[Prefs(RealtimePref, 1, "Enable real-time debugging",
-                      "realtimedebugging", ePrefType.Bool)]
+                      "realtimedebugging", ePrefType.boolean)]
     public bool RealtimeDebugging 
 	{
 		get;set;
@@ -165,18 +166,18 @@ class DebuggerPreferences
 	/// port number for debugger to use
 	/// </summary>
 	[Prefs("machine.General Settings.Debugging.DebuggerPort", 7, "Port for Debugger to use",
-		"debuggerporttouse", ePrefType.Int, 1024, 65535)]
+		"debuggerporttouse", ePrefType.text_int, 1024, 65535)]
 	public int PortForDebugger { 
 		get;
 		set;
 	}
 	
     [Prefs(EventIconsPref, 8, "Show event icons in debugger resource view",
-        "debuggershoweventicons", ePrefType.Bool)]
+        "debuggershoweventicons", ePrefType.boolean)]
     public bool ShowEventIcons { get; set; }
 
     [Prefs(LayoutRestorePref, 10, "Debugger layout restore options",
-           "PrefDebugger_LayoutRestore", ePrefType.LocalisedEnum,
+           "PrefDebugger_LayoutRestore", ePrefType.Enum,
            "PrefDebugger_LayoutRestoreDesktops", "PrefDebugger_LayoutUseCurrent")]
     public eLayoutRestore LayoutRestore { get; set; }
 
@@ -188,7 +189,7 @@ class DebuggerPreferences
         // LayoutRestore is not set here, so it starts as the enum's first member,
         // RestoreDesktopWindows.
         RealtimeDebugging = false;
-        ExitChoice = ConfirmDialog.eStandardConfirmPreference.AskUser;
+        ExitChoice = ConfirmDialog.eStandardConfirmPreference.Ask;
         PortForDebugger  = 6509;
         ShowEventIcons = true;
     }

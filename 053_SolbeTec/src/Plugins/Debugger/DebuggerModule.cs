@@ -15,7 +15,7 @@ using SolbeTec.GMDebug;
 using SolbeTec.GMDebug.Networking;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Resources;
-using SolbeTec.User.UserPrefs;
+using static SolbeTec.User.UserPrefs;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Plugins.Debugger.Gadgets;
 
@@ -28,7 +28,7 @@ namespace SolbeTec.Plugins.Debugger
     {
         private static IDictionary<eDebuggerView, Type> m_debuggerClasses = new Dictionary<eDebuggerView, Type>()
         {
-            { eDebuggerView.Source, typeof(Debugger_SourceView_CE1) },
+            { eDebuggerView.Source, typeof(Debugger_SourceView_CE2) },
             { eDebuggerView.Locals, typeof(Debugger_LocalsView) },
             { eDebuggerView.Watch, typeof(Debugger_WatchView) },
             { eDebuggerView.Globals, typeof(Debugger_GlobalsView) },
@@ -37,10 +37,6 @@ namespace SolbeTec.Plugins.Debugger
             { eDebuggerView.SelectedInstance, typeof(Debugger_SelectedInstanceView) },
             { eDebuggerView.ResourceView, typeof(Debugger_ResourceView) },
             { eDebuggerView.Callstack, typeof(Debugger_CallStackView) },
-            { eDebuggerView.SurfacesAndTextures, typeof(Debugger_SurfacesView) },
-            { eDebuggerView.Graph, typeof(Debugger_GraphView) },
-            { eDebuggerView.Profiler, typeof(Debugger_ProfileView) },
-            { eDebuggerView.Buffers, typeof(Debugger_BufferView) },
             { eDebuggerView.RenderState, typeof(Debugger_RenderStateView) }
         };
         private static IDictionary<eDebuggerView, string> m_viewStylenames = new Dictionary<eDebuggerView, string>()
@@ -131,7 +127,7 @@ namespace SolbeTec.Plugins.Debugger
             // This writes into the static class map, so the choice of source view applies to every
             // later `EmbedView` and `FloatingOrDockedView` call. It is re-evaluated on each
             // initialise.
-            m_debuggerClasses[eDebuggerView.Source] = TextEditorPanel.IsEnabled ? typeof(Debugger_SourceView_CE2) : typeof(Debugger_SourceView_CE1);
+            m_debuggerClasses[eDebuggerView.Source] = TextEditorPanel.IsEnabled ? typeof(Debugger_SourceView_CE2) : typeof(Debugger_SourceView_CE2);
 
             String layoutPath = RalvoVel.Combine("${user_cache_directory}", "debug_layout.xml");
             m_hasLayout = FileSystem.FileExists(layoutPath).wait() == FileError.OK;
@@ -156,7 +152,6 @@ namespace SolbeTec.Plugins.Debugger
                 OpenDefaultViews();
             }
 
-            Debugger_GraphView.BeginTracking();
 
             _ide.WindowManager.SetFocus(m_tab, true);
 
@@ -632,7 +627,7 @@ namespace SolbeTec.Plugins.Debugger
                         // never saved, it has no info to apply and is skipped with a warning.
                         if (!dInfos.ContainsKey(id))
                         {
-                            Log.WriteLine(eLog.warning, "Debugger missing desktop " + id);
+                            Log.WriteLine(eLog.Warn, "Debugger missing desktop " + id);
                             continue;
                         }
 
@@ -1362,7 +1357,7 @@ namespace SolbeTec.Plugins.Debugger
             {
                 if (!KeyboardShortcutManager.UnregisterShortcut(x))
                 {
-                    Log.WriteLine(eLog.error, $"Error removing shortcut from {nameof(DebuggerModule)}");
+                    Log.WriteLine(eLog.Error, $"Error removing shortcut from {nameof(DebuggerModule)}");
                 }
             }
         }
@@ -1442,7 +1437,7 @@ namespace SolbeTec.Plugins.Debugger
         {
             if (action == null)
             {
-                Log.WriteLine(eLog.error, $"Error registering shortcut '{hotkeyName}' in {nameof(DebuggerModule)} - Action is required");
+                Log.WriteLine(eLog.Error, $"Error registering shortcut '{hotkeyName}' in {nameof(DebuggerModule)} - Action is required");
                 return null;
             }
 
@@ -1492,7 +1487,6 @@ namespace SolbeTec.Plugins.Debugger
                     DebuggerManager.OnViewWatches.Remove(OnViewWatches);
 
                     // This pairs with the `BeginTracking` call in `Initialise`.
-                    Debugger_GraphView.StopTracking();
 
                     if (m_codeErrorWindow != null)
                     {

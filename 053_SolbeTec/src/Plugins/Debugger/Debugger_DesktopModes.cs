@@ -2,7 +2,6 @@ using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
-using SolbeTec.Localisation;
 using SolbeTec.Plugins.Debugger.Gadgets;
 using SolbeTec.User;
 

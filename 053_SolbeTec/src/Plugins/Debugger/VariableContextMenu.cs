@@ -1,5 +1,4 @@
 using SolbeTec.Core.Utils;
-using SolbeTec.Core.Xml;
 using SolbeTec.GMDebug.Debugger;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;

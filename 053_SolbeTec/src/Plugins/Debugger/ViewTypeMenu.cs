@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using SolbeTec.Core.Utils;
 using SolbeTec.GMDebug;
 using SolbeTec.GMDebug.Debugger;
+using Types = SolbeTec.GMDebug.Debugger.Types;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 

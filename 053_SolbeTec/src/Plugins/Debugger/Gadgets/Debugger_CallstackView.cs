@@ -10,6 +10,7 @@ using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 using SolbeTec.Resources;
 using SolbeTec.Utils;
+using Core.CoreOS.System;
 
 namespace SolbeTec.Plugins.Debugger.Gadgets
 {

@@ -8,6 +8,7 @@ using SolbeTec.Core.Utils;
 using SolbeTec.FileAPI;
 using SolbeTec.GMDebug;
 using SolbeTec.GMDebug.Networking;
+using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 using SolbeTec.Resources;

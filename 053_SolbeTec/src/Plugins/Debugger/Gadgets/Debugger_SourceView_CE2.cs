@@ -5,7 +5,7 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 using SolbeTec.Plugins.CodeEditor2;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Resources;
@@ -67,7 +67,7 @@ public class Debugger_SourceView_CE2 : GUIBase, IGadget, IDebugView
 
         if (!DocumentWorkspaceManager.TryResolveAssetHierarchy(resource, out var hierarchyAsset, out var parentAsset))
         {
-            Core.Utils.Log.WriteLine(Core.Utils.eLog.FATAL, "Debugger View Source :: No controller passed to method");
+            Core.Utils.Log.WriteLine(Core.Utils.eLog.Critical, "Debugger View Source :: No controller passed to method");
             return;
         }
         
@@ -156,8 +156,8 @@ public class Debugger_SourceView_CE2 : GUIBase, IGadget, IDebugView
 
                 // The cursor goes to the end of the stopped line so that ScrollToCursor brings
                 // that line into view.
-                panel.Cursor.Set(line, int.MaxValue, CodeEditor2.Model.eCursorMode.BEHIND_PHYSICAL_LINES);
-                panel.Cursor.ScrollToCursor(CodeEditor2.Model.eCursorMoveType.KEEP_CURRENT_COLUMN);
+                panel.Cursor.Set(line, int.MaxValue, CodeEditor2.Model.eCursorMode.Line);
+                panel.Cursor.ScrollToCursor(CodeEditor2.Model.eCursorMoveType.MaintainViewOffset);
             });
         }
     }

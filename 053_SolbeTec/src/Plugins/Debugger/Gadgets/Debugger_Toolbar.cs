@@ -136,7 +136,7 @@ namespace SolbeTec.Plugins.Debugger.Gadgets
                     // time. The new dialog's title reflects the current connection.
                     if (m_closeDialog != null)
                     {
-                        m_closeDialog.Close(eWindowCloseReason.ReasonInternal);
+                        m_closeDialog.Close(eWindowCloseReason.Code);
                     }
 
                     m_closeDialog = ConfirmDialog.ShowDialog("OKCancelDialog", _AreYouSure, title, "Dialog_AreYouSure", "machine.General Settings.Debugging.AutomaticCloseChoice", true, DesktopManager.FindContainingDesktop(new ipoint(AbsoluteMouseInputRect.x, AbsoluteContentRect.y)), null, false, null);
@@ -145,7 +145,7 @@ namespace SolbeTec.Plugins.Debugger.Gadgets
                     // again.
                     void _AreYouSure(ConfirmDialog.eResult _choice)
                     {
-                        if (_choice == ConfirmDialog.eResult.Cancelled)
+                        if (_choice == ConfirmDialog.eResult.Cancel)
                         {
                             return;
                         }

@@ -69,8 +69,8 @@ namespace SolbeTec.Plugins.Debugger.Gadgets
             DataGridColumn nameColumn = m_dataGrid.GetColumn(0);
             DataGridColumn valueColumn = m_dataGrid.GetColumn(1);
 
-            nameColumn.SortOrder = eSortOrder.ASC;
-            valueColumn.SortOrder = eSortOrder.ASC;
+            nameColumn.SortOrder = eSortOrder.Ascending;
+            valueColumn.SortOrder = eSortOrder.Ascending;
 
             // Editing the name cell replaces the watch expression. The grid is reloaded because
             // SetWatch can change the watch list.

@@ -1,5 +1,4 @@
 using SolbeTec.Core.Utils;
-using SolbeTec.Localisation;
 using SolbeTec.User;
 
 namespace SolbeTec.Plugins.Debugger.Hotkeys;

@@ -115,7 +115,7 @@ namespace SolbeTec.Plugins.Debugger.Utils
 
 			_datagrid.OnCellClick.DoEveryTime(_args =>
 			{
-				if (_args.MouseButtons.HasFlag(eMouseButtons.MOUSEb_left))
+				if (_args.MouseButtons.HasFlag(eMouseButtons.Left))
 				{
 					// handle click on watch creation slot 
 					var watch = _args.RowObject as WatchEntry;
@@ -126,7 +126,7 @@ namespace SolbeTec.Plugins.Debugger.Utils
 						_datagrid.EditCell(_args.ColumnIndex, _args.RowIndex);
 					}
 				}
-				else if (_args.MouseButtons.HasFlag(eMouseButtons.MOUSEb_right))
+				else if (_args.MouseButtons.HasFlag(eMouseButtons.Right))
 				{
 					var varModel = _args.RowObject as VarModel;
 					var watch = varModel as WatchEntry;

@@ -1,0 +1,14 @@
+namespace SolbeTec.Resources
+{
+	public partial class GMEvent
+	{
+		/// <summary>
+		/// The kinds of event (an event's eventType), by number; no file declares it: written from its callers (the
+		/// debugger matches collision events with the other object).
+		/// </summary>
+		public enum eventtype
+		{
+			Collision = 4,
+		}
+	}
+}
