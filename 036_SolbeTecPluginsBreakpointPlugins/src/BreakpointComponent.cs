@@ -6,9 +6,8 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Styles;
 using SolbeTec.Plugins.CodeEditor2.GUI;
 using SolbeTec.Plugins.CodeEditor2.Model;
-using SolbeTec.Plugins.CodeEditor2.Model.Folding;
+using static SolbeTec.Plugins.CodeEditor2.Model.Folding;
 using SolbeTec.Resources;
-using SolbeTec.Settings.Base.Settings;
 
 namespace SolbeTec.Plugins.BreakpointPlugins
 {

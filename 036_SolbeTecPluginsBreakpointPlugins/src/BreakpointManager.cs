@@ -41,7 +41,7 @@ namespace SolbeTec.Plugins.BreakpointPlugins
             }
 
             [Prefs("cloud.General Settings.Output Windows.Breakpoints", "Default Output Window Text Style",
-                "BreakpointTextSettings", ePrefType.Font, false)]
+                "BreakpointTextSettings", ePrefType.font, false)]
             public Preferences.TextStyle TextSettings { get; set; }
         }
 

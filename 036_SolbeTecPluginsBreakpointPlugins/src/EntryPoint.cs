@@ -1,7 +1,7 @@
 using CorePlugins;
 using System.Collections.Generic;
 using CorePlugins.Attributes;
-using SolbeTec.IDE;
+using static SolbeTec.IDE;
 
 namespace SolbeTec.Plugins.BreakpointPlugins {
     public sealed class EntryPoint: IPlugin

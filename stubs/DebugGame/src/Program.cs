@@ -6,7 +6,8 @@
 //     DebugGame PORT PROJECT.yyp SCRIPT [NORRAVIO_FILE]
 //
 // SCRIPT names a script resource (its file's statements run) or a function declared in one.
-// NORRAVIO_FILE defaults to PROJECT.norravio in the system's temporary folder.
+// NORRAVIO_FILE defaults to PROJECT.norravio in the system's temporary folder. Started by the game runner
+// (stubs/GameRunner), it ends when the runner (DEBUGGAME_RUNNER_PID) is gone.
 using System.Net.Sockets;
 
 namespace DebugGame;
@@ -52,7 +53,29 @@ static class Program
         Console.WriteLine("[DbgServer] {0}", port);
 
         new Thread(server.Serve) { IsBackground = true, Name = "debug server" }.Start();
+        if (int.TryParse(Environment.GetEnvironmentVariable("DEBUGGAME_RUNNER_PID"), out int runner))
+            new Thread(() => WatchRunner(runner)) { IsBackground = true, Name = "runner watch" }.Start();
         game.Run();
         return 0;
+    }
+
+    /// <summary>Ends the game once the runner that started it has ended.</summary>
+    static void WatchRunner(int _pid)
+    {
+        while (true)
+        {
+            try
+            {
+                using var runner = System.Diagnostics.Process.GetProcessById(_pid);
+                if (runner.HasExited)
+                    break;
+            }
+            catch (ArgumentException)
+            {
+                break;
+            }
+            Thread.Sleep(500);
+        }
+        Environment.Exit(0);
     }
 }

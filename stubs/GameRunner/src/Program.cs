@@ -2,7 +2,8 @@
 //   Runner -game GAMEFILE [-debug PORT]
 // It prints what it was asked to run (the game file Igor wrote: name, target, rooms, code) and stays up until it is
 // stopped: killed (the build plugin's stop_program ends the processes named Runner, Igor's Stop kills the one a run
-// started) or sent SIGTERM/SIGINT. With -debug it prints the lines the debugger (053) waits for.
+// started) or sent SIGTERM/SIGINT. With -debug the game runs in the debugging VM (DebugServer), whose output (the
+// lines the debugger, 053, waits for) is the runner's.
 namespace GameRunner;
 
 using System.Runtime.InteropServices;
@@ -36,15 +37,18 @@ public static class Program
 
         if (debugPort != null)
         {
-            Console.WriteLine("[Debugger] target=127.0.0.1");
-            int port = DebugServer.Start(int.Parse(debugPort), game);
-            Console.WriteLine(port > 0 ? $"[DbgServer] {port}" : "[DbgServer] Failed");
+            if (!DebugServer.Start(int.Parse(debugPort), game, gameFile))
+            {
+                Console.WriteLine("[Debugger] target=127.0.0.1");
+                Console.WriteLine("[DbgServer] Failed");
+            }
         }
 
         using var stopped = new ManualResetEventSlim();
         using var term = PosixSignalRegistration.Create(PosixSignal.SIGTERM, Stop);
         using var interrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, Stop);
         stopped.Wait();
+        DebugServer.Stop();
         Console.WriteLine("Runner: stopped");
         return 0;
 

@@ -22,8 +22,8 @@ namespace SolbeTec.Core.Utils
         Debug = 1 << 9,
         SysInfo = 1 << 10,
         Debugger = 1 << 11,
-        /// <summary>A tool's ordinary output: shown in the output window and read by the error parsers.</summary>
-        Normal = Default | Error,
+        /// <summary>A tool's ordinary output: shown in the output window and read by the error parsers and the debugger.</summary>
+        Normal = Default | Error | Debugger,
         All = ~0,
     }
 
