@@ -3,6 +3,7 @@ using System.IO;
 using GMTool;
 using Core.CoreOS;
 using SolbeTec.TextEditor;
+using SolbeTec.Core.Utils;
 
 namespace SolbeTec
 {
@@ -11,6 +12,23 @@ namespace SolbeTec
 	/// </summary>
 	public class TextEditorManager
 	{
+		/// <summary>
+		/// The older text editor's open documents (the code editor 021 replaces that editor, which is not in this tree:
+		/// it opens none here): looked up by resource, their events.
+		/// </summary>
+		public class CodeEditor
+		{
+			private readonly Dictionary<SolbeTec.Resources.ResourceBase, FendaRen.Document> m_documents = new();
+
+			public WeakEvent<Action<FendaRen.Document>> OnDocumentAdded { get; } = new WeakEvent<Action<FendaRen.Document>>();
+			public WeakEvent<Action<FendaRen.Document, List<FendaRen.LineId>>> OnBreakpointsUpdated { get; } = new WeakEvent<Action<FendaRen.Document, List<FendaRen.LineId>>>();
+
+			/// <summary>The open document of the resource, or null.</summary>
+			public FendaRen.Document GetDocument(SolbeTec.Resources.ResourceBase _resource) => _resource != null && m_documents.TryGetValue(_resource, out var doc) ? doc : null;
+		}
+
+		public static CodeEditor TheCodeEditor { get; } = new CodeEditor();
+
 		internal static GMLDef ms_GMLDef;
 		private static GMLDef m_gml14Def;
 

@@ -72,7 +72,7 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 
       if (x >= rail.X && x <= rail.X + rail.WidthPx && y >= 0 && y <= contentArea.h)
       {
-        var add = (this.Panel.SysFlags & SystemFlags.Locked) != 0u;
+        var add = (this.Panel.SysFlags & eSysFlags.Locked) != 0u;
         // Drawn under the mouse as a faint preview of where a click would place a breakpoint.
         this.Panel.XyToLineColumn(x, y, out int mouseLine, out _, false);
 
@@ -141,7 +141,7 @@ namespace SolbeTec.Plugins.BreakpointPlugins
     {
       mousex -= this.Panel.HorizontalScrollValue;
       var gutterRail = this.Panel.GetGutterRail(this.GutterRail);
-      if ((this.Panel.SysFlags & SystemFlags.Locked) == SystemFlags.Locked &&
+      if ((this.Panel.SysFlags & eSysFlags.Locked) == eSysFlags.Locked &&
           (buttons & eMouseButtons.Left) == 0u && mousex >= gutterRail.X &&
           mousex <= gutterRail.X + gutterRail.WidthPx)
       {

@@ -172,16 +172,16 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 		{
 			// Builds the debugger's location from the resource type. Any case that cannot be
 			// resolved logs an error and returns null, and callers skip null results.
-			var scriptLocation = new ScriptLocation(_bp.Resource.name, _bp.LineNumber);
+			var scriptLocation = new ScriptLocation(_bp.Resource, _bp.LineNumber);
 			scriptLocation.BreakCondition = _bp.Condition;
 
 			if (_bp.Resource is GMScript)
 			{
-				scriptLocation.Type = eScriptType.SCRIPT;
+				scriptLocation.Type = eScriptType.Script;
 			}
 			else if (_bp.Resource is GMTimeline)
 			{
-				scriptLocation.Type = eScriptType.TIMELINE_CODE;
+				scriptLocation.Type = eScriptType.TimeLine;
 
 				var moment = _bp.SubResource as GMMoment;
 				if (moment != null)
@@ -197,7 +197,7 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 					if (momentList == null)
 					{
 						NorraVio.BreakDebugger();
-						Log.WriteLine(eLog.ERROR, "Failed to determine breakpoint type");
+						Log.WriteLine(eLog.Error, "Failed to determine breakpoint type");
 						return null;
 					}
 
@@ -211,14 +211,14 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 					else
 					{
 						NorraVio.BreakDebugger();
-						Log.WriteLine(eLog.ERROR, "Failed to determine breakpoint type");
+						Log.WriteLine(eLog.Error, "Failed to determine breakpoint type");
 						return null;
 					}
 				}
 			}
 			else if (_bp.Resource is GMObject)
 			{
-				scriptLocation.Type = eScriptType.OBJECT_CODE;
+				scriptLocation.Type = eScriptType.Object;
 
 				var evt = _bp.SubResource as GMEvent;
 				if (evt != null)
@@ -234,7 +234,7 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 				else
 				{
 					NorraVio.BreakDebugger();
-					Log.WriteLine(eLog.ERROR, "Failed to determine breakpoint type");
+					Log.WriteLine(eLog.Error, "Failed to determine breakpoint type");
 					return null;
 				}
 			}
@@ -242,11 +242,11 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 			{
 				if (_bp.SubResource == null)
 				{
-					scriptLocation.Type = eScriptType.ROOM_CODE;
+					scriptLocation.Type = eScriptType.RoomCreation;
 				}
 				else
 				{
-					scriptLocation.Type = eScriptType.INSTANCE_CODE;
+					scriptLocation.Type = eScriptType.InstanceCreation;
 					if (_bp.SubResource is GMRInstance instance)
 					{
 						scriptLocation.InstanceName = instance.name;
@@ -255,14 +255,14 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 					{
 						string msg = "Failed to determine breakpoint type for bp: " + _bp.ToString();
 						NorraVio.BreakDebugger();
-						Log.WriteLine(eLog.ERROR, msg);
+						Log.WriteLine(eLog.Error, msg);
 						return null;
                     }
 				}
 			}
 			else if (_bp.Resource is GMRoomUI)
 			{
-				scriptLocation.Type = eScriptType.ROOM_UI_CODE;
+				scriptLocation.Type = eScriptType.UIInstanceCreation;
 				if (_bp.SubResource is GMRInstance uiInstance)
 				{
 					scriptLocation.InstanceName = uiInstance.name;
@@ -271,7 +271,7 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 				{
 					string msg = "Failed to determine breakpoint type for bp: " + _bp.ToString();
 					NorraVio.BreakDebugger();
-					Log.WriteLine(eLog.ERROR, msg);
+					Log.WriteLine(eLog.Error, msg);
 					return null;
 				}
 			}
@@ -279,12 +279,12 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 			{
 				var func = _bp.SubResource as GMExtensionFunction;
 				scriptLocation.Name = func.externalName;
-				scriptLocation.Type = eScriptType.SCRIPT;
+				scriptLocation.Type = eScriptType.Script;
 			}
 			else
 			{
 				NorraVio.BreakDebugger();
-				Log.WriteLine(eLog.ERROR, "Failed to determine breakpoint type");
+				Log.WriteLine(eLog.Error, "Failed to determine breakpoint type");
 				return null;
 			}
 
@@ -528,7 +528,7 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 
 				if (_layoutXml == null)
 				{
-					IDockContainer container = m_ide.WindowManager.GetDock(eDockContainerType.RIGHT);
+					IDockContainer container = m_ide.WindowManager.GetDock(eDockContainerType.Right);
 					int tabIndex = container.CreateTab("Breakpoints", null);
 					container.DockGadget(m_window, tabIndex);
 				}
@@ -576,7 +576,7 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 			var container = m_ide.WindowManager.CreateLayout("OutputPanel");
 			m_window = container[0] as Window;
 			m_window.LocaliseTitle = "Breakpoints";
-			var panel = new ScrollPanel { ScrollPanelFlags = eScrollPanelFlags.XscrollHidden };
+			var panel = new ScrollPanel { ScrollPanelFlags = eScrollPanelFlags.HorizontalHidden };
 
 			m_panel = panel;
 
@@ -710,7 +710,7 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 
 		private bool LabelKeyDownEvent(Key _key, Scancode _scanCode, KeyModifiers _modifiers, bool _repeat)
 		{
-			if (_key == Key.DEL)
+			if (_key == Key.Delete)
 			{
 				if (m_selectedItem != null)
 				{
@@ -800,7 +800,7 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 			}
 
 			m_breakpointContainer = new StackPanel();
-			m_breakpointContainer.StackOrder = eStackOrder.TopToBottom;
+			m_breakpointContainer.StackOrder = eStackOrder.Vertical;
 			m_breakpointContainer.Top = GUIMeasurement.NativePixels(0.0f);
 			m_breakpointContainer.ResizeMode = eStackPanelResizeMode.HORIZONTAL | eStackPanelResizeMode.VERTICAL;
 			m_panel.AddChildGadget(m_breakpointContainer);
@@ -940,29 +940,29 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 			ResourceBase res = _bp.Resource;
 			if (res is GMScript)
 			{
-				result.type = Utils.SearchReplace.ResultType.Scripts;
+				result.type = Utils.SearchReplace.ResultType.SCRIPT;
 			}
 			else if (res is GMObject)
 			{
-				result.type = Utils.SearchReplace.ResultType.Objects;
+				result.type = Utils.SearchReplace.ResultType.OBJECT;
 			}
 			else if (res is GMTimeline)
 			{
-				result.type = Utils.SearchReplace.ResultType.Timelines;
+				result.type = Utils.SearchReplace.ResultType.TIMELINE;
 			}
 			else if (res is GMRoom)
 			{
 				if (_bp.SubResource != null)
 				{
-					result.type = Utils.SearchReplace.ResultType.CreationCode;
+					result.type = Utils.SearchReplace.ResultType.INSTANCE;
 				}
 				else
 				{
-					result.type = Utils.SearchReplace.ResultType.RoomCode;
+					result.type = Utils.SearchReplace.ResultType.ROOM;
 				}
 			}
 
-			if (result.type != Utils.SearchReplace.ResultType.UnknownResultType)
+			if (result.type != Utils.SearchReplace.ResultType.UNKNOWN)
 			{
 				result.lineNum = _bp.LineNumber;
 				result.charNum = 0;
@@ -995,7 +995,7 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 
 				if (m_window != null)
 				{
-					m_window.Close(eWindowCloseReason.SHUTDOWN);
+					m_window.Close(eWindowCloseReason.SystemRequest);
 					m_window = null;
 				}
 
@@ -1078,7 +1078,7 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 			catch (Exception e)
 			{
 				// A save failure is logged and ignored, so closing the project still goes ahead.
-				Log.WriteLine(eLog.ERROR_BUT_CONTINUE, "BreakpointManager:Error saving data:" + "{0}", e.Message);
+				Log.WriteLine(eLog.Error, "BreakpointManager:Error saving data:" + "{0}", e.Message);
 			}
 		}
 
@@ -1156,7 +1156,7 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 				}
 				catch (Exception e)
 				{
-					Log.WriteLine(eLog.ERROR_BUT_CONTINUE, "Failed to read breakpoints file '{0}' with error:{1}", activeBreakpointsPath, e.Message);
+					Log.WriteLine(eLog.Error, "Failed to read breakpoints file '{0}' with error:{1}", activeBreakpointsPath, e.Message);
 				}
 
 			}

@@ -15,7 +15,7 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
-        public IReadOnlyList<GUIBase> StackedGadgets => Gadgets;
+        public List<GUIBase> StackedGadgets => Gadgets.ToList();
 
         public void RemoveStackedGadgets() => RemoveStackedGadgets(false);
 

@@ -396,6 +396,11 @@ namespace SolbeTec.GUI
             OnMouseUp.Throw(0f, 0f, _buttons);
         }
 
+        /// <summary>A mouse press at a point of the gadget (handed on from the gadget it landed on).</summary>
+        public void MouseDown(float _x, float _y, eMouseButtons _buttons) => OnMouseDown.Throw(_x, _y, _buttons);
+
+        public void MouseUp(float _x, float _y, eMouseButtons _buttons) => OnMouseUp.Throw(_x, _y, _buttons);
+
         public void DoubleClick()
         {
             OnMouseLeftDoubleClick.Throw(0f, 0f, eMouseButtons.Left);

@@ -25,6 +25,8 @@ namespace SolbeTec.GUI
         DragSelectMouseState = 1 << 3,
         /// <summary>The gadget takes the user's input (it is enabled, not greyed out or hidden).</summary>
         Enabled = 1 << 4,
+        /// <summary>The gadget's content is locked against the user's edits.</summary>
+        Locked = 1 << 5,
     }
 
     public enum eGridResizeMode
@@ -64,6 +66,9 @@ namespace SolbeTec.GUI
         Contract,
         SizeOrthogonal,
         FixedWidth,
+        /// <summary>Sized to its content across and down.</summary>
+        HORIZONTAL = 1 << 4,
+        VERTICAL = 1 << 5,
     }
 
     [Flags]

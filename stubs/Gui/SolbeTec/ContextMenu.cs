@@ -74,6 +74,16 @@ namespace SolbeTec
 
         public void RemoveEntry(GUIBase _entry) => RemoveGadget(_entry);
 
+        /// <summary>The gadget's right-click shows the menu.</summary>
+        public void AttachToGadget(GUIBase _gadget, bool _a = false)
+        {
+            _gadget.OnMouseDown.DoEveryTime((_x, _y, _buttons) =>
+            {
+                if ((_buttons & eMouseButtons.Right) != 0)
+                    ActivateMenuAtMousePos(_gadget);
+            });
+        }
+
         /// <summary>The entry named _name (in a layout's menu), or null.</summary>
         public MenuEntry RetrieveEntry(string _name) => FindGadget<MenuEntry>(_name, true);
 

@@ -10,5 +10,8 @@ namespace SolbeTec.Resources
 		{
 			Collision = 4,
 		}
+
+		/// <summary>The event's short localised name (as ResourcesHelper gives it).</summary>
+		public string GetLocalisedShortName() => ResourcesHelper.GetLocalisedShortName(this);
 	}
 }
