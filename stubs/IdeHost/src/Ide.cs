@@ -85,7 +85,7 @@ public partial class Ide
     /// The macros of the IDE's install that the build plugin (004) reads: the build tool beside the program
     /// (${igor_path}), the runtime folder whose PLATFORM/Runner the tool hands games to (${runtimeLocation}: the IDE's
     /// runtime, ${runtime_location}) and the asset compiler's cache (${asset_compiler_cache_directory}, in the user
-    /// folder).
+    /// folder), the user's cache (${user_cache_directory}).
     /// </summary>
     private static void SetInstallMacros()
     {
@@ -96,6 +96,8 @@ public partial class Ide
         // The HTML5 runner of the runtime (the HTML5 platform preferences' default runner path names it).
         MacroExpansion.SetMacro("html5_runner_path", "${runtime_location}/html5/scripts.html5.zip");
         MacroExpansion.SetMacro("asset_compiler_cache_directory", Path.Combine(IDE.UserFolder, "Cache", "GMS2CACHE"));
+        // The user's cache: each project's folder in it (${project_cache_directory_name}) keeps the debugger's watches.
+        MacroExpansion.SetMacro("user_cache_directory", Path.Combine(IDE.UserFolder, "Cache"));
         MacroExpansion.SetMacro("program_dir_name", "SolbeTec");
         // The platform options' default files (icons, splash screens) that a new project's options name.
         MacroExpansion.SetMacro("base_options_dir", Path.Combine(programFolder, "BaseOptions"));

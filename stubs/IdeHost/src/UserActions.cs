@@ -15,12 +15,15 @@
 //                         or hidden one (or one in a greyed-out or disabled gadget) takes none
 //   :pick LIST TEXT       click the item of a list that shows the text (itself or a gadget in it)
 //   :dclick GADGET        double-click a gadget (a list's row opens what it names)
+//   :cell GRID ROW COLUMN [TEXT]   click a data grid's cell (row and column from 1, as the grid shows them), with a text:
+//                         double-click it and type the text with Enter (the grid edits the cell unless it refuses)
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
 //   :close [WINDOW]       close the newest (or the named) window
 //   :languages            the languages read and their strings
 //   :wait SECONDS         wait while the IDE runs (its ticks and frames), e.g. for an install to finish
 //   :wait TEXT [SECONDS]  the same until the console shows a line with the text (a build's end), at most SECONDS (60)
-// GADGET is a gadget's name (looked for in the windows, newest first), WINDOW/NAME, a #id of the
+// GADGET is a gadget's name (looked for in the windows, newest first), WINDOW/NAME (WINDOW: a window's name, or
+// the type of a gadget in one, e.g. Debugger_LocalsView/data_grid), a #id of the
 // last :windows listing, or the text a gadget shows. :windows lists what is shown (no hidden panel).
 using Core.CoreOS.FileAPI;
 using SolbeTec;
@@ -95,6 +98,17 @@ public partial class Ide
                 return true;
             case ":dclick":
                 Find<GUIBase>(_args[0]).DoubleClick();
+                return true;
+            case ":cell":
+                var grid = Usable(Find<SolbeTec.GUI.Gadgets.DataGrid.DataGrid>(_args[0]));
+                int row = int.Parse(_args[1]) - 1, column = int.Parse(_args[2]) - 1;
+                if (grid != null && _args.Count == 3)
+                    grid.ClickCell(row, column);
+                else if (grid != null)
+                {
+                    grid.EditCell(column, row);
+                    grid.Type(string.Join(" ", _args.Skip(3)));
+                }
                 return true;
             case ":answer":
                 Answer(string.Join(" ", _args));
@@ -251,6 +265,8 @@ public partial class Ide
         var parts = _name.Split('/', 2);
         if (parts.Length == 2 && windows.Any(w => w.LayoutID.Name == parts[0]))
             windows = windows.Where(w => w.LayoutID.Name == parts[0]).ToList();
+        else if (parts.Length == 2 && windows.SelectMany(w => w.Descendants()).FirstOrDefault(g => g.GetType().Name == parts[0])?.FindGadget<T>(parts[1]) is T inGadget)
+            return inGadget;
         else
             parts = new[] { _name };
         var name = parts[^1];
