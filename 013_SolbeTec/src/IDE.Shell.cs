@@ -160,6 +160,8 @@ namespace SolbeTec
             // The project tool's global arguments (the conversion folder, format...) that its loader reads.
             GMTool.GMTool.Initialise(new Dictionary<string, GMTool.Commands.ICommand>(), new global::ProjectTool.Commands.GlobalArgs(), Array.Empty<string>());
             TextEditorManager.Initialise();
+            Command.add((Action)BlockSave, "save_blocked", "save_blocked", "Project saving waits");
+            Command.add((Action)UnblockSave, "save_unblocked", "save_unblocked", "Project saving may go on");
             // The shell's own general settings.
             PreferencesManager.Register("machine.General Settings.Help.Manual_Language", "English");
             PreferencesManager.Load(Path.Combine(UserFolder, "preferences.json"));
@@ -219,6 +221,24 @@ namespace SolbeTec
                 _action();
             else
                 OnCompleteLayoutRestore.DoOnce(_action);
+        }
+
+        /// <summary>While a background job writes project files (save_blocked ... save_unblocked), a save waits for it.</summary>
+        public static bool SaveBlocked { get; private set; }
+
+        private static Action ms_saveWaiting;
+
+        private static void BlockSave()
+        {
+            SaveBlocked = true;
+        }
+
+        private static void UnblockSave()
+        {
+            SaveBlocked = false;
+            var save = ms_saveWaiting;
+            ms_saveWaiting = null;
+            save?.Invoke();
         }
 
         public static void BlockInput()
@@ -411,6 +431,12 @@ namespace SolbeTec
             if (ProjectManager.Current == null)
             {
                 _onComplete?.Invoke(false, null);
+                return;
+            }
+            if (SaveBlocked)
+            {
+                StudioConsole.WriteLine("Saving waits for the project's files being written");
+                ms_saveWaiting = () => SaveProjectIncremental(_onComplete);
                 return;
             }
 

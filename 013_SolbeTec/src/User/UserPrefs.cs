@@ -15,6 +15,9 @@ namespace SolbeTec.User
     /// <summary>The user's settings of the IDE kept in the user folder (no file declares the class; written from its callers).</summary>
     public partial class UserPrefs
     {
+        /// <summary>What a window registered in the project's layout writes of itself under its node.</summary>
+        public delegate void SaveProjectLayout(XmlDocument _doc, XmlElement _node);
+
         /// <summary>
         /// The window layout of a project: the windows open in it, kept as XML. Each window that can be restored
         /// registers with RegisterForSave (its restore command and what it writes of itself); the layout is written
@@ -23,8 +26,6 @@ namespace SolbeTec.User
         /// </summary>
         public static class ProjectLayout
         {
-            public delegate void SaveLayoutDelegate(XmlDocument _doc, XmlElement _node);
-
             /// <summary>True while a saved layout's windows are being opened again.</summary>
             public static bool RestoringDesktops { get; private set; }
 
@@ -32,7 +33,7 @@ namespace SolbeTec.User
             {
                 public GUIBase Window;
                 public object Owner;
-                public SaveLayoutDelegate Save;
+                public SaveProjectLayout Save;
                 public string RestoreCommand;
             }
 
@@ -42,7 +43,7 @@ namespace SolbeTec.User
             /// Keeps the window in the layout while it is open: _save writes its state under its node, and
             /// _restoreCommand (run with that node) opens it again.
             /// </summary>
-            public static void RegisterForSave(GUIBase _window, object _owner, SaveLayoutDelegate _save, string _restoreCommand)
+            public static void RegisterForSave(GUIBase _window, object _owner, SaveProjectLayout _save, string _restoreCommand)
             {
                 ms_entries.RemoveAll(_e => _e.Window == _window);
                 ms_entries.Add(new Entry { Window = _window, Owner = _owner, Save = _save, RestoreCommand = _restoreCommand });

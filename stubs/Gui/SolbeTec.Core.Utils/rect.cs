@@ -31,6 +31,9 @@ namespace SolbeTec.Core.Utils
         public float right => x + w;
         public float bottom => y + h;
 
+        /// <summary>The middle of the rectangle.</summary>
+        public point Centre() => new point(x + w / 2, y + h / 2);
+
         public bool Contains(float _x, float _y) => _x >= x && _y >= y && _x < x + w && _y < y + h;
     }
 }

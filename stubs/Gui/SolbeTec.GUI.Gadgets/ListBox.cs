@@ -152,6 +152,8 @@ namespace SolbeTec.GUI.Gadgets
                 SelectSingleGadget(Items[_index]);
         }
 
+        public GUIBase GetListItem(int _index) => _index >= 0 && _index < Items.Count ? Items[_index] : null;
+
         public void SelectLastItem(bool _notify = true) => Select(Items.Count - 1, _notify);
 
         /// <summary>Puts the items in the given order.</summary>

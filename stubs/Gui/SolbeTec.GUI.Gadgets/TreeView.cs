@@ -1,89 +1,82 @@
-// Stands in for the GUI toolkit's tree view (SolbeTec.GUI.Gadgets.TreeView): nodes (TreeViewNode) under a root node,
-// each holding its gadgets and child nodes; a node is expanded or collapsed, one or more are selected. Nothing is drawn.
+// Stands in for the GUI toolkit's tree view (SolbeTec.GUI.Gadgets.TreeView): nodes under nodes; a click on a
+// node selects it as the user's does, raising OnNodeSelected. A tree that builds on its root node (RootNode) has one,
+// expanded, made when first asked for.
+using SolbeTec.Core.Utils;
+
 namespace SolbeTec.GUI.Gadgets
 {
-    public class TreeView : ScrollPanel
-    {
-        public TreeView()
-        {
-            RootNode = new TreeViewNode { Expanded = true };
-            RootNode.ParentTreeView = this;
-            AddGadget(RootNode);
-        }
+    public delegate void NodeSelected(TreeViewNode _node);
 
-        public TreeViewNode RootNode { get; }
-        public bool HideTreeLinesAtRoot { get; set; }
-        public bool ShowTreeLines { get; set; }
+    public class TreeView : GUIBase
+    {
         public List<TreeViewNode> SelectedNodes { get; } = new List<TreeViewNode>();
 
+        public WeakEvent<NodeSelected> OnNodeSelected { get; } = new WeakEvent<NodeSelected>();
+
+        /// <summary>Adds a node showing the item (or the node itself) under the parent node (or the top).</summary>
+        public TreeViewNode AddNode(GUIBase _item, TreeViewNode _parent)
+        {
+            var node = _item as TreeViewNode ?? new TreeViewNode(_item);
+            (_parent ?? (GUIBase)this).AddGadget(node);
+            return node;
+        }
+
+        private TreeViewNode m_rootNode;
+
+        public TreeViewNode RootNode
+        {
+            get
+            {
+                if (m_rootNode == null)
+                {
+                    m_rootNode = new TreeViewNode { Expanded = true, ParentTreeView = this };
+                    AddGadget(m_rootNode);
+                }
+                return m_rootNode;
+            }
+        }
+
+        public bool HideTreeLinesAtRoot { get; set; }
+        public bool ShowTreeLines { get; set; }
+
+        /// <summary>Adds the node under the parent node (the tree's own when null).</summary>
         public void AddNode(TreeViewNode _node, TreeViewNode _parent)
         {
-            _parent ??= RootNode;
             _node.ParentTreeView = this;
-            _parent.Nodes.Add(_node);
-            _parent.AddGadget(_node);
+            AddNode((GUIBase)_node, _parent);
         }
 
         public void RemoveNode(TreeViewNode _node)
         {
-            if (_node.Parent is TreeViewNode parent)
-            {
-                parent.Nodes.Remove(_node);
-                parent.RemoveGadget(_node);
-            }
+            _node.Parent?.RemoveGadget(_node);
             SelectedNodes.Remove(_node);
         }
 
         public virtual void RemoveAllNodes()
         {
-            foreach (var node in RootNode.Nodes.ToList())
+            foreach (var node in (m_rootNode ?? (GUIBase)this).Gadgets.OfType<TreeViewNode>().Where(n => n != m_rootNode).ToList())
                 RemoveNode(node);
         }
 
+        /// <summary>Selects the node (or adds it to the selection).</summary>
         public void SelectNode(TreeViewNode _node, bool _select, bool _scrollTo = false, bool _addToSelection = false)
         {
             if (!_addToSelection)
                 SelectedNodes.Clear();
             if (_select && _node != null)
-                SelectedNodes.Add(_node);
-        }
-    }
-
-    public class TreeViewNode : GUIBase
-    {
-        private bool m_expanded;
-
-        public TreeView ParentTreeView { get; internal set; }
-        public List<TreeViewNode> Nodes { get; } = new List<TreeViewNode>();
-        public bool HideExpandCollapse { get; set; }
-        public virtual bool HasChildren => Nodes.Count > 0;
-
-        public bool Expanded
-        {
-            get => m_expanded;
-            set
             {
-                if (m_expanded == value)
-                    return;
-                m_expanded = value;
-                ExpandCollapse();
+                SelectedNodes.Add(_node);
+                OnNodeSelected.Throw(_node);
             }
         }
 
-        /// <summary>The node opened or closed (its children are shown or not).</summary>
-        protected virtual void ExpandCollapse()
+        public void ClearSelectedNodes() => SelectedNodes.Clear();
+
+        public void SelectNode(TreeViewNode _node)
         {
-            foreach (var node in Nodes)
-                node.Visible = m_expanded;
+            SelectedNodes.Clear();
+            SelectedNodes.Add(_node);
+            OnNodeSelected.Throw(_node);
         }
-
-        public void SetExpandCollapseStyleName(string _style)
-        {
-        }
-
-        /// <summary>Adds a gadget shown on the node's own row.</summary>
-        public void NodeAddGadget(GUIBase _gadget) => AddGadget(_gadget);
-
-        public override string DisplayText => string.Join(" ", Gadgets.Where(g => g is not TreeViewNode).Select(g => g.DisplayText).Where(t => t != null));
     }
 }

@@ -54,6 +54,10 @@ namespace SolbeTec.Graphics
         {
         }
 
+        public static void DrawTexturedQuad(TextureRef _texture, point _position)
+        {
+        }
+
         public static void DrawTexturedQuad(TextureRef _texture, point _position, int _w, int _h, Colour _colour)
         {
         }

@@ -1,6 +1,7 @@
 // Stands in for the GUI toolkit's context menu (SolbeTec.ContextMenu; the class's own file is
 // 013_SolbeTec/src/SequenceCanvas.cs): its entries (caption and action), sub-menus and separators. Shown, it is listed
-// by the window manager with a button per entry: clicking one runs its action and closes the menu.
+// by the window manager with a button per entry: clicking one runs its action and closes the menu. It can be attached
+// to gadgets (their right click opens it); OnActiveStateChange tells its showing and closing.
 using Graphics;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
@@ -21,6 +22,20 @@ namespace SolbeTec
         public ContextMenu()
         {
             LayoutID = new LayoutID("context_menu");
+        }
+
+        public WeakEvent<ActiveStateChangeEvent> OnActiveStateChange { get; } = new WeakEvent<ActiveStateChangeEvent>();
+
+        /// <summary>The gadget's right click opens this menu.</summary>
+        public void AttachToGadget(GUIBase _gadget) => _gadget.ContextMenu = this;
+
+        /// <summary>The entry of that name (or caption).</summary>
+        public MenuEntry RetrieveEntry(string _name) => Gadgets.OfType<MenuEntry>().FirstOrDefault(e => e.LayoutID.Name == _name || e.Label == _name || e.LocalisedLabel == _name);
+
+        public void RemoveAllEntries()
+        {
+            foreach (var entry in Gadgets.ToList())
+                RemoveGadget(entry);
         }
 
         public IReadOnlyList<GUIBase> Entries => Gadgets;
@@ -74,21 +89,8 @@ namespace SolbeTec
 
         public void RemoveEntry(GUIBase _entry) => RemoveGadget(_entry);
 
-        /// <summary>The gadget's right-click shows the menu.</summary>
-        public void AttachToGadget(GUIBase _gadget, bool _a = false)
-        {
-            _gadget.OnMouseDown.DoEveryTime((_x, _y, _buttons) =>
-            {
-                if ((_buttons & eMouseButtons.Right) != 0)
-                    ActivateMenuAtMousePos(_gadget);
-            });
-        }
-
-        /// <summary>The entry named _name (in a layout's menu), or null.</summary>
-        public MenuEntry RetrieveEntry(string _name) => FindGadget<MenuEntry>(_name, true);
-
-        /// <summary>Raised as the menu is shown (true) or closed (false).</summary>
-        public WeakEvent<Action<bool>> OnActiveStateChange { get; } = new WeakEvent<Action<bool>>();
+        /// <summary>The gadget's right click opens this menu (the flag: headless, nothing more).</summary>
+        public void AttachToGadget(GUIBase _gadget, bool _a) => AttachToGadget(_gadget);
 
         /// <summary>Shows the menu (the window manager lists it until an entry is chosen or it is closed).</summary>
         public void ActivateMenuAtDesktopPos(int _x, int _y, GUIBase _focusParent = null, bool _a = false) => Show();
@@ -106,7 +108,10 @@ namespace SolbeTec
 
         public override void Close()
         {
+            bool shown = WindowManager.Instance.Windows.Contains(this);
             WindowManager.Instance.RemoveWindow(this);
+            if (shown)
+                OnActiveStateChange.Throw(false);
         }
     }
 }

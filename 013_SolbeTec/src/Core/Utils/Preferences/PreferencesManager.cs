@@ -79,9 +79,17 @@ namespace SolbeTec.Core.Utils.Preferences
 		}
 
 		/// <summary>Declares the preference with the value it has until the user sets one (in the zone it is kept in).</summary>
-		public static void Add(string _key, object _value, ePrefZone _zone = ePrefZone.GLOBAL)
+		public static Preference Add(string _key, object _value, ePrefZone _zone = ePrefZone.GLOBAL)
 		{
 			Register(_key, _value);
+			ms_attributes.TryGetValue(_key, out Prefs attributes);
+			return new Preference(_key, null, Get<object>(_key), _zone, attributes);
+		}
+
+		/// <summary>Gives the preference its description (the Prefs a settings page shows it by).</summary>
+		public static void AddPrefsAttributeToPreference(string _key, Prefs _attributes)
+		{
+			ms_attributes[_key] = _attributes;
 		}
 
 		/// <summary>Copies the property's value from _source to _target (a gadget keeps its edits on the preference's value).</summary>
@@ -93,17 +101,26 @@ namespace SolbeTec.Core.Utils.Preferences
 
 		private static readonly Dictionary<string, Prefs> ms_attributes = new Dictionary<string, Prefs>();
 
-		/// <summary>The registered preferences whose key matches (a regular expression with UseRegex, else a prefix).</summary>
-		public static Dictionary<string, Preference> Find(string _pattern, PrefSearchOptions _options = PrefSearchOptions.None)
+		/// <summary>The preferences known (declared, described or kept) whose key matches: a regular expression with
+		/// UseRegex, the key itself with SearchExactMatch, else a prefix.</summary>
+		public static List<KeyValuePair<string, Preference>> Find(string _pattern, PrefSearchOptions _options = PrefSearchOptions.None)
 		{
-			var found = new Dictionary<string, Preference>();
-			foreach (var pair in ms_attributes)
+			var found = new List<KeyValuePair<string, Preference>>();
+			var keys = new SortedSet<string>(ms_attributes.Keys, StringComparer.Ordinal);
+			keys.UnionWith(ms_defaults.Keys);
+			keys.UnionWith(ms_values.Keys);
+			foreach (var key in keys)
 			{
 				bool match = _options.HasFlag(PrefSearchOptions.UseRegex)
-					? System.Text.RegularExpressions.Regex.IsMatch(pair.Key, _pattern)
-					: pair.Key.StartsWith(_pattern, StringComparison.Ordinal);
+					? System.Text.RegularExpressions.Regex.IsMatch(key, _pattern)
+					: _options.HasFlag(PrefSearchOptions.SearchExactMatch)
+						? key == _pattern
+						: key.StartsWith(_pattern, StringComparison.Ordinal);
 				if (match)
-					found[pair.Key] = new Preference(pair.Key, pair.Value, Get<object>(pair.Key));
+				{
+					ms_attributes.TryGetValue(key, out Prefs attributes);
+					found.Add(new KeyValuePair<string, Preference>(key, new Preference(key, attributes, Get<object>(key))));
+				}
 			}
 			return found;
 		}
