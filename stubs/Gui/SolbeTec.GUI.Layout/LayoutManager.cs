@@ -130,6 +130,8 @@ namespace SolbeTec.GUI.Layout
                         break;
                 }
             }
+            // Made from the layout, the gadget hears that its layout is created (as the toolkit's layout loading tells it).
+            gadget.LayoutCreated();
             return gadget;
         }
 
