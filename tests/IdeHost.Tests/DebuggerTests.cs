@@ -9,7 +9,8 @@ namespace IdeHost.Tests;
 /// The debugger (053) and the breakpoints (036) driven as a user would through the started IDE: a breakpoint set on a
 /// script's line in the code editor, the project run for debugging (the runner hands it to the game stand-in,
 /// stubs/DebugGame), the game stops there, the call stack and locals show, step and continue; a watch added is kept in
-/// the project's cache and read back in the next session; a value edited reaches the game; the attach dialog with a
+/// the project's cache and read back in the next session; a value edited reaches the game; the profiler lists the
+/// scripts the game runs; the attach dialog with a
 /// port nothing listens on reports the failed connection.
 /// </summary>
 [Collection("started IDE")]
@@ -175,6 +176,26 @@ public class DebuggerTests(StartedIde ide)
             ide.Run("debugger_step_over");
             // The game computed total from the edited step.
             Assert.Contains("step = 5; total = 15", Grid(WaitForWindows("scr_move::scr_move : Line 4"), "Debugger_LocalsView"));
+        }
+        finally
+        {
+            Stop();
+        }
+    }
+
+    [Fact]
+    public void TheProfilerStartedFromItsViewListsTheScriptsTheGameRuns()
+    {
+        OpenWithBreakpoint(NewProject("Profiled"));
+        // No breakpoint: the game runs on.
+        ide.Run(":key F9");
+        try
+        {
+            Assert.Contains("[DbgServer] debugger attached", ide.Run("run_program debug") + ide.Run(":wait \"[DbgServer] debugger attached\" 60"));
+            WaitForWindows("btn_startstop");
+            ide.Run(":click btn_startstop");
+            // Its grid: the script, its calls, its time and its share of the step.
+            Assert.Contains("Debugger_ProfileView", WaitForWindows("DataGrid data_grid: scr_move = "));
         }
         finally
         {

@@ -75,7 +75,12 @@ namespace SolbeTec.GUI.Gadgets.DataGrid
 
         private bool IsExpanded(object _row) => m_expanded.Contains(Key(_row)) && (CanExpandGetter?.Invoke(_row) ?? true);
 
-        public string CellText(object _row, int _column) => Convert.ToString(GetColumn(_column)?.AspectGetter?.Invoke(_row), System.Globalization.CultureInfo.InvariantCulture);
+        public string CellText(object _row, int _column) => GetColumn(_column)?.CellText(_row);
+
+        /// <summary>The grid reads its rows and cells again (they are read when shown: nothing is kept to rebuild).</summary>
+        public void Rebuild(bool _keepExpanded = true)
+        {
+        }
 
         public override string DisplayText
         {

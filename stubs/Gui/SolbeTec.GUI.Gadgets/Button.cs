@@ -32,7 +32,7 @@ namespace SolbeTec.GUI.Gadgets
         public eButtonFlags ButtonFlags { get; set; }
         /// <summary>Whether the entry can be chosen (a menu entry).</summary>
         public bool Active { get => Enabled; set => Enabled = value; }
-        /// <summary>A toggle button shown pressed in.</summary>
+        /// <summary>Shown pressed in (a toggle button's state).</summary>
         public bool Pressed { get; set; }
         public Colour IconColour { get; set; }
         public Colour LabelColour { get; set; }

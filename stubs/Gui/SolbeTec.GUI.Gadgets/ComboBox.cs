@@ -55,6 +55,8 @@ namespace SolbeTec.GUI.Gadgets
             SelectionListBox.SelectSingleGadget(SelectionListBox.Items.FirstOrDefault(i => i.Tag as string == _value || i.DisplayText == _value));
         }
 
+        public void AddEnumListWithHelp(Type _enum, string[] _tooltips) => AddEnumListWithHelpWrapped(_enum, _tooltips);
+
         /// <summary>Adds the enum's names as items, each with its tooltip (a localisation key).</summary>
         public void AddEnumListWithHelpWrapped(Type _enum, string[] _tooltips)
         {

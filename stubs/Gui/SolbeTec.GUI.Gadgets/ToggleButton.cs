@@ -6,8 +6,6 @@ namespace SolbeTec.GUI.Gadgets
 {
     public class ToggleButton : Button
     {
-        public bool Pressed { get; set; }
-
         /// <summary>The state the next ButtonClicked gives the button.</summary>
         public bool NewPressed { get; set; }
 

@@ -37,6 +37,7 @@ namespace SolbeTec.Plugins.Debugger
             { eDebuggerView.SelectedInstance, typeof(Debugger_SelectedInstanceView) },
             { eDebuggerView.ResourceView, typeof(Debugger_ResourceView) },
             { eDebuggerView.Callstack, typeof(Debugger_CallStackView) },
+            { eDebuggerView.Profiler, typeof(Debugger_ProfileView) },
             { eDebuggerView.RenderState, typeof(Debugger_RenderStateView) }
         };
         private static IDictionary<eDebuggerView, string> m_viewStylenames = new Dictionary<eDebuggerView, string>()

@@ -224,7 +224,7 @@ internal class Debugger_ProfileView : GUIBase, IGadget, IDebugView
             {
                 // With the Script filter, the share is taken of step time, otherwise of frame
                 // time. For example, 5 ms of a 20 ms total gives 25. A zero total yields 0.
-                if (DebuggerManager.ProfilingFilter == eProfileFilterType.Script && m_stats.StepTimeTotal != 0.0f)
+                if (DebuggerManager.ProfilingFilter == eProfileFilterType.eGML && m_stats.StepTimeTotal != 0.0f)
                 {
                     return (float)node.TimeMilliseconds / m_stats.StepTimeTotal * 100.0f;
                 }
