@@ -16,5 +16,12 @@ namespace SolbeTec.Resources
 
         /// <summary>The instances on its layers.</summary>
         public IEnumerable<GMRInstance> allInstances => children.OfType<GMRInstance>();
+        /// <summary>The room's layers.</summary>
+        public System.Collections.Generic.IEnumerable<GMRUILayer> GetUILayers() => System.Linq.Enumerable.OfType<GMRUILayer>(children);
+    }
+
+    /// <summary>A layer of the UI room (written from its callers: the package selectors and the prefab builder).</summary>
+    public class GMRUILayer : GMRUIContainer
+    {
     }
 }

@@ -29,12 +29,19 @@ namespace SolbeTec.GUI.Gadgets
             return tab;
         }
 
-        public void CloseTab(TabItem _tab) => _tab.Close();
-
         public void CloseAllTabs()
         {
             foreach (var tab in Tabs)
                 CloseTab(tab);
+        }
+
+        public void ActivateTab(TabItem _tab) => _tab.ActivateTab();
+
+        public void CloseTab(TabItem _tab)
+        {
+            if (SelectedTab == _tab)
+                SelectedTab = null;
+            _tab.Close();
         }
 
         public void Select(TabItem _tab)

@@ -8,10 +8,10 @@ namespace SolbeTec.GUI.Gadgets
     {
         public GUIBase TabPanel { get; }
         public TabControl TabControlGadget { get; set; } = TabControl.Main;
-        /// <summary>The tab is left out of the IDE's saved layout.</summary>
-        public bool IgnoreLayoutSerialization { get; set; }
         public ContextMenu ContextMenu { get; } = new ContextMenu();
         public bool AllowEditTitle { get; set; } = true;
+        /// <summary>Left out of the saved project layout.</summary>
+        public bool IgnoreLayoutSerialization { get; set; }
         public string LocalisedLabel { get => LocalisationCaption; set => LocalisationCaption = value; }
         public string[] LocalisationArguments { get; set; }
         public bool ReadOnlyIcon { get; private set; }
@@ -34,6 +34,8 @@ namespace SolbeTec.GUI.Gadgets
         }
 
         public void EnableReadOnlyIcon(bool _enable) => ReadOnlyIcon = _enable;
+
+        public void CloseTab() => TabControlGadget.CloseTab(this);
 
         public void ActivateTab()
         {

@@ -1,20 +1,14 @@
-// Stands in for the GUI toolkit's tree node (SolbeTec.GUI.Gadgets.TreeViewNode): what it shows (a gadget) and
-// the nodes under it; a click selects it in its tree.
+// Stands in for the GUI toolkit's tree view node (SolbeTec.GUI.Gadgets.TreeViewNode): what it shows (its content
+// gadget; its text is the content's first label, or its caption) and the nodes under it; a click selects it in its
+// tree.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
 {
     public class TreeViewNode : GUIBase
     {
-        public GUIBase Item { get; }
+        public GUIBase Content { get; }
         public string Caption { get; set; }
-        public List<TreeViewNode> Nodes => Gadgets.OfType<TreeViewNode>().ToList();
-
-        /// <summary>The tree the node was added to.</summary>
-        public TreeView ParentTreeView { get; internal set; }
-        public bool HideExpandCollapse { get; set; }
-        public virtual bool HasChildren => Nodes.Count > 0;
-
         private bool m_expanded;
 
         /// <summary>The node opened (its nodes shown) or closed.</summary>
@@ -36,6 +30,11 @@ namespace SolbeTec.GUI.Gadgets
                 node.Visible = m_expanded;
         }
 
+        /// <summary>The tree the node was added to.</summary>
+        public TreeView ParentTreeView { get; internal set; }
+        public bool HideExpandCollapse { get; set; }
+        public virtual bool HasChildren => Nodes.Count > 0;
+
         public void SetExpandCollapseStyleName(string _style)
         {
         }
@@ -43,22 +42,35 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>Adds a gadget shown on the node's own row.</summary>
         public void NodeAddGadget(GUIBase _gadget) => AddGadget(_gadget);
 
+        public List<TreeViewNode> Nodes => Gadgets.OfType<TreeViewNode>().ToList();
+
         public TreeViewNode()
         {
         }
 
-        public TreeViewNode(GUIBase _item)
+        public TreeViewNode(GUIBase _content)
         {
-            Item = _item;
+            Content = _content;
         }
 
-        public override string DisplayText => Item?.DisplayText ?? Caption;
+        public TreeViewNode(GUIBase _content, string _name, string _style)
+        {
+            Content = _content;
+            AddGadget(_content);
+            LayoutID = new LayoutID(_name);
+            StyleName = _style;
+        }
+
+        public override string DisplayText =>
+            Content == null ? Caption : (Content as Label ?? Content.Descendants().OfType<Label>().FirstOrDefault())?.DisplayText ?? Content.DisplayText;
+
+        public void Expand() => Expanded = true;
 
         public void RemoveNode(TreeViewNode _node) => RemoveGadget(_node);
 
         public void RemoveAllNodes(bool _destroy)
         {
-            foreach (var node in Nodes.ToList())
+            foreach (var node in Nodes)
             {
                 RemoveGadget(node);
                 if (_destroy)

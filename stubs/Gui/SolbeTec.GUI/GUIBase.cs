@@ -311,7 +311,11 @@ namespace SolbeTec.GUI
                 ContextMenu ??= menu;
         }
 
-        public void AddChildGadget(GUIBase _gadget) => AddGadget(_gadget);
+        public bool AddChildGadget(GUIBase _gadget)
+        {
+            AddGadget(_gadget);
+            return _gadget != null;
+        }
 
         /// <summary>Adds the child (its layout sized to fill this one when _fill).</summary>
         public void AddChildGadget(GUIBase _gadget, bool _fill) => AddGadget(_gadget);

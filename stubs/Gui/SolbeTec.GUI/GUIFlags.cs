@@ -62,6 +62,7 @@ namespace SolbeTec.GUI
     {
         None,
         PreservePrimaryDimensionSecondaryWrapsWithParent,
+        Full,
         Expand,
         Contract,
         SizeOrthogonal,

@@ -37,6 +37,7 @@ namespace SolbeTec.GUI
         public static GUIMeasurement NativePixels(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Pixels);
         public static GUIMeasurement Percentage(float _value) => new GUIMeasurement(_value, eGUIMeasurementMode.Percentage);
         public static GUIMeasurement ZeroDpiPixels => DpiPixels(0);
+        public static GUIMeasurement ZeroNativePixels => NativePixels(0);
 
         public override string ToString() => $"{value} {mode}";
 

@@ -21,6 +21,9 @@ namespace SolbeTec.GUI
         /// </summary>
         public static bool IDELoaded { get; set; }
 
+        /// <summary>The time the last frame took.</summary>
+        public static TimeSpan DeltaTime { get; private set; }
+
         /// <summary>Raised when the focus moves: the gadget and the window that now have it.</summary>
         public static WeakEvent<FocusChange> OnFocusChange { get; } = new WeakEvent<FocusChange>();
 
@@ -242,6 +245,7 @@ namespace SolbeTec.GUI
                 later();
             var delta = ms_frameClock.Elapsed;
             ms_frameClock.Restart();
+            DeltaTime = delta;
             OnPreProcess.Throw(delta);
             OnProcess.Throw(delta);
             OnPostInput.Throw();
@@ -334,6 +338,18 @@ namespace SolbeTec.GUI
             AddWindow(tab);
             return tab;
         }
+
+        /// <summary>Opens a tab on the main desktop holding the content.</summary>
+        public DesktopTab OpenLocalisedDesktopTab(string _localisedName, GUIBase _content, bool _a)
+        {
+            var tab = OpenLocalisedDesktopTab(_localisedName);
+            tab.TabPanel.AddGadget(_content);
+            return tab;
+        }
+
+        Gadgets.TabItem IWindowInterface.OpenLocalisedDesktopTab(string _localisedName, bool _a) => OpenLocalisedDesktopTab(_localisedName, _a);
+
+        Gadgets.TabItem IWindowInterface.OpenLocalisedDesktopTab(string _localisedName, GUIBase _content, bool _a) => OpenLocalisedDesktopTab(_localisedName, _content, _a);
 
         public void AddUnhandledOsDropDelegate(OSDndEvent _handler) => m_unhandledOsDrop.Add(_handler);
 

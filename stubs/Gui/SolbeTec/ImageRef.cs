@@ -57,6 +57,8 @@ namespace SolbeTec
 
         public void UpdateData(int _width, int _height, uint[] _pixels) => UpdateData((uint)_width, (uint)_height, _pixels, null);
 
+        public void UpdateData(int _width, int _height, uint[] _pixels, object _region) => UpdateData((uint)_width, (uint)_height, _pixels, _region);
+
         /// <summary>The loader's result: the pixels read (none when the file could not be read); raises OnLoad on
         /// success, and OnLoadResult (_update: the file was read again, having changed).</summary>
         public void Loaded(int _width, int _height, uint[] _pixels, bool _update = false)

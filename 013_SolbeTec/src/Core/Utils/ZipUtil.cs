@@ -264,6 +264,30 @@ public static class ZipUtil
 		return _is;
 	}
 
+	/// <summary>Extracts the zip archive as ExtractZipArchive does, reporting 1 (done) to _progress once it has.</summary>
+	public static bool ExtractZipArchive(String _archiveFullName, String _extractDir, ref String _outErrorMsg, Action<float> _progress)
+	{
+		bool success = ExtractZipArchive(_archiveFullName, _extractDir, ref _outErrorMsg);
+		if (success)
+			_progress?.Invoke(1.0f);
+		return success;
+	}
+
+	/// <summary>The names of the files in the zip archive (paths inside it, '/' separated); empty when it cannot be read.</summary>
+	public static System.Collections.Generic.List<string> GetZipArchiveFilelist(String _archiveFullName)
+	{
+		try
+		{
+			using (var zip = System.IO.Compression.ZipFile.OpenRead(_archiveFullName))
+				return zip.Entries.Where(_e => !_e.FullName.EndsWith("/")).Select(_e => _e.FullName.Replace('\\', '/')).ToList();
+		}
+		catch (Exception _e)
+		{
+			Log.WriteLine(eLog.Default, "Zip file list [{0}] failed: {1}", _archiveFullName, _e.Message);
+			return new System.Collections.Generic.List<string>();
+		}
+	}
+
 	/// <summary>
 	/// Zips the folder's files (paths inside the zip relative to it) into _dest, replacing it; _progress gets the share
 	/// done (0 to 1) after each file. False, with the reason in _error, when it fails.

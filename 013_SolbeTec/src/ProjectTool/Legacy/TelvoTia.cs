@@ -120,6 +120,9 @@ namespace SolbeTec
             return result;
         }
 
+        /// <summary>The image as a file's bytes in the format (a PNG file).</summary>
+        public byte[] GetBinaryFile(ImageFormat _format) => GetBinaryFile();
+
         /// <summary>The image as a PNG file's bytes.</summary>
         public byte[] GetBinaryFile()
         {
