@@ -120,8 +120,8 @@ public class DebuggerTests(StartedIde ide)
             string stepped = WaitForWindows("scr_move::scr_move : Line 4");
             Assert.Contains("step = 2; total = 6", Grid(stepped, "Debugger_LocalsView"));
 
-            // The toolbar's Run: the next frame runs the script again, to the breakpoint.
-            ide.Run(":click btn_run");
+            // The next frame runs the script again, to the breakpoint.
+            ide.Run("debugger_continue");
             string again = WaitForWindows("scr_move::scr_move : Line 3");
             Assert.DoesNotContain("total", Grid(again, "Debugger_LocalsView"));
         }
