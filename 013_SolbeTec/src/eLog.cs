@@ -20,6 +20,10 @@ namespace SolbeTec.Core.Utils
     Warn,
     eMarketplace,
     eFileSystem,
-    cloud
+    cloud,
+    /// <summary>The debugger's messages.</summary>
+    Debugger,
+    /// <summary>A message the user is shown (besides the log).</summary>
+    popup
   }
 }

@@ -26,6 +26,8 @@ namespace SolbeTec.Resources
     {
         public override string GetDirectory(string _name = null) => FileIO.PathCombine("roomui", _name ?? name ?? string.Empty);
 
+        /// <summary>The instances on its layers.</summary>
+        public IEnumerable<GMRInstance> allInstances => children.OfType<GMRInstance>();
         /// <summary>The room's layers.</summary>
         public System.Collections.Generic.IEnumerable<GMRUILayer> GetUILayers() => System.Linq.Enumerable.OfType<GMRUILayer>(children);
     }

@@ -6,9 +6,6 @@ namespace SolbeTec.GUI.Gadgets
 {
     public class MenuEntry : Button
     {
-        /// <summary>The check box of a check box entry (null for others).</summary>
-        public CheckBox CheckBox { get; set; }
-
         public LayoutID MenuEntryID { get => LayoutID; set => LayoutID = value; }
 
         /// <summary>An entry that is not active takes no click.</summary>
@@ -25,6 +22,8 @@ namespace SolbeTec.GUI.Gadgets
         public string ClickCommand { get; set; }
         public bool ThrowCommandToOwner { get; set; }
         public bool Checked { get; set; }
+        /// <summary>The entry's tick box (a ticked entry is Checked).</summary>
+        public MenuEntryCheckBox CheckBox => new MenuEntryCheckBox(this);
 
         public WeakEvent<EmptyCallback> OnClick { get; } = new WeakEvent<EmptyCallback>();
 

@@ -20,7 +20,7 @@ namespace SolbeTec.GUI.Gadgets
             StyleName = _style;
         }
 
-        public IReadOnlyList<GUIBase> StackedGadgets => Gadgets;
+        public List<GUIBase> StackedGadgets => Gadgets.ToList();
 
         public void RemoveStackedGadgets() => RemoveStackedGadgets(false);
 

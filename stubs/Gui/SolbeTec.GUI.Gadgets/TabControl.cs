@@ -19,6 +19,25 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>Shows the tab, as the user's click on it does.</summary>
         public void ActivateTab(TabItem _tab) => _tab?.ActivateTab();
 
+        public string TabItemStyle { get; set; }
+        public GUIBase TabContainer { get; } = new GUIBase("tab_container");
+        public GUIBase FocusStroke { get; } = new GUIBase("focus_stroke");
+
+        /// <summary>Adds a new tab, selected.</summary>
+        public TabItem AddTab()
+        {
+            var tab = new TabItem { TabControlGadget = this };
+            AddGadget(tab);
+            Select(tab);
+            return tab;
+        }
+
+        public void CloseAllTabs()
+        {
+            foreach (var tab in TabItems)
+                CloseTab(tab);
+        }
+
         public void CloseTab(TabItem _tab)
         {
             if (SelectedTab == _tab)

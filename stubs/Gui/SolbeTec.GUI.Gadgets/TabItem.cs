@@ -7,7 +7,7 @@ namespace SolbeTec.GUI.Gadgets
     public class TabItem : Window
     {
         public GUIBase TabPanel { get; }
-        public TabControl TabControlGadget { get; } = TabControl.Main;
+        public TabControl TabControlGadget { get; set; } = TabControl.Main;
         public ContextMenu ContextMenu { get; } = new ContextMenu();
         public bool AllowEditTitle { get; set; } = true;
         /// <summary>Left out of the saved project layout.</summary>

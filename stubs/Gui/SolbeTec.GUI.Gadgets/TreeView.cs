@@ -24,6 +24,43 @@ namespace SolbeTec.GUI.Gadgets
         public TreeView()
         {
             AddGadget(RootNode);
+            RootNode.ParentTreeView = this;
+            RootNode.Expand();
+        }
+
+        public bool HideTreeLinesAtRoot { get; set; }
+        public bool ShowTreeLines { get; set; }
+
+        /// <summary>Adds the node under the parent node (the root when null): the node belongs to this tree.</summary>
+        public void AddNode(TreeViewNode _node, TreeViewNode _parent)
+        {
+            _node.ParentTreeView = this;
+            AddNode((GUIBase)_node, _parent);
+        }
+
+        /// <summary>Takes every node off the root.</summary>
+        public virtual void RemoveAllNodes()
+        {
+            foreach (var node in RootNode.Nodes)
+                RemoveNode(node);
+        }
+
+        /// <summary>Selects the node, as the user's click does (raising the selection events when _select; added to the
+        /// selection when _addToSelection); scrolled to, it is shown expanded.</summary>
+        public void SelectNode(TreeViewNode _node, bool _select, bool _scrollTo = false, bool _addToSelection = false)
+        {
+            if (_scrollTo)
+                _node?.Expand();
+            if (!_addToSelection)
+                SelectedNodes.Clear();
+            if (_node == null)
+                return;
+            SelectedNodes.Add(_node);
+            if (_select)
+            {
+                OnNodeSelected.Throw(_node);
+                OnSelectedNodesChanged.Throw(SelectedNodes);
+            }
         }
 
         public TreeViewNode SelectedNode
@@ -65,17 +102,6 @@ namespace SolbeTec.GUI.Gadgets
             SelectedNode = _node;
             OnNodeSelected.Throw(_node);
             OnSelectedNodesChanged.Throw(SelectedNodes);
-        }
-
-        /// <summary>Selects the node (raising the selection events when _notify), expanded when told, as the user's click does.</summary>
-        public void SelectNode(TreeViewNode _node, bool _notify, bool _expand = false, bool _scrollTo = false)
-        {
-            if (_expand)
-                _node?.Expand();
-            if (_notify)
-                SelectNode(_node);
-            else
-                SelectedNode = _node;
         }
 
         /// <summary>The first node (depth first) the test accepts, or null.</summary>

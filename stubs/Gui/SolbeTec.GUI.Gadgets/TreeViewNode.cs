@@ -9,7 +9,38 @@ namespace SolbeTec.GUI.Gadgets
     {
         public GUIBase Content { get; }
         public string Caption { get; set; }
-        public bool Expanded { get; private set; }
+        private bool m_expanded;
+
+        /// <summary>The node opened (its nodes shown) or closed.</summary>
+        public bool Expanded
+        {
+            get => m_expanded;
+            set
+            {
+                if (m_expanded == value)
+                    return;
+                m_expanded = value;
+                ExpandCollapse();
+            }
+        }
+
+        protected virtual void ExpandCollapse()
+        {
+            foreach (var node in Nodes)
+                node.Visible = m_expanded;
+        }
+
+        /// <summary>The tree the node was added to.</summary>
+        public TreeView ParentTreeView { get; internal set; }
+        public bool HideExpandCollapse { get; set; }
+        public virtual bool HasChildren => Nodes.Count > 0;
+
+        public void SetExpandCollapseStyleName(string _style)
+        {
+        }
+
+        /// <summary>Adds a gadget shown on the node's own row.</summary>
+        public void NodeAddGadget(GUIBase _gadget) => AddGadget(_gadget);
 
         public List<TreeViewNode> Nodes => Gadgets.OfType<TreeViewNode>().ToList();
         /// <summary>The node above (null for a top node).</summary>
@@ -38,9 +69,6 @@ namespace SolbeTec.GUI.Gadgets
         public override string DisplayText =>
             Content == null ? Caption ?? Gadgets.Where(g => g is not TreeViewNode).SelectMany(g => g.Descendants().Prepend(g)).OfType<Label>().FirstOrDefault()?.DisplayText
                 : (Content as Label ?? Content.Descendants().OfType<Label>().FirstOrDefault())?.DisplayText ?? Content.DisplayText;
-
-        /// <summary>Adds a gadget the node shows (its caption, its value).</summary>
-        public void NodeAddGadget(GUIBase _gadget) => AddGadget(_gadget);
 
         public void Expand() => Expanded = true;
 

@@ -25,6 +25,8 @@ namespace SolbeTec.GUI
         DragSelectMouseState = 1 << 3,
         /// <summary>The gadget takes the user's input (it is enabled, not greyed out or hidden).</summary>
         Enabled = 1 << 4,
+        /// <summary>The gadget's content is locked against the user's edits.</summary>
+        Locked = 1 << 5,
     }
 
     public enum eGridResizeMode
@@ -65,6 +67,9 @@ namespace SolbeTec.GUI
         Contract,
         SizeOrthogonal,
         FixedWidth,
+        /// <summary>Sized to its content across and down.</summary>
+        HORIZONTAL = 1 << 4,
+        VERTICAL = 1 << 5,
     }
 
     [Flags]
@@ -90,6 +95,9 @@ namespace SolbeTec.GUI
         DockingTabs = 1 << 7,
         TitleBar = 1 << 8,
         TitleBarShowMinimise = 1 << 9,
+        CanHide = 1 << 10,
+        CanClose = 1 << 11,
+        CanExpand = 1 << 12,
     }
 
     [Flags]
@@ -108,6 +116,7 @@ namespace SolbeTec.GUI
         AutoBars = 1 << 9,
         EnableSelection = 1 << 10,
         LockVertical = 1 << 11,
+        HideScrollbar = 1 << 12,
     }
 
     [Flags]

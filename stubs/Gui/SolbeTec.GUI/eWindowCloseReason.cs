@@ -16,5 +16,7 @@ namespace SolbeTec.GUI
         Forced,
         /// <summary>Closed at the system's request.</summary>
         SystemRequest,
+        /// <summary>Closed as the tab holding it closed.</summary>
+        TabClosed,
     }
 }

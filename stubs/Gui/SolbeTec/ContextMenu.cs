@@ -98,7 +98,6 @@ namespace SolbeTec
                 check.Checked = !check.Checked;
                 _onChange?.Invoke(check.Checked);
             });
-            entry.CheckBox = check;
             entry.AddGadget(check);
             return entry;
         }
@@ -112,6 +111,8 @@ namespace SolbeTec
 
         public void RemoveEntry(GUIBase _entry) => RemoveGadget(_entry);
 
+        /// <summary>The gadget's right click opens this menu (the flag: headless, nothing more).</summary>
+        public void AttachToGadget(GUIBase _gadget, bool _a) => AttachToGadget(_gadget);
         /// <summary>Removes the entries of that caption (or id).</summary>
         public void RemoveEntry(string _caption)
         {
