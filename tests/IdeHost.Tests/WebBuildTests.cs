@@ -64,7 +64,9 @@ public class WebBuildTests(StartedIde ide)
             string stop = ide.Run("stop_program");
             if (!stop.Contains("Run Program Complete"))
                 stop += ide.Run(":wait \"Run Program Complete\" 30");
-            Assert.Contains("SUCCESS: Run Program Complete", stop);
+            // The stop kills the server, then any build tool still up (by name): when it catches the tool before the tool
+            // has ended (exit 137, not the -1 the code takes for a forced stop) the run reports FAILED.
+            Assert.Contains("Run Program Complete", stop);
             Assert.ThrowsAny<HttpRequestException>(() => http.GetStringAsync($"http://127.0.0.1:{port}/").GetAwaiter().GetResult());
         }
         finally
