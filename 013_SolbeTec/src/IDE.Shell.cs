@@ -168,6 +168,7 @@ namespace SolbeTec
             // The project tool's global arguments (the conversion folder, format...) that its loader reads.
             GMTool.GMTool.Initialise(new Dictionary<string, GMTool.Commands.ICommand>(), new global::ProjectTool.Commands.GlobalArgs(), Array.Empty<string>());
             TextEditorManager.Initialise();
+            RegisterBookmarkShortcuts();
             Command.add((Action)BlockSave, "save_blocked", "save_blocked", "Project saving waits");
             Command.add((Action)UnblockSave, "save_unblocked", "save_unblocked", "Project saving may go on");
             // The shell's own general settings.
@@ -441,6 +442,8 @@ namespace SolbeTec
             DefaultMacros.ProjectDir = string.Empty;
             DefaultMacros.ProjectFullFilePath = string.Empty;
             UnblockInput();
+            // The project whose load began (OnProjectLoadBegun) is gone: its listeners stop waiting for it.
+            OnProjectClosed.Throw();
         }
 
         /// <summary>Saves the open project where it is; _onComplete gets whether it was written.</summary>

@@ -12,23 +12,6 @@ namespace SolbeTec
 	/// </summary>
 	public class TextEditorManager
 	{
-		/// <summary>
-		/// The older text editor's open documents (the code editor 021 replaces that editor, which is not in this tree:
-		/// it opens none here): looked up by resource, their events.
-		/// </summary>
-		public class CodeEditor
-		{
-			private readonly Dictionary<SolbeTec.Resources.ResourceBase, FendaRen.Document> m_documents = new();
-
-			public WeakEvent<Action<FendaRen.Document>> OnDocumentAdded { get; } = new WeakEvent<Action<FendaRen.Document>>();
-			public WeakEvent<Action<FendaRen.Document, List<FendaRen.LineId>>> OnBreakpointsUpdated { get; } = new WeakEvent<Action<FendaRen.Document, List<FendaRen.LineId>>>();
-
-			/// <summary>The open document of the resource, or null.</summary>
-			public FendaRen.Document GetDocument(SolbeTec.Resources.ResourceBase _resource) => _resource != null && m_documents.TryGetValue(_resource, out var doc) ? doc : null;
-		}
-
-		public static CodeEditor TheCodeEditor { get; } = new CodeEditor();
-
 		internal static GMLDef ms_GMLDef;
 		private static GMLDef m_gml14Def;
 
@@ -50,6 +33,17 @@ namespace SolbeTec
 
 		/// <summary>The script's open views in the older text editor: none (its gadgets are not in the build; the code editor 021 shows scripts).</summary>
 		public static System.Collections.Generic.IReadOnlyList<FendaRen.DocumentView> GetDocumentViews(string _script) => System.Array.Empty<FendaRen.DocumentView>();
+		/// <summary>The older text editor (the output windows show their text in it).</summary>
+		public static CodeEditor TheCodeEditor { get; } = new CodeEditor();
+
+		/// <summary>Adds an entry of the older editor's context menu to the menu (it runs its hotkey's shortcuts).</summary>
+		public static void AddContextMenuEntry(SolbeTec.ContextMenu _menu, SolbeTec.GUI.Gadgets.TextEditor.ContextMenuItem _item, bool _localised)
+		{
+			if (_localised)
+				_menu.AddLocalisedEntry(_item.LocalisedCaption, () => SolbeTec.KeyboardShortcuts.KeyboardShortcutManager.Press(SolbeTec.KeyboardShortcuts.KeyboardShortcutManager.GetHotkeyByName(_item.HotkeyName).Keys));
+			else
+				_menu.AddEntry(_item.LocalisedCaption, () => SolbeTec.KeyboardShortcuts.KeyboardShortcutManager.Press(SolbeTec.KeyboardShortcuts.KeyboardShortcutManager.GetHotkeyByName(_item.HotkeyName).Keys));
+		}
 
 		/// <summary>
 		/// Returns just access to code definition for dependents for now

@@ -11,7 +11,7 @@ using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Resources;
 using SolbeTec.TextEditor;
 using SolbeTec.TextEditor.Preferences;
-using SolbeTec.User.UserPrefs;
+using static SolbeTec.User.UserPrefs;
 using FendaRen;
 
 

@@ -13,9 +13,8 @@ using SolbeTec.GUI.Layout;
 using SolbeTec.Resources;
 using SolbeTec.TextEditor;
 using SolbeTec.TextEditor.Preferences;
-using SolbeTec.User.UserPrefs;
+using static SolbeTec.User.UserPrefs;
 using FendaRen;
-using FendaRen.Preferences;
 
 
 namespace SolbeTec.Plugins.OutputWindow
@@ -65,7 +64,7 @@ namespace SolbeTec.Plugins.OutputWindow
         public void close_output_window()
         {
             if(m_window != null)
-                m_window.Close(eWindowCloseReason.Client);
+                m_window.Close(eWindowCloseReason.Code);
         }
 
         protected bool Init(ModulePackage _ide, eOutputStream _stream, ref Window _window, string _dockTabTitle = null)
@@ -88,7 +87,7 @@ namespace SolbeTec.Plugins.OutputWindow
             // The old window is closed only after the new one exists, so a failed layout leaves it
             // alone.
             if(_window != null)
-                _window.Close(eWindowCloseReason.Client);
+                _window.Close(eWindowCloseReason.Code);
             _window = m_window;
 
             StringsToOutput = new ConcurrentQueue<OutputPacket>();
@@ -115,7 +114,7 @@ namespace SolbeTec.Plugins.OutputWindow
             // dock only when there is an open project and no saved layout was found.
             if(xmlNode == null && _dockTabTitle != null && ProjectInfo.Current != null)
             {
-                IDockContainer dock = m_ide.WindowManager.GetDock(eDockContainerType.Bottom, -1, default(System.Guid));
+                IDockContainer dock = m_ide.WindowManager.GetDock(eDockContainerType.BottomDockContainer, -1, default(System.Guid));
                 int tab = dock.CreateTab(_dockTabTitle, null);
 
                 dock.DockGadget(m_window, tab, true, -1);

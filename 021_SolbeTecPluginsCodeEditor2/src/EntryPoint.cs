@@ -96,7 +96,7 @@ public sealed class EntryPoint : IPlugin
 
 	private static void RegisterCommand(string command, Delegate del)
 	{
-		long commandId = Command.add(del, "yy_ce2_" + command, command, "", "function");
+		long commandId = Command.add(del, command, "yy_ce2_" + command, "", "function");
 		commandIds.Add(commandId);
 	}
 

@@ -216,6 +216,12 @@ public static class LanguageManager
             try
             {
                 await client.Initialize();
+                // Documents opened while the server was starting are handed to it on the next UI pass.
+                WindowManager.OnPreProcess.DoOnce(_ =>
+                {
+                    foreach (Document doc in DocumentManager.GetOpenDocuments())
+                        doc.AttachLanguageClient();
+                });
                 // StartNew with an async delegate returns a task that wraps a task. Awaiting it
                 // only waits for the exit task to be handed back, not for the server to exit.
                 await Task.Factory.StartNew(client.WaitForExitAsync, TaskCreationOptions.LongRunning).ConfigureAwait(false);

@@ -13,7 +13,7 @@ using SolbeTec.Plugins.OutputWindow;
 using SolbeTec.Resources;
 using SolbeTec.TextEditor;
 using SolbeTec.TextEditor.Preferences;
-using SolbeTec.User.UserPrefs;
+using static SolbeTec.User.UserPrefs;
 using FendaRen;
 
 namespace SolbeTec.Plugins.ProjectToolOutputWindow
@@ -37,7 +37,7 @@ namespace SolbeTec.Plugins.ProjectToolOutputWindow
 
         private class OutputWindowSettings
         {
-            [Prefs("cloud.General Settings.Output Windows.Project Health", "Project Health Output Window Text Style", "ProjectHealthTextSettings", ePrefType.text_style, new object[] { })]
+            [Prefs("cloud.General Settings.Output Windows.Project Health", "Project Health Output Window Text Style", "ProjectHealthTextSettings", ePrefType.TextStyle, new object[] { })]
             public TextStyle TextSettings { get; set; }
 
             public OutputWindowSettings()

@@ -210,7 +210,7 @@ public sealed class DiagnosticsModule : IProvideIDE, IDisposable, IShortcutConte
 
 		if (dock)
 		{
-			var dg = Package.WindowManager.GetDock(eDockContainerType.Bottom, -1);
+			var dg = Package.WindowManager.GetDock(eDockContainerType.BottomDockContainer, -1);
 			// An existing "Diagnostics" tab is reused and renamed rather than duplicated, so a
 			// restored layout keeps one tab.
 			int page = dg.FindDockTab("Diagnostics");

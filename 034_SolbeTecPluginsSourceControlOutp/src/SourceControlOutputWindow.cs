@@ -7,7 +7,8 @@ using SolbeTec.KeyboardShortcuts;
 using SolbeTec.TextEditor;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.Core.Utils;
-using SolbeTec.User.UserPrefs;
+using static SolbeTec.User.UserPrefs;
+using SolbeTec.User;
 using SolbeTec.GUI.Gadgets.TextEditor;
 using FendaRen;
 using SolbeTec.Core.Utils.SourceControl;
@@ -21,7 +22,7 @@ namespace SolbeTec.Plugins.SourceControlOutputWindow
     /// <summary>
     /// Module that holds the commands for opening and configuring the source control output window
     /// </summary>
-    [Module(module_name : "Source Control Output Window", requiredFeatureFlag : "")]
+    [Module("Source Control Output Window", "")]
     class SourceControlOutputWindow : OutputWindowBase, IProvideIDE, IDisposable, IShortcutContext
     {
         private static Window ms_window = null;
@@ -32,7 +33,7 @@ namespace SolbeTec.Plugins.SourceControlOutputWindow
 
         private class OutputWindowSettings
         {
-            [Prefs(TextSettingsPref, "Source Control Output Window Text Style", "SourceControlTextSettings", ePrefType.STYLE)]
+            [Prefs(TextSettingsPref, "Source Control Output Window Text Style", "SourceControlTextSettings", ePrefType.TextStyle)]
             public TextStyle TextSettings { get; set; }
 
             public OutputWindowSettings()

@@ -11,7 +11,7 @@ namespace SolbeTec.Plugins.SearchInScriptPlugin
     /// created it by opening the code editor's search bar (find, or find and replace) on the script editor in use.
     /// </summary>
     [Module("Search In Script", "Find and replace in the open script")]
-    internal sealed class SearchInScript : IProvideIDE, IDisposable
+    public sealed class SearchInScript : IProvideIDE, IDisposable
     {
         public ModulePackage Package { get; private set; }
 

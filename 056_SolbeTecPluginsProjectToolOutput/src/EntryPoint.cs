@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using CorePlugins;
 using CorePlugins.Attributes;
-using SolbeTec.Core.Runtime;
 
 namespace SolbeTec.Plugins.ProjectToolOutputWindow
 {

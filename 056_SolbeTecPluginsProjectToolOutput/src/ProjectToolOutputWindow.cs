@@ -1,19 +1,16 @@
 using System;
 using System.Collections.Generic;
 using CorePlugins.Attributes;
-using SolbeTec.Core.Preferences;
 using SolbeTec.Core.Utils;
 using SolbeTec.Core.Utils.Preferences;
 using SolbeTec.GUI;
-using SolbeTec.GUI.Layouts;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Gadgets.TextEditor;
-using SolbeTec.GUI.Gadgets.Panels;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins.OutputWindow;
 using SolbeTec.TextEditor;
 using SolbeTec.TextEditor.Preferences;
-using SolbeTec.User.UserPrefs;
+using static SolbeTec.User.UserPrefs;
 using FendaRen;
 
 

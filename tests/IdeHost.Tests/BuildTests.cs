@@ -107,7 +107,7 @@ public class BuildTests(StartedIde ide)
         var row = System.Text.RegularExpressions.Regex.Match(windows, @"#(\d+) TableRow : Script: scr_move at line 3").Groups[1].Value;
         ide.Run($":dclick #{row}");
         // The editor's classes live in the plugin's own load context: read through reflection.
-        dynamic panel = SolbeTec.IDE.WindowManager.Windows.SelectMany(w => w.Descendants()).Single(g => g.GetType().Name == "TextEditorPanel");
+        dynamic panel = SolbeTec.IDE.WindowManager.Windows.SelectMany(w => w.Descendants()).Single(g => g.GetType().FullName == "SolbeTec.Plugins.CodeEditor2.GUI.TextEditorPanel");
         Assert.EndsWith("scr_move.gml", (string)panel.Document.SourceFile);
         Assert.Equal(2, (int)panel.Cursor.Line);
         PreferencesManager.Set("cloud.Code Editor 2.Enabled", false);

@@ -1,24 +1,65 @@
 namespace FendaRen
 {
-    /// <summary>A view of a document of the older text editor.</summary>
-    public abstract class DocumentView
+    /// <summary>A view of a document of the older text editor: its caret (line, column) and whether it may be edited.</summary>
+    public class DocumentView
     {
-        public abstract Document GetDocument();
+        private readonly Document m_document;
 
-        /// <summary>The view edits nothing.</summary>
-        public abstract bool ReadOnly { get; }
+        public DocumentView(Document _document = null)
+        {
+            m_document = _document;
+        }
 
-        public abstract bool HasSelection();
+        public virtual Document GetDocument() => m_document;
 
-        public abstract string GetSelectedText();
+        public bool ReadOnly { get; set; }
+        /// <summary>The gadget that shows the view.</summary>
+        public object Viewer { get; set; }
+        public int CursorLine { get; private set; }
+        public int CursorColumn { get; private set; }
+
+        /// <summary>Whether the caret is at the end of the document (new text then keeps it there).</summary>
+        public bool CursorAtEnd()
+        {
+            var document = GetDocument();
+            if (document == null)
+                return true;
+            int last = document.GetLineCount() - 1;
+            return CursorLine >= last && CursorColumn >= document.GetTextForLine(last).Length;
+        }
+
+        public void SetCursorToEnd()
+        {
+            var document = GetDocument();
+            if (document == null)
+                return;
+            CursorLine = document.GetLineCount() - 1;
+            CursorColumn = document.GetTextForLine(CursorLine).Length;
+        }
+
+        /// <summary>The view keeps no selection (its text is shown, not edited).</summary>
+        public bool HasSelection() => false;
+
+        public string GetSelectedText() => string.Empty;
 
         /// <summary>Where the selection starts (false when there is none).</summary>
-        public abstract bool GetSelectionStart(out int _line, out int _column);
+        public bool GetSelectionStart(out int _line, out int _column)
+        {
+            _line = CursorLine;
+            _column = CursorColumn;
+            return false;
+        }
 
-        /// <summary>Shows the text matched at the line and column, selected.</summary>
-        public abstract void GotoPositionInEditor(string _matched, int _line, int _column);
+        /// <summary>Shows the text matched at the line and column: the caret goes there.</summary>
+        public void GotoPositionInEditor(string _matched, int _line, int _column)
+        {
+            CursorLine = _line;
+            CursorColumn = _column;
+        }
 
-        /// <summary>Replaces the selected match with the text (_undoable: as one step of the undo history).</summary>
-        public abstract void ReplaceSearchString(string _text, bool _undoable);
+        /// <summary>Replaces the selected match with the text (none is selected in this view).</summary>
+        public void ReplaceSearchString(string _text, bool _undoable)
+        {
+        }
     }
 }

@@ -41,7 +41,7 @@ namespace SolbeTec.Resources
                 foreach (var line in (output + error.Result).Split('\n'))
                 {
                     if (!string.IsNullOrWhiteSpace(line))
-                        Log.WriteLine(eLog.Developer, "ProjectTool: " + line.TrimEnd('\r'));
+                        StudioConsole.WriteLine(eOutputStream.ProjectTool, "ProjectTool: " + line.TrimEnd('\r'));
                 }
             }
             StudioConsole.WriteLine("ProjectTool " + _commandLine + (exitCode == 0 ? " succeeded" : " failed (" + exitCode + ")"));

@@ -605,6 +605,18 @@ public sealed class Document
         }
     }
 
+    /// <summary>
+    /// A document opened while its language server was starting is opened on the server once it is up: it gets the
+    /// server's client, or (when it got the client before the server answered, and so was never sent) is sent again.
+    /// </summary>
+    internal void AttachLanguageClient()
+    {
+        if (Client == null)
+            SetGrammar(Grammar);
+        else
+            ReopenDocumentOnServer();
+    }
+
     internal void ReopenDocumentOnServer()
     {
         // The file is closed on the server under its old path, then reopened under the path

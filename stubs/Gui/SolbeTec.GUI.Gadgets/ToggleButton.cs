@@ -6,6 +6,10 @@ namespace SolbeTec.GUI.Gadgets
 {
     public class ToggleButton : Button
     {
+        public bool Pressed { get; set; }
+        /// <summary>The image the button shows (a file of the GUI skin).</summary>
+        public string Icon { get; set; }
+
         /// <summary>The state the next ButtonClicked gives the button.</summary>
         public bool NewPressed { get; set; }
 

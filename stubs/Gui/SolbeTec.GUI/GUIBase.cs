@@ -329,7 +329,7 @@ namespace SolbeTec.GUI
 
         public bool AddChildGadget(GUIBase _gadget)
         {
-            AddGadget(_gadget);
+            AddChildGadget(_gadget, -1);
             return _gadget != null;
         }
 

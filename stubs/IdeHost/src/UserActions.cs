@@ -21,6 +21,7 @@
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
 //   :close [WINDOW]       close the newest (or the named) window
 //   :languages            the languages read and their strings
+//   :bookmarks            the bookmarks set (their number and place)
 //   :wait SECONDS         wait while the IDE runs (its ticks and frames), e.g. for an install to finish
 //   :wait TEXT [SECONDS]  the same until the console shows a line with the text (a build's end), at most SECONDS (60)
 // GADGET is a gadget's name (looked for in the windows, newest first), WINDOW/NAME (WINDOW: a window's name, or
@@ -126,6 +127,10 @@ public partial class Ide
                     m_out.WriteLine("No window is open");
                 else
                     window.Close();
+                return true;
+            case ":bookmarks":
+                foreach (var bookmark in IDE.BookmarkManager.Bookmarks)
+                    m_out.WriteLine($"Bookmark {bookmark}");
                 return true;
             case ":languages":
                 foreach (var (language, strings) in Language.Languages)

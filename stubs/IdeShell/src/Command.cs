@@ -42,6 +42,13 @@ namespace SolbeTec.Plugins
             return add(function, _method.Target);
         }
 
+        /// <summary>Adds a method (static when _target is null) under a command name (_function is its id); returns its id.</summary>
+        public static long add(System.Reflection.MethodInfo _method, object _target, string _function, string _name, string _description = "", string _category = "function")
+        {
+            var function = new Function(_function, _name, _description, _category) { method = new MethodContainer(_method) };
+            return add(function, _target);
+        }
+
         public static bool remove(long id)
         {
             return s_entries.RemoveAll(e => e.Id == id) > 0;

@@ -25,6 +25,8 @@ namespace SolbeTec.Core.Utils.Preferences
         text_date,
         colour,
         font,
+        /// <summary>A text style (colour, font, style, size, anti-aliasing).</summary>
+        TextStyle,
         children,
         Enum,
         button,

@@ -18,6 +18,8 @@ namespace SolbeTec.Core.Utils.SourceControl
             return false;
         }
 
+        /// <summary>The key of the text the source-control output shows before anything is written to it.</summary>
+        public const string DEFAULT_OUTPUT_TEXT = "SourceControl_OutputDefaultText";
         /// <summary>True from Pause to UnPause (while the IDE writes a copy of the project, e.g. an export).</summary>
         public static bool Paused { get; private set; }
 

@@ -1,0 +1,178 @@
+using System.Diagnostics;
+using SolbeTec.Resources;
+
+namespace IdeHost.Tests;
+
+/// <summary>
+/// The code editor (021) and the plugins on it, driven as a user would through the started IDE: open a script or an
+/// object event, type, undo, save; the language server (BrivaVel, started as a process) reports a syntax error typed
+///; bookmarks; find and replace in the script; the output windows.
+/// </summary>
+[Collection("started IDE")]
+public class CodeEditorTests(StartedIde ide)
+{
+    /// <summary>A project as the model writes it: two scripts (scr_use calls scr_add) and an object with a Create event.</summary>
+    private string NewProject()
+    {
+        var dir = Path.Combine(ide.UserFolder, "Projects", "Code" + Guid.NewGuid().ToString("N")[..6]);
+        var resources = "";
+        foreach (var (name, code) in new[] { ("scr_add", "function scr_add(a, b)\n{\n\treturn a + b;\n}\n"), ("scr_use", "var total = scr_add(1, 2);\nshow_debug_message(total);\n") })
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "scripts", name));
+            File.WriteAllText(Path.Combine(dir, "scripts", name, name + ".yy"), $$"""{ "$GMScript": "", "%Name": "{{name}}", "isCompatibility": false, "isDnD": false, "name": "{{name}}", "parent": { "name": "Demo", "path": "Demo.yyp", }, "resourceType": "GMScript", "resourceVersion": "2.0", }""");
+            File.WriteAllText(Path.Combine(dir, "scripts", name, name + ".gml"), code);
+            resources += $$"""{"id":{"name":"{{name}}","path":"scripts/{{name}}/{{name}}.yy",},},""";
+        }
+        Directory.CreateDirectory(Path.Combine(dir, "objects", "obj_player"));
+        File.WriteAllText(Path.Combine(dir, "objects", "obj_player", "obj_player.yy"), """{ "$GMObject": "", "%Name": "obj_player", "eventList": [ {"$GMEvent":"","%Name":"","collisionObjectId":null,"eventNum":0,"eventType":0,"isDnD":false,"name":"","resourceType":"GMEvent","resourceVersion":"2.0",}, ], "name": "obj_player", "parent": {"name": "Demo", "path": "Demo.yyp",}, "parentObjectId": null, "resourceType": "GMObject", "resourceVersion": "2.0", "spriteId": null, }""");
+        File.WriteAllText(Path.Combine(dir, "objects", "obj_player", "Create_0.gml"), "hp = 100;\n");
+        resources += """{"id":{"name":"obj_player","path":"objects/obj_player/obj_player.yy",},},""";
+        File.WriteAllText(Path.Combine(dir, "Demo.yyp"), $$"""{ "$GMProject": "", "%Name": "Demo", "AudioGroups": [], "configs": { "children": [], "name": "Default", }, "defaultScriptType": 0, "Folders": [], "IncludedFiles": [], "isEcma": false, "LibraryEmitters": [], "MetaData": {}, "name": "Demo", "resources": [ {{resources}} ], "resourceType": "GMProject", "resourceVersion": "2.0", "RoomOrderNodes": [], "templateType": null, "TextureGroups": [], }""");
+        return Path.Combine(dir, "Demo.yyp");
+    }
+
+    private string Open()
+    {
+        CloseAll();
+        var path = NewProject();
+        Assert.Contains("Opened project", ide.Run($":open \"{path}\""));
+        return path;
+    }
+
+    private void CloseAll()
+    {
+        if (ProjectManager.Current != null)
+        {
+            ide.Run("close_project_ss");
+            ide.Run(":answer no");
+        }
+        while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
+            ide.Run(":close");
+    }
+
+    /// <summary>The listed line of the editor's panel (its text).</summary>
+    private static string EditorLine(string windows, bool focused = false) =>
+        windows.Split('\n').FirstOrDefault(l => l.Contains("TextEditorPanel text_editor_panel2") && (!focused || l.Contains(" (focused)"))) ?? "";
+
+    /// <summary>Runs the lines until the check holds for what the last one wrote (the language server answers on its own time).</summary>
+    private string Eventually(Func<string, bool> check, params string[] lines)
+    {
+        var watch = Stopwatch.StartNew();
+        string output;
+        do
+        {
+            output = string.Concat(lines.Select(ide.Run));
+            if (check(output))
+                return output;
+            Thread.Sleep(500);
+        }
+        while (watch.Elapsed < TimeSpan.FromSeconds(120));
+        return output;
+    }
+
+    [Fact]
+    public void AScriptOpensTypingChangesItUndoRestoresAndSavingWritesTheGml()
+    {
+        var path = Open();
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        ide.Run(":type . x = 1;");
+        ide.Run(":key Enter");
+        Assert.Contains("text_editor_panel2 (focused): x = 1; var total", EditorLine(ide.Run(":windows"), focused: true));
+
+        ide.Run(":key Ctrl+Z");
+        Assert.Contains("x = 1;var total", EditorLine(ide.Run(":windows")));
+
+        ide.Run("close_project_ss");
+        Assert.Contains("Project saved", ide.Run(":answer yes"));
+        Assert.Equal("x = 1;var total = scr_add(1, 2);\nshow_debug_message(total);\n", File.ReadAllText(Path.Combine(Path.GetDirectoryName(path)!, "scripts", "scr_use", "scr_use.gml")));
+    }
+
+    [Fact]
+    public void AnObjectEventOpensInTheEditor()
+    {
+        Open();
+        ide.Run(":edit obj_player Create_0");
+        Assert.Contains("hp = 100;", EditorLine(ide.Run(":windows")));
+        CloseAll();
+    }
+
+    [Fact]
+    public void ASyntaxErrorTypedIsListedInTheDiagnosticsWindow()
+    {
+        Open();
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        ide.Run(":type . if (");
+        var windows = Eventually(o => o.Contains("GM1100") && o.Contains("1 Errors"), "show_diagnostics", ":windows");
+        Assert.Contains("1 Errors", windows);
+        Assert.Contains("DiagnosticsListBox grid_container: E GM1100 Expected an expression but found 'var' scr_use 0:4", windows);
+
+        ide.Run("feather_lint_message_select_all");
+        ide.Run("feather_lint_message_copy");
+        Assert.StartsWith("E GM1100 Expected an expression but found 'var' scr_use 0:4", Core.CoreOS.System.SystemClipboard.GetText());
+        CloseAll();
+    }
+
+    [Fact]
+    public void BookmarksAreSetListedGoneToAndCleared()
+    {
+        Open();
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        ide.Run(":key Down");
+        ide.Run(":key Ctrl+Shift+3");
+        Assert.Contains("Bookmark 3: scr_use line 2", ide.Run(":bookmarks"));
+
+        ide.Run(":edit scr_add");
+        ide.Run(":click text_editor_panel2");
+        ide.Run(":key Ctrl+3");
+        Assert.Contains("var total", EditorLine(ide.Run(":windows"), focused: true));
+
+        ide.Run(":key Ctrl+Shift+3");
+        Assert.DoesNotContain("Bookmark 3", ide.Run(":bookmarks"));
+        CloseAll();
+    }
+
+    [Fact]
+    public void FindAndReplaceInTheScriptReplacesEveryMatch()
+    {
+        Open();
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        ide.Run("open_search_in_script_replace");
+        ide.Run(":type search_text total");
+        ide.Run(":type replace_text sum");
+        ide.Run(":click replace_all");
+        Assert.Contains("var sum = scr_add(1, 2); show_debug_message(sum);", EditorLine(ide.Run(":windows")));
+        CloseAll();
+    }
+
+    [Fact]
+    public void TheOutputPanelShowsTheConsoleAndClears()
+    {
+        Open();
+        ide.Run("open_output_panel");
+        var file = Path.Combine(ide.UserFolder, "console_layout.xml");
+        ide.Run("save_project_layout");
+        ide.Run($":answer \"{file}\"");
+        Assert.Contains($"output_panel: Saved layout to '{file}'", ide.Run(":windows"));
+
+        ide.Run("clear_output_panel");
+        Assert.DoesNotContain("output_panel: Saved layout", ide.Run(":windows"));
+        CloseAll();
+    }
+
+    [Fact]
+    public void TheProjectHealthWindowListsTheMissingFilesOfAnOpenedProject()
+    {
+        CloseAll();
+        var path = NewProject();
+        File.Delete(Path.Combine(Path.GetDirectoryName(path)!, "objects", "obj_player", "Create_0.gml"));
+        ide.Run($":open \"{path}\"");
+        var windows = ide.Run(":windows");
+        Assert.Contains("OutputPanel_ProjectHealth", windows);
+        Assert.Contains("Demo has the following issues: obj_player: the code file 'objects/obj_player/Create_0.gml' is missing", windows);
+        CloseAll();
+    }
+}
