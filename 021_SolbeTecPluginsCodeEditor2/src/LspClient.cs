@@ -189,11 +189,16 @@ public sealed partial class LspClient
 
 		Log.WriteLine(eLog.Info, "Language Server - Initialized - " + provider.Config.Path);
 
-		if (ProjectInfo.Current != null && !ProjectInfo.IsLoading)
-			BeginOpenProject(MacroExpansion.Expand("${project_dir}"));
+		// This runs on a background task: the open project is looked at on the next UI pass, where no load is
+		// under way (one begun before the subscription would be missed).
+		WindowManager.OnPreProcess.DoOnce(_ =>
+		{
+			if (ProjectInfo.Current != null && !ProjectInfo.IsLoading)
+				BeginOpenProject(MacroExpansion.Expand("${project_dir}"));
 
-		IDE.OnProjectLoadBegun.DoEveryTime(BeginOpenProject);
-		IDE.OnProjectClosed.DoEveryTime(CloseProject);
+			IDE.OnProjectLoadBegun.DoEveryTime(BeginOpenProject);
+			IDE.OnProjectClosed.DoEveryTime(CloseProject);
+		});
 
 		// The exit handler is subscribed after initialization, so an exit during startup does not
 		// count as a crash.

@@ -41,6 +41,8 @@ public class CodeEditorTests(StartedIde ide)
 
     private void CloseAll()
     {
+        // The code editor on (the debugger and build tests turn it off when they end).
+        SolbeTec.Core.Utils.Preferences.PreferencesManager.Set("cloud.Code Editor 2.Enabled", true);
         if (ProjectManager.Current != null)
         {
             ide.Run("close_project_ss");

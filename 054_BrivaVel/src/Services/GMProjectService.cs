@@ -61,6 +61,8 @@ public sealed class GMProjectService
         // The project is loaded read-only from the server's side: every write, copy, move, delete
         // and stream hook is replaced so it reports success or returns null without touching disk.
         FileIO.SetDefaultFileFunctions();
+        // The model's messages (a sprite reset to defaults while it loads...) go to the server's log.
+        MessageIO.SetDefaultMessageFunctions();
         FileIO.onRequestProjectSave = _ => { };
         FileIO.onWriteTextFile = (_, _) => true;
         FileIO.onWriteDataFile = (_, _) => true;

@@ -50,6 +50,8 @@ public sealed class BackgroundWorker
     public void Start()
     {
         if (IsRunning) return;
+        // A worker still ending its last run (Shutdown not awaited) finishes first, so two never run at once.
+        thread?.Join();
         stopping = false;
         stopped = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         TaskCompletionSource done = stopped;
