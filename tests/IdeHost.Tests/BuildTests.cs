@@ -53,12 +53,15 @@ public class BuildTests(StartedIde ide)
     {
         string yyp = NewProject("Runner");
         Open(yyp);
+        ide.Run("open_output_panel");
 
         string run = ide.Run("run_program") + ide.Run(":wait \"Runner: code gml_Script_scr_move\" 60");
         Assert.Contains("Igor: Linux Run - project Runner (" + yyp + ")", run);
         Assert.Contains("[Progress] 2/4 Checking GML: 1 code files", run);
         Assert.Contains("Igor complete.", run);
         Assert.Contains("Runner: running Runner", run);
+        // The build tool's output is shown in the output window (020).
+        Assert.Contains(ide.Run(":windows").Split('\n'), l => l.Contains("output_panel: ") && l.Contains("Igor complete.") && l.Contains("Runner: running Runner"));
 
         // The options file names the open project and the chosen target's settings.
         var options = SolbeTec.Core.Utils.FileAPI.JsonHelper.DeserializeObject(File.ReadAllText(BuildOptionsFile));

@@ -158,7 +158,8 @@ public class CodeEditorTests(StartedIde ide)
         var file = Path.Combine(ide.UserFolder, "console_layout.xml");
         ide.Run("save_project_layout");
         ide.Run($":answer \"{file}\"");
-        Assert.Contains($"output_panel: Saved layout to '{file}'", ide.Run(":windows"));
+        // The panel keeps what it showed before (its document outlives the window).
+        Assert.Contains(ide.Run(":windows").Split('\n'), l => l.Contains("output_panel: ") && l.Contains($"Saved layout to '{file}'"));
 
         ide.Run("clear_output_panel");
         Assert.DoesNotContain("output_panel: Saved layout", ide.Run(":windows"));
