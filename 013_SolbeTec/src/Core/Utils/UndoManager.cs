@@ -90,13 +90,13 @@ namespace SolbeTec.Core.Utils
 
         // A change a user makes through an editor runs through DoUndoableAction, which records it (its description,
         // the context it was made in, the resource it changed) before running it.
-        public class UndoableAction
+        public class DoneAction
         {
             public string Description { get; }
             public object Context { get; }
             public object Target { get; }
 
-            public UndoableAction(string _description, object _context, object _target)
+            public DoneAction(string _description, object _context, object _target)
             {
                 Description = _description;
                 Context = _context;
@@ -104,15 +104,27 @@ namespace SolbeTec.Core.Utils
             }
         }
 
-        private static readonly List<UndoableAction> ms_done = new List<UndoableAction>();
+        private static readonly List<DoneAction> ms_done = new List<DoneAction>();
 
         /// <summary>The actions done, oldest first.</summary>
-        public static IReadOnlyList<UndoableAction> Done => ms_done;
+        public static IReadOnlyList<DoneAction> Done => ms_done;
 
         public static void DoUndoableAction(string _description, object _context, Action _action, object _target)
         {
-            ms_done.Add(new UndoableAction(_description, _context, _target));
+            ms_done.Add(new DoneAction(_description, _context, _target));
             _action();
+        }
+    
+        /// <summary>
+        /// Records a change already made in the current context's editor as one step of the open project's undo
+        /// history (kept per resource: the one the context edits), with how to undo and redo it.
+        /// </summary>
+        public static void UndoableAction(string _description, Action _undo, Action _redo, object _owner)
+        {
+            var resource = GetParentContext();
+            if (resource == null)
+                return;
+            ProjectInfo.Current?.StoreUndoCommand(new UndoActionCommand(_description, new UndoFocus(null, new[] { resource }), _undo, _redo));
         }
     }
 }
