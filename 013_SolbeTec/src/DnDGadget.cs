@@ -6,7 +6,7 @@ using SolbeTec.GUI;
 namespace SolbeTec.DnD
 {
     /// <summary>An input gadget of a visual (DnD) action's argument, holding a value of type T.</summary>
-    public abstract class DnDGadget<T> : GUIBase
+    public abstract class DnDGadget<T> : GUIBase, IDnDGadgetBase
     {
         /// <summary>The node of the action whose argument the gadget edits (set when it is placed).</summary>
         public DnDNode Node { get; set; }

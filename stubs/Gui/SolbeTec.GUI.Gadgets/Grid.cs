@@ -100,11 +100,12 @@ namespace SolbeTec.GUI.Gadgets
             AddChildGadget(_gadget, row, column);
         }
 
-        public override void RemoveGadget(GUIBase _gadget)
+        public override bool RemoveGadget(GUIBase _gadget)
         {
-            base.RemoveGadget(_gadget);
+            bool removed = base.RemoveGadget(_gadget);
             if (_gadget != null)
                 m_cells.Remove(_gadget);
+            return removed;
         }
 
         /// <summary>The cell of the gadget (or of the gadget holding it, when recursive); null when it is in none.</summary>

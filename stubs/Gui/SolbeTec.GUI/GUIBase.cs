@@ -356,10 +356,12 @@ namespace SolbeTec.GUI
             }
         }
 
-        public virtual void RemoveGadget(GUIBase _gadget)
+        public virtual bool RemoveGadget(GUIBase _gadget)
         {
-            if (_gadget != null && Gadgets.Remove(_gadget))
-                _gadget.Parent = null;
+            if (_gadget == null || !Gadgets.Remove(_gadget))
+                return false;
+            _gadget.Parent = null;
+            return true;
         }
 
         public void RemoveChildGadget(GUIBase _gadget) => RemoveGadget(_gadget);
@@ -468,6 +470,14 @@ namespace SolbeTec.GUI
                 child.Destroy();
             OnDestroyed.Throw(this);
             OnCloseComplete.Throw();
+        }
+
+        /// <summary>Whether the gadget keeps shift-key shortcuts from the shortcut table while it has the focus.</summary>
+        public virtual bool BlockShiftShortcuts => false;
+
+        /// <summary>Draws the gadget's content (nothing is drawn headless).</summary>
+        protected virtual void RenderEvent(TimeSpan _deltatime, SolbeTec.Core.Utils.rect _contentArea)
+        {
         }
     }
 }
