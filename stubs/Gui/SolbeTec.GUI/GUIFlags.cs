@@ -27,6 +27,12 @@ namespace SolbeTec.GUI
         Enabled = 1 << 4,
         /// <summary>The gadget's content is locked against the user's edits.</summary>
         Locked = 1 << 5,
+        GotMouseDown = 1 << 6,
+        DoNotProcess = 1 << 7,
+        SkipProcessEvents = 1 << 8,
+        GetsInputFocus = 1 << 9,
+        MEASUREMENTS_DIRTY = 1 << 10,
+        CONTEXT_MENUS = 1 << 11,
     }
 
     public enum eGridResizeMode
@@ -40,6 +46,7 @@ namespace SolbeTec.GUI
         LayoutRatios,
         Pad,
         Stretch,
+        AlignToLeft,
     }
 
     public enum eStackOrder
@@ -98,6 +105,8 @@ namespace SolbeTec.GUI
         CanHide = 1 << 10,
         CanClose = 1 << 11,
         CanExpand = 1 << 12,
+        WINDOW_COMMON = 1 << 13,
+        WINDOW_PINNED_TAB = 1 << 14,
     }
 
     [Flags]
@@ -117,6 +126,7 @@ namespace SolbeTec.GUI
         EnableSelection = 1 << 10,
         LockVertical = 1 << 11,
         HideScrollbar = 1 << 12,
+        CombinedHeight = 1 << 13,
     }
 
     [Flags]

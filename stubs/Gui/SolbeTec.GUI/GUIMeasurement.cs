@@ -11,6 +11,7 @@ namespace SolbeTec.GUI
         DPI1,
         /// <summary>A size in pixels at every scale.</summary>
         AllPixels,
+        AUTOSIZE,
     }
 
     public class GUIMeasurement

@@ -11,6 +11,7 @@ namespace SolbeTec.Graphics
         TRIANGLELIST,
         QUADS,
         eLINESTRIP,
+        TriangleStrip,
     }
 
     public enum eRenderState

@@ -7,5 +7,6 @@ namespace SolbeTec.Graphics
         Middle,
         Top,
         Right,
+        Bottom,
     }
 }
