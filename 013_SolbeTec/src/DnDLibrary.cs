@@ -79,7 +79,7 @@ namespace SolbeTec.DnD
 
 		/// <summary>The action's icon (the libraries ship none: a blank texture).</summary>
 		[JsonIgnore]
-		public SolbeTec.Graphics.TextureRef IconTexture => m_icon ??= new SolbeTec.Graphics.TextureRef((SolbeTec.ImageRef)null);
+		public SolbeTec.Graphics.TextureRef IconTexture => m_icon ??= new SolbeTec.Graphics.TextureRef((string)null);
 		private SolbeTec.Graphics.TextureRef m_icon;
 	}
 

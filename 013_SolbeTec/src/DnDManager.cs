@@ -209,7 +209,7 @@ namespace SolbeTec.DnD
 		}
 
 		/// <summary>The blocks the document holds (see LoadFromString), handed to the callback.</summary>
-		public static void LoadFromDocument(DocumentRef _document, Action<List<DnDNode>> _loaded)
+		public static void LoadFromDocument(DocumentRef _document, Action<List<DnDNode>> _loaded, bool _interactive = false)
 		{
 			_loaded?.Invoke(LoadFromString(_document?.DocumentContent, _document));
 		}

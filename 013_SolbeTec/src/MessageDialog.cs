@@ -51,6 +51,9 @@ namespace SolbeTec
 					_no?.Invoke();
 			}, _message, string.IsNullOrEmpty(_caption) ? null : _caption, _preference, true, -1, args);
 		}
+
+	    /// <summary>A success message of the caption's key (no message text).</summary>
+	    public static MessageDialog ShowSuccess(string _caption) => ShowSuccess(_caption, null);
 	}
 
 	/// <summary>

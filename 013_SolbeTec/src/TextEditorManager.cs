@@ -23,11 +23,24 @@ namespace SolbeTec
 			public WeakEvent<Action<FendaRen.Document>> OnDocumentAdded { get; } = new WeakEvent<Action<FendaRen.Document>>();
 			public WeakEvent<Action<FendaRen.Document, List<FendaRen.LineId>>> OnBreakpointsUpdated { get; } = new WeakEvent<Action<FendaRen.Document, List<FendaRen.LineId>>>();
 
+			/// <summary>A new plain text document (of no resource) with its view, for an input gadget (its owner).</summary>
+			public FendaRen.DocumentView CreateDocumentAndView(string _text, object _settings, SolbeTec.GUI.GUIBase _owner) => new FendaRen.TextDocument(_text).View;
+
 			/// <summary>The open document of the resource, or null.</summary>
 			public FendaRen.Document GetDocument(SolbeTec.Resources.ResourceBase _resource) => _resource != null && m_documents.TryGetValue(_resource, out var doc) ? doc : null;
 		}
 
 		public static CodeEditor TheCodeEditor { get; } = new CodeEditor();
+
+		/// <summary>The settings of a document tab's editor when none are given.</summary>
+		public static object DefaultEditorSettings { get; } = new object();
+
+		private static SolbeTec.GUI.GUIBase ms_inputSource;
+
+		/// <summary>The gadget whose editor takes the keys typed (null: none).</summary>
+		public static SolbeTec.GUI.GUIBase GetInputSource() => ms_inputSource;
+
+		public static void SetInputSource(SolbeTec.GUI.GUIBase _gadget, FendaRen.DocumentView _view) => ms_inputSource = _gadget;
 
 		internal static GMLDef ms_GMLDef;
 		private static GMLDef m_gml14Def;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using SolbeTec.Core.Utils;
-using SolbeTec.CorePlugins.Gadgets.Documents.Pages;
 using SolbeTec.DnD;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
@@ -18,7 +17,7 @@ using FendaRen;
 
 namespace SolbeTec.Plugins.GMLVisual;
 
-[Module("DnD Live Preview")]
+[Module("DnD Live Preview", "DnD live preview")]
 public class DnDLivePreviewModule : IProvideIDE, IDisposable, IShortcutContext
 {
     private static readonly List<DnDLivePreviewModule> ActiveModules = new();

@@ -21,10 +21,9 @@ using SolbeTec.Plugins.GMLVisual.Utils;
 using SolbeTec.Resources;
 using FendaRen;
 using FendaRen.Preferences;
-using SolbeTec.Utils.SearchReplace;
+using static SolbeTec.Utils.SearchReplace;
 using SolbeTec.TextEditor.Preferences;
-using SolbeTec.Core.Updates;
-using SolbeTec.User.UserPrefs;
+using static SolbeTec.User.UserPrefs;
 using SolbeTec.FileAPI;
 using SolbeTec.Graphics;
 
@@ -82,55 +81,55 @@ namespace SolbeTec.Plugins.GMLVisual
                 PreferencesManager.Save("${user_directory}", true);
             }
 
-            [Prefs(ToolboxLocationPref, 1, "What is the default toolbox location?", "GMLVisual_Pref_ToolboxLocation", ePrefType.DropDown)]
+            [Prefs(ToolboxLocationPref, 1, "What is the default toolbox location?", "GMLVisual_Pref_ToolboxLocation", ePrefType.Enum)]
             public eToolboxLocation ToolboxLocation { get; set; }
           
-            [Prefs("cloud.Languages.GMLVisual.Story Mode", 2, "When does the story appear next to a node?", "GMLVisual_Pref_StoryMode", ePrefType.DropDown)]
+            [Prefs("cloud.Languages.GMLVisual.Story Mode", 2, "When does the story appear next to a node?", "GMLVisual_Pref_StoryMode", ePrefType.Enum)]
             public eStoryMode StoryMode { get; set; }
 
-            [Prefs(ConfirmConvertDnD, 3, "Automatic button choice on Drag and Drop conversion to script", "Settings_GMLVisualConvert", ePrefType.DropDown, false, false)]
+            [Prefs(ConfirmConvertDnD, 3, "Automatic button choice on Drag and Drop conversion to script", "Settings_GMLVisualConvert", ePrefType.Enum, false, false)]
             public ConfirmDialog.eStandardAcceptancePreference ConvertDnDChoice {get; set;}
 
-            [Prefs(ConfirmDeleteNode, 4, "Automatic button choice on node deletion", "Settings_GMLVisualDeleteNode", ePrefType.DropDown, false, false)]
+            [Prefs(ConfirmDeleteNode, 4, "Automatic button choice on node deletion", "Settings_GMLVisualDeleteNode", ePrefType.Enum, false, false)]
             public ConfirmDialog.eStandardAcceptancePreference DeleteNodeChoice { get; set; }
             
-            [Prefs("cloud.Languages.GMLVisual.Maximum Thumbnail Size", 5, "The maximum size of the Toolbox action thumbnails.", "GMLVisual_Pref_MaxThumbSize", ePrefType.Ranged_Int, 16, 512)]
+            [Prefs("cloud.Languages.GMLVisual.Maximum Thumbnail Size", 5, "The maximum size of the Toolbox action thumbnails.", "GMLVisual_Pref_MaxThumbSize", ePrefType.text_int, 16, 512)]
             public int MaxActionSize { get; set; }
             
-            [Prefs("cloud.Languages.GMLVisual.Minimum Thumbnail Size", 6, "The minimum size of the Toolbox action thumbnails.", "GMLVisual_Pref_MinThumbSize", ePrefType.Ranged_Int, 16, 512)]
+            [Prefs("cloud.Languages.GMLVisual.Minimum Thumbnail Size", 6, "The minimum size of the Toolbox action thumbnails.", "GMLVisual_Pref_MinThumbSize", ePrefType.text_int, 16, 512)]
             public int MinActionSize { get; set; }
             
-            [Prefs("cloud.Languages.GMLVisual.Default Thumbnail Size", 7, "The default size of the Toolbox action thumbnails.", "GMLVisual_Pref_ThumbSize", ePrefType.Ranged_Int, 16, 512)]
+            [Prefs("cloud.Languages.GMLVisual.Default Thumbnail Size", 7, "The default size of the Toolbox action thumbnails.", "GMLVisual_Pref_ThumbSize", ePrefType.text_int, 16, 512)]
             public int ActionSize { get; set; }
 
-            [Prefs("cloud.Languages.GMLVisual.Recently Used Items", 8, "The maximum amount of recently used actions to be displayed.", "GMLVisual_Pref_RecentlyUsed", ePrefType.Ranged_Int, 0, 64)]
+            [Prefs("cloud.Languages.GMLVisual.Recently Used Items", 8, "The maximum amount of recently used actions to be displayed.", "GMLVisual_Pref_RecentlyUsed", ePrefType.text_int, 0, 64)]
             public int MaxRecentlyUsedItems { get; set; }
 
             /// <summary>
             /// Has a floor of 0 and no upper bound.
             /// </summary>
-            [Prefs(DragTimePref, 9, "The time in milliseconds to hold the mouse down to drag nodes.", "GMLVisual_Pref_DragTime", ePrefType.Ranged_Int, 0)]
+            [Prefs(DragTimePref, 9, "The time in milliseconds to hold the mouse down to drag nodes.", "GMLVisual_Pref_DragTime", ePrefType.text_int, 0)]
             public int DragTime { get; set; }
             
-            [Prefs("cloud.Languages.GMLVisual.Chain Thickness", 10, "The thickness of the chain that connects actions", "GMLVisual_Pref_ChainThickness", ePrefType.Ranged_Int, 2, 6)]
+            [Prefs("cloud.Languages.GMLVisual.Chain Thickness", 10, "The thickness of the chain that connects actions", "GMLVisual_Pref_ChainThickness", ePrefType.text_int, 2, 6)]
             public int ChainThickness { get; set; }
 
-            [Prefs("cloud.Languages.GMLVisual.Collapse New Toolbox", 11, "Should new toolboxes collapse if you have a floating toolbox?", "GMLVisual_Pref_CollapseToolbox", ePrefType.Bool)]
+            [Prefs("cloud.Languages.GMLVisual.Collapse New Toolbox", 11, "Should new toolboxes collapse if you have a floating toolbox?", "GMLVisual_Pref_CollapseToolbox", ePrefType.boolean)]
             public bool CollapseToolbox { get; set; }
 
-            [Prefs("cloud.Languages.GMLVisual.Collapse Story", 12, "Should the story panel be collapsed by default?", "GMLVisual_Pref_CollapseStory", ePrefType.Bool)]
+            [Prefs("cloud.Languages.GMLVisual.Collapse Story", 12, "Should the story panel be collapsed by default?", "GMLVisual_Pref_CollapseStory", ePrefType.boolean)]
             public bool CollapseStory { get; set; }
 
-            [Prefs("cloud.Languages.GMLVisual.ConvertCommentDisabledNode", 13, "should code for disabled nodes be commented out when converting to GML Code", "GMLVisual_Pref_ConvertCommentDisabledNodes", ePrefType.Bool)]
+            [Prefs("cloud.Languages.GMLVisual.ConvertCommentDisabledNode", 13, "should code for disabled nodes be commented out when converting to GML Code", "GMLVisual_Pref_ConvertCommentDisabledNodes", ePrefType.boolean)]
             public bool ConvertCommentDisabledNodeGML { get; set; }
 
-            [Prefs("cloud.Languages.GMLVisual.PreviewCommentDisabledNode", 14, "should code for disabled nodes be commented out when previewing GML Code", "GMLVisual_Pref_PreviewCommentDisabledNodes", ePrefType.Bool)]
+            [Prefs("cloud.Languages.GMLVisual.PreviewCommentDisabledNode", 14, "should code for disabled nodes be commented out when previewing GML Code", "GMLVisual_Pref_PreviewCommentDisabledNodes", ePrefType.boolean)]
             public bool PreviewCommentDisabledNodeGML { get; set; }                
             
             /// <summary>
             /// This preference has no order index, unlike the numbered ones above.
             /// </summary>
-            [Prefs(CommentStylePref, "Comment text style", "GMLVisual_Pref_CommentStyle", ePrefType.TextStyle)]
+            [Prefs(CommentStylePref, "Comment text style", "GMLVisual_Pref_CommentStyle", ePrefType.text_style)]
             public TextStyle CommentStyle { get; set; }
 
             /// <summary>
@@ -141,8 +140,8 @@ namespace SolbeTec.Plugins.GMLVisual
 
             public DnDPreferences()
             {
-                ConvertDnDChoice = SolbeTec.GUI.Gadgets.ConfirmDialog.eStandardAcceptancePreference.Cancel;
-                DeleteNodeChoice = SolbeTec.GUI.Gadgets.ConfirmDialog.eStandardAcceptancePreference.Cancel;
+                ConvertDnDChoice = ConfirmDialog.eStandardAcceptancePreference.Cancel;
+                DeleteNodeChoice = ConfirmDialog.eStandardAcceptancePreference.Cancel;
                 
                 CollapseToolbox = true;
                 ToolboxLocation = eToolboxLocation.Right;
@@ -241,7 +240,7 @@ namespace SolbeTec.Plugins.GMLVisual
             {
                 // A null action registers nothing and returns null. AddShortcuts strips these
                 // nulls out.
-                Log.WriteLine(eLog.NORMAL, $"Error registering shortcut '{hotkeyName}' in {typeof(DnDModule).Name} - Action is required");
+                Log.WriteLine(eLog.Default, $"Error registering shortcut '{hotkeyName}' in {typeof(DnDModule).Name} - Action is required");
                 return null;
             }
             ModuleShortcut shortcut = new ModuleShortcut(hotkeyName, action, this);
@@ -441,7 +440,7 @@ namespace SolbeTec.Plugins.GMLVisual
             if (_xml == null)
             {
                 NorraVio.BreakDebugger();
-                Log.WriteLine(eLog.ERROR, "DnD Module: load floating toolbox failed, XML is NULL");
+                Log.WriteLine(eLog.Error, "DnD Module: load floating toolbox failed, XML is NULL");
                 return;
             }
 
@@ -719,7 +718,7 @@ namespace SolbeTec.Plugins.GMLVisual
                                           // becomes a directory for the images.
                                           path = RalvoVel.Combine(RalvoVel.GetDirectoryName(path), RalvoVel.GetFileNameWithoutExtension(path));
 
-                                          if (FileSystem.DirectoryExists(path, null, null).wait() != FileError.eNone)
+                                          if (FileSystem.DirectoryExists(path, null, null).wait() != FileError.OK)
                                           {
                                               FileSystem.CreateDirectory(path, null, null).wait();
                                           }
@@ -736,7 +735,7 @@ namespace SolbeTec.Plugins.GMLVisual
                                                       // chain so that they get rendered.
                                                       if (!DnDNode.CreateNew(act.QualifiedName, null, out node))
                                                       {
-                                                          Log.WriteLine(eLog.HIGH, "Failed to get manual image for node " + act.QualifiedName);
+                                                          Log.WriteLine(eLog.Critical, "Failed to get manual image for node " + act.QualifiedName);
                                                           continue;
                                                       }
                                                       var window = new DnDNodeWindow(node, this);
@@ -761,7 +760,7 @@ namespace SolbeTec.Plugins.GMLVisual
                                                                                                                           // Each image is saved as the lower-cased qualified
                                                                                                                           // name with a .png extension. The node is then
                                                                                                                           // removed from the chain again.
-                                                                                                                          FileSystem.WriteBinary(RalvoVel.Combine(path, win.Node.QualifiedName.ToLower() + ".png"), image.GetBinaryFile(ImageFormat.Png), null, null).wait();
+                                                                                                                          FileSystem.WriteBinary(RalvoVel.Combine(path, win.Node.QualifiedName.ToLower() + ".png"), image.GetBinaryFile(ImageFormat.PNG), null, null).wait();
                                                                                                                           screenshot.Dispose();
                                                                                                                           Workspace.RootChain.RemoveNode(win);
                                                                                                                       }
@@ -1089,7 +1088,7 @@ namespace SolbeTec.Plugins.GMLVisual
             {
                 if(!KeyboardShortcutManager.UnregisterShortcut(shortcut))
                 {
-                    Log.WriteLine(eLog.NORMAL, "Error removing shortcut from DnDModule");
+                    Log.WriteLine(eLog.Default, "Error removing shortcut from DnDModule");
                 }
             }
         }

@@ -7,6 +7,14 @@ namespace FendaRen
 
         public abstract string GetTextForLine(int _line);
 
+        public abstract string GetText();
+
+        /// <summary>Replaces the text (its views are told through OnDocumentChanged).</summary>
+        public abstract void SetText(string _text);
+
+        /// <summary>Whether the code is checked for syntax errors as it changes.</summary>
+        public bool AllowSyntaxCheck { get; set; } = true;
+
         /// <summary>Raised with the view that changed the document.</summary>
         public SolbeTec.Core.Utils.WeakEvent<System.Action<DocumentView>> OnDocumentChanged { get; } = new SolbeTec.Core.Utils.WeakEvent<System.Action<DocumentView>>();
         /// <summary>The resource whose code the document holds.</summary>

@@ -20,5 +20,20 @@ namespace FendaRen
 
         /// <summary>Replaces the selected match with the text (_undoable: as one step of the undo history).</summary>
         public abstract void ReplaceSearchString(string _text, bool _undoable);
+
+        /// <summary>Whether the code is coloured again as it is parsed; whether syntax errors are hidden.</summary>
+        public bool RecolourOnParse { get; set; }
+        public bool DisableSyntaxError { get; set; }
+
+        /// <summary>Raised with the view and where its cursor moved to (the editor's arguments).</summary>
+        public SolbeTec.Core.Utils.WeakEvent<System.Delegate> OnCursorMoved { get; } = new SolbeTec.Core.Utils.WeakEvent<System.Delegate>();
+
+        public virtual void SelectAll()
+        {
+        }
+
+        /// <summary>What the renderer draws of the lines (from the first, the count given): their text.</summary>
+        public virtual object GetRenderData(int _firstLine, int _count) =>
+            string.Join("\n", Enumerable.Range(_firstLine, _count).Select(GetDocument().GetTextForLine));
     }
 }

@@ -26,6 +26,20 @@ namespace SolbeTec.Resources
             }
         }
 
+        /// <summary>Marks a script, or an object's event (_subresource), as edited visually (with blocks) or as code.</summary>
+        public static void SetDnD(ResourceBase _resource, ResourceBase _subresource, bool _isDnD)
+        {
+            switch (_subresource ?? _resource)
+            {
+                case GMEvent evnt:
+                    evnt.isDnD = _isDnD;
+                    break;
+                case GMScript script:
+                    script.isDnD = _isDnD;
+                    break;
+            }
+        }
+
         /// <summary>Opens the resource in its editor (the command of its asset type, e.g. open_script_editor).</summary>
         public static void OpenResourceEditor(ResourceBase _resource)
         {

@@ -91,8 +91,28 @@ namespace SolbeTec.User
                         entry.Save?.Invoke(doc, node);
                     }
                 }
+                foreach (var data in ms_moduleData)
+                {
+                    var node = (XmlElement)root.AppendChild(doc.CreateElement("ModuleData"));
+                    node.SetAttribute("type", data.Key);
+                    node.AppendChild(doc.ImportNode(data.Value, true));
+                }
                 return doc;
             }
+
+            private static readonly Dictionary<string, XmlElement> ms_moduleData = new Dictionary<string, XmlElement>();
+
+            /// <summary>A module's own data kept with the project's layout (e.g. the previews open), replacing what it kept.</summary>
+            public static void RegisterModuleData(Type _module, XmlDocument _data)
+            {
+                if (_data?.DocumentElement == null)
+                    ms_moduleData.Remove(_module.FullName);
+                else
+                    ms_moduleData[_module.FullName] = _data.DocumentElement;
+            }
+
+            /// <summary>The module's data kept with the layout (its element), or null.</summary>
+            public static XmlElement RetrieveModuleData(Type _module) => ms_moduleData.TryGetValue(_module.FullName, out var data) ? data : null;
 
             public static void SaveAtPath(string _path)
             {
@@ -156,6 +176,9 @@ namespace SolbeTec.User
                 RestoringDesktops = true;
                 try
                 {
+                    foreach (XmlElement node in _doc.SelectNodes("/ProjectLayout/ModuleData"))
+                        if (node.FirstChild is XmlElement data)
+                            ms_moduleData[node.GetAttribute("type")] = data;
                     foreach (XmlElement node in _doc.SelectNodes("/ProjectLayout/Window"))
                     {
                         string command = node.GetAttribute("restore");

@@ -1,18 +1,13 @@
-using SolbeTec.Core.Events;
 using static SolbeTec.Core.Utils.Language;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Controls;
 using SolbeTec.GUI.Styles;
-using SolbeTec.Plugins.GMLVisual.Resources;
 using SolbeTec.Plugins.GMLVisual.Utils;
-using SolbeTec.Plugins.GMLVisual.Gadgets.Toolbox.SettingsTypes;
 using SolbeTec.Core.Utils;
 using SolbeTec.DnD.Definitions;
 using SolbeTec.DnD.Styling;
 using SolbeTec.Plugins.GMLVisual.Gadgets.Toolbox;
 using SolbeTec.Core;
-using Event = SolbeTec.Core.Event;
 using SolbeTec.Graphics;
 
 namespace SolbeTec.Plugins.GMLVisual.Gadgets

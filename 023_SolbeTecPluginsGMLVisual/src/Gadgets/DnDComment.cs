@@ -11,7 +11,7 @@ using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.TextEditor.Preferences;
-using SolbeTec.Utils.SearchReplace;
+using static SolbeTec.Utils.SearchReplace;
 using FendaRen.Preferences;
 
 namespace SolbeTec.Plugins.GMLVisual.Gadgets

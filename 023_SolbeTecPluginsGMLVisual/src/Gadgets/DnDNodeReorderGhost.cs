@@ -71,7 +71,7 @@ internal class DnDNodeReorderGhost : GUIBase
 		m_registration_Ghost_OnProcess = WindowManager.OnProcess.DoEveryTime(Ghost_OnProcess);
 		if (m_throwCompleteReorder)
 		{
-			base.SysFlags = eSystemFlags.DoNotProcess | eSystemFlags.SkipProcessEvents;
+			base.SysFlags = eSysFlags.DoNotProcess | eSysFlags.SkipProcessEvents;
 			m_windows = _module.Workspace.AllNodes;
 			OnMouseUp.DoEveryTime(Ghost_OnMouseUp);
 		}
@@ -79,7 +79,7 @@ internal class DnDNodeReorderGhost : GUIBase
 
 	private void Ghost_OnMouseUp(float _mousex, float _mousey, eMouseButtons _buttons)
 	{
-		if (!_buttons.HasFlag(eMouseButtons.MB_LEFT))
+		if (!_buttons.HasFlag(eMouseButtons.Left))
 		{
 			EndOperation();
 		}

@@ -114,7 +114,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 
 			if (!ReadOnly)
 			{
-				if ((m_nodeWindow.Node.ActionProperties & DnDActionProperties.RESOURCE) != DnDActionProperties.NONE)
+				if ((m_nodeWindow.Node.ActionProperties & SolbeTec.DnD.DnDNode.eActionProperties.RESOURCE) != SolbeTec.DnD.DnDNode.eActionProperties.NONE)
 				{
 					m_applyToIcon = new Image() { StyleName = "dnd_node_applyto" };
 					AddChildGadget(m_applyToIcon, -1);
@@ -165,7 +165,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 			var menu = DnDModule.CreateContextMenu(m_nodeWindow.Module);
 			menu.AddSeparator();
 
-			Button panto			= (Button)menu.AddLocalisedEntry("GMLVisualNodeWindow_CMenu_PanToThis", null, "GmlVisual.PanTo");
+			MenuEntry panto			= menu.AddLocalisedEntry("GMLVisualNodeWindow_CMenu_PanToThis", null, "GmlVisual.PanTo");
 			panto.ThrowCommandToOwner = true;
 			panto.ClickCommand		= "dnd_editor_panto";
 
@@ -286,7 +286,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 		{
 			// With the canvas context menu flag set, any release other than a right button opens
 			// the menu instead of finishing a click or drag.
-			if ( SysFlags.HasFlag(ProgramFlags.CANVAS_CONTEXT_MENU) && !_buttons.HasFlag(eMouseButtons.Right) )
+			if ( SysFlags.HasFlag(eSysFlags.CANVAS_CONTEXT_MENU) && !_buttons.HasFlag(eMouseButtons.Right) )
 			{
 				NodeWindow.IsSelected = true;
 				ContextMenu?.Destroy();
@@ -346,7 +346,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 				{
 					// Position is rebuilt in screen pixels from the current pixel value plus the
 					// delta, whatever mode the measurement had before.
-					m_nodeWindow.Top		= new GUIMeasurement(m_nodeWindow.Top.ToPixels(m_nodeWindow) + dy, eGUIMeasurementMode.ScreenPixels);
+					m_nodeWindow.Top		= new GUIMeasurement(m_nodeWindow.Top.ToPixels(m_nodeWindow) + dy, eGUIMeasurementMode.Pixels);
 					m_clickPoint.y			= _mousey;
 
 					m_previousDeltaY	= dy;
@@ -358,7 +358,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 
 				if (dx != 0)
 				{
-					m_nodeWindow.Left			= new GUIMeasurement(m_nodeWindow.Left.ToPixels(m_nodeWindow) + dx, eGUIMeasurementMode.ScreenPixels);
+					m_nodeWindow.Left			= new GUIMeasurement(m_nodeWindow.Left.ToPixels(m_nodeWindow) + dx, eGUIMeasurementMode.Pixels);
 					m_clickPoint.x			= _mousex;
 
 					m_previousDeltaX	= dx;
@@ -536,13 +536,13 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 					m_nodeWindow.MinHeight	= GUIMeasurement.NativePixels(0);
 					// A collapsed node keeps only its header plus the drop shadow, e.g. a 24 pixel
 					// header with a 3 pixel shadow gives a height of 27.
-					m_nodeWindow.Height		= new GUIMeasurement(m_nodeWindow.HeaderHeight.ToPixels(m_nodeWindow) + m_nodeWindow.DropshadowOffset, eGUIMeasurementMode.ScreenPixels);
+					m_nodeWindow.Height		= new GUIMeasurement(m_nodeWindow.HeaderHeight.ToPixels(m_nodeWindow) + m_nodeWindow.DropshadowOffset, eGUIMeasurementMode.Pixels);
 					m_collapseIcon.StyleName= "dnd_node_expand";
 				}
 				else
 				{
-					m_nodeWindow.MinHeight	= new GUIMeasurement(m_nodeMinHeight, eGUIMeasurementMode.ScreenPixels);
-					m_nodeWindow.Height		= new GUIMeasurement(m_nodeWindow.ActualHeight, eGUIMeasurementMode.ScreenPixels);
+					m_nodeWindow.MinHeight	= new GUIMeasurement(m_nodeMinHeight, eGUIMeasurementMode.Pixels);
+					m_nodeWindow.Height		= new GUIMeasurement(m_nodeWindow.ActualHeight, eGUIMeasurementMode.Pixels);
 					m_collapseIcon.StyleName= "dnd_node_collapse";
 				}
 			}

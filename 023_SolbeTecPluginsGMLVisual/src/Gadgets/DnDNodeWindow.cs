@@ -9,13 +9,10 @@ using SolbeTec.Core.Utils;
 using SolbeTec.Graphics;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Layouts;
 using SolbeTec.GUI.Styles;
 using SolbeTec.Plugins.GMLVisual.Utils;
 using SolbeTec.TextEditor;
-using SolbeTec.Utils.SearchReplace;
-using SolbeTec.YYProject.DotNetValueObjs;
-using SolbeTec.YYProject.XML;
+using static SolbeTec.Utils.SearchReplace;
 using FendaRen;
 
 namespace SolbeTec.Plugins.GMLVisual.Gadgets
@@ -337,8 +334,8 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
             GridResizeMode = eGridResizeMode.AlignToLeft;
             GridRowLayout = new GridLayout[]
             {
-                new GridLayout(0.0f, eGridLayoutMode.StretchToContents),
-                new GridLayout(1.0f, eGridLayoutMode.StretchToContainer)
+                new GridLayout(0.0f, eGridLayoutMode.Auto),
+                new GridLayout(1.0f, eGridLayoutMode.Star)
             };
             AddChildGadget(TitleBar, 0, 0, 1, 1);
             AddChildGadget(_node, 1, 0, 1, 1);
@@ -493,10 +490,10 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                 float minWidth = TitleBar.GetMinimumWidth();
                 float width = Width.ToPixels(this);
                 float actualWidth = Math.Max(minWidth, width);
-                Width = new GUIMeasurement(actualWidth, eGUIMeasurementMode.PIXEL);
+                Width = new GUIMeasurement(actualWidth, eGUIMeasurementMode.Pixels);
                 if (MinWidth == null || minWidth > m_originalMinWidth.ToPixels(this))
                 {
-                    MinWidth = new GUIMeasurement(minWidth, eGUIMeasurementMode.PIXEL);
+                    MinWidth = new GUIMeasurement(minWidth, eGUIMeasurementMode.Pixels);
                 }
             }
             else
@@ -520,12 +517,12 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
             {
                 Module.Workspace.PushBelowNodes(this, targetHeight - ActualHeight);
                 ActualHeight = targetHeight;
-                Height = new GUIMeasurement(targetHeight, eGUIMeasurementMode.PIXEL);
+                Height = new GUIMeasurement(targetHeight, eGUIMeasurementMode.Pixels);
                 MinHeight = Height;
             }
             else
             {
-                MinHeight = new GUIMeasurement(targetHeight, eGUIMeasurementMode.PIXEL);
+                MinHeight = new GUIMeasurement(targetHeight, eGUIMeasurementMode.Pixels);
                 Node.DirtyLayout();
             }
 
@@ -540,8 +537,8 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
             // _heightChange is applied to both this window and the nodes below it so the chain
             // stays packed.
             MinHeight = new GUIMeasurement(Node.ActualHeight + HeaderHeight.ToPixels(this) + DropshadowOffset,
-                eGUIMeasurementMode.PIXEL);
-            Height = new GUIMeasurement(ActualHeight + _heightChange, eGUIMeasurementMode.PIXEL);
+                eGUIMeasurementMode.Pixels);
+            Height = new GUIMeasurement(ActualHeight + _heightChange, eGUIMeasurementMode.Pixels);
             ActualHeight = Height.ToPixels(this);
             Module.Workspace.PushBelowNodes(this, _heightChange);
 
@@ -588,7 +585,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                     Button remove = new Button() { StyleName = "dnd_button_remove_input", Tag = field }; ;
                     // The callback is declared as null first so the lambda can refer to itself and
                     // unsubscribe once its button is gone.
-                    LayoutCallback onLayoutUpdate = null;
+                    LayoutUpdateEvent onLayoutUpdate = null;
                     onLayoutUpdate = (_upd, _cont, _clip) =>
                     {
                         if (remove.Destroyed)
@@ -603,7 +600,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                         // Keeps the remove button level with its input field, in unscaled pixels
                         // relative to this window. The early return when the value is unchanged
                         // avoids a layout pass on every update.
-                        var target = new GUIMeasurement((field.AbsoluteContentRect.top - AbsoluteContentRect.top) / Layout.AbsoluteScale, eGUIMeasurementMode.PIXEL);
+                        var target = new GUIMeasurement((field.AbsoluteContentRect.top - AbsoluteContentRect.top) / Layout.AbsoluteScale, eGUIMeasurementMode.Pixels);
                         if (remove.Top == target)
                         {
                             return;
@@ -667,7 +664,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                 TextRenderer.DrawText(Language.GetString("GMLVisualEditor_EmptyChain"),
                     Left.ToPixels(this) + Width.ToPixels(this) + 4,
                     Top.ToPixels(this) + Height.ToPixels(this) - DropshadowOffset,
-                    font, eFontAlign.LEFT, eFontAlign.BOTTOM, NoticeColor);
+                    font, eFontAlign.Left, eFontAlign.Bottom, NoticeColor);
             }
 
             // The story is hidden whenever a comment is attached. In Collapsed mode it shows only
@@ -684,7 +681,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                     TextRenderer.DrawText(m_nodeStory,
                         Left.ToPixels(this) + Width.ToPixels(this) + StoryMarginLeft.ToPixels(this),
                         Top.ToPixels(this) + (int)(HeaderHeight.ToPixels(this) * 0.5f),
-                        font, eFontAlign.LEFT, m_showEmptyNotice ? eFontAlign.BOTTOM : eFontAlign.MIDDLE, StoryColor);
+                        font, eFontAlign.Left, m_showEmptyNotice ? eFontAlign.Bottom : eFontAlign.Middle, StoryColor);
                 }
             }
         }
@@ -759,7 +756,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
             SolbeTec.DnD.DnDNode tNode;
             if (!SolbeTec.DnD.DnDNode.CreateNew(Node.QualifiedName, _targetModule.Document, out tNode))
             {
-                Log.WriteLine(eLog.ERROR, $"Can't copy node '{Node.QualifiedName}'");
+                Log.WriteLine(eLog.Error, $"Can't copy node '{Node.QualifiedName}'");
                 return null;
             }
 
@@ -918,7 +915,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                     float height = Module.Workspace.GetHeightOf(Module.Workspace.AllNodes[GlobalIndex - 1]);
                     if (height > top)
                     {
-                        Top = new GUIMeasurement(height, eGUIMeasurementMode.PIXEL);
+                        Top = new GUIMeasurement(height, eGUIMeasurementMode.Pixels);
                     }
                     else
                     {
@@ -938,7 +935,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 
             if (minWidth >= width)
             {
-                Width = new GUIMeasurement(minWidth, eGUIMeasurementMode.PIXEL);
+                Width = new GUIMeasurement(minWidth, eGUIMeasurementMode.Pixels);
             }
             else
             {
@@ -952,7 +949,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
             {
                 ActualHeight = float.Parse(_node.GetAttribute("height"), System.Globalization.CultureInfo.InvariantCulture) * DPIPixelToScreenConversion;
                 ActualHeight = Math.Max(ActualHeight, MinHeight.ToPixels(this));
-                Height = new GUIMeasurement(ActualHeight, eGUIMeasurementMode.PIXEL);
+                Height = new GUIMeasurement(ActualHeight, eGUIMeasurementMode.Pixels);
             }
             if (_node.HasAttribute("collapsed"))
             {
@@ -998,14 +995,14 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
             float minWidth = TitleBar.GetMinimumWidth();
             float width = _node.ActualWidth;
             float actualWidth = Math.Max(minWidth, width);
-            Width = new GUIMeasurement(actualWidth, eGUIMeasurementMode.PIXEL);
+            Width = new GUIMeasurement(actualWidth, eGUIMeasurementMode.Pixels);
             if (_node.MinWidth != null && minWidth < _node.MinWidth.value)
             {
                 MinWidth = _node.MinWidth;
             }
             else
             {
-                MinWidth = new GUIMeasurement(minWidth, eGUIMeasurementMode.PIXEL);
+                MinWidth = new GUIMeasurement(minWidth, eGUIMeasurementMode.Pixels);
             }
 
             m_originalMinWidth = MinWidth;
@@ -1016,26 +1013,26 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                 if (_node.HasLayout)
                 {
                     Height = new GUIMeasurement(_node.ActualHeight + HeaderHeight.ToPixels(this) + DropshadowOffset,
-                        eGUIMeasurementMode.PIXEL);
+                        eGUIMeasurementMode.Pixels);
                 }
                 else
                 {
                     Height = new GUIMeasurement(HeaderHeight.ToPixels(this) + DropshadowOffset,
-                    eGUIMeasurementMode.PIXEL);
+                    eGUIMeasurementMode.Pixels);
                 }
                 ActualHeight = Height.ToPixels(this);
             }
             if (_node.MinHeight != null)
             {
                 MinHeight = new GUIMeasurement(_node.MinHeight.ToPixels(this) + HeaderHeight.ToPixels(this) + DropshadowOffset,
-                    eGUIMeasurementMode.PIXEL);
+                    eGUIMeasurementMode.Pixels);
             }
             else if (_node.HasLayout)
             {
                 // A laid-out node with no minimum of its own gets three header heights plus the
                 // drop shadow.
                 MinHeight = new GUIMeasurement(HeaderHeight.ToPixels(this) * 3 + DropshadowOffset,
-                    eGUIMeasurementMode.PIXEL);
+                    eGUIMeasurementMode.Pixels);
             }
 
             UpdateLayout();
@@ -1053,7 +1050,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
             if (m_clickedToResize)
             {
                 // Releasing the button outside the window ends the resize on the next move.
-                if (!_buttons.HasFlag(eMouseButtons.MOUSE_LEFT))
+                if (!_buttons.HasFlag(eMouseButtons.Left))
                 {
                     m_clickedToResize = false;
                     m_click = null;
@@ -1067,7 +1064,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 
                 if (dltX != 0)
                 {
-                    if (m_resizeFlags.HasFlag(eResizeFlags.MIN_X))
+                    if (m_resizeFlags.HasFlag(eResizeFlags.Left))
                     {
                         //make sure we don't go lower than the minimum width
                         //This can happen from mouse speed, where we move too fast and do this skipping the MinWidth
@@ -1085,13 +1082,13 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                         {
                             // Dragging the left edge moves Left and shrinks Width by the same
                             // amount, so the right edge stays fixed.
-                            Left = new GUIMeasurement(Left.ToPixels(this) + dltX, eGUIMeasurementMode.PIXEL);
-                            Width = new GUIMeasurement(Width.ToPixels(this) - dltX, eGUIMeasurementMode.PIXEL);
+                            Left = new GUIMeasurement(Left.ToPixels(this) + dltX, eGUIMeasurementMode.Pixels);
+                            Width = new GUIMeasurement(Width.ToPixels(this) - dltX, eGUIMeasurementMode.Pixels);
                             m_click.x = _mousex;
                             NodePositionChanged();
                         }
                     }
-                    else if (m_resizeFlags.HasFlag(eResizeFlags.MAX_X))
+                    else if (m_resizeFlags.HasFlag(eResizeFlags.Right))
                     {
                         //make sure we don't go lower than the minimum width
                         //This can happen from mouse speed, where we move too fast and do this skipping the MinWidth
@@ -1110,7 +1107,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                             // The Math.Max is a second guard so the right-edge resize can never
                             // set Width below MinWidth.
                             Width = new GUIMeasurement(Math.Max(MinWidth.ToPixels(this),
-                                Width.ToPixels(this) + dltX), eGUIMeasurementMode.PIXEL);
+                                Width.ToPixels(this) + dltX), eGUIMeasurementMode.Pixels);
                             m_click.x = _mousex;
                             NodePositionChanged();
                         }
@@ -1118,7 +1115,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                 }
                 if (dltY != 0)
                 {
-                    if (m_resizeFlags.HasFlag(eResizeFlags.MIN_Y))
+                    if (m_resizeFlags.HasFlag(eResizeFlags.Top))
                     {
                         //first check if we're not going lower than the minimum height
                         if (Height.ToPixels(this) - dltY <= MinHeight.ToPixels(this) && dltY > 0)
@@ -1136,8 +1133,8 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                             // Dragging the top edge moves Top and shrinks Height by the same
                             // amount, so the bottom stays put. ActualHeight is kept equal to
                             // Height so saving and input changes see the resized value.
-                            Top = new GUIMeasurement(Top.ToPixels(this) + dltY, eGUIMeasurementMode.PIXEL);
-                            Height = new GUIMeasurement(Height.ToPixels(this) - dltY, eGUIMeasurementMode.PIXEL);
+                            Top = new GUIMeasurement(Top.ToPixels(this) + dltY, eGUIMeasurementMode.Pixels);
+                            Height = new GUIMeasurement(Height.ToPixels(this) - dltY, eGUIMeasurementMode.Pixels);
                             ActualHeight = Height.ToPixels(this);
                             m_click.y = _mousey;
                             if (OnNodeResized.HasListeners)
@@ -1149,7 +1146,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                             }
                         }
                     }
-                    else if (m_resizeFlags.HasFlag(eResizeFlags.MAX_Y))
+                    else if (m_resizeFlags.HasFlag(eResizeFlags.Bottom))
                     {
                         //make sure we don't go lower than the minimum height
                         //This can happen from mouse speed, where we move too fast and do this skipping the minHeight
@@ -1166,7 +1163,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                         if (dltY != 0)
                         {
                             Height = new GUIMeasurement(Math.Max(MinHeight.ToPixels(this),
-                                Height.ToPixels(this) + dltY), eGUIMeasurementMode.PIXEL);
+                                Height.ToPixels(this) + dltY), eGUIMeasurementMode.Pixels);
                             ActualHeight = Height.ToPixels(this);
                             m_click.y = _mousey;
                             if (OnNodeResized.HasListeners)
@@ -1180,7 +1177,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
             }
             // Without input focus on either the workspace or this window, any resize cursor is
             // dropped and no new resize can start.
-            if (!Module.Workspace.SysFlags.HasFlag(eSystemFlags.GetsInputFocus) && !SysFlags.HasFlag(eSystemFlags.GetsInputFocus))
+            if (!Module.Workspace.SysFlags.HasFlag(eSysFlags.GetsInputFocus) && !SysFlags.HasFlag(eSysFlags.GetsInputFocus))
             {
                 RemoveCursor(false);
                 return;
@@ -1195,7 +1192,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                 // A resize starts only on the transition from no buttons to left pressed. This
                 // keeps a drag that began elsewhere from turning into a resize when the pointer
                 // enters an edge.
-                if (m_previousMouseButtons == eMouseButtons.NONE && _buttons.HasFlag(eMouseButtons.MOUSE_LEFT))
+                if (m_previousMouseButtons == eMouseButtons.None && _buttons.HasFlag(eMouseButtons.Left))
                 {
                     m_clickedToResize = true;
                     m_click = new point(_mousex, _mousey);
@@ -1205,13 +1202,13 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
         }
 
 
-        eMouseButtons m_previousMouseButtons = eMouseButtons.NONE;
+        eMouseButtons m_previousMouseButtons = eMouseButtons.None;
 
         private void Window_OnMouseUp(float _mousex, float _mousey, eMouseButtons _buttons)
         {
             m_clickedToResize = false;
             m_click = null;
-            if (!Module.Workspace.SysFlags.HasFlag(eSystemFlags.GetsInputFocus) && !SysFlags.HasFlag(eSystemFlags.GetsInputFocus))
+            if (!Module.Workspace.SysFlags.HasFlag(eSysFlags.GetsInputFocus) && !SysFlags.HasFlag(eSysFlags.GetsInputFocus))
             {
                 RemoveCursor(false);
             }
@@ -1234,13 +1231,13 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                 _mousex <= left + 2 &&
                 _mousey >= top - 2 && _mousey <= bot + 2)
             {
-                retVal = eResizeFlags.MIN_X;//L
+                retVal = eResizeFlags.Left;//L
             }
             else if (_mousex >= right - 2 &&
                      _mousex <= right + ResizeMargin.value &&
                      _mousey >= top - 2 && _mousey <= bot + 2)
             {
-                retVal = eResizeFlags.MAX_X;//R
+                retVal = eResizeFlags.Right;//R
             }
 
             //check if the node is not collapsed and has a layout
@@ -1250,12 +1247,12 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                 if (_mousey >= top - ResizeMargin.value && _mousey <= top + 2
                         && _mousex >= left - 2 && _mousex <= right + 2)
                 {
-                    retVal |= eResizeFlags.MIN_Y;//To
+                    retVal |= eResizeFlags.Top;//To
                 }
                 else if (_mousey >= bot - 2 - DropshadowOffset &&
                      _mousey <= bot + ResizeMargin.value && _mousex >= left - 2 && _mousex <= right + 2)
                 {
-                    retVal |= eResizeFlags.MAX_Y;//Bo
+                    retVal |= eResizeFlags.Bottom;//Bo
                 }
             }
 
@@ -1274,20 +1271,20 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
             // empty, which removes any existing cursor.
             switch (_flags)
             {
-                case eResizeFlags.MIN_X | eResizeFlags.MIN_Y:
-                case eResizeFlags.MAX_X | eResizeFlags.MAX_Y:
+                case eResizeFlags.Left | eResizeFlags.Top:
+                case eResizeFlags.Right | eResizeFlags.Bottom:
                     cursor = CursorDiagonalTop;
                     break;
-                case eResizeFlags.MAX_X | eResizeFlags.MIN_Y:
-                case eResizeFlags.MIN_X | eResizeFlags.MAX_Y:
+                case eResizeFlags.Right | eResizeFlags.Top:
+                case eResizeFlags.Left | eResizeFlags.Bottom:
                     cursor = CursorDiagonalBottom;
                     break;
-                case eResizeFlags.MIN_Y:
-                case eResizeFlags.MAX_Y:
+                case eResizeFlags.Top:
+                case eResizeFlags.Bottom:
                     cursor = CursorVertical;
                     break;
-                case eResizeFlags.MIN_X:
-                case eResizeFlags.MAX_X:
+                case eResizeFlags.Left:
+                case eResizeFlags.Right:
                     cursor = CursorHorizontal;
                     break;
             }

@@ -29,7 +29,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
             {
                 // Draw name
                 _contentarea.x += _contentarea.h - 1;
-                TextEditor.TextRenderer.DrawText(_node.OverriddenName ?? Language.GetString(_node.Name),
+                Graphics.TextRenderer.DrawText(_node.OverriddenName ?? Language.GetString(_node.Name),
                     _contentarea.x, _contentarea.y + (int) (_contentarea.h*0.5f),
                     _font.FontForCurrentDPI());
                 // Restores x because the rect is a struct passed by value; the shift only affects

@@ -212,7 +212,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 
         private void OnProcess_ArrowKeyNavigation(TimeSpan _delta)
         {
-            if (KeyboardManager.IsKeyDown(Key.PAGEUP))
+            if (KeyboardManager.IsKeyDown(Key.PageUp))
             {
                 if (!m_consumedArrowKey[4])
                 {
@@ -235,7 +235,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                 m_consumedArrowKey[4] = false;
             }
 
-            if (KeyboardManager.IsKeyDown(Key.PAGEDOWN))
+            if (KeyboardManager.IsKeyDown(Key.PageDown))
             {
                 if (!m_consumedArrowKey[5])
                 {
@@ -256,7 +256,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                 m_consumedArrowKey[5] = false;
             }
 
-            if (KeyboardManager.IsKeyDown(Key.UP))
+            if (KeyboardManager.IsKeyDown(Key.Up))
             {
                 if (!m_consumedArrowKey[1])
                 {
@@ -273,7 +273,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                 m_consumedArrowKey[1] = false;
             }
 
-            if (KeyboardManager.IsKeyDown(Key.DOWN))
+            if (KeyboardManager.IsKeyDown(Key.Down))
             {
                 if (!m_consumedArrowKey[3])
                 {
@@ -291,7 +291,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
             }
 
             //process child navigation
-            if (KeyboardManager.IsKeyDown(Key.LEFT))
+            if (KeyboardManager.IsKeyDown(Key.Left))
             {
                 if (!m_consumedArrowKey[0])
                 {
@@ -319,7 +319,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                 m_consumedArrowKey[0] = false;
             }
 
-            if (KeyboardManager.IsKeyDown(Key.RIGHT))
+            if (KeyboardManager.IsKeyDown(Key.Right))
             {
                 if (!m_consumedArrowKey[2])
                 {
@@ -618,10 +618,10 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
             // pointer at any pan or zoom.
             Layout.ConvertScreenPositionToRelative(_mousex, _mousey, out _mousex, out _mousey);
             Layout.ConvertRelativePositionToChildSpace(_mousex, _mousey, out _mousex, out _mousey);
-            window.Left = new GUIMeasurement(_mousex, eGUIMeasurementMode.SET_TO_PIXELS);
-            window.Top = new GUIMeasurement(_mousey, eGUIMeasurementMode.SET_TO_PIXELS);
+            window.Left = new GUIMeasurement(_mousex, eGUIMeasurementMode.Pixels);
+            window.Top = new GUIMeasurement(_mousey, eGUIMeasurementMode.Pixels);
 
-            LayoutCallback createGhost = null;
+            LayoutUpdateEvent createGhost = null;
             // The ghost is made only after the window has completed a layout pass, so it gets real
             // measurements. The callback removes itself to stay one-shot.
             createGhost = (_updated, _cont, _clip) =>
@@ -871,8 +871,8 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 
             if (_point != null)
             {
-                window.Left = new GUIMeasurement(_point.x, eGUIMeasurementMode.SET_TO_PIXELS);
-                window.Top = new GUIMeasurement(_point.y, eGUIMeasurementMode.SET_TO_PIXELS);
+                window.Left = new GUIMeasurement(_point.x, eGUIMeasurementMode.Pixels);
+                window.Top = new GUIMeasurement(_point.y, eGUIMeasurementMode.Pixels);
             }
             else if (_panTo)
             {
@@ -904,7 +904,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                         Language.GetString(_node.Name));
                 error = $"Drag and Drop {nodeType} {error} (in {m_module.Document.DocumentFile})";
                 StudioConsole.WriteLine(error);
-                Log.WriteLine(eLog.INFO, error);
+                Log.WriteLine(eLog.Info, error);
             }
 
             return false;
@@ -1144,7 +1144,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
             }
         }
 
-        public void PanToNode(GUIBase _window, bool _centerNode)
+        public void PanToNode(GUIBase _window, bool _centerNode = false)
         {
             rect window = new rect(HorizontalScrollValue, VerticalScrollValue,
                 HorizontalPageSize, VerticalPageSize, true);
@@ -1394,7 +1394,7 @@ int extraOffset = 0;
             {
                 // The builder is sized once from the ChainSoftness preference at first use; a
                 // later change to that preference does not resize it.
-                m_commentChain = new PrimitiveBuilder<VertexFormatXYC>(ePrimType.LINE_STRIP, steps * 9 + 3,
+                m_commentChain = new PrimitiveBuilder<VertexFormatXYC>(ePrimType.eLINESTRIP, steps * 9 + 3,
                     "Comment Link");
             }
 
@@ -1431,12 +1431,12 @@ int extraOffset = 0;
         {
             TextRenderer.DrawText(Language.GetString("GMLVisualModule_LivePreview_Text"),
                 _contentarea.left + 5, _contentarea.top + 5,
-                m_font.FontForCurrentDPI(), eFontAlign.BASELINE, eFontAlign.TOP, null);
+                m_font.FontForCurrentDPI(), eFontAlign.Bottom, eFontAlign.Top, null);
         }
 
         private void Workspace_OnMouseDown(float _mousex, float _mousey, eMouseButtons _buttons)
         {
-            if (!_buttons.HasFlag(eMouseButtons.LEFT))
+            if (!_buttons.HasFlag(eMouseButtons.Left))
             {
                 return;
             }
@@ -1475,7 +1475,7 @@ int extraOffset = 0;
         private void Workspace_OnMouseUp(float _mousex, float _mousey, eMouseButtons _buttons)
         {
             // This branch returns before the reorder and selection-rectangle cleanup below.
-            if (SysFlags.HasFlag(eSysFlag.MEASUREMENTS_DIRTY) && !_buttons.HasFlag(eMouseButtons.RIGHT))
+            if (SysFlags.HasFlag(eSysFlags.MEASUREMENTS_DIRTY) && !_buttons.HasFlag(eMouseButtons.Right))
             {
                 if (ContextMenu != null)
                 {
@@ -1488,7 +1488,7 @@ int extraOffset = 0;
                 return;
             }
 
-            if (_buttons.HasFlag(eMouseButtons.LEFT))
+            if (_buttons.HasFlag(eMouseButtons.Left))
             {
                 //cancel reorder operation if we were reordering
                 if (m_reorderGhosts != null && m_reorderGhosts.Any())
@@ -1508,7 +1508,7 @@ int extraOffset = 0;
                 RequireRender = true;
             }
 
-            if (SysFlags.HasFlag(eSysFlag.MEASUREMENTS_DIRTY) && !_buttons.HasFlag(eMouseButtons.RIGHT))
+            if (SysFlags.HasFlag(eSysFlags.MEASUREMENTS_DIRTY) && !_buttons.HasFlag(eMouseButtons.Right))
             {
                 ContextMenu.ActivateMenuAtDesktopPos(
                     WindowManager.MouseX, WindowManager.MouseY, this);
@@ -1564,7 +1564,7 @@ int extraOffset = 0;
             UpdateChildSpaceArea();
         }
 
-        public void SetModified(bool _makeUndo, bool _outputCode)
+        public void SetModified(bool _makeUndo = true, bool _outputCode = true)
         {
             RequireRender = true;
 
@@ -1737,7 +1737,7 @@ int extraOffset = 0;
         internal void NodeMouseDown(DnDNodeWindow _window, eMouseButtons _buttons)
         {
             bool selectRange = Hotkey.IsPressed("Select Range");
-            bool rClick = _buttons.HasFlag(eMouseButtons.RIGHT);
+            bool rClick = _buttons.HasFlag(eMouseButtons.Right);
             if (selectRange)
             {
                 if (Hotkey.IsPressed("Select Range") && LastSelected != null)
@@ -1772,7 +1772,7 @@ int extraOffset = 0;
         private void SelectNode(DnDNodeWindow _window, eMouseButtons _buttons)
         {
             bool selectMultiple = Hotkey.IsPressed("Select Multiple");
-            bool rClick = _buttons.HasFlag(eMouseButtons.RIGHT);
+            bool rClick = _buttons.HasFlag(eMouseButtons.Right);
 
             m_selectOnMouseUp = false;
             if (selectMultiple)
@@ -1859,7 +1859,7 @@ int extraOffset = 0;
             foreach (DnDNodeWindow window in AllNodes.Skip(_window.GlobalIndex + 1))
             {
                 window.Top = new GUIMeasurement(window.Top.ToPixels(this) + heightDiff,
-                    eGUIMeasurementMode.SET_TO_PIXELS);
+                    eGUIMeasurementMode.Pixels);
                 window.NodePositionChanged();
             }
 
@@ -2127,7 +2127,7 @@ int extraOffset = 0;
                     foreach (DnDNodeWindow win in orderList)
                     {
                         win.Top = new GUIMeasurement(win.Top.ToPixels(this) + _deltaY,
-                            eGUIMeasurementMode.SET_TO_PIXELS);
+                            eGUIMeasurementMode.Pixels);
                         win.NodePositionChanged();
                     }
                 }
@@ -2165,7 +2165,7 @@ int extraOffset = 0;
                     foreach (DnDNodeWindow win in orderList)
                     {
                         win.Top = new GUIMeasurement(win.Top.ToPixels(this) + _deltaY,
-                            eGUIMeasurementMode.SET_TO_PIXELS);
+                            eGUIMeasurementMode.Pixels);
                         win.NodePositionChanged();
                     }
                 }
@@ -2176,7 +2176,7 @@ int extraOffset = 0;
             {
                 foreach (DnDNodeWindow win in orderList)
                 {
-                    win.Left = new GUIMeasurement(win.Left.ToPixels(this) + _deltaX, eGUIMeasurementMode.SET_TO_PIXELS);
+                    win.Left = new GUIMeasurement(win.Left.ToPixels(this) + _deltaX, eGUIMeasurementMode.Pixels);
                     win.NodePositionChanged();
                 }
             }
@@ -2194,12 +2194,12 @@ int extraOffset = 0;
 
                 if (_deltaY != 0)
                 {
-                    win.Top = new GUIMeasurement(win.Top.ToPixels(this) + _deltaY, eGUIMeasurementMode.SET_TO_PIXELS);
+                    win.Top = new GUIMeasurement(win.Top.ToPixels(this) + _deltaY, eGUIMeasurementMode.Pixels);
                 }
 
                 if (_deltaX != 0)
                 {
-                    win.Left = new GUIMeasurement(win.Left.ToPixels(this) + _deltaX, eGUIMeasurementMode.SET_TO_PIXELS);
+                    win.Left = new GUIMeasurement(win.Left.ToPixels(this) + _deltaX, eGUIMeasurementMode.Pixels);
                 }
 
                 win.NodePositionChanged();
@@ -2271,7 +2271,7 @@ int extraOffset = 0;
                     continue;
                 }
 
-                w.Top = new GUIMeasurement(height, eGUIMeasurementMode.SET_TO_PIXELS);
+                w.Top = new GUIMeasurement(height, eGUIMeasurementMode.Pixels);
                 w.NodePositionChanged();
             }
         }
@@ -2328,7 +2328,7 @@ int extraOffset = 0;
                         break;
                     }
 
-                    win.Top = new GUIMeasurement(win.Top.ToPixels(this) + distance, eGUIMeasurementMode.SET_TO_PIXELS);
+                    win.Top = new GUIMeasurement(win.Top.ToPixels(this) + distance, eGUIMeasurementMode.Pixels);
                     win.NodePositionChanged();
                 }
             }
@@ -2341,7 +2341,7 @@ int extraOffset = 0;
                 foreach (DnDNodeWindow win in AllNodes.Take(_window.GlobalIndex))
                 {
                     win.Top = new GUIMeasurement(win.Top.ToPixels(this) + _distance,
-                        eGUIMeasurementMode.SET_TO_PIXELS);
+                        eGUIMeasurementMode.Pixels);
                     win.NodePositionChanged();
                 }
             }
@@ -2355,7 +2355,7 @@ int extraOffset = 0;
             {
                 foreach (DnDNodeWindow win in AllNodes.Skip(_window.GlobalIndex + 1))
                 {
-                    win.Top = new GUIMeasurement(win.Top.value + _distance, eGUIMeasurementMode.SET_TO_PIXELS);
+                    win.Top = new GUIMeasurement(win.Top.value + _distance, eGUIMeasurementMode.Pixels);
                     win.NodePositionChanged();
                 }
             }

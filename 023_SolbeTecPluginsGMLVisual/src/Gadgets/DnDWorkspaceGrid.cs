@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using CorePlugins.Attributes;
 using System.Linq;
 using System.Xml;
 using Core.CoreOS.Input;
@@ -500,6 +501,28 @@ public class DnDWorkspaceGrid : Grid, IDnDWorkspaceGrid
         }
     }
 
+    /// <summary>
+    /// Adds the splitter of the story (in the workspace grid, beside the workspace) or of the toolbox (in this grid),
+    /// collapsing toward the story's or the toolbox's side.
+    /// </summary>
+    private void AddSplitter(eSite _site)
+    {
+        var splitter = new DockSplitter();
+        if (_site == eSite.Story)
+        {
+            splitter.Anchor = STORY_INDEX is eLocation.Left ? eDockSplitterAnchor.Left : eDockSplitterAnchor.Right;
+            m_storySplitter = splitter;
+            m_workspaceGrid.AddChildGadget(splitter);
+        }
+        else
+        {
+            splitter.Anchor = m_toolboxIndex is eLocation.Left ? eDockSplitterAnchor.Left : eDockSplitterAnchor.Right;
+            m_toolboxSplitter = splitter;
+            AddChildGadget(splitter);
+        }
+        splitter.OnMoved.DoEveryTime(Splitter_Moved);
+    }
+
     private void Splitter_Moved()
     {
         Workspace?.SetModified(false, false);
@@ -509,8 +532,8 @@ public class DnDWorkspaceGrid : Grid, IDnDWorkspaceGrid
     {
         // Keys typed with Ctrl or Alt held are left alone so that shortcuts are not sent to the
         // toolbox search.
-        if (KeyboardManager.IsKeyDown(Key.LCTRL) ||
-            KeyboardManager.IsKeyDown(Key.LALT))
+        if (KeyboardManager.IsKeyDown(Key.LeftControl) ||
+            KeyboardManager.IsKeyDown(Key.LeftMenu))
         {
             return;
         }
@@ -530,7 +553,7 @@ public class DnDWorkspaceGrid : Grid, IDnDWorkspaceGrid
 
         // Space is forwarded only when the query is non-empty and does not already end in a space,
         // so the query never starts with or gains a doubled space.
-        if (KeyboardManager.IsKeyDown(Key.SPACE))
+        if (KeyboardManager.IsKeyDown(Key.Space))
         {
             if (string.IsNullOrEmpty(toolbox.SearchBar.SearchQuery) ||
                 toolbox.SearchBar.SearchQuery.Last() == ' ')
@@ -639,7 +662,7 @@ public class DnDWorkspaceGrid : Grid, IDnDWorkspaceGrid
 
         if (layout is null || !layout.Any())
         {
-            Log.WriteLine(eLog.Warning, "Missing layout DnD_ToolboxWindow");
+            Log.WriteLine(eLog.Warn, "Missing layout DnD_ToolboxWindow");
             return null;
         }
 

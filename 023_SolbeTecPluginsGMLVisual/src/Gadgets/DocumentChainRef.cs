@@ -71,7 +71,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                 {
                     _onComplete();
                 }
-            }, eDnDConversionFlags.NONE, false);
+            }, eDnDConversionFlags.None, false);
         }
 
         public void Broadcast(DnDWorkspace _workspace)

@@ -1,5 +1,5 @@
-using GameMakerLanguage;
 using System.Collections.Generic;
+using CorePlugins.Attributes;
 using SolbeTec.GUI.Gadgets.Explorer;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Core.Utils;

@@ -1,13 +1,9 @@
-using SolbeTec.Core.Events;
 using static SolbeTec.Core.Utils.Language;
 using SolbeTec.DnD;
 using SolbeTec.DnD.Definitions;
-using SolbeTec.DnD.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Styles;
-using SolbeTec.Plugins.GMLVisual.Gadgets.Toolbox.SettingsTypes;
-using Event = SolbeTec.Core.Event;
 namespace SolbeTec.Plugins.GMLVisual.Utils
 {
     /// <summary>

@@ -9,7 +9,7 @@ namespace Core.CoreOS.FileAPI
         public bool MultiSelect { get; set; }
         public bool SelectFolder { get; set; }
 
-        public List<Tuple<string, string>> Filters { get; } = new List<Tuple<string, string>>();
+        public List<Tuple<string, string>> Filters { get; set; } = new List<Tuple<string, string>>();
         public string InitialDirectory { get; set; }
         public string FileName { get; set; }
         public Func<string> FindInitialDirectoryStrategy { get; set; }

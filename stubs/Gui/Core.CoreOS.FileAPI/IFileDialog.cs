@@ -4,7 +4,7 @@ namespace Core.CoreOS.FileAPI
     public interface IFileDialog
     {
         /// <summary>(description, patterns such as "*.yyp" or "*.project.gmx;*.yyz")</summary>
-        List<Tuple<string, string>> Filters { get; }
+        List<Tuple<string, string>> Filters { get; set; }
         string InitialDirectory { get; set; }
         string FileName { get; set; }
         /// <summary>Where the dialog starts when no InitialDirectory is set.</summary>

@@ -26,8 +26,10 @@ namespace SolbeTec.Core.Utils
 
         public override string ToString() => $"({x}, {y}, {w}, {h})";
 
-        public float left => x;
-        public float top => y;
+        /// <summary>The left edge; setting it moves that edge (the right one stays).</summary>
+        public float left { get => x; set { w += x - value; x = value; } }
+        /// <summary>The top edge; setting it moves that edge (the bottom one stays).</summary>
+        public float top { get => y; set { h += y - value; y = value; } }
         public float right => x + w;
         public float bottom => y + h;
 
@@ -35,5 +37,10 @@ namespace SolbeTec.Core.Utils
         public point Centre() => new point(x + w / 2, y + h / 2);
 
         public bool Contains(float _x, float _y) => _x >= x && _y >= y && _x < x + w && _y < y + h;
+
+        public bool Contains(point _point) => _point != null && Contains(_point.x, _point.y);
+
+        /// <summary>The top left corner.</summary>
+        public point position => new point(x, y);
     }
 }

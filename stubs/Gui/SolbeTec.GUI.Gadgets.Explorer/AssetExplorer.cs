@@ -35,5 +35,11 @@ namespace SolbeTec.GUI.Gadgets.Explorer
 
         /// <summary>Opens the popup where the mouse is.</summary>
         public void ActivateAtMouse() => ActivatePopup();
+
+        /// <summary>Gadgets shown under the list (e.g. an expression to pick instead).</summary>
+        public void SetExtraGUI(GUIBase _gadget) => AddGadget(_gadget);
+
+        /// <summary>Asked before the explorer closes: false keeps it open.</summary>
+        public Func<bool> TestCanClose { get; set; }
     }
 }

@@ -29,6 +29,12 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
+        /// <summary>A one-cell grid of the name and style.</summary>
+        public Grid(string _name, string _styleName) : this(1, 1, _styleName)
+        {
+            LayoutID = new LayoutID(_name);
+        }
+
         public Grid(int _columns, int _rows, string _styleName = null)
         {
             StyleName = _styleName;
@@ -178,6 +184,24 @@ namespace SolbeTec.GUI.Gadgets
             var node = _document.CreateElement("grid");
             _parentNode?.AppendChild(node);
             return node;
+        }
+
+        /// <summary>Moves a column (its size and the gadgets in it) to another place; the columns between shift over.</summary>
+        public void MoveColumn(int _from, int _to)
+        {
+            if (_from == _to || _from < 0 || _to < 0 || _from >= NumColumns || _to >= NumColumns)
+                return;
+            var layout = GridColumnLayout.ToList();
+            var moved = layout[_from];
+            layout.RemoveAt(_from);
+            layout.Insert(_to, moved);
+            GridColumnLayout = layout.ToArray();
+            foreach (var cell in m_cells.ToList())
+            {
+                int x = cell.Value.x;
+                int nx = x == _from ? _to : _from < _to && x > _from && x <= _to ? x - 1 : _from > _to && x >= _to && x < _from ? x + 1 : x;
+                m_cells[cell.Key] = (nx, cell.Value.y);
+            }
         }
     }
 }

@@ -44,7 +44,7 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>Layouts from their text forms: "auto", "*" or "N*" (shares), "N" or "Npx" (pixels).</summary>
         public static GridLayout[] StringsToArray(string[] _layouts) => _layouts.Select(Parse).ToArray();
 
-        private static GridLayout Parse(string _text)
+        public static GridLayout Parse(string _text)
         {
             string text = _text.Trim().ToLowerInvariant();
             if (text == "auto")
@@ -54,6 +54,11 @@ namespace SolbeTec.GUI.Gadgets
             if (text.EndsWith("%"))
                 return new GridLayout(float.Parse(text.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture), eGridLayoutMode.Percentage);
             return new GridLayout(float.Parse(text.Replace("px", ""), System.Globalization.CultureInfo.InvariantCulture), eGridLayoutMode.Pixels);
+        }
+
+        /// <summary>A layout of the measurement's size (in pixels, unless it is a percentage).</summary>
+        public GridLayout(GUIMeasurement _size) : this(_size?.value ?? 0f, _size?.mode == eGUIMeasurementMode.Percentage ? eGridLayoutMode.Percentage : eGridLayoutMode.Pixels)
+        {
         }
 
         public GridLayout WithValue(float _value) => new GridLayout(_value, mode, scaled);

@@ -33,5 +33,17 @@ namespace SolbeTec.GUI.Gadgets
         {
             FrameImage = _image;
         }
+
+        /// <summary>A click the image takes (a mouse press with the button let go over it).</summary>
+        public SolbeTec.Core.Utils.WeakEvent<Action> OnFocusAccept { get; } = new SolbeTec.Core.Utils.WeakEvent<Action>();
+
+        /// <summary>The area the image is drawn in, with its margins.</summary>
+        public SolbeTec.Core.Utils.rect MarginRenderRect => RelativeContentRect;
+
+        public override void MouseDown(SolbeTec.Core.Utils.eMouseButtons _buttons = SolbeTec.Core.Utils.eMouseButtons.Left)
+        {
+            base.MouseDown(_buttons);
+            OnFocusAccept.Throw();
+        }
     }
 }

@@ -199,5 +199,16 @@ namespace SolbeTec.GUI.Gadgets
                 throw new InvalidOperationException($"The list {LayoutID.Name} has no item {_text}");
             Select(index);
         }
+
+        /// <summary>Raised when the user drags a row to another place (its old index, its new one).</summary>
+        public WeakEvent<Action<int, int>> OnGadgetMoved { get; } = new WeakEvent<Action<int, int>>();
+
+        /// <summary>Moves the row to the index.</summary>
+        public void MoveListItem(GUIBase _item, int _index)
+        {
+            if (_item == null || !Items.Remove(_item))
+                return;
+            Items.Insert(Math.Clamp(_index, 0, Items.Count), _item);
+        }
     }
 }

@@ -23,5 +23,8 @@ namespace SolbeTec.GUI.Gadgets
         public string Text => Caption ?? (LocalisationCaption != null ? Language.GetString(LocalisationCaption) : null);
 
         public override string DisplayText => Text;
+
+        /// <summary>The colour of the row while the mouse is over it.</summary>
+        public Colour HighlightColor { get; set; }
     }
 }

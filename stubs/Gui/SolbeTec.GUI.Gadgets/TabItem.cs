@@ -53,5 +53,8 @@ namespace SolbeTec.GUI.Gadgets
             OnTabClosing.Throw();
             base.Close();
         }
+
+        /// <summary>Whether the mouse holds the tab down (never headless).</summary>
+        public bool Pressed { get; set; }
     }
 }

@@ -75,5 +75,35 @@ namespace SolbeTec.GUI.Gadgets
             OnInputComplete.Throw(Text);
             OnDelayedTextChanged.Throw(Text);
         }
+
+        /// <summary>Raised when a code completion the user picked was put in.</summary>
+        public WeakEvent<Action> OnCodeCompletionApplied { get; } = new WeakEvent<Action>();
+
+        // The text's font (set between BeginUpdateFont and EndUpdateFont, then taken at once).
+        public string FontName { get; set; }
+        public float FontSize { get; set; }
+        public bool FontAntiAlias { get; set; }
+        public bool FontBold { get; set; }
+        public bool FontItalic { get; set; }
+
+        public void BeginUpdateFont()
+        {
+        }
+
+        public void EndUpdateFont() => StyleConfig.DpiFont = new SolbeTec.Graphics.FontTTFforDPI(FontName, FontSize);
+
+        /// <summary>The text's style: its font at the screen's scale.</summary>
+        public TextStyleConfig StyleConfig { get; } = new TextStyleConfig();
+
+        public class TextStyleConfig : ITextStyleConfig
+        {
+            public SolbeTec.Graphics.FontTTFforDPI DpiFont { get; set; } = new SolbeTec.Graphics.FontTTFforDPI(null, 12f);
+        }
+
+        /// <summary>The view of the text box's document in the older text editor (none headless: the text box holds its text).</summary>
+        public dynamic m_docView => null;
+
+        /// <summary>The code completion list open on the text box (none headless).</summary>
+        public PopupWindow CodeCompletionWin => null;
     }
 }

@@ -25,5 +25,9 @@ namespace SolbeTec.GUI.Gadgets
         public static void AttachToGadget(GUIBase _gadget, ToolTipInfo _info) => _info.Attached = true;
 
         public static void DetachFromGadget(GUIBase _gadget, ToolTipInfo _info) => _info.Attached = false;
+
+        /// <summary>The caption and description, as language keys.</summary>
+        public string LocalisationCaption { get; set; }
+        public string LocalisationDescription { get; set; }
     }
 }

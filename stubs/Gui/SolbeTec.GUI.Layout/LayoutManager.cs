@@ -151,5 +151,21 @@ namespace SolbeTec.GUI.Layout
             }
             return null;
         }
+
+        /// <summary>A new layout document (its root Layout element), for a gadget to save its layout in.</summary>
+        public static System.Xml.XmlDocument CreateLayoutDocument()
+        {
+            var document = new System.Xml.XmlDocument();
+            document.AppendChild(document.CreateElement("Layout"));
+            return document;
+        }
+
+        /// <summary>A node of the layout document for the gadget of the id (an element of its name under the root).</summary>
+        public static System.Xml.XmlElement CreateLayoutNode(System.Xml.XmlDocument _document, LayoutID _id)
+        {
+            var node = _document.CreateElement(string.IsNullOrEmpty(_id?.Name) ? "Gadget" : _id.Name);
+            (_document.DocumentElement ?? (System.Xml.XmlNode)_document).AppendChild(node);
+            return node;
+        }
     }
 }

@@ -24,6 +24,9 @@ namespace SolbeTec.GUI.Styles
             public void RenderFrame(float _x, float _y, float _w, float _h, Colour _colour, float _scale, object _clip = null, object _builder = null)
             {
             }
+
+            /// <summary>The frame's image (blank headless: never loaded).</summary>
+            public TextureRef FrameTexture { get; } = new TextureRef((string)null);
         }
 
         /// <summary>A style has nothing to let go of; a gadget (GUIBase) closes.</summary>
@@ -37,6 +40,9 @@ namespace SolbeTec.GUI.Styles
         public GUIMeasurement Width { get; set; } = GUIMeasurement.DpiPixels(11);
         public Colour ContentColour { get; set; } = Colour.White;
         public StyleFrame Frame { get; } = new StyleFrame();
+
+        /// <summary>The border sizes of the style's frame slices (left, top, right, bottom).</summary>
+        public rect FrameSizes { get; set; } = new rect();
         public TextureRef FrameTexture { get; } = new TextureRef((string)null);
         public Func<GUIBase> CodeBoxCreate { get; set; }
         public int ParagraphTopPadding { get; set; }

@@ -231,7 +231,7 @@ namespace SolbeTec.GUI
 
         public void DirtyChildLayout() => ChildLayoutDirty = true;
 
-        public void EarlyUpdateGadget(GUIBase _gadget, bool _a, bool _b)
+        public void EarlyUpdateGadget(GUIBase _gadget, bool force = false, bool include_children = false)
         {
         }
 
@@ -240,8 +240,9 @@ namespace SolbeTec.GUI
         {
         }
 
-        /// <summary>The kind of gadget (its class).</summary>
-        public string Type => GetType().Name;
+        /// <summary>The kind of gadget (its class, unless it names its own kind).</summary>
+        public string Type { get => m_type ?? GetType().Name; set => m_type = value; }
+        private string m_type;
 
         /// <summary>The text drawn on the gadget in its last render (Graphics.TextRenderer); shown as its text.</summary>
         public string RenderedText { get; set; }
@@ -436,6 +437,7 @@ namespace SolbeTec.GUI
         public void DoubleClick()
         {
             OnMouseLeftDoubleClick.Throw(0f, 0f, eMouseButtons.Left);
+            OnMouseSlowLeftDoubleClick.Throw(0f, 0f, eMouseButtons.Left);
         }
 
         /// <summary>Why the gadget last closed.</summary>
@@ -479,5 +481,52 @@ namespace SolbeTec.GUI
         protected virtual void RenderEvent(TimeSpan _deltatime, SolbeTec.Core.Utils.rect _contentArea)
         {
         }
+
+        // Dragging gadgets onto a gadget (DragReceiveEvents): whether it takes them, the gadget they land on, entering,
+        // leaving and dropping, each with the gadgets dragged and the mouse position.
+        public bool AllowDrag { get; set; }
+        public bool DragReceiveEvents { get; set; }
+        public WeakEvent<Func<List<GUIBase>, float, float, bool>> OnWillAcceptDragGadget { get; } = new WeakEvent<Func<List<GUIBase>, float, float, bool>>();
+        public WeakEvent<Func<List<GUIBase>, float, float, GUIBase>> OnPreviewDropTarget { get; } = new WeakEvent<Func<List<GUIBase>, float, float, GUIBase>>();
+        public WeakEvent<Action<List<GUIBase>, float, float>> OnDragEnter { get; } = new WeakEvent<Action<List<GUIBase>, float, float>>();
+        public WeakEvent<Action<List<GUIBase>, float, float>> OnDragLeave { get; } = new WeakEvent<Action<List<GUIBase>, float, float>>();
+        public WeakEvent<Action<List<GUIBase>, float, float>> OnGadgetDropped { get; } = new WeakEvent<Action<List<GUIBase>, float, float>>();
+        /// <summary>A drag of this gadget begins (the gadgets dragged); what it draws while dragged (over the gadget it would land on).</summary>
+        public WeakEvent<Action<List<GUIBase>>> OnBeginDrag { get; } = new WeakEvent<Action<List<GUIBase>>>();
+        public WeakEvent<Action<TimeSpan, rect, GUIBase>> OnDragRender { get; } = new WeakEvent<Action<TimeSpan, rect, GUIBase>>();
+        /// <summary>A double-click of the left button that is slower than the system's (the same, headless).</summary>
+        public WeakEvent<MouseEvent> OnMouseSlowLeftDoubleClick { get; } = new WeakEvent<MouseEvent>();
+
+        /// <summary>
+        /// The user drops the gadgets on this one: when it takes them, they enter it, land on the gadget it names (itself
+        /// when none) and are dropped there. False when it takes none.
+        /// </summary>
+        public bool Drop(List<GUIBase> _gadgets, float _x, float _y)
+        {
+            if (!DragReceiveEvents || (OnWillAcceptDragGadget.HasListeners && !(OnWillAcceptDragGadget.Throw(_gadgets, _x, _y) is true)))
+                return false;
+            OnDragEnter.Throw(_gadgets, _x, _y);
+            var target = OnPreviewDropTarget.HasListeners ? OnPreviewDropTarget.Throw(_gadgets, _x, _y) as GUIBase ?? this : this;
+            target.OnGadgetDropped.Throw(_gadgets, _x, _y);
+            return true;
+        }
+
+        // Drawing into a texture of its own (nothing is drawn headless: the texture stays blank).
+        public bool UseRenderTarget { get; set; }
+        protected TextureRef m_RenderTarget;
+        protected void RenderWithRenderTarget(TimeSpan _deltaTime)
+        {
+            m_RenderTarget ??= new TextureRef((string)null);
+        }
+
+        /// <summary>Where the gadget was drawn last (its content area headless).</summary>
+        public rect RenderRect => RelativeContentRect;
+
+        /// <summary>The help page of the gadget.</summary>
+        public string HelpTag { get; set; }
+
+        public void UpdateLayout() => UpdateLayout(false, false, RelativeContentRect, RelativeContentRect, RelativeContentRect, 1f, 0f, 0f);
+
+        public void UpdateLayout(bool _force) => UpdateLayout(false, _force, RelativeContentRect, RelativeContentRect, RelativeContentRect, 1f, 0f, 0f);
     }
 }

@@ -33,6 +33,7 @@ namespace SolbeTec.GUI
         GetsInputFocus = 1 << 9,
         MEASUREMENTS_DIRTY = 1 << 10,
         CONTEXT_MENUS = 1 << 11,
+        CANVAS_CONTEXT_MENU = 1 << 12,
     }
 
     public enum eGridResizeMode

@@ -47,5 +47,8 @@ namespace SolbeTec.GUI
 
         /// <summary>The value in pixels for the gadget (a percentage of its parent's visible size).</summary>
         public float ToPixels(GUIBase _gadget) => mode == eGUIMeasurementMode.Percentage ? value / 100f * (_gadget?.Parent?.VerticalPageSize ?? 0) : value;
+
+        /// <summary>The measurement in pixels at the DPI scale given.</summary>
+        public float ToPixelsWithSpecificDpi(float _dpiScale) => GUILayout.CalculateValue(_dpiScale, this);
     }
 }

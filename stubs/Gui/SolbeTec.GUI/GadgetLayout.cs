@@ -45,5 +45,16 @@ namespace SolbeTec.GUI
 
         /// <summary>Asks for the absolute positions to be laid out again.</summary>
         public bool DirtyAbsoluteLayout { get; set; }
+
+        /// <summary>How far the gadget's children are scrolled (none headless).</summary>
+        public float ClipOffsetX { get; set; }
+        public float ClipOffsetY { get; set; }
+
+        /// <summary>A point relative to the gadget in the space of its children (scrolled).</summary>
+        public void ConvertRelativePositionToChildSpace(float _x, float _y, out float _childX, out float _childY)
+        {
+            _childX = _x + ClipOffsetX;
+            _childY = _y + ClipOffsetY;
+        }
     }
 }

@@ -23,7 +23,7 @@ namespace SolbeTec.GUI
         public WeakEvent<ResizeEvent> OnResize { get; } = new WeakEvent<ResizeEvent>();
 
         /// <summary>The title bar (the window's own part) and the client area (its gadgets are the window's own).</summary>
-        public Gadgets.Label WindowTitleBar { get; } = new Gadgets.Label { LayoutID = new LayoutID("titlebar") };
+        public Gadgets.TitleBar WindowTitleBar { get; } = new Gadgets.TitleBar { LayoutID = new LayoutID("titlebar") };
         public GUIBase ClientPanel => this;
 
         /// <summary>The title's localisation key.</summary>

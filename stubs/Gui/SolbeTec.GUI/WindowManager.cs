@@ -116,9 +116,33 @@ namespace SolbeTec.GUI
         }
 
         /// <summary>The window belongs to the IDE's main window.</summary>
-        public void SetOwner(Window _window)
+        public void SetOwner(GUIBase _window)
         {
         }
+
+        /// <summary>The desktop tab (workspace) holding the gadget, or null.</summary>
+        public Gadgets.TabItem FindContainingWorkspace(GUIBase _gadget)
+        {
+            for (var g = _gadget; g != null; g = g.Parent)
+                if (g is DesktopTab tab)
+                    return tab;
+            return CurrentWorkspace;
+        }
+
+        /// <summary>Links the second window to the first (they move and close together; kept headless).</summary>
+        public void AddChainLink(Window _first, Window _second)
+        {
+            if (_second != null && !m_windows.Contains(_second))
+                AddWindow(_second, true);
+        }
+
+        /// <summary>The mouse events of the gadget go to another from now (a drag handed over; nothing moves headless).</summary>
+        public void TransferGadgetMouseEvents(GUIBase _gadget)
+        {
+        }
+
+        /// <summary>Raised with the gadget the mouse locks (a title bar being dragged), null when it lets go.</summary>
+        public static WeakEvent<Action<GUIBase>> OnGadgetLocked { get; } = new WeakEvent<Action<GUIBase>>();
 
         /// <summary>Opens a tab on the desktop (the IDE has one), titled by the localised string of the key.</summary>
         public DesktopTab OpenLocalisedDesktopTab(string _localisedName, bool _a, int _desktop) => OpenLocalisedDesktopTab(_localisedName, _a);

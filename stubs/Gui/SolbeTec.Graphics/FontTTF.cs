@@ -55,7 +55,34 @@ namespace SolbeTec.Graphics
         /// <summary>The height of a line of text (headless: the size).</summary>
         public float FontHeight => Size;
 
-        /// <summary>The font at the screen's scale (headless: itself).</summary>
-        public FontTTF FontForCurrentDPI() => this;
+        /// <summary>The font at the screen's scale (headless: the same size).</summary>
+        public FontTTFforDPI FontForCurrentDPI() => this as FontTTFforDPI ?? (m_forDpi ??= new FontTTFforDPI(Name, Size));
+        private FontTTFforDPI m_forDpi;
+
+        // Text measured headless: half the size a character wide, the size a line high.
+        public float SpaceWidth => Size / 2;
+        public float GetHeight() => FontHeight;
+        public float GetWidth(string _text, int _start) => (_text ?? string.Empty).Length > _start ? ((_text.Length - _start) * Size / 2) : 0f;
+
+        public void MeasureString(string _text, out float _width, out float _height)
+        {
+            _width = GetWidth(_text, 0);
+            _height = FontHeight;
+        }
+
+        public void MeasureStringLines(string _text, out float _width, out float _height)
+        {
+            var lines = (_text ?? string.Empty).Split('\n');
+            _width = lines.Max(l => GetWidth(l, 0));
+            _height = lines.Length * FontHeight;
+        }
+    }
+
+    /// <summary>A font at the screen's scale (the same headless).</summary>
+    public class FontTTFforDPI : FontTTF
+    {
+        public FontTTFforDPI(string _name, float _size) : base(_name, _size)
+        {
+        }
     }
 }

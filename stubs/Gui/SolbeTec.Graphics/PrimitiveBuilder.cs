@@ -26,5 +26,11 @@ namespace SolbeTec.Graphics
         public void AddXYCUV(float _x, float _y, Colour _colour, float _u, float _v) => Count++;
 
         public void End(bool autodraw = true) => Count = 0;
+
+        /// <summary>Empties the builder for new primitives.</summary>
+        public void Reset() => Count = 0;
+
+        /// <summary>Lets its buffers go.</summary>
+        public void Free() => Count = 0;
     }
 }

@@ -107,6 +107,15 @@ namespace SolbeTec.Graphics
         public static void PopRenderTarget()
         {
         }
+
+        /// <summary>Draws a curve from one point to the other (its thickness, softness, colour) into the builder (nothing headless).</summary>
+        public static void DrawBezierCurve(Vector2 _from, Vector2 _to, float _scale, float _thickness, int _softness, bool _vertical, Colour _colour, object _builder)
+        {
+        }
+
+        public static void DrawTexturedQuad(TextureRef _texture, point _position, Colour _colour)
+        {
+        }
     }
 
     /// <summary>The renderer's states, kept in a stack of settings (nothing is drawn).</summary>

@@ -13,5 +13,14 @@ namespace SolbeTec.Graphics
             if (target != null)
                 target.RenderedText = target.RenderedText == null ? _text : target.RenderedText + "\n" + _text;
         }
+
+        public static void DrawText(string _text, float _x, float _y, FontTTF _font, eFontAlign _vertical, eFontAlign _horizontal, SolbeTec.Core.Utils.Colour _colour) =>
+            DrawText(_text, _x, _y, _font, _vertical, _horizontal);
+
+        public static void DrawText(string _text, float _x, float _y, FontTTF _font) => DrawText(_text, _x, _y, _font, eFontAlign.Left, eFontAlign.Top);
+
+        /// <summary>Draws an editor's lines (their render data: the text) in its style.</summary>
+        public static void DrawText(object _renderData, SolbeTec.Core.Utils.point _position, float _scale, ITextStyleConfig _style, bool _showCursor, eFontAlign _align) =>
+            DrawText(_renderData?.ToString(), _position?.x ?? 0f, _position?.y ?? 0f, null, _align, _align);
     }
 }

@@ -16,6 +16,9 @@ namespace SolbeTec.Graphics
         public void ClearRegion(irect _region, Colour _colour)
         {
         }
+
+        /// <summary>The texture's pixels, a row after another (blank headless).</summary>
+        public uint[] GetPixelsToArray() => new uint[Math.Max(0, width * height)];
     }
 
     public class TextureRef : IDisposable
@@ -45,6 +48,13 @@ namespace SolbeTec.Graphics
 
         public void Dispose()
         {
+        }
+
+        /// <summary>Another reference to the texture.</summary>
+        public TextureRef(Texture _texture)
+        {
+            Path = _texture?.ImageRef?.Path;
+            ActualTexture = _texture ?? new Texture();
         }
     }
 

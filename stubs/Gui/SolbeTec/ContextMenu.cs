@@ -55,6 +55,9 @@ namespace SolbeTec
         /// <summary>An entry whose icon is an image file (not drawn headless).</summary>
         public MenuEntry AddLocalisedEntry(string _key, string _icon, string _hotkey, ButtonClick _action) => AddLocalisedEntry(_key, _action);
 
+        /// <summary>An entry that runs its ClickCommand (set after) rather than an action.</summary>
+        public MenuEntry AddLocalisedEntry(string _key, string _icon, string _hotkey) => AddLocalisedEntry(_key, (ButtonClick)null);
+
         public MenuEntry AddLocalisedEntry(string _key, ButtonClick _action)
         {
             var entry = AddEntry(_key, null, null, () => _action?.Invoke());

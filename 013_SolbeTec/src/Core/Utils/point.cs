@@ -22,5 +22,8 @@ namespace SolbeTec.Core.Utils
         public static bool operator !=(point _a, point _b) => !(_a == _b);
         public override bool Equals(object _o) => _o is point p && p == this;
         public override int GetHashCode() => (x, y).GetHashCode();
+
+        /// <summary>The square of the distance to the other point.</summary>
+        public float DistanceSquared(point _other) => (x - _other.x) * (x - _other.x) + (y - _other.y) * (y - _other.y);
     }
 }

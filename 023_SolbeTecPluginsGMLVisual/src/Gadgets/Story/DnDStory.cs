@@ -4,7 +4,6 @@ using SolbeTec.Core.Utils;
 using SolbeTec.Graphics;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.Plugins.GMLVisual.Gadgets.GadgetNodeHolder;
 using SolbeTec.Plugins.GMLVisual.Utils;
 using System;
 using System.Collections.Generic;

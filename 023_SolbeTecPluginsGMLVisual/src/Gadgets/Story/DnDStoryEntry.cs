@@ -6,11 +6,8 @@ using SolbeTec.Core.Utils;
 using SolbeTec.DnD;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.Plugins.GMLVisual.Gadgets.Toolbox.SettingsTypes;
-using Event = SolbeTec.Core.Event;
 using SolbeTec.DnD.Definitions;
 using SolbeTec.Plugins.GMLVisual.Utils;
-using SolbeTec.DnD.Utils;
 using SolbeTec.DnD.Styling;
 using SolbeTec.GUI.Styles;
 namespace SolbeTec.Plugins.GMLVisual.Gadgets.Story
@@ -200,7 +197,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets.Story
             // The menu branch needs this entry to have received the matching mouse down, read from
             // SysFlags, and the button mask to lack MBRight. Every other release goes to the
             // workspace as a normal node mouse up.
-            if ( ( ( int ) SysFlags & ( int ) eSysFlags.GotMouseDown ) == ( int ) eSysFlags.GotMouseDown && ( _buttons & Core.Utils.eMouseButtons.MBRight ) == 0 )
+            if ( ( ( int ) SysFlags & ( int ) eSysFlags.GotMouseDown ) == ( int ) eSysFlags.GotMouseDown && ( _buttons & Core.Utils.eMouseButtons.Right ) == 0 )
             {
                 NodeWindow.IsSelected = true;
                 // Any menu still open from an earlier release is destroyed first, so only one

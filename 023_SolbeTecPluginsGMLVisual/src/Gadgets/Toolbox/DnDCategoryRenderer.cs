@@ -219,8 +219,8 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets.Toolbox
             // A release that is not over an icon opens the context menu with no action selected.
             if (m_mouseFocusIndex == INVALID || m_states.Length <= m_mouseFocusIndex || m_mouseFocusIndex < 0)
             {
-                if (ExpandableCategory.SysFlags.HasFlag(eSystemFlags.CONTEXT_MENUS) &&
-                    !_buttons.HasFlag(eMouseButtons.RIGHT))
+                if (SysFlags.HasFlag(eSysFlags.CONTEXT_MENUS) &&
+                    !_buttons.HasFlag(eMouseButtons.Right))
                 {
                     m_toolbox.ShowContextMenu(null);
                 }
@@ -234,8 +234,8 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets.Toolbox
             // during this frame.
             WindowManager.OnPostInput.DoOnce(() => DnDWorkspace.DragActions = new string[] { });
                 
-            if (ExpandableCategory.SysFlags.HasFlag(eSystemFlags.CONTEXT_MENUS) &&
-                !_buttons.HasFlag(eMouseButtons.RIGHT))
+            if (SysFlags.HasFlag(eSysFlags.CONTEXT_MENUS) &&
+                !_buttons.HasFlag(eMouseButtons.Right))
             {
                 m_toolbox.ShowContextMenu(VisibleActions[m_mouseFocusIndex]);
             }
@@ -267,7 +267,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets.Toolbox
             
             m_toolbox.SelectedSection = this;
 
-            if (!_buttons.HasFlag(eMouseButtons.LEFT))
+            if (!_buttons.HasFlag(eMouseButtons.Left))
             {
                 return;
             }

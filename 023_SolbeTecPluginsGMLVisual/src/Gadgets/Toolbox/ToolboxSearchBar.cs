@@ -4,12 +4,12 @@ using SolbeTec.Graphics;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Styles;
-using SolbeTec.IDE;
 using SolbeTec.Resources;
 using SolbeTec.TextEditor;
 using SolbeTec.Timers;
 using FendaRen;
 using DocView = FendaRen.DocumentView;
+using SolbeTec.Plugins.CodeEditor2.Model;
 
 namespace SolbeTec.Plugins.GMLVisual.Gadgets.Toolbox;
 
@@ -51,8 +51,8 @@ internal class ToolboxSearchBar : GUIBase, IInputGadget, IDocumentViewer
         // back to the IDE default size.
         if(Font == null)
         {
-            Font = FontManager.GetFont(IDE.IDE.DefaultFont, (float)(FontSize > 0 ? FontSize : IDE.IDE.DefaultFontSize), IDE.IDE.DefaultFontStyle,
-                IDE.IDE.DefaultFontStyleAA, IDE.IDE.DefaultFontStyleName, true);
+            Font = FontManager.GetFont(IDE.DefaultFont, (float)(FontSize > 0 ? FontSize : IDE.DefaultFontSize), IDE.DefaultFontStyle,
+                IDE.DefaultFontStyleAA, IDE.DefaultFontStyleName, true);
         }
         
         OnRender.DoEveryTime(RenderSearchBar);
@@ -202,7 +202,7 @@ internal class ToolboxSearchBar : GUIBase, IInputGadget, IDocumentViewer
                 Left.ToPixels(this), 
                 Top.ToPixels(this), 
                 Font.FontForCurrentDPI(),
-                eFontAlign.Center, 
+                eFontAlign.Middle, 
                 eFontAlign.Left, 
                 ContentColour);
         }

@@ -1,20 +1,15 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using SolbeTec.Core;
-using SolbeTec.Core.Events;
 using static SolbeTec.Core.Utils.Language;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SolbeTec.GUI.Interfaces;
 using SolbeTec.Graphics;
 using SolbeTec.DnD;
 using SolbeTec.DnD.Definitions;
-using SolbeTec.DnD.Utils;
 using SolbeTec.Plugins.GMLVisual.Utils;
-using SolbeTec.GUI.Controls;
 using SolbeTec.GUI.Styles;
-using Event = SolbeTec.Core.Event;
 namespace SolbeTec.Plugins.GMLVisual.Gadgets.Toolbox
 {
     /// <summary>

@@ -1,0 +1,7 @@
+// Stands in for the GUI toolkit's window title bar (SolbeTec.GUI.Gadgets.TitleBar): the bar showing a window's title.
+namespace SolbeTec.GUI.Gadgets
+{
+    public class TitleBar : Label
+    {
+    }
+}
