@@ -191,7 +191,9 @@ namespace SolbeTec.DnD
                 expression.OnInputValueChanged.DoEveryTime((_old, _new) => ArgumentChanged(name, _new));
                 input = expression;
             }
-            input.LayoutID = new LayoutID(name);
+            // The user types into an expression's text box, which carries the argument's name.
+            if (input is not DnDExpressionInput)
+                input.LayoutID = new LayoutID(name);
             m_inputs.Add(input);
             AddChildGadget(input);
         }

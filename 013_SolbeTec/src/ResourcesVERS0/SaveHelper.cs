@@ -22,11 +22,24 @@ namespace SolbeTec.Resources
         /// <summary>The code files the editor has open (the code editor sets it).</summary>
         public static Func<System.Collections.Generic.IEnumerable<string>> OpenCodeFiles { get; set; }
 
-        /// <summary>Writes the code files the editor has open and changed (the project save does, before the project).</summary>
+        public static bool SaveDnDFile(string _filename, bool _deleteIfEmpty = false)
+        {
+            return SaveDnDCallback?.Invoke(_filename, _deleteIfEmpty) ?? false;
+        }
+
+        /// <summary>
+        /// Writes the code files the editor has open and changed (the project save does, before the project): a file a
+        /// visual editor has open as the code its blocks make.
+        /// </summary>
         public static void SaveCodeFiles()
         {
             foreach (var file in System.Linq.Enumerable.ToList(OpenCodeFiles?.Invoke() ?? Array.Empty<string>()))
-                SaveCodeFile(file);
+            {
+                if (SolbeTec.DnD.DnDManager.FindModule(file) != null || SolbeTec.DnD.DnDManager.FindModule(SolbeTec.Core.Utils.MacroExpansion.Expand(file)) != null)
+                    SaveDnDFile(file);
+                else
+                    SaveCodeFile(file);
+            }
         }
     }
 }

@@ -25,5 +25,8 @@ namespace SolbeTec.GUI.Gadgets
 
         /// <summary>Fits the category's height to what it shows; whether it changed.</summary>
         public virtual bool UpdateHeight(bool _force = false) => false;
+
+        /// <summary>The category's page is as wide as it is set to be (its Width).</summary>
+        public override float HorizontalPageSize => Width?.ToPixels(this) ?? 0f;
     }
 }

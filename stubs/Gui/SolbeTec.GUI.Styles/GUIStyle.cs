@@ -16,6 +16,7 @@ namespace SolbeTec.GUI.Styles
         {
             lock (CreatedStyles)
                 CreatedStyles[ms_nextId++] = new WeakReference<GUIStyle>(this);
+            StyleManager.SetDefaults(this);
         }
 
         /// <summary>A style's frame image (drawn as nine slices; nothing is drawn headless).</summary>

@@ -29,6 +29,35 @@ namespace SolbeTec.GUI.Styles
             }
         }
 
+        private static readonly Dictionary<Type, PropertyInfo[]> ms_styleProperties = new Dictionary<Type, PropertyInfo[]>();
+
+        /// <summary>
+        /// Gives the gadget's style sheet properties ([CSS]) of a measurement, colour or font the toolkit's defaults
+        /// (nothing measured, white, the IDE's font) until a style sets them: the skins' style sheets are not read headless.
+        /// </summary>
+        public static void SetDefaults(object _gadget)
+        {
+            PropertyInfo[] properties;
+            lock (ms_styleProperties)
+            {
+                var type = _gadget.GetType();
+                if (!ms_styleProperties.TryGetValue(type, out properties))
+                    ms_styleProperties[type] = properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                        .Where(p => p.CanWrite && p.CanRead && p.GetIndexParameters().Length == 0 && p.GetCustomAttribute<CSSAttribute>() != null
+                            && (p.PropertyType == typeof(GUIMeasurement) || p.PropertyType == typeof(Colour) || p.PropertyType == typeof(SolbeTec.Graphics.FontTTF)))
+                        .ToArray();
+            }
+            foreach (var property in properties)
+            {
+                if (property.GetValue(_gadget) != null)
+                    continue;
+                object value = property.PropertyType == typeof(GUIMeasurement) ? GUIMeasurement.DpiPixels(0)
+                    : property.PropertyType == typeof(Colour) ? Colour.White
+                    : new SolbeTec.Graphics.FontTTF("default", 12f);
+                property.SetValue(_gadget, value);
+            }
+        }
+
         /// <summary>Publishes the settings object under the style name (the skin's styles are not read headless).</summary>
         public static void Set<T>(T _settings, string _styleName) => Set((object)_settings, _styleName);
     }

@@ -418,6 +418,13 @@ namespace SolbeTec.GUI
         /// <summary>The mouse pointer moves onto the gadget (OnEnter) or off it (OnLeave).</summary>
         public void MouseEnter() => OnEnter.Throw(0f, 0f, eMouseButtons.None);
 
+        /// <summary>The mouse pointer moves to the point of the gadget (from its top left).</summary>
+        public void MouseMove(float _x, float _y)
+        {
+            OnMouseMove.Throw(_x, _y, eMouseButtons.None);
+            OnMouseOver.Throw(_x, _y, eMouseButtons.None);
+        }
+
         public void MouseLeave() => OnLeave.Throw(0f, 0f, eMouseButtons.None);
 
         /// <summary>A mouse press on the gadget, as the user's click raises it.</summary>
@@ -437,7 +444,6 @@ namespace SolbeTec.GUI
         public void DoubleClick()
         {
             OnMouseLeftDoubleClick.Throw(0f, 0f, eMouseButtons.Left);
-            OnMouseSlowLeftDoubleClick.Throw(0f, 0f, eMouseButtons.Left);
         }
 
         /// <summary>Why the gadget last closed.</summary>

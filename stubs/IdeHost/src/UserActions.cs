@@ -16,6 +16,7 @@
 //                         or hidden one (or one in a greyed-out or disabled gadget) takes none
 //   :pick LIST TEXT       click the item of a list that shows the text (itself or a gadget in it)
 //   :dclick GADGET        double-click a gadget (a list's row opens what it names)
+//   :point GADGET X Y     move the mouse onto a point of a gadget (X Y from its top left), e.g. over an icon it draws
 //   :cell GRID ROW COLUMN [TEXT]   click a data grid's cell (row and column from 1, as the grid shows them), with a text:
 //                         double-click it and type the text with Enter (the grid edits the cell unless it refuses)
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
@@ -105,6 +106,9 @@ public partial class Ide
                 return true;
             case ":dclick":
                 Find<GUIBase>(_args[0]).DoubleClick();
+                return true;
+            case ":point":
+                Find<GUIBase>(_args[0]).MouseMove(float.Parse(_args[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(_args[2], System.Globalization.CultureInfo.InvariantCulture));
                 return true;
             case ":cell":
                 var grid = Usable(Find<SolbeTec.GUI.Gadgets.DataGrid.DataGrid>(_args[0]));

@@ -28,6 +28,9 @@ internal class DnDToolbox : GUIBase
     private DnDCategoryRenderer m_selectedSection;
     private string m_query = string.Empty;
 
+    /// <summary>How wide its categories are (the docked toolbox's column).</summary>
+    private static readonly GUIMeasurement DefaultWidth = GUIMeasurement.DpiPixels(200);
+
     /// <summary>The toolboxes floating in windows of their own.</summary>
     public static List<DnDToolbox> FloatingToolboxes { get; } = new();
 
@@ -102,7 +105,10 @@ internal class DnDToolbox : GUIBase
             foreach (var section in DnDManager.GetLibraries(Mode).SelectMany(_l => _l.Sections))
                 m_categories.Add(new DnDCategoryRenderer(this, section.Name, section.Actions.ToList(), false));
             foreach (var category in m_categories)
+            {
+                category.Width = DefaultWidth;
                 m_categoryPanel.AddChildGadget(category);
+            }
         }
         Search(m_query);
     }
@@ -112,8 +118,12 @@ internal class DnDToolbox : GUIBase
     {
         m_query = _query ?? string.Empty;
         var words = m_query.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        // Each category fits its height to the actions it shows (a category showing none is hidden).
         foreach (var category in m_categories)
+        {
             category.VisibleActions = category.AllActions.Where(_a => words.All(_w => (_a.Name ?? string.Empty).Contains(_w, StringComparison.OrdinalIgnoreCase))).ToList();
+            category.UpdateHeight(true);
+        }
         RequireRender = true;
     }
 
