@@ -177,8 +177,9 @@ public class IdeStartTests(StartedIde ide)
     public void SkinsAndActionLibrariesReachTheShellAndTheVisualEditors()
     {
         Assert.Matches(@"(?m)^Light: .*Skins.Light\s*$", ide.Run(":skins"));
-        // The libraries are handed to the DnD manager once the IDE has loaded.
-        Assert.Equal("NORMAL Lib: Lib.Common.Function, Lib.Common.Return\nSHADER ShaderLib: ShaderLib.Maths.Mix",
+        // The libraries are handed to the DnD manager once the IDE has loaded (after the one the visual editor ships).
+        Assert.Equal("NORMAL GML: GML.Common.Execute Code, GML.Common.Assign Variable, GML.Common.Function Call, GML.Common.If Variable, GML.Common.Else, GML.Common.Return\n" +
+            "NORMAL Lib: Lib.Common.Function, Lib.Common.Return\nSHADER ShaderLib: ShaderLib.Maths.Mix",
             ide.Run(":libraries").Trim().ReplaceLineEndings("\n"));
     }
 

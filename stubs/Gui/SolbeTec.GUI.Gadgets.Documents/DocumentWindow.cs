@@ -15,11 +15,13 @@ namespace SolbeTec.GUI.Gadgets.Documents
 
         public DocumentWindow()
         {
+            AddGadget(m_columns[0]);
         }
 
         /// <summary>A new document window with the flags, placed in the area (null: anywhere).</summary>
         public DocumentWindow(eWindowFlags _flags, SolbeTec.Core.Utils.rect _area, bool _a = false) : base(_flags)
         {
+            AddGadget(m_columns[0]);
         }
 
         /// <summary>Whether the window fills its desktop (never headless).</summary>

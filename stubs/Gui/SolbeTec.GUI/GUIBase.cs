@@ -328,9 +328,10 @@ namespace SolbeTec.GUI
                 ContextMenu ??= menu;
         }
 
+        /// <summary>Adds the child last (through AddChildGadget(gadget, index), which a gadget may override).</summary>
         public bool AddChildGadget(GUIBase _gadget)
         {
-            AddGadget(_gadget);
+            AddChildGadget(_gadget, -1);
             return _gadget != null;
         }
 
@@ -417,6 +418,18 @@ namespace SolbeTec.GUI
 
         /// <summary>The mouse pointer moves onto the gadget (OnEnter) or off it (OnLeave).</summary>
         public void MouseEnter() => OnEnter.Throw(0f, 0f, eMouseButtons.None);
+
+        /// <summary>
+        /// A right-click: the press of the right button, then its release, which the toolkit marks as the gesture of a
+        /// context menu (CANVAS_CONTEXT_MENU) while it is raised.
+        /// </summary>
+        public void RightClick()
+        {
+            OnMouseDown.Throw(0f, 0f, eMouseButtons.Right);
+            SysFlags |= eSysFlags.CANVAS_CONTEXT_MENU;
+            OnMouseUp.Throw(0f, 0f, eMouseButtons.None);
+            SysFlags &= ~eSysFlags.CANVAS_CONTEXT_MENU;
+        }
 
         /// <summary>The mouse pointer moves to the point of the gadget (from its top left).</summary>
         public void MouseMove(float _x, float _y)

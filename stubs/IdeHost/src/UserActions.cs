@@ -17,6 +17,7 @@
 //   :pick LIST TEXT       click the item of a list that shows the text (itself or a gadget in it)
 //   :dclick GADGET        double-click a gadget (a list's row opens what it names)
 //   :point GADGET X Y     move the mouse onto a point of a gadget (X Y from its top left), e.g. over an icon it draws
+//   :rclick GADGET        right-click a gadget (opens its context menu)
 //   :cell GRID ROW COLUMN [TEXT]   click a data grid's cell (row and column from 1, as the grid shows them), with a text:
 //                         double-click it and type the text with Enter (the grid edits the cell unless it refuses)
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
@@ -106,6 +107,9 @@ public partial class Ide
                 return true;
             case ":dclick":
                 Find<GUIBase>(_args[0]).DoubleClick();
+                return true;
+            case ":rclick":
+                Usable(Find<GUIBase>(string.Join(" ", _args)))?.RightClick();
                 return true;
             case ":point":
                 Find<GUIBase>(_args[0]).MouseMove(float.Parse(_args[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(_args[2], System.Globalization.CultureInfo.InvariantCulture));

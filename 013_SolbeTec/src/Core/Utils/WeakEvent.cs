@@ -94,7 +94,8 @@ namespace SolbeTec.Core.Utils
                 if (target == null && !e.Method.IsStatic) continue;
                 try
                 {
-                    result = e.Method.Invoke(target, _args);
+                    // Throw(null) binds the null to the argument array: a one-parameter listener gets the null.
+                    result = e.Method.Invoke(target, _args ?? (e.Method.GetParameters().Length == 1 ? new object[] { null } : null));
                 }
                 catch (TargetInvocationException ex) when (ex.InnerException != null)
                 {

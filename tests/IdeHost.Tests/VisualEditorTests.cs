@@ -1,0 +1,79 @@
+namespace IdeHost.Tests;
+
+/// <summary>
+/// The visual (action-block) editor (023) through the IDE program: a script of the project made visual is opened in
+/// the code editor, blocks of the shipped GML library are added from the toolbox (double-clicked), edited (typed into),
+/// moved (cut and pasted) and deleted (the block's menu); the live preview shows the GML they make and a project save
+/// writes it to the script.
+/// </summary>
+public class VisualEditorTests
+{
+    /// <summary>A project whose one script (scr_blocks) is edited visually, its code empty.</summary>
+    private static string NewProject()
+    {
+        string dir = Directory.CreateTempSubdirectory("dnd").FullName;
+        Directory.CreateDirectory(Path.Combine(dir, "scripts", "scr_blocks"));
+        File.WriteAllText(Path.Combine(dir, "scripts", "scr_blocks", "scr_blocks.yy"),
+            "{\n  \"isCompatibility\": false,\n  \"isDnD\": true,\n  \"name\": \"scr_blocks\",\n  \"parent\": {\"name\": \"Scripts\", \"path\": \"folders/Scripts.yy\",},\n  \"resourceType\": \"GMScript\",\n  \"resourceVersion\": \"1.0\",\n}");
+        File.WriteAllText(Path.Combine(dir, "scripts", "scr_blocks", "scr_blocks.gml"), "");
+        File.WriteAllText(Path.Combine(dir, "Blocks.yyp"),
+            "{\n  \"AudioGroups\": [],\n  \"configs\": {\"children\": [], \"name\": \"Default\",},\n  \"Folders\": [\n    {\"folderPath\":\"folders/Scripts.yy\",\"name\":\"Scripts\",\"resourceType\":\"GMFolder\",\"resourceVersion\":\"1.0\",},\n  ],\n  \"IncludedFiles\": [],\n  \"name\": \"Blocks\",\n  \"resources\": [\n    {\"id\":{\"name\":\"scr_blocks\",\"path\":\"scripts/scr_blocks/scr_blocks.yy\",},},\n  ],\n  \"resourceType\": \"GMProject\",\n  \"resourceVersion\": \"1.7\",\n  \"RoomOrderNodes\": [],\n  \"TextureGroups\": [],\n}");
+        return Path.Combine(dir, "Blocks.yyp");
+    }
+
+    /// <summary>
+    /// The IDE program (the code editor on) with the script open visually, a block of "Assign Variable" (the second
+    /// icon of the toolbox's Common category, 32 pixels each) and one of "Return" (the sixth) added, then the lines given.
+    /// </summary>
+    private static string RunWithBlocks(string _yyp, params string[] _lines)
+    {
+        string home = Directory.CreateTempSubdirectory("dnd-home").FullName;
+        Directory.CreateDirectory(Path.Combine(home, "SolbeTec", "IDE"));
+        File.WriteAllText(Path.Combine(home, "SolbeTec", "IDE", "preferences.json"), "{\"cloud.Code Editor 2.Enabled\": true}");
+        var output = PreferencesSearchInspectorTests.RunProgram(home, new[] { $":open \"{_yyp}\"", ":edit scr_blocks",
+            ":point Common 48 40", ":dclick Common", ":type name hp", ":type value 100",
+            ":point Common 176 40", ":dclick Common", ":wait 1" }.Concat(_lines).ToArray());
+        Directory.Delete(home, true);
+        return output;
+    }
+
+    private static string Preview(string _output) =>
+        System.Text.RegularExpressions.Regex.Matches(_output, @"TextDocumentTabItem preview\.gml[^:]*: (.*)").Last().Groups[1].Value;
+
+    /// <summary>The GML without the "/// @DnD..." lines that keep the blocks, its words joined by single spaces.</summary>
+    private static string Code(string _text) =>
+        string.Join(" ", System.Text.RegularExpressions.Regex.Replace(_text, @"/// @DnD(Action : [^/]*|Version : \d+|Hash : \w+|Argument : ""[^""]*"" ""[^""]*"")", " ")
+            .Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries));
+
+    [Fact]
+    public void BlocksAddedAndEditedShowTheirGmlInTheLivePreview()
+    {
+        var output = RunWithBlocks(NewProject(), ":rclick dnd_node_titlebar", ":click GMLVisualEditor_CMenu_Preview", ":wait 1",
+            ":type name score", ":wait 1", ":windows");
+        Assert.Contains("DnDNodeTitleBar dnd_node_titlebar: Assign Variable", output);
+        Assert.Equal("score = 100; return 0;", Code(Preview(output)));
+    }
+
+    [Fact]
+    public void BlocksMovedAndDeletedAreSoInThePreview()
+    {
+        var output = RunWithBlocks(NewProject(), ":rclick dnd_node_titlebar", ":click GMLVisualEditor_CMenu_Preview", ":wait 1",
+            ":click dnd_node_titlebar", "dnd_editor_cut", ":click dnd_node_titlebar", "dnd_editor_paste", ":wait 1", ":windows",
+            ":click dnd_node_titlebar", ":rclick dnd_node_titlebar", ":click GMLVisualModule_DeleteNode", ":answer ok", ":wait 1", ":windows");
+        var windows = output.Split("#1 Window");
+        Assert.Equal("return 0; hp = 100;", Code(Preview(windows[^2])));
+        Assert.Equal("hp = 100;", Code(Preview(windows[^1])));
+    }
+
+    [Fact]
+    public void AScriptOfBlocksSavesTheGmlItShows()
+    {
+        string yyp = NewProject();
+        RunWithBlocks(yyp, "close_project_ss", ":answer yes");
+        string saved = File.ReadAllText(Path.Combine(Path.GetDirectoryName(yyp)!, "scripts", "scr_blocks", "scr_blocks.gml"));
+        Assert.Contains("/// @DnDAction : GML.Common.Assign Variable", saved);
+        Assert.Contains("/// @DnDArgument : \"name\" \"hp\"", saved);
+        Assert.Equal("hp = 100; return 0;", Code(saved));
+        Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(yyp)!, "scripts", "scr_blocks", "scr_blocks.gml.dnd")));
+    }
+}
