@@ -27,14 +27,17 @@ namespace SolbeTec.Plugins.Build
         public AndroidKeystore keystore { get; set; } = new AndroidKeystore();
     }
 
-    /// <summary>The keystore a package is signed with; the passwords are kept encrypted (EncryptionUtil).</summary>
+    /// <summary>
+    /// The keystore a package is signed with; the passwords are kept encrypted (EncryptionUtil), also under the keystore's
+    /// key as keystore_password and keystore_alias_password (where the keystore gadget reads them).
+    /// </summary>
     [DataContract]
     public class AndroidKeystore
     {
         [DataMember] public string filename { get; set; } = "";
-        [DataMember] public string password { get; set; } = "";
+        [DataMember, Prefs("keystore_password")] public string password { get; set; } = "";
         [DataMember] public string alias { get; set; } = "";
-        [DataMember] public string alias_password { get; set; } = "";
+        [DataMember, Prefs("keystore_alias_password")] public string alias_password { get; set; } = "";
         [DataMember] public string common_name { get; set; } = "";
         [DataMember] public string organisation_unit { get; set; } = "";
         [DataMember] public string organisation { get; set; } = "";

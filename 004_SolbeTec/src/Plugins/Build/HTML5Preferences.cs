@@ -55,7 +55,7 @@ namespace SolbeTec.Plugins.Build
 		public bool verbose { get; set; }
 
 		[DataMember]
-		[Prefs("machine.Platform Settings.HTML5.choice", "Automatic Packaging Choice", "html5_package_default_type", ePrefType.combobox_string, false, false)]
+		[Prefs("machine.Platform Settings.HTML5.choice", "Automatic Packaging Choice", "html5_package_default_type", ePrefType.Enum, false, false)]
 		public Preferences.HTML5PackageChoice default_packaging_choice { get; set; }
 
 		[DataMember]

@@ -24,10 +24,10 @@ namespace SolbeTec.Plugins.Build
 		public string default_team_id { get; set; }
 
 		/// <summary>
-		/// Versioned bool preference; the 7 is passed through to the preference system as the
+		/// Versioned preference (the warning's remembered answer, listed as its enum); the 7 is passed through to the preference system as the
 		/// version argument.
 		/// </summary>
-		[DataMember, Prefs(tvOSFileSystemWarning, 7, "Show warning about NSUserDefaults space", "tvos_show_file_warning", ePrefType.boolean, false, false)]
+		[DataMember, Prefs(tvOSFileSystemWarning, 7, "Show warning about NSUserDefaults space", "tvos_show_file_warning", ePrefType.Enum, false, false)]
 		public ConfirmDialog.eStandardAcceptancePreference tvOSShowFileSystemWarning { get; set; }
 
 		/// <summary>

@@ -176,6 +176,10 @@ namespace SolbeTec.Core.Utils.Preferences
 				ms_pendingChanges.Add(_key);
 			else
 				OnChange.Throw(new List<string> { _key });
+			// A value whose own members carry Prefs keeps them under its key too (KEY.member's name), where they are read.
+			if (_value != null && !(_value is string))
+				foreach (var (property, key) in PreferenceProperties(_value.GetType(), _key))
+					Set(key, property.GetValue(_value));
 		}
 
 		// ------------------------------------------------------------------

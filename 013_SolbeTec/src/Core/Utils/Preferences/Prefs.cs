@@ -59,7 +59,7 @@ namespace SolbeTec.Core.Utils.Preferences
 		{
 		}
 
-		public Prefs(string _name, string _description, string _localised = null, ePrefType _gadget_type = ePrefType.text_string, params object[] _parameters)
+		public Prefs(string _name, string _description, string _localised = null, ePrefType _gadget_type = ePrefType.boolean, params object[] _parameters)
 		{
 			full_name = _name;
 			description = _description;
@@ -89,7 +89,7 @@ namespace SolbeTec.Core.Utils.Preferences
 		}
 
 		/// <summary>The same description where the sort place is given as location codes.</summary>
-		public Prefs(string _name, long theLocationCodes, string theComplexTitle = "", string theTitle = "", ePrefType thePrefsType = ePrefType.text_string, params object[] options)
+		public Prefs(string _name, long theLocationCodes, string theComplexTitle = "", string theTitle = "", ePrefType thePrefsType = ePrefType.boolean, params object[] options)
 			: this(_name, theComplexTitle, theTitle, thePrefsType, options)
 		{
 			SortIndex = theLocationCodes;

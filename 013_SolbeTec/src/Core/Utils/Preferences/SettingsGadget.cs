@@ -55,9 +55,10 @@ namespace SolbeTec.GUI.Gadgets.Settings
             var type = FindGadgetType(_pref);
             if (type == null || Activator.CreateInstance(type) is not ISettingsGadget gadget)
                 return null;
-            gadget.Initialise(_pref, _optionsId);
+            // Heard before the gadget is set up: its layout hands on its inputs' changes only when someone listens.
             gadget.OnValueChanged.DoEveryTime(_onValueChanged);
             gadget.OnForceSave.DoEveryTime(_onForceSave);
+            gadget.Initialise(_pref, _optionsId);
             return gadget;
         }
     }

@@ -1,0 +1,55 @@
+using SolbeTec.GUI;
+using SolbeTec.GUI.Gadgets;
+
+namespace IdeHost.Tests;
+
+/// <summary>
+/// The build plugin's (004) platform preference pages in the Preferences dialog (032): a platform's page shows its
+/// settings gadgets, a change is kept in the user's preferences file and read back at the next start, and
+/// open_prefs_tree with a preference's name (as the build's configuration checks call it) opens that preference.
+/// </summary>
+[Collection("started IDE")]
+public class PlatformPreferencesTests(StartedIde ide)
+{
+    [Fact]
+    public void TheAndroidKeystoreSetOnItsPageIsKeptAndReadBackAfterARestart()
+    {
+        string home = Directory.CreateTempSubdirectory("platform-prefs-home").FullName;
+
+        var first = PreferencesSearchInspectorTests.RunProgram(home, "open_prefs_tree", ":click Android",
+            ":type filename /tmp/release.keystore", ":type password s3cret", ":type alias release", ":click pref_ok_button");
+        Assert.DoesNotContain("Command :click failed", first);
+        string kept = File.ReadAllText(Path.Combine(home, "SolbeTec", "IDE", "preferences.json"));
+        Assert.Contains("\"filename\": \"/tmp/release.keystore\"", kept);
+        Assert.Contains("machine.Platform Settings.Android.Keystore.keystore_password", kept);
+        Assert.DoesNotContain("s3cret", kept);
+
+        var second = PreferencesSearchInspectorTests.RunProgram(home, "open_prefs_tree", ":click Android", ":windows");
+        Assert.Contains("FileInputGadget filename: /tmp/release.keystore", second);
+        Assert.Contains("TextBox alias: release", second);
+        Assert.Contains("PasswordTextBox password: ******", second);
+        // The page's other settings: the SDK, NDK and JDK folders.
+        Assert.Contains("Label setting_label: Preferences_android_sdk_location", second);
+        Directory.Delete(home, true);
+    }
+
+    [Fact]
+    public void OpenPrefsTreeWithAPlatformPreferenceSelectsItsPageAndItsRow()
+    {
+        ide.Run("open_prefs_tree \"machine.Platform Settings.Switch.sdk_dir\"");
+        var dialog = SolbeTec.IDE.WindowManager.Windows.Single(w => w.LayoutID.Name == "PreferencesDialog");
+        try
+        {
+            var trees = dialog.Descendants().OfType<TreeView>().ToList();
+            Assert.Equal("Switch", trees.Single(t => t.LayoutID.Name == "settings_tree").SelectedNode?.DisplayText);
+            var row = trees.Single(t => t.LayoutID.Name != "settings_tree" && t.SelectedNode != null).SelectedNode;
+            Assert.Contains(row.Descendants(), g => g is Label && g.LayoutID.Name == "setting_label" && g.DisplayText == "Preferences_switch_sdk_dir");
+            // Its check boxes are check boxes (a preference naming no kind is a boolean).
+            Assert.Contains(dialog.Descendants(), g => g is CheckBox && g.DisplayText == "[ ] Use Debug Runner");
+        }
+        finally
+        {
+            ide.Run(":close PreferencesDialog");
+        }
+    }
+}
