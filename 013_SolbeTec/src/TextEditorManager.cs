@@ -12,6 +12,16 @@ namespace SolbeTec
 	/// </summary>
 	public class TextEditorManager
 	{
+		/// <summary>The settings of a document tab's editor when none are given.</summary>
+		public static object DefaultEditorSettings { get; } = new object();
+
+		private static SolbeTec.GUI.GUIBase ms_inputSource;
+
+		/// <summary>The gadget whose editor takes the keys typed (null: none).</summary>
+		public static SolbeTec.GUI.GUIBase GetInputSource() => ms_inputSource;
+
+		public static void SetInputSource(SolbeTec.GUI.GUIBase _gadget, FendaRen.DocumentView _view) => ms_inputSource = _gadget;
+
 		internal static GMLDef ms_GMLDef;
 		private static GMLDef m_gml14Def;
 

@@ -35,13 +35,13 @@ namespace FendaRen
                 return m_lines.Count;
         }
 
-        public string GetText()
+        public virtual string GetText()
         {
             lock (m_lock)
                 return string.Join("\n", m_lines);
         }
 
-        public void SetText(string _text)
+        public virtual void SetText(string _text)
         {
             lock (m_lock)
             {
@@ -76,6 +76,9 @@ namespace FendaRen
         }
 
         private static string[] Split(string _text) => (_text ?? string.Empty).Replace("\r\n", "\n").Split('\n');
+
+        /// <summary>Whether the code is checked for syntax errors as it changes.</summary>
+        public bool AllowSyntaxCheck { get; set; } = true;
 
         /// <summary>Raised with the view that changed the document.</summary>
         public SolbeTec.Core.Utils.WeakEvent<System.Action<DocumentView>> OnDocumentChanged { get; } = new SolbeTec.Core.Utils.WeakEvent<System.Action<DocumentView>>();

@@ -35,6 +35,9 @@ namespace SolbeTec.TextEditor
 
         public DocumentView AddDocumentView(Document _document, object _viewer = null) => new DocumentView(_document) { Viewer = _viewer };
 
+        /// <summary>A new plain text document (of no resource) with its view, for an input gadget (its owner).</summary>
+        public DocumentView CreateDocumentAndView(string _text, object _settings, SolbeTec.GUI.GUIBase _owner) => new TextDocument(_text).View;
+
         public void UpdateDocumentSettings(Document _document, IDocumentSettings _settings)
         {
             if (_document != null)

@@ -6,7 +6,6 @@ namespace SolbeTec.GUI.Gadgets
 {
     public class ToggleButton : Button
     {
-        public bool Pressed { get; set; }
         /// <summary>The image the button shows (a file of the GUI skin).</summary>
         public string Icon { get; set; }
 

@@ -231,7 +231,7 @@ namespace SolbeTec.GUI
 
         public void DirtyChildLayout() => ChildLayoutDirty = true;
 
-        public void EarlyUpdateGadget(GUIBase _gadget, bool _a, bool _b)
+        public void EarlyUpdateGadget(GUIBase _gadget, bool force = false, bool include_children = false)
         {
         }
 
@@ -240,8 +240,9 @@ namespace SolbeTec.GUI
         {
         }
 
-        /// <summary>The kind of gadget (its class).</summary>
-        public string Type => GetType().Name;
+        /// <summary>The kind of gadget (its class, unless it names its own kind).</summary>
+        public string Type { get => m_type ?? GetType().Name; set => m_type = value; }
+        private string m_type;
 
         /// <summary>The text drawn on the gadget in its last render (Graphics.TextRenderer); shown as its text.</summary>
         public string RenderedText { get; set; }
@@ -327,6 +328,7 @@ namespace SolbeTec.GUI
                 ContextMenu ??= menu;
         }
 
+        /// <summary>Adds the child last (through AddChildGadget(gadget, index), which a gadget may override).</summary>
         public bool AddChildGadget(GUIBase _gadget)
         {
             AddChildGadget(_gadget, -1);
@@ -356,10 +358,12 @@ namespace SolbeTec.GUI
             }
         }
 
-        public virtual void RemoveGadget(GUIBase _gadget)
+        public virtual bool RemoveGadget(GUIBase _gadget)
         {
-            if (_gadget != null && Gadgets.Remove(_gadget))
-                _gadget.Parent = null;
+            if (_gadget == null || !Gadgets.Remove(_gadget))
+                return false;
+            _gadget.Parent = null;
+            return true;
         }
 
         public void RemoveChildGadget(GUIBase _gadget) => RemoveGadget(_gadget);
@@ -415,6 +419,25 @@ namespace SolbeTec.GUI
         /// <summary>The mouse pointer moves onto the gadget (OnEnter) or off it (OnLeave).</summary>
         public void MouseEnter() => OnEnter.Throw(0f, 0f, eMouseButtons.None);
 
+        /// <summary>
+        /// A right-click: the press of the right button, then its release, which the toolkit marks as the gesture of a
+        /// context menu (CANVAS_CONTEXT_MENU) while it is raised.
+        /// </summary>
+        public void RightClick()
+        {
+            OnMouseDown.Throw(0f, 0f, eMouseButtons.Right);
+            SysFlags |= eSysFlags.CANVAS_CONTEXT_MENU;
+            OnMouseUp.Throw(0f, 0f, eMouseButtons.None);
+            SysFlags &= ~eSysFlags.CANVAS_CONTEXT_MENU;
+        }
+
+        /// <summary>The mouse pointer moves to the point of the gadget (from its top left).</summary>
+        public void MouseMove(float _x, float _y)
+        {
+            OnMouseMove.Throw(_x, _y, eMouseButtons.None);
+            OnMouseOver.Throw(_x, _y, eMouseButtons.None);
+        }
+
         public void MouseLeave() => OnLeave.Throw(0f, 0f, eMouseButtons.None);
 
         /// <summary>A mouse press on the gadget, as the user's click raises it.</summary>
@@ -469,5 +492,60 @@ namespace SolbeTec.GUI
             OnDestroyed.Throw(this);
             OnCloseComplete.Throw();
         }
+
+        /// <summary>Whether the gadget keeps shift-key shortcuts from the shortcut table while it has the focus.</summary>
+        public virtual bool BlockShiftShortcuts => false;
+
+        /// <summary>Draws the gadget's content (nothing is drawn headless).</summary>
+        protected virtual void RenderEvent(TimeSpan _deltatime, SolbeTec.Core.Utils.rect _contentArea)
+        {
+        }
+
+        // Dragging gadgets onto a gadget (DragReceiveEvents): whether it takes them, the gadget they land on, entering,
+        // leaving and dropping, each with the gadgets dragged and the mouse position.
+        public bool AllowDrag { get; set; }
+        public bool DragReceiveEvents { get; set; }
+        public WeakEvent<Func<List<GUIBase>, float, float, bool>> OnWillAcceptDragGadget { get; } = new WeakEvent<Func<List<GUIBase>, float, float, bool>>();
+        public WeakEvent<Func<List<GUIBase>, float, float, GUIBase>> OnPreviewDropTarget { get; } = new WeakEvent<Func<List<GUIBase>, float, float, GUIBase>>();
+        public WeakEvent<Action<List<GUIBase>, float, float>> OnDragEnter { get; } = new WeakEvent<Action<List<GUIBase>, float, float>>();
+        public WeakEvent<Action<List<GUIBase>, float, float>> OnDragLeave { get; } = new WeakEvent<Action<List<GUIBase>, float, float>>();
+        public WeakEvent<Action<List<GUIBase>, float, float>> OnGadgetDropped { get; } = new WeakEvent<Action<List<GUIBase>, float, float>>();
+        /// <summary>A drag of this gadget begins (the gadgets dragged); what it draws while dragged (over the gadget it would land on).</summary>
+        public WeakEvent<Action<List<GUIBase>>> OnBeginDrag { get; } = new WeakEvent<Action<List<GUIBase>>>();
+        public WeakEvent<Action<TimeSpan, rect, GUIBase>> OnDragRender { get; } = new WeakEvent<Action<TimeSpan, rect, GUIBase>>();
+        /// <summary>A double-click of the left button that is slower than the system's (the same, headless).</summary>
+        public WeakEvent<MouseEvent> OnMouseSlowLeftDoubleClick { get; } = new WeakEvent<MouseEvent>();
+
+        /// <summary>
+        /// The user drops the gadgets on this one: when it takes them, they enter it, land on the gadget it names (itself
+        /// when none) and are dropped there. False when it takes none.
+        /// </summary>
+        public bool Drop(List<GUIBase> _gadgets, float _x, float _y)
+        {
+            if (!DragReceiveEvents || (OnWillAcceptDragGadget.HasListeners && !(OnWillAcceptDragGadget.Throw(_gadgets, _x, _y) is true)))
+                return false;
+            OnDragEnter.Throw(_gadgets, _x, _y);
+            var target = OnPreviewDropTarget.HasListeners ? OnPreviewDropTarget.Throw(_gadgets, _x, _y) as GUIBase ?? this : this;
+            target.OnGadgetDropped.Throw(_gadgets, _x, _y);
+            return true;
+        }
+
+        // Drawing into a texture of its own (nothing is drawn headless: the texture stays blank).
+        public bool UseRenderTarget { get; set; }
+        protected TextureRef m_RenderTarget;
+        protected void RenderWithRenderTarget(TimeSpan _deltaTime)
+        {
+            m_RenderTarget ??= new TextureRef((string)null);
+        }
+
+        /// <summary>Where the gadget was drawn last (its content area headless).</summary>
+        public rect RenderRect => RelativeContentRect;
+
+        /// <summary>The help page of the gadget.</summary>
+        public string HelpTag { get; set; }
+
+        public void UpdateLayout() => UpdateLayout(false, false, RelativeContentRect, RelativeContentRect, RelativeContentRect, 1f, 0f, 0f);
+
+        public void UpdateLayout(bool _force) => UpdateLayout(false, _force, RelativeContentRect, RelativeContentRect, RelativeContentRect, 1f, 0f, 0f);
     }
 }
