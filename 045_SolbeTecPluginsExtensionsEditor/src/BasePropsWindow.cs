@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 
 

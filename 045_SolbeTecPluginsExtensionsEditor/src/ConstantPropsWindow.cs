@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Xml;
+using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Resources;
@@ -56,7 +57,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 
       DeleteEventCallback onDelete = _obj =>
         {
-          m_window.Close( eWindowCloseReason.eWindowCloseReason_System );
+          m_window.Close( eWindowCloseReason.SystemRequest );
         };
 
       m_fileController.StartWatchingForChange( onChange );
@@ -80,7 +81,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
       foreach( GMExtensionConstant macro in m_fileController.constants )
       {
         // Create the rows
-        m_grid.InsertRow( m_grid.NumRows, new GridLayout( 0, eGridLayoutMode.eGridLayoutMode_Native ) );
+        m_grid.InsertRow( m_grid.NumRows, new GridLayout( 0, eGridLayoutMode.Pixels ) );
         int newRow = m_grid.NumRows - 1;
 
         // Create an element in each cell
@@ -106,7 +107,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 
       // One vertical splitter between columns 0 and 1, spanning every row.
       m_grid.RemoveSplitters();
-      m_grid.AddSplitter( eGUIDirection.eGUIDirection_Vertical, 0, 1, m_grid.NumRows, 1 );
+      m_grid.AddSplitter( eGUIDirection.Vertical, 0, 1, m_grid.NumRows, 1 );
     }
 
     internal void ProjectLayoutSave( XmlDocument _xmlDoc, XmlElement _node )

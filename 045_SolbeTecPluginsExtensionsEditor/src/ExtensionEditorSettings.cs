@@ -17,17 +17,17 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 		public WeakEventStruct<SettingsChanged> OnChange = new WeakEventStruct<SettingsChanged>();
 
 		#region Variables
-		[Prefs(ConfirmFileDelete, "Automatic button choice on file deletion", "ExtensionEditor_ButtonChoiceOnFileDeletion", ePrefType.ConfirmPref, ConfirmDialog.eStandardAcceptancePreference.ASK)]
+		[Prefs(ConfirmFileDelete, "Automatic button choice on file deletion", "ExtensionEditor_ButtonChoiceOnFileDeletion", ePrefType.ConfirmPref, ConfirmDialog.eStandardAcceptancePreference.NotSet)]
 		public ConfirmDialog.eStandardAcceptancePreference fileDeleteConfirm { get; set; }
-		[Prefs(ConfirmProxyDelete, "Automatic button choice on proxy deletion", "ExtensionEditor_ButtonChoiceOnProxyDeletion", ePrefType.ConfirmPref, ConfirmDialog.eStandardAcceptancePreference.ASK)]
+		[Prefs(ConfirmProxyDelete, "Automatic button choice on proxy deletion", "ExtensionEditor_ButtonChoiceOnProxyDeletion", ePrefType.ConfirmPref, ConfirmDialog.eStandardAcceptancePreference.NotSet)]
 		public ConfirmDialog.eStandardAcceptancePreference proxyDeleteConfirm { get; set; }
 		#endregion
 
 		#region Setup
 		public ExtensionEditorSettings()
 		{
-			fileDeleteConfirm = ConfirmDialog.eStandardAcceptancePreference.ASK;
-			proxyDeleteConfirm = ConfirmDialog.eStandardAcceptancePreference.ASK;
+			fileDeleteConfirm = ConfirmDialog.eStandardAcceptancePreference.NotSet;
+			proxyDeleteConfirm = ConfirmDialog.eStandardAcceptancePreference.NotSet;
 
 			// Reloads every Prefs-tagged property from the preferences store whenever a changed
 			// key starts with "Extension Editor", so values set elsewhere reach this object.

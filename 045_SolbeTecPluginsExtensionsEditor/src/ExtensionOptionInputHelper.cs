@@ -17,13 +17,13 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 			switch (_type)
 			{
 				default: _helper = null; break;
-				case eExtensionOptionType.eExtOption_Boolean: _helper = new BooleanVariableHelper(); break;
-				case eExtensionOptionType.eExtOption_Number: _helper = new NumberVariableHelper(); break;
-				case eExtensionOptionType.eExtOption_String: _helper = new StringVariableHelper(); break;
-				case eExtensionOptionType.eExtOption_File:
-				case eExtensionOptionType.eExtOption_Folder: _helper = new PathVariableHelper(); break;
-				case eExtensionOptionType.eExtOption_Label: _helper = new LabelVariableHelper(); break;
-				case eExtensionOptionType.eExtOption_List: _helper = new ListVariableHelper(); break;
+				case eExtensionOptionType.Boolean: _helper = new BooleanVariableHelper(); break;
+				case eExtensionOptionType.Number: _helper = new NumberVariableHelper(); break;
+				case eExtensionOptionType.String: _helper = new StringVariableHelper(); break;
+				case eExtensionOptionType.File:
+				case eExtensionOptionType.Folder: _helper = new PathVariableHelper(); break;
+				case eExtensionOptionType.Label: _helper = new LabelVariableHelper(); break;
+				case eExtensionOptionType.List: _helper = new ListVariableHelper(); break;
 			}
 
 			try

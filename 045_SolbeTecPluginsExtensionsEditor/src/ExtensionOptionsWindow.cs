@@ -107,7 +107,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 					// Section labels are stored as options, given a unique generated name and the
 					// Label type, so they sit in the same list and order as real options.
 					newSection.optName = m_extension.GetUniqueOptionName("__extOptLabel", newSection);
-					newSection.optType = eExtensionOptionType.eExtOption_Label;
+					newSection.optType = eExtensionOptionType.Label;
 
 					FocusVariableEntry(newSection, false);
 				});

@@ -3,6 +3,7 @@ using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.Resources;
+using Gadgets = SolbeTec.GUI.Gadgets;
 
 namespace SolbeTec.Plugins.ExtensionsEditor
 {

@@ -58,7 +58,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
             {
                 if (_control.TabCount <= 1)
                 {
-                    m_window.Close( eWindowCloseReason.Close );
+                    m_window.Close( eWindowCloseReason.Code );
                 }
             } );
 

@@ -163,7 +163,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 					break;
 				case "listItems":
 				case "GMExtensionOption.listItems":
-					if (m_optionsType == eExtensionOptionType.eExtOption_List && m_extrasHelper != null)
+					if (m_optionsType == eExtensionOptionType.List && m_extrasHelper != null)
 						m_extrasHelper.Update();
 					break;
 			}
@@ -204,7 +204,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 		#region Visible UI Elements
 		private void UpdateVisibleElements()
 		{
-			if (Option.optType == eExtensionOptionType.eExtOption_Label) // Section
+			if (Option.optType == eExtensionOptionType.Label) // Section
 			{
 				m_extras.RequestDisabled = true;
 				m_nameInput.RequestDisabled = true;
@@ -263,7 +263,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 			m_extrasWindow.BindModelObject(Option);
 			// m_extrasHelper is kept from earlier openings, so a list helper can be set up again
 			// on a non-list window.
-			if (m_optionsType == eExtensionOptionType.eExtOption_List)
+			if (m_optionsType == eExtensionOptionType.List)
 			{
 				m_extrasHelper = new ListExtras();
 			}
@@ -304,7 +304,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 			if (objectLayout == null || objectLayout.Count != 1)
 			{
 				NorraVio.BreakDebugger();
-				Log.WriteLine(eLog.error, "Failed to create layout ExtensionEditor_OptionTableRow");
+				Log.WriteLine(eLog.Error, "Failed to create layout ExtensionEditor_OptionTableRow");
 				return null;
 			}
 
@@ -312,7 +312,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 			if (objectRow == null)
 			{
 				NorraVio.BreakDebugger();
-				Log.WriteLine(eLog.error, "No OptionTableRow in layout ExtensionEditor_OptionTableRow");
+				Log.WriteLine(eLog.Error, "No OptionTableRow in layout ExtensionEditor_OptionTableRow");
 				return null;
 			}
 			objectRow.WinInterface = _interface;
@@ -330,7 +330,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 			switch (_type)
 			{
 				default: return true;
-				case eExtensionOptionType.eExtOption_Label: return false;
+				case eExtensionOptionType.Label: return false;
 			}
 		}
 
@@ -341,7 +341,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 				switch (_type)
 				{
 					default: return _interface.CreateLayout("ExtensionEditor_Option_Extras")[0] as Window;
-					case eExtensionOptionType.eExtOption_List: return _interface.CreateLayout("ExtensionEditor_Option_Extras_List")[0] as Window;
+					case eExtensionOptionType.List: return _interface.CreateLayout("ExtensionEditor_Option_Extras_List")[0] as Window;
 				}
 			}
 			catch (Exception _e)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace SolbeTec.Resources
@@ -342,6 +343,61 @@ namespace SolbeTec.Resources
         public override string GetDirectory(string _name = null)
         {
             return FileIO.PathCombine("extensions", _name ?? name ?? string.Empty);
+        }
+
+        /// <summary>Its files and options are its own: their changes are the extension's (a save writes its .yy).</summary>
+        public override void PostDeserialise(GMProject _project)
+        {
+            base.PostDeserialise(_project);
+            foreach (var file in files ?? new ResourceList<GMExtensionFile>())
+            {
+                file.parent = this;
+                file.PostDeserialise(_project);
+            }
+            foreach (var option in options ?? new ResourceList<GMExtensionOption>())
+                option.parent = this;
+        }
+
+        protected override void SetIChangeableOwners()
+        {
+            if (files != null) files.Owner = this;
+            if (options != null) options.Owner = this;
+        }
+
+        /// <summary>The full path of the extension's folder in its project (PROJECT/extensions/NAME).</summary>
+        public string GetFullExtensionDirectory()
+        {
+            return FileIO.PathCombine(project?.pathToProjectFolder ?? string.Empty, GetDirectory());
+        }
+
+        /// <summary>Adds a new option (a number, named uniquely) at the end of the options.</summary>
+        public GMExtensionOption CreateOption()
+        {
+            var option = new GMExtensionOption();
+            option.parent = this;
+            option.extensionId = this;
+            option.name = GetUniqueOptionName("option", option);
+            var list = new ResourceList<GMExtensionOption>(options ?? new ResourceList<GMExtensionOption>()) { option };
+            options = list;
+            return option;
+        }
+
+        public void RemoveOption(GMExtensionOption _option)
+        {
+            options = (options ?? new ResourceList<GMExtensionOption>()).Where(o => o != _option).ToResourceList();
+        }
+
+        /// <summary>
+        /// The name, if no other option than _option has it; else the name with the lowest number from 1 appended that
+        /// none has (option, option1, option2...).
+        /// </summary>
+        public string GetUniqueOptionName(string _name, GMExtensionOption _option)
+        {
+            var taken = new HashSet<string>((options ?? new ResourceList<GMExtensionOption>()).Where(o => o != _option).Select(o => o.optName));
+            string unique = _name;
+            for (int n = 1; taken.Contains(unique); n++)
+                unique = _name + n;
+            return unique;
         }
     }
 }

@@ -16,6 +16,8 @@ using System.Runtime.CompilerServices;
 namespace SolbeTec.Resources
 {
     [System.Runtime.Serialization.DataContract]
+    // Its extension (extensionId) is being written as the option is: the link converter writes only a link to it.
+    [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.OptIn, ItemReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Serialize)]
     public class GMExtensionOption : SolbeTec.Resources.ResourceBase
 	{
 		public GMExtensionOption()
@@ -122,6 +124,7 @@ namespace SolbeTec.Resources
 		private GMExtension mExtension;
 		[System.Runtime.Serialization.DataMember()]
 		[Newtonsoft.Json.JsonConverter(typeof(ResourceLinkConverter))]
+		[Newtonsoft.Json.JsonProperty(ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Serialize)]
 		[GMSCLibrary23.GMSCSymbolicLink(typeof(SolbeTec.Resources.FastSerialisation.ResourceSymbolicLink))]
 		public SolbeTec.Resources.GMExtension extensionId
 		{

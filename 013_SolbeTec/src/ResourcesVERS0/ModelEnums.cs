@@ -58,6 +58,11 @@ namespace SolbeTec.Resources
         Boolean = 0,
         Number = 1,
         String = 2,
+        // The extension editor's further kinds (045): a file or folder path, a section heading, a pick from a list.
+        File = 3,
+        Folder = 4,
+        Label = 5,
+        List = 6,
     }
 
     public enum eSequenceTimeUnits

@@ -18,7 +18,7 @@ namespace SolbeTec.GUI.Gadgets
 
         public WeakEvent<ValueChanged> OnValueChanged { get; } = new WeakEvent<ValueChanged>();
 
-        public override string DisplayText => SelectedItem ?? DisplayGadget?.DisplayText ?? (DefaultCaption != null ? Language.GetString(DefaultCaption) : null);
+        public override string DisplayText => SelectedItem ?? DisplayGadget?.DisplayText ?? BoundValue() ?? (DefaultCaption != null ? Language.GetString(DefaultCaption) : null);
 
         /// <summary>The list the combo box drops down (its items are gadgets).</summary>
         public ListBox SelectionListBox { get; } = new ListBox("selection_list");
@@ -79,9 +79,33 @@ namespace SolbeTec.GUI.Gadgets
                     else
                         DisplayGadget = new TextBox { Text = _item.DisplayText, Tag = _item.Tag };
                 }
+                SetBoundProperty(_item.Tag as string ?? _item.DisplayText);
                 OnSelectionChange.Throw(_item);
                 OnValueChanged.Throw(_item.DisplayText);
             });
+        }
+
+        /// <summary>
+        /// The property of the bound model object (BindModelObject on the box or a gadget holding it) that the item picked
+        /// sets (its tag's text or its own; an enum property by the member's name).
+        /// </summary>
+        public string BindPropertyName { get; set; }
+
+        private System.Reflection.PropertyInfo BoundProperty(out object _model)
+        {
+            _model = null;
+            for (GUIBase gadget = this; gadget != null && _model == null; gadget = gadget.Parent)
+                _model = gadget.ModelObject;
+            return BindPropertyName == null ? null : _model?.GetType().GetProperty(BindPropertyName);
+        }
+
+        private string BoundValue() => BoundProperty(out var model)?.GetValue(model)?.ToString();
+
+        private void SetBoundProperty(string _value)
+        {
+            var property = BoundProperty(out var model);
+            if (property?.CanWrite == true)
+                property.SetValue(model, property.PropertyType.IsEnum ? Enum.Parse(property.PropertyType, _value) : Convert.ChangeType(_value, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
         }
 
         public ComboBox(string _name) : this()
@@ -105,7 +129,20 @@ namespace SolbeTec.GUI.Gadgets
 
         public void AddItem(string _item) => SelectionListBox.AddListItem(new Label { Caption = _item, Tag = _item });
 
+        /// <summary>The items' texts; a layout gives the box its items so.</summary>
+        public string[] ItemCaptions
+        {
+            get => Items.ToArray();
+            set
+            {
+                foreach (string item in value)
+                    AddItem(item);
+            }
+        }
+
         public void AddItem(GUIBase _item) => SelectionListBox.AddListItem(_item);
+
+        public void RemoveItem(GUIBase _item) => SelectionListBox.RemoveListItem(_item);
 
         public void RemoveAllItems(bool _destroy = true) => SelectionListBox.RemoveAllListItems(_destroy);
 

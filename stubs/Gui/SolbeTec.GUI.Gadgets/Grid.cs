@@ -160,6 +160,18 @@ namespace SolbeTec.GUI.Gadgets
                     m_cells[gadget] = (m_cells[gadget].x, m_cells[gadget].y - 1);
         }
 
+        public void AddGadget(GUIBase _gadget, int _row, int _column) => AddChildGadget(_gadget, _row, _column);
+
+        /// <summary>Takes out the splitters.</summary>
+        public void RemoveSplitters()
+        {
+            foreach (var splitter in Gadgets.OfType<GridSplitter>().ToList())
+                RemoveGadget(splitter);
+        }
+
+        /// <summary>The splitter in the cell, or null.</summary>
+        public GridSplitter FindSplitter(int _x, int _y) => Gadgets.OfType<GridSplitter>().FirstOrDefault(s => m_cells.TryGetValue(s, out var c) && c == (_x, _y));
+
         /// <summary>A splitter between cells (the user drags it to resize them).</summary>
         public GridSplitter AddSplitter(eGUIDirection _direction, int _x, int _y, int _columns, int _rows)
         {

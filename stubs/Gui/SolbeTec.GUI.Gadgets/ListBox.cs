@@ -43,6 +43,19 @@ namespace SolbeTec.GUI.Gadgets
 
         public override string DisplayText => string.Join(", ", Items.Select(i => i.DisplayText));
 
+        private readonly GUIBase m_itemPanel = new GUIBase("items");
+
+        /// <summary>The list's children as the toolkit has them: the panel holding its items.</summary>
+        public override List<GUIBase> ChildGadgets
+        {
+            get
+            {
+                m_itemPanel.Gadgets.Clear();
+                m_itemPanel.Gadgets.AddRange(Items);
+                return new List<GUIBase> { m_itemPanel };
+            }
+        }
+
         public void AddListItem(GUIBase _item, int _index = -1)
         {
             if (_index < 0 || _index > Items.Count)

@@ -38,8 +38,16 @@ namespace SolbeTec.GUI.Gadgets
                 CloseTab(tab);
         }
 
+        public int TabCount => TabItems.Count;
+
+        public TabItem GetTab(int _index) => TabItems[_index];
+
+        /// <summary>Raised as a tab is closed (it still counts among the tabs).</summary>
+        public WeakEvent<Action<TabControl, TabItem>> OnTabRemove { get; } = new WeakEvent<Action<TabControl, TabItem>>();
+
         public void CloseTab(TabItem _tab)
         {
+            OnTabRemove.Throw(this, _tab);
             if (SelectedTab == _tab)
                 SelectedTab = null;
             _tab.Close();

@@ -19,7 +19,15 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>When the tab was last shown (the newest first in a list of tabs).</summary>
         public DateTime ActiveTimestamp { get; private set; }
         /// <summary>What the tab shows as its title.</summary>
-        public string Label => DisplayText;
+        public string Label
+        {
+            get => DisplayText;
+            set
+            {
+                LocalisationCaption = null;
+                Title = value;
+            }
+        }
 
         public WeakEvent<EmptyCallback> OnTabClosing { get; } = new WeakEvent<EmptyCallback>();
 

@@ -1,5 +1,7 @@
 // Stands in for the GUI toolkit's table list (SolbeTec.GUI.Gadgets.TableListBox): a list box whose items are rows
 // (TableRow) of gadgets in columns; rows are picked as list items are.
+using SolbeTec.Core.Utils;
+
 namespace SolbeTec.GUI.Gadgets
 {
     public class TableListBox : ListBox
@@ -9,6 +11,28 @@ namespace SolbeTec.GUI.Gadgets
         }
 
         public TableListBox(string _name) : base(_name)
+        {
+        }
+
+        /// <summary>Whether the selected row is shown highlighted (nothing is drawn).</summary>
+        public bool HighlightSelected { get; set; } = true;
+
+        /// <summary>Raised with the old and new index when a row is moved (MoveListItem, or the user's drag).</summary>
+        public WeakEvent<Action<int, int>> OnGadgetMoved { get; } = new WeakEvent<Action<int, int>>();
+
+        /// <summary>Moves the row to the index.</summary>
+        public void MoveListItem(GUIBase _item, int _index)
+        {
+            int old = Items.IndexOf(_item);
+            if (old < 0)
+                return;
+            Items.RemoveAt(old);
+            Items.Insert(Math.Min(_index, Items.Count), _item);
+            OnGadgetMoved.Throw(old, _index);
+        }
+
+        /// <summary>Scrolls the row into view (headless: nothing to scroll).</summary>
+        public void ScrollToItem(GUIBase _item)
         {
         }
 

@@ -4,6 +4,11 @@ namespace SolbeTec.GUI.Gadgets
 {
     public class TableRow : GUIBase
     {
+        /// <summary>A row laid out from a layout (its gadgets are its children).</summary>
+        public TableRow()
+        {
+        }
+
         public TableRow(GUIBase[] _gadgets)
         {
             foreach (var gadget in _gadgets)

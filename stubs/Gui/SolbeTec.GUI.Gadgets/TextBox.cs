@@ -1,5 +1,7 @@
 // Stands in for the GUI toolkit's text box (SolbeTec.GUI.Gadgets.TextBox): its text; Type replaces
-// it as the user's typing does, raising OnTextChanged, then OnInputComplete and OnDelayedTextChanged.
+// it as the user's typing does, raising OnTextChanged, then OnInputComplete and OnDelayedTextChanged. A box bound to a
+// property (BindPropertyName, set by its layout or its style's "bind_property") of the model object bound to it or to a
+// gadget holding it (BindModelObject) shows that property and the user's typing sets it.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
@@ -9,6 +11,8 @@ namespace SolbeTec.GUI.Gadgets
     public class TextBox : GUIBase, IInputGadget
     {
         public string Text { get; set; } = string.Empty;
+        public string BindPropertyName { get; set; }
+        private string m_styleRead;
         public string HintText { get; set; }
         public string FontStyleName { get; set; }
         public bool ReadOnly { get; set; }
@@ -38,7 +42,24 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
-        public override string DisplayText => ObscureText ? new string('*', Text.Length) : Text;
+        public override string DisplayText => ObscureText ? new string('*', Text.Length) : BoundProperty(out var model)?.GetValue(model)?.ToString() ?? Text;
+
+        /// <summary>The property the box is bound to, and the model object holding it (null when it is bound to none).</summary>
+        private System.Reflection.PropertyInfo BoundProperty(out object _model)
+        {
+            if (BindPropertyName == null && StyleName != null && m_styleRead != StyleName)
+            {
+                m_styleRead = StyleName;
+                var file = SolbeTec.GUI.Layout.LayoutManager.FindSkinFile(StyleName + ".style.json");
+                using var style = file == null ? null : System.Text.Json.JsonDocument.Parse(File.ReadAllText(file));
+                if (style != null && style.RootElement.TryGetProperty("bind_property", out var bound))
+                    BindPropertyName = bound.GetString();
+            }
+            _model = null;
+            for (GUIBase gadget = this; gadget != null && _model == null; gadget = gadget.Parent)
+                _model = gadget.ModelObject;
+            return BindPropertyName == null ? null : _model?.GetType().GetProperty(BindPropertyName);
+        }
 
         public string ValueToString() => Text;
 
@@ -69,6 +90,9 @@ namespace SolbeTec.GUI.Gadgets
         public virtual void Type(string _text)
         {
             Text = InvalidChars == null ? _text : new string(_text.Where(c => !InvalidChars.Contains(c)).ToArray());
+            var property = BoundProperty(out var model);
+            if (property?.CanWrite == true)
+                property.SetValue(model, Convert.ChangeType(Text, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
             OnTextChanged.Throw(Text);
             OnTextUpdated.Throw(Text);
             OnDelayedTextChanged.Throw(Text);

@@ -177,7 +177,7 @@ namespace SolbeTec.GUI
 
         /// <summary>The parent, as the toolkit's code also spells it.</summary>
         public GUIBase parent => Parent;
-        public List<GUIBase> ChildGadgets => Gadgets;
+        public virtual List<GUIBase> ChildGadgets => Gadgets;
         /// <summary>The windows among the children.</summary>
         public List<GUIBase> ChildWindows => Gadgets.Where(g => g is Window).ToList();
 

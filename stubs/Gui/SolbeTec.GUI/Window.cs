@@ -35,6 +35,8 @@ namespace SolbeTec.GUI
         public string AcceptButtonID { get; set; }
         /// <summary>The localisation key of the title of the dock tab the window is docked in.</summary>
         public string DockTitle { get; set; }
+        /// <summary>The manual's topic the help key opens for the window.</summary>
+        public string HelpTag { get; set; }
         public bool Minimized { get; set; }
 
         /// <summary>Lays the window's gadgets out again (headless: nothing is laid out).</summary>

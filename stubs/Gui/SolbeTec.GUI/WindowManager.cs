@@ -58,6 +58,22 @@ namespace SolbeTec.GUI
             return chain;
         }
 
+        /// <summary>Opens the window as the next link of the chain the gadget (or a gadget holding it) is in; alone when none is.</summary>
+        public void AddChainLink(GUIBase _from, GUIBase _window)
+        {
+            AddWindow(_window);
+            for (var gadget = _from; gadget != null; gadget = gadget.Parent)
+            {
+                var chain = FindParentChain(gadget);
+                if (chain != null)
+                {
+                    chain.Windows.Add(_window);
+                    _window.OnDestroyed.DoOnce(_ => chain.Windows.Remove(_window));
+                    return;
+                }
+            }
+        }
+
         /// <summary>The chain the window is in (none when it is in none).</summary>
         public WorkspaceChain FindParentChain(GUIBase _window) => m_chains.FirstOrDefault(c => c.Windows.Contains(_window));
 

@@ -12,6 +12,9 @@ namespace SolbeTec
         /// <summary>The gadgets of a layout: the one given in the XML form, else (null) the one the id names.</summary>
         List<IGadget> CreateGadgets(System.Xml.XmlElement _layout, LayoutID _id);
         GUIBase ActiveWindow { get; }
+        void PanToGadget(GUIBase _gadget);
+        /// <summary>Opens the window as the next link of the chain the gadget's window is in.</summary>
+        void AddChainLink(GUIBase _from, GUIBase _window);
         void AddWindow(GUIBase _window, bool isModal = false, bool isPersistent = false, object closeButtonId = null);
         void RemoveWindow(GUIBase _window);
         void SetFocus(GUIBase _gadget, bool isModal = true, bool applySceneFocus = false, bool disableOnLoseFocus = false);

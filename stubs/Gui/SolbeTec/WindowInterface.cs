@@ -25,6 +25,10 @@ namespace SolbeTec
         public void LoginUser(bool _legacy) => WindowManager.LoginUser(_legacy);
 
         public void SetFocus(GUIBase _gadget, bool isModal = true, bool applySceneFocus = false, bool disableOnLoseFocus = false) => WindowManager.SetFocus(_gadget, isModal, applySceneFocus, disableOnLoseFocus);
+
+        public void PanToGadget(GUIBase _gadget) => WindowManager.PanToGadget(_gadget);
+
+        public void AddChainLink(GUIBase _from, GUIBase _window) => WindowManager.AddChainLink(_from, _window);
         public int AddCursor(string _cursor) => WindowManager.AddCursor(_cursor);
         public void RemoveCursor(int _id) => WindowManager.RemoveCursor(_id);
         public TabItem OpenLocalisedDesktopTab(string _localisedName, bool _a = false) => WindowManager.OpenLocalisedDesktopTab(_localisedName, _a);

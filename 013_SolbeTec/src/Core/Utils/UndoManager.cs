@@ -109,7 +109,7 @@ namespace SolbeTec.Core.Utils
         /// <summary>The actions done, oldest first.</summary>
         public static IReadOnlyList<UndoableAction> Done => ms_done;
 
-        public static void DoUndoableAction(string _description, object _context, Action _action, object _target)
+        public static void DoUndoableAction(string _description, object _context, Action _action, object _target = null)
         {
             ms_done.Add(new UndoableAction(_description, _context, _target));
             _action();
