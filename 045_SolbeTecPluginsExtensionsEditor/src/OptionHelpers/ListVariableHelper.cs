@@ -25,13 +25,21 @@ namespace SolbeTec.Plugins.ExtensionsEditor
             m_default = fromOptionWindow;
             if (m_input == null || m_option == null)
                 return;
-            string value = m_default ? m_option.defaultValue : m_option.value;
+            ShowItems();
+            m_input.OnValueChanged.DoEveryTime(Changed);
+            m_option.StartWatchingForChange(ItemsChanged, nameof(GMExtensionOption.listItems));
+        }
+
+        /// <summary>Offers the option's list items, the one it holds picked.</summary>
+        private void ShowItems()
+        {
             m_input.RemoveAllItems();
             foreach (string item in m_option.listItems ?? new System.Collections.Generic.List<string>())
                 m_input.AddItem(item);
-            m_input.ValueFromString(value);
-            m_input.OnValueChanged.DoEveryTime(Changed);
+            m_input.ValueFromString(m_default ? m_option.defaultValue : m_option.value);
         }
+
+        private void ItemsChanged(object _sender, string _property) => ShowItems();
 
         private void Set(string _value)
         {
@@ -46,6 +54,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
         public void Destroy()
         {
             m_input?.OnValueChanged.Remove(Changed);
+            m_option?.StopWatchingForChange(ItemsChanged, nameof(GMExtensionOption.listItems));
             m_input = null;
         }
 
