@@ -9,7 +9,7 @@ namespace SolbeTec.DnD.Arguments
     /// </summary>
     public class DnDExpressionInput : DnDGadget<string>
     {
-        public TextBox TextBox { get; } = new TextBox();
+        public TextBox TextBox { get; } = new TextBox { LayoutID = new LayoutID("expression") };
 
         /// <summary>Whether an empty text is a value (otherwise it is left as it was).</summary>
         public bool AcceptEmpty { get; set; }
@@ -23,6 +23,8 @@ namespace SolbeTec.DnD.Arguments
             InputValue = string.Empty;
             AddChildGadget(TextBox);
             TextBox.OnTextChanged.DoEveryTime(TextChanged);
+            // Laid out bound to a property (BindPropertyName), its text box shows and sets that property.
+            OnLayoutCreated.DoOnce(() => TextBox.BindPropertyName = BindPropertyName);
         }
 
         private void TextChanged(string _text)
