@@ -76,4 +76,20 @@ public class VisualEditorTests
         Assert.Equal("hp = 100; return 0;", Code(saved));
         Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(yyp)!, "scripts", "scr_blocks", "scr_blocks.gml.dnd")));
     }
+
+    /// <summary>
+    /// A third block (a second "Return") is added and undone in the undo history's window; back in the editor (a click,
+    /// the mouse over the blocks) the blocks are the two before, and the save writes their GML.
+    /// </summary>
+    [Fact]
+    public void AnUndoneBlockLeavesTheEditorAndTheSave()
+    {
+        string yyp = NewProject();
+        var output = RunWithBlocks(yyp, ":point Common 176 40", ":dclick Common", ":wait 1", "open_undo_history",
+            ":click undo_button", ":wait 1", ":click DnDWorkspace", ":point DnDWorkspace 10 10", ":windows", "close_project_ss", ":answer yes");
+        var shown = output.Split("#1 Window")[^1];
+        Assert.Contains("DnDStoryEntry : Assign Variable: hp, 100", shown);
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(shown, "DnDStoryEntry : Return"));
+        Assert.Equal("hp = 100; return 0;", Code(File.ReadAllText(Path.Combine(Path.GetDirectoryName(yyp)!, "scripts", "scr_blocks", "scr_blocks.gml"))));
+    }
 }

@@ -557,6 +557,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 
             if (!HasFocus)
             {
+                HasPendingUpdate = true;
                 return;
             }
 

@@ -64,6 +64,14 @@ namespace SolbeTec.GUI.Gadgets
             RemoveGadget(_item);
         }
 
+        /// <summary>A row taken out of the list box (or destroyed) is no longer one of its items.</summary>
+        public override bool RemoveGadget(GUIBase _gadget)
+        {
+            Items.Remove(_gadget);
+            GadgetSelections.Remove(_gadget);
+            return base.RemoveGadget(_gadget);
+        }
+
         public void RemoveAllListItems(bool _destroy = true)
         {
             foreach (var item in Items.ToList())

@@ -150,8 +150,14 @@ namespace SolbeTec.GUI
         /// <summary>Shows a docked window's tab and focuses it.</summary>
         public void ActivateDockedWindow(Window _window) => SetFocus(_window, true);
 
-        /// <summary>Whether the point is over the gadget (headless: the mouse is over nothing).</summary>
-        public static bool MouseIsOverGadget(GUIBase _gadget, int _x, int _y) => false;
+        /// <summary>Whether the mouse is over the gadget: the gadget the user moved it onto is it or one of its children.</summary>
+        public static bool MouseIsOverGadget(GUIBase _gadget, int _x, int _y)
+        {
+            for (var g = Instance.Hovered; g != null; g = g.Parent)
+                if (g == _gadget)
+                    return true;
+            return false;
+        }
 
         /// <summary>The mouse and the desktop window, headless: the mouse rests at the origin, nothing is pressed.</summary>
         public static int MouseX => DesktopManager.MouseX;

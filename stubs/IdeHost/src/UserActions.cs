@@ -112,6 +112,7 @@ public partial class Ide
                 Usable(Find<GUIBase>(string.Join(" ", _args)))?.RightClick();
                 return true;
             case ":point":
+                IDE.WindowManager.MoveMouseTo(Find<GUIBase>(_args[0]));
                 Find<GUIBase>(_args[0]).MouseMove(float.Parse(_args[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(_args[2], System.Globalization.CultureInfo.InvariantCulture));
                 return true;
             case ":cell":
@@ -300,6 +301,10 @@ public partial class Ide
             foreach (var bar in DesktopChrome())
                 if (bar.FindGadget<T>(name) is T found)
                     return found;
+        // Last, a gadget of no name by its type's name (e.g. DnDWorkspace).
+        foreach (var window in windows)
+            if (window.Descendants().Where(Shown).OfType<T>().FirstOrDefault(g => g.GetType().Name == name) is T typed)
+                return typed;
         throw new InvalidOperationException($"No {typeof(T).Name} named {_name} is open");
     }
 
