@@ -6,7 +6,7 @@ namespace IdeHost.Tests;
 /// <summary>
 /// The code editor (021) and the plugins on it, driven as a user would through the started IDE: open a script or an
 /// object event, type, undo, save; the language server (BrivaVel, started as a process) reports a syntax error typed
-///; bookmarks; find and replace in the script; the output windows.
+/// and goes to a definition; bookmarks; find and replace in the script; the output windows.
 /// </summary>
 [Collection("started IDE")]
 public class CodeEditorTests(StartedIde ide)
@@ -113,6 +113,20 @@ public class CodeEditorTests(StartedIde ide)
         ide.Run("feather_lint_message_select_all");
         ide.Run("feather_lint_message_copy");
         Assert.StartsWith("E GM1100 Expected an expression but found 'var' scr_use 0:4", Core.CoreOS.System.SystemClipboard.GetText());
+        CloseAll();
+    }
+
+    [Fact]
+    public void GoToDefinitionOpensTheDeclaringScript()
+    {
+        Open();
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        for (int i = 0; i < 14; i++)
+            ide.Run(":key Right");
+        // The answer comes from the language server once it has the project.
+        var windows = Eventually(o => EditorLine(o, focused: true).Contains("function scr_add(a, b)"), ":key F12", ":windows");
+        Assert.Contains("function scr_add(a, b)", EditorLine(windows, focused: true));
         CloseAll();
     }
 
