@@ -91,13 +91,7 @@ namespace SolbeTec.GUI.Gadgets
         /// </summary>
         public string BindPropertyName { get; set; }
 
-        private System.Reflection.PropertyInfo BoundProperty(out object _model)
-        {
-            _model = null;
-            for (GUIBase gadget = this; gadget != null && _model == null; gadget = gadget.Parent)
-                _model = gadget.ModelObject;
-            return BindPropertyName == null ? null : _model?.GetType().GetProperty(BindPropertyName);
-        }
+        private System.Reflection.PropertyInfo BoundProperty(out object _model) => BoundModelProperty(BindPropertyName, out _model);
 
         private string BoundValue() => BoundProperty(out var model)?.GetValue(model)?.ToString();
 

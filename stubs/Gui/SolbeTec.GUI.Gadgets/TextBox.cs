@@ -55,10 +55,7 @@ namespace SolbeTec.GUI.Gadgets
                 if (style != null && style.RootElement.TryGetProperty("bind_property", out var bound))
                     BindPropertyName = bound.GetString();
             }
-            _model = null;
-            for (GUIBase gadget = this; gadget != null && _model == null; gadget = gadget.Parent)
-                _model = gadget.ModelObject;
-            return BindPropertyName == null ? null : _model?.GetType().GetProperty(BindPropertyName);
+            return BoundModelProperty(BindPropertyName, out _model);
         }
 
         public string ValueToString() => Text;

@@ -44,6 +44,15 @@ namespace SolbeTec.GUI
 
         public void UnbindModelObject() => ModelObject = null;
 
+        /// <summary>The named property of the model object bound to the gadget or to a gadget holding it, and that object (null when none).</summary>
+        protected System.Reflection.PropertyInfo BoundModelProperty(string _name, out object _model)
+        {
+            _model = null;
+            for (GUIBase gadget = this; gadget != null && _model == null; gadget = gadget.Parent)
+                _model = gadget.ModelObject;
+            return _name == null ? null : _model?.GetType().GetProperty(_name);
+        }
+
         /// <summary>The menu the user opens on the gadget (ContextMenu.AttachToGadget, or one laid out in it).</summary>
         public SolbeTec.ContextMenu ContextMenu { get; set; }
 
