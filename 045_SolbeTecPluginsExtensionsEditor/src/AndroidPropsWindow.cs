@@ -249,7 +249,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 
       // A single column that takes 100% of the row width.
       TableRow newEntry = m_propPermissions.AddRow( new GUIBase[] { newLabel },
-        new GridLayout[] { new GridLayout( 100, eGridLayoutMode.eGridLayoutMode_Percentage ) } );
+        new GridLayout[] { new GridLayout( 100, eGridLayoutMode.Percentage ) } );
 
       Label.LabelEditComplete onLabelEditComplete = ( _newCaption, _oldCaption ) =>
         {
@@ -262,7 +262,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
             m_parentController, () => m_parentController.androidPermissions = androidPermissions, m_module );
         };
 
-      MouseCallback onDoubleClick = ( float _x, float _y, eMouseButtons _buttons ) =>
+      MouseEvent onDoubleClick = ( float _x, float _y, eMouseButtons _buttons ) =>
         {
           newLabel.EditLabelInPlace( true );
         };

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CorePlugins.Attributes;
+using SolbeTec.FileAPI;
 using SolbeTec.GUI;
 using SolbeTec.Resources;
 
@@ -53,6 +54,33 @@ namespace SolbeTec.Plugins.ExtensionsEditor
         {
             foreach (MainPropsWindow main in new List<MainPropsWindow>(ms_open.Values))
                 main.Window.Close();
+        }
+
+        /// <summary>The paths chosen in a file dialog.</summary>
+        public delegate void FileDialogCompleteCallback(List<string> _selection);
+
+        /// <summary>
+        /// Asks for files (or folders, _folders) with a file dialog titled _title (several when _multiSelect); the paths
+        /// chosen go to _onComplete.
+        /// </summary>
+        internal static void DialogOpenFile(string _title, FileDialogCompleteCallback _onComplete, bool _multiSelect, bool _folders)
+        {
+            var dialog = FileSystem.OpenFileDialog();
+            dialog.Title = _title;
+            dialog.MultiSelect = _multiSelect;
+            dialog.SelectFolder = _folders;
+            dialog.ShowDialog((_path, _filter) => _onComplete(_path as List<string> ?? new List<string> { _path as string }));
+        }
+
+        /// <summary>
+        /// Makes a platform page's layout: its window, laid inside the gadget when one is given (MainPropsWindow gives
+        /// none: each page is a window of its own). The third argument is passed as null only.
+        /// </summary>
+        internal Window CreateLayout(GUIBase _gadget, string _layout, object _unused = null)
+        {
+            var window = m_windowManager.CreateLayout(_layout)[0] as Window;
+            _gadget?.AddGadget(window);
+            return window;
         }
 
         /// <summary>Opens a window of the editor beside the others and gives it the focus.</summary>

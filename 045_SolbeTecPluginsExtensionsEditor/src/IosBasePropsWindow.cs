@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Core.CoreOS.FileAPI;
 using SolbeTec.Core.Utils;
-using SolbeTec.Localisation;
 using SolbeTec.Resources;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
@@ -13,9 +12,8 @@ using SolbeTec.User;
 using System.Diagnostics;
 using System.Xml.Linq;
 using System.Xml;
-using SolbeTec.Core.Commands;
 using Core.CoreOS;
-using GameMaker.DebugTools;
+using Gadgets = SolbeTec.GUI.Gadgets;
 using SolbeTec.Core;
 
 namespace SolbeTec.Plugins.ExtensionsEditor
@@ -173,7 +171,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 
         private void AddIosFramework()
         {
-            if (CoreOS.System.Platform.OSType == System.eOSType.Mac)
+            if (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Mac)
                 AddFramework_Mac();
             else // Windows
                 AddFramework_Windows();
@@ -305,7 +303,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
                                         platformDevice, MacroExpansion.Expand("${user_directory}"), MacroExpansion.Expand("${runtimeLocation}"), path, destFolder);
 
             var stdOut = new StringBuilder();
-            CmdProcess cmdProcess = new CmdProcess(MacroExpansion.Expand("${igor_path}"), args, eOutputStream.StandardOut | eOutputStream.Tmp, true, null, stdOut);
+            CmdProcess cmdProcess = new CmdProcess(MacroExpansion.Expand("${igor_path}"), args, eOutputStream.Information, true, null, stdOut);
             cmdProcess.OnCompletion.DoEveryTime(_exitcode =>
             {
                 // Only a zero exit code means the zip reached the destination folder; any other
@@ -473,7 +471,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
                         Gadgets.Label label = gui.Gadgets[0] as Gadgets.Label;
                         if ( label != null )
                         {
-                            label.MouseSlowLeftDoubleClick( 0, 0, eMouseButtons.MB_none );
+                            label.MouseSlowLeftDoubleClick( 0, 0, eMouseButtons.None );
                         }
                     }
                 }
@@ -546,14 +544,14 @@ namespace SolbeTec.Plugins.ExtensionsEditor
             GUIBase[] contentGadgets = { checkbox, label, listinput};
             // The checkbox column is fixed at 24 pixels; the name and combo columns use the
             // default layout.
-            GridLayout[] layout      = { new GridLayout( 24, eGridLayoutMode.PixelFixed ), new GridLayout(), new GridLayout() };
+            GridLayout[] layout      = { new GridLayout( 24, eGridLayoutMode.Pixels ), new GridLayout(), new GridLayout() };
 
             TableRow newRow = list.AddRow( contentGadgets, layout );
 
             checkbox.OnValueChanged.DoEveryTime( ( string _newValue ) => { OnFrameworkEditComplete( newRow, label, checkbox, _systemFramework, listinput ); } );
             label.OnEditComplete.DoEveryTime( ( string _newCaption, string _oldCaption ) => { OnFrameworkEditComplete( newRow, label, checkbox, _systemFramework, listinput ); } );
             listinput.OnSelectionChange.DoEveryTime( ( GUIBase _selection ) => { OnFrameworkEditComplete( newRow, label, checkbox, _systemFramework, listinput ); } );
-            MouseCallback onSlowDoubleClick = ( float _x, float _y, eMouseButtons _buttons ) => OnSlowDoubleClick( _systemFramework );
+            MouseEvent onSlowDoubleClick = ( float _x, float _y, eMouseButtons _buttons ) => OnSlowDoubleClick( _systemFramework );
 
             newRow.OnMouseSlowLeftDoubleClick.DoEveryTime( onSlowDoubleClick );
             // The slow double click handler is detached when the row is destroyed so the row does

@@ -1,7 +1,6 @@
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
-using SymbolLookup;
 using SolbeTec.Resources;
 
 namespace SolbeTec.Plugins.ExtensionsEditor

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -14,7 +15,8 @@ namespace SolbeTec.Plugins.ExtensionsEditor
     /// extension's files (extEditorFiles; extEditorAddFile copies a file into the extension's folder and adds it) and
     /// the picked file's functions (extEditorFunctions; picking one opens it in the file's functions window,
     /// extEditorAddFunction adds one); extEditorConstants opens the picked file's constants, extEditorOptions the
-    /// extension's options.
+    /// extension's options, and extEditorAndroid, extEditorIos, extEditorTvos, extEditorHTML5 and extEditorMac the
+    /// extension's page for that platform (a child window, m_childPropWindows, by its page's type).
     /// </summary>
     public class MainPropsWindow : BasePropsWindow
     {
@@ -48,6 +50,11 @@ namespace SolbeTec.Plugins.ExtensionsEditor
             m_window.FindGadget<Button>("extEditorAddFunction").OnButtonClick.DoEveryTime(AddFunction);
             m_window.FindGadget<Button>("extEditorConstants").OnButtonClick.DoEveryTime(OpenConstants);
             m_window.FindGadget<Button>("extEditorOptions").OnButtonClick.DoEveryTime(OpenOptions);
+            m_window.FindGadget<Button>("extEditorAndroid").OnButtonClick.DoEveryTime(() => OpenPage(() => new AndroidPropsWindow(m_module, null, m_extension)));
+            m_window.FindGadget<Button>("extEditorIos").OnButtonClick.DoEveryTime(() => OpenPage(() => new IosPropsWindow(m_module, null, m_extension)));
+            m_window.FindGadget<Button>("extEditorTvos").OnButtonClick.DoEveryTime(() => OpenPage(() => new TvosPropsWindow(m_module, null, m_extension)));
+            m_window.FindGadget<Button>("extEditorHTML5").OnButtonClick.DoEveryTime(() => OpenPage(() => new HTML5PropsWindow(m_module, null, m_extension)));
+            m_window.FindGadget<Button>("extEditorMac").OnButtonClick.DoEveryTime(() => OpenPage(() => new MacPropsWindow(m_module, null, m_extension)));
             m_files.OnGadgetSelected.DoEveryTime((_item, _index) => ShowFunctions());
             m_functions.OnGadgetSelected.DoEveryTime((_item, _index) => OpenFunction(_item?.Tag as GMExtensionFunction));
 
@@ -56,7 +63,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
             {
                 m_extension.StopWatchingForChange(OnExtensionChanged);
                 // The extension's other windows go with it.
-                foreach (var window in m_functionWindows.Values.Select(w => w.Window).Concat(m_constantWindows.Values.Select(w => w.Window)).Append(m_optionsWindow).ToList())
+                foreach (var window in m_functionWindows.Values.Select(w => w.Window).Concat(m_constantWindows.Values.Select(w => w.Window)).Concat(m_childPropWindows.Values.Select(w => w.Window)).Append(m_optionsWindow).ToList())
                     window?.Close();
             });
             m_window.BindModelObject(m_extension);
@@ -204,6 +211,19 @@ namespace SolbeTec.Plugins.ExtensionsEditor
                 m_optionsWindow.OnDestroyed.DoOnce(_ => m_optionsWindow = null);
             }
             m_module.ShowWindow(m_optionsWindow);
+        }
+
+        /// <summary>Opens the extension's page of a platform (opening it when it is not open).</summary>
+        private void OpenPage<T>(Func<T> _make) where T : BasePropsWindow
+        {
+            Guid key = typeof(T).GUID;
+            if (!m_childPropWindows.TryGetValue(key, out var page))
+            {
+                page = _make();
+                m_childPropWindows[key] = page;
+                page.Window.OnDestroyed.DoOnce(_ => m_childPropWindows.Remove(key));
+            }
+            m_module.ShowWindow(page.Window);
         }
     }
 }

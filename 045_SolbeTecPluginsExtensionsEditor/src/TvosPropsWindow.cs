@@ -1,4 +1,3 @@
-using SymbolLookup;
 using SolbeTec.Core.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;

@@ -123,6 +123,71 @@ public class ExtensionEditorTests(StartedIde ide)
         Assert.Contains("ListBox extEditorFunctions: renamed, lib_function2, lib_function1", ide.Run(":windows"));
     }
 
+    [Fact]
+    public void TheAndroidPagesPermissionAndClassNameAreSavedAndReadBack()
+    {
+        string yyp = OpenProjectWithExtension();
+        ide.Run("open_extension_editor @Ext1");
+        ide.Run(":click extEditorAndroid");
+        ide.Run(":click extEditorAndroidPropsAddPermission");
+        // The new permission's row double-clicked: its caption is edited in place.
+        string row = Regex.Match(ide.Run(":windows"), @"#(\d+) TableRow : android.permission.PLACEHOLDER").Groups[1].Value;
+        ide.Run($":dclick #{row}");
+        ide.Run(":type label_edit android.permission.INTERNET");
+        ide.Run(":type extEditorAndroidClassName com.me.Ext1");
+        Save();
+
+        Assert.Matches(@"""androidclassname"": ""com.me.Ext1"",.*""androidPermissions"": \[\s*""android.permission.INTERNET"",\s*\]", File.ReadAllText(ExtensionYy(yyp)).Replace("\n", ""));
+        Reopen(yyp);
+        ide.Run(":click extEditorAndroid");
+        string windows = ide.Run(":windows");
+        Assert.Contains("TableListBox extEditorAndroidPropsPermissions: android.permission.INTERNET", windows);
+        Assert.Contains("TextBox extEditorAndroidClassName: com.me.Ext1", windows);
+    }
+
+    [Fact]
+    public void TheIosTvosHtml5AndMacPagesKeepTheirValues()
+    {
+        string yyp = OpenProjectWithExtension();
+        ide.Run("open_extension_editor @Ext1");
+        ide.Run(":click extEditorIos");
+        ide.Run(":type extEditorIosDelegateName MyAppDelegate");
+        ide.Run(":click extEditorTvos");
+        ide.Run(":type extEditorIosClassName TvExt");
+        ide.Run(":click extEditorHTML5");
+        ide.Run(":type extEditorHTML5CodeInjection <script>start()</script>");
+        ide.Run(":click extEditorMac");
+        ide.Run(":type extEditorMacCodeInjection <key>k</key>");
+        Save();
+
+        string saved = File.ReadAllText(ExtensionYy(yyp));
+        Assert.Contains("\"html5codeinjection\": \"<script>start()</script>\"", saved);
+        Assert.Contains("\"iosdelegatename\": \"MyAppDelegate\"", saved);
+        Assert.Contains("\"maccodeinjection\": \"<key>k</key>\"", saved);
+        Assert.Contains("\"tvosclassname\": \"TvExt\"", saved);
+        Reopen(yyp);
+        foreach (string page in new[] { "extEditorIos", "extEditorTvos", "extEditorHTML5", "extEditorMac" })
+            ide.Run($":click {page}");
+        string windows = ide.Run(":windows");
+        Assert.Contains("TextBox extEditorIosDelegateName: MyAppDelegate", windows);
+        Assert.Contains("TextBox extEditorIosClassName: TvExt", windows);
+        Assert.Contains("MultiLineTextBox extEditorHTML5CodeInjection: <script>start()</script>", windows);
+        Assert.Contains("MultiLineTextBox extEditorMacCodeInjection: <key>k</key>", windows);
+    }
+
+    [Fact]
+    public void APlatformPageRefusesAnEmptyFrameworkPathAndShowsBadCodeInjection()
+    {
+        OpenProjectWithExtension();
+        ide.Run("open_extension_editor @Ext1");
+        ide.Run(":click extEditorIos");
+        // Copying a framework (off a Mac, through the device manager's Mac) with no path typed.
+        Assert.Contains("Error: Malformed framework path ''", ide.Run(":click addIosFramework"));
+        ide.Run(":click extEditorAndroid");
+        ide.Run(":type extEditorAndroidCodeInjection <meta-data>");
+        Assert.Contains("Label extTextLabelAndroidCodeInjection: Code Injection:         XML ERROR: The 'meta-data' start tag", ide.Run(":windows"));
+    }
+
     /// <summary>A new project with an empty extension Ext1, opened.</summary>
     private string OpenProjectWithExtension()
     {

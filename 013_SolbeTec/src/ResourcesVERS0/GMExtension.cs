@@ -28,6 +28,14 @@ namespace SolbeTec.Resources
             set { this.SetValueAndThrowChange(value, ref this.mAndroidclassname, "androidclassname"); }
         }
 
+        private string mAndroidcodeinjection = string.Empty;
+        [DataMember]
+        public string androidcodeinjection
+        {
+            get { return (string)this.GetValue(this.mAndroidcodeinjection, "androidcodeinjection"); }
+            set { this.SetValueAndThrowChange(value, ref this.mAndroidcodeinjection, "androidcodeinjection"); }
+        }
+
         private string mAndroidinject = string.Empty;
         [DataMember]
         public string androidinject
@@ -44,12 +52,14 @@ namespace SolbeTec.Resources
             set { this.SetValueAndThrowChange(value, ref this.mAndroidmanifestinject, "androidmanifestinject"); }
         }
 
-        private ResourceList<string> mAndroidPermissions;
+        // The platform pages change these lists in place and set them back: setting one raises its change even when it is
+        // the same list.
+        private ResourceList<string> mAndroidPermissions = new ResourceList<string>();
         [DataMember]
         public ResourceList<string> androidPermissions
         {
             get { return (ResourceList<string>)this.GetValue(this.mAndroidPermissions, "androidPermissions"); }
-            set { this.SetValueAndThrowChange(value, ref this.mAndroidPermissions, "androidPermissions"); }
+            set { this.SetValueAndAlwaysThrowChange(value, ref this.mAndroidPermissions, "androidPermissions"); }
         }
 
         private bool mAndroidProps;
@@ -140,6 +150,14 @@ namespace SolbeTec.Resources
             set { this.SetValueAndThrowChange(value, ref this.mHelpfile, "helpfile"); }
         }
 
+        private string mHtml5codeinjection = string.Empty;
+        [DataMember]
+        public string html5codeinjection
+        {
+            get { return (string)this.GetValue(this.mHtml5codeinjection, "html5codeinjection"); }
+            set { this.SetValueAndThrowChange(value, ref this.mHtml5codeinjection, "html5codeinjection"); }
+        }
+
         private ResourceList<string> mIncludedResources;
         [DataMember]
         public ResourceList<string> IncludedResources
@@ -154,6 +172,14 @@ namespace SolbeTec.Resources
         {
             get { return (string)this.GetValue(this.mInstalldir, "installdir"); }
             set { this.SetValueAndThrowChange(value, ref this.mInstalldir, "installdir"); }
+        }
+
+        private string mIoscodeinjection = string.Empty;
+        [DataMember]
+        public string ioscodeinjection
+        {
+            get { return (string)this.GetValue(this.mIoscodeinjection, "ioscodeinjection"); }
+            set { this.SetValueAndThrowChange(value, ref this.mIoscodeinjection, "ioscodeinjection"); }
         }
 
         private string mIosdelegatename = string.Empty;
@@ -180,20 +206,20 @@ namespace SolbeTec.Resources
             set { this.SetValueAndThrowChange(value, ref this.mIosProps, "iosProps"); }
         }
 
-        private ResourceList<GMExtensionFrameworkEntry> mIosSystemFrameworkEntries;
+        private ResourceList<GMExtensionFrameworkEntry> mIosSystemFrameworkEntries = new ResourceList<GMExtensionFrameworkEntry>();
         [DataMember]
         public ResourceList<GMExtensionFrameworkEntry> iosSystemFrameworkEntries
         {
             get { return (ResourceList<GMExtensionFrameworkEntry>)this.GetValue(this.mIosSystemFrameworkEntries, "iosSystemFrameworkEntries"); }
-            set { this.SetValueAndThrowChange(value, ref this.mIosSystemFrameworkEntries, "iosSystemFrameworkEntries"); }
+            set { this.SetValueAndAlwaysThrowChange(value, ref this.mIosSystemFrameworkEntries, "iosSystemFrameworkEntries"); }
         }
 
-        private ResourceList<GMExtensionFrameworkEntry> mIosThirdPartyFrameworkEntries;
+        private ResourceList<GMExtensionFrameworkEntry> mIosThirdPartyFrameworkEntries = new ResourceList<GMExtensionFrameworkEntry>();
         [DataMember]
         public ResourceList<GMExtensionFrameworkEntry> iosThirdPartyFrameworkEntries
         {
             get { return (ResourceList<GMExtensionFrameworkEntry>)this.GetValue(this.mIosThirdPartyFrameworkEntries, "iosThirdPartyFrameworkEntries"); }
-            set { this.SetValueAndThrowChange(value, ref this.mIosThirdPartyFrameworkEntries, "iosThirdPartyFrameworkEntries"); }
+            set { this.SetValueAndAlwaysThrowChange(value, ref this.mIosThirdPartyFrameworkEntries, "iosThirdPartyFrameworkEntries"); }
         }
 
         private string mLicense = string.Empty;
@@ -202,6 +228,14 @@ namespace SolbeTec.Resources
         {
             get { return (string)this.GetValue(this.mLicense, "license"); }
             set { this.SetValueAndThrowChange(value, ref this.mLicense, "license"); }
+        }
+
+        private string mMaccodeinjection = string.Empty;
+        [DataMember]
+        public string maccodeinjection
+        {
+            get { return (string)this.GetValue(this.mMaccodeinjection, "maccodeinjection"); }
+            set { this.SetValueAndThrowChange(value, ref this.mMaccodeinjection, "maccodeinjection"); }
         }
 
         private string mMaccompilerflags = string.Empty;
@@ -284,6 +318,14 @@ namespace SolbeTec.Resources
             set { this.SetValueAndThrowChange(value, ref this.mTvosclassname, "tvosclassname"); }
         }
 
+        private string mTvoscodeinjection = string.Empty;
+        [DataMember]
+        public string tvoscodeinjection
+        {
+            get { return (string)this.GetValue(this.mTvoscodeinjection, "tvoscodeinjection"); }
+            set { this.SetValueAndThrowChange(value, ref this.mTvoscodeinjection, "tvoscodeinjection"); }
+        }
+
         private string mTvosdelegatename = string.Empty;
         [DataMember]
         public string tvosdelegatename
@@ -324,20 +366,20 @@ namespace SolbeTec.Resources
             set { this.SetValueAndThrowChange(value, ref this.mTvosProps, "tvosProps"); }
         }
 
-        private ResourceList<GMExtensionFrameworkEntry> mTvosSystemFrameworkEntries;
+        private ResourceList<GMExtensionFrameworkEntry> mTvosSystemFrameworkEntries = new ResourceList<GMExtensionFrameworkEntry>();
         [DataMember]
         public ResourceList<GMExtensionFrameworkEntry> tvosSystemFrameworkEntries
         {
             get { return (ResourceList<GMExtensionFrameworkEntry>)this.GetValue(this.mTvosSystemFrameworkEntries, "tvosSystemFrameworkEntries"); }
-            set { this.SetValueAndThrowChange(value, ref this.mTvosSystemFrameworkEntries, "tvosSystemFrameworkEntries"); }
+            set { this.SetValueAndAlwaysThrowChange(value, ref this.mTvosSystemFrameworkEntries, "tvosSystemFrameworkEntries"); }
         }
 
-        private ResourceList<GMExtensionFrameworkEntry> mTvosThirdPartyFrameworkEntries;
+        private ResourceList<GMExtensionFrameworkEntry> mTvosThirdPartyFrameworkEntries = new ResourceList<GMExtensionFrameworkEntry>();
         [DataMember]
         public ResourceList<GMExtensionFrameworkEntry> tvosThirdPartyFrameworkEntries
         {
             get { return (ResourceList<GMExtensionFrameworkEntry>)this.GetValue(this.mTvosThirdPartyFrameworkEntries, "tvosThirdPartyFrameworkEntries"); }
-            set { this.SetValueAndThrowChange(value, ref this.mTvosThirdPartyFrameworkEntries, "tvosThirdPartyFrameworkEntries"); }
+            set { this.SetValueAndAlwaysThrowChange(value, ref this.mTvosThirdPartyFrameworkEntries, "tvosThirdPartyFrameworkEntries"); }
         }
 
         public override string GetDirectory(string _name = null)

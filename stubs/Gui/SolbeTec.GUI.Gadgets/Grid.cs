@@ -51,6 +51,8 @@ namespace SolbeTec.GUI.Gadgets
 
         public int NumColumns => GridColumnLayout.Length;
         public int NumRows => GridRowLayout.Length;
+        /// <summary>The gadgets of the cells, in order.</summary>
+        public List<GUIBase> GridCells => Gadgets.ToList();
 
         /// <summary>The gadget in the cell (column, row): an empty cell gadget is made for a cell that has none.</summary>
         public GUIBase this[int _column, int _row]

@@ -60,6 +60,37 @@ namespace SolbeTec.GUI.Gadgets
             _height = size;
         }
 
+        /// <summary>The user may edit the caption in place (EditLabelInPlace).</summary>
+        public bool AllowEditInPlace { get; set; }
+
+        public delegate void LabelEditComplete(string _newCaption, string _oldCaption);
+
+        /// <summary>Raised with the new and the old caption once the user has typed a caption in place.</summary>
+        public WeakEvent<LabelEditComplete> OnEditComplete { get; } = new WeakEvent<LabelEditComplete>();
+
+        /// <summary>
+        /// Opens a text box (label_edit, focused) on a label that allows editing in place: the text typed in it becomes
+        /// the caption, the box goes, and OnEditComplete is raised.
+        /// </summary>
+        public void EditLabelInPlace(bool _selectAll)
+        {
+            if (!AllowEditInPlace)
+                return;
+            var box = new TextBox("label_edit") { Text = Caption ?? string.Empty };
+            box.OnInputComplete.DoOnce(_text =>
+            {
+                string old = Caption;
+                Caption = _text;
+                RemoveGadget(box);
+                OnEditComplete.Throw(_text, old);
+            });
+            AddGadget(box);
+            WindowManager.Instance.SetFocus(box);
+        }
+
+        /// <summary>A second click a while after the first: the caption is edited in place.</summary>
+        public void MouseSlowLeftDoubleClick(float _x, float _y, eMouseButtons _buttons) => EditLabelInPlace(true);
+
         /// <summary>Shows the text.</summary>
         public void ValueFromString(string _value) => Caption = _value;
 

@@ -48,6 +48,8 @@ namespace SolbeTec.GUI.Gadgets
 
         public List<GUIBase> GetRows() => Items.ToList();
 
+        public TableRow GetRow(int _index) => Items[_index] as TableRow;
+
         /// <summary>The rows, in order.</summary>
         public IReadOnlyList<GUIBase> Rows => Items.ToList();
 
