@@ -41,10 +41,17 @@ public class PackageManagerTests(PackageRegistry registry)
         var home = registry.NewUser();
         using var ide = registry.StartIde(home);
         OpenPackageManager(ide, "tools");
+        // The sources dialog lists a new source's password box (no password yet).
+        ide.Run(":click btn_add_source");
+        ide.Run(":click button_add");
+        Assert.Contains("TextBox password: ", ide.Run(":windows"));
+        ide.Run(":close");
         ide.Run(":pick packages_list_box tools");
         Assert.Contains("Button btn_addupdate: PackageMan_Install", ide.Run(":windows"));
 
         ide.Run(":click btn_addupdate");
+        // Nothing typed while npm installs: the IDE keeps reading its input (npm shares it).
+        Thread.Sleep(1000);
         var shown = ide.WaitFor(":windows", s => s.Contains("MessageDialog"));
         Assert.Contains("Label message: GMPM_Success", shown);
         Assert.Equal("tools", File.ReadAllText(Path.Combine(Packages(home), "acme", "tools", "tools.gml")));

@@ -154,15 +154,16 @@ public class ResourceJobsTests(StartedIde ide)
         ide.Run(":select platformList Android");
         ide.Run(":click btn_explorer");
         ide.Run(":click spr_tiles");
-        Assert.Contains("Project saved", ide.Run("close_project_ss") + ide.Run(":answer yes"));
+        // Renamed by editing the group combo: the project is saved, the group under its new name, its sprite still in it.
+        Assert.Contains("Project saved", ide.Run(":type combo_currentgroup tex_ui"));
 
         // The project's JSON allows trailing commas.
         var project = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(m_project), @",(\s*[}\]])", "$1");
         var group = JsonNode.Parse(project)!["TextureGroups"]!.AsArray()
-            .Single(g => g!["name"]!.GetValue<string>() == "texgroup")!;
+            .Single(g => g!["name"]!.GetValue<string>() == "tex_ui")!;
         Assert.Equal(("png", -1, 10), (group["compressFormat"]!.GetValue<string>(), group["mipsToGenerate"]!.GetValue<int>(), group["border"]!.GetValue<int>()));
         Assert.Equal(0L, long.Parse(group["targets"]!.ToString()) & (long)(eTargetPlatforms.Android | eTargetPlatforms.AndroidYYCSelected));
-        Assert.Contains("\"name\": \"texgroup\"", File.ReadAllText(Path.Combine(Folder, "sprites", "spr_tiles", "spr_tiles.yy")));
+        Assert.Contains("\"name\": \"tex_ui\"", File.ReadAllText(Path.Combine(Folder, "sprites", "spr_tiles", "spr_tiles.yy")));
     }
 
     [Fact]

@@ -167,13 +167,16 @@ namespace SolbeTec.GUI.Gadgets
 
         protected virtual void ToggleListBoxVisibility() => ListVisible = !ListVisible;
 
-        /// <summary>Picks the item showing the text (or of that value), as the user does.</summary>
+        /// <summary>Picks the item showing the text (or of that value), as the user does; in flag mode a check box item is ticked or unticked.</summary>
         public void Select(string _item)
         {
             var index = SelectionListBox.Items.FindIndex(i => i.Tag as string == _item || i.DisplayText == _item);
             if (index < 0)
                 throw new InvalidOperationException($"{LayoutID.Name} has no item {_item}");
-            SelectionListBox.SelectListItem(index);
+            if (IsFlagMode && SelectionListBox.Items[index] is CheckBox flag)
+                flag.Tick();
+            else
+                SelectionListBox.SelectListItem(index);
         }
     }
 }

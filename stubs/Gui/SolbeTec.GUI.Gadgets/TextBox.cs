@@ -42,7 +42,7 @@ namespace SolbeTec.GUI.Gadgets
         {
         }
 
-        public override string DisplayText => ObscureText ? new string('*', Text.Length) : BoundProperty(out var model)?.GetValue(model)?.ToString() ?? Text;
+        public override string DisplayText => ObscureText ? new string('*', Text?.Length ?? 0) : BoundProperty(out var model)?.GetValue(model)?.ToString() ?? Text;
 
         /// <summary>The property the box is bound to, and the model object holding it (null when it is bound to none).</summary>
         private System.Reflection.PropertyInfo BoundProperty(out object _model)

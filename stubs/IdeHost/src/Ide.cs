@@ -292,7 +292,7 @@ public partial class Ide
     public void Run(TextReader input)
     {
         string? line;
-        while ((line = input.ReadLine()) != null && RunLine(line))
+        while ((line = ReadLine(input)) != null && RunLine(line))
         {
         }
 
@@ -301,6 +301,19 @@ public partial class Ide
             IDE.Shutdown(false, false, true);
         foreach (var plugin in m_plugins)
             plugin.PluginInterface.Unload();
+    }
+
+    /// <summary>
+    /// The next line typed. npm, run by a package install, shares the standard input and makes the pipe non-blocking while
+    /// it runs: a read finding no line yet then throws, and is tried again a moment later.
+    /// </summary>
+    private static string? ReadLine(TextReader _input)
+    {
+        while (true)
+        {
+            try { return _input.ReadLine(); }
+            catch (IOException) { Thread.Sleep(50); }
+        }
     }
 
     private static List<string> Split(string line)

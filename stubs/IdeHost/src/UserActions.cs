@@ -5,11 +5,11 @@
 //   :windows              list the open windows, newest last, with their gadgets (#id type name: text, "(focused)"
 //                         for the one with the keyboard focus, and "(disabled)" for a greyed-out or disabled one)
 //   :chrome               list the main desktop's toolbar and menu bar with their gadgets (ids as :windows gives them)
-//   :type GADGET TEXT     type text into a text box, or (another gadget, or "." for the focused one) key presses
+//   :type GADGET TEXT     type text into a text box or an editable combo box, or (another gadget, or "." for the focused one) key presses
 //   :edit RESOURCE [EVENT]   open a resource of the open project in its editor, as a double-click in the asset
 //                         browser does; EVENT picks an object's event by its file name (Create_0)
 //   :tick GADGET          tick/untick a check box
-//   :select GADGET ITEM   pick an item of a combo box, a list box's row (its number from 1, or a text it shows),
+//   :select GADGET ITEM   pick an item of a combo box (tick/untick a flag-mode one's), a list box's row (its number from 1, or a text it shows),
 //                         or the node of a tree view showing ITEM
 //   :click GADGET         move the mouse onto a gadget and click it (a button's click, or a mouse press on any other):
 //                         the click lands on the first gadget from it upwards that takes mouse presses; a greyed-out
@@ -66,6 +66,8 @@ public partial class Ide
                 var typed = _args[0] == "." ? IDE.WindowManager.ActiveGadget : Find<GUIBase>(_args[0]);
                 if (typed is TextBox textBox)
                     Usable(textBox)?.Type(string.Join(" ", _args.Skip(1)));
+                else if (typed is ComboBox { Editable: true } combo)
+                    Usable(combo)?.Edit(string.Join(" ", _args.Skip(1)));
                 else if (typed != null)
                     Usable(typed)?.TypeKeys(string.Join(" ", _args.Skip(1)));
                 return true;
