@@ -64,7 +64,7 @@ public static class DocumentManager
         }
 
         // A document stays open while the count is still zero or above after the decrement, so a
-        // first open (count untouched) needs one Close to go, and each extra open adds one more.
+        // first open (count 1) needs two Closes to go, and each extra open adds one more.
         if (--document.ReferenceCount >= 0)
         {
             return;
@@ -85,6 +85,8 @@ public static class DocumentManager
 
         foreach (var resource in list)
         {
+            // Each goes, however many holders it still counts (a document is held once when first opened).
+            documents[resource].ReferenceCount = 0;
             Close(resource);
         }
     }

@@ -75,6 +75,7 @@ public sealed class EntryPoint : IPlugin
 			SaveHelper.OpenCodeFiles = () => DocumentManager.GetOpenDocuments().Select(d => d.SourceFile);
 			MarkdownPanel.ResolveCodeBlockTokens = MarkdownPanel_ResolveCodeBlockTokens;
 			DocumentHelper.OnDocumentPathUpdated.DoEveryTime(DocumentHelper_OnDocumentPathUpdated);
+			IDE.OnProjectClosed.DoEveryTime(DocumentWorkspaceManager.CloseAll);
 			IDE.OnProjectClosed.DoEveryTime(DocumentManager.CloseAll);
 
 			// Event/Function replacements
@@ -87,6 +88,7 @@ public sealed class EntryPoint : IPlugin
 		{
 			// Deactivate replacements
 			DocumentHelper.OnDocumentPathUpdated.Remove(DocumentHelper_OnDocumentPathUpdated);
+			IDE.OnProjectClosed.Remove(DocumentWorkspaceManager.CloseAll);
 			IDE.OnProjectClosed.Remove(DocumentManager.CloseAll);
 
 			// Restore function and event replacements

@@ -131,6 +131,37 @@ public class CodeEditorTests(StartedIde ide)
     }
 
     [Fact]
+    public void F12OnABuiltInOpensTheManualAtItsPageOrAtItsStart()
+    {
+        Open();
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        // "var" is a keyword: the language server answers help://var.
+        var manual = ide.Ide.WebServices.TrimEnd('/') + "/manual";
+        Assert.Contains($"Open in browser: {manual}?topic=var", Eventually(o => o.Contains("Open in browser"), ":key F12"));
+        // The number 1 has no declaration.
+        for (int i = 0; i < 20; i++)
+            ide.Run(":key Right");
+        Assert.Contains($"Open in browser: {manual}\n", Eventually(o => o.Contains("Open in browser"), ":key F12").Replace("\r", ""));
+        CloseAll();
+    }
+
+    [Fact]
+    public void AChangeDiscardedWhenAnotherProjectOpensIsNotWrittenAndItsEditorCloses()
+    {
+        var gml = Path.Combine(Path.GetDirectoryName(Open())!, "scripts", "scr_use", "scr_use.gml");
+        var text = File.ReadAllText(gml);
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        ide.Run(":type . y = 2;");
+        ide.Run($":open \"{NewProject()}\"");
+        Assert.Contains("Opened project", ide.Run(":answer no"));
+        Assert.Equal(text, File.ReadAllText(gml));
+        Assert.DoesNotContain("text_editor_panel2", ide.Run(":windows"));
+        CloseAll();
+    }
+
+    [Fact]
     public void BookmarksAreSetListedGoneToAndCleared()
     {
         Open();
