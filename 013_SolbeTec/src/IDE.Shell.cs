@@ -306,7 +306,6 @@ namespace SolbeTec
             MacroExpansion.SetMacro("project_full_filename", loadPath);
             MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(loadPath)));
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
-            RecentProjects.Add(loadPath, ProjectInfo.Current.name);
 
             // Its links into prefab libraries are resolved (as the model's prefab loader does) when the libraries are all
             // there; else they stay open for the missing-prefab handler.
@@ -326,6 +325,8 @@ namespace SolbeTec
             ProjectInfo.Current.ProjectUndo.IsActive = true;
             IsProjectLoadingComplete = true;
             OnProjectLoaded.Throw(new ProjectLoadedMessage(ProjectInfo.Current));
+            // Listed by the name the project has once loaded (a new project is renamed from its template's then).
+            RecentProjects.Add(loadPath, ProjectInfo.Current.name);
             OfferMissingPrefabLibraries(loadPath);
             UserPrefs.ProjectLayout.Restore();
             OnCompleteLayoutRestore.Throw();

@@ -127,6 +127,8 @@ public class ProjectFlowTests(StartedIde ide)
         ide.Run("reset_project_layout");
         Assert.Contains("Layout reset", ide.Run(":answer yes"));
         Assert.False(File.Exists(projectLayout));
+        // The default layout's windows open.
+        Assert.Contains("Window OutputPanel: Compile Errors", ide.Run(":windows"));
         CloseAll();
     }
 

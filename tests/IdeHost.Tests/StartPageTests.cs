@@ -130,6 +130,8 @@ public class StartPageTests(StartedIde ide)
         WaitFor(_ => ProjectManager.Current?.templateType == "game");
         Assert.Equal(Path.Combine(folder, "Runner", "Runner.yyp"), SolbeTec.DefaultMacros.ProjectFullFilePath);
         Assert.Equal("Runner", ProjectManager.Current!.name);
+        // The recent projects list it by its name, not its template's.
+        Assert.Equal("Runner", SolbeTec.Plugins.RecentFiles.RecentProjects.List[0].Name);
     }
 
     [Fact]

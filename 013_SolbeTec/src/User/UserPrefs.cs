@@ -192,12 +192,13 @@ namespace SolbeTec.User
                 }
             }
 
-            /// <summary>Back to the default layout: the project's saved layout is dropped and its windows close.</summary>
+            /// <summary>Back to the default layout: the project's saved layout is dropped and the default windows open.</summary>
             public static void ResetLayout()
             {
                 string file = LayoutFile;
                 if (file != null && File.Exists(file))
                     File.Delete(file);
+                Restore();
                 StudioConsole.WriteLine("Layout reset");
             }
         }
