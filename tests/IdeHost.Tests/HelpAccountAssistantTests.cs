@@ -45,6 +45,7 @@ public class HelpAccountAssistantTests(StartedIde ide)
         Assert.Contains($"Label aboutbox_version: {System.Reflection.Assembly.GetEntryAssembly()!.GetName().Version}", about);
         Assert.Contains("Label aboutbox_runtime: 2024.1.0.0", about);
         Assert.Contains("Label aboutbox_username: aboutbox_username_notsignedin", about);
+        Assert.Matches(@"Label aboutbox_usetimer: \d\d:\d\d:\d\d", about);
         // A second request while it is open opens no second box.
         ide.Run("open_about_box");
         Assert.Single(SolbeTec.IDE.WindowManager.Windows);
@@ -94,6 +95,19 @@ public class HelpAccountAssistantTests(StartedIde ide)
         ide.Run(":answer yes");
         Assert.DoesNotContain(chat.name, File.ReadAllText(path));
         Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(path)!, "aichat", chat.name)));
+        CloseAll();
+    }
+
+    [Fact]
+    public void TheAssistantOpensByItsCommandsId()
+    {
+        CloseAll();
+        var path = Path.Combine(ide.UserFolder, "Projects", "Id" + Guid.NewGuid().ToString("N")[..6], "Id.yyp");
+        Assert.Equal(0, ToolRunner.Run($"PROJECT NEW NAME=Id DESTINATION=\"{path}\"", null));
+        ide.Run($":open \"{path}\"");
+        // What the assistant's shortcut runs (the package manager's runs yy_open_package_manager likewise).
+        Assert.DoesNotContain("Unknown command", ide.Run("yy_open_ai_assistant"));
+        Assert.Contains("new_chat", ide.Run(":windows"));
         CloseAll();
     }
 

@@ -46,6 +46,17 @@ public class PreferencesSearchInspectorTests(StartedIde ide)
         Directory.Delete(home, true);
     }
 
+    [Fact]
+    public void AValueThePreferencesCantSetIsReportedWithItsReason()
+    {
+        ide.Run("open_prefs_tree");
+        ide.Run(":click \"Code Editor 2\"");
+        var number = System.Text.RegularExpressions.Regex.Match(ide.Run(":windows"), @"#(\d+) NumericTextBox setting_value").Groups[1].Value;
+        ide.Run($":type #{number} abc");
+        Assert.Contains("failed: Error: Failed to set preference:", ide.Run(":click pref_apply_button"));
+        ide.Run(":click pref_cancel_button");
+    }
+
     private void Open(string yyp)
     {
         if (ProjectManager.Current != null)

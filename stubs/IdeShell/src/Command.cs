@@ -59,7 +59,7 @@ namespace SolbeTec.Plugins
         /// </summary>
         public static bool IsKnown(string name)
         {
-            return s_entries.Any(e => e.Function.name == name) || PluginManager.ResourceEditorManager.Handles(name);
+            return s_entries.Any(e => e.Function.name == name || e.Function.function == name) || PluginManager.ResourceEditorManager.Handles(name);
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace SolbeTec.Plugins
             args ??= Array.Empty<object>();
             object result = null;
             // A copy, so a function may add or remove commands while running.
-            foreach (var entry in s_entries.Where(e => e.Function.name == name).ToList())
+            foreach (var entry in s_entries.Where(e => e.Function.name == name || e.Function.function == name).ToList())
             {
                 var function = entry.Function;
                 if (function.category == "create" && function.type != null)
