@@ -77,6 +77,24 @@ public class BuildTests(StartedIde ide)
         Assert.DoesNotContain(Process.GetProcessesByName("Runner"), p => RunnerGame(p) == game && !p.HasExited);
     }
 
+    [Fact]
+    public void StopFindsTheChildProcessesOfARunner()
+    {
+        // A runner (a process named Runner) that has started a child.
+        string runner = Path.Combine(Directory.CreateTempSubdirectory("runner").FullName, "Runner");
+        File.WriteAllText(runner, "#!/bin/sh\nsleep 60 &\nwait\n");
+        File.SetUnixFileMode(runner, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        using var process = Process.Start(runner);
+        string children = $"/proc/{process.Id}/task/{process.Id}/children";
+        for (int i = 0; i < 50 && File.ReadAllText(children).Trim() == ""; i++)
+            Thread.Sleep(100);
+        int child = int.Parse(File.ReadAllText(children).Trim());
+
+        // Its children are found (and killed) before it.
+        Assert.Contains($"Killing process tree for process 'sleep, {child}'", ide.Run("stop_program"));
+        Assert.True(process.WaitForExit(5000));
+    }
+
     /// <summary>The game a runner process was handed (its -game argument).</summary>
     private static string? RunnerGame(Process _process)
     {

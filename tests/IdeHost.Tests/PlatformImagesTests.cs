@@ -64,6 +64,16 @@ public class PlatformImagesTests(StartedIde ide)
         ide.Run(":close PlatformImageGeneration");
     }
 
+    [Fact]
+    public void AFileNamedPngThatHoldsNoImageIsReportedAsAnUnknownFormat()
+    {
+        string notImage = Path.Combine(Directory.CreateTempSubdirectory("images").FullName, "notes.png");
+        File.WriteAllText(notImage, "not an image");
+        ide.Run("platform_image_generator");
+        Assert.Contains("TelvoTia_UnknownFileFormat", ide.Run($":type image_file_path {notImage}") + ide.Run(":windows"));
+        ProjectFlowTests.CloseAll(ide);
+    }
+
     private static (int, int) Size(string _png)
     {
         using var file = File.OpenRead(_png);

@@ -711,7 +711,7 @@ namespace SolbeTec.Plugins.Build
             p.StartInfo.FileName = "/bin/bash";
             // pid holds only digits, because callers build it with TakeWhile(char.IsDigit), so
             // inserting it into the shell string cannot inject extra commands.
-            p.StartInfo.Arguments = " -c 'pgrep -P " + pid + "'";
+            p.StartInfo.Arguments = " -c \"pgrep -P " + pid + "\"";
             p.StartInfo.RedirectStandardOutput = true;
             p.StartInfo.UseShellExecute = false;
             p.StartInfo.CreateNoWindow = true;

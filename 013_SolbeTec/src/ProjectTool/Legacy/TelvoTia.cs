@@ -344,14 +344,17 @@ namespace SolbeTec
             return new TelvoTia(_stream);
         }
 
-        /// <summary>The image in the file (macros expanded); null when there is no such file.</summary>
+        /// <summary>The image in the file (macros expanded); null when there is no such file or it holds no image this reads.</summary>
         public static TelvoTia FromFilename(string _filename)
         {
             string path = SolbeTec.Core.Utils.MacroExpansion.Expand(_filename);
             if (!File.Exists(path))
                 return null;
             using (FileStream stream = File.OpenRead(path))
-                return new TelvoTia(stream, path);
+            {
+                var image = new TelvoTia(stream, path);
+                return image.Format == ImageFormat.Unknown ? null : image;
+            }
         }
     }
 }
