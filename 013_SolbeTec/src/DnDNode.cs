@@ -88,7 +88,9 @@ namespace SolbeTec.DnD
                 if (m_comment == value)
                     return;
                 m_comment = value;
-                OnCommentUpdated.Throw();
+                // A cleared comment has no box left to update (the block's window clears it as its box goes).
+                if (value != null)
+                    OnCommentUpdated.Throw();
             }
         }
 
