@@ -20,6 +20,8 @@ namespace SolbeTec.GUI.Gadgets
         }
 
         public string ClickCommand { get; set; }
+        /// <summary>Runs a command by its name (set by the shell: its command table).</summary>
+        public static Action<string> RunCommand { get; set; }
         public bool ThrowCommandToOwner { get; set; }
         public bool Checked { get; set; }
         /// <summary>The entry's tick box (a ticked entry is Checked).</summary>

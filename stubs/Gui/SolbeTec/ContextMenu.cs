@@ -56,7 +56,11 @@ namespace SolbeTec
         public MenuEntry AddLocalisedEntry(string _key, string _icon, string _hotkey, ButtonClick _action) => AddLocalisedEntry(_key, _action);
 
         /// <summary>An entry that runs its ClickCommand (set after) rather than an action.</summary>
-        public MenuEntry AddLocalisedEntry(string _key, string _icon, string _hotkey) => AddLocalisedEntry(_key, (ButtonClick)null);
+        public MenuEntry AddLocalisedEntry(string _key, string _icon, string _hotkey)
+        {
+            MenuEntry entry = null;
+            return entry = AddLocalisedEntry(_key, () => MenuEntry.RunCommand?.Invoke(entry.ClickCommand));
+        }
 
         public MenuEntry AddLocalisedEntry(string _key, ButtonClick _action)
         {

@@ -23,6 +23,9 @@ namespace SolbeTec.Plugins
         private static long s_nextId = 1;
         private static readonly List<Entry> s_entries = new();
 
+        // A menu entry that names a command runs it here.
+        static Command() => SolbeTec.GUI.Gadgets.MenuEntry.RunCommand = _name => execute(_name);
+
         /// <summary>
         /// Adds a function under its name; returns the id that remove takes.
         /// </summary>
