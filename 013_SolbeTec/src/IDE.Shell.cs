@@ -488,6 +488,12 @@ namespace SolbeTec
 
             OnProjectSaving.Throw();
             Command.execute("save_project", _projectPath, ProjectInfo.GetProjectPath(ProjectManager.Current), _relocate);
+            if (_relocate)
+            {
+                // The project moved: its cache folder is the new path's, and the plugins that keep one (037's icons) follow.
+                MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(_projectPath)));
+                Command.execute("project_relocated");
+            }
         }
 
         /// <summary>Ends a save: raises OnProjectSaved.</summary>
@@ -518,9 +524,10 @@ namespace SolbeTec
         /// <summary>Starts another instance of the IDE's program.</summary>
         public static void SpawnNewIDE()
         {
-            var program = Environment.ProcessPath;
+            // The program's own dll (the first of its command line), run by the dotnet host.
+            var program = Environment.GetCommandLineArgs()[0];
             if (!string.IsNullOrEmpty(program))
-                Process.Start(new ProcessStartInfo(program) { UseShellExecute = false, RedirectStandardInput = true })?.StandardInput.Close();
+                Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { program }, UseShellExecute = false, RedirectStandardInput = true })?.StandardInput.Close();
         }
 
         /// <summary>Hands the address to the OS's browser (headless: shown on the console).</summary>

@@ -129,4 +129,18 @@ public class NavigationAndHistoryTests(StartedIde ide)
         var icon = SolbeTec.TelvoTia.FromFilename(Path.Combine(icons, "spr_player.png"));
         Assert.True(icon.Width > 0 && icon.Height > 0);
     }
+
+    [Fact]
+    public void AfterSaveAsTheIconsAreInTheCopysCacheFolder()
+    {
+        Open(NewProject());
+        string copy = Path.Combine(Directory.CreateTempSubdirectory("nav-copy").FullName, "Copy.yyp");
+        ide.Run("menu_save_project_as");
+        ide.Run($":answer {copy}");
+
+        string icons = Path.Combine(ide.UserFolder, "Cache", Path.GetFileName(SolbeTec.User.UserPrefs.ProjectLayout.GetLayoutDirectory(copy)), "Icons");
+        for (int i = 0; i < 100 && !File.Exists(Path.Combine(icons, "spr_player.png")); i++)
+            ide.Run(":windows");
+        Assert.True(File.Exists(Path.Combine(icons, "spr_player.png")), icons);
+    }
 }

@@ -130,6 +130,16 @@ public class ProjectFlowTests(StartedIde ide)
         CloseAll();
     }
 
+    /// <summary>new_ide in the IDE program starts a second IDE (its start writes to the same output; its input ends at once).</summary>
+    [Fact]
+    public void NewIdeStartsASecondIde()
+    {
+        string home = Directory.CreateTempSubdirectory("newide-home").FullName;
+        var output = PreferencesSearchInspectorTests.RunProgram(home, "new_ide");
+        Assert.Equal(2, output.Split("Loaded bundle Startup 1.0.0").Length - 1);
+        Directory.Delete(home, true);
+    }
+
     [Fact]
     public void TheOnboardingTabOpensWithItsTextsAndItsClosingIsKeptInThePreferences()
     {
