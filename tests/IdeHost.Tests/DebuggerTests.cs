@@ -196,11 +196,56 @@ public class DebuggerTests(StartedIde ide)
             ide.Run(":click btn_startstop");
             // Its grid: the script, its calls, its time and its share of the step.
             Assert.Contains("Debugger_ProfileView", WaitForWindows("DataGrid data_grid: scr_move = "));
+            // With averages off it lists the call totals.
+            ide.Run(":tick checkbox_average");
+            Assert.Matches(@"data_grid: scr_move = \d+\b", WaitForWindows("checkbox_average: [ ]"));
         }
         finally
         {
             Stop();
         }
+    }
+
+    [Fact]
+    public void TheDebuggerMenuOpensTheGraphOfTheGamesFiguresAndTheSurfacesAndBuffersShowNone()
+    {
+        OpenWithBreakpoint(NewProject("Graphed"));
+        ide.Run(":key F9");
+        try
+        {
+            ide.Run("run_program debug");
+            ide.Run(":wait \"[DbgServer] debugger attached\" 60");
+            Assert.Contains("MenuEntry graph: Graphs", ide.Run(":chrome"));
+            string windows = WaitForWindows("Debugger_GraphView");
+            ide.Run(":close #" + Regex.Match(windows, @"#(\d+) Window \r?\n\s*#\d+ Debugger_GraphView").Groups[1].Value);
+            Assert.DoesNotContain("Debugger_GraphView", ide.Run(":windows"));
+            ide.Run(":click graph");
+            // The game's frame rate as frames pass: measured, so it changes.
+            var seen = new HashSet<string>();
+            for (int i = 0; i < 20 && seen.Count < 2; i++)
+                seen.Add(Regex.Match(ide.Run(":wait 0.5") + ide.Run(":windows"), @"label_SampledFps: FPS \(real\): ([1-9]\d*)").Groups[1].Value);
+            seen.Remove("");
+            Assert.Equal(2, seen.Count);
+            windows = ide.Run(":windows");
+            Assert.Contains("Debugger_SurfacesView", windows);
+            Assert.Matches(@"TableGadget table\r?\n\s*#\d+ Grid \r?\n\s*#\d+ TableListBox table_list: \r?\n", windows);
+            Assert.Contains("label_size: Size: -", windows);
+        }
+        finally
+        {
+            Stop();
+        }
+    }
+
+    [Fact]
+    public void ABreakpointsRowOpensItsMenuWhoseDeleteRemovesIt()
+    {
+        OpenWithBreakpoint(NewProject("Menued"));
+        ide.Run("open_breakpoint_mgr");
+        Assert.Contains("menu_bp_delete: Delete breakpoint", ide.Run(":rclick bp_label") + ide.Run(":windows"));
+        ide.Run(":click menu_bp_delete");
+        Assert.DoesNotContain("bp_label", ide.Run(":windows"));
+        PreferencesManager.Set("cloud.Code Editor 2.Enabled", false);
     }
 
     [Fact]

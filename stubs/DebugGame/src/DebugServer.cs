@@ -321,9 +321,10 @@ class DebugServer
     {
         _w.U32(m_game.Stopped ? 1u : 0u);
         _w.U32(_pingId);
-        _w.U32(1);
-        _w.F32(m_game.Stopped ? 0 : Game.FpsTarget);
-        _w.S32((int)Game.FpsTarget);
+        List<float> realFps = m_game.TakeRealFps();
+        _w.U32((uint)realFps.Count);
+        realFps.ForEach(_w.F32);
+        _w.S32(m_game.Stopped ? 0 : m_game.Fps);
         long bytes = GC.GetTotalMemory(false);
         _w.U32((uint)(bytes / 1024));
         _w.U64((ulong)bytes);

@@ -91,11 +91,22 @@ class Game
     public double FrameMs, StepMs;
     public bool Stopped;
     public int FrameCount;
-    public const uint FpsTarget = 60;
+    /// <summary>Measured each frame: the frames a second its own work would allow (fps_real, one a frame since the
+    /// last ping, the last kept when none ran since) and the frames a second it runs at (its whole frame's time).</summary>
+    public readonly List<float> RealFps = new() { 0 };
+    public int Fps;
 
     private eStep m_step;
     private int m_stepDepth;
     private bool m_pause, m_restart, m_evaluating;
+    private bool m_realFpsTaken;
+
+    /// <summary>The fps_real figures since the last call (the last one again when no frame ran since).</summary>
+    public List<float> TakeRealFps()
+    {
+        m_realFpsTaken = true;
+        return RealFps.ToList();
+    }
 
     public Game(GameCode _code, string _runName)
     {
@@ -120,9 +131,12 @@ class Game
     {
         CodeBlock? block = Code.Blocks.FirstOrDefault(_b => _b.Resource == RunName);
         Function? fn = Code.FindFunction(RunName);
+        var frameStarted = System.Diagnostics.Stopwatch.StartNew();
         while (true)
         {
             var started = DateTime.Now;
+            Fps = (int)Math.Round(1000 / Math.Max(frameStarted.Elapsed.TotalMilliseconds, 1));
+            frameStarted.Restart();
             lock (Lock)
             {
                 try
@@ -142,6 +156,10 @@ class Game
                     Output.AppendLine(e.Message);
                 }
                 ++FrameCount;
+                if (m_realFpsTaken)
+                    RealFps.Clear();
+                m_realFpsTaken = false;
+                RealFps.Add((float)(1000 / Math.Max(frameStarted.Elapsed.TotalMilliseconds, 0.001)));
                 FrameMs += (DateTime.Now - started).TotalMilliseconds;
                 ++ProfileFrames;
             }

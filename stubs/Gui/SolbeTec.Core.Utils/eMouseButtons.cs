@@ -6,6 +6,7 @@ namespace SolbeTec.Core.Utils
     public enum eMouseButtons
     {
         None = 0,
+        kMouseButtonNone = None,
         Left = 1,
         Right = 2,
         Middle = 4,

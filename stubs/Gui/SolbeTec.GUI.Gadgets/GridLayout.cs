@@ -22,6 +22,7 @@ namespace SolbeTec.GUI.Gadgets
         REMOVED,
         /// <summary>A share of the size of the grid, in hundredths (022's rows of target check boxes).</summary>
         Relative,
+        Fill = Star,
     }
 
     public struct GridLayout

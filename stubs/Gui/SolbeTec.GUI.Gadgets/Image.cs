@@ -34,6 +34,8 @@ namespace SolbeTec.GUI.Gadgets
             FrameImage = _image;
         }
 
+        public void ClearFrames() => FrameImage = null;
+
         /// <summary>A click the image takes (a mouse press with the button let go over it).</summary>
         public SolbeTec.Core.Utils.WeakEvent<Action> OnFocusAccept { get; } = new SolbeTec.Core.Utils.WeakEvent<Action>();
 

@@ -174,6 +174,18 @@ namespace SolbeTec.GUI.Gadgets
                 AddListItem(new Label(text) { Caption = text, Tag = text });
         }
 
+        /// <summary>Adds an item (a label: the text, or the text it is the language key of) for each text, with its help tag.</summary>
+        public void AddListWithHelp(string[] _texts, bool _localised, string[] _helpTags)
+        {
+            for (int i = 0; i < _texts.Length; i++)
+                AddListItem(_localised ? new Label { LocalisationCaption = _texts[i], Tag = _texts[i], ToolTip = _helpTags[i] } : new Label(_texts[i]) { Tag = _texts[i], ToolTip = _helpTags[i] });
+        }
+
+        /// <summary>Scrolls the item into view (nothing is laid out).</summary>
+        public void ScrollToItem(GUIBase _item)
+        {
+        }
+
         /// <summary>Selects the item showing the text (or tagged with it); none when no item does.</summary>
         public void SelectSingleListItem(string _text) => SelectSingleGadget(Items.FirstOrDefault(i => i.Tag as string == _text || i.DisplayText == _text));
 

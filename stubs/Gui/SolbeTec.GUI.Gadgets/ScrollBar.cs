@@ -10,6 +10,7 @@ namespace SolbeTec.GUI.Gadgets
         public float ButtonIncrement { get; set; }
         public float MouseMoveIncrement { get; set; }
         public float WheelIncrement { get; set; }
+        public float FlowIncrement { get; set; }
         public Slider Slider { get; } = new Slider("slider");
         public Button[] ScrollButtons { get; } = { new Button("scroll_decrement"), new Button("scroll_increment") };
 

@@ -34,7 +34,6 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>Its scroll bars: [0] vertical, [1] horizontal (made by NewVerticalScrollBar/NewHorizontalScrollBar).</summary>
         public ScrollBar[] ScrollBars => m_scrollBars ??= new[] { NewVerticalScrollBar(), NewHorizontalScrollBar() };
 
-        public WeakEvent<ScrollEvent> OnScroll { get; } = new WeakEvent<ScrollEvent>();
         public WeakEvent<AdjustedForScrollBarsEvent> OnAdjustedForScrollBars { get; } = new WeakEvent<AdjustedForScrollBarsEvent>();
 
         /// <summary>Scrolls the content to the value (clamped to what there is to scroll) and raises OnScroll.</summary>

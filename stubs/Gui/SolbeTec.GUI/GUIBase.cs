@@ -203,6 +203,10 @@ namespace SolbeTec.GUI
         public WeakEvent<MouseEvent> OnEnter { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<MouseEvent> OnLeave { get; } = new WeakEvent<MouseEvent>();
         public WeakEvent<RenderEvent> OnRender { get; } = new WeakEvent<RenderEvent>();
+        public WeakEvent<ScrollEvent> OnScroll { get; } = new WeakEvent<ScrollEvent>();
+        public WeakEvent<MouseWheelEvent> OnMouseWheel { get; } = new WeakEvent<MouseWheelEvent>();
+        /// <summary>The format a gadget shows a fraction in.</summary>
+        protected static readonly string ms_floatingpointFormat = "0.00";
         public WeakEvent<RenderEvent> OnPreRender { get; } = new WeakEvent<RenderEvent>();
         public WeakEvent<RenderEvent> OnClientRender { get; } = new WeakEvent<RenderEvent>();
         public WeakEvent<RenderEvent> OnPostClientRender { get; } = new WeakEvent<RenderEvent>();
@@ -430,7 +434,8 @@ namespace SolbeTec.GUI
 
         /// <summary>
         /// A right-click: the press of the right button, then its release, which the toolkit marks as the gesture of a
-        /// context menu (CANVAS_CONTEXT_MENU) while it is raised.
+        /// context menu (CANVAS_CONTEXT_MENU) while it is raised; the menu attached to the gadget (AttachToGadget) then
+        /// opens, unless a handler has shown it already.
         /// </summary>
         public void RightClick()
         {
@@ -438,6 +443,8 @@ namespace SolbeTec.GUI
             SysFlags |= eSysFlags.CANVAS_CONTEXT_MENU;
             OnMouseUp.Throw(0f, 0f, eMouseButtons.None);
             SysFlags &= ~eSysFlags.CANVAS_CONTEXT_MENU;
+            if (ContextMenu != null && !WindowManager.Instance.Windows.Contains(ContextMenu))
+                ContextMenu.ActivateMenuAtMousePos(this);
         }
 
         /// <summary>The mouse pointer moves to the point of the gadget (from its top left).</summary>

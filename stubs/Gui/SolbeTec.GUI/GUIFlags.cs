@@ -34,6 +34,7 @@ namespace SolbeTec.GUI
         MEASUREMENTS_DIRTY = 1 << 10,
         CONTEXT_MENUS = 1 << 11,
         CANVAS_CONTEXT_MENU = 1 << 12,
+        MouseHover = 1 << 13,
     }
 
     public enum eGridResizeMode
@@ -108,6 +109,9 @@ namespace SolbeTec.GUI
         CanExpand = 1 << 12,
         WINDOW_COMMON = 1 << 13,
         WINDOW_PINNED_TAB = 1 << 14,
+        AllowResize = Sizeable,
+        WindowLinked = 1 << 15,
+        FloatingDockWindow = 1 << 16,
     }
 
     [Flags]
@@ -128,6 +132,10 @@ namespace SolbeTec.GUI
         LockVertical = 1 << 11,
         HideScrollbar = 1 << 12,
         CombinedHeight = 1 << 13,
+        HorizontalScroll = ScrollHorizontal,
+        SPF_ENABLE_HORIZ = Horizontal,
+        SPF_RightAlignData = 1 << 14,
+        SPF_ENABLE_MOUSEDRAG = 1 << 15,
     }
 
     [Flags]

@@ -12,6 +12,8 @@ namespace SolbeTec.GUI
         /// <summary>A size in pixels at every scale.</summary>
         AllPixels,
         AUTOSIZE,
+        PIXELS = Pixels,
+        FloatPixels = Pixels,
     }
 
     public class GUIMeasurement

@@ -23,6 +23,7 @@ namespace SolbeTec.GUI
     public delegate void ComboBoxSelectionChange(GUIBase _selection);
 
     public delegate void ScrollEvent(eGUIDirection _direction, float _value);
+    public delegate bool MouseWheelEvent(float _delta, float _value, float _deltaX, float _valueX, eMouseButtons _buttons);
 
     public delegate void ActiveStateChangeEvent(bool _active);
 }

@@ -126,10 +126,11 @@ namespace SolbeTec.GUI
         /// <summary>A new desktop window (the IDE keeps one desktop: its id).</summary>
         public int AddDesktop(int _x, int _y, int _width, int _height, string _name, bool _a) => DesktopManager.PrimaryDesktop;
 
-        /// <summary>The menu bar the desktop shows while the gadget that registered it is in front.</summary>
-        public void RegisterMenuBar(SolbeTec.GUI.Gadgets.MenuBar _bar)
-        {
-        }
+        /// <summary>The menu bar the desktop shows while the gadget that registered it is in front (headless: the last
+        /// one registered, shown beside the desktop's own).</summary>
+        public void RegisterMenuBar(SolbeTec.GUI.Gadgets.MenuBar _bar) => RegisteredMenuBar = _bar;
+
+        public SolbeTec.GUI.Gadgets.MenuBar RegisteredMenuBar { get; private set; }
 
         /// <summary>The window belongs to the IDE's main window.</summary>
         public void SetOwner(GUIBase _window)

@@ -14,6 +14,7 @@ namespace SolbeTec.GUI
         UserAction,
         /// <summary>Closed whatever it holds (the project closing).</summary>
         Forced,
+        CloseReasonForce = Forced,
         /// <summary>Closed at the system's request.</summary>
         SystemRequest,
         /// <summary>Closed as the tab holding it closed.</summary>

@@ -62,7 +62,7 @@ namespace SolbeTec.Graphics
         // Text measured headless: half the size a character wide, the size a line high.
         public float SpaceWidth => Size / 2;
         public float GetHeight() => FontHeight;
-        public float GetWidth(string _text, int _start) => (_text ?? string.Empty).Length > _start ? ((_text.Length - _start) * Size / 2) : 0f;
+        public float GetWidth(string _text, int _start = 0) => (_text ?? string.Empty).Length > _start ? ((_text.Length - _start) * Size / 2) : 0f;
 
         public void MeasureString(string _text, out float _width, out float _height)
         {
@@ -84,5 +84,8 @@ namespace SolbeTec.Graphics
         public FontTTFforDPI(string _name, float _size) : base(_name, _size)
         {
         }
+
+        /// <summary>Each character's width (headless: half the size).</summary>
+        public IEnumerable<(char glyph, float glyphWidth)> GetGlyphWidths(string _text) => _text.Select(c => (c, SpaceWidth));
     }
 }

@@ -12,6 +12,8 @@ namespace SolbeTec.Graphics
         QUADS,
         eLINESTRIP,
         TriangleStrip,
+        PT_TRILIST = TRILIST,
+        PT_LINELIST,
     }
 
     public enum eRenderState
@@ -71,6 +73,10 @@ namespace SolbeTec.Graphics
         }
 
         public static void DrawLine(float _x1, float _y1, float _x2, float _y2, float _thickness, Colour _colour, object _builder = null)
+        {
+        }
+
+        public static void DrawEllipse(float _x, float _y, float _radiusX, float _radiusY, int _smoothness, Colour _colour)
         {
         }
 

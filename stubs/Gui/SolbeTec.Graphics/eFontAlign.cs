@@ -8,5 +8,10 @@ namespace SolbeTec.Graphics
         Top,
         Right,
         Bottom,
+        fa_left = Left,
+        fa_top = Top,
+        fa_right = Right,
+        fnAlignLeft = Left,
+        fnAlignTop = Top,
     }
 }

@@ -245,6 +245,8 @@ public partial class Ide
         var details = IDE.WindowManager.GetDesktopDetails(DesktopManager.PrimaryDesktop);
         yield return details.stackPanel;
         yield return details.MasterMenuBar;
+        if (IDE.WindowManager.RegisteredMenuBar is { Destroyed: false } registered)
+            yield return registered;
     }
 
     /// <summary>Lists the main desktop's toolbar and menu bar with their gadgets (ids as :windows gives them).</summary>

@@ -4,10 +4,14 @@ namespace SolbeTec.Core.Utils
 {
     /// <summary>A pair of whole numbers: a tile coordinate, a grid shift or a font's character range (x to y).</summary>
     [DataContract]
-    public struct ipoint
+    public record class ipoint
     {
         [DataMember] public int x;
         [DataMember] public int y;
+
+        public ipoint()
+        {
+        }
 
         public ipoint(int _x, int _y)
         {
@@ -20,5 +24,7 @@ namespace SolbeTec.Core.Utils
             : this((int)_x, (int)_y)
         {
         }
+
+        public static explicit operator point(ipoint _p) => new point(_p.x, _p.y);
     }
 }

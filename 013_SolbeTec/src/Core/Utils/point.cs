@@ -10,6 +10,10 @@ namespace SolbeTec.Core.Utils
         {
         }
 
+        public point(point _p) : this(_p.x, _p.y)
+        {
+        }
+
         public point(float _x, float _y)
         {
             x = _x;

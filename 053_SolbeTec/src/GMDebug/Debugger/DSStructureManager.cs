@@ -169,11 +169,16 @@ namespace SolbeTec.GMDebug.Debugger
                 m_pending.Add((_bufferId, _chunk));
         }
 
-        /// <summary>False (and the buffer's first page asked for) when the buffer was never read.</summary>
+        /// <summary>False (and the buffer's first page asked for) when the buffer was never read; a buffer the game
+        /// reported absent is handed out as null.</summary>
         public bool GetBuffer(int _bufferId, out yyBuffer _buffer)
         {
             if (m_buffers.TryGetValue(_bufferId, out _buffer))
+            {
+                if (_buffer.IsNullBuffer())
+                    _buffer = null;
                 return true;
+            }
             RequestFetchBuffer((uint)_bufferId, 0);
             return false;
         }

@@ -37,7 +37,10 @@ namespace SolbeTec.Plugins.Debugger
             { eDebuggerView.SelectedInstance, typeof(Debugger_SelectedInstanceView) },
             { eDebuggerView.ResourceView, typeof(Debugger_ResourceView) },
             { eDebuggerView.Callstack, typeof(Debugger_CallStackView) },
+            { eDebuggerView.SurfacesAndTextures, typeof(Debugger_SurfacesView) },
+            { eDebuggerView.Graph, typeof(Debugger_GraphView) },
             { eDebuggerView.Profiler, typeof(Debugger_ProfileView) },
+            { eDebuggerView.Buffers, typeof(Debugger_BufferView) },
             { eDebuggerView.RenderState, typeof(Debugger_RenderStateView) }
         };
         private static IDictionary<eDebuggerView, string> m_viewStylenames = new Dictionary<eDebuggerView, string>()
@@ -153,6 +156,7 @@ namespace SolbeTec.Plugins.Debugger
                 OpenDefaultViews();
             }
 
+            Debugger_GraphView.BeginTracking();
 
             _ide.WindowManager.SetFocus(m_tab, true);
 
@@ -1488,6 +1492,7 @@ namespace SolbeTec.Plugins.Debugger
                     DebuggerManager.OnViewWatches.Remove(OnViewWatches);
 
                     // This pairs with the `BeginTracking` call in `Initialise`.
+                    Debugger_GraphView.StopTracking();
 
                     if (m_codeErrorWindow != null)
                     {

@@ -5,6 +5,7 @@ using System.Text;
 using SolbeTec.Core.Utils;
 using SolbeTec.GMDebug;
 using SolbeTec.GMDebug.Debugger.Types;
+using SolbeTec.GMDebug.Utils;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
@@ -12,6 +13,7 @@ using SolbeTec.GUI.Styles;
 using SolbeTec.Graphics;
 using SolbeTec.TextEditor;
 using eMouseButtons = SolbeTec.Core.Utils.eMouseButtons;
+using eGUISysFlags = SolbeTec.GUI.eSysFlags;
 using ScrollPanel = SolbeTec.GUI.Gadgets.ScrollPanel;
 
 namespace SolbeTec.Plugins.Debugger.Gadgets

@@ -13,6 +13,7 @@ using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
 using SolbeTec.KeyboardShortcuts;
 using SolbeTec.TextEditor;
+using TextureManager = SolbeTec.Graphics.TextureManager;
 
 namespace SolbeTec.Plugins.Debugger.Gadgets
 {
@@ -565,7 +566,7 @@ namespace SolbeTec.Plugins.Debugger.Gadgets
         private void Callback_LayoutCreated() {
             GUIBase _graphHelp = FindGadget("graph_help");
             if (_graphHelp != null) {
-                _graphHelp.ToolTipLocalisationCaption = (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.System.ePlatformOSType.Macintosh) ? "Debugger_Graph_Help_Mac" : "Debugger_Graph_Help";
+                _graphHelp.ToolTipLocalisationCaption = (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Mac) ? "Debugger_Graph_Help_Mac" : "Debugger_Graph_Help";
             }
 
             m_scrollparent = FindGadget<ScrollPanel>("scrollparent");

@@ -206,7 +206,7 @@ internal class Debugger_ProfileView : GUIBase, IGadget, IDebugView
             {
                 return (float)node.CallCount / (float)m_stats.FrameCount;
             }
-            return node.CallCount;
+            return (float)node.CallCount;
         };
         m_timeCol.AspectGetter = (object _rowObject) =>
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using Core.CoreOS.Localisation.Helpers;
 using SolbeTec.Core.Utils;
 using SolbeTec.Graphics;
 using SolbeTec.GMDebug;
@@ -209,7 +210,7 @@ namespace SolbeTec.Plugins.Debugger.Gadgets
 					// below attaches or detaches it as data appears or disappears.
 					row.SetCustomTooltip(typeof(yyTextureTooltip));
 					if (texInfo.pTexData != null)
-						ToolTip.AttachToGadget(row, row.ToolTipInfo);
+						SolbeTec.GUI.Gadgets.ToolTip.AttachToGadget(row, row.ToolTipInfo);
 				}
 				else
 				{
@@ -225,9 +226,9 @@ namespace SolbeTec.Plugins.Debugger.Gadgets
 					label2.Caption = (texInfo.pTexData == null) ? string.Empty : $"{texInfo.pTexData.Length.PrettyBytes(1)} KB ({texInfo.pTexData.Length.PrettyBytes(2, true)} MB)";
 					img.SetTexture(texInfo);
 					if (texInfo.pTexData != null && !row.ToolTipInfo.Attached)
-						ToolTip.AttachToGadget(row, row.ToolTipInfo);
+						SolbeTec.GUI.Gadgets.ToolTip.AttachToGadget(row, row.ToolTipInfo);
 					else if (texInfo.pTexData == null && row.ToolTipInfo.Attached)
-						ToolTip.DetachFromGadget(row, row.ToolTipInfo);
+						SolbeTec.GUI.Gadgets.ToolTip.DetachFromGadget(row, row.ToolTipInfo);
 				}
 			}
 
