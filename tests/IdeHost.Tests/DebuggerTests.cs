@@ -249,6 +249,28 @@ public class DebuggerTests(StartedIde ide)
     }
 
     [Fact]
+    public void TheRestartStopsAtTheBreakpointAgainAndALaterDebugRunWorks()
+    {
+        OpenWithBreakpoint(NewProject("Restarted"));
+        try
+        {
+            DebugToBreakpoint();
+            ide.Run("debugger_step_over");
+            WaitForWindows("scr_move::scr_move : Line 4");
+            ide.Run(":click btn_restart");
+            Assert.DoesNotContain("total", Grid(WaitForWindows("scr_move::scr_move : Line 3"), "Debugger_LocalsView"));
+            // A debug run while the game runs: stopped first, then run again.
+            ide.Run("run_program debug");
+            ide.Run(":answer ok");
+            Assert.Contains("[DbgServer] breakpoint set", ide.Run(":wait \"[DbgServer] breakpoint set\" 60"));
+        }
+        finally
+        {
+            Stop();
+        }
+    }
+
+    [Fact]
     public void AttachingToAPortNothingListensOnReportsTheFailedConnection()
     {
         OpenWithBreakpoint(NewProject("Attached"));

@@ -963,8 +963,10 @@ namespace SolbeTec.Plugins.Build
 			// the dialog callback.
 			if(m_state == BuildState.RESTARTING)
 			{
-				Command.execute("stop_program");
+				// The state moves on first: the stopped run's completion (post_run_program, raised on the
+				// process's own thread, even while stop_program still runs) must find it stopping.
 				m_state = BuildState.RESTARTING_STOPPING;
+				Command.execute("stop_program");
 				// regardless, this plugin will be deactivated now. We need to
 				// handle the deactivation in the stop program so we can store the parameters to run it again
 			}
