@@ -123,6 +123,13 @@ public class BuildTests(StartedIde ide)
         Assert.Contains("Window OutputPanel", windows);
         Assert.Contains("TableRow : Script: scr_move at line 3 : unexpected ';'", windows);
 
+        // Its menu's Copy (an entry that names its command) copies the selected row.
+        var rowId = System.Text.RegularExpressions.Regex.Match(windows, @"#(\d+) TableRow : Script: scr_move at line 3").Groups[1].Value;
+        ide.Run($":click #{rowId}");
+        ide.Run(":rclick #" + System.Text.RegularExpressions.Regex.Match(ide.Run(":windows"), @"#(\d+) TableListBox : Script: scr_move").Groups[1].Value);
+        ide.Run(":click TextEditor_Copy");
+        Assert.Contains("unexpected ';'", Core.CoreOS.System.SystemClipboard.GetText());
+
         // Picking the error (a double click on its row) opens the script in the code editor (021, on) at that line.
         PreferencesManager.Set("cloud.Code Editor 2.Enabled", true);
         var row = System.Text.RegularExpressions.Regex.Match(windows, @"#(\d+) TableRow : Script: scr_move at line 3").Groups[1].Value;

@@ -52,8 +52,8 @@ namespace SolbeTec
 
         public MenuEntry AddEntry(string _caption, Action _action) => AddEntry(_caption, null, null, _action);
 
-        /// <summary>An entry whose icon is an image file (not drawn headless).</summary>
-        public MenuEntry AddLocalisedEntry(string _key, string _icon, string _hotkey, ButtonClick _action) => AddLocalisedEntry(_key, _action);
+        /// <summary>An entry whose icon is an image file (not drawn headless); with no action it runs its ClickCommand.</summary>
+        public MenuEntry AddLocalisedEntry(string _key, string _icon, string _hotkey, ButtonClick _action) => _action == null ? AddLocalisedEntry(_key, _icon, _hotkey) : AddLocalisedEntry(_key, _action);
 
         /// <summary>An entry that runs its ClickCommand (set after) rather than an action.</summary>
         public MenuEntry AddLocalisedEntry(string _key, string _icon, string _hotkey)
