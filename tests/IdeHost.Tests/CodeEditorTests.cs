@@ -131,6 +131,25 @@ public class CodeEditorTests(StartedIde ide)
     }
 
     [Fact]
+    public void RenameWithF2RenamesEveryUseAndSavingWritesIt()
+    {
+        var path = Open();
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        for (int i = 0; i < 5; i++)
+            ide.Run(":key Right");
+        Assert.Contains("TextBox TextBoxNewIdentifier (focused): total", ide.Run(":key F2") + ide.Run(":windows"));
+        ide.Run(":type . sum");
+        // The edit comes from the language server once it has the project (the dialog stays open until then).
+        var windows = Eventually(o => EditorLine(o).Contains("(sum)"), ":click ButtonApply", ":wait 1", ":windows");
+        Assert.Contains("var sum = scr_add(1, 2); show_debug_message(sum);", EditorLine(windows));
+
+        ide.Run("close_project_ss");
+        Assert.Contains("Project saved", ide.Run(":answer yes"));
+        Assert.Equal("var sum = scr_add(1, 2);\nshow_debug_message(sum);\n", File.ReadAllText(Path.Combine(Path.GetDirectoryName(path)!, "scripts", "scr_use", "scr_use.gml")));
+    }
+
+    [Fact]
     public void BookmarksAreSetListedGoneToAndCleared()
     {
         Open();

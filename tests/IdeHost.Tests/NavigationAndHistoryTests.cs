@@ -113,7 +113,7 @@ public class NavigationAndHistoryTests(StartedIde ide)
     }
 
     [Fact]
-    public void TheIconCacheBuildsTheSpritesIconsInTheUserFolder()
+    public void TheIconCacheBuildsTheSpritesIconsInTheUserFolderAndARemovedIconAgainWhenRefreshed()
     {
         string yyp = NewProject();
         string icons = Path.Combine(ide.UserFolder, "Cache", Path.GetFileName(SolbeTec.User.UserPrefs.ProjectLayout.GetLayoutDirectory(yyp)), "Icons");
@@ -128,5 +128,18 @@ public class NavigationAndHistoryTests(StartedIde ide)
         Assert.Equal(new[] { "spr_player.png" }, Directory.GetFiles(icons).Select(Path.GetFileName));
         var icon = SolbeTec.TelvoTia.FromFilename(Path.Combine(icons, "spr_player.png"));
         Assert.True(icon.Width > 0 && icon.Height > 0);
+
+        // An icon removed from the cache (once its build has handed the file to the sprite) is built again when refreshed.
+        string png = Path.Combine(icons, "spr_player.png");
+        for (int i = 0; i < 50 && File.Exists(png); i++)
+        {
+            ide.Run(":wait 0.2");
+            ide.Run("remove_cached_icon spr_player");
+        }
+        Assert.False(File.Exists(png));
+        ide.Run("refresh_cached_icon spr_player");
+        for (int i = 0; i < 100 && !File.Exists(png); i++)
+            ide.Run(":windows");
+        Assert.True(File.Exists(png));
     }
 }

@@ -24,13 +24,13 @@ public class WebBuildTests(StartedIde ide)
         return port;
     }
 
-    /// <summary>Opens a new project (BuildTests') with OperaGX options.</summary>
-    private void OpenOperaGXProject(string _name)
+    /// <summary>Opens a new project (BuildTests') with OperaGX options (or another web platform's: html5, Html5).</summary>
+    private void OpenWebProject(string _name, string _platform = "operagx", string _type = "OperaGX")
     {
         string yyp = BuildTests.NewProject(_name);
-        string options = Path.Combine(Path.GetDirectoryName(yyp)!, "options", "operagx");
+        string options = Path.Combine(Path.GetDirectoryName(yyp)!, "options", _platform);
         Directory.CreateDirectory(options);
-        File.WriteAllText(Path.Combine(options, "options_operagx.yy"), "{\n  \"name\": \"operagx\",\n  \"resourceType\": \"GMOperaGXOptions\",\n  \"resourceVersion\": \"1.0\",\n}");
+        File.WriteAllText(Path.Combine(options, $"options_{_platform}.yy"), $"{{\n  \"name\": \"{_platform}\",\n  \"resourceType\": \"GM{_type}Options\",\n  \"resourceVersion\": \"1.0\",\n}}");
         MacroExpansion.SetMacro("runtime_location", Path.Combine(AppContext.BaseDirectory, "Runtime"));
         if (ProjectManager.Current != null)
         {
@@ -45,7 +45,7 @@ public class WebBuildTests(StartedIde ide)
     [Fact]
     public void AnOperaGXRunIsServedAtThePreferencePortAndStopEndsIt()
     {
-        OpenOperaGXProject("Served");
+        OpenWebProject("Served");
         int port = FreePort();
         PreferencesManager.Set("machine.Platform Settings.operagx.default_webserver_port", port);
         try
@@ -78,7 +78,7 @@ public class WebBuildTests(StartedIde ide)
     [Fact]
     public void AnOperaGXUploadIsTriedAsTheUserNotSignedInAndStopsAtThePortalsSignIn()
     {
-        OpenOperaGXProject("Published");
+        OpenWebProject("Published");
         try
         {
             PickPlatform("operagx");
@@ -107,6 +107,45 @@ public class WebBuildTests(StartedIde ide)
             // No token: nothing is compiled or uploaded.
             Assert.DoesNotContain("Igor: OperaGX", seen);
             ide.Run(":close OperaGXPackageUpload");
+        }
+        finally
+        {
+            PickPlatform("Linux");
+        }
+    }
+
+    [Fact]
+    public void AnHTML5DeviceAddedWithItsPortIsSavedAndServesTheRunAndTheMacAndOperaGXEditorsOpen()
+    {
+        OpenWebProject("Browsed", "html5", "Html5");
+        int port = FreePort();
+        try
+        {
+            foreach (var (platform, editor) in new[] { ("Mac", "mac_device_editor"), ("operagx", "operagx_device_editor"), ("HTML5", "html5_device_editor") })
+            {
+                PickPlatform(platform);
+                string popup = ide.Run(":click target_select_button") + ide.Run(":windows");
+                ide.Run($":click #{Regex.Match(popup, @"#(\d+) Button my_button").Groups[1].Value}");
+                Assert.Contains($"StackPanel {editor}", ide.Run(":windows"));
+                if (platform != "HTML5")
+                    ide.Run(":close DeviceEditor");
+            }
+            ide.Run(":click add");
+            ide.Run(":type displayname MyBrowser");
+            ide.Run($":type server_port {port}");
+            ide.Run(":click save");
+            string devices = File.ReadAllText(Path.Combine(ide.UserFolder, "devices.json"));
+            Assert.Contains("\"displayname\": \"MyBrowser\"", devices);
+            Assert.Contains($"\"server_port\": \"{port}\"", devices);
+            ide.Run(":close DeviceEditor");
+
+            string popup2 = ide.Run(":click target_select_button") + ide.Run(":windows");
+            ide.Run($":select #{Regex.Match(popup2, @"#(\d+) ListBox : [^\n]*TargetSelection_Device_Default").Groups[1].Value} MyBrowser");
+            ide.Run(":click target_select_button");
+            string run = ide.Run("run_program") + ide.Run(":wait \"GMWebServer: serving\" 60");
+            Assert.Contains($"at http://127.0.0.1:{port}/", run);
+            ide.Run("stop_program");
+            ide.Run(":wait \"Run Program Complete\" 30");
         }
         finally
         {

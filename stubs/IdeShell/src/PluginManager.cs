@@ -244,13 +244,15 @@ namespace SolbeTec.Plugins
             {
                 foreach (var function in functions.Where(f => f.name == name && f.method != null))
                 {
-                    if (function.method.Method.IsStatic)
+                    // A static method whose last parameter is its module (not given) runs for each active module.
+                    var parameters = function.method.Method.GetParameters();
+                    if (function.method.Method.IsStatic && !(parameters.Length == args.Length + 1 && parameters[^1].ParameterType == type))
                     {
                         result = function.method.Invoke(null, args);
                         continue;
                     }
                     foreach (var module in GetActiveModules(type))
-                        result = function.method.Invoke(module, args);
+                        result = function.method.Invoke(module, function.method.Method.IsStatic ? args.Append(module).ToArray() : args);
                 }
             }
             return result;
