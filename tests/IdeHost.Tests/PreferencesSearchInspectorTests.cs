@@ -46,6 +46,31 @@ public class PreferencesSearchInspectorTests(StartedIde ide)
         Directory.Delete(home, true);
     }
 
+    [Fact]
+    public void TheThemeOutputWindowsVisualEditorAndPackageManPagesOpenAndTheirChangesAreReadBackAfterARestart()
+    {
+        string home = Directory.CreateTempSubdirectory("prefs-home").FullName;
+        // The package manager's folder with two package sources, the default one to be picked from them.
+        Directory.CreateDirectory(Path.Combine(home, "SolbeTec", "IDE"));
+        File.WriteAllText(Path.Combine(home, "package_sources.json"), """{ "Sources": [ { "Name": "GM Tools", "URL": "http://127.0.0.1:9/", "Scopes": "@gm", "InstallSubdirectory": "gm" }, { "Name": "Team", "URL": "http://127.0.0.1:9/", "Scopes": "@team", "InstallSubdirectory": "team" } ] }""");
+        File.WriteAllText(Path.Combine(home, "SolbeTec", "IDE", "preferences.json"), $$"""{ "machine.PackageMan.packagesInstallPath": "{{home}}" }""");
+
+        var first = RunProgram(home, "open_prefs_tree", ":click Theme", ":type setting_size 14", ":windows",
+            ":click \"Output Windows\"", ":select \"OutputWindowTextSettings #FFBCBCBC\" #FF0000FF",
+            ":click \"Visual Editor\"", ":select \"GMLVisual_Pref_CommentStyle #FF70E253\" #FFFF0000",
+            ":click PackageMan", ":select setting_value Team", ":click pref_ok_button");
+        Assert.Contains("ComboBox cbSetting", first);
+        Assert.DoesNotContain("Command :", first);
+
+        var second = RunProgram(home, "open_prefs_tree", ":click Theme", ":windows", ":click \"Output Windows\"", ":windows",
+            ":click \"Visual Editor\"", ":windows", ":click PackageMan", ":windows");
+        Assert.Contains("NumericTextBox setting_size: 14", second);
+        Assert.Contains("ColourSelectButton : OutputWindowTextSettings #FF0000FF", second);
+        Assert.Contains("ColourSelectButton : GMLVisual_Pref_CommentStyle #FFFF0000", second);
+        Assert.Contains("StringArrayComboGadget setting_value: Team", second);
+        Directory.Delete(home, true);
+    }
+
     private void Open(string yyp)
     {
         if (ProjectManager.Current != null)

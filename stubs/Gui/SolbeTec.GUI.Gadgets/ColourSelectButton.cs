@@ -1,5 +1,5 @@
-// Stands in for the GUI toolkit's colour button (SolbeTec.GUI.Gadgets.ColourSelectButton): the colour chosen;
-// choosing one raises OnValueChanged.
+// Stands in for the GUI toolkit's colour button (SolbeTec.GUI.Gadgets.ColourSelectButton): the colour chosen (shown
+// after its caption); choosing one raises OnValueChanged.
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.GUI.Gadgets
@@ -13,6 +13,9 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>The colour picker opens in the button's window (else as a window of its own).</summary>
         public bool SpawnDialogInParent { get; set; }
         public WeakEvent<Action<ColourDialog>> OnColourDialogOpened { get; } = new WeakEvent<Action<ColourDialog>>();
+
+        /// <summary>Its caption and the colour chosen.</summary>
+        public override string DisplayText => $"{base.DisplayText} {SelectedColour}".Trim();
 
         public void ChooseColour(Colour _colour)
         {

@@ -85,6 +85,8 @@ public partial class Ide
                 }
                 else if (choice is ListBox list)
                     Usable(list)?.Select(int.TryParse(item, out var index) ? index - 1 : list.Items.FindIndex(row => RowText(row).Contains(item)));
+                else if (choice is ColourSelectButton colour)
+                    Usable(colour)?.ChooseColour(new SolbeTec.Core.Utils.Colour(item));
                 else
                     Usable(Find<ComboBox>(_args[0]))?.Select(item);
                 return true;

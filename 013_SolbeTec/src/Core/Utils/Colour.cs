@@ -10,6 +10,7 @@ namespace SolbeTec.Core.Utils
     /// red in the low byte. Every accessor below depends on this layout.
     /// </summary>
     [DataContract]
+    [System.Text.Json.Serialization.JsonConverter(typeof(ColourJsonConverter))]
     public class Colour : ICloneable
     {
 		/// <summary>
@@ -403,5 +404,13 @@ namespace SolbeTec.Core.Utils
 			}
 			return "#" + strAlpha + strBlue + strGreen + strRed;
 		}
+    }
+
+    /// <summary>Keeps a colour (e.g. a text style's) in the preferences file as its text, which the colour's string constructor reads back.</summary>
+    public class ColourJsonConverter : System.Text.Json.Serialization.JsonConverter<Colour>
+    {
+        public override Colour Read(ref System.Text.Json.Utf8JsonReader reader, Type typeToConvert, System.Text.Json.JsonSerializerOptions options) => new Colour(reader.GetString());
+
+        public override void Write(System.Text.Json.Utf8JsonWriter writer, Colour value, System.Text.Json.JsonSerializerOptions options) => writer.WriteStringValue(value.ToString());
     }
 }

@@ -64,7 +64,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
     }
 
     /// <summary>Names the preference kind (and value type) a settings gadget class edits.</summary>
-    [AttributeUsage(AttributeTargets.Class)]
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class SettingsGadgetAttribute : Attribute
     {
         public ePrefType PrefType { get; }

@@ -50,15 +50,44 @@ namespace SolbeTec.GUI.Gadgets.Settings
         public static bool restoringDefault;
     }
 
-    /// <summary>A settings gadget of a text style (its colours, picked with a colour button).</summary>
-    public class TextStyleGadget : StackPanel
+    /// <summary>
+    /// A settings gadget of a text style (its colours, picked with a colour button): the text style kinds, and a text
+    /// style whose preference names another kind (028's compile errors none: boolean; 036's breakpoints font).
+    /// </summary>
+    [SettingsGadget(ePrefType.TextStyle)]
+    [SettingsGadget(ePrefType.text_style)]
+    [SettingsGadget(ePrefType.boolean, typeof(SolbeTec.TextEditor.Preferences.TextStyle))]
+    [SettingsGadget(ePrefType.font, typeof(SolbeTec.TextEditor.Preferences.TextStyle))]
+    public class TextStyleGadget : StackPanel, ISettingsGadget
     {
         public ColourSelectButton ColourSelectButton { get; } = new ColourSelectButton();
+
+        private SolbeTec.TextEditor.Preferences.TextStyle m_style;
+        private SolbeTec.Core.Utils.WeakEventStruct<InputValueChanged> m_onValueChanged = new();
+        private SolbeTec.Core.Utils.WeakEventStruct<InputValueChanged> m_onForceSave = new();
+        public ref SolbeTec.Core.Utils.WeakEventStruct<InputValueChanged> OnValueChanged => ref m_onValueChanged;
+        public ref SolbeTec.Core.Utils.WeakEventStruct<InputValueChanged> OnForceSave => ref m_onForceSave;
 
         public TextStyleGadget()
         {
             AddChildGadget(ColourSelectButton);
+            ColourSelectButton.OnValueChanged.DoEveryTime(_colour => m_onValueChanged.Throw(_colour));
         }
+
+        public void Initialise(Preference _pref, SolbeTec.Resources.GMOptionsBase _optionsResourceID)
+        {
+            ColourSelectButton.LocalisedLabel = _pref.Attributes.localised_description;
+            UpdateValue(_pref);
+        }
+
+        public void UpdateValue(Preference _pref)
+        {
+            m_style = _pref.value as SolbeTec.TextEditor.Preferences.TextStyle ?? new SolbeTec.TextEditor.Preferences.TextStyle();
+            ColourSelectButton.SelectedColour = m_style.colour;
+        }
+
+        /// <summary>The style with the colour picked (its font as it was).</summary>
+        public object GetSettings() => new SolbeTec.TextEditor.Preferences.TextStyle(ColourSelectButton.SelectedColour, m_style.name, m_style.style, m_style.size, m_style.aa);
     }
 }
 
