@@ -306,7 +306,6 @@ namespace SolbeTec
             MacroExpansion.SetMacro("project_full_filename", loadPath);
             MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(loadPath)));
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
-            RecentProjects.Add(loadPath, ProjectInfo.Current.name);
 
             // Its links into prefab libraries are resolved (as the model's prefab loader does) when the libraries are all
             // there; else they stay open for the missing-prefab handler.
@@ -326,6 +325,8 @@ namespace SolbeTec
             ProjectInfo.Current.ProjectUndo.IsActive = true;
             IsProjectLoadingComplete = true;
             OnProjectLoaded.Throw(new ProjectLoadedMessage(ProjectInfo.Current));
+            // Listed by the name the project has once loaded (a new project is renamed from its template's then).
+            RecentProjects.Add(loadPath, ProjectInfo.Current.name);
             OfferMissingPrefabLibraries(loadPath);
             UserPrefs.ProjectLayout.Restore();
             OnCompleteLayoutRestore.Throw();
@@ -488,6 +489,12 @@ namespace SolbeTec
 
             OnProjectSaving.Throw();
             Command.execute("save_project", _projectPath, ProjectInfo.GetProjectPath(ProjectManager.Current), _relocate);
+            if (_relocate)
+            {
+                // The project moved: its cache folder is the new path's, and the plugins that keep one (037's icons) follow.
+                MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(_projectPath)));
+                Command.execute("project_relocated");
+            }
         }
 
         /// <summary>Ends a save: raises OnProjectSaved.</summary>
@@ -518,9 +525,10 @@ namespace SolbeTec
         /// <summary>Starts another instance of the IDE's program.</summary>
         public static void SpawnNewIDE()
         {
-            var program = Environment.ProcessPath;
+            // The program's own dll (the first of its command line), run by the dotnet host.
+            var program = Environment.GetCommandLineArgs()[0];
             if (!string.IsNullOrEmpty(program))
-                Process.Start(new ProcessStartInfo(program) { UseShellExecute = false, RedirectStandardInput = true })?.StandardInput.Close();
+                Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { program }, UseShellExecute = false, RedirectStandardInput = true })?.StandardInput.Close();
         }
 
         /// <summary>Hands the address to the OS's browser (headless: shown on the console).</summary>

@@ -71,6 +71,17 @@ public class PreferencesSearchInspectorTests(StartedIde ide)
         Directory.Delete(home, true);
     }
 
+    [Fact]
+    public void AValueThePreferencesCantSetIsReportedWithItsReason()
+    {
+        ide.Run("open_prefs_tree");
+        ide.Run(":click \"Code Editor 2\"");
+        var number = System.Text.RegularExpressions.Regex.Match(ide.Run(":windows"), @"#(\d+) NumericTextBox setting_value").Groups[1].Value;
+        ide.Run($":type #{number} abc");
+        Assert.Contains("failed: Error: Failed to set preference:", ide.Run(":click pref_apply_button"));
+        ide.Run(":click pref_cancel_button");
+    }
+
     private void Open(string yyp)
     {
         if (ProjectManager.Current != null)
@@ -96,6 +107,12 @@ public class PreferencesSearchInspectorTests(StartedIde ide)
         foreach (var row in new[] { "scr_move", "scr_helper", "obj_player: Event_Create(1): speed = 4;", "obj_enemy: Event_Create(1): speed = 4;" })
             Assert.Contains(row, found);
         Assert.Contains("search_status: SearchReplace_Complete", found);
+        // Scripts unticked in the kinds filter: the object events' matches only (ticked again after).
+        ide.Run(":select combo_filters [x] SearchReplace_FilterScripts");
+        var objects = ide.Run(":click FindAllButton") + ide.Run(":windows");
+        Assert.Contains("obj_enemy: Event_Create(1): speed = 4;", objects);
+        Assert.DoesNotContain("scr_move", objects);
+        ide.Run(":select combo_filters [ ] SearchReplace_FilterScripts");
 
         ide.Run(":type replace_text velocity");
         Assert.Contains("SearchReplace_ReplaceAllQuery", ide.Run(":click ReplaceAllButton") + ide.Run(":windows"));

@@ -127,7 +127,19 @@ public class ProjectFlowTests(StartedIde ide)
         ide.Run("reset_project_layout");
         Assert.Contains("Layout reset", ide.Run(":answer yes"));
         Assert.False(File.Exists(projectLayout));
+        // The default layout's windows open.
+        Assert.Contains("Window OutputPanel: Compile Errors", ide.Run(":windows"));
         CloseAll();
+    }
+
+    /// <summary>new_ide in the IDE program starts a second IDE (its start writes to the same output; its input ends at once).</summary>
+    [Fact]
+    public void NewIdeStartsASecondIde()
+    {
+        string home = Directory.CreateTempSubdirectory("newide-home").FullName;
+        var output = PreferencesSearchInspectorTests.RunProgram(home, "new_ide");
+        Assert.Equal(2, output.Split("Loaded bundle Startup 1.0.0").Length - 1);
+        Directory.Delete(home, true);
     }
 
     [Fact]
