@@ -28,6 +28,7 @@ namespace SolbeTec.Plugins.SettingsEditor
 			// is not picked up as an outside change; it is unignored after the window closes.
 			ProjectInfo.Current?.Watcher?.IgnoreResource(OptionsId);
 			SetPreferences();
+			IDE.SaveProjectIncremental();
 
 			if (_bCloseWindow)
 			{
@@ -50,6 +51,12 @@ namespace SolbeTec.Plugins.SettingsEditor
 		protected override bool PrefFeatureIsDisabled(Preference pref)
 		{
 			if (base.PrefFeatureIsDisabled(pref))
+				return true;
+
+			// An option of a kind that neither the tree's own rows nor a settings gadget shows (e.g. the game guid's) is
+			// left off its page.
+			if (pref.Attributes != null && pref.Attributes.GadgetType != ePrefType.children && !m_gadgetSetupFuncs.ContainsKey(pref.Attributes.GadgetType)
+				&& SolbeTec.GUI.Gadgets.Settings.SettingsGadgetFactory.FindGadgetType(pref) == null)
 				return true;
 
 			// Settings under this prefix are disabled unless running on OSX and at least one of

@@ -24,7 +24,7 @@ namespace SolbeTec.Plugins.SettingsEditor
 {
     internal class SettingsTree : SolbeTec.GUI.Gadgets.Settings.OperaGxSync.IOptionsSaver
     {
-        private delegate bool PrefGadgetSetup(SettingsEntry _entry, GUIBase _containerGadget);
+        protected delegate bool PrefGadgetSetup(SettingsEntry _entry, GUIBase _containerGadget);
 
         protected class ContentNodeTag
         {
@@ -72,7 +72,7 @@ namespace SolbeTec.Plugins.SettingsEditor
 
         internal List<SettingsEntry> m_valueGadgets;
 
-        private Dictionary<ePrefType, PrefGadgetSetup> m_gadgetSetupFuncs;
+        protected Dictionary<ePrefType, PrefGadgetSetup> m_gadgetSetupFuncs;
 
         internal TreeView m_contentTree;
 

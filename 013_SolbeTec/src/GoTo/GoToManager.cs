@@ -25,6 +25,9 @@ namespace SolbeTec.GoTo
 
         public static GoToPreferences Preferences { get; } = new GoToPreferences();
 
+        /// <summary>The style of the matched part of a result's name.</summary>
+        public static SolbeTec.GUI.Styles.GUIStyle HighlightStyle { get; } = new SolbeTec.GUI.Styles.GUIStyle();
+
         private static readonly Dictionary<Type, IGoToDriver> ms_drivers = new Dictionary<Type, IGoToDriver>();
         private static readonly HashSet<Assembly> ms_scanned = new HashSet<Assembly>();
 

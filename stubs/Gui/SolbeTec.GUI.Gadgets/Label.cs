@@ -26,6 +26,8 @@ namespace SolbeTec.GUI.Gadgets
         public string[] LocalisationArguments { get; set; }
         public bool AutoSize { get; set; }
         public bool AutoEllipsis { get; set; }
+        /// <summary>Whether the caption is cut short (never: nothing is drawn).</summary>
+        public bool IsEllipsed => false;
         public bool WordWrap { get; set; }
         public Colour BGColour { get; set; }
         public int FontSize { get; set; }

@@ -7,6 +7,7 @@ using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Layout;
 using SolbeTec.GUI.Styles;
 using SolbeTec.Resources;
+using Preferences = SolbeTec.Core.Utils.Preferences;
 
 
 namespace SolbeTec.GoTo.Drivers
