@@ -89,9 +89,11 @@ namespace SolbeTec.Plugins.SettingsEditor
 			{
 				return;
 			}
+			// A value of another type is converted, or made by the option type's constructor from it (e.g. a version's text).
 			Type type = pref.Attributes.ReturnType;
+			System.Reflection.ConstructorInfo make = type.GetConstructors().FirstOrDefault(c => c.GetParameters().Length > 0 && c.GetParameters()[0].ParameterType.IsInstanceOfType(_value) && c.GetParameters().Skip(1).All(p => p.IsOptional));
 			object value = _value == null || type.IsInstanceOfType(_value) ? _value
-				: typeof(IConvertible).IsAssignableFrom(type) ? Convert.ChangeType(_value, type) : Activator.CreateInstance(type, _value);
+				: make != null ? make.Invoke(make.GetParameters().Select((p, i) => i == 0 ? _value : p.DefaultValue).ToArray()) : Convert.ChangeType(_value, type);
 			pref.Attributes.SetMethod.Invoke(m_adapter, new object[] { value });
 			pref.value = pref.Attributes.GetMethod.Invoke(m_adapter, null);
 		}

@@ -1888,7 +1888,7 @@ namespace SolbeTec.Plugins.SettingsEditor
             if (textBox != null)
             {
                 textBox.StyleName = "settings_textbox_style";
-                if (!string.IsNullOrEmpty(e.Pref.value as string))
+                if (!string.IsNullOrEmpty(e.Pref.value?.ToString()))
                 {
                     textBox.Text = e.Pref.value.ToString();
                 }

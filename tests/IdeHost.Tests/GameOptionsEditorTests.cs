@@ -1,0 +1,100 @@
+using SolbeTec;
+using SolbeTec.Core.Utils;
+using SolbeTec.GUI;
+using SolbeTec.GUI.Gadgets;
+using SolbeTec.Resources;
+
+namespace IdeHost.Tests;
+
+/// <summary>
+/// The game options editor (032's GameOptionsDialog on the build plugin's options adapters): a configuration problem's
+/// row opens it at its option and OK writes the options' file; open_options_editor and close_options_editor; Go To's
+/// game options; refresh_all_options; the build plugin's settings gadgets on an options page.
+/// </summary>
+[Collection("started IDE")]
+public class GameOptionsEditorTests(StartedIde ide)
+{
+    /// <summary>BuildTests' project, its Linux options with no icon, plus main, Windows and OperaGX options.</summary>
+    private string OpenProject(string _name)
+    {
+        string yyp = BuildTests.NewProject(_name);
+        string dir = Path.GetDirectoryName(yyp)!;
+        File.WriteAllText(Path.Combine(dir, "options/linux/options_linux.yy"), "{\n  \"name\": \"Linux\",\n  \"option_linux_icon\": \"\",\n  \"resourceType\": \"GMLinuxOptions\",\n  \"resourceVersion\": \"1.0\",\n}");
+        Directory.CreateDirectory(Path.Combine(dir, "options/windows"));
+        File.WriteAllText(Path.Combine(dir, "options/windows/options_windows.yy"), "{\n  \"name\": \"Windows\",\n  \"option_windows_display_name\": \"Old Name\",\n  \"resourceType\": \"GMWindowsOptions\",\n  \"resourceVersion\": \"1.1\",\n}");
+        Directory.CreateDirectory(Path.Combine(dir, "options/main"));
+        File.WriteAllText(Path.Combine(dir, "options/main/options_main.yy"), "{\n  \"name\": \"Main\",\n  \"resourceType\": \"GMMainOptions\",\n  \"resourceVersion\": \"1.4\",\n}");
+        Directory.CreateDirectory(Path.Combine(dir, "options/operagx"));
+        File.WriteAllText(Path.Combine(dir, "options/operagx/options_operagx.yy"), "{\n  \"name\": \"operagx\",\n  \"resourceType\": \"GMOperaGXOptions\",\n  \"resourceVersion\": \"1.0\",\n}");
+        MacroExpansion.SetMacro("runtime_location", Path.Combine(AppContext.BaseDirectory, "Runtime"));
+        if (ProjectManager.Current != null)
+        {
+            ide.Run("close_project_ss");
+            ide.Run(":answer no");
+        }
+        while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
+            ide.Run(":close");
+        Assert.Contains("Opened project", ide.Run($":open \"{yyp}\""));
+        return dir;
+    }
+
+    private static GUIBase Editor => SolbeTec.IDE.WindowManager.Windows.SingleOrDefault(w => w.LayoutID?.Name == "GameOptionsDialog");
+
+    [Fact]
+    public void TheLinuxIconProblemsRowOpensTheEditorAtTheIconAndOkWritesTheIconChosen()
+    {
+        string dir = OpenProject("NoIcon");
+        string windows = ide.Run("run_program") + ide.Run(":wait \"Run Program Complete\" 60") + ide.Run(":windows");
+        var row = System.Text.RegularExpressions.Regex.Match(windows, @"#(\d+) TableRow : ConfigurationProblem_LinuxIcon").Groups[1].Value;
+        ide.Run($":dclick #{row}");
+        var trees = Editor.Descendants().OfType<TreeView>().ToList();
+        Assert.Equal("Images", trees.Single(t => t.LayoutID?.Name == "settings_tree").SelectedNode?.DisplayText);
+        Assert.Contains(trees.Single(t => t.LayoutID?.Name != "settings_tree" && t.SelectedNode != null).SelectedNode.Descendants(), g => g is Label && g.DisplayText == "64 x 64");
+
+        // A 64x64 opaque PNG picked, then OK: copied into the options folder and kept in the options' file.
+        string icon = Path.Combine(dir, "picked.png");
+        new TelvoTia(64, 64, Enumerable.Repeat(0xffffffffu, 64 * 64).ToArray()).SavePNG(icon);
+        ide.Run(":click setting_button");
+        ide.Run($":answer {icon}");
+        ide.Run(":click pref_ok_button");
+        Assert.Null(Editor);
+        Assert.Contains("\"option_linux_icon\": \"${options_dir}/linux/icons/64.png\"", File.ReadAllText(Path.Combine(dir, "options/linux/options_linux.yy")));
+        Assert.True(File.Exists(Path.Combine(dir, "options/linux/icons/64.png")));
+
+        ide.Run("open_options_editor Linux \"\" \"\" game.Linux.Images.game_icon");
+        Assert.EndsWith("options/linux/icons/64.png", Editor.Descendants().OfType<Image>().Single().ImagePath);
+        ide.Run("close_options_editor");
+        Assert.Null(Editor);
+    }
+
+    [Fact]
+    public void OpenOptionsEditorChangesTheGamesDisplayNameAndGoToOpensAnOption()
+    {
+        string dir = OpenProject("Named");
+        ide.Run("open_options_editor Windows \"\" \"\" \"game.Windows.General.Product Information.display_name\"");
+        ide.Run(":type setting_value New Name");
+        ide.Run(":click pref_ok_button");
+        Assert.Contains("\"option_windows_display_name\": \"New Name\"", File.ReadAllText(Path.Combine(dir, "options/windows/options_windows.yy")));
+
+        // Go To (in the IDE program) lists the game options by name; the one picked opens the editor at it.
+        string home = Directory.CreateTempSubdirectory("goto-options-home").FullName;
+        var output = PreferencesSearchInspectorTests.RunProgram(home, $":open \"{Path.Combine(dir, "Named.yyp")}\"",
+            "goto_type", ":type textbox template_desc", ":wait 1", ":windows", ":select listbox 1", ":wait 1", ":windows");
+        Assert.Contains("Label caption: ggs_template_desc", output);
+        Assert.Contains("Label content_label: Main Options - TemplateInfo", output[output.LastIndexOf("#1 ", StringComparison.Ordinal)..]);
+        Directory.Delete(home, true);
+    }
+
+    [Fact]
+    public void RefreshAllOptionsShowsTheOptionsValuesAgain()
+    {
+        OpenProject("Refreshed");
+        ide.Run("open_options_editor operagx \"\" \"\" \"game.OperaGX.Game.Product Information.game_name\"");
+        // The OperaGX sync's id-and-name lists (004's settings gadgets) are on the page.
+        Assert.Equal(2, Editor.Descendants().Count(g => g.GetType().Name == "IdAndNameDropdownList"));
+        ProjectManager.Current.Options.Single(o => o.name == "operagx").GetType().GetProperty("option_operagx_game_name")!.SetValue(ProjectManager.Current.Options.Single(o => o.name == "operagx"), "Changed");
+        ide.Run("refresh_all_options");
+        Assert.Contains(Editor.Descendants(), g => g is TextBox && g.DisplayText == "Changed");
+        ide.Run("close_options_editor");
+    }
+}
