@@ -46,6 +46,7 @@ public class GameOptionsEditorTests(StartedIde ide)
         string dir = OpenProject("NoIcon");
         string windows = ide.Run("run_program") + ide.Run(":wait \"Run Program Complete\" 60") + ide.Run(":windows");
         var row = System.Text.RegularExpressions.Regex.Match(windows, @"#(\d+) TableRow : ConfigurationProblem_LinuxIcon").Groups[1].Value;
+        Assert.True(row != "", windows);
         ide.Run($":dclick #{row}");
         var trees = Editor.Descendants().OfType<TreeView>().ToList();
         Assert.Equal("Images", trees.Single(t => t.LayoutID?.Name == "settings_tree").SelectedNode?.DisplayText);

@@ -66,12 +66,16 @@ namespace SolbeTec.Plugins
         }
 
         /// <summary>
-        /// Runs every function added under the name ("create" ones create their module), then the
-        /// methods of active modules hooked to it. Returns the last result.
+        /// Runs the methods of active modules hooked to the name (they hear a command before what it
+        /// starts writes, e.g. the compile errors' clear before a run's output), then every function added
+        /// under it ("create" ones create their module), then the hooked methods of the modules it created.
+        /// Returns a hooked method's result, else the functions' last.
         /// </summary>
         public static object execute(string name, params object[] args)
         {
             args ??= Array.Empty<object>();
+            var before = PluginManager.ResourceEditorManager.ActiveModules();
+            var hooked = PluginManager.ResourceEditorManager.Execute(name, args, before);
             object result = null;
             // A copy, so a function may add or remove commands while running.
             foreach (var entry in s_entries.Where(e => e.Function.name == name || e.Function.function == name).ToList())
@@ -83,7 +87,7 @@ namespace SolbeTec.Plugins
                     result = function.method.Invoke(entry.Target, args);
             }
 
-            var hooked = PluginManager.ResourceEditorManager.Execute(name, args);
+            hooked = PluginManager.ResourceEditorManager.Execute(name, args, null, before) ?? hooked;
             return hooked ?? result;
         }
     }

@@ -237,7 +237,14 @@ namespace SolbeTec.Plugins
             return m_moduleFunctions.Values.Any(list => list.Any(f => f.name == name));
         }
 
-        internal object Execute(string name, object[] args)
+        /// <summary>The modules active now (Execute's _before: those that hear a command before it runs).</summary>
+        internal HashSet<object> ActiveModules() => m_activeModules.Values.SelectMany(list => list).ToHashSet();
+
+        /// <summary>
+        /// Runs the methods hooked to the name: with _before, those of the modules in it and the static ones; else those
+        /// of the modules active now and not in _after (the ones the command created).
+        /// </summary>
+        internal object Execute(string name, object[] args, HashSet<object> _before = null, HashSet<object> _after = null)
         {
             object result = null;
             foreach (var (type, functions) in m_moduleFunctions.ToList())
@@ -248,10 +255,11 @@ namespace SolbeTec.Plugins
                     var parameters = function.method.Method.GetParameters();
                     if (function.method.Method.IsStatic && !(parameters.Length == args.Length + 1 && parameters[^1].ParameterType == type))
                     {
-                        result = function.method.Invoke(null, args);
+                        if (_after == null)
+                            result = function.method.Invoke(null, args);
                         continue;
                     }
-                    foreach (var module in GetActiveModules(type))
+                    foreach (var module in GetActiveModules(type).Where(m => _before?.Contains(m) ?? !_after.Contains(m)))
                         result = function.method.Invoke(module, function.method.Method.IsStatic ? args.Append(module).ToArray() : args);
                 }
             }
