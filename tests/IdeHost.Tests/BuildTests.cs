@@ -32,18 +32,21 @@ public class BuildTests(StartedIde ide)
         return Path.Combine(dir, _name + ".yyp");
     }
 
-    private void Open(string _yyp)
+    private void Open(string _yyp) => Open(ide, _yyp);
+
+    /// <summary>Opens the project, the open one closed unsaved and every window closed first.</summary>
+    internal static void Open(StartedIde _ide, string _yyp)
     {
         // The IDE's runtime beside the program (another test may have pointed the runtime macro elsewhere).
         MacroExpansion.SetMacro("runtime_location", Path.Combine(AppContext.BaseDirectory, "Runtime"));
         if (ProjectManager.Current != null)
         {
-            ide.Run("close_project_ss");
-            ide.Run(":answer no");
+            _ide.Run("close_project_ss");
+            _ide.Run(":answer no");
         }
         while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
-            ide.Run(":close");
-        Assert.Contains("Opened project", ide.Run($":open \"{_yyp}\""));
+            _ide.Run(":close");
+        Assert.Contains("Opened project", _ide.Run($":open \"{_yyp}\""));
     }
 
     private static string BuildOptionsFile => Path.Combine(MacroExpansion.Expand("${temp_directory}"), "build.bff");

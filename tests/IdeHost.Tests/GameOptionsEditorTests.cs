@@ -26,15 +26,7 @@ public class GameOptionsEditorTests(StartedIde ide)
         File.WriteAllText(Path.Combine(dir, "options/main/options_main.yy"), "{\n  \"name\": \"Main\",\n  \"resourceType\": \"GMMainOptions\",\n  \"resourceVersion\": \"1.4\",\n}");
         Directory.CreateDirectory(Path.Combine(dir, "options/operagx"));
         File.WriteAllText(Path.Combine(dir, "options/operagx/options_operagx.yy"), "{\n  \"name\": \"operagx\",\n  \"resourceType\": \"GMOperaGXOptions\",\n  \"resourceVersion\": \"1.0\",\n}");
-        MacroExpansion.SetMacro("runtime_location", Path.Combine(AppContext.BaseDirectory, "Runtime"));
-        if (ProjectManager.Current != null)
-        {
-            ide.Run("close_project_ss");
-            ide.Run(":answer no");
-        }
-        while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
-            ide.Run(":close");
-        Assert.Contains("Opened project", ide.Run($":open \"{yyp}\""));
+        BuildTests.Open(ide, yyp);
         return dir;
     }
 

@@ -31,15 +31,7 @@ public class WebBuildTests(StartedIde ide)
         string options = Path.Combine(Path.GetDirectoryName(yyp)!, "options", _platform);
         Directory.CreateDirectory(options);
         File.WriteAllText(Path.Combine(options, $"options_{_platform}.yy"), $"{{\n  \"name\": \"{_platform}\",\n  \"resourceType\": \"GM{_type}Options\",\n  \"resourceVersion\": \"1.0\",\n}}");
-        MacroExpansion.SetMacro("runtime_location", Path.Combine(AppContext.BaseDirectory, "Runtime"));
-        if (ProjectManager.Current != null)
-        {
-            ide.Run("close_project_ss");
-            ide.Run(":answer no");
-        }
-        while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
-            ide.Run(":close");
-        Assert.Contains("Opened project", ide.Run($":open \"{yyp}\""));
+        BuildTests.Open(ide, yyp);
     }
 
     [Fact]
