@@ -133,7 +133,8 @@ public class PackageManagerTests(PackageRegistry registry)
 
         using (var ide = registry.StartIde(home))
         {
-            var notice = ide.WaitFor(":windows", s => s.Contains("Notification"));
+            // Waited for by its message: the start's own output may name notifications before the notice shows.
+            var notice = ide.WaitFor(":windows", s => s.Contains("Label message: Notification_PackageUpdateAvailable"));
             Assert.Contains("Label message: Notification_PackageUpdateAvailable", notice);
             ide.Run(":click open");
             Assert.Contains("Label label_version: 1.1.0", ide.Run(":windows"));
