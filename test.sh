@@ -8,7 +8,14 @@ rm -rf TestResults
 mkdir -p TestResults
 status=0
 dotnet build SolbeTec.sln -c Debug -nologo -v q || exit 1
-dotnet test SolbeTec.sln --no-build -nologo --logger trx --results-directory TestResults || status=1
+# The IDE's stop ends every process of a game runner's or build tool's name on the machine, with all it started
+# (004's StopProgram): the tests run in a process namespace of their own where the machine allows it, so that a CI's
+# own "runner" and the other test runs are not among them.
+isolated=()
+for how in "--pid --fork --mount-proc" "--user --map-root-user --pid --fork --mount-proc"; do
+  unshare $how true 2>/dev/null && { isolated=(unshare $how); break; }
+done
+"${isolated[@]}" dotnet test SolbeTec.sln --no-build -nologo --logger trx --results-directory TestResults || status=1
 for s in tests/*/run.sh; do
   [ -e "$s" ] || continue
   bash "$s" || status=1
