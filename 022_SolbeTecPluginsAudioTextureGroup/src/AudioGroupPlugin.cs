@@ -28,7 +28,7 @@ namespace SolbeTec.Plugins.AudioTextureGroups
 		private static GMAudioGroup m_lastEditedGroup;
 
 		public int SelectedGroupIndex;
-		public int NextGroup;
+		public int NextGroup = -1;
 		private ResourceBase m_selectedResource;
 		private ModulePackage m_ide;
 		private static Window m_window;

@@ -167,6 +167,20 @@ public class ResourceJobsTests(StartedIde ide)
     }
 
     [Fact]
+    public void AnAudioGroupGivenASoundAndRenamedStaysShownUnderItsNewNameAndTheSoundIsSavedInIt()
+    {
+        OpenNewProject();
+        ide.Run("manage_audio_groups");
+        ide.Run(":click btn_addnew");
+        ide.Run(":click btn_explorer");
+        ide.Run(":click snd_boom");
+        ide.Run(":type combo_currentgroup ag_music");
+        Assert.Contains("ComboBox combo_currentgroup: ag_music", ide.Run(":windows"));
+        Assert.Contains("\"name\": \"ag_music\"", File.ReadAllText(Path.Combine(Folder, "sounds", "snd_boom", "snd_boom.yy")));
+        CloseAll();
+    }
+
+    [Fact]
     public void ATilesetsTextureIsBuiltWithBordersAndRebuiltWhenItsSourceChanges()
     {
         OpenNewProject();
