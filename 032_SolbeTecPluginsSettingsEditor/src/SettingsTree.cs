@@ -667,8 +667,8 @@ namespace SolbeTec.Plugins.SettingsEditor
                     {
                         string enumText = (gadget as IInputGadget).ValueToString();
                         // The text shown in the list is parsed back into the preference's enum
-                        // type by name; an unknown name throws.
-                        object enumValue = Enum.Parse(_pref.Attributes.ReturnType, enumText);
+                        // type by name (an unknown name throws); an int keeps the chosen text's index.
+                        object enumValue = _pref.Attributes.ReturnType == typeof(int) ? (gadget as ComboBox).SelectedIndex : Enum.Parse(_pref.Attributes.ReturnType, enumText);
                         SaveSetting(name, enumValue);
                         break;
                     }
@@ -2278,6 +2278,14 @@ namespace SolbeTec.Plugins.SettingsEditor
         {
             object[] parameters = e.Attributes.parameters;
             Type returnType = e.Attributes.ReturnType;
+            if (returnType == typeof(int) && e.ValueGadget is ComboBox choices)
+            {
+                // An int option lists its parameters' texts; its value is the chosen one's index.
+                choices.SelectionListBox.AddList(parameters.Select(p => p.ToString()));
+                choices.SelectionListBox.Select(Convert.ToInt32(e.Pref.value), false);
+                choices.OnValueChanged.DoEveryTime(SetApply);
+                return true;
+            }
             if (returnType != null)
             {
                 if (e.ValueGadget is ListBox listBox)

@@ -90,4 +90,20 @@ public class GameOptionsEditorTests(StartedIde ide)
         Assert.Contains(Editor.Descendants(), g => g is TextBox && g.DisplayText == "Changed");
         ide.Run("close_options_editor");
     }
+
+    [Fact]
+    public void TheOperaGxScalingRowListsItsChoicesAndOkKeepsTheChosenOnesIndex()
+    {
+        string dir = OpenProject("Scaled");
+        ide.Run("open_options_editor operagx \"\" \"\" game.OperaGX.Graphics.Options.scale");
+        // The rows after the scaling row are on the page too.
+        Assert.Contains(Editor.Descendants(), g => g.GetType().Name == "TexturePageGadget");
+        var combo = System.Text.RegularExpressions.Regex.Match(ide.Run(":windows"), @"#(\d+) ComboBox setting_value: ggs_graphics_scale_keepaspectratio").Groups[1].Value;
+        ide.Run($":select #{combo} ggs_graphics_scale_fullscale");
+        ide.Run(":click pref_ok_button");
+        Assert.Contains("\"option_operagx_scale\": 1,", File.ReadAllText(Path.Combine(dir, "options/operagx/options_operagx.yy")));
+        ide.Run("open_options_editor operagx \"\" \"\" game.OperaGX.Graphics.Options.scale");
+        Assert.Contains(Editor.Descendants(), g => g is ComboBox && g.DisplayText == "ggs_graphics_scale_fullscale");
+        ide.Run("close_options_editor");
+    }
 }
