@@ -66,7 +66,7 @@ public sealed class StartedIde : IDisposable
 
         Console.SetOut(Output);
         Ide = new Ide(Output) { UserFolder = UserFolder, SystemFolder = UserFolder, WebServices = WebServices.Root };
-        Ide.Start(shipped, m_testBundles);
+        AsTheProgram(() => Ide.Start(shipped, m_testBundles));
         StartOutput = Output.ToString();
     }
 
@@ -116,8 +116,20 @@ public sealed class StartedIde : IDisposable
     public string Run(string line)
     {
         Output.GetStringBuilder().Clear();
-        Ide.RunLine(line);
+        AsTheProgram(() => Ide.RunLine(line));
         return Output.ToString();
+    }
+
+    /// <summary>
+    /// Runs the IDE's work with no synchronization context, as the program runs it: what the work leaves going (an async
+    /// handler waiting for the language server, a download) is not the test's own, which xunit would wait for at its end.
+    /// </summary>
+    private static void AsTheProgram(Action _work)
+    {
+        var context = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(null);
+        try { _work(); }
+        finally { SynchronizationContext.SetSynchronizationContext(context); }
     }
 
     public void Dispose()
