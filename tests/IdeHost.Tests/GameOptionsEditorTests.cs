@@ -9,7 +9,7 @@ namespace IdeHost.Tests;
 /// <summary>
 /// The game options editor (032's GameOptionsDialog on the build plugin's options adapters): a configuration problem's
 /// row opens it at its option and OK writes the options' file; open_options_editor and close_options_editor; Go To's
-/// game options; refresh_all_options; the build plugin's settings gadgets on an options page.
+/// game options; refresh_options and refresh_all_options; the build plugin's settings gadgets on an options page.
 /// </summary>
 [Collection("started IDE")]
 public class GameOptionsEditorTests(StartedIde ide)
@@ -85,9 +85,15 @@ public class GameOptionsEditorTests(StartedIde ide)
         ide.Run("open_options_editor operagx \"\" \"\" \"game.OperaGX.Game.Product Information.game_name\"");
         // The OperaGX sync's id-and-name lists (004's settings gadgets) are on the page.
         Assert.Equal(2, Editor.Descendants().Count(g => g.GetType().Name == "IdAndNameDropdownList"));
-        ProjectManager.Current.Options.Single(o => o.name == "operagx").GetType().GetProperty("option_operagx_game_name")!.SetValue(ProjectManager.Current.Options.Single(o => o.name == "operagx"), "Changed");
+        var gx = ProjectManager.Current.Options.Single(o => o.name == "operagx");
+        gx.GetType().GetProperty("option_operagx_game_name")!.SetValue(gx, "Changed");
         ide.Run("refresh_all_options");
         Assert.Contains(Editor.Descendants(), g => g is TextBox && g.DisplayText == "Changed");
+        // refresh_options takes the options by name; @NAME (options are no named resources) fails as a command fails.
+        Assert.Contains("Command refresh_options failed", ide.Run("refresh_options @operagx"));
+        gx.GetType().GetProperty("option_operagx_game_name")!.SetValue(gx, "Again");
+        ide.Run("refresh_options operagx");
+        Assert.Contains(Editor.Descendants(), g => g is TextBox && g.DisplayText == "Again");
         ide.Run("close_options_editor");
     }
 

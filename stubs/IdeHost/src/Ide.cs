@@ -238,7 +238,6 @@ public partial class Ide
             return true;
 
         var name = words[0];
-        var args = words.Skip(1).Select(Argument).ToArray();
         if (name == ":quit")
             return false;
 
@@ -273,7 +272,7 @@ public partial class Ide
             }
             else
             {
-                ShowResult(Command.execute(name, args));
+                ShowResult(Command.execute(name, words.Skip(1).Select(Argument).ToArray()));
             }
         }
         catch (Exception e)

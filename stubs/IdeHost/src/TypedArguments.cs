@@ -32,7 +32,7 @@ public partial class Ide
         if (type.IsEnum)
             return Enum.Parse(type, text, true);
         if (typeof(ResourceBase).IsAssignableFrom(type))
-            return ProjectManager.Current?.FindResourceByName(text, type) ?? throw new InvalidOperationException($"The project has no {type.Name} named {text}");
+            return ProjectManager.Current?.FindResourceByName(text, type) ?? ProjectManager.Current?.adapter<GMProjectAdapter>().GetLicensedOptions().Find(o => type.IsInstanceOfType(o) && o.name == text) ?? throw new InvalidOperationException($"The project has no {type.Name} named {text}");
         if (typeof(IConvertible).IsAssignableFrom(type))
             return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         return _arg;
