@@ -244,7 +244,7 @@ public class DebuggerTests(StartedIde ide)
         ide.Run("open_breakpoint_mgr");
         Assert.Contains("menu_bp_delete: Delete breakpoint", ide.Run(":rclick bp_label") + ide.Run(":windows"));
         ide.Run(":click menu_bp_delete");
-        Assert.DoesNotContain("bp_label", ide.Run(":windows"));
+        Assert.DoesNotMatch("bp_label|menu_bp_delete", ide.Run(":windows"));
         PreferencesManager.Set("cloud.Code Editor 2.Enabled", false);
     }
 

@@ -45,9 +45,17 @@ namespace SolbeTec
         public MenuEntry AddEntry(string _caption, IconTTF _icon, string _hotkey, Action _action)
         {
             var entry = new MenuEntry(_caption) { Label = _caption };
-            entry.OnButtonClick.DoEveryTime(() => { Close(); _action?.Invoke(); });
             AddGadget(entry);
+            entry.OnButtonClick.DoEveryTime(() => _action?.Invoke());
             return entry;
+        }
+
+        /// <summary>An entry (a sub-menu's opener aside), however made, closes the menu when clicked, before its action runs.</summary>
+        public override void AddGadget(GUIBase _gadget)
+        {
+            base.AddGadget(_gadget);
+            if (_gadget is MenuEntry entry and not SubMenuEntry)
+                entry.OnButtonClick.DoEveryTime(Close);
         }
 
         public MenuEntry AddEntry(string _caption, Action _action) => AddEntry(_caption, null, null, _action);
