@@ -155,15 +155,16 @@ public class ExtensionEditorTests(StartedIde ide)
         ide.Run(":click extEditorTvos");
         ide.Run(":type extEditorIosClassName TvExt");
         ide.Run(":click extEditorHTML5");
-        ide.Run(":type extEditorHTML5CodeInjection <script>start()</script>");
+        // Code injections that are no well-formed XML: reopened, the pages show the parse error.
+        ide.Run(":type extEditorHTML5CodeInjection <script>start()");
         ide.Run(":click extEditorMac");
-        ide.Run(":type extEditorMacCodeInjection <key>k</key>");
+        ide.Run(":type extEditorMacCodeInjection <key>k");
         Save();
 
         string saved = File.ReadAllText(ExtensionYy(yyp));
-        Assert.Contains("\"html5codeinjection\": \"<script>start()</script>\"", saved);
+        Assert.Contains("\"html5codeinjection\": \"<script>start()\"", saved);
         Assert.Contains("\"iosdelegatename\": \"MyAppDelegate\"", saved);
-        Assert.Contains("\"maccodeinjection\": \"<key>k</key>\"", saved);
+        Assert.Contains("\"maccodeinjection\": \"<key>k\"", saved);
         Assert.Contains("\"tvosclassname\": \"TvExt\"", saved);
         Reopen(yyp);
         foreach (string page in new[] { "extEditorIos", "extEditorTvos", "extEditorHTML5", "extEditorMac" })
@@ -171,8 +172,10 @@ public class ExtensionEditorTests(StartedIde ide)
         string windows = ide.Run(":windows");
         Assert.Contains("TextBox extEditorIosDelegateName: MyAppDelegate", windows);
         Assert.Contains("TextBox extEditorIosClassName: TvExt", windows);
-        Assert.Contains("MultiLineTextBox extEditorHTML5CodeInjection: <script>start()</script>", windows);
-        Assert.Contains("MultiLineTextBox extEditorMacCodeInjection: <key>k</key>", windows);
+        Assert.Contains("MultiLineTextBox extEditorHTML5CodeInjection: <script>start()", windows);
+        Assert.Contains("MultiLineTextBox extEditorMacCodeInjection: <key>k", windows);
+        Assert.Contains("extEditorHTML5CodeInjectionParseLabel: The 'script' start tag", windows);
+        Assert.Contains("extEditorMacCodeInjectionParseLabel: The 'key' start tag", windows);
     }
 
     [Fact]

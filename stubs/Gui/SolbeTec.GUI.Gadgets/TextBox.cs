@@ -58,6 +58,14 @@ namespace SolbeTec.GUI.Gadgets
             return BoundModelProperty(BindPropertyName, out _model);
         }
 
+        /// <summary>Bound: the property's value becomes the text, as a change of its text (OnTextChanged).</summary>
+        internal void TakeBoundText()
+        {
+            var property = BoundProperty(out var model);
+            if (property != null)
+                OnTextChanged.Throw(Text = property.GetValue(model)?.ToString() ?? string.Empty);
+        }
+
         public string ValueToString() => Text;
 
         public void ValueFromString(string _value) => Text = _value ?? string.Empty;

@@ -40,7 +40,12 @@ namespace SolbeTec.GUI
         /// <summary>The model object the gadget shows (BindModelObject); bound gadgets show its properties.</summary>
         public object ModelObject { get; private set; }
 
-        public void BindModelObject(object _model) => ModelObject = _model;
+        public void BindModelObject(object _model)
+        {
+            ModelObject = _model;
+            foreach (var box in Descendants().Prepend(this).OfType<SolbeTec.GUI.Gadgets.TextBox>())
+                box.TakeBoundText();
+        }
 
         public void UnbindModelObject() => ModelObject = null;
 
