@@ -108,6 +108,7 @@ public class PreferencesSearchInspectorTests(StartedIde ide)
         foreach (var row in new[] { "scr_move", "scr_helper", "obj_player: Event_Create(1): speed = 4;", "obj_enemy: Event_Create(1): speed = 4;" })
             Assert.Contains(row, found);
         Assert.Contains("search_status: SearchReplace_Complete", found);
+        Assert.Contains("StopSearchButton: SearchReplace_Stop (disabled)", found);
         // Scripts unticked in the kinds filter: the object events' matches only (ticked again after).
         ide.Run(":select combo_filters [x] SearchReplace_FilterScripts");
         var objects = ide.Run(":click FindAllButton") + ide.Run(":windows");

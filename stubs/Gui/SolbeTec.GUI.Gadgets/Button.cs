@@ -8,8 +8,6 @@ namespace SolbeTec.GUI.Gadgets
 
     public class Button : GUIBase
     {
-        /// <summary>A deactivated button takes no click.</summary>
-        public bool Deactivated { get; set; }
         public string Label { get; set; }
         public string LocalisedLabel { get; set; }
         /// <summary>The button's picture (a path in the skin).</summary>

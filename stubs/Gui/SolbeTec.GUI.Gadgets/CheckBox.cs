@@ -22,8 +22,6 @@ namespace SolbeTec.GUI.Gadgets
         /// <summary>Raised with the new state when the user ticks the box.</summary>
         public WeakEvent<CheckChanged> OnUpdated { get; } = new WeakEvent<CheckChanged>();
         public WeakEvent<InputValueChanged> OnValueChanged { get; } = new WeakEvent<InputValueChanged>();
-        /// <summary>A deactivated check box takes no tick.</summary>
-        public bool Deactivated { get; set; }
         /// <summary>Shown ticked but greyed (as a tick the user did not give).</summary>
         public bool Inactive { get; set; }
         /// <summary>The style suffix of its half-ticked look.</summary>
