@@ -21,7 +21,7 @@ namespace SolbeTec.Plugins.CodeEditor2
 
         private string themeName;
 
-        [Prefs("cloud.Code Editor 2.Theme.themeName", 4, "Theme", "codeeditor_theme", ePrefType.combobox_string)]
+        [Prefs("cloud.Code Editor 2.Theme.themeName", 4, "Theme", "codeeditor_theme", ePrefType.Theme)]
         public string ThemeName
         {
             get => themeName;

@@ -106,4 +106,24 @@ public class GameOptionsEditorTests(StartedIde ide)
         Assert.Contains(Editor.Descendants(), g => g is ComboBox && g.DisplayText == "ggs_graphics_scale_fullscale");
         ide.Run("close_options_editor");
     }
+
+    [Fact]
+    public void MainsAuthorAndWindowsTexturePageRowsKeepTheTextTypedOrPicked()
+    {
+        string dir = OpenProject("Authored");
+        void Change(string _options, string _option, string _label, string _action, string _text)
+        {
+            ide.Run($"open_options_editor {_options} \"\" \"\" \"{_option}\"");
+            var row = System.Text.RegularExpressions.Regex.Match(ide.Run(":windows"), $@"setting_label: {_label}\s+#(\d+) ComboBox").Groups[1].Value;
+            ide.Run($"{_action} #{row} {_text}");
+            ide.Run(":click pref_ok_button");
+            ide.Run($"open_options_editor {_options} \"\" \"\" \"{_option}\"");
+            Assert.Contains(Editor.Descendants(), g => g is ComboBox && g.DisplayText == _text);
+            ide.Run("close_options_editor");
+        }
+        Change("Main", "game.Main Options.General.author", "ggs_author", ":type", "Jane Doe");
+        Assert.Contains("\"option_author\": \"Jane Doe\"", File.ReadAllText(Path.Combine(dir, "options/main/options_main.yy")));
+        Change("Windows", "game.Windows.Graphics.Options.texture_page", "ggs_texturepage_size", ":select", "4096x4096");
+        Assert.Contains("\"option_windows_texture_page\": \"4096x4096\"", File.ReadAllText(Path.Combine(dir, "options/windows/options_windows.yy")));
+    }
 }

@@ -88,7 +88,7 @@ namespace SolbeTec.Resources
         /// such as "2048x2048", is stored as it is.
         /// </summary>
         [Inspectable("option_ps5_texture_page", "Inspector_Tooltip_option_ps5_texture_page", 163, IsLocalised = false)]
-        [Prefs("game.PlayStation 5.Graphics.Options.texture_page", int.MaxValue, "Texture Page Size", "ggs_texturepage_size", ePrefType.combobox_string, "ps5", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192", "16384x16384")]
+        [Prefs("game.PlayStation 5.Graphics.Options.texture_page", int.MaxValue, "Texture Page Size", "ggs_texturepage_size", ePrefType.texture_page_gadget, "ps5", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192", "16384x16384")]
 		public string option_ps5_texture_page { get { return (Resource as GMPS5Options).option_ps5_texture_page; } set { (Resource as GMPS5Options).option_ps5_texture_page = value; } }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace SolbeTec.Resources
         /// strings, and the property stores the chosen string as it is.
         /// </summary>
         [Inspectable("option_reddit_texture_page", "Inspector_Tooltip_option_reddit_texture_page", 60, IsLocalised = false)]
-		[Prefs("game.Reddit.Graphics.Options.texture_page", int.MaxValue, "Texture Page Size", "ggs_texturepage_size", ePrefType.combobox_string, "reddit", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192", "16384x16384")]
+		[Prefs("game.Reddit.Graphics.Options.texture_page", int.MaxValue, "Texture Page Size", "ggs_texturepage_size", ePrefType.texture_page_gadget, "reddit", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192", "16384x16384")]
 		public string option_reddit_texture_page { get { return (Resource as GMRedditOptions).option_reddit_texture_page; } set { (Resource as GMRedditOptions).option_reddit_texture_page = value; } }
 
         /// <summary>

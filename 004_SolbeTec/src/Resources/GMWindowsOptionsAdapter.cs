@@ -257,7 +257,7 @@ namespace SolbeTec.Resources
         /// can leave older saved strings matching none of them.
         /// </summary>
         [InspectableAttribute("option_windows_texture_page", "Inspector_Tooltip_option_windows_texture_page", 268, IsLocalised = false)]
-        [Core.Utils.Preferences.Prefs("game.Windows.Graphics.Options.texture_page", int.MaxValue, "Texture Page Size", "ggs_texturepage_size", Core.Utils.Preferences.ePrefType.combobox_string, new object[] { "windows", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192" })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Graphics.Options.texture_page", int.MaxValue, "Texture Page Size", "ggs_texturepage_size", Core.Utils.Preferences.ePrefType.texture_page_gadget, new object[] { "windows", "256x256", "512x512", "1024x1024", "2048x2048", "4096x4096", "8192x8192" })]
         public string option_windows_texture_page
         {
             get { return (Resource as GMWindowsOptions).option_windows_texture_page; }

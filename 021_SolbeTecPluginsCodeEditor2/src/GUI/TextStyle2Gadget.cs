@@ -16,7 +16,7 @@ using FontStyle = SolbeTec.Plugins.CodeEditor2.TextMate.FontStyle;
 
 namespace SolbeTec.Plugins.CodeEditor2.GUI;
 
-[SettingsGadget(ePrefType.combobox_string, typeof(string))]
+[SettingsGadget(ePrefType.Theme, typeof(string))]
 public class TextStyle2Gadget : Grid, ISettingsGadget
 {
   public ref WeakEventStruct<InputValueChanged> OnValueChanged

@@ -94,6 +94,7 @@ namespace SolbeTec.Core.Utils.Preferences
         ConfirmPref,
         helptaglink,
         min_range,
+        Theme,
 
         /// <summary>
         /// Kinds from 1000 upward lie outside the built-in range, leaving room below for built-in
