@@ -4,8 +4,8 @@ namespace SolbeTec.Core.Utils.Preferences
     public enum ePrefType
     {
         /// <summary>
-        /// Built-in kinds number from 0 in declaration order, ending with min_range at
-        /// 83. Inserting a member shifts every later value, so add new built-in kinds just before
+        /// Built-in kinds number from 0 in declaration order, ending with Theme at
+        /// 84. Inserting a member shifts every later value, so add new built-in kinds just before
         /// user_start.
         /// </summary>
         boolean,
