@@ -1064,17 +1064,20 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
             bool deleteExistingFolder = false;
 
             // Converting into the source project's own folder is refused, because the conversion
-            // would overwrite its input. After the prompt _onerror runs and OK reopens the save
-            // dialog.
+            // would overwrite its input. OK reopens the save dialog, the conversion going on; Cancel
+            // ends it through _onerror.
             if (mIsConverting && RalvoVel.GetDirectoryName(IDE.ProjectToBeConverted).Equals(targetFolder, StringComparison.OrdinalIgnoreCase))
             {
                 ConfirmDialog checkConvertOverwrite = ConfirmDialog.ShowDialog("OKCancelDialog",
                                                                               delegate(ConfirmDialog.eResult _result)
                                                                               {
-                                                                                  _onerror();
                                                                                   if (_result == ConfirmDialog.eResult.Yes)
                                                                                   {
                                                                                       SaveProjectDialog();
+                                                                                  }
+                                                                                  else
+                                                                                  {
+                                                                                      _onerror();
                                                                                   }
                                                                               },
                                                                               "Convert_SameFolderMessage");

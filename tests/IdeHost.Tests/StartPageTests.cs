@@ -189,6 +189,9 @@ public class StartPageTests(StartedIde ide)
         var older = MVCFormat.Tests.OlderProjects.Write22(NewFolder());
         ide.Run("load_project_dialog");
         Assert.Contains("FileDialog SaveFileDialog", ide.Run($":answer \"{older}\"") + ide.Run(":windows"));
+        // Its own folder is refused; OK asks again, the conversion going on.
+        Assert.Contains("Convert_SameFolderMessage", ide.Run($":answer \"{Path.Combine(Path.GetDirectoryName(older)!, "Same.yyp")}\"") + ide.Run(":windows"));
+        Assert.Contains("FileDialog SaveFileDialog", ide.Run(":answer ok") + ide.Run(":windows"));
 
         var destination = Path.Combine(NewFolder(), "Game22");
         var output = ide.Run($":answer \"{destination}\"");
