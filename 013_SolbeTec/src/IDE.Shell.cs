@@ -491,7 +491,8 @@ namespace SolbeTec
             Command.execute("save_project", _projectPath, ProjectInfo.GetProjectPath(ProjectManager.Current), _relocate);
             if (_relocate)
             {
-                // The project moved: its cache folder is the new path's, and the plugins that keep one (037's icons) follow.
+                // The project moved: its file and cache folder are the new path's, and the plugins that keep one (037's icons) follow.
+                MacroExpansion.SetMacro("project_full_filename", _projectPath);
                 MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(_projectPath)));
                 Command.execute("project_relocated");
             }

@@ -1073,7 +1073,7 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 			try
 			{
 				string jsonSaveString = JsonConvert.SerializeObject(jsonObj, Newtonsoft.Json.Formatting.Indented);
-				SolbeTec.FileAPI.FileSystem.WriteText(activeBreakpointsPath, jsonSaveString, eFileMode.Create);
+				SolbeTec.FileAPI.FileSystem.WriteText(GetBreakpointFilename(), jsonSaveString, eFileMode.Create);
 			}
 			catch (Exception e)
 			{

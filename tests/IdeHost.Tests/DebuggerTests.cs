@@ -51,8 +51,8 @@ public class DebuggerTests(StartedIde ide)
         }
     }
 
-    /// <summary>Opens the project with a breakpoint toggled (F9) on the script's third line, in the code editor.</summary>
-    private void OpenWithBreakpoint(string _yyp)
+    /// <summary>Opens the project (saved as _saveAs when given) with a breakpoint toggled (F9) on the script's third line, in the code editor.</summary>
+    private void OpenWithBreakpoint(string _yyp, string? _saveAs = null)
     {
         MacroExpansion.SetMacro("runtime_location", Path.Combine(AppContext.BaseDirectory, "Runtime"));
         PreferencesManager.Set("machine.General Settings.Debugging.DebuggerPort", FreePort());
@@ -66,6 +66,11 @@ public class DebuggerTests(StartedIde ide)
         while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
             ide.Run(":close");
         Assert.Contains("Opened project", ide.Run($":open \"{_yyp}\""));
+        if (_saveAs != null)
+        {
+            ide.Run("menu_save_project_as");
+            ide.Run($":answer \"{_saveAs}\"");
+        }
         ide.Run(":edit scr_move");
         ide.Run(":click text_editor_panel2");
         ide.Run(":key Down");
@@ -245,6 +250,18 @@ public class DebuggerTests(StartedIde ide)
         Assert.Contains("menu_bp_delete: Delete breakpoint", ide.Run(":rclick bp_label") + ide.Run(":windows"));
         ide.Run(":click menu_bp_delete");
         Assert.DoesNotContain("bp_label", ide.Run(":windows"));
+        PreferencesManager.Set("cloud.Code Editor 2.Enabled", false);
+    }
+
+    [Fact]
+    public void ABreakpointSetInACopySavedAsIsKeptWithTheCopy()
+    {
+        string original = NewProject("Original"), copy = Path.Combine(Directory.CreateTempSubdirectory("debug").FullName, "Copy.yyp");
+        OpenWithBreakpoint(original, copy);
+        ide.Run("close_project_ss");
+        ide.Run(":answer ok");
+        Assert.Contains("bp_label: Script scr_move : line 3", ide.Run($":open \"{copy}\"") + ide.Run("open_breakpoint_mgr") + ide.Run(":windows"));
+        Assert.False(File.Exists(Path.Combine(SolbeTec.User.UserPrefs.ProjectLayout.GetLayoutDirectory(original), "breakpoints.json")));
         PreferencesManager.Set("cloud.Code Editor 2.Enabled", false);
     }
 
