@@ -491,7 +491,11 @@ namespace SolbeTec
             Command.execute("save_project", _projectPath, ProjectInfo.GetProjectPath(ProjectManager.Current), _relocate);
             if (_relocate)
             {
-                // The project moved: its file and cache folder are the new path's, and the plugins that keep one (037's icons) follow.
+                // The project moved: its file, folders and cache folder are the new path's, and the plugins that keep one (037's icons) follow.
+                DefaultMacros.ProjectFullFilePath = _projectPath;
+                DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(_projectPath);
+                MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
+                MacroExpansion.SetMacro("options_dir", Path.Combine(DefaultMacros.ProjectDir, "options"));
                 MacroExpansion.SetMacro("project_full_filename", _projectPath);
                 MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(_projectPath)));
                 Command.execute("project_relocated");

@@ -258,6 +258,11 @@ public class DebuggerTests(StartedIde ide)
     {
         string original = NewProject("Original"), copy = Path.Combine(Directory.CreateTempSubdirectory("debug").FullName, "Copy.yyp");
         OpenWithBreakpoint(original, copy);
+        // Saved as again onto itself, the copy (the open project) is saved in place, not cleared as another project's folder.
+        ide.Run("menu_save_project_as");
+        ide.Run($":answer \"{copy}\"");
+        ide.Run(":answer yes");
+        Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(copy)!, "scripts/scr_move/scr_move.gml")));
         ide.Run("close_project_ss");
         ide.Run(":answer ok");
         Assert.Contains("bp_label: Script scr_move : line 3", ide.Run($":open \"{copy}\"") + ide.Run("open_breakpoint_mgr") + ide.Run(":windows"));
