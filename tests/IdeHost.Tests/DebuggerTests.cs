@@ -227,6 +227,9 @@ public class DebuggerTests(StartedIde ide)
             seen.Remove("");
             Assert.Equal(2, seen.Count);
             windows = ide.Run(":windows");
+            // The game's memory (about a megabyte or more): its bytes in KB and MB.
+            Assert.Matches(@"label_memory: \d{3,} KB \(\d+\.\d\d MB\)", windows);
+            Assert.Matches(@"label_Memory: Memory: [1-9]\d* MB", windows);
             Assert.Contains("Debugger_SurfacesView", windows);
             Assert.Matches(@"TableGadget table\r?\n\s*#\d+ Grid \r?\n\s*#\d+ TableListBox table_list: \r?\n", windows);
             Assert.Contains("label_size: Size: -", windows);

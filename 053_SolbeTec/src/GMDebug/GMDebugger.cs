@@ -448,7 +448,7 @@ namespace SolbeTec.GMDebug
                 ScriptPosition = position,
                 ConnectionState = m_state,
                 Running = TargetRunning,
-                MemUsed = m_memoryKB,
+                MemUsed = (uint)m_memoryBytes,
                 MemFree = m_memoryBytes,
                 Fps = m_fpsTarget,
                 SampledFps = m_fps.Count > 0 ? (int)Math.Round(m_fps[m_fps.Count - 1]) : 0,
