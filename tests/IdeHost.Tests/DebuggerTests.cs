@@ -156,6 +156,8 @@ public class DebuggerTests(StartedIde ide)
         {
             string next = DebugToBreakpoint();
             Assert.StartsWith("total = ", Grid(next, "Debugger_WatchView"));
+            // The source view is back in the debugger's tab, where the session closed left it.
+            Assert.Matches(@"StackPanel main_panel\r?\n\s*#\d+ Debugger_SourceView_CE2", next);
         }
         finally
         {

@@ -381,11 +381,11 @@ namespace SolbeTec.GUI
 
         public void RemoveChildGadget(GUIBase _gadget) => RemoveGadget(_gadget);
 
-        /// <summary>The window the gadget is in (null when it is in none).</summary>
+        /// <summary>The window the gadget is in (null when it is in none: a tab is no window of its own).</summary>
         public Window GetParentWindow()
         {
             for (var g = Parent; g != null; g = g.Parent)
-                if (g is Window window)
+                if (g is Window window && !(g is Gadgets.TabItem))
                     return window;
             return null;
         }

@@ -369,7 +369,7 @@ namespace SolbeTec.GUI
             var window = _gadget;
             while (window?.Parent != null)
                 window = window.Parent;
-            ActiveWindow = window;
+            ActiveWindow = window is Gadgets.TabItem ? _gadget.GetParentWindow() : window;
             var previous = ActiveGadget;
             if (previous == _gadget)
                 return;
