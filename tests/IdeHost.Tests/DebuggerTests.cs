@@ -161,6 +161,8 @@ public class DebuggerTests(StartedIde ide)
         {
             string next = DebugToBreakpoint();
             Assert.StartsWith("total = ", Grid(next, "Debugger_WatchView"));
+            // The source view is back in the debugger's tab, where the session closed left it.
+            Assert.Matches(@"StackPanel main_panel\r?\n\s*#\d+ Debugger_SourceView_CE2", next);
         }
         finally
         {
@@ -232,6 +234,9 @@ public class DebuggerTests(StartedIde ide)
             seen.Remove("");
             Assert.Equal(2, seen.Count);
             windows = ide.Run(":windows");
+            // The game's memory (about a megabyte or more): its bytes in KB and MB.
+            Assert.Matches(@"label_memory: \d{3,} KB \(\d+\.\d\d MB\)", windows);
+            Assert.Matches(@"label_Memory: Memory: [1-9]\d* MB", windows);
             Assert.Contains("Debugger_SurfacesView", windows);
             Assert.Matches(@"TableGadget table\r?\n\s*#\d+ Grid \r?\n\s*#\d+ TableListBox table_list: \r?\n", windows);
             Assert.Contains("label_size: Size: -", windows);
