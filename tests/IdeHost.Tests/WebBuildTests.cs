@@ -119,6 +119,9 @@ public class WebBuildTests(StartedIde ide)
                 string popup = ide.Run(":click target_select_button") + ide.Run(":windows");
                 ide.Run($":click #{Regex.Match(popup, @"#(\d+) Button my_button").Groups[1].Value}");
                 Assert.Contains($"StackPanel {editor}", ide.Run(":windows"));
+                // OperaGX's add opens the pairing dialog with the picture a device scans.
+                if (platform == "operagx")
+                    Assert.Contains("Image mqtt_icon", ide.Run(":click add") + ide.Run(":windows"));
                 if (platform != "HTML5")
                     ide.Run(":close DeviceEditor");
             }
