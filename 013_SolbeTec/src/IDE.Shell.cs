@@ -297,14 +297,8 @@ namespace SolbeTec
                 return false;
             }
 
-            DefaultMacros.ProjectFullFilePath = loadPath;
-            DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(loadPath);
-            MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
-            // The project's options files (icons, splash screens...) are kept under its options folder.
-            MacroExpansion.SetMacro("options_dir", Path.Combine(DefaultMacros.ProjectDir, "options"));
+            SetProjectPathMacros(loadPath);
             MacroExpansion.SetMacro("project_name", ProjectInfo.Current.name);
-            MacroExpansion.SetMacro("project_full_filename", loadPath);
-            MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(loadPath)));
             StudioConsole.WriteLine("Opened project '" + loadPath + "'");
 
             // Its links into prefab libraries are resolved (as the model's prefab loader does) when the libraries are all
@@ -492,14 +486,21 @@ namespace SolbeTec
             if (_relocate)
             {
                 // The project moved: its file, folders and cache folder are the new path's, and the plugins that keep one (037's icons) follow.
-                DefaultMacros.ProjectFullFilePath = _projectPath;
-                DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(_projectPath);
-                MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
-                MacroExpansion.SetMacro("options_dir", Path.Combine(DefaultMacros.ProjectDir, "options"));
-                MacroExpansion.SetMacro("project_full_filename", _projectPath);
-                MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(_projectPath)));
+                SetProjectPathMacros(_projectPath);
                 Command.execute("project_relocated");
             }
+        }
+
+        /// <summary>The macros naming where the open project is: its file, its folder, its options folder and its cache folder.</summary>
+        private static void SetProjectPathMacros(string _projectPath)
+        {
+            DefaultMacros.ProjectFullFilePath = _projectPath;
+            DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(_projectPath);
+            MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
+            // The project's options files (icons, splash screens...) are kept under its options folder.
+            MacroExpansion.SetMacro("options_dir", Path.Combine(DefaultMacros.ProjectDir, "options"));
+            MacroExpansion.SetMacro("project_full_filename", _projectPath);
+            MacroExpansion.SetMacro("project_cache_directory_name", Path.GetFileName(UserPrefs.ProjectLayout.GetLayoutDirectory(_projectPath)));
         }
 
         /// <summary>Ends a save: raises OnProjectSaved.</summary>
