@@ -102,7 +102,6 @@ namespace SolbeTec.GMDebug
         private List<VarModel> m_allInstances;
         private List<VarModel> m_selected;
 
-        private uint m_memoryKB;
         private ulong m_memoryBytes;
         private int m_fpsTarget;
         private List<float> m_fps = new List<float>();
@@ -777,7 +776,6 @@ namespace SolbeTec.GMDebug
 
         internal void SetMemDisplay(uint _memoryKB, ulong _memoryBytes)
         {
-            m_memoryKB = _memoryKB;
             m_memoryBytes = _memoryBytes;
         }
 
