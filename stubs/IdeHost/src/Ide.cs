@@ -86,7 +86,8 @@ public partial class Ide
     /// The macros of the IDE's install that the build plugin (004) reads: the build tool beside the program
     /// (${igor_path}), the runtime folder whose PLATFORM/Runner the tool hands games to (${runtimeLocation}: the IDE's
     /// runtime, ${runtime_location}) and the asset compiler's cache (${asset_compiler_cache_directory}, in the user
-    /// folder), the user's cache (${user_cache_directory}).
+    /// folder), the user's cache (${user_cache_directory}), the paths of keytool and java inside a JDK folder
+    /// (${keytool_exe_path}, ${java_exe_path}: the Android keystore's tools).
     /// </summary>
     private static void SetInstallMacros()
     {
@@ -102,6 +103,8 @@ public partial class Ide
         MacroExpansion.SetMacro("program_dir_name", "SolbeTec");
         // The platform options' default files (icons, splash screens) that a new project's options name.
         MacroExpansion.SetMacro("base_options_dir", Path.Combine(programFolder, "BaseOptions"));
+        MacroExpansion.SetMacro("keytool_exe_path", Path.Combine("bin", OperatingSystem.IsWindows() ? "keytool.exe" : "keytool"));
+        MacroExpansion.SetMacro("java_exe_path", Path.Combine("bin", OperatingSystem.IsWindows() ? "java.exe" : "java"));
     }
 
     /// <summary>
