@@ -151,6 +151,7 @@ namespace SolbeTec
             MacroExpansion.SetMacro("my_projects_directory", MacroExpansion.Expand("${UserProfile}/SolbeTecProjects"));
             MacroExpansion.SetMacro("project_dir", string.Empty);
             MacroExpansion.SetMacro("temp_directory", Path.Combine(Path.GetTempPath(), "SolbeTec", "IDE"));
+            User.UserPrefs.GeneralSettings.CreateTempDirectory();
             MacroExpansion.SetMacro("my_template_projects_directory", MyTemplateProjectsFolder);
             // The caches the IDE keeps of a project (icons...) go under its folder of the project's cache name.
             MacroExpansion.SetMacro("ide_cache_directory", Path.Combine(UserFolder, "Cache"));
