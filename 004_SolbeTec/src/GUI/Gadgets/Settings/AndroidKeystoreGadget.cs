@@ -309,8 +309,8 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
             Core.Utils.CmdProcess process = new CmdProcess(opensslLocation, strOpensslArgSha, SolbeTec.Core.Utils.eOutputStream.Information, bShowCommands, customEnv);
 
-            // ReadKey stays subscribed until the post-input handler below removes it, so it also
-            // sees output from the keytool -list run.
+            // ReadKey stops listening at the first output; if none comes, the post-input handler
+            // below removes it.
             Core.Utils.StudioConsole.OnWrite.DoEveryTime(ReadKey);
             // Clearing the box first lets ReadKey fill it, because ReadKey writes only while the
             // box is empty.
@@ -662,9 +662,11 @@ namespace SolbeTec.GUI.Gadgets.Settings
             
             string output = _obj as string;
             // This keeps the first non-empty stdout chunk. That is expected to be the base64
-            // digest from openssl.
+            // digest from openssl. The box is filled later, so ReadKey stops listening here, or
+            // each line of the keytool -list run would queue its own fill.
             if (output != null && string.IsNullOrEmpty(m_keyhash.Text))
             {
+                SolbeTec.Core.Utils.StudioConsole.OnWrite.Remove(ReadKey);
                 GUI.WindowManager.OnPostLayout.DoOnce(delegate ()
                 {
                     m_keyhash.Text = output;
