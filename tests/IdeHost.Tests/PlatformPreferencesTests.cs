@@ -52,4 +52,48 @@ public class PlatformPreferencesTests(StartedIde ide)
             ide.Run(":close PreferencesDialog");
         }
     }
+
+    [Fact]
+    public void GenerateOnTheAndroidPageWritesAKeystoreAndShowsTheKeyHashesOfItsCertificate()
+    {
+        string home = Directory.CreateTempSubdirectory("keystore-home").FullName;
+        string keystore = Path.Combine(home, "rel.keystore");
+        // The machine's JDK: the folder whose bin/keytool the keytool on the PATH is.
+        string jdk = Path.GetDirectoryName(Path.GetDirectoryName(File.ResolveLinkTarget("/usr/bin/keytool", true)!.FullName))!;
+        var start = new System.Diagnostics.ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "IdeHost.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true };
+        start.Environment["XDG_DATA_HOME"] = home;
+        // A temp folder of its own, which the IDE's temp folder (where the certificate is exported) goes in.
+        start.Environment["TMPDIR"] = Directory.CreateDirectory(Path.Combine(home, "temp")).FullName;
+        using var process = System.Diagnostics.Process.Start(start)!;
+        var output = process.StandardOutput.ReadToEndAsync();
+        process.StandardInput.Write($"""
+            open_prefs_tree
+            :click Android
+            :type setting_value {jdk}
+            :click pref_apply_button
+            :type password abcd1234
+            :type alias_password abcd1234
+            :type alias rel
+            :type common_name Ann Lee
+            :type organisational_unit Games
+            :type organisation Acme Ltd
+            :type location Leeds
+            :type country GB
+            :click generate_keyhash
+            :answer {keystore}
+            :windows
+            :quit
+
+            """);
+        process.StandardInput.Close();
+        Assert.True(process.WaitForExit(120_000), "the IDE did not exit");
+
+        var certificate = System.Security.Cryptography.X509Certificates.X509CertificateLoader.LoadPkcs12CollectionFromFile(keystore, "abcd1234").Single();
+        Assert.Contains("CN=Ann Lee, OU=Games, O=Acme Ltd, L=Leeds, C=GB", certificate.Subject);
+        Assert.Contains($"FileInputGadget filename: {keystore}", output.Result);
+        // The base64 SHA-1 of the certificate, and keytool's SHA1 fingerprint (its hex pairs).
+        Assert.Contains($"TextBox keyhash: {Convert.ToBase64String(System.Security.Cryptography.SHA1.HashData(certificate.RawData))}\n", output.Result);
+        Assert.Contains($"TextBox keyhash_sha1: {string.Join(":", certificate.Thumbprint.Chunk(2).Select(h => new string(h)))}\n", output.Result);
+        Directory.Delete(home, true);
+    }
 }

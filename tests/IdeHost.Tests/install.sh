@@ -1,8 +1,9 @@
 #!/usr/bin/env bash
 # What the IDE tests need: the media converter the audio plugin (057) runs (ffmpeg, from the OS's packages) and
-# a C++ compiler for the audio engine's stand-in (stubs/yyal). Idempotent.
+# a C++ compiler for the audio engine's stand-in (stubs/yyal), the JDK and openssl the Android keystore (004) runs.
+# Idempotent.
 set -euo pipefail
-need=(ffmpeg g++)
+need=(ffmpeg g++ openjdk-17-jdk-headless openssl)
 missing=()
 for p in "${need[@]}"; do
   dpkg-query -W -f='${Status}' "$p" 2>/dev/null | grep -q "install ok installed" || missing+=("$p")
