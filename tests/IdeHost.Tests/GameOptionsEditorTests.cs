@@ -114,6 +114,27 @@ public class GameOptionsEditorTests(StartedIde ide)
     }
 
     [Fact]
+    public void TheWindowsSaveLocationRowListsItsChoicesAndOkKeepsTheChosenOnesIndex()
+    {
+        string dir = OpenProject("SaveLocation");
+        ide.Run("open_options_editor Windows \"\" \"\" game.Windows.General.Options.save_location");
+        var combo = System.Text.RegularExpressions.Regex.Match(ide.Run(":windows"), @"#(\d+) ComboBox setting_value: ggs_windows_save_localappdata").Groups[1].Value;
+        ide.Run($":select #{combo} ggs_windows_save_appdata");
+        ide.Run(":click pref_ok_button");
+        Assert.Contains("\"option_windows_save_location\": 1,", File.ReadAllText(Path.Combine(dir, "options/windows/options_windows.yy")));
+    }
+
+    [Fact]
+    public void MainsLegacyHelpLinkOpensItsPageInTheBrowserWhenClicked()
+    {
+        OpenProject("Linked");
+        ide.Run("open_options_editor Main \"\" \"\" \"game.Main Options.General.Legacy.help_link\"");
+        var link = System.Text.RegularExpressions.Regex.Match(ide.Run(":windows"), @"#(\d+) LinkLabel setting_value: gameoptions_legacy_help_link").Groups[1].Value;
+        Assert.Equal("Open in browser: game_settings", ide.Run($":click #{link}").Trim());
+        ide.Run("close_options_editor");
+    }
+
+    [Fact]
     public void MainsAuthorAndWindowsTexturePageRowsKeepTheTextTypedOrPicked()
     {
         string dir = OpenProject("Authored");

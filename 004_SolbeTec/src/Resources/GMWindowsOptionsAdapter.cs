@@ -115,7 +115,7 @@ namespace SolbeTec.Resources
         /// Reordering or inserting labels changes the meaning of values already saved.
         /// </summary>
         [InspectableAttribute("option_windows_save_location", "Inspector_Tooltip_option_windows_save_location", 114, IsLocalised = false)]
-        [Core.Utils.Preferences.Prefs("game.Windows.General.Options.save_location", int.MaxValue, "Save Location", "ggs_save_location", Core.Utils.Preferences.ePrefType.combobox_string_array, new object[] { "ggs_windows_save_localappdata", "ggs_windows_save_appdata" })]
+        [Core.Utils.Preferences.Prefs("game.Windows.General.Options.save_location", int.MaxValue, "Save Location", "ggs_save_location", Core.Utils.Preferences.ePrefType.Enum, new object[] { "ggs_windows_save_localappdata", "ggs_windows_save_appdata" })]
         public int option_windows_save_location
         {
             get { return (Resource as GMWindowsOptions).option_windows_save_location; }
@@ -220,7 +220,7 @@ namespace SolbeTec.Resources
         /// stay stable for saved projects.
         /// </summary>
         [InspectableAttribute("option_windows_scale", "Inspector_Tooltip_option_windows_scale", 235, IsLocalised = false)]
-        [Core.Utils.Preferences.Prefs("game.Windows.Graphics.Options.scale", int.MaxValue, "Scaling", "ggs_scaling", Core.Utils.Preferences.ePrefType.combobox_string_array, new object[] { "ggs_graphics_scale_keepaspectratio", "ggs_graphics_scale_fullscale" })]
+        [Core.Utils.Preferences.Prefs("game.Windows.Graphics.Options.scale", int.MaxValue, "Scaling", "ggs_scaling", Core.Utils.Preferences.ePrefType.Enum, new object[] { "ggs_graphics_scale_keepaspectratio", "ggs_graphics_scale_fullscale" })]
         public int option_windows_scale
         {
             get { return (Resource as GMWindowsOptions).option_windows_scale; }

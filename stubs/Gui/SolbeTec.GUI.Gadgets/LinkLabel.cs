@@ -8,6 +8,11 @@ namespace SolbeTec.GUI.Gadgets
     {
         public Action OnClick;
 
+        public LinkLabel()
+        {
+            HandleMouseEvents = true;
+        }
+
         public override void MouseDown(eMouseButtons _buttons = eMouseButtons.Left)
         {
             base.MouseDown(_buttons);
