@@ -173,7 +173,7 @@ namespace SolbeTec
             Command.add((Action)UnblockSave, "save_unblocked", "save_unblocked", "Project saving may go on");
             // The shell's own general settings.
             PreferencesManager.Register("machine.General Settings.Help.Manual_Language", "English");
-            PreferencesManager.Load(Path.Combine(UserFolder, "preferences.json"));
+            PreferencesManager.Load(Path.Combine(UserFolder, "local_settings.json"));
             PreferencesManager.Register("machine.General Settings.Paths.IDE.MyTemplateProjectsFolder", RalvoVel.Combine(MyProjectsFolder, "Templates"));
             MacroExpansion.SetMacro("my_template_projects_directory", MyTemplateProjectsFolder);
             Directory.CreateDirectory(MyTemplateProjectsFolder);

@@ -13,7 +13,7 @@ namespace SolbeTec
         /// </summary>
         public static bool DoPreferencesLoad(bool _reload, string _folder)
         {
-            string file = Path.Combine(_folder ?? IDE.UserFolder ?? MacroExpansion.Expand("${user_directory}"), "preferences.json");
+            string file = Path.Combine(_folder ?? IDE.UserFolder ?? MacroExpansion.Expand("${user_directory}"), "local_settings.json");
             if (!File.Exists(file))
                 return false;
             PreferencesManager.Load(file);

@@ -57,7 +57,7 @@ public sealed class StartedIde : IDisposable
         Write("BadSkinStartup.gmplugin", Startup("BadSkinStartup", "BadSkin"));
 
         // The user's projects folder (its Templates folder the start page lists), the web services with their content.
-        File.WriteAllText(Path.Combine(UserFolder, "preferences.json"),
+        File.WriteAllText(Path.Combine(UserFolder, "local_settings.json"),
             new System.Text.Json.Nodes.JsonObject { ["machine.General Settings.Paths.IDE.MyProjectsFolder"] = Path.Combine(UserFolder, "Projects"),
                 // The user has turned the code editor on (its preference; off by default).
                 ["cloud.Code Editor 2.Enabled"] = true }.ToJsonString());

@@ -76,7 +76,7 @@ public class NavigationAndHistoryTests(StartedIde ide)
         // the Go To window lists).
         string home = Directory.CreateTempSubdirectory("goto-home").FullName;
         Directory.CreateDirectory(Path.Combine(home, "SolbeTec", "IDE"));
-        File.WriteAllText(Path.Combine(home, "SolbeTec", "IDE", "preferences.json"), "{\"cloud.Code Editor 2.Enabled\": true}");
+        File.WriteAllText(Path.Combine(home, "SolbeTec", "IDE", "local_settings.json"), "{\"cloud.Code Editor 2.Enabled\": true}");
         var output = PreferencesSearchInspectorTests.RunProgram(home, $":open \"{NewProject()}\"", ":edit scr_helper", ":wait 20",
             "goto_type", ":type textbox scr", ":wait 1", ":windows", ":select listbox scr_move", ":wait 1", ":windows");
 

@@ -129,7 +129,7 @@ public sealed class PackageRegistry : IDisposable
         var home = Directory.CreateTempSubdirectory("idehost-user").FullName;
         var ideFolder = Path.Combine(home, ".local", "share", "SolbeTec", "IDE");
         Directory.CreateDirectory(ideFolder);
-        File.WriteAllText(Path.Combine(ideFolder, "preferences.json"), $$"""{ "machine.PackageMan.RegistryConfigUrl": "{{ConfigUrl}}" }""");
+        File.WriteAllText(Path.Combine(ideFolder, "local_settings.json"), $$"""{ "machine.PackageMan.RegistryConfigUrl": "{{ConfigUrl}}" }""");
         return home;
     }
 

@@ -19,7 +19,7 @@ public class PlatformPreferencesTests(StartedIde ide)
         var first = PreferencesSearchInspectorTests.RunProgram(home, "open_prefs_tree", ":click Android",
             ":type filename /tmp/release.keystore", ":type password s3cret", ":type alias release", ":click pref_ok_button");
         Assert.DoesNotContain("Command :click failed", first);
-        string kept = File.ReadAllText(Path.Combine(home, "SolbeTec", "IDE", "preferences.json"));
+        string kept = File.ReadAllText(Path.Combine(home, "SolbeTec", "IDE", "local_settings.json"));
         Assert.Contains("\"filename\": \"/tmp/release.keystore\"", kept);
         Assert.Contains("machine.Platform Settings.Android.Keystore.keystore_password", kept);
         Assert.DoesNotContain("s3cret", kept);
@@ -30,6 +30,26 @@ public class PlatformPreferencesTests(StartedIde ide)
         Assert.Contains("PasswordTextBox password: ******", second);
         // The page's other settings: the SDK, NDK and JDK folders.
         Assert.Contains("Label setting_label: Preferences_android_sdk_location", second);
+        Directory.Delete(home, true);
+    }
+
+    [Fact]
+    public void RevertAfterAnImportPutsTheUsersOwnPreferencesBackOnThePageAndInTheirFile()
+    {
+        string home = Directory.CreateTempSubdirectory("import-prefs-home").FullName;
+        string kept = Path.Combine(home, "SolbeTec", "IDE", "local_settings.json"), other = Path.Combine(home, "other", "u1", "local_settings.json");
+        Directory.CreateDirectory(Path.GetDirectoryName(kept)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(other)!);
+        File.WriteAllText(kept, "{ \"machine.Platform Settings.HTML5.default_webserver_port\": 51011 }");
+        File.WriteAllText(other, "{ \"machine.Platform Settings.HTML5.default_webserver_port\": 52022 }");
+
+        var output = PreferencesSearchInspectorTests.RunProgram(home, "open_prefs_tree", ":click HTML5", ":click pref_import_button",
+            $":answer {other}", ":answer ok", ":windows", ":answer yes", ":windows");
+        int revert = output.LastIndexOf("ImportPrefs_Success", StringComparison.Ordinal);
+        Assert.True(revert > 0, output);
+        Assert.Contains("NumericTextBox setting_value: 52022", output[..revert]);
+        Assert.Contains("NumericTextBox setting_value: 51011", output[revert..]);
+        Assert.Contains("51011", File.ReadAllText(kept));
         Directory.Delete(home, true);
     }
 

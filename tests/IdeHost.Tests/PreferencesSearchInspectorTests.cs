@@ -54,7 +54,7 @@ public class PreferencesSearchInspectorTests(StartedIde ide)
         Directory.CreateDirectory(Path.Combine(home, "SolbeTec", "IDE"));
         File.WriteAllText(Path.Combine(home, "package_sources.json"), """{ "Sources": [ { "Name": "GM Tools", "URL": "http://127.0.0.1:9/", "Scopes": "@gm", "InstallSubdirectory": "gm" }, { "Name": "Team", "URL": "http://127.0.0.1:9/", "Scopes": "@team", "InstallSubdirectory": "team" } ] }""");
         // Its registry config is asked of this machine (refused at once): the sources are the saved ones.
-        File.WriteAllText(Path.Combine(home, "SolbeTec", "IDE", "preferences.json"), $$"""{ "machine.PackageMan.packagesInstallPath": "{{home}}", "machine.PackageMan.RegistryConfigUrl": "http://127.0.0.1:9/config.json" }""");
+        File.WriteAllText(Path.Combine(home, "SolbeTec", "IDE", "local_settings.json"), $$"""{ "machine.PackageMan.packagesInstallPath": "{{home}}", "machine.PackageMan.RegistryConfigUrl": "http://127.0.0.1:9/config.json" }""");
 
         var first = RunProgram(home, "open_prefs_tree", ":click Theme", ":type setting_size 14", ":windows",
             ":click \"Output Windows\"", ":select \"OutputWindowTextSettings #FFBCBCBC\" #FF0000FF",

@@ -152,7 +152,7 @@ public class ProjectFlowTests(StartedIde ide)
         Assert.Contains("DesktopTab IDEOnBoarding_Tab_Name", windows);
         Assert.Contains("MarkdownPanel onboarding_help_text: IDEOnBoarding_Help_Text", windows);
 
-        var prefs = Path.Combine(ide.UserFolder, "preferences.json");
+        var prefs = Path.Combine(ide.UserFolder, "local_settings.json");
         Assert.True(JsonNode.Parse(File.ReadAllText(prefs))!["cloud.General Settings.ShowIDEOnBoarding"]!.GetValue<bool>());
 
         // Closed by the user: not shown again, which the next start reads back.

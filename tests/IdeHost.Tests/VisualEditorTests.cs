@@ -34,7 +34,7 @@ public class VisualEditorTests
     {
         string home = Directory.CreateTempSubdirectory("dnd-home").FullName;
         Directory.CreateDirectory(Path.Combine(home, "SolbeTec", "IDE"));
-        File.WriteAllText(Path.Combine(home, "SolbeTec", "IDE", "preferences.json"), "{\"cloud.Code Editor 2.Enabled\": true}");
+        File.WriteAllText(Path.Combine(home, "SolbeTec", "IDE", "local_settings.json"), "{\"cloud.Code Editor 2.Enabled\": true}");
         var output = PreferencesSearchInspectorTests.RunProgram(home, new[] { $":open \"{_yyp}\"", ":edit scr_blocks" }.Concat(_lines).ToArray());
         Directory.Delete(home, true);
         return output;

@@ -331,14 +331,14 @@ internal sealed class BuildJob
     /// <summary>
     /// Where a web platform's run is served: the chosen device's server (an HTML5 device: webserver_address,
     /// server_port), else the platform's webserver preferences as the plugin wrote them for the run (OperaGX's, in the
-    /// preferences file), else as the IDE keeps them (preferences.json in the user folder), else their defaults.
+    /// preferences file), else as the IDE keeps them (local_settings.json in the user folder), else their defaults.
     /// </summary>
     private (string address, int port) WebAddress()
     {
         var device = ReadJson(Option("targetOptions"));
         bool operaGX = m_platform.Equals("OperaGX", StringComparison.OrdinalIgnoreCase);
         var written = operaGX ? ReadJson(Option("preferences")) : new();
-        var kept = ReadJson(Path.Combine(Option("userDir"), "preferences.json"));
+        var kept = ReadJson(Path.Combine(Option("userDir"), "local_settings.json"));
         string prefix = "machine.Platform Settings." + (operaGX ? "operagx" : "HTML5") + ".";
         string Pick(string _deviceKey, string _preference, string _default)
         {

@@ -132,7 +132,7 @@ namespace SolbeTec.Core.Utils.Preferences
 		public static void Save(bool relocate = true)
 		{
 			if (relocate && IDE.UserFolder != null)
-				FilePath = Path.Combine(IDE.UserFolder, "preferences.json");
+				FilePath = Path.Combine(IDE.UserFolder, "local_settings.json");
 			if (string.IsNullOrEmpty(FilePath))
 				return;
 			var json = new JsonObject();
