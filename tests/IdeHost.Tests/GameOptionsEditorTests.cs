@@ -9,7 +9,8 @@ namespace IdeHost.Tests;
 /// <summary>
 /// The game options editor (032's GameOptionsDialog on the build plugin's options adapters): a configuration problem's
 /// row opens it at its option and OK writes the options' file; open_options_editor and close_options_editor; Go To's
-/// game options; refresh_options and refresh_all_options; the build plugin's settings gadgets on an options page.
+/// game options; refresh_options and refresh_all_options; the build plugin's settings gadgets on an options page and the
+/// texture page preview (the runtime's asset compiler, its stand-in).
 /// </summary>
 [Collection("started IDE")]
 public class GameOptionsEditorTests(StartedIde ide)
@@ -131,5 +132,24 @@ public class GameOptionsEditorTests(StartedIde ide)
         Assert.Contains("\"option_author\": \"Jane Doe\"", File.ReadAllText(Path.Combine(dir, "options/main/options_main.yy")));
         Change("Windows", "game.Windows.Graphics.Options.texture_page", "ggs_texturepage_size", ":select", "4096x4096");
         Assert.Contains("\"option_windows_texture_page\": \"4096x4096\"", File.ReadAllText(Path.Combine(dir, "options/windows/options_windows.yy")));
+    }
+
+    [Fact]
+    public void TheTexturePagePreviewRunsTheAssetCompilerAndOpensThePageOfTheSizeChosen()
+    {
+        string dir = OpenProject("Previewed");
+        ide.Run("open_options_editor Windows \"\" \"\" game.Windows.Graphics.Options.texture_page");
+        var row = System.Text.RegularExpressions.Regex.Match(ide.Run(":windows"), @"setting_label: ggs_texturepage_size\s+#(\d+) ComboBox").Groups[1].Value;
+        ide.Run($":select #{row} 1024x1024");
+        string seen = ide.Run(":click preview_button") + ide.Run(":wait \"Open file:\" 30");
+        ide.Run("close_options_editor");
+        Assert.Contains("\"option_windows_texture_page\": \"1024x1024\"", File.ReadAllText(Path.Combine(dir, "options/windows/options_windows.yy")));
+        Assert.Contains("Runtime/bin/GMAssetCompiler  /c /zpex", seen);
+        Assert.Contains(" /m=windows /tgt=64 /tp=1024 ", seen);
+        Assert.DoesNotContain("creating texture page preview", seen);
+        string page = System.Text.RegularExpressions.Regex.Match(seen, @"Open file: (\S*/Previewed_[0-9A-F]+/texture_0\.png)").Groups[1].Value;
+        byte[] png = File.ReadAllBytes(page);
+        Assert.Equal(1024, System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)));
+        Assert.Equal(1024, System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(20)));
     }
 }
