@@ -10,7 +10,7 @@ namespace IdeHost.Tests;
 /// <summary>
 /// The build plugin (004) on the web platforms, driven as a user would through the started IDE: a run for OperaGX is
 /// served by the local web server at the port of the platform's webserver preference, and stop ends it; an OperaGX
-/// game package is tried as the user not signed in and stops at the portal's sign-in.
+/// game package is tried as the user not signed in and stops at the portal's sign-in; an HTML5 package as loose files.
 /// </summary>
 [Collection("started IDE")]
 public class WebBuildTests(StartedIde ide)
@@ -141,6 +141,35 @@ public class WebBuildTests(StartedIde ide)
             Assert.Contains($"at http://127.0.0.1:{port}/", run);
             ide.Run("stop_program");
             ide.Run(":wait \"Run Program Complete\" 30");
+        }
+        finally
+        {
+            PickPlatform("Linux");
+        }
+    }
+
+    [Fact]
+    public void AnHTML5PackageAsLooseFilesIsWrittenIntoTheFolderPicked()
+    {
+        // Its main options too (the package's build event reads them).
+        string yyp = BuildTests.NewProject("Loose");
+        foreach (var (name, type) in new[] { ("html5", "Html5"), ("main", "Main") })
+        {
+            Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(yyp)!, "options", name));
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(yyp)!, "options", name, $"options_{name}.yy"), $"{{\n  \"name\": \"{name}\",\n  \"resourceType\": \"GM{type}Options\",\n  \"resourceVersion\": \"1.0\",\n}}");
+        }
+        BuildTests.Open(ide, yyp);
+        string folder = Path.Combine(Directory.CreateTempSubdirectory("loose").FullName, "game");
+        try
+        {
+            PickPlatform("HTML5");
+            ide.Run("package_program");
+            // The package kind: OK is loose files, in the folder then picked.
+            ide.Run(":click ok");
+            string seen = ide.Run($":answer {folder}") + ide.Run(":wait \"Package Program Complete\" 60");
+            Assert.Contains("SUCCESS: Package Program Complete", seen);
+            Assert.True(File.Exists(Path.Combine(folder, "index.html")));
+            Assert.True(File.Exists(Path.Combine(folder, "Loose.win")));
         }
         finally
         {

@@ -38,11 +38,11 @@ namespace Core.CoreOS.FileAPI
             WindowManager.Instance.SetFocus(this);
         }
 
-        /// <summary>The user picks a path: the dialog closes and hands it on (in a list when MultiSelect) with the index of the filter it matches.</summary>
+        /// <summary>The user picks a path: the dialog closes and hands it on (in a list when MultiSelect or SelectFolder) with the index of the filter it matches.</summary>
         public void Choose(string _path)
         {
             WindowManager.Instance.RemoveWindow(this);
-            m_oncomplete?.Invoke(MultiSelect ? new List<string> { _path } : _path, MatchingFilter(Path.GetFileName(_path)));
+            m_oncomplete?.Invoke(MultiSelect || SelectFolder ? new List<string> { _path } : _path, MatchingFilter(Path.GetFileName(_path)));
         }
 
         /// <summary>The user cancels the dialog.</summary>
