@@ -84,11 +84,12 @@ namespace SolbeTec.User
                     node.SetAttribute("type", window.GetType().Name);
                     node.SetAttribute("name", window.LayoutID.Name);
                     node.SetAttribute("visible", window.Visible ? "true" : "false");
-                    var entry = ms_entries.FirstOrDefault(_e => _e.Window == window);
-                    if (entry != null)
+                    // A gadget registered inside the window (a workspace in its desktop tab) is written with it: its
+                    // state under the window's node, its restore command on the element it wrote there.
+                    foreach (var entry in ms_entries.Where(_e => _e.Window == window || window.Descendants().Contains(_e.Window)))
                     {
-                        node.SetAttribute("restore", entry.RestoreCommand ?? string.Empty);
                         entry.Save?.Invoke(doc, node);
+                        ((entry.Window == window ? node : node.LastChild) as XmlElement)?.SetAttribute("restore", entry.RestoreCommand ?? string.Empty);
                     }
                 }
                 foreach (var data in ms_moduleData)
@@ -179,7 +180,9 @@ namespace SolbeTec.User
                     foreach (XmlElement node in _doc.SelectNodes("/ProjectLayout/ModuleData"))
                         if (node.FirstChild is XmlElement data)
                             ms_moduleData[node.GetAttribute("type")] = data;
-                    foreach (XmlElement node in _doc.SelectNodes("/ProjectLayout/Window"))
+                    // The windows first, then the gadgets registered in them (an editor's workspace finds the inspector open).
+                    foreach (string path in new[] { "/ProjectLayout/Window", "/ProjectLayout/Window/*[@restore]" })
+                    foreach (XmlElement node in _doc.SelectNodes(path))
                     {
                         string command = node.GetAttribute("restore");
                         if (!string.IsNullOrEmpty(command))
