@@ -8,7 +8,6 @@ namespace SolbeTec.GUI.Gadgets
     {
         public GUIBase TabPanel { get; }
         public TabControl TabControlGadget { get; set; } = TabControl.Main;
-        public ContextMenu ContextMenu { get; } = new ContextMenu();
         public bool AllowEditTitle { get; set; } = true;
         /// <summary>Left out of the saved project layout.</summary>
         public bool IgnoreLayoutSerialization { get; set; }
@@ -35,6 +34,7 @@ namespace SolbeTec.GUI.Gadgets
         {
             TabPanel = new GUIBase("tab_panel");
             AddGadget(TabPanel);
+            ContextMenu = new ContextMenu();
         }
 
         public override string DisplayText => LocalisationCaption != null ? Language.GetString(LocalisationCaption, LocalisationArguments ?? Array.Empty<object>()) : Title;
