@@ -6,7 +6,9 @@ namespace SolbeTec.GUI.Gadgets
 {
     public class Label : GUIBase
     {
-        public string Caption { get; set; }
+        /// <summary>The text shown; set last, it replaces a localised caption.</summary>
+        public string Caption { get => m_caption; set { m_caption = value; LocalisationCaption = null; } }
+        private string m_caption;
         public string LocalisationCaption { get; set; }
         /// <summary>The property of the bound model object (BindModelObject) that the label shows.</summary>
         public string BindPropertyName { get; set; }
