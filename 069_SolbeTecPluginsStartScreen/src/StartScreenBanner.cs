@@ -36,10 +36,10 @@ namespace SolbeTec.Plugins.StartScreen
         private int m_index = 0;
         private int m_next = 0;
         /// <summary>
-        /// Index of the slide currently nearest the centre. It starts at -1 until the first slide
-        /// arrives.
+        /// Index of the slide currently nearest the centre. It starts at the first slide, the one
+        /// Start selects.
         /// </summary>
-        private int m_over = -1;
+        private int m_over = 0;
         
         /// <summary>
         /// Zero means a slide is in motion. A positive value counts elapsed milliseconds toward
@@ -133,7 +133,6 @@ namespace SolbeTec.Plugins.StartScreen
             }
            
             SetDirection();
-            // This indexes by m_over, which stays -1 until the first arrival in Tick.
             m_slerpStart = m_slidedimensions[m_over];
         }
 
