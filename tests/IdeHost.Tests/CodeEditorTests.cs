@@ -215,6 +215,34 @@ public class CodeEditorTests(StartedIde ide)
     }
 
     [Fact]
+    public void TheOpenEditorsOpenAgainWithTheProject()
+    {
+        var path = Open();
+        ide.Run(":edit scr_add");
+        ide.Run(":edit scr_use");
+        ide.Run("close_project_ss");
+        ide.Run(":answer ok");
+        ide.Run($":open \"{path}\"");
+        var editors = ide.Run(":windows").Split('\n').Where(l => l.Contains("TextEditorPanel text_editor_panel2")).ToList();
+        Assert.Equal(2, editors.Count);
+        Assert.Contains(editors, l => l.Contains("function scr_add"));
+        Assert.Contains(editors, l => l.Contains("var total = scr_add"));
+        CloseAll();
+    }
+
+    [Fact]
+    public void TheEditorTabsMenuCopiesTheScriptsFullPath()
+    {
+        var path = Open();
+        ide.Run(":edit scr_use");
+        var tab = System.Text.RegularExpressions.Regex.Match(ide.Run(":windows"), @"#(\d+) DesktopTab ").Groups[1].Value;
+        Assert.Contains("MenuEntry TextDocumentTab_CMenu_CopyFullPath", ide.Run(":rclick #" + tab) + ide.Run(":windows"));
+        ide.Run(":click TextDocumentTab_CMenu_CopyFullPath");
+        Assert.Equal(Path.Combine(Path.GetDirectoryName(path)!, "scripts", "scr_use", "scr_use.yy"), Core.CoreOS.System.SystemClipboard.GetText());
+        CloseAll();
+    }
+
+    [Fact]
     public void TheOutputPanelShowsTheConsoleAndClears()
     {
         Open();

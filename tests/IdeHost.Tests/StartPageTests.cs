@@ -135,6 +135,18 @@ public class StartPageTests(StartedIde ide)
     }
 
     [Fact]
+    public void TheNameWarningGoesWhenTheNameIsGoodAgain()
+    {
+        StartPage();
+        ide.Run(":click button_new");
+        ide.Run(":type name_textbox " + new string('a', 100));
+        Assert.Contains("existing_project_name_label: SS_ProjNameTooLong", ide.Run(":windows"));
+        ide.Run(":type name_textbox Good");
+        Assert.DoesNotContain("SS_ProjNameTooLong", ide.Run(":windows"));
+        ide.Run(":click close_icon");
+    }
+
+    [Fact]
     public void TheNewProjectCommandClosesTheProjectAndStartsANewProjectOnTheStartPage()
     {
         var path = Path.Combine(NewFolder(), "Old", "Old.yyp");
