@@ -706,12 +706,13 @@ namespace SolbeTec.Plugins.SettingsEditor
                             break;
                         }
                         // A tag from the file picker means the chosen file must be copied to the
-                        // preference's fixed destination. The destination is saved first, so
-                        // _pref.value is read after SaveSetting to get the path to write to.
+                        // preference's fixed destination (for game options, under their options
+                        // folder). The destination is saved first, so _pref.value is read after
+                        // SaveSetting to get the path to write to.
                         if (image.Tag is ImageCopyInfo imageCopyInfo)
                         {
                             string srcPath = imageCopyInfo.srcPath;
-                            string destPath = imageCopyInfo.destPath;
+                            string destPath = imageCopyInfo.optionsId?.GetConfigFilePath(imageCopyInfo.destPath) ?? imageCopyInfo.destPath;
                             SaveSetting(name, destPath);
                             string expandedDestPath = MacroExpansion.Expand(_pref.value.ToString());
                             string srcExtension = RalvoVel.GetExtension(srcPath);

@@ -132,4 +132,86 @@ public class GameOptionsEditorTests(StartedIde ide)
         Change("Windows", "game.Windows.Graphics.Options.texture_page", "ggs_texturepage_size", ":select", "4096x4096");
         Assert.Contains("\"option_windows_texture_page\": \"4096x4096\"", File.ReadAllText(Path.Combine(dir, "options/windows/options_windows.yy")));
     }
+
+    /// <summary>Clicks the button of the page's N-th image row and answers its file dialog; the dialogs then open.</summary>
+    private string Pick(int _row, string _answer)
+    {
+        var buttons = System.Text.RegularExpressions.Regex.Matches(ide.Run(":windows"), @"Label dimensions[^\n]*\s+#(\d+) Button setting_button");
+        ide.Run($":click #{buttons[_row].Groups[1].Value}");
+        ide.Run($":answer {_answer}");
+        return ide.Run(":windows");
+    }
+
+    [Fact]
+    public void OkOnAPageWithEmptyImageRowsSavesItsOtherRows()
+    {
+        string dir = OpenProject("EmptyImages");
+        ide.Run("open_options_editor Main \"\" \"\" \"game.Main Options.TemplateInfo.template_description\"");
+        var box = System.Text.RegularExpressions.Regex.Match(ide.Run(":windows"), @"#(\d+) TextBox setting_value").Groups[1].Value;
+        ide.Run($":type #{box} A template");
+        Assert.DoesNotContain("failed", ide.Run(":click pref_ok_button"));
+        string options = File.ReadAllText(Path.Combine(dir, "options/main/options_main.yy"));
+        Assert.Contains("\"option_template_description\": \"A template\"", options);
+        Assert.Contains("\"option_template_image\": \"\"", options);
+    }
+
+    [Fact]
+    public void PicturesPickedOnAnyOptionsPageAreCopiedIntoThoseOptionsFolder()
+    {
+        string dir = OpenProject("Pictures");
+        string splash = Path.Combine(dir, "picked.png"), template = Path.Combine(dir, "template.png");
+        new TelvoTia(40, 30).SavePNG(splash);
+        new TelvoTia(438, 180).SavePNG(template);
+        ide.Run("open_options_editor Windows \"\" \"\" game.Windows.Images.splash_screen");
+        Pick(1, splash);
+        ide.Run(":click pref_ok_button");
+        ide.Run("open_options_editor Main \"\" \"\" \"game.Main Options.TemplateInfo.template_image\"");
+        Pick(0, template);
+        ide.Run(":click pref_ok_button");
+        Assert.Contains("\"option_windows_splash_screen\": \"${options_dir}/windows/splash/splash.png\"", File.ReadAllText(Path.Combine(dir, "options/windows/options_windows.yy")));
+        Assert.Contains("\"option_template_image\": \"${options_dir}/main/template_image.png\"", File.ReadAllText(Path.Combine(dir, "options/main/options_main.yy")));
+        Assert.Equal(File.ReadAllBytes(splash), File.ReadAllBytes(Path.Combine(dir, "options/windows/splash/splash.png")));
+        Assert.Equal(File.ReadAllBytes(template), File.ReadAllBytes(Path.Combine(dir, "options/main/template_image.png")));
+        ide.Run("open_options_editor Windows \"\" \"\" game.Windows.Images.splash_screen");
+        Assert.Contains(Editor.Descendants().OfType<Image>(), i => i.ImagePath.EndsWith("options/windows/splash/splash.png"));
+        ide.Run("close_options_editor");
+    }
+
+    [Fact]
+    public void IcoAndBmpPicturesAreReadByTheirHeadersAndAPngForABmpRowIsSavedAsABmp()
+    {
+        string dir = OpenProject("Formats");
+        string File_(string _name, int _width, int _height, ImageFormat _format)
+        {
+            var image = new TelvoTia(_width, _height, Enumerable.Repeat(0xff1e140au, _width * _height).ToArray());
+            File.WriteAllBytes(Path.Combine(dir, _name), image.GetBinaryFile(_format));
+            return Path.Combine(dir, _name);
+        }
+        ide.Run("open_options_editor Windows \"\" \"\" game.Windows.Images.game_icon");
+        Assert.Contains("ImagePath_NotExpectedFormat", Pick(0, File_("icon.png", 32, 32, ImageFormat.PNG)));
+        ide.Run(":answer ok");
+        string icon = File_("icon.ico", 32, 32, ImageFormat.ICO);
+        Assert.DoesNotContain("MessageDialog", Pick(0, icon));
+        ide.Run(":click pref_ok_button");
+        Assert.Equal(File.ReadAllBytes(icon), File.ReadAllBytes(Path.Combine(dir, "options/windows/icons/icon.ico")));
+
+        ide.Run("open_options_editor Windows \"\" \"\" game.Windows.Installer.Images.installer_header");
+        Assert.Contains("ImagePath_NotExpectedDimensions", Pick(1, File_("small.bmp", 100, 57, ImageFormat.BMP)));
+        ide.Run(":answer ok");
+        string finished = File_("finished.bmp", 164, 314, ImageFormat.BMP);
+        Pick(0, finished);
+        Pick(1, File_("header.png", 150, 57, ImageFormat.PNG));
+        ide.Run(":click pref_ok_button");
+        Assert.Equal(File.ReadAllBytes(finished), File.ReadAllBytes(Path.Combine(dir, "options/windows/installer/finished.bmp")));
+        Assert.Equal(File.ReadAllBytes(File_("header.bmp", 150, 57, ImageFormat.BMP)), File.ReadAllBytes(Path.Combine(dir, "options/windows/installer/header.bmp")));
+    }
+
+    [Fact]
+    public void ACancelledPictureDialogShowsNothing()
+    {
+        OpenProject("Cancelled");
+        ide.Run("open_options_editor Windows \"\" \"\" game.Windows.Images.game_icon");
+        Assert.DoesNotContain("MessageDialog", Pick(0, "cancel"));
+        ide.Run("close_options_editor");
+    }
 }

@@ -22,7 +22,7 @@ namespace SolbeTec.Resources
     }
     /// <summary>
     /// Linux's lists the icon its configuration check names (game.Linux.Images.game_icon, as the 2.2 format's controller
-    /// describes it): an icon copied into the options folder is kept as its path there.
+    /// describes it).
     /// </summary>
     public class GMLinuxOptionsAdapter : GMOptionsAdapter
     {
@@ -31,7 +31,7 @@ namespace SolbeTec.Resources
         public string option_linux_icon
         {
             get { return (Resource as GMLinuxOptions).option_linux_icon; }
-            set { (Resource as GMLinuxOptions).option_linux_icon = value.StartsWith("${") ? value : (Resource as GMLinuxOptions).GetConfigFilePath(value); }
+            set { (Resource as GMLinuxOptions).option_linux_icon = value; }
         }
 
         public GMLinuxOptionsAdapter(ResourceBase _res) : base(_res) { }

@@ -399,10 +399,10 @@ namespace SolbeTec.FileAPI
             });
         }
 
-        /// <summary>Writes the image to the file (PNG is the format written).</summary>
+        /// <summary>Queues the image's file in the format (as SaveBinaryFile does its bytes).</summary>
         public void SaveImageFile(String _path, TelvoTia _image, ImageFormat _format)
         {
-            _image.SavePNG(FileSystem.PlatformSafePath(MacroExpansion.Expand(_path)));
+            SaveBinaryFile(_path, _image.GetBinaryFile(_format));
         }
 
         public void CopyFile(String _copyFrom, String _copyTo)

@@ -49,7 +49,7 @@ namespace Core.CoreOS.FileAPI
         public override void Close()
         {
             WindowManager.Instance.RemoveWindow(this);
-            m_onerror?.Invoke(FileError.NoError, "Cancelled", null);
+            m_onerror?.Invoke(FileError.Cancelled, "Cancelled", null);
         }
 
         private int MatchingFilter(string _name)

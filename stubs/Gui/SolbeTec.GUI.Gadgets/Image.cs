@@ -1,5 +1,5 @@
 // Stands in for the GUI toolkit's image gadget (SolbeTec.GUI.Gadgets.Image): the image it shows, by path, or the
-// image (a frame of it) set on it, kept.
+// image (a frame of it) set on it, kept; a layout may name a picture of the GUI skin (SkinImage).
 using SolbeTec.GUI;
 
 namespace SolbeTec.GUI.Gadgets
@@ -20,6 +20,9 @@ namespace SolbeTec.GUI.Gadgets
                     OnValueChanged.Throw(value);
             }
         }
+
+        /// <summary>A picture of the GUI skin (its path under the skin's folder, as a layout names it) shown until another is.</summary>
+        public string SkinImage { set => ImagePath = SolbeTec.GUI.Styles.GUIStyle.ResolveGUIPath(value); }
 
         public SolbeTec.Core.Utils.WeakEvent<InputValueChanged> OnValueChanged { get; } = new SolbeTec.Core.Utils.WeakEvent<InputValueChanged>();
         public string FontImagePath { get; set; }

@@ -47,9 +47,17 @@ namespace SolbeTec
             }
         }
 
-        /// <summary>The format of a file extension (".png" or "png"); None for one the class does not write.</summary>
-        public static ImageFormat GetImageFormat(string _extension) =>
-            (_extension ?? string.Empty).TrimStart('.').ToLowerInvariant() == "png" ? ImageFormat.PNG : ImageFormat.None;
+        /// <summary>The format of a file extension (".png" or "png", "bmp", "ico"); None for one the class does not write.</summary>
+        public static ImageFormat GetImageFormat(string _extension)
+        {
+            switch ((_extension ?? string.Empty).TrimStart('.').ToLowerInvariant())
+            {
+                case "png": return ImageFormat.PNG;
+                case "bmp": return ImageFormat.BMP;
+                case "ico": return ImageFormat.ICO;
+                default: return ImageFormat.None;
+            }
+        }
 
         public static readonly byte[] PNG_ID_SIGNATURE = new byte[] 
             { 
@@ -62,6 +70,9 @@ namespace SolbeTec
                 0x1A,
                 0x0A 
             };
+
+        public static readonly byte[] BMP_ID_SIGNATURE = new byte[] { (byte)'B', (byte)'M' };
+        public static readonly byte[] ICO_ID_SIGNATURE = new byte[] { 0x00, 0x00, 0x01, 0x00 };
 
         ImageInfo mImageInfo;
         byte[] mPixels;
@@ -80,6 +91,19 @@ namespace SolbeTec
             {
                 ReadPNG(_baseStream);
                 Format = ImageFormat.PNG;
+            }
+            else if (SigMatch(lHeader, BMP_ID_SIGNATURE))
+            {
+                // The file header gives where the pixels start (at byte 10); the bitmap header follows it.
+                var lReader = new BinaryReader(_baseStream, System.Text.Encoding.ASCII, true);
+                _baseStream.Seek(lPosition + 10, SeekOrigin.Begin);
+                ReadDIB(lReader, lPosition + 14, lPosition + lReader.ReadInt32(), false);
+                Format = ImageFormat.BMP;
+            }
+            else if (SigMatch(lHeader, ICO_ID_SIGNATURE))
+            {
+                ReadICO(_baseStream, lPosition);
+                Format = ImageFormat.ICO;
             }
             else
             {
@@ -294,6 +318,77 @@ namespace SolbeTec
                 }
             }
             lPNGReader.End();
+        }
+
+        /// <summary>The largest image of an icon file (its entries: width, height, 0 for 256, then where its data is): a PNG or a
+        /// bitmap without its file header, whose height counts the mask below it too.</summary>
+        void ReadICO(Stream _baseStream, long _position)
+        {
+            var lReader = new BinaryReader(_baseStream, System.Text.Encoding.ASCII, true);
+            _baseStream.Seek(_position + 4, SeekOrigin.Begin);
+            int lCount = lReader.ReadInt16(), lLargest = -1;
+            long lOffset = 0;
+            for (int i = 0; i < lCount; ++i)
+            {
+                _baseStream.Seek(_position + 6 + i * 16, SeekOrigin.Begin);
+                int lSize = lReader.ReadByte();
+                _baseStream.Seek(11, SeekOrigin.Current);
+                long lEntry = lReader.ReadInt32();
+                if ((lSize == 0 ? 256 : lSize) > lLargest)
+                {
+                    lLargest = lSize == 0 ? 256 : lSize;
+                    lOffset = _position + lEntry;
+                }
+            }
+            byte[] lHeader = new byte[8];
+            _baseStream.Seek(lOffset, SeekOrigin.Begin);
+            _baseStream.Read(lHeader, 0, 8);
+            _baseStream.Seek(lOffset, SeekOrigin.Begin);
+            if (SigMatch(lHeader, PNG_ID_SIGNATURE))
+                ReadPNG(_baseStream);
+            else
+                ReadDIB(lReader, lOffset, -1, true);
+        }
+
+        /// <summary>A bitmap's header and its uncompressed pixels (1, 4 or 8 bits through its palette, 24 bits B G R, 32 bits
+        /// B G R A), rows bottom to top unless its height is negative, each padded to 4 bytes; _pixels: where they start
+        /// (-1: after the palette).</summary>
+        void ReadDIB(BinaryReader _reader, long _header, long _pixels, bool _icon)
+        {
+            _reader.BaseStream.Seek(_header, SeekOrigin.Begin);
+            int lSize = _reader.ReadInt32(), lWidth = _reader.ReadInt32(), lHeight = _reader.ReadInt32() / (_icon ? 2 : 1);
+            _reader.ReadInt16();
+            int lBits = _reader.ReadInt16(), lCompression = _reader.ReadInt32();
+            _reader.BaseStream.Seek(12, SeekOrigin.Current);
+            int lColours = _reader.ReadInt32();
+            mImageInfo = new ImageInfo(lWidth, Math.Abs(lHeight), 8, true);
+            mPixels = new byte[Math.Abs(lHeight) * lWidth * 4];
+            _reader.BaseStream.Seek(_header + lSize, SeekOrigin.Begin);
+            byte[] lPalette = _reader.ReadBytes(lBits <= 8 ? (lColours == 0 ? 1 << lBits : lColours) * 4 : 0);
+            // Compressed or 16-bit pixels are not read (the image keeps its size).
+            if (lCompression != 0 && lCompression != 3 || lBits == 16)
+                return;
+            _reader.BaseStream.Seek(_pixels < 0 ? _header + lSize + lPalette.Length : _pixels, SeekOrigin.Begin);
+            int lStride = (lWidth * lBits + 31) / 32 * 4;
+            for (int lRow = 0; lRow < Math.Abs(lHeight); ++lRow)
+            {
+                byte[] lLine = _reader.ReadBytes(lStride);
+                int lOutIdx = (lHeight < 0 ? lRow : Math.Abs(lHeight) - 1 - lRow) * lWidth * 4;
+                for (int lCol = 0; lCol < lWidth && lLine.Length == lStride; ++lCol, lOutIdx += 4)
+                {
+                    if (lBits <= 8)
+                    {
+                        int lIndex = (lLine[lCol * lBits / 8] >> (8 - lBits - lCol * lBits % 8)) & ((1 << lBits) - 1);
+                        Array.Copy(lPalette, Math.Min(lIndex * 4, lPalette.Length - 4), mPixels, lOutIdx, 3);
+                        mPixels[lOutIdx + 3] = 255;
+                    }
+                    else
+                    {
+                        Array.Copy(lLine, lCol * lBits / 8, mPixels, lOutIdx, 3);
+                        mPixels[lOutIdx + 3] = lBits == 32 ? lLine[lCol * 4 + 3] : (byte)255;
+                    }
+                }
+            }
         }
 
         byte getpixel(int x, int y, int channel) {
