@@ -8,7 +8,7 @@ namespace SolbeTec.Plugins.Build
     internal class LinuxPreferences
     {
         [DataMember]
-        [Prefs("machine.Platform Settings.Linux.steamrt_sdk_dir", "Steam Runtime SDK Directory", "Preferences_linux_steamrt_sdk_dir", ePrefType.text_path)]
+        [Prefs("machine.Platform Settings.Linux.steamrt_sdk_dir", "Steam Runtime SDK Directory", "Preferences_linux_steamrt_sdk_dir", ePrefType.text_path, "selectFolder")]
         public string steamrt_sdk_dir { get; set; }
 
         public LinuxPreferences()
