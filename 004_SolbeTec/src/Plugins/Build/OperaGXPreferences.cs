@@ -40,7 +40,7 @@ namespace SolbeTec.Plugins.Build
         public int default_webserver_port { get; set; }
 
         [DataMember]
-        [Prefs(DefaultWebAddress, 30, "Default Webserver Address", "html5_default_web_address", ePrefType.weblink, false, false)]
+        [Prefs(DefaultWebAddress, 30, "Default Webserver Address", "html5_default_web_address", ePrefType.text_string, false, false)]
         public string default_web_address { get; set; }
 
         [DataMember]
