@@ -44,12 +44,32 @@ namespace SolbeTec.Core.Utils.Preferences
 				Register(pref.full_name, property.GetValue(instance));
 				pref.ReturnType ??= property.PropertyType;
 				ms_attributes[pref.full_name] = pref;
+				if (pref.GadgetType == ePrefType.children && property.GetValue(instance) is object children)
+					RegisterChildren(children, pref.full_name);
 				if (property.CanWrite && ms_values.TryGetValue(pref.full_name, out JsonNode node) && node != null)
 					property.SetValue(instance, node.Deserialize(property.PropertyType));
 			}
 			ms_instances[_type] = instance;
 			if (!ms_classes.Contains(_type))
 				ms_classes.Add(_type);
+		}
+
+		/// <summary>
+		/// Declares the Prefs properties of the settings object a "children" preference holds, under its key (KEY.member's
+		/// name, where Set keeps them), and theirs in turn: each a row of the preference's own page.
+		/// </summary>
+		private static void RegisterChildren(object _settings, string _key)
+		{
+			foreach (var (property, key) in PreferenceProperties(_settings.GetType(), _key))
+			{
+				Prefs pref = property.GetCustomAttributes(typeof(Prefs), true).OfType<Prefs>().First();
+				pref.full_name = key;
+				pref.ReturnType ??= property.PropertyType;
+				Register(key, property.GetValue(_settings));
+				ms_attributes[key] = pref;
+				if (pref.GadgetType == ePrefType.children && property.GetValue(_settings) is object children)
+					RegisterChildren(children, key);
+			}
 		}
 
 		/// <summary>
