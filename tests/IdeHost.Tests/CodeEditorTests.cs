@@ -215,6 +215,56 @@ public class CodeEditorTests(StartedIde ide)
     }
 
     [Fact]
+    public void ARightClickInTheEditorOpensItsMenu()
+    {
+        Open();
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        ide.Run(":rclick text_editor_panel2");
+        Assert.Contains("MenuEntry TextEditor_Copy", ide.Run(":windows"));
+        CloseAll();
+    }
+
+    [Fact]
+    public void ShiftEndSelectsToTheLineEnd()
+    {
+        Open();
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        ide.Run(":key Shift+End");
+        ide.Run(":type . X");
+        Assert.Contains("text_editor_panel2 (focused): X show_debug_message(total);", EditorLine(ide.Run(":windows"), focused: true));
+        CloseAll();
+    }
+
+    [Fact]
+    public void GoToLineMovesTheCaretToTheLineTyped()
+    {
+        Open();
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        Assert.Contains("Label gotoline_label: Line (1 - 3)", ide.Run(":key Ctrl+G") + ide.Run(":windows"));
+        ide.Run(":type gotoline_textbox 2");
+        ide.Run(":click button_ok");
+        ide.Run(":type . X");
+        Assert.Contains("var total = scr_add(1, 2); Xshow_debug_message(total);", EditorLine(ide.Run(":windows")));
+        CloseAll();
+    }
+
+    [Fact]
+    public void ABadRegexShowsItsError()
+    {
+        Open();
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        ide.Run(":key Ctrl+F");
+        ide.Run(":click regex");
+        ide.Run(":type search_text app(le");
+        Assert.Contains("Label lblRegexError: Invalid pattern 'app(le'", ide.Run(":windows"));
+        CloseAll();
+    }
+
+    [Fact]
     public void TheOutputPanelShowsTheConsoleAndClears()
     {
         Open();

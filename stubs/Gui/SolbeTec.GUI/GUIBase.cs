@@ -439,15 +439,15 @@ namespace SolbeTec.GUI
 
         /// <summary>
         /// A right-click: the press of the right button, then its release, which the toolkit marks as the gesture of a
-        /// context menu (CANVAS_CONTEXT_MENU) while it is raised; the menu attached to the gadget (AttachToGadget) then
-        /// opens, unless a handler has shown it already.
+        /// context menu (CANVAS_CONTEXT_MENU, CapturingMouseButtonRelease) while it is raised; the menu attached to the
+        /// gadget (AttachToGadget) then opens, unless a handler has shown it already.
         /// </summary>
         public void RightClick()
         {
             OnMouseDown.Throw(0f, 0f, eMouseButtons.Right);
-            SysFlags |= eSysFlags.CANVAS_CONTEXT_MENU;
+            SysFlags |= eSysFlags.CANVAS_CONTEXT_MENU | eSysFlags.CapturingMouseButtonRelease;
             OnMouseUp.Throw(0f, 0f, eMouseButtons.None);
-            SysFlags &= ~eSysFlags.CANVAS_CONTEXT_MENU;
+            SysFlags &= ~(eSysFlags.CANVAS_CONTEXT_MENU | eSysFlags.CapturingMouseButtonRelease);
             if (ContextMenu != null && !WindowManager.Instance.Windows.Contains(ContextMenu))
                 ContextMenu.ActivateMenuAtMousePos(this);
         }
