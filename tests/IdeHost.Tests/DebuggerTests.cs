@@ -191,6 +191,55 @@ public class DebuggerTests(StartedIde ide)
     }
 
     [Fact]
+    public void ATextTypedIntoAValueReachesTheGame()
+    {
+        OpenWithBreakpoint(NewProject("Texted"));
+        try
+        {
+            var rows = Grid(DebugToBreakpoint(), "Debugger_LocalsView").Split("; ").ToList();
+            int step = rows.FindIndex(r => r.StartsWith("step = ")) + 1;
+            ide.Run($":cell Debugger_LocalsView/data_grid {step} 2 \\\"zz\\\"");
+            WaitForWindows("step = \"zz\"");
+        }
+        finally
+        {
+            Stop();
+        }
+    }
+
+    [Fact]
+    public void TheViewsMenusAddDeleteAndClearWatchesAndViewAValueAsAnInstance()
+    {
+        string yyp = NewProject("Menus");
+        File.WriteAllText(Path.Combine(Path.GetDirectoryName(yyp)!, "scripts", "scr_move", "scr_move.gml"), "function scr_move() {\n    var step = 100000;\n    var total = step * 3;\n    return total;\n}\n");
+        OpenWithBreakpoint(yyp);
+        try
+        {
+            var rows = Grid(DebugToBreakpoint(), "Debugger_LocalsView").Split("; ").ToList();
+            int step = rows.FindIndex(r => r.StartsWith("step = ")) + 1;
+            ide.Run($":rcell Debugger_LocalsView/data_grid {step} 1");
+            ide.Run(":click view");
+            ide.Run(":click view_instance");
+            Assert.Contains("step = 100000 (Instance)", Grid(ide.Run(":windows"), "Debugger_LocalsView"));
+
+            ide.Run($":rcell Debugger_LocalsView/data_grid {step} 1");
+            ide.Run(":click add_watch");
+            ide.Run(":cell Debugger_WatchView/data_grid 2 1 step * 2");
+            WaitForWindows("step * 2 = 200000");
+            ide.Run(":rcell Debugger_WatchView/data_grid 1 1");
+            ide.Run(":click delete_watch");
+            Assert.StartsWith("step * 2 = 200000; Debugger_Watches_AddNewWatch", Grid(ide.Run(":windows"), "Debugger_WatchView"));
+            ide.Run(":rcell Debugger_WatchView/data_grid 1 1");
+            ide.Run(":click clear_watches");
+            Assert.StartsWith("Debugger_Watches_AddNewWatch", Grid(ide.Run(":windows"), "Debugger_WatchView"));
+        }
+        finally
+        {
+            Stop();
+        }
+    }
+
+    [Fact]
     public void TheProfilerStartedFromItsViewListsTheScriptsTheGameRuns()
     {
         OpenWithBreakpoint(NewProject("Profiled"));

@@ -320,9 +320,12 @@ public partial class Ide
         var words = new List<string>();
         var current = new System.Text.StringBuilder();
         bool quoted = false, any = false;
-        foreach (var c in line)
+        for (int i = 0; i < line.Length; i++)
         {
-            if (c == '"') { quoted = !quoted; any = true; }
+            var c = line[i];
+            // \" is a quote typed (a GML string's), not one grouping words.
+            if (c == '\\' && i + 1 < line.Length && line[i + 1] == '"') { current.Append(line[++i]); any = true; }
+            else if (c == '"') { quoted = !quoted; any = true; }
             else if (char.IsWhiteSpace(c) && !quoted)
             {
                 if (any) words.Add(current.ToString());

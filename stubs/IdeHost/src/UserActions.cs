@@ -20,6 +20,7 @@
 //   :rclick GADGET        right-click a gadget (opens its context menu)
 //   :cell GRID ROW COLUMN [TEXT]   click a data grid's cell (row and column from 1, as the grid shows them), with a text:
 //                         double-click it and type the text with Enter (the grid edits the cell unless it refuses)
+//   :rcell GRID ROW COLUMN    right-click a data grid's cell (opens the grid's menu for its row)
 //   :answer yes|no|cancel|ok|PATH   answer the newest open dialog (a file dialog takes a path or cancel)
 //   :close [WINDOW]       close the newest (or the named) window
 //   :languages            the languages read and their strings
@@ -130,6 +131,9 @@ public partial class Ide
                     grid.EditCell(column, row);
                     grid.Type(string.Join(" ", _args.Skip(3)));
                 }
+                return true;
+            case ":rcell":
+                Usable(Find<SolbeTec.GUI.Gadgets.DataGrid.DataGrid>(_args[0]))?.ClickCell(int.Parse(_args[1]) - 1, int.Parse(_args[2]) - 1, eMouseButtons.Right);
                 return true;
             case ":answer":
                 Answer(string.Join(" ", _args));
