@@ -199,6 +199,32 @@ public class JobTests : TempDirTest
         Assert.Contains("scripts/scr_hello/scr_hello.gml", zip.Entries.Select(_e => _e.FullName.Replace('\\', '/')));
     }
 
+    [Theory]
+    [InlineData("EXCLUDEFOLDERS=Lib", "scripts/scr_actor/scr_actor.gml", "scripts/scr_hello/scr_hello.gml")]
+    [InlineData("INCLUDEOPTIONS=ALL", "options/linux/options_linux.yy", "")]
+    [InlineData("INCLUDEOPTIONS=Main", "options/main/options_main.yy", "options/linux/options_linux.yy")]
+    public void ExportLeavesOutExcludedFoldersAndTakesTheOptionsNamed(string _arg, string _kept, string _left)
+    {
+        string yyp = Tool.NewProject(P("v"));
+        File.WriteAllText(yyp, File.ReadAllText(yyp).Replace("\"resources\": [\n", "\"resources\": [\n    {\"id\":{\"name\":\"scr_actor\",\"path\":\"scripts/scr_actor/scr_actor.yy\",},},\n")
+            .Replace("\"Folders\": [],", "\"Folders\": [{\"$GMFolder\":\"\",\"%Name\":\"Lib\",\"folderPath\":\"folders/Lib.yy\",\"name\":\"Lib\",\"resourceType\":\"GMFolder\",\"resourceVersion\":\"2.0\",},],"));
+        Tool.AddScript(P("v"), "Demo", "scr_actor");
+        string hello = P("v", "scripts", "scr_hello", "scr_hello.yy");
+        File.WriteAllText(hello, File.ReadAllText(hello).Replace("\"name\":\"Demo\",\"path\":\"Demo.yyp\"", "\"name\":\"Lib\",\"path\":\"folders/Lib.yy\""));
+        foreach (var (name, type) in new[] { ("Main", "main"), ("Linux", "linux") })
+        {
+            Directory.CreateDirectory(P("v", "options", type));
+            File.WriteAllText(P("v", "options", type, $"options_{type}.yy"), $"{{\"name\":\"{name}\",\"resourceType\":\"GM{name}Options\",\"resourceVersion\":\"1.0\",}}");
+        }
+        var (code, output) = Tool.Run("EXPORT", "SOURCE=" + yyp, "DESTINATION=" + P("Demo.yymps"), "PACKAGETYPE=Package", "PACKAGEID=com.test.demo",
+            "PACKAGENAME=Demo", "PACKAGEVERSION=1.0.0", _arg);
+        Assert.True(code == 0, output);
+        using var zip = ZipFile.OpenRead(P("Demo.yymps"));
+        var entries = zip.Entries.Select(_e => _e.FullName.Replace('\\', '/')).ToList();
+        Assert.Contains(_kept, entries);
+        Assert.DoesNotContain(_left, entries);
+    }
+
     [Fact]
     public void AnExportedPackageSignedWithACertificateValidates_ExportWithoutDestinationFails()
     {

@@ -115,4 +115,15 @@ public class LinksAndPrefabsTests : TempDirTest
         Assert.True(code == _code, output);
         Assert.Contains(_expected, output.Replace("\r", ""));
     }
+
+    [Fact]
+    public void Restore_hands_the_gmpm_path_to_the_PackageTool_as_one_argument()
+    {
+        Directory.Delete(Path.Combine(Central, Lib), true);
+        string tool = Path.Combine(Dir, "packagetool.sh"), gmpm = Path.Combine(Dir, "my gmpm.dll");
+        File.WriteAllText(tool, $"#!/bin/sh\nfor a in \"$@\"; do echo \"$a\"; done > '{Path.Combine(Dir, "args.txt")}'\n");
+        File.SetUnixFileMode(tool, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        Tool.Run("PREFABS", "RESTORE", "SOURCE=" + Game, "PREFABSFOLDER=" + Central, "PACKAGETOOL=" + tool, "GMPM=" + gmpm);
+        Assert.Contains("gmpm_dll=" + gmpm, File.ReadAllLines(Path.Combine(Dir, "args.txt")));
+    }
 }

@@ -173,7 +173,7 @@ namespace ProjectTool {
         }
         public override bool Export(IProject _project, string _path, ProjectExportDetails _details) {
             PackageExporter packageCompiler = new PackageExporter();
-            packageCompiler.SelectResources(_details.includedFolders, _details.includes, _details.excludes);
+            packageCompiler.SelectResources(_details);
 
             switch (_details.packageType) {
                 case ProjectExportDetails.ExportType.Package:

@@ -133,7 +133,7 @@ public class VERSFormat : IProjectFormat
     {
         PackageExporter exportPackage = new PackageExporter();
 
-        exportPackage.SelectResources(_details.includedFolders, _details.includes, _details.excludes);
+        exportPackage.SelectResources(_details);
 
         switch (_details.packageType)
         {

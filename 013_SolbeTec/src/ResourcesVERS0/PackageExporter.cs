@@ -85,12 +85,14 @@ public partial class PackageExporter
     }
 
     /// <summary>
-    /// With all three lists empty, everything is selected. An empty include list means every name.
+    /// With no names, folders or options given, everything is selected. An empty include list means every name.
     /// Exclude wins over include, and name and folder matching ignore case.
     /// </summary>
-    public void SelectResources(List<string> _folders, List<string> _include, List<string> _exclude)
+    public void SelectResources(ProjectExportDetails _details)
     {
-        if (_include.Count == 0 && _exclude.Count == 0 && _folders.Count == 0)
+        List<string> _include = _details.includes, _exclude = _details.excludes;
+        if (_include.Count == 0 && _exclude.Count == 0 && _details.includedFolders.Count == 0
+            && _details.excludedFolders.Count == 0 && _details.options.Count == 0)
         {
             SelectAllResources();
             return;
@@ -101,11 +103,25 @@ public partial class PackageExporter
                                     && !_exclude.Contains(_resId.name, StringComparer.OrdinalIgnoreCase)), false)
             .ToHashSet();
 
-        if (0 != _folders.Count)
+        if (_details.options.Count != 0)
+        {
+            // "ALL" is only recognised as the first entry, and it is matched case-sensitively.
+            m_resourcesSet = m_resourcesSet.Concat(ProjectInfo.Current.Options.Where(_x => "ALL" == _details.options.First()
+                || _details.options.Contains(_x.name, StringComparer.OrdinalIgnoreCase))).ToHashSet();
+        }
+
+        if (0 != _details.includedFolders.Count)
         {
             var srcFolders = ProjectInfo.Current.Folders
-                .Where(x => _folders.Contains(x.folderPath, StringComparer.OrdinalIgnoreCase)).ToList();
+                .Where(x => _details.includedFolders.Contains(x.folderPath, StringComparer.OrdinalIgnoreCase)).ToList();
             m_resourcesSet = m_resourcesSet.Concat(srcFolders).ToHashSet();
+        }
+
+        // Excluded folders go with everything under them; resources named in includes are kept.
+        foreach (GMFolder folder in ProjectInfo.Current.Folders.Where(_x => _details.excludedFolders.Contains(_x.folderPath, StringComparer.OrdinalIgnoreCase)))
+        {
+            m_resourcesSet.Remove(folder);
+            RecursiveFolderRemoval(folder, _details);
         }
 
         var packageFolderParents = new List<ResourceBase>();
@@ -138,6 +154,22 @@ public partial class PackageExporter
         // excluded.
         m_resourcesSet = m_resourcesSet.Concat(packageFolderParents.Distinct())
             .Where(_x => _x is GMFolder || !_exclude.Contains(_x.name, StringComparer.OrdinalIgnoreCase)).ToHashSet();
+    }
+
+    void RecursiveFolderRemoval(GMFolder _folder, ProjectExportDetails _details)
+    {
+        foreach (ResourceBase r in _folder.references)
+        {
+            if (r is GMFolder folder)
+            {
+                RecursiveFolderRemoval(folder, _details);
+                continue;
+            }
+            if (!_details.includes.Contains(r.name, StringComparer.OrdinalIgnoreCase))
+            {
+                m_resourcesSet.Remove(r);
+            }
+        }
     }
 
     /// <summary>

@@ -271,7 +271,7 @@ namespace ProjectTool.Commands.Prefabs
 
             if (!string.IsNullOrWhiteSpace(_tool.gmpm_dll))
             {
-                args += "gmpm_dll= " + QuoteArg(_tool.gmpm_dll) + " ";
+                args += "gmpm_dll=" + QuoteArg(_tool.gmpm_dll) + " ";
             }
 
             args += "path=" + QuoteArg(_tool.packagePath) + " ";
