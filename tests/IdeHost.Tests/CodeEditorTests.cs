@@ -231,6 +231,26 @@ public class CodeEditorTests(StartedIde ide)
     }
 
     [Fact]
+    public void TheOutputPanelsSelectAllAndCopyPutItsTextOnTheClipboard()
+    {
+        Open();
+        ide.Run("open_output_panel");
+        var file = Path.Combine(ide.UserFolder, "copied_layout.xml");
+        ide.Run("save_project_layout");
+        ide.Run($":answer \"{file}\"");
+        ide.Run(":click output_panel");
+        ide.Run(":rclick output_panel");
+        ide.Run(":click TextEditor_SelectAll");
+        ide.Run(":rclick output_panel");
+        ide.Run(":click TextEditor_Copy");
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        ide.Run(":key Ctrl+V");
+        Assert.Contains($"Saved layout to '{file}'", EditorLine(ide.Run(":windows")));
+        CloseAll();
+    }
+
+    [Fact]
     public void TheProjectHealthWindowListsTheMissingFilesOfAnOpenedProject()
     {
         CloseAll();

@@ -71,6 +71,17 @@ public class HelpAccountAssistantTests(StartedIde ide)
     }
 
     [Fact]
+    public void TheMacrosViewersValuesTakeNoTyping()
+    {
+        CloseAll();
+        ide.Run("open_environment_variables_viewer");
+        var cell = System.Text.RegularExpressions.Regex.Match(ide.Run(":windows"), $@"#(\d+) TextBox : {System.Text.RegularExpressions.Regex.Escape(Web)}\s").Groups[1].Value;
+        Assert.Contains("takes no input", ide.Run($":type #{cell} http://x/"));
+        Assert.DoesNotContain("TextBox : http://x/", ide.Run(":windows"));
+        CloseAll();
+    }
+
+    [Fact]
     public void ChatsCreatedRenamedAndDeletedAreKeptInTheProject()
     {
         CloseAll();

@@ -157,6 +157,30 @@ public class PreferencesSearchInspectorTests(StartedIde ide)
     }
 
     [Fact]
+    public void TheInspectorsSearchMovesBetweenTheMatchingRowsAndCancelClearsIt()
+    {
+        bool editorWasOn = SolbeTec.Core.Utils.Preferences.PreferencesManager.Get("cloud.Code Editor 2.Enabled", false);
+        SolbeTec.Core.Utils.Preferences.PreferencesManager.Set("cloud.Code Editor 2.Enabled", true);
+        try
+        {
+            Open(NavigationAndHistoryTests.NewProject());
+            ide.Run(":edit obj_player Create_0");
+            Assert.DoesNotContain("Command", ide.Run(":type search_box physics"));
+            Assert.Contains("Label search_count_label: 1/12", ide.Run(":windows"));
+            ide.Run(":click search_next");
+            Assert.Contains("Label search_count_label: 2/12", ide.Run(":windows"));
+            ide.Run(":click search_cancel");
+            Assert.Contains("Label search_count_label: 0/0", ide.Run(":windows"));
+        }
+        finally
+        {
+            SolbeTec.Core.Utils.Preferences.PreferencesManager.Set("cloud.Code Editor 2.Enabled", editorWasOn);
+            while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
+                ide.Run(":close");
+        }
+    }
+
+    [Fact]
     public void TheWorkspaceOverviewSwitchesToTheDocumentPicked()
     {
         bool editorWasOn = SolbeTec.Core.Utils.Preferences.PreferencesManager.Get("cloud.Code Editor 2.Enabled", false);

@@ -94,13 +94,14 @@ namespace SolbeTec.GUI.Gadgets
 
         public virtual void Type(string _text)
         {
+            if (ReadOnly)
+                return;
             Text = InvalidChars == null ? _text : new string(_text.Where(c => !InvalidChars.Contains(c)).ToArray());
             var property = BoundProperty(out var model);
             if (property?.CanWrite == true)
                 property.SetValue(model, Convert.ChangeType(Text, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
             OnTextChanged.Throw(Text);
             OnTextUpdated.Throw(Text);
-            OnDelayedTextChanged.Throw(Text);
             OnInputComplete.Throw(Text);
             OnDelayedTextChanged.Throw(Text);
         }

@@ -111,7 +111,7 @@ namespace SolbeTec.GUI
         public GUIMeasurement MarginBottom { get; set; }
         public GUIMeasurement[] Margin { get; set; }
         public GUIMeasurement[] Clip { get; set; }
-        public Colour ContentColour { get; set; }
+        public Colour ContentColour { get; set; } = Colour.White;
         public Colour MarginColour { get; set; }
         public eGUIFlags GUIFlags { get; set; }
         /// <summary>The state flags; Enabled while the gadget takes input (enabled, not greyed out or hidden).</summary>

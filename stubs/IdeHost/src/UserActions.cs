@@ -64,7 +64,9 @@ public partial class Ide
                 return true;
             case ":type":
                 var typed = _args[0] == "." ? IDE.WindowManager.ActiveGadget : Find<GUIBase>(_args[0]);
-                if (typed is TextBox textBox)
+                if (typed is TextBox { ReadOnly: true } readOnly)
+                    m_out.WriteLine($"{readOnly.LayoutID.Name} takes no input");
+                else if (typed is TextBox textBox)
                     Usable(textBox)?.Type(string.Join(" ", _args.Skip(1)));
                 else if (typed is ComboBox { Editable: true } combo)
                     Usable(combo)?.Edit(string.Join(" ", _args.Skip(1)));
