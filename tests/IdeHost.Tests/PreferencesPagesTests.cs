@@ -7,7 +7,7 @@ namespace IdeHost.Tests;
 [Collection("started IDE")]
 public class PreferencesPagesTests
 {
-    private static string Kept(string _home) => File.ReadAllText(Path.Combine(_home, "SolbeTec", "IDE", "preferences.json"));
+    private static string Kept(string _home) => File.ReadAllText(Path.Combine(_home, "SolbeTec", "IDE", "local_settings.json"));
 
     [Fact]
     public void ANewThemeFromTheCurrentOneTakesItsNameAndTheScopeAddedToIt()
