@@ -17,6 +17,7 @@ static class StartPageContent
         Save(Path.Combine(_folder, "startscreen/banner/01_welcome.png"), Png);
         File("startscreen/banner/01_welcome.json", """{ "title": "Welcome", "link": "http://127.0.0.1/welcome" }""");
         Save(Path.Combine(_folder, "startscreen/banner/02_news.png"), Png);
+        File("startscreen/banner/02_news.json", """{ "title": "News", "link": "http://127.0.0.1/news" }""");
         File("startscreen/side_panel/tutorial.json", """{ "title": "Your first game", "link": "http://127.0.0.1/tutorial", "image": "tutorial.png" }""");
         Save(Path.Combine(_folder, "startscreen/side_panel/tutorial.png"), Png);
         foreach (var (name, type) in new[] { ("Platformer", "game"), ("Shooter", "game"), ("Clock", "live_wallpaper") })
@@ -93,12 +94,25 @@ public class StartPageTests(StartedIde ide)
     [Fact]
     public void TheStartPageShowsTheBannerAndSidePanelOfTheStartPageService()
     {
+        // The carousel turns as time goes: a page opened anew shows its first slide.
+        ide.Run("close_start_page");
         StartPage();
         var page = WaitFor(w => w.Split("StartScreenSlideButton").Length - 1 == 2);
         Assert.Contains("SSMediaPanel : Your first game", page);
         Assert.Equal(2, Directory.GetFiles(Cache("Banner")).Length);
 
         Assert.Contains("Open in browser: http://127.0.0.1/welcome", ide.Run(":click panel_slides"));
+    }
+
+    [Fact]
+    public void ASlideButtonClickedBeforeTheCarouselHasTurnedMovesToThatSlide()
+    {
+        StartPage();
+        var page = WaitFor(w => w.Split("StartScreenSlideButton").Length - 1 == 2);
+        var second = System.Text.RegularExpressions.Regex.Matches(page, @"#(\d+) StartScreenSlideButton")[1].Groups[1].Value;
+        Assert.DoesNotContain("failed", ide.Run($":click #{second}"));
+        // The carousel turns to the second slide and rests there: a click on the banner opens its link.
+        Assert.Contains("Open in browser: http://127.0.0.1/news", ide.Run(":wait 2") + ide.Run(":click panel_slides"));
     }
 
     [Fact]

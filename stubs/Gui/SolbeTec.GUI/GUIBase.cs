@@ -229,7 +229,9 @@ namespace SolbeTec.GUI
         {
         }
 
-        public void DirtyLayout() => RequireRender = true;
+        /// <summary>Asks for a layout pass (run before the gadget's next render) and a render.</summary>
+        public void DirtyLayout() => RequireRender = m_layoutDirty = true;
+        private bool m_layoutDirty;
 
         /// <summary>A layout pass over the area given (headless, one the code asks for): raises OnLayoutUpdate.</summary>
         public void UpdateLayout(bool _updated, bool _force, rect _contentArea, rect _clipArea, rect _parentArea, float _scale, float _x, float _y)
@@ -269,11 +271,18 @@ namespace SolbeTec.GUI
         public static GUIBase Rendering { get; private set; }
 
         /// <summary>
-        /// Draws the gadget where it asked for it (RequireRender), then the gadgets below it: its render events run, and the
-        /// text drawn on it is kept (headless: no pixels). The window manager draws the open windows after each frame.
+        /// Lays the gadget out where its layout was dirtied (DirtyLayout), draws it where it asked for it (RequireRender), then
+        /// the gadgets below it: its render events run, and the text drawn on it is kept (headless: no pixels). The window
+        /// manager draws the open windows after each frame.
         /// </summary>
         public virtual void Render(TimeSpan _deltaTime)
         {
+            if (m_layoutDirty)
+            {
+                m_layoutDirty = false;
+                UpdateLayout();
+                RequireRender = true;
+            }
             if (RequireRender)
             {
                 RequireRender = false;

@@ -1,5 +1,5 @@
 // Stands in for the graphics layer's texture reference (SolbeTec.Graphics.TextureRef): the image a gadget would show,
-// kept, never loaded (a blank texture of the image's size).
+// kept, never loaded (a blank texture of the image's size; a PNG file's size is read from its header).
 using SolbeTec.Core.Utils;
 
 namespace SolbeTec.Graphics
@@ -38,6 +38,15 @@ namespace SolbeTec.Graphics
         {
             Path = _path;
             ActualTexture = new Texture { ImageRef = new ImageRef(_path) };
+            // A PNG file's size is read from its header (width and height, big-endian, at bytes 16 and 20).
+            var header = new byte[24];
+            if (_path != null && File.Exists(_path) && _path.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
+                using (var file = File.OpenRead(_path))
+                    if (file.Read(header, 0, 24) == 24)
+                    {
+                        ActualTexture.width = System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(header.AsSpan(16));
+                        ActualTexture.height = System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(header.AsSpan(20));
+                    }
         }
 
         public TextureRef(ImageRef _image)
