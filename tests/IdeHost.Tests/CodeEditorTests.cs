@@ -106,7 +106,7 @@ public class CodeEditorTests(StartedIde ide)
         ide.Run(":edit scr_use");
         ide.Run(":click text_editor_panel2");
         ide.Run(":type . if (");
-        var windows = Eventually(o => o.Contains("GM1100") && o.Contains("1 Errors"), "show_diagnostics", ":windows");
+        var windows = Eventually(o => o.Contains("DiagnosticsListBox grid_container: E GM1100") && o.Contains("1 Errors"), "show_diagnostics", ":windows");
         Assert.Contains("1 Errors", windows);
         Assert.Contains("DiagnosticsListBox grid_container: E GM1100 Expected an expression but found 'var' scr_use 0:4", windows);
 
