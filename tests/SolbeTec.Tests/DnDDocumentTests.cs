@@ -170,6 +170,8 @@ public class DnDDocumentTests : IDisposable
     private static void Save(GMProject _proj)
     {
         bool? ok = null;
+        // A load or save calls back before it marks itself stopped; a save asked for meanwhile would fail at once.
+        SpinWait.SpinUntil(() => !_proj.isSaving, 60000);
         _proj.FullSave(_ => ok = true, (_, _) => { }, _ => ok = false);
         SpinWait.SpinUntil(() => ok.HasValue, 60000);
         Assert.True(ok);
