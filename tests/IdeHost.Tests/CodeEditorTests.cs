@@ -227,6 +227,11 @@ public class CodeEditorTests(StartedIde ide)
         Assert.Equal(2, editors.Count);
         Assert.Contains(editors, l => l.Contains("function scr_add"));
         Assert.Contains(editors, l => l.Contains("var total = scr_add"));
+        // A name is looked for first in the window in front: the one :edit focused.
+        ide.Run(":edit scr_add");
+        ide.Run(":click text_editor_panel2");
+        ide.Run(":type . u = 6;");
+        Assert.Contains("(focused): u = 6;function scr_add", EditorLine(ide.Run(":windows"), focused: true));
         CloseAll();
     }
 
@@ -262,6 +267,20 @@ public class CodeEditorTests(StartedIde ide)
         ide.Run(":key Shift+End");
         ide.Run(":type . X");
         Assert.Contains("text_editor_panel2 (focused): X show_debug_message(total);", EditorLine(ide.Run(":windows"), focused: true));
+        CloseAll();
+    }
+
+    [Fact]
+    public void DeleteRemovesTheCharactersSelectedWithShift()
+    {
+        Open();
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        ide.Run(":key Ctrl+Home");
+        ide.Run(":key Shift+Right");
+        ide.Run(":key Shift+Right");
+        ide.Run(":key Delete");
+        Assert.Contains("(focused): r total = scr_add", EditorLine(ide.Run(":windows"), focused: true));
         CloseAll();
     }
 

@@ -322,6 +322,8 @@ namespace SolbeTec.GUI
         /// <summary>Types text into the gadget, a key press for each character (as the user's typing does).</summary>
         public void TypeKeys(string _text)
         {
+            // The gadget that takes an input is drawn in the frames after it.
+            RequireRender = true;
             foreach (var c in _text)
                 OnKeyPressed.Throw(c);
         }

@@ -27,8 +27,8 @@
 //   :bookmarks            the bookmarks set (their number and place)
 //   :wait SECONDS         wait while the IDE runs (its ticks and frames), e.g. for an install to finish
 //   :wait TEXT [SECONDS]  the same until the console shows a line with the text (a build's end), at most SECONDS (60)
-// GADGET is a gadget's name (looked for in the windows, newest first), WINDOW/NAME (WINDOW: a window's name, or
-// the type of a gadget in one, e.g. Debugger_LocalsView/data_grid), a #id of the
+// GADGET is a gadget's name (looked for in the window holding the focused gadget, then the windows newest first),
+// WINDOW/NAME (WINDOW: a window's name, or the type of a gadget in one, e.g. Debugger_LocalsView/data_grid), a #id of the
 // last :windows listing, or the text a gadget shows. :windows lists what is shown (no hidden panel).
 using Core.CoreOS.FileAPI;
 using SolbeTec;
@@ -288,13 +288,15 @@ public partial class Ide
         return depth;
     }
 
-    /// <summary>The gadget by #id of the last listing, WINDOW/NAME, or NAME (newest window first).</summary>
+    /// <summary>The gadget by #id of the last listing, WINDOW/NAME, or NAME (the focused gadget's window first, then the newest).</summary>
     private T Find<T>(string _name) where T : class
     {
         if (_name.StartsWith('#') && int.TryParse(_name[1..], out var id) && id >= 1 && id <= m_listed.Count)
             return m_listed[id - 1] as T ?? throw new InvalidOperationException($"{_name} is no {typeof(T).Name}");
 
-        var windows = IDE.WindowManager.Windows.Reverse().ToList();
+        // The window holding the focused gadget first (what the user sees in front), then the newest first.
+        var focused = IDE.WindowManager.ActiveGadget;
+        var windows = IDE.WindowManager.Windows.Reverse().OrderBy(w => !w.Descendants().Prepend(w).Contains(focused)).ToList();
         var parts = _name.Split('/', 2);
         if (parts.Length == 2 && windows.Any(w => w.LayoutID.Name == parts[0]))
             windows = windows.Where(w => w.LayoutID.Name == parts[0]).ToList();
@@ -355,6 +357,8 @@ public partial class Ide
         var last = parts[^1];
         if (gadget == null || !(Enum.TryParse<Key>(last.Length == 1 && char.IsDigit(last[0]) ? "_" + last : last, true, out var key)))
             return false;
+        // The gadget that takes an input is drawn in the frames after it (an editor's selection is made when it is drawn).
+        gadget.RequireRender = true;
         return SolbeTec.KeyboardShortcuts.KeyboardShortcutManager.PressOnFocus(_keys,
             () => gadget.OnKeyDown.ThrowInterrupt(_taken => _taken is true, key, Scancode.None, modifiers, false) is true);
     }
