@@ -107,7 +107,18 @@ public class GmPackageConfig
     {
         return Destination == other.Destination && Icon == other.Icon && 
                DisplayName == other.DisplayName && ShortDescription == other.ShortDescription && IsVisible == other.IsVisible &&
-               Equals(IdeVersionRanges?.GetHashCode(), other.IdeVersionRanges?.GetHashCode());
+               SameRanges(IdeVersionRanges, other.IdeVersionRanges);
+    }
+
+    private static bool SameRanges(Dictionary<eBuildType, string>? a, Dictionary<eBuildType, string>? b)
+    {
+        if (a == null || b == null) return a == b;
+        if (a.Count != b.Count) return false;
+        foreach (var pair in a)
+        {
+            if (!b.TryGetValue(pair.Key, out var value) || value != pair.Value) return false;
+        }
+        return true;
     }
 
     public override bool Equals(object? obj)
@@ -122,6 +133,6 @@ public class GmPackageConfig
     {
         // The hash covers the same fields as equality, so configs that compare equal also land in
         // the same hash bucket.
-        return HashCode.Combine(Destination, Icon, DisplayName, ShortDescription, IsVisible, IdeVersionRanges);
+        return HashCode.Combine(Destination, Icon, DisplayName, ShortDescription, IsVisible, IdeVersionRanges?.Count);
     }
 }
