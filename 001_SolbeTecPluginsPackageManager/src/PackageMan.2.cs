@@ -387,9 +387,10 @@ public static class PackageMan
 		var sourceRegistry = new Registry(source.URL, source.URLSearchPath);
 		if (!AvailablePackageVersions.TryGetValue(sourceRegistry, out var cachedVersions))
 		{
-			// The first versions fetch for a registry passes no auth, while the later fetch below
-			// passes the source's username and password.
-			var versions = await FetchPackageVersionsFromRegistry(sourceRegistry, package);
+			// The first versions fetch for a registry passes the source's username and password,
+			// as does the later fetch below.
+			var firstAuth = new RegistryAuth(source.Username, source.Password);
+			var versions = await FetchPackageVersionsFromRegistry(sourceRegistry, package, firstAuth);
 			var entry = new AvailableVersionsCache.Entry(package, versions);
 			var cache = new AvailableVersionsCache(sourceRegistry, new[] { entry });
 			AvailablePackageVersions[sourceRegistry] = cache;
@@ -741,9 +742,13 @@ public static class PackageMan
 			var invokeMultipleResult = PackageInstallResult.Failure(PackageInstallFailReason.InvokeMultiple, "");
 			return new UpdatePackagesResult(request, invokeMultipleResult);
 		}
-		// The return values of the begin listeners are not checked here, so a listener returning
-		// false does not stop the install.
-		OnUpdatePackagesBegin.Throw(request.Name, request.Version);
+		// A begin listener returning false stops the chain and the install.
+		object beginResult = OnUpdatePackagesBegin.ThrowInterrupt(_ret => _ret is bool && ((bool)_ret == false), request.Name, request.Version);
+		if (beginResult is bool && ((bool)beginResult == false))
+		{
+			var vetoResult = PackageInstallResult.Failure(PackageInstallFailReason.InternalException, "");
+			return new UpdatePackagesResult(request, vetoResult);
+		}
 
 		try
 		{
@@ -766,9 +771,9 @@ public static class PackageMan
 
 			var installDir = GetSourceInstallDir(InstallDir, request.Source);
 			var destinationDir = Path.Combine(installDir, pkg.GmPackageConfig!.Destination);
-			// A gm.destination that resolves outside the source install directory is rejected,
-			// because the next steps delete that directory recursively.
-			if (!IsPathWithinDirectory(destinationDir, installDir))
+			// A gm.destination that resolves outside the source install directory, or to that
+			// directory itself, is rejected, because the next steps delete that directory recursively.
+			if (!IsPathWithinDirectory(destinationDir, installDir) || IsPathWithinDirectory(installDir, destinationDir))
 			{
 				Log.WriteLine(eLog.DEV, "Package destination is outside of the source install directory");
 				var result = PackageInstallResult.Failure(PackageInstallFailReason.InvalidInstallDir, "");
