@@ -508,7 +508,7 @@ namespace SolbeTec.Plugins.PackageManager
             // The first version query for a registry creates its cache with a single entry.
             // Further packages are added to that same cache below.
             if (!AvailablePackageVersions.TryGetValue(sourceRegistry, out var availableVersionsCache)) {
-                var versions = await FetchPackageVersionsFromRegistry(sourceRegistry, package);
+                var versions = await FetchPackageVersionsFromRegistry(sourceRegistry, package, new RegistryAuth(source.Username, source.Password));
                 var entry = new AvailableVersionsCache.Entry(package, versions);
                 var cacheForSource = new AvailableVersionsCache(sourceRegistry, new[] { entry });
                 AvailablePackageVersions[sourceRegistry] = cacheForSource;
@@ -940,7 +940,7 @@ namespace SolbeTec.Plugins.PackageManager
                 // The leading character of Scope is not compared, but Scope.Length characters are
                 // removed. That strips the scope text plus the following separator: "acme/" is
                 // five characters, the same as the length of "@acme".
-                if (manifestPath.StartsWith(_name.Scope.Substring(1))) {
+                if (!string.IsNullOrEmpty(_name.Scope) && manifestPath.StartsWith(_name.Scope.Substring(1))) {
                     manifestPath = manifestPath.Substring(_name.Scope.Length);
                 }
                 if (manifestPath.StartsWith($"{_name.UnscopedName}{Path.DirectorySeparatorChar}")) {
