@@ -61,7 +61,10 @@ public class PackageUninstallQueue
                 }
             }
 
-            _queue = newQueue;
+            foreach (var kept in newQueue)
+            {
+                _queue.Enqueue(kept);
+            }
             return removed;
         }
     }
