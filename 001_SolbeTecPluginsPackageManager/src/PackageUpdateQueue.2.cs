@@ -17,9 +17,8 @@ public class PackageUpdateQueue
     }
 
     /// <summary>
-    /// Every access locks this queue field. Remove replaces it while holding the old instance's
-    /// lock, so a caller already waiting on the old instance can end up working on a queue that is
-    /// no longer in use.
+    /// Every access locks this queue field. Remove refills the same instance rather than replacing
+    /// it, so every caller always locks the queue that is in use.
     /// </summary>
     private Queue<PackageUpdateRequest> _queue = new();
 
@@ -60,7 +59,10 @@ public class PackageUpdateQueue
                 newQueue.Enqueue(pkg);
             }
 
-            _queue = newQueue;
+            foreach (var item in newQueue)
+            {
+                _queue.Enqueue(item);
+            }
             return removed;
         }
     }
