@@ -65,7 +65,10 @@ public class PackageUpdateQueue
                 }
             }
 
-            _queue = newQueue;
+            while (newQueue.Count > 0)
+            {
+                _queue.Enqueue(newQueue.Dequeue());
+            }
             return removed;
         }
     }
