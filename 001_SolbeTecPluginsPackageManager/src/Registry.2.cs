@@ -16,9 +16,9 @@ namespace SolbeTec.Plugins.PackageManager
 
         public override int GetHashCode()
         {
-            // Hashed case-sensitively while Equals ignores case, so registries that differ only in
-            // case are equal but can hash differently.
-            return HashCode.Combine(Url.GetHashCode(), UrlSearchPath.GetHashCode());
+            // Hashed case-insensitively to match Equals, so registries that differ only in
+            // case hash the same.
+            return HashCode.Combine(StringComparer.OrdinalIgnoreCase.GetHashCode(Url), StringComparer.OrdinalIgnoreCase.GetHashCode(UrlSearchPath));
         }
 
         public override bool Equals(object? obj)
