@@ -164,11 +164,14 @@ namespace ProjectTool
         //
         private void Current_DestinationModified(string _value)
         {
-            // A destination that does not exist is moved into a subfolder named after the file, so
+            // A non-empty destination that does not exist, and is not already in a subfolder named
+            // after the file, is moved into such a subfolder, so
             // "Out\Game.yyp" becomes "Out\Game\Game.yyp".
-            if (!FileIO.CheckFileExists(_value))
+            if (!String.IsNullOrWhiteSpace(_value) && !FileIO.CheckFileExists(_value))
             {
                 string name = Path.GetFileNameWithoutExtension(_value);
+                if (Path.GetFileName(Path.GetDirectoryName(_value)) == name)
+                    return;
                 string folder = FileIO.FolderName(_value);
                 mDest.Text = FileIO.PathCombine(new string[] { folder, name, name + ".yyp" });
             }
