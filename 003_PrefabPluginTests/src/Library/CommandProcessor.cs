@@ -38,10 +38,13 @@ namespace PrefabPluginTests.Library
             _pattern = pattern;
 
             // Convert each parenthesized command group of the pattern into an escaped regex group.
-            string regexPattern = Regex.Replace(pattern, @"\(([^)]+)\)", m =>
+            string regexPattern = Regex.Replace(pattern, @"\(([^)]+)\)|[\s|]+", m =>
             {
-                // m.Groups[1] is the command inside parentheses e.g. "replace a with b"
-                string cmd = Regex.Escape(m.Groups[1].Value);
+                // Separators and whitespace between groups are dropped, as in the input signature.
+                if (!m.Groups[1].Success)
+                    return string.Empty;
+                // m.Groups[1] is the command inside parentheses e.g. "replace a with b"; only its name is kept.
+                string cmd = Regex.Escape(m.Groups[1].Value.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() ?? string.Empty);
                 return @"(\(" + cmd + @"\))";
             });
 
