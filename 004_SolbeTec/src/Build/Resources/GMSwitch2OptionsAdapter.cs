@@ -196,7 +196,7 @@ namespace Build.Resources
 							iconPathNode.InnerText = fileName;
 							m_Modified |= true;
 						}
-						else if( fileName != RalvoVel.GetDirectoryName( iconString ) )
+						else if( fileName != iconString )
 						{
 							//name of the file is different, therefore copy the file with the new name...
 							FileSystem.CopyFile( RalvoVel.Combine( nmetaFileDir, iconString ), MacroExpansion.Expand( destPath ), null, null ).wait();
