@@ -79,7 +79,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
         return;
 
       // Add in default values and filenames of .html files
-      m_combosettings.Add("<use default>");
+      m_combosettings.Insert(0, "<use default>");
       foreach (GMIncludedFile file in ProjectInfo.Current.IncludedFiles)
       {
         string ext = RalvoVel.GetExtension(file.name);
