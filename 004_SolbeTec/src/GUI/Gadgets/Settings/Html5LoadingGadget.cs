@@ -78,7 +78,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
         return;
 
       // Add in default values and js defintions from extensions
-      m_combosettings.Add("<use default>");
+      m_combosettings.Insert(0, "<use default>");
       var extension_resources = ProjectInfo.Current.GetResourcesByType<GMExtension>();
       foreach (var ext in extension_resources)
       {
