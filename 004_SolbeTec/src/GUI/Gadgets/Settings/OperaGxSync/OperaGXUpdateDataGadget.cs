@@ -22,11 +22,12 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
         {
             get
             {
-                return m_button.Deactivated;
+                return m_button != null && m_button.Deactivated;
             }
             set
             {
-                m_button.Deactivated = value;
+                if (m_button != null)
+                    m_button.Deactivated = value;
             }
         }
 
