@@ -228,6 +228,11 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
                 
             WindowManager.OnPostLayout.DoOnce(() =>
             {
+                if (m_adapter == null || !IsInitialized())
+                {
+                    setupIsScheduled = false;
+                    return;
+                }
                 // Guards the selection handlers against the changes made while reapplying state.
                 uiSetupIsOn = true;
                 ApplyUiStrategies();
