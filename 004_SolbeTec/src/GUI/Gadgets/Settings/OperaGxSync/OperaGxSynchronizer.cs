@@ -199,7 +199,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
         {
             if (gameData.ContainsKey("version"))
             {
-                string stringVersion = gameData["version"].ToString();
+                string stringVersion = gameData["version"]?.ToString();
                 if (!string.IsNullOrEmpty(stringVersion))
                 {
                     return new BuildVersion(stringVersion);
