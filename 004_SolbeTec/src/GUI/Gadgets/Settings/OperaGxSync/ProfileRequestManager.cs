@@ -24,7 +24,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
         public ProfileRequestManager(OperaAuthorization operaAuth)
         {
             this.operaAuth = operaAuth;
-            operaAuth.TokensChanged.DoEveryTime(RequestProfileInfo);
+            operaAuth.TokensChanged.DoEveryTime(() => { m_username = null; RequestProfileInfo(); });
         }
 
         public void RequestProfileInfo()
