@@ -119,7 +119,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
             if (!gameData.ContainsKey("projectId"))
                 return;
             
-            string projectId = gameData["projectId"].ToString();
+            string projectId = gameData["projectId"]?.ToString();
             if(String.IsNullOrEmpty(projectId))
                 return;
             
