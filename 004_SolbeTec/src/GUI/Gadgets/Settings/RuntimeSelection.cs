@@ -327,6 +327,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                                         {
                                             existingRuntime = runtimeEntry;
                                             runtimePath = path;
+                                            continue;
                                         }
 
                                         if (runtimeEntry.Version > existingRuntime.Version)
@@ -817,9 +818,9 @@ namespace SolbeTec.GUI.Gadgets.Settings
         void ActivateInstalledRuntime( RuntimeEntry _proposed )
         {
             IDE.BlockInput();
-            // Cleans relative to m_proposed. Every caller in this class passes m_proposed or the
+            // Cleans relative to _proposed. Every caller in this class passes m_proposed or the
             // entry just installed.
-            CleanOldRuntimes(m_proposed);
+            CleanOldRuntimes(_proposed);
             IDE.UnblockInput();
             // The restart request is posted after layout. RuntimeEntry.Activate runs only through
             // the callback given to the restart command.
@@ -857,7 +858,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                     .Where(r => r.Version != RuntimeEntry.Active.Version)
                     .Where(r => r.Version.ToString() != RuntimeEntry.RequestedRuntime)
                     .Where(r => r.Version != _installing?.Version)
-                    .Where(r => r.PublicationDate <= _installing?.PublicationDate);
+                    .Where(r => _installing == null || r.PublicationDate <= _installing.PublicationDate);
 
             List<string> manualPathsToDelete = _manualDelete ?? new List<string>();
             int runtimeIndex = 0;
