@@ -80,14 +80,14 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 return;
             }
 
-            // The path may still hold macros; it is expanded only just before launch, after the
-            // copy steps below have used it raw.
+            // The path may still hold macros; it is expanded for the existence check and just
+            // before launch, while the copy steps below use it raw.
             string nmet = options.GetConfigFilePath("application.nmeta");
             string aetool = RalvoVel.Combine(PreferencesManager.Get<string>("machine.Platform Settings.Switch2.sdk_dir"), "Tools", "AuthoringEditor", "AuthoringEditor.exe");
 
             // The project's nmeta is seeded only when missing, so an existing file is never
             // overwritten.
-            if (!FileIO.CheckFileExists(nmet))
+            if (!FileIO.CheckFileExists(MacroExpansion.Expand(nmet)))
             {
                 bool valid_option = true;
                 //No nmeta file, then check whether the explicit default nmeta file exists
