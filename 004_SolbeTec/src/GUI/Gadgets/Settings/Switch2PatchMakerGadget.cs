@@ -219,7 +219,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 string args = $" --target {hostname} ";
                 // Arguments after " -- " are passed to DevMenuCommand on the device, not to
                 // RunOnTarget.
-                string fullpatchcmd = devmenucommand + args + " -- patch install \"" + patch + "\"";
+                string fullpatchcmd = "\"" + devmenucommand + "\"" + args + " -- patch install \"" + patch + "\"";
 
                 if (FileError.FileNotFound == FileSystem.FileExists(runontarget).wait())
                 {
@@ -290,7 +290,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                         }
                     }
 
-                    string fullpatchcmd = devmenucommand + hostname + " -- patch install \"" + patch + "\"";
+                    string fullpatchcmd = "\"" + devmenucommand + "\"" + hostname + " -- patch install \"" + patch + "\"";
 
                     CmdProcess runontargetcmd = new CmdProcess(runontarget, fullpatchcmd);
                     runontargetcmd.Run(true, null, 0);
