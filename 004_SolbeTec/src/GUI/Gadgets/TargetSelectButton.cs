@@ -650,7 +650,7 @@ namespace SolbeTec.GUI.Gadgets
 				}
 			}
 
-			Label label = m_labels[(int)eTargetSelectionList.Config];
+			Label label = m_labels?[(int)eTargetSelectionList.Config];
 			if (label != null)
 			{
 				label.Caption = _config;
@@ -776,8 +776,9 @@ namespace SolbeTec.GUI.Gadgets
 			// User list is highest priority, defaults are below.
 			UpdateList(devices, _userDevices, _defaultDevices, "TargetSelection_Device_");
 
-			// Each call adds another double-click handler to the same list.
-			devices.OnGadgetDoubleClicked.DoEveryTime((gadget, index) => TargetSelect_EditDevices(true));
+			// Each call replaces the double-click handler, so the list keeps only one.
+			devices.OnGadgetDoubleClicked.Remove(TargetSelect_DeviceDoubleClicked);
+			devices.OnGadgetDoubleClicked.DoEveryTime(TargetSelect_DeviceDoubleClicked);
 
 			SetSelectionFromTag(_defaultSel, devices);
 		}
@@ -1167,6 +1168,12 @@ namespace SolbeTec.GUI.Gadgets
 					_currentitems.RemoveAt(idx);
 				}
 			}
+		}
+
+		//==============================================================================
+		private void TargetSelect_DeviceDoubleClicked(GUIBase _gadget, int _index)
+		{
+			TargetSelect_EditDevices(true);
 		}
 
 		//==============================================================================
