@@ -143,11 +143,11 @@ public class PS5DeviceEditor : IProvideIDE, IDisposable, IShortcutContext
                 { "encrypted_password", EncryptionUtil.Encrypt(passwordTextBox.Text, eEncryptionApproach.Salted, IDE.CurrentUser.EncryptionSalt) }
             };
 
-                // Rows with an empty display name are skipped, and a repeated display name makes
-                // Add throw, since the name is the dictionary key.
+                // Rows with an empty display name are skipped, and a repeated display name keeps
+                // the last such row, since the name is the dictionary key.
                 if (!string.IsNullOrEmpty(textBox.Text))
                 {
-                    pS5DeviceManager.UserDeviceSettings.Add(textBox.Text, dictionary);
+                    pS5DeviceManager.UserDeviceSettings[textBox.Text] = dictionary;
                 }
             }
 
