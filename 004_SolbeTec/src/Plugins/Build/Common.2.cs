@@ -600,10 +600,10 @@ namespace SolbeTec.Plugins.Build
             if('\0' != driveLetter)
             {
                 var args = string.Format("/c subst {0}: \"{1}\"", driveLetter, Macros[_macroName]);
-                // Any result of zero or more counts as success. Only then are the Macros entry and
+                // Only a result of zero counts as success. Only then are the Macros entry and
                 // MappedPaths updated. On failure both are left untouched, and the long path stays
                 // in use.
-                if (0 <= (new CmdProcess("cmd", args, eOutputStream.Information, true).Run(true)))
+                if (0 == (new CmdProcess("cmd", args, eOutputStream.Information, true).Run(true)))
                 {
                     
                     // The stored form is "<letter>:/", for example "T:/". UnmapPath depends on the
