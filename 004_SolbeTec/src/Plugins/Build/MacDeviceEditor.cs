@@ -93,7 +93,7 @@ namespace SolbeTec.Plugins.Build
 
         /// <summary>
         /// Replaces the stored devices with the rows on screen. It returns false on a duplicate
-        /// display name, after the settings were cleared and partly refilled and without saving.
+        /// display name, leaving the stored settings untouched and without saving.
         /// </summary>
         public bool SaveDevices()
         {
@@ -104,7 +104,7 @@ namespace SolbeTec.Plugins.Build
                 StackPanel device_stack = m_base.FindGadget<StackPanel>("device_stack");
                 if (dev_manager != null && device_stack != null)
                 {
-                    dev_manager.UserDeviceSettings.Clear();
+                    Dictionary<string, Dictionary<string, object>> new_settings = new Dictionary<string, Dictionary<string, object>>();
 
                     foreach (GUIBase base_gadget in device_stack.StackedGadgets)
                     {
@@ -125,9 +125,9 @@ namespace SolbeTec.Plugins.Build
                         // Rows without a display name are dropped, since the name is the key.
                         if (!String.IsNullOrEmpty(displayname.Text))
                         {
-                            if (!dev_manager.UserDeviceSettings.ContainsKey(displayname.Text))
+                            if (!new_settings.ContainsKey(displayname.Text))
                             {
-                                dev_manager.UserDeviceSettings.Add(displayname.Text, param);
+                                new_settings.Add(displayname.Text, param);
                             }
                             else
                             {
@@ -136,6 +136,10 @@ namespace SolbeTec.Plugins.Build
                             }
                         }
                     }
+
+                    dev_manager.UserDeviceSettings.Clear();
+                    foreach (KeyValuePair<string, Dictionary<string, object>> entry in new_settings)
+                        dev_manager.UserDeviceSettings.Add(entry.Key, entry.Value);
 
                     DeviceManager.Save();
                 }
