@@ -92,7 +92,8 @@ namespace SolbeTec.Plugins.Build
                 }
 
                 // The request runs in the background while this thread polls it.
-                var postTask = httpClient.PostAsync(request, multiformDataContent);
+                var postCancellation = new CancellationTokenSource();
+                var postTask = httpClient.PostAsync(request, multiformDataContent, postCancellation.Token);
 
                 Log.WriteLine(eLog.Info, "GXC_Upload: Start Wait Loop");
                 // Reduced by 1000 on each pass, and each pass waits up to one second. That allows
@@ -112,9 +113,8 @@ namespace SolbeTec.Plugins.Build
                             break;
                         }
 
-                        // Shutdown, project close and cancellation only stop the waiting. The code
-                        // below still reads postTask.Result, which blocks until the request
-                        // completes.
+                        // Shutdown, project close and cancellation stop the waiting. A request
+                        // still pending after the loop is cancelled rather than awaited.
                         if (IDE.Exiting || IDE.ProjectClosing || (packageProgram.CancelTokenOperaGx != null && packageProgram.CancelTokenOperaGx.IsCancellationRequested))
                         {
                             Log.WriteLine(eLog.Info, "GXC Upload Exiting");
@@ -134,6 +134,12 @@ namespace SolbeTec.Plugins.Build
                     // An interrupted read returns false without looking at the response.
                     if (contentStreamReadingStatus == ContentStreamReadingStatus.Interrupted)
                     {
+                        return false;
+                    }
+
+                    if (!postTask.IsCompleted)
+                    {
+                        postCancellation.Cancel();
                         return false;
                     }
 
