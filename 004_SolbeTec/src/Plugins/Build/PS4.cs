@@ -128,11 +128,10 @@ namespace SolbeTec.Plugins.Build
                     UserValues["encrypted_password"] = EncryptionUtil.Encrypt(passwordText.Text, eEncryptionApproach.Machine, IDE.CurrentUser.EncryptionSalt);
 
                     // Rows with an empty display name are discarded, since the name is the
-                    // dictionary key. Two rows with the same name make Add throw, and the save
-                    // below is then skipped.
+                    // dictionary key. Of two rows with the same name, the later one is kept.
                     if (!string.IsNullOrEmpty(serialText.Text))
                     {
-                        deviceManager.UserDeviceSettings.Add(serialText.Text, UserValues);
+                        deviceManager.UserDeviceSettings[serialText.Text] = UserValues;
                     }
                 }
                 User.DeviceManager.Save();
@@ -324,6 +323,7 @@ namespace SolbeTec.Plugins.Build
             // block the check; stdin has to be redirected for this to be possible.
             process.StandardInput.WriteLine("y");
             process.StandardInput.Flush();
+            process.StandardInput.Close();
 
             using (StreamReader reader = process.StandardOutput)
             {
