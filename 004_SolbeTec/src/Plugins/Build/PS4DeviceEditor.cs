@@ -136,11 +136,11 @@ namespace SolbeTec.Plugins.Build
                     data["encrypted_password"] =
                         EncryptionUtil.Encrypt(passwordBox.Text, eEncryptionApproach.kEAT_Indirect, IDE.CurrentUser.EncryptionSalt);
                     
-                    // Rows with an empty display name are dropped. Display names are the keys, and
-                    // Dictionary.Add throws if two rows share one.
+                    // Rows with an empty display name are dropped. Display names are the keys, so a
+                    // later row with the same name replaces an earlier one.
                     if (!string.IsNullOrEmpty(displayNameBox.Text))
                     {
-                        manager.UserDeviceSettings.Add(displayNameBox.Text, data);    
+                        manager.UserDeviceSettings[displayNameBox.Text] = data;    
                     }
                 }
                 DeviceManager.Save();
@@ -309,6 +309,7 @@ namespace SolbeTec.Plugins.Build
             // cache fingerprint
             process.StandardInput.WriteLine("y");
             process.StandardInput.Flush();
+            process.StandardInput.Close();
 
             using (StreamReader myOutput = process.StandardOutput)
             {
