@@ -109,6 +109,7 @@ namespace SolbeTec.Plugins.Build
 					{
 						PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
 						Common.BuildActive = eBuildType.Nothing;
+						return;
 					}
 
 					Dictionary<string, string> environment = Common.CreateDefaultEnvironment(runtime);
