@@ -555,9 +555,8 @@ namespace SolbeTec.Plugins.Build
         
         private static void KillProcessAndChildren(int pid)
         {
-            // Despite the method's name, Kill() with no argument ends only this process and not
-            // its children.
-            Process.GetProcessById(pid).Kill();
+            // Kill(true) ends this process together with its whole tree of child processes.
+            Process.GetProcessById(pid).Kill(true);
         }
 
         
