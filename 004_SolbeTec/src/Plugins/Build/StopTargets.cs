@@ -87,6 +87,7 @@ namespace SolbeTec.Plugins.Build
                 {
                     PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
                     Common.BuildActive = eBuildType.Nothing;
+                    return;
                 }
                 var env = Common.CreateDefaultEnvironment(runtime);
                 
@@ -143,11 +144,12 @@ namespace SolbeTec.Plugins.Build
                 Common.WriteiOSTargetOptions(runtime);
 
                 // The GMRT runtime goes through RunGMRT instead of a build file. If no iOS target
-                // is found, only BuildActive is reset and Stop is never called.
+                // is found, the module is deactivated, BuildActive is reset and Stop is never called.
                 if (Common.IsGMRTRuntime(runtime))
                 {
                     if (!Common.TryGetGMRTIOSTarget(true, out var gmovm, out var args))
                     {
+                        PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
                         Common.BuildActive = eBuildType.Nothing;
                         return;
                     }
