@@ -133,8 +133,8 @@ namespace SolbeTec.Plugins.Build
 		}
 
 		/// <summary>
-		/// Compares hostnames exactly, including case. Detect calls this from its worker task, off
-		/// the UI thread.
+		/// Compares hostnames exactly, including case. Detect calls this on the UI thread, after its
+		/// worker task.
 		/// </summary>
 		public bool IsHostOnStack(string ahostname)
 		{
@@ -323,11 +323,10 @@ namespace SolbeTec.Plugins.Build
 						targetHostData["target_ip"] = data[1];
 						targetHostData["runtime_ip"] = "";
 
-						// Hosts already detected or already shown on the stack are skipped, so
-						// rows are never duplicated.
-						if (!m_detectedDevices.ContainsKey(data[0]) && !IsHostOnStack(data[0]))
+						// Each host is collected once here. Hosts already detected or already shown
+						// on the stack are skipped on the UI thread, so rows are never duplicated.
+						if (!addedDevices.ContainsKey(data[0]))
 						{
-							m_detectedDevices.Add(data[0], targetHostData);
 							addedDevices.Add(data[0], targetHostData);
 						}
 					}
@@ -338,12 +337,16 @@ namespace SolbeTec.Plugins.Build
 				WindowManager.OnPostInput.DoOnce(() =>
 				{
 					m_windowManager.CompleteProgressBar("detecting_devices");
-					StackPanel stack = m_base.FindGadget<StackPanel>("device_stack", true);
+					StackPanel stack = m_base?.FindGadget<StackPanel>("device_stack", true);
 					if (stack != null)
 					{
 						foreach (var d in addedDevices)
 						{
-							AddExistingDevice(stack, d.Value);
+							if (!m_detectedDevices.ContainsKey(d.Key) && !IsHostOnStack(d.Key))
+							{
+								m_detectedDevices.Add(d.Key, d.Value);
+								AddExistingDevice(stack, d.Value);
+							}
 						}
 					}
 
