@@ -140,7 +140,7 @@ namespace SolbeTec.Plugins.Build
 		}
 		public bool IsHostOnStack(string ahostname)
 		{
-            StackPanel sp = m_base.FindGadget<StackPanel>("device_stack");
+            StackPanel sp = m_base?.FindGadget<StackPanel>("device_stack");
             if (null != sp)
             {
                 foreach (GUIBase child in sp.StackedGadgets)
@@ -348,7 +348,7 @@ namespace SolbeTec.Plugins.Build
 					m_windowManager.CompleteProgressBar("detecting_devices");
 
 					// Now we add any found devices to the main editor
-					StackPanel sp = m_base.FindGadget<StackPanel>("device_stack");
+					StackPanel sp = m_base?.FindGadget<StackPanel>("device_stack");
 					if (null != sp)
 					{
 						foreach (var kvp in addedDevices)
