@@ -143,10 +143,10 @@ namespace SolbeTec.Plugins.Build
 					deviceSettings["encrypted_password"] = EncryptionUtil.Encrypt(passwordController.Text, eEncryptionApproach.EncryptionApproach_StringEncrypt, IDE.CurrentUser.EncryptionSalt);
 					
 					// Rows with an empty display name are dropped, and because the name is the
-					// key, a second row with the same name makes Add throw.
+					// key, a later row with the same name replaces the earlier one.
 					if (!string.IsNullOrEmpty(displayController.Text))
 					{
-						deviceManager.UserDeviceSettings.Add(displayController.Text, deviceSettings);
+						deviceManager.UserDeviceSettings[displayController.Text] = deviceSettings;
 					}
 				}
 				User.DeviceManager.Save();
@@ -333,6 +333,7 @@ namespace SolbeTec.Plugins.Build
 			// of blocking the login test.
 			process.StandardInput.WriteLine("y");
 			process.StandardInput.Flush();
+			process.StandardInput.Close();
 			
 			// ReadToEnd blocks until plink closes its output, so the editor waits for the whole
 			// login attempt on this thread.
