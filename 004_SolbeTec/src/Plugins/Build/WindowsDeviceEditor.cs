@@ -146,10 +146,10 @@ namespace SolbeTec.Plugins.Build
                 // Passwords are only ever stored encrypted with the current user's salt; the plain
                 // text stays in the gadget.
                 entry["encrypted_password"] = EncryptionUtil.Encrypt(password.Text, eEncryptionApproach.Key, IDE.CurrentUser.EncryptionSalt);
-                // Rows with an empty display name are discarded, and two rows sharing a display
-                // name make Add throw.
+                // Rows with an empty display name are discarded, and a later row sharing a display
+                // name replaces the earlier one.
                 if(!string.IsNullOrEmpty(displayname.Text))
-                    dict.Add(displayname.Text, entry);
+                    dict[displayname.Text] = entry;
             }
             DeviceManager.Save();
         }
