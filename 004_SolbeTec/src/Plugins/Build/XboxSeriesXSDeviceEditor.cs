@@ -111,7 +111,7 @@ namespace SolbeTec.Plugins.Build
     private void OnCloseBegin()
     { 
       // Closing always rewrites the whole device list from the rows on screen. Rows with an empty
-      // display name are dropped, and a repeated display name throws from Dictionary.Add.
+      // display name are dropped, and for a repeated display name the last row is kept.
       XboxSeriesXSDeviceManager xboxDeviceManager = DeviceManager.GetPlatformDeviceManager("xboxseriesxs") as XboxSeriesXSDeviceManager;
       StackPanel panel = m_editorWindow.FindGadget<StackPanel>("device_stack");
       if (xboxDeviceManager != null && panel != null)
@@ -151,7 +151,7 @@ namespace SolbeTec.Plugins.Build
 
           if (!string.IsNullOrEmpty(displayNameText.Text))
           {
-            xboxDeviceManager.UserDeviceSettings.Add(displayNameText.Text, dictionary);
+            xboxDeviceManager.UserDeviceSettings[displayNameText.Text] = dictionary;
           }
 
         }
