@@ -525,6 +525,11 @@ namespace SolbeTec.Plugins.Build
         /// </summary>
         public void Tick()
         {
+            if (m_base == null)
+            {
+                return;
+            }
+
             lock (m_devicesToAdd)
             {
                 if (0 < m_devicesToAdd.Count)
