@@ -314,7 +314,7 @@ namespace SolbeTec.Resources
 						iconPathNode.InnerText = savedLocalIconPath;
 						iconsChanged |= changed;
 					}
-					else if (savedLocalIconPath != RalvoVel.GetDirectoryName(originalIconPath))
+					else if (savedLocalIconPath != originalIconPath)
 					{
 						// we have the image somewhere, but not in the right place, copy it to the right place and rewrite the path ...
 						FileSystem.CopyFile(RalvoVel.Combine(referenceDirectory, originalIconPath),
