@@ -137,6 +137,7 @@ class PackagesListbox : DataListBox<PackageListItem>
         private Label mNameLabel, mDescLabel, mLatestVersion, mInstalledVersion;
         
         private ContextMenu mContextMenu;
+        private bool mSubscribedToPackageEvents;
 
         /// <summary>
         /// Null when the package is not installed or no bundle is found for it; callers use null to
@@ -241,6 +242,7 @@ class PackagesListbox : DataListBox<PackageListItem>
                         // Relies on PluginToLoad equality, since a new instance is built from the
                         // bundle on each access.
                         bool pluginIsActive = PluginSelectorModule.PluginsToLoad.Contains(mPluginLoadItem);
+                        mCheckbox.RequestDisabled = false;
                         mCheckbox.SetChecked(pluginIsActive);
                     }
                 }
@@ -285,8 +287,12 @@ class PackagesListbox : DataListBox<PackageListItem>
 
             SetUpdateNotificationLabel(_item);
             SetAutoUpdateLabel(_item);
-            // Subscribed on every Init, so a reused row collects one handler per item it has
-            // shown, each capturing that item.
+            if (mSubscribedToPackageEvents)
+            {
+                return;
+            }
+            mSubscribedToPackageEvents = true;
+            // Subscribed once per row; the handlers read the item the row currently shows.
             PackageMan.OnPackageCompleteUpdate.DoEveryTime(delegate(UpdatePackagesResult result)
             {
                 // Package events may arrive off the main thread; GUI state is only changed on it.
@@ -296,7 +302,7 @@ class PackagesListbox : DataListBox<PackageListItem>
                     {
                         return;
                     }
-                    if (result.Package.Name != _item.LatestPackage.PackageName)
+                    if (result.Package.Name != mItem.LatestPackage.PackageName)
                     {
                         return;
                     }
@@ -308,8 +314,8 @@ class PackagesListbox : DataListBox<PackageListItem>
             PackageMan.OnUninstallPackage.DoEveryTime(delegate(PackageSource source, PackageInfo package)
             {
                 // Reference comparison: it only matches the exact InstalledPackage instance this
-                // row was built with.
-                if (package == _item.InstalledPackage)
+                // row currently shows.
+                if (package == mItem.InstalledPackage)
                 {
                     EnableItemLabels(true);
                     mCheckbox.RequestDisabled = true;
