@@ -193,7 +193,7 @@ public static class Uninstalling
         {
             ConnectedNode currentNode = queue.Dequeue();
             // if we are the last dependent of our node, all dependents will now be removed, so can uninstall this node
-            if (currentNode.Dependents.Count <= 0)
+            if (currentNode.Dependents.Count <= 0 && !removedNodes.Contains(currentNode))
             {
                 removedNodes.Add(currentNode);
                 // remove links to nodes we use, and add to the queue
