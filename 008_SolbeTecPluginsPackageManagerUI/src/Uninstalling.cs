@@ -129,7 +129,7 @@ namespace SolbeTec.Plugins.PackageManagerUI
                     // after a failure. The result is false if any single dispatch failed.
                     foreach (var orphanedPackage in dependenciesThatAreOrphanedIfPackageIsRemoved)
                     {
-                        if (!dispatch(source, orphanedPackage, true))
+                        if (!dispatch(source, orphanedPackage, false))
                             uninstallAllowed = false;
                     }
 
@@ -311,7 +311,9 @@ namespace SolbeTec.Plugins.PackageManagerUI
                     // while walking.
                     connectedDependency.Dependents.Remove(currentNode);
 
-                    workQueue.Enqueue(connectedDependency);
+                    // Only dependencies left with no other installed dependents become orphaned.
+                    if (!connectedDependency.Dependents.Any(d => installedPackages.Any(p => p.PackageName.ScopedName == d.Name)))
+                        workQueue.Enqueue(connectedDependency);
                 }
             }
 
