@@ -39,10 +39,18 @@ public static class ProjectsLib
         }
         else if (".YYP" == ExtensionSimple)
         {
-            string YYP = File.ReadAllText(projectFilePath);
-            // A file whose JSON is the literal null deserializes to null; malformed JSON throws
-            // rather than reaching the check.
-            Dictionary<string, object>? DescializedYYPObject = JsonConvert.DeserializeObject<Dictionary<string, object>>(YYP);
+            Dictionary<string, object>? DescializedYYPObject;
+            try
+            {
+                string YYP = File.ReadAllText(projectFilePath);
+                // A file whose JSON is the literal null deserializes to null; malformed JSON or an
+                // unreadable file is reported as a failure here.
+                DescializedYYPObject = JsonConvert.DeserializeObject<Dictionary<string, object>>(YYP);
+            }
+            catch (Exception)
+            {
+                return ProjectVersionNumbers.FAILED;
+            }
             if (null == DescializedYYPObject)
             {
                 return ProjectVersionNumbers.FAILED;
