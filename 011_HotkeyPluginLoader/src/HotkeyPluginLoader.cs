@@ -45,9 +45,9 @@ public class HotkeyPluginData(IReadOnlyList<string> files) : IPluginData
 
     public JsonDocument ToJsonDocument()
     {
-        // Serialises the list as a bare JSON array, while the parser below reads a "files"
-        // property on an object, so this output is not accepted back by TryParsePluginData.
-        return JsonDocument.Parse(JsonSerializer.Serialize(Files));
+        // Serialises the list under a "files" property on an object, the shape that
+        // TryParsePluginData reads back.
+        return JsonDocument.Parse(JsonSerializer.Serialize(new { files = Files }));
     }
 }
 
