@@ -36,7 +36,7 @@ namespace SolbeTec.Core.Utils
         public static Colour LightGray { get { return new Colour(eColour.LightGray); } }
         public static Colour Gray { get { return new Colour(eColour.Gray); } }
         public static Colour DarkGray { get { return new Colour(eColour.DarkGray); } }
-        public static Colour Red = new Colour(eColour.Red);
+        public static Colour Red { get { return new Colour(eColour.Red); } }
         public static Colour Black { get { return new Colour(eColour.Black); } }
         public static Colour DarkRed { get { return new Colour(eColour.DarkRed); } }
         public static Colour DarkGreen { get { return new Colour(eColour.DarkGreen); } }
@@ -46,7 +46,7 @@ namespace SolbeTec.Core.Utils
         public static Colour DarkYellow { get { return new Colour(eColour.DarkYellow); } }
         public static Colour NOALPHA_Red { get { return new Colour(eColour.NOALPHA_Red); } }
         public static Colour NOALPHA_Green { get { return new Colour(eColour.NOALPHA_Green); } }
-        public static Colour NOALPHA_Blue { get { return new Colour(eColour.NOALPHA_Red); } }
+        public static Colour NOALPHA_Blue { get { return new Colour(eColour.NOALPHA_Blue); } }
         public static Colour NOALPHA_Cyan { get { return new Colour(eColour.NOALPHA_Cyan); } }
         public static Colour NOALPHA_Purple { get { return new Colour(eColour.NOALPHA_Purple); } }
         public static Colour NOALPHA_Yellow { get { return new Colour(eColour.NOALPHA_Yellow); } }
