@@ -72,7 +72,7 @@ namespace SolbeTec.Core.Utils
                     if (m_reuseComputeList != null)
                         m_reuseComputeList.Clear();
                 }
-                resultList = m_reuseComputeList ?? new List<point>(m_ControlPoints.Count * _iterations);
+                resultList = (ReuseComputeList ? m_reuseComputeList : null) ?? new List<point>(m_ControlPoints.Count * _iterations);
             }
             else
             {
@@ -89,6 +89,8 @@ namespace SolbeTec.Core.Utils
                 case CurveType.Spline:
                     // The first and last points are duplicated so the end segments are drawn too:
                     // n points give n - 1 segments.
+                    if (m_ControlPoints.Count == 0)
+                        break;
                     List<point> splinePoints = new List<point>(m_ControlPoints);
                     splinePoints.Insert(0, m_ControlPoints[0]);
                     splinePoints.Add(m_ControlPoints[m_ControlPoints.Count - 1]);
