@@ -203,7 +203,7 @@ namespace SolbeTec.Core.Utils
 											this._getNextCh();
 											hexDigits[i] = this.m_currCh;
 										}
-										stringBuilder.Append(Convert.ToInt32(new string(hexDigits), 16));
+										stringBuilder.Append(Convert.ToInt32(new string(hexDigits).TrimEnd('\0'), 16));
 									}
 									break;
 								case 'a':
@@ -231,7 +231,7 @@ namespace SolbeTec.Core.Utils
 											this._getNextCh();
 											octalDigits[j] = this.m_currCh;
 										}
-										stringBuilder.Append(Convert.ToInt32(new string(octalDigits), 8));
+										stringBuilder.Append(Convert.ToInt32(new string(octalDigits).TrimEnd('\0'), 8));
 									}
 									else
 									{
