@@ -145,6 +145,7 @@ namespace SolbeTec.Core.Utils
 						localValue = string.Format("Error :: Unable to find environment variable {0}", token);
 					}
 					sbMacro.Append(localValue);
+					me.getNextTokenNoWS();
 				}
 			}
 			else if (lparen == "}")
@@ -174,6 +175,17 @@ namespace SolbeTec.Core.Utils
 				string t = me.getNextTokenNoWS();
 				do
 				{
+					// An argument runs over every token up to the next comma or closing parenthesis.
+					string next = t;
+					if (t != ")" && t != "\0" && t != ",")
+					{
+						next = me.getNextToken();
+						while (next != "," && next != ")" && next != "\0")
+						{
+							t += next;
+							next = me.getNextToken();
+						}
+					}
 					t = t.Trim();
 					if (t != ")" && t != "")
 					{
@@ -187,7 +199,7 @@ namespace SolbeTec.Core.Utils
 						args.Add(t);
 						keepMacrosInArg = false;
 					}
-					t = me.getNextTokenNoWS();
+					t = next;
 					if (t == ",")
 					{
 						// Whitespace after a comma is kept here and removed by the Trim at the top
@@ -226,7 +238,7 @@ namespace SolbeTec.Core.Utils
 						{
 							funcResult = args[2];
 						}
-						else if (args.Count == 4 && !args[0].Contains(args[1]))
+						else if (args.Count == 4 && !CheckContains(args[0], args[1]))
 						{
 							funcResult = args[3];
 						}
