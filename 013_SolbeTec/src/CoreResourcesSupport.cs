@@ -260,11 +260,11 @@ namespace SolbeTec
                 (_res, _serialiseException) =>
                 {
                     Console.WriteLine("Failed: " + _serialiseException.Message);
-                    complete = true;
                     ex = _serialiseException;
+                    Volatile.Write(ref complete, true);
                 }
             ));
-            while (!complete)
+            while (!Volatile.Read(ref complete))
             {
                 Thread.Sleep(1);
             }
