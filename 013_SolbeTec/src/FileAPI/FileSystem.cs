@@ -540,9 +540,9 @@ namespace SolbeTec.FileAPI
 				return null;
 			}
 
-			// This path is looked up case-insensitively before macros are expanded and without
-			// VerifyPath, so an empty path does not throw here.
-			_path = FindCaseInsensitivePath(_path);
+			// Macros are expanded before the case-insensitive lookup, and VerifyPath is not used,
+			// so an empty path does not throw here.
+			_path = FindCaseInsensitivePath(string.IsNullOrEmpty(_path) ? _path : MacroExpansion.Expand(_path));
 
 			// A null or empty path produces a request that is already resolved as FileNotFound,
 			// and the backend is never asked. PRIORITY_HIGH is used so the answer is delivered
@@ -563,9 +563,9 @@ namespace SolbeTec.FileAPI
                 return noFile;
             }
 
-			// Expansion and platform separators are applied after the lookup, in the reverse of
-			// the PreprocessPath order.
-			_path = PlatformSafePath(MacroExpansion.Expand(_path));
+			// Platform separators are applied after the lookup, in the same order as
+			// PreprocessPath.
+			_path = PlatformSafePath(_path);
 
             return ms_FileSystem.FileExists(_path, _oncomplete, _onerror);
 		}
