@@ -405,8 +405,14 @@ namespace SolbeTec.FileAPI
 						byte[] data = new byte[fs.Length];
 						await fs.ReadAsync(data, 0, (int)fs.Length).ConfigureAwait(false);
 						
-						// A malformed file gives a null map that is still reported with Result OK.
+						// A malformed file gives a null map, which is reported as InvalidData.
 						Dictionary<string, object> chunkData = ParseIFF(data);
+						if (chunkData == null)
+						{
+							request.Result = FileError.InvalidData;
+							request.OnResult = delegate() { request.Error(request.Result, "invalid IFF data", _userData); };
+							return;
+						}
 						
 						request.Result = FileError.OK;
 						request.OnResult = delegate() { request.Complete(chunkData, _userData); };
