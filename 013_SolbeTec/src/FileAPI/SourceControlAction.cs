@@ -1048,6 +1048,7 @@ namespace SolbeTec.FileAPI
             // added. Its completion callback never runs.
             if (_checkExists && !File.Exists(_originalpath))
             {
+                Finished(null, null);
                 return;
             }
 
