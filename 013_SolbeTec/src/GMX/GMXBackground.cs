@@ -38,9 +38,9 @@ namespace SolbeTec.GMX
             // Tile settings are read and removed here so that only the image nodes reach the
             // sprite parser below.
             XmlNodeList xml_nodes = _doc.SelectNodes("/background/*");
-            // Removing the current node while looping is allowed because SelectNodes returns its
-            // own list of the matched nodes.
-            foreach (XmlNode node in xml_nodes)
+            // Removing the current node while looping is allowed because the loop runs over a
+            // copied list of the matched nodes.
+            foreach (XmlNode node in xml_nodes.Cast<XmlNode>().ToList())
             {
                 bool remove_node = true;
                 switch (node.Name)
