@@ -330,6 +330,8 @@ namespace SolbeTec.GMX
                     SetOption(name, value, options_model);
                 }
             }
+
+            PatchTextureGroupParents(options_model.graphics_options);
         }
 
         private void PatchTextureGroupParents(GMGraphicsOptions_Model _options)
@@ -632,7 +634,7 @@ namespace SolbeTec.GMX
             }
 
             int value = 0;
-            if ("option_android_build_tools_version" == _optionName)
+            if ("option_android_build_tools_version" == _optionName || "option_amazonfire_build_tools_version" == _optionName)
             {
                 // Build tools versions are not numeric parts. They go on to the rename map
                 // instead.
@@ -1334,7 +1336,7 @@ namespace SolbeTec.GMX
                 SetOption("option_amazonfire_permission_network_state", Convert.ToBoolean(old_flags & 0x004).ToString(), _options);
                 SetOption("option_amazonfire_permission_internet", Convert.ToBoolean(old_flags & 0x008).ToString(), _options);
                 SetOption("option_amazonfire_permission_bluetooth", Convert.ToBoolean(old_flags & 0x010).ToString(), _options);
-                SetOption("option_amazonire_permission_record_audio", Convert.ToBoolean(old_flags & 0x020).ToString(), _options);
+                SetOption("option_amazonfire_permission_record_audio", Convert.ToBoolean(old_flags & 0x020).ToString(), _options);
                 return true;
             }
             // option_sync_vertex => option_windows_vsync, option_windows_software_vertex_processing
@@ -1343,7 +1345,7 @@ namespace SolbeTec.GMX
                 System.Int64 old_flags = System.Int64.Parse(_value);
                 // Bit 0 of the old combined value gives the vsync flag.
                 SetOption("option_windows_vsync", Convert.ToBoolean(old_flags & 0x001).ToString(), _options);
-                SetOption("option_windows_software_vertex_processing", Convert.ToBoolean(old_flags & 80000000).ToString(), _options);
+                SetOption("option_windows_software_vertex_processing", Convert.ToBoolean(old_flags & 0x80000000).ToString(), _options);
                 return true;
             }
             // option_install_location => option_android_install_location, option_amazonfire_install_location
@@ -1364,11 +1366,11 @@ namespace SolbeTec.GMX
             {
                 if (_value == "preferExternal")
                 {
-                    SetOption("option_android_install_location", "1", _options);
+                    SetOption("option_amazonfire_install_location", "1", _options);
                 }
                 else
                 {
-                    SetOption("option_android_install_location", "0", _options);
+                    SetOption("option_amazonfire_install_location", "0", _options);
                 }
                 return true;
             }
