@@ -157,23 +157,29 @@ namespace SolbeTec.GMX
             bool braces;
             if (WriteAppliesTo(_action, n, ref _script, out braces, _sbLog))
             {
-                _script += _action.functionname + "(";
-
-                for (int j = 0; j < _action.arguments.Count; j++)
-                {
-                    string arg = _action.arguments[j].value.Trim();
-                    if (string.IsNullOrEmpty(arg))
-                        arg = "0";
-                    _script += arg;
-                    if (j < _action.arguments.Count - 1)
-                    {
-                        _script += ",";
-                    }
-                }
-
-                _script += ");\n";
+                WriteExecuteScriptCall(_action, ref _script);
             }
             n++;
+        }
+
+        //--------------------------------------------------------------------------------------
+        private static void WriteExecuteScriptCall(GMAction_Model _action, ref string _script)
+        {
+            _script += _action.functionname + "(";
+
+            for (int j = 0; j < _action.arguments.Count; j++)
+            {
+                string arg = _action.arguments[j].value.Trim();
+                if (string.IsNullOrEmpty(arg))
+                    arg = "0";
+                _script += arg;
+                if (j < _action.arguments.Count - 1)
+                {
+                    _script += ",";
+                }
+            }
+
+            _script += ");\n";
         }
 
         //--------------------------------------------------------------------------------------
@@ -290,7 +296,7 @@ namespace SolbeTec.GMX
                             if (action.functionname == "script_execute")
                             {
                                 script += "__b__ = ";
-                                WriteExecuteScript(action, ref n, ref script, _sbLog);
+                                WriteExecuteScriptCall(action, ref script);
                             }
                             else
                             {
@@ -402,7 +408,7 @@ namespace SolbeTec.GMX
                             {
                                 if (action.functionname.Equals("script_execute"))
                                 {
-                                    WriteExecuteScript(action, ref n, ref script, _sbLog);
+                                    WriteExecuteScriptCall(action, ref script);
                                 }
                                 else
                                 {
