@@ -112,6 +112,7 @@ namespace SolbeTec.GMX
             int index = -1;
             if (!map.TryGetValue(_name, out index))
             {
+                index = -1;
                 Console.WriteLine("Failed to find {0}:{1}", _type, _name);
             }
             return index;
@@ -230,13 +231,16 @@ namespace SolbeTec.GMX
                 lock (resultData)
                 {
                     resultData.Add(_res, _str);
-                    // This compares against the full list count, including entries with a null
-                    // file name that are never requested, so any such entry keeps the batch from
-                    // ever being parsed.
-                    if (resultData.Count == _resList.Count)
+                    // This compares against the count of entries with a file name, since entries
+                    // with a null file name are never requested.
+                    if (resultData.Count == _resList.Count(r => r.ResourceFileName != null))
                     {
                         foreach (var res in _resList)
                         {
+                            if (res.ResourceFileName == null)
+                            {
+                                continue;
+                            }
                             var contents = resultData[res];
                             if (contents != null)
                             {
@@ -690,7 +694,7 @@ namespace SolbeTec.GMX
                             string line = lines[i];
                             if (line.StartsWith("global.__objectDepths[") == true)
                             {
-                                sb.Append(line);
+                                sb.AppendLine(line.TrimEnd('\r'));
                                 depthsRead++;
                             }
                             if (line.StartsWith("global.__objectNames[") == true)
@@ -701,7 +705,7 @@ namespace SolbeTec.GMX
                                     sb.AppendLine();
                                     sb.AppendLine();
                                 }
-                                sb.Append(line);
+                                sb.AppendLine(line.TrimEnd('\r'));
                                 namesRead++;
                             }
                         }
