@@ -154,10 +154,10 @@ namespace SolbeTec.GMX
 						}
 					}
 
-					// This reads room.layers even when the null check above was false.
+					// This reads room.layers only when the null check above was true.
 					// firstScriptableLayer keeps its value of 0 when every layer is a background
 					// layer or there are no layers.
-					int layerCount = room.layers.Count;
+					int layerCount = room.layers != null ? room.layers.Count : 0;
 					int firstScriptableLayer = 0;
 					for (int i = 0; i < layerCount; i++){
 						if (room.layers[i] is GMRBackgroundLayer_Controller){
