@@ -31,7 +31,7 @@ namespace SolbeTec.GMX
             ParseSpriteNodes(_doc.SelectNodes("/sprite/*"), sprite, _gmx, this);
 
             sprite.frameCountIsLength = true;
-            sprite.sequence.length = sprite.frameCount - 1;
+            sprite.sequence.length = sprite.frameCount;
             sprite.SyncSequenceToFrames();
 
             sprite.isImporting = false;
