@@ -224,12 +224,12 @@ namespace SolbeTec.Inspector
         }
 
         /// <summary>
-        /// The type has to match exactly; a subclass or a boxed value of a different numeric type
-        /// throws. A null value skips the check.
+        /// The type has to match exactly, or be the underlying type of a nullable target; a subclass
+        /// or a boxed value of a different numeric type throws. A null value skips the check.
         /// </summary>
         public void SetValue(object _value, object _invocationTarget)
         {
-            if (_value != null && _value.GetType() != GetTargetType())
+            if (_value != null && _value.GetType() != GetTargetType() && (GetTargetType() == null || _value.GetType() != Nullable.GetUnderlyingType(GetTargetType())))
             {
                 throw new InvalidOperationException("InspectableAttribute SetValue(_value) type of _value mismatch from GetTargetType, fix implicit casting attempt");
             }
