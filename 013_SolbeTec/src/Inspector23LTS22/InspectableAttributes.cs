@@ -350,9 +350,11 @@ namespace SolbeTec.Inspector23LTS22
 
         public void SetValue(object _value, object _invocationTarget)
         {
-            // Requires an exact type match, so a derived type or a boxed value of a different
-            // numeric type throws instead of converting; null always passes this check.
-            if (_value != null && _value.GetType() != GetTargetType())
+            // Requires an exact type match (a nullable target matches its underlying type), so a
+            // derived type or a boxed value of a different numeric type throws instead of
+            // converting; null always passes this check.
+            Type targetType = GetTargetType();
+            if (_value != null && _value.GetType() != ((targetType != null ? Nullable.GetUnderlyingType(targetType) : null) ?? targetType))
             {
                 throw new InvalidOperationException("InspectableAttribute SetValue(_value) type of _value mismatch from GetTargetType, fix implicit casting attempt");
             }
