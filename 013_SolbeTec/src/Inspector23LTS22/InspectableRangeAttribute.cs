@@ -6,7 +6,12 @@ namespace SolbeTec.Inspector23LTS22
 
         public float MinRange { get; set; }
         public float MaxRange { get; set; }
-        public bool Slider { get; set; }
+        private bool m_slider;
+        public bool Slider
+        {
+            get { return m_slider; }
+            set { m_slider = value; DataType = m_dataType; }
+        }
 
         /// <summary>
         /// Float by default; the DataType setter picks the matching layout name.
@@ -22,8 +27,8 @@ namespace SolbeTec.Inspector23LTS22
                 // first assignment sets a default.
                 if (m_customLayout == CustomLayout)
                 {
-                    // Slider is read at this point, so setting Slider after DataType leaves the
-                    // non-slider layout, e.g. "Inspector_Single" for Float.
+                    // Slider is read at this point; the Slider setter reapplies DataType so the
+                    // layout follows a later Slider change, e.g. "Inspector_Range_Float" for Float.
                     CustomLayout = m_customLayout = value switch {
                         eInspectorRangeType.Int => Slider ? "Inspector_Range_Int" : "Inspector_Int32",
                         _ => Slider ? "Inspector_Range_Float" : "Inspector_Single"
