@@ -837,9 +837,8 @@ namespace SolbeTec.MVC
 
             if (_val is string)
             {
-                // Only double quotes are escaped. Other characters are written as they are.
-                var encoded = (_val as string).Replace("\"", "\\\"");
-                result = string.Format("\"{0}\"", encoded);
+                // Written as a quoted JSON string literal with all required characters escaped.
+                result = Newtonsoft.Json.JsonConvert.ToString(_val as string);
             }
             else if (_val is bool)
             {
@@ -855,7 +854,7 @@ namespace SolbeTec.MVC
             }
             else if (_val is DateTime)
             {
-                result = ((DateTime)_val).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                result = string.Format("\"{0}\"", ((DateTime)_val).ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
             else if (_val is Guid)
             {
@@ -1010,6 +1009,11 @@ namespace SolbeTec.MVC
                     {
                         var parentDelta = new ConfigDelta(_configName, targetModel.GetType());
                         var deltasToSet = parentDelta.DeserializeWithResource(idValuePair[1], targetModel, parentModel); 
+
+                        if (null == deltasToSet)
+                        {
+                            continue;
+                        }
 
                         foreach (KeyValuePair<ModelBase, ConfigDelta> dm in deltasToSet)
                         {
