@@ -374,6 +374,11 @@ namespace SolbeTec.MVC
                 return eConfigTreeResult.ConfigDoesNotExist;
             }
 
+            if (destNode.Parent != sourceNode)
+            {
+                return eConfigTreeResult.InvalidOperation;
+            }
+
             // So, merging two configs is essentially a re-parenting scenario: we want to remove the dest config from its source parent //
             sourceNode.RemoveChildConfig(destNode);
 
