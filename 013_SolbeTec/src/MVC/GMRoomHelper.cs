@@ -588,7 +588,7 @@ namespace SolbeTec.MVC
 			foreach(var parentAsset in parentAssets)
 			{
 				if(_assets.All(x => x.parentItem != parentAsset))
-					return false;
+					return true;
 			}
 			return false;
 		}
