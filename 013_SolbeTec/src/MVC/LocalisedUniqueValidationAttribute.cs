@@ -28,10 +28,10 @@ namespace SolbeTec.MVC
 			if (ownerModel != null)
 			{
 				// Accepts only characters from U+0000 to U+024F, so "Café" passes and any Cyrillic
-				// or CJK character fails. A null value reaching IsMatch throws rather than failing
+				// or CJK character fails. A null value fails
 				// validation.
 				var regex = new System.Text.RegularExpressions.Regex(@"^[\u0000-\u024F]*$");//unicode at least part of latin1
-				if (regex.IsMatch(value))
+				if (value != null && regex.IsMatch(value))
 				{
 					return ValidationResult.Success;
 				}
