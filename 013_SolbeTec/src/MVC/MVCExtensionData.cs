@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections;
+using System.Globalization;
 using System.Reflection;
 using System.Text;
 using System.Runtime.Serialization;
@@ -157,9 +158,9 @@ namespace SolbeTec.MVC
             {
                 return "\"\"";
             }
-            // Other values such as numbers are written with their default ToString, which uses the
-            // current culture.
-            return string.Format("{0}", _val);
+            // Other values such as numbers are written with their default ToString, using the
+            // invariant culture.
+            return string.Format(CultureInfo.InvariantCulture, "{0}", _val);
         }
 
         private static string MembersToJSON(ICollection _members, object _element = null)
@@ -206,7 +207,14 @@ namespace SolbeTec.MVC
                         if (members_prop != null)
                         {
                             object mems = members_prop.GetValue(value);
-                            json_string += MembersToJSON(mems as ICollection, value);
+                            if (mems != null)
+                            {
+                                json_string += MembersToJSON(mems as ICollection, value);
+                            }
+                            else
+                            {
+                                json_string += "null";
+                            }
                         }
                     }
                 }
