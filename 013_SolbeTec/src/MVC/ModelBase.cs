@@ -397,7 +397,14 @@ namespace SolbeTec.MVC
         /// </summary>
         protected IModelAccess CreateAccess(Type _accessType)
         {
-            var pAccess = (IModelAccess)Activator.CreateInstance(_accessType, new object[] { (ModelBase)this });
+            IModelAccess pAccess = null;
+            try
+            {
+                pAccess = (IModelAccess)Activator.CreateInstance(_accessType, new object[] { (ModelBase)this });
+            }
+            catch (MissingMethodException)
+            {
+            }
             if(pAccess == null)
                 pAccess = (IModelAccess)Activator.CreateInstance(_accessType, BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { (ModelBase)this }, null);
 
@@ -639,7 +646,7 @@ namespace SolbeTec.MVC
                 {
                     ConfigStack.Push(config);
                     if (config.ConfigName == _sourceConfig)
-                        PopConfig(false);
+                        ConfigStack.Pop();
                 }
             }
         }
