@@ -737,7 +737,6 @@ namespace SolbeTec.MVC
 
         static private bool ResourceIsValidForConfig(GMProject_Model _projectModel, GMResourceInfo_Model _resInfo, string _configName)
         {
-            _configName = "default";
             if (_projectModel == ProjectModel)
             {
                 Stack<string> configStack = ConfigTree.GetConfigStack(_configName);
@@ -862,7 +861,7 @@ namespace SolbeTec.MVC
             {
                 if (p != ResourceManager.ProjectModel)
                 {
-                    result.Add(ResourceManager.GetProjectInheritedConfigName(_project));
+                    result.Add(ResourceManager.GetProjectInheritedConfigName(p));
                 }
 
                 if (p.controller == _project)
@@ -1764,7 +1763,7 @@ namespace SolbeTec.MVC
 
             if (!string.IsNullOrEmpty(_defaultRoomName))
             {
-                CreateRoom(null, "room0");
+                CreateRoom(null, _defaultRoomName);
             }
 
             string pathToMake = RalvoVel.Combine(DefaultMacros.ProjectDir, "views");
@@ -3995,7 +3994,7 @@ namespace SolbeTec.MVC
                 string resourcePath = resInfo["resourcePath"].ToString();
 
                 GMResource_Model model = ImportDeserialiseResource(RalvoVel.Combine(m_ExternalProjectPath, resourcePath));
-                newResource = ImportPatchResource(model, true) as T;
+                newResource = model != null ? ImportPatchResource(model, true) as T : null;
             }
 
             return newResource;
