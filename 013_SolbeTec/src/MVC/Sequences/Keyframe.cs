@@ -303,8 +303,8 @@ namespace SolbeTec.MVC.Sequences
 		}
 		public IKeyframeData Clone()
 		{
-			// The clone is always a base GuidKeyframe, even when it is called on a subclass.
-			return new GuidKeyframe(Guid);
+			// The clone keeps the runtime type, so a subclass is cloned as that subclass.
+			return (IKeyframeData)MemberwiseClone();
 		}
 	
 
