@@ -219,9 +219,9 @@ namespace SolbeTec.MVC
 			{
 				return base.IsValid(_value);
 			}
-			// For lists the count must be strictly greater than Length, unlike the base rule, so a
-			// list of exactly Length items fails.
-			return ((System.Collections.IList)_value).Count > base.Length;
+			// For lists the count must be at least Length, as in the base rule, so a
+			// list of exactly Length items passes.
+			return ((System.Collections.IList)_value).Count >= base.Length;
 		}
 
 	}
@@ -256,9 +256,9 @@ namespace SolbeTec.MVC
 			{
 				return base.IsValid(_value);
 			}
-			// For lists the count must be strictly below Length, so a list of exactly Length items
-			// fails.
-			return ((System.Collections.IList)_value).Count < base.Length;
+			// For lists the count must not exceed Length, so a list of exactly Length items
+			// passes.
+			return ((System.Collections.IList)_value).Count <= base.Length;
 		}
 	}
 
