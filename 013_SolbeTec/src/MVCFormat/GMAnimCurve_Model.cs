@@ -159,8 +159,8 @@ namespace SolbeTec.MVCFormat
 					List<GMAnimCurveChannel_Model> newList = new List<GMAnimCurveChannel_Model>(model.m_channels.Count);
 					foreach (GMAnimCurveChannel_Model newModel in model.m_channels)
 					{
-						// Assumes m_channels is non-null whenever the source has channels.
-						GMAnimCurveChannel_Model foundModel = m_channels.Find(_model => _model.id == newModel.id);
+						// A null local list means no channel can match.
+						GMAnimCurveChannel_Model foundModel = m_channels == null ? null : m_channels.Find(_model => _model.id == newModel.id);
 						if (foundModel != null)
 						{
 							foundModel.OverwriteWithModel(newModel, _changeList);
