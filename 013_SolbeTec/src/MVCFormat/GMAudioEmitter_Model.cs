@@ -123,10 +123,9 @@ namespace SolbeTec.MVCFormat
 					System.Collections.Generic.List<GMSound_Model> __tempList = new System.Collections.Generic.List<GMSound_Model>(m_sounds);
 					for (int i = 0; i < __tempList.Count; i++)
 					{
-						// Each sound is replaced by its own clone with a new id, so the copy owns
-						// its sounds and a later edit to one model cannot reach the other. A null
-						// entry in the source list would throw here.
-						m_sounds[i] = m_sounds[i].Clone();
+						// Each sound keeps the instance and id from the source, so references to it
+						// and later id matching in OverwriteWithModel stay valid.
+						m_sounds[i] = __tempList[i];
 					}
 				}				
 				
@@ -156,12 +155,12 @@ namespace SolbeTec.MVCFormat
 					// Sounds whose id already exists here are kept and overwritten in place, so
 					// outside references to them stay valid; unknown ids take the incoming object.
 					// Sounds missing from the source are dropped. Example: here [A,B], source
-					// [B,C] gives [B(updated),C]. If m_sounds is null while the source list is
-					// not, Find throws.
+					// [B,C] gives [B(updated),C]. If m_sounds is null, every incoming sound is
+					// taken as is.
 					System.Collections.Generic.List<GMSound_Model> tempList = new System.Collections.Generic.List<GMSound_Model>(copyModel.m_sounds.Count);
 					foreach (GMSound_Model newModel in copyModel.m_sounds)
 					{
-						GMSound_Model oldModel = m_sounds.Find(_model => _model.id == newModel.id);
+						GMSound_Model oldModel = (m_sounds != null) ? m_sounds.Find(_model => _model.id == newModel.id) : null;
 						if (oldModel != null)
 						{
 							oldModel.OverwriteWithModel(newModel, _changeList);
