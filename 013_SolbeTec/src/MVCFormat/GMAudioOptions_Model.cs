@@ -147,11 +147,11 @@ namespace SolbeTec.MVCFormat
 					// unmatched incoming ones are taken as they are, and groups missing from the
 					// source are dropped. Example: here [G1,G2], source [G2,G3] gives
 					// [G2(updated),G3]. If m_audioGroups is null while the source list is not,
-					// Find throws.
+					// every incoming group is taken as it is.
 					System.Collections.Generic.List<GMAudioGroup_Model> tempList = new System.Collections.Generic.List<GMAudioGroup_Model>(copyModel.m_audioGroups.Count);
 					foreach (GMAudioGroup_Model newModel in copyModel.m_audioGroups)
 					{
-						GMAudioGroup_Model oldModel = m_audioGroups.Find(_model => _model.id == newModel.id);
+						GMAudioGroup_Model oldModel = (m_audioGroups != null) ? m_audioGroups.Find(_model => _model.id == newModel.id) : null;
 						if (oldModel != null)
 						{
 							oldModel.OverwriteWithModel(newModel, _changeList);
