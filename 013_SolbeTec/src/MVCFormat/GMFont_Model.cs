@@ -495,9 +495,9 @@ namespace SolbeTec.MVCFormat
 					{
 						// Pairs are matched by id so that existing instances keep their identity
 						// and only their fields are overwritten; pairs absent from the new list
-						// are simply dropped, not deleted. If m_kerningPairs is null while the
-						// source has pairs, Find is called on null.
-						GMKerningPair_Model oldModel = m_kerningPairs.Find( delegate(GMKerningPair_Model _model) { return _model.id == newModel.id; } );
+						// are simply dropped, not deleted. If m_kerningPairs is null every
+						// source pair is taken over as a new one.
+						GMKerningPair_Model oldModel = (m_kerningPairs != null) ? m_kerningPairs.Find( delegate(GMKerningPair_Model _model) { return _model.id == newModel.id; } ) : null;
 
 						if (oldModel != null)
 						{
@@ -876,13 +876,14 @@ namespace SolbeTec.MVCFormat
                     PatchProperty("textureGroups", curFormat.textureGroups );
 			}
 
-            // Assumes at least one main options resource exists; an empty list throws here, unlike
-            // the guarded lookup in PatchProperty.
-            GMMainOptions_Model options = MVC.ResourceManager.RetrieveResource(MVC.ResourceManager.RetrieveResourceListByType<GMMainOptions_Controller>(null)[0].id) as GMMainOptions_Model;
-            GMGraphicsOptions_Controller graphics = options.graphics_options.controller;
+            // When no main options resource exists the texture group setup below is skipped,
+            // like the guarded lookup in PatchProperty.
+            List<GMMainOptions_Controller> optionsList = MVC.ResourceManager.RetrieveResourceListByType<GMMainOptions_Controller>(null);
+            GMMainOptions_Model options = (optionsList.Count > 0) ? MVC.ResourceManager.RetrieveResource(optionsList[0].id) as GMMainOptions_Model : null;
+            GMGraphicsOptions_Controller graphics = (options != null) ? options.graphics_options.controller : null;
 
 			// Setup inherited values from configs just imported
-			if (HasExtensionData("textureGroup") == true)
+			if (HasExtensionData("textureGroup") == true && graphics != null)
             {
                 // The texture group must be resolved per config, and configs are only usable after
                 // the first inherited push, so the work is deferred to run once at that point.
@@ -1004,7 +1005,7 @@ namespace SolbeTec.MVCFormat
         {
             bool wasImporting = isImporting;
             // isImporting is raised so the setters accept values on a loaded model; the early
-            // return inside the loop skips restoring it and the active config.
+            // return inside the loop restores it and the active config first.
             isImporting = true;
 
             if ( _property == "textureGroups" )
@@ -1020,7 +1021,11 @@ namespace SolbeTec.MVCFormat
 
                     List<GMMainOptions_Controller> options = MVC.ResourceManager.RetrieveResourceListByType<GMMainOptions_Controller>(null);
 					if ( options.Count == 0 ) // Can happen in release
+					{
+						MVC.ConfigTree.SetConfig(oldConfigName);
+						isImporting = wasImporting;
 						return;
+					}
 
                     GMMainOptions_Model options_model = MVC.ResourceManager.RetrieveResource(options[0].id) as GMMainOptions_Model;
                     GMGraphicsOptions_Controller graphics = options_model.graphics_options.controller;
