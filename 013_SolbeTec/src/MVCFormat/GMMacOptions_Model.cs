@@ -482,10 +482,9 @@ namespace SolbeTec.MVCFormat
 			get { return (string)GetConfigProperty("option_mac_min_version", m_option_mac_min_version); }
 			set
 			{
-				// Unlike the other setters, this one compares against the raw field and not the
-				// property getter. Where a config override exists, the comparison can therefore
-				// differ from what the getter returns.
-				if (!m_locked && !m_deleted && !ComparePropertyValue(value, m_option_mac_min_version))
+				// Like the other setters, this one compares against the property getter, so a
+				// config override is taken into account.
+				if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_mac_min_version))
 				{
 					SetConfigProperty("option_mac_min_version", value, ref m_option_mac_min_version);
 					Throw_OnChange("option_mac_min_version");
