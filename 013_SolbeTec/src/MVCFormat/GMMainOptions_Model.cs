@@ -447,7 +447,7 @@ namespace SolbeTec.MVCFormat
                 // The sub-models are cloned rather than shared, so this model owns its own copies.
                 if (this.m_graphics_options != inst.m_graphics_options)
                 {
-                    this.m_graphics_options = inst.m_graphics_options.Clone();
+                    this.m_graphics_options = inst.m_graphics_options != null ? inst.m_graphics_options.Clone() : null;
                     if (_sendEvents)
                     {
                         Throw_OnChange("graphics_options");
@@ -455,7 +455,7 @@ namespace SolbeTec.MVCFormat
                 }
                 if (this.m_audio_options != inst.m_audio_options)
                 {
-                    this.m_audio_options = inst.m_audio_options.Clone();
+                    this.m_audio_options = inst.m_audio_options != null ? inst.m_audio_options.Clone() : null;
                     if (_sendEvents)
                     {
                         Throw_OnChange("audio_options");
