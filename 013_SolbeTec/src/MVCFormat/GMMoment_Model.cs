@@ -102,11 +102,11 @@ namespace SolbeTec.MVCFormat
                     if (_sendEvents) Throw_OnChange(@"moment");
                 }
                 // This is a reference comparison. The copy gets its own clone of the event, so the
-                // two moments never share one event model. If the source has no event this line
-                // throws.
+                // two moments never share one event model. If the source has no event the copy's
+                // event is cleared.
                 if (this.m_evnt != copyModel.m_evnt)
                 {
-                    this.m_evnt = copyModel.m_evnt.Clone();
+                    this.m_evnt = copyModel.m_evnt != null ? copyModel.m_evnt.Clone() : null;
                     if (_sendEvents) Throw_OnChange(@"evnt");
                 }
             }
