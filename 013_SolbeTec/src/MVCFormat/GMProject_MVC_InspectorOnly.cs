@@ -35,7 +35,7 @@ namespace SolbeTec.MVCFormat
             get { if (objectModel.parentProject == null) return null; return objectModel.parentProject.controller; } 
             // The controller is mapped back to its model by id through the ModelManager, so it
             // must belong to a registered model.
-            set { if (!objectModel.locked) objectModel.parentProject = m_pObject.ModelManager.FindObject<GMProjectParent_Model>(value.id); } 
+            set { if (!objectModel.locked) { if (value == null) { objectModel.parentProject = null; return; } objectModel.parentProject = m_pObject.ModelManager.FindObject<GMProjectParent_Model>(value.id); } } 
         }
 
         [Inspectable("configs", "Inspector_Tooltip_configs", 953, IsLocalised = false)]
