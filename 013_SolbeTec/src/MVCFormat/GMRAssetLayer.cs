@@ -179,9 +179,9 @@ namespace SolbeTec.MVCFormat
                     List<GMRItem_Model> newList = new List<GMRItem_Model>(Target.m_assets.Count);
                     foreach (GMRItem_Model newModel in Target.m_assets)
                     {
-                        // This assumes m_assets is not null whenever the target's list is not
-                        // null; a null m_assets here would throw.
-                        GMRItem_Model existing = m_assets.Find((GMRItem_Model _model) => { return _model.id == newModel.id; });
+                        // When m_assets is null there is nothing to reuse, so every item is
+                        // adopted as it is.
+                        GMRItem_Model existing = m_assets != null ? m_assets.Find((GMRItem_Model _model) => { return _model.id == newModel.id; }) : null;
 
                         if (existing != null)
                         {
