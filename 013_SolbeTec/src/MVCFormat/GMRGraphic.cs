@@ -125,7 +125,7 @@ namespace SolbeTec.MVCFormat
             var _copy = _copyModel as GMRGraphic_Model;
             if (_copy != null)
             {
-                if (m_spriteId != _copy.m_spriteId) {m_spriteId = _copy.m_spriteId; if (_sendEvents) { Throw_OnChange("spriteId"); } }
+                if (m_spriteId != _copy.m_spriteId) {m_spriteId = _copy.m_spriteId; m_sprView = ResourceManager.RetrieveResourceView <GMSprite_View>(m_spriteId); if (_sendEvents) { Throw_OnChange("spriteId"); Throw_OnChange("sprView"); } }
                 if (m_w != _copy.m_w) {m_w = _copy.m_w; if (_sendEvents) { Throw_OnChange("w"); } }
                 if (m_h != _copy.m_h) {m_h = _copy.m_h; if (_sendEvents) { Throw_OnChange("h"); } }
                 if (m_u0 != _copy.m_u0) {m_u0 = _copy.m_u0; if (_sendEvents) { Throw_OnChange("u0"); } }
@@ -169,7 +169,7 @@ namespace SolbeTec.MVCFormat
             var _copy = _copyModel as GMRGraphic_Model;
             if (_copy != null)
             {
-                if (m_spriteId != _copy.m_spriteId) {m_spriteId = _copy.m_spriteId; _changeList.Add(new ModelPropertyChange(this, "spriteId")); }
+                if (m_spriteId != _copy.m_spriteId) {m_spriteId = _copy.m_spriteId; m_sprView = ResourceManager.RetrieveResourceView <GMSprite_View>(m_spriteId); _changeList.Add(new ModelPropertyChange(this, "spriteId")); _changeList.Add(new ModelPropertyChange(this, "sprView")); }
                 if (m_w != _copy.m_w) { m_w = _copy.m_w; _changeList.Add(new ModelPropertyChange(this, "w")); }
                 if (m_h != _copy.m_h) { m_h = _copy.m_h; _changeList.Add(new ModelPropertyChange(this, "h")); }
                 if (m_u0 != _copy.m_u0) { m_u0 = _copy.m_u0; _changeList.Add(new ModelPropertyChange(this, "u0")); }
