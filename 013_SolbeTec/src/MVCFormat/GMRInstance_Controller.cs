@@ -349,12 +349,11 @@ namespace SolbeTec.MVCFormat
             objectModel.CopyInstanceSettings(_copyInst);
         }
         /// <summary>
-        /// _config is not forwarded; the model is always asked with null, so every caller gets the
-        /// same result whatever config it passes.
+        /// _config is forwarded to the model, so each caller gets the code for the config it passes.
         /// </summary>
         public string InstanceCreationCode(string _config = null)
         {
-            return objectModel.InstanceCreationCode(null);
+            return objectModel.InstanceCreationCode(_config);
         }
     }
 }
