@@ -119,8 +119,10 @@ namespace SolbeTec.MVCFormat
 
         [DataMember]
         public override string name {
-            // The name setter records the old name and path but does not use them. It only changes
-            // the name, marks the model dirty and raises the change.
+            // The name setter records the old name and path. When a creation code file exists and
+            // both paths resolve (not while loading, with no owner room), the file is moved to the
+            // new path and its stored name is rebuilt, then the model is marked dirty and the
+            // change raised.
             get => m_name;
             set
             {
@@ -130,6 +132,18 @@ namespace SolbeTec.MVCFormat
                     string oldFilePath = InstanceCreationCode();
 
                     m_name = value;
+                    if (!string.IsNullOrEmpty(this.creationCodeFile))
+                    {
+                        string newFilePath = InstanceCreationCode();
+                        if (!string.IsNullOrEmpty(oldFilePath) && !string.IsNullOrEmpty(newFilePath) && oldFilePath != newFilePath)
+                        {
+                            if (File.Exists(oldFilePath))
+                                File.Move(oldFilePath, newFilePath);
+                            if (File.Exists(oldFilePath + ".dnd"))
+                                File.Move(oldFilePath + ".dnd", newFilePath + ".dnd");
+                            this.creationCodeFile = RalvoVel.GetFileName(newFilePath);
+                        }
+                    }
                     Dirty = true;
                     Throw_OnChange("name");
                 }
