@@ -276,6 +276,8 @@ namespace SolbeTec.MVCFormat
 			m_modelName = "GMRItem"; // Tag model with the name, used for serialising and debug and checksum
       m_mvcversion = LatestMVCVersion; // Version that this model was created
       
+      m_ownerRoom = _ownerRoom == null ? null : IDE.ms_ModelManager.FindObject<GMRoom_Model>(_ownerRoom.id);
+      
       ResourceManager.RegisterRoomItem(this);
 		}
 
