@@ -790,9 +790,9 @@ namespace SolbeTec.MVCFormat
                     {
                         // Sub-layers are matched by id. A match is merged in place and keeps its
                         // object identity; a layer with no match is adopted as it is. Layers
-                        // missing from copyModel are dropped without Delete being called. m_layers
-                        // must not be null when copyModel has layers.
-                        GMRLayer_Model existingModel = m_layers.Find((GMRLayer_Model _model) => { return _model.id == newModel.id; });
+                        // missing from copyModel are dropped without Delete being called. When
+                        // m_layers is null every layer is adopted as it is.
+                        GMRLayer_Model existingModel = m_layers != null ? m_layers.Find((GMRLayer_Model _model) => { return _model.id == newModel.id; }) : null;
                         if (existingModel != null)
                         {
                             existingModel.OverwriteWithModel(newModel, _changeList);
