@@ -382,8 +382,8 @@ namespace SolbeTec.MVCFormat
 
         /// <summary>
         /// Copies raw fields and bypasses the setters, so no inheritance check, lock check or
-        /// flip/scale syncing takes place. sequenceView is not copied here, only its id, so the
-        /// view is not re-resolved from it.
+        /// flip/scale syncing takes place. sequenceView is not copied here, only its id, and the
+        /// view is re-resolved from that id when it changes.
         /// </summary>
         public override void Copy(ModelBase _copyModel, bool _sendEvents = true)
         {
@@ -394,6 +394,7 @@ namespace SolbeTec.MVCFormat
 				if(m_sequenceId != copyModel.m_sequenceId)
                 {
 					m_sequenceId = copyModel.m_sequenceId;
+					m_sequenceView = ResourceManager.RetrieveResourceView<GMSequence_View>(m_sequenceId);
 					if(_sendEvents) Throw_OnChange("sequenceId");
                 }
 				if(m_headPosition != copyModel.m_headPosition)
@@ -530,6 +531,7 @@ namespace SolbeTec.MVCFormat
 				if(m_sequenceId != copyModel.m_sequenceId)
                 {
 					m_sequenceId = copyModel.m_sequenceId;
+					m_sequenceView = ResourceManager.RetrieveResourceView<GMSequence_View>(m_sequenceId);
 					_changeList.Add(new ModelPropertyChange(this, "sequenceId"));
                 }
 				if(m_headPosition != copyModel.m_headPosition)
@@ -589,8 +591,8 @@ namespace SolbeTec.MVCFormat
 
 		/// <summary>
 		/// Goes through the setters, so each assignment is lock-checked, turns off inheritance and
-		/// syncs the flip flags. userdefined_animFPS is set after animationFPS; setting it to true
-		/// then reseeds the rate from the sequence's speed, which can overwrite the copied rate.
+		/// syncs the flip flags. userdefined_animFPS is set before animationFPS, so the reseeding
+		/// from the sequence's speed does not overwrite the copied rate.
 		/// flipX and flipY are not copied directly but follow from the signs of the copied scales.
 		/// </summary>
 		public void CopyGraphicSettings(GMRItem_Controller _copyItem)
@@ -605,8 +607,8 @@ namespace SolbeTec.MVCFormat
 				scaleY = copyItem.scaleY;
 				rotation = copyItem.rotation;
 				headPosition = copyItem.headPosition;
-				animationFPS = copyItem.animationFPS;
 				userdefined_animFPS = copyItem.userdefined_animFPS;
+				animationFPS = copyItem.animationFPS;
 				// A new Colour is built from the source colour so that the two items do not share
 				// one instance.
 				colour = new Colour(copyItem.colour);
