@@ -804,10 +804,10 @@ namespace SolbeTec.MVCFormat
 			scaleY              = _copySprite.scaleY;
 			rotation            = _copySprite.rotation;
 			headPosition        = _copySprite.headPosition;
-			// This must come before userdefined_animFPS is copied: while FPS still follows the old
-			// value, an FPS equal to the sprite's speed is skipped.
-			animationFPS        = _copySprite.animationFPS;
+			// This must come after userdefined_animFPS is copied: switching the flag on seeds the
+			// FPS from the sprite's speed, which would overwrite a copied FPS.
 			userdefined_animFPS = _copySprite.userdefined_animFPS;
+			animationFPS        = _copySprite.animationFPS;
 			// Constructs a new Colour from the source's colour rather than assigning the source's
 			// value.
 			colour              = new Colour(_copySprite.colour);
