@@ -726,7 +726,7 @@ namespace SolbeTec.MVCFormat
 		/// </summary>
 		public void UpdateMapSize()
 		{
-			if(tiles != null && tilesetView != null)
+			if(tiles != null && tilesetView != null && m_ownerRoom != null)
 			{
 				int _tilewidth = tilesetView.tilewidth;
 				int _tileheight = tilesetView.tileheight;
