@@ -638,6 +638,8 @@ namespace SolbeTec.MVCFormat
 			m_modelName = "GMRView";
 			m_mvcversion = LatestMVCVersion;
 
+			m_ownerRoom = IDE.ms_ModelManager.FindObject<GMRoom_Model>(_ownerRoom.id);
+
 			// View and port both start at the room's size. For example, a 1024 by 768 room gives
 			// wview = wport = 1024 and hview = hport = 768.
 			wview = wport = m_ownerRoom.roomSettings.Width;
@@ -656,8 +658,11 @@ namespace SolbeTec.MVCFormat
 			// that was passed in. A null room leaves m_ownerRoom null.
 			m_ownerRoom = (_ownerRoom != null) ? ModelManager.FindObject<GMRoom_Model>(_ownerRoom.id) : null;
 
-			wview = wport = m_ownerRoom.roomSettings.Width;
-			hview = hport = m_ownerRoom.roomSettings.Height;
+			if (m_ownerRoom != null)
+			{
+				wview = wport = m_ownerRoom.roomSettings.Width;
+				hview = hport = m_ownerRoom.roomSettings.Height;
+			}
 
 			LinkProperties();
 		}
