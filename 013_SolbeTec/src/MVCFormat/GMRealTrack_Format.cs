@@ -50,7 +50,7 @@ namespace SolbeTec.MVCFormat
         public KeyframeStore<RealKeyframe > keyframes
         {
             // Reads through the config layer, so the value can differ from m_keyframes when a
-            // config is pushed; recalculateCurve reads the field directly.
+            // config is pushed; recalculateCurve reads through this property.
             get { return (KeyframeStore<RealKeyframe >) GetConfigProperty( "keyframes" , m_keyframes); }
             // Setting does not clear the point cache itself; cached curves stay until clearCache
             // runs.
@@ -170,7 +170,7 @@ namespace SolbeTec.MVCFormat
         /// </summary>
         public void recalculateCurve(int _channel , float _length , out bool succeeded)
         {
-            KeyframeStore< RealKeyframe > l_keystore = m_keyframes;
+            KeyframeStore< RealKeyframe > l_keystore = keyframes;
             if ( l_keystore?.Keyframes == null || l_keystore.Keyframes.Count == 0) { succeeded = false; return; }
             // The curve object is reused between rebuilds and cleared first, so points from
             // another channel never leak in.
