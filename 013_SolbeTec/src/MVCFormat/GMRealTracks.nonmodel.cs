@@ -644,9 +644,9 @@ namespace SolbeTec.MVCFormat
 			int minIndex = 0;
 			int maxIndex = keys.Count;
 			int index = (minIndex + maxIndex) >> 1;
-			// The search keeps index as the last key at or before _key that has the channel; a key
-			// without the channel moves neither bound, so index stays and the loop stops once the
-			// bounds close in. Example: four keys at 0, 10, 20, 30, all with the channel, _key =
+			// The search finds the last key at or before _key, then steps back to the nearest key
+			// that has the channel; every key moves a bound by its time, so the loop stops once
+			// the bounds close in. Example: four keys at 0, 10, 20, 30, all with the channel, _key =
 			// 15: index 2 (key 20 > 15, max = 2), then 1 (key 10 <= 15, min = 1), then 1 again, so
 			// the loop ends on the key at 10.
 			while (index != minIndex)
@@ -656,8 +656,11 @@ namespace SolbeTec.MVCFormat
 					if (keys[index].Key > _key) maxIndex = index;
 					else minIndex = index;
 				}
+				else if (keys[index].Key > _key) maxIndex = index;
+				else minIndex = index;
 				index = (minIndex + maxIndex) >> 1;
 			}
+			while ((index > 0) && !keys[index].HasChannel(_channel)) index--;
 
 			// When the search ends on a key without the channel, or the key holds no colour,
 			// _default is returned.
