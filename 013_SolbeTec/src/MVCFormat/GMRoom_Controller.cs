@@ -62,12 +62,12 @@ namespace SolbeTec.MVCFormat
 		}
 		
 		/// <summary>
-		/// The _config argument is accepted but not forwarded, so every config gets the same
-		/// creation code from the model.
+		/// The _config argument is forwarded to the model, so each config gets its own
+		/// creation code.
 		/// </summary>
 		public string CreationCode(string _config = null)
 		{
-			return objectModel.CreationCode();
+			return objectModel.CreationCode( _config );
 		}
 		
 		public GMRInstance_Controller RetrieveInstance( System.Guid _id )
