@@ -818,7 +818,7 @@ namespace SolbeTec.MVCFormat
 				// per-field events follow only when the clone is not null.
 				if (m_roomSettings != copyModel.m_roomSettings)
 				{
-					m_roomSettings = copyModel.m_roomSettings.Clone();
+					m_roomSettings = copyModel.m_roomSettings?.Clone();
 					if (_sendEvents)
 					{
 						Throw_OnChange("roomSettings");
@@ -834,7 +834,7 @@ namespace SolbeTec.MVCFormat
 
 				if (m_viewSettings != copyModel.m_viewSettings)
 				{
-					m_viewSettings = copyModel.m_viewSettings.Clone();
+					m_viewSettings = copyModel.m_viewSettings?.Clone();
 					if (_sendEvents)
 					{
 						Throw_OnChange("viewSettings");
@@ -850,7 +850,7 @@ namespace SolbeTec.MVCFormat
 
 				if (m_physicsSettings != copyModel.m_physicsSettings)
 				{
-					m_physicsSettings = copyModel.m_physicsSettings.Clone();
+					m_physicsSettings = copyModel.m_physicsSettings?.Clone();
 					if (_sendEvents)
 					{
 						Throw_OnChange("physicsSettings");
@@ -907,8 +907,8 @@ namespace SolbeTec.MVCFormat
 					List<GMRView_Model> newViews = new List<GMRView_Model>(copyModel.m_views.Count);
 					foreach (GMRView_Model newModel in copyModel.m_views)
 					{
-						// Assumes m_views is not null whenever the source has views.
-						GMRView_Model view = m_views.Find(_model => _model.id == newModel.id);
+						// With no views here yet, every source view is taken as new.
+						GMRView_Model view = m_views?.Find(_model => _model.id == newModel.id);
 						if (view != null)
 						{
 							view.OverwriteWithModel(newModel, _changeList);
