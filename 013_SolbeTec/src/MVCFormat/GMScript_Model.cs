@@ -167,6 +167,16 @@ namespace SolbeTec.MVCFormat
           Throw_OnChange(nameof(IsDnD));
         }
       }
+
+      if(m_IsCompatibility != copyModel.m_IsCompatibility)
+      {
+        m_IsCompatibility = copyModel.m_IsCompatibility;
+
+        if(_sendEvents == true)
+        {
+          Throw_OnChange(nameof(IsCompatibility));
+        }
+      }
     }
 
     /// <summary>
@@ -192,6 +202,12 @@ namespace SolbeTec.MVCFormat
       {
         m_IsDnD = copyModel.m_IsDnD;
         _changeList.Add(new ModelPropertyChange(this, nameof(IsDnD)));
+      }
+
+      if(m_IsCompatibility != copyModel.m_IsCompatibility)
+      {
+        m_IsCompatibility = copyModel.m_IsCompatibility;
+        _changeList.Add(new ModelPropertyChange(this, nameof(IsCompatibility)));
       }
     }
 
