@@ -713,7 +713,10 @@ namespace SolbeTec.MVCFormat
                 {
                     if (!ComparePropertyValue(value, actualSpeed))
                     {
-                        SetConfigProperty<float>("actualSpeed", value, ref m_actualSpeed);
+                        if (m_playbackSpeedType == eAnimSpeedType.FramesPerGameFrame)
+                            playbackSpeed = (float)(value / MVC.ResourceManager.GetGameFramesPerSecond());
+                        else
+                            playbackSpeed = value;
                         Throw_OnChange("actualSpeed");
                     }
                 }
