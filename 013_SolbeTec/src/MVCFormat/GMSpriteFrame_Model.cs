@@ -477,7 +477,7 @@ namespace SolbeTec.MVCFormat
 		public override void Finalise()
 		{
 			// Converts each stored image into a GMSpriteBitmap_Model that keeps the same id.
-			if(null != m_mvcversion || m_mvcversion < "1.1")
+			if(null == m_mvcversion || m_mvcversion < "1.1")
 			{
 				if (images != null)
 				{
@@ -486,7 +486,7 @@ namespace SolbeTec.MVCFormat
 					// model, which can edit this list.
 					foreach (var i in images.ToList())
                     {
-                        upgradedImages.Add((GMSpriteImage_Model)i.UpgradeToBitmap());
+                        upgradedImages.Add(i != null ? (GMSpriteImage_Model)i.UpgradeToBitmap() : null);
                     }
 					// The upgraded models replace the list through the setter, so the change is
 					// recorded.
