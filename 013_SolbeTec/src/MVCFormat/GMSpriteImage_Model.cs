@@ -358,10 +358,9 @@ namespace SolbeTec.MVCFormat
 		/// </summary>
 		public void SelfDisposed(object _sender)
 		{
-			// Looks up the frame by the id stored in the field; the lookup result is used without
-			// a null check.
+			// Looks up the frame by the id stored in the field; nothing is done if it is not found.
 			var image = IDE.ms_ModelManager.FindObject<GMSpriteFrame_Model>(m_FrameId);
-			if (image.images.Contains(this))
+			if (image != null && image.images.Contains(this))
 			{
 				var old = image.images;
 				old.Remove(this);
