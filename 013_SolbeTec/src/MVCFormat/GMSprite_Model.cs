@@ -1535,7 +1535,7 @@ namespace SolbeTec.MVCFormat
                         // An existing child whose id matches is kept and overwritten in place, so
                         // references held elsewhere stay valid. A child with a new id is taken
                         // over as-is. Children missing from the source are dropped.
-                        var oldModel = m_frames.Find(_model => _model.id == newModel.id);
+                        var oldModel = m_frames?.Find(_model => _model.id == newModel.id);
                         if (oldModel != null)
                         {
                             oldModel.OverwriteWithModel(newModel, _changeList);
@@ -1577,7 +1577,7 @@ namespace SolbeTec.MVCFormat
                     List<GMImageLayer_Model> newLayers = new List<GMImageLayer_Model>(copyModel.m_layers.Count);
                     foreach (var newModel in copyModel.m_layers)
                     {
-                        var oldModel = m_layers.Find(_model => _model.id == newModel.id);
+                        var oldModel = m_layers?.Find(_model => _model.id == newModel.id);
                         if (oldModel != null)
                         {
                             oldModel.OverwriteWithModel(newModel, _changeList);
@@ -2074,7 +2074,7 @@ namespace SolbeTec.MVCFormat
 
             // Layer ownership is checked on the first layer only. When it does not match, every
             // layer, folders included, is re-owned.
-            if (layers != null && layers[0].SpriteId != id)
+            if (layers != null && layers.Count > 0 && layers[0].SpriteId != id)
             {
                 var flatLayers = GetFlatLayerListModel(true);
 
@@ -2275,7 +2275,7 @@ namespace SolbeTec.MVCFormat
                 // An old asset with no frames keeps none. The exception is Spine or SWF, which
                 // needs one frame to own its 0.json, 0.atlas or 0.swf, and those files are renamed
                 // to the frame id.
-                if (data.frameCount == 0)
+                if (data.frameCount == 0 && (type == eGMSpriteType.Spine || type == eGMSpriteType.SWF))
                 {
                     if (type != eGMSpriteType.Spine && type != eGMSpriteType.SWF)
                     {
