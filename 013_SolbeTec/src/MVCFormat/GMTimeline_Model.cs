@@ -114,9 +114,9 @@ namespace SolbeTec.MVCFormat
                     {
                         // Moments are matched by id, so a moment that already exists keeps its
                         // instance and is updated in place. New ids take the source instance, and
-                        // moments missing from the source are dropped. This assumes the current
-                        // list is not null.
-                        GMMoment_Model __momentExistingModel = this.m_momentList.Find((GMMoment_Model _model) => _model.id == __momentNewModel.id);
+                        // moments missing from the source are dropped. A null current list is
+                        // treated as empty.
+                        GMMoment_Model __momentExistingModel = this.m_momentList == null ? null : this.m_momentList.Find((GMMoment_Model _model) => _model.id == __momentNewModel.id);
                         if (__momentExistingModel != null) { __momentExistingModel.OverwriteWithModel(__momentNewModel, _changeList); __momentListResult.Add(__momentExistingModel); }
                         else
                         {
