@@ -422,7 +422,10 @@ namespace SolbeTec.MVCFormat
                         // curList is a copy used only for the count. Indexed assignment does not
                         // change the list's length, so the bound stays correct while entries are
                         // replaced.
-                        m_arguments[i] = m_arguments[i].Clone();
+                        if ( m_arguments[i] != null )
+                        {
+                            m_arguments[i] = m_arguments[i].Clone();
+                        }
                     }
                 }
                 // Unlike the scalar fields above, "arguments" is raised even when the two lists
