@@ -140,7 +140,7 @@ namespace SolbeTec.MVCFormat
 						// so references held elsewhere stay valid for undo. The result takes
 						// copyModel's order. Groups missing from copyModel drop out of the list
 						// but are not deleted here.
-						GMTextureGroup_Model model = m_textureGroups.Find(_model => _model.id == newModel.id);
+						GMTextureGroup_Model model = m_textureGroups != null ? m_textureGroups.Find(_model => _model.id == newModel.id) : null;
 						if (model != null)
 						{
 							model.OverwriteWithModel(newModel, _changeList);
