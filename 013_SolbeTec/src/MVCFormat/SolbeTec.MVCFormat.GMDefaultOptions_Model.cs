@@ -75,79 +75,79 @@ public class GMDefaultOptions_Model : GMOptionsBase_Model
         {
             if (this.m_analytics != _model.m_analytics) 
             {
-                this.m_analytics = _model.m_analytics.Clone();
+                this.m_analytics = _model.m_analytics?.Clone();
                 if (_sendEvents)
                     Throw_OnChange("analytics");
             }
             if (this.m_android != _model.m_android) 
             {
-                this.m_android = _model.m_android.Clone();
+                this.m_android = _model.m_android?.Clone();
                 if (_sendEvents)
                     Throw_OnChange("android");
             }
             if (this.m_html5 != _model.m_html5) 
             {
-                this.m_html5 = _model.m_html5.Clone();
+                this.m_html5 = _model.m_html5?.Clone();
                 if (_sendEvents)
                     Throw_OnChange("html5");
             }
             if (this.m_ios != _model.m_ios) 
             {
-                this.m_ios = _model.m_ios.Clone();
+                this.m_ios = _model.m_ios?.Clone();
                 if (_sendEvents)
                     Throw_OnChange("ios");
             }
             if (this.m_linux != _model.m_linux) 
             {
-                this.m_linux = _model.m_linux.Clone();
+                this.m_linux = _model.m_linux?.Clone();
                 if (_sendEvents)
                     Throw_OnChange("linux");
             }
             if (this.m_mac != _model.m_mac) 
             {
-                this.m_mac = _model.m_mac.Clone();
+                this.m_mac = _model.m_mac?.Clone();
                 if (_sendEvents)
                     Throw_OnChange("mac");
             }
             if (this.m_main != _model.m_main) 
             {
-                this.m_main = _model.m_main.Clone();
+                this.m_main = _model.m_main?.Clone();
                 if (_sendEvents)
                     Throw_OnChange("main");
             }
             if (this.m_ps3 != _model.m_ps3) 
             {
-                this.m_ps3 = _model.m_ps3.Clone();
+                this.m_ps3 = _model.m_ps3?.Clone();
                 if (_sendEvents)
                     Throw_OnChange("ps3");
             }
             if (this.m_ps4 != _model.m_ps4) 
             {
-                this.m_ps4 = _model.m_ps4.Clone();
+                this.m_ps4 = _model.m_ps4?.Clone();
                 if (_sendEvents)
                     Throw_OnChange("ps4");
             }
             if (this.m_psvita != _model.m_psvita) 
             {
-                this.m_psvita = _model.m_psvita.Clone();
+                this.m_psvita = _model.m_psvita?.Clone();
                 if (_sendEvents)
                     Throw_OnChange("psvita");
             }
             if (this.m_tvos != _model.m_tvos) 
             {
-                this.m_tvos = _model.m_tvos.Clone();
+                this.m_tvos = _model.m_tvos?.Clone();
                 if (_sendEvents)
                     Throw_OnChange("tvos");
             }
             if (this.m_windows != _model.m_windows) 
             {
-                this.m_windows = _model.m_windows.Clone();
+                this.m_windows = _model.m_windows?.Clone();
                 if (_sendEvents)
                     Throw_OnChange("windows");
             }
             if (this.m_xboxseriesxs != _model.m_xboxseriesxs) 
             {
-                this.m_xboxseriesxs = _model.m_xboxseriesxs.Clone();
+                this.m_xboxseriesxs = _model.m_xboxseriesxs?.Clone();
                 if (_sendEvents)
                     Throw_OnChange("xboxseriesxs");
             }
