@@ -474,12 +474,12 @@ namespace SolbeTec.TextEditor
         }
 
         /// <summary>
-        /// The finalizer goes through the public Dispose, which passes disposing as true, so the
-        /// async queue is disposed from the finalizer thread as well.
+        /// The finalizer passes disposing as false, so the async queue is not touched from the
+        /// finalizer thread.
         /// </summary>
         ~GMLDef()
         {
-            Dispose();
+            Dispose(false);
         }
     }
 }
