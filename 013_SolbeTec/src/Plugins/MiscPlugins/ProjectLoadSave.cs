@@ -155,10 +155,16 @@ namespace SolbeTec.Plugins.MiscPlugins
                         // resourceVersion key; DeserialiseProject rejects that key on purpose.
                         if (!bResult)
                         {
-                            var jsonData = JsonConvert.DeserializeObject<Dictionary<string, object>>((string)a);
-                            if (jsonData != null)
+                            try
                             {
-                                ProjectTooNew = jsonData.ContainsKey("resourceVersion");
+                                var jsonData = JsonConvert.DeserializeObject<Dictionary<string, object>>((string)a);
+                                if (jsonData != null)
+                                {
+                                    ProjectTooNew = jsonData.ContainsKey("resourceVersion");
+                                }
+                            }
+                            catch (JsonException)
+                            {
                             }
                         }
 
@@ -327,6 +333,14 @@ namespace SolbeTec.Plugins.MiscPlugins
                     if (controller != null && loadConfigDeltas)
                     {
                         LoadConfigDeltas(controller, resourceInfo, resourceInfo.configDeltas, projectDirectory);
+                    }
+                    else if (loadConfigDeltas)
+                    {
+                        // Make sure we still clear the config delta load requests
+                        foreach (string config in resourceInfo.configDeltas)
+                        {
+                            CompleteResourceLoad(RalvoVel.Combine(resourceInfo.resourcePath, config), null);
+                        }
                     }
                 },
                 (a, msg, b) =>
