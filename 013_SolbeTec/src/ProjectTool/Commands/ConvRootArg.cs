@@ -1,3 +1,4 @@
+using System;
 using GMTool;
 using GMTool.Commands;
 using System.IO;
@@ -13,9 +14,9 @@ namespace ProjectTool.Commands
                 // A path resolving to the program path or the current directory is ignored and the
                 // previous value is kept, so cleanup's recursive delete does not target either
                 // one.
-                var fullPath = Path.GetFullPath( value );
-                if ( fullPath != Path.GetFullPath( GMTool.GMTool.ProgramPath ) 
-                        && fullPath != Directory.GetCurrentDirectory() )
+                var fullPath = Path.GetFullPath( value ).TrimEnd( Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar );
+                if ( !string.Equals( fullPath, Path.GetFullPath( GMTool.GMTool.ProgramPath ).TrimEnd( Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar ), StringComparison.OrdinalIgnoreCase )
+                        && !string.Equals( fullPath, Directory.GetCurrentDirectory().TrimEnd( Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar ), StringComparison.OrdinalIgnoreCase ) )
                 {
                     base.Value = value;
                 }
