@@ -89,6 +89,12 @@ namespace ProjectTool.Commands.Project
 			// check output location
 			string outpath = destinationYYPPath;
 			bool makeYYZ = ".YYZ" == Path.GetExtension(destinationYYPPath).ToUpper();
+			if (makeYYZ)
+			{
+				// The project is written to "extracted/<name>.yyp" beside the archive, and that folder is compressed.
+				outpath = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(destinationYYPPath)), "extracted", Path.GetFileNameWithoutExtension(destinationYYPPath) + ".yyp");
+				Directory.CreateDirectory(Path.GetDirectoryName(outpath));
+			}
 
 			// save project
 			bool success = ProjectLoader.Save(outpath, format);
