@@ -68,8 +68,8 @@ namespace ProjectTool.Commands.Signing
 
                 // The Generator
                 RsaKeyPairGenerator keyPairGenerator = new RsaKeyPairGenerator();
-                // Public exponent 65537, 1024-bit modulus and prime certainty 25.
-                RsaKeyGenerationParameters keyGenerationParameters = new RsaKeyGenerationParameters( BigInteger.ValueOf( 65537 ), random, 1024, 25 );
+                // Public exponent 65537, 2048-bit modulus and prime certainty 25.
+                RsaKeyGenerationParameters keyGenerationParameters = new RsaKeyGenerationParameters( BigInteger.ValueOf( 65537 ), random, 2048, 25 );
                 keyPairGenerator.Init( keyGenerationParameters );
                 AsymmetricCipherKeyPair subjectKeyPair = keyPairGenerator.GenerateKeyPair();
 
@@ -112,7 +112,7 @@ namespace ProjectTool.Commands.Signing
                 certificateGenerator.SetSubjectDN( subjectDN );
 
                 // The algorithm
-                ISignatureFactory signatureFactory = new Asn1SignatureFactory( "SHA1WithRSA", subjectKeyPair.Private, random );
+                ISignatureFactory signatureFactory = new Asn1SignatureFactory( "SHA256WithRSA", subjectKeyPair.Private, random );
                 X509Certificate certificate = certificateGenerator.Generate( signatureFactory );
 
                 // Verifying Certificate Validity
