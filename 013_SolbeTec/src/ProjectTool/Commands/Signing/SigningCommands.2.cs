@@ -167,6 +167,7 @@ public class SigningCommands : ICommand
 				return false;
 			}
 			List<ManifestEntry> list = EnumeratePackageFiles(_directory);
+			list.RemoveAll((ManifestEntry _f) => _f.filename == "yymanifest.xml");
 			if (list.Count == 0)
 			{
 				return false;
@@ -189,7 +190,7 @@ public class SigningCommands : ICommand
 			foreach (string item in Directory.EnumerateFiles(_manifestDir, "*.*", SearchOption.AllDirectories))
 			{
 				ManifestEntry manifestEntry = new ManifestEntry();
-				string text = item.Substring(_manifestDir.Length + 1);
+				string text = Path.GetRelativePath(_manifestDir, item);
 				manifestEntry.filename = text;
 				list.Add(manifestEntry);
 			}
