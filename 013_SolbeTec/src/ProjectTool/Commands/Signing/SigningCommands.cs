@@ -176,7 +176,7 @@ namespace ProjectTool.Commands.Signing
             {
                ManifestEntry entry = new ManifestEntry();
 
-               string relativePath = file.Substring(_manifestDir.Length + 1);
+               string relativePath = Path.GetRelativePath(_manifestDir, file);
                entry.filename = relativePath;
                files.Add(entry);
             }
