@@ -421,6 +421,12 @@ namespace ProjectTool
                     {
                         p.Close();
                     }
+
+                    if ((null != Project) && (Project.Format().FormatName() != _format))
+                    {
+                        Project = null;
+                        ProjectLoadResult = null;
+                    }
                 }
 
                 if (null == Project)
@@ -482,6 +488,7 @@ namespace ProjectTool
                 Console.WriteLine("Saving To: " + Project.GetPath() + " as " + Project.Format().FormatName());
             }
 
+            string savedPath = _path;
             ok = Project.Format().Save(Project, _path);
             if (ok && (false == string.IsNullOrWhiteSpace(_format)) && (_format != Project.Format().FormatName()))
             {
@@ -511,9 +518,10 @@ namespace ProjectTool
 
             // The VERSIONED resource conversion runs after saving, on the saved path in place. It
             // replaces any earlier result.
-            if (_format == "VERSIONED")
+            if (ok && (_format == "VERSIONED"))
             {
-                ok = ConvertVersionedProject(_path, _path);
+                string versionedPath = string.IsNullOrWhiteSpace(savedPath) ? Project.GetPath() : savedPath;
+                ok = ConvertVersionedProject(versionedPath, versionedPath);
             }
 
             return ok;
