@@ -270,7 +270,7 @@ namespace ProjectTool
 		{
 			// Copy prefabs to new location
 			string prefabsFolder = Path.Combine(Path.GetDirectoryName(_project?.GetPath()), "prefabs");
-			if (Directory.Exists(prefabsFolder) && _path != _project.GetPath())
+			if (Directory.Exists(prefabsFolder) && !string.IsNullOrWhiteSpace(_path) && _path != _project.GetPath())
 			{
 				string newPrefabsFolder = Path.Combine(Path.GetDirectoryName(_path), "prefabs");
 				FileIO.CopyFolder(prefabsFolder, newPrefabsFolder, null);
