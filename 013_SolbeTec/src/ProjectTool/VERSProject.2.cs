@@ -61,8 +61,9 @@ public class VERSProject : IProject
             // The old folder is captured first, because SerialiserSetpathToYYP has already moved
             // the project path.
             mProject.CopyResourceFilesFrom(oldProjectFolder); // where it makes sense copies sprites etc to the new location
+            string oldProjectName = mProject.name;
             mProject.name = newNameIfWeRenameTheProject;
-            if (false == string.Equals(newNameIfWeRenameTheProject, mProject.name, StringComparison.OrdinalIgnoreCase))
+            if (false == string.Equals(newNameIfWeRenameTheProject, oldProjectName, StringComparison.OrdinalIgnoreCase))
             {
                 string resourceOrderPath = Path.Combine(Path.GetDirectoryName(_path) ?? string.Empty,
                     mProject.name + ".resource_order");
