@@ -83,6 +83,7 @@ namespace ProjectTool
 
                 // The project takes the target file's name, e.g. "out/NewGame.yyp" gives
                 // "NewGame".
+                string previousName = mProject.name;
                 mProject.name = ShortName;
 
                 // Explicitly delete a pre-existing resource_order file of the same name as in this new location
@@ -90,7 +91,7 @@ namespace ProjectTool
                 // from any possible existing resource order file, even if its not there to be overwritten.  we will
                 // here though use base.Save to do the saving, but we still need to ensure that the order file is created
 
-                if (!string.Equals(ShortName, mProject.name, System.StringComparison.OrdinalIgnoreCase))
+                if (!string.Equals(ShortName, previousName, System.StringComparison.OrdinalIgnoreCase))
                 {
                     // One more thing - we want to do the save at a point of generating a resource order
                     // file.  This is so that regardless of what the target folder for the yyp was (e.g. imports)
