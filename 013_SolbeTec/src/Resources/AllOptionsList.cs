@@ -11,7 +11,16 @@ public class AllOptionsList : ILicenseModulesSource
 		{
 			// GetTypes throws ReflectionTypeLoadException if any type in an assembly fails to
 			// load.
-			var _all_instances = from type in assembly.GetTypes()
+			Type[] _assemblyTypes;
+			try
+			{
+				_assemblyTypes = assembly.GetTypes();
+			}
+			catch (System.Reflection.ReflectionTypeLoadException e)
+			{
+				_assemblyTypes = e.Types.Where(t => t != null).ToArray();
+			}
+			var _all_instances = from type in _assemblyTypes
 				where type.IsSubclassOf(typeof(GMOptionsBase)) && !type.IsAbstract
 				select type;
 			_types.AddRange(_all_instances);
