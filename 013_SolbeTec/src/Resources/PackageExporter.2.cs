@@ -302,7 +302,7 @@ namespace SolbeTec.Resources
             {
                 queue.AddJob("CopyLocalPrefabs", _cb =>
                 {
-                    CopyLocalPrefabs(exportProject, pkgDir);
+                    CopyLocalPrefabs(srcProject, pkgDir);
                     _cb(true, null);
                 });
             }
@@ -375,8 +375,8 @@ namespace SolbeTec.Resources
                     {
                         break;
                     }
-                    System.Threading.Thread.Sleep(100);
                 }
+                System.Threading.Thread.Sleep(100);
             }
         }
 
