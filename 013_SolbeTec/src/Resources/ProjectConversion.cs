@@ -1660,7 +1660,7 @@ namespace SolbeTec.Resources
 					//per field conversion
 					newGraphic.name = graphic.name;
 					//per field conversion
-					newGraphic.colour = graphic.colour.Value;
+					newGraphic.colour = (null != graphic.colour) ? graphic.colour.Value : 0;
 
 					//per field conversion
 					newGraphic.frozen = graphic.frozen;
@@ -2631,7 +2631,7 @@ namespace SolbeTec.Resources
 
 					{
 						string destpath = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), newTileSet.GetDirectory(), "output_tileset.png");
-						if (FileAPI.FileSystem.FileExists(destpath).wait() == FileAPI.FileError.Success)
+						if (FileAPI.FileSystem.FileExists(ResourceManager.GetTileMapPath(tileset.id)).wait() == FileAPI.FileError.Success)
 						{
 							globalAction.CopyFile(ResourceManager.GetTileMapPath(tileset.id), destpath);
 						}
@@ -3316,7 +3316,7 @@ namespace SolbeTec.Resources
 					while (!_project.HasConfig(parentName))
 					{
 						// search back up the path for a parent that already exists
-						for (int i = names.Length - 3; i > 0; --i)
+						for (int i = names.Length - 3; i >= 0; --i)
 						{
 							var parent = names[i];
 							if (i == 0)
@@ -3328,10 +3328,11 @@ namespace SolbeTec.Resources
 								// walk back down the path creating configs until we reach our parent
 								while (parent != parentName)
 								{
-									parent = names[i++];
-									_project.CreateConfig(parent, names[i - 1]);
+									_project.CreateConfig(names[++i], parent);
+									parent = names[i];
 								}
 								parentName = parent;
+								break;
 							}
 						}
 					}
