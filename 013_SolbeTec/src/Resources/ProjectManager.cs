@@ -125,8 +125,13 @@ public class ProjectManager
 					_onComplete?.Invoke(proj);
 				});
 
-				// If the .yyp rename fails, _onComplete is never invoked.
+				// If the .yyp rename fails, _onComplete is invoked with null.
 				IDE.OpenProject(destYYP, _bSendProjectOpenAnalytic);
+			}
+			else
+			{
+				Log.WriteLine(eLog.Default, "Error: project file rename failed.");
+				_onComplete?.Invoke(null);
 			}
 		}
 		else
