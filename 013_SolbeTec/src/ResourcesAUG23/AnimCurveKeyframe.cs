@@ -374,17 +374,17 @@ public class AnimCurveKeyframe : IKeyframeData
 	/// <returns>A copy of the data in this object</returns>
 	public virtual IKeyframeData Clone()
 	{
-		// The link is shared while the curve from AnimCurve is duplicated and stored as embedded,
-		// so a linked-only keyframe gets an embedded copy too.
+		// The link is shared while only the embedded curve is duplicated, so a linked-only
+		// keyframe stays linked-only.
 		return new AnimCurveKeyframe(AnimCurveId, CloneEmbeddedCurve());
 	}
 
 	protected GMAnimCurve CloneEmbeddedCurve()
     {
-		if (AnimCurve == null)
+		if (EmbeddedAnimCurve == null)
 			return null;
 		
-        return AnimCurve.Duplicate(false) as GMAnimCurve;
+        return EmbeddedAnimCurve.Duplicate(false) as GMAnimCurve;
     }
 
 
