@@ -234,8 +234,10 @@ namespace SolbeTec.ResourcesAUG23
         public ResourceBase GetResource()
         {
             if (Channels == null) return null;
-            // Throws if Channels is empty, because First then returns default.
-            return First().GetResource();
+            // Returns null if Channels is empty, because First then returns default.
+            var first = First();
+            if (first == null) return null;
+            return first.GetResource();
         }
 
         readonly Dictionary<string, List<ChangedEventCallback>> watchedProperties = new Dictionary<string, List<ChangedEventCallback>>();
