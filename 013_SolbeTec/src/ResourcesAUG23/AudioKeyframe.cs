@@ -28,11 +28,11 @@ namespace SolbeTec.ResourcesAUG23
         }
 
         /// <summary>
-        /// The clone shares the same sound but Mode is not copied, so it resets to single.
+        /// The clone shares the same sound and keeps the same Mode.
         /// </summary>
         public override IKeyframeData Clone()
         {
-            return new AudioKeyframe(Id as GMSound);
+            return new AudioKeyframe(Id as GMSound) { Mode = Mode };
         }
 
         public override string Upgrade(string _object)
