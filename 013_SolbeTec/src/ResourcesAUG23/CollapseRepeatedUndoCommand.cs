@@ -42,9 +42,9 @@ namespace SolbeTec.ResourcesAUG23
         return;
       Tuple<object, PropertyInfo> firstProperty = firstCommand.PropertyLocator.GetProperty();
       int lastIndex = this.mStart;
-      // firstProperty == ... compares Tuple references, not their contents, so the run only
-      // extends when GetProperty hands back the very same tuple instance.
-      for (int index = this.mStart + 1; index < context.Stack.Count && context.Stack[index] is IPropertyUndoCommand command && firstProperty == command.PropertyLocator.GetProperty(); ++index)
+      // Equals(firstProperty, ...) compares the Tuple contents, so the run extends whenever
+      // GetProperty locates the same object and property.
+      for (int index = this.mStart + 1; index < context.Stack.Count && context.Stack[index] is IPropertyUndoCommand command && Equals(firstProperty, command.PropertyLocator.GetProperty()); ++index)
         lastIndex = index;
       if (lastIndex <= 0 || !(context.Stack[lastIndex] is IPropertyUndoCommand lastCommand))
         return;
