@@ -116,7 +116,7 @@ namespace SolbeTec.ResourcesAUG23
 
     public string Serialise() => (string) JsonConvert.SerializeObject((object) this, JSONSerialiseInfo.DefaultSettings);
 
-    public object Deserialise(string _object) => (object) JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+    public object Deserialise(string _object) => (object) JsonConvert.DeserializeObject<DictionaryAddUndoCommand<T, U>>(_object, JSONSerialiseInfo.DefaultSettings);
 
     public bool Populate(string _object)
     {
