@@ -139,7 +139,7 @@ namespace SolbeTec.ResourcesAUG23
 
         public object Deserialise(string _object)
         {
-            return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+            return JsonConvert.DeserializeObject<DictionarySetUndoCommand<T,U>>(_object, JSONSerialiseInfo.DefaultSettings);
         }
 
         /// <summary>
@@ -282,7 +282,7 @@ namespace SolbeTec.ResourcesAUG23
 
         public object Deserialise(string _object)
         {
-            return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+            return JsonConvert.DeserializeObject<DictionaryClearUndoCommand<T,U>>(_object, JSONSerialiseInfo.DefaultSettings);
         }
 
         /// <summary>
@@ -418,7 +418,7 @@ namespace SolbeTec.ResourcesAUG23
 
         public object Deserialise(string _object)
         {
-            return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+            return JsonConvert.DeserializeObject<ListRemoveUndoCommand<T>>(_object, JSONSerialiseInfo.DefaultSettings);
         }
 
         public bool Populate(string _object)
@@ -555,7 +555,7 @@ namespace SolbeTec.ResourcesAUG23
 
         public object Deserialise(string _object)
         {
-            return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+            return JsonConvert.DeserializeObject<ListAddUndoCommand<T>>(_object, JSONSerialiseInfo.DefaultSettings);
         }
 
         public bool Populate(string _object)
@@ -694,7 +694,7 @@ namespace SolbeTec.ResourcesAUG23
 
         public object Deserialise(string _object)
         {
-            return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+            return JsonConvert.DeserializeObject<ListSetUndoCommand<T>>(_object, JSONSerialiseInfo.DefaultSettings);
         }
 
         public bool Populate(string _object)
@@ -818,7 +818,7 @@ namespace SolbeTec.ResourcesAUG23
 
         public object Deserialise(string _object)
         {
-            return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+            return JsonConvert.DeserializeObject<ListClearUndoCommand<T>>(_object, JSONSerialiseInfo.DefaultSettings);
         }
 
         public bool Populate(string _object)
