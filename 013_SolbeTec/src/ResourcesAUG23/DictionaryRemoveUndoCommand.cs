@@ -114,7 +114,7 @@ namespace SolbeTec.ResourcesAUG23
 
     public string Serialise() => (string) JsonConvert.SerializeObject((object) this, JSONSerialiseInfo.DefaultSettings);
 
-    public object Deserialise(string _object) => (object) JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+    public object Deserialise(string _object) => (object) JsonConvert.DeserializeObject<DictionaryRemoveUndoCommand<T, U>>(_object, JSONSerialiseInfo.DefaultSettings);
 
     public bool Populate(string _object)
     {
