@@ -61,7 +61,7 @@ namespace SolbeTec.ResourcesAUG23
             get
             {
                 // An unparsable or null timestamp gives DateTime.MinValue.
-                DateTime.TryParse(lastModified, out DateTime dt);
+                DateTime.TryParse(lastModified, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out DateTime dt);
                 return dt;
             }
         }
@@ -245,14 +245,15 @@ namespace SolbeTec.ResourcesAUG23
 
                         FileIO.CreateFolder(FileIO.FolderName(saveFilename));
                         FileIO.WriteTextFile(saveFilename, JSON);
+
+                        // Cleared only once the file is written, so a failed file is retried on
+                        // the next save.
+                        chatContent.isDirty = false;
                     }
                     catch (Exception ex)
                     {
                         MessageIO.ShowDebugInfo("Exception saving resource: " + JSON + ex.Message);
                     }
-                    // Cleared even if the save failed, so a failed file is not retried until it
-                    // changes again.
-                    chatContent.isDirty = false;
                 }
             }
         }
