@@ -109,7 +109,7 @@ public class GMOptionsBase : ResourceBase
 		if (_value.StartsWith("${options_dir}"))
 		{
 			string configFilePath = GetConfigFilePath();
-			if (_value.StartsWith(configFilePath))
+			if (_value.Length > configFilePath.Length && _value.StartsWith(configFilePath) && (_value[configFilePath.Length] == '/' || _value[configFilePath.Length] == '\\'))
 			{
 				// The +1 skips the separator that follows the config folder prefix.
 				_value = _value.Substring(configFilePath.Length + 1);
