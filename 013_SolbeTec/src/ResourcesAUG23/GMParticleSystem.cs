@@ -151,6 +151,8 @@ namespace SolbeTec.ResourcesAUG23
 			// Patch up emitter parent references and finish post-deserialisation.
 			foreach (GMPSEmitter em in mEmitters)
 			{
+				if (em == null)
+					continue;
 				em.parent = this;
 				em.PostDeserialise(_project);
 			}
