@@ -1649,7 +1649,7 @@ namespace SolbeTec.ResourcesAUG23
                 {
                     foreach (var c in configList)
                     {
-                        filesDirty |= res.ConfigDeleted(_config);
+                        filesDirty |= res.ConfigDeleted(c);
                     }
                 }
             }
@@ -2457,9 +2457,9 @@ namespace SolbeTec.ResourcesAUG23
 							Tuple<object, FieldInfo> field = res.Value[i].GetField();
 							if (field != null)
 							{
-								if (result.GetType() == info.Item2?.PropertyType || result.GetType().IsSubclassOf(field.Item2?.FieldType))
+								if (result.GetType() == field.Item2?.FieldType || result.GetType().IsSubclassOf(field.Item2?.FieldType))
 								{
-									field.Item2.SetValue(info.Item1, result);
+									field.Item2.SetValue(field.Item1, result);
 									continue;
 								}
 							}
@@ -2990,6 +2990,7 @@ namespace SolbeTec.ResourcesAUG23
             // changing the live lists.
             var resourcesCopy = resources.ToList();
             var foldersCopy = Folders.ToList();
+            bool saveFailed = false;
 
 			List<KeyValuePair<bool, string>> filesComplete = new List<KeyValuePair<bool, string>>();
 			try
@@ -3215,8 +3216,9 @@ namespace SolbeTec.ResourcesAUG23
                                     }
 
                                     // Any single failed write fails the whole save. The state
-                                    // jumps to End, which still clears flags and unignores the
-                                    // watched resources.
+                                    // jumps to End, which keeps the dirty flag but still
+                                    // unignores the watched resources.
+                                    saveFailed = error;
                                     if (error)
 									{
 										mLoadSaveState = ProjectLoadSaveState.End;
@@ -3236,14 +3238,20 @@ namespace SolbeTec.ResourcesAUG23
 							break;
 						case ProjectLoadSaveState.End:
 							mLoadSaveState = ProjectLoadSaveState.Stopped;
-							isDirty = false;
+							if (!saveFailed)
+							{
+								isDirty = false;
+							}
                             mSaveFrom = string.Empty;
 							needsRefresh = false;
                             
 							// The adapter is saved after all resource files have been written.
 							adapter<ResourceAdapter>()?.Save(null);
 							
-							_onSuccess?.Invoke(this);
+							if (!saveFailed)
+							{
+								_onSuccess?.Invoke(this);
+							}
 
 							// This pairs with the IgnoreResource(this) call made in Save before
 							// SaveUpdate starts.
