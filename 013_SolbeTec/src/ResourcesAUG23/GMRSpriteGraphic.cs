@@ -38,9 +38,9 @@ namespace SolbeTec.ResourcesAUG23
 				{
 					return GetValue(this.mSprite);
 				}
-				// Reads the parent's field directly rather than its property, so the sprite is
-				// taken one level up only, not further along the chain.
-				return GetValue(inheritedSprite.mSprite);
+				// Reads the parent's property, so the sprite is taken from further along the chain
+				// when the parent itself inherits.
+				return inheritedSprite.spriteId;
 			}
 			set
 			{
