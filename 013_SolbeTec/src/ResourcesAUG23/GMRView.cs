@@ -248,7 +248,7 @@ namespace SolbeTec.ResourcesAUG23
 			// Only renames and moves mark the room dirty, because they change the stored reference
 			// text.
 			if(nameof(GMObject.name) == _property || nameof(ResourceBase.path) == _property)
-				parentRoom?.SetDirty();
+				(Owner as GMRoom)?.SetDirty();
 		}
 
 		// If the view inherits from a version elsewhere then we need to separate them if the view is changed.
