@@ -260,7 +260,7 @@ namespace SolbeTec.ResourcesAUG23
 			// Get all current layers
 			ResourceList<GMRLayer> newLayers = new ResourceList<GMRLayer>();
 			// Parent layers
-			ResourceList<GMRLayer> parentLayers = _inherit ? new ResourceList<GMRLayer>(parent.layers.ToList()) : new ResourceList<GMRLayer>();
+			ResourceList<GMRLayer> parentLayers = new ResourceList<GMRLayer>(parent.layers.ToList());
 			// Own layers
 			ResourceList<GMRLayer> childLayers = new ResourceList<GMRLayer>(layers.ToList());
 			// Apply inheritance to parent layers
@@ -289,6 +289,9 @@ namespace SolbeTec.ResourcesAUG23
 				}
 				else
 				{
+					// Parent layers are not copied in when inheritance is off
+					if (!_inherit)
+						continue;
 					// Duplicate a layer from parent
 					GMRLayer newLayer = (iLayer.Duplicate(true) as GMRLayer)!;
 					// The name is set again after Duplicate so the copy matches the parent layer
