@@ -50,7 +50,7 @@ namespace SolbeTec.ResourcesAUG23
                 .ToList();
 
             var allFolders = folders
-                .Where(static folder => folder.sortOrder != 0)
+                .Where(static folder => folder.order != 0)
                 .Select(static folder => new NamePathAndOrder()
                 {
                     name = folder.name,
