@@ -659,7 +659,7 @@ public class KeyframeStore<T> : IKeyframeStore, IJSONSerialise where T : IKeyfra
 			return null;
 
 		// NB When we trim we lose our stretch state  - (every frame should be left legit. however some actions can leave it in a non-stretched state)
-		float oldlength = prev.Stretch ? GetLengthOfStretched(_key, _sequenceLength) : prev.Length;
+		float oldlength = prev.Stretch ? GetLengthOfStretched(prev.Key, _sequenceLength) : prev.Length;
 		prev.Stretch = false;
 
 
@@ -668,7 +668,7 @@ public class KeyframeStore<T> : IKeyframeStore, IJSONSerialise where T : IKeyfra
 			prev.Length = Math.Max(1, _key - prev.Key);
 		} else {
 			// The keyframe will not cover anything before `_key`
-			prev.Length = Math.Max(1, prev.Length - (_key - prev.Key));
+			prev.Length = Math.Max(1, oldlength - (_key - prev.Key));
 			prev.Key = _key;
 		}
 
