@@ -47,10 +47,17 @@ namespace SolbeTec.ResourcesAUG23
 
         public IKeyframeData Clone()
         {
-            return new MessageEventKeyframe
+            MomentsEventKeyframe clone = new MomentsEventKeyframe();
+            if (Events != null)
             {
-                Events = Events == null ? null : new List<string>(Events)
-            };
+                clone.Events = new ResourceList<string>();
+                foreach (string evt in Events)
+                {
+                    clone.Events.Add(evt);
+                }
+                clone.Events.Owner = clone;
+            }
+            return clone;
         }
 
         public void PostDeserialise(GMProject _project, ResourceBase _parent)
