@@ -95,7 +95,13 @@ namespace SolbeTec.ResourcesAUG23
         /// Maps each property name to the callbacks watching it; one instance per point, so
         /// watchers are never shared between points.
         /// </summary>
-        private readonly Dictionary<string, List<ChangedEventCallback>> watchedProperties = new();
+        private Dictionary<string, List<ChangedEventCallback>> watchedProperties = new();
+
+        [OnDeserializing]
+        private void InitWatchedProperties(StreamingContext _context)
+        {
+            watchedProperties = new();
+        }
 
         /// <summary>
         /// A null _object is replaced by this point, so the owner sees the point as the changed
