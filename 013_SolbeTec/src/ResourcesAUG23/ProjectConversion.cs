@@ -581,8 +581,8 @@ namespace SolbeTec.ResourcesAUG23
 
         /// <summary>
         /// Builds the new resource for one old model id. It returns null for unknown ids, for ids
-        /// already linked, and for folder types that are skipped. Every non-null branch except the
-        /// fallback default pushes onto InProgress, so it must be matched by an AddLink.
+        /// already linked, and for folder types that are skipped. Every non-null branch, including
+        /// the fallback default, pushes onto InProgress, so it must be matched by an AddLink.
         /// </summary>
         public static ResourceBase ConvertResource(Guid id, GMProject _project)
         {
@@ -2078,8 +2078,8 @@ namespace SolbeTec.ResourcesAUG23
                         {
                             var value           = channel.Value.RealValue;
                             // IsCurveEmbedded decides whether the curve is added to the project.
-                            // An embedded curve is added, and a shared one is only linked.
-                            var curveArg        = CheckAndFindReference(channel.Value.AnimCurveId, _project, channel.Value.IsCurveEmbedded) as GMAnimCurve;
+                            // A shared curve is added, and an embedded one is only linked.
+                            var curveArg        = CheckAndFindReference(channel.Value.AnimCurveId, _project, !channel.Value.IsCurveEmbedded) as GMAnimCurve;
                             RealKeyframe toAdd;
                             if (null != curveArg)
                             {
@@ -2291,9 +2291,9 @@ namespace SolbeTec.ResourcesAUG23
                     // Copy the Tileset
                     {
                         var outPath         = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), "output_tileset.png");
-                        // Copies only when the result of the FileExists check at the output path
+                        // Copies only when the result of the FileExists check at the source path
                         // is 0.
-                        if ((int)FileSystem.FileExists(outPath).wait() == 0)
+                        if ((int)FileSystem.FileExists(ResourceManager.GetTileMapPath(tileModel.id)).wait() == 0)
                         {
                             globalAction.CopyFile(ResourceManager.GetTileMapPath(tileModel.id), outPath);
                         }
@@ -2337,9 +2337,10 @@ namespace SolbeTec.ResourcesAUG23
 
                 default:
                 {
-                    // Fallback for model types with no converter. It pushes nothing onto
-                    // InProgress, unlike the other branches.
+                    // Fallback for model types with no converter. Like the other branches,
+                    // it pushes onto InProgress.
                     var unknown = new DummyResource();
+                    InProgress.Push(new Guid2Resource(id, unknown));
                     if (null != resourceModel)
                         unknown.name = resourceModel.resourceName();
                     else
@@ -2993,18 +2994,22 @@ namespace SolbeTec.ResourcesAUG23
                 // Make sure we have an unbroken chain of parents to add
                 while (!_project.HasConfig(parent))
                 {
-                    for (int i = bits.Length - 3; i > 0; i--)
+                    for (int i = bits.Length - 3; i >= 0; i--)
                     {
                         string parent2 = bits[i];
+                        if (0 == i && parent2 == _oldProject.configs[0])
+                            parent2 = "Default";     // hard typed
 
                         if (!_project.HasConfig(parent2))
                             continue;
 
                         while (parent2 != parent)
                         {
-                            parent2 = bits[i++];
-                            _project.CreateConfig(parent2, bits[i - 1]);
+                            string above = parent2;
+                            parent2 = bits[++i];
+                            _project.CreateConfig(parent2, above);
                         }
+                        break;
                     }
                 }
 
