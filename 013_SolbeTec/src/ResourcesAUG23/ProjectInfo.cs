@@ -251,7 +251,7 @@ namespace SolbeTec.ResourcesAUG23 {
 					LoadingQueue.Push(new QueuedProject(loadMethod, _path, _setActive, _onSuccess, _onUpdate, _onFailed));
 				}
 				// A queued load reports true at once; its callbacks only fire once an earlier load
-				// has succeeded and dequeued it.
+				// has finished and dequeued it.
 				return true;
 			}
 			
@@ -368,10 +368,26 @@ namespace SolbeTec.ResourcesAUG23 {
 								_onUpdate,
 								delegate(ResourceBase _resource) {
 									// Aborting clears Loading and forgets the project and its path
-									// before the caller's failure callback runs; queued loads are
-									// not started on this path.
+									// before the caller's failure callback runs; the next queued
+									// load, if any, is then started.
 									ProjectInfo.AbortLoading(contextualProject);
 									_onFailed?.Invoke(_resource);
+									QueuedProject nextQueued = null;
+									lock (LoadingQueue) {
+										if (LoadingQueue.Count > 0) {
+											nextQueued = LoadingQueue.Pop();
+										}
+									}
+									if (nextQueued != null) {
+										ProjectInfo.LoadProject(
+												nextQueued.loadMethod,
+												nextQueued.path,
+												nextQueued.setActive,
+												nextQueued.onSuccess,
+												nextQueued.onUpdate,
+												nextQueued.onFailed
+											);
+									}
 								}
 							)
 					);
