@@ -1330,9 +1330,9 @@ namespace SolbeTec.ResourcesAUG23
       
       // Remove from patch list
       T prevValue = _toSet;
-      // Only the first patch entry pointing at the previous value is removed, so each assignment
-      // keeps one entry per referencing property.
-      int idx = m_refPatchList.FindIndex( _idProp => _idProp.resource == prevValue );
+      // Only the patch entry of this property pointing at the previous value is removed, so each
+      // assignment keeps one entry per referencing property.
+      int idx = m_refPatchList.FindIndex( _idProp => _idProp.resource == prevValue && _idProp.propertyName == _propertyName );
       if ( idx >= 0)
       {
         m_refPatchList.RemoveAt( idx );
