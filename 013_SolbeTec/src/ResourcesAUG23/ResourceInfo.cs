@@ -35,7 +35,9 @@ namespace SolbeTec.ResourcesAUG23 {
 				} catch (Exception ex) {
 					// An exception in one assembly breaks into an attached debugger and is logged,
 					// and the scan carries on with the remaining assemblies.
-					System.Diagnostics.Debugger.Break();
+					if (System.Diagnostics.Debugger.IsAttached) {
+						System.Diagnostics.Debugger.Break();
+					}
 					Console.WriteLine("FindAllResources", ex);
 				}
 			}
