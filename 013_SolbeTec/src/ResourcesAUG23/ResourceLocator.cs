@@ -245,6 +245,7 @@ namespace SolbeTec.ResourcesAUG23
             //
             IChangeable owner = _object?.Owner;
             Object = _object;
+            object current = _object;
             Breadcrumbs = _property;
             string trail = _property;
             while (owner != null)
@@ -259,7 +260,7 @@ namespace SolbeTec.ResourcesAUG23
                     foreach (PropertyInfo propInfo in properties)
                     {
                         // This compares references, so a boxed value type never matches.
-                        if(propInfo.GetValue(owner) == Object)
+                        if(propInfo.GetValue(owner) == current)
                         {
                             trail = propInfo.Name + (!string.IsNullOrWhiteSpace(trail) ? "/" + trail : "");
                             Breadcrumbs = trail;
@@ -276,7 +277,7 @@ namespace SolbeTec.ResourcesAUG23
                     int index = 0;
                     while (enumerator.MoveNext())
                     {
-                        if(Object == enumerator.Current)
+                        if(current == enumerator.Current)
                         {
                             trail = index.ToString() + (!string.IsNullOrWhiteSpace(trail) ? "/" + trail : "");
                             break;
@@ -286,13 +287,20 @@ namespace SolbeTec.ResourcesAUG23
                 }
                 else
                 {
-                    // else only needs name of type because we could have multiple properties sharing a type
+                    // else needs the name of the property that holds the current object
                     //
-                    trail = owner.GetType().Name + (!string.IsNullOrWhiteSpace(trail) ? "/" + trail : "");
+                    foreach (PropertyInfo propInfo in owner.GetType().GetProperties())
+                    {
+                        if (propInfo.GetValue(owner) == current)
+                        {
+                            trail = propInfo.Name + (!string.IsNullOrWhiteSpace(trail) ? "/" + trail : "");
+                            break;
+                        }
+                    }
                 }
 
                 // The owner becomes the object to look for one level up.
-                Object = owner;
+                current = owner;
                 // If the chain ends without a matching resource, Anchor is left null and
                 // Breadcrumbs holds only what was set before the loop.
                 owner = owner.Owner;
