@@ -203,7 +203,7 @@ namespace SolbeTec.ResourcesAUG23
     {
       uint[,] copy = this.m_tiles;
       this.m_tiles = new uint[_newWidth, _newHeight];
-      this.CopyMap(copy, _initialColumns, _initialRows, _firstCopiedColumn, _firstCopiedRow, _newWidth, _newHeight);
+      this.CopyMap(copy, _initialColumns, _initialRows, _firstCopiedColumn, _firstCopiedRow, _newWidth - _initialColumns, _newHeight - _initialRows);
       // The comparison uses Length, the total cell count, not width or height.
       if (copy.Length < this.m_tiles.Length)
       {
