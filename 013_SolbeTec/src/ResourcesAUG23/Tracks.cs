@@ -271,9 +271,9 @@ namespace SolbeTec.ResourcesAUG23
     /// <returns>True if the resource was found.</returns>
     public bool GetResource( string _resourceName, string _resourcePath, bool _recursive, [NotNullWhen( true )] out ResourceBase? _res )
     {
-      // Unlike the sequence, a track rejects a lookup when the path equals its own hosted path,
+      // A track rejects a lookup when a path is given that differs from its own hosted path,
       // and accepts it otherwise.
-      if( !string.IsNullOrWhiteSpace( _resourcePath ) && _resourcePath == GetHostedFilePath() )
+      if( !string.IsNullOrWhiteSpace( _resourcePath ) && _resourcePath != GetHostedFilePath() )
       {
         _res = null;
         return false;
