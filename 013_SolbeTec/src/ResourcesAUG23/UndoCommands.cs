@@ -42,14 +42,14 @@ namespace SolbeTec.ResourcesAUG23
         }
 
         /// <summary>
-        /// Children are undone in list order, the same order as Redo. A caller whose later steps
-        /// depend on earlier ones must supply the list in a suitable order.
+        /// Children are undone in reverse list order, the opposite of Redo, so later steps that
+        /// depend on earlier ones are undone first.
         /// </summary>
         public object? Undo()
         {
-            foreach(var cmd in Commands)
+            for (int i = Commands.Count - 1; i >= 0; i--)
             {
-                cmd.Undo();
+                Commands[i].Undo();
             }
             // Returns null rather than any child's result, so callers get no changed instance back
             // from a group.
@@ -92,7 +92,7 @@ namespace SolbeTec.ResourcesAUG23
 
         public object Deserialise(string _object)
         {
-            return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+            return JsonConvert.DeserializeObject<MultiUndoRedoCommand>(_object, JSONSerialiseInfo.DefaultSettings);
         }
 
         public bool Populate(string _object)
@@ -268,7 +268,7 @@ namespace SolbeTec.ResourcesAUG23
 
         public object Deserialise(string _object)
         {
-            return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+            return JsonConvert.DeserializeObject<PropertyUndoCommand<T>>(_object, JSONSerialiseInfo.DefaultSettings);
         }
 
         public bool Populate(string _object)
