@@ -1097,7 +1097,10 @@ namespace SolbeTec.Plugins.PackageManager
                 return new(request, abortFailure);
             }
 
-            OnUpdatePackagesBegin.Throw(request.Name, request.Version);
+            // A begin listener returning false aborts the install early.
+            if (OnUpdatePackagesBegin.ThrowInterrupt(_ret => _ret is false, request.Name, request.Version) is false) {
+                return new UpdatePackagesResult(request, PackageInstallResult.Failure(PackageInstallFailReason.InternalException, "", 0));
+            }
             
             try {
                 // Package manager no longer controls the package install path, which means we always want to 
