@@ -258,6 +258,7 @@ namespace SolbeTec.Plugins.PackageManagerUI
                         else
                         {
                             bool doesBundleExist = PluginSelectorModule.PluginsToLoad.Contains(mPluginLoadItem);
+                            mCheckbox.RequestDisabled = false;
                             mCheckbox.SetChecked(doesBundleExist);
                         }
                     }
