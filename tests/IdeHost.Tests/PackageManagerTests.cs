@@ -76,6 +76,29 @@ public class PackageManagerTests(PackageRegistry registry)
     }
 
     [Fact]
+    public void UninstallingAPackageKeepsTheDependencyAnotherInstalledPackageNeeds()
+    {
+        registry.Publish("kit", """{ "name": "@acme/kit", "version": "1.0.0", "description": "Kit", "dependencies": { "@acme/lib": "^1.0.0" }, "gm": { "destination": "acme/kit" } }""", ("kit.gml", "kit"));
+        var home = registry.NewUser();
+        using var ide = registry.StartIde(home);
+        OpenPackageManager(ide, "kit");
+        foreach (var package in new[] { "kit", "tools" })
+        {
+            ide.Run(":pick packages_list_box " + package);
+            ide.Run(":click btn_addupdate");
+            ide.WaitFor(":windows", s => s.Contains("Label message: GMPM_Success"));
+            ide.Run(":answer ok");
+        }
+
+        ide.Run(":pick packages_list_box tools");
+        ide.Run(":click btn_uninstall");
+        ide.WaitFor(":wait 0.5", _ => !Directory.Exists(Path.Combine(Packages(home), "acme", "tools")));
+        ide.Run(":wait 3");
+        Assert.Equal("lib", File.ReadAllText(Path.Combine(Packages(home), "acme", "lib", "lib.gml")));
+        ide.Quit();
+    }
+
+    [Fact]
     public void APluginPackageDisabledIsNotLoadedAtTheNextStart()
     {
         var home = registry.NewUser();
