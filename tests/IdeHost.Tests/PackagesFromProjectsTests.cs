@@ -84,6 +84,17 @@ public class PackagesFromProjectsTests(StartedIde ide) : IDisposable
     }
 
     [Fact]
+    public void AProjectToolDestinationCommittedAgainIsNotMovedIntoAnotherFolder()
+    {
+        string game = Game("Again", "scr_hello");
+        Run($":open {game}", "open_project_tool", $":type dest {P("Out2", "Again.yyp")}");
+        var output = Run($":type dest {P("Out2", "Again", "Again.yyp")}", ":select format LTS22", ":click convert");
+
+        Assert.Contains($"DESTINATION=\"{P("Out2", "Again", "Again.yyp")}\"", output);
+        Run(":close ProjectToolUI");
+    }
+
+    [Fact]
     public void ALocalPackageOfChosenResourcesIsImportedIntoAnotherProject()
     {
         Run($":open {Game("Source", "scr_hello", "scr_world")}", "create_local_package",
