@@ -15,6 +15,7 @@ public class ProjectsLibTests
     [InlineData("game.yyp", "{\"resourceVersion\":\"one\"}", ProjectsLib.ProjectVersionNumbers.FAILED)]
     [InlineData("game.yyp", "{\"name\":\"game\"}", ProjectsLib.ProjectVersionNumbers.FAILED)]
     [InlineData("game.yyp", "null", ProjectsLib.ProjectVersionNumbers.FAILED)]
+    [InlineData("game.yyp", "{\"resourceVersion\":", ProjectsLib.ProjectVersionNumbers.FAILED)]
     [InlineData("game.txt", "{\"resourceVersion\":\"1.4\"}", ProjectsLib.ProjectVersionNumbers.FAILED)]
     public void ProjectVersion_identifies_the_project_file_format(string fileName, string content, int expected)
     {
