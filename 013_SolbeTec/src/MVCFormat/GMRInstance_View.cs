@@ -159,11 +159,11 @@ namespace SolbeTec.MVCFormat
         }
 
         /// <summary>
-        /// As in the controller, _config is ignored and null is always passed to the model.
+        /// As in the controller, _config is forwarded to the model.
         /// </summary>
         public string InstanceCreationCode(string _config = null)
         {
-            return objectModel.InstanceCreationCode(null);
+            return objectModel.InstanceCreationCode(_config);
         }
     }
 }
