@@ -446,8 +446,8 @@ namespace SolbeTec.MVCFormat
 
 		public string CreationCode(string _config = null)
 		{
-			// The _config argument is ignored, as in the controller.
-			return objectModel.CreationCode();
+			// The _config argument is forwarded, as in the controller.
+			return objectModel.CreationCode( _config );
 		}
 		
 		public GMRInstance_Controller RetrieveInstance( System.Guid _id )
