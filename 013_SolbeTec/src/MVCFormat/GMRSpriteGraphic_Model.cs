@@ -432,6 +432,7 @@ namespace SolbeTec.MVCFormat
 			if (m_spriteId != _source.m_spriteId)
 			{
 				m_spriteId = _source.m_spriteId;
+				m_sprView = SolbeTec.MVC.ResourceManager.RetrieveResourceView<GMSprite_View>(m_spriteId);
 				if (_sendEvents)
 					Throw_OnChange(nameof (spriteId));
 			}
@@ -617,6 +618,7 @@ namespace SolbeTec.MVCFormat
 			if (m_spriteId != _source.m_spriteId)
 			{
 				m_spriteId = _source.m_spriteId;
+				m_sprView = SolbeTec.MVC.ResourceManager.RetrieveResourceView<GMSprite_View>(m_spriteId);
 				_changeList.Add(new ModelPropertyChange(this, nameof (spriteId)));
 			}
 
