@@ -1129,9 +1129,10 @@ namespace SolbeTec.MVCFormat
             }
 
             // fix texturegroup
-            GMMainOptions_Model mainOptions = ResourceManager.RetrieveResource(ResourceManager.RetrieveResourceListByType<GMMainOptions_Controller>()[0].id) as GMMainOptions_Model;
-            GMGraphicsOptions_Controller graphics = mainOptions.graphics_options.controller;
-            if (HasExtensionData("textureGroup") == true)
+            List<GMMainOptions_Controller> optionsList = ResourceManager.RetrieveResourceListByType<GMMainOptions_Controller>();
+            GMMainOptions_Model mainOptions = (optionsList.Count > 0) ? ResourceManager.RetrieveResource(optionsList[0].id) as GMMainOptions_Model : null;
+            GMGraphicsOptions_Controller graphics = (mainOptions != null) ? mainOptions.graphics_options.controller : null;
+            if (HasExtensionData("textureGroup") == true && graphics != null)
             {
                 // The migration is deferred until inherited configs have been pushed, so that
                 // every config the tree reports exists when the loop switches between them.
