@@ -2181,9 +2181,10 @@ namespace SolbeTec.MVCFormat
         {
             // The first main options resource holds the texture group list that old indices refer
             // to.
-            var mainOptions = ResourceManager.RetrieveResource(ResourceManager.RetrieveResourceListByType<GMMainOptions_Controller>()[0].id) as GMMainOptions_Model;
+            var optionsList = ResourceManager.RetrieveResourceListByType<GMMainOptions_Controller>();
+            var mainOptions = optionsList.Count > 0 ? ResourceManager.RetrieveResource(optionsList[0].id) as GMMainOptions_Model : null;
 
-            var graphics = mainOptions.graphics_options.controller;
+            var graphics = mainOptions?.graphics_options.controller;
 
             if (HasExtensionData("textureGroups"))
             {
@@ -2192,7 +2193,7 @@ namespace SolbeTec.MVCFormat
                     PatchProperty("textureGroups", data.textureGroups);
             }
 
-            if (HasExtensionData("textureGroup"))
+            if (HasExtensionData("textureGroup") && graphics != null)
             {
                 // This is deferred until the inherited configs exist. It then visits every config
                 // and restores the active one at the end.
