@@ -1014,7 +1014,8 @@ namespace SolbeTec.MVCFormat
             {
                 if (! m_locked && !m_deleted && ! ComparePropertyValue(value, actualSpeed))
                 {
-                    SetConfigProperty("actualSpeed", value, ref m_actualSpeed);
+                    // Written through the sequence's speed, which the getter reads.
+                    sequence.actualSpeed = value;
                     Throw_OnChange("actualSpeed");
                 }
             }
