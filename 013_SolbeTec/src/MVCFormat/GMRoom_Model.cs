@@ -929,7 +929,7 @@ namespace SolbeTec.MVCFormat
 					List<GMRLayer_Model> newLayers = new List<GMRLayer_Model>(copyModel.m_layers.Count);
 					foreach (GMRLayer_Model newModel in copyModel.m_layers)
 					{
-						GMRLayer_Model layer = m_layers.Find(_model => _model.id == newModel.id);
+						GMRLayer_Model layer = m_layers?.Find(_model => _model.id == newModel.id);
 						if (layer != null)
 						{
 							layer.OverwriteWithModel(newModel, _changeList);
