@@ -170,9 +170,8 @@ namespace SolbeTec.MVCFormat
                     List<GMRInstance_Model> tmpList = new List<GMRInstance_Model>(copyModel.m_instances.Count);
                     foreach(var newModel in copyModel.m_instances)
                     {
-                        // Find runs on m_instances, so this throws if the current list is null
-                        // while the source list is not.
-                        var originalModel = m_instances.Find(c => c.id == newModel.id);
+                        // A null current list matches nothing, so every source instance is taken.
+                        var originalModel = m_instances?.Find(c => c.id == newModel.id);
                         if (originalModel != null)
                         {
                             originalModel.OverwriteWithModel(newModel, _changeList);
