@@ -185,7 +185,7 @@ namespace SolbeTec.MVCFormat
                         // in place, and anything holding a reference to it stays valid. A child
                         // that appears only in the source is taken over as the same object, not
                         // cloned. A child that appears only here is dropped.
-                        GMExtensionFunction_Model oldModel = m_functions.Find(_model => { return _model.id == newModel.id; });
+                        GMExtensionFunction_Model oldModel = m_functions?.Find(_model => { return _model.id == newModel.id; });
                         if (oldModel != null)
                         {
                             oldModel.OverwriteWithModel(newModel, _changeList);
@@ -207,7 +207,7 @@ namespace SolbeTec.MVCFormat
                     List<GMExtensionConstant_Model> m_constantsCopy = new List<GMExtensionConstant_Model>(contextModel.m_constants.Count);
                     foreach (GMExtensionConstant_Model newModel in contextModel.m_constants)
                     {
-                        GMExtensionConstant_Model oldModel = m_constants.Find(_model => { return _model.id == newModel.id; });
+                        GMExtensionConstant_Model oldModel = m_constants?.Find(_model => { return _model.id == newModel.id; });
                         if (oldModel != null)
                         {
                             oldModel.OverwriteWithModel(newModel, _changeList);
@@ -226,7 +226,7 @@ namespace SolbeTec.MVCFormat
                     List<GMProxyFile_Model> m_ProxyFilesCopy = new List<GMProxyFile_Model>(contextModel.m_ProxyFiles.Count);
                     foreach (GMProxyFile_Model newModel in contextModel.m_ProxyFiles)
                     {
-                        GMProxyFile_Model oldModel = m_ProxyFiles.Find(_model => { return _model.id == newModel.id; });
+                        GMProxyFile_Model oldModel = m_ProxyFiles?.Find(_model => { return _model.id == newModel.id; });
                         if (oldModel != null)
                         {
                             oldModel.OverwriteWithModel(newModel, _changeList);
