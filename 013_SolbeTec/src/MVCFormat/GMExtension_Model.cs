@@ -1685,7 +1685,7 @@ public class GMExtension_Model : GMResource_Model
         var list = new List<GMExtensionFile_Model>( copy.m_files.Count );
         foreach( var newModel in copy.m_files )
         {
-          var model = m_files.Find( _model => ( _model.id == newModel.id ) );
+          var model = m_files?.Find( _model => ( _model.id == newModel.id ) );
           if( model != null )
           {
             model.OverwriteWithModel( newModel , _changeList );
@@ -1801,7 +1801,7 @@ public class GMExtension_Model : GMResource_Model
           var list = new List<GMExtensionFrameworkEntry_Model>( copy.m_iosSystemFrameworkEntries.Count );
           foreach( var newModel in copy.m_iosSystemFrameworkEntries )
           {
-            var model = m_iosSystemFrameworkEntries.Find( _model => ( _model.id == newModel.id ) );
+            var model = m_iosSystemFrameworkEntries?.Find( _model => ( _model.id == newModel.id ) );
             if( model != null )
             {
               model.OverwriteWithModel( newModel , _changeList );
@@ -1824,7 +1824,7 @@ public class GMExtension_Model : GMResource_Model
           var list = new List<GMExtensionFrameworkEntry_Model>( copy.m_tvosSystemFrameworkEntries.Count );
           foreach( var newModel in copy.m_tvosSystemFrameworkEntries )
           {
-            var model = m_tvosSystemFrameworkEntries.Find( _model => ( _model.id == newModel.id ) );
+            var model = m_tvosSystemFrameworkEntries?.Find( _model => ( _model.id == newModel.id ) );
             if( model != null )
             {
               model.OverwriteWithModel( newModel , _changeList );
@@ -1847,7 +1847,7 @@ public class GMExtension_Model : GMResource_Model
           var list = new List<GMExtensionFrameworkEntry_Model>( copy.m_iosThirdPartyFrameworkEntries.Count );
           foreach( var newModel in copy.m_iosThirdPartyFrameworkEntries )
           {
-            var model = m_iosThirdPartyFrameworkEntries.Find( _model => ( _model.id == newModel.id ) );
+            var model = m_iosThirdPartyFrameworkEntries?.Find( _model => ( _model.id == newModel.id ) );
             if( model != null )
             {
               model.OverwriteWithModel( newModel , _changeList );
@@ -1870,7 +1870,7 @@ public class GMExtension_Model : GMResource_Model
           var list = new List<GMExtensionFrameworkEntry_Model>( copy.m_tvosThirdPartyFrameworkEntries.Count );
           foreach( var newModel in copy.m_tvosThirdPartyFrameworkEntries )
           {
-            var model = m_tvosThirdPartyFrameworkEntries.Find( _model => ( _model.id == newModel.id ) );
+            var model = m_tvosThirdPartyFrameworkEntries?.Find( _model => ( _model.id == newModel.id ) );
             if( model != null )
             {
               model.OverwriteWithModel( newModel , _changeList );
