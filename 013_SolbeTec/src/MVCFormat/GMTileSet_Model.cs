@@ -645,7 +645,7 @@ namespace SolbeTec.MVCFormat
                     foreach (GMAutoTileSet_Model newModel in model.m_auto_tile_sets)
                     {
                         // This assumes the current list is not null; a null list here would throw.
-                        GMAutoTileSet_Model foundModel = m_auto_tile_sets.Find((GMAutoTileSet_Model _model) => { return _model.id == newModel.id; });
+                        GMAutoTileSet_Model foundModel = m_auto_tile_sets?.Find((GMAutoTileSet_Model _model) => { return _model.id == newModel.id; });
                         if (foundModel != null)
                         {
                             // A matched child is updated in place and records its own changes;
@@ -668,7 +668,7 @@ namespace SolbeTec.MVCFormat
                     List<GMTileAnimation_Model> keyCopyTileAnimationFrames = new List<GMTileAnimation_Model>(model.m_tile_animation_frames.Count);
                     foreach (GMTileAnimation_Model newModel in model.m_tile_animation_frames)
                     {
-                        GMTileAnimation_Model foundModel = m_tile_animation_frames.Find((GMTileAnimation_Model _model) => { return _model.id == newModel.id; });
+                        GMTileAnimation_Model foundModel = m_tile_animation_frames?.Find((GMTileAnimation_Model _model) => { return _model.id == newModel.id; });
                         if (foundModel != null)
                         {
                             foundModel.OverwriteWithModel(newModel, _changeList);
