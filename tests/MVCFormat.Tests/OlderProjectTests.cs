@@ -1,5 +1,8 @@
 using SolbeTec.GMX;
 using SolbeTec.GMLParserLibrary;
+using SolbeTec.Core.Utils;
+using SolbeTec.MVC.Sequences;
+using SolbeTec.MVCFormat;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -119,5 +122,20 @@ public class OlderProjectTests : IDisposable
         Assert.Equal("var a = \"x1\" + \"yy\";\n", rewriter.ToString());
         Assert.Equal('+', rewriter.GetCharAt(8));
         Assert.Equal("a =", rewriter.SubString(new GMLLexer.RangeInfo { start_index = 0, end_index = 3 }));
+    }
+
+    [Fact]
+    public void ColourTrack_AKeyWithoutTheChannel_IsPassedOver()
+    {
+        static Keyframe<ColorKeyframe> Key(float _key, int _channel, string _colour) =>
+            new Keyframe<ColorKeyframe> { Key = _key, Channels = new ChannelValueCollection<ColorKeyframe> { [_channel] = new ColorKeyframe(new Colour(_colour)) } };
+        var track = new GMColorTrack_Model { interpolation = eInterpolationMode.None };
+        track.keyframes.Keyframes.AddRange(new[] { Key(0, 0, "#ff0000ff"), Key(10, 1, "#00ff00ff"), Key(20, 0, "#0000ffff") });
+
+        // At 15 the last key holding channel 0 is the one at 0; the key at 10 only holds channel 1.
+        var value = Task.Run(() => track.interpolateKeys(0, 15, 30, null, false));
+
+        Assert.True(value.Wait(10_000), "the evaluation did not finish");
+        Assert.Equal(new Colour("#ff0000ff"), value.Result);
     }
 }
