@@ -133,16 +133,16 @@ namespace SolbeTec.Resources
 
 		public virtual IKeyframeData Clone()
 		{
-			// Keeps the linked asset but duplicates the curve. When only a link exists, AnimCurve
-			// returns the linked curve, so the clone receives an embedded copy of it.
+			// Keeps the linked asset and duplicates only an embedded curve, so a linked-only
+			// keyframe stays linked-only.
 			return new AnimCurveKeyframe(AnimCurveId, CloneEmbeddedCurve());
 		}
 
 		protected GMAnimCurve CloneEmbeddedCurve()
 		{
-			if (AnimCurve == null)
+			if (EmbeddedAnimCurve == null)
 				return null;
-			return AnimCurve.Duplicate(false) as GMAnimCurve;
+			return EmbeddedAnimCurve.Duplicate(false) as GMAnimCurve;
 		}
 
 		public virtual void PostDeserialise(GMProject _project, ResourceBase _parent)
