@@ -455,9 +455,9 @@ namespace SolbeTec.Resources
 				return null;
 			}
 
-			// With an empty Channels, First() gives default, so this call needs at least one
-			// channel.
-			return First().GetResource();
+			// With an empty Channels, First() gives default, and then there is no resource.
+			T first = First();
+			return first == null ? null : first.GetResource();
 		}
 	}
 }
