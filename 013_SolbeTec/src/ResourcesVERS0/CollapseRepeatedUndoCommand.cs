@@ -51,7 +51,7 @@ namespace SolbeTec.Resources
                     break;
 
                 var prop2 = cmd2.PropertyLocator.GetProperty();
-                if (prop != prop2)
+                if (!Equals(prop, prop2))
                     break;
                 last = i;
             }
