@@ -141,7 +141,7 @@ namespace SolbeTec.Resources
                 string configPath = GetConfigFilePath();
                 // Strips the current configuration prefix and its separator. Example:
                 // "${options_dir}/operagx/Release/icon.png" becomes "icon.png".
-                if (_value.StartsWith(configPath))
+                if (_value.Length > configPath.Length && _value.StartsWith(configPath) && (_value[configPath.Length] == '/' || _value[configPath.Length] == '\\'))
                 {
                     _value = _value.Substring(configPath.Length + 1);
                 }
