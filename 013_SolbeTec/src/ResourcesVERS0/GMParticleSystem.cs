@@ -197,6 +197,8 @@ namespace SolbeTec.Resources
             // Post deserialise emitters
             foreach (GMPSEmitter emitter in mEmitters)
             {
+                if (emitter == null)
+                    continue;
                 emitter.parent = this;
                 emitter.PostDeserialise(_project);
             }
