@@ -1003,7 +1003,7 @@ namespace SolbeTec.Resources
                 {
                     foreach (string name in names)
                     {
-                        saveNeeded |= res.ConfigDeleted(_config);
+                        saveNeeded |= res.ConfigDeleted(name);
                     }
                 }
             }
@@ -2301,6 +2301,7 @@ namespace SolbeTec.Resources
             List<ResourceWeight> resourcesToSave = (from x in resources where x.id.link == null && !(x.id is DummyResource) select x).ToList();
 
             List<KeyValuePair<bool, string>> filesComplete = new List<KeyValuePair<bool, string>>();
+            bool saveFailed = false;
 
             try
             {
@@ -2504,6 +2505,7 @@ namespace SolbeTec.Resources
                                     // One failed file makes the whole save fail: isDirty stays set
                                     // and the failure callback is called, so a later save tries
                                     // again.
+                                    saveFailed = failed;
                                     if (failed)
                                     {
                                         mLoadSaveState = ProjectLoadSaveState.End;
@@ -2526,7 +2528,7 @@ namespace SolbeTec.Resources
                             mLoadSaveState = ProjectLoadSaveState.Stopped;
                             // isDirty is only cleared after every write has succeeded, so a save
                             // that fails part way keeps the project marked as changed.
-                            isDirty = false;
+                            if (!saveFailed) isDirty = false;
                             mSaveFrom = string.Empty;
                             this.needsRefresh = false;
 
@@ -2534,7 +2536,7 @@ namespace SolbeTec.Resources
                             ResourceAdapter resourceAdapter = this.adapter<ResourceAdapter>();
                             resourceAdapter?.Save(null);
                             
-                            _onSuccess?.Invoke(this);
+                            if (!saveFailed) _onSuccess?.Invoke(this);
                             Watcher.UnignoreResource(this);
                             foreach (ResourceBase res in toSave)
                             {
