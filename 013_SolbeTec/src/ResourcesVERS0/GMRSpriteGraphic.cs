@@ -24,9 +24,9 @@ namespace SolbeTec.Resources
         [DataMember, CanInherit, Newtonsoft.Json.JsonConverter(typeof(ResourceLinkConverter)), InspectableAssetRef(typeof(GMSprite), GMD_Strings.Inspector_AssetRefFW, Sticky = true, HasDefault=false, Order=10), GMSCSymbolicLink(typeof(ResourceSymbolicLink))]
         public GMSprite spriteId
         {
-            // Reads the parent's raw field rather than its property, so the lookup goes one level
-            // up and does not follow the parent's own inheritance.
-            get => this.GetValue((inheritItemSettings && (inheritedSprite != null)) ? inheritedSprite.mSprite : mSprite);
+            // Reads the parent's property, so the sprite is taken from further along the chain
+            // when the parent itself inherits.
+            get => (inheritItemSettings && (inheritedSprite != null)) ? inheritedSprite.spriteId : this.GetValue(mSprite);
             set
             {
                 // Any write detaches this item from its parent first, so the new value lands in
