@@ -238,7 +238,7 @@ namespace SolbeTec.Resources
             // through the owner, so nothing happens when it has no owner.
             if ("name" == _property || "path" == _property)
             {
-                GMRoom room = parentRoom;
+                GMRoom room = Owner as GMRoom;
                 if (room != null)
                     room.SetDirty();
             }
