@@ -356,7 +356,7 @@ namespace SolbeTec.Resources
             ResourceList<GMRLayer> newLayers = new ResourceList<GMRLayer>();
 
             //Get parentRoom layers
-            ResourceList<GMRLayer> layersInherit = _inherit ? new ResourceList<GMRLayer>(parentRoom.layers.ToList()) : new ResourceList<GMRLayer>();
+            ResourceList<GMRLayer> layersInherit = new ResourceList<GMRLayer>(parentRoom.layers.ToList());
 
             //Get the target room layers
             ResourceList<GMRLayer> layersRemaining = new ResourceList<GMRLayer>(layers.ToList());
@@ -377,6 +377,9 @@ namespace SolbeTec.Resources
                 }
                 else
                 {
+                    // Parent layers are not copied in when inheritance is off
+                    if (!_inherit)
+                        continue;
                     existingLayer = iLayer.Duplicate(true) as GMRLayer;
                     existingLayer.name = iLayer.name;
                     existingLayer.parent = this;
