@@ -30,10 +30,9 @@ public class GMResourceOrderFile {
            .Where(weight => weight.order != 0)
            .Select(weight => new NamePathAndOrder { name = weight.id.name, path = weight.id.path, order = weight.order })
            .ToList();
-        // The folder filter tests sortOrder but the saved value is order; the two are kept equal
-        // when loading, so a folder whose order differs from its sortOrder is saved with order.
+        // The folder filter tests the same order field that is saved.
         List<NamePathAndOrder> folderOrder = folders
-           .Where(folder => folder.sortOrder != 0)
+           .Where(folder => folder.order != 0)
            .Select(folder => new NamePathAndOrder { name = folder.name, path = folder.path, order = folder.order })
            .ToList();
 
