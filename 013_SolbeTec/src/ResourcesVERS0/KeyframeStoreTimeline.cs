@@ -384,7 +384,7 @@ namespace SolbeTec.Resources
 
 			// How far the keyframe will be extended given its current settings
 			float originalLength = found.Stretch
-				? GetLengthOfStretched(_key, _sequenceLength)
+				? GetLengthOfStretched(found.Key, _sequenceLength)
 				: found.Length;
 
 			// Set the keyframe to not stretch
@@ -398,7 +398,7 @@ namespace SolbeTec.Resources
 			else
 			{
 				// Reduce its length to end at the cut point, with minimum length
-				found.Length = Math.Max(1, found.Length - (_key - found.Key));
+				found.Length = Math.Max(1, originalLength - (_key - found.Key));
 				// Move the keyframe's start to the cut point
 				found.Key = _key;
 				return found;
