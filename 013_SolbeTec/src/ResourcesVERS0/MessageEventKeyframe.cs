@@ -256,14 +256,13 @@ namespace SolbeTec.Resources
 		#region Implementing I Keyframe
 
 		/// <summary>
-		/// Returns a MessageEventKeyframe, not this type, with the names copied into a plain List.
+		/// Returns a MomentsEventKeyframe with the names copied into a list that it owns.
 		/// </summary>
 		public IKeyframeData Clone()
 		{
-			return new MessageEventKeyframe
-			{
-				Events = (this.Events == null ? null : new List<string>(this.Events))
-			};
+			MomentsEventKeyframe clone = new MomentsEventKeyframe { Events = (this.Events == null ? null : new ResourceList<string>(this.Events)) };
+			clone.PostDeserialise(null, null);
+			return clone;
 		}
 
 		/// <summary>
