@@ -870,9 +870,8 @@ namespace SolbeTec.Resources
                     tileSet.tile_count = tile.tile_count;
 
                     string saveLocation = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), tileSet.GetDirectory(), "output_tileset.png");
-                    // The tileset image is copied only when a file already exists at the
-                    // destination path.
-                    if (FileError.OK == FileSystem.FileExists(saveLocation).wait())
+                    // The tileset image is copied only when the source file exists.
+                    if (FileError.OK == FileSystem.FileExists(MVC.ResourceManager.GetTileMapPath(tile.id)).wait())
                         globalAction.CopyFile(MVC.ResourceManager.GetTileMapPath(tile.id), saveLocation);
     
                     return tileSet;
@@ -2122,9 +2121,9 @@ namespace SolbeTec.Resources
                         foreach (var channel in keyframe.Channels)
                         {
                             float value = channel.Value.RealValue;
-                            // When the curve is marked embedded it is added to the project. A
+                            // A shared curve is added to the project, an embedded one is not. A
                             // keyframe with a curve uses the curve and ignores its real value.
-                            GMAnimCurve curve = CheckAndFindReference(channel.Value.AnimCurveId, _project, channel.Value.IsCurveEmbedded) as GMAnimCurve;
+                            GMAnimCurve curve = CheckAndFindReference(channel.Value.AnimCurveId, _project, !channel.Value.IsCurveEmbedded) as GMAnimCurve;
                             RealKeyframe r;
                             if (curve != null)
                                 r = new RealKeyframe(curve, false, converted);
@@ -2193,6 +2192,7 @@ namespace SolbeTec.Resources
                 // A model type not listed above becomes a placeholder tagged with the old model
                 // name. With no resource model, it gets a fresh random name.
                 DummyResource res = new DummyResource();
+                InProgress.Push(new Guid2Resource(id, res));
                 if (baseResModel != null)
                     res.name = baseResModel.resourceName();
                 else
@@ -2788,8 +2788,7 @@ namespace SolbeTec.Resources
 
                 while (!_project.HasConfig(parent))
                 {
-                    // The loop stops before index 0, so the i == 0 branch below never runs.
-                    for (int i = tree.Length - 3; i > 0; i--)
+                    for (int i = tree.Length - 3; i >= 0; i--)
                     {
                         string ancestor = tree[i];
                         if (i == 0)
@@ -2803,6 +2802,7 @@ namespace SolbeTec.Resources
                             }
 
                             parent = ancestor;
+                            break;
                         }
                     }
                 }
