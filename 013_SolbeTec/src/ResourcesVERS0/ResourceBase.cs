@@ -1051,7 +1051,7 @@ namespace SolbeTec.Resources
 			T prevValue = _toSet;
 			// The patch entry of the old target, found by reference identity, is dropped before a
 			// new one is recorded.
-			int idx = m_refPatchList.FindIndex(p => ReferenceEquals(p.resource, prevValue));
+			int idx = m_refPatchList.FindIndex(p => ReferenceEquals(p.resource, prevValue) && p.propertyName == _propertyName);
 			if (idx >= 0)
 				m_refPatchList.RemoveAt(idx);
 
