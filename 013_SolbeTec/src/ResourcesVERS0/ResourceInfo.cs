@@ -39,7 +39,7 @@ namespace SolbeTec.Resources
                 {
                     // Pauses in an attached debugger; one failing assembly does not stop the scan
                     // of the rest.
-                    System.Diagnostics.Debugger.Break();
+                    if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                     Console.WriteLine(nameof(FindAllResources), e);
                 }
             }
@@ -69,7 +69,7 @@ namespace SolbeTec.Resources
                 }
                 catch (Exception e)
                 {
-                    System.Diagnostics.Debugger.Break();
+                    if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                     Console.WriteLine(nameof(FindAllResourceAdapters), e);
                 }
             }
