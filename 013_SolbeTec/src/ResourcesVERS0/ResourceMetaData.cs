@@ -217,6 +217,7 @@ namespace SolbeTec.Resources
             // otherwise, jump up the one (because the caller has obviously already jumped in)
             IChangeable owner = _object?.Owner;
             Object = _object;
+            object current = _object;
             Breadcrumbs = _property;
             string trail = _property;
             while (owner != null)
@@ -229,7 +230,7 @@ namespace SolbeTec.Resources
                     {
                         // Matching is by reference, so the first property on the anchor that holds
                         // the current object supplies the leading segment.
-                        if (prop.GetValue(owner) == Object)
+                        if (prop.GetValue(owner) == current)
                         {
                             trail = prop.Name + (!string.IsNullOrWhiteSpace(trail) ? '/' + trail : "");
                             Breadcrumbs = trail;
@@ -246,7 +247,7 @@ namespace SolbeTec.Resources
                     int index = 0;
                     while (enumerator.MoveNext())
                     {
-                        if (Object == enumerator.Current)
+                        if (current == enumerator.Current)
                         {
                             trail = index.ToString() + (!string.IsNullOrWhiteSpace(trail) ? '/' + trail : "");
                             break;
@@ -256,12 +257,14 @@ namespace SolbeTec.Resources
                 }
                 else
                 {
-                    // A non-collection owner that is not the anchor adds its type name as a
-                    // segment, not a property name.
-                    trail = owner.GetType().Name + (!string.IsNullOrWhiteSpace(trail) ? '/' + trail : "");
+                    // A non-collection owner that is not the anchor adds the name of the property
+                    // that holds the current object.
+                    var holder = owner.GetType().GetProperties().FirstOrDefault(p => p.GetIndexParameters().Length == 0 && p.GetValue(owner) == current);
+                    if (holder != null)
+                        trail = holder.Name + (!string.IsNullOrWhiteSpace(trail) ? '/' + trail : "");
                 }
 
-                Object = owner;
+                current = owner;
                 owner = owner.Owner;
             }
         }
