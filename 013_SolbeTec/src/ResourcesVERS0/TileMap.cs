@@ -207,7 +207,7 @@ namespace SolbeTec.Resources
         {
             var copy = m_tiles;
             m_tiles = new uint[_newWidth, _newHeight];
-            CopyMap(copy, _initialColumns, _initialRows, _firstCopiedColumn, _firstCopiedRow, _newWidth, _newHeight);
+            CopyMap(copy, _initialColumns, _initialRows, _firstCopiedColumn, _firstCopiedRow, _newWidth - _initialColumns, _newHeight - _initialRows);
             // Growth and shrinkage are judged by total cell count, so a reshape with equal area,
             // such as 4x6 to 6x4, raises neither event.
             if (copy.Length < m_tiles.Length)
