@@ -312,9 +312,9 @@ namespace SolbeTec.Resources
 
         public bool GetResource(string _resourceName, string _resourcePath, bool _recursive, out ResourceBase _res)
         {
-            // A path equal to this track's hosting file cannot name a track, so the search stops
+            // A path other than this track's hosting file cannot name a track, so the search stops
             // there.
-            if (!string.IsNullOrWhiteSpace(_resourcePath) && _resourcePath == GetHostedFilePath())
+            if (!string.IsNullOrWhiteSpace(_resourcePath) && _resourcePath != GetHostedFilePath())
             {
                 // This would not even be checked if some other object referenced this track
                 _res = null;
