@@ -176,4 +176,37 @@ public class ResourceModelTests : IDisposable
         loaded.ProjectUndo.Redo(obj);
         Assert.False(obj.solid);
     }
+
+    [Fact]
+    public void DeletedConfig_TakesTheValuesOfItsChildConfigsAlong()
+    {
+        CreateAndSaveProject();
+        GMProject loaded = Load();
+        Assert.True(loaded.CreateConfig("Release", "Default") && loaded.CreateConfig("Beta", "Release"));
+        var obj = Find<GMObject>(loaded, "obj_player");
+        obj.ConfigValues = new() { ["Beta"] = new() { ["solid"] = "False" } };
+
+        Assert.True(loaded.DeleteConfig("Release"));
+
+        Assert.False(obj.ConfigValues.ContainsKey("Beta"));
+    }
+
+    [Fact]
+    public void FailedSave_KeepsTheProjectDirty()
+    {
+        CreateAndSaveProject();
+        GMProject loaded = Load();
+        Find<GMObject>(loaded, "obj_player").solid = false;
+        loaded.SetDirtyOnEverything();
+        var write = FileIO.onWriteTextFile;
+        FileIO.onWriteTextFile = (_path, _data) => _path.EndsWith("obj_player.yy") ? throw new IOException("disk full") : write(_path, _data);
+
+        bool? ok = null;
+        loaded.FullSave(_ => ok ??= true, (_, _) => { }, _ => ok ??= false);
+        SpinWait.SpinUntil(() => ok.HasValue && !loaded.isSaving, 60000);
+        FileIO.onWriteTextFile = write;
+
+        Assert.False(ok);
+        Assert.True(loaded.isDirty);
+    }
 }
