@@ -95,9 +95,7 @@ namespace SolbeTec.GMX
             GMXSprite.ParseSpriteNodes(_doc.SelectNodes("/background/*"), sprite, _gmx, this);
 
             sprite.frameCountIsLength = true;
-            // The sequence length is one less than the frame count, so a background with one image
-            // gives length 0.
-            sprite.sequence.length = sprite.frameCount - 1;
+            sprite.sequence.length = sprite.frameCount;
             sprite.SyncSequenceToFrames();
 
 
