@@ -12,7 +12,8 @@ namespace SolbeTec.Inspector
 
         public float MaxRange { get; set; }
 
-        public bool Slider { get; set; } = false;
+        private bool m_slider = false;
+        public bool Slider { get => m_slider; set { m_slider = value; DataType = m_dataType; } }
 
 
         private eInspectorRangeType m_dataType = eInspectorRangeType.Float;
