@@ -68,6 +68,26 @@ public class OlderProjectTests : IDisposable
     }
 
     [Fact]
+    public void GmxActions_AScriptCallInABlock_KeepsTheActionAfterIt()
+    {
+        string gmx = OlderProjects.WriteGmx(Path.Combine(m_dir, "src"));
+        string Action(int _kind, int _exe, string _fn, string _arg) => $"<action><libid>1</libid><id>603</id><kind>{_kind}</kind><userelative>0</userelative><isquestion>0</isquestion>" +
+            $"<useapplyto>-1</useapplyto><exetype>{_exe}</exetype><functionname>{_fn}</functionname><codestring></codestring><whoName>self</whoName><relative>0</relative><isnot>0</isnot>" +
+            $"<arguments>{(_arg == null ? "" : $"<argument><kind>1</kind><string>{_arg}</string></argument>")}</arguments></action>";
+        OlderProjects.Write(Path.Combine(m_dir, "src"), ("objects/obj_a.object.gmx", "<object><spriteName>spr_a</spriteName><solid>0</solid><visible>-1</visible><depth>0</depth><persistent>-1</persistent>" +
+            "<parentName>&lt;undefined&gt;</parentName><maskName>&lt;undefined&gt;</maskName><events><event eventtype=\"0\" enumb=\"0\">" +
+            Action(1, 0, "", null) + Action(0, 1, "script_execute", "scr_a") + Action(7, 2, "", "hp = 3;") + Action(2, 0, "", null) + "</event></events></object>"));
+        string outDir = Path.Combine(m_dir, "out");
+
+        var (code, output) = OlderProjects.Tool("PROJECT", "SAVE", "SOURCE=" + gmx, "DESTINATION=" + Path.Combine(outDir, "g1.yyp"));
+
+        Assert.True(code == 0, output);
+        string create = File.ReadAllText(Path.Combine(outDir, "objects/obj_a/Create_0.gml"));
+        Assert.Contains("scr_a", create);
+        Assert.Contains("hp = 3;", create);
+    }
+
+    [Fact]
     public void GmxProject_IsConvertedUnderConvRoot_AFolderNamedMvcBesideItIsKept()
     {
         string gmx = OlderProjects.WriteGmx(Path.Combine(m_dir, "src"));

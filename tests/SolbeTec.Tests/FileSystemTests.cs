@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Core.CoreOS.FileAPI;
+using SolbeTec.Core.Utils;
 using SolbeTec.FileAPI;
 
 namespace SolbeTec.Tests;
@@ -31,5 +32,30 @@ public class FileSystemTests : IDisposable
         FileError reported = FileError.OK;
         Assert.Equal(FileError.FileNotFound, FileSystem.ReadText(Path.Combine(m_dir, "none.txt"), null, (_e, _, _) => reported = _e).wait());
         Assert.Equal(FileError.FileNotFound, reported);
+    }
+
+    [Fact]
+    public void APathNamingAnEnvironmentVariable_ReadsTheFileThere()
+    {
+        Assert.Equal(FileError.OK, FileSystem.WriteText(Path.Combine(m_dir, "notes.txt"), "hello", null, null).wait());
+        Environment.SetEnvironmentVariable("SOLBETEC_FS_DIR", m_dir);
+        MacroExpansion.Initialise();
+
+        object text = null;
+        Assert.Equal(FileError.OK, FileSystem.ReadText("${%SOLBETEC_FS_DIR%}/notes.txt", (_r, _) => text = _r, null).wait());
+        Assert.Equal("hello", text);
+    }
+
+    [Fact]
+    public void AMoveOfAMissingFile_CheckedFirst_StillEndsTheAction()
+    {
+        bool? succeeded = null;
+        var action = new SourceControlAction("move");
+        action.OnCompleted.DoEveryTime(delegate { succeeded = true; });
+        action.OnError.DoEveryTime(delegate { succeeded = false; });
+        action.MoveFile(Path.Combine(m_dir, "none.txt"), Path.Combine(m_dir, "moved.txt"), true);
+        action.End();
+
+        Assert.True(succeeded);
     }
 }
