@@ -26,9 +26,17 @@ namespace SolbeTec.Resources
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
                 
-                // Throws ReflectionTypeLoadException if any loaded assembly has types that cannot
-                // be loaded.
-                var names = from types in assembly.GetTypes()
+                // Types that cannot be loaded (e.g. a missing dependency) are skipped.
+                Type[] assemblyTypes;
+                try
+                {
+                    assemblyTypes = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    assemblyTypes = e.Types.Where(t => t != null).ToArray();
+                }
+                var names = from types in assemblyTypes
                where types.IsSubclassOf(typeof(GMOptionsBase)) && types.IsAbstract == false
                select types;
 
