@@ -250,10 +250,8 @@ public partial class PackageExporter
                 if (!isExporting) {
                     break;
                 }
-
-                // Sleeping inside the lock delays OnCreatePackageDone's lock by up to 100 ms.
-                System.Threading.Thread.Sleep(100);
             }
+            System.Threading.Thread.Sleep(100);
         }
         
         return;
