@@ -427,7 +427,7 @@ namespace SolbeTec.Resources
             {
                 job.AddJob("CopyLocalPrefabs", (cb) =>
                 {
-                    CopyLocalPrefabs(exportProject, pkgDir);
+                    CopyLocalPrefabs(srcProject, pkgDir);
                     cb(true, null);    // no errors
                 });
             }
@@ -510,8 +510,8 @@ namespace SolbeTec.Resources
                     {
                         break;
                     }
-                    System.Threading.Thread.Sleep(100);
                 }
+                System.Threading.Thread.Sleep(100);
             }
             #endregion
         }
