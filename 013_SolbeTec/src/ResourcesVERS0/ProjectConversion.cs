@@ -1972,7 +1972,7 @@ namespace SolbeTec.Resources
 
                         result.name = sequence.name;
 
-                        result.colour = sequence.colour.Value;
+                        result.colour = (sequence.colour != null ? sequence.colour.Value : 0u);
                         result.frozen = sequence.frozen;
                         result.headPosition = sequence.headPosition;
                         result.ignore = sequence.ignore;
@@ -2797,8 +2797,8 @@ namespace SolbeTec.Resources
                         {
                             while (ancestor != parent)
                             {
-                                ancestor = tree[++i];
-                                _project.CreateConfig(ancestor, tree[i - 1]);
+                                _project.CreateConfig(tree[++i], ancestor);
+                                ancestor = tree[i];
                             }
 
                             parent = ancestor;
