@@ -68,6 +68,19 @@ public class RuleTests : TempDirTest
         Assert.Single(Directory.GetDirectories(P("conv"), "Game_*_yyz"));
     }
 
+    [Fact]
+    public void ConvRootKeepsItsValueWhenGivenTheCurrentFolderWithATrailingSeparator()
+    {
+        string cwd = Directory.GetCurrentDirectory();
+        GMTool.GMTool.ProgramPath = AppContext.BaseDirectory;
+        var convRoot = ProjectTool.Commands.ConvRootArg.Optional("", P("conv"));
+        convRoot.Value = P("conv");
+        Directory.SetCurrentDirectory(Dir);
+        try { convRoot.Value = Dir + Path.DirectorySeparatorChar; }
+        finally { Directory.SetCurrentDirectory(cwd); }
+        Assert.Equal(P("conv"), convRoot.Value);
+    }
+
     [Theory]
     [InlineData("TRUE", false)]
     [InlineData("FALSE", true)]
@@ -131,6 +144,16 @@ public class RuleTests : TempDirTest
         string manifest = P("pkg", SigningCommands.Manifest.ManifestFile);
         File.WriteAllText(manifest, File.ReadAllText(manifest).Replace("scr_a.gml", "scr_b.gml"));
         Assert.False(SigningCommands.Manifest.VerifyManifest(P("pkg")));
+    }
+
+    [Fact]
+    public void TheSigningManifestNamesTheFilesOfAFolderGivenWithATrailingSeparator()
+    {
+        Assert.Equal(0, Tool.Run("SIGNING", "CREATE", "CERTIFICATEPATH=" + P("cert.pem"), "CERTIFICATEPASSWORD=pw").code);
+        Tool.AddScript(P("pkg"), "Pkg", "scr_a");
+        Assert.True(SigningCommands.Manifest.CreateManifest(P("pkg") + Path.DirectorySeparatorChar, P("cert.pem"), "pw"));
+        Assert.Contains(">scripts", File.ReadAllText(P("pkg", SigningCommands.Manifest.ManifestFile)));
+        Assert.True(SigningCommands.Manifest.VerifyManifest(P("pkg")));
     }
 
     [Fact]
