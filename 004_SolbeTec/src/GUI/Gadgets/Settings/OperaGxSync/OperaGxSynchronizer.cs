@@ -228,7 +228,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
                 return;
             }
             
-            var stringProjectId = gameData["projectId"].ToString();
+            var stringProjectId = gameData["projectId"]?.ToString();
             // An empty project id from the service never overwrites the local one.
             if (string.IsNullOrEmpty(stringProjectId))
             {
