@@ -82,7 +82,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
             // The project's nmeta is seeded only when missing, so an existing file is never
             // overwritten.
-            if (!FileIO.CheckFileExists(nmet))
+            if (!FileIO.CheckFileExists(MacroExpansion.Expand(nmet)))
             {
                 bool valid_option = true;
                 //No nmeta file, then check whether the explicit default nmeta file exists
