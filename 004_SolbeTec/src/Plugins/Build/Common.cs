@@ -654,7 +654,7 @@ namespace SolbeTec.Plugins.Build
     /// Maps the path in the macro snapshot to a free drive letter with subst, then replaces the
     /// snapshot value with that letter. For example, a long temp path becomes "Y:/". Macros and
     /// MappedPaths must both be non-null before this call. It returns char.MinValue when no letter
-    /// is free or subst reports a negative result, and the macro is then left unchanged.
+    /// is free or subst reports a non-zero result, and the macro is then left unchanged.
     /// </summary>
     private static char MapPath(string _macroName)
     {
@@ -662,8 +662,8 @@ namespace SolbeTec.Plugins.Build
       char freeDriveLetter = Common.GetFreeDriveLetter();
       if (freeDriveLetter != char.MinValue)
       {
-        // Any non-negative result from Run counts as success.
-        if (new CmdProcess("cmd", string.Format("/c subst {0}: \"{1}\"", (object) freeDriveLetter, (object) Common.Macros[_macroName]), eOutputStream.Warning, true, (Dictionary<string, string>) null, (StringBuilder) null).Run(true, (string) null, 0) >= 0)
+        // Only a result of zero from Run counts as success.
+        if (new CmdProcess("cmd", string.Format("/c subst {0}: \"{1}\"", (object) freeDriveLetter, (object) Common.Macros[_macroName]), eOutputStream.Warning, true, (Dictionary<string, string>) null, (StringBuilder) null).Run(true, (string) null, 0) == 0)
         {
           path = freeDriveLetter.ToString() + ":/";
           Common.Macros[_macroName] = path;
