@@ -354,6 +354,7 @@ public class PS5DeviceEditor : IProvideIDE, IDisposable, IShortcutContext
         // which ClearKeys can undo.
         process.StandardInput.WriteLine("y");
         process.StandardInput.Flush();
+        process.StandardInput.Close();
 
         // ReadToEnd blocks until plink closes its output, so an unreachable host stalls the caller
         // until plink gives up.
