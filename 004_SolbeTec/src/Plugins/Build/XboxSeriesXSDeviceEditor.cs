@@ -331,6 +331,7 @@ namespace SolbeTec.Plugins.Build
       //(if the thumbprint entry is out of date maybe?).
       process.StandardInput.WriteLine("y");
       process.StandardInput.Flush();
+      process.StandardInput.Close();
 
       using (StreamReader reader = process.StandardOutput)
       {
