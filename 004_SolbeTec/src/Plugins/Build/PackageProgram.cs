@@ -1083,6 +1083,7 @@ namespace SolbeTec.Plugins.Build
 			{
 				PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
 				Common.BuildActive = eBuildType.Nothing;
+				return;
 			}
 
 			var envVars = Common.CreateDefaultEnvironment(runtime);
