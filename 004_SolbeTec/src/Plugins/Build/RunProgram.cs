@@ -216,6 +216,7 @@ namespace SolbeTec.Plugins.Build
 
 					if(!Common.TryGetGMRTIOSTarget(true, out hostName, out cronus_commands))
 					{
+						PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
 						Common.BuildActive = eBuildType.Nothing;
 						return;
 					}
