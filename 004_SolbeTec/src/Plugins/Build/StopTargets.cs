@@ -469,7 +469,7 @@ namespace SolbeTec.Plugins.Build
         private static void KillProcessAndChildren(int pid)
         {
             Process proc = Process.GetProcessById(pid);
-            proc.Kill();
+            proc.Kill(true);
         }
 
         //Windows
