@@ -106,8 +106,8 @@ namespace SolbeTec.Plugins.Build
 
         /// <summary>
         /// Rebuilds the stored settings from the rows on screen, so rows removed in the editor
-        /// disappear from storage. Returns false on a duplicate display name. By then the settings
-        /// have already been cleared and partly refilled, and DeviceManager.Save has not run.
+        /// disappear from storage. Returns false on a duplicate display name, leaving the stored
+        /// settings untouched, and DeviceManager.Save has not run.
         /// </summary>
         public bool SaveDevices()
         {
@@ -118,8 +118,8 @@ namespace SolbeTec.Plugins.Build
                 StackPanel device_stack = m_base.FindGadget<StackPanel>("device_stack");
                 if (dev_manager != null && device_stack != null)
                 {
-                    // Clearing first makes the visible rows the only source of truth.
-                    dev_manager.UserDeviceSettings.Clear();
+                    // A new set built from the rows makes the visible rows the only source of truth.
+                    var new_settings = new Dictionary<string, object>();
 
                     foreach (GUIBase base_gadget in device_stack.StackedGadgets)
                     {
@@ -144,9 +144,9 @@ namespace SolbeTec.Plugins.Build
                         // entry.
                         if (!String.IsNullOrEmpty(displayname.Text))
                         {
-                            if (!dev_manager.UserDeviceSettings.ContainsKey(displayname.Text))
+                            if (!new_settings.ContainsKey(displayname.Text))
                             {
-                                dev_manager.UserDeviceSettings.Add(displayname.Text, param);
+                                new_settings.Add(displayname.Text, param);
                             }
                             else
                             {
@@ -158,6 +158,7 @@ namespace SolbeTec.Plugins.Build
                         }
                     }
 
+                    dev_manager.UserDeviceSettings = new_settings;
                     DeviceManager.Save();
                 }
             }
