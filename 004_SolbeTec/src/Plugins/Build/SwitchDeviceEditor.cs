@@ -104,7 +104,7 @@ namespace SolbeTec.Plugins.Build
 				{
 					// Settings are rebuilt from the visible rows, so rows removed in the editor
 					// are dropped from the saved list.
-					deviceManager.UserDeviceSettings.Clear();
+					var new_settings = new Dictionary<string, object>();
 					foreach (GUIBase child in sp.StackedGadgets)
 					{
 						TextBox display_name_text = child.FindGadget<TextBox>("displayname");
@@ -119,9 +119,9 @@ namespace SolbeTec.Plugins.Build
 						// Rows with an empty display name are skipped, not saved.
 						if (!string.IsNullOrEmpty(display_name_text.Text))
 						{
-							if (!deviceManager.UserDeviceSettings.ContainsKey(display_name_text.Text))
+							if (!new_settings.ContainsKey(display_name_text.Text))
 							{
-								deviceManager.UserDeviceSettings.Add(display_name_text.Text, details);
+								new_settings.Add(display_name_text.Text, details);
 							}
 							else
 							{
@@ -133,6 +133,7 @@ namespace SolbeTec.Plugins.Build
 							}
 						}
 					}
+					deviceManager.UserDeviceSettings = new_settings;
 					DeviceManager.Save();
 				}
 			}
