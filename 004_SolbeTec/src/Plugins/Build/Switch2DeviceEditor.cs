@@ -91,7 +91,7 @@ namespace SolbeTec.Plugins.Build
         /// <summary>
         /// Rebuilds UserDeviceSettings from the rows on screen, keyed by display name. Rows with an
         /// empty display name are dropped. A duplicate name shows an error and returns false before
-        /// DeviceManager.Save runs, leaving the settings partly rebuilt.
+        /// DeviceManager.Save runs, leaving the stored settings untouched.
         /// </summary>
         public bool SaveDevices()
 		{
@@ -101,7 +101,7 @@ namespace SolbeTec.Plugins.Build
 				StackPanel stack = m_base.FindGadget<StackPanel>("device_stack", true);
 				if (manager != null && stack != null)
 				{
-					manager.UserDeviceSettings.Clear();
+					var new_settings = new Dictionary<string, object>();
 					foreach (var child in stack.StackedGadgets)
 					{
 						TextBox displayNameBox = child.FindGadget<TextBox>("displayname", true);
@@ -115,8 +115,8 @@ namespace SolbeTec.Plugins.Build
 
 						if (!string.IsNullOrEmpty(displayNameBox.Text))
 						{
-							if(!manager.UserDeviceSettings.ContainsKey(displayNameBox.Text))
-								manager.UserDeviceSettings.Add(displayNameBox.Text, targetHostData);
+							if(!new_settings.ContainsKey(displayNameBox.Text))
+								new_settings.Add(displayNameBox.Text, targetHostData);
 							else
 							{
 								MessageDialog.ShowError("DeviceManager_Name_Already_Taken");
@@ -125,6 +125,7 @@ namespace SolbeTec.Plugins.Build
 						}
 					}
 
+					manager.UserDeviceSettings = new_settings;
 					DeviceManager.Save();
 				}
 			}
