@@ -326,8 +326,7 @@ namespace SolbeTec.Plugins.Build
 
 		/// <summary>
 		/// Rebuilds the settings from the rows. It returns false on a duplicate name before
-		/// DeviceManager.Save runs, which leaves the in-memory settings cleared and only partly
-		/// refilled. Rows with an empty name are never saved.
+		/// DeviceManager.Save runs, which leaves the in-memory settings untouched. Rows with an empty name are never saved.
 		/// </summary>
 		public bool SaveDevices()
 		{
@@ -338,7 +337,7 @@ namespace SolbeTec.Plugins.Build
 				if (_dm != null && _stack != null)
 				{
 					// Clear settings
-					_dm.UserDeviceSettings.Clear();
+					var new_settings = new Dictionary<string, object>();
 					foreach (GUIBase _item in _stack.StackedGadgets)
 					{
 						TextBox _devName = _item.FindGadget<TextBox>(kDeviceProperty_DisplayName, true);
@@ -360,9 +359,9 @@ namespace SolbeTec.Plugins.Build
 
 						if (!string.IsNullOrEmpty(_devName.Text))
 						{
-							if (!_dm.UserDeviceSettings.ContainsKey(_devName.Text))
+							if (!new_settings.ContainsKey(_devName.Text))
 							{
-								_dm.UserDeviceSettings.Add(_devName.Text, _entry);
+								new_settings.Add(_devName.Text, _entry);
 							}
 							else
 							{
@@ -371,6 +370,7 @@ namespace SolbeTec.Plugins.Build
 							}
 						}
 					}
+					_dm.UserDeviceSettings = new_settings;
 					DeviceManager.Save();
 				}
 			}
