@@ -45,7 +45,7 @@ namespace SolbeTec.Plugins.Build
         /// <summary>
         /// Rebuilds UserDeviceSettings from the rows currently on screen, keyed by the display name
         /// typed in each row. Returns false on the first duplicate display name, leaving the
-        /// settings holding only the rows read before it and not calling DeviceManager.Save. With
+        /// stored settings untouched and not calling DeviceManager.Save. With
         /// no editor open, or no "ios" manager or device stack, it does nothing and returns true.
         /// </summary>
         public bool SaveDevices()
@@ -59,7 +59,7 @@ namespace SolbeTec.Plugins.Build
                 {
                     // Clearing first means rows removed from the stack drop out of the saved
                     // settings.
-                    device_manager.UserDeviceSettings.Clear();
+                    var new_settings = new Dictionary<string, object>();
 
                     foreach (var _gadget in device_stack.StackedGadgets)
                     {
@@ -84,9 +84,9 @@ namespace SolbeTec.Plugins.Build
                             // Rows with an empty display name are skipped and are not saved.
                             if (!String.IsNullOrEmpty(device_type.Text))
                             {
-                                if (!device_manager.UserDeviceSettings.ContainsKey(device_type.Text))
+                                if (!new_settings.ContainsKey(device_type.Text))
                                 {
-                                    device_manager.UserDeviceSettings.Add(device_type.Text, m_devices[device.Text.ToLower()]);
+                                    new_settings.Add(device_type.Text, m_devices[device.Text.ToLower()]);
                                 }
                                 else
                                 {
@@ -97,6 +97,7 @@ namespace SolbeTec.Plugins.Build
                         }
                     }
 
+                    device_manager.UserDeviceSettings = new_settings;
                     DeviceManager.Save();
                 }
             }
