@@ -135,7 +135,7 @@ namespace SolbeTec.Plugins.Build
 		/// <summary>
 		/// Rebuilds the settings from the rows on screen: every row goes into AutoDeviceSettings
 		/// and UserDeviceSettings is left empty. Rows with an empty display name are dropped.
-		/// Returns false on a duplicate display name, and then the settings stay partly rebuilt and
+		/// Returns false on a duplicate display name, and then the settings stay untouched and
 		/// nothing is saved.
 		/// </summary>
 		public bool SaveDevices()
@@ -146,8 +146,7 @@ namespace SolbeTec.Plugins.Build
 				StackPanel devices = m_base.FindGadget<StackPanel>("device_stack");
 				if (devicemanager != null && devices != null)
 				{
-					devicemanager.UserDeviceSettings.Clear();
-					devicemanager.AutoDeviceSettings.Clear();
+					var new_settings = new Dictionary<string, object>();
 
 					foreach (var device in devices.StackedGadgets)
 					{
@@ -161,9 +160,9 @@ namespace SolbeTec.Plugins.Build
 
 						if (String.IsNullOrEmpty(displayname.Text) == false)
 						{
-							if (devicemanager.AutoDeviceSettings.ContainsKey(displayname.Text) == false)
+							if (new_settings.ContainsKey(displayname.Text) == false)
 							{
-								devicemanager.AutoDeviceSettings.Add(displayname.Text, deviceparams);
+								new_settings.Add(displayname.Text, deviceparams);
 							}
 							else
 							{
@@ -173,6 +172,8 @@ namespace SolbeTec.Plugins.Build
 						}
 					}
 
+					devicemanager.UserDeviceSettings.Clear();
+					devicemanager.AutoDeviceSettings = new_settings;
 					User.DeviceManager.Save();
 				}
 			}
