@@ -75,7 +75,7 @@ namespace SolbeTec.Plugins.Build
 					// The settings are rebuilt from the rows currently in the panel. Devices
 					// without a display name are dropped, and so are rows removed with the remove
 					// button.
-					deviceManager.UserDeviceSettings.Clear();
+					var new_settings = new Dictionary<string, object>();
 
 					foreach (GUIBase gadget in gridstack.StackedGadgets)
 					{
@@ -100,10 +100,10 @@ namespace SolbeTec.Plugins.Build
 							{
 								// Display names are the keys of the saved settings, so two rows
 								// cannot share one. On a clash this returns false before
-								// DeviceManager.Save is called. Settings already cleared and
-								// partly refilled stay that way in memory.
-								if (deviceManager.UserDeviceSettings.ContainsKey(displayname.Text) == false)
-									deviceManager.UserDeviceSettings.Add(displayname.Text, m_devices[device.Text.ToLower()]);
+								// DeviceManager.Save is called, and the stored settings stay
+								// untouched.
+								if (new_settings.ContainsKey(displayname.Text) == false)
+									new_settings.Add(displayname.Text, m_devices[device.Text.ToLower()]);
 								else
 								{
 									MessageDialog.ShowError("DeviceManager_Name_Already_Taken");
@@ -112,6 +112,7 @@ namespace SolbeTec.Plugins.Build
 							}
 						}
 					}
+					deviceManager.UserDeviceSettings = new_settings;
 					// Now Save
 					DeviceManager.Save();
 				}
@@ -226,7 +227,7 @@ namespace SolbeTec.Plugins.Build
 
 					if (!string.IsNullOrEmpty(displayname.Text))
 					{
-						deviceManager.UserDeviceSettings.Add(displayname.Text, m_devices[device.Text.ToLower()]);
+						deviceManager.UserDeviceSettings[displayname.Text] = m_devices[device.Text.ToLower()];
 					}
 				}
 
