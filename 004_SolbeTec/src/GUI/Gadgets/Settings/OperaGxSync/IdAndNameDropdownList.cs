@@ -32,12 +32,13 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
         {
             get
             {
-                return m_comboBox.Deactivated;
+                return m_comboBox != null && m_comboBox.Deactivated;
             }
 
             set
             {
-                m_comboBox.Deactivated = value;
+                if (m_comboBox != null)
+                    m_comboBox.Deactivated = value;
             }
         }
 
