@@ -188,6 +188,39 @@ public class BuildTests(StartedIde ide)
     }
 
     [Fact]
+    public void ASaveRefusedForARepeatedDeviceNameKeepsTheStoredDevices()
+    {
+        Open(NewProject("Names"));
+        string OpenEditor()
+        {
+            ide.Run(":click target_select_button");
+            var button = System.Text.RegularExpressions.Regex.Match(ide.Run(":windows"), @"#(\d+) Button my_button").Groups[1].Value;
+            ide.Run($":click #{button}");
+            return ide.Run(":windows");
+        }
+        List<string> Names(string _windows) => System.Text.RegularExpressions.Regex.Matches(_windows, @"#(\d+) TextBox displayname").Select(m => m.Groups[1].Value).ToList();
+        OpenEditor();
+        ide.Run(":click add");
+        ide.Run(":click add");
+        var rows = Names(ide.Run(":windows")).TakeLast(2).ToList();
+        ide.Run($":type #{rows[0]} First");
+        ide.Run($":type #{rows[1]} Second");
+        ide.Run(":click save");
+
+        // The first row given the second one's name: the save is refused.
+        ide.Run($":type #{Names(ide.Run(":windows"))[^2]} Second");
+        Assert.Contains("DeviceManager_Name_Already_Taken", ide.Run(":click save") + ide.Run(":windows"));
+        ide.Run(":answer ok");
+        ide.Run(":close DeviceEditor");
+
+        // The devices stored before are still the editor's rows, and a later save keeps them.
+        Assert.Contains("First", OpenEditor());
+        ide.Run(":click save");
+        Assert.Contains("\"First\"", File.ReadAllText(Path.Combine(ide.UserFolder, "devices.json")));
+        ide.Run(":close DeviceEditor");
+    }
+
+    [Fact]
     public void AConsolePackageIsRefusedForTheFreeUser()
     {
         Open(NewProject("Console"));
