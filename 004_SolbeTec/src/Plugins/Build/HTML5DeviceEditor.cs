@@ -336,7 +336,7 @@ namespace SolbeTec.Plugins.Build
 				StackPanel _stack = m_base.FindGadget<StackPanel>("device_stack", true);
 				if (_dm != null && _stack != null)
 				{
-					// Clear settings
+					// New settings from the rows
 					var new_settings = new Dictionary<string, object>();
 					foreach (GUIBase _item in _stack.StackedGadgets)
 					{

@@ -104,7 +104,7 @@ namespace SolbeTec.Plugins.Build
                 StackPanel device_stack = m_base.FindGadget<StackPanel>("device_stack");
                 if (dev_manager != null && device_stack != null)
                 {
-                    Dictionary<string, Dictionary<string, object>> new_settings = new Dictionary<string, Dictionary<string, object>>();
+                    var new_settings = new Dictionary<string, object>();
 
                     foreach (GUIBase base_gadget in device_stack.StackedGadgets)
                     {
@@ -137,9 +137,7 @@ namespace SolbeTec.Plugins.Build
                         }
                     }
 
-                    dev_manager.UserDeviceSettings.Clear();
-                    foreach (KeyValuePair<string, Dictionary<string, object>> entry in new_settings)
-                        dev_manager.UserDeviceSettings.Add(entry.Key, entry.Value);
+                    dev_manager.UserDeviceSettings = new_settings;
 
                     DeviceManager.Save();
                 }

@@ -57,8 +57,8 @@ namespace SolbeTec.Plugins.Build
                 StackPanel device_stack = m_base.FindGadget<StackPanel>("device_stack", true);
                 if (device_manager != null && device_stack != null)
                 {
-                    // Clearing first means rows removed from the stack drop out of the saved
-                    // settings.
+                    // A new set built from the rows means rows removed from the stack drop out of
+                    // the saved settings.
                     var new_settings = new Dictionary<string, object>();
 
                     foreach (var _gadget in device_stack.StackedGadgets)
