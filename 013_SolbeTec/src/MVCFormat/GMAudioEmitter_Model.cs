@@ -115,19 +115,11 @@ namespace SolbeTec.MVCFormat
 			if (__copyModel != null)
 			{						
 				// A fresh list is made so this model never shares a list instance with the source.
+				// Each sound keeps the instance and id from the source, so references to it and
+				// later id matching in OverwriteWithModel stay valid.
 				m_sounds = (__copyModel.m_sounds != null)
 					? new System.Collections.Generic.List<GMSound_Model>(__copyModel.m_sounds)
 					: null;
-				if (m_sounds != null)
-				{
-					System.Collections.Generic.List<GMSound_Model> __tempList = new System.Collections.Generic.List<GMSound_Model>(m_sounds);
-					for (int i = 0; i < __tempList.Count; i++)
-					{
-						// Each sound keeps the instance and id from the source, so references to it
-						// and later id matching in OverwriteWithModel stay valid.
-						m_sounds[i] = __tempList[i];
-					}
-				}				
 				
 				// Events are sent even when the list did not change, since no comparison is made.
 				if (_sendEvents) 

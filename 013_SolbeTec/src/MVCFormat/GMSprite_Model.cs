@@ -2279,11 +2279,6 @@ namespace SolbeTec.MVCFormat
                 // to the frame id.
                 if (data.frameCount == 0 && (type == eGMSpriteType.Spine || type == eGMSpriteType.SWF))
                 {
-                    if (type != eGMSpriteType.Spine && type != eGMSpriteType.SWF)
-                    {
-                        return;
-                    }
-
                     var frame = AddFrame();
 
                     string path = RalvoVel.Combine(DefaultMacros.ProjectDir, RalvoVel.GetDirectoryName(ResourceManager.GetResourceInfo(id).resourcePath));
