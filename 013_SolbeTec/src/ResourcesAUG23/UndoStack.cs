@@ -106,9 +106,12 @@ namespace SolbeTec.ResourcesAUG23
 			if (_cmd == null || !contexts.TryGetValue(_cmd.Context, out var context))
 				return false;
 			
-			// Index is not adjusted here, so removing a command at or below Index shifts which
-			// command the next undo or redo reaches.
+			// Index is lowered when an undone command (below Index) is removed, so the next
+			// undo or redo still reaches the same command.
+			var pos = context.Stack.IndexOf(_cmd);
 			var ret = context.Stack.Remove(_cmd);
+			if (ret && pos < context.Index)
+				--context.Index;
 			
 			if (ret)
 				Throw_Change(NewUndoAction);
