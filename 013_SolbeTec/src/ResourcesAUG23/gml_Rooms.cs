@@ -31,10 +31,10 @@ public class GMRParticleSystem : GMRItem
     {
         get
         {
-            // When inheriting, the parent's raw field is read directly rather than its getter. So
-            // a parent that is itself inheriting is not followed further up the chain.
+            // When inheriting, the parent's getter is read rather than its raw field. So
+            // a parent that is itself inheriting is followed further up the chain.
             return this.GetValue(inheritItemSettings && inheritedPS != null ?
-                inheritedPS.mParticleSystem : mParticleSystem);
+                inheritedPS.particleSystemId : mParticleSystem);
         }
         set
         {
