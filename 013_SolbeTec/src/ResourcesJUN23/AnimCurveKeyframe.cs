@@ -95,16 +95,16 @@ namespace SolbeTec.ResourcesJUN23
 
         public virtual IKeyframeData Clone()
         {
-            // Keeps the same link but copies the curve that is in effect. With only a link, the
-            // copy is made of the linked curve and stored as embedded.
+            // Keeps the same link and copies the embedded curve, if any. With only a link, the
+            // clone keeps only the link.
             return new AnimCurveKeyframe(AnimCurveId, CloneEmbeddedCurve());
         }
 
         protected GMAnimCurve CloneEmbeddedCurve()
         {
-            if (AnimCurve == null)
+            if (EmbeddedAnimCurve == null)
                 return null;
-            return AnimCurve.Duplicate(false) as GMAnimCurve;
+            return EmbeddedAnimCurve.Duplicate(false) as GMAnimCurve;
         }
 
         /// <summary>
