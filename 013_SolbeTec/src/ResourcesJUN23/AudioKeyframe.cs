@@ -30,7 +30,7 @@ public class AudioKeyframe : AssetKeyframe
 
 	public override IKeyframeData Clone()
 	{
-		return new AudioKeyframe(base.Id as GMSound);
+		return new AudioKeyframe(base.Id as GMSound) { Mode = Mode };
 	}
 
 	/// <summary>
