@@ -36,7 +36,7 @@ namespace SolbeTec.ResourcesJUN23.DebugBrowser
             string name = collectionNameGetter.Invoke(instance) ?? "(name is null)";
             // The collection getter is called twice, once for the null check and once for the
             // text, so it should give the same result both times.
-            string children = childCollectionGetter.Invoke(instance) != null ? $" with {childCollectionGetter.Invoke(instance)} children" : "(collection object is null)";
+            string children = childCollectionGetter.Invoke(instance) != null ? $" with {childCollectionGetter.Invoke(instance).Count()} children" : "(collection object is null)";
             return $"{instance.GetType().Name} '{name}'{children}";
         }
         /// <summary>
