@@ -164,11 +164,11 @@ namespace SolbeTec.ResourcesJUN23
         }
 
         /// <summary>
-        /// Always returns a DisableModifier, never this command type.
+        /// Returns a new command of this type read from the JSON text.
         /// </summary>
         public object Deserialise(string _object)
         {
-            return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+            return JsonConvert.DeserializeObject<DictionarySetUndoCommand<T, U>>(_object, JSONSerialiseInfo.DefaultSettings);
         }
 
         /// <summary>
@@ -272,8 +272,12 @@ namespace SolbeTec.ResourcesJUN23
                 IDictionary<T, U> count = property.Item2.GetValue(property.Item1) as IDictionary<T, U>;
                 if (count != null)
                 {
-                    // Clears the live dictionary in place; if it is the same instance as Datum,
-                    // the saved contents are gone too.
+                    if (ReferenceEquals(count, Datum))
+                    {
+                        Datum = new Dictionary<T, U>(Datum);
+                    }
+                    // Clears the live dictionary in place; when it is the same instance as Datum,
+                    // Datum is copied first so the saved contents remain.
                     count.Clear();
                 }
                 property.Item2.SetValue(property.Item1, count);
@@ -339,7 +343,7 @@ namespace SolbeTec.ResourcesJUN23
 
         public object Deserialise(string _object)
         {
-            return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+            return JsonConvert.DeserializeObject<DictionaryClearUndoCommand<T, U>>(_object, JSONSerialiseInfo.DefaultSettings);
         }
 
         public bool Populate(string _object)
