@@ -192,6 +192,9 @@ namespace SolbeTec.ResourcesJUN23
 			// Post duplication is deferred so an embedded copy can be reparented before it runs.
 			var original = base.Duplicate( deferPostDuplicate:true );
 			if ( !IsEmbedded ) {
+				if ( !_deferPostDuplicate ) {
+					original.PostDuplicate( this );
+				}
 				return original;
 			}
 
