@@ -165,6 +165,7 @@ public class GMBaseTrack : ResourceBase, IResourceContainer
             result = tracks.Remove(track);
             if (result)
             {
+                track.parent = null;
                 Throw_Change("tracks");
             }
         }
@@ -173,6 +174,7 @@ public class GMBaseTrack : ResourceBase, IResourceContainer
             result = events.Remove(evnt);
             if (result)
             {
+                evnt.parent = null;
                 Throw_Change("events");
             }
         }
