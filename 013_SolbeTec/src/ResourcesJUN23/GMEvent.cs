@@ -59,8 +59,8 @@ public class GMEvent : ResourceBase, IProvideText
             // collision events including the target object's name.
             if (parent?.GetType() == typeof(GMMoment))
             {
-                // The .js suffix here begins with a space, unlike the object branch.
-                return "moment_" + eventNum + (project.isEcma ? " .js" : ".gml");
+                // The .js suffix here matches the object branch.
+                return "moment_" + eventNum + (project.isEcma ? ".js" : ".gml");
             }
             else if (parent?.GetType() == typeof(GMObject))
             {
