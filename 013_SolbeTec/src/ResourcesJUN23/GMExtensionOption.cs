@@ -179,8 +179,6 @@ public class GMExtensionOption : ResourceBase
             {
                 if (ExternalConfigValues.TryGetValue(_config, out var _dict2) && _dict2.TryGetValue(_property, out var _s))
                 {
-                    _str = Newtonsoft.Json.JsonConvert.SerializeObject(_value).Trim('\"');
-
                     if (_s == _str && _relativePath == false)
                     {
                         // The value has the same as the parent and is not a path so we can just return
