@@ -158,7 +158,7 @@ namespace SolbeTec.ResourcesJUN23
                             var newFolder = new GMFolder();
                             newFolder.SetName(dirPiece);
                             // If storage refuses the new folder, it falls back to an existing
-                            // folder with the same full path. That lookup may return null, in
+                            // folder with the path so far. That lookup may return null, in
                             // which case later segments only log a debug message.
                             if (project.AddResourceToStorage(newFolder, true))
                             {
@@ -168,7 +168,7 @@ namespace SolbeTec.ResourcesJUN23
                             else
                             {
                                 // the folder may already exist
-                                foundParent = project.Folders.Find(x => x.folderPath == folderPath);
+                                foundParent = project.Folders.Find(x => x.folderPath == sOFar + ".yy");
                             }
                         }
                     }
