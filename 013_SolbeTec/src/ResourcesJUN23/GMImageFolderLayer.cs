@@ -113,11 +113,11 @@ namespace SolbeTec.ResourcesJUN23
 		}
 
 		/// <summary>
-		/// Non-folder layers are never removed and return false.
+		/// Resources that are not image layers are never removed and return false.
 		/// </summary>
 		public bool RemoveResource(ResourceBase _res)
 		{
-			var layer = _res as GMImageFolderLayer;
+			var layer = _res as GMImageLayer;
 			return layer != null && layers.Remove(layer);
 		}
 		
