@@ -110,7 +110,7 @@ namespace SolbeTec.ResourcesJUN23
                 // A path inside the current config's folder is stored relative to it. For example,
                 // with parent ${options_dir}/operagx/Debug, ${options_dir}/operagx/Debug/icon.png
                 // becomes icon.png; the +1 skips the separator.
-                if(_value.StartsWith(parent))
+                if(_value.Length > parent.Length && _value.StartsWith(parent) && (_value[parent.Length] == '/' || _value[parent.Length] == '\\'))
                 {
                     _value = _value.Substring(parent.Length + 1);
                 }
