@@ -125,6 +125,10 @@ namespace SolbeTec.ResourcesJUN23
 
             foreach(GMPSEmitter em in mEmitters)
             {
+                if(em == null)
+                {
+                    continue;
+                }
                 em.parent = this;
                 em.PostDeserialise(_project);
             }
