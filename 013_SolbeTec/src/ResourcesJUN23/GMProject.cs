@@ -1593,7 +1593,10 @@ namespace SolbeTec.ResourcesJUN23
 			else if (_resource.GetType().IsSubclassOf(typeof(GMOptionsBase)) || _resource is DummyResource && (_resource as DummyResource).originalType.EndsWith("Options"))
 			{
 				storage.Add(_resource);
-				Options.Add(_resource as GMOptionsBase);
+				if (_resource is GMOptionsBase options)
+				{
+					Options.Add(options);
+				}
 			}
 			else
 			{
@@ -1991,8 +1994,8 @@ namespace SolbeTec.ResourcesJUN23
 			IResourceContainer container = _res as IResourceContainer;
 
 			// With more than one name to patch and no container, the sub-resources cannot be
-			// looked up, so patching stops here. With a single key, a missing container is reached
-			// below when the key differs from the resource's name.
+			// looked up, so patching stops here. With a single key that differs from the resource's
+			// name, a missing container is skipped below.
 			if (container == null && 1 < _resources.Count)
 			{
 				MessageIO.ShowDebugInfo("Subresources found but no container? " + _res.name);
@@ -2005,7 +2008,7 @@ namespace SolbeTec.ResourcesJUN23
 				{
                     ResourceBase r = null;
 
-					if (container.GetResource(pair.Key, _res.GetHostedFilePath(), true, out r))
+					if (container != null && container.GetResource(pair.Key, _res.GetHostedFilePath(), true, out r))
 					{
 						int keyCount = pair.Value.Count();
 						for (int rf = 0; rf < keyCount; ++rf)
@@ -2788,7 +2791,7 @@ namespace SolbeTec.ResourcesJUN23
 
 								if ( toSave.Any() )
 								{
-									_onUpdate(this, 0f);
+									_onUpdate?.Invoke(this, 0f);
 								}
 
 								// Options and emitters go into toSave ahead of ordinary resources.
@@ -2829,12 +2832,16 @@ namespace SolbeTec.ResourcesJUN23
 										bFailed = bFailed || !pair.Key;
 									}
 									
-									// A failed save still goes through End, so dirty flags are
-									// cleared and ignored resources are unignored, and _onSuccess
-									// is invoked there as well.
+									// A failed save stops here without going through End, so
+									// dirty flags are kept; ignored resources are unignored here.
 									if (bFailed)
 									{
-										mLoadSaveState = ProjectLoadSaveState.End;
+										mLoadSaveState = ProjectLoadSaveState.Stopped;
+										Watcher.UnignoreResource(this);
+										foreach (var res in toSave.Concat(extensions))
+										{
+											Watcher.UnignoreResource(res);
+										}
 										_onFailed?.Invoke(this);
 										mCancelTask.Cancel();
 									}
