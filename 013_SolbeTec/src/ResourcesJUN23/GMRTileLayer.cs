@@ -148,11 +148,12 @@ public class GMRTileLayer : GMRLayer
     public override void Finalise()
     {
         base.Finalise();
-        // Loading skipped the watchers in the tileset and tiles setters, so they are attached
-        // here.
+        // Loading skipped the watcher in the tileset setter, so it is attached here; the tiles
+        // handler the setter may already have attached is taken off first, so it is attached once.
         this.tilesetId?.StartWatchingForChange(new ChangedEventCallback(this.TileSetViewChanged));
         if (this.tiles == null)
             return;
+        this.tiles.OnChange -= new TileMapChanged(this.TileMapChange);
         this.tiles.OnChange += new TileMapChanged(this.TileMapChange);
         this.tiles.Owner = this;
     }
