@@ -249,7 +249,7 @@ public class GMRView : IChangeable
     void OnObjectUpdate(object _sender, string _property)
     {
         if ("name" == _property || "path" == _property)
-            this.parentRoom?.SetDirty();
+            (this.Owner as GMRoom)?.SetDirty();
     }
 
     /// <summary>
