@@ -26,7 +26,7 @@ namespace SolbeTec.ResourcesJUN23 {
 				}).ToList();
 
 			List<NamePathAndOrder> folderOrderSettings = folders
-				.Where(folder => 0 != folder.sortOrder)
+				.Where(folder => 0 != folder.order)
 				.Select(folder => new NamePathAndOrder {
 					name = folder.name,
 					path = folder.path,
