@@ -738,9 +738,9 @@ namespace SolbeTec.ResourcesJUN23
 		/// <returns>True on success</returns>
 		public bool GetResource(string _resourceName, string _resourcePath, bool _recursive, out ResourceBase _res)
 		{
-			// A path equal to this timeline's own hosted file is refused outright, before the name
-			// is compared.
-			if (!string.IsNullOrWhiteSpace(_resourcePath) && _resourcePath == GetHostedFilePath())
+			// A path that differs from this timeline's own hosted file is refused outright, before
+			// the name is compared.
+			if (!string.IsNullOrWhiteSpace(_resourcePath) && _resourcePath != GetHostedFilePath())
 			{
 				_res = null;
 				return false;
