@@ -102,7 +102,10 @@ namespace SolbeTec.ResourcesJUN23
 				}
 
 				// sequence is null when Owner is not a GMSequence.
-				sequence.length = totalLength;
+				if (sequence != null)
+				{
+					sequence.length = totalLength;
+				}
 			}
 			
 			// Update m_refPatchList of the parent...
