@@ -384,7 +384,7 @@ namespace SolbeTec.ResourcesJUN23
       float length = keyframe.Stretch ? 1 : keyframe.Length;
 
       if (keyframe.Stretch)
-        length = GetLengthOfStretched(_key, _sequenceLength);
+        length = GetLengthOfStretched(keyframe.Key, _sequenceLength);
 
       keyframe.Stretch = false;
       if (_removeAfter)
@@ -396,7 +396,7 @@ namespace SolbeTec.ResourcesJUN23
       {
         // Keeps the part from _key on. Length is changed before Key, because it is computed from
         // the old Key.
-        keyframe.Length = Math.Max(1, keyframe.Length - (_key - keyframe.Key));
+        keyframe.Length = Math.Max(1, length - (_key - keyframe.Key));
         keyframe.Key = _key;
       }
 
