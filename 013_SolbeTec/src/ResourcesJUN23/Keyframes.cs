@@ -232,8 +232,8 @@ namespace SolbeTec.ResourcesJUN23
             if (Channels == null)
                 return null;
 
-            // This throws when there are no channels, because First() then returns default(T).
-            return First().GetResource();
+            // This returns null when there are no channels, because First() then returns default(T).
+            return First()?.GetResource();
         }
         #endregion
 
