@@ -45,10 +45,17 @@ public class MomentsEventKeyframe : IKeyframeData, IJSONSerialise, ISerialise, I
 
 	public IKeyframeData Clone()
 	{
-		return new MessageEventKeyframe
+		MomentsEventKeyframe clone = new MomentsEventKeyframe();
+		if (Events != null)
 		{
-			Events = ((Events == null) ? null : new List<string>(Events))
-		};
+			clone.Events = new ResourceList<string>();
+			foreach (string item in Events)
+			{
+				clone.Events.Add(item);
+			}
+			clone.Events.Owner = clone;
+		}
+		return clone;
 	}
 
 	/// <summary>
