@@ -234,9 +234,9 @@ public class PackageExporter
 			{
 				if (isExporting == false)
 					break;
-
-				System.Threading.Thread.Sleep(100);
 			}
+
+			System.Threading.Thread.Sleep(100);
 		}
 	}
 
@@ -423,7 +423,7 @@ public class PackageExporter
 
 		string _zipPath;
 
-		if (m_bLocalPackage == true)
+		if (m_bLocalPackage == true && !String.IsNullOrEmpty(m_localPackageSavePath))
 		{
 			_zipPath = m_localPackageSavePath;
 
