@@ -48,7 +48,13 @@ namespace SolbeTec.ResourcesJUN23
         /// Keyed by property name; each entry holds the callbacks registered through
         /// StartWatchingForChange for that property.
         /// </summary>
-        private readonly Dictionary<string, List<ChangedEventCallback>> watchedProperties = new Dictionary<string, List<ChangedEventCallback>>();
+        private Dictionary<string, List<ChangedEventCallback>> watchedProperties = new Dictionary<string, List<ChangedEventCallback>>();
+
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext _context)
+        {
+            watchedProperties = new Dictionary<string, List<ChangedEventCallback>>();
+        }
 
         #endregion
 
