@@ -2017,7 +2017,7 @@ namespace SolbeTec.ResourcesJUN23
                         res.tile_count = model.tile_count;
 
                         string texturePath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), "output_tileset.png");
-                        if (FileIO.CheckFileExists(texturePath))
+                        if (FileIO.CheckFileExists(ResourceManager.GetTileMapPath(model.id, (string)null, false)))
                             globalAction.CopyFile(ResourceManager.GetTileMapPath(model.id, (string)null, false), texturePath);
 
                         return res;
@@ -2870,7 +2870,7 @@ namespace SolbeTec.ResourcesJUN23
                     // until the parent exists. Only then is the key created under it.
                     while (false == _project.HasConfig(value))
                     {
-                        for (int i = configList.Length - 3; i > 0; i--)
+                        for (int i = configList.Length - 3; i >= 0; i--)
                         {
                             string temp = configList[i];
                             if (i == 0)
@@ -2879,10 +2879,11 @@ namespace SolbeTec.ResourcesJUN23
                             {
                                 while(temp != value)
                                 {
-                                    temp = configList[i++];
-                                    _project.CreateConfig(temp, configList[i-1]);
+                                    temp = configList[++i];
+                                    _project.CreateConfig(temp, i == 1 ? "Default" : configList[i-1]);
                                 }
                                 value = temp;
+                                break;
                             }
                         }
                     }
