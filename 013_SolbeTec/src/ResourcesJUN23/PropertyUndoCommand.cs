@@ -181,7 +181,7 @@ namespace SolbeTec.ResourcesJUN23
 
         public object Deserialise(string _object)
         {
-            return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+            return JsonConvert.DeserializeObject<PropertyUndoCommand<T>>(_object, JSONSerialiseInfo.DefaultSettings);
         }
 
         public bool Populate(string _object)
