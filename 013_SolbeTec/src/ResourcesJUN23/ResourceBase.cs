@@ -148,7 +148,7 @@ namespace SolbeTec.ResourcesJUN23
 
 			foreach (var prop in idRefs)
 			{
-				if (_refs.Add(prop))
+				if (prop != null && _refs.Add(prop))
 				{
 					prop.AddDependants(_refs);
 				}
