@@ -34,22 +34,22 @@ namespace SolbeTec.ResourcesJUN23
             Tuple<object, PropertyInfo> lastMarker = first.PropertyLocator.GetProperty();
 
             int newpos = mStart;
-            for (int i = 1; i < context.Stack.Count; ++i)
+            for (int i = mStart + 1; i < context.Stack.Count; ++i)
             {
                 if (!(context.Stack[i] is IPropertyUndoCommand candidateup))
                     break;
 
                 Tuple<object, PropertyInfo> candidate = candidateup.PropertyLocator.GetProperty();
 
-                // This compares tuple references. Two GetProperty calls that return separate
-                // tuples will not match even if they locate the same property.
-                if (lastMarker != candidate)
+                // This compares the tuple contents, so two GetProperty calls that return separate
+                // tuples match when they locate the same property.
+                if (!Equals(lastMarker, candidate))
                     break;
 
                 newpos = i;
             }
 
-            if (newpos > 0)
+            if (newpos > mStart)
             {
                 if (!(context.Stack[newpos] is IPropertyUndoCommand last))
                     return;
@@ -237,7 +237,7 @@ namespace SolbeTec.ResourcesJUN23
 
         public object Deserialise(string _object)
         {
-            return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+            return JsonConvert.DeserializeObject<DictionaryAddUndoCommand<T, U>>(_object, JSONSerialiseInfo.DefaultSettings);
         }
 
         public bool Populate(string _object)
@@ -362,7 +362,7 @@ namespace SolbeTec.ResourcesJUN23
 
         public object Deserialise(string _object)
         {
-            return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+            return JsonConvert.DeserializeObject<DictionaryRemoveUndoCommand<T, U>>(_object, JSONSerialiseInfo.DefaultSettings);
         }
 
         public bool Populate(string _object)
