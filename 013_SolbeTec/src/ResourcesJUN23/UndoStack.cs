@@ -102,15 +102,21 @@ namespace SolbeTec.ResourcesJUN23
 
         public bool Remove(IUndoCommand _cmd)
         {
-            // Commands are looked up by their own Context. Removing one does not change Index, so
-            // Index can end up pointing past a different command than before.
+            // Commands are looked up by their own Context. Removing an undone command steps Index
+            // back, so Index keeps pointing at the same command as before.
             if(_cmd == null || !contexts.TryGetValue(_cmd.Context, out var context))
             {
                 return false;
             }
-            bool removed = context.Stack.Remove(_cmd);
+            int position = context.Stack.IndexOf(_cmd);
+            bool removed = position >= 0;
             if (removed)
             {
+                context.Stack.RemoveAt(position);
+                if (position < context.Index)
+                {
+                    context.Index--;
+                }
                 Throw_Change(NewUndoAction);
             }
 
