@@ -161,10 +161,10 @@ namespace SolbeTec.ResourcesLTS22
 
         public override ResourceBase Duplicate(bool _deferPostDuplicate = false)
         {
-            // Post-duplicate is deferred in the base call so the parent links can be fixed here
-            // first. Non-embedded curves return the base result straight away, without running
-            // post-duplicate here.
-            ResourceBase result = base.Duplicate(true);
+            // For embedded curves, post-duplicate is deferred in the base call so the parent links
+            // can be fixed here first. Non-embedded curves return the base result straight away,
+            // with post-duplicate handled by the base call.
+            ResourceBase result = base.Duplicate(IsEmbedded || _deferPostDuplicate);
             if (!IsEmbedded)
                 return result;
             GMAnimCurve asCurve = result as GMAnimCurve;
