@@ -146,7 +146,7 @@ namespace SolbeTec.ResourcesLTS22
 							else
 							{
 								// get the folder we have (we should have since we just checked if this already existed)
-								currentParent = project.Folders.Find(x => x.folderPath == folderPath);
+								currentParent = project.Folders.Find(x => x.folderPath == path + ".yy");
 							}
 						}
 					}
