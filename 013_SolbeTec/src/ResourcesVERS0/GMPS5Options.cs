@@ -61,7 +61,7 @@ namespace SolbeTec.Resources
         private string m_option_ps5_trophy00trp_file = @"${options_dir}\ps5\sce_sys\trophy\trophy00.trp";
 
         // Serialised properties
-        public string option_ps5_version { get { return GetConfigValue<string>(m_option_ps5_version); } set { SetConfigValueAndThrowChange(value, ref m_option_ps5_version); } }
+        [DataMember] public string option_ps5_version { get { return GetConfigValue<string>(m_option_ps5_version); } set { SetConfigValueAndThrowChange(value, ref m_option_ps5_version); } }
         [DataMember] public string option_ps5_package_id { get { return GetConfigValue<string>(m_option_ps5_package_id); } set { SetConfigValueAndThrowChange(value, ref m_option_ps5_package_id); } }
         [DataMember] public string option_ps5_passcode { get { return GetConfigValue<string>(m_option_ps5_passcode); } set { SetConfigValueAndThrowChange(value, ref m_option_ps5_passcode); } }
         [DataMember] public string option_ps5_nptitleid { get { return GetConfigValue<string>(m_option_ps5_nptitleid); } set { SetConfigValueAndThrowChange(value, ref m_option_ps5_nptitleid); } }
@@ -146,6 +146,9 @@ namespace SolbeTec.Resources
 
             if (FileIO.CheckFileExists(option_ps5_splash_screen.Replace("${base_options_dir}", "${options_dir}")))
                 listOfFiles.Add(FileIO.PathCombine(GetDirectory(), "sce_sys", FileIO.GetFileName(option_ps5_splash_screen)));
+
+            if (FileIO.CheckFileExists(option_ps5_foreground_screen.Replace("${base_options_dir}", "${options_dir}")))
+                listOfFiles.Add(FileIO.PathCombine(GetDirectory(), "sce_sys", FileIO.GetFileName(option_ps5_foreground_screen)));
 
             return listOfFiles;
         }
