@@ -2407,8 +2407,8 @@ namespace SolbeTec.ResourcesLTS22
                                     }
 
                                     // A single failed resource fails the whole save. The state
-                                    // then jumps to End, which clears the dirty flag and raises
-                                    // success as well, after _onFailed has been called.
+                                    // then goes straight to Stopped, leaving the dirty flag set,
+                                    // and only _onFailed is raised.
                                     if (filesComplete.Count == toSave.Count + extensions.Count)
                                     {
                                         bool failed = false;
@@ -2418,7 +2418,16 @@ namespace SolbeTec.ResourcesLTS22
                                         }
                                         if (failed)
                                         {
-                                            mLoadSaveState = ProjectLoadSaveState.End;
+                                            mLoadSaveState = ProjectLoadSaveState.Stopped;
+                                            Watcher.UnignoreResource(this);
+                                            foreach (var save in toSave)
+                                            {
+                                                Watcher.UnignoreResource(save);
+                                            }
+                                            foreach (var save in extensions)
+                                            {
+                                                Watcher.UnignoreResource(save);
+                                            }
                                             _onFailed?.Invoke(this);
                                             mCancelTask.Cancel();
                                         }
