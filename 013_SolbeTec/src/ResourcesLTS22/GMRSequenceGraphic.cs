@@ -224,9 +224,9 @@ namespace SolbeTec.ResourcesLTS22
         /// </summary>
         public override void UpdateInheritance()
         {
-            // Returns when the state is Active, which is the opposite of the check in
+            // Returns unless the state is Active, matching the check in
             // GMRSpriteGraphic.
-            if (ResourceState.Active == State)
+            if (ResourceState.Active != State)
             {
                 return;
             }
