@@ -494,10 +494,12 @@ namespace SolbeTec.ResourcesLTS22
     {
       List<string> lPaths = new List<string>() { path };
 
-      // lCCFullPath is computed here but never added to the returned list.
+      // lCCFullPath is added to the returned list when a creation code file is set.
       string lCCFullPath = (string.IsNullOrWhiteSpace(creationCodeFile))
         ? null
         : FileIO.PathCombine(GetDirectory(), GetCreationCodePath());
+      if (lCCFullPath != null)
+        lPaths.Add(lCCFullPath);
 
       foreach (GMRInstance lInst in mInstanceCreationOrder)
       {
