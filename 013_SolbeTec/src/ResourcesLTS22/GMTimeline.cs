@@ -123,8 +123,8 @@ namespace SolbeTec.ResourcesLTS22
 
         public bool GetResource(string _resourceName, string _resourcePath, bool _recursive, out ResourceBase _res)
         {
-            // A request for this timeline's hosted file path is always reported as not found.
-            if (!string.IsNullOrWhiteSpace(_resourcePath) && _resourcePath == GetHostedFilePath())
+            // A request for any path other than this timeline's hosted file path is reported as not found.
+            if (!string.IsNullOrWhiteSpace(_resourcePath) && _resourcePath != GetHostedFilePath())
             {
                 _res = null;
                 return false;
