@@ -165,6 +165,8 @@ namespace SolbeTec.ResourcesLTS22
                                         innerList.Add(typeListStart[iIndex]);
                                         index++;
                                     }
+                                    // Step back one so the outer loop increment lands on the next entry.
+                                    index--;
                                     typeListEnd.Add(tt.MakeGenericType(innerList.ToArray()));
                                 }
                                 else
