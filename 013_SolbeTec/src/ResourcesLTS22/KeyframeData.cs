@@ -103,17 +103,17 @@ public class AnimCurveKeyframe : IKeyframeData, IJSONSerialise, ISerialise, ICha
 	{
 		GMAnimCurve lAnimCurveId = AnimCurveId;
 		// The asset link is shared, but the curve from CloneEmbeddedCurve is a duplicate. That
-		// curve is AnimCurve, so a linked curve is also duplicated into the clone's embedded slot.
+		// curve is EmbeddedAnimCurve, so a linked-only key clones with no embedded curve.
 		return new AnimCurveKeyframe(lAnimCurveId, CloneEmbeddedCurve());
 	}
 
 	protected GMAnimCurve CloneEmbeddedCurve()
 	{
-		if (AnimCurve == null)
+		if (EmbeddedAnimCurve == null)
 		{
 			return null;
 		}
-		return AnimCurve.Duplicate(false) as GMAnimCurve;
+		return EmbeddedAnimCurve.Duplicate(false) as GMAnimCurve;
 	}
 
 	/// <summary>
@@ -517,8 +517,8 @@ public class AudioKeyframe : AssetKeyframe
 
 	public override IKeyframeData Clone()
 	{
-		// Mode is not copied. The clone always starts in Single mode.
-		return new AudioKeyframe(Id as GMSound);
+		// Mode is copied, so the clone keeps the same play mode.
+		return new AudioKeyframe(Id as GMSound) { Mode = Mode };
 	}
 
 	public override string Upgrade(string _object)
