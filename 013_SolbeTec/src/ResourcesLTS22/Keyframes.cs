@@ -376,7 +376,7 @@ public class KeyframeStore<T> : IKeyframeStore, IJSONSerialise, ISerialise, ICha
 		}
 		if (thisOrNull.Stretch)
 		{
-			GetLengthOfStretched(_key, _sequenceLength);
+			thisOrNull.Length = GetLengthOfStretched(thisOrNull.Key, _sequenceLength);
 		}
 		else
 		{
@@ -475,7 +475,7 @@ public class KeyframeStore<T> : IKeyframeStore, IJSONSerialise, ISerialise, ICha
 
 	public object Deserialise(string _object)
 	{
-		return JsonConvert.DeserializeObject<Keyframe<T>>(_object, JSONSerialiseInfo.DefaultSettings);
+		return JsonConvert.DeserializeObject<KeyframeStore<T>>(_object, JSONSerialiseInfo.DefaultSettings);
 	}
 
 	public bool Populate(string _object)
