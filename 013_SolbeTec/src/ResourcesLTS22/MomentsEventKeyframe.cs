@@ -31,6 +31,7 @@ namespace SolbeTec.ResourcesLTS22
                 clone.Events = new ResourceList<string>();
                 foreach (string ev in this.Events)
                     clone.Events.Add(ev);
+                clone.Events.Owner = clone;
             }
             return clone;
         }
