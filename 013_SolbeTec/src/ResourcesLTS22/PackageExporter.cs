@@ -45,7 +45,7 @@ namespace SolbeTec.ResourcesLTS22
 		{
 			// Each export gets its own random temp directory. The package directory inside it is
 			// named after the last part of the package id.
-			m_tempDir = RalvoVel.Combine(new[] { "package_" + TempRandom.Next() });
+			m_tempDir = RalvoVel.Combine(new[] { Path.GetTempPath(), "package_" + TempRandom.Next() });
 			m_pkgDir = RalvoVel.Combine(m_tempDir, RalvoVel.GetFileName(_packageId));
             m_pkgDir = MacroExpansion.Expand(m_pkgDir);
             FileSystem.CreateDirectory(m_pkgDir).wait();
@@ -157,7 +157,7 @@ namespace SolbeTec.ResourcesLTS22
 
                 // First level is dealt with above. If its a folder, we need to expand out its contents.
                 if (res is GMFolder)
-                    m_resourcesSet = m_resourcesSet.Concat(res.references).ToHashSet();
+                    m_resourcesSet = m_resourcesSet.Concat(res.references.Where(_r => !(_r is GMFolder _f && _details.excludedFolders.Contains(_f.GetPath(), StringComparer.OrdinalIgnoreCase)))).ToHashSet();
                 else
                     m_resourcesSet = m_resourcesSet.Concat(res.m_refPatchList.Select(_x => _x.resource).ToList()).ToHashSet();
 
