@@ -3164,7 +3164,7 @@ namespace SolbeTec.ResourcesLTS22
                 // config is attached to its parent.
                 while (false == _project.HasConfig(currentparent))
                 {
-                    for (int i = str.Length - 3; i > 0; --i )
+                    for (int i = str.Length - 3; i >= 0; --i )
                     {
                         string lconfigname = str[i];
 
@@ -3180,12 +3180,14 @@ namespace SolbeTec.ResourcesLTS22
 
                         while (lconfigname != currentparent)
                         {
-                            lconfigname = str[i++];
+                            string lparentname = lconfigname;
+                            lconfigname = str[++i];
 
-                            _project.CreateConfig(lconfigname, str[i - 1]);
+                            _project.CreateConfig(lconfigname, lparentname);
                         }
 
                         currentparent = lconfigname;
+                        break;
                     }
                 }
 
