@@ -96,7 +96,7 @@ namespace SolbeTec.ResourcesLTS22
 				var yypFrom = Path.Combine(destFolder, packageName + ".yyp");
 				var yypTo = Path.Combine(destFolder, newProjectName + ".yyp");
 				var destProjectFilepath = Path.Combine(destinationRoot, newProjectName + ".yyp");
-				// If the rename fails, the project is not opened and _onComplete is never invoked.
+				// If the rename fails, the project is not opened and _onComplete is invoked with null.
 				if (FileIO.MoveFile(yypFrom, yypTo))
 				{
 					// The setup is registered before OpenProject, so that it runs once when the
@@ -143,6 +143,11 @@ namespace SolbeTec.ResourcesLTS22
 					});
 
 					IDE.OpenProject(destProjectFilepath, _bSendProjectOpenAnalytic);
+				}
+				else
+				{
+					Log.WriteLine(eLog.Default, "Error: project file rename failed: {0}", yypTo);
+					_onComplete?.Invoke(null);
 				}
 			}
 			else
