@@ -230,6 +230,7 @@ namespace SolbeTec.ResourcesLTS22
             {
                 IChangeable parent = _object?.Owner;
                 Object = _object;
+                object current = _object;
                 Breadcrumbs = _property;
                 string key = _property;
                 while (parent != null)
@@ -241,7 +242,7 @@ namespace SolbeTec.ResourcesLTS22
                         {
                             // Comparison is by reference. If no property of the resource holds the
                             // current object, the loop continues above this resource.
-                            if (pInfo.GetValue(parent) == Object)
+                            if (pInfo.GetValue(parent) == current)
                             {
                                 key = pInfo.Name + (!string.IsNullOrWhiteSpace(key) ? "/" + key : "");
                                 Breadcrumbs = key;
@@ -256,7 +257,7 @@ namespace SolbeTec.ResourcesLTS22
                         int enumIndex = 0;
                         while (i.MoveNext())
                         {
-                            if (Object == i.Current)
+                            if (current == i.Current)
                             {
                                 // If the object is not found in the enumeration, no index is
                                 // prefixed, and the key is left as it was.
@@ -269,7 +270,7 @@ namespace SolbeTec.ResourcesLTS22
                     else
                         key = parent.GetType().Name + (!string.IsNullOrWhiteSpace(key) ? "/" + key : "");
 
-                    Object = parent;
+                    current = parent;
                     parent = parent.Owner;
                 }
             }
@@ -357,9 +358,8 @@ namespace SolbeTec.ResourcesLTS22
                         int enumIndex = 0;
                         while (i?.MoveNext() == true)
                         {
-                            // Null items are skipped without advancing the index. As a result, the
-                            // index counts only non-null items, which can differ from the list
-                            // position.
+                            // Null items are not searched, but the index still advances, so it
+                            // matches the list position.
                             if (i.Current != null)
                             {
                                 bool isEnumFound;
@@ -369,8 +369,8 @@ namespace SolbeTec.ResourcesLTS22
                                     _isFound = isEnumFound;
                                     return enumResult;
                                 }
-                                enumIndex++;
                             }
+                            enumIndex++;
                         }
                     }
                     else if (typeof(IChangeable).IsAssignableFrom(pInfo.PropertyType))
