@@ -16,6 +16,7 @@ namespace SolbeTec.ResourcesLTS22
 		/// </summary>
 		private readonly Stack<Formatting> formatStack = new Stack<Formatting>();    //NOTE: simpler efficient than pushing arrays, lists,...
 		private bool emptyObject = true;
+		private readonly Stack<string> arrayPathStack = new Stack<string>();
 
 		public ResourceWriter(ResourceBase _resource, TextWriter _textWriter)
 			: base(_textWriter)
@@ -26,6 +27,7 @@ namespace SolbeTec.ResourcesLTS22
 		public override void WriteStartArray()
 		{
 			base.WriteStartArray();
+			arrayPathStack.Push(this.Path);
 
 			formatStack.Push(this.Formatting);
 			// Arrays are always written indented, whatever formatting the parent used.
@@ -48,10 +50,11 @@ namespace SolbeTec.ResourcesLTS22
 
 		public override void WriteEndArray()
 		{
-			// The path ends in "]" only after at least one element has been written. An extra
-			// delimiter is then emitted before the closing bracket, so the last element gets a
-			// trailing comma.
-			if(this.Path.EndsWith("]"))	//If the array isn't empty
+			// The path differs from the one recorded at the array's start only after at least one
+			// element has been written. An extra delimiter is then emitted before the closing
+			// bracket, so the last element gets a trailing comma.
+			string startPath = this.arrayPathStack.Pop();
+			if(this.Path.EndsWith("]") && this.Path != startPath)	//If the array isn't empty
 			{
 				WriteValueDelimiter();
 			}
