@@ -298,8 +298,8 @@ namespace SolbeTec.ResourcesLTS22
 				SetDirty();
 			}
 			// If the project has no texture groups, the fallback leaves textureGroupId null and
-			// this call throws.
-			textureGroupId.AddReference(this);
+			// no reference is added.
+			textureGroupId?.AddReference(this);
 
 			base.PostDeserialise(_project);
 
