@@ -243,9 +243,8 @@ public class Keyframe<T> : IKeyframe, IJSONSerialise, ISerialise, IChangeable
 
 	public ResourceBase GetResource()
 	{
-		if (Channels == null) return null;
-		// With an empty collection First returns default, and this call then throws for reference
-		// types.
+		if (Channels == null || Channels.Count == 0) return null;
+		// An empty collection has no first value, so null is returned for it above.
 		return First().GetResource();
 	}
 
