@@ -63,7 +63,7 @@ namespace SolbeTec.ResourcesLTS22
         /// </summary>
         public static eBuiltinTrack GetBuiltinTrackFromName(string _name)
         {
-            // falloff and UnnamedVariable have no case here, so those names also give UserDefined.
+            // UnnamedVariable has no case here, so that name also gives UserDefined.
             switch (_name)
             {
                 case TrackNames.frameSize: return eBuiltinTrack.FrameSize;
@@ -72,6 +72,7 @@ namespace SolbeTec.ResourcesLTS22
                 case TrackNames.paraSpacing: return eBuiltinTrack.ParagraphSpacing;
                 case TrackNames.gain: return eBuiltinTrack.Gain;
                 case TrackNames.pitch: return eBuiltinTrack.Pitch;
+                case TrackNames.falloff: return eBuiltinTrack.Falloff;
                 case TrackNames.rotation: return eBuiltinTrack.Rotation;
                 case TrackNames.colorAdd: return eBuiltinTrack.BlendAdd;
                 case TrackNames.colorMultiply: return eBuiltinTrack.BlendMultiply;
