@@ -49,7 +49,7 @@ namespace SolbeTec.ResourcesLTS22
       var iCurr = mStart;
       
       // Continue looking through the stack until we find a command referencing a different property/anchor 
-      for (int i = 1; i < context.Stack.Count; i++)
+      for (int i = mStart + 1; i < context.Stack.Count; i++)
       {
         // If we got a non-property undo, stop processing the stack
         if (context.Stack[i] is not IPropertyUndoCommand propertyUndo)
@@ -65,7 +65,7 @@ namespace SolbeTec.ResourcesLTS22
       }
 
       // If we have something to collapse, remove all entries between our starting point and the found command
-      if (iCurr > 0)
+      if (iCurr > mStart)
       {
         if (context.Stack[iCurr] is not IPropertyUndoCommand property)
           return;
@@ -271,7 +271,7 @@ namespace SolbeTec.ResourcesLTS22
 
     public object Deserialise(string _object)
     {
-      return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+      return JsonConvert.DeserializeObject<DictionaryAddUndoCommand<T, U>>(_object, JSONSerialiseInfo.DefaultSettings);
     }
 
     public bool Populate(string _object)
@@ -412,7 +412,7 @@ namespace SolbeTec.ResourcesLTS22
 
     public object Deserialise(string _object)
     {
-      return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings);
+      return JsonConvert.DeserializeObject<DictionaryRemoveUndoCommand<T, U>>(_object, JSONSerialiseInfo.DefaultSettings);
     }
 
     public bool Populate(string _object)
