@@ -133,15 +133,20 @@ namespace SolbeTec.ResourcesLTS22 {
 
 		public bool Remove(IUndoCommand _cmd)
 		{
-			// Commands are looked up by their own Context. Removing one does not adjust Index, so
-			// if the removed command sat before Index, the undo and redo positions shift by one.
+			// Commands are looked up by their own Context. Removing one that sat before Index
+			// lowers Index by one, so the undo and redo positions stay in step.
 			if (_cmd == null || !contexts.TryGetValue(_cmd.Context, out UndoStackContext stackContext))
 			{
 				return false;
 			}
+			var position = stackContext.Stack.IndexOf(_cmd);
 			var removed = stackContext.Stack.Remove(_cmd);
 			if (removed)
 			{
+				if (position < stackContext.Index)
+				{
+					stackContext.Index--;
+				}
 				Throw_Change(UndoStack.NewUndoAction);
 			}
 			return removed;
