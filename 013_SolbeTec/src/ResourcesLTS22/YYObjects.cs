@@ -429,7 +429,7 @@ namespace SolbeTec.ResourcesLTS22
         private void OnObjectUpdate(object _sender, string _property)
         {
             if (nameof(GMObject.name) == _property || nameof(GMObject.path) == _property)
-                parentRoom?.SetDirty();
+                (Owner as GMRoom)?.SetDirty();
         }
 
         /// <summary>
