@@ -81,7 +81,7 @@ namespace SolbeTec.ResourcesLTS22
         {
           // Moment code files are named from the event number, with an extension chosen by the
           // project language.
-          return "moment_" + eventNum.ToString() + (project.isEcma ? " .js" : ".gml");
+          return "moment_" + eventNum.ToString() + (project.isEcma ? ".js" : ".gml");
         }
         else if (parent?.GetType() == typeof(GMObject))
         {
