@@ -83,17 +83,17 @@ namespace SolbeTec.ResourcesNOV23
         /// <inheritdoc />
         public virtual IKeyframeData Clone()
         {
-            // Keeps the same linked id but a duplicate of the active curve, so the clone never
+            // Keeps the same linked id but a duplicate of the embedded curve, so the clone never
             // shares the embedded curve object.
             return new AnimCurveKeyframe(AnimCurveId, CloneEmbeddedCurve());
         }
 
         protected GMAnimCurve CloneEmbeddedCurve()
         {
-            if (AnimCurve == null)
+            if (EmbeddedAnimCurve == null)
                 return null;
 
-            return AnimCurve.Duplicate(false) as GMAnimCurve;
+            return EmbeddedAnimCurve.Duplicate(false) as GMAnimCurve;
         }
 
         public virtual void PostDeserialise(GMProject _project, ResourceBase _parent)
