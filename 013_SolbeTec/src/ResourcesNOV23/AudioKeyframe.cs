@@ -21,8 +21,8 @@ public class AudioKeyframe: AssetKeyframe
 		Mode = eSoundMode.Single;
 	}
 	/// <summary>
-	/// Saved with the keyframe. Clone builds a new keyframe from the sound alone, so the copy
-	/// starts in Single mode.
+	/// Saved with the keyframe. Clone builds a new keyframe from the sound and copies this
+	/// mode to it.
 	/// </summary>
 	[DataMember]
 	public eSoundMode Mode { get; set; }
@@ -32,7 +32,7 @@ public class AudioKeyframe: AssetKeyframe
     //===================================================================================================
     public override IKeyframeData Clone()
     {
-        return new AudioKeyframe(Id as GMSound);
+        return new AudioKeyframe(Id as GMSound) { Mode = Mode };
     }
     //===================================================================================================
     // IJSONSERIALISE
