@@ -49,9 +49,9 @@ public class CollapseRepeatedUndoCommand : IUndoStackCommand
 
     // Find first similar locator
     int lastIndex = mStart;
-    // The scan starts at index 1 and stops at the first non-property command or at a different
+    // The scan starts at the entry after mStart and stops at the first non-property command or at a different
     // property.
-    for (int i = 1; i < context.Stack.Count; ++i) {
+    for (int i = mStart + 1; i < context.Stack.Count; ++i) {
       if (context.Stack[i] is not IPropertyUndoCommand propertyAction2) {
         break;
       }
@@ -69,7 +69,7 @@ public class CollapseRepeatedUndoCommand : IUndoStackCommand
     }
 
     // Collapse actions by setting the last value and dropping the ones inbetween
-    if (lastIndex > 0) {
+    if (lastIndex > mStart) {
       if (context.Stack[lastIndex] is not IPropertyUndoCommand finalChangedProperty)
         return;
 
