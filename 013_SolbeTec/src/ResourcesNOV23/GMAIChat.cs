@@ -57,9 +57,9 @@ namespace SolbeTec.ResourcesNOV23
         {
             get
             {
-                // An unparsable or empty value gives DateTime.MinValue. Parsing uses the current
-                // culture, while values are written with the invariant culture.
-                DateTime.TryParse( lastModified, out DateTime result );
+                // An unparsable or empty value gives DateTime.MinValue. Parsing uses the invariant
+                // culture, the same culture the values are written with.
+                DateTime.TryParse( lastModified, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out DateTime result );
                 return result;
             }
         }
@@ -241,15 +241,15 @@ namespace SolbeTec.ResourcesNOV23
                         Buffer.Dispose();
                         FileIO.CreateFolder( FileIO.FolderName( path ) );
                         FileIO.WriteTextFile( path, Content );
+                        content.isDirty = false;
                     }
                     catch( Exception e )
                     {
                         MessageIO.ShowDebugInfo( "Exception saving resource: " + Content + e.Message );
                     }
 
-                    // The dirty flag is cleared even when the write failed, so a failed save is
-                    // not retried until the content changes again.
-                    content.isDirty = false;
+                    // The dirty flag is cleared only after a successful write, so a failed save is
+                    // retried on the next save.
                 }
             }
         }
@@ -319,7 +319,7 @@ namespace SolbeTec.ResourcesNOV23
         {
             get
             {
-                DateTime.TryParse( timestamp, out DateTime result );
+                DateTime.TryParse( timestamp, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out DateTime result );
                 return result;
             }
         }
