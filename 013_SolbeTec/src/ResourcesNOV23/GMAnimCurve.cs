@@ -175,12 +175,18 @@ namespace SolbeTec.ResourcesNOV23
         public override ResourceBase Duplicate(bool _deferPostDuplicate = false)
         {
             // Post-duplication is always deferred in the base call so the parent links can be
-            // fixed first. A standalone curve returns before PostDuplicate runs here.
+            // fixed first. A standalone curve runs PostDuplicate here, unless deferred, and returns.
             ResourceBase returnedDuplicate = base.Duplicate(true);
 
             // duplication occurring on the parent will be adequate for a full embedded curve
             if (!IsEmbedded)
+            {
+                if (!_deferPostDuplicate)
+                {
+                    returnedDuplicate.PostDuplicate(this);
+                }
                 return returnedDuplicate;
+            }
 
             GMAnimCurve duplicatedCurve = returnedDuplicate as GMAnimCurve;
             duplicatedCurve.parent = parent;
