@@ -147,8 +147,8 @@ namespace SolbeTec.ResourcesNOV23
                             {
                                 GMFolder nf = new GMFolder();
                                 nf.SetName(folder);
-                                // If storage refuses the new folder, an existing folder with this
-                                // full path is used instead, which may be null.
+                                // If storage refuses the new folder, an existing folder with the
+                                // partial path is used instead, which may be null.
                                 if (project.AddResourceToStorage(nf))
                                 {
                                     (myParent as IResourceContainer)?.AddResource(nf);
@@ -156,7 +156,7 @@ namespace SolbeTec.ResourcesNOV23
                                 }
                                 else
                                 {
-                                    myParent = project.Folders.Find(x => x.folderPath == folderPath);
+                                    myParent = project.Folders.Find(x => x.folderPath == hierarchy + ".yy");
 
                                 }
                             }
