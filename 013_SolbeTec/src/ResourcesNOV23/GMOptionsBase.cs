@@ -120,7 +120,7 @@ namespace SolbeTec.ResourcesNOV23
             if (_value.StartsWith("${options_dir}"))
             {
                 string configPath = GetConfigFilePath();
-                if (_value.StartsWith(configPath))
+                if (_value.Length > configPath.Length && _value.StartsWith(configPath) && (_value[configPath.Length] == '/' || _value[configPath.Length] == '\\'))
                 {
                     _value = _value.Substring(configPath.Length + 1);
                 }
