@@ -153,6 +153,8 @@ namespace SolbeTec.ResourcesNOV23
 			// Make sure all my emitters have their parent set, and post-deserialise them
 			foreach (GMPSEmitter em in mEmitters)
 			{
+				if (em == null)
+					continue;
 				// Parent is set before the emitter's own PostDeserialise, so that step already
 				// sees its owning system.
 				em.parent = this;
@@ -370,11 +372,10 @@ namespace SolbeTec.ResourcesNOV23
 		/// <returns>Whether <see cref="emitters"/> was set. If the emitter contents do not match, <see langword="false"/>.</returns>
 		public bool ReorderEmitters(List<GMPSEmitter> _newOrder)
 		{
-			// The check compares sets, so duplicates are not counted. For example, with a 3-item
-			// list [A,A,B] against the current emitters {A,B}, the sets match but the loop below
-			// writes only the first Count entries.
+			// The check compares sets and counts, so a list with duplicates, such as [A,A,B]
+			// against the current emitters {A,B}, is rejected.
 			var newSet = new HashSet<GMPSEmitter>(_newOrder);
-			if (!newSet.SetEquals(emitters))
+			if (_newOrder.Count != mEmitters.Count || !newSet.SetEquals(emitters))
 				return false;
 
 			// The existing list is filled in place, so its instance and owner stay the same.
