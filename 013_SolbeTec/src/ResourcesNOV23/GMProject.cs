@@ -1835,7 +1835,7 @@ namespace SolbeTec.ResourcesNOV23
             IResourceContainer ircThis = _res as IResourceContainer;
             // A resource that is not a container may only patch references to itself; any other
             // key would need a lookup it cannot do.
-            if (ircThis == null && toProcess.Count > 1)
+            if (ircThis == null && toProcess.Keys.Any(_k => _k != _res.name))
             {
                 MessageIO.ShowDebugInfo("Subresources found but no container? " + _res.name);
                 return;
@@ -1924,11 +1924,11 @@ namespace SolbeTec.ResourcesNOV23
                         #region Field Assignment
 
                         Tuple<object, FieldInfo> field = _kv.Value[i].GetField();
-                        if (prop != null && field != null)
+                        if (field != null)
                         {
                             if (_res.GetType() == field?.Item2.FieldType || _res.GetType().IsSubclassOf(field?.Item2.FieldType))
                             {
-                                field.Item2.SetValue(prop.Item1, _res);
+                                field.Item2.SetValue(field.Item1, _res);
                                 continue;
                             }
                         }
@@ -2625,7 +2625,7 @@ namespace SolbeTec.ResourcesNOV23
                                     // Do an initial progress update
                                     if (toSave.Any())
                                     {
-                                        _onUpdate(this, 0);
+                                        _onUpdate?.Invoke(this, 0);
                                     }
 
                                     // Finally: Iterate and save resources!
@@ -2651,8 +2651,8 @@ namespace SolbeTec.ResourcesNOV23
                                     }
 
                                     // The state advances only when every resource has reported.
-                                    // One failure sends the state to End and calls _onFailed, so
-                                    // _onSuccess is still invoked afterwards from End.
+                                    // One failure stops the save and calls _onFailed, leaving
+                                    // the project dirty.
                                     if (filesComplete.Count == (toSave.Count + extensions.Count))
                                     {
                                         bool failed = false;
@@ -2663,7 +2663,16 @@ namespace SolbeTec.ResourcesNOV23
 
                                         if (failed)
                                         {
-                                            mLoadSaveState = ProjectLoadSaveState.End;
+                                            mLoadSaveState = ProjectLoadSaveState.Stopped;
+                                            Watcher.UnignoreResource(this);
+                                            foreach (ResourceBase savedRes in toSave)
+                                            {
+                                                Watcher.UnignoreResource(savedRes);
+                                            }
+                                            foreach (ResourceBase savedExt in extensions)
+                                            {
+                                                Watcher.UnignoreResource(savedExt);
+                                            }
                                             _onFailed?.Invoke(this);
                                             // mCancelTask is always set by Save before SaveUpdate
                                             // runs.
