@@ -43,9 +43,8 @@ public class GMRParticleSystem : GMRItem
 			{
 				return this.GetValue(mParticleSystem, "particleSystemId");
 			}
-			// Reads the parent's field directly rather than its property, so the parent's own
-			// inheritance is not followed.
-			return this.GetValue(inheritedPS.mParticleSystem, "particleSystemId");
+			// Reads the parent's property, so the parent's own inheritance is followed.
+			return inheritedPS.particleSystemId;
 		}
 		set
 		{
