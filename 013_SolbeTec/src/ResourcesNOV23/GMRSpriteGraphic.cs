@@ -24,10 +24,10 @@ namespace SolbeTec.ResourcesNOV23
 		[GMSCSymbolicLink(typeof(SolbeTec.ResourcesNOV23.FastSerialisation.ResourceSymbolicLink))]
 		public GMSprite spriteId
 		{
-			// When inheriting, only the parent's stored sprite field is used, not its getter, so
-			// the lookup goes up one level rather than following the parent's own inheritance.
+			// When inheriting, the parent's getter is used, so the lookup follows the parent's own
+			// inheritance up through every level.
 			get => inheritItemSettings && inheritedSprite != null 
-				? GetValue(inheritedSprite.mSprite)
+				? GetValue(inheritedSprite.spriteId)
 				: GetValue(mSprite);
 			set
 			{
