@@ -31,10 +31,9 @@ public class GMResourceOrderFile
             .Select(weight => new NamePathAndOrder { name = weight.id.name, path = weight.id.path, order = weight.order })
             .ToList();
 
-        // The filter checks sortOrder but the stored value is order, so a folder with a non-zero
-        // order and a zero sortOrder is skipped.
+        // Folders with order 0 are left out, in the same way as resource weights.
         var folderOrders = folders
-            .Where(folder => 0 != folder.sortOrder)
+            .Where(folder => 0 != folder.order)
             .Select(folder => new NamePathAndOrder { name = folder.name, path = folder.path, order = folder.order })
             .ToList();
 
