@@ -520,7 +520,7 @@ namespace SolbeTec.ResourcesNOV23
 			m_updatingInheritedLayers = true;
 
 			ResourceList<GMRLayer> newLayers = new ResourceList<GMRLayer>();
-			ResourceList<GMRLayer> invertedLayers = _inherit ? new ResourceList<GMRLayer>(parentRoom.layers.ToList()) : new ResourceList<GMRLayer>();
+			ResourceList<GMRLayer> invertedLayers = new ResourceList<GMRLayer>(parentRoom.layers.ToList());
 			ResourceList<GMRLayer> remainingLayers = new ResourceList<GMRLayer>(layers.ToList());
 
 			foreach ( GMRLayer iLayer in invertedLayers )
@@ -540,6 +540,10 @@ namespace SolbeTec.ResourcesNOV23
 					{
 						existingLayer.UpdateInheritedLayers(_inherit, _inheritLayerSettings);
 					}
+				}
+				else if ( !_inherit )
+				{
+					continue;
 				}
 				else
 				{
