@@ -305,7 +305,7 @@ namespace SolbeTec.ResourcesNOV23
         public override void PostDeserialise(GMProject _project)
         {
             // A missing group, or one from another project, falls back to the project's first
-            // texture group; if none exists, AddReference runs on null.
+            // texture group; if none exists, no reference is added.
             if (textureGroupId == null)
             {
                 MessageIO.ShowInfo("TextureGroup missing for TileSet - " + name + " - resetting to Default Texture Group");
@@ -317,7 +317,7 @@ namespace SolbeTec.ResourcesNOV23
                 textureGroupId = _project?.TextureGroups?.FirstOrDefault();
                 SetDirty();
             }
-            textureGroupId.AddReference(this);
+            textureGroupId?.AddReference(this);
 
             base.PostDeserialise(_project);
 
