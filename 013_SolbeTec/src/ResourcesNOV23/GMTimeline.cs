@@ -125,8 +125,8 @@ public class GMTimeline : ResourceBase, IResourceContainer, IProvideText
   }
   public bool GetResource(string _resourceName, string _resourcePath, bool _recursive, out ResourceBase _res)
   {
-    // A request for this timeline's own hosted file path is answered "not found".
-    if (!string.IsNullOrWhiteSpace(_resourcePath) && _resourcePath == GetHostedFilePath())
+    // A request for any path other than this timeline's own hosted file path is answered "not found".
+    if (!string.IsNullOrWhiteSpace(_resourcePath) && _resourcePath != GetHostedFilePath())
     {
       _res = null;
       return false;
