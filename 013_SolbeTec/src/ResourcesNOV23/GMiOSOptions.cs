@@ -45,6 +45,7 @@ namespace SolbeTec.ResourcesNOV23
 			if (loadedVersion < "1.3")	//	1.3 for bug fix
 			{
 				option_ios_podfile_lock_path = "${options_dir}\\ios\\Podfile.lock";
+				obj["option_ios_podfile_lock_path"] = "${options_dir}\\ios\\Podfile.lock";
 			}
 
 			// Keep this in step with the constructor and with the highest version tested above. A
