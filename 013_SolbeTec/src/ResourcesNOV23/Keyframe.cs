@@ -230,9 +230,13 @@ namespace SolbeTec.ResourcesNOV23
                 return null;
             }
 
-            // With an empty channel collection First returns default, and calling GetResource on
-            // it fails when T is a reference type.
+            // With an empty channel collection First returns default, and null is returned when
+            // T is a reference type.
             T firstValue = First();
+            if (firstValue == null)
+            {
+                return null;
+            }
             
             return firstValue.GetResource();
         }
