@@ -27,12 +27,17 @@ public class MomentsEventKeyframe: IKeyframeData, IJSONSerialise
     //===================================================================================================
     public IKeyframeData Clone()
     {
-        return new MessageEventKeyframe
+        var clone = new MomentsEventKeyframe();
+        if (Events != null)
         {
-            Events = Events == null 
-                ? null 
-                : new List<string>(Events)
-        };
+            clone.Events = new ResourceList<string>();
+            foreach (var name in Events)
+            {
+                clone.Events.Add(name);
+            }
+            clone.Events.Owner = clone;
+        }
+        return clone;
     }
 
     //===================================================================================================
