@@ -150,9 +150,11 @@ namespace SolbeTec.ResourcesNOV23
 				{
 					m_resourcesSet = m_resourcesSet.Concat(res.m_refPatchList.Select((x) => x.resource).ToList()).ToHashSet();
 				}
-				if (res.parent is GMFolder)
+				GMFolder parentFolder = res.parent as GMFolder;
+				while (parentFolder != null)
 				{
-					parentsToAdd.Add(res.parent as GMFolder);
+					parentsToAdd.Add(parentFolder);
+					parentFolder = parentFolder.parent as GMFolder;
 				}
 			}
 			// The excludes are applied again after the closure because references may have brought
