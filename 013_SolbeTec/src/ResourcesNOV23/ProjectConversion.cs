@@ -2280,10 +2280,10 @@ namespace SolbeTec.ResourcesNOV23
 						{
 							string lDest = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), tileSetRes.GetDirectory(), "output_tileset.png");
 
-							if (FileSystem.FileExists(lDest).wait() == PathExistsEnum.File)
-							{
-								string lSrc = MVC.ResourceManager.GetTileMapPath(tileSet.id);
+							string lSrc = MVC.ResourceManager.GetTileMapPath(tileSet.id);
 
+							if (FileSystem.FileExists(lSrc).wait() == PathExistsEnum.File)
+							{
 								globalAction.CopyFile(lSrc, lDest);
 							}
 						}
@@ -3096,11 +3096,11 @@ namespace SolbeTec.ResourcesNOV23
 					// down to the direct parent, before the leaf is created.
 					while (!_project.HasConfig(lastName))
 					{
-						for (int i = configLevels.Length - 3; i > 0; i--)
+						for (int i = configLevels.Length - 3; i >= 0; i--)
 						{
 							string interName = configLevels[i];
 							
-							// Unreachable while the loop condition is i > 0.
+							// The first level is the default config.
 							if (i == 0)
 								interName = "Default";
 
@@ -3109,11 +3109,12 @@ namespace SolbeTec.ResourcesNOV23
 
 							while (interName != lastName)
 							{
-								interName = configLevels[i++];
-								_project.CreateConfig(interName, configLevels[i - 1]);
+								_project.CreateConfig(configLevels[i + 1], interName);
+								interName = configLevels[++i];
 							}
 
 							lastName = interName;
+							break;
 						}
 					}
 
