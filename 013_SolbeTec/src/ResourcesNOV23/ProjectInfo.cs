@@ -247,6 +247,19 @@ public static class ProjectInfo
             // behind.
             RemoveProject(contextualProject);
             _onFailed?.Invoke(_project);
+
+            // Next load, if queued
+            QueuedProject queued = null;
+            lock (LoadingQueue)
+            {
+                if (LoadingQueue.Count > 0)
+                    queued = LoadingQueue.Pop();
+            }
+
+            if (queued != null)
+            {
+                LoadProject(queued.loadMethod, queued.path, queued.setActive, queued.onSuccess, queued.onUpdate, queued.onFailed);
+            }
         }
 
         GMProject current_original2 = ResourceBase.Deserialise<GMProject>(_path);
