@@ -161,7 +161,7 @@ namespace SolbeTec.ResourcesNOV23
             foreach (ResourceBase res in m_refPatchList.Select(_idProp => _idProp.resource).ToList())
             {
                 // in case the entire structure is cyclic, we check if we're already recursed here
-                if ( _refs.Add(res) )
+                if ( res != null && _refs.Add(res) )
                 {
                     res.AddDependants(_refs);
                 }
@@ -1509,7 +1509,7 @@ namespace SolbeTec.ResourcesNOV23
 			T	  prevValue = _toSet;
 			// Only the first patch entry pointing at the previous value is removed, so patching
 			// never restores the old target later.
-			int fndNdx      = this.m_refPatchList?.FindIndex( ( SIdRefProp _idProp ) => _idProp.resource == prevValue ) ?? -1;
+			int fndNdx      = this.m_refPatchList?.FindIndex( ( SIdRefProp _idProp ) => _idProp.resource == prevValue && _idProp.propertyName == _propertyName ) ?? -1;
 
 			// we need to unhook the last reference for patching (during load, it was the load value, otherwise it is the last value)
 			// ( we do not want to patch any references to the original value at any time )
