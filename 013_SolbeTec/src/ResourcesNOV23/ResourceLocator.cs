@@ -89,7 +89,7 @@ namespace SolbeTec.ResourcesNOV23
                     // Numeric segments are positions in an enumeration. For "16" the enumerator is
                     // advanced past 16 items and the 17th is taken; if the list is shorter, the
                     // current object stays unchanged.
-                    if(int.TryParse(propname, out foo))
+                    if(LastOne is IEnumerable && int.TryParse(propname, out foo))
                     {
                         IEnumerator Enumerator = (LastOne as IEnumerable).GetEnumerator();
                         while(Enumerator.MoveNext()) 
@@ -243,6 +243,7 @@ namespace SolbeTec.ResourcesNOV23
             // property so that it can be 'found again'.
             IChangeable Parent = _object?.Owner;
             Object = _object;
+            object Child = _object;
             Breadcrumbs = _property;
 
             string tmp = _property;
@@ -262,7 +263,7 @@ namespace SolbeTec.ResourcesNOV23
                     {
                         // Matching is by reference, so a value-type property or an object held
                         // only through a copy is never found.
-                        if (prop.GetValue(Parent) == Object)
+                        if (prop.GetValue(Parent) == Child)
                         {
                             // Only here is the built path stored. If the climb ends without a
                             // match, Breadcrumbs keeps the original property path.
@@ -285,7 +286,7 @@ namespace SolbeTec.ResourcesNOV23
                     int i = 0;
                     while (Enumerator.MoveNext())
                     {
-                        if (Object == Enumerator.Current)
+                        if (Child == Enumerator.Current)
                         {
                             tmp = i.ToString() + ((string.IsNullOrWhiteSpace(tmp) == false) ? "/" + tmp : "");
                             break;
@@ -300,7 +301,7 @@ namespace SolbeTec.ResourcesNOV23
                     // that segment up as a member name.
                     tmp = Parent.GetType().Name + ((string.IsNullOrWhiteSpace(tmp) == false) ? "/" + tmp : "");
                 }
-                Object = Parent;
+                Child = Parent;
                 Parent = Parent.Owner;
             }
         }
