@@ -949,11 +949,11 @@ namespace SolbeTec.ResourcesNOV23
 
 		public object Undo()
 		{
-			// Steps are undone in the same order they were recorded, so the stored order decides
-			// how dependent steps interact.
-			foreach (IUndoRedoCommand cmd in Commands)
+			// Steps are undone in the reverse of the order they were recorded, so each step sees
+			// the state it left behind.
+			for (int i = Commands.Count - 1; i >= 0; --i)
 			{
-				cmd.Undo();
+				Commands[i].Undo();
 			}
 			// A group returns null instead of an instance, unlike the single steps.
 			return null;
