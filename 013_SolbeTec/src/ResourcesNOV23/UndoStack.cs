@@ -119,7 +119,10 @@ namespace SolbeTec.ResourcesNOV23
 			if ((_cmd == null) || !contexts.TryGetValue(_cmd.Context, out context))
 				return false;
 			
+			int pos = context.Stack.IndexOf(_cmd);
 			bool ret = context.Stack.Remove(_cmd);
+			if (ret && pos < context.Index)
+				context.Index--;
 			if (ret)
 				Throw_Change(NewUndoAction);
 
