@@ -42,9 +42,8 @@ namespace SolbeTec.Resources
 
 
             int last = mStart;
-            // The scan starts at 1 rather than mStart + 1, so when mStart is above 0 the run is
-            // counted from the top of the stack.
-            for (int i = 1; i < context.Stack.Count; i++)
+            // The scan starts at mStart + 1, so the run is counted from the command at mStart.
+            for (int i = mStart + 1; i < context.Stack.Count; i++)
             {
                 var cmd2 = context.Stack[i] as IPropertyUndoCommand;
                 if (cmd2 == null)
@@ -56,7 +55,7 @@ namespace SolbeTec.Resources
                 last = i;
             }
 
-            if (last > 0)
+            if (last > mStart)
             {
                 var cmdB = context.Stack[last] as IPropertyUndoCommand;
                 if (cmdB == null)
