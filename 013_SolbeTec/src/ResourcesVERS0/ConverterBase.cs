@@ -61,13 +61,16 @@ namespace SolbeTec.Resources
                 {
                     // Instantiate
                     var result = locator.GetProperty();
-                    ResourceBase instance = ResourceActivator.CreateInstance(result.Item2?.PropertyType, null) as ResourceBase;
+                    ResourceBase instance = result?.Item2 == null ? null : ResourceActivator.CreateInstance(result.Item2.PropertyType, null) as ResourceBase;
 
-                    instance.name = target.name;
-                    instance.link = target.link;
+                    if (instance != null)
+                    {
+                        instance.name = target.name;
+                        instance.link = target.link;
+                    }
 
                     // Set value
-                    if (result != null)
+                    if (result != null && instance != null)
                     {
                         if (instance.GetType() == result.Item2?.PropertyType || instance.GetType().IsSubclassOf(result.Item2?.PropertyType))
                         {
@@ -138,7 +141,7 @@ namespace SolbeTec.Resources
             
             IList<T> existingList = existingValue as IList<T>;
             int i = 0;
-            foreach (var target in Targets)
+            foreach (var target in Targets ?? Enumerable.Empty<ResourceLinkTarget>())
             {
                 // Validity Check
                 if (target != null && !string.IsNullOrWhiteSpace(target.name) && !string.IsNullOrWhiteSpace(target.path))
