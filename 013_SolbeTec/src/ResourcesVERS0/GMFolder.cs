@@ -148,9 +148,9 @@ namespace SolbeTec.Resources
 							}
 							else
 							{
-								// If storage rejects the new folder, an existing folder with this
-								// exact path is used instead; this can be null.
-								parent = project.Folders.Find(x => x.folderPath == folderPath);
+								// If storage rejects the new folder, an existing folder with the
+								// path so far is used instead; this can be null.
+								parent = project.Folders.Find(x => x.folderPath == testPath + ".yy");
 							}
 						}
 					}
