@@ -13,6 +13,7 @@ namespace SolbeTec.Resources
 	{
 		private Stack<Newtonsoft.Json.Formatting> formatStack = new Stack<Newtonsoft.Json.Formatting>();
 		private bool emptyObject = true;
+		private Stack<string> arrayPathStack = new Stack<string>();
 
 		public GMFormattedJsonTextWriter(TextWriter _textWriter)
 			: base(_textWriter)
@@ -23,6 +24,7 @@ namespace SolbeTec.Resources
 		public override void WriteStartArray()
 		{
 			base.WriteStartArray();
+			this.arrayPathStack.Push(Path);
 			this.formatStack.Push(this.Formatting);
 			this.Formatting = Newtonsoft.Json.Formatting.Indented;
 		}
@@ -42,14 +44,15 @@ namespace SolbeTec.Resources
 
 		public override void WriteEndArray()
 		{
-			// A path ending in an index means the array has elements, so a trailing delimiter is
-			// written after the last one.
-			if(Path.EndsWith("]"))
+			// A path ending in an index other than the one recorded at the start means the array
+			// has elements, so a trailing delimiter is written after the last one.
+			if(Path.EndsWith("]") && Path != this.arrayPathStack.Peek())
 			{
 				WriteValueDelimiter();
 			}
 			
 			base.WriteEndArray();
+			this.arrayPathStack.Pop();
 			this.Formatting = this.formatStack.Pop();
 		}
 
