@@ -80,7 +80,7 @@ namespace SolbeTec.Resources
             foreach( GMImageLayer layer in layers )
             {
                 GMImageFolderLayer folder = layer as GMImageFolderLayer;
-                if( folder != null )
+                if( _recursive && folder != null )
                 {
                     lUnsorted.AddRange( folder.GetResources( _sort, _recursive ) );
                 }
