@@ -86,6 +86,7 @@ namespace SolbeTec.Resources
                 {
                     // Keyframes are restored after base, so parent links and reference patches
                     // already exist.
+                    keyframe.Owner = this.keyframes.Keyframes;
                     keyframe.PostDeserialise(_project, this);
                 }
             }
