@@ -184,13 +184,16 @@ namespace SolbeTec.Resources
                 {
                     string dataMemberName = prop.Name;
 
-                    // The list properties both have setters, so the list reference itself is
-                    // assigned and both properties end up sharing the same list instance.
+                    // The list properties both have setters, so each is given a new list holding
+                    // the source's items, owned by this property.
                     if (prop.GetSetMethod() != null)                                    // for collections there likely won't be a setter but that's OK - the elements will be copied across in the for loop
                     {
                         // A failing getter or setter is swallowed, so one bad member does not stop
                         // the rest from being copied.
-                        prop.SetValue(this, prop.GetValue(_from));
+                        object copied = prop.GetValue(_from);
+                        if (copied is ResourceList<string> sourceList)
+                            copied = new ResourceList<string>(sourceList) { Owner = this };
+                        prop.SetValue(this, copied);
                     }
                 }
                 catch (Exception e)
