@@ -35,9 +35,8 @@ namespace SolbeTec.Resources
 	[DataMember]
 	public GMParticleSystem particleSystemId
 	{
-	  // Reads the parent's backing field directly rather than its property, so the parent's own
-	  // inheritance is not followed.
-	  get => !this.inheritItemSettings || this.inheritedPS == null ? this.GetValue<GMParticleSystem>(this.mParticleSystem, "particleSystemId") : this.GetValue<GMParticleSystem>(this.inheritedPS.mParticleSystem, "particleSystemId");
+	  // Reads the parent's property, so the parent's own inheritance is followed.
+	  get => !this.inheritItemSettings || this.inheritedPS == null ? this.GetValue<GMParticleSystem>(this.mParticleSystem, "particleSystemId") : this.inheritedPS.particleSystemId;
 	  set
 	  {
 		if (this.inheritedPS != null)
