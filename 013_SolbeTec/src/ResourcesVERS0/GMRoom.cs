@@ -461,6 +461,8 @@ namespace SolbeTec.Resources
                 }
             }
 
+            if ((offsetCount < 0) && (parentCount > 0)) return true; //No inherited layers although the parent has layers
+
             return false;
         }
 
