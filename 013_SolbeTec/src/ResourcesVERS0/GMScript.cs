@@ -115,5 +115,14 @@ public partial class GMScript : ResourceBase, IProvideText {
         if (FileIO.CheckFileExists(file)){
             FileIO.MoveFile(file, newFile);
         }
+
+        if (this.isDnD){
+            string dndFile = FileIO.PathCombine(projectDirectory, this.GetDirectory(), this.GetDnDLayoutPath(_from.name));
+            string newDndFile = FileIO.PathCombine(projectDirectory, this.GetDirectory(), this.GetDnDLayoutPath());
+            FileIO.DeleteFile(newDndFile);
+            if (FileIO.CheckFileExists(dndFile)){
+                FileIO.MoveFile(dndFile, newDndFile);
+            }
+        }
     }
 }
