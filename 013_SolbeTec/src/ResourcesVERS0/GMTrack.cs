@@ -93,8 +93,8 @@ namespace SolbeTec.Resources
                     mTracks = null;
                 }
 
-                // Rebuilt on every assignment so the bus tracks the current effect chain; this
-                // reads tracks and would throw when set to null.
+                // Rebuilt on every assignment so the bus tracks the current effect chain; a null
+                // track list gives an empty layout.
                 AssertBusLayout();
                 // Raised for bindings in addition to the resource change.
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(tracks)));
@@ -106,7 +106,7 @@ namespace SolbeTec.Resources
         private void AssertBusLayout()
         {
             List<GMAudioEffect> gmFx = new List<GMAudioEffect>();
-            foreach (var track in this.tracks.Where(o => o is GMAudioEffectTrack effectTrack))
+            foreach (var track in (this.tracks ?? Enumerable.Empty<GMBaseTrack>()).Where(o => o is GMAudioEffectTrack effectTrack))
             {
                 GMAudioEffectTrack audioEffectTrack = ((GMAudioEffectTrack)track);
                 IHasAudioParam fx = audioEffectTrack.InstantiateEffect(this);
