@@ -36,6 +36,13 @@ namespace SolbeTec.Resources
 		{
 			get { return !JSONSerialiseInfo.Downgrade; }
 		}
+		/// <summary>
+		/// Newtonsoft's "Specified" convention accepts a bool property, so the type tag is left out in downgrade mode.
+		/// </summary>
+		public bool TypeTagSpecified
+		{
+			get { return ShouldSerializeTypeTag; }
+		}
 
 		/// <summary>
 		/// Normal saves stamp "2.0". Only in downgrade mode is the internal 1.0 version written.
