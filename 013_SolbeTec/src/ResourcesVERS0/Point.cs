@@ -69,7 +69,13 @@ namespace SolbeTec.Resources
         /// <summary>
         /// Dcitionary that stores what properties are watched and the list of callbacks
         /// </summary>
-        private readonly Dictionary<string, List<ChangedEventCallback>> watchedProperties = new Dictionary<string, List<ChangedEventCallback>>();
+        private Dictionary<string, List<ChangedEventCallback>> watchedProperties = new Dictionary<string, List<ChangedEventCallback>>();
+
+        [OnDeserializing]
+        private void OnDeserializingPoint(StreamingContext _context)
+        {
+            watchedProperties = new Dictionary<string, List<ChangedEventCallback>>();
+        }
 
         /// <summary>
         /// Owner is kept out of serialisation, inspection and undo so a point never drags its
