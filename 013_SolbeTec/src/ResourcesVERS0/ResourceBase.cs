@@ -653,8 +653,14 @@ namespace SolbeTec.Resources
 				// settings' context is swapped and put back afterwards.
 				StreamingContext old = JSONSerialiseInfo.DefaultSettings.Context;
 				JSONSerialiseInfo.DefaultSettings.Context = new StreamingContext(StreamingContextStates.Other, this);
-				Newtonsoft.Json.JsonConvert.PopulateObject(_object, this, JSONSerialiseInfo.DefaultSettings);
-				JSONSerialiseInfo.DefaultSettings.Context = old;
+				try
+				{
+					Newtonsoft.Json.JsonConvert.PopulateObject(_object, this, JSONSerialiseInfo.DefaultSettings);
+				}
+				finally
+				{
+					JSONSerialiseInfo.DefaultSettings.Context = old;
+				}
 			}
 			catch(Exception e)
 			{
@@ -1216,11 +1222,17 @@ namespace SolbeTec.Resources
 			    // The target object is passed through the context, in the same way as Populate.
 			    StreamingContext old = JSONSerialiseInfo.DefaultSettings.Context;
 			    JSONSerialiseInfo.DefaultSettings.Context = new StreamingContext(StreamingContextStates.Other, _object);
-			    if (!string.IsNullOrWhiteSpace(data))
+			    try
 			    {
-				    Newtonsoft.Json.JsonConvert.PopulateObject(data, _object, JSONSerialiseInfo.DefaultSettings);
+				    if (!string.IsNullOrWhiteSpace(data))
+				    {
+					    Newtonsoft.Json.JsonConvert.PopulateObject(data, _object, JSONSerialiseInfo.DefaultSettings);
+				    }
 			    }
-			    JSONSerialiseInfo.DefaultSettings.Context = old;
+			    finally
+			    {
+				    JSONSerialiseInfo.DefaultSettings.Context = old;
+			    }
 			    return _object;
 		    }
 		    catch (Exception e)
