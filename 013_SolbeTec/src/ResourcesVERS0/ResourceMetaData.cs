@@ -499,7 +499,7 @@ namespace SolbeTec.Resources
         {
             get
             {
-                DateTime.TryParse(lastModified, out var result);
+                DateTime.TryParse(lastModified, System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.None, out var result);
                 return result;
             }
         }
@@ -662,9 +662,10 @@ namespace SolbeTec.Resources
                     catch (Exception ex)
                     {
                         MessageIO.ShowDebugInfo("Exception saving resource: " + str + ex.Message);
+                        continue;
                     }
-                    // The dirty flag is cleared even if writing failed, so a failed save is not
-                    // retried automatically.
+                    // The dirty flag is cleared only when writing succeeded, so a failed save is
+                    // tried again on the next save.
                     content.isDirty = false;
                 }
             }
@@ -1008,9 +1009,13 @@ namespace SolbeTec.Resources
             // The post-duplicate step is deferred here so an embedded copy can be reparented
             // first.
             var duplicate = base.Duplicate(true);
-            // A standalone duplicate is returned without its post-duplicate step running here.
+            // A standalone duplicate runs its post-duplicate step here unless deferral was asked for.
             if (IsEmbedded == false)
+            {
+                if (!_deferPostDuplicate)
+                    duplicate.PostDuplicate(this);
                 return duplicate;
+            }
 
             var dupCurve = duplicate as GMAnimCurve;
             // An embedded copy is attached to the same track as the original.
