@@ -10,7 +10,7 @@ namespace SolbeTec.Resources
 			get
 			{
 				// Uses the first resource in the focus; null when it holds none.
-				return mObject.Ids.FirstOrDefault();
+				return mObject == null ? null : mObject.Ids.FirstOrDefault();
 			}
 		}
 
