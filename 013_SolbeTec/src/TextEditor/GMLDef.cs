@@ -154,7 +154,7 @@ namespace SolbeTec.TextEditor
             {
                 if (disposing)
                 {
-                    m_asyncQueue.Dispose();
+                    m_asyncQueue?.Dispose();
                 }
                 disposed = true;
             }
@@ -162,7 +162,7 @@ namespace SolbeTec.TextEditor
 
         ~GMLDef()
         {
-            Dispose();
+            Dispose(false);
         }
     }
 }
