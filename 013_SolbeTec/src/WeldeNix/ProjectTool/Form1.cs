@@ -299,10 +299,15 @@ namespace WeldeNix.ProjectTool
             this.buttonBackup.Enabled = false;
             Application.DoEvents();
 
-            DoBackup();
-
-            this.labelWait.Visible = false;
-            this.buttonBackup.Enabled = true;
+            try
+            {
+                DoBackup();
+            }
+            finally
+            {
+                this.labelWait.Visible = false;
+                this.buttonBackup.Enabled = true;
+            }
 
             MessageBox.Show("Backup finished!");
         }
