@@ -254,6 +254,12 @@ namespace gmpm.PackageClients
                 {
                     errors = true;
                     Log.WriteLine("Unable to find name entry for package: " + listEntry.packageFile + ". See npm output for more information");
+                    File.Delete(originalPackageFilePath);
+                    if (versionPackageFile)
+                    {
+                        File.Copy(copiedOriginalPackageFilePath, listEntry.packageFile);
+                        File.Delete(copiedOriginalPackageFilePath);
+                    }
                     continue;
                 }
                 string scopedNameString = scopedName.Item2.Trim();
@@ -484,6 +490,11 @@ namespace gmpm.PackageClients
 
         internal override List<PackageAndVersion> GetInstalledPackageDependencies(string installRoot, PackageAndVersion packageVersion)
         {
+            return GetInstalledPackageDependencies(installRoot, packageVersion, new HashSet<string>());
+        }
+
+        private List<PackageAndVersion> GetInstalledPackageDependencies(string installRoot, PackageAndVersion packageVersion, HashSet<string> visited)
+        {
             var packageDependencies = new List<PackageAndVersion>();
 
             var packageJsonFile = GetInstalledPackageJsonFile(installRoot, packageVersion.ScopedName);
@@ -512,7 +523,7 @@ namespace gmpm.PackageClients
                                         packageDependencies.Add(pkgAndVersion);
                                     }
                                 }
-                                catch (ArgumentException e)
+                                catch (Exception e) when (e is ArgumentException || e is FormatException)
                                 {
                                     Console.WriteLine($"Invalid version for package {depend.Key} {version.ToString()} : {e.Message}");
                                 }
@@ -528,8 +539,11 @@ namespace gmpm.PackageClients
                 if(!ret.Contains(thisPackage))
                     ret.Add(thisPackage);
 
+                if (!visited.Add(thisPackage.ScopedName + "@" + thisPackage.Version))
+                    continue;
+
                 // get the dependencies of this package
-                var subDependencies = GetInstalledPackageDependencies(installRoot, thisPackage);
+                var subDependencies = GetInstalledPackageDependencies(installRoot, thisPackage, visited);
                 ret.AddRange(subDependencies.Where(x => !ret.Contains(x)));
             }
 
@@ -745,13 +759,13 @@ namespace gmpm.PackageClients
                         var result = NPMGetAttribute(moduleDir, "name");
                         // check status and error code
                         status = result.Item1;
-                        if (status != 0) break;
+                        if (status != 0) return status;
                         string nameAndScope = result.Item2;
                         ParseScopedName(nameAndScope, out var scope, out var name);
 
                         var moduleNameResult = NPMGetAttribute(moduleDir, "version");
                         status = moduleNameResult.Item1;
-                        if (status != 0) break;
+                        if (status != 0) return status;
                         string versionString = moduleNameResult.Item2;
                         string moduleVersion = versionString.Trim();
 
