@@ -26,8 +26,8 @@ namespace gmpm
             }
 
             // Equality compares ScopedName only, so two entries with the same name and different
-            // versions are equal. GetHashCode also mixes in Version, so such pairs can land in
-            // different dictionary buckets.
+            // versions are equal. GetHashCode also uses ScopedName only, so such pairs share a
+            // dictionary bucket.
             return ((PackageAndVersion)obj).ScopedName.Equals(ScopedName);
         }
 
@@ -43,9 +43,9 @@ namespace gmpm
 
         public override int GetHashCode()
         {
-            // A null ScopedName or Version throws here, so both must be set before the value is
+            // A null ScopedName throws here, so it must be set before the value is
             // used as a dictionary key.
-            return ScopedName.GetHashCode() * 17 + Version.GetHashCode();
+            return ScopedName.GetHashCode();
         }
     }
     class Program
@@ -462,9 +462,9 @@ namespace gmpm
                 {
                     for(int i=2; i<parts.Length; i++)
                     {
-                        // A dash token followed by another token is merged as "name value".
+                        // A dash token without "=" followed by another token is merged as "name value".
                         // Example: "--x 1" becomes "--x 1", while "--x=1" stays as a single entry.
-                        if (parts[i].StartsWith("-") && i + 1 < parts.Length)
+                        if (parts[i].StartsWith("-") && !parts[i].Contains('=') && i + 1 < parts.Length)
                         {
                             newPkg.packageParams.Add($"{parts[i]} {parts[i+1]}");
                             i++;
@@ -487,10 +487,10 @@ namespace gmpm
             foreach (string param in packageParams)
             {
                 // split the param name and value
-                var split = param.Trim().Split("=");
-                // Example: "--my-param=Foo" gives the name "__MY_PARAM" (the leading dashes are
-                // not trimmed here), which replaces "{__MY_PARAM}" with "Foo" and
-                // "{__MY_PARAM_LOWER}" with "foo". An entry without "=" throws IndexOutOfRange on
+                var split = param.Trim().TrimStart('-').Split("=");
+                // Example: "--my-param=Foo" gives the name "MY_PARAM" (the leading dashes are
+                // trimmed), which replaces "{MY_PARAM}" with "Foo" and
+                // "{MY_PARAM_LOWER}" with "foo". An entry without "=" throws IndexOutOfRange on
                 // split[1].
                 var name = split[0].ToUpper().Replace('-','_');
                 filetext = filetext.Replace("{" + name + "}", split[1]);
@@ -500,7 +500,7 @@ namespace gmpm
             // Also handle the additional command line params that were passed to this app
             foreach(string param in AdditionalArgs)
             {
-                if (param.StartsWith ("-"))
+                if (param.StartsWith ("-") && param.Contains('='))
                 {
                     // Here the leading dashes are trimmed. Example: "--my-param=Foo" fills
                     // "{MY_PARAM}". Any text after a second "=" is dropped.
