@@ -188,8 +188,10 @@ public sealed class TextBuffer
         }
 
         // The head of the last line is trimmed only when the end column falls inside it. An end
-        // column of zero, or one at the line end, leaves lineTo in the removed range.
-        if (endColumn != 0 && endColumn < this[lineTo].Length)
+        // column of zero keeps lineTo out of the removed range; one at the line end leaves it in.
+        if (endColumn == 0)
+            lineTo--;
+        else if (endColumn < this[lineTo].Length)
         {
             Delete(endLine, 0, endColumn);
             lineTo--;
@@ -833,6 +835,8 @@ public sealed class TextBuffer
             int ie = p;
             while ( ( ie > 0 ) && ( Char.IsLetterOrDigit( text[ ie ] ) || ( text[ ie ] == '_' ) ) )
                 ie--;
+            if ( ( ie >= 0 ) && !Char.IsLetterOrDigit( text[ ie ] ) && ( text[ ie ] != '_' ) )
+                ie++;
 
             if ( ( ie >= 0 ) && ( ( ie + p - ie + 1 ) > 0 ) )
             {
