@@ -123,6 +123,7 @@ namespace SolbeTec.Plugins.CodeEditor2
 			Enabled = refreshedSettings.Enabled;
 			OpenAssetInInspector = refreshedSettings.OpenAssetInInspector;
 			DebuggerMakesDocumentsReadOnly = refreshedSettings.DebuggerMakesDocumentsReadOnly;
+			DefaultDeleteDocumentBehavior = refreshedSettings.DefaultDeleteDocumentBehavior;
 			NavigationOrientation = refreshedSettings.NavigationOrientation;
 			TabType = refreshedSettings.TabType;
 			DetectTabType = refreshedSettings.DetectTabType;
@@ -148,6 +149,7 @@ namespace SolbeTec.Plugins.CodeEditor2
 			VerticalScrollBarShowDiagnostics = refreshedSettings.VerticalScrollBarShowDiagnostics;
 			PrecedingPadLines = refreshedSettings.PrecedingPadLines;
 			FollowingPadLines = refreshedSettings.FollowingPadLines;
+			ZoomFactor = refreshedSettings.ZoomFactor;
 			StickyHeaderForDocuments = refreshedSettings.StickyHeaderForDocuments;
 			StickyHeaderForStatements = refreshedSettings.StickyHeaderForStatements;
 			AllowSelectionDragAndDrop = refreshedSettings.AllowSelectionDragAndDrop;
