@@ -255,8 +255,8 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 
             var leftClick = (buttons & eMouseButtons.Left) != 0;
             var rightClick = (buttons & eMouseButtons.Right) != 0;
-            // The extend flag is read from the Alt bit, the same bit that selects Line mode above.
-            var isSHIFT = (buttons & eMouseButtons.Alt) != 0;
+            // The mouse buttons carry no Shift bit, so the extend flag is read from the held Shift keys.
+            var isSHIFT = KeyboardManager.IsKeyDown(Key.LShift) || KeyboardManager.IsKeyDown(Key.RShift);
 
             // Clamps clicks below the last line to the document height, so they map to the last
             // line instead of past it.
