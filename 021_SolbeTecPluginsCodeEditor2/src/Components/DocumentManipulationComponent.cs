@@ -966,7 +966,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 					{
 						firstRemovedChars = removedCharacterCount;
 					}
-					else if(i == lineCount - 1)
+					if(i == lineCount - 1)
 					{
 						lastRemovedChars = removedCharacterCount;
 					}
@@ -1324,7 +1324,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 					else
 					{
 						Document.Lines.Insert2(pos.Line, pos.Character, value);
-						pos.Character = lines.Length == 1 ? insertCharacter + value.Length : Document.Lines[pos.Line + lineCount].Length;
+						pos.Character = lines.Length == 1 ? pos.Character + value.Length : Document.Lines[pos.Line + lineCount].Length;
 						// Each whole-text insert pushes later cursors down by the added line
 						// count.
 						pos.Line += lineCount * (Cursor.Children.Count - counter++) + lineCount;
