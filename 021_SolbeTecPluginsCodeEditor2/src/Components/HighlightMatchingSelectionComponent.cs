@@ -127,8 +127,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 			if (!TextEditorPanel.Options.HighlightSelectionMatches)
 				return;
 
-			if (!Selection.IsValid())
-				WindowManager.OnPreProcess.DoOnce(_ => HighlightMatches());
+			WindowManager.OnPreProcess.DoOnce(_ => HighlightMatches());
 		}
 
 		private void HighlightMatches()
@@ -351,7 +350,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 				if (i == lineIdx && chIdx > cmtIndex) // ignore brackets inside comments
 					break;
 
-				for (int n = chIdx; n >= 0 && n < cmtIndex; n += delta)
+				for (int n = delta < 0 && i != lineIdx ? Math.Min(chIdx, cmtIndex - 1) : chIdx; n >= 0 && n < cmtIndex; n += delta)
 				{
 					char ch = lineText[n];
 
