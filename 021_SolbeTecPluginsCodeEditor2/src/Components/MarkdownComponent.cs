@@ -127,7 +127,7 @@ public sealed class MarkdownComponent : TextEditorComponent
 		
 		// Handlers are registered once per preview. OnDestroyed clears the flag, so a preview
 		// opened again registers them again.
-		if (!ownsMarkdownPanel)
+		if (!ownsMarkdownPanel && predefinedMarkdown == null)
 		{
 			ownsMarkdownPanel = true;
 			markdownPreview!.Style.CodeBoxCreate = () => new HScrollCodeBox();
