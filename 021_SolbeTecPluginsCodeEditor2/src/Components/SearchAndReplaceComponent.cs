@@ -330,7 +330,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 				int nextLinebreak = selected.IndexOf('\n', linebreak + 1);
 				if (nextLinebreak == -1)
 				{
-					selected = selected.Substring(0, Math.Max(0, linebreak - 1));
+					selected = selected.Substring(0, linebreak > 0 && selected[linebreak - 1] == '\r' ? linebreak - 1 : linebreak);
 				}
 				else
 				{
@@ -856,10 +856,10 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 		}
 		private void ReplaceNextOccurrence()
 		{
-			if (this.m_replaceTextbox.Disabled)
+			if (this.ForwardToActiveComponent(x => x.ReplaceNextOccurrence()))
 				return;
 
-			if (this.ForwardToActiveComponent(x => x.ReplaceNextOccurrence()))
+			if (this.m_window is null || this.m_replaceTextbox.Disabled)
 				return;
 
 			// Replace ''next occurrence'' from what is hilited, if that makes sense. so that it doesn't need to be hilited for it to work
