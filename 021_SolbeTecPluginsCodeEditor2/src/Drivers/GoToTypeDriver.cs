@@ -100,7 +100,7 @@ public sealed class GoToTypeDriver : IGoToDriver
     /// <inheritdoc cref="IGoToDriver.OnNewSearch" />
     public void OnNewSearch()
     {
-        // Unused for now
+        createdGadgets = 0;
     }
 
 
