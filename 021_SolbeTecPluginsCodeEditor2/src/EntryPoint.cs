@@ -87,6 +87,7 @@ public sealed class EntryPoint : IPlugin
 		else
 		{
 			// Deactivate replacements
+			CodePublisher.SetActive(true);
 			DocumentHelper.OnDocumentPathUpdated.Remove(DocumentHelper_OnDocumentPathUpdated);
 			IDE.OnProjectClosed.Remove(DocumentWorkspaceManager.CloseAll);
 			IDE.OnProjectClosed.Remove(DocumentManager.CloseAll);
