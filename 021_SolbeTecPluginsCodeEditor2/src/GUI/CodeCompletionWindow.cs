@@ -402,6 +402,9 @@ public class CodeCompletionWindow
         parameterTooltip.Destroy();
 
         Document.OnDocumentChanged.Remove(Document_OnChange);
+        Panel.Window.ScrollPanel.OnScroll.Remove(Panel_OnScroll);
+        Panel.Cursor.OnCursorMoved.Remove(Cursor_OnCursorMoved);
+        WindowManager.OnPreProcess.Remove(WindowManager_OnPreProcess);
     }
 
     public bool OnKeyDown(Key key, Scancode scanCode, KeyModifiers modifiers, bool repeat)
@@ -1350,16 +1353,21 @@ public class CodeCompletionWindow
                     }
                     else if (ch == '|')
                     {
-                        // Only the first choice's text is used; the loop stops at the first "|"
-                        // and then skips it.
+                        // Only the first choice's text is used; the loop stops at the first "," or
+                        // "|", and the rest up to the closing "|" is skipped.
                         int start = ++i;
 
-                        while (i < snippet.Length && snippet[i] != '|')
+                        while (i < snippet.Length && snippet[i] != '|' && snippet[i] != ',')
                         {
                             i++;
                         }
 
                         value = snippet.Substring(start, i - start);
+
+                        while (i < snippet.Length && snippet[i] != '|')
+                        {
+                            i++;
+                        }
 
                         i++;
                     }
@@ -1429,7 +1437,7 @@ public class CodeCompletionWindow
             }
 
             // Without an explicit $0, the final stop falls at the end of the inserted text.
-            var _ = tabStops[0] ??= new TabStop(line, cursorCharacter + sb.Length, 0);
+            var _ = tabStops[0] ??= new TabStop(line, (line == cursorLine ? cursorCharacter : -column) + sb.Length, 0);
 
             Format = sb.ToString();
         }
