@@ -130,7 +130,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			if (FocusGadget is TextEditorPanel editor)
 			{
 				editor.Selection.Cancel();
-				editor.Cursor.Set(0, int.MaxValue, eCursorMode.Line);
+				editor.Cursor.Set(0, 0, eCursorMode.Line);
 			}
 			
 			// Focus is set after the cursor moves here, whereas the bottom padding sets it first.
