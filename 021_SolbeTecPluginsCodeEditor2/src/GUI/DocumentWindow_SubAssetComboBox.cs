@@ -378,7 +378,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 
             // Focus falls back to the add button only while it is inside the combo box; after
             // SetListBoxMode removes it, the combo box itself is used.
-            focusParent = focusParent ?? (AddFlowGadget.parent != this ? AddFlowGadget : this);
+            focusParent = focusParent ?? (AddFlowGadget.parent == this ? AddFlowGadget : this);
             Command.execute(ipt.CreateNewDocumentCommand, Workspace.Resource, focusParent);
         }
 
