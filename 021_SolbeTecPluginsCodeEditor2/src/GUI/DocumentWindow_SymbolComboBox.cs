@@ -86,6 +86,7 @@ public sealed class DocumentWindow_SymbolComboBox : ComboBox
         int    line;
         int    startCharacter;
         int    endCharacter;
+        int    endLine;
 
         try
         {
@@ -95,6 +96,7 @@ public sealed class DocumentWindow_SymbolComboBox : ComboBox
                 line           = symbolInformation.Location.Range.Start.Line;
                 startCharacter = symbolInformation.Location.Range.Start.Character;
                 endCharacter   = symbolInformation.Location.Range.End.Character;
+                endLine        = symbolInformation.Location.Range.End.Line;
             }
             else if (selection.Tag is DocumentSymbol documentSymbol && workspace.ActivePanel is TextEditorPanel textEditorPanel)
             {
@@ -102,6 +104,7 @@ public sealed class DocumentWindow_SymbolComboBox : ComboBox
                 line           = documentSymbol.Range.Start.Line;
                 startCharacter = documentSymbol.Range.Start.Character;
                 endCharacter   = documentSymbol.Range.End.Character;
+                endLine        = documentSymbol.Range.End.Line;
             }
             else
             {
@@ -120,8 +123,8 @@ public sealed class DocumentWindow_SymbolComboBox : ComboBox
         {
             // The cursor goes to the range end; a selection is added only for a non-empty range on
             // the start line.
-            panel.Cursor.Set(line, endCharacter, eCursorMode.Line);
-            if (startCharacter != endCharacter) panel.Selection.Set(line, startCharacter, line, endCharacter);
+            panel.Cursor.Set(endLine, endCharacter, eCursorMode.Line);
+            if (endLine == line && startCharacter != endCharacter) panel.Selection.Set(line, startCharacter, line, endCharacter);
 
             IDE.WindowManager.SetFocus(panel, true);
         }
