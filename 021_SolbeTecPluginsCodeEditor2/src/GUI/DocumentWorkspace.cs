@@ -32,7 +32,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 					return;
 				
 				// Switching away from a modified asset saves it first and defers the switch to the
-				// save callback. The switch happens whatever the save reports, and the setter
+				// save callback. The switch happens only if the save succeeds, and the setter
 				// returns without changing anything until that callback runs.
 				if (resource != null && IsModified)
 				{
@@ -42,7 +42,8 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 						new(resources), 
 						(success, failures) => 
 						{
-							SetResourceInternal();
+							if (success)
+								SetResourceInternal();
 						});
 
 					return;
@@ -510,14 +511,14 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			};
 
 			// Row and column counts are read before the banner row is inserted, and the banner
-			// spans that earlier size.
+			// spans the earlier column count within its own row.
 			int numRows = container.NumRows;
 			int numCols = container.NumColumns;
 			
 			// Each banner gets its own absolutely sized row of 24, inserted at the same index, so
 			// a later banner pushes earlier ones down.
 			container.InsertRow(rowIndex, new GridLayout(24.0f, eGridLayoutMode.Pixels));
-			container.AddChildGadget(banner, rowIndex, 0, numRows, numCols);
+			container.AddChildGadget(banner, rowIndex, 0, 1, numCols);
 
 			notif.DismissStrategy = () =>
 			{
