@@ -22,7 +22,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 // The link is looked up first on the parent, then on the grandparent and
                 // great-grandparent, matching an entry whose resource is the parent.
                 DocumentLink documentLink =
-                    (parent as IProvideText)?.DocumentLinks.SingleOrDefault() ??
+                    (parent as IProvideText)?.DocumentLinks.FirstOrDefault(x => x.Resource == parent) ??
                     (parent?.parent as IProvideText)?.DocumentLinks.FirstOrDefault(x => x.Resource == parent) ??
                     (parent?.parent?.parent as IProvideText)?.DocumentLinks.FirstOrDefault(x => x.Resource == parent);
 
