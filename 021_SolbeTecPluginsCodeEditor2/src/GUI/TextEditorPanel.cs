@@ -239,7 +239,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 {
                     physLine = -1;
                 }
-                if (physLine == -1 && virtLine > wholeFile.PageSize)
+                if (physLine == -1 && virtLine >= wholeFile.PageSize)
                 {
                     // A point past the last virtual line maps to the last physical line, or 0 on
                     // an empty document.
@@ -546,7 +546,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 this.longestLineWidth = 0;
                 this.longestLineIdx = -1;
                 this.totalExtraVerticalOffset = 0;
-                var longestLineWidth = 0;
+                var longestLineWidth = -1;
                 // The scan picks the longest line by character count, not by rendered width, and
                 // measures only that one line's visual afterwards; with proportional glyphs or
                 // tabs a different line may actually be wider.
@@ -738,7 +738,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             var font = Theme.Font;
             // Line height and space width are recomputed when the DPI changes or no font has been
             // cached yet; afterwards the font comparison decides.
-            if (this.Dpi != dpi || this.cachedFont == null || this.cachedFont.IsEqual(font))
+            if (this.Dpi != dpi || this.cachedFont == null || !this.cachedFont.IsEqual(font))
             {
                 Theme.MatchRule(null, out _, out _, out var fontFace, out _);
 
