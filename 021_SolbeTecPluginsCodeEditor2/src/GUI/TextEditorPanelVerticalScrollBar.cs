@@ -428,8 +428,8 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			
 			int renderWidth = (int)(RelativeContentRect.w - 18 * s);
 			int renderHeight = (int)(RelativeContentRect.h * ScreenToDPIPixelConversion);
-			// The method skips only when both sizes are zero.
-			if (renderWidth == 0 && renderHeight == 0)
+			// The method skips when either size is zero or less.
+			if (renderWidth <= 0 || renderHeight <= 0)
 				return;
 
 			// Texture sizes are rounded up to powers of two, and the target is recreated only when
@@ -565,6 +565,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 				// The render target and renderer are always closed, even after an exception, so
 				// the scene's push and pop calls stay balanced.
 				renderer?.End();
+				Scene.PopMatrix();
 				Scene.PopRenderTarget();
 			}
 			
@@ -576,7 +577,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 
 		void CreatePreviewTooltip()
 		{
-			if (!TextEditorPanel.Options.VerticalScrollBarShowPreviewTooltip)
+			if (!TextEditorPanel.Options.VerticalScrollBarShowPreviewTooltip || previewWindow != null)
 				return;
 
 			XmlElement LOAD_previewLayout = LayoutManager.RetrieveLayout(LayoutManager.RetrieveLayoutID("CodeEditor2_VerticalScrollBar_Preview"));
