@@ -185,7 +185,15 @@ public sealed partial class LspClient
 		
 		client = global::OmniSharp.Extensions.LanguageServer.Client.LanguageClient.PreInit(Client_PreInit);
 
-		await client.Initialize(cancelTokenSrc.Token);
+		try
+		{
+			await client.Initialize(cancelTokenSrc.Token);
+		}
+		catch
+		{
+			client = null;
+			throw;
+		}
 
 		Log.WriteLine(eLog.Info, "Language Server - Initialized - " + provider.Config.Path);
 
@@ -202,6 +210,7 @@ public sealed partial class LspClient
 
 		// The exit handler is subscribed after initialization, so an exit during startup does not
 		// count as a crash.
+		provider.Exited -= Provider_OnExited;
 		provider.Exited += Provider_OnExited;
 	}
 
@@ -843,8 +852,8 @@ public sealed partial class LspClient
 		LanguageManager.InvalidateAssetPathCache(sourceFile);
 
 		// The document is closed first so no later changes are sent for a deleted file.
-		CloseDocument(sourceFile);
-		sourceFile = ToRemotePath(sourceFile);
+		CloseDocument(ToLocalPath(sourceFile));
+		sourceFile = ToRemotePath(ToLocalPath(sourceFile));
 
 		var wsLangSrvr = client.Workspace;
 
@@ -1347,7 +1356,7 @@ public sealed partial class LspClient
 				}
 				else
 				{
-					editor = DocumentWorkspaceManager.FindEditor(doc.Link.Resource).GetPanelForAsset<TextEditorPanel>(doc.Link.Resource);
+					editor = DocumentWorkspaceManager.FindEditor(doc.Link.Resource)?.GetPanelForAsset<TextEditorPanel>(doc.Link.Resource);
 					contents = doc.Lines.ToString();
 				}
 
@@ -1361,7 +1370,7 @@ public sealed partial class LspClient
 				// edits to files on disk are not undoable.
 				var undoInfo = editor == null ? null : doc.Lines.BeginEdit(false, editor.Selection, editor.Cursor);
 
-				foreach (var edit in changedFile.Value)
+				foreach (var edit in Enumerable.Reverse(changedFile.Value).OrderByDescending(x => x.Range.Start.Line).ThenByDescending(x => x.Range.Start.Character))
 				{
 					if (doc == null)
 					{
@@ -1376,8 +1385,8 @@ public sealed partial class LspClient
 					}
 
 					// An edit is applied as a delete followed by an insert at the range start.
-					// Edits run in the order given, so each one's positions are read against the
-					// text as already changed by the earlier edits in the list.
+					// Edits run from the end of the text backwards, so each one's positions still
+					// match the text as it was before any edit in the list.
 					if (edit.Range.Start != edit.Range.End)
 					{
 						doc.Lines.Delete(edit.Range.Start.Line, edit.Range.Start.Character, edit.Range.End.Line, edit.Range.End.Character);
