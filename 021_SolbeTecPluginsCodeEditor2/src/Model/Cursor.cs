@@ -496,7 +496,7 @@ public sealed class Cursor
                 // The position of this changed
                 OnCursorMoved.Throw(panel, new CursorMovedArgs(position.Line, position.Column, eCursorMoveType.Default));
 
-                // After an edit moves one caret, only Children are shifted. A caret after it on
+                // After an edit moves one caret, the other carets are shifted. A caret after it on
                 // the same line moves by deltaColumn, and carets on later lines move by deltaLine.
                 // Carets earlier in the document stay put, so an order that runs into these shifts
                 // may double-apply them.
@@ -504,9 +504,9 @@ public sealed class Cursor
                 int deltaColumn = position.Column - oldColumn;
                 
                 // Check if other cursor positions need to be updated
-                for (int i = 0; i < Children.Count; i++)
+                for (int i = -1; i < Children.Count; i++)
                 {
-                    CursorPosition other = Children[i];
+                    CursorPosition other = i < 0 ? cursorPosition : Children[i];
                     bool bDidChange;
                     if (deltaColumn != 0 && other.Line == position.Line && other.Column > position.Column)
                     {
