@@ -251,8 +251,12 @@ public sealed class Document
             if (result == null) { return; }
 
             // Each edit deletes its range and then inserts the new text at the range start,
-            // applied in the order the server returned them.
-            foreach (var edit in result) {
+            // applied from the end of the document backwards so earlier positions stay valid.
+            foreach (var edit in result.Select((e, i) => (Edit: e, Index: i))
+                         .OrderByDescending(x => x.Edit.Range.Start.Line)
+                         .ThenByDescending(x => x.Edit.Range.Start.Character)
+                         .ThenByDescending(x => x.Index)
+                         .Select(x => x.Edit)) {
                 this.Lines.Delete(edit.Range.Start.Line, edit.Range.Start.Character, edit.Range.End.Line, edit.Range.End.Character);
                 this.Lines.Insert2(edit.Range.Start.Line, edit.Range.Start.Character, edit.NewText);
             }
@@ -388,7 +392,7 @@ public sealed class Document
         
         // update the position of existing tokens to make the glitchy transition from existing tokens to new tokens 
         // buttery smooth.
-        for (int l = startLine; l <= endLine; l++) {
+        for (int l = Math.Max(startLine, 0); l <= endLine; l++) {
             var toks = Lines[l].SmTokens;
             if (toks == null) { continue; }
             
@@ -475,9 +479,9 @@ public sealed class Document
         while (rangeEndLine + 1 < Lines.Count && Lines[rangeEndLine + 1].FullTokens is { HasTrailingScope: true }) {
             rangeEndLine++;
         }
-        // Taking the max with Lines.Count always pushes the end to at least the line count, so
-        // tokenizing runs from rangeStartLine to the end of the buffer.
-        rangeEndLine = Math.Max(rangeEndLine + 1, Lines.Count);
+        // Tokenizing runs from rangeStartLine to the end of the buffer, since an edit can change the
+        // grammar state of every later line (an opened block comment); the end is the line count.
+        rangeEndLine = Lines.Count;
         
         fromLine = rangeStartLine;
         lineCount = rangeEndLine - rangeStartLine;
@@ -555,9 +559,9 @@ public sealed class Document
             // request.
             if (fromLine == 0 && lineCount == Lines.Count) {
                 // query all tokens instead of tokens after a range
-                semanticTokens = await Client.AsyncRequestTokensFull(SourceFile, cancelToken).ConfigureAwait(false);
+                semanticTokens = await Client.AsyncRequestTokensFull(SourceFile, cancelToken).ConfigureAwait(true);
             } else {
-                semanticTokens = await Client.AsyncRequestTokensRange(SourceFile, fromLine, fromLine + lineCount, cancelToken).ConfigureAwait(false);
+                semanticTokens = await Client.AsyncRequestTokensRange(SourceFile, fromLine, fromLine + lineCount, cancelToken).ConfigureAwait(true);
             }
 
             if (token != this.changeToken) { return; }
