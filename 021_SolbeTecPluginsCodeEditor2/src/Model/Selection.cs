@@ -546,7 +546,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Model
             var start = new CursorPosition(_lineFrom, 0, panel.Document.Lines);
             var lineLength = panel.Document.Lines[_lineTo].Length;
             var end = new CursorPosition(_lineTo, lineLength, panel.Document.Lines);
-            Set(start, end, Type);
+            Set(start, end, eCursorMode.Line);
             panel.Cursor.Set(_lineTo, lineLength, eCursorMode.Line);
         }
 
@@ -562,8 +562,8 @@ namespace SolbeTec.Plugins.CodeEditor2.Model
 
             var area = GetSelectionArea();
             int lineCount = panel.Document.Lines.Count;
-            if (area.End.Line > lineCount ||
-                (area.End.Line == lineCount && area.End.Column > panel.Document.Lines[lineCount - 1].Length))
+            if (area.End.Line > lineCount - 1 ||
+                (area.End.Line == lineCount - 1 && area.End.Column > panel.Document.Lines[lineCount - 1].Length))
                 Cancel();
         }
 
