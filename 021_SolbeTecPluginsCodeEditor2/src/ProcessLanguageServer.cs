@@ -109,7 +109,7 @@ public sealed class ProcessLanguageServer : ILanguageProvider
                 }
                 else
                 {
-                    sbBacklog.AppendLine(msg);
+                    (sbBacklog ??= new StringBuilder()).AppendLine(msg);
                 }
             };
             this.process.BeginErrorReadLine();
