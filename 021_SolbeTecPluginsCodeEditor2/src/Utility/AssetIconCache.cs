@@ -26,6 +26,8 @@ public static class AssetIconCache
     /// </summary>
     private static readonly Dictionary<ResourceBase, ResourceIcon> ResourceIcons = new();
 
+    private static readonly HashSet<ResourceBase> WatchedSprites = new();
+
     public static bool TryGetOrCreate(ResourceBase key, out TextureRef texture, out irect region)
     {
         if (key == null)
@@ -56,7 +58,7 @@ public static class AssetIconCache
             {
                 imagePath = adapter.iconPath;
 
-                if (resource is GMSprite)
+                if (resource is GMSprite && WatchedSprites.Add(resource))
                 {
                     // A sprite's icon changes with its image, so a change to iconPath evicts the
                     // entry and rebuilds it. The entry is keyed by the resolved resource, so it
