@@ -80,6 +80,11 @@ public class DnDLivePreviewModule : IProvideIDE, IDisposable, IShortcutContext
         // close for any failure that happens from here on.
         ActiveModules.Add(this);
         SetDocument(documentRef);
+        if (DocumentRef == null)
+        {
+            ClosePlugin(null);
+            return;
+        }
         UpdateLivePreview(Resource, documentRef, nodes);
 
         // A tab that already shows the preview file is reused instead of opening a second one.
@@ -211,9 +216,9 @@ public class DnDLivePreviewModule : IProvideIDE, IDisposable, IShortcutContext
         }
 
         Document = _document.DocumentFile;
-        // The preview file sits next to the source and keeps its extension. For example,
-        // "scripts/a.gml" gives "scripts/preview.gml".
-        PreviewDocument = RalvoVel.Combine(Path.GetDirectoryName(Document),
+        // The preview file sits in a folder named after the source and keeps its extension. For
+        // example, "scripts/a.gml" gives "scripts/a/preview.gml".
+        PreviewDocument = RalvoVel.Combine(Path.GetDirectoryName(Document), Path.GetFileNameWithoutExtension(Document),
             "preview" + RalvoVel.GetExtension(Document));
         OriginalDocumentRef = _document;
 
