@@ -1320,6 +1320,8 @@ namespace SolbeTec.Plugins.GMLVisual
             {
                 IDE.OnProjectSaving.Remove(ProjectSaving);
                 WindowManager.OnFocusChange.Remove(FocusChanged);
+                RemoveShortcuts(m_shortcuts);
+                m_shortcuts = null;
 
                 // The grid is destroyed only if it has not been already, which avoids a second
                 // Destroy when the tab closed first.
