@@ -113,12 +113,12 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 
         void TextboxEditBegin()
         {
+            // Set before focus moves to the textbox, so text changes raised while focusing are
+            // taken as live edits that resize the box rather than as a finished edit.
+            m_bIgnoreTextChange = true;
             m_textbox.HandleMouseEvents = true;
             m_textbox.SelectAll();
             m_module.Package.WindowManager.SetFocus(m_textbox, true,false,false);
-            // Set only after focus moves to the textbox, so text changes raised while focusing are
-            // taken as live edits that resize the box rather than as a finished edit.
-            m_bIgnoreTextChange = true;
         }
 
         /// <summary>
@@ -452,10 +452,10 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
             if (topMostNode is not null)
             {
                 // Offsets are measured from the topmost block: top offset reaches up to the
-                // selection's top, left offset pulls back from that block's right edge to the
+                // selection's top, left offset reaches out from that block's right edge to the
                 // selection's right edge, and the height spans top to bottom of the selection.
                 TopOffset =  new GUIMeasurement((topMostNode.Top.ToPixels(topMostNode) - topBound),eGUIMeasurementMode.Pixels);
-                LeftOffset =  new GUIMeasurement((topMostNode.Left.ToPixels(topMostNode) + topMostNode.Width.ToPixels(topMostNode) - rightBound),eGUIMeasurementMode.Pixels);
+                LeftOffset =  new GUIMeasurement((rightBound - (topMostNode.Left.ToPixels(topMostNode) + topMostNode.Width.ToPixels(topMostNode))),eGUIMeasurementMode.Pixels);
                 UserHeight =  botBound - topBound;
                 AttachToNode(topMostNode);
                 UpdateSize();
