@@ -81,19 +81,13 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
         public void AddNode(DnDNodeWindow _window, int _index = -1, bool _alignToNext = false)
         {
             // ---------------------------------
-            if (OwnerWindow != null)
-            {
-                // The node model is updated first; the visual list and layout follow below.
-                OwnerWindow.Node.AddChildNode(_window.Node, _index);
-            }
-
             // Remove the old:
             if (Nodes.Contains(_window))
             {
                 // The window is about to be taken out of this list, so every index after its
                 // current slot shifts down by one; decrementing keeps _index pointing at the same
                 // neighbour. Example: moving the node at 2 to 5 ends up inserting at 4.
-                if (_window.ChainIndex <= _index)
+                if (_window.ChainIndex < _index)
                 {
                     _index--;
                 }
@@ -102,6 +96,12 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
                 // chain, so the push-down later in this method has to start from a layout where
                 // the window is gone.
                 RemoveNode(_window);
+            }
+
+            if (OwnerWindow != null)
+            {
+                // The node model is updated here; the visual list and layout follow below.
+                OwnerWindow.Node.AddChildNode(_window.Node, _index);
             }
 
             // Fix index:
