@@ -282,9 +282,10 @@ public class DnDWorkspaceGrid : Grid, IDnDWorkspaceGrid
 
                     if (m_toolboxSplitter.Anchor is eDockSplitterAnchor.Left or eDockSplitterAnchor.Right or eDockSplitterAnchor.Top or eDockSplitterAnchor.Bottom)
                     {
-                        // Only a Left anchor flips the toolbox, and only when it is currently on
-                        // the right, because the grid starts with the toolbox on the right.
-                        if (m_toolboxSplitter.Anchor is eDockSplitterAnchor.Left && m_toolboxIndex is not eLocation.Left)
+                        // A Left or Right anchor flips the toolbox only when it is currently on
+                        // the other side, so the column and the anchor agree.
+                        if ((m_toolboxSplitter.Anchor is eDockSplitterAnchor.Left && m_toolboxIndex is not eLocation.Left) ||
+                            (m_toolboxSplitter.Anchor is eDockSplitterAnchor.Right && m_toolboxIndex is not eLocation.Right))
                         {
                             FlipToolboxLocation();
                         }
