@@ -60,7 +60,7 @@ public class DnDStory : ScrollPanel
         AddChildGadget(layout);
         m_listbox.OnFocus.DoEveryTime(Window_OnFocus);
         
-        m_emptyPanel = createdLayout[1] as GUIBase;
+        m_emptyPanel = createdLayout.Count() > 1 ? createdLayout[1] as GUIBase : null;
         if(m_emptyPanel != null)
         {
             CheckEmptyPanel();
