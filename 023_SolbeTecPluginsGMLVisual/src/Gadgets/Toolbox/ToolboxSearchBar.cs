@@ -181,7 +181,7 @@ internal class ToolboxSearchBar : GUIBase, IInputGadget, IDocumentViewer
         }
     }
 
-    private int m_cursorId;
+    private int m_cursorId = NO_CURSOR;
 
     private void RenderSearchBar(System.TimeSpan _deltatime, rect _contentarea)
     {
