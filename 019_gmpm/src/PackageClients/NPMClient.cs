@@ -628,6 +628,12 @@ namespace gmpm.PackageClients
                 {
                     anyFailed = true;
                     Log.WriteLine("Unable to find name entry for package: " + entry.packageFile + ". See npm output for more information");
+                    File.Delete(dest);
+                    if (inPlace)
+                    {
+                        File.Copy(src, entry.packageFile);
+                        File.Delete(src);
+                    }
                 }
                 else
                 {
@@ -681,13 +687,13 @@ namespace gmpm.PackageClients
                         //get the module name and determine where it should be moved to in installPath
                         (r, string json) = NPMGetAttribute(moduleDir, "name");
                         if (r != 0)
-                            break;
+                            return r;
                         string packageScope, packageName;
                         ParseScopedName(json, out packageScope, out packageName);
 
                         (r, json) = NPMGetAttribute(moduleDir, "version");
                         if (r != 0)
-                            break;
+                            return r;
                         var moduleVersionString = json.Trim();
 
                         (r, json) = NPMGetAttribute(moduleDir, "gm.destination");
@@ -1161,6 +1167,11 @@ namespace gmpm.PackageClients
 
         internal override List<PackageAndVersion> GetInstalledPackageDependencies(string installRoot, PackageAndVersion packageVersion)
         {
+            return GetInstalledPackageDependencies(installRoot, packageVersion, new HashSet<string>());
+        }
+
+        private List<PackageAndVersion> GetInstalledPackageDependencies(string installRoot, PackageAndVersion packageVersion, HashSet<string> visited)
+        {
             List<PackageAndVersion> packages = new List<PackageAndVersion> { };
 
             string packageFile = GetInstalledPackageJsonFile(installRoot, packageVersion.ScopedName);
@@ -1214,7 +1225,10 @@ namespace gmpm.PackageClients
                 if(!ret.Contains(entry))
                     ret.Add(entry);
 
-                var dependencies = GetInstalledPackageDependencies(installRoot, entry);
+                if (!visited.Add(entry.ScopedName + "@" + entry.Version))
+                    continue;
+
+                var dependencies = GetInstalledPackageDependencies(installRoot, entry, visited);
                 ret.AddRange(dependencies.Where(x=> !ret.Contains(x)));
             }
 
