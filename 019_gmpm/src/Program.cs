@@ -46,7 +46,7 @@ public struct PackageAndVersion
 
     public override int GetHashCode()
     {
-        return ScopedName.GetHashCode() * 17 + Version.GetHashCode();
+        return ScopedName.GetHashCode();
     }
 
     public override string ToString() { return ScopedName + "@" + Version; }
@@ -559,10 +559,10 @@ class Program
         foreach (var param in packageParams)
         {
             //Rewrite the package file content with the config params - params written as name=value
-            var split = param.Trim().Split("=");
-            // Every param must contain "="; the name is upper-cased with dashes turned to
-            // underscores. Example: "package-name=Foo" replaces {PACKAGE_NAME} with "Foo" and
-            // {PACKAGE_NAME_LOWER} with "foo".
+            var split = param.Trim().TrimStart('-').Split("=");
+            // Every param must contain "="; leading dashes are dropped and the name is upper-cased
+            // with dashes turned to underscores. Example: "package-name=Foo" (or "--package-name=Foo")
+            // replaces {PACKAGE_NAME} with "Foo" and {PACKAGE_NAME_LOWER} with "foo".
             string paramName = split[0].ToUpper().Replace('-', '_'); //Just a certain way we write command line args
             packageFileContent = packageFileContent.Replace("{" + paramName + "}", split[1]);
             packageFileContent = packageFileContent.Replace("{" + paramName + "_LOWER}", split[1].ToLower()); //Some constructs require all lower case
@@ -570,9 +570,9 @@ class Program
         //Additional args take priority!! (command line args after --)
         foreach (var arg in AdditionalArgs)
         {
-            // Only arguments starting with "-" are used, with all leading dashes dropped, so
-            // "--mode=dev" fills {MODE} and {MODE_LOWER}.
-            if (arg.StartsWith("-"))
+            // Only arguments starting with "-" and holding "=" are used, with all leading dashes
+            // dropped, so "--mode=dev" fills {MODE} and {MODE_LOWER}.
+            if (arg.StartsWith("-") && arg.Contains('='))
             {
                 var split = arg.TrimStart('-').Trim().Split("=");
                 string paramName = split[0].ToUpper().Replace('-', '_'); //Just a certain way we write command line args
