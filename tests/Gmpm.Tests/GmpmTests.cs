@@ -116,4 +116,18 @@ public class GmpmTests(RegistryFixture registry) : IClassFixture<RegistryFixture
         Assert.Equal(0, Program.RunUninstallProcess("@s/top", output, true));
         Assert.Equal([Path.Combine(output, "keep.txt")], Directory.GetFileSystemEntries(output));
     }
+
+    [Fact]
+    public void DependenciesOfPackagesThatDependOnEachOtherAreListed()
+    {
+        // An installed layout of two packages that depend on each other, as npm installs them.
+        Write("out/a/@s.a.package.json", """{ "name": "@s/a", "version": "1.0.0", "dependencies": { "@s/b": "^1.0.0" } }""");
+        Write("out/@s-a-1.0.0.manifest", "a/@s.a.package.json");
+        Write("out/b/@s.b.package.json", """{ "name": "@s/b", "version": "1.0.0", "dependencies": { "@s/a": "^1.0.0" } }""");
+        Write("out/@s-b-1.0.0.manifest", "b/@s.b.package.json");
+        Program.InitWithNPM();
+
+        Assert.Equal(new Dictionary<string, List<string>> { ["@s/a@1.0.0"] = ["@s/b@1.0.0", "@s/a@1.0.0"] },
+            Program.GetInstalledPackageDependencies(Path.Combine(dir, "out"), ["@s/a"]));
+    }
 }
