@@ -466,7 +466,7 @@ namespace SolbeTec.TextEditor
             {
                 if (disposing)
                 {
-                    m_asyncQueue.Dispose();
+                    m_asyncQueue?.Dispose();
                 }
 
                 disposed = true;
