@@ -212,6 +212,8 @@ namespace SolbeTec.Resources
             if(prop != null)
             { 
                 var dict = prop.Item2.GetValue(prop.Item1) as IDictionary<T, U>; ;
+                if (ReferenceEquals(dict, Datum))
+                    Datum = new Dictionary<T, U>(Datum);
                 if (dict != null)
                     dict.Clear();
                 // This is written back for the same value-type reason as in
