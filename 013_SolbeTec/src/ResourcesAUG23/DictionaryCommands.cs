@@ -241,6 +241,10 @@ namespace SolbeTec.ResourcesAUG23
                 var dictionary = anchor.Item2.GetValue(anchor.Item1) as IDictionary<T,U>;
                 if(dictionary != null)
                 {
+                    if (ReferenceEquals(dictionary, Datum))
+                    {
+                        Datum = new Dictionary<T,U>(Datum);
+                    }
                     dictionary.Clear();
                 }
 
