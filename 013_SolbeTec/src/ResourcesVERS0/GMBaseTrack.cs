@@ -299,11 +299,13 @@ namespace SolbeTec.Resources
             if (res != null)
             {
                 removed = tracks.Remove(res);
+                if (removed) res.parent = null;
                 if (removed) Throw_Change(nameof(tracks));
             }
             else if (conditional != null)
             {
                 removed = events.Remove(conditional);
+                if (removed) conditional.parent = null;
                 if (removed) Throw_Change(nameof(events));
             }
 
