@@ -249,11 +249,15 @@ namespace SolbeTec.ResourcesAUG23
       {
         removed = tracks.Remove( track );
         if( removed )
+          track.parent = null;
+        if( removed )
           Throw_Change( "tracks", null, true );
       }
       else if( evnt is not null )
       {
         removed = events.Remove( evnt );
+        if( removed )
+          evnt.parent = null;
         if( removed )
           Throw_Change( "events", null, true );
       }
