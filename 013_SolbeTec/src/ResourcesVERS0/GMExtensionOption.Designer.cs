@@ -253,7 +253,6 @@ namespace SolbeTec.Resources
 					//Check if under instance configuration is a value 
 					if (ExternalConfigValues.TryGetValue(configToCheck, out var cfgDict) && cfgDict.TryGetValue(_property, out var cfgValue))
 					{
-						serializedValue = JsonConvert.SerializeObject(_value).Trim('"');
 						if (cfgValue == serializedValue && !_relativePath)
 							return; //no need here to save external config value because Config alter value is the same
 						break;
