@@ -232,7 +232,6 @@ namespace SolbeTec.ResourcesLTS22
         {
           if (ExternalConfigValues.TryGetValue(config, out Dictionary<string, string> parentOptionValues) && parentOptionValues.TryGetValue(_property, out string existingValue))
           {
-            toStore = JsonConvert.SerializeObject(_value).Trim('"');
             if (existingValue == toStore && !_relativePath)
               return;
             break;
