@@ -711,7 +711,6 @@ namespace SolbeTec.ResourcesAUG23
                 {
                     if (ExternalConfigValues.TryGetValue(config, out var dict) && dict.TryGetValue(_property, out var existingValue))
                     {
-                        strValue = JsonConvert.SerializeObject(_value).Trim('"');
                         if (existingValue == strValue && !_relativePath) return;
                         break;
                     }
