@@ -223,7 +223,6 @@ public class GMExtensionOption : ResourceBase
             {
                 if(ExternalConfigValues.TryGetValue(curConfig, out var value) && value.TryGetValue(_property!, out string? val))
                 {
-                    serVal = Newtonsoft.Json.JsonConvert.SerializeObject(_value).Trim('"');
                     if (val == serVal && !_relativePath)
                     {
                         return;
