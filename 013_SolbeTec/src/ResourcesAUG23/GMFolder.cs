@@ -129,7 +129,7 @@ namespace SolbeTec.ResourcesAUG23
                             GMFolder newChild = new GMFolder();
                             newChild.SetName(folder);
                             // If storage refuses the new folder, falls back to an existing folder
-                            // whose path equals this folder's full path.
+                            // whose path equals the path so far.
                             if (project.AddResourceToStorage(newChild, true))
                             {
                                 (newParent as IResourceContainer)?.AddResource(newChild);
@@ -138,7 +138,7 @@ namespace SolbeTec.ResourcesAUG23
                             }
                             else
                             {
-                                newParent = project.Folders.Find(x => x.folderPath == folderPath);
+                                newParent = project.Folders.Find(x => x.folderPath == check + ".yy");
                             }
                         }
                     }
