@@ -114,14 +114,14 @@ namespace SolbeTec.Resources
         }
 
         /// <summary>
-        /// Only folder layers can be removed here; any other resource returns false.
+        /// Only image layers can be removed here; any other resource returns false.
         /// </summary>
         public bool RemoveResource( ResourceBase _res )
         {
-            GMImageFolderLayer folder = _res as GMImageFolderLayer;
-            if( folder != null )
+            GMImageLayer layer = _res as GMImageLayer;
+            if( layer != null )
             {
-                return layers.Remove( folder );
+                return layers.Remove( layer );
             }
 
             return false;
