@@ -133,11 +133,11 @@ namespace SolbeTec.ResourcesAUG23
             }
 
             /// <summary>
-            /// Only folder layers can be removed this way. Anything else returns false.
+            /// Only image layers can be removed this way. Anything else returns false.
             /// </summary>
             public bool RemoveResource(ResourceBase _res)
             {
-                var imageFolder = _res as GMImageFolderLayer;
+                var imageFolder = _res as GMImageLayer;
                 return imageFolder != null && layers.Remove(imageFolder);
             }
 
