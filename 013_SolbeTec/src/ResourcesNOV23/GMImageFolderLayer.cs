@@ -96,7 +96,7 @@ namespace SolbeTec.ResourcesNOV23
 		}
 		public bool RemoveResource(ResourceBase _res)
 		{
-			if (_res is GMImageFolderLayer layer)
+			if (_res is GMImageLayer layer)
 				return layers.Remove(layer);
 			return false;
 		}
