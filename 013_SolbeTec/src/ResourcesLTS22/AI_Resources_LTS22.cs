@@ -803,12 +803,12 @@ namespace SolbeTec.ResourcesLTS22
         }
 
         /// <summary>
-        /// Only folder layers can be removed this way. Any other resource returns false with no
+        /// Only image layers can be removed this way. Any other resource returns false with no
         /// change.
         /// </summary>
         public bool RemoveResource(ResourceBase _res)
         {
-            if (_res is GMImageFolderLayer item)
+            if (_res is GMImageLayer item)
             {
                 return layers.Remove(item);
             }
