@@ -68,14 +68,14 @@ namespace SolbeTec.ResourcesJUN23
 
 		/// <summary>
 		/// Nested folder contents come before the folder itself, so the sort delegate receives a
-		/// flattened list; _recursive is only passed down.
+		/// flattened list; nested contents are added only when _recursive is set.
 		/// </summary>
 		public System.Collections.Generic.IEnumerable<ResourceBase> GetResources(ContainerSortDelegate _sort, bool _recursive)
 		{
 			var resources = new System.Collections.Generic.List<ResourceBase>();
 			foreach (var layer in layers)
 			{
-				if (layer is GMImageFolderLayer folder)
+				if (_recursive && layer is GMImageFolderLayer folder)
 				{
 					resources.AddRange(folder.GetResources(_sort, _recursive));
 				}
