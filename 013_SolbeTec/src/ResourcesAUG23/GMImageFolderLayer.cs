@@ -82,7 +82,7 @@ namespace SolbeTec.ResourcesAUG23
             }
             
             /// <summary>
-            /// Flattens depth first: a sub-folder's contents come before the sub-folder itself.
+            /// With _recursive set, flattens depth first: a sub-folder's contents come before the sub-folder itself.
             /// _sort runs on each level's list. For folder A holding folder B, where B holds layer
             /// c, B yields sorted [c, B] and A sorts that same set again.
             /// </summary>
@@ -92,7 +92,7 @@ namespace SolbeTec.ResourcesAUG23
                 foreach (var res in layers)
                 {
                     var subFolder = res as GMImageFolderLayer;
-                    if (subFolder != null)
+                    if (_recursive && subFolder != null)
                     {
                         list.AddRange(subFolder.GetResources(_sort, _recursive));
                     }
