@@ -59,14 +59,14 @@ namespace SolbeTec.ResourcesNOV23
 		}
 		/// <summary>
 		/// Results are depth-first with each subfolder's contents before the folder itself;
-		/// subfolders are walked even when _recursive is false.
+		/// subfolders are walked only when _recursive is set.
 		/// </summary>
 		public IEnumerable<ResourceBase> GetResources(ContainerSortDelegate _sort, bool _recursive)
 		{
 			var results = new List<ResourceBase>();
 			foreach (var layer in layers)
             {
-				if(layer is GMImageFolderLayer childFolder)
+				if(_recursive && layer is GMImageFolderLayer childFolder)
                 {
 					results.AddRange(childFolder.GetResources(_sort, _recursive));
                 }
