@@ -748,15 +748,15 @@ namespace SolbeTec.ResourcesLTS22
 
         /// <summary>
         /// For nested folders, the folder's contents are added before the folder itself. The result
-        /// is passed through _sort, so the final order is whatever the delegate returns. _recursive
-        /// is only passed down; folders are always descended into.
+        /// is passed through _sort, so the final order is whatever the delegate returns. Folders are
+        /// descended into only when _recursive is set.
         /// </summary>
         public IEnumerable<ResourceBase> GetResources(ContainerSortDelegate _sort, bool _recursive)
         {
             var resources = new List<ResourceBase>();
             foreach (var l in layers)
             {
-                if (l is GMImageFolderLayer imgLayer)
+                if (_recursive && l is GMImageFolderLayer imgLayer)
                 {
                     resources.AddRange(imgLayer.GetResources(_sort, _recursive));
                 }
