@@ -99,7 +99,7 @@ public class DictionaryAddUndoCommand<T, U> : IUndoRedoCommand, IJSONSerialiseGe
   }
 
   public object Deserialise(string _object) {
-    return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings)!;
+    return JsonConvert.DeserializeObject<DictionaryAddUndoCommand<T, U>>(_object, JSONSerialiseInfo.DefaultSettings)!;
   }
 
   public bool Populate(string _object) {
@@ -216,7 +216,7 @@ public class DictionaryRemoveUndoCommand<T, U> : IUndoRedoCommand, IJSONSerialis
   }
 
   public object Deserialise(string _object) {
-    return JsonConvert.DeserializeObject<DisableModifier>(_object, JSONSerialiseInfo.DefaultSettings)!;
+    return JsonConvert.DeserializeObject<DictionaryRemoveUndoCommand<T, U>>(_object, JSONSerialiseInfo.DefaultSettings)!;
   }
 
   public bool Populate(string _object) {
