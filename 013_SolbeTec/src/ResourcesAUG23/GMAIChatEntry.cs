@@ -46,7 +46,7 @@ namespace SolbeTec.ResourcesAUG23
             get
             {
                 // An unparsable timestamp gives DateTime.MinValue.
-                DateTime.TryParse(timestamp, out DateTime dt);
+                DateTime.TryParse(timestamp, System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.None, out DateTime dt);
                 return dt;
             }
         }
