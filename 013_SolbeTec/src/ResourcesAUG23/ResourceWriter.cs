@@ -12,6 +12,7 @@ namespace SolbeTec.ResourcesAUG23
 	public class GMFormattedJsonTextWriter : JsonTextWriter
 	{
 		private Stack<Formatting>	formatStack = new Stack<Formatting>();
+		private Stack<string>		arrayPathStack = new Stack<string>();
 		/// <summary>
 		/// True until a property name is written in the current object; decides whether a closing
 		/// delimiter is needed.
@@ -25,6 +26,7 @@ namespace SolbeTec.ResourcesAUG23
 		public override void WriteStartArray()
 		{
 			base.WriteStartArray();
+			arrayPathStack.Push(Path);
 
 			formatStack.Push(Formatting);
 			// Arrays always print indented, whatever the enclosing object used; the previous
@@ -46,9 +48,10 @@ namespace SolbeTec.ResourcesAUG23
 
 		public override void WriteEndArray()
 		{
-			// A path ending in "]" means the last value was an array element, so a delimiter is
-			// written before the close.
-			if (base.Path.EndsWith("]"))
+			// A path ending in "]", other than the one recorded at the start, means the last value
+			// was an array element, so a delimiter is written before the close.
+			string startPath = arrayPathStack.Pop();
+			if (base.Path.EndsWith("]") && base.Path != startPath)
 				WriteValueDelimiter();
 			
 			base.WriteEndArray();
