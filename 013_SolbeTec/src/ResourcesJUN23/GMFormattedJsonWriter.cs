@@ -10,6 +10,7 @@ namespace SolbeTec.ResourcesJUN23
     public class GMFormattedJsonTextWriter : JsonTextWriter
     {
         private Stack<Newtonsoft.Json.Formatting> formatStack = new Stack<Newtonsoft.Json.Formatting>();
+        private Stack<string> arrayPathStack = new Stack<string>();
         private bool emptyObject = true;
 
         public GMFormattedJsonTextWriter(TextWriter _textWriter) : base(_textWriter)
@@ -23,6 +24,7 @@ namespace SolbeTec.ResourcesJUN23
         public override void WriteStartArray()
         {
             base.WriteStartArray();
+            arrayPathStack.Push(Path);
             formatStack.Push(base.Formatting);
             base.Formatting = Newtonsoft.Json.Formatting.Indented;
         }
@@ -40,13 +42,14 @@ namespace SolbeTec.ResourcesJUN23
         }
 
         /// <summary>
-        /// If the path ends in an index, at least one element has been written, so the delimiter is
-        /// written explicitly before the array closes.
+        /// If the path ends in an index other than the one recorded at the start, at least one element
+        /// has been written, so the delimiter is written explicitly before the array closes.
         /// </summary>
         public override void WriteEndArray()
         {
             // need to do this manually as the writer is expecting comma separated items at the end of the array
-            if (Path.EndsWith("]"))
+            string startPath = arrayPathStack.Pop();
+            if (Path.EndsWith("]") && Path != startPath)
             {
                 WriteValueDelimiter();
             }
