@@ -15,6 +15,7 @@ namespace SolbeTec.ResourcesNOV23
 		/// We need to be able to track the formatting stack so that we can set appropriate line formatting in start & end helper functions below
 		/// </summary>
 		Stack<Formatting> formatStack = new Stack<Formatting>();
+		Stack<string> arrayPathStack = new Stack<string>();
 
 		/// <summary>
 		/// Tracks whether the current object has had any property written to it
@@ -34,6 +35,7 @@ namespace SolbeTec.ResourcesNOV23
 		public override void WriteStartArray()
 		{
 			base.WriteStartArray();
+			arrayPathStack.Push(Path);
 
 			// store current formatting
 			formatStack.Push(Formatting);
@@ -60,9 +62,10 @@ namespace SolbeTec.ResourcesNOV23
 
 		public override void WriteEndArray()
 		{           
-            // A Path ending in "]" means the last value was an array element, which gets a
-            // trailing delimiter here.
-            if (Path.EndsWith("]"))
+            // A Path ending in "]", other than the one recorded at the start, means the last value
+            // was an array element, which gets a trailing delimiter here.
+            string startPath = arrayPathStack.Pop();
+            if (Path.EndsWith("]") && Path != startPath)
             {
                 // base.WriteEndArray does not push a comma at the end of value export
                 // so we need to manually push the comma separator
