@@ -73,6 +73,15 @@ public class JobTests : TempDirTest
     }
 
     [Fact]
+    public void JsonFormatLeavesAnEmptyArrayInAnArrayEmpty()
+    {
+        File.WriteAllText(P("in.json"), "{\"a\":[[],[1]]}");
+        var (code, output) = Tool.Run("JSON", "FORMAT", "INPUT=" + P("in.json"), "OUTPUT=" + P("out.json"), "COMMAS=GAMEMAKER");
+        Assert.True(code == 0, output);
+        Assert.Equal("{\n  \"a\": [\n    [],\n    [\n      1,\n    ],\n  ],\n}", File.ReadAllText(P("out.json")).Replace("\r", ""));
+    }
+
+    [Fact]
     public void ProjectNewWritesAVersionedProject_WithoutNameFails()
     {
         string yyp = Tool.NewProject(Dir);
