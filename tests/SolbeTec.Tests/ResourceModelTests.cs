@@ -192,6 +192,24 @@ public class ResourceModelTests : IDisposable
     }
 
     [Fact]
+    public void ExtensionOptionValueEndingInAQuote_IsReadBackUnderAChildConfig()
+    {
+        CreateAndSaveProject();
+        GMProject loaded = Load();
+        var ext = new GMExtension { name = "ext_demo" };
+        Assert.True(loaded.AddResource(ext) && loaded.AddResourceToStorage(ext));
+        var option = ext.CreateOption();
+        Assert.True(loaded.CreateConfig("Release", "Default") && loaded.CreateConfig("Beta", "Release"));
+
+        Assert.True(loaded.SetConfig("Release"));
+        option.value = "plain";
+        Assert.True(loaded.SetConfig("Beta"));
+        option.value = "say \"hi\"";
+
+        Assert.Equal("say \"hi\"", option.value);
+    }
+
+    [Fact]
     public void FailedSave_KeepsTheProjectDirty()
     {
         CreateAndSaveProject();
