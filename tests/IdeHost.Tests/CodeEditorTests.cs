@@ -359,4 +359,18 @@ public class CodeEditorTests(StartedIde ide)
         Assert.Contains("Demo has the following issues: obj_player: the code file 'objects/obj_player/Create_0.gml' is missing", windows);
         CloseAll();
     }
+
+    [Fact]
+    public void EnterWithACaretOnEachOfTwoLinesBreaksBothAndTheTextTypedGoesToBoth()
+    {
+        Open();
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        ide.Run(":key Ctrl+Home");
+        ide.Run(":key Alt+Down");
+        ide.Run(":key Enter");
+        ide.Run(":type . X");
+        Assert.Contains("(focused):  Xvar total = scr_add(1, 2);  Xshow_debug_message(total);", EditorLine(ide.Run(":windows"), focused: true));
+        CloseAll();
+    }
 }
