@@ -1451,7 +1451,7 @@ public sealed partial class LspClient
 						{
 							var undoInfo = editor.Document.Lines.BeginEdit(false, editor.Selection, editor.Cursor);
 
-							foreach (var edit in changedFile.TextDocumentEdit.Edits)
+							foreach (var edit in Enumerable.Reverse(changedFile.TextDocumentEdit.Edits).OrderByDescending(x => x.Range.Start.Line).ThenByDescending(x => x.Range.Start.Character))
 							{
 								if (edit.Range.Start != edit.Range.End)
 								{
