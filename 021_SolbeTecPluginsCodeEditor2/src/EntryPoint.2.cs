@@ -86,6 +86,7 @@ namespace SolbeTec.Plugins.CodeEditor2
                 RegisterCommand("ce_refresh_document", (Action<string>) Function_RefreshDocument);
                 RegisterCommand("ce_notify_filesystem_changed", (Action<string, string, bool>) Function_NotifyFilesystemChanged);
             } else {
+                CodePublisher.SetActive(true);
                 // Undo the enabled branch's subscriptions so a later re-enable does not handle
                 // path updates or project close twice.
                 DocumentHelper.OnDocumentPathUpdated.Remove(DocumentHelper_OnDocumentPathUpdated);
