@@ -285,6 +285,21 @@ public class CodeEditorTests(StartedIde ide)
     }
 
     [Fact]
+    public void JoinLinesOfALineSelectedToTheNextLinesStartKeepsTheNextLine()
+    {
+        Open();
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        ide.Run(":key Ctrl+Home");
+        ide.Run(":key Shift+Down");
+        ide.Run(":rclick text_editor_panel2");
+        ide.Run(":click TextEditor_Edit");
+        ide.Run(":click TextEditor_JoinLines");
+        Assert.Contains("text_editor_panel2: var total = scr_add(1, 2);show_debug_message(total);", EditorLine(ide.Run(":windows")));
+        CloseAll();
+    }
+
+    [Fact]
     public void GoToLineMovesTheCaretToTheLineTyped()
     {
         Open();
