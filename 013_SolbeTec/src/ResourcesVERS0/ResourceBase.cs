@@ -118,7 +118,7 @@ namespace SolbeTec.Resources
 		    {
 			    // Add returns false for a resource already visited, which stops recursion on
 			    // cycles. For A→B→A, B is added once and the walk ends.
-			    if (_refs.Add(r))
+			    if (r != null && _refs.Add(r))
 			    {
 				    r.AddDependants(_refs);
 			    }
