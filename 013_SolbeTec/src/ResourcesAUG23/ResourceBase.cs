@@ -92,7 +92,7 @@ namespace SolbeTec.ResourcesAUG23
       var resources = m_refPatchList.Select(_idProp => _idProp.resource).ToList();
       foreach (ResourceBase resource in resources)
       {
-        if (_refs.Add(resource))
+        if (resource != null && _refs.Add(resource))
         {
           resource.AddDependants(_refs);
         }
