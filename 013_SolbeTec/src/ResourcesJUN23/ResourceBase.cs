@@ -1423,7 +1423,7 @@ namespace SolbeTec.ResourcesJUN23
 			}
 			_toSet?.RemoveReference(this);
 			T prevValue = _toSet;
-			int idx = m_refPatchList.FindIndex(_idProp => _idProp.resource == prevValue);
+			int idx = m_refPatchList.FindIndex(_idProp => _idProp.resource == prevValue && _idProp.propertyName == _propertyName);
 			if (idx >= 0)
 			{
 				m_refPatchList.RemoveAt(idx);
