@@ -1121,7 +1121,7 @@ namespace SolbeTec.ResourcesLTS22
             ((ResourceBase)_toSet)?.RemoveReference(this);
 
             var prevValue = _toSet;
-            int prevRef = m_refPatchList.FindIndex(_idProp => _idProp.resource == prevValue);
+            int prevRef = m_refPatchList.FindIndex(_idProp => _idProp.resource == prevValue && _idProp.propertyName == _propertyName);
             if (prevRef >= 0)
                 m_refPatchList.RemoveAt(prevRef);
 
