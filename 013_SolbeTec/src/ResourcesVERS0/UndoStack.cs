@@ -167,7 +167,8 @@ namespace SolbeTec.Resources
 
 		/// <summary>
 		/// A removal only raises NewUndoAction when the command was actually in its resource's
-		/// list. Index is not adjusted here.
+		/// list. Removing an undone command (below Index) lowers Index, so undo and redo still
+		/// reach the same commands.
 		/// </summary>
 		public bool Remove(IUndoCommand _cmd)
         {
@@ -176,10 +177,15 @@ namespace SolbeTec.Resources
                 return false;
             }
 
+            int position = context.Stack.IndexOf(_cmd);
             bool result = context.Stack.Remove(_cmd);
 
             if (result)
             {
+                if (position < context.Index)
+                {
+                    context.Index--;
+                }
                 Throw_Change(NewUndoAction);
             }
 
