@@ -57,8 +57,8 @@ namespace SolbeTec.ResourcesLTS22
         
         // Update our sequence if the property is the same
         var currProperty  = propertyUndo.PropertyLocator.GetProperty();
-        // Properties are compared by reference to the values returned by the locator.
-        if (anchorProperty != currProperty)
+        // Properties are compared by the contents of the tuples the locator returns.
+        if (!Equals(anchorProperty, currProperty))
           break; // Stop processing the stack if the property changes
         
         iCurr = i;
