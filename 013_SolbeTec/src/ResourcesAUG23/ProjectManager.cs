@@ -129,7 +129,7 @@ namespace SolbeTec.ResourcesAUG23
 				var destProjectFilepath = Path.Combine(destFolder, newProjectName + ".yyp");
 				
 				var projFilePath = Path.Combine(destProjectDir, newProjectName + ".yyp");
-				// If the move fails nothing is logged and _onComplete is never called.
+				// If the move fails it is logged and _onComplete is called with null.
 				bool moveSuccess = FileIO.MoveFile(sourceProjectFilepath, destProjectFilepath);
 				if (moveSuccess)
 				{
@@ -175,6 +175,11 @@ namespace SolbeTec.ResourcesAUG23
 					});
 					
 					IDE.OpenProject(projFilePath, _bSendProjectOpenAnalytic);
+				}
+				else
+				{
+					Log.WriteLine(eLog.Default, "Error: project file rename failed: {0}", destProjectFilepath);
+					_onComplete?.Invoke(null);
 				}
 			}
 			else
