@@ -153,6 +153,11 @@ namespace SolbeTec.ResourcesJUN23
                     });
                     IDE.OpenProject(projectFile, _bSendProjectOpenAnalytic);
                 }
+                else
+                {
+                    Log.WriteLine(eLog.Default, "Error: project file rename failed: {0}", destName);
+                    _onComplete?.Invoke(null);
+                }
             }
             else
             {
