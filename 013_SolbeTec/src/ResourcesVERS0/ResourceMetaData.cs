@@ -84,7 +84,7 @@ namespace SolbeTec.Resources
                     // A numeric segment is an index into the current collection; the enumerator is
                     // stepped that many times, so any IEnumerable works, not only IList. If the
                     // index is past the end, result stays as the collection itself.
-                    if (int.TryParse(element, out SkipIndex))
+                    if (result is System.Collections.IEnumerable && int.TryParse(element, out SkipIndex))
                     {
                         var enumerator = (result as System.Collections.IEnumerable).GetEnumerator();
                         while (enumerator.MoveNext())
@@ -344,7 +344,10 @@ namespace SolbeTec.Resources
                         while (enumerator?.MoveNext() == true)
                         {
                             if (enumerator.Current == null)
+                            {
+                                index++;
                                 continue;
+                            }
                             // List elements are not added to _callstack, so cycle protection
                             // covers only the object-valued branches.
                             var next_trail = FindResource(enumerator.Current, _property, out var no_more_found, _callstack, (!string.IsNullOrWhiteSpace(_trail) ? _trail + '/' : "") + Prop.Name + '/' + index);
@@ -353,8 +356,8 @@ namespace SolbeTec.Resources
                                 _isFound = no_more_found;
                                 return next_trail;
                             }
-                            // Null elements are skipped before the increment, so the index in the
-                            // path can fall behind the real list position after a null.
+                            // Null elements are not searched, but they still advance the index, so
+                            // the index in the path matches the list position.
                             index++;
                         }
                         continue;
