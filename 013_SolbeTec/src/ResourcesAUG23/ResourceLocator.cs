@@ -89,7 +89,7 @@ namespace SolbeTec.ResourcesAUG23
                 {
                     // A numeric segment is a position in an enumerable, counted from zero; an
                     // index past the end leaves obj on the previous container.
-                    if (int.TryParse(name, out index))
+                    if (obj is IEnumerable && int.TryParse(name, out index))
                     {
                         IEnumerator enumerator = (obj as IEnumerable).GetEnumerator();
                         while (enumerator.MoveNext())
@@ -389,8 +389,8 @@ namespace SolbeTec.ResourcesAUG23
                             {
                                 if (enumerator.Current != null)
                                 {
-                                    // Null items do not advance index, so an index here can differ
-                                    // from the item's list position when the list holds nulls.
+                                    // Null items are not searched, but still advance index, so an
+                                    // index here matches the item's list position.
                                     string newtrail = FindResource(enumerator.Current, _property, out _isFound, _callstack, (!string.IsNullOrWhiteSpace(_trail) ? _trail + "/" : "") + propInfo.Name + "/" + index.ToString());
 
                                     if (_isFound)
@@ -398,9 +398,8 @@ namespace SolbeTec.ResourcesAUG23
                                         _isFound = true;
                                         return newtrail;
                                     }
-
-                                    index++;
                                 }
+                                index++;
                             }
                         }
 
