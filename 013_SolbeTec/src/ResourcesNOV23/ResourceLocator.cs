@@ -387,7 +387,10 @@ namespace SolbeTec.ResourcesNOV23
                             foreach (object obj in lst)
                             {
                                 if (obj == null)
+                                {
+                                    i++;
                                     continue;
+                                }
 
                                 res2 = FindResource(obj, _property, out isfound, _callstack, (!string.IsNullOrWhiteSpace(_trail) ? _trail + "/" : "") + propInfo.Name + "/" + i.ToString());
                                 if (isfound == true)
