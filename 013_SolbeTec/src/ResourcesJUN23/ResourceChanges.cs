@@ -149,7 +149,7 @@ namespace SolbeTec.ResourcesJUN23
 				foreach ( String propertyName in dirs ) {
 					// A numeric segment is an index into the current enumerable; an index past the
 					// end leaves the parent unchanged rather than failing.
-					if ( int.TryParse( propertyName, out idx ) ) {
+					if ( parent is IEnumerable && int.TryParse( propertyName, out idx ) ) {
 						IEnumerator ie = ( parent as IEnumerable ).GetEnumerator();
 						while ( ie.MoveNext() ) {
 							if ( idx == 0 ) {
@@ -294,6 +294,7 @@ namespace SolbeTec.ResourcesJUN23
 
 				IChangeable parent = _object?.Owner;
 				Object = _object;
+				object current = _object;
 				Breadcrumbs = _property;
 				String path = _property;
 
@@ -308,7 +309,7 @@ namespace SolbeTec.ResourcesJUN23
 						foreach ( PropertyInfo prop in classProperties ) {
 							// Compares by reference, so the first property that holds the very
 							// same instance wins.
-							if ( prop.GetValue( parent ) == Object ) {
+							if ( prop.GetValue( parent ) == current ) {
 								// Example: owner property "channels" with path "2/points" gives
 								// "channels/2/points".
 								path = prop.Name + ( string.IsNullOrWhiteSpace( path ) ? "" : ( "/" + path ) );
@@ -323,7 +324,7 @@ namespace SolbeTec.ResourcesJUN23
 						int idx = 0;
 
 						while ( e.MoveNext() ) {
-							if ( Object == e.Current ) {
+							if ( current == e.Current ) {
 								path = idx + ( string.IsNullOrWhiteSpace( path ) ? "" : ( "/" + path ) );
 								break;
 							}
@@ -334,7 +335,7 @@ namespace SolbeTec.ResourcesJUN23
 						// property or field bears that name.
 						path = parent.GetType().Name + ( string.IsNullOrWhiteSpace( path ) ? "" : ( "/" + path ) );
 					}
-					Object = parent;
+					current = parent;
 					parent = parent.Owner;
 				}
 			}
@@ -411,8 +412,8 @@ namespace SolbeTec.ResourcesJUN23
 						} else {
 							IEnumerator e = items?.GetEnumerator();
 							int idx = 0;
-							// Null elements are skipped and do not advance the index, so paths
-							// past a null entry are offset from the list's real indices.
+							// Null elements are skipped but still advance the index, so paths
+							// match the list's real indices.
 							while ( e.MoveNext() ) {
 								if ( e.Current != null ) {
 									string path = FindResource( e.Current, _property, out _isFound, _callstack,
@@ -420,8 +421,8 @@ namespace SolbeTec.ResourcesJUN23
 									if ( _isFound ) {
 										return path;
 									}
-									idx++;
 								}
+								idx++;
 							}
 						}
 					} else if ( typeof( IChangeable ).IsAssignableFrom( prop.PropertyType ) ) {
