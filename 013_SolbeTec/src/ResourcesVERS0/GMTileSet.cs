@@ -273,8 +273,9 @@ namespace SolbeTec.Resources
 				textureGroupId = _project?.TextureGroups?.FirstOrDefault();
 				SetDirty();
 			}
-			// This needs a non-null group, so the project must hold at least one texture group.
-			textureGroupId.AddReference(this);
+			// If the project holds no texture group, the fallback leaves it null and no reference
+			// is added.
+			textureGroupId?.AddReference(this);
 
 			// The base runs before the children, which are then given this tileset as parent
 			// before their own post-deserialise.
