@@ -441,9 +441,8 @@ namespace SolbeTec.ResourcesAUG23
                 textureGroupId = _project?.TextureGroups?.FirstOrDefault();
                 SetDirty();
             }
-            // This dereference expects the fallback above to have found a texture group; if the
-            // project has none, it will throw.
-            textureGroupId.AddReference(this);
+            // If the fallback above found no texture group, no reference is added.
+            textureGroupId?.AddReference(this);
             
             base.PostDeserialise(_project);
             // Child auto-tile sets and animations get their parent set before their own
