@@ -68,8 +68,7 @@ namespace SolbeTec.Resources
 
 
 		/// <summary>
-		/// Unknown names, and a null name, map to UserDefined. "falloff" has no case here, so it
-		/// also comes back as UserDefined.
+		/// Unknown names, and a null name, map to UserDefined.
 		/// </summary>
 		public static eBuiltinTrack GetBuiltinTrackFromName(string _name)
 		{
@@ -84,6 +83,7 @@ namespace SolbeTec.Resources
 
 				case gain:						return eBuiltinTrack.Gain;
 				case pitch:						return eBuiltinTrack.Pitch;
+				case falloff:					return eBuiltinTrack.Falloff;
 				case rotation:					return eBuiltinTrack.Rotation;
 				case colorAdd:					return eBuiltinTrack.BlendAdd;
 				case colorMultiply:				return eBuiltinTrack.BlendMultiply;
