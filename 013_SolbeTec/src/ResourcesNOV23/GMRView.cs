@@ -234,10 +234,10 @@ namespace SolbeTec.ResourcesNOV23
 		private void OnObjectUpdate(object _sender, string _property)
 		{
 			// Renaming or moving the followed object changes the room's saved reference, so only
-			// the parent room is marked dirty.
+			// the room that owns this view is marked dirty.
 			if ("name" == _property || "path" == _property)
 			{
-				var pr = parentRoom;
+				var pr = Owner as GMRoom;
 				if (pr != null) pr.SetDirty();
 			}
 		}
