@@ -23,10 +23,9 @@ namespace SolbeTec.ResourcesAUG23
     private Action RedoAction;
 
     /// <summary>
-    /// Throws if mObject is null; the context is the first id of the focus, or null when Ids is
-    /// empty.
+    /// The context is the first id of the focus, or null when mObject is null or Ids is empty.
     /// </summary>
-    public ResourceBase Context => this.mObject.Ids.FirstOrDefault<ResourceBase>();
+    public ResourceBase Context => this.mObject?.Ids.FirstOrDefault<ResourceBase>();
 
     public UndoActionCommand(string _description, UndoFocus _object, Action _undo, Action _redo)
     {
