@@ -17,7 +17,7 @@ public class UndoActionCommand : IUndoRedoCommand
   private Action UndoAction;
   private Action RedoAction;
 
-  public ResourceBase Context => mObject.Ids.FirstOrDefault();
+  public ResourceBase Context => mObject?.Ids.FirstOrDefault();
 
   public UndoActionCommand(string _description, UndoFocus _object, Action _undo, Action _redo) {
     mDescription = _description;
