@@ -74,10 +74,9 @@ namespace SolbeTec.ResourcesJUN23
         private System.Action UndoAction, RedoAction;
 
         /// <summary>
-        /// The focus is expected to be set. Unlike UndoActionContextCommand, this command does not
-        /// check it for null.
+        /// Like UndoActionContextCommand, a null focus gives a null context.
         /// </summary>
-        public ResourceBase Context => mObject.Ids.FirstOrDefault();
+        public ResourceBase Context => mObject?.Ids.FirstOrDefault();
 
         public UndoActionCommand(string _description, UndoFocus _object, System.Action _undo, System.Action _redo)
         {
