@@ -88,7 +88,7 @@ namespace SolbeTec.ResourcesLTS22
     private UndoFocus mObject;
 
     // Context of the command, can be anything including null as it's a delegated call
-    public ResourceBase Context => mObject.Ids.FirstOrDefault();
+    public ResourceBase Context => mObject?.Ids.FirstOrDefault();
     
     private Action UndoAction;
     private Action RedoAction;
