@@ -227,4 +227,24 @@ public class ResourceModelTests : IDisposable
         Assert.False(ok);
         Assert.True(loaded.isDirty);
     }
+
+    [Fact]
+    public void FailedChatContentWrite_IsWrittenOnTheNextSave()
+    {
+        CreateAndSaveProject();
+        GMProject loaded = Load();
+        var chat = GMAIChat.CreateNew("chat_help", "Help", "me", DateTime.Now);
+        Assert.True(loaded.AddResource(chat) && loaded.AddResourceToStorage(chat));
+        chat.AddChatEntry("How?", "Like this.", "me", DateTime.Now, "helper", false);
+        string contentFile = Path.Combine(m_dir, "aichat/chat_help/me.yy");
+        var write = FileIO.onWriteTextFile;
+        FileIO.onWriteTextFile = (_path, _data) => _path.EndsWith("me.yy") ? throw new IOException("disk full") : write(_path, _data);
+        Save(loaded);
+        FileIO.onWriteTextFile = write;
+        Assert.False(File.Exists(contentFile));
+
+        Save(loaded);
+
+        Assert.Contains("Like this.", File.ReadAllText(contentFile));
+    }
 }
