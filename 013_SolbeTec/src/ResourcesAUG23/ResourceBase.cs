@@ -659,8 +659,14 @@ namespace SolbeTec.ResourcesAUG23
         // The shared settings' Context temporarily carries the target object so converters can
         // reach it during population; the previous context is put back afterwards.
         JSONSerialiseInfo.DefaultSettings.Context = new StreamingContext(StreamingContextStates.Other, (object) this);
-        JsonConvert.PopulateObject( _object, this, JSONSerialiseInfo.DefaultSettings );
-        JSONSerialiseInfo.DefaultSettings.Context = context;
+        try
+        {
+          JsonConvert.PopulateObject( _object, this, JSONSerialiseInfo.DefaultSettings );
+        }
+        finally
+        {
+          JSONSerialiseInfo.DefaultSettings.Context = context;
+        }
         return true;
       }
       catch(System.Exception except)
@@ -1502,11 +1508,17 @@ namespace SolbeTec.ResourcesAUG23
         // runs, then the previous context is restored. Empty or whitespace text leaves the object
         // unchanged but still returns it.
         JSONSerialiseInfo.DefaultSettings.Context = new StreamingContext(StreamingContextStates.Other, (object) _object);
-        if(!string.IsNullOrWhiteSpace( text ) )
+        try
         {
-          JsonConvert.PopulateObject( text, _object, JSONSerialiseInfo.DefaultSettings );
+          if(!string.IsNullOrWhiteSpace( text ) )
+          {
+            JsonConvert.PopulateObject( text, _object, JSONSerialiseInfo.DefaultSettings );
+          }
         }
-        JSONSerialiseInfo.DefaultSettings.Context = context;
+        finally
+        {
+          JSONSerialiseInfo.DefaultSettings.Context = context;
+        }
         return _object;
       }
       catch (System.Exception except)
