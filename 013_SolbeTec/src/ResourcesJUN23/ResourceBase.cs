@@ -727,8 +727,14 @@ namespace SolbeTec.ResourcesJUN23
 			{
 				var savedContext = JSONSerialiseInfo.DefaultSettings.Context;
 				JSONSerialiseInfo.DefaultSettings.Context = new StreamingContext(StreamingContextStates.Other, this);
-				JsonConvert.PopulateObject(_object, this, JSONSerialiseInfo.DefaultSettings);
-				JSONSerialiseInfo.DefaultSettings.Context = savedContext;
+				try
+				{
+					JsonConvert.PopulateObject(_object, this, JSONSerialiseInfo.DefaultSettings);
+				}
+				finally
+				{
+					JSONSerialiseInfo.DefaultSettings.Context = savedContext;
+				}
 				return true;
 			}
 			catch (Exception exception)
@@ -1574,11 +1580,17 @@ namespace SolbeTec.ResourcesJUN23
 				buffer = FileIO.ReadTextFile(_path);
 				var savedContext = JSONSerialiseInfo.DefaultSettings.Context;
 				JSONSerialiseInfo.DefaultSettings.Context = new StreamingContext(StreamingContextStates.Other, _object);
-				if (!string.IsNullOrWhiteSpace(buffer))
+				try
 				{
-					JsonConvert.PopulateObject(buffer, _object, JSONSerialiseInfo.DefaultSettings);
+					if (!string.IsNullOrWhiteSpace(buffer))
+					{
+						JsonConvert.PopulateObject(buffer, _object, JSONSerialiseInfo.DefaultSettings);
+					}
 				}
-				JSONSerialiseInfo.DefaultSettings.Context = savedContext;
+				finally
+				{
+					JSONSerialiseInfo.DefaultSettings.Context = savedContext;
+				}
 
 				return _object;
 			}
