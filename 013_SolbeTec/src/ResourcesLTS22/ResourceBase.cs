@@ -1525,10 +1525,16 @@ namespace SolbeTec.ResourcesLTS22
             {
                 var ctxt = JSONSerialiseInfo.DefaultSettings.Context;
                 // The resource being populated is passed through the serializer context. The
-                // previous context is not restored if populate throws.
+                // previous context is restored even if populate throws.
                 JSONSerialiseInfo.DefaultSettings.Context = new StreamingContext(StreamingContextStates.Other, this);
-                JsonConvert.PopulateObject(_object, this, JSONSerialiseInfo.DefaultSettings);
-                JSONSerialiseInfo.DefaultSettings.Context = ctxt;
+                try
+                {
+                    JsonConvert.PopulateObject(_object, this, JSONSerialiseInfo.DefaultSettings);
+                }
+                finally
+                {
+                    JSONSerialiseInfo.DefaultSettings.Context = ctxt;
+                }
                 return true;
             }
             catch (Exception ex)
@@ -1645,14 +1651,19 @@ namespace SolbeTec.ResourcesLTS22
             {
                 s = FileIO.ReadTextFile(_path);
                 var ctxt = JSONSerialiseInfo.DefaultSettings.Context;
-                // Same context swap as in Populate. An exception leaves the shared settings
-                // holding this object.
+                // Same context swap as in Populate, restored even if an exception is thrown.
                 JSONSerialiseInfo.DefaultSettings.Context = new StreamingContext(StreamingContextStates.Other, _object);
-                if (!string.IsNullOrWhiteSpace(s))
+                try
                 {
-                    JsonConvert.PopulateObject(s, _object, JSONSerialiseInfo.DefaultSettings);
+                    if (!string.IsNullOrWhiteSpace(s))
+                    {
+                        JsonConvert.PopulateObject(s, _object, JSONSerialiseInfo.DefaultSettings);
+                    }
                 }
-                JSONSerialiseInfo.DefaultSettings.Context = ctxt;
+                finally
+                {
+                    JSONSerialiseInfo.DefaultSettings.Context = ctxt;
+                }
                 return _object;
             }
             catch (Exception ex)
