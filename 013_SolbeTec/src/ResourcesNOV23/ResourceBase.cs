@@ -697,8 +697,14 @@ namespace SolbeTec.ResourcesNOV23
                 // Swaps the shared settings context so the converters can see this instance as the
                 // populate target. The previous context is restored afterwards.
                 JSONSerialiseInfo.DefaultSettings.Context = new StreamingContext( StreamingContextStates.Other, this );
-                JsonConvert.PopulateObject( _object, this, JSONSerialiseInfo.DefaultSettings );
-                JSONSerialiseInfo.DefaultSettings.Context = oldcontext;
+                try
+                {
+                    JsonConvert.PopulateObject( _object, this, JSONSerialiseInfo.DefaultSettings );
+                }
+                finally
+                {
+                    JSONSerialiseInfo.DefaultSettings.Context = oldcontext;
+                }
                 
                 return true;
             }
@@ -1711,15 +1717,19 @@ namespace SolbeTec.ResourcesNOV23
                 StreamingContext orig = JSONSerialiseInfo.DefaultSettings.Context;
 
                 // The settings are shared, so the target object is passed through the streaming
-                // context for this one populate and then put back. If populate throws, the context
-                // is not restored.
+                // context for this one populate and then put back, even if populate throws.
                 JSONSerialiseInfo.DefaultSettings.Context = new StreamingContext(StreamingContextStates.Other, _object);
                 
                 // Ignore invalid gms2 files that are completely empty. GameMaker doesn't complain about them, so
                 // we'll just silently ignore them too.
-                if ( !string.IsNullOrWhiteSpace( serialised ) ) JsonConvert.PopulateObject( serialised, _object, JSONSerialiseInfo.DefaultSettings );
-                
-                JSONSerialiseInfo.DefaultSettings.Context = orig;
+                try
+                {
+                    if ( !string.IsNullOrWhiteSpace( serialised ) ) JsonConvert.PopulateObject( serialised, _object, JSONSerialiseInfo.DefaultSettings );
+                }
+                finally
+                {
+                    JSONSerialiseInfo.DefaultSettings.Context = orig;
+                }
 
                 return _object;
             }
