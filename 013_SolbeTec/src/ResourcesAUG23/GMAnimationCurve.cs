@@ -196,10 +196,13 @@ namespace SolbeTec.ResourcesAUG23
             // Post-duplicate is deferred so an embedded copy can have its parent and channel
             // parents set first.
             var copy = base.Duplicate(true);
-            // A standalone copy is returned before its post-duplicate step runs, whatever
-            // _deferPostDuplicate says.
+            // A standalone copy runs its post-duplicate step here unless deferral was asked for.
             if (!IsEmbedded)
+            {
+                if (!_deferPostDuplicate)
+                    copy.PostDuplicate(this);
                 return copy;
+            }
 
             var gmCopy = copy as GMAnimCurve;
             gmCopy.parent = parent;
