@@ -252,9 +252,10 @@ namespace SolbeTec.ResourcesJUN23
 						FileIO.WriteTextFile( path, data );
 					} catch ( Exception e ) {
 						MessageIO.ShowDebugInfo( "Exception saving resource: " + data + e.Message );
+						continue;
 					}
-					// The dirty flag is cleared even when writing failed, so a failed save is not
-					// retried until the next change.
+					// The dirty flag is cleared only when writing succeeded, so a failed save is
+					// tried again on the next save.
 					content.isDirty = false;
 				}
 			}
