@@ -85,7 +85,7 @@ namespace SolbeTec.ResourcesLTS22
             // runs. The visited set stops cycles in the reference graph.
             foreach (ResourceBase res in m_refPatchList.Select(_idProp => _idProp.resource).ToList())
             {
-                if (_refs.Add(res))
+                if (res != null && _refs.Add(res))
                 {
                     res.AddDependants(_refs);
                 }
