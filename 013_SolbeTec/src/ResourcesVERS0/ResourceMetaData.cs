@@ -748,7 +748,7 @@ namespace SolbeTec.Resources
         {
             get
             {
-                DateTime.TryParse(timestamp, out var result);
+                DateTime.TryParse(timestamp, System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.None, out var result);
                 return result;
             }
         }
