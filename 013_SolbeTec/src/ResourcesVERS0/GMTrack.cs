@@ -390,7 +390,10 @@ namespace SolbeTec.Resources
                 }
 
                 // Update sequence length.
-                sequence.length = lengthOfSequence;
+                if (sequence != null)
+                {
+                    sequence.length = lengthOfSequence;
+                }
             }
 
             // Pushed again after keyframes restore, so patches they add also reach the parent.
