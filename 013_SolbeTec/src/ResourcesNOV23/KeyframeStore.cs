@@ -376,6 +376,7 @@ namespace SolbeTec.ResourcesNOV23
 
             // Trimming always turns a stretch key into a fixed-length one, and the length never
             // drops below 1.
+            float length = targetKeyframe.Stretch ? GetLengthOfStretched(targetKeyframe.Key, _sequenceLength) : targetKeyframe.Length;
             targetKeyframe.Stretch = false; 
             if (_removeAfter)
             {
@@ -383,7 +384,7 @@ namespace SolbeTec.ResourcesNOV23
             }
             else
             {
-                targetKeyframe.Length = Math.Max(1, targetKeyframe.Length - (_key - targetKeyframe.Key));
+                targetKeyframe.Length = Math.Max(1, length - (_key - targetKeyframe.Key));
                 targetKeyframe.Key = _key;
             }
 
