@@ -220,16 +220,16 @@ namespace SolbeTec.ResourcesLTS22
 			jobQueue.Run(OnCreatePackageDone);
 
             // Blocks the caller until OnCreatePackageDone clears isExporting, so the export
-            // behaves synchronously. The flag is checked under the lock, and the sleep also runs
-            // under the lock.
+            // behaves synchronously. The flag is checked under the lock, and the sleep runs
+            // outside it.
             while (true)
             {
 				lock(m_exportLock)
 				{
 					if (isExporting == false)
 						break;
-                    Thread.Sleep(100);
                 }
+                Thread.Sleep(100);
             }
         }
 
