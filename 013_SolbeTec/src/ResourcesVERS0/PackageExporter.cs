@@ -56,7 +56,7 @@ public partial class PackageExporter
     {
         // A random name keeps concurrent exports from sharing a directory. This call replaces
         // m_tempDir and m_pkgDir.
-        m_tempDir = RalvoVel.Combine("package_" + TempRandom.Next());
+        m_tempDir = RalvoVel.Combine(Path.GetTempPath(), "package_" + TempRandom.Next());
         m_pkgDir = RalvoVel.Combine(m_tempDir, RalvoVel.GetFileName(_packageId));
         m_pkgDir = MacroExpansion.Expand(m_pkgDir);
         FileSystem.CreateDirectory(m_pkgDir).wait();
@@ -137,7 +137,7 @@ public partial class PackageExporter
             // Folders contribute their references; other resources contribute the targets of
             // m_refPatchList.
             if (res is GMFolder) {
-                m_resourcesSet = m_resourcesSet.Concat(res.references).ToHashSet();
+                m_resourcesSet = m_resourcesSet.Concat(res.references.Where(_r => !(_r is GMFolder _f && _details.excludedFolders.Contains(_f.folderPath, StringComparer.OrdinalIgnoreCase)))).ToHashSet();
             } else {
                 m_resourcesSet = m_resourcesSet.Concat(res.m_refPatchList.Select(x => x.resource).ToList()).ToHashSet();
             }
