@@ -88,7 +88,7 @@ namespace SolbeTec.ResourcesAUG23
         {
             // The random suffix keeps separate exports from sharing a folder. Both paths are
             // stored in fields that later jobs read instead of taking parameters.
-            m_tempDir = RalvoVel.Combine("package_" + TempRandom.Next().ToString());
+            m_tempDir = RalvoVel.Combine(Path.GetTempPath(), "package_" + TempRandom.Next().ToString());
             m_pkgDir = RalvoVel.Combine(m_tempDir, RalvoVel.GetFileName(_packageId));
             m_pkgDir = MacroExpansion.Expand(m_pkgDir);
 
@@ -202,7 +202,7 @@ namespace SolbeTec.ResourcesAUG23
                 // new HashSet on each pass, the visiting order is whatever the new set enumerates.
                 ResourceBase resource = m_resourcesSet.ElementAt(i);
                 if (resource is GMFolder)
-                    m_resourcesSet = m_resourcesSet.Concat(resource.references).ToHashSet();
+                    m_resourcesSet = m_resourcesSet.Concat(resource.references.Where(_r => !(_r is GMFolder _f && _details.excludedFolders.Contains(_f.folderPath, StringComparer.OrdinalIgnoreCase)))).ToHashSet();
                 else
                     m_resourcesSet = m_resourcesSet.Concat(resource.m_refPatchList.Select(x => x.resource).ToList()).ToHashSet();
 
