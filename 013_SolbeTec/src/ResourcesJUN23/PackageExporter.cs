@@ -55,7 +55,7 @@ public class PackageExporter
 	{
 		// Each export uses a randomly named temporary folder. The package folder is created inside
 		// it, named after the file-name part of the package ID.
-		m_tempDir = RalvoVel.Combine($"package_{TempRandom.Next().ToString()}");
+		m_tempDir = RalvoVel.Combine(Path.GetTempPath(), $"package_{TempRandom.Next().ToString()}");
 		m_pkgDir = RalvoVel.Combine(m_tempDir, RalvoVel.GetFileName(_packageId));
 		m_pkgDir = MacroExpansion.Expand(m_pkgDir);
 		FileSystem.CreateDirectory(m_pkgDir).wait();
@@ -137,7 +137,7 @@ public class PackageExporter
 		{
 			var _res = m_resourcesSet.ElementAt(_i);
 			if (_res is GMFolder)
-				m_resourcesSet = m_resourcesSet.Concat(_res.references).ToHashSet();
+				m_resourcesSet = m_resourcesSet.Concat(_res.references.Where(_r => !(_r is GMFolder _f && _details.excludedFolders.Contains(_f.folderPath, StringComparer.OrdinalIgnoreCase)))).ToHashSet();
 			else
 				m_resourcesSet = m_resourcesSet.Concat(_res.m_refPatchList.Select(x => x.resource).ToList()).ToHashSet();
 
