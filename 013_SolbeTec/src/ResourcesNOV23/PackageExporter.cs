@@ -66,7 +66,7 @@ namespace SolbeTec.ResourcesNOV23
 		{
 			// Create a temporary file that we'll copy the package to before zipping
 			// all of it together.
-			m_tempDir = RalvoVel.Combine("package_" + TempRandom.Next());
+			m_tempDir = RalvoVel.Combine(Path.GetTempPath(), "package_" + TempRandom.Next());
 			// The package folder is nested inside a randomly named temp folder.
 			// OnCreatePackageDone deletes m_tempDir as a whole, including this folder.
 			m_pkgDir = RalvoVel.Combine(m_tempDir, RalvoVel.GetFileName(_packageId));
@@ -144,7 +144,7 @@ namespace SolbeTec.ResourcesNOV23
 				var res = m_resourcesSet.ElementAt(i);
 				if (res is GMFolder)
 				{
-					m_resourcesSet = m_resourcesSet.Concat(res.references).ToHashSet();
+					m_resourcesSet = m_resourcesSet.Concat(res.references.Where(_r => !(_r is GMFolder _f && _details.excludedFolders.Contains(_f.folderPath, StringComparer.OrdinalIgnoreCase)))).ToHashSet();
 				}
 				else
 				{
