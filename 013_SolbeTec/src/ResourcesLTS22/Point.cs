@@ -21,7 +21,13 @@ namespace SolbeTec.ResourcesLTS22
         /// <summary>
         /// This gets used to determine what objects to notify about a property changed event.
         /// </summary>
-        private readonly Dictionary<string, List<ChangedEventCallback>> watchedProperties = new Dictionary<string,List<ChangedEventCallback>>();
+        private Dictionary<string, List<ChangedEventCallback>> watchedProperties = new Dictionary<string,List<ChangedEventCallback>>();
+
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext _context)
+        {
+            watchedProperties = new Dictionary<string, List<ChangedEventCallback>>();
+        }
 
         /// <summary>
         ///	Gets and sets the point's x coordinate
