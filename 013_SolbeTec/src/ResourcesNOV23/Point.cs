@@ -43,7 +43,13 @@ namespace SolbeTec.ResourcesNOV23
 	  }
 	  protected float mY;
 
-	  private readonly System.Collections.Generic.Dictionary<System.String, System.Collections.Generic.List<SolbeTec.ResourcesNOV23.ChangedEventCallback>> watchedProperties = new System.Collections.Generic.Dictionary<System.String, System.Collections.Generic.List<SolbeTec.ResourcesNOV23.ChangedEventCallback>>();
+	  private System.Collections.Generic.Dictionary<System.String, System.Collections.Generic.List<SolbeTec.ResourcesNOV23.ChangedEventCallback>> watchedProperties = new System.Collections.Generic.Dictionary<System.String, System.Collections.Generic.List<SolbeTec.ResourcesNOV23.ChangedEventCallback>>();
+
+	  [OnDeserializing]
+	  private void OnDeserializing(StreamingContext _context)
+	  {
+		watchedProperties = new System.Collections.Generic.Dictionary<System.String, System.Collections.Generic.List<SolbeTec.ResourcesNOV23.ChangedEventCallback>>();
+	  }
 
 	  #endregion
 	  #region Constructors
