@@ -842,8 +842,8 @@ namespace SolbeTec.ResourcesAUG23
 
         public bool GetResource(string _resourceName, string _resourcePath, bool _recursive, out ResourceBase _res)
         {
-            // A lookup by a path equal to this timeline's hosted file deliberately finds nothing.
-            if (!string.IsNullOrWhiteSpace(_resourcePath) && _resourcePath == GetHostedFilePath())
+            // A lookup by any path other than this timeline's hosted file finds nothing.
+            if (!string.IsNullOrWhiteSpace(_resourcePath) && _resourcePath != GetHostedFilePath())
             {
                 _res = null;
                 return false;
