@@ -166,6 +166,8 @@ namespace SolbeTec.Resources
                                         innerList.Add(typeListStart[iIndex]);
                                         index++;
                                     }
+                                    // Step back one so the outer loop increment lands on the next entry.
+                                    index--;
                                     typeListEnd.Add(tt.MakeGenericType(innerList.ToArray()));
                                 }
                                 else
