@@ -235,6 +235,26 @@ public class JobTests : TempDirTest
     }
 
     [Fact]
+    public void ExportOfAnIncludedFolderLeavesOutItsExcludedSubfolder()
+    {
+        string yyp = Tool.NewProject(P("v"));
+        File.WriteAllText(yyp, File.ReadAllText(yyp).Replace("\"resources\": [\n", "\"resources\": [\n    {\"id\":{\"name\":\"scr_actor\",\"path\":\"scripts/scr_actor/scr_actor.yy\",},},\n")
+            .Replace("\"Folders\": [],", "\"Folders\": [{\"$GMFolder\":\"\",\"%Name\":\"Lib\",\"folderPath\":\"folders/Lib.yy\",\"name\":\"Lib\",\"resourceType\":\"GMFolder\",\"resourceVersion\":\"2.0\",},"
+                + "{\"$GMFolder\":\"\",\"%Name\":\"Sub\",\"folderPath\":\"folders/Lib/Sub.yy\",\"name\":\"Sub\",\"resourceType\":\"GMFolder\",\"resourceVersion\":\"2.0\",},],"));
+        Tool.AddScript(P("v"), "Demo", "scr_actor");
+        string actor = P("v", "scripts", "scr_actor", "scr_actor.yy"), hello = P("v", "scripts", "scr_hello", "scr_hello.yy");
+        File.WriteAllText(actor, File.ReadAllText(actor).Replace("\"name\":\"Demo\",\"path\":\"Demo.yyp\"", "\"name\":\"Lib\",\"path\":\"folders/Lib.yy\""));
+        File.WriteAllText(hello, File.ReadAllText(hello).Replace("\"name\":\"Demo\",\"path\":\"Demo.yyp\"", "\"name\":\"Sub\",\"path\":\"folders/Lib/Sub.yy\""));
+        var (code, output) = Tool.Run("EXPORT", "SOURCE=" + yyp, "DESTINATION=" + P("Demo.yymps"), "PACKAGETYPE=Package", "PACKAGEID=com.test.demo",
+            "PACKAGENAME=Demo", "PACKAGEVERSION=1.0.0", "INCLUDEFOLDERS=Lib", "EXCLUDEFOLDERS=Lib/Sub");
+        Assert.True(code == 0, output);
+        using var zip = ZipFile.OpenRead(P("Demo.yymps"));
+        var entries = zip.Entries.Select(_e => _e.FullName.Replace('\\', '/')).ToList();
+        Assert.Contains("scripts/scr_actor/scr_actor.gml", entries);
+        Assert.DoesNotContain("scripts/scr_hello/scr_hello.gml", entries);
+    }
+
+    [Fact]
     public void AnExportedPackageSignedWithACertificateValidates_ExportWithoutDestinationFails()
     {
         string yyp = Tool.NewProject(P("v"));
