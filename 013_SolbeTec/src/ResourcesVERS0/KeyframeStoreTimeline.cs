@@ -484,8 +484,7 @@ namespace SolbeTec.Resources
 		/// </summary>
 		public object Deserialise(string _object)
 		{
-			// Deserialises as a single Keyframe<T>, not as a store.
-			return JsonConvert.DeserializeObject<Keyframe<T>>(_object, JSONSerialiseInfo.DefaultSettings);
+			return JsonConvert.DeserializeObject<KeyframeStore<T>>(_object, JSONSerialiseInfo.DefaultSettings);
 		}
 
 		public bool Populate(string _object)
