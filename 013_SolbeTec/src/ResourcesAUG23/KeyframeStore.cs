@@ -59,15 +59,13 @@ public class KeyframeStore<T> : IKeyframeStore, IJSONSerialise where T : IKeyfra
     }
 
     /// <summary>
-    /// Deserialises a JSON string to a keyframe object.
+    /// Deserialises a JSON string to a keyframe store object.
     /// </summary>
     /// <param name="_object"></param>
     /// <returns></returns>
     public object Deserialise(string _object)
     {
-        // This reads a single Keyframe<T>, not a whole store, so the result has to be cast by the
-        // caller as a keyframe.
-        return JsonConvert.DeserializeObject<Keyframe<T>>(_object, JSONSerialiseInfo.DefaultSettings);
+        return JsonConvert.DeserializeObject<KeyframeStore<T>>(_object, JSONSerialiseInfo.DefaultSettings);
     }
 
 
