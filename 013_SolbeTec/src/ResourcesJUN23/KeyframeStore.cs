@@ -460,10 +460,10 @@ namespace SolbeTec.ResourcesJUN23
     public string Serialise() => JsonConvert.SerializeObject(this, JSONSerialiseInfo.DefaultSettings);
 
     /// <summary>
-    /// This reads a single Keyframe&lt;T&gt;, not a store.
+    /// This reads a whole KeyframeStore&lt;T&gt;, as written by Serialise.
     /// </summary>
     public object Deserialise(string _object) =>
-      JsonConvert.DeserializeObject<Keyframe<T>>(_object, JSONSerialiseInfo.DefaultSettings);
+      JsonConvert.DeserializeObject<KeyframeStore<T>>(_object, JSONSerialiseInfo.DefaultSettings);
 
     public bool Populate(string _object)
     {
