@@ -456,8 +456,7 @@ namespace SolbeTec.ResourcesNOV23
         }
         public object Deserialise(string _object)
         {
-            // Reads one keyframe, not a whole store.
-            return JsonConvert.DeserializeObject<Keyframe<T>>(_object, JSONSerialiseInfo.DefaultSettings);
+            return JsonConvert.DeserializeObject<KeyframeStore<T>>(_object, JSONSerialiseInfo.DefaultSettings);
         }
         public bool Populate(string _object)
         {
