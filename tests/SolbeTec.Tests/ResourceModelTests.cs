@@ -247,4 +247,13 @@ public class ResourceModelTests : IDisposable
 
         Assert.Contains("Like this.", File.ReadAllText(contentFile));
     }
+
+    [Fact]
+    public void LockedModifier_InDowngradeMode_WritesNoTypeTag()
+    {
+        JSONSerialiseInfo.Downgrade = true;
+        try { Assert.DoesNotContain("TypeTag", new LockedModifier().Serialise()); }
+        finally { JSONSerialiseInfo.Downgrade = false; }
+        Assert.Contains("TypeTag", new LockedModifier().Serialise());
+    }
 }
