@@ -151,7 +151,7 @@ namespace SolbeTec.ResourcesNOV23
 
 		public object Deserialise(string _object)
 		{
-			return JsonConvert.DeserializeObject<XnaFramework.DisableModifier>(_object, XnaFramework.JSONSerialiseInfo.DefaultSettings);
+			return JsonConvert.DeserializeObject<DictionarySetUndoCommand<T,U>>(_object, XnaFramework.JSONSerialiseInfo.DefaultSettings);
 		}
 
 		/// <summary>
@@ -294,7 +294,7 @@ namespace SolbeTec.ResourcesNOV23
 
 		public object Deserialise(string _object)
 		{
-			return JsonConvert.DeserializeObject<XnaFramework.DisableModifier>(_object, XnaFramework.JSONSerialiseInfo.DefaultSettings);
+			return JsonConvert.DeserializeObject<DictionaryClearUndoCommand<T, U>>(_object, XnaFramework.JSONSerialiseInfo.DefaultSettings);
 		}
 
 		public bool Populate(string _object)
@@ -442,7 +442,7 @@ namespace SolbeTec.ResourcesNOV23
 
 		public object Deserialise(string _object)
 		{
-			return JsonConvert.DeserializeObject<XnaFramework.DisableModifier>(_object, XnaFramework.JSONSerialiseInfo.DefaultSettings);
+			return JsonConvert.DeserializeObject<ListRemoveUndoCommand<T>>(_object, XnaFramework.JSONSerialiseInfo.DefaultSettings);
 		}
 
 		public bool Populate(string _object)
@@ -597,7 +597,7 @@ namespace SolbeTec.ResourcesNOV23
 
 		public object Deserialise(string _object)
 		{
-			return JsonConvert.DeserializeObject<XnaFramework.DisableModifier>(_object, XnaFramework.JSONSerialiseInfo.DefaultSettings);
+			return JsonConvert.DeserializeObject<ListAddUndoCommand<T>>(_object, XnaFramework.JSONSerialiseInfo.DefaultSettings);
 		}
 
 		public bool Populate(string _object)
@@ -743,7 +743,7 @@ namespace SolbeTec.ResourcesNOV23
 
 		public object Deserialise(string _object)
 		{
-			return JsonConvert.DeserializeObject<XnaFramework.DisableModifier>(_object, XnaFramework.JSONSerialiseInfo.DefaultSettings);
+			return JsonConvert.DeserializeObject<ListSetUndoCommand<T>>(_object, XnaFramework.JSONSerialiseInfo.DefaultSettings);
 		}
 
 		public bool Populate(string _object)
@@ -888,7 +888,7 @@ namespace SolbeTec.ResourcesNOV23
 
 		public object Deserialise(string _object)
 		{
-			return JsonConvert.DeserializeObject<XnaFramework.DisableModifier>(_object, XnaFramework.JSONSerialiseInfo.DefaultSettings);
+			return JsonConvert.DeserializeObject<ListClearUndoCommand<T>>(_object, XnaFramework.JSONSerialiseInfo.DefaultSettings);
 		}
 
 		public bool Populate(string _object)
@@ -1013,7 +1013,7 @@ namespace SolbeTec.ResourcesNOV23
 
 		public object Deserialise(string _object)
 		{
-			return JsonConvert.DeserializeObject<XnaFramework.DisableModifier>(_object, XnaFramework.JSONSerialiseInfo.DefaultSettings);
+			return JsonConvert.DeserializeObject<MultiUndoRedoCommand>(_object, XnaFramework.JSONSerialiseInfo.DefaultSettings);
 		}
 
 		public bool Populate(string _object)
@@ -1200,7 +1200,7 @@ namespace SolbeTec.ResourcesNOV23
 
 		public object Deserialise(string _object)
 		{
-			return JsonConvert.DeserializeObject<XnaFramework.DisableModifier>(_object, XnaFramework.JSONSerialiseInfo.DefaultSettings);
+			return JsonConvert.DeserializeObject<PropertyUndoCommand<T>>(_object, XnaFramework.JSONSerialiseInfo.DefaultSettings);
 		}
 
 		public bool Populate(string _object)
