@@ -491,9 +491,8 @@ namespace SolbeTec.ResourcesJUN23
 			{
 				if (inheritItemSettings && inheritedPS != null)
 				{
-					// Reads the parent's field, not its property, so this follows one level only.
-					// A parent that itself inherits still yields its own stored particle system.
-					return this.GetValue(inheritedPS.mParticleSystem, "particleSystemId");
+					// Reads the parent's property, so the parent's own inheritance is followed.
+					return inheritedPS.particleSystemId;
 				}
 				return this.GetValue(mParticleSystem, "particleSystemId");
 			}
