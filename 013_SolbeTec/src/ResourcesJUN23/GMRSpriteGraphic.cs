@@ -37,12 +37,12 @@ public class GMRSpriteGraphic : GMRItem
     {
         get
         {
-            // The inherited branch reads the parent's raw field rather than its property, so the
-            // value is not chained further up through the parent's own inheritance.
+            // The inherited branch reads the parent's property, so the value is chained further up
+            // through the parent's own inheritance.
             if (!inheritItemSettings || (inheritedSprite == null))
                 return GetValue<GMSprite>(mSprite, nameof(spriteId));
             else
-                return GetValue<GMSprite>(inheritedSprite.mSprite, nameof(spriteId));
+                return inheritedSprite.spriteId;
         }
         set
         {

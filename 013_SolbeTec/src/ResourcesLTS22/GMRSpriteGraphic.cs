@@ -35,9 +35,9 @@ namespace SolbeTec.ResourcesLTS22
                 if (inheritItemSettings &&
                     inheritedSprite != null)
                 {
-                    // Reads the parent's raw field rather than its getter, so a parent that itself
-                    // inherits does not pass on its own parent's sprite.
-                    return this.GetValue(inheritedSprite.mSprite, nameof(spriteId));
+                    // Reads the parent's getter, so a parent that itself inherits passes on its own
+                    // parent's sprite.
+                    return inheritedSprite.spriteId;
                 }
 
                 return this.GetValue(mSprite, nameof(spriteId));
