@@ -374,10 +374,9 @@ namespace SolbeTec.ResourcesAUG23
 		{
 			// Check the sets are equal (i.e. they contain the same items).
 			HashSet<GMPSEmitter> newSet = new HashSet<GMPSEmitter>(_newOrder);
-			// SetEquals ignores duplicates, so a list that repeats an emitter can still pass while
-			// being longer than emitters; only the first mEmitters.Count entries are copied back,
-			// in the given order.
-			if (!newSet.SetEquals(emitters))
+			// SetEquals ignores duplicates, so the counts are compared too; a list that repeats an
+			// emitter is refused.
+			if (_newOrder.Count != mEmitters.Count || !newSet.SetEquals(emitters))
 				return false;
 
 			// Replace entries with the new ones.

@@ -292,10 +292,10 @@ namespace SolbeTec.ResourcesJUN23
 
         public bool ReorderEmitters(List<GMPSEmitter> _newOrder)
         {
-            // The comparison is by set, so a list with duplicates or a different length can still
-            // pass; the loop below then copies by index from _newOrder.
+            // The comparison is by set and count, so a list with duplicates or a different length
+            // is refused; the loop below then copies by index from _newOrder.
             HashSet<GMPSEmitter> set = new HashSet<GMPSEmitter>(_newOrder);
-            if(!set.SetEquals(emitters))
+            if(_newOrder.Count != mEmitters.Count || !set.SetEquals(emitters))
             {
                 return false;
             }

@@ -449,10 +449,9 @@ namespace SolbeTec.Resources
             // Make sure the lists contain identical sets of emitters:
             HashSet<GMPSEmitter> newEmitterSet = new HashSet<GMPSEmitter>(_newOrder);
 
-            // SetEquals ignores order and duplicates, so a list of the same length with a repeat
-            // can pass only if counts differ; the copy loop below reads _newOrder by index up to
-            // mEmitters.Count, so _newOrder must hold at least that many entries.
-            if (!newEmitterSet.SetEquals(this.emitters))
+            // SetEquals ignores order and duplicates, so the counts are compared too; a list that
+            // repeats an emitter is refused.
+            if (_newOrder.Count != mEmitters.Count || !newEmitterSet.SetEquals(this.emitters))
                 return false;
 
             // Reorder list:
