@@ -205,7 +205,7 @@ namespace SolbeTec.Resources
 
             // Entries can be null after deserialisation; they are stripped back to front so
             // RemoveAt does not shift indices still to be visited. The loop above runs first and
-            // touches every entry, so a null entry reaches it before this cleanup.
+            // skips null entries, so they are left for this cleanup.
             if (mEmitters.Any((GMPSEmitter _em) => (_em == null)))
             {
                 for (int i = mEmitters.Count - 1; i >= 0; --i)
