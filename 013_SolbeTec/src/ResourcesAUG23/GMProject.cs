@@ -2007,7 +2007,7 @@ namespace SolbeTec.ResourcesAUG23
                 (_resource is DummyResource && (_resource as DummyResource).originalType.EndsWith("Options")))
             {
                 storage.Add(_resource);
-				Options.Add(_resource as GMOptionsBase);
+				if (_resource is GMOptionsBase) Options.Add(_resource as GMOptionsBase);
             }
 			else
 			{
@@ -2438,7 +2438,7 @@ namespace SolbeTec.ResourcesAUG23
 				{
 					ResourceBase result;
 
-					if (resource.GetResource(res.Key, _res.GetHostedFilePath(), true, out result))
+					if (resource != null && resource.GetResource(res.Key, _res.GetHostedFilePath(), true, out result))
 					{
 						for (int i = 0; i < res.Value.Count(); i++)
 						{
@@ -3174,7 +3174,7 @@ namespace SolbeTec.ResourcesAUG23
 
 								if (toSave.Any())
 								{
-									_onUpdate(this, 0.0f);
+									_onUpdate?.Invoke(this, 0.0f);
 								}
 								// Non-extension resources are written in parallel. saveResource
 								// locks filesComplete itself, so the shared list stays consistent.

@@ -1247,7 +1247,7 @@ namespace SolbeTec.ResourcesLTS22
             else if (_resource.GetType().IsSubclassOf(typeof(GMOptionsBase)) || (_resource is DummyResource && (_resource as DummyResource).originalType.EndsWith("Options")))
             {
                 storage.Add(_resource);
-                Options.Add(_resource as GMOptionsBase);
+                if (_resource is GMOptionsBase) Options.Add(_resource as GMOptionsBase);
             }
             else
             {
@@ -1625,7 +1625,7 @@ namespace SolbeTec.ResourcesLTS22
                 if(key.Key != _res.name) //is a subresource
                 {
                     ResourceBase resource = null;
-                    if (asContainer.GetResource(key.Key, _res.GetHostedFilePath(), true, out resource))
+                    if (asContainer != null && asContainer.GetResource(key.Key, _res.GetHostedFilePath(), true, out resource))
                     {
                         // Each locator tries a property, then a field, then a list slot, in that
                         // order. The value is only assigned when the resource's type matches the
@@ -2380,7 +2380,7 @@ namespace SolbeTec.ResourcesLTS22
                                     // Fire our first progress update ( if writing a file that will trigger a read and break the current file lock?)
                                     if (toSave.Any())
                                     {
-                                        _onUpdate(this, 0.0f);
+                                        _onUpdate?.Invoke(this, 0.0f);
                                     }
 
                                     // save all to file.

@@ -1443,7 +1443,7 @@ namespace SolbeTec.ResourcesNOV23
             {
                 //Don't add to normal resources, but still need to reference it for hierarchy setting purposes
                 storage.Add(_resource);
-                Options.Add(_resource as GMOptionsBase);
+                if (_resource is GMOptionsBase) Options.Add(_resource as GMOptionsBase);
             }
             else
             {

@@ -1348,7 +1348,7 @@ namespace SolbeTec.Resources
                 storage.Add(_resource);
 
                 // They also go in GMProject.Options
-                this.Options.Add(_resource as GMOptionsBase);
+                if (_resource is GMOptionsBase) this.Options.Add(_resource as GMOptionsBase);
             }
             else
             {
@@ -1718,7 +1718,7 @@ namespace SolbeTec.Resources
                 if (pair.Key != _res.name)
                 {
                     ResourceBase resource = null;
-                    if (rc.GetResource(pair.Key, _res.GetHostedFilePath(), true, out resource))
+                    if (rc != null && rc.GetResource(pair.Key, _res.GetHostedFilePath(), true, out resource))
                     {
                         // set property as that version
                         for (int i = 0; i < pair.Value.Count; i += 1)
