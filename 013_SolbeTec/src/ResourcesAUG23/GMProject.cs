@@ -2498,12 +2498,11 @@ namespace SolbeTec.ResourcesAUG23
 
 						Tuple<object, FieldInfo> field = res.Value[i].GetField();
 
-						// WARNING: we're using a property link to get the instance here..  seems flimsy
-						if (info != null && field != null)
+						if (field != null)
 						{
 							if (_res.GetType() == field.Item2?.FieldType || _res.GetType().IsSubclassOf(field.Item2?.FieldType))
 							{
-								field.Item2.SetValue(info.Item1, _res);
+								field.Item2.SetValue(field.Item1, _res);
 								continue;
 							}
 						}

@@ -1772,11 +1772,11 @@ namespace SolbeTec.Resources
                             }
                         }
                         Tuple<object, FieldInfo> f = pair.Value[i].GetField();
-                        if (pi != null && f != null)
+                        if (f != null)
                         {
                             if (_res.GetType() == f.Item2.FieldType || _res.GetType().IsSubclassOf(f.Item2.FieldType))
                             {
-                                f.Item2.SetValue(pi.Item1, _res);
+                                f.Item2.SetValue(f.Item1, _res);
                                 continue;
                             }
                         }
