@@ -181,6 +181,7 @@ namespace SolbeTec.ResourcesAUG23
 			}
 			if (tiles != null)
 			{
+				tiles.OnChange -= TileMapChange;
 				tiles.OnChange += TileMapChange;
 				tiles.Owner = this;
 			}

@@ -172,6 +172,7 @@ namespace SolbeTec.Resources
 
             if (tiles != null)
             {
+                tiles.OnChange -= TileMapChange;
                 tiles.OnChange += TileMapChange;
                 tiles.Owner = this;
             }
