@@ -362,7 +362,7 @@ namespace SolbeTec.ResourcesJUN23
 			// Stops ShouldBreakLayerInheritance from firing while the new list is being assigned.
 			m_updatingInheritedLayers = true;
 			ResourceList<GMRLayer> lLayers = new ResourceList<GMRLayer>();
-			var iLayers = _inherit ? new ResourceList<GMRLayer>(parRoom.layers.ToList()) : new ResourceList<GMRLayer>();
+			var iLayers = new ResourceList<GMRLayer>(parRoom.layers.ToList());
 			var cLayers = new ResourceList<GMRLayer>(this.layers.ToList());
 			foreach (var iLayer in iLayers)
 			{
@@ -378,6 +378,10 @@ namespace SolbeTec.ResourcesJUN23
 					cLayers.Remove(cLayer);
 					if (cLayer.inheritSubLayers)
 						cLayer.UpdateInheritedLayers(_inherit, _inheritLayerSettings);
+				}
+				else if (!_inherit)
+				{
+					continue;
 				}
 				else
 				{
