@@ -269,7 +269,8 @@ namespace SolbeTec.ResourcesAUG23
 
         /// <summary>
         /// Brings settings saved by an older format up to 1.3. The property setters update this
-        /// object, while the returned text is the parsed input with only resourceVersion replaced.
+        /// object, while the returned text is the parsed input with the Podfile.lock path and
+        /// resourceVersion replaced.
         /// </summary>
         public override string Upgrade(string _object)
         {
@@ -287,6 +288,7 @@ namespace SolbeTec.ResourcesAUG23
             if (loadedVersion < "1.3")
             {
                 option_ios_podfile_lock_path = @"${options_dir}\ios\Podfile.lock";
+                json["option_ios_podfile_lock_path"] = @"${options_dir}\ios\Podfile.lock";
             }
 
             // This is set after the per-version steps because those steps compare against

@@ -568,13 +568,14 @@ namespace SolbeTec.ResourcesJUN23
             if (loadedVersion < "1.3")
             {
                 option_ios_podfile_lock_path = "${options_dir}\\ios\\Podfile.lock";
+                obj["option_ios_podfile_lock_path"] = "${options_dir}\\ios\\Podfile.lock";
             }
 
             // Marks this instance as current so the same upgrade steps are not applied again. This
             // must match the version set in the constructor.
             version = new SerialiseVersion(1, 3);
-            // The returned JSON is the parsed input with only resourceVersion replaced; the
-            // Podfile values set above live on this object, not in the returned text.
+            // The returned JSON is the parsed input with the Podfile.lock path and resourceVersion
+            // replaced; the Podfile path set above lives on this object only.
             obj["resourceVersion"] = resourceVersion.ToString();
             return JsonConvert.SerializeObject(obj, JSONSerialiseInfo.DefaultSettings);
         }

@@ -533,15 +533,16 @@ namespace SolbeTec.ResourcesLTS22
             if (loadedVersion < "1.3")
             {
                 option_ios_podfile_lock_path = @"${options_dir}\ios\Podfile.lock";
+                o["option_ios_podfile_lock_path"] = @"${options_dir}\ios\Podfile.lock";
             }
 
             // Must match the version set in the constructor. Otherwise freshly created and
             // upgraded settings would report different versions, and the checks above would rerun
             // on the next load.
             version = new SerialiseVersion(1, 3);
-            // Only the resourceVersion field of the parsed JSON is rewritten here. The property
-            // assignments above change this instance, not the object o that is serialised and
-            // returned.
+            // The resourceVersion field of the parsed JSON is rewritten here. Of the property
+            // assignments above, only the Podfile.lock path is also written into the object o that
+            // is serialised and returned.
             o["resourceVersion"] = resourceVersion.ToString();
             return Newtonsoft.Json.JsonConvert.SerializeObject(o, JSONSerialiseInfo.DefaultSettings);
         }

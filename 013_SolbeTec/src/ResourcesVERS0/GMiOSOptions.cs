@@ -412,9 +412,9 @@ namespace SolbeTec.Resources
 		/// </summary>
 		public override string Upgrade(string _object)
 		{
-			// The text is parsed so that the version field can be rewritten. The option values are
-			// set through the properties on this object, not in the parsed text, so they do not
-			// appear in the returned string.
+			// The text is parsed so that the version field can be rewritten. The Podfile path is set
+			// through its property on this object only; the Podfile.lock path is also written into
+			// the parsed text, so the saved value populated afterwards does not undo it.
 			JObject theFile = JObject.Parse(_object);
 
 			// loadedVersion is compared against the text "1.1", so the result depends on how its
@@ -432,6 +432,7 @@ namespace SolbeTec.Resources
 			if(loadedVersion < "1.3")
 			{
 				option_ios_podfile_lock_path = "${options_dir}\\ios\\Podfile.lock";
+				theFile["option_ios_podfile_lock_path"] = "${options_dir}\\ios\\Podfile.lock";
 			}
 
 			// The version must match the one set in the constructor, or a file written after the
