@@ -382,6 +382,7 @@ namespace SolbeTec.ResourcesAUG23
 						return true;
 				}
 			}
+			if ((firstInheritedLayerIndex < 0) && (parentLayersCount > 0)) return true; //No inherited layers although the parent has layers
 			return false;
 		}
 

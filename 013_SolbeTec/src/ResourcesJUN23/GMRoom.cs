@@ -473,6 +473,7 @@ namespace SolbeTec.ResourcesJUN23
 						return true;
 				}
 			}
+			if ((inheritingLayersStart < 0) && (parLayerCount > 0)) return true; //No inherited layers although the parent has layers
 			return false;
 		}
 

@@ -451,6 +451,8 @@ namespace SolbeTec.ResourcesLTS22
         }
       }
 
+      if ((lStartI < 0) && (lParentCount > 0)) return true; //No inherited layers although the parent has layers
+
       return false;
     }
 

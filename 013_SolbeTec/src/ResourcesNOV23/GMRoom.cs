@@ -644,6 +644,8 @@ namespace SolbeTec.ResourcesNOV23
 				}
 			}
 
+			if ( (offset < 0) && (parentLayerCount > 0) ) return true; //No inherited layers although the parent has layers
+
 			return false;
 		}
 
