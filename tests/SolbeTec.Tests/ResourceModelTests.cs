@@ -210,6 +210,19 @@ public class ResourceModelTests : IDisposable
     }
 
     [Fact]
+    public void Load_WithAnOptionsFileOfAnUnknownType_StillLoadsTheProject()
+    {
+        CreateAndSaveProject();
+        Directory.CreateDirectory(Path.Combine(m_dir, "options/linux"));
+        File.WriteAllText(Path.Combine(m_dir, "options/linux/options_linux.yy"), "{ \"resourceType\": \"GMRetiredOptions\", \"resourceVersion\": \"1.0\", \"name\": \"Linux\" }");
+
+        GMProject loaded = Load();
+
+        Assert.NotNull(Find<GMObject>(loaded, "obj_player"));
+        Assert.Null(loaded.GetOptions<GMLinuxOptions>());
+    }
+
+    [Fact]
     public void FailedSave_KeepsTheProjectDirty()
     {
         CreateAndSaveProject();
