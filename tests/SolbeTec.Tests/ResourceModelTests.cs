@@ -223,6 +223,21 @@ public class ResourceModelTests : IDisposable
     }
 
     [Fact]
+    public void StoredPS5Version_IsLoadedAndSavedBack()
+    {
+        CreateAndSaveProject();
+        string file = Path.Combine(m_dir, "options/ps5/options_ps5.yy");
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText(file, "{ \"resourceType\": \"GMPS5Options\", \"resourceVersion\": \"1.0\", \"name\": \"PS5\", \"option_ps5_version\": \"2.1.0.0\" }");
+
+        GMProject loaded = Load();
+        Assert.Equal("2.1.0.0", loaded.GetOptions<GMPS5Options>().option_ps5_version);
+        Save(loaded);
+
+        Assert.Equal("2.1.0.0", (string)JObject.Parse(File.ReadAllText(file))["option_ps5_version"]);
+    }
+
+    [Fact]
     public void FailedSave_KeepsTheProjectDirty()
     {
         CreateAndSaveProject();
