@@ -57,7 +57,7 @@ namespace SolbeTec.Resources
         private float mHeadPosition;
         [DataMember, CanInherit, Inspectable(GMD_Strings.GraphicProperties_FrameIndex, Category = GMD_Strings.Inspector_Category_Properties, Order=200)]
         public float headPosition {
-            // Unlike spriteId, this reads the parent's property, so inheritance follows a chain of
+            // Like spriteId, this reads the parent's property, so inheritance follows a chain of
             // parent rooms.
             get => (inheritItemSettings && (inheritedSprite != null)) ? inheritedSprite.headPosition : this.GetValue(mHeadPosition);
             set
