@@ -258,6 +258,16 @@ namespace SolbeTec.ResourcesAUG23
             {
                 FileIO.MoveFile(oldpath, newpath);
             }
+            if (isDnD)
+            {
+                oldpath = FileIO.PathCombine(projdir, GetDirectory(), GetDnDLayoutPath(_from.name));
+                newpath = FileIO.PathCombine(projdir, GetDirectory(), GetDnDLayoutPath());
+                FileIO.DeleteFile(newpath);
+                if (FileIO.CheckFileExists(oldpath))
+                {
+                    FileIO.MoveFile(oldpath, newpath);
+                }
+            }
         }
     }
 

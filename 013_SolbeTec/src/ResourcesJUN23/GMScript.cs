@@ -137,6 +137,15 @@ namespace SolbeTec.ResourcesJUN23
 			// takes the duplicate's name.
 			if (FileIO.CheckFileExists(sCodeFilePath))
 				FileIO.MoveFile(sCodeFilePath, dCodeFilePath);
+
+			if (isDnD)
+			{
+				sCodeFilePath = FileIO.PathCombine(projDir, GetDirectory(), GetDnDLayoutPath(_from.name));
+				dCodeFilePath = FileIO.PathCombine(projDir, GetDirectory(), GetDnDLayoutPath());
+				FileIO.DeleteFile(dCodeFilePath);
+				if (FileIO.CheckFileExists(sCodeFilePath))
+					FileIO.MoveFile(sCodeFilePath, dCodeFilePath);
+			}
 		}
 	}
 

@@ -93,6 +93,13 @@ namespace SolbeTec.ResourcesLTS22
             // The target is cleared first so the move cannot collide with an existing file.
             FileIO.DeleteFile(newpath);
             if (FileIO.CheckFileExists(oldpath)) FileIO.MoveFile(oldpath, newpath);
+            if (isDnD)
+            {
+                oldpath = FileIO.PathCombine(projectFolder, GetDirectory(), GetDnDLayoutPath(_from.name));
+                newpath = FileIO.PathCombine(projectFolder, GetDirectory(), GetDnDLayoutPath());
+                FileIO.DeleteFile(newpath);
+                if (FileIO.CheckFileExists(oldpath)) FileIO.MoveFile(oldpath, newpath);
+            }
         }
     }
 }

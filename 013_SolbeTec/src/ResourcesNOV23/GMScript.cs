@@ -122,5 +122,15 @@ public class GMScript : ResourceBase, IProvideText
     {
       FileIO.MoveFile(scriptPathFrom, scriptPathTo);
     }
+    if (isDnD)
+    {
+      scriptPathFrom = FileIO.PathCombine(folderPath, GetDirectory(), GetDnDLayoutPath(_from.name));
+      scriptPathTo = FileIO.PathCombine(folderPath, GetDirectory(), GetDnDLayoutPath());
+      FileIO.DeleteFile(scriptPathTo);
+      if (FileIO.CheckFileExists(scriptPathFrom))
+      {
+        FileIO.MoveFile(scriptPathFrom, scriptPathTo);
+      }
+    }
   }
 }
