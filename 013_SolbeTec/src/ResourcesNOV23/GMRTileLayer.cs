@@ -153,6 +153,7 @@ namespace SolbeTec.ResourcesNOV23
 			ts?.StartWatchingForChange(TileSetViewChanged);
 			if (tiles != null)
 			{
+				tiles.OnChange -= TileMapChange;
 				tiles.OnChange += TileMapChange;
 				tiles.Owner = this;
 			}
