@@ -117,7 +117,8 @@ public sealed class StartedIde : IDisposable
     {
         Output.GetStringBuilder().Clear();
         AsTheProgram(() => Ide.RunLine(line));
-        return Output.ToString();
+        // The language server's stderr lines reach the output panel from its own process at any time, not from the line.
+        return Regex.Replace(Output.ToString(), @"^SERVER :: .*\r?\n?", "", RegexOptions.Multiline);
     }
 
     /// <summary>
