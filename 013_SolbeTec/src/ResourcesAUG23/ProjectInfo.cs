@@ -316,6 +316,10 @@ namespace SolbeTec.ResourcesAUG23 {
 				// LoadProject call below would see a load in progress and push the item back.
 				ProjectInfo.Loading = null;
 				
+				loadNextQueued();
+			}
+
+			void loadNextQueued() {
 				// If we have a queued project, setup that load too.
 				QueuedProject nextProject = null;
 				lock (LoadingQueue) {
@@ -372,22 +376,7 @@ namespace SolbeTec.ResourcesAUG23 {
 									// load, if any, is then started.
 									ProjectInfo.AbortLoading(contextualProject);
 									_onFailed?.Invoke(_resource);
-									QueuedProject nextQueued = null;
-									lock (LoadingQueue) {
-										if (LoadingQueue.Count > 0) {
-											nextQueued = LoadingQueue.Pop();
-										}
-									}
-									if (nextQueued != null) {
-										ProjectInfo.LoadProject(
-												nextQueued.loadMethod,
-												nextQueued.path,
-												nextQueued.setActive,
-												nextQueued.onSuccess,
-												nextQueued.onUpdate,
-												nextQueued.onFailed
-											);
-									}
+									loadNextQueued();
 								}
 							)
 					);

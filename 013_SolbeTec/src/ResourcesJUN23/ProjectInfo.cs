@@ -267,6 +267,11 @@ public static class ProjectInfo
 			// only be queued again.
 			Loading = null;
 
+			LoadNextQueued();
+		}
+
+		void LoadNextQueued()
+		{
 			QueuedProject nextProject = null;
 
 			lock (LoadingQueue)
@@ -320,21 +325,7 @@ public static class ProjectInfo
 						{
 							ProjectInfo.RemoveProject(contextualProject);
 							_onFailed?.Invoke(_project);
-
-							QueuedProject nextProject = null;
-
-							lock (LoadingQueue)
-							{
-								if (LoadingQueue.Count != 0)
-								{
-									nextProject = LoadingQueue.Pop();
-								}
-							}
-
-							if (nextProject != null)
-							{
-								LoadProject(nextProject.loadMethod, nextProject.path, nextProject.setActive, nextProject.onSuccess, nextProject.onUpdate, nextProject.onFailed);
-							}
+							LoadNextQueued();
 						}
 					);
 				}

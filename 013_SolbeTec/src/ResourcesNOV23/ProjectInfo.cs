@@ -228,6 +228,11 @@ public static class ProjectInfo
 
             // Next load, if queued
             Loading = null;
+            LoadNextQueued();
+        }
+
+        void LoadNextQueued()
+        {
             QueuedProject queued = null;
             lock (LoadingQueue)
             {
@@ -249,17 +254,7 @@ public static class ProjectInfo
             _onFailed?.Invoke(_project);
 
             // Next load, if queued
-            QueuedProject queued = null;
-            lock (LoadingQueue)
-            {
-                if (LoadingQueue.Count > 0)
-                    queued = LoadingQueue.Pop();
-            }
-
-            if (queued != null)
-            {
-                LoadProject(queued.loadMethod, queued.path, queued.setActive, queued.onSuccess, queued.onUpdate, queued.onFailed);
-            }
+            LoadNextQueued();
         }
 
         GMProject current_original2 = ResourceBase.Deserialise<GMProject>(_path);

@@ -311,6 +311,11 @@ namespace SolbeTec.Resources
                 // see a load in progress and queue itself again.
                 Loading = null;
 
+                StartNextQueuedLoad();
+            }
+
+            void StartNextQueuedLoad()
+            {
                 QueuedProject nextProject = null;
                 lock (LoadingQueue)
                 {
@@ -333,9 +338,7 @@ namespace SolbeTec.Resources
                 // Also clears Loading, so a failed load does not stop later loads from starting.
                 RemoveProject(contextualProject);
                 _onFailed?.Invoke(_project);
-                QueuedProject nextProject = null;
-                lock (LoadingQueue) { if (LoadingQueue.Count > 0) nextProject = LoadingQueue.Pop(); }
-                if (nextProject != null) LoadProject(nextProject.loadMethod, nextProject.path, nextProject.setActive, nextProject.onSuccess, nextProject.onUpdate, nextProject.onFailed);
+                StartNextQueuedLoad();
             }
 
             {
