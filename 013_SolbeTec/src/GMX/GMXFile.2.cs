@@ -223,6 +223,8 @@ namespace SolbeTec.GMX
         private void ReadConfigs(List<GMXResource> _resList)
         {
             var resultData = new Dictionary<GMXResource, string>();
+            // Entries with a null file name are never requested, so they never report.
+            int requested = _resList.Count(r => r.ResourceFileName != null);
             // Results are gathered until every config has reported, then all are parsed together
             // in list order. The lock guards the dictionary in case callbacks arrive on other
             // threads.
@@ -231,9 +233,7 @@ namespace SolbeTec.GMX
                 lock (resultData)
                 {
                     resultData.Add(_res, _str);
-                    // This compares against the count of entries with a file name, since entries
-                    // with a null file name are never requested.
-                    if (resultData.Count == _resList.Count(r => r.ResourceFileName != null))
+                    if (resultData.Count == requested)
                     {
                         foreach (var res in _resList)
                         {
