@@ -14,9 +14,9 @@ namespace ProjectTool.Commands
                 // A path resolving to the program path or the current directory is ignored and the
                 // previous value is kept, so cleanup's recursive delete does not target either
                 // one.
-                var fullPath = Path.GetFullPath( value ).TrimEnd( Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar );
-                if ( !string.Equals( fullPath, Path.GetFullPath( GMTool.GMTool.ProgramPath ).TrimEnd( Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar ), StringComparison.OrdinalIgnoreCase )
-                        && !string.Equals( fullPath, Directory.GetCurrentDirectory().TrimEnd( Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar ), StringComparison.OrdinalIgnoreCase ) )
+                var fullPath = Path.TrimEndingDirectorySeparator( Path.GetFullPath( value ) );
+                if ( !string.Equals( fullPath, Path.TrimEndingDirectorySeparator( Path.GetFullPath( GMTool.GMTool.ProgramPath ) ), StringComparison.OrdinalIgnoreCase )
+                        && !string.Equals( fullPath, Path.TrimEndingDirectorySeparator( Directory.GetCurrentDirectory() ), StringComparison.OrdinalIgnoreCase ) )
                 {
                     base.Value = value;
                 }
