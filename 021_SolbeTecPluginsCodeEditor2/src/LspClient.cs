@@ -1333,6 +1333,15 @@ public sealed partial class LspClient
 		});
 	}
 
+	/// <summary>
+	/// Orders text edits from the end of the text backwards, so each one's positions still match the text as it was
+	/// before any edit in the list; edits at the same position end up in the text in their given order.
+	/// </summary>
+	internal static IEnumerable<TextEdit> EndToStart(IEnumerable<TextEdit> _edits)
+	{
+		return Enumerable.Reverse(_edits).OrderByDescending(x => x.Range.Start.Line).ThenByDescending(x => x.Range.Start.Character);
+	}
+
 	public void ApplyWorkspaceEdit(WorkspaceEdit? wsEdit)
 	{
 		if (wsEdit is null)
@@ -1370,7 +1379,7 @@ public sealed partial class LspClient
 				// edits to files on disk are not undoable.
 				var undoInfo = editor == null ? null : doc.Lines.BeginEdit(false, editor.Selection, editor.Cursor);
 
-				foreach (var edit in Enumerable.Reverse(changedFile.Value).OrderByDescending(x => x.Range.Start.Line).ThenByDescending(x => x.Range.Start.Character))
+				foreach (var edit in EndToStart(changedFile.Value))
 				{
 					if (doc == null)
 					{
@@ -1451,7 +1460,7 @@ public sealed partial class LspClient
 						{
 							var undoInfo = editor.Document.Lines.BeginEdit(false, editor.Selection, editor.Cursor);
 
-							foreach (var edit in Enumerable.Reverse(changedFile.TextDocumentEdit.Edits).OrderByDescending(x => x.Range.Start.Line).ThenByDescending(x => x.Range.Start.Character))
+							foreach (var edit in EndToStart(changedFile.TextDocumentEdit.Edits))
 							{
 								if (edit.Range.Start != edit.Range.End)
 								{

@@ -252,11 +252,7 @@ public sealed class Document
 
             // Each edit deletes its range and then inserts the new text at the range start,
             // applied from the end of the document backwards so earlier positions stay valid.
-            foreach (var edit in result.Select((e, i) => (Edit: e, Index: i))
-                         .OrderByDescending(x => x.Edit.Range.Start.Line)
-                         .ThenByDescending(x => x.Edit.Range.Start.Character)
-                         .ThenByDescending(x => x.Index)
-                         .Select(x => x.Edit)) {
+            foreach (var edit in LspClient.EndToStart(result)) {
                 this.Lines.Delete(edit.Range.Start.Line, edit.Range.Start.Character, edit.Range.End.Line, edit.Range.End.Character);
                 this.Lines.Insert2(edit.Range.Start.Line, edit.Range.Start.Character, edit.NewText);
             }
