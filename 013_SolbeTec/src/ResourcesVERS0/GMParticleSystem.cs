@@ -194,18 +194,9 @@ namespace SolbeTec.Resources
         {
             base.PostDeserialise(_project);
 
-            // Post deserialise emitters
-            foreach (GMPSEmitter emitter in mEmitters)
-            {
-                if (emitter == null)
-                    continue;
-                emitter.parent = this;
-                emitter.PostDeserialise(_project);
-            }
-
             // Entries can be null after deserialisation; they are stripped back to front so
-            // RemoveAt does not shift indices still to be visited. The loop above runs first and
-            // skips null entries, so they are left for this cleanup.
+            // RemoveAt does not shift indices still to be visited. This runs before the loop
+            // below, so that loop sees only emitters.
             if (mEmitters.Any((GMPSEmitter _em) => (_em == null)))
             {
                 for (int i = mEmitters.Count - 1; i >= 0; --i)
@@ -213,6 +204,13 @@ namespace SolbeTec.Resources
                     if (mEmitters[i] == null)
                         mEmitters.RemoveAt(i);
                 }
+            }
+
+            // Post deserialise emitters
+            foreach (GMPSEmitter emitter in mEmitters)
+            {
+                emitter.parent = this;
+                emitter.PostDeserialise(_project);
             }
 
             // Runs after the emitters have their parent set and are post-deserialised, so link
