@@ -106,7 +106,8 @@ public class CodeEditorTests(StartedIde ide)
         ide.Run(":edit scr_use");
         ide.Run(":click text_editor_panel2");
         ide.Run(":type . if (");
-        var windows = Eventually(o => o.Contains("DiagnosticsListBox grid_container: E GM1100") && o.Contains("1 Errors"), "show_diagnostics", ":windows");
+        // The keys go in one at a time, so the server may first report on the text typed so far; the wait is for the whole text's error.
+        var windows = Eventually(o => o.Contains("DiagnosticsListBox grid_container: E GM1100 Expected an expression but found 'var' scr_use 0:4") && o.Contains("1 Errors"), "show_diagnostics", ":windows");
         Assert.Contains("1 Errors", windows);
         Assert.Contains("DiagnosticsListBox grid_container: E GM1100 Expected an expression but found 'var' scr_use 0:4", windows);
 
