@@ -176,13 +176,36 @@ namespace SolbeTec.Plugins.LocalPackage
                 }
 
                 string message = null;
-                // The extraction message and progress are ignored, so success is shown whatever
-                // the extraction did.
+                // A message from the extraction means it failed; the partial folder is removed
+                // and the error is shown. Progress is ignored.
                 ZipUtil.ExtractZipArchive(
                     _file,
                     dstDir,
                     ref message,
                     _percent => { });
+
+                if (!string.IsNullOrEmpty(message))
+                {
+                    try
+                    {
+                        if (Directory.Exists(dstDir))
+                        {
+                            Directory.Delete(dstDir, true);
+                        }
+                    }
+                    catch (IOException)
+                    {
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                    }
+
+                    MessageDialog.ShowError(
+                            message,
+                            null,
+                            name).LocaliseTitle = "Prefab_InstallError_Title";
+                    return;
+                }
 
                 MessageDialog.ShowSuccess(
                         "Prefab_Install_Title",
