@@ -224,8 +224,11 @@ namespace SolbeTec.Plugins.LocalPackage
                 (_result, _userData) =>
                 {
                     string path = _result as string;
-                    // The result is stored as given and _onComplete is always called, so a
-                    // cancelled dialog can leave the path null and still start the export.
+                    // A cancelled dialog gives no path, so the export is not started.
+                    if (string.IsNullOrEmpty(path))
+                    {
+                        return;
+                    }
                     m_localPackageSavePath = path;
                     _onComplete();
                 });
