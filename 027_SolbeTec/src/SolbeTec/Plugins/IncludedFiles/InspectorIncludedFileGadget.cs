@@ -273,6 +273,11 @@ namespace SolbeTec.Plugins.IncludedFiles
 					mAllButton.Deactivated = mNoneButton.Deactivated = true;
 					mPlatformList.DeactivateRecursively(true);
 				}
+				else
+				{
+					mAllButton.Deactivated = mNoneButton.Deactivated = false;
+					mPlatformList.DeactivateRecursively(false);
+				}
 			}
 		}
 
