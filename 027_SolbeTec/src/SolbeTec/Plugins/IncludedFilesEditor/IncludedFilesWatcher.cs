@@ -458,9 +458,9 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
 
             if (FileIO.CheckFolderExists(_path))
             {
-                foreach (var path in mFileRefs.Keys)
+                foreach (var path in mFileRefs.Keys.ToList())
                 {
-                    if (path.StartsWith(_path))
+                    if (path.StartsWith(_path + "/"))
                         onDataFileDeleted(path);
                 }
             }
