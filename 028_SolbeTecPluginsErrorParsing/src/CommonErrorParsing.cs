@@ -356,7 +356,7 @@ namespace SolbeTec.Plugins.ErrorParsing
       int charnum = 0;
       string matched = "";
       
-      if (scriptnamenoline.StartsWith("gml_Script"))
+      if (scriptnamenoline.StartsWith("gml_Script") || scriptnamenoline.StartsWith("gml_GlobalScript"))
       {
         result.type = ResultType.SCRIPTERROR;
       }
