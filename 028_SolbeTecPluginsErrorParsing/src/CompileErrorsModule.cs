@@ -491,11 +491,11 @@ namespace SolbeTec.Plugins.ErrorParsing
                 if (lineParts.Length == 2)
                 {
                     var prefabId = lineParts[1].Trim() + "-1.0.0";
-                    // A prefab id already collected gets no second double-click handler. Only the
-                    // first row per id can trigger the install.
+                    // A prefab id already collected has its new row removed. Only the first row
+                    // per id is kept and can trigger the install.
                     if (m_missingPrefabs.Contains(prefabId))
                     {
-                        m_errors.RemoveRow(m_errors.GetRows().Count);
+                        m_errors.RemoveRow(m_errors.GetRows().Count - 1);
                     }
                     else
                     {
