@@ -442,9 +442,14 @@ namespace SolbeTec.Plugins.ErrorParsing
 
                     m_updatedfiles.Clear();
 
+                    if ((_doc == null) || string.IsNullOrEmpty(_doc.SourceFile))
+                    {
+                        m_left = _left;
+                        return;
+                    }
+
                     SyntaxErrorDocument _syntaxDoc;
-                    // _doc is used here without the null check made above, so a missing document
-                    // or SourceFile reaches this lookup.
+                    // Only reached when the document and its SourceFile are present.
                     if (!m_syntaxErrorDocuments.TryGetValue(_doc.SourceFile, out _syntaxDoc))
                     {
                         _syntaxDoc = new SyntaxErrorDocument();
