@@ -483,9 +483,9 @@ namespace SolbeTec.Plugins.PluginSelector
             {
                 foreach (GmAssembly assembly in Metadata.RequiredAssemblies)
                 {
-                    // Rows are laid out in EM units with ASSEMBLY_HEIGHT, while the parent heights
-                    // treat the same constant as pixels.
-                    PluginBody.InsertRow(PluginBody.NumRows, new(ASSEMBLY_HEIGHT, eGridLayoutMode.EM, true));
+                    // Rows are laid out in pixels with ASSEMBLY_HEIGHT, matching the
+                    // parent heights, which treat the same constant as pixels.
+                    PluginBody.InsertRow(PluginBody.NumRows, new(ASSEMBLY_HEIGHT, eGridLayoutMode.Pixels, true));
                     AssemblyEntry entry = new AssemblyEntry(this, PluginBody[0, PluginBody.NumRows - 1], assembly);
                     entry.Colour = (PluginBody.NumRows - 1)%2 == 0 ? AssemblyEntry.AssemblyGridDark : AssemblyEntry.AssemblyGridLight;
                     PluginBody[0, PluginBody.NumRows - 1].ContentColour = entry.Colour;
