@@ -736,7 +736,7 @@ namespace SolbeTec.Plugins.CodeDiagnostics
 		{
 			// Code is matched ordinally while message and asset name use invariant culture, all
 			// without case; a match in any one of them keeps the row.
-			if (diagnostic.Code.IndexOf(filterText, StringComparison.OrdinalIgnoreCase) >= 0)
+			if (diagnostic.Code != null && diagnostic.Code.IndexOf(filterText, StringComparison.OrdinalIgnoreCase) >= 0)
 				return true;
 
 			if (diagnostic.Message.IndexOf(filterText, StringComparison.InvariantCultureIgnoreCase) >= 0)
