@@ -141,6 +141,7 @@ public sealed class DiagnosticsModule : IProvideIDE, IDisposable, IShortcutConte
 		}
 
 		window = (Window)Package.WindowManager.CreateLayout("DiagnosticsWindow")[0];
+		m_shortcuts ??= AddShortcuts();
 		window.OnDestroyed.DoEveryTime(_ =>
 		{
 			// Unsubscribing here stops published diagnostics from calling RefreshUi after the
