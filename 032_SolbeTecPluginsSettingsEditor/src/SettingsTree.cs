@@ -609,10 +609,10 @@ namespace SolbeTec.Plugins.SettingsEditor
                     }
                 case ePrefType.text_date:
                     {
-                        // The text is parsed as an integer and converted, but nothing is sent on,
-                        // so a bad date still throws here while a good one is never stored.
+                        // The text is parsed as a date and sent on; text that is not a valid
+                        // date throws here.
                         string dateText = (gadget as IInputGadget).ValueToString();
-                        Convert.ToDateTime(Convert.ToInt32(dateText));
+                        SaveSetting(name, Convert.ToDateTime(dateText));
                         break;
                     }
                 case ePrefType.text_int:
@@ -2616,8 +2616,8 @@ namespace SolbeTec.Plugins.SettingsEditor
 
         /// <summary>
         /// Parameters are [min] or [min, max]. A single min leaves the max at 16777216, the largest
-        /// float that still holds every integer exactly. A min that fails to parse is ignored. The
-        /// foreach below expects parameters to be non-null.
+        /// float that still holds every integer exactly. A min that fails to parse is ignored. With
+        /// no parameters, no options are applied.
         /// </summary>
         private bool SetupNumericTextBox(SettingsEntry e, eNumericInputType _inputType)
         {
@@ -2658,7 +2658,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                         numericTextBox.MaxValue = maxValue;
                     }
                 }
-                object[] options = e.Attributes.parameters;
+                object[] options = e.Attributes.parameters ?? Array.Empty<object>();
                 foreach (object parameter in options)
                 {
                     if (parameter is string option)
@@ -2817,7 +2817,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                 if (lastDot != -1)
                 {
                     searchPath = path.Substring(0, lastDot);
-                    contentNode = m_contentTree.FindNode((TreeViewNode _node) => _node.Tag is ContentNodeTag contentNodeTag && contentNodeTag.Namespace == searchPath);
+                    contentNode = m_contentTree?.FindNode((TreeViewNode _node) => _node.Tag is ContentNodeTag contentNodeTag && contentNodeTag.Namespace == searchPath);
                     scrollNode = contentNode?.ParentNode;
                 }
             }
