@@ -353,6 +353,11 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 			
 			DocumentManager.OnDocumentOpened.DoEveryTime(OnCE2DocumentOpened);
 			DocumentManager.OnDocumentClosed.DoEveryTime(OnCE2DocumentClosed);
+			// Documents left open by an earlier manager (a layout closed and reopened) are followed too.
+			foreach (var doc in DocumentManager.GetOpenDocuments())
+			{
+				OnCE2DocumentOpened(doc);
+			}
             Language.OnLanguageUpdated.DoEveryTime(BreakpointManager_OnLanguageUpdated);
 		}
 
@@ -368,6 +373,12 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 
 		private void CE2Document_OnChange(SolbeTec.Plugins.CodeEditor2.Model.Document document, int startLine, int startColumn, int endLine, int endColumn, string text)
 		{
+			if (Instance != this)
+			{
+				document.OnDocumentChanged.Remove(CE2Document_OnChange);
+				return;
+			}
+
 			List<BreakpointDef> bpList = BreakpointManager.GetBreakpointsForDocument(document.Link.Resource);
             if (bpList == null)
 			{
@@ -396,9 +407,9 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 				numNewlines = startLine - endLine;
 			}
 
-			// This indexes forward while Remove may take items out of this same store list, so the
-			// element after a removed one is not visited in this pass.
-			for (int i = 0; i < bpList.Count; ++i)
+			// This indexes backward because Remove may take items out of this same store list, so
+			// every element is still visited in this pass.
+			for (int i = bpList.Count - 1; i >= 0; --i)
 			{
 				var breakpoint = bpList[i];
 
@@ -1008,6 +1019,9 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 				// Unregister from doc added/removed events from CodeEditor
 				TextEditorManager.TheCodeEditor.OnDocumentAdded.Remove(OnDocumentAdded);
 				TextEditorManager.TheCodeEditor.OnBreakpointsUpdated.Remove(OnDocumentBreakpointsUpdated);
+
+				DocumentManager.OnDocumentOpened.Remove(OnCE2DocumentOpened);
+				DocumentManager.OnDocumentClosed.Remove(OnCE2DocumentClosed);
 
 				Language.OnLanguageUpdated.Remove(BreakpointManager_OnLanguageUpdated);
 				PreferencesManager.OnChange.Remove(OnPreferencesChanged);
