@@ -65,8 +65,12 @@ namespace SolbeTec.Plugins.IconCache
 					UpdateNow--;
 					// Results are taken from the end of the list, so the most recently queued
 					// check runs first.
-					var action = m_initialScanResults.Last();
-					m_initialScanResults.RemoveAt(m_initialScanResults.Count - 1);
+					Action action;
+					lock (m_initialScanResults)
+					{
+						action = m_initialScanResults.Last();
+						m_initialScanResults.RemoveAt(m_initialScanResults.Count - 1);
+					}
 					action();
 				}
 			}
@@ -249,7 +253,6 @@ namespace SolbeTec.Plugins.IconCache
 			// lock keeps the lookup and insert together on the shared dictionary.
 			lock( ms_resourceImages )
 			{
-				_resource.adapter<IDEResourceAdapter>().OnIconRequested.DoEveryTime(() => { EnqueueForLoading(sourceImage, cacheInstance); });
 				if (ms_resourceImages.TryGetValue(_resource, out iconInfo))
 				{
 					// When the first frame's image changes, the callback is moved to the new
@@ -272,6 +275,14 @@ namespace SolbeTec.Plugins.IconCache
 					ms_resourceImages[_resource] = new IconInfo { ImageId = _resource.frames[ 0 ].name, SourceImage = sourceImage, SourceLoadCallback = onFrame0Load, IconImage = iconImage };
 					sourceImage.OnLoad.DoEveryTime(onFrame0Load);
 					iconInfo = ms_resourceImages[_resource];
+					var registered = new WeakReference<IconInfo>(iconInfo);
+					_resource.adapter<IDEResourceAdapter>().OnIconRequested.DoEveryTime(() =>
+					{
+						if (registered.TryGetTarget(out var info) && ms_resourceImages.TryGetValue(_resource, out var current) && current == info)
+						{
+							EnqueueForLoading(current.SourceImage, cacheInstance);
+						}
+					});
 				}
 			}
 			  
