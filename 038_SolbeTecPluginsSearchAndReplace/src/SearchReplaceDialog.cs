@@ -856,7 +856,7 @@ namespace SolbeTec.Plugins.SearchAndReplace
 
             SearchReplace.Result currResult = GetCurrentSearchResult();
             //Can't do anything if it's read only (or 'untouchable')
-            if (currResult.isReadOnly) { return; }
+            if (currResult == null || currResult.isReadOnly) { return; }
 
             // A replace only happens on a result that is already shown selected. If it is not,
             // this click just navigates to the result, so text the user has not seen is never
