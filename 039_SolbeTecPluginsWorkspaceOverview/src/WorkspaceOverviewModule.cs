@@ -68,7 +68,7 @@ namespace SolbeTec.Plugins.WorkspaceOverview
                 return;
             
             // create window
-            m_window = _ide.WindowManager.CreateLayout("WorkspaceOverviewWindow")[0] as Window;
+            m_window = _ide.WindowManager.CreateLayout("WorkspaceOverviewWindow")?[0] as Window;
             if (m_window == null)
             {
                 LayoutError();
@@ -78,10 +78,6 @@ namespace SolbeTec.Plugins.WorkspaceOverview
                 return;
             }
 
-            // Registered before the gadget lookups, so an early return on a missing gadget leaves
-            // this registration in place.
-            m_registration_CheckForKeyUp = WindowManager.OnPostInput.DoEveryTime(CheckForKeyUp);
-            
             m_window.StyleName = "workspace_overview_window";
             
             // get all UI elements
@@ -89,6 +85,7 @@ namespace SolbeTec.Plugins.WorkspaceOverview
             if (m_workspaces == null)
             {
                 LayoutError();
+                m_window = null;
 
                 // NOTE /// manually deactivate this module, because it failed to build window layout
                 PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
@@ -98,11 +95,16 @@ namespace SolbeTec.Plugins.WorkspaceOverview
             if (m_active == null)
             {
                 LayoutError();
+                m_window = null;
 
                 // NOTE /// manually deactivate this module, because it failed to build window layout
                 PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
                 return;
             }
+
+            // Registered after the gadget lookups, so an early return on a missing gadget leaves
+            // nothing registered.
+            m_registration_CheckForKeyUp = WindowManager.OnPostInput.DoEveryTime(CheckForKeyUp);
 
             // window callbacks
             m_window.OnCloseBegin.DoEveryTime(OnClose);
@@ -201,6 +203,8 @@ namespace SolbeTec.Plugins.WorkspaceOverview
                     continue;
 
                 GUIBase listItem = CreateListItem(_listbox, workspace, true, "icon_workspace", workspace.Label);
+                if (listItem == null)
+                    return;
                 // Local copy so each focus handler captures its own workspace.
                 TabItem workspace1 = workspace;
                 listItem.OnFocus.DoEveryTime(_focus =>
