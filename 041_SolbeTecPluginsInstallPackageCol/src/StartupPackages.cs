@@ -41,7 +41,14 @@ public static class StartupPackages
 
                 if (!alreadyInstalled)
                 {
-                    _ = TryInstallPackage(dependency, possibilities).ConfigureAwait(false);
+                    try
+                    {
+                        _ = TryInstallPackage(dependency, possibilities).ConfigureAwait(false);
+                    }
+                    catch (Exception exception)
+                    {
+                        Log.WriteLine(eLog.Error, $"Failed installing startup package {dependency.Name} - {exception.Message}");
+                    }
                 }
             }
         });
