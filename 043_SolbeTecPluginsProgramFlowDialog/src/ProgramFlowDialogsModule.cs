@@ -548,6 +548,10 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
                             Command.execute("request_close_cancelled");
                         }
                     }
+                    else if (_isRestarting)
+                    {
+                        CheckSaveOnExit(true);
+                    }
                     else
                     {
                         CheckExitConfirm(_result);
