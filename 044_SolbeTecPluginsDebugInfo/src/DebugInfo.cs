@@ -396,7 +396,7 @@ namespace SolbeTec.Plugins.DebugInfo
 
                 // Instantaneous FPS from this render's delta, beside the rolling sampled average.
                 debugtext += "\nFPS: " + (1.0 / _delta.TotalSeconds).ToString("F4");
-                debugtext += "\nSampled FPS: " + m_fpsrange.Average().ToString("F4");
+                debugtext += "\nSampled FPS: " + (m_fpsrange.Count > 0 ? m_fpsrange.Average() : 0.0).ToString("F4");
 
                 debugtext += "\nSleeps: " + sleeps;
 
