@@ -140,12 +140,12 @@ namespace SolbeTec.Plugins.ExtensionsEditor
         }
         else if ( iNumPermissions < iNumListitems )
         {
-          // Rows are removed by index 0..n-1 as the list shrinks, and the loop below then rewrites
+          // Rows are removed from the end as the list shrinks, and the loop below then rewrites
           // every caption, so only the row count has to match.
           int numListsToRemove = iNumListitems - iNumPermissions;
           for ( int i = 0; i < numListsToRemove; i++ )
           {
-            m_propPermissions.RemoveRow( i );
+            m_propPermissions.RemoveRow( iNumListitems - 1 - i );
           }
         }
 
