@@ -367,7 +367,8 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 
 			wInfo.LoadLayout(windowNode);
 
-			// Only the top edge and size are restored from the saved window info.
+			// The position and size are restored from the saved window info.
+			Left = wInfo.left;
 			Top = wInfo.top;
 			Width = wInfo.width;
 			Height = wInfo.height;
