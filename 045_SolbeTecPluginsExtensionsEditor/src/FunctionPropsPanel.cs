@@ -139,6 +139,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
                     m_parentTab.TabControlGadget.CloseTab( m_parentTab );
                 }
             };
+            m_controller.OnDeleted += onDelete;
 
             // Tearing down with the root gadget stops model changes from reaching a panel that has
             // been destroyed.
