@@ -225,16 +225,15 @@ namespace SolbeTec.Plugins.ExtensionsEditor
                     SourceControlAction sa = new SourceControlAction("MainPropsWindow:AddFrameworkToSourceControl");
                     
                     sa.AddToRepository( new List<string> { destPath } );
-                    // The un-ignore handlers are attached to the directory action, which was
-                    // already ended with End(true), while the repository add is a separate action
-                    // ended afterwards.
-                    sca.OnCompleted.DoEveryTime( ( _1, _2 ) =>
+                    // The un-ignore handlers are attached to the repository add action, which is
+                    // ended afterwards, so they run when it finishes.
+                    sa.OnCompleted.DoEveryTime( ( _1, _2 ) =>
                     {
                         ProjectInfo.Current?.Watcher.UnignoreResource(m_parentController);
 
                     } );
                 
-                    sca.OnError.DoEveryTime( ( _1, _2 ) =>
+                    sa.OnError.DoEveryTime( ( _1, _2 ) =>
                     {
                         ProjectInfo.Current?.Watcher.UnignoreResource(m_parentController);
                     } );
@@ -249,6 +248,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
             };
             StudioConsole.WriteLine("Executing command '" + p.StartInfo.FileName + " " + string.Join( " ", p.StartInfo.ArgumentList ) );
             p.Start();
+            p.BeginOutputReadLine();
         }
         private void AddFramework_Windows()
         {
@@ -315,12 +315,12 @@ namespace SolbeTec.Plugins.ExtensionsEditor
                     SourceControlAction sca = new SourceControlAction("MainPropsWindow:AddFrameworkToSourceControl");
 
                     sca.AddToRepository(new List<string> { destPath });
-                    action.OnCompleted.DoEveryTime((_1, _2) =>
+                    sca.OnCompleted.DoEveryTime((_1, _2) =>
                     {
                         ProjectInfo.Current?.Watcher.UnignoreResource(m_parentController);
                     });
                 
-                    action.OnError.DoEveryTime((_1, _2) =>
+                    sca.OnError.DoEveryTime((_1, _2) =>
                     {
                         ProjectInfo.Current?.Watcher.UnignoreResource(m_parentController);
                     });
