@@ -112,9 +112,10 @@ namespace SolbeTec.Plugins.ExtensionsEditor
         /// <inheritdoc/>
         protected override void ApplyToBoundProperty()
         {
-            // The mask is rebuilt only from visible checkboxes, so bits for hidden targets are
-            // cleared on write.
-            long value = 0L;
+            // The mask starts from the current value, so bits for hidden targets are kept on
+            // write.
+            object current = RetrieveBoundProperty();
+            long value = current is long ? (long)current : 0L;
 
             foreach (var item in Items)
             {
@@ -122,9 +123,10 @@ namespace SolbeTec.Plugins.ExtensionsEditor
                 if (row != null)
                 {
                     CheckBox checkbox = row.GetGadget(0) as CheckBox;
-                    if (checkbox != null && checkbox.Checked)
+                    if (checkbox != null)
                     {
-                        value |= 1L << (int)checkbox.Tag;
+                        long bit = 1L << (int)checkbox.Tag;
+                        value = checkbox.Checked ? (value | bit) : (value & ~bit);
                     }
                 }
             }
