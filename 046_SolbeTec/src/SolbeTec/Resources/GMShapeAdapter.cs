@@ -238,8 +238,7 @@ namespace SolbeTec.Resources
 				GMSubShape ss = subShapes[i];
 				List<SVGFile.SubPath> paths = new List<SVGFile.SubPath>();
 				// Outline shapes use their point list as one path. Shapes that are already
-				// triangles become one path per triangle, but only when hidden geometry is
-				// clipped, because only that mode uses other shapes' outlines as occluders.
+				// triangles become one path per triangle.
 				if (ss.preTriangulated == false)
 				{
 					SVGFile.SubPath p = new SVGFile.SubPath();
@@ -251,7 +250,7 @@ namespace SolbeTec.Resources
 					p.CalcProperties();
 					paths.Add(p);
 				}
-				else if (_clipHiddenGeometry == true)
+				else
 				{
 					for (int j = 0; j < ss.tris.Count; j += 3)
 					{
@@ -1796,6 +1795,8 @@ namespace SolbeTec.Resources
 			_contextStack.Pop();
 		}
 
+		private HashSet<SVGFile.SVGElement> m_activeUseElements = new HashSet<SVGFile.SVGElement>();
+
 		/// <summary>
 		/// Emits geometry for each element outside defs and clipPath. A use element also renders
 		/// its target with the use's own context on the stack, so the target inherits the use's
@@ -1851,9 +1852,16 @@ namespace SolbeTec.Resources
 					if (att.isAnchorRef)
 					{
 						SVGFile.SVGElement refedElement;
-						if (_SVGElementsWithID.TryGetValue(att.href, out refedElement) && refedElement != null)
+						if (_SVGElementsWithID.TryGetValue(att.href, out refedElement) && refedElement != null && m_activeUseElements.Add(_element))
 						{
-							AddSVGElementToStyleGroup(_styleGroup, _contextStack, refedElement, _precision, _SVGElementsWithID);
+							try
+							{
+								AddSVGElementToStyleGroup(_styleGroup, _contextStack, refedElement, _precision, _SVGElementsWithID);
+							}
+							finally
+							{
+								m_activeUseElements.Remove(_element);
+							}
 						}
 					}
 				}
