@@ -679,13 +679,17 @@ public partial class SVGFile
 			{
 				nonScalingStroke = true;
 			}
-			// With non-scaling-stroke, the fill is moved into view space before the strokes are
+			// With non-scaling-stroke, the fill and line paths are moved into view space before the strokes are
 			// built, so stroke width is measured after the transform. Otherwise, both are built
 			// untransformed and then transformed together. When the two lists are the same object,
 			// the strokes come from already-transformed paths.
 			if (nonScalingStroke)
 			{
 				TransformSubPaths(fillSubPaths, pathViewTransform);
+				if (lineSubPaths != fillSubPaths)
+				{
+					TransformSubPaths(lineSubPaths, pathViewTransform);
+				}
 			}
 			List<SubPath> strokeSubPaths = GenerateLineSubPaths(lineSubPaths, context);
 			if (!nonScalingStroke)
