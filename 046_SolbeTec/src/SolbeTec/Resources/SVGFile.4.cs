@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;                       // Stopwatch
+using System.Globalization;
 using System.Xml;
 
 using Clipper2Lib;
@@ -467,9 +468,9 @@ namespace SolbeTec.Resources
                         y = new SVGAttribute_y(this);
                     }
 
-                    // Builds the translate as text using ToString with the current culture; the
+                    // Builds the translate as text using ToString with the invariant culture; the
                     // transform attribute parses that text.
-                    SVGAttribute_transform transform = new SVGAttribute_transform("translate(" + x.x.GetAsPixels(0f).ToString() + "," + y.y.GetAsPixels(0f).ToString() + ")");
+                    SVGAttribute_transform transform = new SVGAttribute_transform("translate(" + x.x.GetAsPixels(0f).ToString(CultureInfo.InvariantCulture) + "," + y.y.GetAsPixels(0f).ToString(CultureInfo.InvariantCulture) + ")");
 
                     // Need to create a combined transform, to account for the x,y translation built-in
                     SVGAttribute_transform existing_transform = null;
