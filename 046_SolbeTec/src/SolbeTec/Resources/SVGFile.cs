@@ -1083,7 +1083,7 @@ public partial class SVGFile
     public static bool IsSubShapeTooSmall(SubPath _subPath, float _threshold = SVG_default_area_threshold)
     {
         double aa_min_dist = (((double)_subPath.maxX - (double)_subPath.minX) *
-                              ((double)_subPath.maxY - (double)_subPath.minY) * (double)SVG_default_area_threshold);
+                              ((double)_subPath.maxY - (double)_subPath.minY) * (double)_threshold);
 
         // The sign depends on winding, so the test checks a range on both sides of zero.
         double areax2 = Triangulator.AreaX2_highprecision(_subPath.points);
