@@ -52,10 +52,10 @@ namespace SolbeTec.GUI.Gadgets.Settings
 		private SolbeTec.Core.Utils.WeakEventStruct<SolbeTec.GUI.InputValueChanged> m_backing_OnForceSave = new WeakEventStruct<InputValueChanged>();
 
 		/// <summary>
-		/// Static, so only the most recently initialised instance's tick command id is held.
+		/// Each instance holds the id of the tick command it registered.
 		/// Destroy removes whatever id is stored here.
 		/// </summary>
-		static long tick_id = 0;
+		long tick_id = 0;
 
 		public SettingsMultilayerIconGenerator() : base()
 		{
@@ -316,7 +316,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
 				return;
 			}
 
-			// Refreshing stays paused until Tick sees every component Finished.
+			// Refreshing stays paused until Tick sees no component still Processing.
 			GameOptionsDialog.PauseRefreshing = true;
 		}
 		#endregion
@@ -344,9 +344,10 @@ namespace SolbeTec.GUI.Gadgets.Settings
 				return;
 			}
 
-			// An Idle component also counts as unfinished. Any component with no source file
-			// therefore keeps this false and the refresh never runs.
+			// An Idle component is ignored. The refresh runs once no component is Processing
+			// and at least one has Finished.
 			bool bProcessFinished = true;
+			bool bAnyFinished = false;
 
 			foreach(ImageGenerationComponent data in m_imageGenerationData)
 			{
@@ -354,14 +355,18 @@ namespace SolbeTec.GUI.Gadgets.Settings
 				{
 					data.Tick();
 
-					if(data.Status != ImageGenerationComponent.ProgressStatus.Finished)
+					if(data.Status == ImageGenerationComponent.ProgressStatus.Processing)
 					{
 						bProcessFinished = false;
+					}
+					else if(data.Status == ImageGenerationComponent.ProgressStatus.Finished)
+					{
+						bAnyFinished = true;
 					}
 				}
 			}
 
-			if(bProcessFinished)
+			if(bProcessFinished && bAnyFinished)
 			{
 				GameOptionsDialog.PauseRefreshing = false;
 
