@@ -118,9 +118,9 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
 						//start off saying we're awaiting installation
 						projectsWaitingOnInstallations.Add ( projectPath );
 
-						// Task.Run returns as soon as the work is scheduled, so the removal from
-						// the wait list after this block runs without waiting for the searches or
-						// installs to finish.
+						// Task.Run returns as soon as the work is scheduled; the path leaves the
+						// wait list only once the background searches have finished and the
+						// installs are queued.
 						try {
 							Task.Run ( async () => {
 								try {
@@ -152,6 +152,12 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
 									PrefabsToFind = new Dictionary<string, bool> ();
 									PackagesToPrefabs = new Dictionary<string, string> ();
 								}
+								finally {
+									//and remove us from the waitlist so we can try again
+									WindowManager.DoLaterOnMainThread ( () => {
+										projectsWaitingOnInstallations.Remove ( projectPath );
+									} );
+								}
 							} );
 						}
 						catch ( Exception x) {
@@ -159,19 +165,17 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
 							onMissingPrefabComplete = null;
 							PrefabsToFind = new Dictionary<string, bool> ();
 							PackagesToPrefabs = new Dictionary<string, string> ();
+							projectsWaitingOnInstallations.Remove ( projectPath );
 						}
-
-						//and remove us from the waitlist so we can try again
-						projectsWaitingOnInstallations.Remove ( projectPath );
 					}
 					else {
 
 						//If you're trying to select a project that you don't have any of its prefabs, it won't let you
 						//return back the project selection screen through the dialog
 						string filePath = Path.GetFullPath(projectPath);
-						// If no project is open, GetFullPath gets null and throws
-						// ArgumentNullException; the outer catch logs it and no delete is offered.
-						string currentProjectPath = Path.GetFullPath(ProjectInfo.UserProject?.pathToYYP);
+						// If no project is open, the current path stays null and the delete is offered.
+						string userProjectPath = ProjectInfo.UserProject?.pathToYYP;
+						string currentProjectPath = userProjectPath != null ? Path.GetFullPath(userProjectPath) : null;
 						if (filePath != currentProjectPath )
 							OfferToDeleteProject ( projectPath );
 					}
@@ -471,6 +475,12 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
 						}
 						catch ( Exception x ) {
 							Log.WriteLine ( eLog.Error, x.Message);
+							WindowManager.DoLaterOnMainThread ( () => {
+								if (_onSuccess != null) {
+									_onSuccess(false);
+								}
+							} );
+							return;
 						}
 
 		                WindowManager.DoLaterOnMainThread ( () => {
