@@ -247,10 +247,9 @@ namespace SolbeTec.Plugins.Inspector
                     if (i == 0)
                     {
                         CreateWindow(false, targetDock, targetTab, targetDockIndex);
-                        var lastInspectables = InspectorManager.GetLastInspection();
-                        if (lastInspectables.Any())
+                        if (InspectorManager.CanInspect(res))
                         {
-                            InspectorSelected(lastInspectables);
+                            InspectSelection(new List<object> { res });
                         }
                     }
                     else
