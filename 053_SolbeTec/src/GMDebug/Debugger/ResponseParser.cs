@@ -444,10 +444,10 @@ namespace SolbeTec.GMDebug.Debugger
       for (int i=0; i<Count; i++)
       {
         string VarName;
-        string ScrName = Update.Script.Name;
+        string ScrName = (Update.Script != null) ? Update.Script.Name : null;
         // When the script's base and offset addresses differ, names are resolved under
         // "gml_Script_" plus the resource name rather than the script name.
-        if (Update.Script.BaseAddress != Update.Script.OffsetAddress)
+        if (Update.Script != null && Update.Script.BaseAddress != Update.Script.OffsetAddress)
         {
           ScrName = "gml_Script_" + Update.Script.ResourceName;
         }
