@@ -76,14 +76,13 @@ public class WatchEntry : VarModel {
                 {
                     if (Expression.Contains(_argNames[i]))
                     {
-                        // Only the first whole-word match of each name is replaced; later uses of
-                        // the same name stay as written.
+                        // Every whole-word match of each name is replaced.
                         var match = Regex.Match(Expression, @"\b" + _argNames[i] + @"\b");
                         if (match != Match.Empty)
                         {
                             // Replacing in place shifts later text, but each name is searched
                             // again on the updated string, so indices stay valid.
-                            Expression = Expression.Remove(match.Index, match.Length).Insert(match.Index, $"argument{i}");
+                            Expression = Regex.Replace(Expression, @"\b" + _argNames[i] + @"\b", $"argument{i}");
                             m_argNameMappings.Add($"{i}:{_argNames[i]}");
                         }
                     }
