@@ -302,7 +302,7 @@ class GameLayout
                     }
                     else
                     {
-                        string key = string.Format("{0}_{1}_{2}", obj.Name, script.EventId, script.SubEventId);
+                        string key = string.Format("{0}_{1}_{2}", script.ResourceName, script.EventId, script.SubEventId);
                         norravio.AddScriptKey(key, script);
                     }
                 }
