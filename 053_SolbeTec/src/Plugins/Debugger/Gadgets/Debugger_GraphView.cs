@@ -49,10 +49,10 @@ namespace SolbeTec.Plugins.Debugger.Gadgets
                 // Max throws on an empty list, so a tick with no per-tick FPS values cannot be
                 // turned into a batch point.
                 float _intermediateMax = _batchValues.Max();
-                // The test compares the tick's own value against the stored highest, but it stores
-                // the largest batch value. The scale therefore follows the spikes inside a tick
+                // The test compares the largest batch value against the stored highest and stores
+                // it. The scale therefore follows the spikes inside a tick
                 // rather than the averaged sample.
-                if (!HighestValues.ContainsKey(_graphType) || _value > HighestValues[_graphType]) {
+                if (!HighestValues.ContainsKey(_graphType) || _intermediateMax > HighestValues[_graphType]) {
                     HighestValues[_graphType] = _intermediateMax;
                 }
             }
