@@ -275,6 +275,10 @@ namespace SolbeTec.Plugins.Debugger.Gadgets
       RemoveAllNodes();
       m_nodeIdMap = new Dictionary<ResourceBase, ResourceDataNode>();
 
+      CreateNodeFunc = ConstructNode;
+      DebuggerManager.OnViewSource.Remove(DebuggerViewSource);
+      DebuggerManager.OnViewSource.DoEveryTime(DebuggerViewSource);
+
 			// We need to listen and update valid scripts for the debugger, when connected.
       DebuggerManager.OnConnectionChanged.Remove(DebuggerOnConnectionChanged);
       DebuggerManager.OnConnectionChanged.DoEveryTime(DebuggerOnConnectionChanged);
