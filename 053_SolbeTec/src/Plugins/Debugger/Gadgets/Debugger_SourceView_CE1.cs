@@ -455,7 +455,7 @@ namespace SolbeTec.Plugins.Debugger.Gadgets
 
 			// The new code editor (Code Editor 2.0) adds its own read-only support so we don't want to ever set this to true when using it
 			// This preserves the per-file read/write information which prevents parsing for output documents
-			bool readOnly = (m_areReadonly || IDE.IsCodeEditor2Enabled);
+			bool readOnly = (m_areReadonly && !IDE.IsCodeEditor2Enabled);
 
 			TextDocumentTabItem tab;
 
