@@ -130,19 +130,22 @@ internal class LazyTreeViewNode : TreeViewNode
     private LazyTreeView ParentLazyTree => (LazyTreeView)ParentTreeView;
     
     /// <summary>
-    /// Child rows are built on the first expand only, while no GUI children exist, so later expands
-    /// do not add them again.
+    /// Child rows are built on expand for data children that have no GUI row yet, so later expands
+    /// do not add existing ones again.
     /// </summary>
     protected override void ExpandCollapse()
     {
         // Datanode Expanding
         if (Expanded && 
-            DataNode.Nodes != null && DataNode.Nodes.Count > 0 &&
-            Nodes.Count == 0)
+            DataNode.Nodes != null && DataNode.Nodes.Count > 0)
         {
             // Need to populate the gui nodes
             foreach (var childNode in DataNode.Nodes)
             {
+                if (childNode.GuiNode != null)
+                {
+                    continue;
+                }
                 var node = ParentLazyTree.CreateNodeFunc(childNode);
                 node.DataNode = childNode;
                 childNode.GuiNode = node;
