@@ -174,7 +174,7 @@ namespace BrivaVel.Handlers
                 }
                 else
                 {
-                    if (variable.Item1.Type == eGmlType.Identifier)
+                    if (variable.Item1.Type.Type == eGmlType.Identifier)
                     {
                         // An identifier whose type context carries documentation links to that URL
                         // before any declaration site; the URL is trimmed of whitespace.
