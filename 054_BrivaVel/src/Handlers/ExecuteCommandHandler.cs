@@ -133,8 +133,8 @@ public sealed class ExecuteCommandHandler : ExecuteCommandHandlerBase
             // check if its a ccg
             if (packageIdAndVersion.Contains(".yyp"))
             {
-                // The flag is set before the load and cleared only in the success callback, so a
-                // failed load leaves it set.
+                // The flag is set before the load and cleared in both the success and the failure
+                // callback.
                 ProjectInfo.ImportLoad = true;
                 // its a ccg
                 await ProjectInfo.LoadProjectOnTask(packageIdAndVersion, false, serialiserSettings, true, (ResourceBaseLoadSuccess loadSuccess) =>
@@ -145,6 +145,7 @@ public sealed class ExecuteCommandHandler : ExecuteCommandHandlerBase
                 null,
                 (ResourceBaseLoadFailed loadFailure) =>
                 {
+                    ProjectInfo.ImportLoad = false;
                     // Rethrowing from the failure callback ends the whole command before anything
                     // is duplicated.
                     throw loadFailure.SerialiseException;
@@ -435,6 +436,7 @@ public sealed class ExecuteCommandHandler : ExecuteCommandHandlerBase
             {
                 var name = jValue.Value<string>();
                 converted = ProjectInfo.Current.FindResourceByName(name, type);
+                return converted;
             }
             else
             {
