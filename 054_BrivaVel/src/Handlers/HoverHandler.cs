@@ -190,7 +190,7 @@ namespace BrivaVel.Handlers
 
             var newParams = new List<FunctionParameter>(funcContext.Meta.Parameters.Count);
             var returnType = doc.ReturnType.Type;
-            if (returnType.Count == 1)
+            if (returnType == null || returnType.Count == 1)
               returnType = funcContext.Meta.ReturnType;
 
             for (int i = 0; i < funcContext.Meta.Parameters.Count; i++)
