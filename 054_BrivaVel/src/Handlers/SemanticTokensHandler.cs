@@ -201,21 +201,21 @@ public sealed class SemanticTokensHandler : SemanticTokensHandlerBase
         int tokenStart = tokens[index + 1];
         int tokenLength = tokens[index + 2];
         
-        if (column + tokenStart >= range.Start.Character)
+        if (line > range.Start.Line || column + tokenStart >= range.Start.Character)
         {
           foundStart = true;
           // The first kept token is written with its absolute line, so the data restarts from line
           // 0.
-          resultBuilder.AddRange(line, tokenStart, tokenLength, tokens[index + 3], tokens[index + 4]);
+          resultBuilder.AddRange(line, column + tokenStart, tokenLength, tokens[index + 3], tokens[index + 4]);
         }
         else if (column + tokenStart + tokenLength >= range.Start.Character)
         {
           foundStart = true;
           // A token that straddles the start is cut to its visible part, e.g. a token at column 4
-          // of length 6 with start character 7 keeps length 3 at column 0.
+          // of length 6 with start character 7 keeps length 3 at column 7.
           int lengthOffset = (column + tokenStart + tokenLength) - range.Start.Character;
-          resultBuilder.AddRange(line, 0, lengthOffset, tokens[index + 3], tokens[index + 4]);
-          offset = tokenStart - lengthOffset;
+          resultBuilder.AddRange(line, range.Start.Character, lengthOffset, tokens[index + 3], tokens[index + 4]);
+          offset = range.Start.Character - (column + tokenStart);
         }
         else
         {
@@ -226,11 +226,11 @@ public sealed class SemanticTokensHandler : SemanticTokensHandlerBase
       else
       {
         // Before the end line is reached, tokens are copied with their original deltas.
-        if (range.End.Line != line)
+        if (range.End.Line > line)
         {
           if (offset > 0)
           {
-            resultBuilder.AddRange(tokens[index], tokens[index + 1] - offset, tokens[index + 2], tokens[index + 3], tokens[index + 4]);
+            resultBuilder.AddRange(tokens[index], tokens[index + 1] - (deltaLine == 0 ? offset : 0), tokens[index + 2], tokens[index + 3], tokens[index + 4]);
             offset = 0;
           }
           else
@@ -245,7 +245,7 @@ public sealed class SemanticTokensHandler : SemanticTokensHandlerBase
         
         // On the end line, tokens starting at or after the end character stop the scan, and a
         // token that crosses it is shortened to end there.
-        if (column + tokenStart >= range.End.Character)
+        if (line > range.End.Line || column + tokenStart >= range.End.Character)
         {
           break;
         }
