@@ -406,10 +406,11 @@ namespace BrivaVel.Services
                 try
                 {
                     // The delay is cancellable, and cancelling it throws; the empty catch swallows
-                    // that so a superseded job ends quietly.
+                    // that so a superseded job ends quietly. The parse itself is queued after the
+                    // delay, so it runs in turn with the other background jobs.
                     await Task.Delay(2500, cancelToken);
                     if (cancelToken.IsCancellationRequested) return;
-                    Project?.ParseSingle(context, true, cancelToken);
+                    EnqueueJob(_ => { if (!cancelToken.IsCancellationRequested) Project?.ParseSingle(context, true, cancelToken); });
                 }
                 catch { }
             });
@@ -617,6 +618,8 @@ namespace BrivaVel.Services
 
             var normalContributions = 0;
 
+            lock (diagnosticsPending)
+            {
             HashSet<Uri> sent = new();
             // The walk goes newest-first and the first event seen per URI wins, so only the latest
             // diagnostics for a document are published and older ones for the same URI are
@@ -646,9 +649,10 @@ namespace BrivaVel.Services
                 normalContributions += evt.Diagnostics.Count;
             }
 
-            // Events added by another thread between the loop and this Clear are discarded
-            // unpublished; the list is not locked.
+            // The list is locked for both the loop and this Clear, so events added by another
+            // thread wait and are published on the next flush.
             diagnosticsPending.Clear();
+            }
         }
 
         public async Task AsyncWaitForInitialization(CancellationToken cancellationToken)
@@ -704,7 +708,7 @@ namespace BrivaVel.Services
 
             // finish collecting event
             DiagnosticUpdateEvent e = new DiagnosticUpdateEvent(uri, diagnostics);
-            diagnosticsPending.Add(e);
+            lock (diagnosticsPending) diagnosticsPending.Add(e);
 
             // yield debouncing then signal diagnostics thread
             diagnosticsExpirationTs = DateTime.UtcNow.Add(TimeSpan.FromMilliseconds(500f));
