@@ -377,7 +377,7 @@ public sealed class GMProjectService
 
     private async Task<Exception?> OpenProject(string projectDirectory)
     {
-        Exception? result = null;
+        Exception? result = new FileNotFoundException("No .yyp project file was found.", projectDirectory);
 
         // Walks up from the workspace folder towards the filesystem root until a .yyp file loads.
         while (!string.IsNullOrEmpty(projectDirectory))
@@ -857,7 +857,7 @@ public sealed class GMProjectService
         }
         else if (string.Equals(assetType, "objects", StringComparison.OrdinalIgnoreCase))
         {
-            string[] parts = assetPath.Split('_');
+            string[] parts = assetPath.Split('_', 2);
             if (parts.Length < 2)
                 return;
             if (ProjectInfo.Current.FindResourceByName(assetName, typeof(GMObject)) is not GMObject obj)
