@@ -204,6 +204,9 @@ internal static class ParentProcessMonitor {
         private delegate void CFFileDescriptorCallBack(nint f, uint callbackTypes, nint info);
         #endregion
 
+        // Keeps the delegate handed to native code reachable for as long as this watcher exists.
+        private CFFileDescriptorCallBack noteExitCallback;
+
         public int ParentProcessId { get; private set; }
 
         public void Initialize() {
@@ -225,8 +228,9 @@ internal static class ParentProcessMonitor {
 
             // Lets the main run loop call OnNoteExit once the queue has an event; true makes
             // invalidating the wrapper also close the queue.
+            noteExitCallback = OnNoteExit;
             var f = CFFileDescriptorCreate(kCFAllocatorDefault, kq, true,
-                OnNoteExit, IntPtr.Zero);
+                noteExitCallback, IntPtr.Zero);
             // The read callback fires once per enable, which is enough for the single exit event.
             CFFileDescriptorEnableCallBacks(f, kCFFileDescriptorReadCallBack);
 
