@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using SolbeTec.Core.Utils;
@@ -457,9 +458,12 @@ namespace SolbeTec.Plugins.Audio
             List<string> filesToDelete;
             try
             {
-                // Pattern "name-*.*" also matches assets whose names start with this name plus a
-                // hyphen, e.g. "boom" matches "boom-big-2ch-...".
-                filesToDelete = Directory.GetFiles(cacheDir, $"{baseName}-*.*").ToList();
+                // Pattern "name-*.*" alone also matches assets whose names start with this name plus a
+                // hyphen, e.g. "boom" matches "boom-big-2ch-...", so keep only "name-Nch-Nhz-" files.
+                var ownPattern = new Regex($"^{Regex.Escape(baseName)}-\\d+ch-\\d+hz-", RegexOptions.IgnoreCase);
+                filesToDelete = Directory.GetFiles(cacheDir, $"{baseName}-*.*")
+                    .Where(f => ownPattern.IsMatch(Path.GetFileName(f)))
+                    .ToList();
             }
             catch (Exception e)
             {
