@@ -82,8 +82,8 @@ namespace SolbeTec.Plugins.Audio
                 List<KeyValuePair<string, Preference>> prefs = PreferencesManager.Find(SelectedDevicePreference, PrefSearchOptions.SearchExactMatch);
                 if (prefs == null || prefs.Count == 0)
                 {
-                    // First run: stores the current preferred device's name as the initial value.
-                    Preference where = PreferencesManager.Add(SelectedDevicePreference, PreferredDevice, ePrefZone.Machine);
+                    // First run: stores the current preferred device's name, or "Default", as the initial value.
+                    Preference where = PreferencesManager.Add(SelectedDevicePreference, (string)(PreferredDevice ?? new Device(null)), ePrefZone.Machine);
                     where.Attributes = new Prefs(SelectedDevicePreference, 2, "Default Audio Device", "defaultaudiodevice", ePrefType.text_string);
                 }
                 else if (prefs?.Count == 1)
@@ -159,8 +159,8 @@ namespace SolbeTec.Plugins.Audio
         [PluginFunction("audio_device_manager_get_preferred", "", "audio_device_manager_get_preferred", "command")]
         public static string GetPreferred(object _)
         {
-            // Throws when no outputs exist, since PreferredDevice is then null.
-            return PreferredDevice.FriendlyName;
+            // Returns null when no outputs exist, since PreferredDevice is then null.
+            return PreferredDevice?.FriendlyName;
         }
     }
 }
