@@ -61,6 +61,7 @@ public class SoundInstance
 
     private int instHandle = -1;
     private string convertedPath = null;
+    private int prepareVersion;
     
     public string Path => playbackConfig.sound?.GetFullSoundPath();
     public int AssetHandle => YYAL.GetAssetHandleFromPath(convertedPath);
@@ -294,6 +295,7 @@ public class SoundInstance
     /// </summary>
     private async void PrepareToPlay()
     {
+        var version = ++prepareVersion;
         OnConversionStart.Throw();
         // Check path exists
         if (playbackConfig.sound == null || string.IsNullOrEmpty(playbackConfig.sound.soundFile) || !File.Exists(playbackConfig.sound.GetFullSoundPath()))
@@ -306,7 +308,7 @@ public class SoundInstance
         // Conversion runs asynchronously, so Play, Stop and SwapAsset can be called while this
         // awaits; the state stays Converting until the switch below sets it.
         var (result, path) = await Cache.Convert(playbackConfig.sound);
-        convertedPath = path;
+        if (version != prepareVersion) return;
 
         switch (result)
         {
