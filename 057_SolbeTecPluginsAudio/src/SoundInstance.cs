@@ -365,6 +365,7 @@ public class SoundInstance {
 	}
 
 	public void Reset() {
+		OnPlay.ClearListeners();
 		OnStop.ClearListeners();
 		OnPause.ClearListeners();
 		OnResume.ClearListeners();
