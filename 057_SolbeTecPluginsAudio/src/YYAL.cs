@@ -26,6 +26,9 @@ internal static class YYAL
     /// </summary>
     private static nint playbackConfigPtr = nint.Zero;
     private static nint playbackEventPtr = nint.Zero;
+    // The callback tables stay referenced here so their delegates outlive the native registration.
+    private static FsFns fsFns;
+    private static LogFns logFns;
 
     /// <summary>
     /// Owns the read-only stream behind one engine file handle. FileShare.Delete lets other code
@@ -71,7 +74,7 @@ internal static class YYAL
                 // custom hook is given.
                 Result.Check(NativeMethods.SetAllocatorFunctions(nint.Zero));
                 
-                FsFns fsFns = new()
+                fsFns = new()
                 {
                     fopen  = FOpen,
                     fclose = FClose,
@@ -86,7 +89,7 @@ internal static class YYAL
                 Result.Check(NativeMethods.SetFilesystemFunctions(fsFnsPtr));
                 System.Runtime.InteropServices.Marshal.FreeHGlobal(fsFnsPtr);
                 
-                LogFns logFns = new()
+                logFns = new()
                 {
                     log = LogCallback
                 };
