@@ -627,6 +627,7 @@ namespace SolbeTec.Plugins.BugReporter
                     webRequest.Method = "POST";
 
                     var headerAccessToken = IDE.CurrentUser.AccessToken;
+                    webRequest.Headers[HttpRequestHeader.Authorization] = "Bearer " + headerAccessToken;
                     webRequest.ContentType = "application/json";
 
                     if (HttpUtil.ms_logging)
@@ -1027,6 +1028,8 @@ namespace SolbeTec.Plugins.BugReporter
                     {
                         if (_ct.IsCancellationRequested)
                         {
+                            ProjectInfo.Exporting = false;
+                            FileSystem.DeleteDirectory(tempDir, null, null, 999);
                             _onComplete(false, null);
                             return;
                         }
