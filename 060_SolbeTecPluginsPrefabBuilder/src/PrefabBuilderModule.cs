@@ -1022,7 +1022,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			}
 
 			PublisherName = pkgJson.author;
-			CollectionName = pkgJson.gm.displayName;
+			CollectionName = pkgJson.gm?.displayName;
 			var filename = pkgJson.files?.FirstOrDefault();
 			if (filename != null)
 			{
@@ -1035,13 +1035,13 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			PackageVersion = pkgJson.version;
 			PackageKeywords = pkgJson.keywords?.ToArray();
 			PackageDescriptionFull = pkgJson.description;
-			PackageDescriptionShort = pkgJson.gm.shortDescription;
+			PackageDescriptionShort = pkgJson.gm?.shortDescription;
 			LicenceFilePath = pkgJson.license;
 			m_licenseViewButton!.Deactivated = string.IsNullOrEmpty(LicenceFilePath) || !SolbeTec.Resources.FileIO.CheckFileExists(LicenceFilePath);
 			m_iconImageRef?.DecRefCount();
 			m_iconImageRef = null;
 
-            var icon = pkgJson.gm.icon;
+            var icon = pkgJson.gm?.icon;
             if (icon?.mime?.Contains("png") == true && icon.data != null)
             {
                 try
@@ -1087,7 +1087,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
                 }
             }
 
-            foreach (var kvp in pkgJson.gm.ide_versions)
+            foreach (var kvp in pkgJson.gm?.ide_versions ?? new Dictionary<eBuildType, string>())
             {
                 string text = kvp.Value;
                 if(text.StartsWith(">="))
@@ -1223,6 +1223,8 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			dialog.ShowDialog((_result, _userData) =>
 			{
 				m_localPackageSavePath = _result as string;
+				if (string.IsNullOrEmpty(m_localPackageSavePath))
+					return;
 				_onComplete();
 			}, null);
 		}
