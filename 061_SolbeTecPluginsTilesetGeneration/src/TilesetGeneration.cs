@@ -165,6 +165,8 @@ namespace SolbeTec.Plugins.TilesetGeneration
             {
                 ImageRef image = m_alltilesets[tileset];
                 m_alltilesets.Remove(tileset);
+                m_regenerateTilesets.Remove(tileset);
+                m_awaitingtilesets.Remove(tileset);
                 RemoveTileSetCallbacks(tileset);
                 RemoveImageRefCallback(image);
             }
@@ -335,6 +337,11 @@ namespace SolbeTec.Plugins.TilesetGeneration
 
                 IAsyncRequest asyncrequest = new GenerateTileSetOperation(_image, _resource, TileSetProcessed);
                 m_asyncQueue.QueueRequest(asyncrequest);
+            }
+            else
+            {
+                _image.DecRefCount();
+                UnBlockSave();
             }
 
         }
