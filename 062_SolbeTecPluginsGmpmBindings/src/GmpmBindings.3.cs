@@ -124,7 +124,7 @@ namespace SolbeTec.Plugins.GmpmBindings
               }
               else
               {
-                onComplete?.Invoke(result);
+                onComplete?.Invoke(result.success ? new GMPMResult(false, "", GMPMFailReason.UnableToExtractNpm) : result);
               }
             });
         }
@@ -522,9 +522,10 @@ namespace SolbeTec.Plugins.GmpmBindings
       }
 
       Updating = true;
-      // Reset so that an exception thrown by the package manager leaves 0 and is therefore
-      // reported as success.
+      // Reset before each install; an exception thrown by the package manager is tracked
+      // separately and reported as failure.
       packageManagerExitCode = 0;
+      bool installThrew = false;
 
       var sw = Stopwatch.StartNew();
       try
@@ -533,6 +534,7 @@ namespace SolbeTec.Plugins.GmpmBindings
       }
       catch(Exception e)
       {
+        installThrew = true;
         Log.WriteLine(eLog.ConsoleOnly, "GMPM:RunInstallProcess failed: {0}", e.Message);
         if (e.InnerException != null)
         {
@@ -551,7 +553,7 @@ namespace SolbeTec.Plugins.GmpmBindings
       File.Delete(_packagesFile);
 
       // handling the exit code is now the responsibility of the caller
-      return packageManagerExitCode == 0 ?
+      return packageManagerExitCode == 0 && !installThrew ?
         new GMPMResult(true, "", GMPMFailReason.None) :
         new GMPMResult(false, "", GMPMFailReason.GmpmFailed, packageManagerExitCode);
     }
