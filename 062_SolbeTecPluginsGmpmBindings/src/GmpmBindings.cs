@@ -115,7 +115,11 @@ namespace SolbeTec.Plugins.GmpmBindings
                 {
                     // Uses the synchronous overload, which sets gmpmInitialised, so the check
                     // below can report straight away.
-                    InitialiseGMPMWithNPM(customNPMPath, customNodePath);
+                    int code = InitialiseGMPMWithNPM(customNPMPath, customNodePath);
+                    if (code != 0)
+                    {
+                        onComplete?.Invoke(new GMPMResult(false, $"InitWithNPM returned {code}", GMPMFailReason.UnableToExtractNpm));
+                    }
                 }
                 // Check if cached version is valid
                 else if (!ValidateNodeCache(nodeRootPath))
@@ -131,13 +135,17 @@ namespace SolbeTec.Plugins.GmpmBindings
                         }
                         else
                         {
-                            onComplete?.Invoke(result);
+                            onComplete?.Invoke(result.success ? new GMPMResult(false, "Extracted node cache failed validation", GMPMFailReason.UnableToExtractNpm) : result);
                         }
                     });
                 }
                 else
                 {
-                    InitialiseGMPMWithNPM(GetCacheNPMPath(nodeRootPath), GetCacheNodePath(nodeRootPath));
+                    int code = InitialiseGMPMWithNPM(GetCacheNPMPath(nodeRootPath), GetCacheNodePath(nodeRootPath));
+                    if (code != 0)
+                    {
+                        onComplete?.Invoke(new GMPMResult(false, $"InitWithNPM returned {code}", GMPMFailReason.UnableToExtractNpm));
+                    }
                 }
             }
 
