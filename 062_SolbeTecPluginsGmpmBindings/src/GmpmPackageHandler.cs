@@ -179,6 +179,7 @@ namespace SolbeTec.Plugins.GmpmBindings
             try {
                 packageManagerExitCode = await GmpmBindings.InvokeGMPMRunInstallProcess(_packagesFile, _packagesInstallDir, _packageRemote, _username, _password, _gmToken, _deviceId);
             } catch (Exception e) {
+                packageManagerExitCode = -1;
                 Core.Utils.Log.WriteLine(Core.Utils.eLog.Error, "GMPM:RunInstallProcess failed: {0}", e.Message);
                 if (e.InnerException != null) {
                     Core.Utils.Log.WriteLine(Core.Utils.eLog.Error, "InnerException : {0}", e.InnerException.Message);
