@@ -165,8 +165,8 @@ namespace SolbeTec.Plugins.YYZImportExport
 
             Log.WriteLine(Core.Utils.eLog.Default, "YYZ Export: Saving temporarily to: " + tempProjectPath);
 
-            // Source control stays paused until OnCompressEnd; an early Deactivate does not resume
-            // it.
+            // Source control stays paused until OnCompressEnd, or until CompressYYZ stops early;
+            // Deactivate itself does not resume it.
             SourceControl.Pause();
 
             // Prevent prompts for save overwrites while exporting
@@ -365,6 +365,7 @@ namespace SolbeTec.Plugins.YYZImportExport
                     MessageDialog.ShowWarning("yyzexport_message", "yyzexport_failed");
                     SolbeTec.Core.Utils.StudioConsole.WriteLine("YYZExport - invalid file path");
                     Deactivate();
+                    SourceControl.UnPause();
                     return;
                 }
 
@@ -381,6 +382,7 @@ namespace SolbeTec.Plugins.YYZImportExport
             else
             {
                 Deactivate();
+                SourceControl.UnPause();
             }
         }
 
