@@ -25,8 +25,8 @@ namespace GMTool.Commands
                 
                 input = Console.ReadLine();
 
-                // ReadLine returns null at end of input; it is treated as an empty line.
-                input ??= "";
+                // ReadLine returns null at end of input; it ends the loop.
+                if (input == null) break;
 
                 if (GMTool.EchoCommands) ConsoleWriter.WriteLine(input);
 
