@@ -103,7 +103,7 @@ namespace GMTool.Commands
                         // becomes key="value", and ConvertLineToParams strips those quotes, so
                         // {"COUNT":"3","SHUFFLE":true} on deck_draw gives `deck draw COUNT="3"
                         // SHUFFLE`.
-                        foreach (KeyValuePair<string, JsonElement> arg in JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(parameters["arguments"])!)
+                        foreach (KeyValuePair<string, JsonElement> arg in JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(parameters["arguments"]) ?? new Dictionary<string, JsonElement>())
                         {
                             if (arg.Value.ValueKind == JsonValueKind.True)
                             {
