@@ -41,7 +41,7 @@ namespace GMTool.Commands
             }
 
             // Blank lines are dropped. A "\r\n" pair leaves an empty entry that RemoveEmptyEntries
-            // removes. Lines holding only spaces are kept.
+            // removes. Lines holding only spaces are kept here and skipped below.
             string[] lines = File.ReadAllText(path).Split(new string[] { "\r", "\n", "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 
             bool success = true;
@@ -50,7 +50,7 @@ namespace GMTool.Commands
                 // Every line is echoed, comments included.
                 ConsoleWriter.WriteLine("$> " + line);
                 // Only a '#' in the first character marks a comment. An indented '#' does not.
-                if(line.StartsWith('#'))
+                if(line.StartsWith('#') || string.IsNullOrWhiteSpace(line))
                 {
                     continue;
                 }
@@ -105,6 +105,12 @@ namespace GMTool.Commands
             {
                 int begin = tmp[i].IndexOf('"');
                 int end = tmp[i].LastIndexOf('"');
+
+                // Empty words from repeated or leading separators are dropped outside quotes.
+                if (string.Empty == working && string.Empty == tmp[i])
+                {
+                    continue;
+                }
 
                 // A word with no quote, or with two or more, stands alone.
                 if (string.Empty == working && (-1 == begin && -1 == end || begin != end))
