@@ -63,8 +63,9 @@ namespace GMTool.Library
                 var showThisColumnDueToRepeats = countUnique > 1;
                 var showThisColumnDueNoVarianceUnlessNoRowsToShow = countUnique == 1;
 
-                // A column shows when its decision demands it or its values differ between rows.
-                masterShownFlags[i] = showEvenIfValuesInColumnRepeat || showThisColumnDueToRepeats;
+                // A column shows when its decision demands it, its values differ between rows, or
+                // there is exactly one row.
+                masterShownFlags[i] = showEvenIfValuesInColumnRepeat || showThisColumnDueToRepeats || tableHasData == 1;
 
                 // Break out constant fields (unless would generate empty table
                 if (showThisColumnDueNoVarianceUnlessNoRowsToShow && tableHasData > 1)
