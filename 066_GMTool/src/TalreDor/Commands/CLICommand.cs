@@ -35,13 +35,12 @@ public class CLICommand : ICommand
         while (TalreDor.ProcessCommands)
         {
             Console.Write("|> ");
-            // ReadLine returns null at end of input. The empty line then matches no command and
-            // the loop keeps going, so only EXIT ends it.
+            // ReadLine returns null at end of input, which ends the prompt just as EXIT would.
             cmds = Console.ReadLine();
 
             if (null == cmds)
             {
-                cmds = "";
+                break;
             }
 
             if (TalreDor.EchoCommands)
