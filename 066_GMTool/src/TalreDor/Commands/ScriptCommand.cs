@@ -105,6 +105,8 @@ public class ScriptCommand : ICommand
         bool finishedParam = false;
         for (int word = 0; word < segments?.Length; ++word)
         {
+            if (String.Empty == currentParam && String.Empty == segments[word])
+                continue;
             int startQuoteIndex = segments[word].IndexOf('"');
             int endQuoteIndex = segments[word].LastIndexOf('"');
 
