@@ -112,6 +112,20 @@ internal static class PluginLoading
 				return (Result<Ok>)new Error($"Failed loading plugin {plugin}");
 			}
 			return (Result<Ok>)default(Ok);
+		}).Match(delegate(Ok ok)
+		{
+			return (Result<Ok>)ok;
+		}, delegate(Error error)
+		{
+			if (plugin.AssemblyLoadContext != null)
+			{
+				if (plugin.AssemblyLoadContext != AssemblyLoadContext.Default)
+				{
+					plugin.AssemblyLoadContext.Unload();
+				}
+				plugin.AssemblyLoadContext = null;
+			}
+			return (Result<Ok>)error;
 		});
 	}
 
