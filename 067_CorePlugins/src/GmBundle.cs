@@ -143,8 +143,8 @@ namespace CorePlugins
                 return false;
             }
 
-            // The cheap identity fields are checked first. Plugins are not compared here even
-            // though they are part of the hash.
+            // The cheap identity fields are checked first. Plugins are compared last, as they
+            // are part of the hash.
             if (!Name.Equals(other.Name) || Version != other.Version || !MetadataPath.Equals(other.MetadataPath))
             {
                 return false;
@@ -156,7 +156,7 @@ namespace CorePlugins
                 return false;
             }
 
-            return true;
+            return Plugins.SequenceEqual(other.Plugins);
         }
 
         public override bool Equals(object? obj)
