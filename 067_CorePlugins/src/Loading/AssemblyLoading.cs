@@ -56,7 +56,17 @@ namespace CorePlugins.Loading
 
         private static Result<Ok> IsAssemblyDataValid(byte[] assemblyData, GmAssembly assembly)
         {
+            if (assemblyData.Length < 0x40)
+            {
+                return new AssemblyPortableExecutableFormatError(assembly);
+            }
+
             var peHeaderOffset = BitConverter.ToInt32(assemblyData, 0x3C); // Offset to PE header
+            if (peHeaderOffset < 0 || peHeaderOffset > assemblyData.Length - 4)
+            {
+                return new AssemblyPortableExecutableFormatError(assembly);
+            }
+
             var ntSignature = BitConverter.ToInt32(assemblyData, peHeaderOffset); // NT Signature ("PE\0\0")
 
             if (ntSignature != 0x00004550) // PE header signature
@@ -67,10 +77,19 @@ namespace CorePlugins.Loading
             var machineOffset = peHeaderOffset + 4; // Skip "PE\0\0"
             var optionalHeaderOffset = machineOffset + 20;
 
+            if (optionalHeaderOffset > assemblyData.Length - 2)
+            {
+                return new AssemblyPortableExecutableFormatError(assembly);
+            }
+
             var size = BitConverter.ToInt16(assemblyData, machineOffset + 16);
             var is32Bit = BitConverter.ToInt16(assemblyData, optionalHeaderOffset) == 0x10B;
 
             var dataDictionaryOffset = optionalHeaderOffset + (is32Bit ? 0x60 : 0x70);
+            if (dataDictionaryOffset > assemblyData.Length - 0x78)
+            {
+                return new AssemblyPortableExecutableFormatError(assembly);
+            }
             var clrHeaderOffset = BitConverter.ToInt64(assemblyData, dataDictionaryOffset + 0x70);
 
             if (clrHeaderOffset == 0)
