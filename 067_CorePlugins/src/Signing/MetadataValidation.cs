@@ -111,13 +111,20 @@ public class MetadataValidation
 		var hashBytes = sha256.ComputeHash(textBytes);
 		sha256.Dispose();
 
-		var signatureBytes = Convert.FromBase64String(_signature);
+		try
+		{
+			var signatureBytes = Convert.FromBase64String(_signature);
 
-		var privateKeyObject = PublicKeyFactory.CreateKey(Convert.FromBase64String(_publicKey));
-		var privateKeyParams = (RsaKeyParameters)privateKeyObject;
-		var signer = SignerUtilities.GetSigner("SHA256withRSA");
-		signer.Init(false, privateKeyParams);
-		signer.BlockUpdate(hashBytes, 0, hashBytes.Length);
-		return signer.VerifySignature(signatureBytes);
+			var privateKeyObject = PublicKeyFactory.CreateKey(Convert.FromBase64String(_publicKey));
+			var privateKeyParams = (RsaKeyParameters)privateKeyObject;
+			var signer = SignerUtilities.GetSigner("SHA256withRSA");
+			signer.Init(false, privateKeyParams);
+			signer.BlockUpdate(hashBytes, 0, hashBytes.Length);
+			return signer.VerifySignature(signatureBytes);
+		}
+		catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is ArgumentException)
+		{
+			return false;
+		}
 	}
 }
