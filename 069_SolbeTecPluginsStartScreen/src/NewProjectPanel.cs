@@ -1853,7 +1853,7 @@ namespace SolbeTec.Plugins.StartScreen
             var packageURL = Demo.GetDownloadURL(scriptType);
             // A URL not starting with "http" is treated as relative and prefixed with the
             // marketplace base.
-            if (!packageURL.StartsWith("http"))
+            if (!string.IsNullOrEmpty(packageURL) && !packageURL.StartsWith("http"))
             {
                 // relative URL: prefix the marketplace address
                 packageURL = MacroExpansion.Expand("${marketplaceAPIURI}") + packageURL;
@@ -2071,7 +2071,7 @@ namespace SolbeTec.Plugins.StartScreen
 
             IDE.CloseProject(() =>
             {
-                string templateName = SelectedDemo.DisplayName;
+                string templateName = asset.DisplayName;
                 Action finalActions = () =>
                 {
                     var project = ProjectInfo.Current;
