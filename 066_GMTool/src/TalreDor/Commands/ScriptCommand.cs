@@ -53,7 +53,7 @@ public class ScriptCommand : ICommand
         foreach (String line in lines)
         {
             Console.WriteLine("$> " + line);
-            if (!line.StartsWith('#'))
+            if (!line.StartsWith('#') && !String.IsNullOrWhiteSpace(line))
             {
                 ICommand? cmd = TalreDor.GetCommand(ScriptCommand.ConvertLineToParams(line), TalreDor.PrimaryCommands);
                 // Exact type checks, so subclasses of the prompt or exit commands are executed
