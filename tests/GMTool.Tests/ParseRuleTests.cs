@@ -53,8 +53,18 @@ public class ParseRuleTests
     Assert.DoesNotContain("SIDES=7", output);
   }
 
+  [Fact]
+  public async Task CliEndsAtTheEndOfItsInput()
+  {
+    // Without EXIT: the prompt ends when its input does (a TimeoutException when it doesn't).
+    var (code, output) = await Task.Run(() => Tool.RunWithInput("ROLL SIDES=6\n", "CLI")).WaitAsync(TimeSpan.FromSeconds(30));
+    Assert.Equal(0, code);
+    Assert.Contains("rolled SIDES=6", output);
+  }
+
   [Theory]
   [InlineData("# roll twice\r\nROLL SIDES=\"big die\" COUNT=2\r\nSCRIPT PATH=x\r\nDICE ROLL SIDES=20 LOUD\r\nEXIT\r\nROLL SIDES=99\r\n", 0, "rolled SIDES=20 COUNT=1 LOUD=TRUE")]
+  [InlineData("  ROLL SIDES=\"big die\"  COUNT=2\n \t \nDICE  ROLL SIDES=20\tLOUD\nEXIT\nROLL SIDES=99\n", 0, "rolled SIDES=20 COUNT=1 LOUD=TRUE")]
   [InlineData("ROLL SIDES=6\nJUGGLE\nROLL SIDES=99\n", 1, "Unknown Command: JUGGLE")]
   public void ScriptRunsEachLineUntilExitOrFailure(string script, int code, string expected)
   {
