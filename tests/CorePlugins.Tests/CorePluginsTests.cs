@@ -1,5 +1,6 @@
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
+using CorePlugins.ErrorHandling.Errors;
 using CorePlugins.Loading;
 using CorePlugins.Serialization;
 
@@ -22,9 +23,9 @@ public class CorePluginsTests : IDisposable
     }
 
     /// <summary>A signed bundle with one "loader" plugin whose assembly is this test assembly.</summary>
-    private JsonObject SignedLoaderBundle()
+    private JsonObject SignedLoaderBundle(string? dll = null)
     {
-        string dll = typeof(TestTypeLoader).Assembly.Location;
+        dll ??= typeof(TestTypeLoader).Assembly.Location;
         string checksum = Convert.ToBase64String(SHA256.HashData(File.ReadAllBytes(dll)));
         // The signed message: all values in document order but signature, verify and empty strings
         // (strings standing directly in an array, here supported_types, are not part of it).
@@ -69,6 +70,18 @@ public class CorePluginsTests : IDisposable
     }
 
     [Fact]
+    public void TruncatedAssemblyFailsTheLoadWithAFormatError()
+    {
+        string dll = Path.Combine(dir.FullName, "Short.dll");
+        File.WriteAllBytes(dll, File.ReadAllBytes(typeof(TestTypeLoader).Assembly.Location)[..0x30]);
+        Discover(SignedLoaderBundle(dll).ToJsonString());
+
+        var error = CorePlugins.LoadPluginBundle(Assert.Single(CorePlugins.Bundles)).ExpectError();
+
+        Assert.IsType<AssemblyPortableExecutableFormatError>(error);
+    }
+
+    [Fact]
     public void BundleChangedAfterSigningIsRefused()
     {
         JsonObject json = SignedLoaderBundle();
@@ -85,6 +98,7 @@ public class CorePluginsTests : IDisposable
     [InlineData("{ \"name\": \"x\", \"bundle_version\": \"1.0.0\", \"author\": \"a\" }", "Could not deserialize")]
     [InlineData("{ \"name\": \"x\", \"bundle_version\": \"1.0.0\", \"author\": \"a\", \"plugins\": [] }", "At least one plugin is required")]
     [InlineData("{ \"name\": \"x\", \"bundle_version\": \"1.0.0\", \"author\": \"a\", \"plugins\": [ { \"plugin_name\": \"p\", \"plugin_version\": \"1\", \"type\": \"system\" } ] }", "missing a signature")]
+    [InlineData("{ \"name\": \"x\", \"bundle_version\": \"1.0.0\", \"author\": \"a\", \"plugins\": [ { \"plugin_name\": \"p\", \"plugin_version\": \"1\", \"type\": \"system\" } ], \"signature\": \"not base64\", \"verify\": \"not base64\" }", "bad signature")]
     public void MalformedMetadataIsRefused(string content, string reason)
     {
         Discover(content);
