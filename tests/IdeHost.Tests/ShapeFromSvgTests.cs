@@ -45,6 +45,48 @@ public class ShapeFromSvgTests(StartedIde ide)
         Assert.Equal((49f, -1f, 71f), (MathF.Round(stroke.minX, 3), MathF.Round(stroke.minY, 3), MathF.Round(stroke.maxX, 3)));
     }
 
+    [Fact]
+    public void AUseOfItsOwnGroupDrawsTheGroupWithoutEndlessRecursion()
+    {
+        var shape = FromSvg("""
+            <svg xmlns="http://www.w3.org/2000/svg" width="100" height="100">
+              <g id="a"><rect width="10" height="10" fill="#ff0000"/><use href="#a" x="20"/></g>
+            </svg>
+            """, false);
+
+        Assert.Equal(0xff0000ffu, ((SolidFillStyleData)Assert.Single(shape.styleGroups).fillStyles[0]).rgba);
+    }
+
+    [Fact]
+    public void ARegionOfAShapeWithHiddenGeometryClippedKeepsTheClippedFills()
+    {
+        // The red rect's left 40 pixels are all that the blue one on top leaves of it.
+        var source = FromSvg("""
+            <svg xmlns="http://www.w3.org/2000/svg" width="100" height="100">
+              <rect width="60" height="100" fill="#ff0000"/>
+              <rect x="40" width="60" height="100" fill="#0000ff"/>
+            </svg>
+            """, true);
+        var shape = new GMShape();
+        dynamic adapter = shape.adapter<ResourceAdapter>()!;
+        Assert.True(adapter.BuildShapeFromOtherShape(source, CancellationToken.None, true, 0f, 0f, 100f, 100f));
+
+        var group = Assert.Single(shape.styleGroups);
+        Assert.Equal(4000f, group.shapes.Where(s => s.fillStyle1 == 0).Sum(Area), 1);
+        Assert.Equal(6000f, group.shapes.Where(s => s.fillStyle1 == 1).Sum(Area), 1);
+    }
+
+    private static GMShape FromSvg(string _text, bool _clipHidden)
+    {
+        var svg = Path.Combine(Directory.CreateTempSubdirectory("shape").FullName, "shape.svg");
+        File.WriteAllText(svg, _text);
+        var shape = new GMShape();
+        dynamic adapter = shape.adapter<ResourceAdapter>()!;
+        Assert.True(adapter.ParseSVG(svg));
+        Assert.True(adapter.CreateFromSVG(0.5f, _clipHidden, CancellationToken.None));
+        return shape;
+    }
+
     private static float Area(GMSubShape shape)
     {
         float area = 0;
