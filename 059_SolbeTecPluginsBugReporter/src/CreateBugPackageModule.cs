@@ -950,6 +950,8 @@ namespace SolbeTec.Plugins.BugReporter
                     {
                         if (_ct.IsCancellationRequested)
                         {
+                            ProjectInfo.Exporting = false;
+                            FileSystem.DeleteDirectory(tempDir, null, null, 999);
                             _onComplete(false, null);
                             return;
                         }
