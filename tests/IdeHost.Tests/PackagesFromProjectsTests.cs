@@ -190,6 +190,25 @@ public class PackagesFromProjectsTests(StartedIde ide) : IDisposable
     }
 
     [Fact]
+    public void APackageJsonWithoutAGmSectionFillsTheBuilder()
+    {
+        string game = Game("Plain", "scr_hello");
+        // Written by hand: no "gm" section (display name, icon, IDE versions).
+        File.WriteAllText(P("Plain", "package.json"), """{ "name": "plain-prefab", "version": "1.2.3", "author": "Me" }""");
+        CorePlugins.CorePlugins.UpdateFeatureFlags(["prefab-builder"], [], false);
+        try
+        {
+            var listing = Run($":open {game}", "open_prefab_builder", ":windows");
+            Assert.Contains("version_minor: 2", listing);
+        }
+        finally
+        {
+            CorePlugins.CorePlugins.UpdateFeatureFlags([], [], false);
+            Run(":close PrefabBuilder_Title");
+        }
+    }
+
+    [Fact]
     public void OnlyAnInternalDeveloperMayUseTheDebugBuildOrUppercaseNames()
     {
         CorePlugins.CorePlugins.UpdateFeatureFlags(["prefab-builder"], [], false);
