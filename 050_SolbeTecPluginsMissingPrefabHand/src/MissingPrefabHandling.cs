@@ -357,6 +357,11 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
             catch (Exception e)
             {
               Log.WriteLine(eLog.Error, e.Message);
+              WindowManager.DoLaterOnMainThread(delegate ()
+              {
+                _onSuccess?.Invoke(false);
+              });
+              return;
             }
 
             WindowManager.DoLaterOnMainThread(delegate ()
