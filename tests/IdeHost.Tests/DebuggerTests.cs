@@ -308,6 +308,20 @@ public class DebuggerTests(StartedIde ide)
     }
 
     [Fact]
+    public void ABreakpointInTheNextProjectOpenedMovesOnceWithALineAddedAboveIt()
+    {
+        // The breakpoint manager of the project closed before is gone; only the open project's moves the breakpoint.
+        OpenWithBreakpoint(NewProject("Closed"));
+        OpenWithBreakpoint(NewProject("Reopened"));
+        ide.Run(":key Up");
+        ide.Run(":key Up");
+        ide.Run(":key Enter");
+        ide.Run(":wait 1");
+        Assert.Contains("bp_label: Script scr_move : line 4", ide.Run("open_breakpoint_mgr") + ide.Run(":windows"));
+        PreferencesManager.Set("cloud.Code Editor 2.Enabled", false);
+    }
+
+    [Fact]
     public void ABreakpointSetInACopySavedAsIsKeptWithTheCopy()
     {
         string original = NewProject("Original"), copy = Path.Combine(Directory.CreateTempSubdirectory("debug").FullName, "Copy.yyp");

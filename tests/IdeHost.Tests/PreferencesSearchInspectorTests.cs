@@ -128,6 +128,24 @@ public class PreferencesSearchInspectorTests(StartedIde ide)
     }
 
     [Fact]
+    public void ReplaceWhileTheEndOfResultsQuestionIsOpenDoesNothing()
+    {
+        Open(NavigationAndHistoryTests.NewProject());
+        ide.Run(":key Ctrl+Shift+H");
+        ide.Run(":type search_text return");
+        ide.Run(":type replace_text yield");
+        // Find next past the last match asks whether to start again from the first.
+        string windows = "";
+        for (int i = 0; i < 10 && !windows.Contains("SearchReplace_EndOfResults"); i++)
+            windows = ide.Run(":click FindNextButton") + ide.Run(":wait 0.5") + ide.Run(":windows");
+        Assert.Contains("SearchReplace_EndOfResults", windows);
+        Assert.DoesNotContain("failed", ide.Run(":click ReplaceSelectedButton"));
+        ide.Run(":answer no");
+        while (SolbeTec.IDE.WindowManager.Windows.Count > 0)
+            ide.Run(":close");
+    }
+
+    [Fact]
     public void TheInspectorShowsTheEditedResourceAndARenameInItIsSaved()
     {
         string yyp = NavigationAndHistoryTests.NewProject(), dir = Path.GetDirectoryName(yyp)!;

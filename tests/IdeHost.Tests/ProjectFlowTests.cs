@@ -142,6 +142,19 @@ public class ProjectFlowTests(StartedIde ide)
         Directory.Delete(home, true);
     }
 
+    /// <summary>A restart asked with a change unsaved asks to save, then restarts the IDE (in the IDE program).</summary>
+    [Fact]
+    public void ARestartWithUnsavedChangesAsksToSaveAndRestarts()
+    {
+        string home = Directory.CreateTempSubdirectory("restart-home").FullName;
+        // A new texture group is the change.
+        var output = PreferencesSearchInspectorTests.RunProgram(home, $":open \"{NewProject("Restarted")}\"", "manage_texture_groups",
+            ":click btn_addnew", "request_exit_ide true", ":windows", ":answer no");
+        Assert.Contains("Exit_SaveProject", output);
+        Assert.Contains("IDE restarting", output);
+        Directory.Delete(home, true);
+    }
+
     [Fact]
     public void TheOnboardingTabOpensWithItsTextsAndItsClosingIsKeptInThePreferences()
     {
