@@ -34,6 +34,23 @@ public class LanguageServerTests
     }
 
     [Fact]
+    public void WorkspaceFolders_OneWithNoProjectLeavesTheNextToLoad()
+    {
+        using var server = new LspServer();
+        string empty = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "brivavel_empty_" + Guid.NewGuid().ToString("N"))).FullName;
+        var project = new { uri = server.Uri(""), name = "Demo" };
+        Assert.NotNull(server.Diagnostics(server.Script("scr_a")));
+
+        server.Notify("workspace/didChangeWorkspaceFolders", new { @event = new { added = Array.Empty<object>(), removed = new[] { project } } });
+        server.Notify("workspace/didChangeWorkspaceFolders", new { @event = new { added = new object[] { new { uri = new Uri(empty).AbsoluteUri, name = "empty" }, project }, removed = Array.Empty<object>() } });
+
+        // the project is loaded and analysed again
+        Assert.NotNull(server.Diagnostics(server.Script("scr_a")));
+        Assert.StartsWith("```feather\nfunction add_numbers", Text(server.Hover(server.Script("scr_b"), 1, 14)));
+        Directory.Delete(empty);
+    }
+
+    [Fact]
     public void OpenChangeClose_TheOpenBufferIsParsedAndAClosedOneIgnoresChanges()
     {
         using var server = new LspServer();
@@ -151,6 +168,38 @@ public class LanguageServerTests
 
         Assert.NotEqual((string)full["resultId"], (string)delta["resultId"]);
         Assert.Equal([0, 4, 1, 1, 0], (delta["data"] ?? delta["edits"][0]["data"]).Values<int>().TakeLast(5));
+    }
+
+    [Theory]
+    // it starts after the last token of a line with tokens on the next lines
+    [InlineData(0, 20, 2, 40, new[] { 1, 8, 1, 1, 0, 0, 4, 11, 0, 0, 1, 11, 1, 1, 0 })]
+    // it starts after a token of its first line, before the next one
+    [InlineData(1, 10, 2, 40, new[] { 1, 12, 11, 0, 0, 1, 11, 1, 1, 0 })]
+    // it starts inside a token, which is cut to the part inside
+    [InlineData(1, 14, 3, 0, new[] { 1, 14, 9, 0, 0, 1, 11, 1, 1, 0 })]
+    public void SemanticTokens_OfARange_AreTheTokensInsideIt(int startLine, int startCharacter, int endLine, int endCharacter, int[] expected)
+    {
+        using var server = new LspServer();
+        string b = server.Script("scr_b");
+        server.Open(b, LspServer.ScrB);
+
+        JToken tokens = server.Request("textDocument/semanticTokens/range", new { textDocument = new { uri = b },
+            range = new { start = new { line = startLine, character = startCharacter }, end = new { line = endLine, character = endCharacter } } })["result"];
+
+        Assert.Equal(expected, tokens["data"].Values<int>());
+    }
+
+    [Fact]
+    public void SemanticTokens_OfARangeEndingInAStatementThatGoesOn_StopAtTheRangesLastLine()
+    {
+        using var server = new LspServer();
+        string b = server.Script("scr_b");
+        server.Open(b, "function use_it() {\n    var r = add_numbers(1,\n        r) * 3;\n    return r;\n}\n");
+
+        JToken tokens = server.Request("textDocument/semanticTokens/range", new { textDocument = new { uri = b },
+            range = new { start = new { line = 1, character = 0 }, end = new { line = 1, character = 40 } } })["result"];
+
+        Assert.Equal([1, 8, 1, 1, 0, 0, 4, 11, 0, 0], tokens["data"].Values<int>());
     }
 
     [Fact]
