@@ -377,6 +377,7 @@ public class SoundInstance
     public void Reset()
     {
         // Stop callbacks
+        OnPlay.ClearListeners();
         OnStop.ClearListeners();
         OnPause.ClearListeners();
         OnResume.ClearListeners();
