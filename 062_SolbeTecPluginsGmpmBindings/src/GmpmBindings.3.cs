@@ -108,7 +108,11 @@ namespace SolbeTec.Plugins.GmpmBindings
       {
         if (!string.IsNullOrEmpty(customNPMPath) && !string.IsNullOrEmpty(customNodePath))
         {
-          InitialiseGMPMWithNPM(customNPMPath, customNodePath);
+          int code = InitialiseGMPMWithNPM(customNPMPath, customNodePath);
+          if (code != 0)
+          {
+            onComplete?.Invoke(new GMPMResult(false, $"InitWithNPM returned {code}", GMPMFailReason.UnableToExtractNpm));
+          }
         }
         else if (!ValidateNodeCache(nodeRootPath))
         {
@@ -130,12 +134,15 @@ namespace SolbeTec.Plugins.GmpmBindings
         }
         else
         {
-          InitialiseGMPMWithNPM(GetCacheNPMPath(nodeRootPath), GetCacheNodePath(nodeRootPath));
+          int code = InitialiseGMPMWithNPM(GetCacheNPMPath(nodeRootPath), GetCacheNodePath(nodeRootPath));
+          if (code != 0)
+          {
+            onComplete?.Invoke(new GMPMResult(false, $"InitWithNPM returned {code}", GMPMFailReason.UnableToExtractNpm));
+          }
         }
       }
 
-      // Covers the synchronous paths only. If the custom or cached init returned non-zero, no
-      // callback fires from this call.
+      // Covers the synchronous paths only; a non-zero custom or cached init has reported above.
       if (gmpmInitialised)
       {
         onComplete?.Invoke(new GMPMResult(true, "", GMPMFailReason.None));
