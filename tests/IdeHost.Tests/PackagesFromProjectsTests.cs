@@ -209,6 +209,29 @@ public class PackagesFromProjectsTests(StartedIde ide) : IDisposable
     }
 
     [Fact]
+    public void APrefabArchiveThatFailsToExtractShowsTheErrorAndLeavesNoFolder()
+    {
+        string file = P("com.test.broken-1.0.0.yymps");
+        using (var zip = ZipFile.Open(file, ZipArchiveMode.Create))
+            foreach (var name in new[] { "prefab.json", "com.test.broken-1.0.0.yyp" })
+                using (var writer = new StreamWriter(zip.CreateEntry(name, CompressionLevel.NoCompression).Open()))
+                    writer.Write("{}");
+        // A corrupt archive: its listing is whole, the second file's own header is damaged.
+        byte[] bytes = File.ReadAllBytes(file);
+        int second = bytes.AsSpan(4).IndexOf("PK\u0003\u0004"u8) + 4;
+        bytes[second + 3] = 0;
+        File.WriteAllBytes(file, bytes);
+        string installed = Path.Combine(SolbeTec.Resources.ProjectInfo.PrefabCentralPaths.EnvironmentPackagesFolderPath, "com.test.broken-1.0.0");
+
+        var windows = Run($"import_local_package_file {file}", ":windows");
+        Run(":answer ok");
+
+        Assert.Contains("Prefab_InstallError_Title", windows);
+        Assert.DoesNotContain("Prefab_Installed", windows);
+        Assert.False(Directory.Exists(installed));
+    }
+
+    [Fact]
     public void OnlyAnInternalDeveloperMayUseTheDebugBuildOrUppercaseNames()
     {
         CorePlugins.CorePlugins.UpdateFeatureFlags(["prefab-builder"], [], false);
