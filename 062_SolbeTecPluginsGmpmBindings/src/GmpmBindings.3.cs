@@ -106,13 +106,10 @@ namespace SolbeTec.Plugins.GmpmBindings
       // A second call after success skips setup and goes straight to the success callback.
       if (!gmpmInitialised)
       {
+        int code = 0;
         if (!string.IsNullOrEmpty(customNPMPath) && !string.IsNullOrEmpty(customNodePath))
         {
-          int code = InitialiseGMPMWithNPM(customNPMPath, customNodePath);
-          if (code != 0)
-          {
-            onComplete?.Invoke(new GMPMResult(false, $"InitWithNPM returned {code}", GMPMFailReason.UnableToExtractNpm));
-          }
+          code = InitialiseGMPMWithNPM(customNPMPath, customNodePath);
         }
         else if (!ValidateNodeCache(nodeRootPath))
         {
@@ -134,11 +131,12 @@ namespace SolbeTec.Plugins.GmpmBindings
         }
         else
         {
-          int code = InitialiseGMPMWithNPM(GetCacheNPMPath(nodeRootPath), GetCacheNodePath(nodeRootPath));
-          if (code != 0)
-          {
-            onComplete?.Invoke(new GMPMResult(false, $"InitWithNPM returned {code}", GMPMFailReason.UnableToExtractNpm));
-          }
+          code = InitialiseGMPMWithNPM(GetCacheNPMPath(nodeRootPath), GetCacheNodePath(nodeRootPath));
+        }
+
+        if (code != 0)
+        {
+          onComplete?.Invoke(new GMPMResult(false, $"InitWithNPM returned {code}", GMPMFailReason.UnableToExtractNpm));
         }
       }
 

@@ -110,16 +110,13 @@ namespace SolbeTec.Plugins.GmpmBindings
 
             if (!gmpmInitialised)
             {
+                int code = 0;
                 // Check if user has set up custom version
                 if (!string.IsNullOrEmpty(customNPMPath) && !string.IsNullOrEmpty(customNodePath))
                 {
                     // Uses the synchronous overload, which sets gmpmInitialised, so the check
                     // below can report straight away.
-                    int code = InitialiseGMPMWithNPM(customNPMPath, customNodePath);
-                    if (code != 0)
-                    {
-                        onComplete?.Invoke(new GMPMResult(false, $"InitWithNPM returned {code}", GMPMFailReason.UnableToExtractNpm));
-                    }
+                    code = InitialiseGMPMWithNPM(customNPMPath, customNodePath);
                 }
                 // Check if cached version is valid
                 else if (!ValidateNodeCache(nodeRootPath))
@@ -141,11 +138,12 @@ namespace SolbeTec.Plugins.GmpmBindings
                 }
                 else
                 {
-                    int code = InitialiseGMPMWithNPM(GetCacheNPMPath(nodeRootPath), GetCacheNodePath(nodeRootPath));
-                    if (code != 0)
-                    {
-                        onComplete?.Invoke(new GMPMResult(false, $"InitWithNPM returned {code}", GMPMFailReason.UnableToExtractNpm));
-                    }
+                    code = InitialiseGMPMWithNPM(GetCacheNPMPath(nodeRootPath), GetCacheNodePath(nodeRootPath));
+                }
+
+                if (code != 0)
+                {
+                    onComplete?.Invoke(new GMPMResult(false, $"InitWithNPM returned {code}", GMPMFailReason.UnableToExtractNpm));
                 }
             }
 

@@ -77,12 +77,10 @@ public class WatchEntry : VarModel {
                     if (Expression.Contains(_argNames[i]))
                     {
                         // Every whole-word match of each name is replaced.
-                        var match = Regex.Match(Expression, @"\b" + _argNames[i] + @"\b");
-                        if (match != Match.Empty)
+                        string wholeWord = @"\b" + _argNames[i] + @"\b";
+                        if (Regex.IsMatch(Expression, wholeWord))
                         {
-                            // Replacing in place shifts later text, but each name is searched
-                            // again on the updated string, so indices stay valid.
-                            Expression = Regex.Replace(Expression, @"\b" + _argNames[i] + @"\b", $"argument{i}");
+                            Expression = Regex.Replace(Expression, wholeWord, $"argument{i}");
                             m_argNameMappings.Add($"{i}:{_argNames[i]}");
                         }
                     }
