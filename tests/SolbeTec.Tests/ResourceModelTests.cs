@@ -210,6 +210,21 @@ public class ResourceModelTests : IDisposable
     }
 
     [Fact]
+    public void ASaveBegunByTheLoadsSuccessCallback_Runs()
+    {
+        CreateAndSaveProject();
+        bool? saved = null;
+        Assert.True(ProjectInfo.LoadProject(Yyp, false, r =>
+        {
+            var loaded = (GMProject)r;
+            m_loaded.Add(loaded);
+            loaded.FullSave(_ => saved = true, (_, _) => { }, _ => saved = false);
+        }, (_, _) => { }, _ => saved = false));
+        SpinWait.SpinUntil(() => saved.HasValue, 60000);
+        Assert.True(saved);
+    }
+
+    [Fact]
     public void Load_WithAnOptionsFileOfAnUnknownType_StillLoadsTheProject()
     {
         CreateAndSaveProject();

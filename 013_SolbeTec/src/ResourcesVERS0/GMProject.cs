@@ -2196,9 +2196,10 @@ namespace SolbeTec.Resources
                                 if (res.parent != null && !res.parent.references.Contains(res))
                                     res.parent.AddReference(res);
                             _onUpdate?.Invoke(this, 1.0f);
-                            _onSuccess?.Invoke(this);
+                            // Stopped before the callback, which may begin a save at once; this loop then ends.
                             mLoadSaveState = ProjectLoadSaveState.Stopped;
-                            break;
+                            _onSuccess?.Invoke(this);
+                            return;
                         default:
                             break;
                     }
