@@ -37,8 +37,8 @@ namespace SolbeTec.Plugins.CodeEditor2
 
             if (ide.Params != null)
             {
-                var resources = (IReadOnlyList<ResourceBase>)((object[])ide.Params)[0];
-                TabItem tabItem = ((object[])ide.Params).Length > 2 ? ((object[])ide.Params)[2] as TabItem : null;
+                var resources = (IReadOnlyList<ResourceBase>)ide.Params[0];
+                TabItem tabItem = ide.Params.Length > 2 ? ide.Params[2] as TabItem : null;
                 // -1 means no target desktop was given.
                 int windowIndex = tabItem == null ? -1 : ide.WindowManager.FindContainingDesktop(tabItem);
                 foreach (var resource in resources)
@@ -56,7 +56,7 @@ namespace SolbeTec.Plugins.CodeEditor2
                         ide.WindowManager.SetFocus(workspace);
                         // ElementAtOrDefault returns null when slot 1 is absent, so a one-element
                         // Params skips highlighting.
-                        SearchReplace.Result searchResult = ((object[])ide.Params).ElementAtOrDefault(1) as SearchReplace.Result;
+                        SearchReplace.Result searchResult = ide.Params.ElementAtOrDefault(1) as SearchReplace.Result;
                         if (searchResult != null)
                         {
                             GUIBase foundGadget = workspace.GetPanelForAsset<GUIBase>(searchResult.subresource ?? searchResult.resource);

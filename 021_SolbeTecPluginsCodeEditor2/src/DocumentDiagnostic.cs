@@ -175,7 +175,7 @@ public sealed class DocumentDiagnostic
         // name.
         if (resource.parent is GMMoment gmMoment)
         {
-            resourceName = ((ResourceBase)gmMoment).parent.name;
+            resourceName = gmMoment.parent.name;
             resourceName += " : ";
             resourceName += gmMoment.moment.ToString();
         }
@@ -193,9 +193,9 @@ public sealed class DocumentDiagnostic
         }
         else if (resource is GMRInstance gmrInstance)
         {
-            resourceName = ((GMRItem)gmrInstance).OwnerResource.name;
+            resourceName = gmrInstance.OwnerResource.name;
             resourceName += " : ";
-            resourceName += ((ResourceBase)gmrInstance).name;
+            resourceName += gmrInstance.name;
         }
         else
         {

@@ -1242,7 +1242,7 @@ public sealed partial class LspClient
 					// Web and help links are kept as URIs; all other targets are converted to
 					// project-local paths.
 					string local = uri.Scheme == "http" || uri.Scheme == "https" || uri.Scheme == "help"
-						? ((object)uri).ToString()!
+						? uri.ToString()!
 						: ToLocalPath(uri.GetFileSystemPath());
 
 					return new DocumentDefinitionLink(local, linkVal.TargetRange?.Start.Line ?? 0, linkVal.TargetRange?.Start.Character ?? 0, linkVal.TargetRange?.End.Character ?? 0);
@@ -1253,7 +1253,7 @@ public sealed partial class LspClient
 					var linkVal = x.Location;
 					var uri = linkVal.Uri;
 					string local = uri.Scheme == "http" || uri.Scheme == "https" || uri.Scheme == "help"
-						? ((object)uri).ToString()!
+						? uri.ToString()!
 						: ToLocalPath(uri.GetFileSystemPath());
 
 					return new DocumentDefinitionLink(local, linkVal.Range.Start.Line, linkVal.Range.Start.Character, linkVal.Range.End.Character);

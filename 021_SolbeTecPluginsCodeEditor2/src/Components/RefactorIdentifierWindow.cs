@@ -102,7 +102,7 @@ public sealed class RefactorIdentifierWindow : Window
 			
 			// A project resource whose name matches the old identifier is renamed to match. When
 			// none is found, only the code edits apply.
-			if (ProjectInfo.Current.FindResourceByName(oldIdentifier, (Type?)null) is { } definition)
+			if (ProjectInfo.Current.FindResourceByName(oldIdentifier, null) is { } definition)
 				definition.name = newIdentifier;
 
 			IDE.WindowManager.CompleteProgressBar("LSP_Progress", false);

@@ -155,11 +155,11 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 				this.lblRegexError = this.m_window.FindGadget<Label>("lblRegexError");
 				this.lblRegexError.RequestDisabled = true;
 
-				this.m_replaceCombobox = (ComboBox)this.m_window.FindGadget<ComboBox>("replace");
+				this.m_replaceCombobox = this.m_window.FindGadget<ComboBox>("replace");
 				this.m_replaceTextbox = this.m_replaceCombobox.DisplayGadget as TextBox;
 				PopulateSearchHistory(this.m_replaceCombobox, SearchReplace.GetReplaceHistoryItems());
 
-				this.m_searchCombobox = (ComboBox)this.m_window.FindGadget<ComboBox>("search");
+				this.m_searchCombobox = this.m_window.FindGadget<ComboBox>("search");
 				this.m_searchTextbox = this.m_searchCombobox.DisplayGadget as TextBox;
 				PopulateSearchHistory(this.m_searchCombobox, SearchReplace.GetSearchHistoryItems());
 

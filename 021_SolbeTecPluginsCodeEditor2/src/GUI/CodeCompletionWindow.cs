@@ -1719,14 +1719,14 @@ public class CodeCompletionWindow
                         // ratio and centring it along the shorter side.
                         if (region.w < region.h)
                         {
-                            imageWidth = (int) ((float) region.w / (float) region.h * entryHeight);
+                            imageWidth = (int) (region.w / (float) region.h * entryHeight);
                             imageHeight = entryHeight;
                             widthoffset = (entryHeight - imageWidth) / 2.0f;
                             heightoffsete = 0.0f;
                         } else
                         {
                             imageWidth = entryHeight;
-                            imageHeight = (int) ((float) region.h / (float) region.w * entryHeight);
+                            imageHeight = (int) (region.h / (float) region.w * entryHeight);
                             widthoffset = 0.0f;
                             heightoffsete = (entryHeight - imageHeight) / 2.0f;
                         }

@@ -205,7 +205,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             Image addButtonIcon = new Image();
             addButtonIcon.StyleName = "dropdown_add_button_icon";
             addButtonIcon.HandleMouseEvents = false;
-            AddFlowGadget.AddChildGadget((GUIBase)addButtonIcon, -1);
+            AddFlowGadget.AddChildGadget(addButtonIcon, -1);
             AddFlowGadget.OnMouseDown.DoEveryTime((mx, my, buttons) => OnAddButtonInvoked());
             AddFlowGadget.OnFlowInputAccept.DoEveryTime(ToggleListBoxVisibility);
             AddFlowGadget.OnKeyDown.DoEveryTime((key, scanCode, modifiers, repeat) =>

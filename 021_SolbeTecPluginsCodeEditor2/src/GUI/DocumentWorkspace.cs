@@ -797,7 +797,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 		
 		#endregion
 		
-		public static void Initialize() => Command.add((Action<XmlNode, object[]>)DoRestoreLayout, Command_RestoreLayout, "", "restore document window layout", "function");
+		public static void Initialize() => Command.add(DoRestoreLayout, Command_RestoreLayout, "", "restore document window layout", "function");
 
 		public void SaveLayout(XmlDocument _xmlDoc, XmlNode _layoutNode)
 		{

@@ -44,38 +44,38 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
   {
     this.GridResizeMode = eGridResizeMode.GRID_SPECIFIED_ONLY;
     this.GridColumnLayout[0] = new GridLayout(100f, eGridLayoutMode.Star);
-    this.GridRowLayout[0] = new GridLayout((float) 100, eGridLayoutMode.Star);
+    this.GridRowLayout[0] = new GridLayout(100, eGridLayoutMode.Star);
     // Starts dirty, so the first GetSettings saves the theme even if nothing was edited.
     this.isThemeDirty = true;
     // The handler is registered before the layout is added, so it runs once when LayoutCreated
     // fires below.
     this.OnLayoutCreated.DoOnce(  new EmptyCallback(this.TextStyle_LayoutCreated));
-    LayoutManager.AddLayout((IGadget) this, LayoutManager.RetrieveLayoutID("settings_layout_textmatetheme"));
+    LayoutManager.AddLayout(this, LayoutManager.RetrieveLayoutID("settings_layout_textmatetheme"));
     this.LayoutCreated();
   }
 
   private void TextStyle_LayoutCreated()
   {
     Grid gridEditor = (Grid) this.FindGadget("gridEditor", true);
-    this.cbSetting = (ComboBox) ((GUIBase)this).FindGadget("cbSetting", true);
-    this.btnNewTheme = (Button) ((GUIBase)this).FindGadget("btnNewTheme", true);
-    this.btnAddScope = (Button) ((GUIBase)this).FindGadget("btnAddScope", true);
-    this.btnRestoreColours = (Button) ((GUIBase)this).FindGadget("btnRestoreColours", true);
-    this.lblReadonly = (Label) ((GUIBase)this).FindGadget("lblReadonly", true);
-    this.gbGeneral = (Grid) ((GUIBase)this).FindGadget("gbGeneral", true);
-    this.gbGutter = (Grid) ((GUIBase)this).FindGadget("gbGutter", true);
-    this.colorBackground = (ColourSelectButton) ((GUIBase)this).FindGadget("colorBackground", true);
-    this.colorForeground = (ColourSelectButton) ((GUIBase)this).FindGadget("colorForeground", true);
-    this.colorCaret = (ColourSelectButton) ((GUIBase)this).FindGadget("colorCaret", true);
-    this.colorLineHighlight = (ColourSelectButton) ((GUIBase)this).FindGadget("colorLineHighlight", true);
-    this.colorSelection = (ColourSelectButton) ((GUIBase)this).FindGadget("colorSelection", true);
-    this.colorMatchHighlight = (ColourSelectButton) ((GUIBase)this).FindGadget("colorMatchHighlight", true);
-    this.colorGutterBackground = (ColourSelectButton) ((GUIBase)this).FindGadget("colorGutterBackground", true);
-    this.colorGutterForeground = (ColourSelectButton) ((GUIBase)this).FindGadget("colorGutterForeground", true);
-    this.colorGutterDivider = (ColourSelectButton) ((GUIBase)this).FindGadget("colorGutterDivider", true);
-    this.colorGutterToggleableRail = (ColourSelectButton) ((GUIBase)this).FindGadget("colorGutterToggleableRail", true);
-    this.colorGutterDocumentDivider = (ColourSelectButton) ((GUIBase)this).FindGadget("colorGutterDocumentDivider", true);
-    this.gridScopes = (Grid) ((GUIBase)this).FindGadget("gridScopes", true);
+    this.cbSetting = (ComboBox) this.FindGadget("cbSetting", true);
+    this.btnNewTheme = (Button) this.FindGadget("btnNewTheme", true);
+    this.btnAddScope = (Button) this.FindGadget("btnAddScope", true);
+    this.btnRestoreColours = (Button) this.FindGadget("btnRestoreColours", true);
+    this.lblReadonly = (Label) this.FindGadget("lblReadonly", true);
+    this.gbGeneral = (Grid) this.FindGadget("gbGeneral", true);
+    this.gbGutter = (Grid) this.FindGadget("gbGutter", true);
+    this.colorBackground = (ColourSelectButton) this.FindGadget("colorBackground", true);
+    this.colorForeground = (ColourSelectButton) this.FindGadget("colorForeground", true);
+    this.colorCaret = (ColourSelectButton) this.FindGadget("colorCaret", true);
+    this.colorLineHighlight = (ColourSelectButton) this.FindGadget("colorLineHighlight", true);
+    this.colorSelection = (ColourSelectButton) this.FindGadget("colorSelection", true);
+    this.colorMatchHighlight = (ColourSelectButton) this.FindGadget("colorMatchHighlight", true);
+    this.colorGutterBackground = (ColourSelectButton) this.FindGadget("colorGutterBackground", true);
+    this.colorGutterForeground = (ColourSelectButton) this.FindGadget("colorGutterForeground", true);
+    this.colorGutterDivider = (ColourSelectButton) this.FindGadget("colorGutterDivider", true);
+    this.colorGutterToggleableRail = (ColourSelectButton) this.FindGadget("colorGutterToggleableRail", true);
+    this.colorGutterDocumentDivider = (ColourSelectButton) this.FindGadget("colorGutterDocumentDivider", true);
+    this.gridScopes = (Grid) this.FindGadget("gridScopes", true);
     // Each general or gutter colour button writes straight into the current theme object. It marks
     // the page dirty but doesn't save.
     this.colorBackground.OnValueChanged.DoEveryTime(  (_ => {
@@ -176,7 +176,7 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
   {
     // The list is rebuilt from scratch, and the themes are reloaded from the manager on each call.
     this.cbSetting.SelectionListBox.RemoveAllListItems(true);
-    GUIBase selected = (GUIBase) null;
+    GUIBase selected = null;
     TextMateThemeManager.Refresh();
     TextMateThemeManager.CreateEditableDefault();
     // The editable copy of the built-in default is found by name, as "<default name> - Default".
@@ -192,8 +192,8 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
         Grid obj = LayoutManager.CreateLayout("settings_layout_textmatetheme_themelistentry")[0] as Grid;
         Label lblName = (Label) obj.FindGadget("ce2themeentry_label", true);
         lblName.Caption = theme.Name;
-        lblName.Tag = (object) theme;
-        Button btnDelete = (Button) ((GUIBase) obj).FindGadget("ce2themeentry_deletebutton", true);
+        lblName.Tag = theme;
+        Button btnDelete = (Button) obj.FindGadget("ce2themeentry_deletebutton", true);
         btnDelete.OnButtonClick.DoEveryTime( (() =>
         {
           // Deleting rebuilds the whole list, which also recomputes which row is selected.
@@ -203,18 +203,18 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
         // The current theme's delete button is disabled so the theme in use can't be removed.
         if (theme.Uuid == this.CurrentTheme.Uuid)
         {
-          ((GUIBase) btnDelete).RequestDisabled = true;
-          selected = (GUIBase) obj;
+          btnDelete.RequestDisabled = true;
+          selected = obj;
         }
-        this.cbSetting.SelectionListBox.AddListItem((GUIBase) obj, -1);
+        this.cbSetting.SelectionListBox.AddListItem(obj, -1);
         // If the current theme isn't in the list, for example because it is the built-in default,
         // the editable default row is selected instead.
-        if ((GUIBase) selected == (GUIBase) null && theme.Uuid == this.editableDefaultTheme.Uuid)
-          selected = (GUIBase) obj;
+        if (selected == null && theme.Uuid == this.editableDefaultTheme.Uuid)
+          selected = obj;
       }
     }
     this.cbSetting.SelectionListBox.SelectSingleGadget(selected);
-    ((GUIBase) this.cbSetting).DirtyLayout();
+    this.cbSetting.DirtyLayout();
   }
 
   private void CreateNewFromFile()
@@ -298,17 +298,17 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
 
   private void CurrentTheme_OnChange(GUIBase _selection)
   {
-    TextMateTheme theme = (TextMateTheme)((GUIBase)_selection.FindGadget("ce2themeentry_label", true)).Tag;
+    TextMateTheme theme = (TextMateTheme)_selection.FindGadget("ce2themeentry_label", true).Tag;
     // Re-selecting the same theme skips the switch but still redraws the scopes.
     if (this.CurrentTheme.Uuid != theme.Uuid)
     {
       // Disable delete for the newly selected theme
       var items = this.cbSetting.SelectionListBox.Items.Where(_g => (_g.FindGadget("ce2themeentry_label", true)?.Tag as TextMateTheme)?.Uuid == this.CurrentTheme.Uuid).ToList();
-      ((GUIBase) _selection.FindGadget("ce2themeentry_deletebutton", true)).RequestDisabled = true;
+      _selection.FindGadget("ce2themeentry_deletebutton", true).RequestDisabled = true;
 
       // Enable delete for the previously selected theme
       if (theme.Uuid != this.editableDefaultTheme.Uuid && items.Count > 0)
-        ((GUIBase) items[0].FindGadget("ce2themeentry_deletebutton", true)).RequestDisabled = false;
+        items[0].FindGadget("ce2themeentry_deletebutton", true).RequestDisabled = false;
 
       this.CurrentTheme = theme;
       // The editable default may be held in the panel's cache, so the cache is invalidated when
@@ -317,7 +317,7 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
       {
         TextEditorPanel.Theme.InvalidateCache();
       }
-      this.OnValueChanged.Throw((object) this.CurrentTheme.Name);
+      this.OnValueChanged.Throw(this.CurrentTheme.Name);
     }
     this.RefreshScopesView();
     // Selecting a theme clears the dirty flag. Only edits made after a selection trigger a save.
@@ -328,7 +328,7 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
   {
     // Pre-Processing
     var isReadonly = CurrentTheme.IsReadonly;
-    ((GUIBase) this.lblReadonly).RequestDisabled = !isReadonly;
+    this.lblReadonly.RequestDisabled = !isReadonly;
 
     // Unset (null) colours are shown as transparent.
     this.colorBackground.SelectedColour = this.CurrentTheme.Background ?? Colour.Transparent;
@@ -423,13 +423,13 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
       lblScope.GUIFlags |= eGUIFlags.SENDS_MOUSE_MSGS;
 
       // Post processing
-      this.gridScopes.InsertRow(lastRow, new GridLayout((float) 24, eGridLayoutMode.DPIPixels));
-      this.gridScopes[0, lastRow] = (GUIBase) lblScope;
-      this.gridScopes[1, lastRow] = (GUIBase) csbForeground;
-      this.gridScopes[2, lastRow] = (GUIBase) csbBackground;
-      this.gridScopes[3, lastRow] = (GUIBase) cbBold;
-      this.gridScopes[4, lastRow] = (GUIBase) cbItalic;
-      this.gridScopes[5, lastRow] = (GUIBase) cbUnderline;
+      this.gridScopes.InsertRow(lastRow, new GridLayout(24, eGridLayoutMode.DPIPixels));
+      this.gridScopes[0, lastRow] = lblScope;
+      this.gridScopes[1, lastRow] = csbForeground;
+      this.gridScopes[2, lastRow] = csbBackground;
+      this.gridScopes[3, lastRow] = cbBold;
+      this.gridScopes[4, lastRow] = cbItalic;
+      this.gridScopes[5, lastRow] = cbUnderline;
 
       csbForeground.OnValueChanged.DoEveryTime( (_ =>
       {
@@ -474,11 +474,11 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
       }));
     }
 
-    this.EarlyUpdateChildGadget((GUIBase) this.gridScopes);
+    this.EarlyUpdateChildGadget(this.gridScopes);
     // Grid height is converted from screen pixels back to DPI pixels, and then the fixed sections
     // above the grid are added: 32 + 12*16 + (32 + 64) + 16 + (32 + 64) + 16 = 448 DPI pixels. If
     // the layout sections change, these numbers must change with them.
-    this.Height = GUIMeasurement.DpiPixels((float) this.gridScopes.AbsoluteClipRect.h / DPIPixelToScreenConversion + (float) (32 + (6 + 6) * 16 + (32 + 4 * 16) + 16 + (32 + 4 * 16)) + 16f);
+    this.Height = GUIMeasurement.DpiPixels(this.gridScopes.AbsoluteClipRect.h / DPIPixelToScreenConversion + (32 + (6 + 6) * 16 + (32 + 4 * 16) + 16 + (32 + 4 * 16)) + 16f);
     this.DirtyLayout();
   }
 
@@ -503,7 +503,7 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
     // a count check.
     var selected = this.cbSetting.SelectionListBox.Items.Where(_g => (_g.FindGadget("ce2themeentry_label", true)?.Tag as TextMateTheme)?.Uuid == this.CurrentTheme.Uuid).ToList();
     this.cbSetting.SelectionListBox.SelectSingleGadget(selected[0]);
-    ((GUIBase) this.cbSetting).DirtyLayout();
+    this.cbSetting.DirtyLayout();
     
     // The preference value returned is the displayed theme name, taken from the list row's label.
     return selected[0].FindGadget<Label>("ce2themeentry_label", true).Caption;
@@ -532,13 +532,13 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
     window.LocaliseTitle = "TextMateTheme_ScopeDetails";
     window.Width = GUIMeasurement.DpiPixels(440f);
     window.Height = GUIMeasurement.DpiPixels(128f);
-    LayoutManager.AddLayout((IGadget) window, LayoutManager.RetrieveLayoutID("settings_layout_textmatetheme_scopedialog"));
+    LayoutManager.AddLayout(window, LayoutManager.RetrieveLayoutID("settings_layout_textmatetheme_scopedialog"));
     window.LayoutCreated();
     window.AddChildGadget(window.FindGadget("containingPanel", true), true);
-    var btnOK = (Button) ((GUIBase) window).FindGadget("btnOK", true);
-    var btnCancel = (Button) ((GUIBase) window).FindGadget("btnCancel", true);
-    var tbName = (TextBox)((GUIBase) window).FindGadget("tbName", true);
-    var tbScopes = (TextBox)((GUIBase) window).FindGadget("tbScopes", true);
+    var btnOK = (Button)window.FindGadget("btnOK", true);
+    var btnCancel = (Button)window.FindGadget("btnCancel", true);
+    var tbName = (TextBox)window.FindGadget("tbName", true);
+    var tbScopes = (TextBox)window.FindGadget("tbScopes", true);
     tbName.Text = rule.Name;
     tbScopes.Text = rule.Scope;
     
@@ -559,8 +559,8 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
       tbScopes.Text = prevScope;
       window.Close(eWindowCloseReason.OK);
     }));
-    IDE.WindowManager.AddWindow((GUIBase) window);
-    IDE.WindowManager.SetFocus((GUIBase) tbName, true);
+    IDE.WindowManager.AddWindow(window);
+    IDE.WindowManager.SetFocus(tbName, true);
     tbName.SelectAll();
     tbName.SetTextCursorToEnd();
   }
@@ -571,12 +571,12 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
     window.LocaliseTitle = "TextMateTheme_New";
     window.Width = GUIMeasurement.DpiPixels(440f);
     window.Height = GUIMeasurement.DpiPixels(96f);
-    LayoutManager.AddLayout((IGadget) window, LayoutManager.RetrieveLayoutID("settings_layout_textmatetheme_newthemedialog"));
+    LayoutManager.AddLayout(window, LayoutManager.RetrieveLayoutID("settings_layout_textmatetheme_newthemedialog"));
     window.LayoutCreated();
     window.AddChildGadget(window.FindGadget("containingPanel", true), true);
-    var btnOK = (Button) ((GUIBase) window).FindGadget("btnOK", true);
-    var btnCancel = (Button) ((GUIBase) window).FindGadget("btnCancel", true);
-    var tbName = (TextBox)((GUIBase) window).FindGadget("tbName", true);
+    var btnOK = (Button)window.FindGadget("btnOK", true);
+    var btnCancel = (Button)window.FindGadget("btnCancel", true);
+    var tbName = (TextBox)window.FindGadget("tbName", true);
     var prevName = theme.Name;
     tbName.Text = theme.Name;
     btnOK.OnButtonClick.DoEveryTime( (() =>
@@ -592,8 +592,8 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
       tbName.Text = prevName;
       window.Close(eWindowCloseReason.OK);
     }));
-    IDE.WindowManager.AddWindow((GUIBase) window);
-    IDE.WindowManager.SetFocus((GUIBase) tbName, true);
+    IDE.WindowManager.AddWindow(window);
+    IDE.WindowManager.SetFocus(tbName, true);
     tbName.SelectAll();
     tbName.SetTextCursorToEnd();
   }
