@@ -158,7 +158,7 @@ internal class DnDNodeReorderGhost : GUIBase
 			// Squared distances are compared, so the default MinMoveDistance of 33 means the ghost
 			// must travel more than 33 pixels (1089 squared) from where it started before any
 			// target is chosen; moving back inside that radius clears the target.
-			if (m_startPos.DistanceSquared(base.RelativeContentRect.position) > (float)(MinMoveDistance * MinMoveDistance))
+			if (m_startPos.DistanceSquared(base.RelativeContentRect.position) > MinMoveDistance * MinMoveDistance)
 			{
 				m_target = FindTargetNode(mousex, mousey);
 			}

@@ -203,7 +203,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 		private void PrefsChanged(DnDModule.DnDPreferences _prefs)
 		{
 			if (m_reorderTimer != null)
-				m_reorderTimer.Duration = (float)_prefs.DragTime;
+				m_reorderTimer.Duration = _prefs.DragTime;
 		}
 #region Input
 		/// <summary>
@@ -270,7 +270,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 				{
 					// The duration is read again on every press so a changed drag time takes
 					// effect even if the preferences event was missed.
-					m_reorderTimer.Duration	= (float)DnDModule.Preferences.DragTime;
+					m_reorderTimer.Duration	= DnDModule.Preferences.DragTime;
 					m_reorderTimer.Start();
 				}
 			}

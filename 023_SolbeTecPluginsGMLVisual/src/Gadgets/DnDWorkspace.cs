@@ -150,7 +150,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
             OnPostClientRender.DoEveryTime(Workspace_OnPostClientRender);
             if (ReadOnly)
             {
-                m_font = FontManager.GetFont(IDE.DefaultFont, (float) IDE.DefaultFontSize, IDE.DefaultFontStyle,
+                m_font = FontManager.GetFont(IDE.DefaultFont, IDE.DefaultFontSize, IDE.DefaultFontStyle,
                     IDE.DefaultFontStyleAA, IDE.DefaultFontStyleName);
                 OnPostRender.DoEveryTime(Workspace_OnPostRender);
             }

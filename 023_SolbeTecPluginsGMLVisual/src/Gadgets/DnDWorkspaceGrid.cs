@@ -81,7 +81,7 @@ public class DnDWorkspaceGrid : Grid, IDnDWorkspaceGrid
 
         // Both sides are cast to int because the preference enum is a different type from the
         // private eLocation; this relies on Left having the same numeric value in both.
-        if ((int)DnDModule.Preferences.ToolboxLocation == (int)eLocation.Left)
+        if (DnDModule.Preferences.ToolboxLocation == (int)eLocation.Left)
         {
             FlipToolboxLocation();
         }

@@ -51,7 +51,7 @@ internal class ToolboxSearchBar : GUIBase, IInputGadget, IDocumentViewer
         // back to the IDE default size.
         if(Font == null)
         {
-            Font = FontManager.GetFont(IDE.DefaultFont, (float)(FontSize > 0 ? FontSize : IDE.DefaultFontSize), IDE.DefaultFontStyle,
+            Font = FontManager.GetFont(IDE.DefaultFont, FontSize > 0 ? FontSize : IDE.DefaultFontSize, IDE.DefaultFontStyle,
                 IDE.DefaultFontStyleAA, IDE.DefaultFontStyleName, true);
         }
         
