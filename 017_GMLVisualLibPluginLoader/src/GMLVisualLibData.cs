@@ -54,15 +54,15 @@ namespace GMLVisualLibPluginLoader
                 var root = jsonDoc.RootElement;
                 // The property name is matched case-insensitively, so "Libs" and "LIBS" both work;
                 // the first match wins.
-                var obj = root.EnumerateObject().FirstOrDefault(obj => string.Equals(propertyName, obj.Name, StringComparison.OrdinalIgnoreCase));
+                var property = root.EnumerateObject().FirstOrDefault(p => string.Equals(propertyName, p.Name, StringComparison.OrdinalIgnoreCase));
 
-                root = obj.Value;
+                root = property.Value;
                 // A missing property gives a default JsonProperty whose value is Undefined, which
                 // yields an empty list rather than an error.
                 if (root.ValueKind == JsonValueKind.Undefined)
                     return files;
 
-                root = obj.Value;
+                root = property.Value;
                 // A non-array value throws here; the catch logs it and returns whatever was
                 // collected so far.
                 foreach (JsonElement file in root.EnumerateArray())

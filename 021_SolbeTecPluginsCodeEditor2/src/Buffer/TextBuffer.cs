@@ -1102,7 +1102,7 @@ public sealed class TextBuffer
 
         for ( int i = firstLine; i <= lastSplit; i++ )
         {
-            string text2 = split[ i ];
+            string lineText = split[ i ];
             string indentString;
             if ( i == 0 )
             {
@@ -1115,17 +1115,17 @@ public sealed class TextBuffer
             {
                 indentString = GenerateIndentStringForLine( split[ i - 1 ] );
             }
-            int offsetBeforeString = GetPrecedingWhitespaceLength( text2 );
-            text2 = indentString + text2.Substring( offsetBeforeString, text2.Length - offsetBeforeString );
-            if ( ( text2.Length > 0 ) && ( text2[ ^1 ] == '}' ) )
+            int offsetBeforeString = GetPrecedingWhitespaceLength( lineText );
+            lineText = indentString + lineText.Substring( offsetBeforeString, lineText.Length - offsetBeforeString );
+            if ( ( lineText.Length > 0 ) && ( lineText[ ^1 ] == '}' ) )
             {
-                int newId = Math.Max( 0, DetectIndentLevelForLine( text2 ) - 1 );
+                int newId = Math.Max( 0, DetectIndentLevelForLine( lineText ) - 1 );
                 indentString = GenerateIndentStringForLevel( newId );
                 // The dedent is rebuilt from the original split text, so the indent computed above
                 // is replaced, not added to.
-                text2 = indentString + split[ i ].Substring( offsetBeforeString, split[ i ].Length - offsetBeforeString );
+                lineText = indentString + split[ i ].Substring( offsetBeforeString, split[ i ].Length - offsetBeforeString );
             }
-            split[ i ] = text2;
+            split[ i ] = lineText;
         }
 
         if ( removeInitialLine && split.Length > 0 )
