@@ -979,7 +979,7 @@ public sealed partial class LspClient
 		if (client?.ServerSettings?.Capabilities?.SemanticTokensProvider?.Range == null)
 			return null;
 
-		SemanticTokens? smResult = null;
+		SemanticTokens? smResult;
 		for (int i = 0; i < 3; i++)
 		{
 			try

@@ -1153,7 +1153,7 @@ namespace SolbeTec.Plugins.SearchAndReplace
                 SearchReplace.Open(m_SearchList[m_CurrentFile][m_CurrentIndex]);
                 var result = m_SearchList[m_CurrentFile][m_CurrentIndex];
                 //Highlight the text in the open document view(s)
-                IEnumerable <FendaRen.DocumentView > docViews = null;
+                IEnumerable <FendaRen.DocumentView > docViews;
                 if(result.isDnd)
                 {
                     // Drag-and-drop results carry their own view, so only that view is

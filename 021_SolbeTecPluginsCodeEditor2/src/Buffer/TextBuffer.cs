@@ -372,7 +372,7 @@ public sealed class TextBuffer
         bool modifyingAtEnd = (column < lines[line].Length);
         int numAddedLines = 0;
         int start = 0, end = text.IndexOf('\n');
-        int targetColumn = column;
+        int targetColumn;
         while (true)
         {
             bool last = (end == -1);
@@ -628,8 +628,7 @@ public sealed class TextBuffer
     public bool GetExpressionAtPosition(int lineIndex, int character, bool ignoreComments, out string expression, out int offset)
     {
         string name;
-        TmToken tok;
-        GetWordAtPosition(lineIndex, character, ignoreComments, out name, out offset, out tok);
+        GetWordAtPosition(lineIndex, character, ignoreComments, out name, out offset, out _);
         expression = null;
         if (!string.IsNullOrEmpty(name))
         {

@@ -67,7 +67,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 			int size = (int)(TextEditorPanel.Theme.Font.Size * TextEditorPanel.ZoomFactor);
 
 			TextEditorPanel.Theme.MatchRule(null, out Colour colour,
-				out Colour bgColor, out HbFontFace font, out FontStyle style);
+				out _, out HbFontFace font, out _);
 
 			Colour regularColour = TextEditorPanel.Theme.TmTheme.GutterForeground;
 
@@ -139,8 +139,8 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 
 			int size = (int)(TextEditorPanel.Theme.Font.Size * TextEditorPanel.ZoomFactor);
 
-			TextEditorPanel.Theme.MatchRule(null, out Colour _bgColor,
-				out Colour _colour, out HbFontFace font, out FontStyle _style);
+			TextEditorPanel.Theme.MatchRule(null, out _,
+				out _, out HbFontFace font, out _);
 
 			// The width is the width of the digit '0' times the number of digits, plus padding of
 			// 4 scaled pixels.

@@ -168,7 +168,7 @@ public sealed class StickyHeaderComponent : TextEditorComponent
             {
                 int x = (int)textLeft;
 
-                TextEditorPanel.Theme.MatchRule(null, out _, out Colour backgroundMarkupColour, out HbFontFace resolvedFace, out _);
+                TextEditorPanel.Theme.MatchRule(null, out _, out _, out HbFontFace resolvedFace, out _);
 
                 HbFontFace f = HbFontManager.GetFont(resolvedFace.FaceInfo.FullName, SharpFont.StyleFlags.Bold) ?? HbFontManager.DefaultFace;
                 int fsz = TextEditorPanel.Theme.Font.Size;

@@ -526,7 +526,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 				
 				//	Document window nodes ignore what's in text mate colours and override with this colour instead.
 				TextEditorPanel.Theme.MatchRule(null,
-					out _, out Colour fontColour, out HbFontFace font, out _);
+					out _, out _, out HbFontFace font, out _);
 				
 				// The header text uses the gutter document divider colour, or the fixed blue when
 				// the theme gives none.

@@ -115,7 +115,6 @@ public sealed class DocumentWindow_Navigation : Grid, ISnappableWidget
     {
         if (mSubassetIconLabel != null && documentWorkspace.Resource != null)
         {
-            ResourceAssetData assetData = IDEAssetData.GetData(documentWorkspace.Resource.resourceType);
             // Text-providing resources show their plural asset name; anything else falls back to
             // the generic documents caption. This must match the caption built during layout.
             string caption = documentWorkspace.Resource is IProvideText provideText

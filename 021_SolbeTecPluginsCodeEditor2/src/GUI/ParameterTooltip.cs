@@ -453,7 +453,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             if (window == null || !IsVisible)
                 return;
 
-            if (!TryGetFunctionAt(panel.Cursor, out int line, out int character, out var word, out int parameterIndex))
+            if (!TryGetFunctionAt(panel.Cursor, out int line, out int character, out _, out _))
             {
                 DismissWindow();
                 return;

@@ -246,7 +246,7 @@ public class TextUtility
 
         var indices = StringInfo.ParseCombiningCharacters(_str);
 
-        var currentToken = 0;
+        int currentToken;
 
         // Finds the first text element starting at or after the index, or the last element.
         for (currentToken = 0; currentToken < indices.Length - 1; currentToken++)

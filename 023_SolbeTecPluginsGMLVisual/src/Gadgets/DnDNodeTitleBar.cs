@@ -181,8 +181,8 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 		/// <returns></returns>
 		public float GetMinimumWidth()
 		{
-			float minwidth, minheight;
-			TitleFont.FontForCurrentDPI().MeasureString(NodeWindow.Node.OverriddenName ?? Language.GetString(NodeWindow.Node.Name), out minwidth, out minheight);
+			float minwidth;
+			TitleFont.FontForCurrentDPI().MeasureString(NodeWindow.Node.OverriddenName ?? Language.GetString(NodeWindow.Node.Name), out minwidth, out _);
 			minwidth += 8f * DPIPixelToScreenConversion;
 			if (TitleLeftMargin != null)
 			{
