@@ -292,9 +292,9 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
 
                     float poy = ry + MathF.Ceiling(1*pixelConv);
                     float sah = (lineHeight - MathF.Ceiling(2 * pixelConv));
-                    int temp = Panel.SpaceWidth * 3;
-                    Scene.DrawQuad(prevLineEnd, poy, temp, sah, TextEditorPanel.Theme.TmTheme.Background, colorQuadBuilder );
-                    Scene.DrawBox (prevLineEnd, poy, temp, sah, TextEditorPanel.Theme.TmTheme.GutterDivider, colorQuadBuilder,1);
+                    int placeholderWidth = Panel.SpaceWidth * 3;
+                    Scene.DrawQuad(prevLineEnd, poy, placeholderWidth, sah, TextEditorPanel.Theme.TmTheme.Background, colorQuadBuilder );
+                    Scene.DrawBox (prevLineEnd, poy, placeholderWidth, sah, TextEditorPanel.Theme.TmTheme.GutterDivider, colorQuadBuilder,1);
                     // The text is shifted up by 8 scaled pixels so that the baseline-placed "..."
                     // sits inside the box.
                     Text.Draw((int)prevLineEnd + (int)MathF.Ceiling(4*pixelConv), (int)poy - (int)MathF.Ceiling(8*pixelConv),

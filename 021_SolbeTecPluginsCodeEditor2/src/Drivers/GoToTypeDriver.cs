@@ -158,16 +158,16 @@ public sealed class GoToTypeDriver : IGoToDriver
         }
         else
         {
-            List< IGadget > tmp = LayoutManager.CreateLayout( "GoTo_Resource_Driver" );
+            List< IGadget > layoutGadgets = LayoutManager.CreateLayout( "GoTo_Resource_Driver" );
 
             // If the layout cannot be created, no gadget is returned and createdGadgets stays
             // unchanged.
-            if ( ( tmp == null ) || !tmp.Any() )
+            if ( ( layoutGadgets == null ) || !layoutGadgets.Any() )
             {
                 return null;
             }
 
-            gadget = new DriverGadget( tmp[0] as GUIBase );
+            gadget = new DriverGadget( layoutGadgets[0] as GUIBase );
             gadgetPool.Add( gadget );
         }
 

@@ -189,11 +189,11 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
       // select or delete the read-only original.
       if (!(theme.Uuid == TextMateThemeManager.Default.Uuid))
       {
-        Grid obj = LayoutManager.CreateLayout("settings_layout_textmatetheme_themelistentry")[0] as Grid;
-        Label lblName = (Label) obj.FindGadget("ce2themeentry_label", true);
+        Grid themeEntry = LayoutManager.CreateLayout("settings_layout_textmatetheme_themelistentry")[0] as Grid;
+        Label lblName = (Label) themeEntry.FindGadget("ce2themeentry_label", true);
         lblName.Caption = theme.Name;
         lblName.Tag = theme;
-        Button btnDelete = (Button) obj.FindGadget("ce2themeentry_deletebutton", true);
+        Button btnDelete = (Button) themeEntry.FindGadget("ce2themeentry_deletebutton", true);
         btnDelete.OnButtonClick.DoEveryTime( (() =>
         {
           // Deleting rebuilds the whole list, which also recomputes which row is selected.
@@ -204,13 +204,13 @@ public class TextStyle2Gadget : Grid, ISettingsGadget
         if (theme.Uuid == this.CurrentTheme.Uuid)
         {
           btnDelete.RequestDisabled = true;
-          selected = obj;
+          selected = themeEntry;
         }
-        this.cbSetting.SelectionListBox.AddListItem(obj, -1);
+        this.cbSetting.SelectionListBox.AddListItem(themeEntry, -1);
         // If the current theme isn't in the list, for example because it is the built-in default,
         // the editable default row is selected instead.
         if (selected == null && theme.Uuid == this.editableDefaultTheme.Uuid)
-          selected = obj;
+          selected = themeEntry;
       }
     }
     this.cbSetting.SelectionListBox.SelectSingleGadget(selected);
