@@ -6,7 +6,7 @@ using SolbeTec.Core.Utils;
 
 namespace SolbeTec.Resources
 {
-    // Reading an SVG document into the element tree the conversion walks (SVGFile.3/.4 hold the
+    // Reading an SVG document into the element tree the conversion walks (SVGFile.StylesAndShapeBase/.ShapeElements hold the
     // element kinds that draw), and the drawing state (SVGContext) handed down that tree.
     public partial class SVGFile
     {
