@@ -169,7 +169,7 @@ namespace CorePlugins
         {
             // Every field in the hash is also compared in Equals, so equal plugins always hash the
             // same; a product of hashes collides more often than HashCode.Combine.
-            return Name.GetHashCode() * ((object)Version).GetHashCode() * Type.GetHashCode();
+            return Name.GetHashCode() * Version.GetHashCode() * Type.GetHashCode();
         }
         #endregion
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CorePlugins.ErrorHandling;
+using CorePlugins.Loading;
 using CorePlugins.PluginData;
 using CorePlugins.Versioning;
 using Semver;
@@ -52,18 +53,18 @@ public class PluginDependencyGraph
     {
         var plugins = allBundles.SelectMany(bundle => bundle.Plugins).ToList();
         var loaders = plugins
-            .Where(plugin => plugin.Type == "loader")
+            .Where(plugin => plugin.Type == PluginLoaderManager.LoaderLoaderType)
             .Select(plugin =>
             {
                 // Metadata that fails to parse still keeps the loader in the list with null data,
                 // so it can satisfy an explicit dependency but is never auto-attached.
                 return LoaderData.TryFromJsonDocument(plugin.Metadata.PluginData, out var result) switch
                 {
-                    false => (plugin, (LoaderData)null),
+                    false => (plugin, null),
                     true => result switch
                     {
                         LoaderData loaderData => (plugin, loaderData),
-                        _ => (plugin, (LoaderData)null)
+                        _ => (plugin, null)
                     },
                 };
             })
@@ -82,7 +83,7 @@ public class PluginDependencyGraph
         IReadOnlyList<(GmPlugin plugin, LoaderData data)> loaders)
     {
         // Loaders never get a loader dependency added to them.
-        if (plugin.Type == "loader")
+        if (plugin.Type == PluginLoaderManager.LoaderLoaderType)
         {
             return default(Ok);
         }

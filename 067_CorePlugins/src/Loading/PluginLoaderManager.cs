@@ -36,11 +36,11 @@ namespace CorePlugins.Loading
 
             if (pluginType == LoaderLoaderType) { return LoaderLoader; }
 
-            var depencencyPlugins = pluginDependencies.Any(dependency => pluginLoaders.Any(item => item.Plugin.Name == dependency.Name)) ?
+            var dependencyPlugins = pluginDependencies.Any(dependency => pluginLoaders.Any(item => item.Plugin.Name == dependency.Name)) ?
                 pluginDependencies.SelectMany(dependency => pluginLoaders.Where(item => dependency.IsSatisfiedBy(item.Plugin))) :
                 pluginLoaders;
 
-            var applicablePluginLoader = depencencyPlugins
+            var applicablePluginLoader = dependencyPlugins
                 .OrderBy(item => item.Plugin.Version, Semver.SemVersion.SortOrderComparer)
                 .Reverse()
                 .ToList()
@@ -51,7 +51,7 @@ namespace CorePlugins.Loading
                 return null;
             }
 
-            if (depencencyPlugins == pluginLoaders)
+            if (dependencyPlugins == pluginLoaders)
             {
                 var loaderPlugin = applicablePluginLoader.Plugin;
                 pluginDependencies.Add(new GMPluginDependency

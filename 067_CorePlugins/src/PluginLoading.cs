@@ -45,12 +45,12 @@ internal static class PluginLoading
 
 	internal static Result<Ok> LoadPluginBundle(GmBundle bundle, bool dryRun = false)
 	{
-		List<GmPlugin> list = new List<GmPlugin>();
+		List<GmPlugin> loadedPlugins = new List<GmPlugin>();
 		return bundle.Plugins.Select(delegate(GmPlugin plugin)
 		{
-			return (Result<Ok>)LoadPlugin(plugin, dryRun).Match(delegate(Ok ok)
+			return LoadPlugin(plugin, dryRun).Match(delegate(Ok ok)
 			{
-				list.Add(plugin);
+				loadedPlugins.Add(plugin);
 				return (Result<Ok>)ok;
 			}, delegate(Error failure)
 			{
@@ -69,9 +69,9 @@ internal static class PluginLoading
 			{
 				return (Result<Ok>)error;
 			}
-			foreach (GmPlugin item in list)
+			foreach (GmPlugin loadedPlugin in loadedPlugins)
 			{
-				UnloadPlugin(item);
+				UnloadPlugin(loadedPlugin);
 			}
 			return (Result<Ok>)error;
 		});
@@ -136,7 +136,7 @@ internal static class PluginLoading
 			return default(Ok);
 		}
 		AssemblyLoadContext assemblyLoadContext;
-		if (plugin.Type == "loader")
+		if (plugin.Type == PluginLoaderManager.LoaderLoaderType)
 		{
 			assemblyLoadContext = AssemblyLoadContext.Default;
 		}
@@ -186,10 +186,10 @@ internal static class PluginLoading
 			return true;
 		}
 		bundle.IsLoaded = false;
-		foreach (GmPlugin item in bundle.Plugins)
+		foreach (GmPlugin plugin in bundle.Plugins)
 		{
-			UnloadPlugin(item);
-			item.Dependencies.ForEach(delegate(GMPluginDependency dep)
+			UnloadPlugin(plugin);
+			plugin.Dependencies.ForEach(delegate(GMPluginDependency dep)
 			{
 				dep.Plugin = null;
 			});
@@ -226,11 +226,11 @@ internal static class PluginLoading
 		List<GmPlugin> activePlugins = CorePlugins.Bundles.Where((GmBundle b) => b.IsLoaded).SelectMany((GmBundle b) => b.Plugins).ToList();
 		return plugin.Dependencies.Select(delegate(GMPluginDependency dependency)
 		{
-			if (!(activePlugins.FirstOrDefault((GmPlugin loaded) => loaded.Name == dependency.Name && loaded.Version.Satisfies(dependency.Version)) is GmPlugin plugin2))
+			if (!(activePlugins.FirstOrDefault((GmPlugin loaded) => loaded.Name == dependency.Name && loaded.Version.Satisfies(dependency.Version)) is GmPlugin dependencyPlugin))
 			{
 				return (Result<Ok>)new NoDependencyFoundError(plugin, dependency);
 			}
-			dependency.Plugin = plugin2;
+			dependency.Plugin = dependencyPlugin;
 			return (Result<Ok>)default(Ok);
 		}).Collapse().Match(delegate
 		{
