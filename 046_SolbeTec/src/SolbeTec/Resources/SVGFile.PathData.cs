@@ -52,8 +52,8 @@ namespace SolbeTec.Resources
                     for (int i = 0; i < arity; i++)
                     {
                         // An arc's two flags may be written as single digits with no separator.
-                        bool flag = char.ToUpperInvariant(command) == 'A' && (i == 3 || i == 4);
-                        if (!ReadNumber(_value, ref at, flag, out args[i]))
+                        bool isArcFlag = char.ToUpperInvariant(command) == 'A' && (i == 3 || i == 4);
+                        if (!ReadNumber(_value, ref at, isArcFlag, out args[i]))
                         {
                             return;
                         }
