@@ -36,7 +36,6 @@ public static class ConsoleAppAutomator
         // Stderr is captured but only stdout is returned or reported.
         var result = OsProcessExecutor.Run(executablePath, arguments, workingDirectory, entireStdInContent, captureStdOutAndStdErr: true);
         var stdout = result.Stdout;
-        var stderr = result.Stderr;
 
         if (Debugger.IsAttached)
         {

@@ -17,7 +17,7 @@ namespace GMTool.Commands
             // CLI.
             GMTool.Interface = GMTool.ToolInterface.CLI;
 
-            var input = "";
+            string? input;
             // Loops until ProcessCommands is cleared, for example by ExitCommand.
             while (GMTool.ProcessCommands)
             {

@@ -144,7 +144,7 @@ namespace GMTool.Commands
         {
             HostApplicationBuilder builder = Host.CreateApplicationBuilder();
 
-            McpServerTool tool = McpServerTool.Create((Func<string?, Task<(bool, string)>>)RunMCPCommand);
+            McpServerTool tool = McpServerTool.Create(RunMCPCommand);
             // The capture log is reset before WriteHelp so the description holds only the help
             // output.
             ConsoleWriter.Log = new List<string>();
