@@ -96,7 +96,7 @@ public static class ImageProcessorHelpers
 				// The logic for determining height in relation to width is not scientific, 
 				// but it was evidence-based, created through several iterations 
 				// and informal testing
-				int aspectRatio = (int)Math.Round((float)_sourceWidth / (float)_sourceHeight, 0, MidpointRounding.AwayFromZero);
+				int aspectRatio = (int)Math.Round((float)_sourceWidth / _sourceHeight, 0, MidpointRounding.AwayFromZero);
 				if (aspectRatio <= 1)
 				{
 					if (_sourceWidth > 96)

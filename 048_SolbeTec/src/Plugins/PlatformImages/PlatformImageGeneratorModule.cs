@@ -355,9 +355,9 @@ public class PlatformImageGeneratorModule : IProvideIDE, IDisposable, IShortcutC
 
 					if (ShouldProcessOption(attributes))
 					{
-						int width = -1, height = -1;
-						string location = "", imageType = "";
-						bool noAlpha = false;
+						int width, height;
+						string location, imageType;
+						bool noAlpha;
 						ImageProcessorHelpers.ProcessOptionParams(attributes, out width, out height, out location, out imageType, out noAlpha);
 						if(string.IsNullOrEmpty(location))
                         {
