@@ -234,7 +234,7 @@ namespace SolbeTec.Resources
 			List<SVGFile.SubPath>[] subShapePaths = new List<SVGFile.SubPath>[subShapes.Count];
 			bool[] shapeHasAlpha = new bool[subShapes.Count];
 
-			Parallel.For(0, (int)subShapes.Count, (int i) => {
+			Parallel.For(0, subShapes.Count, (int i) => {
 				GMSubShape ss = subShapes[i];
 				List<SVGFile.SubPath> paths = new List<SVGFile.SubPath>();
 				// Outline shapes use their point list as one path. Shapes that are already
@@ -286,7 +286,7 @@ namespace SolbeTec.Resources
 					int fs1 = ss.fillStyle1;
 					if (fs1 >= 0 && fs1 < fillStyles.Count)
 					{
-						FillStyleData fsd = fillStyles[(int)(fs1)];
+						FillStyleData fsd = fillStyles[fs1];
 						if (fsd is SolidFillStyleData)
 						{
 							uint rgba = ((SolidFillStyleData)(fsd)).rgba;
@@ -315,7 +315,7 @@ namespace SolbeTec.Resources
 
 			// Pass 2 clips each sub-shape. It reads only the Pass 1 arrays and writes only its own
 			// sub-shape.
-			Parallel.For(0, (int)subShapes.Count, (int j) => {
+			Parallel.For(0, subShapes.Count, (int j) => {
 				List<FillStyleData> fillStyles = shape.styleGroups[subShapeStyleGroupIndices[j]].fillStyles;
 				GMSubShape ss = subShapes[j];
 				// Sub-shapes whose fill style index is out of range (such as -1 for no fill) are
@@ -323,7 +323,7 @@ namespace SolbeTec.Resources
 				int i = ss.fillStyle1;
 				if (i >= 0 && i < fillStyles.Count)
 				{
-					FillStyleData fsd = fillStyles[(int)(i)];
+					FillStyleData fsd = fillStyles[i];
 					float sMinX = ss.minX;
 					float sMinY = ss.minY;
 					float sMaxX = ss.maxX;
@@ -524,10 +524,10 @@ namespace SolbeTec.Resources
 										uint b = (c >> 16) & 0xff;
 										uint a = (c >> 24) & 0xff;
 
-										pointColourR[l] = (float)(r);
-										pointColourG[l] = (float)(g);
-										pointColourB[l] = (float)(b);
-										pointColourA[l] = (float)(a);
+										pointColourR[l] = r;
+										pointColourG[l] = g;
+										pointColourB[l] = b;
+										pointColourA[l] = a;
 									}	
 									// Each channel's range across the three corners. Interpolated
 									// colours are later clamped to this range.
@@ -721,7 +721,7 @@ namespace SolbeTec.Resources
 
 			// Bounds are recomputed after the points may have changed, so later overlap tests and
 			// merges see the clipped extents.
-			Parallel.For(0, (int)subShapes.Count, (int j) => {
+			Parallel.For(0, subShapes.Count, (int j) => {
 				GMSubShape ss = subShapes[j];
 				ss.CalculateBounds();
 			});
@@ -773,7 +773,7 @@ namespace SolbeTec.Resources
 				}
 				// The outer lists are allocated before the parallel loop, so each iteration only
 				// replaces its own slot.
-				Parallel.For(0, (int)sg.shapes.Count, (int j) => {
+				Parallel.For(0, sg.shapes.Count, (int j) => {
 					GMSubShape ss = sg.shapes[j];
 					if (ss.closed)
 					{
@@ -949,16 +949,16 @@ namespace SolbeTec.Resources
 			Core.Utils.Vector2 cap;
 			if (_capAtStart)
 			{
-				cap = _points[(int)(_lineID + 0)];
+				cap = _points[_lineID + 0];
 			}
 			else
 			{
-				cap = _points[(int)(_lineID + 1)];
+				cap = _points[_lineID + 1];
 			}
 
 			Core.Utils.Vector2 pt0 = cap;
-			Core.Utils.Vector2 pt1 = new Core.Utils.Vector2(_points[(int)(_lineID+0)].X, _points[(int)(_lineID+0)].Y);
-			Core.Utils.Vector2 pt2 = new Core.Utils.Vector2(_points[(int)(_lineID+1)].X, _points[(int)(_lineID+1)].Y);
+			Core.Utils.Vector2 pt1 = new Core.Utils.Vector2(_points[_lineID+0].X, _points[_lineID+0].Y);
+			Core.Utils.Vector2 pt2 = new Core.Utils.Vector2(_points[_lineID+1].X, _points[_lineID+1].Y);
 			// Unit normal of the segment, scaled to half the line width, so pt0 plus or minus dir
 			// are the stroke's two edges.
 			Core.Utils.Vector2 dir = new Core.Utils.Vector2(pt2.X - pt1.X, pt2.Y - pt1.Y);
@@ -1052,15 +1052,15 @@ namespace SolbeTec.Resources
 					// Example: at the start with 6 points the pairs are (3,2), (4,1), (5,0).
 					if (_capAtStart == true)
 					{
-						for (int i = (int)numSegments / 2; i < numSegments; i++)
+						for (int i = numSegments / 2; i < numSegments; i++)
 						{
 							_outPoints.Add(tmpPoints[i]);
-							_outPoints.Add(tmpPoints[(int)numSegments - 1 - i]);
+							_outPoints.Add(tmpPoints[numSegments - 1 - i]);
 						}
 					}
 					else
 					{
-						int half = (int)numSegments / 2;
+						int half = numSegments / 2;
 						for (int i = 0; i < half; i++)
 						{
 							_outPoints.Add(tmpPoints[i]);
@@ -1079,10 +1079,10 @@ namespace SolbeTec.Resources
 		/// </summary>
 		public static void AddLineJoin(List<Core.Utils.Vector2> _points, List<Core.Utils.Vector2>	_outPoints, int _lineIDPrev, int _lineIDCurr, bool _startOfLine, bool _endOfLine, float _lineWidth, float _miterLimitFactor, eLineJoinStyle _joinStyle, float _curvePrecision)
 		{
-			Core.Utils.Vector2 pt0 = _points[(int)(_lineIDPrev+0)];
-			Core.Utils.Vector2 pt1 = _points[(int)(_lineIDPrev+1)];
-			Core.Utils.Vector2 pt2 = _points[(int)(_lineIDCurr+0)];
-			Core.Utils.Vector2 pt3 = _points[(int)(_lineIDCurr+1)];
+			Core.Utils.Vector2 pt0 = _points[_lineIDPrev+0];
+			Core.Utils.Vector2 pt1 = _points[_lineIDPrev+1];
+			Core.Utils.Vector2 pt2 = _points[_lineIDCurr+0];
+			Core.Utils.Vector2 pt3 = _points[_lineIDCurr+1];
 							
 			Core.Utils.Vector2 prevVec = new Core.Utils.Vector2(pt1.X - pt0.X, pt1.Y - pt0.Y);
 			Core.Utils.Vector2 currVec = new Core.Utils.Vector2(pt3.X - pt2.X, pt3.Y - pt2.Y);
@@ -1142,7 +1142,7 @@ namespace SolbeTec.Resources
 			{
 				bRightSide = false;
 			}
-			Core.Utils.Vector2 joinPos = new Core.Utils.Vector2(_points[(int)(_lineIDPrev+1)].X, _points[(int)(_lineIDPrev+1)].Y);
+			Core.Utils.Vector2 joinPos = new Core.Utils.Vector2(_points[_lineIDPrev+1].X, _points[_lineIDPrev+1].Y);
 
 			// Bevel becomes a miter with limit 2 - bestOffset (at least 0.1). That limit is at
 			// most 1 and bestOffset is at least 1, so any real turn is cut off and only a straight
@@ -1372,7 +1372,7 @@ namespace SolbeTec.Resources
 			}
 			for (int i = 1; i < _shapePoints.Count - 1; i++)
 			{
-				AddLineJoin(_shapePoints, tmpPoints, (int)(i - 1), (int)(i + 0), false, false, _lineWidth, _miterLimitFactor, _joinStyle, 0.0f);
+				AddLineJoin(_shapePoints, tmpPoints, i - 1, i + 0, false, false, _lineWidth, _miterLimitFactor, _joinStyle, 0.0f);
 			}
 			if (isClosed)
 			{
@@ -1380,7 +1380,7 @@ namespace SolbeTec.Resources
 			}
 			else
 			{
-				AddLineCap(_shapePoints, tmpPoints, (int)(_shapePoints.Count - 2), false, _lineWidth, _endCapStyle, 0.0f);
+				AddLineCap(_shapePoints, tmpPoints, _shapePoints.Count - 2, false, _lineWidth, _endCapStyle, 0.0f);
 			}
 
 			_linePoints = tmpPoints;
@@ -1396,7 +1396,7 @@ namespace SolbeTec.Resources
 			for (int i = 0; i < shape.styleGroups.Count; i++)
 			{
 				GMStyleGroup sg = shape.styleGroups[i];
-				Parallel.For(0, (int)sg.shapes.Count, (int j) => {
+				Parallel.For(0, sg.shapes.Count, (int j) => {
 					GMSubShape ss = sg.shapes[j];
 					List<Point> newPoints = new List<Point>();
 					List<int> replacements = new List<int>();
@@ -1514,7 +1514,7 @@ namespace SolbeTec.Resources
 			for (int i = 0; i < shape.styleGroups.Count; i++)
 			{
 				GMStyleGroup sg = shape.styleGroups[i];
-				Parallel.For(0, (int)sg.shapes.Count, (int j) => {
+				Parallel.For(0, sg.shapes.Count, (int j) => {
 					GMSubShape ss = sg.shapes[j];
 					if (ss.points.Count > 2 && ss.closed)
 					{
@@ -1552,7 +1552,7 @@ namespace SolbeTec.Resources
 						for (int j = 0; j < subShapes.Count-1; j++)
 						{
 							GMSubShape ss = subShapes[j];
-							bool ok = false;
+							bool ok;
 							do
 							{
 								ok = false;
@@ -1721,7 +1721,7 @@ namespace SolbeTec.Resources
 
 				if (subShapes != null)
 				{
-					Parallel.For(0, (int)subShapes.Count, (int j) => {
+					Parallel.For(0, subShapes.Count, (int j) => {
 						GMSubShape ss = subShapes[j]; 
 						if (ss.tris == null || ss.tris.Count == 0)
 						{
@@ -1925,8 +1925,8 @@ namespace SolbeTec.Resources
 
 			float viewX = 0.0f;
 			float viewY = 0.0f;
-			float viewWidth = 0.0f;
-			float viewHeight = 0.0f;
+			float viewWidth;
+			float viewHeight;
 
 			
 			if (rootViewBox != null)
@@ -2209,7 +2209,7 @@ namespace SolbeTec.Resources
 
 				// Order matters: line lists need the final triangles, AA data needs the line
 				// lists, and merging needs all three, since it concatenates them.
-				List<List<List<List<int>>>> lineLists = null;
+				List<List<List<List<int>>>> lineLists;
 				GenerateLineLists(out lineLists);
 				if (_token.IsCancellationRequested == true)
 				{
@@ -2239,9 +2239,9 @@ namespace SolbeTec.Resources
 			shape.minY += _offsetY;
 			shape.maxX += _offsetX;
 			shape.maxY += _offsetY;
-			Parallel.For(0, (int)shape.styleGroups.Count, (int i) => {
+			Parallel.For(0, shape.styleGroups.Count, (int i) => {
 				GMStyleGroup sg = shape.styleGroups[i];
-				Parallel.For(0, (int)sg.shapes.Count, (int j) => {
+				Parallel.For(0, sg.shapes.Count, (int j) => {
 					GMSubShape ss = sg.shapes[j];
 					for (int k = 0; k < ss.points.Count; k++)
 					{
@@ -2314,7 +2314,7 @@ namespace SolbeTec.Resources
 				}
 			}
 
-			List<List<List<List<int>>>> lineLists = null;
+			List<List<List<List<int>>>> lineLists;
 			GenerateLineLists(out lineLists);
 			if (_token.IsCancellationRequested == true)
 			{

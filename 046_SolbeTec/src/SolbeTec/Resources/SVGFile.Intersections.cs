@@ -156,7 +156,7 @@ namespace SolbeTec.Resources
                         if (boundMaxAY < boundMinBY)
                             continue;
 
-                        bool cutMade = false;
+                        bool cutMade;
 
                         Vector2 pointC = subPath.points[j];
                         Vector2 pointD = subPath.points[j + 1];

@@ -78,7 +78,7 @@ namespace SolbeTec.Resources
 
                     // Only the filled outlines are kept here; any open line outlines returned
                     // through the out parameter are ignored for clipping.
-                    path = ((SVGElement__shape_base__)_element).GenerateSubPaths(_precision * precisionScale, out List<SubPath> lineSubPaths);
+                    path = ((SVGElement__shape_base__)_element).GenerateSubPaths(_precision * precisionScale, out _);
                     TransformSubPaths(path, transform.transform);
                     // Resolves overlaps and windings in place according to the clip rule, which
                     // falls back to nonzero when no clip-rule attribute is set.
@@ -86,7 +86,7 @@ namespace SolbeTec.Resources
 
                     // Figure out how clipping is handled
                     SVGAttribute_clip_path clip_path;
-                    List<SubPath> clip_paths = null;
+                    List<SubPath> clip_paths;
                     clip_path = currentContext.attribs.Get("clip-path") as SVGAttribute_clip_path;
                     if (clip_path != null && clip_path.url != null)
                     {
@@ -354,7 +354,7 @@ namespace SolbeTec.Resources
                         steps = (int)Math.Ceiling(0.5f * MathF.PI / (stepAngle * 2));
                     }
 
-                    Point destPoint = new Point(0f, 0f);
+                    Point destPoint;
                     float offsetFactor;
 
                     offsetFactor = 0f;
@@ -473,7 +473,7 @@ namespace SolbeTec.Resources
                     SVGAttribute_transform transform = new SVGAttribute_transform("translate(" + x.x.GetAsPixels(0f).ToString(CultureInfo.InvariantCulture) + "," + y.y.GetAsPixels(0f).ToString(CultureInfo.InvariantCulture) + ")");
 
                     // Need to create a combined transform, to account for the x,y translation built-in
-                    SVGAttribute_transform existing_transform = null;
+                    SVGAttribute_transform existing_transform;
                     existing_transform = context.attribs.Get("transform") as SVGAttribute_transform;
                     if (existing_transform != null)
                     {

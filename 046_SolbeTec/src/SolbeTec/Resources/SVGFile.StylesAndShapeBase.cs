@@ -101,7 +101,7 @@ public partial class SVGFile
 			// Keeps gradientStops sorted by ascending offset. A stop whose offset equals an
 			// existing one replaces it rather than sitting beside it, so offsets stay unique. A
 			// stop past every existing offset is appended at Count.
-			int insertionIndex = 0;
+			int insertionIndex;
 			for (insertionIndex = 0; insertionIndex < gradientStops.Count; insertionIndex++)
 			{
 				if (gradientStops[insertionIndex].offset >= _offset)
@@ -616,7 +616,7 @@ public partial class SVGFile
 			float precisionScale = CalculatePrecisionScale(pathViewTransform);
 			bool luaResolveFill = true;
 			SVGAttribute_fill_rule.FillRule luaResolveFillRule = ((fillRuleAttribute == null) ? SVGAttribute_fill_rule.FillRule.nonzero : fillRuleAttribute.fillRule);
-			List<SubPath> lineSubPaths = null;
+			List<SubPath> lineSubPaths;
 			List<SubPath> fillSubPaths = GenerateSubPaths(_precision * precisionScale, out lineSubPaths);
 			// Bounds are gathered before any transform, so objectBoundingBox gradients use the
 			// shape's own coordinate space. When no sub-paths exist, the bounds stay at
@@ -809,14 +809,14 @@ public partial class SVGFile
 			}
 			SubPath subPath = new SubPath();
 			List<Vector2> points = subPath.points;
-			float step = 6.2831855f / (float)segmentCount;
+			float step = 6.2831855f / segmentCount;
 			float centerX = cxAttribute.cx.GetAsPixels(0f);
 			float centerY = cyAttribute.cy.GetAsPixels(0f);
 			for (int i = 0; i < segmentCount; i++)
 			{
 				// Points start at the top (cx, cy - r) and advance with increasing angle.
-				float x = centerX + (float)Math.Sin((double)((float)i * step)) * radius;
-				float y = centerY + (0f - (float)Math.Cos((double)((float)i * step))) * radius;
+				float x = centerX + (float)Math.Sin((double)(i * step)) * radius;
+				float y = centerY + (0f - (float)Math.Cos((double)(i * step))) * radius;
 				points.Add(new Vector2(x, y));
 			}
 			// The first point is repeated at the end to close the ring explicitly.

@@ -222,9 +222,9 @@ public partial class SVGFile
                                 // guard only protects against dividing by zero.
                                 if (p2.Y - p1.Y != 0)
                                 {
-                                    t = (holerightmostvert.Y - p1.Y) / (float)(p2.Y - (float)p1.Y);
+                                    t = (holerightmostvert.Y - p1.Y) / (float)(p2.Y - p1.Y);
 
-                                    if (t < 0 || t > 1 || ((float)(p2.X - p1.X) * t + (float)p1.X) < (float)holerightmostvert.X)
+                                    if (t < 0 || t > 1 || ((float)(p2.X - p1.X) * t + p1.X) < holerightmostvert.X)
                                         continue;
                                 }
                                 isinside = !isinside;
@@ -643,7 +643,7 @@ public partial class SVGFile
                     reducedpointlist.Add(points[points.Count - 1]);
                 }
 
-                List<SolbeTec.Core.Utils.Vector2> newpoints = null;
+                List<SolbeTec.Core.Utils.Vector2> newpoints;
                 GMShapeAdapter.GenerateLineGeometry(reducedpointlist, closed, thickness, miter_Limit, lineJoin, startCap, startCap, out newpoints);
 
                 // The generator returns vertices in pairs, with odd indices along one side of the
@@ -740,7 +740,7 @@ public partial class SVGFile
         }
 
         // find active fill rule and bounds
-        FillRule clipperfillrule = FillRule.NonZero;
+        FillRule clipperfillrule;
         // Any fill rule other than evenodd, including unknown, is treated as nonzero.
         if (_fillRule == SVGAttribute_fill_rule.FillRule.evenodd)
         {
@@ -764,7 +764,7 @@ public partial class SVGFile
         }
 
         // compute integer offsets and scales for converting double to fixed point int64
-        double intrange = (double)((1L << SVG_default_clipper_integer_bits) - 1); // -1 to leave a border of cushioning around it
+        double intrange = (1L << SVG_default_clipper_integer_bits) - 1; // -1 to leave a border of cushioning around it
         double dx = (double)maxx - (double)minx;
         double dy = (double)maxy - (double)miny;
         double xscale = dx > 0.0d ? intrange / dx : 1.0d;
@@ -815,8 +815,8 @@ public partial class SVGFile
                     Point64 srcpoint = srcpath[s];
                     // Reverses the fixed-point mapping. Precision is limited to one step of the
                     // scale, about 0.00019 units in the 200-wide example.
-                    float srcpathx = (float)((double)(srcpoint.X) / xscale + xoffset);
-                    float srcpathy = (float)((double)(srcpoint.Y) / yscale + yoffset);
+                    float srcpathx = (float)(srcpoint.X / xscale + xoffset);
+                    float srcpathy = (float)(srcpoint.Y / yscale + yoffset);
                     newpath.AddPointIfDifferent(new SolbeTec.Core.Utils.Vector2(srcpathx, srcpathy));
                 }
                 // Clipper returns rings without a repeated end point. Adding the first point again
@@ -903,7 +903,7 @@ public partial class SVGFile
         }
 
         // compute integer offsets and scales for converting double to fixed point int64
-        double intrange = (double)((1L << SVG_default_clipper_integer_bits) - 1); // -1 to leave a border of cushioning around it
+        double intrange = (1L << SVG_default_clipper_integer_bits) - 1; // -1 to leave a border of cushioning around it
         double dx = (double)maxx - (double)minx;
         double dy = (double)maxy - (double)miny;
         double xscale = dx > 0.0d ? intrange / dx : 1.0d;
@@ -985,8 +985,8 @@ public partial class SVGFile
                     for (int s = 0; s < srcpath.Count; ++s)
                     {
                         Point64 srcpoint = srcpath[s];
-                        float srcpathx = (float)((double)(srcpoint.X) / xscale + xoffset);
-                        float srcpathy = (float)((double)(srcpoint.Y) / yscale + yoffset);
+                        float srcpathx = (float)(srcpoint.X / xscale + xoffset);
+                        float srcpathy = (float)(srcpoint.Y / yscale + yoffset);
                         newpath.AddPointIfDifferent(new SolbeTec.Core.Utils.Vector2(srcpathx, srcpathy));
                     }
                     newpath.AddPointIfDifferent(new SolbeTec.Core.Utils.Vector2(newpath.points[0].X, newpath.points[0].Y));
@@ -1082,8 +1082,8 @@ public partial class SVGFile
     // vector triangulated geometry pushes it over the top and leads to corrupt rendering output on some GPUs...
     public static bool IsSubShapeTooSmall(SubPath _subPath, float _threshold = SVG_default_area_threshold)
     {
-        double aa_min_dist = (((double)_subPath.maxX - (double)_subPath.minX) *
-                              ((double)_subPath.maxY - (double)_subPath.minY) * (double)_threshold);
+        double aa_min_dist = (((double)_subPath.maxX - _subPath.minX) *
+                              ((double)_subPath.maxY - _subPath.minY) * (double)_threshold);
 
         // The sign depends on winding, so the test checks a range on both sides of zero.
         double areax2 = Triangulator.AreaX2_highprecision(_subPath.points);
