@@ -35,9 +35,9 @@ public class HelpCommand : ICommand, IAdditionalCommandDescription
 
     // Uppercased so "all" in any case matches; with no argument the default "ALL" lists
     // everything.
-    string commandLowerCase = mArgs[ARG_COMMAND].Value.ToUpper();
+    string commandUpperCase = mArgs[ARG_COMMAND].Value.ToUpper();
 
-    if (commandLowerCase == "ALL")
+    if (commandUpperCase == "ALL")
     {
       WriteHelp();
       return Task.FromResult(true);
@@ -45,14 +45,14 @@ public class HelpCommand : ICommand, IAdditionalCommandDescription
 
     // Split on spaces so a COMMAND value like "A B" resolves a sub-command; the result is read
     // back from mCommandForHelp, not from Parse's return.
-    Parse(commandLowerCase.Split(' '));
+    Parse(commandUpperCase.Split(' '));
     if (mCommandForHelp != null)
     {
       WriteCommandHelp(mCommandForHelp.Value.Key, mCommandForHelp.Value.Value);
       return Task.FromResult(true);
     }
 
-    ConsoleWriter.WriteLine(commandLowerCase + " not found");
+    ConsoleWriter.WriteLine(commandUpperCase + " not found");
 
     return Task.FromResult(false);
   }

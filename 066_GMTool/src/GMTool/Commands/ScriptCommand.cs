@@ -97,17 +97,17 @@ namespace GMTool.Commands
         /// </summary>
         public static string[] ConvertLineToParams(string? _line)
         {
-            string[]? tmp = _line?.Split(new char[] { ' ', '\t' });
+            string[]? words = _line?.Split(new char[] { ' ', '\t' });
             List<string> ret = new List<string>();
             string working = string.Empty;
             bool found = false;
-            for (int i = 0; i < tmp?.Length; i++)
+            for (int i = 0; i < words?.Length; i++)
             {
-                int begin = tmp[i].IndexOf('"');
-                int end = tmp[i].LastIndexOf('"');
+                int begin = words[i].IndexOf('"');
+                int end = words[i].LastIndexOf('"');
 
                 // Empty words from repeated or leading separators are dropped outside quotes.
-                if (string.Empty == working && string.Empty == tmp[i])
+                if (string.Empty == working && string.Empty == words[i])
                 {
                     continue;
                 }
@@ -115,21 +115,21 @@ namespace GMTool.Commands
                 // A word with no quote, or with two or more, stands alone.
                 if (string.Empty == working && (-1 == begin && -1 == end || begin != end))
                 {
-                    working = tmp[i].Trim().Trim('"');
+                    working = words[i].Trim().Trim('"');
                     working = working.Replace("=\"", "=");
                     found = true;
                 }
                 else if (string.Empty == working && -1 != begin && begin == end)
                 {
-                    working = tmp[i];
+                    working = words[i];
                 }
                 else if (string.Empty != working && -1 == begin && -1 == end)
                 {
-                    working += " " + tmp[i];
+                    working += " " + words[i];
                 }
                 else if (string.Empty != working && -1 != begin && begin == end)
                 {
-                    working += " " + tmp[i];
+                    working += " " + words[i];
                     working = working.Trim().Trim('"');
                     working = working.Replace("=\"", "=");
                     found = true;
