@@ -169,7 +169,7 @@ internal sealed class ScopeBuilder
 
     private void Assign(BinaryOperatorExpression a, ResourceContext scope)
     {
-        GmlType type = null;
+        GmlType type;
         string name = null;
         Token token = null;
         ResourceContext target = null;
