@@ -375,8 +375,6 @@ namespace SolbeTec.Resources
                 return newpaths;
             }
 
-            SubPath savedPath = new SubPath(_subpath);
-
             CollapseDegenerateEdges(_subpath);
 
             // Collapsing degenerate edges can drop points, so the size check is repeated.
@@ -386,7 +384,6 @@ namespace SolbeTec.Resources
                 return newpaths;
             }
 
-            bool winding = _subpath.clockwise;
             int earliestIndex = 0;
             int ii = 0;
             int jj = 1;
@@ -699,10 +696,6 @@ namespace SolbeTec.Resources
                 }
             }
 
-            float subAreaDeltaX = _subpath.maxX - _subpath.minX;
-            float subAreaDeltaY = _subpath.maxY - _subpath.minY;
-            float subArea = subAreaDeltaX * subAreaDeltaY;
-            float area1 = Triangulator.AreaX2(_subpath.points);
             // The remainder is kept only if it is not below the area threshold. Degenerate edges
             // are collapsed once more, since the removals can leave collinear or repeated points.
             if (!IsSubShapeTooSmall(_subpath, SVG_default_area_threshold))

@@ -61,7 +61,6 @@ namespace SolbeTec.Resources
                 if (currentContext.defs_depth == _desiredDefsDepth && currentContext.clip_depth == _desiredClipDepth && _element is SVGElement__shape_base__)
                 {
                     SVGAttribute_transform transform = currentContext.attribs.Get("transform") as SVGAttribute_transform;
-                    SVGAttribute_fill fill = currentContext.attribs.Get("fill") as SVGAttribute_fill;
                     SVGAttribute_clip_rule clip_rule = currentContext.attribs.Get("clip-rule") as SVGAttribute_clip_rule;
 
                     if (transform == null)
@@ -178,11 +177,6 @@ namespace SolbeTec.Resources
                 {
                     ai_ry = new SVGAttribute_ry(this);
                 }
-
-                SVGAttribute_id ai_id = attribs.Get("id") as SVGAttribute_id;
-                string id = "";
-                if (ai_id != null)
-                    id = ai_id.id;
 
                 float save_rx, save_ry;
                 save_rx = ai_rx.rx.GetAsPixels(0f);
