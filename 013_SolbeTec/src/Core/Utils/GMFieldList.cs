@@ -41,10 +41,10 @@ public class GMFieldList
 	/// </summary>
 	public TFieldType NeedObject<TFieldType>(string fieldName) where TFieldType : class, new()
 	{
-		object obj = Lookup(fieldName);
-		if (obj != null)
+		object existing = Lookup(fieldName);
+		if (existing != null)
 		{
-			return (TFieldType)obj;
+			return (TFieldType)existing;
 		}
 		TFieldType initialValue = new TFieldType();
 		GMInterlocked.UpdateObject(ref List, delegate(ExtensionFieldListHead<object> oldList)
@@ -53,10 +53,10 @@ public class GMFieldList
 			// concurrent add of the same name wins and no duplicate is linked.
 			return (LookupFieldNameInSpecificList(fieldName, oldList) != null) ? oldList : new ExtensionFieldListHead<object>(fieldName, initialValue, oldList);
 		});
-		object obj2 = Lookup(fieldName);
-		if (obj2 != null)
+		object added = Lookup(fieldName);
+		if (added != null)
 		{
-			return (TFieldType)obj2;
+			return (TFieldType)added;
 		}
 		throw new Exception("Expected field to be present as we just added it?");
 	}
@@ -102,11 +102,11 @@ public static class GMInterlocked
 	{
 		UpdateObject(ref theCollectionVariable, delegate(ReadOnlyCollection<T> originalList)
 		{
-			int num = ((originalList != null) ? originalList.Count : 0);
-			T[] array = new T[num + 1];
-			originalList?.CopyTo(array, 0);
-			array[num] = newItem;
-			return Array.AsReadOnly(array);
+			int oldCount = ((originalList != null) ? originalList.Count : 0);
+			T[] items = new T[oldCount + 1];
+			originalList?.CopyTo(items, 0);
+			items[oldCount] = newItem;
+			return Array.AsReadOnly(items);
 		});
 	}
 
@@ -114,10 +114,10 @@ public static class GMInterlocked
 	{
 		UpdateObject(ref theCollectionVariable, delegate(ReadOnlyCollection<T> originalList)
 		{
-			T[] array = new T[((originalList == null) ? 0 : originalList.Count) + 1];
-			originalList?.CopyTo(array, 1);
-			array[0] = newItem;
-			return Array.AsReadOnly(array);
+			T[] items = new T[((originalList == null) ? 0 : originalList.Count) + 1];
+			originalList?.CopyTo(items, 1);
+			items[0] = newItem;
+			return Array.AsReadOnly(items);
 		});
 	}
 
@@ -129,14 +129,14 @@ public static class GMInterlocked
 			{
 				return null;
 			}
-			ReadOnlyCollection<T> readOnlyCollection = Array.AsReadOnly(originalList.Where((T listener) => !shouldRemove(listener)).ToArray());
-			if (readOnlyCollection.Count == originalList.Count)
+			ReadOnlyCollection<T> kept = Array.AsReadOnly(originalList.Where((T listener) => !shouldRemove(listener)).ToArray());
+			if (kept.Count == originalList.Count)
 			{
 				return originalList;
 			}
 			// Removing nothing keeps the same instance, so no swap happens; an emptied collection
 			// becomes null.
-			return (readOnlyCollection.Count != 0) ? readOnlyCollection : null;
+			return (kept.Count != 0) ? kept : null;
 		});
 	}
 
@@ -147,13 +147,13 @@ public static class GMInterlocked
 	/// </summary>
 	public static void UpdateObject<T>(ref T objectPointer, Func<T, T> makeReplacementObject) where T : class
 	{
-		T val;
-		T val2;
+		T current;
+		T replacement;
 		do
 		{
-			val = objectPointer;
-			val2 = makeReplacementObject(val);
+			current = objectPointer;
+			replacement = makeReplacementObject(current);
 		}
-		while (val2 != val && Interlocked.CompareExchange(ref objectPointer, val2, val) != val);
+		while (replacement != current && Interlocked.CompareExchange(ref objectPointer, replacement, current) != current);
 	}
 }
