@@ -39,38 +39,38 @@ public static class ProjectsLib
         }
         else if (".YYP" == ExtensionSimple)
         {
-            Dictionary<string, object>? DescializedYYPObject;
+            Dictionary<string, object>? DeserializedYYPObject;
             try
             {
                 string YYP = File.ReadAllText(projectFilePath);
                 // A file whose JSON is the literal null deserializes to null; malformed JSON or an
                 // unreadable file is reported as a failure here.
-                DescializedYYPObject = JsonConvert.DeserializeObject<Dictionary<string, object>>(YYP);
+                DeserializedYYPObject = JsonConvert.DeserializeObject<Dictionary<string, object>>(YYP);
             }
             catch (Exception)
             {
                 return ProjectVersionNumbers.FAILED;
             }
-            if (null == DescializedYYPObject)
+            if (null == DeserializedYYPObject)
             {
                 return ProjectVersionNumbers.FAILED;
             }
 
             // A '$GMProject' key wins over any resourceVersion value, so no version number is read
             // from such files.
-            if (DescializedYYPObject.ContainsKey("$GMProject"))
+            if (DeserializedYYPObject.ContainsKey("$GMProject"))
             {
                 return ProjectVersionNumbers.VERSIONED;
             }
 
-            if (!DescializedYYPObject.ContainsKey("resourceVersion"))
+            if (!DeserializedYYPObject.ContainsKey("resourceVersion"))
             {
                 return ProjectVersionNumbers.FAILED;
             }
 
-            float FloatVersion = 999.9f;
+            float FloatVersion;
             bool Success = float.TryParse(
-                DescializedYYPObject["resourceVersion"].ToString(),
+                DeserializedYYPObject["resourceVersion"].ToString(),
                 NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowExponent,
                 CultureInfo.InvariantCulture,
                 out FloatVersion

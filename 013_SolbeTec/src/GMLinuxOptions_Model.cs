@@ -96,7 +96,7 @@ namespace SolbeTec
 					// The write is ignored while the model is locked or deleted. Setting an equal
 					// value raises no event. The comparison is against the getter's result, which
 					// goes through the config layer, not against the raw field.
-					if (!m_locked && !m_deleted && !ComparePropertyValue((string)value, option_linux_display_name))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_display_name))
 					{
 						SetConfigProperty("option_linux_display_name", value, ref m_option_linux_display_name);
 						Throw_OnChange("option_linux_display_name");
@@ -114,7 +114,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((SolbeTec.Core.Utils.BuildVersion)value, option_linux_version))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_version))
 					{
 						SetConfigProperty("option_linux_version", value, ref m_option_linux_version);
 						Throw_OnChange("option_linux_version");
@@ -132,7 +132,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((string)value, option_linux_maintainer_email))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_maintainer_email))
 					{
 						SetConfigProperty("option_linux_maintainer_email", value, ref m_option_linux_maintainer_email);
 						Throw_OnChange("option_linux_maintainer_email");
@@ -150,7 +150,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((string)value, option_linux_homepage))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_homepage))
 					{
 						SetConfigProperty("option_linux_homepage", value, ref m_option_linux_homepage);
 						Throw_OnChange("option_linux_homepage");
@@ -168,7 +168,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((string)value, option_linux_short_desc))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_short_desc))
 					{
 						SetConfigProperty("option_linux_short_desc", value, ref m_option_linux_short_desc);
 						Throw_OnChange("option_linux_short_desc");
@@ -186,7 +186,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((string)value, option_linux_long_desc))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_long_desc))
 					{
 						SetConfigProperty("option_linux_long_desc", value, ref m_option_linux_long_desc);
 						Throw_OnChange("option_linux_long_desc");
@@ -204,7 +204,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((string)value, option_linux_splash_screen))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_splash_screen))
 					{
 						SetConfigProperty("option_linux_splash_screen", value, ref m_option_linux_splash_screen);
 						Throw_OnChange("option_linux_splash_screen");
@@ -222,7 +222,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((bool)value, option_linux_display_splash))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_display_splash))
 					{
 						SetConfigProperty("option_linux_display_splash", value, ref m_option_linux_display_splash);
 						Throw_OnChange("option_linux_display_splash");
@@ -240,7 +240,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((string)value, option_linux_icon))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_icon))
 					{
 						SetConfigProperty("option_linux_icon", value, ref m_option_linux_icon);
 						Throw_OnChange("option_linux_icon");
@@ -258,7 +258,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((bool)value, option_linux_start_fullscreen))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_start_fullscreen))
 					{
 						SetConfigProperty("option_linux_start_fullscreen", value, ref m_option_linux_start_fullscreen);
 						Throw_OnChange("option_linux_start_fullscreen");
@@ -276,7 +276,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((bool)value, option_linux_allow_fullscreen))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_allow_fullscreen))
 					{
 						SetConfigProperty("option_linux_allow_fullscreen", value, ref m_option_linux_allow_fullscreen);
 						Throw_OnChange("option_linux_allow_fullscreen");
@@ -294,7 +294,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((bool)value, option_linux_interpolate_pixels))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_interpolate_pixels))
 					{
 						SetConfigProperty("option_linux_interpolate_pixels", value, ref m_option_linux_interpolate_pixels);
 						Throw_OnChange("option_linux_interpolate_pixels");
@@ -312,7 +312,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((bool)value, option_linux_display_cursor))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_display_cursor))
 					{
 						SetConfigProperty("option_linux_display_cursor", value, ref m_option_linux_display_cursor);
 						Throw_OnChange("option_linux_display_cursor");
@@ -330,7 +330,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((bool)value, option_linux_sync))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_sync))
 					{
 						SetConfigProperty("option_linux_sync", value, ref m_option_linux_sync);
 						Throw_OnChange("option_linux_sync");
@@ -348,7 +348,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((bool)value, option_linux_resize_window))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_resize_window))
 					{
 						SetConfigProperty("option_linux_resize_window", value, ref m_option_linux_resize_window);
 						Throw_OnChange("option_linux_resize_window");
@@ -366,7 +366,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((int)value, option_linux_scale))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_scale))
 					{
 						SetConfigProperty("option_linux_scale", value, ref m_option_linux_scale);
 						Throw_OnChange("option_linux_scale");
@@ -384,7 +384,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((string)value, option_linux_texture_page))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_texture_page))
 					{
 						SetConfigProperty("option_linux_texture_page", value, ref m_option_linux_texture_page);
 						Throw_OnChange("option_linux_texture_page");
@@ -402,7 +402,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((bool)value, option_linux_enable_steam))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_enable_steam))
 					{
 						SetConfigProperty("option_linux_enable_steam", value, ref m_option_linux_enable_steam);
 						Throw_OnChange("option_linux_enable_steam");
@@ -420,7 +420,7 @@ namespace SolbeTec
 				}
 				set
 				{
-					if (!m_locked && !m_deleted && !ComparePropertyValue((bool)value, option_linux_disable_sandbox))
+					if (!m_locked && !m_deleted && !ComparePropertyValue(value, option_linux_disable_sandbox))
 					{
 						SetConfigProperty("option_linux_disable_sandbox", value, ref m_option_linux_disable_sandbox);
 						Throw_OnChange("option_linux_disable_sandbox");

@@ -170,8 +170,8 @@ namespace SolbeTec
             GMTool.GMTool.Initialise(new Dictionary<string, GMTool.Commands.ICommand>(), new global::ProjectTool.Commands.GlobalArgs(), Array.Empty<string>());
             TextEditorManager.Initialise();
             RegisterBookmarkShortcuts();
-            Command.add((Action)BlockSave, "save_blocked", "save_blocked", "Project saving waits");
-            Command.add((Action)UnblockSave, "save_unblocked", "save_unblocked", "Project saving may go on");
+            Command.add(BlockSave, "save_blocked", "save_blocked", "Project saving waits");
+            Command.add(UnblockSave, "save_unblocked", "save_unblocked", "Project saving may go on");
             // The shell's own general settings.
             PreferencesManager.Register("machine.General Settings.Help.Manual_Language", "English");
             PreferencesManager.Load(Path.Combine(UserFolder, "local_settings.json"));

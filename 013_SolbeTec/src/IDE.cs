@@ -226,7 +226,7 @@ namespace SolbeTec
             }
 
             // perform operation to see if project/folder is writable
-            bool success = false;
+            bool success;
             bool canAccess = CanAccessProject(_projectFilePath);
             if (!canAccess)
             {

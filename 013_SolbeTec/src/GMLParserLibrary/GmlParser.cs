@@ -143,7 +143,7 @@ public class YYGMLAstNode
 	public YYGMLAstNode()
 	{
 		m_tokString = "{";
-		m_token = (int)'{';
+		m_token = '{';
 		m_pNext = null;
 		m_pPrev = null;
 		m_pChild = null;
@@ -231,7 +231,7 @@ public class YYGMLAstNode
 	public void Visit(Action<YYGMLAstNode> _visit)
 	{
 		_visit(this);
-		for (YYGMLAstNode pNode = this.m_pChild; pNode != null; pNode = (YYGMLAstNode)pNode.m_pNext)
+		for (YYGMLAstNode pNode = this.m_pChild; pNode != null; pNode = pNode.m_pNext)
 			pNode.Visit(_visit);
 	}
 
@@ -248,12 +248,12 @@ public class YYGMLAstNode
 		while (fast != null)
 		{
 			count++;
-			fast = (YYGMLAstNode)fast.m_pNext;
+			fast = fast.m_pNext;
 			if (slow != null)
-				slow = (YYGMLAstNode)slow.m_pNext;
+				slow = slow.m_pNext;
 			if (slow != null)
-				slow = (YYGMLAstNode)slow.m_pNext;
-			if (fast != null && (object)fast == (object)slow)
+				slow = slow.m_pNext;
+			if (fast != null && fast == slow)
 			{
 				good = false;
 				break;
@@ -393,7 +393,7 @@ public class YYGMLAstNode
 
 	public static string getTokenString(int _token)
 	{
-		string name = "unknown";
+		string name;
 		switch (_token)
 		{
 			case (int)GMLLexer.ELexTypes.tk_eof: name = ("eof"); break;

@@ -59,16 +59,15 @@ namespace SolbeTec.TextEditor
         public override Boolean IsBuiltinFunction(String _name)
         {
             Boolean builtIn = false;
-            String builtInVer;
-            if (m_functions.Find(_name, out builtInVer))
+            if (m_functions.Find(_name, out _))
             {
                 builtIn = true;
             }
-            else if (m_functionsAmerican.Find(_name, out builtInVer))
+            else if (m_functionsAmerican.Find(_name, out _))
             {
                 builtIn = true;
             }
-            else if (m_functionsUK.Find(_name, out builtInVer))
+            else if (m_functionsUK.Find(_name, out _))
             {
                 builtIn = true;
             }

@@ -89,29 +89,29 @@ namespace SolbeTec.Core.Utils
         public int alpha
         {
             get { return (int)(Value >> 24) & 0xff; }
-            set { Value = (Value & 0x00ffffff) | ((uint)((value << 24) & (uint)0xff000000)); }
+            set { Value = (Value & 0x00ffffff) | ((uint)((value << 24) & 0xff000000)); }
         }
         public float bluef
         {
             // Float channels map 0..255 to 0..1. The setter truncates value * 255, so 0.5 stores
             // as 127, and the result is masked to the channel byte.
             get { return (float)((Value >> 16) & 0xff) / 255; }
-            set { Value = ((Value & 0xff00ffff) | (((uint)(value * 255) << 16) & (uint)0xff0000)); }
+            set { Value = ((Value & 0xff00ffff) | (((uint)(value * 255) << 16) & 0xff0000)); }
         }
         public float greenf
         {
             get { return (float)((Value >> 8) & 0xff) / 255; }
-            set { Value = ((Value & 0xffff00ff) | (((uint)(value * 255) << 8) & (uint)0xff00)); }
+            set { Value = ((Value & 0xffff00ff) | (((uint)(value * 255) << 8) & 0xff00)); }
         }
         public float redf
         {
             get { return (float)((Value) & 0xff) / 255; }
-            set { Value = ((Value & 0xffffff00) | (((uint)(value * 255)) & (uint)0xff)); }
+            set { Value = ((Value & 0xffffff00) | (((uint)(value * 255)) & 0xff)); }
         }
         public float alphaf
         {
             get { return (float)((Value >> 24) & 0xff) / 255; }
-            set { Value = (Value & 0x00ffffff) | (((uint)(value * 255) << 24) & (uint)0xff000000); }
+            set { Value = (Value & 0x00ffffff) | (((uint)(value * 255) << 24) & 0xff000000); }
         }
 
         /// <summary>

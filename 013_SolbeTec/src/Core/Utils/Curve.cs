@@ -165,7 +165,7 @@ namespace SolbeTec.Core.Utils
                 return;
             }
 
-            float iscale = 1.0f / (float)_iterations;
+            float iscale = 1.0f / _iterations;
             for (int a = 0; a < _controlPoints.Count - 3; a += 4)
             {
                 for (int i = 0; i <= _iterations; i++)
@@ -202,19 +202,19 @@ namespace SolbeTec.Core.Utils
                 return;
             }
 
-            int b = 0;
+            int segmentCount;
             int count = _controlPoints.Count;
             if (!_isClosed)
             {
                 _outList.Add(_controlPoints[0]);
                 // An open path has count - 2 inner corners; two points give just both ends.
-                b = count - 2;
+                segmentCount = count - 2;
             }
             else
             {
-                b = count;
+                segmentCount = count;
             }
-            for (int a = 0; a < b; a++)
+            for (int a = 0; a < segmentCount; a++)
             {
                 ComputeGMPathPoint(
                     _outList,

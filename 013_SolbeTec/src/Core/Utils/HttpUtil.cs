@@ -103,7 +103,7 @@ namespace SolbeTec.Core.Utils
                     using var client = CreateHttpClient();
                     using var response = await client.GetAsync(_url, HttpCompletionOption.ResponseHeadersRead, cancel.Token);
                     if (!response.IsSuccessStatusCode)
-                        return (false, $"{(int)response.StatusCode} {response.ReasonPhrase}", (byte[])null);
+                        return (false, $"{(int)response.StatusCode} {response.ReasonPhrase}", null);
                     long? length = response.Content.Headers.ContentLength;
                     using var body = await response.Content.ReadAsStreamAsync(cancel.Token);
                     using var data = new MemoryStream();
@@ -122,11 +122,11 @@ namespace SolbeTec.Core.Utils
                 }
                 catch (OperationCanceledException) when (cancel.IsCancellationRequested)
                 {
-                    return (true, "cancelled", (byte[])null);
+                    return (true, "cancelled", null);
                 }
                 catch (Exception e)
                 {
-                    return (false, e.Message, (byte[])null);
+                    return (false, e.Message, null);
                 }
             }).ContinueWith(_t =>
             {

@@ -117,7 +117,7 @@ namespace SolbeTec.Core.Utils
 		//
 		public string getNextToken()
 		{
-			string result = string.Empty;
+			string result;
 			StringBuilder stringBuilder = new StringBuilder();
 			if (this.isIdStart(this.m_currCh))
 			{
@@ -172,11 +172,11 @@ namespace SolbeTec.Core.Utils
 											codePoint *= 16;
 											if (this.isNumeric(this.m_nextCh))
 											{
-												codePoint += (int)(this.m_nextCh - '0');
+												codePoint += this.m_nextCh - '0';
 											}
 											else
 											{
-												codePoint += (int)(char.ToLower(this.m_nextCh) - 'a') + 10;
+												codePoint += (char.ToLower(this.m_nextCh) - 'a') + 10;
 											}
 											this._getNextCh();
 										}

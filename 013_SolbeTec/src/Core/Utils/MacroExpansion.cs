@@ -150,7 +150,7 @@ namespace SolbeTec.Core.Utils
 			}
 			else if (lparen == "}")
 			{
-				string tokenValue = string.Empty;
+				string tokenValue;
 				if (_keepCustomLookups)
 				{
 					tokenValue = "${" + token + "}";
@@ -244,7 +244,7 @@ namespace SolbeTec.Core.Utils
 						}
 						break;
 					case "switch":
-						int targetIndex = 0;
+						int targetIndex;
 						// A non-numeric index parses as 0, selecting the first case, e.g.
 						// switch(x,a,b) gives "a".
 						Int32.TryParse(args[0], out targetIndex);

@@ -166,7 +166,7 @@ namespace FendaRen.Config {
                 if( !keyword.StartsWith( "//" ) ) {
                     string trimmedKeyword = keyword.Trim();
                     if( trimmedKeyword.Length > 0 ) {
-                        int argsIndex = 0;
+                        int argsIndex;
                         // "> 0" rather than ">= 0": a line that begins with '(' has no name part
                         // and is added whole. Example: "repeat(count)" gives name "repeat" and
                         // args "(count)".
@@ -219,7 +219,7 @@ namespace FendaRen.Config {
                                 bool isHidden = definition[ definition.Length - 1 ] == '^';
                                 bool isObsolete = definition[ definition.Length - 1 ] == '&';
 
-                                int argIndex = 0;
+                                int argIndex;
 
                                 if( isObsolete ) {
                                     FunctionSet newFuncList = m_obsoletes;

@@ -72,7 +72,7 @@ namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
                     {
                         // Progress is the share of jobs completed so far; for example, with 4 jobs
                         // and 1 left, progress is 3 * 100 / 4 = 75.
-                        float progress = (float)(m_jobCount - m_jobs.Count) * 100.0f / m_jobCount;
+                        float progress = (m_jobCount - m_jobs.Count) * 100.0f / m_jobCount;
                         if ( m_progressCallback != null)
                         {
                             m_progressCallback(progress);

@@ -85,7 +85,7 @@ internal class FileChangeVersionCommand : ICommand
         }
 
         // Next load the versions list JSON:
-        TypeVersionList resourceVersions = null;
+        TypeVersionList resourceVersions;
 
         try
         {

@@ -319,7 +319,7 @@ namespace ProjectTool.Commands.Import
 
                         // The source project is closed only after its resources have been handed
                         // to the import.
-                        ResourcesLTS22.ProjectInfo.CloseProject(_project as ResourcesLTS22.GMProject);
+                        ResourcesLTS22.ProjectInfo.CloseProject(_project);
                         _project.Delete();
                     }
 
@@ -355,7 +355,7 @@ namespace ProjectTool.Commands.Import
                                 false);
                         }
 
-                        ResourcesJUN23.ProjectInfo.CloseProject(_project as ResourcesJUN23.GMProject);
+                        ResourcesJUN23.ProjectInfo.CloseProject(_project);
                         _project.Delete();
                     }
 
@@ -390,7 +390,7 @@ namespace ProjectTool.Commands.Import
                                 false);
                         }
 
-                        ResourcesAUG23.ProjectInfo.CloseProject(_project as ResourcesAUG23.GMProject);
+                        ResourcesAUG23.ProjectInfo.CloseProject(_project);
                         _project.Delete();
                     }
 
@@ -425,7 +425,7 @@ namespace ProjectTool.Commands.Import
                                 false);
                         }
 
-                        ResourcesNOV23.ProjectInfo.CloseProject(_project as ResourcesNOV23.GMProject);
+                        ResourcesNOV23.ProjectInfo.CloseProject(_project);
                         _project.Delete();
                     }
 
