@@ -207,8 +207,8 @@ namespace ProjectTool
             SolbeTec.Core.Utils.Language.Initialise();
             SolbeTec.Core.Utils.Language.DiscoverLanguages(Path.Combine(GMTool.GMTool.ProgramPath, "Formats"));
             SolbeTec.Core.Utils.Language.Select("English");
-            bool ret = SolbeTec.IDE.OpenProject(_path, false);
-            if (!ret) {
+            bool opened = SolbeTec.IDE.OpenProject(_path, false);
+            if (!opened) {
                 if (SolbeTec.IDE.CheckForNewProjectFormat(_path)) {
                     Console.WriteLine("Project in newer format already?");
                     return LoadResult.Failed("Project in newer format already?");

@@ -821,7 +821,7 @@ namespace ProjectTool
                     ? ( VersionChangeApplyMode.ModifyFilesInMemoryOnly )
                     : ( VersionChangeApplyMode.ModifyAndSaveFilesOnDisk );
 
-				var ret = DynamicVersionConverter.ConvertProjectFilesAndPrefabLibrariesToVersionGiven(
+				var conversion = DynamicVersionConverter.ConvertProjectFilesAndPrefabLibrariesToVersionGiven(
 					inYypPath, filePaths, 8, harvestedList!,
 					versioner, applyMode);
 
@@ -831,7 +831,7 @@ namespace ProjectTool
                     // Save all the files that were changed on disk, applying all changes
                     // to the file system at the same time.
 
-                    foreach( var state in ret.ConvertedFiles )
+                    foreach( var state in conversion.ConvertedFiles )
                     {
                         // .LST files that don't need changing, are reported with a null 'FileImage'
                         // and we wouldn't want to do that anyway
@@ -841,20 +841,20 @@ namespace ProjectTool
 						}
                     }
 
-                    ret.ApplyAnyFileSystemChanges(applyMode);
+                    conversion.ApplyAnyFileSystemChanges(applyMode);
 
-					foreach( var state in ret.ConvertedFiles )
+					foreach( var state in conversion.ConvertedFiles )
 					{
 						// Lists every converted entry, including those with a null image that were
 						// not written.
 						Console.WriteLine("    - Updated: " + state.FilePath);
 					}
 
-					Console.WriteLine($"{ret.ConvertedFiles.Count} files changed of {ret.TotalFilesScanned}");
+					Console.WriteLine($"{conversion.ConvertedFiles.Count} files changed of {conversion.TotalFilesScanned}");
 				}
                 else
                 {
-					Console.WriteLine($"Project requested to be read only, {ret.ConvertedFiles.Count} files would have been changed of {ret.TotalFilesScanned}");
+					Console.WriteLine($"Project requested to be read only, {conversion.ConvertedFiles.Count} files would have been changed of {conversion.TotalFilesScanned}");
 				}
 
                 return true;

@@ -149,11 +149,11 @@ namespace SolbeTec.Plugins.MiscPlugins
                     {
                         StudioConsole.WriteLine("Loading project '" + _resolvedPath + "'");
 
-                        bool bResult = DeserialiseProject((string)a, _resolvedPath);
+                        bool deserialised = DeserialiseProject((string)a, _resolvedPath);
 
                         // Failed deserialisation still counts as too new if the JSON has a
                         // resourceVersion key; DeserialiseProject rejects that key on purpose.
-                        if (!bResult)
+                        if (!deserialised)
                         {
                             try
                             {
@@ -170,7 +170,7 @@ namespace SolbeTec.Plugins.MiscPlugins
 
                         // Success passes null, so only a failed project is added to the critical
                         // failures.
-                        CompleteResourceLoad(_projectPath, !bResult ? _resolvedPath : null);
+                        CompleteResourceLoad(_projectPath, !deserialised ? _resolvedPath : null);
                     },
                     (a, _msg, _data) =>
                     {

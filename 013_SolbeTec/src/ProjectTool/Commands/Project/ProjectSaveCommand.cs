@@ -66,8 +66,8 @@ namespace ProjectTool.Commands.Project
             bool isDestYYZ = (".YYZ" == Path.GetExtension(dest).ToUpper());
             // A .yyz is zipped from a copy saved in a "yyp" folder beside it, as EXPORT does.
             string destProject = isDestYYZ ? Path.Combine(Path.GetDirectoryName(dest) ?? "", "yyp", Path.GetFileNameWithoutExtension(dest) + ".yyp") : dest;
-            bool ret = ProjectLoader.Save(destProject, forceFormat);
-            if (ret && isDestYYZ)
+            bool saved = ProjectLoader.Save(destProject, forceFormat);
+            if (saved && isDestYYZ)
             {
                 // The save itself succeeded, so this still returns true even though no archive was
                 // produced.
@@ -101,7 +101,7 @@ namespace ProjectTool.Commands.Project
                 Console.WriteLine("Save: Failed to cleanup - " + e.Message);
                 Console.WriteLine(e.StackTrace);
             }
-            return Task.FromResult(ret);
+            return Task.FromResult(saved);
         }
     }
 }
