@@ -270,7 +270,7 @@ namespace ProjectTool
                 packageInfo = ExtractArchive(ref _path);
                 // Read after extraction so the version is that of the inner project file. 21
                 // arrives folded into 20, and 9999 is treated as a separate case below.
-                int loadVsn = ProjectVersion(_path);
+                int projectVersion = ProjectVersion(_path);
 
                 List<IProjectFormat> ProjectFormats = new List<IProjectFormat>();
 
@@ -319,7 +319,7 @@ namespace ProjectTool
 
 
 
-                    Console.WriteLine("Checking '{0}' can load/import '{1}' - {2}/{3} : {4}", fmt.FormatName(), _path, canLoad, canImport, loadVsn);
+                    Console.WriteLine("Checking '{0}' can load/import '{1}' - {2}/{3} : {4}", fmt.FormatName(), _path, canLoad, canImport, projectVersion);
                     // A format qualifies if it can load the file, convert to the target, import
                     // the package, or is the target itself.
                     if (canLoad || canConvert || canImport || _format == fmt.FormatName())
@@ -334,11 +334,11 @@ namespace ProjectTool
                         // the version is below 20. Every other qualifying format is kept.
                         if("VERS0" == fmt.FormatName() 
                             && "VERSIONED" == _format
-                            && (9999 == loadVsn || 20 > loadVsn))
+                            && (ProjectToolLib.ProjectsLib.ProjectVersionNumbers.FAILED == projectVersion || 20 > projectVersion))
                         {
                             ProjectFormats.Add(fmt);
                         }
-                        else if ("VERSIONED" != _format && 20 <= loadVsn)
+                        else if ("VERSIONED" != _format && 20 <= projectVersion)
                         {
                             ProjectFormats.Add(fmt);
                         }
@@ -359,7 +359,7 @@ namespace ProjectTool
                 // imported.
                 foreach (IProjectFormat projFmt in ProjectFormats)
                 {
-                    if (_format == projFmt.FormatName() && (loadVsn == projFmt.FormatVersion() || "VERS0" == projFmt.FormatName() || null != packageInfo))
+                    if (_format == projFmt.FormatName() && (projectVersion == projFmt.FormatVersion() || "VERS0" == projFmt.FormatName() || null != packageInfo))
                     {
                         if (packageInfo != null)
                         {
@@ -408,12 +408,12 @@ namespace ProjectTool
                 // True when exactly one of "version is 20" and "target is VERSIONED" holds. When
                 // false, version-20 formats are skipped in the chain; for example, a version-20
                 // project targeting VERSIONED skips them.
-                bool needs_gmx_check = (loadVsn == 20 && _format != "VERSIONED"
-                                               || ((loadVsn != 20) && (_format == "VERSIONED")));
+                bool needs_gmx_check = (projectVersion == 20 && _format != "VERSIONED"
+                                               || ((projectVersion != 20) && (_format == "VERSIONED")));
 
                 // Older and 9999 projects walk the candidates from the GMX end of Formats toward
                 // VERS; the rest walk newest first.
-                if (loadVsn < 20 || 9999 == loadVsn)
+                if (projectVersion < 20 || ProjectToolLib.ProjectsLib.ProjectVersionNumbers.FAILED == projectVersion)
 				{
                     // Resolve load order
                     ProjectFormats.Reverse();
@@ -688,15 +688,15 @@ namespace ProjectTool
         /// <returns>Returns an integer representing a specific YYP file format version</returns>
         public static int ProjectVersion(string _path)
         {
-            int vsn = ProjectToolLib.ProjectsLib.ProjectVersion(_path);
+            int version = ProjectToolLib.ProjectsLib.ProjectVersion(_path);
             // 21 is reported as 20 so callers treat both alike; other values, including 9999, pass
             // through.
-            if (21 == vsn)
+            if (ProjectToolLib.ProjectsLib.ProjectVersionNumbers.VERSIONED == version)
             {
-                vsn = 20;
+                version = 20;
             }
 
-            return vsn;
+            return version;
         }
 		
 		/// <summary>
