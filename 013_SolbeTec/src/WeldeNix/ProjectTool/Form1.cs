@@ -417,9 +417,9 @@ namespace WeldeNix.ProjectTool
         private void BuildProject(string projectfile)
         {
             string framework = fbFramework.FolderPath;
-            string rst = ProjectFile.BuildProject(framework, projectfile);
+            string outcome = ProjectFile.BuildProject(framework, projectfile);
             string name = Path.GetFileNameWithoutExtension( projectfile );
-            string msg = string.Format("{0:T} {1} {2}\r\n", DateTime.Now, name, rst);
+            string msg = string.Format("{0:T} {1} {2}\r\n", DateTime.Now, name, outcome);
             textBoxLog.AppendText( msg );
         }
 
