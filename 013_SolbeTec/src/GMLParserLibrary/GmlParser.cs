@@ -501,8 +501,7 @@ public class YYGMLAstNode
 		{
 			result.AddRange(child.GetNodeList(tokenType));
 		}
-		List<YYGMLAstNode> ret = result.Distinct().ToList();
-		return ret;
+		return result.Distinct().ToList();
 	}
 }
 
