@@ -665,7 +665,7 @@ namespace SolbeTec.FileAPI
 
         //----------------------------------------------------------------------//
 
-        public static IFileRequest CopyDirectory(string _srcdir, string _destdir, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null, int _priority = 0, object _userData = null, string _excludeExt = null )
+        public static IFileRequest CopyDirectory(string _srcdir, string _destdir, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null, int _priority = PRIORITY_NORMAL, object _userData = null, string _excludeExt = null )
 		{
 			if ( ms_FileSystem == null )
 			{
@@ -709,7 +709,7 @@ namespace SolbeTec.FileAPI
 		
 		//----------------------------------------------------------------------//
 
-		public static IFileRequest DeleteFile( string _srcfile, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null, int _priority = 0, object _userData = null )
+		public static IFileRequest DeleteFile( string _srcfile, FileOpCompleteCallback _oncomplete = null, FileOpErrorCallback _onerror = null, int _priority = PRIORITY_NORMAL, object _userData = null )
 		{
 			if ( ms_FileSystem == null )
 			{

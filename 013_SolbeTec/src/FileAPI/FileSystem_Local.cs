@@ -790,7 +790,7 @@ namespace SolbeTec.FileAPI
 		{
 			// Queries and folder creation use a fixed priority of -999 instead of one the caller
 			// chooses.
-			FileRequest request = new FileRequest(-999);
+			FileRequest request = new FileRequest(FileSystem.PRIORITY_HIGH);
 			
 			request.done(_oncomplete, _onerror);
 
@@ -823,7 +823,7 @@ namespace SolbeTec.FileAPI
 				string _path,
 				FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror)
 		{
-			FileRequest request = new FileRequest(-999);
+			FileRequest request = new FileRequest(FileSystem.PRIORITY_HIGH);
 			
 			request.done(_oncomplete, _onerror);
 
@@ -856,7 +856,7 @@ namespace SolbeTec.FileAPI
 				string _path,
 				FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror)
 		{
-			FileRequest request = new FileRequest(-999);
+			FileRequest request = new FileRequest(FileSystem.PRIORITY_HIGH);
 			
 			request.done(_oncomplete, _onerror);
 
@@ -894,7 +894,7 @@ namespace SolbeTec.FileAPI
 				string _path, string _searchPattern, SearchOption _searchOption,
 				FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, object _userdata)
 		{
-			FileRequest request = new FileRequest(-999);
+			FileRequest request = new FileRequest(FileSystem.PRIORITY_HIGH);
 			
 			request.done(_oncomplete, _onerror);
 			
@@ -927,7 +927,7 @@ namespace SolbeTec.FileAPI
 				string _path, string _searchPattern, SearchOption _searchOption,
 				FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror, object _userdata)
 		{
-			FileRequest request = new FileRequest(-999);
+			FileRequest request = new FileRequest(FileSystem.PRIORITY_HIGH);
 			
 			request.done(_oncomplete, _onerror);
 			
@@ -1398,7 +1398,7 @@ namespace SolbeTec.FileAPI
 				string _path,
 				FileOpCompleteCallback _oncomplete, FileOpErrorCallback _onerror)
 		{
-			FileRequest request = new FileRequest(-999);
+			FileRequest request = new FileRequest(FileSystem.PRIORITY_HIGH);
 			
 			request.done(_oncomplete, _onerror);
 

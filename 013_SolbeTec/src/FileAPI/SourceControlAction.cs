@@ -1037,7 +1037,7 @@ namespace SolbeTec.FileAPI
             {
                 if (_onComplete != null) _onComplete();
                 Finished(_res, moveDirReq);
-            }, (_err, _msg, _userData) => Error(_err, _msg, moveDirReq), 0, null);
+            }, (_err, _msg, _userData) => Error(_err, _msg, moveDirReq), FileSystem.PRIORITY_NORMAL, null);
             m_requests.Add(moveDirReq);
         }
 
@@ -1056,7 +1056,7 @@ namespace SolbeTec.FileAPI
             {
                 if (_onComplete != null) _onComplete();
                 Finished(_res, moveFileReq);
-            }, (_err, _msg, _userData) => Error(_err, _msg, moveFileReq), 0, null);
+            }, (_err, _msg, _userData) => Error(_err, _msg, moveFileReq), FileSystem.PRIORITY_NORMAL, null);
             m_requests.Add(moveFileReq);
         }
 
@@ -1089,7 +1089,7 @@ namespace SolbeTec.FileAPI
             {
                 if (_onComplete != null) _onComplete();
                 Finished(_res, deleteDirReq);
-            }, (_err, _msg, _userData) => Error(_err, _msg, deleteDirReq), 0, null);
+            }, (_err, _msg, _userData) => Error(_err, _msg, deleteDirReq), FileSystem.PRIORITY_NORMAL, null);
             m_requests.Add(deleteDirReq);
         }
 
