@@ -177,7 +177,7 @@ namespace ProjectTool {
 
             switch (_details.packageType) {
                 case ProjectExportDetails.ExportType.Package:
-                    _path = Path.ChangeExtension(_path, ".yymps");
+                    _path = Path.ChangeExtension(_path, MarketplacePackageModule.kPackageExtension);
                     packageCompiler.SetPackagePath(_path);
                     packageCompiler.SaveAndCreateAssetPackage(_details);
                     break;

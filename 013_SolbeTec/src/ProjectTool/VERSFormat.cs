@@ -141,7 +141,7 @@ public class VERSFormat : IProjectFormat
         case ProjectExportDetails.ExportType.Prefab:
             // Asset package types always get the .yymps extension, whatever extension was passed
             // in.
-            _path = Path.ChangeExtension(_path, ".yymps");
+            _path = Path.ChangeExtension(_path, MarketplacePackageModule.kPackageExtension);
             exportPackage.SetPackagePath(_path);
             exportPackage.SaveAndCreateAssetPackage(_details);
             return true;
