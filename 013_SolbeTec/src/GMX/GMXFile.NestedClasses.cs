@@ -6,8 +6,8 @@ using SolbeTec.MVCFormat;
 namespace SolbeTec.GMX
 {
     /// <summary>
-    /// The pieces of GMXFile that no file declares (written from their callers in GMXFile,
-    /// GMXFile.2/.3 and the package importer): the progress and completion event arguments, a
+    /// The nested classes of GMXFile (used by GMXFile, GMXFile.Loading, GMXFile.ReadAndPatch
+    /// and the package importer): the progress and completion event arguments, a
     /// resource file read from disk, the lists of imported resources whose references are patched
     /// once everything is loaded, and what one resource kind is called in the .gmx file.
     /// </summary>
