@@ -126,12 +126,12 @@ namespace SolbeTec.GMX
                 {
                     // Only the exact lowercase "true" sets the flag; anything else, including
                     // "True", clears it.
-                    bool flag = false;
+                    bool ecmaEnabled = false;
                     if (value == "true")
                     {
-                        flag = true;
+                        ecmaEnabled = true;
                     }
-                    ResourceManager.ProjectController.option_ecma = flag;
+                    ResourceManager.ProjectController.option_ecma = ecmaEnabled;
                     optionHandled = true;
                 }
 

@@ -234,13 +234,13 @@ namespace SolbeTec.MVC
 			newTileIndexes.Sort();
 
 			int i = 0; int j = 0;
-			int num = newTileIndexes.Count;
-			while (i < num)
+			int tileCount = newTileIndexes.Count;
+			while (i < tileCount)
 			{
 				j = i;
 				tileIndexText += newTileIndexes[i].ToString();
 				// Extends j through consecutive indices, so 3,4,5,8 becomes "3 - 5, 8".
-				for (; ((j + 1) < num) && (newTileIndexes[j + 1] == (newTileIndexes[j] + 1)); j++);
+				for (; ((j + 1) < tileCount) && (newTileIndexes[j + 1] == (newTileIndexes[j] + 1)); j++);
 				if (j != i) tileIndexText += " - " + newTileIndexes[j].ToString();
 				tileIndexText += ", ";
 				i = j + 1;

@@ -134,9 +134,9 @@ namespace SolbeTec.Resources
 		  this.BreakInheritance();
 		// -1 means flipped; if the sign already matches there is nothing to do. With a zero scale,
 		// negating keeps 0, so flipping has no effect.
-		int num1 = value ? -1 : 1;
-		int num2 = Math.Sign(this.scaleX);
-		if (num1 == num2)
+		int wantedSign = value ? -1 : 1;
+		int currentSign = Math.Sign(this.scaleX);
+		if (wantedSign == currentSign)
 		  return;
 		this.scaleX = -this.scaleX;
 		this.Throw_Change("flipX");
@@ -153,9 +153,9 @@ namespace SolbeTec.Resources
 	  {
 		if (this.inheritedPS != null)
 		  this.BreakInheritance();
-		int num1 = value ? -1 : 1;
-		int num2 = Math.Sign(this.scaleY);
-		if (num1 == num2)
+		int wantedSign = value ? -1 : 1;
+		int currentSign = Math.Sign(this.scaleY);
+		if (wantedSign == currentSign)
 		  return;
 		this.scaleY = -this.scaleY;
 		this.Throw_Change("flipY");

@@ -37,9 +37,9 @@ namespace SolbeTec.Resources
 					// skipped and leave the current ancestor unchanged.
 					if(Length  > 0)
 					{
-						string num = splitPath[0].Substring(StartIndex, Length);
+						string indexText = splitPath[0].Substring(StartIndex, Length);
 						int index = -1;
-						if (int.TryParse(num, out index))
+						if (int.TryParse(indexText, out index))
 						{
 							if (ancestor != null)
 							{
