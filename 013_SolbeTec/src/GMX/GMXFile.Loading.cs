@@ -213,7 +213,7 @@ namespace SolbeTec.GMX
                         {
                             ProcessResourceFileLoaded(res, null, (int)_userData);
                         }
-                        , 0, null, (int)listIndex
+                        , 0, null, listIndex
                     ).wait();
                     ++listIndex;
                 }

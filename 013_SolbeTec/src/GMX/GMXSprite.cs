@@ -128,7 +128,7 @@ namespace SolbeTec.GMX
                         FileSystem.CopyFile(RalvoVel.Combine(_gmx.m_GMXPath, "sprites", jsonAtlas), jsonPath).wait();
 
                         string content = string.Empty;
-                        FileSystem.ReadText(jsonPath, (FileOpCompleteCallback)((a, b) => content = (string)a), (FileOpErrorCallback)((a, b, c) => { })).wait();
+                        FileSystem.ReadText(jsonPath, (a, b) => content = (string)a, (a, b, c) => { }).wait();
 
                         content = content.Replace("\r\n", "\n");
 

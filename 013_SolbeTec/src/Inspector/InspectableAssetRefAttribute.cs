@@ -27,7 +27,7 @@ namespace SolbeTec.Inspector
         /// <summary>
         /// CustomLayout is copied by the base constructor.
         /// </summary>
-        public InspectableAssetRefAttribute(InspectableAssetRefAttribute _attrib) : base((InspectableAttribute)_attrib)
+        public InspectableAssetRefAttribute(InspectableAssetRefAttribute _attrib) : base(_attrib)
         {
             ResourceType = _attrib.ResourceType;
             HasDefault = _attrib.HasDefault;

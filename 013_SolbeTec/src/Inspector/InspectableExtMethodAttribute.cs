@@ -16,7 +16,7 @@ namespace SolbeTec.Inspector
             CustomLayout = _customLayout;
         }
 
-        public InspectableExtMethodAttribute(InspectableExtMethodAttribute _attrib) : base((InspectableAttribute)_attrib)
+        public InspectableExtMethodAttribute(InspectableExtMethodAttribute _attrib) : base(_attrib)
         {
             Method = _attrib.Method;
         }

@@ -918,7 +918,7 @@ namespace SolbeTec.MVC
 
                 if ( idValuePair.Count() == 2 )
                 {
-                    Guid modelID = Guid.Parse(idValuePair[0] as string);
+                    Guid modelID = Guid.Parse(idValuePair[0]);
                     Dictionary<string, dynamic> configData = JsonHelper.DeserializeObject(idValuePair[1]);
                     results.Add(modelID, configData);
                 }
@@ -1002,7 +1002,7 @@ namespace SolbeTec.MVC
 
                 if ((idValuePair as ICollection<string>).Count == 2)
                 {
-                    ModelBase targetModel = IDE.ms_ModelManager.FindObject<ModelBase>(Guid.Parse(idValuePair[0] as string));
+                    ModelBase targetModel = IDE.ms_ModelManager.FindObject<ModelBase>(Guid.Parse(idValuePair[0]));
 
                     // Missing resources check
                     if (targetModel != null)

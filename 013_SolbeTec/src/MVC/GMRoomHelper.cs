@@ -956,7 +956,7 @@ namespace SolbeTec.MVC
 					else
 					{
 						//check the remaining user defined layers can fit
-						if((long)_layers[i].depth - (long)_layers[lastUserDefinedLayerIndex].depth < (i - lastUserDefinedLayerIndex))
+						if((long)_layers[i].depth - _layers[lastUserDefinedLayerIndex].depth < (i - lastUserDefinedLayerIndex))
 						{
 							passesSpacingCheck = false;
 							break;
@@ -1060,7 +1060,7 @@ namespace SolbeTec.MVC
 							// keeps a gap below that layer's own depth. From depth 0 with clamp
 							// 300 and j - i = 2, the step is 300 / 3 = 100, limited by the default
 							// step.
-							var d = Math.Min((long)IDE.Room_DefaultLayerDepthStep, (clamp - depth) / ((j - i) + 1));
+							var d = Math.Min(IDE.Room_DefaultLayerDepthStep, (clamp - depth) / ((j - i) + 1));
 
 							// There is no room between the previous depth and this user depth.
 							// When overriding, the user depth is dropped and the search goes on to

@@ -400,13 +400,13 @@ namespace SolbeTec.MVC
             IModelAccess pAccess = null;
             try
             {
-                pAccess = (IModelAccess)Activator.CreateInstance(_accessType, new object[] { (ModelBase)this });
+                pAccess = (IModelAccess)Activator.CreateInstance(_accessType, new object[] { this });
             }
             catch (MissingMethodException)
             {
             }
             if(pAccess == null)
-                pAccess = (IModelAccess)Activator.CreateInstance(_accessType, BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { (ModelBase)this }, null);
+                pAccess = (IModelAccess)Activator.CreateInstance(_accessType, BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { this }, null);
 
             return pAccess;
         }

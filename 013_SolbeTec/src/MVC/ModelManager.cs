@@ -49,7 +49,7 @@ namespace SolbeTec.MVC
         {
             Type curType;
             // Only a non-null registered type counts as a duplicate here.
-            if ( m_modelDefinitions.TryGetValue( _name, out curType ) && curType != ( Type )null )
+            if ( m_modelDefinitions.TryGetValue( _name, out curType ) && curType != null )
                 throw new DuplicateMVCDefinitionException();
 
             // Add, not the indexer, so an existing key is never silently overwritten.
@@ -95,7 +95,7 @@ namespace SolbeTec.MVC
             // An unknown name makes this return null. No instance is created and nothing is
             // registered.
             Type curType;
-            if ( m_modelDefinitions.TryGetValue( _name, out curType ) && curType != ( Type )null )
+            if ( m_modelDefinitions.TryGetValue( _name, out curType ) && curType != null )
             {
                 //	create all the objects required to be sent through to the constructor
                 object[] args = new object[_args.Length + 2];

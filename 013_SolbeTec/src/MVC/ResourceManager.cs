@@ -882,26 +882,26 @@ namespace SolbeTec.MVC
             ProjectQueue = new Queue<GMProject_Model>();
 
             ConfigTree.Initialise();
-            ConfigTree.OnConfigAdded.DoEveryTime((ConfigAddedCallback)ConfigAdded);
-            ConfigTree.OnConfigRemoved.DoEveryTime((ConfigRemovedCallback)DeleteConfig);
-            ConfigTree.OnConfigRenamed.DoEveryTime((ConfigRenamedCallback)RenameConfig);
-            ConfigTree.OnConfigOrderChanged.DoEveryTime((ConfigReorderCallback)ConfigOrderChanged);
-            ConfigTree.OnConfigReparented.DoEveryTime((ConfigReparentedCallback)ConfigReparented);
-            ConfigTree.OnConfigPopped.DoEveryTime((ConfigPoppedCallback)PopConfig);
-            ConfigTree.OnConfigPushed.DoEveryTime((ConfigPushedCallback)PushConfig);
-            ConfigTree.OnActiveConfigChanged.DoEveryTime((ConfigSelectedCallback)UpdateDocumentConfigs);
+            ConfigTree.OnConfigAdded.DoEveryTime(ConfigAdded);
+            ConfigTree.OnConfigRemoved.DoEveryTime(DeleteConfig);
+            ConfigTree.OnConfigRenamed.DoEveryTime(RenameConfig);
+            ConfigTree.OnConfigOrderChanged.DoEveryTime(ConfigOrderChanged);
+            ConfigTree.OnConfigReparented.DoEveryTime(ConfigReparented);
+            ConfigTree.OnConfigPopped.DoEveryTime(PopConfig);
+            ConfigTree.OnConfigPushed.DoEveryTime(PushConfig);
+            ConfigTree.OnActiveConfigChanged.DoEveryTime(UpdateDocumentConfigs);
         }
 
         public static void Shutdown()
         {
-            ConfigTree.OnConfigAdded.Remove((ConfigAddedCallback)ConfigAdded);
-            ConfigTree.OnConfigRemoved.Remove((ConfigRemovedCallback)DeleteConfig);
-            ConfigTree.OnConfigRenamed.Remove((ConfigRenamedCallback)RenameConfig);
-            ConfigTree.OnConfigOrderChanged.Remove((ConfigReorderCallback)ConfigOrderChanged);
-            ConfigTree.OnConfigReparented.Remove((ConfigReparentedCallback)ConfigReparented);
-            ConfigTree.OnConfigPopped.Remove((ConfigPoppedCallback)PopConfig);
-            ConfigTree.OnConfigPushed.Remove((ConfigPushedCallback)PushConfig);
-            ConfigTree.OnActiveConfigChanged.Remove((ConfigSelectedCallback)UpdateDocumentConfigs);
+            ConfigTree.OnConfigAdded.Remove(ConfigAdded);
+            ConfigTree.OnConfigRemoved.Remove(DeleteConfig);
+            ConfigTree.OnConfigRenamed.Remove(RenameConfig);
+            ConfigTree.OnConfigOrderChanged.Remove(ConfigOrderChanged);
+            ConfigTree.OnConfigReparented.Remove(ConfigReparented);
+            ConfigTree.OnConfigPopped.Remove(PopConfig);
+            ConfigTree.OnConfigPushed.Remove(PushConfig);
+            ConfigTree.OnActiveConfigChanged.Remove(UpdateDocumentConfigs);
         }
 
         /// <summary>
@@ -2064,8 +2064,8 @@ namespace SolbeTec.MVC
                 s_resourceNameTypeList = null;
 
                 // cleanup
-                group.OnDestroy.Remove((DeleteEventCallback)ResourceManager.TextureGroupDestroy);
-                group.OnChange.Remove((ChangedEventCallback)ResourceManager.TextureGroupChange);
+                group.OnDestroy.Remove(ResourceManager.TextureGroupDestroy);
+                group.OnChange.Remove(ResourceManager.TextureGroupChange);
             }
         }
 
@@ -2119,10 +2119,10 @@ namespace SolbeTec.MVC
                 GMRInstance_Model model_as_instance = model as GMRInstance_Model;
 
                 // decouple
-                model.OnDelete.Remove((DeleteEventCallback)ResourceManager.RoomItemDelete);
-                model.OnDestroy.Remove((DeleteEventCallback)ResourceManager.RoomItemDestroy);
-                model.OnRestore.Remove((RestoreEventCallback)ResourceManager.RoomItemRestore);
-                model.OnChange.Remove((ChangedEventCallback)ResourceManager.RoomItemChange);
+                model.OnDelete.Remove(ResourceManager.RoomItemDelete);
+                model.OnDestroy.Remove(ResourceManager.RoomItemDestroy);
+                model.OnRestore.Remove(ResourceManager.RoomItemRestore);
+                model.OnChange.Remove(ResourceManager.RoomItemChange);
 
                 //deleted items should only remove active instances if the current active instance is *this*
                 string name = model.name;
@@ -2586,7 +2586,7 @@ namespace SolbeTec.MVC
         static public GMFolder_Controller AddView(string _viewName)
         {
             //add a View folder to the root
-            GMFolder_Controller newView = AddFolderResource((GMFolder_Controller)null, _viewName, UserViewFilterType);
+            GMFolder_Controller newView = AddFolderResource(null, _viewName, UserViewFilterType);
             // Add throws if a view with this name already exists.
             m_rootViewFolders.Add(_viewName, newView);
             return newView;

@@ -309,7 +309,7 @@ namespace SolbeTec.MVC
                         //  get parent data
                         //  clear flags
                         //    cache if changed
-                        uint value = (uint) ((i < parw && j < parh) ? _parentMap[i, j] : 0);
+                        uint value = (i < parw && j < parh) ? _parentMap[i, j] : 0;
                         value |= TileBitMask_Inherit;
                         // changed is tracked but never returned or used to raise an event.
                         changed |= (value != m_tiles[i,j]);

@@ -26,7 +26,7 @@ namespace SolbeTec.MVC
 
             // Check null requirement
             if (_value == null) {
-                LocalisedRequiredAttribute requiredAttribute = _propertyInfo.GetCustomAttribute<LocalisedRequiredAttribute>() as LocalisedRequiredAttribute;
+                LocalisedRequiredAttribute requiredAttribute = _propertyInfo.GetCustomAttribute<LocalisedRequiredAttribute>();
                 // A null value passes when the property has no Required attribute, and the other
                 // attributes are then still checked with the null value.
                 isValidValue = (requiredAttribute == null);

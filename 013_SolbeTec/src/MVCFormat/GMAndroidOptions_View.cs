@@ -41,7 +41,7 @@ namespace SolbeTec.MVCFormat
             /// <summary>
             /// Get the base model view that this model view inherits from.
             /// </summary>
-            public GMOptionsBase_View parent { get { return this as GMOptionsBase_View; } }
+            public GMOptionsBase_View parent { get { return this; } }
 		#endregion
         
 		#region // $Properties

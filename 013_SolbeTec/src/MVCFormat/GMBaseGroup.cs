@@ -51,7 +51,7 @@ namespace SolbeTec.MVCFormat
         {
             get
             {
-                return (ModelBase)this;
+                return this;
             }
         }
                 
@@ -279,7 +279,7 @@ namespace SolbeTec.MVCFormat
         {
             get
             {
-                return (ControllerBase)this;
+                return this;
             }
         }
 
@@ -368,7 +368,7 @@ namespace SolbeTec.MVCFormat
         {
             get
             {
-                return (ViewBase)this;
+                return this;
             }
         }
 

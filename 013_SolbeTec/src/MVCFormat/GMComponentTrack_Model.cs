@@ -53,7 +53,7 @@ namespace SolbeTec.MVCFormat
         /// <summary>
         /// Sets only the model name; the version comes from the cloned model through the base.
         /// </summary>
-        public GMComponentTrack_Model(Guid _id, ModelManager _pModelManager, GMComponentTrack_Model _cloneModel) : base(_id, _pModelManager, (GMBaseTrack_Model)_cloneModel)
+        public GMComponentTrack_Model(Guid _id, ModelManager _pModelManager, GMComponentTrack_Model _cloneModel) : base(_id, _pModelManager, _cloneModel)
         {
             m_modelName = "GMComponentTrack";
         }

@@ -75,7 +75,7 @@ namespace SolbeTec.MVCFormat
       /// <summary>
       /// Get the base model that this model inherits from.
       /// </summary>
-      public ModelBase parent { get { return this as ModelBase; } }
+      public ModelBase parent { get { return this; } }
 		#endregion
 
     	#region // $MVCFormat_ModelInternals
@@ -188,7 +188,7 @@ namespace SolbeTec.MVCFormat
 				}
 				// The list is duplicated so the two models never share one list instance, and its
 				// change event always fires, since lists are not compared.
-				m_controlPoints = copyModel.m_controlPoints != null ? new List<point>((List<point>)copyModel.m_controlPoints) : null;
+				m_controlPoints = copyModel.m_controlPoints != null ? new List<point>(copyModel.m_controlPoints) : null;
 				if (_sendEvents) Throw_OnChange("controlPoints");
 			}
 
@@ -215,7 +215,7 @@ namespace SolbeTec.MVCFormat
 					m_value = copyModel.m_value;
 					_changeList.Add(new ModelPropertyChange(this, "value"));
 				}
-				m_controlPoints = copyModel.m_controlPoints != null ? new List<point>((List<point>)copyModel.m_controlPoints) : null;
+				m_controlPoints = copyModel.m_controlPoints != null ? new List<point>(copyModel.m_controlPoints) : null;
 				// Always listed as changed, even when the contents match, because the list is not
 				// compared.
 				_changeList.Add(new ModelPropertyChange(this, "controlPoints"));
@@ -347,7 +347,7 @@ namespace SolbeTec.MVCFormat
         /// <summary>
         /// Get the base model controller that this model controller inherits from.
         /// </summary>
-        public ControllerBase parent { get { return this as ControllerBase; } }
+        public ControllerBase parent { get { return this; } }
 		#endregion
 
 		#region // $Properties
@@ -386,13 +386,13 @@ namespace SolbeTec.MVCFormat
 		{
 			// Returns a copy, so editing the returned list does not change the model; assign it
 			// back through the setter to apply edits.
-			get { return objectModel.controlPoints != null ? new List<point>((List<point>)objectModel.controlPoints) : null; }
+			get { return objectModel.controlPoints != null ? new List<point>(objectModel.controlPoints) : null; }
 			set 
 			{
 				// The incoming list is copied, so later changes to the caller's list do not reach
 				// the model.
 				if (!objectModel.locked)
-				objectModel.controlPoints = value != null ? new List<point>((List<point>)value) : null;
+				objectModel.controlPoints = value != null ? new List<point>(value) : null;
 			}
 		}
 		#endregion
@@ -439,7 +439,7 @@ namespace SolbeTec.MVCFormat
 		/// <summary>
 		/// A copy again, so this read-only view cannot be used to change the model's list.
 		/// </summary>
-		public List<point> controlPoints { get { return objectModel.controlPoints != null ? new List<point>((List<point>)objectModel.controlPoints) : null; } }
+		public List<point> controlPoints { get { return objectModel.controlPoints != null ? new List<point>(objectModel.controlPoints) : null; } }
 		#endregion
 
 		#region // $InheritanceDefinition
@@ -451,7 +451,7 @@ namespace SolbeTec.MVCFormat
 	    /// <summary>
 	    /// Get the base model view that this model view inherits from.
 	    /// </summary>
-	    public ViewBase parent { get { return this as ViewBase; } }
+	    public ViewBase parent { get { return this; } }
 		#endregion
 
 		/// <summary>

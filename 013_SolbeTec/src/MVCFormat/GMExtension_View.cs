@@ -30,7 +30,7 @@ namespace SolbeTec.MVCFormat
         /// <summary>
         /// Returns this instance cast to the base view type.
         /// </summary>
-        public GMResource_View parent { get { return (GMResource_View)this; } }
+        public GMResource_View parent { get { return this; } }
         #endregion
 
         #region Properties

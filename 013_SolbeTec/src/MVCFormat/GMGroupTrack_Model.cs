@@ -83,7 +83,7 @@ namespace SolbeTec.MVCFormat
             traits = eTrackTraits.ChildrenShouldIgnoreOrigin;
         }
 
-        public GMGroupTrack_Model(Guid _id, ModelManager _pModelManager, GMGroupTrack_Model _cloneModel) : base(_id, _pModelManager, (GMComponentTrack_Model)_cloneModel)
+        public GMGroupTrack_Model(Guid _id, ModelManager _pModelManager, GMGroupTrack_Model _cloneModel) : base(_id, _pModelManager, _cloneModel)
         {
             m_modelName = "GMGroupTrack";
         }

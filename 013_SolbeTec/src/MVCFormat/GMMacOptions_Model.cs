@@ -514,7 +514,7 @@ namespace SolbeTec.MVCFormat
 		/// to LatestMVCVersion. A clone therefore keeps whatever the base copies.
 		/// </summary>
 		public GMMacOptions_Model(System.Guid _id, ModelManager _pModelManager, GMMacOptions_Model _cloneModel)
-			: base(_id, _pModelManager, (GMOptionsBase_Model)_cloneModel)
+			: base(_id, _pModelManager, _cloneModel)
 		{
 			m_modelName = "GMMacOptions";
 		}

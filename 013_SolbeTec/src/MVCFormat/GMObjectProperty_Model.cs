@@ -351,7 +351,7 @@ namespace SolbeTec.MVCFormat
         /// <param name="_id"></param>
         /// <param name="_cloneModel"></param>
         public GMObjectProperty_Model( Guid _id, ModelManager _pModelManager, GMObjectProperty_Model _cloneModel )
-            : base( _id, _pModelManager, (ModelBase )_cloneModel )
+            : base( _id, _pModelManager, _cloneModel )
         {
             // The base clone constructor copies the state. Unlike the other constructors, this one
             // does not re-run the unique-name step, so a clone keeps its source's name.

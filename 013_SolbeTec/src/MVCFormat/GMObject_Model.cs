@@ -269,10 +269,10 @@ namespace SolbeTec.MVCFormat
                 if (m_spriteId != obj.m_spriteId) { m_spriteId = obj.m_spriteId; m_spriteModelView = obj.m_spriteModelView; if (_sendEvents) Throw_OnChange("spriteModelView"); }
                 if (m_maskSpriteId != obj.m_maskSpriteId) { m_maskSpriteId = obj.m_maskSpriteId; m_maskSpriteView = obj.m_maskSpriteView; if (_sendEvents) Throw_OnChange("maskSpriteView"); }
                 if (m_parentObjectId != obj.m_parentObjectId) { m_parentObjectId = obj.m_parentObjectId; m_parentObjectView = obj.m_parentObjectView; if (_sendEvents) Throw_OnChange("parentObjectView"); }
-                m_physicsShapePoints = obj.m_physicsShapePoints != null ? obj.m_physicsShapePoints.Select(m => (GMPoint_Model)m.Clone()).ToList() : null; if (_sendEvents) Throw_OnChange("physicsShapePoints");
-                m_eventList = obj.m_eventList != null ? obj.m_eventList.Select(m => (GMEvent_Model)m.Clone()).ToList() : null; if (_sendEvents) Throw_OnChange("eventList");
-                m_properties = obj.m_properties != null ? obj.m_properties.Select(m => (GMObjectProperty_Model)m.Clone()).ToList() : null; if (_sendEvents) Throw_OnChange("properties");
-                m_overriddenProperties = obj.m_overriddenProperties != null ? obj.m_overriddenProperties.Select(m => (GMOverriddenProperty_Model)m.Clone()).ToList() : null; if (_sendEvents) Throw_OnChange("overriddenProperties");
+                m_physicsShapePoints = obj.m_physicsShapePoints != null ? obj.m_physicsShapePoints.Select(m => m.Clone()).ToList() : null; if (_sendEvents) Throw_OnChange("physicsShapePoints");
+                m_eventList = obj.m_eventList != null ? obj.m_eventList.Select(m => m.Clone()).ToList() : null; if (_sendEvents) Throw_OnChange("eventList");
+                m_properties = obj.m_properties != null ? obj.m_properties.Select(m => m.Clone()).ToList() : null; if (_sendEvents) Throw_OnChange("properties");
+                m_overriddenProperties = obj.m_overriddenProperties != null ? obj.m_overriddenProperties.Select(m => m.Clone()).ToList() : null; if (_sendEvents) Throw_OnChange("overriddenProperties");
             }
         }
 

@@ -254,7 +254,7 @@ namespace SolbeTec.MVCFormat
         /// <param name="_id"></param>
         /// <param name="_cloneModel"></param>
         public GMOverriddenProperty_Model( Guid _id, ModelManager _pModelManager, GMOverriddenProperty_Model _cloneModel )
-            : base( _id, _pModelManager, (ModelBase )_cloneModel )
+            : base( _id, _pModelManager, _cloneModel )
         {
             m_modelName = "GMOverriddenProperty";
         }

@@ -429,7 +429,7 @@ namespace SolbeTec.MVCFormat {
         /// <summary>Constructor that copies the config info.</summary>
 
         public GMPS3Options_Model(System.Guid _id, ModelManager _pModelManager, GMPS3Options_Model _cloneModel)
-            : base(_id, _pModelManager, (GMOptionsBase_Model)_cloneModel)
+            : base(_id, _pModelManager, _cloneModel)
         {
             m_modelName = "GMPS3Options";
         }

@@ -29,7 +29,7 @@ namespace SolbeTec.MVCFormat {
         /// Returns this same instance seen as its base type, not a separate object, so changes made
         /// through parent land on this controller's model.
         /// </summary>
-        public new GMOptionsBase_Controller parent { get { return this as GMOptionsBase_Controller; } }
+        public new GMOptionsBase_Controller parent { get { return this; } }
          
         /// <summary>
         /// Every setter in this class follows the same rule: while the model is locked the write is
@@ -222,7 +222,7 @@ namespace SolbeTec.MVCFormat {
         /// reference resolve to the base members.
         /// </summary>
         public new Type parentType { get { return typeof(GMOptionsBase_View); } }
-        public new GMOptionsBase_View parent { get { return this as GMOptionsBase_View; } }
+        public new GMOptionsBase_View parent { get { return this; } }
         /// <summary>
         /// The view only reads these values. It does no lock check because it offers no setters, so
         /// all changes must go through the controller. The values are read live from the model each

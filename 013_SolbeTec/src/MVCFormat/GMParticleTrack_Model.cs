@@ -95,7 +95,7 @@ namespace SolbeTec.MVCFormat
         /// Sets only the model name; the version and keyframes are left to the base clone
         /// constructor.
         /// </summary>
-        public GMParticleTrack_Model(Guid _id, ModelManager _pModelManager, GMParticleTrack_Model _cloneModel) : base(_id, _pModelManager, (GMResourceTrack_Model)_cloneModel)
+        public GMParticleTrack_Model(Guid _id, ModelManager _pModelManager, GMParticleTrack_Model _cloneModel) : base(_id, _pModelManager, _cloneModel)
         {
             m_modelName = "GMParticleTrack";
         }

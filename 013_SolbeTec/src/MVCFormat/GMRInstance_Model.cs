@@ -78,7 +78,7 @@ namespace SolbeTec.MVCFormat
                 {
                     if (propertyModel != null)
                     {
-                        propertyControllerList.Add((GMOverriddenProperty_Controller)propertyModel.controller);
+                        propertyControllerList.Add(propertyModel.controller);
                     }
                 }
                 return propertyControllerList;
@@ -546,7 +546,7 @@ namespace SolbeTec.MVCFormat
                     var listCopy = new List<GMOverriddenProperty_Model>(m_properties);
                     for (int i = 0; i < listCopy.Count; ++i)
                     {
-                        m_properties[i] = (GMOverriddenProperty_Model)(m_properties[i].Clone());
+                        m_properties[i] = m_properties[i].Clone();
                     }
                 }
                 if (_sendEvents)
@@ -1173,7 +1173,7 @@ namespace SolbeTec.MVCFormat
                 var newProperties = copyModel.properties;
                 foreach (GMOverriddenProperty_Model propertyModel in newProperties)
                 {
-                    GMOverriddenProperty_Model clonePropertyModel = (GMOverriddenProperty_Model)(propertyModel.Clone());
+                    GMOverriddenProperty_Model clonePropertyModel = propertyModel.Clone();
                     clonePropertyModel.propertyView = propertyModel.propertyView;
                     this.properties.Add(clonePropertyModel);
                 }

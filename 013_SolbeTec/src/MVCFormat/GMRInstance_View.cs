@@ -74,7 +74,7 @@ namespace SolbeTec.MVCFormat
 
         public GMRInstance_View parentItem
         {
-            get { return objectModel.parentItem as GMRInstance_View; }
+            get { return objectModel.parentItem; }
         }
 
         public string name

@@ -61,7 +61,7 @@ namespace SolbeTec.MVCFormat
                     return;
 
                 // Equal values are dropped so no change event is raised.
-                if (ComparePropertyValue((object)value, (object)parentItem))
+                if (ComparePropertyValue(value, parentItem))
                     return;
 
                 parent.parentItem = value;
@@ -123,7 +123,7 @@ namespace SolbeTec.MVCFormat
                     return;
 
                 //Compare the property with the new value
-                if (ComparePropertyValue((object)value, (object)particleSystemId))
+                if (ComparePropertyValue(value, particleSystemId))
                     return;
 
                 //Assign the values
@@ -160,7 +160,7 @@ namespace SolbeTec.MVCFormat
 					return;
 
 				//Compare the property with the new value
-				if (ComparePropertyValue((object)value, (object)timeOffset))
+				if (ComparePropertyValue(value, timeOffset))
 					return;
 
 				//Assign the values
@@ -195,7 +195,7 @@ namespace SolbeTec.MVCFormat
                     return;
 
                 //Compare the property with the new value
-                if (ComparePropertyValue((object)value, (object)automaticUpdate))
+                if (ComparePropertyValue(value, automaticUpdate))
                     return;
 
                 //Assign the values
@@ -230,7 +230,7 @@ namespace SolbeTec.MVCFormat
                     return;
 
                 //Compare the property with the new value
-                if (ComparePropertyValue((object)value, (object)automaticDraw))
+                if (ComparePropertyValue(value, automaticDraw))
                     return;
 
                 //Assign the values
@@ -265,7 +265,7 @@ namespace SolbeTec.MVCFormat
                     return;
 
                 //Compare the property with the new value
-                if (ComparePropertyValue((object)value, (object)colour))
+                if (ComparePropertyValue(value, colour))
                     return;
 
                 //Assign the values
@@ -300,7 +300,7 @@ namespace SolbeTec.MVCFormat
                     return;
 
                 //Compare the property with the new value
-                if (ComparePropertyValue((object)value, (object)rotation))
+                if (ComparePropertyValue(value, rotation))
                     return;
 
                 //Assign the values
@@ -335,7 +335,7 @@ namespace SolbeTec.MVCFormat
                     return;
 
                 //Compare the property with the new value
-                if (ComparePropertyValue((object)value, (object)scaleX))
+                if (ComparePropertyValue(value, scaleX))
                     return;
 
                 //Assign the values
@@ -373,7 +373,7 @@ namespace SolbeTec.MVCFormat
                     return;
 
                 //Compare the property with the new value
-                if (ComparePropertyValue((object)value, (object)scaleY))
+                if (ComparePropertyValue(value, scaleY))
                     return;
 
                 //Assign the values
@@ -410,7 +410,7 @@ namespace SolbeTec.MVCFormat
                     return;
 
                 //Compare the property with the new value
-                if (ComparePropertyValue((object)value, (object)flipX))
+                if (ComparePropertyValue(value, flipX))
                     return;
 
                 //Assign the values
@@ -449,7 +449,7 @@ namespace SolbeTec.MVCFormat
                     return;
 
                 //Compare the property with the new value
-                if (ComparePropertyValue((object)value, (object)flipY))
+                if (ComparePropertyValue(value, flipY))
                     return;
 
                 //Assign the values
@@ -489,7 +489,7 @@ namespace SolbeTec.MVCFormat
 					return;
 
 				//Compare the property with the new value
-				if (ComparePropertyValue((object)value, (object)animationFPS))
+				if (ComparePropertyValue(value, animationFPS))
 					return;
 
 				//Assign the values
@@ -524,7 +524,7 @@ namespace SolbeTec.MVCFormat
 					return;
 
 				//Compare the property with the new value
-				if (ComparePropertyValue((object)value, (object)userdefined_animFPS))
+				if (ComparePropertyValue(value, userdefined_animFPS))
 					return;
 
 				//Assign the values

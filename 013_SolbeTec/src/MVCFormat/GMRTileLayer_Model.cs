@@ -730,8 +730,8 @@ namespace SolbeTec.MVCFormat
 			{
 				int _tilewidth = tilesetView.tilewidth;
 				int _tileheight = tilesetView.tileheight;
-				int _map_x = (_tilewidth > 0) ? (int)Math.Ceiling((float)m_ownerRoom.Width / (float)_tilewidth) : 0;
-				int _map_y = (_tileheight > 0) ? (int)Math.Ceiling((float)m_ownerRoom.Height / (float)_tileheight) : 0;
+				int _map_x = (_tilewidth > 0) ? (int)Math.Ceiling((float)m_ownerRoom.Width / _tilewidth) : 0;
+				int _map_y = (_tileheight > 0) ? (int)Math.Ceiling((float)m_ownerRoom.Height / _tileheight) : 0;
 				// Taken before resizing but not read afterwards.
 				uint[,] _old_tiles = (uint[,])tiles.Tiles.Clone();
 				

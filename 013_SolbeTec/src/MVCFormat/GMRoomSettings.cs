@@ -22,7 +22,7 @@ namespace SolbeTec.MVCFormat
 		public GMRoomSettings_View view { get { return m_pObject.view as GMRoomSettings_View; } }
 
 		public Type parentType { get { return typeof(ControllerBase); } }
-		public ControllerBase parent { get { return this as ControllerBase; } }
+		public ControllerBase parent { get { return this; } }
 
 		/// <summary>
 		/// Routes through the model's parentSettings setter, so any inheritance side effects happen
@@ -145,7 +145,7 @@ namespace SolbeTec.MVCFormat
 		internal override Type ModelType { get { return typeof(GMRoomSettings_Model); } }
 
 		public Type parentType { get { return typeof(ViewBase); } }
-		public ViewBase parent { get { return this as ViewBase; } }
+		public ViewBase parent { get { return this; } }
 
 		public GMRoomSettings_View parentSettings
 		{

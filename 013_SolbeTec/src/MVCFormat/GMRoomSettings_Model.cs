@@ -374,7 +374,7 @@ namespace SolbeTec.MVCFormat
 			}
 			set
 			{
-                if ( !m_locked && !m_deleted && !ComparePropertyValue( ( object ) value, ( object ) this.inheritRoomSettings ) )
+                if ( !m_locked && !m_deleted && !ComparePropertyValue( value, this.inheritRoomSettings ) )
 				{
                     // Order matters: when clearing, the parent's values are copied before the flag
                     // drops so the visible values do not jump; when setting, the copy runs after
@@ -403,7 +403,7 @@ namespace SolbeTec.MVCFormat
 			}
 			set
 			{
-                if ( !m_locked && !m_deleted && !ComparePropertyValue( ( object ) value, ( object ) this.Width ) )
+                if ( !m_locked && !m_deleted && !ComparePropertyValue( value, this.Width ) )
 				{
                     // Writing a value yourself breaks inheritance first; this also copies the
                     // parent's values, so the other fields keep what they showed.
@@ -427,7 +427,7 @@ namespace SolbeTec.MVCFormat
 			}
 			set
 			{
-                if ( !m_locked && !m_deleted && !ComparePropertyValue( ( object ) value, ( object ) this.Height ) )
+                if ( !m_locked && !m_deleted && !ComparePropertyValue( value, this.Height ) )
 				{
                     if ( inheritRoomSettings ) { inheritRoomSettings = false; }
 					SetConfigProperty< int >( "Height", value, ref m_Height );
@@ -449,7 +449,7 @@ namespace SolbeTec.MVCFormat
 			}
 			set
 			{
-                if ( !m_locked && !m_deleted && !ComparePropertyValue( ( object ) value, ( object ) this.persistent ) )
+                if ( !m_locked && !m_deleted && !ComparePropertyValue( value, this.persistent ) )
 				{
                     if ( inheritRoomSettings ) { inheritRoomSettings = false; }
 					SetConfigProperty< bool >( "persistent", value, ref m_persistent );

@@ -425,7 +425,7 @@ namespace SolbeTec.MVCFormat
 		public GMRoomViewSettings_View view { get { return m_pObject.view as GMRoomViewSettings_View; } }
 
 		public Type parentType { get { return typeof(ControllerBase); } }
-		public ControllerBase parent { get { return this as ControllerBase; } }
+		public ControllerBase parent { get { return this; } }
 
 		[InspectableAttribute( "parentSettings", "Inspector_Tooltip_parentSettings", 3554, IsLocalised=false)]
 		public GMRoomViewSettings_View parentSettings
@@ -534,7 +534,7 @@ namespace SolbeTec.MVCFormat
 		internal override Type ModelType { get { return typeof(GMRoomViewSettings_Model); } }
 
 		public Type parentType { get { return typeof(ViewBase); } }
-		public ViewBase parent { get { return this as ViewBase; } }
+		public ViewBase parent { get { return this; } }
 
 		public GMRoomViewSettings_View parentSettings
 		{

@@ -17,7 +17,7 @@ namespace SolbeTec.MVCFormat
 		}
 
 		public System.Type parentType { get { return typeof ( ControllerBase ); } }
-		public ControllerBase parent { get { return ( ControllerBase ) this; } }
+		public ControllerBase parent { get { return this; } }
 
 		[LocalisedStringLength( 1, 999, LocaliseErrorMessage = "Validate_NameLength" )]
 		[Inspectable( "name", "Inspector_Tooltip_name", 2030, IsLocalised = false )]

@@ -57,7 +57,7 @@ namespace SolbeTec.MVCFormat
 		}
 
 		public System.Type parentType { get { return typeof ( ModelBase ); } }
-		public ModelBase parent { get { return ( ModelBase ) this; } }
+		public ModelBase parent { get { return this; } }
 
 		[DataMember]
 		public string name

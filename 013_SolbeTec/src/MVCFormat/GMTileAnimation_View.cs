@@ -14,7 +14,7 @@ namespace SolbeTec.MVCFormat
 		internal override System.Type ModelType { get { return typeof ( GMTileAnimation_Model ); } }
 
 		public System.Type parentType { get { return typeof ( ViewBase ); } }
-		public ViewBase parent { get { return ( ViewBase ) this; } }
+		public ViewBase parent { get { return this; } }
 
 
 		public string name

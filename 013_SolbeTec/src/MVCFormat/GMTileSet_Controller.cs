@@ -22,7 +22,7 @@ namespace SolbeTec.MVCFormat
 		}
 
 		public System.Type parentType { get { return typeof ( GMResource_Controller ); } }
-		public GMResource_Controller parent { get { return ( GMResource_Controller ) this; } }
+		public GMResource_Controller parent { get { return this; } }
 
 		[Inspectable( "spriteView", "Inspector_Tooltip_spriteView", 1351, IsLocalised = false )]
 		public GMSprite_View spriteView

@@ -1158,7 +1158,7 @@ namespace SolbeTec.MVCFormat
                         // An index past the end of the current texture group list falls back to
                         // group 0. For example, with 3 groups, a stored index of 5 becomes 0.
                         if (graphics.textureGroups.Count <= textureGroupIndex) textureGroupIndex = 0;
-                        GMTextureGroup_View textureGroupView = graphics.textureGroups[textureGroupIndex].view as GMTextureGroup_View;
+                        GMTextureGroup_View textureGroupView = graphics.textureGroups[textureGroupIndex].view;
                         // This assignment goes through the property setter, so it records a
                         // per-config value for whichever config is active at that moment.
                         if (textureGroupView != null) textureGroupId = textureGroupView.id;
@@ -1179,7 +1179,7 @@ namespace SolbeTec.MVCFormat
                     List<GMAutoTileSet_Model> autoTileSets = new List<GMAutoTileSet_Model>();
                     foreach (uint[] autoTileSet in autotileData.AutoTileDataSets)
                     {
-                        GMAutoTileSet_Model _model = IDE.ModelManager.CreateObject<GMAutoTileSet_Model>("GMAutoTileSet", view) as GMAutoTileSet_Model;
+                        GMAutoTileSet_Model _model = IDE.ModelManager.CreateObject<GMAutoTileSet_Model>("GMAutoTileSet", view);
                         _model.name = "autotile_" + (i++);
                         _model.tiles = new List<uint>(autoTileSet);
                         autoTileSets.Add(_model);

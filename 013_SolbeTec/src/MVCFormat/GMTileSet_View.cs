@@ -14,7 +14,7 @@ namespace SolbeTec.MVCFormat
 		internal override System.Type ModelType { get { return typeof ( GMTileSet_Model ); } }
 
 		public System.Type parentType { get { return typeof ( GMResource_View ); } }
-		public GMResource_View parent { get { return ( GMResource_View ) this; } }
+		public GMResource_View parent { get { return this; } }
 
 
 		public GMSprite_View spriteView

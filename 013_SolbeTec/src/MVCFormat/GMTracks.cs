@@ -11,7 +11,7 @@ namespace SolbeTec.MVCFormat
         /// </summary>
         public static void PostCloneBaseTrack(GMBaseTrack_Model track, IKeyframeStore keyframes)
         {
-            var instanceKeyframes = keyframes as IKeyframeStore;
+            var instanceKeyframes = keyframes;
             if (instanceKeyframes != null && instanceKeyframes.GetKeyframes() != null)
             {
                 foreach (var keyframe in instanceKeyframes.GetKeyframes())

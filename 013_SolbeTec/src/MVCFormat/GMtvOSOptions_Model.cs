@@ -65,7 +65,7 @@ namespace SolbeTec.MVCFormat
         {
             get
             {
-                return ( this as GMOptionsBase_Model );
+                return ( this );
             }
         }
 

@@ -48,7 +48,7 @@ namespace SolbeTec.MVCFormat
         }
 
         public Type parentType { get { return typeof( ModelBase ); } }
-        public ModelBase parent { get { return ( this as ModelBase ); } }
+        public ModelBase parent { get { return ( this ); } }
 
         [DataMember]
         public int libId
@@ -887,7 +887,7 @@ namespace SolbeTec.MVCFormat
         internal override System.Type ModelType { get { return typeof( GMAction_Model ); } }
         public new GMAction_View view {  get { return m_pObject.view as GMAction_View; } }
         public Type parentType { get { return typeof( ControllerBase ); } }
-        public new ControllerBase parent { get { return ( this as ControllerBase); } }
+        public new ControllerBase parent { get { return ( this); } }
 
         [InspectableAttribute( "libId", "Inspector_Tooltip_libId", 1132, IsLocalised = false )]
         public int libId
@@ -1054,7 +1054,7 @@ namespace SolbeTec.MVCFormat
         new private GMAction_Model objectModel { get { return m_pObject as GMAction_Model; } }
         internal override System.Type ModelType { get { return typeof( GMAction_Model ); } }
         public Type parentType { get { return typeof( ViewBase ); } }
-        public new ViewBase parent { get { return ( this as ViewBase); } }
+        public new ViewBase parent { get { return ( this); } }
 
         public int libId { get { return objectModel.libId; } }
         public int actionId { get { return objectModel.actionId; } }

@@ -27,7 +27,7 @@ namespace SolbeTec.MVCFormat
 
 		public Type parentType { get { return typeof(GMOptionsBase_Model); } }
 		
-		public new GMOptionsBase_Model parent { get { return this as GMOptionsBase_Model; } }
+		public new GMOptionsBase_Model parent { get { return this; } }
 		
 		private List<GMTextureGroup_Model> m_textureGroups = new List<GMTextureGroup_Model>();
 

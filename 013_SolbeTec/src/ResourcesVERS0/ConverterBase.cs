@@ -124,7 +124,7 @@ namespace SolbeTec.Resources
             }
             else
             {
-                serializer.Serialize(writer, (object)null);
+                serializer.Serialize(writer, null);
             }
         }
 

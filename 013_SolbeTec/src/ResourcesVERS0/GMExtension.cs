@@ -16,7 +16,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string androidactivityinject
         {
-            get { return (string)this.GetValue(this.mAndroidactivityinject, "androidactivityinject"); }
+            get { return this.GetValue(this.mAndroidactivityinject, "androidactivityinject"); }
             set { this.SetValueAndThrowChange(value, ref this.mAndroidactivityinject, "androidactivityinject"); }
         }
 
@@ -24,7 +24,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string androidclassname
         {
-            get { return (string)this.GetValue(this.mAndroidclassname, "androidclassname"); }
+            get { return this.GetValue(this.mAndroidclassname, "androidclassname"); }
             set { this.SetValueAndThrowChange(value, ref this.mAndroidclassname, "androidclassname"); }
         }
 
@@ -32,7 +32,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string androidcodeinjection
         {
-            get { return (string)this.GetValue(this.mAndroidcodeinjection, "androidcodeinjection"); }
+            get { return this.GetValue(this.mAndroidcodeinjection, "androidcodeinjection"); }
             set { this.SetValueAndThrowChange(value, ref this.mAndroidcodeinjection, "androidcodeinjection"); }
         }
 
@@ -40,7 +40,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string androidinject
         {
-            get { return (string)this.GetValue(this.mAndroidinject, "androidinject"); }
+            get { return this.GetValue(this.mAndroidinject, "androidinject"); }
             set { this.SetValueAndThrowChange(value, ref this.mAndroidinject, "androidinject"); }
         }
 
@@ -48,7 +48,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string androidmanifestinject
         {
-            get { return (string)this.GetValue(this.mAndroidmanifestinject, "androidmanifestinject"); }
+            get { return this.GetValue(this.mAndroidmanifestinject, "androidmanifestinject"); }
             set { this.SetValueAndThrowChange(value, ref this.mAndroidmanifestinject, "androidmanifestinject"); }
         }
 
@@ -66,7 +66,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public bool androidProps
         {
-            get { return (bool)this.GetValue(this.mAndroidProps, "androidProps"); }
+            get { return this.GetValue(this.mAndroidProps, "androidProps"); }
             set { this.SetValueAndThrowChange(value, ref this.mAndroidProps, "androidProps"); }
         }
 
@@ -74,7 +74,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string androidsourcedir
         {
-            get { return (string)this.GetValue(this.mAndroidsourcedir, "androidsourcedir"); }
+            get { return this.GetValue(this.mAndroidsourcedir, "androidsourcedir"); }
             set { this.SetValueAndThrowChange(value, ref this.mAndroidsourcedir, "androidsourcedir"); }
         }
 
@@ -82,7 +82,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string author
         {
-            get { return (string)this.GetValue(this.mAuthor, "author"); }
+            get { return this.GetValue(this.mAuthor, "author"); }
             set { this.SetValueAndThrowChange(value, ref this.mAuthor, "author"); }
         }
 
@@ -90,7 +90,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string classname
         {
-            get { return (string)this.GetValue(this.mClassname, "classname"); }
+            get { return this.GetValue(this.mClassname, "classname"); }
             set { this.SetValueAndThrowChange(value, ref this.mClassname, "classname"); }
         }
 
@@ -98,7 +98,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public long copyToTargets
         {
-            get { return (long)this.GetValue(this.mCopyToTargets, "copyToTargets"); }
+            get { return this.GetValue(this.mCopyToTargets, "copyToTargets"); }
             set { this.SetValueAndThrowChange(value, ref this.mCopyToTargets, "copyToTargets"); }
         }
 
@@ -106,7 +106,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string description
         {
-            get { return (string)this.GetValue(this.mDescription, "description"); }
+            get { return this.GetValue(this.mDescription, "description"); }
             set { this.SetValueAndThrowChange(value, ref this.mDescription, "description"); }
         }
 
@@ -114,7 +114,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public bool exportToGame
         {
-            get { return (bool)this.GetValue(this.mExportToGame, "exportToGame"); }
+            get { return this.GetValue(this.mExportToGame, "exportToGame"); }
             set { this.SetValueAndThrowChange(value, ref this.mExportToGame, "exportToGame"); }
         }
 
@@ -122,7 +122,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string extensionVersion
         {
-            get { return (string)this.GetValue(this.mExtensionVersion, "extensionVersion"); }
+            get { return this.GetValue(this.mExtensionVersion, "extensionVersion"); }
             set { this.SetValueAndThrowChange(value, ref this.mExtensionVersion, "extensionVersion"); }
         }
 
@@ -138,7 +138,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string gradleinject
         {
-            get { return (string)this.GetValue(this.mGradleinject, "gradleinject"); }
+            get { return this.GetValue(this.mGradleinject, "gradleinject"); }
             set { this.SetValueAndThrowChange(value, ref this.mGradleinject, "gradleinject"); }
         }
 
@@ -146,7 +146,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string helpfile
         {
-            get { return (string)this.GetValue(this.mHelpfile, "helpfile"); }
+            get { return this.GetValue(this.mHelpfile, "helpfile"); }
             set { this.SetValueAndThrowChange(value, ref this.mHelpfile, "helpfile"); }
         }
 
@@ -154,7 +154,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string html5codeinjection
         {
-            get { return (string)this.GetValue(this.mHtml5codeinjection, "html5codeinjection"); }
+            get { return this.GetValue(this.mHtml5codeinjection, "html5codeinjection"); }
             set { this.SetValueAndThrowChange(value, ref this.mHtml5codeinjection, "html5codeinjection"); }
         }
 
@@ -170,7 +170,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string installdir
         {
-            get { return (string)this.GetValue(this.mInstalldir, "installdir"); }
+            get { return this.GetValue(this.mInstalldir, "installdir"); }
             set { this.SetValueAndThrowChange(value, ref this.mInstalldir, "installdir"); }
         }
 
@@ -178,7 +178,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string ioscodeinjection
         {
-            get { return (string)this.GetValue(this.mIoscodeinjection, "ioscodeinjection"); }
+            get { return this.GetValue(this.mIoscodeinjection, "ioscodeinjection"); }
             set { this.SetValueAndThrowChange(value, ref this.mIoscodeinjection, "ioscodeinjection"); }
         }
 
@@ -186,7 +186,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string iosdelegatename
         {
-            get { return (string)this.GetValue(this.mIosdelegatename, "iosdelegatename"); }
+            get { return this.GetValue(this.mIosdelegatename, "iosdelegatename"); }
             set { this.SetValueAndThrowChange(value, ref this.mIosdelegatename, "iosdelegatename"); }
         }
 
@@ -194,7 +194,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string iosplistinject
         {
-            get { return (string)this.GetValue(this.mIosplistinject, "iosplistinject"); }
+            get { return this.GetValue(this.mIosplistinject, "iosplistinject"); }
             set { this.SetValueAndThrowChange(value, ref this.mIosplistinject, "iosplistinject"); }
         }
 
@@ -202,7 +202,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public bool iosProps
         {
-            get { return (bool)this.GetValue(this.mIosProps, "iosProps"); }
+            get { return this.GetValue(this.mIosProps, "iosProps"); }
             set { this.SetValueAndThrowChange(value, ref this.mIosProps, "iosProps"); }
         }
 
@@ -226,7 +226,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string license
         {
-            get { return (string)this.GetValue(this.mLicense, "license"); }
+            get { return this.GetValue(this.mLicense, "license"); }
             set { this.SetValueAndThrowChange(value, ref this.mLicense, "license"); }
         }
 
@@ -234,7 +234,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string maccodeinjection
         {
-            get { return (string)this.GetValue(this.mMaccodeinjection, "maccodeinjection"); }
+            get { return this.GetValue(this.mMaccodeinjection, "maccodeinjection"); }
             set { this.SetValueAndThrowChange(value, ref this.mMaccodeinjection, "maccodeinjection"); }
         }
 
@@ -242,7 +242,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string maccompilerflags
         {
-            get { return (string)this.GetValue(this.mMaccompilerflags, "maccompilerflags"); }
+            get { return this.GetValue(this.mMaccompilerflags, "maccompilerflags"); }
             set { this.SetValueAndThrowChange(value, ref this.mMaccompilerflags, "maccompilerflags"); }
         }
 
@@ -250,7 +250,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string maclinkerflags
         {
-            get { return (string)this.GetValue(this.mMaclinkerflags, "maclinkerflags"); }
+            get { return this.GetValue(this.mMaclinkerflags, "maclinkerflags"); }
             set { this.SetValueAndThrowChange(value, ref this.mMaclinkerflags, "maclinkerflags"); }
         }
 
@@ -258,7 +258,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string macsourcedir
         {
-            get { return (string)this.GetValue(this.mMacsourcedir, "macsourcedir"); }
+            get { return this.GetValue(this.mMacsourcedir, "macsourcedir"); }
             set { this.SetValueAndThrowChange(value, ref this.mMacsourcedir, "macsourcedir"); }
         }
 
@@ -274,7 +274,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string optionsFile
         {
-            get { return (string)this.GetValue(this.mOptionsFile, "optionsFile"); }
+            get { return this.GetValue(this.mOptionsFile, "optionsFile"); }
             set { this.SetValueAndThrowChange(value, ref this.mOptionsFile, "optionsFile"); }
         }
 
@@ -282,7 +282,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string packageId
         {
-            get { return (string)this.GetValue(this.mPackageId, "packageId"); }
+            get { return this.GetValue(this.mPackageId, "packageId"); }
             set { this.SetValueAndThrowChange(value, ref this.mPackageId, "packageId"); }
         }
 
@@ -290,7 +290,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string productId
         {
-            get { return (string)this.GetValue(this.mProductId, "productId"); }
+            get { return this.GetValue(this.mProductId, "productId"); }
             set { this.SetValueAndThrowChange(value, ref this.mProductId, "productId"); }
         }
 
@@ -298,7 +298,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string sourcedir
         {
-            get { return (string)this.GetValue(this.mSourcedir, "sourcedir"); }
+            get { return this.GetValue(this.mSourcedir, "sourcedir"); }
             set { this.SetValueAndThrowChange(value, ref this.mSourcedir, "sourcedir"); }
         }
 
@@ -306,7 +306,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public long supportedTargets
         {
-            get { return (long)this.GetValue(this.mSupportedTargets, "supportedTargets"); }
+            get { return this.GetValue(this.mSupportedTargets, "supportedTargets"); }
             set { this.SetValueAndThrowChange(value, ref this.mSupportedTargets, "supportedTargets"); }
         }
 
@@ -314,7 +314,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string tvosclassname
         {
-            get { return (string)this.GetValue(this.mTvosclassname, "tvosclassname"); }
+            get { return this.GetValue(this.mTvosclassname, "tvosclassname"); }
             set { this.SetValueAndThrowChange(value, ref this.mTvosclassname, "tvosclassname"); }
         }
 
@@ -322,7 +322,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string tvoscodeinjection
         {
-            get { return (string)this.GetValue(this.mTvoscodeinjection, "tvoscodeinjection"); }
+            get { return this.GetValue(this.mTvoscodeinjection, "tvoscodeinjection"); }
             set { this.SetValueAndThrowChange(value, ref this.mTvoscodeinjection, "tvoscodeinjection"); }
         }
 
@@ -330,7 +330,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string tvosdelegatename
         {
-            get { return (string)this.GetValue(this.mTvosdelegatename, "tvosdelegatename"); }
+            get { return this.GetValue(this.mTvosdelegatename, "tvosdelegatename"); }
             set { this.SetValueAndThrowChange(value, ref this.mTvosdelegatename, "tvosdelegatename"); }
         }
 
@@ -338,7 +338,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string tvosmaccompilerflags
         {
-            get { return (string)this.GetValue(this.mTvosmaccompilerflags, "tvosmaccompilerflags"); }
+            get { return this.GetValue(this.mTvosmaccompilerflags, "tvosmaccompilerflags"); }
             set { this.SetValueAndThrowChange(value, ref this.mTvosmaccompilerflags, "tvosmaccompilerflags"); }
         }
 
@@ -346,7 +346,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string tvosmaclinkerflags
         {
-            get { return (string)this.GetValue(this.mTvosmaclinkerflags, "tvosmaclinkerflags"); }
+            get { return this.GetValue(this.mTvosmaclinkerflags, "tvosmaclinkerflags"); }
             set { this.SetValueAndThrowChange(value, ref this.mTvosmaclinkerflags, "tvosmaclinkerflags"); }
         }
 
@@ -354,7 +354,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public string tvosplistinject
         {
-            get { return (string)this.GetValue(this.mTvosplistinject, "tvosplistinject"); }
+            get { return this.GetValue(this.mTvosplistinject, "tvosplistinject"); }
             set { this.SetValueAndThrowChange(value, ref this.mTvosplistinject, "tvosplistinject"); }
         }
 
@@ -362,7 +362,7 @@ namespace SolbeTec.Resources
         [DataMember]
         public bool tvosProps
         {
-            get { return (bool)this.GetValue(this.mTvosProps, "tvosProps"); }
+            get { return this.GetValue(this.mTvosProps, "tvosProps"); }
             set { this.SetValueAndThrowChange(value, ref this.mTvosProps, "tvosProps"); }
         }
 

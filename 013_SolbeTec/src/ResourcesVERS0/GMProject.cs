@@ -2118,7 +2118,7 @@ namespace SolbeTec.Resources
                                     // Reading and deserialising cover 0 to 0.85 of the bar, and
                                     // patch-up reports 0.9. With 40 of 200 files complete the
                                     // value is 40 / 200 * 0.85 = 0.17.
-                                    float progress = (float)filesComplete.Count / (float)ResourcePathsToLoad.Count;
+                                    float progress = (float)filesComplete.Count / ResourcePathsToLoad.Count;
 
                                     progress *= 0.85f;
 
@@ -2454,7 +2454,7 @@ namespace SolbeTec.Resources
                                         // Progress is completed files over all files to save. With
                                         // 3 of 12 written the value is 0.25. This only runs when
                                         // something was queued, so the divisor is not zero here.
-                                        float progress = (float)filesComplete.Count / (float)(toSave.Count + extensions.Count);
+                                        float progress = (float)filesComplete.Count / (toSave.Count + extensions.Count);
                                         if (lastProgress < progress)
                                         {
                                             lastProgress = progress;
@@ -2487,7 +2487,7 @@ namespace SolbeTec.Resources
                                 // When nothing is dirty both counts are zero, so this is 0/0 and
                                 // gives NaN; the equality check below still moves the save on to
                                 // Patchup.
-                                float progress = (float)filesComplete.Count / (float)(toSave.Count + extensions.Count);
+                                float progress = (float)filesComplete.Count / (toSave.Count + extensions.Count);
                                 if (lastProgress < progress)
                                 {
                                     lastProgress = progress;

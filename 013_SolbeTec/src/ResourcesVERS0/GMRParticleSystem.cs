@@ -170,7 +170,7 @@ namespace SolbeTec.Resources
 	  // With no explicit link, the item with the same name on the inherited asset layer is
 	  // adopted.
 	  if (this.inheritedItemId == null)
-		this.inheritedItemId = (this.OwnerLayer?.inheritedLayer as GMRAssetLayer)?.assets.Find((Predicate<GMRItem>) (x => x.name == this.name));
+		this.inheritedItemId = (this.OwnerLayer?.inheritedLayer as GMRAssetLayer)?.assets.Find(x => x.name == this.name);
 	  if (this.inheritedItem == null)
 		return;
 	  // A child item inherits automatically only when its layer also inherits.
@@ -183,7 +183,7 @@ namespace SolbeTec.Resources
 	  base.PostDeserialise(_project);
 	  // Listener setup starts from null because nothing was attached before loading.
 	  this.SetReferencedResourceListener(null, this.mParticleSystem, new ChangedEventCallback(this.PSChanged));
-	  this.parent?.m_refPatchList.AddRange((IEnumerable<ResourceBase.SIdRefProp>) this.m_refPatchList);
+	  this.parent?.m_refPatchList.AddRange(this.m_refPatchList);
 	}
 
 	public override void PostImport(GMProject _project)

@@ -56,7 +56,7 @@ namespace SolbeTec.Resources
 	  // Inheritance is resolved before this layer's reference patches are passed to the parent and
 	  // bad references are removed.
 	  this.UpdateInheritance();
-	  this.parent?.m_refPatchList.AddRange((IEnumerable<ResourceBase.SIdRefProp>) this.m_refPatchList);
+	  this.parent?.m_refPatchList.AddRange(this.m_refPatchList);
 	  this.RemoveBadReferences();
 	}
   }

@@ -154,7 +154,7 @@ namespace SolbeTec.Resources
 	  // With no explicit link, the item with the same name on the inherited asset layer is
 	  // adopted.
 	  if (this.inheritedItemId == null)
-		this.inheritedItemId = (this.OwnerLayer?.inheritedLayer as GMRAssetLayer)?.assets.Find((Predicate<GMRItem>) (x => x.name == this.name));
+		this.inheritedItemId = (this.OwnerLayer?.inheritedLayer as GMRAssetLayer)?.assets.Find(x => x.name == this.name);
 	  if (this.inheritedItem == null)
 		return;
 	  // Item inheritance turns on only when the owner layer inherits too.
@@ -165,10 +165,10 @@ namespace SolbeTec.Resources
 	public override void PostDeserialise(GMProject _project)
 	{
 	  base.PostDeserialise(_project);
-	  this.parent?.m_refPatchList.AddRange((IEnumerable<ResourceBase.SIdRefProp>) this.m_refPatchList);
+	  this.parent?.m_refPatchList.AddRange(this.m_refPatchList);
 	  // Attaches the sequence listener after loading; null means there is no previous listener to
 	  // remove.
-	  this.SetListener((GMSequence) null);
+	  this.SetListener(null);
 	}
 
 	public override void PostImport(GMProject _project)

@@ -44,7 +44,7 @@ namespace SolbeTec.Resources
 		// already match if inheritance is later broken.
 		if (value)
 		  this.UpdateInheritance();
-		Changeable.SetValueAndThrowChangeIn<bool>(value, ref this.mInheritRoomSettings, (IChangeable) this, "inheritRoomSettings");
+		Changeable.SetValueAndThrowChangeIn<bool>(value, ref this.mInheritRoomSettings, this, "inheritRoomSettings");
 	  }
 	}
 
@@ -65,7 +65,7 @@ namespace SolbeTec.Resources
 		// stored locally instead of being masked by the parent.
 		if (this.inheritedSettings != null)
 		  this.BreakInheritance();
-		Changeable.SetValueAndThrowChangeIn<int>(value, ref this.mWidth, (IChangeable) this, nameof (Width));
+		Changeable.SetValueAndThrowChangeIn<int>(value, ref this.mWidth, this, nameof (Width));
 	  }
 	}
 
@@ -82,7 +82,7 @@ namespace SolbeTec.Resources
 	  {
 		if (this.inheritedSettings != null)
 		  this.BreakInheritance();
-		Changeable.SetValueAndThrowChangeIn<int>(value, ref this.mHeight, (IChangeable) this, nameof (Height));
+		Changeable.SetValueAndThrowChangeIn<int>(value, ref this.mHeight, this, nameof (Height));
 	  }
 	}
 
@@ -98,7 +98,7 @@ namespace SolbeTec.Resources
 	  {
 		if (this.inheritedSettings != null)
 		  this.BreakInheritance();
-		Changeable.SetValueAndThrowChangeIn<bool>(value, ref this.mPersistent, (IChangeable) this, "persistent");
+		Changeable.SetValueAndThrowChangeIn<bool>(value, ref this.mPersistent, this, "persistent");
 	  }
 	}
 
@@ -123,8 +123,8 @@ namespace SolbeTec.Resources
 		// the attribute to be copied here.
 		foreach (System.Reflection.PropertyInfo property in this.GetType().GetProperties())
 		{
-		  if (System.Reflection.CustomAttributeExtensions.IsDefined((System.Reflection.MemberInfo) property, typeof (CanInheritAttribute)))
-			property.SetValue((object) this, property.GetValue((object) this.inheritedSettings));
+		  if (System.Reflection.CustomAttributeExtensions.IsDefined(property, typeof (CanInheritAttribute)))
+			property.SetValue(this, property.GetValue(this.inheritedSettings));
 		}
 	  }
 	  // Raised even with no parent room, so watchers still see the flag event.
@@ -149,7 +149,7 @@ namespace SolbeTec.Resources
 	/// <summary>
 	/// Undo and Redo return this object itself; the owner's Pre and Post hooks bracket the change.
 	/// </summary>
-	object IChangeable.Undo() => (object) this;
+	object IChangeable.Undo() => this;
 
 	void IChangeable.PostUndo()
 	{
@@ -167,7 +167,7 @@ namespace SolbeTec.Resources
 	  owner.PreRedo();
 	}
 
-	object IChangeable.Redo() => (object) this;
+	object IChangeable.Redo() => this;
 
 	void IChangeable.PostRedo()
 	{
@@ -192,9 +192,9 @@ namespace SolbeTec.Resources
 	  bool _setDirty = true)
 	{
 	  if (_object == null)
-		_object = (object) this;
+		_object = this;
 	  // Local watchers are notified before the change bubbles up to the owner chain.
-	  Changeable.ThrowChangeIn((IDictionary<string, List<ChangedEventCallback>>) this.watchedProperties, _property, _object);
+	  Changeable.ThrowChangeIn(this.watchedProperties, _property, _object);
 	  IChangeable owner = this.Owner;
 	  if (owner == null)
 		return;
@@ -203,12 +203,12 @@ namespace SolbeTec.Resources
 
 	void IChangeable.StartWatchingForChange(ChangedEventCallback _callback, string _property)
 	{
-	  Changeable.StartWatchingForChangeIn((IDictionary<string, List<ChangedEventCallback>>) this.watchedProperties, _callback, _property);
+	  Changeable.StartWatchingForChangeIn(this.watchedProperties, _callback, _property);
 	}
 
 	void IChangeable.StopWatchingForChange(ChangedEventCallback _callback, string _property)
 	{
-	  Changeable.StopWatchingForChangeIn((IDictionary<string, List<ChangedEventCallback>>) this.watchedProperties, _callback, _property);
+	  Changeable.StopWatchingForChangeIn(this.watchedProperties, _callback, _property);
 	}
   }
 }

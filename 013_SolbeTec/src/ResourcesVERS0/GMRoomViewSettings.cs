@@ -48,7 +48,7 @@ namespace SolbeTec.Resources
 		// already match if inheritance is later broken.
 		if (value)
 		  this.UpdateInheritance();
-		Changeable.SetValueAndThrowChangeIn<bool>(value, ref this.mInheritViewSettings, (IChangeable) this, "inheritViewSettings");
+		Changeable.SetValueAndThrowChangeIn<bool>(value, ref this.mInheritViewSettings, this, "inheritViewSettings");
 	  }
 	}
 
@@ -64,7 +64,7 @@ namespace SolbeTec.Resources
 		// A local edit while a parent exists switches inheritance off first so the value sticks.
 		if (this.inheritedSettings != null)
 		  this.BreakInheritance();
-		Changeable.SetValueAndThrowChangeIn<bool>(value, ref this.mEnableViews, (IChangeable) this, nameof (enableViews));
+		Changeable.SetValueAndThrowChangeIn<bool>(value, ref this.mEnableViews, this, nameof (enableViews));
 	  }
 	}
 
@@ -77,7 +77,7 @@ namespace SolbeTec.Resources
 	  {
 		if (this.inheritedSettings != null)
 		  this.BreakInheritance();
-		Changeable.SetValueAndThrowChangeIn<bool>(value, ref this.mClearViewBackground, (IChangeable) this, nameof (clearViewBackground));
+		Changeable.SetValueAndThrowChangeIn<bool>(value, ref this.mClearViewBackground, this, nameof (clearViewBackground));
 	  }
 	}
 
@@ -90,7 +90,7 @@ namespace SolbeTec.Resources
 	  {
 		if (this.inheritedSettings != null)
 		  this.BreakInheritance();
-		Changeable.SetValueAndThrowChangeIn<bool>(value, ref this.mClearDisplayBuffer, (IChangeable) this, nameof (clearDisplayBuffer));
+		Changeable.SetValueAndThrowChangeIn<bool>(value, ref this.mClearDisplayBuffer, this, nameof (clearDisplayBuffer));
 	  }
 	}
 
@@ -112,8 +112,8 @@ namespace SolbeTec.Resources
 		// visible values unchanged.
 		foreach (System.Reflection.PropertyInfo property in this.GetType().GetProperties())
 		{
-		  if (System.Reflection.CustomAttributeExtensions.IsDefined((System.Reflection.MemberInfo) property, typeof (CanInheritAttribute)))
-			property.SetValue((object) this, property.GetValue((object) this.inheritedSettings));
+		  if (System.Reflection.CustomAttributeExtensions.IsDefined(property, typeof (CanInheritAttribute)))
+			property.SetValue(this, property.GetValue(this.inheritedSettings));
 		}
 	  }
 	  // Raised even with no parent room, so watchers still see the flag event.
@@ -135,7 +135,7 @@ namespace SolbeTec.Resources
 	  owner.PreUndo();
 	}
 
-	object IChangeable.Undo() => (object) this;
+	object IChangeable.Undo() => this;
 
 	void IChangeable.PostUndo()
 	{
@@ -153,7 +153,7 @@ namespace SolbeTec.Resources
 	  owner.PreRedo();
 	}
 
-	object IChangeable.Redo() => (object) this;
+	object IChangeable.Redo() => this;
 
 	void IChangeable.PostRedo()
 	{
@@ -178,8 +178,8 @@ namespace SolbeTec.Resources
 	  bool _setDirty = true)
 	{
 	  if (_object == null)
-		_object = (object) this;
-	  Changeable.ThrowChangeIn((IDictionary<string, List<ChangedEventCallback>>) this.watchedProperties, _property, _object);
+		_object = this;
+	  Changeable.ThrowChangeIn(this.watchedProperties, _property, _object);
 	  IChangeable owner = this.Owner;
 	  if (owner == null)
 		return;
@@ -188,12 +188,12 @@ namespace SolbeTec.Resources
 
 	void IChangeable.StartWatchingForChange(ChangedEventCallback _callback, string _property)
 	{
-	  Changeable.StartWatchingForChangeIn((IDictionary<string, List<ChangedEventCallback>>) this.watchedProperties, _callback, _property);
+	  Changeable.StartWatchingForChangeIn(this.watchedProperties, _callback, _property);
 	}
 
 	void IChangeable.StopWatchingForChange(ChangedEventCallback _callback, string _property)
 	{
-	  Changeable.StopWatchingForChangeIn((IDictionary<string, List<ChangedEventCallback>>) this.watchedProperties, _callback, _property);
+	  Changeable.StopWatchingForChangeIn(this.watchedProperties, _callback, _property);
 	}
   }
 }

@@ -777,7 +777,7 @@ namespace SolbeTec.Resources
             {
                 foreach (GMImageLayer imgLayer in layers)
                 {
-                    subResources.Add( imgLayer as ResourceBase );
+                    subResources.Add( imgLayer );
                 }
             }
 
@@ -785,7 +785,7 @@ namespace SolbeTec.Resources
             {
                 foreach ( GMSpriteFrame frame in frames )
                 {
-                    subResources.Add( frame as ResourceBase );
+                    subResources.Add( frame );
                 }
             }
 
@@ -799,7 +799,7 @@ namespace SolbeTec.Resources
                     {
                         // Nested results are gathered unsorted and only the combined list is
                         // sorted at the end.
-                        subResources.AddRange(folder.GetResources((ContainerSortDelegate)ContainerSorting.None, _recursive));
+                        subResources.AddRange(folder.GetResources(ContainerSorting.None, _recursive));
                     }
                 }
             }

@@ -751,7 +751,7 @@ namespace SolbeTec.Resources
             {
                 EventHandler<GMX.GMXFile.LoadProgressArgs> progressFunc = (object _sender, GMX.GMXFile.LoadProgressArgs _args) =>
                 {
-                    float normalizedProgress = (float)_args.FilesLoaded / (float)_args.FilesTotal;
+                    float normalizedProgress = (float)_args.FilesLoaded / _args.FilesTotal;
                     Log.WriteLine(eLog.PluginDev, "Importing GMX: {0}/{1}", _args.FilesLoaded, _args.FilesTotal);
                 };
 

@@ -523,12 +523,12 @@ namespace SolbeTec.Resources
                         
                     sound.name = snd.resourceName();
                     sound.audioGroupId = CheckAndFindReference(snd.audioGroupGuid, _project) as GMAudioGroup;
-                    sound.bitDepth = (eGMSoundBitDepth)snd.bitDepth;
+                    sound.bitDepth = snd.bitDepth;
                     sound.bitRate = snd.bitRate;
-                    sound.compression = (eGMSoundCompression)snd.kind;
+                    sound.compression = snd.kind;
                     sound.preload = snd.preload;
                     sound.sampleRate = snd.sampleRate;
-                    sound.type = (eGMSoundType)snd.type;
+                    sound.type = snd.type;
                     sound.volume = snd.volume;
                     sound.project = _project;
 
@@ -630,7 +630,7 @@ namespace SolbeTec.Resources
                     sprite.For3D = spr.For3D;
                     sprite.DynamicTexturePage = spr.DynamicTexturePage;
                     sprite.layers = new ResourceList<GMImageLayer>();
-                    sprite.type = (eGMSpriteType)spr.type;
+                    sprite.type = spr.type;
 
                     foreach (MVCFormat.GMImageLayer_Model layer in spr.layers)
                     {
@@ -752,7 +752,7 @@ namespace SolbeTec.Resources
                     // Image layers are named by their id, and the readable name goes into
                     // displayName.
                     res.name = layer.id.ToString();
-                    res.blendMode = (eLayerBlendType)layer.blendMode;
+                    res.blendMode = layer.blendMode;
                     res.isLocked = layer.isLocked;
                     res.opacity = layer.opacity;
                     res.visible = layer.visible;
@@ -766,7 +766,7 @@ namespace SolbeTec.Resources
 
                     res.displayName = layer.name;
                     res.name = layer.id.ToString();
-                    res.blendMode = (eLayerBlendType)layer.blendMode;
+                    res.blendMode = layer.blendMode;
                     res.isLocked = layer.isLocked;
                     res.opacity = layer.opacity;
                     res.visible = layer.visible;
@@ -788,7 +788,7 @@ namespace SolbeTec.Resources
                     InProgress.Push(new Guid2Resource(id, result));
 
                     result.name = anim.resourceName();
-                    result.function = (eAnimCurveType)anim.function;
+                    result.function = anim.function;
                     string[] channelNames = new string[] { "x", "y" };
                     Colour[] channelDefaultColours = new Colour[] { Colour.Red, Colour.Blue };
                     // Only two channel names and colours exist, so a channelCount above 2 would
@@ -1175,14 +1175,14 @@ namespace SolbeTec.Resources
 
                     font.name = fnt.resourceName();
 
-                    font.AntiAlias = (eAntiAliasMode)fnt.AntiAlias;
+                    font.AntiAlias = fnt.AntiAlias;
                     font.ascenderOffset = fnt.ascenderOffset;
                     font.bold = fnt.bold;
                     font.canGenerateBitmap = fnt.canGenerateBitmap;
                     font.charset = fnt.charset;
                     font.first = fnt.first;
                     font.fontName = fnt.fontName;
-                    font.glyphOperations = (eGlyphOperations)fnt.glyphOperations;
+                    font.glyphOperations = fnt.glyphOperations;
                     font.glyphs = new ResourceDictionary<int, Glyph>();
                     if (fnt.glyphs != null)
                     {
@@ -1200,9 +1200,9 @@ namespace SolbeTec.Resources
                             font.glyphs.Add(glyph.Key, g);
                         }
                     }
-                    font.hinting = (eFontHinting)fnt.hinting;
+                    font.hinting = fnt.hinting;
                     font.includeTTF = fnt.includeTTF;
-                    font.interpreter = (eFontInterpreter)fnt.interpreter;
+                    font.interpreter = fnt.interpreter;
                     font.isImporting = fnt.isImporting;
                     font.italic = fnt.italic;
                     font.kerningPairs = new ResourceList<KerningPair>();
@@ -1220,7 +1220,7 @@ namespace SolbeTec.Resources
                     }
                     font.last = fnt.last;
                     font.maintainGms1Font = fnt.maintainGms1Font;
-                    font.pointRounding = (eFixedPointRounding)fnt.pointRounding;
+                    font.pointRounding = fnt.pointRounding;
 
                     font.ranges = new ResourceList<FontRange>();
                     if (fnt.ranges != null)
@@ -1377,7 +1377,7 @@ namespace SolbeTec.Resources
                     res.name = layer.name;
 
                     res.animationFPS = layer.animationFPS;
-                    res.animationSpeedType = (eAnimSpeedType)layer.animationSpeedType;
+                    res.animationSpeedType = layer.animationSpeedType;
                     res.depth = layer.depth;
                     res.gridX = layer.grid_x;
                     res.gridY = layer.grid_y;
@@ -1415,9 +1415,9 @@ namespace SolbeTec.Resources
 
                     res.name = sequence.resourceName();
 
-                    res.playback = (eSequencePlayback)sequence.playback;
+                    res.playback = sequence.playback;
                     res.playbackSpeed = sequence.playbackSpeed;
-                    res.playbackSpeedType = (eAnimSpeedType)sequence.playbackSpeedType;
+                    res.playbackSpeedType = sequence.playbackSpeedType;
                     res.backdropHeight = sequence.backdropHeight;
                     res.backdropWidth = sequence.backdropWidth;
                     res.headPosition = sequence.headPosition;
@@ -1603,7 +1603,7 @@ namespace SolbeTec.Resources
                             {
                                 GMObjectProperty prop = new GMObjectProperty();
                                 prop.varName = objProp.varName;
-                                prop.varType = (eObjectPropertyType)objProp.varType;
+                                prop.varType = objProp.varType;
                                 prop.listItems = objProp.listItems.ToResourceList();
                                 prop.multiselect = objProp.multiselect;
                                 prop.rangeMin = objProp.rangeMin;
@@ -1938,7 +1938,7 @@ namespace SolbeTec.Resources
                         // we divide/multiply so that it has it's relative speed irrespective of the sequence speed.
                         bool userDefinedFPS = sprite.userdefined_animFPS;
                         float fps = sprite.animationFPS;
-                        eAnimSpeedType spriteSpeedType = (eAnimSpeedType)sprite.animationSpeedType;
+                        eAnimSpeedType spriteSpeedType = sprite.animationSpeedType;
                         if (userDefinedFPS)
                         {
                             GMSprite spriteResource = result.spriteId;
@@ -2047,7 +2047,7 @@ namespace SolbeTec.Resources
                         {
                             var r = new AudioKeyframe();
                             r.Id = CheckAndFindReference(channel.Value.SoundId, _project, false);
-                            r.Mode = (eSoundMode)channel.Value.Mode;
+                            r.Mode = channel.Value.Mode;
                             cvc.Add(channel.Key, r);
                         }
 
@@ -2594,7 +2594,7 @@ namespace SolbeTec.Resources
                 return null;
             MVCFormat.GMRoom_Controller rmc = model.controller as MVCFormat.GMRoom_Controller;
 
-            child.parent = _parent as ResourceBase;
+            child.parent = _parent;
             if (_withTag != null)
                 child.AddTag(_withTag);
 
@@ -2740,16 +2740,16 @@ namespace SolbeTec.Resources
     private static GMBaseTrack FillBaseTrack(GMBaseTrack _track, MVCFormat.GMBaseTrack_Model _model, GMProject _project)
     {
         _track.name = _model.name;
-        _track.builtinName = (eBuiltinTrack)_model.builtinName;
-        _track.traits = (eTrackTraits)_model.traits;
-        _track.interpolation = (eInterpolationMode)_model.interpolation;
+        _track.builtinName = _model.builtinName;
+        _track.traits = _model.traits;
+        _track.interpolation = _model.interpolation;
         if (_model.tracks != null)
         {
             _track.tracks = new ResourceList<GMBaseTrack>();
             foreach (var subTrack in _model.tracks)
             {
                 GMBaseTrack converted = CheckAndFindReference(subTrack.id, _project, false) as GMBaseTrack;
-                ParentLinks.Add(converted, _track as ResourceBase);
+                ParentLinks.Add(converted, _track);
                 _track.tracks.Add(converted);
             }
         }
@@ -2759,7 +2759,7 @@ namespace SolbeTec.Resources
             foreach (var evnt in _model.events)
             {
                 GMEvent converted = CheckAndFindReference(evnt.id, _project, false) as GMEvent;
-                ParentLinks.Add(converted, _track as ResourceBase);
+                ParentLinks.Add(converted, _track);
                 _track.events.Add(converted);
             }
         }
@@ -2856,7 +2856,7 @@ namespace SolbeTec.Resources
     /// </summary>
     private static List<GMImageLayer> GetFlatLayerListModel(GMSprite _res)
     {
-        var res = _res as GMSprite;
+        var res = _res;
         List<GMImageLayer> output = new List<GMImageLayer>();
 
         if (res.layers == null || !res.layers.Any())
@@ -2884,7 +2884,7 @@ namespace SolbeTec.Resources
     /// </summary>
     private static List<GMImageLayer> GetLayersRecursive(GMImageFolderLayer _res )
     {
-        var folderLayer = _res as GMImageFolderLayer;
+        var folderLayer = _res;
 
         if (folderLayer.layers == null || !folderLayer.layers.Any())
         {
@@ -2920,7 +2920,7 @@ namespace SolbeTec.Resources
     /// </summary>
     private static void UpdateSpriteOrigin(GMSprite _res)
     {
-        var res = _res as GMSprite;
+        var res = _res;
 
         var seq = res.sequence;
 

@@ -672,7 +672,7 @@ namespace SolbeTec.Resources
 		
 		public virtual string Upgrade(string _object)
 		{
-			return Newtonsoft.Json.JsonConvert.SerializeObject((Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JObject.Parse(_object), JSONSerialiseInfo.DefaultSettings);
+			return Newtonsoft.Json.JsonConvert.SerializeObject(Newtonsoft.Json.Linq.JObject.Parse(_object), JSONSerialiseInfo.DefaultSettings);
 		}
 		
 		public virtual bool Verify(string _object)

@@ -255,7 +255,7 @@ namespace SolbeTec.Resources
 					if(IsTileInherited(i, j))
 					{
 						// apply new tile
-						var val = (uint)((i < _parentMap.Width && j < _parentMap.Height) ? _parentMap[i, j] : 0);
+						var val = ((i < _parentMap.Width && j < _parentMap.Height) ? _parentMap[i, j] : 0);
 						val |= TileBitMask_Inherit;
 						// OnChange fires once at the end, and only if at least one cell actually
 						// differed.

@@ -470,13 +470,13 @@ namespace SolbeTec.MVC.Sequences
 
 		IKeyframe IKeyframe.Clone()
 		{
-			return Clone() as IKeyframe;
+			return Clone();
 		}
 
 
 		IKeyframe IKeyframe.ShallowClone()
 		{
-			return ShallowClone() as IKeyframe;
+			return ShallowClone();
 		}
 
 		/// <summary>
@@ -537,7 +537,7 @@ namespace SolbeTec.MVC.Sequences
 
 		IKeyframeData IKeyframe.GetValue(int _channel)
 		{
-			return GetValue(_channel) as IKeyframeData;
+			return GetValue(_channel);
 		}
 
 		/// <summary>
@@ -592,7 +592,7 @@ namespace SolbeTec.MVC.Sequences
 
 		IKeyframeData IKeyframe.First()
 		{
-			return First() as IKeyframeData;
+			return First();
 		}
 
 		#endregion
@@ -644,7 +644,7 @@ namespace SolbeTec.MVC.Sequences
 
 				if (_keys[index].Key <= _key && _keys[index].Key + length > _key)
 				{
-					return _keys[index] as IKeyframe;
+					return _keys[index];
 				}
 				else if (_keys[index].Key > _key)
 				{
@@ -668,7 +668,7 @@ namespace SolbeTec.MVC.Sequences
 				// Get if this or previous
 				if (_keys[index].Key <= _key && _keys[index].Key + length > _key)
 				{
-					return _keys[index] as IKeyframe;
+					return _keys[index];
 				}
 				else
 				{
