@@ -627,13 +627,13 @@ namespace SolbeTec.GMX
                 return false;
             }
 
-            BuildVersion version = null;
+            BuildVersion version;
             if (!PlatformVersions.TryGetValue(_platform, out version))
             {
                 version = new BuildVersion();
             }
 
-            int value = 0;
+            int value;
             if ("option_android_build_tools_version" == _optionName || "option_amazonfire_build_tools_version" == _optionName)
             {
                 // Build tools versions are not numeric parts. They go on to the rename map
@@ -763,7 +763,7 @@ namespace SolbeTec.GMX
         /// </summary>
         private GMOptionsBase_Model GetPlatformOptionModel(String _platform)
         {
-            GMOptionsBase_Model platformOption = null;
+            GMOptionsBase_Model platformOption;
             // try model lookup
             if (!PlatformOptions.TryGetValue(_platform, out platformOption))
             {
@@ -877,13 +877,13 @@ namespace SolbeTec.GMX
         {
             // Old names are looked up in the map kept for this exact model instance. A model or
             // name missing from the map returns false, so later handlers can try.
-            Dictionary<string, string> nameMap = null;
+            Dictionary<string, string> nameMap;
             if (!RenamedPlatformOptions.TryGetValue(_options, out nameMap))
             {
                 return false;
             }
 
-            string newName = null;
+            string newName;
             if (!nameMap.TryGetValue(_optionName, out newName))
             {
                 return false;
@@ -1503,7 +1503,7 @@ namespace SolbeTec.GMX
         /// </summary>
         private bool CheckImages(String _gmxPath, String _name, String _value, String _platform, GMOptionsBase_Model _options)
         {
-            String defaultFile = null;
+            String defaultFile;
             String extraDir = "";
             // extraDir stays empty for options whose copies go straight into the platform folder.
             switch (_name)

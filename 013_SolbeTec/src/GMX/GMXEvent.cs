@@ -264,7 +264,7 @@ namespace SolbeTec.GMX
         {
 
             GMAction_Model action = _actions[n].Key;
-            bool braces = false;
+            bool braces;
             // Never set to true, so the "break" line below is never written.
             bool multi_condition = false;
 
@@ -387,7 +387,7 @@ namespace SolbeTec.GMX
             // Actions with no execution type emit nothing but still consume a slot.
             if (action.exetype != eExecuteTypes.EXE_NOTHING)
             {
-                bool braces = false;
+                bool braces;
                 if (WriteAppliesTo(action, n, ref script, out braces, _sbLog))
                 {
 

@@ -64,7 +64,7 @@ namespace SolbeTec.GMX
         {
             // Special targets map to fixed codes: self is -1, other is -2, and unknown or
             // undefined names are -100, so a missing object never collides with self.
-            int res = -1;
+            int res;
             switch (_name)
             {
                 case "self":
@@ -109,7 +109,7 @@ namespace SolbeTec.GMX
                     map[list[i].Name] = i;
                 }
             }
-            int index = -1;
+            int index;
             if (!map.TryGetValue(_name, out index))
             {
                 index = -1;

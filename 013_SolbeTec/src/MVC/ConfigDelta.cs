@@ -833,7 +833,7 @@ namespace SolbeTec.MVC
 
         private static string SerializeObject(dynamic _val)
         {
-            string result = string.Empty;
+            string result;
 
             if (_val is string)
             {

@@ -112,8 +112,8 @@ namespace SolbeTec.MVC
 
         public static string GetLocalisedShortName(GMEvent_View _event)
         {
-            String locName2 = null;
-            String unlocalised = null;
+            String locName2;
+            String unlocalised;
 
             String text = Language.GetString(GetShortName(_event, out locName2, out unlocalised));
 

@@ -23,7 +23,7 @@ namespace SolbeTec.MVC
 			string value = _value as string;
 			ModelBase ownerModel = _context.ObjectInstance as ModelBase;
 
-			string errorMessage = string.Empty;
+			string errorMessage;
 
 			if (ownerModel != null)
 			{
@@ -80,7 +80,7 @@ namespace SolbeTec.MVC
 			string value = _value as string;
 			ModelBase ownerModel = _context.ObjectInstance as ModelBase;
 
-			string errorMessage = string.Empty;
+			string errorMessage;
 
 			// First, check that this isn't one of the built in names that cannot be used.
 			if (!Validation.IsReservedFileName(value))
@@ -202,7 +202,7 @@ namespace SolbeTec.MVC
 			string value = _value as string;
 			ModelBase ownerModel = _context.ObjectInstance as ModelBase;
 
-			string errorMessage = string.Empty;
+			string errorMessage;
 			
             if (ownerModel != null)
 			{
@@ -264,7 +264,7 @@ namespace SolbeTec.MVC
 			string value = _value as string;
 			ModelBase ownerModel = _context.ObjectInstance as ModelBase;
 
-			string errorMessage = string.Empty;
+			string errorMessage;
 
 			if (ownerModel != null)
 			{
@@ -333,7 +333,7 @@ namespace SolbeTec.MVC
 			string value = _value as string;
 			ModelBase ownerModel = _context.ObjectInstance as ModelBase;
 
-			string errorMessage = string.Empty;
+			string errorMessage;
 
 			if (ownerModel != null)
 			{

@@ -880,10 +880,10 @@ namespace SolbeTec.MVC
         /// </summary>
         internal static ModelBase FindModel(Guid _id)
         {
-            WeakReference<ModelBase> pReferenceModel = null;
+            WeakReference<ModelBase> pReferenceModel;
             if (RegisteredModels.TryGetValue(_id, out pReferenceModel))
             {
-                ModelBase pModel = null;
+                ModelBase pModel;
                 if (pReferenceModel.TryGetTarget(out pModel))
                 {
                     return pModel;

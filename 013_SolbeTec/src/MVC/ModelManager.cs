@@ -159,7 +159,7 @@ namespace SolbeTec.MVC
         /// </summary>
         public bool IsObjectRegistered( Guid _modelID )
         {
-            ModelBase foundModel = null;
+            ModelBase foundModel;
             m_models.TryGetValue( _modelID, out foundModel );
             return foundModel != null;
         }

@@ -84,7 +84,7 @@ namespace SolbeTec.MVC
                 // splitString[1] throw.
                 string[] splitString = configDeltaFile.Split(ConfigSeparatorChar);
 
-                List<string> configFiles = null;
+                List<string> configFiles;
                 var configName = splitString[0];
                 if (!configFilesDictionary.TryGetValue(configName, out configFiles))
                 {
@@ -195,7 +195,7 @@ namespace SolbeTec.MVC
         /// </summary>
         static private string GetHighestFileConfig(Guid _resourceId, GMResourceInfo_Model _resInfo, string _configName, string _filename)
         {
-            Stack<string> configStack = null;
+            Stack<string> configStack;
             // Resources owned by the current project use the plain config stack. Inherited
             // resources need the stack that also contains the inherited wrapper configs.
             if (ResourceManager.ProjectModel.resources.ContainsKey(_resourceId))
@@ -821,7 +821,7 @@ namespace SolbeTec.MVC
             {
                 if (project.controller == _projectController)
                 {
-                    string path = string.Empty;
+                    string path;
                     ProjectPaths.TryGetValue(project, out path);
                     return path;
                 }
@@ -836,7 +836,7 @@ namespace SolbeTec.MVC
             {
                 if (project.controller == _projectController)
                 {
-                    string fullPath = string.Empty;
+                    string fullPath;
                     ProjectFullPaths.TryGetValue(project, out fullPath);
                     return fullPath;
                 }
@@ -1298,7 +1298,7 @@ namespace SolbeTec.MVC
             if (string.IsNullOrEmpty(_defaultName))
                 _defaultName = ResourceHelper.GetNamePrefix(_resType);
 
-            GMResource_Model model = null;
+            GMResource_Model model;
 
             model = DoCreateResource(_resType, _defaultName, _defaultSuffix);
 
@@ -2707,7 +2707,7 @@ namespace SolbeTec.MVC
         {
             if (_id != Guid.Empty)
             {
-                GMResourceInfo_Model resInfo = null;
+                GMResourceInfo_Model resInfo;
                 foreach (var project in ProjectQueue)
                 {
                     if (project.resources.TryGetValue(_id, out resInfo))
@@ -2722,7 +2722,7 @@ namespace SolbeTec.MVC
         {
             if (_id != Guid.Empty)
             {
-                GMResourceInfo_Model resInfo = null;
+                GMResourceInfo_Model resInfo;
                 foreach (var project in ProjectQueue)
                 {
                     if (project.resources.TryGetValue(_id, out resInfo))
@@ -2744,7 +2744,7 @@ namespace SolbeTec.MVC
         // Retrieve the resource, in a type safe way for resource classes
         private static T GetResourceByID<T>(Guid _resourceId) where T : GMResource_Model
         {
-            GMResourceInfo_Model resInfo = null;
+            GMResourceInfo_Model resInfo;
             foreach (var project in ProjectQueue)
             {
                 if (project.resources.TryGetValue(_resourceId, out resInfo))
@@ -3836,7 +3836,7 @@ namespace SolbeTec.MVC
 
         static private T GetDependentResource<T>(Dictionary<Guid, GMResource_Model> _importedDependents, Guid _resourceIdToFind) where T : GMResource_Model
         {
-            GMResource_Model resource = null;
+            GMResource_Model resource;
             if (!_importedDependents.TryGetValue(_resourceIdToFind, out resource))
             {
                 resource = RetrieveResource(_resourceIdToFind) as GMResource_Model;
@@ -3943,7 +3943,7 @@ namespace SolbeTec.MVC
                     {
                         string resourceType = (resInfo["Value"] as Dictionary<string, object>)["resourceType"].ToString();
 
-                        GMResource_Model newModel = null;
+                        GMResource_Model newModel;
                         Type modelType = m_Assembly.GetType(m_NameSpace + "." + resourceType + "_Model");
                         MethodInfo modelMethod = importMethod.MakeGenericMethod(new Type[] {modelType});
                         object[] methodParams = new object[] {resourceGuid};
@@ -4227,7 +4227,7 @@ namespace SolbeTec.MVC
 
             foreach (var tileset in importedTileSets)
             {
-                Guid newGuid = Guid.Empty;
+                Guid newGuid;
                 if (PatchResourceGuid(tileset.spriteId, out newGuid))
                     tileset.spriteId = newGuid;
             }
@@ -4310,7 +4310,7 @@ namespace SolbeTec.MVC
 
          private static void PatchImportedObject(GMObject_Model obj)
          {
-             Guid newGuid = Guid.Empty;
+             Guid newGuid;
              if (PatchResourceGuid(obj.spriteId, out newGuid))
                  obj.spriteId = newGuid;
              
@@ -4329,7 +4329,7 @@ namespace SolbeTec.MVC
 
          private static void PatchImportedRoom(GMRoom_Model room)
          {
-             Guid newGuid = Guid.Empty;
+             Guid newGuid;
              foreach (var viewModel in room.views)
              {
                  if (PatchResourceGuid(viewModel.objId, out newGuid))
@@ -4358,7 +4358,7 @@ namespace SolbeTec.MVC
 
          private static void PatchImportedRoomLayers(List<GMRLayer_Model> _layers)
          {
-             Guid newGuid = Guid.Empty;
+             Guid newGuid;
              foreach (var layer in _layers)
              {
                  if (PatchResourceGuid(layer.m_parentID, out newGuid))
@@ -4648,7 +4648,7 @@ namespace SolbeTec.MVC
         static string GetProjectPath(Guid _id)
         {
             string projectPath = string.Empty;
-            GMResourceInfo_Model resInfo = null;
+            GMResourceInfo_Model resInfo;
             foreach (var project in ProjectQueue)
             {
                 if (project.resources.TryGetValue(_id, out resInfo))
@@ -5268,7 +5268,7 @@ namespace SolbeTec.MVC
             Guid _resourceId = _resInfo.resource.id;
             if (!ResolveConfig(_resourceId, "default").Equals("default"))
             {
-                GMResourceInfo_Model originalInfo = null;
+                GMResourceInfo_Model originalInfo;
                 if (ResourceManager.ProjectModel.parentProject.alteredResources.TryGetValue(_resourceId, out originalInfo))
                 {
                     string highestConfig = GetHighestFileConfig(_resourceId, originalInfo, "default", _filename);
@@ -5311,7 +5311,7 @@ namespace SolbeTec.MVC
             if (!scopeConfig.Equals("default")) // applies to both platform and runtime config scopes
             {
                 GMProject_Model projectModel = GetResourceProjectModel(_resourceId);
-                GMResourceInfo_Model originalInfo = null;
+                GMResourceInfo_Model originalInfo;
 
                 if (!ResourceManager.ProjectModel.parentProject.alteredResources.TryGetValue(_resourceId, out originalInfo))
                 {

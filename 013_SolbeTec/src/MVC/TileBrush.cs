@@ -233,7 +233,7 @@ namespace SolbeTec.MVC
             List<uint> newTileIndexes = tileIndexes.Distinct().ToList();
 			newTileIndexes.Sort();
 
-			int i = 0; int j = 0;
+			int i = 0; int j;
 			int tileCount = newTileIndexes.Count;
 			while (i < tileCount)
 			{

@@ -564,7 +564,7 @@ namespace SolbeTec.MVC
 		{
 			string name = _value as string;
 			ModelBase resource = _context.ObjectInstance as ModelBase;
-			string txt = string.Empty;
+			string txt;
 			if (resource != null)
 			{
 				// A valid name still fails if IsValueKeyword says it is a keyword. Only names that

@@ -347,7 +347,7 @@ namespace SolbeTec.MVCFormat
 					trackLookup[track.name] = track;
 				}
 			}
-			GMBaseTrack_Model result = null;
+			GMBaseTrack_Model result;
 			// An unknown name returns null rather than throwing.
 			trackLookup.TryGetValue(_name, out result);
 			return result;

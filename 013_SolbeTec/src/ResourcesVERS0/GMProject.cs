@@ -163,7 +163,7 @@ namespace SolbeTec.Resources
 
         public string MetaDataValue(string _key, string _defaultValue = null)
         {
-            string value = _defaultValue;
+            string value;
             if (MetaData.TryGetValue(_key, out value))
                 return value;
             return _defaultValue;
@@ -181,7 +181,7 @@ namespace SolbeTec.Resources
 
         public List<ResourceBase> GetResourcesByType<T>()
         {
-            List<ResourceBase> list = null;
+            List<ResourceBase> list;
             m_resourcesByType.TryGetValue(typeof(T), out list);
 
             return list ?? new List<ResourceBase>();
@@ -189,7 +189,7 @@ namespace SolbeTec.Resources
 
         public List<ResourceBase> GetResourcesByType(Type _resType)
         {
-            List<ResourceBase> list = null;
+            List<ResourceBase> list;
             m_resourcesByType.TryGetValue(_resType, out list);
 
             return list;
@@ -1425,7 +1425,7 @@ namespace SolbeTec.Resources
             if (_res == null)
                 return false;
 
-            bool removed = false;
+            bool removed;
             if (_res.GetType() == typeof(GMFolder))
             {
                 removed = this.Folders.Remove(_res as GMFolder);
@@ -1717,7 +1717,7 @@ namespace SolbeTec.Resources
             {
                 if (pair.Key != _res.name)
                 {
-                    ResourceBase resource = null;
+                    ResourceBase resource;
                     if (rc != null && rc.GetResource(pair.Key, _res.GetHostedFilePath(), true, out resource))
                     {
                         // set property as that version

@@ -723,7 +723,7 @@ namespace SolbeTec.Resources
 			
 			int min = 0;
 			int max = _keys.Count - 1;
-			int mid = 0;
+			int mid;
 			while (min <= max)
 			{
 				mid = (min + max) >> 1;

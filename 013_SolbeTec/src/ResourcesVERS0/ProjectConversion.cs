@@ -2480,7 +2480,7 @@ namespace SolbeTec.Resources
     private static ResourceBase ConvertOptions(MVCFormat.GMOptionsBase_Model _model, MVCFormat.GMResourceInfo_Model _info)
     {
         // Convert the options files.
-        ResourceBase res = null;
+        ResourceBase res;
 
         switch (_model.modelName)
         {

@@ -1245,7 +1245,7 @@ namespace SolbeTec.Resources
 
 	    public static Dictionary<string, object> DeserialiseToDictionary(string _path)
 	    {
-		    string data = "";
+		    string data;
 		    try
 		    {
 			    data = FileIO.ReadTextFile(_path);

@@ -78,7 +78,7 @@ namespace SolbeTec.Resources
                 Array.Resize(ref splitBreadcrumbs, splitBreadcrumbs.Length - 1);
                 var result = (object)Anchor;
                 var currentType = result.GetType();
-                int SkipIndex = 0;
+                int SkipIndex;
                 foreach (var element in splitBreadcrumbs)
                 {
                     // A numeric segment is an index into the current collection; the enumerator is
@@ -188,7 +188,7 @@ namespace SolbeTec.Resources
             string idxStr= (parts != null && parts.Length != 0 ? parts[parts.Length - 1] : "");
             if(false == string.IsNullOrWhiteSpace(idxStr))
             {
-                var idxValue= 0;
+                int idxValue;
                 if(int.TryParse(idxStr, out idxValue))
                     return new Tuple<System.Collections.IList, int>(objList, idxValue);
             }

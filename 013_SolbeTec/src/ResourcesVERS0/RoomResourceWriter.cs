@@ -38,7 +38,7 @@ namespace SolbeTec.Resources
 					if(Length  > 0)
 					{
 						string indexText = splitPath[0].Substring(StartIndex, Length);
-						int index = -1;
+						int index;
 						if (int.TryParse(indexText, out index))
 						{
 							if (ancestor != null)

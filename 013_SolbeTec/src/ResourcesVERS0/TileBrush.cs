@@ -411,7 +411,7 @@ namespace SolbeTec.Resources
             indicesList.Sort();
 
             int xIndex = 0;
-            int yIndex = 0;
+            int yIndex;
             int length = indicesList.Count;
             while (xIndex < length)
             {

@@ -44,7 +44,7 @@ public class AudioEffectParameter
     /// </summary>
     private Type ValueTypeToType(eValueType _type)
     {
-        Type type = null;
+        Type type;
 
         if (!ValueTypes.TryGetValue(_type, out type))
         {
