@@ -154,8 +154,7 @@ namespace SolbeTec.GMX
         //--------------------------------------------------------------------------------------
         private static void WriteExecuteScript(GMAction_Model _action, ref int n, ref string _script, StringBuilder _sbLog)
         {
-            bool braces;
-            if (WriteAppliesTo(_action, n, ref _script, out braces, _sbLog))
+            if (WriteAppliesTo(_action, n, ref _script, out _, _sbLog))
             {
                 WriteExecuteScriptCall(_action, ref _script);
             }

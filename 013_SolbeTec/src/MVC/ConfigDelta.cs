@@ -892,7 +892,6 @@ namespace SolbeTec.MVC
             Dictionary<Guid, Dictionary<string, dynamic>> results = new Dictionary<Guid, Dictionary<string, dynamic>>();
 
             string[] dataPairs = _configData.Split(MetaDataSeparator);
-            string[] metaData = dataPairs[0].Split('.');
 
             for (int i = 1; i < dataPairs.Length; ++i)
             {

@@ -2004,8 +2004,7 @@ namespace SolbeTec.MVC
             {
                 if (_pref == "groupName") // only the name change matters here
                 {
-                    String old;
-                    if (s_audioGroups.TryGetValue(group, out old))
+                    if (s_audioGroups.TryGetValue(group, out _))
                     {
                         s_audioGroups.Remove(group);
                     }
@@ -2042,8 +2041,7 @@ namespace SolbeTec.MVC
             {
                 if (_pref == "groupName") // only the name change matters here
                 {
-                    String old;
-                    if (s_textureGroups.TryGetValue(group, out old))
+                    if (s_textureGroups.TryGetValue(group, out _))
                     {
                         s_textureGroups.Remove(group);
                     }
@@ -2693,8 +2691,7 @@ namespace SolbeTec.MVC
         {
             foreach (var project in ProjectQueue)
             {
-                GMResourceInfo_Model resInfo = null;
-                if (project.resources.TryGetValue(_id, out resInfo))
+                if (project.resources.TryGetValue(_id, out _))
                     return project;
             }
             return null;
@@ -3822,7 +3819,6 @@ namespace SolbeTec.MVC
                         }
 
                         importedDependents.Clear();
-                        importedDependents = null;
                     }
                     break;
 

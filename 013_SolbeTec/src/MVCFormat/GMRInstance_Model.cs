@@ -119,7 +119,7 @@ namespace SolbeTec.MVCFormat
 
         [DataMember]
         public override string name {
-            // The name setter records the old name and path. When a creation code file exists and
+            // The name setter records the old path. When a creation code file exists and
             // both paths resolve (not while loading, with no owner room), the file is moved to the
             // new path and its stored name is rebuilt, then the model is marked dirty and the
             // change raised.
@@ -128,7 +128,6 @@ namespace SolbeTec.MVCFormat
             {
                 if (!m_locked && !m_deleted && !ComparePropertyValue(value, this.name) && value != this.name)
                 {
-                    string oldName = this.name;
                     string oldFilePath = InstanceCreationCode();
 
                     m_name = value;

@@ -46,7 +46,7 @@ namespace SolbeTec.Resources
 		/// <summary>The same, _isRandom: whether the resource is given the next sort place in its list.</summary>
 		public static bool AddResourceToProject(GMProject _project, ResourceBase _res, IResourceContainer _parent, bool _isNewResource, bool _isRandom)
 		{
-			bool AddedToStorage = true;
+			bool AddedToStorage;
 			if (_project.StorageContains(_res))
 			{
 				return false;

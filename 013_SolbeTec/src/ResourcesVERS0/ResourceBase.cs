@@ -1296,7 +1296,7 @@ namespace SolbeTec.Resources
 		internal virtual bool ConfigDeleted(string _configName)
 		{
 			bool changed = false;
-			if (ConfigValues != null && ConfigValues.TryGetValue(_configName, out var configGroupDictionary))
+			if (ConfigValues != null && ConfigValues.TryGetValue(_configName, out _))
 			{
 				ConfigValues.Remove(_configName);
 				isDirty = true;
