@@ -3,7 +3,7 @@ using System;
 namespace SolbeTec.GMX
 {
     /// <summary>
-    /// The 1.x/2.2 object event types by number (no file declares them; written from their callers):
+    /// The 1.x/2.2 object event types by number:
     /// the same numbering as EventToString's type names.
     /// </summary>
     public static class GMEvent
@@ -25,8 +25,8 @@ namespace SolbeTec.GMX
     }
 
     /// <summary>
-    /// Language keys of the event sub-kinds (no file declares them; written from
-    /// SolbeTec.MVC.EventNames, their caller): "Event_" + the event type's name + "_" + the
+    /// Language keys of the event sub-kinds (used by
+    /// SolbeTec.MVC.EventNames): "Event_" + the event type's name + "_" + the
     /// sub-kind number (Event_Draw_0, Event_Other_4). A key event names its key in _unlocalised
     /// (a letter or digit as itself, else its key code) under the key "_Argument0".
     /// </summary>

@@ -1,8 +1,8 @@
 namespace SolbeTec.GMX
 {
     /// <summary>
-    /// Names of object events as their code files are named (no file declares it; written from its
-    /// callers): "TYPE_NUMBER", e.g. Create_0, Alarm_3, Step_2; a collision event is named after
+    /// Names of object events as their code files are named:
+    /// "TYPE_NUMBER", e.g. Create_0, Alarm_3, Step_2; a collision event is named after
     /// the object it collides with: Collision_NAME.
     /// </summary>
     public static class EventToString

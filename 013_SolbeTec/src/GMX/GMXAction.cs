@@ -7,8 +7,8 @@ using SolbeTec.MVC;
 namespace SolbeTec.GMX
 {
     /// <summary>
-    /// One visual action of an older object event (no file declares it; written from GMXEvent, its
-    /// caller): the action model with its arguments, and the action's code string (empty for
+    /// One visual action of an older object event (read by GMXEvent):
+    /// the action model with its arguments, and the action's code string (empty for
     /// actions that are not written as code), which GMXEvent turns into script.
     /// </summary>
     static class GMXAction

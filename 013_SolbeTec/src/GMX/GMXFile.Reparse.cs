@@ -9,8 +9,8 @@ namespace SolbeTec.GMX
     public partial class GMXFile
     {
         /// <summary>
-        /// Rewrites older (1.x) GML for the current language (no file declares it; written from
-        /// its callers, the GMX resources and AddCompatibilityScripts). Older strings have no
+        /// Rewrites older (1.x) GML for the current language (called by the GMX resources and
+        /// AddCompatibilityScripts). Older strings have no
         /// escape sequences, may be single-quoted and may run over lines; each becomes a
         /// double-quoted string with its backslashes, quotes and line breaks escaped. The edits go
         /// through a ScriptFileRewriter, so every other character stays where its offset map puts

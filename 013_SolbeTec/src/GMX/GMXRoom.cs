@@ -11,7 +11,7 @@ using SolbeTec.FileAPI;
 namespace SolbeTec.GMX
 {
     /// <summary>
-    /// A room of an older project (no file declares it; written from GMXFile, its caller, after
+    /// A room of an older project (read by GMXFile, with
     /// GMXRView and GMXRBackgroundLayer): size, speed, settings and creation code; backgrounds become
     /// background layers, tiles asset layers (one per depth), instances the "Compatibility_Instances"
     /// layer. The objects, backgrounds and view objects they name are kept by name here

@@ -9,7 +9,7 @@ using SolbeTec.FileAPI;
 namespace SolbeTec.GMX
 {
     /// <summary>
-    /// A script of an older project (no file declares it; written from GMXFile, its caller, after
+    /// A script of an older project (read by GMXFile, like
     /// the other GMX resources): its file is GML, not XML. The text goes through the older-language
     /// reparse and is written as the script's code.
     /// </summary>
@@ -35,7 +35,7 @@ namespace SolbeTec.GMX
     }
 
     /// <summary>
-    /// A shader of an older project (no file declares it; written from GMXFile, its caller): one
+    /// A shader of an older project (read by GMXFile): one
     /// file holding the vertex and the fragment shader. How the two are marked apart in that file
     /// is nowhere in the code base, so the text is kept whole as the vertex shader and the fragment
     /// shader starts empty.
@@ -65,7 +65,7 @@ namespace SolbeTec.GMX
     }
 
     /// <summary>
-    /// A sound of an older project (no file declares it; written from GMXFile, its caller): the
+    /// A sound of an older project (read by GMXFile): the
     /// settings of its .sound.gmx and the audio file it names, copied beside the new sound. The
     /// audio group is kept by its index until the groups are patched in.
     /// </summary>
@@ -126,7 +126,7 @@ namespace SolbeTec.GMX
     }
 
     /// <summary>
-    /// An audio group of an older project (no file declares it; written from GMXFile, its caller):
+    /// An audio group of an older project (read by GMXFile):
     /// the first is the project's default group, the others are added to the main options.
     /// </summary>
     class GMXAudioGroup : GMXResource

@@ -74,7 +74,7 @@ namespace SolbeTec.MVC
         public const uint TileBitMask_ColourIndex   = ((uint)((1<<TileBitRange_ColourIndex)-1))<<TileBit_ColourIndex; 
         public const uint TileBitMask_All           = 0xffffffff;
 
-        /// <summary>The parts of a tile cell a brush may write (written from TileBrush, its caller).</summary>
+        /// <summary>The parts of a tile cell a brush may write (used by TileBrush).</summary>
         public enum Mask : uint
         {
             Index = TileBitMask_TileIndex,

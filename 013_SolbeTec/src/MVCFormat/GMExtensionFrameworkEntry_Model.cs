@@ -8,7 +8,7 @@ using SolbeTec.MVC;
 namespace SolbeTec.MVCFormat
 {
     /// <summary>
-    /// An iOS/tvOS framework an extension links (name, weak or not, embedding); written from the extension model, controller, view and the conversion that read it.
+    /// An iOS/tvOS framework an extension links (name, weak or not, embedding); read by the extension model, controller, view and the conversion.
     /// </summary>
     [DataContract]
     public class GMExtensionFrameworkEntry_Model : ModelBase

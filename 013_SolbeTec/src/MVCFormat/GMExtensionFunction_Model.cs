@@ -8,7 +8,7 @@ using SolbeTec.MVC;
 namespace SolbeTec.MVCFormat
 {
     /// <summary>
-    /// One function of an extension file (GML name, external name, kind, help, return and argument types); written from the file model and the conversion that read it.
+    /// One function of an extension file (GML name, external name, kind, help, return and argument types); read by the file model and the conversion.
     /// </summary>
     [DataContract]
     public class GMExtensionFunction_Model : ModelBase

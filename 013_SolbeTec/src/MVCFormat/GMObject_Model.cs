@@ -8,8 +8,8 @@ namespace SolbeTec.MVCFormat
 {
     /// <summary>
     /// A 2.2 object resource: its sprite, mask and parent (kept by id, resolved to views), flags,
-    /// physics settings, events and variables. Written from GMObject_Controller/GMObject_View, the
-    /// GMX importer and the conversion that read it, after the other resource models.
+    /// physics settings, events and variables. Read by GMObject_Controller/GMObject_View, the
+    /// GMX importer and the conversion.
     /// </summary>
     [DataContract]
     public class GMObject_Model : GMResource_Model

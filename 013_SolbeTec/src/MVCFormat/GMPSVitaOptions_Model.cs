@@ -8,7 +8,7 @@ using SolbeTec.MVC;
 namespace SolbeTec.MVCFormat
 {
     /// <summary>
-    /// The PS Vita platform options (their controller and view stand in GMOptionsBase.cs); written from them.
+    /// The PS Vita platform options (their controller and view stand in GMOptionsBase.cs).
     /// </summary>
     [DataContract]
     public class GMPSVitaOptions_Model : GMOptionsBase_Model

@@ -8,8 +8,8 @@ namespace SolbeTec.MVCFormat
 {
     /// <summary>
     /// The 2.2 project file (.yyp): its resources (id to resource info), configs, script order and
-    /// the project it inherits from. Written from GMProject_Controller/GMProject_View and the
-    /// ResourceManager that reads and writes it, after GMProjectParent_Model.
+    /// the project it inherits from. Read by GMProject_Controller/GMProject_View and the
+    /// ResourceManager, which also writes it.
     /// </summary>
     [DataContract]
     public class GMProject_Model

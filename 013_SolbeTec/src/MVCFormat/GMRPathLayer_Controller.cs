@@ -7,8 +7,8 @@ using SolbeTec.Core.Utils;
 namespace SolbeTec.MVCFormat
 {
     /// <summary>
-    /// Editable access to a GMRPathLayer_Model (written from its callers after the other resource
-    /// controllers): every setter is ignored while the model is locked.
+    /// Editable access to a GMRPathLayer_Model, like the other resource
+    /// controllers: every setter is ignored while the model is locked.
     /// </summary>
     public class GMRPathLayer_Controller : GMRLayer_Controller
     {

@@ -7,8 +7,8 @@ using SolbeTec.Core.Utils;
 namespace SolbeTec.MVCFormat
 {
     /// <summary>
-    /// Editable access to a GMSprite_Model (written from its callers after the other resource
-    /// controllers): every setter is ignored while the model is locked.
+    /// Editable access to a GMSprite_Model, like the other resource
+    /// controllers: every setter is ignored while the model is locked.
     /// </summary>
     public class GMSprite_Controller : GMResource_Controller
     {
@@ -79,7 +79,7 @@ namespace SolbeTec.MVCFormat
     }
 
     /// <summary>
-    /// Read-only mirror of a GMSprite_Model (written from its callers after the other resource views).
+    /// Read-only mirror of a GMSprite_Model, like the other resource views.
     /// </summary>
     public class GMSprite_View : GMResource_View
     {

@@ -8,7 +8,7 @@ using SolbeTec.MVC;
 namespace SolbeTec.MVCFormat
 {
     /// <summary>
-    /// The Switch platform options of the 2.2 format (written from their registration in ModelManager and the options of the current model, SolbeTec.Resources.GMSwitchOptions, that the conversion copies them to by name).
+    /// The Switch platform options of the 2.2 format (registered in ModelManager; the conversion copies them by name to the options of the current model, SolbeTec.Resources.GMSwitchOptions).
     /// </summary>
     [DataContract]
     public class GMSwitchOptions_Model : GMOptionsBase_Model

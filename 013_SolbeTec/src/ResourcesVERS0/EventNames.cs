@@ -4,8 +4,8 @@ using SolbeTec.GMX;
 namespace SolbeTec.Resources
 {
     /// <summary>
-    /// Display names and icons of a model event (no version of the model declares it; written from
-    /// GMEvent, its caller). The name is a language key "Event_TYPE"; the event number, or the
+    /// Display names and icons of a model event (used by
+    /// GMEvent). The name is a language key "Event_TYPE"; the event number, or the
     /// collision object's name, goes in _unlocalised. (SolbeTec.MVC.EventNames does the same for
     /// the 2.2 format's event views.)
     /// </summary>

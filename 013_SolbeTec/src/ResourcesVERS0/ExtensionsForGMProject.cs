@@ -3,8 +3,8 @@ using System;
 namespace SolbeTec.Resources
 {
     /// <summary>
-    /// The project operations the IDE's editors call on a project or resource (no file declares the class; written
-    /// from its callers): adding and removing resources (ProjectManager's), unique names.
+    /// The project operations the IDE's editors call on a project or resource:
+    /// adding and removing resources (ProjectManager's), unique names.
     /// </summary>
     public static class ExtensionsForGMProject
     {

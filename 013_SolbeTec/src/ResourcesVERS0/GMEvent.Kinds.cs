@@ -3,7 +3,7 @@ namespace SolbeTec.Resources
 	public partial class GMEvent
 	{
 		/// <summary>
-		/// The kinds of event (an event's eventType), by number; no file declares it: written from its callers (the
+		/// The kinds of event (an event's eventType), by number (the
 		/// debugger matches collision events with the other object).
 		/// </summary>
 		public enum eventtype

@@ -5,8 +5,7 @@ using System.Runtime.Serialization;
 namespace SolbeTec.Resources
 {
     /// <summary>
-    /// An extension resource (no version of the model holds one; written from its callers:
-    /// GMExtensionOption names it as the extension that owns it). Stored as
+    /// An extension resource (GMExtensionOption names it as the extension that owns it). Stored as
     /// extensions/NAME/NAME.yy.
     /// </summary>
     [DataContract]

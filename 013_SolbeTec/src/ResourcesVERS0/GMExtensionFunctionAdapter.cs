@@ -3,7 +3,7 @@ using System.Linq;
 namespace SolbeTec.Resources
 {
     /// <summary>
-    /// The IDE's adapter of an extension function (no file declares the class; written from its callers): what the
+    /// The IDE's adapter of an extension function: what the
     /// code editor shows as the function's arguments.
     /// </summary>
     public class GMExtensionFunctionAdapter : ResourceAdapter

@@ -9,7 +9,7 @@ using SolbeTec.Resources.FastSerialisation;
 namespace SolbeTec.Resources
 {
     /// <summary>
-    /// An object resource (no version of the model holds one; written from its callers, e.g. the
+    /// An object resource (used by e.g. the
     /// 2.2 conversion, GMEvent, GMOverriddenProperty, GMRInstance): its sprite and mask, parent
     /// object, flags, physics settings, its events (sub-resources, each with a code file in the
     /// object's folder) and its variables. Stored as objects/NAME/NAME.yy. Its documents are its

@@ -4,7 +4,7 @@ using System.Linq;
 namespace SolbeTec.Resources
 {
     /// <summary>
-    /// The IDE's adapter of the project (no file declares the class; written from its callers): its options, those of
+    /// The IDE's adapter of the project: its options, those of
     /// the platforms the user's licence has and the main ones.
     /// </summary>
     public class GMProjectAdapter : IDEResourceAdapter

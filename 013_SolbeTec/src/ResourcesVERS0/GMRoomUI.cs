@@ -1,7 +1,7 @@
 namespace SolbeTec.Resources
 {
     /// <summary>
-    /// A container of UI room layers (no file declares the class; written from its callers, the language server,
+    /// A container of UI room layers (used by the language server,
     /// the code editor and the debugger).
     /// </summary>
     public class GMRUIContainer : ResourceBase
@@ -32,7 +32,7 @@ namespace SolbeTec.Resources
         public System.Collections.Generic.IEnumerable<GMRUILayer> GetUILayers() => System.Linq.Enumerable.OfType<GMRUILayer>(children);
     }
 
-    /// <summary>A layer of the UI room (written from its callers: the package selectors and the prefab builder).</summary>
+    /// <summary>A layer of the UI room (used by the package selectors and the prefab builder).</summary>
     public class GMRUILayer : GMRUIContainer
     {
     }

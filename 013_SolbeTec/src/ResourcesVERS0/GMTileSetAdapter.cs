@@ -4,7 +4,7 @@ using SolbeTec.Core.Utils;
 namespace SolbeTec.Resources
 {
     /// <summary>
-    /// The IDE's adapter of a tileset (no file declares the class; written from its callers): the output texture
+    /// The IDE's adapter of a tileset: the output texture
     /// generated from the tileset's source sprite (tilesets/NAME/output_tileset.png), its tiles laid out in columns,
     /// each with a border.
     /// </summary>

@@ -4,7 +4,7 @@ using System.IO;
 namespace SolbeTec.Resources
 {
     /// <summary>
-    /// The IDE's handler of project files gone missing (written from ILostFilesHandler and its callers, the file
+    /// The IDE's handler of project files gone missing (an ILostFilesHandler, called by the file
     /// watchers): while the project's folder is there its files are read again; else the project is closed with a
     /// message.
     /// </summary>

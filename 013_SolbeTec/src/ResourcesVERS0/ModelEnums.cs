@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-// Enums and small value types of the model that no version of it declares, written from their
-// callers (member names as the callers use them; values follow the .yy files, which store them as numbers).
+// Enums and small value types of the model (values follow the .yy files, which store them as numbers).
 namespace SolbeTec.Resources
 {
     /// <summary>Checks a proposed name for a resource (the name validator of its metadata).</summary>

@@ -7,7 +7,7 @@ using SolbeTec.Plugins;
 namespace SolbeTec.Resources
 {
     /// <summary>
-    /// What the IDE does with files dropped on it from the OS (no file declares the class; written from its caller,
+    /// What the IDE does with files dropped on it from the OS (called by
     /// the OS drag-drop module, and the IDE's open and import paths).
     /// </summary>
     public static class OSDragAndDrop

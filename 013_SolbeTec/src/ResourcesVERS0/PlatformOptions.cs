@@ -1,8 +1,8 @@
 using System.Runtime.Serialization;
 using SolbeTec.Core.Utils;
 
-// The platform option resources the provider registers and no version of the model declares
-// (written from their callers): each is an options resource of its platform, stored as
+// The platform option resources the provider registers:
+// each is an options resource of its platform, stored as
 // options/NAME/options_NAME.yy, with the settings its file holds.
 namespace SolbeTec.Resources
 {

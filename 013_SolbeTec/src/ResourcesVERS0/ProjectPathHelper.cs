@@ -6,8 +6,8 @@ using SolbeTec.Core.Utils;
 namespace SolbeTec.Resources
 {
     /// <summary>
-    /// Checks of a path a project is to be created or saved at (no file declares the class; written from its
-    /// callers, the new-project and save-as flows).
+    /// Checks of a path a project is to be created or saved at (used by
+    /// the new-project and save-as flows).
     /// </summary>
     public static class ProjectPathHelper
     {

@@ -9,8 +9,8 @@ namespace SolbeTec.Resources
 {
     /// <summary>
     /// Runs the ProjectTool program (013's command-line project tool, beside the IDE's program) on a command line
-    /// such as PROJECT SAVE SOURCE="a.yyp" DESTINATION="b.yyp" (no file declares the class; written from its
-    /// callers). Its output goes to the IDE's console; _onComplete gets whether it succeeded.
+    /// such as PROJECT SAVE SOURCE="a.yyp" DESTINATION="b.yyp".
+    /// Its output goes to the IDE's console; _onComplete gets whether it succeeded.
     /// </summary>
     public static class ProjectTool
     {

@@ -4,8 +4,8 @@ using System.Linq;
 
 namespace SolbeTec.Resources
 {
-    // What the IDE's package and prefab tools ask of a resource and its project (no file declares these members;
-    // written from their callers), on the model's own references (m_refPatchList: what a resource points at).
+    // What the IDE's package and prefab tools ask of a resource and its project,
+    // on the model's own references (m_refPatchList: what a resource points at).
 
     /// <summary>A resource that can be exported as a prefab.</summary>
     public interface IAmPrefabbable

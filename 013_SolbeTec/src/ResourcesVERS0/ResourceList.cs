@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Newtonsoft.Json;
 
-// ResourceList<> and ResourceDictionary<,>, which no version of the model declares, written from
-// their callers: the collections a resource's properties hold. They serialise as JSON arrays and
+// ResourceList<> and ResourceDictionary<,>:
+// the collections a resource's properties hold. They serialise as JSON arrays and
 // objects, keep their own change watchers (like GMRoomSettings), report a change when items are
 // added or removed, and pass change notices and undo on to the resource that owns them (Owner).
 namespace SolbeTec.Resources

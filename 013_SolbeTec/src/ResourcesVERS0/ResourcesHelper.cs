@@ -8,7 +8,7 @@ using SolbeTec.GUI.Layout;
 
 namespace SolbeTec.Resources
 {
-    /// <summary>Looks resources of the open project up (no file declares the class; written from its callers).</summary>
+    /// <summary>Looks resources of the open project up.</summary>
     public static class ResourcesHelper
     {
         /// <summary>The open project's resources of the type (none when no project is open).</summary>

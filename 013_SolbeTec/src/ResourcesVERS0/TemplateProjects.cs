@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 namespace SolbeTec.Resources
 {
     /// <summary>
-    /// Project templates kept as .yyz archives (no file declares the class; written from its callers): what the
+    /// Project templates kept as .yyz archives: what the
     /// new-project page shows of a user's template.
     /// </summary>
     public static class TemplateProjects

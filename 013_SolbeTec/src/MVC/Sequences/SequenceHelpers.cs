@@ -8,7 +8,7 @@ using SolbeTec.MVCFormat;
 namespace SolbeTec.MVC.Sequences
 {
 	/// <summary>
-	/// The tag that links a track to another (written from GMBaseTrack_Model, its caller, after
+	/// The tag that links a track to another (read by GMBaseTrack_Model, beside
 	/// DisableTag and InvisibleTag).
 	/// </summary>
 	[DataContract]
@@ -44,7 +44,7 @@ namespace SolbeTec.MVC.Sequences
 	}
 
 	/// <summary>
-	/// Names of the built-in tracks (written from GMBaseTrack_Model, its caller): a track named
+	/// Names of the built-in tracks (read by GMBaseTrack_Model): a track named
 	/// "x" or "rotation" is the built-in one of that name, matched without case and underscores.
 	/// </summary>
 	public static class TrackNames
@@ -72,8 +72,8 @@ namespace SolbeTec.MVC.Sequences
 	}
 
 	/// <summary>
-	/// Turns a plain value into the keyframe data that holds it (written from GMBaseTrack_Model,
-	/// its caller): numbers become RealKeyframe, and so on; false when no keyframe kind holds it.
+	/// Turns a plain value into the keyframe data that holds it (called by GMBaseTrack_Model):
+	/// numbers become RealKeyframe, and so on; false when no keyframe kind holds it.
 	/// </summary>
 	public static class SequenceExtensionManager
 	{
