@@ -51,10 +51,10 @@ namespace SolbeTec.GMX
 					}
 					//also events with a collision object
 					foreach(GMEvent_Controller evt in obj.eventList) {
-						if(evt.eventtype == 4) {
+						if(evt.eventtype == GMEvent._EV_COLLISION) {
 							string collisionObjectName;
 							GMObject_Controller collisionObjectCtrl;
-							// Event type 4 is the only type that carries a collision object name
+							// The collision event type is the only one that carries a collision object name
 							// in GMXEvent.EventLookup. If that name matches no known object,
 							// collisionObjectView stays as it was.
 							if(GMXEvent.EventLookup.TryGetValue(evt, out collisionObjectName) && objLookup.TryGetValue(collisionObjectName, out collisionObjectCtrl)) {

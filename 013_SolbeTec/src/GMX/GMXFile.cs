@@ -83,13 +83,13 @@ namespace SolbeTec.GMX
             // The conversion log is replaced, not cleared, so a StringBuilder taken from an
             // earlier instance keeps its old text.
             GMXFile.ConversionLog = new StringBuilder();
-            m_ResourceLists = new List<List<GMXResource>>(16);
-            // Only the array is sized to 16; each slot stays null until a map is assigned, so
+            m_ResourceLists = new List<List<GMXResource>>((int)eResourceType.eNumTypes);
+            // Only the array is sized to eNumTypes; each slot stays null until a map is assigned, so
             // lookups must check for null first.
-            m_ResourceIndexMaps = new Dictionary<string, int>[16];
-            // One list per resource kind, matching the 16 index map slots, so a kind index can
+            m_ResourceIndexMaps = new Dictionary<string, int>[(int)eResourceType.eNumTypes];
+            // One list per resource kind, matching the eNumTypes index map slots, so a kind index can
             // address both.
-            for (int i = 0; i < 16; ++i)
+            for (int i = 0; i < (int)eResourceType.eNumTypes; ++i)
             {
                 m_ResourceLists.Add(new List<GMXResource>());
             }
