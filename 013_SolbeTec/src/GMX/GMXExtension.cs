@@ -229,20 +229,20 @@ namespace SolbeTec.GMX
                         }
 
                     case "IncludedResources":
-                        foreach (XmlNode node2 in node.ChildNodes)
+                        foreach (XmlNode childNode in node.ChildNodes)
                         {
-                            if (node2.Name == "Resource")
+                            if (childNode.Name == "Resource")
                             {
-                                model.IncludedResources.Add(node2.InnerText);
+                                model.IncludedResources.Add(childNode.InnerText);
                             }
                         }
                         break;
                     case "androidPermissions":
-                        foreach (XmlNode node2 in node.ChildNodes)
+                        foreach (XmlNode childNode in node.ChildNodes)
                         {
-                            if (node2.Name == "Permission")
+                            if (childNode.Name == "Permission")
                             {
-                                model.androidPermissions.Add(node2.InnerText);
+                                model.androidPermissions.Add(childNode.InnerText);
                             }
                         }
                         break;

@@ -626,11 +626,11 @@ namespace SolbeTec.GMX
 
                         newModel.name = RalvoVel.GetFileNameWithoutExtension(i.Key);
                         newModel.IsCompatibility = true;
-                        string id2 = RalvoVel.Combine("scripts", "compatibility", RalvoVel.GetDirectoryName(i.Key));
+                        string resourcePath = RalvoVel.Combine("scripts", "compatibility", RalvoVel.GetDirectoryName(i.Key));
 
                         // id counts only newly created scripts and is passed as the import order
                         // within its folder.
-                        ResourceManager.ResourceImported(newModel, id2, id);
+                        ResourceManager.ResourceImported(newModel, resourcePath, id);
 
                         id++;
 
@@ -641,9 +641,9 @@ namespace SolbeTec.GMX
                         string directory = RalvoVel.GetDirectoryName(destinationResource);
                         if (FileSystem.DirectoryExists(directory).wait() != FileError.NoError)
                         {
-                            SourceControlAction ica2 = new SourceControlAction("Compatibility: Create script resource directory", null);
-                            ica2.AddDirectory(directory);
-                            ica2.End();
+                            SourceControlAction dirAction = new SourceControlAction("Compatibility: Create script resource directory", null);
+                            dirAction.AddDirectory(directory);
+                            dirAction.End();
                         }
                         ica.AddNewTextFile(destinationResource, i.Value);
                         ica.End();
@@ -783,9 +783,9 @@ namespace SolbeTec.GMX
                     string directory = RalvoVel.GetDirectoryName(destinationResource);
                     if (FileSystem.DirectoryExists(directory).wait() != FileError.NoError)
                     {
-                        SourceControlAction ica2 = new SourceControlAction("Compatibility: Create script resource directory", null);
-                        ica2.AddDirectory(directory);
-                        ica2.End();
+                        SourceControlAction dirAction = new SourceControlAction("Compatibility: Create script resource directory", null);
+                        dirAction.AddDirectory(directory);
+                        dirAction.End();
                     }
                     ica.SaveTextFile(destinationResource, expandedMacros);
 
@@ -846,9 +846,9 @@ namespace SolbeTec.GMX
                 string directory = RalvoVel.GetDirectoryName(logPath);
                 if (FileSystem.DirectoryExists(directory).wait() != FileError.NoError)
                 {
-                    SourceControlAction ica2 = new SourceControlAction("Added compatibility report directory", null);
-                    ica2.AddDirectory(directory);
-                    ica2.End();
+                    SourceControlAction dirAction = new SourceControlAction("Added compatibility report directory", null);
+                    dirAction.AddDirectory(directory);
+                    dirAction.End();
                 }
                 ica.AddNewTextFile(logPath, compatibilityLog);
                 ica.End();

@@ -362,20 +362,20 @@ namespace SolbeTec.GMX
 				switch(node.Name) {
 					case "Configs":			ReadConfigs(node);			break;
 					case "help":			ReadHelp(node);				break;
-					case "NewExtensions":   ReadResourceList<GMXExtension>(node, "Extensions", "extension", "extensions", eResourceType.eExtension, (tempRes, temp) => ReadResourceNode(tempRes, temp));				break;
-					case "sounds":          ReadResourceList<GMXSound>(node, "Sounds", "sound", "sounds", eResourceType.eSound, (tempRes2, temp2) => ReadResourceNode(tempRes2, temp2));				break;
-					case "sprites":         ReadResourceList<GMXSprite>(node, "Sprites", "sprite", "sprites", eResourceType.eSprite, (tempRes3, temp3) => ReadResourceNode(tempRes3, temp3));				break;
-					case "backgrounds":     ReadResourceList<GMXBackground>(node, "Backgrounds", "background", "backgrounds", eResourceType.eBackground, (tempRes4, temp4) => ReadResourceNode(tempRes4, temp4));			    break;
-					case "paths":           ReadResourceList<GMXPath>(node, "Paths", "path", "paths", eResourceType.ePath, (tempRes5, temp5) => ReadResourceNode(tempRes5, temp5));				break;
-					case "scripts":         ReadResourceList<GMXScript>(node, "Scripts", "script", "scripts", eResourceType.eScript, (tempRes6, temp6) => ReadScriptNode(tempRes6, temp6));				break;
-					case "shaders":         ReadResourceList<GMXShader>(node, "Shaders", "shader", "shaders", eResourceType.eShader, (tempRes7, temp7) => ReadShaderNode(tempRes7, temp7));				break;
-					case "fonts":           ReadResourceList<GMXFont>(node, "Fonts", "font", "fonts", eResourceType.eFont, (tempRes8, temp8) => ReadResourceNode(tempRes8, temp8));				break;
-					case "timelines":       ReadResourceList<GMXTimeline>(node, "Time Lines", "timeline", "timelines", eResourceType.eTimeline, (tempRes9, temp9) => ReadResourceNode(tempRes9, temp9));				break;
+					case "NewExtensions":   ReadResourceList<GMXExtension>(node, "Extensions", "extension", "extensions", eResourceType.eExtension, (res, resNode) => ReadResourceNode(res, resNode));				break;
+					case "sounds":          ReadResourceList<GMXSound>(node, "Sounds", "sound", "sounds", eResourceType.eSound, (res, resNode) => ReadResourceNode(res, resNode));				break;
+					case "sprites":         ReadResourceList<GMXSprite>(node, "Sprites", "sprite", "sprites", eResourceType.eSprite, (res, resNode) => ReadResourceNode(res, resNode));				break;
+					case "backgrounds":     ReadResourceList<GMXBackground>(node, "Backgrounds", "background", "backgrounds", eResourceType.eBackground, (res, resNode) => ReadResourceNode(res, resNode));			    break;
+					case "paths":           ReadResourceList<GMXPath>(node, "Paths", "path", "paths", eResourceType.ePath, (res, resNode) => ReadResourceNode(res, resNode));				break;
+					case "scripts":         ReadResourceList<GMXScript>(node, "Scripts", "script", "scripts", eResourceType.eScript, (res, resNode) => ReadScriptNode(res, resNode));				break;
+					case "shaders":         ReadResourceList<GMXShader>(node, "Shaders", "shader", "shaders", eResourceType.eShader, (res, resNode) => ReadShaderNode(res, resNode));				break;
+					case "fonts":           ReadResourceList<GMXFont>(node, "Fonts", "font", "fonts", eResourceType.eFont, (res, resNode) => ReadResourceNode(res, resNode));				break;
+					case "timelines":       ReadResourceList<GMXTimeline>(node, "Time Lines", "timeline", "timelines", eResourceType.eTimeline, (res, resNode) => ReadResourceNode(res, resNode));				break;
 
-					case "objects":         ReadResourceList<GMXObject>(node, "Objects", "object", "objects", eResourceType.eObject, (tempRes10, temp10) => ReadResourceNode(tempRes10, temp10));				break;
-					case "rooms":			ReadResourceList<GMXRoom>(node, "Rooms", "room", "rooms", eResourceType.eRoom, (tempRes11, temp11) => ReadResourceNode(tempRes11, temp11));				break;
+					case "objects":         ReadResourceList<GMXObject>(node, "Objects", "object", "objects", eResourceType.eObject, (res, resNode) => ReadResourceNode(res, resNode));				break;
+					case "rooms":			ReadResourceList<GMXRoom>(node, "Rooms", "room", "rooms", eResourceType.eRoom, (res, resNode) => ReadResourceNode(res, resNode));				break;
 					case "constants": ReadConstants(node); break;
-					case "datafiles": ReadResourceList<GMXDataFile>(node, "Included Files", "datafile", "datafiles", eResourceType.eDataFile, (tempRes12, temp12) => ReadDataFileNode(tempRes12, temp12)); break;
+					case "datafiles": ReadResourceList<GMXDataFile>(node, "Included Files", "datafile", "datafiles", eResourceType.eDataFile, (res, resNode) => ReadDataFileNode(res, resNode)); break;
 					case "audiogroups": ReadAudioGroups(node); break;
 
 					case "options":		   //ignored - automatically created by project system									

@@ -2541,11 +2541,11 @@ namespace SolbeTec.MVC
                     if (childFolder != null)
                     {
                         // have to create a new string for every resource due to recursion
-                        string path2 = MakePath(childFolder.controller, _resource);
-                        if (path2 != null)
+                        string childPath = MakePath(childFolder.controller, _resource);
+                        if (childPath != null)
                         {
                             // found the resource in the next search
-                            return RalvoVel.Combine(childFolder.folderName, path2);
+                            return RalvoVel.Combine(childFolder.folderName, childPath);
                         }
                     }
                 }
