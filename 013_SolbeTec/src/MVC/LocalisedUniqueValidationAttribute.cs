@@ -404,7 +404,7 @@ namespace SolbeTec.MVC
 						GMExtensionFile_Controller file = ext.files.Find(fc => fc.filename.Equals(mValue, StringComparison.OrdinalIgnoreCase));
 						// The match being this file itself is not a clash, so renaming a file to
 						// its own current name passes.
-						if (file != null && (object)file != ownerModel.controller)
+						if (file != null && file != ownerModel.controller)
 						{
 							errorMessage = Language.GetString("InvalidName_NameInUse");
 							break;
