@@ -178,10 +178,10 @@ namespace SolbeTec.Plugins.Build
     public static bool HasReservedKeyword(string _string)
     {
       string[] strArray = _string.Split('.');
-      bool flag = false;
+      bool hasReserved = false;
       foreach (string str in strArray)
-	      flag |= "abstract" == str || "assert" == str || "boolean" == str || "break" == str || "byte" == str || "case" == str || "catch" == str || "char" == str || "class" == str || "const" == str || "continue" == str || "default" == str || "do" == str || "double" == str || "else" == str || "enum" == str || "extends" == str || "final" == str || "finally" == str || "float" == str || "for" == str || "goto" == str || "if" == str || "implements" == str || "import" == str || "instanceof" == str || "int" == str || "interface" == str || "long" == str || "native" == str || "new" == str || "package" == str || "private" == str || "protected" == str || "public" == str || "return" == str || "short" == str || "static" == str || "strictfp" == str || "super" == str || "switch" == str || "synchronized" == str || "this" == str || "throw" == str || "throws" == str || "transient" == str || "try" == str || "void" == str || "volatile" == str || "while" == str || "false" == str || "null" == str || "true" == str;
-      return flag;
+	      hasReserved |= "abstract" == str || "assert" == str || "boolean" == str || "break" == str || "byte" == str || "case" == str || "catch" == str || "char" == str || "class" == str || "const" == str || "continue" == str || "default" == str || "do" == str || "double" == str || "else" == str || "enum" == str || "extends" == str || "final" == str || "finally" == str || "float" == str || "for" == str || "goto" == str || "if" == str || "implements" == str || "import" == str || "instanceof" == str || "int" == str || "interface" == str || "long" == str || "native" == str || "new" == str || "package" == str || "private" == str || "protected" == str || "public" == str || "return" == str || "short" == str || "static" == str || "strictfp" == str || "super" == str || "switch" == str || "synchronized" == str || "this" == str || "throw" == str || "throws" == str || "transient" == str || "try" == str || "void" == str || "volatile" == str || "while" == str || "false" == str || "null" == str || "true" == str;
+      return hasReserved;
     }
 
     /// <summary>
@@ -204,10 +204,10 @@ namespace SolbeTec.Plugins.Build
       AndroidPreferences android_preferences = Preferences.android_preferences;
       if (string.IsNullOrWhiteSpace(android_preferences.sdk_location) || SolbeTec.FileAPI.FileSystem.DirectoryExists(RalvoVel.Combine(android_preferences.sdk_location, "platform-tools"), (FileOpCompleteCallback) null, (FileOpErrorCallback) null).wait() != 0)
       {
-        string str1 = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_AndroidSDK_NotFound");
+        string problem = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_AndroidSDK_NotFound");
         // The "{0}" slot takes the command name. The text before the first ':' is
         // "command,argument", which the console turns into a link to the setting.
-        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + str1, (object) "open_prefs_tree,machine.Platform Settings.Android.Paths.sdk_location");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, (object) "open_prefs_tree,machine.Platform Settings.Android.Paths.sdk_location");
         Command.execute("open_prefs_tree", (object) "machine.Platform Settings.Android.Paths.sdk_location");
         if (Common.AndroidMessage == null)
         {
@@ -220,8 +220,8 @@ namespace SolbeTec.Plugins.Build
       }
       if (SolbeTec.User.TargetManager.Runtime == "YYC" && (string.IsNullOrWhiteSpace(android_preferences.ndk_location) || SolbeTec.FileAPI.FileSystem.DirectoryExists(RalvoVel.Combine(android_preferences.ndk_location, "build"), (FileOpCompleteCallback) null, (FileOpErrorCallback) null).wait() != 0))
       {
-        string str1 = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_AndroidNDK_NotFound");
-        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + str1, (object) "open_prefs_tree,machine.Platform Settings.Android.Paths.ndk_location");
+        string problem = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_AndroidNDK_NotFound");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, (object) "open_prefs_tree,machine.Platform Settings.Android.Paths.ndk_location");
         Command.execute("open_prefs_tree", (object) "machine.Platform Settings.Android.Paths.ndk_location");
         if (Common.AndroidMessage == null)
         {
@@ -232,8 +232,8 @@ namespace SolbeTec.Plugins.Build
       }
       if (string.IsNullOrWhiteSpace(android_preferences.jdk_location) || SolbeTec.FileAPI.FileSystem.DirectoryExists(android_preferences.jdk_location, (FileOpCompleteCallback) null, (FileOpErrorCallback) null).wait() != 0)
       {
-        string str1 = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_AndroidJDK_NotFound");
-        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + str1, (object) "open_prefs_tree,machine.Platform Settings.Android.Paths.jdk_location");
+        string problem = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_AndroidJDK_NotFound");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, (object) "open_prefs_tree,machine.Platform Settings.Android.Paths.jdk_location");
         Command.execute("open_prefs_tree", (object) "machine.Platform Settings.Android.Paths.jdk_location");
         if (Common.AndroidMessage == null)
         {
@@ -244,8 +244,8 @@ namespace SolbeTec.Plugins.Build
       }
       if (string.IsNullOrWhiteSpace(android_preferences.keystore.filename) || SolbeTec.FileAPI.FileSystem.FileExists(android_preferences.keystore.filename, (FileOpCompleteCallback) null, (FileOpErrorCallback) null).wait() != 0)
       {
-        string str1 = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_Android_NoKeystore");
-        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + str1, (object) "open_prefs_tree,machine.Platform Settings.Android.Keystore");
+        string problem = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_Android_NoKeystore");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, (object) "open_prefs_tree,machine.Platform Settings.Android.Keystore");
         Command.execute("open_prefs_tree", (object) "machine.Platform Settings.Android.Keystore");
         if (Common.AndroidMessage == null)
         {
@@ -262,8 +262,8 @@ namespace SolbeTec.Plugins.Build
         {
           (ResourceBase) platformOptions
         };
-        string str1 = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_Android_NoArchs");
-        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + str1, (object) "open_options_editor,Android,,,game.Android.General.Build Settings.Architecture");
+        string problem = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_Android_NoArchs");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, (object) "open_options_editor,Android,,,game.Android.General.Build Settings.Architecture");
         Command.execute("open_options_editor", (object) resources, (object) null, (object) null, (object) "game.Android.General.Build Settings.Architecture");
         if (Common.AndroidMessage == null)
         {
@@ -280,8 +280,8 @@ namespace SolbeTec.Plugins.Build
         {
           (ResourceBase) platformOptions
         };
-        string str1 = Language.GetString("Configuration_Problem") + " : " + Language.GetString("android_package_name_invalid");
-        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + str1, (object) "open_options_editor,Android,,,game.Android.General.Product Information");
+        string problem = Language.GetString("Configuration_Problem") + " : " + Language.GetString("android_package_name_invalid");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, (object) "open_options_editor,Android,,,game.Android.General.Product Information");
         Command.execute("open_options_editor", (object) resources, (object) null, (object) null, (object) "game.Android.General.Product Information");
         if (Common.AndroidMessage == null)
         {
@@ -296,8 +296,8 @@ namespace SolbeTec.Plugins.Build
         {
           (ResourceBase) platformOptions
         };
-        string str1 = Language.GetString("Configuration_Problem") + " : " + Language.GetString("android_build_settings_invalid");
-        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + str1, (object) "open_options_editor,Android,,,game.Android.General.Build Settings");
+        string problem = Language.GetString("Configuration_Problem") + " : " + Language.GetString("android_build_settings_invalid");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, (object) "open_options_editor,Android,,,game.Android.General.Build Settings");
         Command.execute("open_options_editor", (object) resources, (object) null, (object) null, (object) "game.Android.General.Build Settings");
         if (Common.AndroidMessage == null)
         {
@@ -712,7 +712,7 @@ namespace SolbeTec.Plugins.Build
       // GetConfigParents is reversed before joining, so configParents is passed in the opposite
       // order to the one that call returns.
       configParents.Reverse();
-      string str1 = string.Join(",", (IEnumerable<string>) configParents);
+      string configParentList = string.Join(",", (IEnumerable<string>) configParents);
       if (Common.RequiresSubst)
       {
         Common.MappedPaths = new List<string>();
@@ -759,7 +759,7 @@ namespace SolbeTec.Plugins.Build
         },
         {
           "configParents",
-          Common.ToLiteral(str1)
+          Common.ToLiteral(configParentList)
         },
         {
           "outputFolder",
@@ -836,32 +836,32 @@ namespace SolbeTec.Plugins.Build
       // launched.
       SolbeTec.FileAPI.FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(Common.BuildFilename), (FileOpCompleteCallback) ((_1, _2) => SolbeTec.FileAPI.FileSystem.WriteText(Common.BuildFilename, output, (FileOpCompleteCallback) ((_result, _userData) =>
       {
-        bool flag1 = PreferencesManager.Get<bool>("cloud.General Settings.Compiling.ShowCommandsInCompileWindow", false);
-        int num1 = PreferencesManager.Get<int>("machine.General Settings.Compiling.MaxParallelJobs", false);
+        bool showCommands = PreferencesManager.Get<bool>("cloud.General Settings.Compiling.ShowCommandsInCompileWindow", false);
+        int maxJobs = PreferencesManager.Get<int>("machine.General Settings.Compiling.MaxParallelJobs", false);
         // Format slots go in the order {2} {3} {0} {1}. With 8 jobs, case-insensitive mode off and
         // quiet output, the result is: -j=8  -options="<temp>/build.bff" -q -- <command>. The
         // empty asset-compiler option leaves a double space.
-        string Arguments = string.Format("-j={2} {3} -options=\"{0}\" {1} -- " + _command, (object) Common.BuildFilename, flag1 ? (object) "-v" : (object) "-q", (object) num1, (object) Common.AssetCompilerOption());
+        string Arguments = string.Format("-j={2} {3} -options=\"{0}\" {1} -- " + _command, (object) Common.BuildFilename, showCommands ? (object) "-v" : (object) "-q", (object) maxJobs, (object) Common.AssetCompilerOption());
         if (IDE.IsFeatureEnabled("mqtt", false) && IDE.MqttDevices.Count > 0)
         {
           System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-          int num2 = 0;
+          int runDeviceCount = 0;
           foreach (IDE.MqttClientDevice mqttDevice in IDE.MqttDevices)
           {
             if (mqttDevice.RunFlag)
             {
-              if (num2 > 0)
+              if (runDeviceCount > 0)
                 stringBuilder.Append(";");
-              ++num2;
+              ++runDeviceCount;
               stringBuilder.Append(mqttDevice.ID);
             }
           }
           // The -mqtt prefix goes in front of the other switches, and only when at least one
           // connected device has RunFlag set.
-          if (num2 > 0)
+          if (runDeviceCount > 0)
             Arguments = string.Format("-mqtt={0} {1}", (object) IDE.MqttConnectString, (object) Arguments);
         }
-        Common.BuildProcess = new CmdProcess(MacroExpansion.Expand("${igor_path}"), Arguments, eOutputStream.Normal, flag1, (Dictionary<string, string>) null, (StringBuilder) null);
+        Common.BuildProcess = new CmdProcess(MacroExpansion.Expand("${igor_path}"), Arguments, eOutputStream.Normal, showCommands, (Dictionary<string, string>) null, (StringBuilder) null);
         Common.BuildProcess.OnCompletion.DoEveryTime((CmdProcess.OnCmdCompletion) (_exitcode =>
         {
           // The completion handler uses ForceStop instead of Nothing in two cases: a non-zero exit
@@ -916,9 +916,9 @@ namespace SolbeTec.Plugins.Build
         case "CronusNode":
         case "Cronus":
           _toolchainDir = RalvoVel.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);
-          string str2 = SolbeTec.User.TargetManager.Platform.ToLower();
-          string str3;
-          switch (str2)
+          string platform = SolbeTec.User.TargetManager.Platform.ToLower();
+          string iosTarget;
+          switch (platform)
           {
             case "windows":
               if (Common.IsGMRTDevPath(_toolchainDir))
@@ -952,14 +952,14 @@ namespace SolbeTec.Plugins.Build
             case "ios":
               // When the iOS target cannot be resolved, the toolchain directory is cleared, and
               // the executable check in CheckPlatformSettings is skipped.
-              if (!Common.TryGetGMRTIOSTarget(false, out str3, out List<string> _))
+              if (!Common.TryGetGMRTIOSTarget(false, out iosTarget, out List<string> _))
               {
                 _toolchainDir = "";
                 return;
               }
               if (Common.IsGMRTDevPath(_toolchainDir))
-                _toolchainDir = RalvoVel.Combine(_toolchainDir, "libs_" + str3, "NATIVE");
-              _buildJobs = "Clean-" + str3;
+                _toolchainDir = RalvoVel.Combine(_toolchainDir, "libs_" + iosTarget, "NATIVE");
+              _buildJobs = "Clean-" + iosTarget;
               return;
             case "android":
               if (Common.IsGMRTDevPath(_toolchainDir))
@@ -1003,18 +1003,18 @@ namespace SolbeTec.Plugins.Build
       CmdProcess.OnCmdCompletion _onComplete,
       bool resetBuildState = true)
     {
-      // num is compared with Platform.OSType by casting it, so 0, 1 and 2 must be the OSType
-      // values of Windows, Mac and Linux. With any other triple, num stays -1 and the NATIVE
+      // tripleOSType is compared with Platform.OSType by casting it, so 0, 1 and 2 must be the OSType
+      // values of Windows, Mac and Linux. With any other triple, tripleOSType stays -1 and the NATIVE
       // subfolder is always used.
-      int num = -1;
+      int tripleOSType = -1;
       if (targetTriple.ToLower().Contains("x86_64-pc-windows-msvc"))
-        num = 0;
+        tripleOSType = 0;
       else if (targetTriple.ToLower().Contains("arm64-apple-darwin"))
-        num = 1;
+        tripleOSType = 1;
       else if (targetTriple.ToLower().Contains("x86_64-linux-gnu"))
-        num = 2;
-      bool flag1 = num != -1;
-      bool flag2 = Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug";
+        tripleOSType = 2;
+      bool isDesktopTriple = tripleOSType != -1;
+      bool isDebug = Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug";
       string path = RalvoVel.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);
       if (Common.IsGMRTDevPath(path))
       {
@@ -1022,24 +1022,24 @@ namespace SolbeTec.Plugins.Build
         // In a dev workspace, the per-triple libs folder gets a NATIVE subfolder unless the triple
         // is the host's own desktop triple. For example, a Windows host building x86_64-linux-gnu
         // uses libs_x86_64-linux-gnu/NATIVE.
-        if (!flag1 || Platform.OSType != (global::Core.CoreOS.OSType) num)
+        if (!isDesktopTriple || Platform.OSType != (global::Core.CoreOS.OSType) tripleOSType)
           path = RalvoVel.Combine(path, "NATIVE");
       }
       // Toolchain layout: <toolchain>[/libs_<triple>[/NATIVE]]/<Debug|Release>/bin/gmrt[d][.exe].
       // CheckPlatformSettings builds the same path to test that the executable exists, so the two
       // must stay in step. A Debug build on Windows gives .../Debug/bin/gmrtd.exe.
-      string str1 = RalvoVel.Combine(path, flag2 ? "Debug" : "Release", "bin");
-      string str3 = RalvoVel.Combine(str1, "gmrt" + (flag2 ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
-      string str4 = RalvoVel.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
+      string binDir = RalvoVel.Combine(path, isDebug ? "Debug" : "Release", "bin");
+      string gmrtPath = RalvoVel.Combine(binDir, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
+      string cacheDir = RalvoVel.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
       Dictionary<string, string> env = new Dictionary<string, string>()
       {
         {
           "gmrt",
-          str3
+          gmrtPath
         },
         {
           "cache-dir",
-          str4
+          cacheDir
         },
         {
           "generate-symbols",
@@ -1050,7 +1050,7 @@ namespace SolbeTec.Plugins.Build
           string.Join(" ", ((IEnumerable<string>) args).Where<string>((Func<string, bool>) (s => !string.IsNullOrWhiteSpace(s))))
         }
       };
-      Common.WriteToCronusBuildFile(env, flag2, buildJobs, _onComplete, resetBuildState);
+      Common.WriteToCronusBuildFile(env, isDebug, buildJobs, _onComplete, resetBuildState);
     }
 
     internal static bool IsGMRTRuntime(string runtime) => runtime == "Cronus" || runtime == "CronusVM" || runtime == "CronusNode";
@@ -1079,37 +1079,37 @@ namespace SolbeTec.Plugins.Build
       bool execAgnosticClean = true)
     {
       List<string> values = new List<string>();
-      string str1 = "native";
+      string executor = "native";
       if (runtime == "CronusVM")
-        str1 = "interpreter";
+        executor = "interpreter";
       if (buildTarget)
       {
-        string str2 = string.IsNullOrEmpty(buildFlavour) ? "" : "-" + buildFlavour;
-        string str3 = string.IsNullOrEmpty(arch) ? "" : "-" + arch;
+        string flavourSuffix = string.IsNullOrEmpty(buildFlavour) ? "" : "-" + buildFlavour;
+        string archSuffix = string.IsNullOrEmpty(arch) ? "" : "-" + arch;
         // A build flavour goes before the executor name. For example, "debug" gives
         // "Build-debug-native-windows-x64".
-        values.Add(string.Format("Build{0}-{1}-{2}{3}", (object) str2, (object) str1, (object) targetId, (object) str3));
+        values.Add(string.Format("Build{0}-{1}-{2}{3}", (object) flavourSuffix, (object) executor, (object) targetId, (object) archSuffix));
       }
       if (packageTarget)
       {
         // Package, Run and Clean leave out the executor unless their exec-agnostic flag is false.
         // For example, with that flag false, Package gives "Package-native-windows-x64".
-        string str2 = execAgnosticPackage ? "" : "-" + str1;
-        string str3 = archAgnosticPackage || string.IsNullOrEmpty(arch) ? "" : "-" + arch;
-        values.Add(string.Format("Package{0}-{1}{2}", (object) str2, (object) targetId, (object) str3));
+        string executorSuffix = execAgnosticPackage ? "" : "-" + executor;
+        string archSuffix = archAgnosticPackage || string.IsNullOrEmpty(arch) ? "" : "-" + arch;
+        values.Add(string.Format("Package{0}-{1}{2}", (object) executorSuffix, (object) targetId, (object) archSuffix));
       }
       if (runTarget)
       {
-        string str2 = execAgnosticRun ? "" : "-" + str1;
-        string str3 = archAgnosticRun || string.IsNullOrEmpty(arch) ? "" : "-" + arch;
-        string str4 = string.IsNullOrEmpty(runFlavour) ? "" : "-" + runFlavour;
-        values.Add(string.Format("Run{0}-{1}{2}{3}", (object) str2, (object) targetId, (object) str3, (object) str4));
+        string executorSuffix = execAgnosticRun ? "" : "-" + executor;
+        string archSuffix = archAgnosticRun || string.IsNullOrEmpty(arch) ? "" : "-" + arch;
+        string flavourSuffix = string.IsNullOrEmpty(runFlavour) ? "" : "-" + runFlavour;
+        values.Add(string.Format("Run{0}-{1}{2}{3}", (object) executorSuffix, (object) targetId, (object) archSuffix, (object) flavourSuffix));
       }
       if (cleanTarget)
       {
-        string str2 = execAgnosticClean ? "" : "-" + str1;
-        string str3 = archAgnosticClean || string.IsNullOrEmpty(arch) ? "" : "-" + arch;
-        values.Add(string.Format("Clean{0}-{1}{2}", (object) str2, (object) targetId, (object) str3));
+        string executorSuffix = execAgnosticClean ? "" : "-" + executor;
+        string archSuffix = archAgnosticClean || string.IsNullOrEmpty(arch) ? "" : "-" + arch;
+        values.Add(string.Format("Clean{0}-{1}{2}", (object) executorSuffix, (object) targetId, (object) archSuffix));
       }
       return string.Join<string>(';', (IEnumerable<string>) values);
     }
@@ -1124,28 +1124,28 @@ namespace SolbeTec.Plugins.Build
       string outputDir = RalvoVel.Combine(RalvoVel.GetDirectoryName(MacroExpansion.Expand("${project_full_filename}")), "Build");
       SolbeTec.FileAPI.FileSystem.CreateDirectory(outputDir, (FileOpCompleteCallback) ((_create_result, _create_userData) =>
       {
-        string str1 = _env["gmrt"];
-        bool flag = PreferencesManager.Get<bool>("cloud.General Settings.Compiling.ShowCommandsInCompileWindow", false) || PreferencesManager.Get<bool>("cloud.General Settings.Compiling.ShowVerboseCommands", false);
+        string gmrtPath = _env["gmrt"];
+        bool showCommands = PreferencesManager.Get<bool>("cloud.General Settings.Compiling.ShowCommandsInCompileWindow", false) || PreferencesManager.Get<bool>("cloud.General Settings.Compiling.ShowVerboseCommands", false);
         // -vv comes from the toolchain verbose preference and takes priority. Otherwise -v is used
         // when either IDE verbosity preference is on.
-        string str2 = Preferences.cronus_platform_preferences.cronus_compiler_verbose.ToString() == "True" ? "-vv" : (flag ? "-v" : "");
-        string str3 = _env["cache-dir"];
-        string str4 = "";
+        string verbosity = Preferences.cronus_platform_preferences.cronus_compiler_verbose.ToString() == "True" ? "-vv" : (showCommands ? "-v" : "");
+        string cacheDir = _env["cache-dir"];
+        string buildGraphPath = "";
         string cronusBuildgraphPath = Preferences.cronus_platform_preferences.cronus_buildgraph_path;
         if (string.IsNullOrEmpty(cronusBuildgraphPath))
         {
-          string str5 = Common.IsGMRTDevPath(str1) ? "dev" : "prod";
-          string str6;
+          string graphKind = Common.IsGMRTDevPath(gmrtPath) ? "dev" : "prod";
+          string graphHost;
           switch (Platform.OSType)
           {
             case global::Core.CoreOS.OSType.Windows:
-              str6 = "win64";
+              graphHost = "win64";
               break;
             case global::Core.CoreOS.OSType.Linux:
-              str6 = "linux64";
+              graphHost = "linux64";
               break;
             case global::Core.CoreOS.OSType.Mac:
-              str6 = "macarm64";
+              graphHost = "macarm64";
               break;
             default:
               Log.WriteLine(unchecked((eLog) (-1)), "GMRT: Error: No default build graph exists for current platform and no custom build graph was provided");
@@ -1155,30 +1155,30 @@ namespace SolbeTec.Plugins.Build
           }
           // The graph file sits next to the gmrt executable. For example, .../Release/bin/gmrt.exe
           // in a dev workspace on Windows gives .../Release/bin/targets/buildgraph-win64-dev.xml.
-          str4 = RalvoVel.Combine(Path.GetDirectoryName(str1), "targets", string.Format("buildgraph-{0}-{1}.xml", (object) str6, (object) str5));
+          buildGraphPath = RalvoVel.Combine(Path.GetDirectoryName(gmrtPath), "targets", string.Format("buildgraph-{0}-{1}.xml", (object) graphHost, (object) graphKind));
         }
         else
-          str4 = cronusBuildgraphPath;
+          buildGraphPath = cronusBuildgraphPath;
         // Zero or a negative value leaves out -j entirely, so the tool chooses its own job count.
-        int num1 = Preferences.cronus_platform_preferences.cronus_max_jobs <= 0 ? 0 : Preferences.cronus_platform_preferences.cronus_max_jobs;
-        string str7 = num1 > 0 ? string.Format("-j={0}", (object) num1) : "";
-        bool flag1 = _env.ContainsKey("generate-symbols") && _env["generate-symbols"] == "True";
-        string str8 = _env.ContainsKey("args") ? _env["args"] : "";
-        string str9 = MacroExpansion.Expand(RalvoVel.Combine("${CommonApplicationData}", "${program_dir_name}", "Prefabs"));
+        int maxJobs = Preferences.cronus_platform_preferences.cronus_max_jobs <= 0 ? 0 : Preferences.cronus_platform_preferences.cronus_max_jobs;
+        string jobsOption = maxJobs > 0 ? string.Format("-j={0}", (object) maxJobs) : "";
+        bool debugScripts = _env.ContainsKey("generate-symbols") && _env["generate-symbols"] == "True";
+        string extraArgs = _env.ContainsKey("args") ? _env["args"] : "";
+        string prefabDir = MacroExpansion.Expand(RalvoVel.Combine("${CommonApplicationData}", "${program_dir_name}", "Prefabs"));
         string tempFolder = PreferencesManager.GetSetting<string>("machine.General Settings.Paths.IDE.TempFolder");
         string tool = ProjectTool.Locator.FindTool();
         string[] strArray = new string[]
         {
           "\"" + MacroExpansion.Expand("${project_full_filename}") + "\"",
           "-o \"" + outputDir + "\"",
-          "-bg=\"" + str4 + "\"",
+          "-bg=\"" + buildGraphPath + "\"",
           "-bj=\"" + buildJobs + "\"",
-          str7,
-          str2,
+          jobsOption,
+          verbosity,
           "--build-type=" + (_debugToolchain ? "Debug" : "Release"),
-          "--script-build-type=" + (flag1 ? "Debug" : "Release"),
-          "--cache-dir=\"" + str3 + "\"",
-          "--prefab-dir=\"" + str9 + "\"",
+          "--script-build-type=" + (debugScripts ? "Debug" : "Release"),
+          "--cache-dir=\"" + cacheDir + "\"",
+          "--prefab-dir=\"" + prefabDir + "\"",
           string.IsNullOrWhiteSpace(tool) ? "" : "--projecttool=\"" + tool + "\"",
           "--user-config=\"" + ProjectInfo.Current.config + "\"",
           "--target-options=\"" + Common.TargetOptions + "\"",
@@ -1187,10 +1187,10 @@ namespace SolbeTec.Plugins.Build
           "--ide-temp-dir=\"" + tempFolder + "\"",
           "--ide-user-dir=\"" + Common.UserDirectory + "\"",
           "--ide-bff=\"" + Common.BuildFilename + "\"",
-          str8
+          extraArgs
         };
         // Empty options are filtered out before joining, so unset switches leave no double spaces.
-        Common.BuildProcess = new CmdProcess(str1, string.Join<string>(' ', ((IEnumerable<string>) strArray).Where<string>((Func<string, bool>) (arg => !string.IsNullOrWhiteSpace(arg)))), eOutputStream.Normal, flag, (Dictionary<string, string>) null, (StringBuilder) null);
+        Common.BuildProcess = new CmdProcess(gmrtPath, string.Join<string>(' ', ((IEnumerable<string>) strArray).Where<string>((Func<string, bool>) (arg => !string.IsNullOrWhiteSpace(arg)))), eOutputStream.Normal, showCommands, (Dictionary<string, string>) null, (StringBuilder) null);
         Common.BuildProcess.OnCompletion.DoEveryTime((CmdProcess.OnCmdCompletion) (_exitcode =>
         {
           // Unlike WriteToBuildFile, any exit code here returns the state to Nothing, and
@@ -1339,28 +1339,28 @@ namespace SolbeTec.Plugins.Build
 
     internal static bool CheckPlatformSettings(string runtime, bool package = false, string _override = "")
     {
-      string str1 = SolbeTec.User.TargetManager.Platform.ToLower();
+      string platform = SolbeTec.User.TargetManager.Platform.ToLower();
       if (!string.IsNullOrEmpty(_override))
-        str1 = _override;
+        platform = _override;
       // The platform string is already lower-case, so "Test" is compared in lower case as well.
-      if ("Test".ToLower() == str1)
-        str1 = SolbeTec.User.TargetManager.TestPlatform_Actual.ToLower();
+      if ("Test".ToLower() == platform)
+        platform = SolbeTec.User.TargetManager.TestPlatform_Actual.ToLower();
       string _toolchainDir;
       Common.GetChronusToolchainDir(out _toolchainDir, out string _);
       // This check looks at TargetManager.Runtime rather than the runtime argument.
       if (SolbeTec.User.TargetManager.Runtime.StartsWith("Cronus") && !string.IsNullOrEmpty(_toolchainDir))
       {
-        bool flag = Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug";
-        string str2 = RalvoVel.Combine(RalvoVel.Combine(_toolchainDir, flag ? "Debug" : "Release", "bin"), "gmrt" + (flag ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
-        if (!FileIO.CheckFileExists(str2))
+        bool isDebug = Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug";
+        string gmrtPath = RalvoVel.Combine(RalvoVel.Combine(_toolchainDir, isDebug ? "Debug" : "Release", "bin"), "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
+        if (!FileIO.CheckFileExists(gmrtPath))
         {
           // Dev workspaces get a message naming the build type and the missing path. Installed
           // toolchains get the generic not-installed message.
           if (Common.IsGMRTDevPath(_toolchainDir))
             Common.ShowWarningDialog("Runtime_Error", "GMRTExeFileMissing", new string[2]
             {
-              flag ? "Debug" : "Release",
-              str2
+              isDebug ? "Debug" : "Release",
+              gmrtPath
             });
           else
             Common.ShowWarningDialog("Runtime_Error", "GMRTNotInstalled");
@@ -1371,8 +1371,8 @@ namespace SolbeTec.Plugins.Build
       {
         if (!string.IsNullOrEmpty(_toolchainDir))
         {
-          bool flag = Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug";
-          if (!FileIO.CheckFileExists(RalvoVel.Combine(RalvoVel.Combine(_toolchainDir, flag ? "Debug" : "Release", "bin"), "gmrt" + (flag ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""))))
+          bool isDebug = Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug";
+          if (!FileIO.CheckFileExists(RalvoVel.Combine(RalvoVel.Combine(_toolchainDir, isDebug ? "Debug" : "Release", "bin"), "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""))))
           {
             Common.ShowWarningDialog("Runtime_Error", "GMRTNotInstalled");
             return false;
@@ -1381,36 +1381,36 @@ namespace SolbeTec.Plugins.Build
         // Cronus runtimes return here, so none of the per-platform checks below run for them.
         return true;
       }
-      if ("android" == str1)
+      if ("android" == platform)
         return Common.CheckAndroidPlatformSettings();
-      if ("html5" == str1)
+      if ("html5" == platform)
         return Common.CheckHTML5PlatformSettings();
-      if ("ios" == str1)
+      if ("ios" == platform)
         return Common.CheckiOSPlatformSettings();
-      if ("linux" == str1)
+      if ("linux" == platform)
         return Common.CheckLinuxPlatformSettings();
-      if ("mac" == str1)
+      if ("mac" == platform)
         return Common.CheckMacPlatformSettings();
-      if ("ps4" == str1)
+      if ("ps4" == platform)
         return Common.CheckPS4PlatformSettings(runtime);
-      if ("ps5" == str1)
+      if ("ps5" == platform)
         return Common.CheckPS5PlatformSettings(runtime);
-      if ("wasm" == str1)
+      if ("wasm" == platform)
         return Common.CheckWASMPlatformSettings(runtime);
-      if ("operagx" == str1)
+      if ("operagx" == platform)
         return Common.CheckOperaGXPlatformSettings(runtime);
-      if ("reddit" == str1)
+      if ("reddit" == platform)
         return Common.CheckRedditPlatformSettings(runtime);
-      if ("tvos" == str1)
+      if ("tvos" == platform)
         return Common.CheckTVOSPlatformSettings();
-      if ("windows" == str1)
+      if ("windows" == platform)
         return Common.CheckWindowsPlatformSettings(runtime, package);
-      if ("xboxseriesxs" == str1)
+      if ("xboxseriesxs" == platform)
         return Common.CheckXboxSeriesXSPlatformSettings(runtime);
-      if ("switch" == str1)
+      if ("switch" == platform)
         return Common.CheckSwitchPlatformSettings(runtime, package);
       // A platform name that matches no branch falls through to here and returns false.
-      return "switch2" == str1 && Common.CheckSwitch2PlatformSettings(runtime, package);
+      return "switch2" == platform && Common.CheckSwitch2PlatformSettings(runtime, package);
     }
 
     internal static bool CheckSpineLicence(string _runCommand, object[] _params)
@@ -1573,27 +1573,27 @@ namespace SolbeTec.Plugins.Build
     /// </summary>
     private static bool CheckUserCanUsePlatform(string _platform)
     {
-      bool flag = SolbeTec.User.TargetManager.UserAllowedPlatforms.Contains(_platform);
-      if (!flag)
+      bool canUse = SolbeTec.User.TargetManager.UserAllowedPlatforms.Contains(_platform);
+      if (!canUse)
       {
         string platformName = Common.ConvertPlatformNameToModuleName(_platform);
-        if (!(flag = SolbeTec.User.TargetManager.UserAllowedPlatforms.Contains(platformName)))
+        if (!(canUse = SolbeTec.User.TargetManager.UserAllowedPlatforms.Contains(platformName)))
         {
           switch (platformName)
           {
             case "macos":
-              flag = System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(OSPlatform.OSX);
+              canUse = System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(OSPlatform.OSX);
               break;
             case "linux":
-              flag = System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(OSPlatform.Linux);
+              canUse = System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(OSPlatform.Linux);
               break;
             case "windows":
-              flag = System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
+              canUse = System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
               break;
           }
         }
       }
-      return flag;
+      return canUse;
     }
 
     /// <summary>
@@ -1784,12 +1784,12 @@ namespace SolbeTec.Plugins.Build
       string _targetDeviceType = "ios")
     {
       List<Dictionary<string, object>> _dictDevices = new List<Dictionary<string, object>>();
-      string str1 = MacroExpansion.Expand(RalvoVel.Combine("${temp_directory}", key + ".json"));
+      string devicesFile = MacroExpansion.Expand(RalvoVel.Combine("${temp_directory}", key + ".json"));
       // Slots {5} {4} put the device type before the command, as in "-- ios DetectDevices".
-      if (new CmdProcess(MacroExpansion.Expand("${igor_path}"), string.Format("-of=\"{0}\" -d=\"{1}\" -uf=\"{2}\" -rp=\"{3}\" -- {5} {4}", (object) str1, (object) _hostmac, (object) MacroExpansion.Expand("${user_directory}"), (object) MacroExpansion.Expand("${runtimeLocation}"), (object) command, (object) _targetDeviceType), eOutputStream.Normal, true, (Dictionary<string, string>) null, (StringBuilder) null).Run(true, (string) null, 0) != 0)
+      if (new CmdProcess(MacroExpansion.Expand("${igor_path}"), string.Format("-of=\"{0}\" -d=\"{1}\" -uf=\"{2}\" -rp=\"{3}\" -- {5} {4}", (object) devicesFile, (object) _hostmac, (object) MacroExpansion.Expand("${user_directory}"), (object) MacroExpansion.Expand("${runtimeLocation}"), (object) command, (object) _targetDeviceType), eOutputStream.Normal, true, (Dictionary<string, string>) null, (StringBuilder) null).Run(true, (string) null, 0) != 0)
         return _dictDevices;
       Dictionary<string, object> json_devices = (Dictionary<string, object>) null;
-      SolbeTec.FileAPI.FileSystem.ReadJSON(str1, (FileOpCompleteCallback) ((a, b) =>
+      SolbeTec.FileAPI.FileSystem.ReadJSON(devicesFile, (FileOpCompleteCallback) ((a, b) =>
       {
         if (!(a is Dictionary<string, object>))
           return;
@@ -1802,10 +1802,10 @@ namespace SolbeTec.Plugins.Build
       foreach (object arg in json_devices[key] as ArrayList)
       {
         Dictionary<string, object> param = arg as Dictionary<string, object>;
-        string str2 = param["productType"] as string;
+        string productType = param["productType"] as string;
         // Entries marked as unpaired are collected once per device and reported in a dialog
         // instead of being returned.
-        if (str2.StartsWith("!AMDeviceIsPaired"))
+        if (productType.StartsWith("!AMDeviceIsPaired"))
         {
           string key1 = (string) param["device"];
           if (!pairedDevicesMissing.Contains(key1))
@@ -1813,17 +1813,17 @@ namespace SolbeTec.Plugins.Build
         }
         else
         {
-          foreach (string str3 in _types)
+          foreach (string type in _types)
           {
-            if (str2.StartsWith(str3))
+            if (productType.StartsWith(type))
             {
-              string str4 = param["displayname"]?.ToString() + " [" + _hostmac + "]";
+              string displayName = param["displayname"]?.ToString() + " [" + _hostmac + "]";
               // Repeated names get a counter. For example, the second "iPad [mac1]" becomes "iPad
               // [mac1 (2)]".
-              for (int index = 2; stringList.Contains(str4); ++index)
-                str4 = param["displayname"]?.ToString() + " [" + _hostmac + " (" + index.ToString() + ")]";
-              stringList.Add(str4);
-              param["displayname"] = (object) str4;
+              for (int index = 2; stringList.Contains(displayName); ++index)
+                displayName = param["displayname"]?.ToString() + " [" + _hostmac + " (" + index.ToString() + ")]";
+              stringList.Add(displayName);
+              param["displayname"] = (object) displayName;
               param["hostmac"] = (object) _hostmac;
               _dictDevices.Add(param);
               // Only the first matching type is used, so an entry is added at most once.
@@ -2028,8 +2028,8 @@ namespace SolbeTec.Plugins.Build
         Command.execute("open_prefs_tree", (object) "machine.Platform Settings.Switch.sdk_dir");
         return false;
       }
-      string str1 = MacroExpansion.Expand(platformOptions.option_switch_project_nmeta);
-      if (!File.Exists(str1))
+      string nmetaPath = MacroExpansion.Expand(platformOptions.option_switch_project_nmeta);
+      if (!File.Exists(nmetaPath))
       {
         string str = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_Switch_NoNMeta");
         StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + str, (object) "open_options_editor,Switch,,,game.Switch.General.nmeta");
@@ -2045,24 +2045,24 @@ namespace SolbeTec.Plugins.Build
         {
           XmlResolver = (XmlResolver) null
         };
-        xmlDocument.Load(str1);
+        xmlDocument.Load(nmetaPath);
         XmlNode xmlNode = xmlDocument.SelectSingleNode("/NintendoSdkMeta/Application/LegalInformationFilePath");
-        bool flag = true;
+        bool hasLegalInfo = true;
         if (xmlNode == null)
         {
-          flag = false;
+          hasLegalInfo = false;
         }
         else
         {
           string file = xmlNode.InnerText;
           // The legal information path is tried as given, then relative to the nmeta file's
           // folder.
-          if (!File.Exists(file) && !File.Exists(Path.Combine(Path.GetDirectoryName(str1), file)))
-            flag = false;
+          if (!File.Exists(file) && !File.Exists(Path.Combine(Path.GetDirectoryName(nmetaPath), file)))
+            hasLegalInfo = false;
         }
         // A missing legal information file only shows a prompt and does not fail the check. Only
         // one prompt is shown at a time.
-        if (!flag && Common.SwitchConfirm == null)
+        if (!hasLegalInfo && Common.SwitchConfirm == null)
         {
           Common.SwitchConfirm = ConfirmDialog.ShowDialog("YesNoDialog", (ConfirmDialog.ConfirmDialogResult) (_result =>
           {
@@ -2096,8 +2096,8 @@ namespace SolbeTec.Plugins.Build
         Command.execute("open_prefs_tree", (object) "machine.Platform Settings.Switch2.sdk_dir");
         return false;
       }
-      string str1 = MacroExpansion.Expand(platformOptions.option_switch2_project_nmeta);
-      if (!File.Exists(str1))
+      string nmetaPath = MacroExpansion.Expand(platformOptions.option_switch2_project_nmeta);
+      if (!File.Exists(nmetaPath))
       {
         string str = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_Switch2_NoNMeta");
         StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + str, (object) "open_options_editor,Switch,,,game.Switch2.General.nmeta");
@@ -2113,22 +2113,22 @@ namespace SolbeTec.Plugins.Build
         {
           XmlResolver = (XmlResolver) null
         };
-        xmlDocument.Load(str1);
+        xmlDocument.Load(nmetaPath);
         XmlNode xmlNode = xmlDocument.SelectSingleNode("/NintendoSdkMeta/Application/LegalInformationFilePath");
-        bool flag = true;
+        bool hasLegalInfo = true;
         if (xmlNode == null)
         {
-          flag = false;
+          hasLegalInfo = false;
         }
         else
         {
           string file = xmlNode.InnerText;
-          if (!File.Exists(file) && !File.Exists(Path.Combine(Path.GetDirectoryName(str1), file)))
-            flag = false;
+          if (!File.Exists(file) && !File.Exists(Path.Combine(Path.GetDirectoryName(nmetaPath), file)))
+            hasLegalInfo = false;
         }
         // A missing legal information file only shows a prompt and does not fail the check. Only
         // one prompt is shown at a time.
-        if (!flag && Common.Switch2Confirm == null)
+        if (!hasLegalInfo && Common.Switch2Confirm == null)
         {
           Common.Switch2Confirm = ConfirmDialog.ShowDialog("YesNoDialog", (ConfirmDialog.ConfirmDialogResult) (_result =>
           {
