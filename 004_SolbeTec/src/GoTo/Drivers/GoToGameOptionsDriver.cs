@@ -104,7 +104,7 @@ namespace SolbeTec.GoTo.Drivers
                 FuzzySearch.Match[] fuzzyMatches;
                 // Matches[0] always holds the name's matches; keyword matches are scored but never
                 // stored, so only the name is highlighted.
-                result.SimilarityScore = (float)FuzzySearch.StringSimilarity(_preference.ToLower(), _query, SearchSettings, out fuzzyMatches);
+                result.SimilarityScore = FuzzySearch.StringSimilarity(_preference.ToLower(), _query, SearchSettings, out fuzzyMatches);
                 result.Matches.Add(fuzzyMatches);
 
                 if (_extras != null)
@@ -114,7 +114,7 @@ namespace SolbeTec.GoTo.Drivers
                         int sim = FuzzySearch.StringSimilarity(kw, _query, SearchSettings, out fuzzyMatches, true);
 
                         if (sim > 0)
-                            result.SimilarityScore = Math.Max(((float)sim) * 0.5f, result.SimilarityScore);
+                            result.SimilarityScore = Math.Max(sim * 0.5f, result.SimilarityScore);
                     }
                 }
 
@@ -221,7 +221,7 @@ namespace SolbeTec.GoTo.Drivers
                             {
                                 // parameters must be an object[], or the cast throws; only string
                                 // entries that have a language string are kept.
-                                extraSearch = ((object[])atts.parameters)
+                                extraSearch = atts.parameters
                                     .Select(_prm => _prm as string)
                                     .Where(_str => _str != null && Language.HasString(_str))
                                     .Select(_str => Language.GetString(_str).ToLower())
@@ -231,7 +231,7 @@ namespace SolbeTec.GoTo.Drivers
                             }
                             else if (atts.GadgetType == Preferences.ePrefType.Enum && atts.parameters != null)
                             {
-                                IEnumerable<string> temp = ((object[])atts.parameters)
+                                IEnumerable<string> temp = atts.parameters
                                     .Select(_p => Language.GetString(_p.ToString()).ToLower());
 
                                 extraTerms[i] = extraSearch = temp.ToList();

@@ -51,7 +51,7 @@ namespace SolbeTec.Plugins.Build
             // TargetManager.Platform exactly.
             return platforms.Contains(TargetManager.Platform) 
                 ? new UniversalBrowseStrategy() 
-                : (IBrowseFileStrategy) new NoBrowsingStrategy();
+                : new NoBrowsingStrategy();
         }
     }
 

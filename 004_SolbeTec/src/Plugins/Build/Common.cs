@@ -42,19 +42,19 @@ namespace SolbeTec.Plugins.Build
     private static Mutex mBuildMutex = new Mutex();
     internal static bool RequiresSubst = false;
     private static eBuildType mBuildActive = eBuildType.Nothing;
-    private static CmdProcess mBuildProcess = (CmdProcess) null;
+    private static CmdProcess mBuildProcess = null;
     /// <summary>
     /// A copy of the macros taken when a build starts and cleared when it ends. While it exists,
     /// temp and runtime paths are read from it rather than expanded live.
     /// </summary>
-    private static Dictionary<string, string> Macros = (Dictionary<string, string>) null;
-    private static List<string> MappedPaths = (List<string>) null;
+    private static Dictionary<string, string> Macros = null;
+    private static List<string> MappedPaths = null;
     private static System.Random mDestRandom = new System.Random();
     /// <summary>
     /// Part of DestFolder's name, renewed at the start of each build.
     /// </summary>
     internal static int DestRandom = 0;
-    private static MessageDialog ms_warningDialog = (MessageDialog) null;
+    private static MessageDialog ms_warningDialog = null;
     public static string PackageType = "";
     public const string kff_gmrt_android = "gmrt-android";
     public const string kff_gmrt_ios = "gmrt-ios";
@@ -76,13 +76,13 @@ namespace SolbeTec.Plugins.Build
     private static Dictionary<string, object> LookupAndroidDevice(string deviceKey)
     {
       if (string.IsNullOrWhiteSpace(deviceKey))
-        return (Dictionary<string, object>) null;
+        return null;
       Dictionary<string, object> dictionary = SolbeTec.User.DeviceManager.GetPlatformDeviceManager("android").Save();
-      Dictionary<string, object> dictionary2 = dictionary.ContainsKey("User") ? dictionary["User"] as Dictionary<string, object> : (Dictionary<string, object>) null;
-      Dictionary<string, object> dictionary3 = dictionary.ContainsKey("Auto") ? dictionary["Auto"] as Dictionary<string, object> : (Dictionary<string, object>) null;
+      Dictionary<string, object> dictionary2 = dictionary.ContainsKey("User") ? dictionary["User"] as Dictionary<string, object> : null;
+      Dictionary<string, object> dictionary3 = dictionary.ContainsKey("Auto") ? dictionary["Auto"] as Dictionary<string, object> : null;
       if (dictionary2 != null && dictionary2.ContainsKey(deviceKey))
         return dictionary2[deviceKey] as Dictionary<string, object>;
-      return dictionary3 != null && dictionary3.ContainsKey(deviceKey) ? dictionary3[deviceKey] as Dictionary<string, object> : (Dictionary<string, object>) null;
+      return dictionary3 != null && dictionary3.ContainsKey(deviceKey) ? dictionary3[deviceKey] as Dictionary<string, object> : null;
     }
 
     /// <summary>
@@ -164,8 +164,8 @@ namespace SolbeTec.Plugins.Build
     {
       // Without a matching device, the file still gets written, holding only "runtime".
       Dictionary<string, object> target1 = LookupAndroidDevice(SolbeTec.User.TargetManager.Device) ?? new Dictionary<string, object>();
-      target1["runtime"] = (object) runtime;
-      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject((object) target1, true, true);
+      target1["runtime"] = runtime;
+      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(target1, true, true);
       FileIO.CreateFolder(RalvoVel.GetDirectoryName(TargetOptions));
       File.WriteAllLines(TargetOptions, new string[1]{ data });
     }
@@ -202,55 +202,55 @@ namespace SolbeTec.Plugins.Build
     public static bool CheckAndroidPlatformSettings()
     {
       AndroidPreferences android_preferences = Preferences.android_preferences;
-      if (string.IsNullOrWhiteSpace(android_preferences.sdk_location) || SolbeTec.FileAPI.FileSystem.DirectoryExists(RalvoVel.Combine(android_preferences.sdk_location, "platform-tools"), (FileOpCompleteCallback) null, (FileOpErrorCallback) null).wait() != 0)
+      if (string.IsNullOrWhiteSpace(android_preferences.sdk_location) || SolbeTec.FileAPI.FileSystem.DirectoryExists(RalvoVel.Combine(android_preferences.sdk_location, "platform-tools"), null, null).wait() != 0)
       {
         string problem = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_AndroidSDK_NotFound");
         // The "{0}" slot takes the command name. The text before the first ':' is
         // "command,argument", which the console turns into a link to the setting.
-        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, (object) "open_prefs_tree,machine.Platform Settings.Android.Paths.sdk_location");
-        Command.execute("open_prefs_tree", (object) "machine.Platform Settings.Android.Paths.sdk_location");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, "open_prefs_tree,machine.Platform Settings.Android.Paths.sdk_location");
+        Command.execute("open_prefs_tree", "machine.Platform Settings.Android.Paths.sdk_location");
         if (Common.AndroidMessage == null)
         {
-          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "Build_AndroidSDK_NotFound", (string[]) null, true, (string) null, -1);
+          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "Build_AndroidSDK_NotFound", null, true, null, -1);
           // Clearing the field when the dialog is destroyed lets the next failed check show a new
           // one. While a dialog is open, later failures only log and open the editor.
-          Common.AndroidMessage.OnDestroyed.DoEveryTime((DestroyedCallback) ((_g => Common.AndroidMessage = (MessageDialog) null)));
+          Common.AndroidMessage.OnDestroyed.DoEveryTime((_g => Common.AndroidMessage = null));
         }
         return false;
       }
-      if (SolbeTec.User.TargetManager.Runtime == "YYC" && (string.IsNullOrWhiteSpace(android_preferences.ndk_location) || SolbeTec.FileAPI.FileSystem.DirectoryExists(RalvoVel.Combine(android_preferences.ndk_location, "build"), (FileOpCompleteCallback) null, (FileOpErrorCallback) null).wait() != 0))
+      if (SolbeTec.User.TargetManager.Runtime == "YYC" && (string.IsNullOrWhiteSpace(android_preferences.ndk_location) || SolbeTec.FileAPI.FileSystem.DirectoryExists(RalvoVel.Combine(android_preferences.ndk_location, "build"), null, null).wait() != 0))
       {
         string problem = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_AndroidNDK_NotFound");
-        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, (object) "open_prefs_tree,machine.Platform Settings.Android.Paths.ndk_location");
-        Command.execute("open_prefs_tree", (object) "machine.Platform Settings.Android.Paths.ndk_location");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, "open_prefs_tree,machine.Platform Settings.Android.Paths.ndk_location");
+        Command.execute("open_prefs_tree", "machine.Platform Settings.Android.Paths.ndk_location");
         if (Common.AndroidMessage == null)
         {
-          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "Build_AndroidNDK_NotFound", (string[]) null, true, (string) null, -1);
-          Common.AndroidMessage.OnDestroyed.DoEveryTime((DestroyedCallback) ((_g => Common.AndroidMessage = (MessageDialog) null)));
+          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "Build_AndroidNDK_NotFound", null, true, null, -1);
+          Common.AndroidMessage.OnDestroyed.DoEveryTime((_g => Common.AndroidMessage = null));
         }
         return false;
       }
-      if (string.IsNullOrWhiteSpace(android_preferences.jdk_location) || SolbeTec.FileAPI.FileSystem.DirectoryExists(android_preferences.jdk_location, (FileOpCompleteCallback) null, (FileOpErrorCallback) null).wait() != 0)
+      if (string.IsNullOrWhiteSpace(android_preferences.jdk_location) || SolbeTec.FileAPI.FileSystem.DirectoryExists(android_preferences.jdk_location, null, null).wait() != 0)
       {
         string problem = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_AndroidJDK_NotFound");
-        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, (object) "open_prefs_tree,machine.Platform Settings.Android.Paths.jdk_location");
-        Command.execute("open_prefs_tree", (object) "machine.Platform Settings.Android.Paths.jdk_location");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, "open_prefs_tree,machine.Platform Settings.Android.Paths.jdk_location");
+        Command.execute("open_prefs_tree", "machine.Platform Settings.Android.Paths.jdk_location");
         if (Common.AndroidMessage == null)
         {
-          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "Build_AndroidJDK_NotFound", (string[]) null, true, (string) null, -1);
-          Common.AndroidMessage.OnDestroyed.DoEveryTime((DestroyedCallback) ((_g => Common.AndroidMessage = (MessageDialog) null)));
+          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "Build_AndroidJDK_NotFound", null, true, null, -1);
+          Common.AndroidMessage.OnDestroyed.DoEveryTime((_g => Common.AndroidMessage = null));
         }
         return false;
       }
-      if (string.IsNullOrWhiteSpace(android_preferences.keystore.filename) || SolbeTec.FileAPI.FileSystem.FileExists(android_preferences.keystore.filename, (FileOpCompleteCallback) null, (FileOpErrorCallback) null).wait() != 0)
+      if (string.IsNullOrWhiteSpace(android_preferences.keystore.filename) || SolbeTec.FileAPI.FileSystem.FileExists(android_preferences.keystore.filename, null, null).wait() != 0)
       {
         string problem = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_Android_NoKeystore");
-        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, (object) "open_prefs_tree,machine.Platform Settings.Android.Keystore");
-        Command.execute("open_prefs_tree", (object) "machine.Platform Settings.Android.Keystore");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, "open_prefs_tree,machine.Platform Settings.Android.Keystore");
+        Command.execute("open_prefs_tree", "machine.Platform Settings.Android.Keystore");
         if (Common.AndroidMessage == null)
         {
-          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "Build_Android_NoKeystore", (string[]) null, true, (string) null, -1);
-          Common.AndroidMessage.OnDestroyed.DoEveryTime((DestroyedCallback) ((_g => Common.AndroidMessage = (MessageDialog) null)));
+          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "Build_Android_NoKeystore", null, true, null, -1);
+          Common.AndroidMessage.OnDestroyed.DoEveryTime((_g => Common.AndroidMessage = null));
         }
         return false;
       }
@@ -260,15 +260,15 @@ namespace SolbeTec.Plugins.Build
       {
         List<ResourceBase> resources = new List<ResourceBase>()
         {
-          (ResourceBase) platformOptions
+          platformOptions
         };
         string problem = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_Android_NoArchs");
-        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, (object) "open_options_editor,Android,,,game.Android.General.Build Settings.Architecture");
-        Command.execute("open_options_editor", (object) resources, (object) null, (object) null, (object) "game.Android.General.Build Settings.Architecture");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, "open_options_editor,Android,,,game.Android.General.Build Settings.Architecture");
+        Command.execute("open_options_editor", resources, null, null, "game.Android.General.Build Settings.Architecture");
         if (Common.AndroidMessage == null)
         {
-          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "Build_Android_NoArchs", (string[]) null, true, (string) null, -1);
-          Common.AndroidMessage.OnDestroyed.DoEveryTime((DestroyedCallback) ((_g => Common.AndroidMessage = (MessageDialog) null)));
+          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "Build_Android_NoArchs", null, true, null, -1);
+          Common.AndroidMessage.OnDestroyed.DoEveryTime((_g => Common.AndroidMessage = null));
         }
         return false;
       }
@@ -278,15 +278,15 @@ namespace SolbeTec.Plugins.Build
       {
         List<ResourceBase> resources = new List<ResourceBase>()
         {
-          (ResourceBase) platformOptions
+          platformOptions
         };
         string problem = Language.GetString("Configuration_Problem") + " : " + Language.GetString("android_package_name_invalid");
-        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, (object) "open_options_editor,Android,,,game.Android.General.Product Information");
-        Command.execute("open_options_editor", (object) resources, (object) null, (object) null, (object) "game.Android.General.Product Information");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, "open_options_editor,Android,,,game.Android.General.Product Information");
+        Command.execute("open_options_editor", resources, null, null, "game.Android.General.Product Information");
         if (Common.AndroidMessage == null)
         {
-          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "android_package_name_invalid", (string[]) null, true, (string) null, -1);
-          Common.AndroidMessage.OnDestroyed.DoEveryTime((DestroyedCallback) ((_g => Common.AndroidMessage = (MessageDialog) null)));
+          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "android_package_name_invalid", null, true, null, -1);
+          Common.AndroidMessage.OnDestroyed.DoEveryTime((_g => Common.AndroidMessage = null));
         }
         return false;
       }
@@ -294,47 +294,47 @@ namespace SolbeTec.Plugins.Build
       {
         List<ResourceBase> resources = new List<ResourceBase>()
         {
-          (ResourceBase) platformOptions
+          platformOptions
         };
         string problem = Language.GetString("Configuration_Problem") + " : " + Language.GetString("android_build_settings_invalid");
-        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, (object) "open_options_editor,Android,,,game.Android.General.Build Settings");
-        Command.execute("open_options_editor", (object) resources, (object) null, (object) null, (object) "game.Android.General.Build Settings");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, "open_options_editor,Android,,,game.Android.General.Build Settings");
+        Command.execute("open_options_editor", resources, null, null, "game.Android.General.Build Settings");
         if (Common.AndroidMessage == null)
         {
-          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "android_build_settings_invalid", (string[]) null, true, (string) null, -1);
-          Common.AndroidMessage.OnDestroyed.DoEveryTime((DestroyedCallback) ((_g => Common.AndroidMessage = (MessageDialog) null)));
+          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "android_build_settings_invalid", null, true, null, -1);
+          Common.AndroidMessage.OnDestroyed.DoEveryTime((_g => Common.AndroidMessage = null));
         }
         return false;
       }
       // Rejects any included file placed at datafiles/assets or below it.
-      if (ProjectInfo.Current.IncludedFiles.Find((Predicate<GMIncludedFile>) (res =>
+      if (ProjectInfo.Current.IncludedFiles.Find(res =>
       {
         if (!FileIO.ResourceReferencePath(res.filePath).StartsWith("datafiles/assets/"))
 	        return "datafiles/assets" == FileIO.ResourceReferencePath(res.filePath);
         return true;
-      })) != null)
+      }) != null)
       {
         Command.execute("open_included_files_editor");
         if (Common.AndroidMessage == null)
         {
-          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "android_build_includedfiles_has_assets_root", (string[]) null, true, (string) null, -1);
-          Common.AndroidMessage.OnDestroyed.DoEveryTime((DestroyedCallback) ((_g => Common.AndroidMessage = (MessageDialog) null)));
+          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "android_build_includedfiles_has_assets_root", null, true, null, -1);
+          Common.AndroidMessage.OnDestroyed.DoEveryTime((_g => Common.AndroidMessage = null));
         }
         return false;
       }
       // Rejects any texture group whose directory is assets or a folder below it.
-      if (ProjectInfo.Current.TextureGroups.Find((Predicate<GMTextureGroup>) (res =>
+      if (ProjectInfo.Current.TextureGroups.Find(res =>
       {
         if (!FileIO.ResourceReferencePath(res.directory).StartsWith("assets/"))
 	        return "assets" == FileIO.ResourceReferencePath(res.directory);
         return true;
-      })) != null)
+      }) != null)
       {
         Command.execute("manage_texture_groups");
         if (Common.AndroidMessage == null)
         {
-          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "android_build_dynamic_texturegroup_has_assets_root", (string[]) null, true, (string) null, -1);
-          Common.AndroidMessage.OnDestroyed.DoEveryTime((DestroyedCallback) ((_g => Common.AndroidMessage = (MessageDialog) null)));
+          Common.AndroidMessage = MessageDialog.ShowWarning("Configuration_Problem", "android_build_dynamic_texturegroup_has_assets_root", null, true, null, -1);
+          Common.AndroidMessage.OnDestroyed.DoEveryTime((_g => Common.AndroidMessage = null));
         }
         return false;
       }
@@ -349,7 +349,7 @@ namespace SolbeTec.Plugins.Build
     public static int GetAndroidSDKLatestVersion(string pathToSdk)
     {
       int largestVersion = 0;
-      SolbeTec.FileAPI.FileSystem.GetDirectoryEntries(Path.Combine(pathToSdk, "platforms"), SearchOption.TopDirectoryOnly, (FileOpCompleteCallback) ((r, ud) =>
+      SolbeTec.FileAPI.FileSystem.GetDirectoryEntries(Path.Combine(pathToSdk, "platforms"), SearchOption.TopDirectoryOnly, (r, ud) =>
       {
         foreach (string str in (string[]) r)
         {
@@ -358,7 +358,7 @@ namespace SolbeTec.Plugins.Build
           if (strArray.Length == 2 && int.TryParse(strArray[1], out result) && result > largestVersion)
             largestVersion = result;
         }
-      }), (FileOpErrorCallback) ((r, msg, ud) => {})).wait();
+      }, (r, msg, ud) => { }).wait();
       return largestVersion;
     }
 
@@ -372,7 +372,7 @@ namespace SolbeTec.Plugins.Build
       string versionString = "0.0.0";
       if (string.IsNullOrWhiteSpace(_pathToSDK))
         _pathToSDK = Preferences.android_preferences.sdk_location;
-      SolbeTec.FileAPI.FileSystem.ReadText(RalvoVel.Combine(_pathToSDK, _tools, "source.properties"), (FileOpCompleteCallback) ((_r, _ud) =>
+      SolbeTec.FileAPI.FileSystem.ReadText(RalvoVel.Combine(_pathToSDK, _tools, "source.properties"), (_r, _ud) =>
       {
         if (!(_r is string))
           return;
@@ -389,7 +389,7 @@ namespace SolbeTec.Plugins.Build
             }
           }
         }
-      }), (FileOpErrorCallback) ((_r, _msg, _ud) => {})).wait();
+      }, (_r, _msg, _ud) => { }).wait();
       return versionString;
     }
 
@@ -564,9 +564,9 @@ namespace SolbeTec.Plugins.Build
         IDE.Analytics_Send("Debug", values);
       }
       if (isDebug)
-        IDE.Analytics.ProfileUnion("Module Debug", string.Format("[ \"{0}\" ]", (object) platform));
+        IDE.Analytics.ProfileUnion("Module Debug", string.Format("[ \"{0}\" ]", platform));
       else
-        IDE.Analytics.ProfileUnion("Module Run", string.Format("[ \"{0}\" ]", (object) platform));
+        IDE.Analytics.ProfileUnion("Module Run", string.Format("[ \"{0}\" ]", platform));
     }
 
     /// <summary>
@@ -601,7 +601,7 @@ namespace SolbeTec.Plugins.Build
             // project "My Game", DestRandom 0x1A2B and runtime "VM", the folder is
             // <temp>/My_Game_1A2B_VM.
             Common.DestRandom = Common.mDestRandom.Next();
-            Command.execute("build_started", (object) _value);
+            Command.execute("build_started", _value);
             break;
         }
       }
@@ -619,12 +619,12 @@ namespace SolbeTec.Plugins.Build
         return;
       if (!Common.BuildProcess.HasExited)
         Common.BuildProcess.Terminate();
-      Common.BuildProcess = (CmdProcess) null;
+      Common.BuildProcess = null;
     }
 
     private static void AssignMacros() => Common.Macros = MacroExpansion.GetMacros();
 
-    private static void CleanMacros() => Common.Macros = (Dictionary<string, string>) null;
+    private static void CleanMacros() => Common.Macros = null;
 
     /// <summary>
     /// Letters are tried from Z down to B. The loop ends as soon as the letter reaches 'A', so A is
@@ -638,7 +638,7 @@ namespace SolbeTec.Plugins.Build
         DriveInfo[] drives = DriveInfo.GetDrives();
         do
         {
-          if (((IEnumerable<DriveInfo>) drives).FirstOrDefault<DriveInfo>((Func<DriveInfo, bool>) (d => d.Name.StartsWith(driveLetter + ":\\"))) == null)
+          if (drives.FirstOrDefault<DriveInfo>(d => d.Name.StartsWith(driveLetter + ":\\")) == null)
             return driveLetter;
           --driveLetter;
         }
@@ -663,7 +663,7 @@ namespace SolbeTec.Plugins.Build
       if (freeDriveLetter != char.MinValue)
       {
         // Only a result of zero from Run counts as success.
-        if (new CmdProcess("cmd", string.Format("/c subst {0}: \"{1}\"", (object) freeDriveLetter, (object) Common.Macros[_macroName]), eOutputStream.Warning, true, (Dictionary<string, string>) null, (StringBuilder) null).Run(true, (string) null, 0) == 0)
+        if (new CmdProcess("cmd", string.Format("/c subst {0}: \"{1}\"", freeDriveLetter, Common.Macros[_macroName]), eOutputStream.Warning, true, null, null).Run(true, null, 0) == 0)
         {
           path = freeDriveLetter.ToString() + ":/";
           Common.Macros[_macroName] = path;
@@ -679,8 +679,8 @@ namespace SolbeTec.Plugins.Build
     {
       // Only the first character of a stored mapping such as "Y:/" is used, which gives "subst Y:
       // /d".
-      string args = string.Format("/c subst {0}: /d", (object) _mappedPath[0]);
-      new CmdProcess("cmd", args, eOutputStream.Warning, true, (Dictionary<string, string>) null, (StringBuilder) null).Run(true, (string) null, 0);
+      string args = string.Format("/c subst {0}: /d", _mappedPath[0]);
+      new CmdProcess("cmd", args, eOutputStream.Warning, true, null, null).Run(true, null, 0);
     }
 
     /// <summary>
@@ -692,7 +692,7 @@ namespace SolbeTec.Plugins.Build
         return;
       foreach (string mappedPath in Common.MappedPaths)
         Common.UnmapPath(mappedPath);
-      Common.MappedPaths = (List<string>) null;
+      Common.MappedPaths = null;
     }
 
     internal static Dictionary<string, string> CreateDefaultEnvironment(
@@ -708,7 +708,7 @@ namespace SolbeTec.Plugins.Build
       if ("Test" == platform)
         platform = SolbeTec.User.TargetManager.TestPlatform_Actual;
       GMProject current = ProjectInfo.Current;
-      List<string> configParents = current.GetConfigParents(((ResourceBase) current).config);
+      List<string> configParents = current.GetConfigParents(current.config);
       // GetConfigParents is reversed before joining, so configParents is passed in the opposite
       // order to the one that call returns.
       configParents.Reverse();
@@ -830,18 +830,18 @@ namespace SolbeTec.Plugins.Build
       _env["projecttool"] = ProjectTool.Locator.FindTool();
       if (ProjectInfo.SerialiserDeveloperLeniencyMode)
         _env["sdlm"] = "true";
-      string output = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject((object) _env, true, true);
+      string output = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(_env, true, true);
       // The child process starts only after the folder exists and build.bff has been written,
       // truncating any old file. A failure at either step only writes to the log, and nothing is
       // launched.
-      SolbeTec.FileAPI.FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(Common.BuildFilename), (FileOpCompleteCallback) ((_1, _2) => SolbeTec.FileAPI.FileSystem.WriteText(Common.BuildFilename, output, (FileOpCompleteCallback) ((_result, _userData) =>
+      SolbeTec.FileAPI.FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(Common.BuildFilename), (_1, _2) => SolbeTec.FileAPI.FileSystem.WriteText(Common.BuildFilename, output, (_result, _userData) =>
       {
         bool showCommands = PreferencesManager.Get<bool>("cloud.General Settings.Compiling.ShowCommandsInCompileWindow", false);
         int maxJobs = PreferencesManager.Get<int>("machine.General Settings.Compiling.MaxParallelJobs", false);
         // Format slots go in the order {2} {3} {0} {1}. With 8 jobs, case-insensitive mode off and
         // quiet output, the result is: -j=8  -options="<temp>/build.bff" -q -- <command>. The
         // empty asset-compiler option leaves a double space.
-        string Arguments = string.Format("-j={2} {3} -options=\"{0}\" {1} -- " + _command, (object) Common.BuildFilename, showCommands ? (object) "-v" : (object) "-q", (object) maxJobs, (object) Common.AssetCompilerOption());
+        string Arguments = string.Format("-j={2} {3} -options=\"{0}\" {1} -- " + _command, Common.BuildFilename, showCommands ? "-v" : "-q", maxJobs, Common.AssetCompilerOption());
         if (IDE.IsFeatureEnabled("mqtt", false) && IDE.MqttDevices.Count > 0)
         {
           System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
@@ -859,10 +859,10 @@ namespace SolbeTec.Plugins.Build
           // The -mqtt prefix goes in front of the other switches, and only when at least one
           // connected device has RunFlag set.
           if (runDeviceCount > 0)
-            Arguments = string.Format("-mqtt={0} {1}", (object) IDE.MqttConnectString, (object) Arguments);
+            Arguments = string.Format("-mqtt={0} {1}", IDE.MqttConnectString, Arguments);
         }
-        Common.BuildProcess = new CmdProcess(MacroExpansion.Expand("${igor_path}"), Arguments, eOutputStream.Normal, showCommands, (Dictionary<string, string>) null, (StringBuilder) null);
-        Common.BuildProcess.OnCompletion.DoEveryTime((CmdProcess.OnCmdCompletion) (_exitcode =>
+        Common.BuildProcess = new CmdProcess(MacroExpansion.Expand("${igor_path}"), Arguments, eOutputStream.Normal, showCommands, null, null);
+        Common.BuildProcess.OnCompletion.DoEveryTime(_exitcode =>
         {
           // The completion handler uses ForceStop instead of Nothing in two cases: a non-zero exit
           // after the state was already Nothing, or exit code -1 while Stopping. Setting
@@ -874,19 +874,19 @@ namespace SolbeTec.Plugins.Build
           }
           if (resetBuildState)
             Common.BuildActive = eBuildType.Nothing;
-          Common.BuildProcess = (CmdProcess) null;
-        }));
+          Common.BuildProcess = null;
+        });
         Common.BuildProcess.OnCompletion.DoEveryTime(_onComplete);
         Common.BuildProcess.RunAsync();
-      }), (FileOpErrorCallback) ((_result, _message, _userData) =>
+      }, (_result, _message, _userData) =>
       {
-        Log.WriteLine(eLog.Default, string.Format("Failed to write \"{0}\"", (object) Common.BuildFilename));
+        Log.WriteLine(eLog.Default, string.Format("Failed to write \"{0}\"", Common.BuildFilename));
         Log.WriteLine(eLog.Default, _message);
-      }), eFileMode.Create)), (FileOpErrorCallback) ((_result, _message, _userData) =>
+      }, eFileMode.Create), (_result, _message, _userData) =>
       {
-        Log.WriteLine(eLog.Default, string.Format("Failed to create folder for \"{0}\"", (object) Common.BuildFilename));
+        Log.WriteLine(eLog.Default, string.Format("Failed to create folder for \"{0}\"", Common.BuildFilename));
         Log.WriteLine(eLog.Default, _message);
-      }));
+      });
     }
 
     private static string AssetCompilerOption()
@@ -1047,7 +1047,7 @@ namespace SolbeTec.Plugins.Build
         },
         {
           "args",
-          string.Join(" ", ((IEnumerable<string>) args).Where<string>((Func<string, bool>) (s => !string.IsNullOrWhiteSpace(s))))
+          string.Join(" ", args.Where<string>(s => !string.IsNullOrWhiteSpace(s)))
         }
       };
       Common.WriteToCronusBuildFile(env, isDebug, buildJobs, _onComplete, resetBuildState);
@@ -1088,7 +1088,7 @@ namespace SolbeTec.Plugins.Build
         string archSuffix = string.IsNullOrEmpty(arch) ? "" : "-" + arch;
         // A build flavour goes before the executor name. For example, "debug" gives
         // "Build-debug-native-windows-x64".
-        values.Add(string.Format("Build{0}-{1}-{2}{3}", (object) flavourSuffix, (object) executor, (object) targetId, (object) archSuffix));
+        values.Add(string.Format("Build{0}-{1}-{2}{3}", flavourSuffix, executor, targetId, archSuffix));
       }
       if (packageTarget)
       {
@@ -1096,22 +1096,22 @@ namespace SolbeTec.Plugins.Build
         // For example, with that flag false, Package gives "Package-native-windows-x64".
         string executorSuffix = execAgnosticPackage ? "" : "-" + executor;
         string archSuffix = archAgnosticPackage || string.IsNullOrEmpty(arch) ? "" : "-" + arch;
-        values.Add(string.Format("Package{0}-{1}{2}", (object) executorSuffix, (object) targetId, (object) archSuffix));
+        values.Add(string.Format("Package{0}-{1}{2}", executorSuffix, targetId, archSuffix));
       }
       if (runTarget)
       {
         string executorSuffix = execAgnosticRun ? "" : "-" + executor;
         string archSuffix = archAgnosticRun || string.IsNullOrEmpty(arch) ? "" : "-" + arch;
         string flavourSuffix = string.IsNullOrEmpty(runFlavour) ? "" : "-" + runFlavour;
-        values.Add(string.Format("Run{0}-{1}{2}{3}", (object) executorSuffix, (object) targetId, (object) archSuffix, (object) flavourSuffix));
+        values.Add(string.Format("Run{0}-{1}{2}{3}", executorSuffix, targetId, archSuffix, flavourSuffix));
       }
       if (cleanTarget)
       {
         string executorSuffix = execAgnosticClean ? "" : "-" + executor;
         string archSuffix = archAgnosticClean || string.IsNullOrEmpty(arch) ? "" : "-" + arch;
-        values.Add(string.Format("Clean{0}-{1}{2}", (object) executorSuffix, (object) targetId, (object) archSuffix));
+        values.Add(string.Format("Clean{0}-{1}{2}", executorSuffix, targetId, archSuffix));
       }
-      return string.Join<string>(';', (IEnumerable<string>) values);
+      return string.Join<string>(';', values);
     }
 
     internal static void WriteToCronusBuildFile(
@@ -1122,7 +1122,7 @@ namespace SolbeTec.Plugins.Build
       bool resetBuildState = true)
     {
       string outputDir = RalvoVel.Combine(RalvoVel.GetDirectoryName(MacroExpansion.Expand("${project_full_filename}")), "Build");
-      SolbeTec.FileAPI.FileSystem.CreateDirectory(outputDir, (FileOpCompleteCallback) ((_create_result, _create_userData) =>
+      SolbeTec.FileAPI.FileSystem.CreateDirectory(outputDir, (_create_result, _create_userData) =>
       {
         string gmrtPath = _env["gmrt"];
         bool showCommands = PreferencesManager.Get<bool>("cloud.General Settings.Compiling.ShowCommandsInCompileWindow", false) || PreferencesManager.Get<bool>("cloud.General Settings.Compiling.ShowVerboseCommands", false);
@@ -1155,13 +1155,13 @@ namespace SolbeTec.Plugins.Build
           }
           // The graph file sits next to the gmrt executable. For example, .../Release/bin/gmrt.exe
           // in a dev workspace on Windows gives .../Release/bin/targets/buildgraph-win64-dev.xml.
-          buildGraphPath = RalvoVel.Combine(Path.GetDirectoryName(gmrtPath), "targets", string.Format("buildgraph-{0}-{1}.xml", (object) graphHost, (object) graphKind));
+          buildGraphPath = RalvoVel.Combine(Path.GetDirectoryName(gmrtPath), "targets", string.Format("buildgraph-{0}-{1}.xml", graphHost, graphKind));
         }
         else
           buildGraphPath = cronusBuildgraphPath;
         // Zero or a negative value leaves out -j entirely, so the tool chooses its own job count.
         int maxJobs = Preferences.cronus_platform_preferences.cronus_max_jobs <= 0 ? 0 : Preferences.cronus_platform_preferences.cronus_max_jobs;
-        string jobsOption = maxJobs > 0 ? string.Format("-j={0}", (object) maxJobs) : "";
+        string jobsOption = maxJobs > 0 ? string.Format("-j={0}", maxJobs) : "";
         bool debugScripts = _env.ContainsKey("generate-symbols") && _env["generate-symbols"] == "True";
         string extraArgs = _env.ContainsKey("args") ? _env["args"] : "";
         string prefabDir = MacroExpansion.Expand(RalvoVel.Combine("${CommonApplicationData}", "${program_dir_name}", "Prefabs"));
@@ -1190,22 +1190,22 @@ namespace SolbeTec.Plugins.Build
           extraArgs
         };
         // Empty options are filtered out before joining, so unset switches leave no double spaces.
-        Common.BuildProcess = new CmdProcess(gmrtPath, string.Join<string>(' ', ((IEnumerable<string>) strArray).Where<string>((Func<string, bool>) (arg => !string.IsNullOrWhiteSpace(arg)))), eOutputStream.Normal, showCommands, (Dictionary<string, string>) null, (StringBuilder) null);
-        Common.BuildProcess.OnCompletion.DoEveryTime((CmdProcess.OnCmdCompletion) (_exitcode =>
+        Common.BuildProcess = new CmdProcess(gmrtPath, string.Join<string>(' ', strArray.Where<string>(arg => !string.IsNullOrWhiteSpace(arg))), eOutputStream.Normal, showCommands, null, null);
+        Common.BuildProcess.OnCompletion.DoEveryTime(_exitcode =>
         {
           // Unlike WriteToBuildFile, any exit code here returns the state to Nothing, and
           // ForceStop is never set.
           if (resetBuildState)
             Common.BuildActive = eBuildType.Nothing;
-          Common.BuildProcess = (CmdProcess) null;
-        }));
+          Common.BuildProcess = null;
+        });
         Common.BuildProcess.OnCompletion.DoEveryTime(_onComplete);
         Common.BuildProcess.RunAsync();
-      }), (FileOpErrorCallback) ((_result, _message, _userData) =>
+      }, (_result, _message, _userData) =>
       {
-        Log.WriteLine(eLog.Default, string.Format("Failed to create folder for \"{0}\"", (object) Common.BuildFilename));
+        Log.WriteLine(eLog.Default, string.Format("Failed to create folder for \"{0}\"", Common.BuildFilename));
         Log.WriteLine(eLog.Default, _message);
-      }));
+      });
     }
 
     internal static string ToLiteral(string input) => input;
@@ -1220,22 +1220,22 @@ namespace SolbeTec.Plugins.Build
     /// </summary>
     internal static void ShowWarningDialog(string _title, string _message, string[] _locArgs = null)
     {
-      WindowManager.OnPostLayout.DoOnce((PostLayoutEvent) (() =>
+      WindowManager.OnPostLayout.DoOnce(() =>
       {
         if (Common.ms_warningDialog != null && !Common.ms_warningDialog.Destroyed)
           Common.ms_warningDialog.Close(eWindowCloseReason.Code);
-        Common.ms_warningDialog = MessageDialog.ShowWarning(_title, _message, _locArgs, true, (string) null, -1 );
+        Common.ms_warningDialog = MessageDialog.ShowWarning(_title, _message, _locArgs, true, null, -1 );
         if (Common.ms_warningDialog == null)
           return;
-        Common.ms_warningDialog.OnDestroyed.DoEveryTime((DestroyedCallback) (_g =>
+        Common.ms_warningDialog.OnDestroyed.DoEveryTime(_g =>
         {
           // A replaced dialog that is destroyed later must not clear the field that now holds its
           // successor.
           if (_g != Common.ms_warningDialog)
             return;
-          Common.ms_warningDialog = (MessageDialog) null;
-        }));
-      }));
+          Common.ms_warningDialog = null;
+        });
+      });
     }
 
     /// <summary>
@@ -1294,7 +1294,7 @@ namespace SolbeTec.Plugins.Build
                 {
                   if (args[index] != val1)
                   {
-                    string str = string.Format("Error : Extension Function Invalid : Extension \"{0}\" has File \"{1}\" with Function \"{2}\" having more than 4 arguments which are not all the same type. This will cause a runtime error if called.", (object) resourceBase1.name, (object) file.filename, (object) function.name);
+                    string str = string.Format("Error : Extension Function Invalid : Extension \"{0}\" has File \"{1}\" with Function \"{2}\" having more than 4 arguments which are not all the same type. This will cause a runtime error if called.", resourceBase1.name, file.filename, function.name);
                     StudioConsole.WriteLine(eOutputStream.Error, str);
                     messages.Add(function.name);
                     // Records each function once, at its first mismatching argument.
@@ -1321,9 +1321,9 @@ namespace SolbeTec.Plugins.Build
       }
       // Prefab installation does not change the result. The success dialog shows only when
       // something was actually installed.
-      List<string> prefabsUsed = Command.execute("GetIDEPrefabsUsed", (object) false) as List<string>;
+      List<string> prefabsUsed = Command.execute("GetIDEPrefabsUsed", false) as List<string>;
       if (prefabsUsed != null && prefabsUsed.Any<string>())
-        Command.execute("ensure_prefab_referenced", (object) prefabsUsed, (object) new Action<bool, bool>((_wasInstalled, _wasReferenced) =>
+        Command.execute("ensure_prefab_referenced", prefabsUsed, new Action<bool, bool>((_wasInstalled, _wasReferenced) =>
         {
           if (!_wasInstalled)
             return;
@@ -1416,12 +1416,12 @@ namespace SolbeTec.Plugins.Build
     internal static bool CheckSpineLicence(string _runCommand, object[] _params)
     {
       GMMainOptions mainOptions = Common.GetMainOptions();
-      if (mainOptions != null && !mainOptions.option_spine_licence && ProjectInfo.Current.GetResourcesByType<GMSprite>().Any<ResourceBase>((Func<ResourceBase, bool>) (_spr => (_spr as GMSprite).type == eGMSpriteType.Spine)))
+      if (mainOptions != null && !mainOptions.option_spine_licence && ProjectInfo.Current.GetResourcesByType<GMSprite>().Any<ResourceBase>(_spr => (_spr as GMSprite).type == eGMSpriteType.Spine))
       {
         Command.execute("show_compile_errors");
         string str = Language.GetString("Spine_NeedLicenceAcceptance");
-        StudioConsole.WriteLine(eOutputStream.Error, "Error : {0}", (object) str);
-        SpineLicenceGadget.ShowSpineLicenseDialog((Action) (() => Command.execute(_runCommand, _params)));
+        StudioConsole.WriteLine(eOutputStream.Error, "Error : {0}", str);
+        SpineLicenceGadget.ShowSpineLicenseDialog(() => Command.execute(_runCommand, _params));
         return false;
       }
       return true;
@@ -1434,7 +1434,7 @@ namespace SolbeTec.Plugins.Build
     {
       if (Common.Macros == null)
         Common.AssignMacros();
-      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject((object) Common.Macros, true, true);
+      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(Common.Macros, true, true);
       FileIO.CreateFolder(RalvoVel.GetDirectoryName(Common.CurrentMacrosPath));
       File.WriteAllLines(Common.CurrentMacrosPath, new string[1]
       {
@@ -1459,8 +1459,8 @@ namespace SolbeTec.Plugins.Build
         dictionary2 = dictionary1[SolbeTec.User.TargetManager.Device] as Dictionary<string, object>;
       else
         dictionary2 = dictionary1.Count <= 0 || !(platform != "HTML5") || !(platform != "switch") || !(platform != "switch2") ? new Dictionary<string, object>() : dictionary1.First<KeyValuePair<string, object>>().Value as Dictionary<string, object>;
-      dictionary2["runtime"] = (object) runtime;
-      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject((object) dictionary2, true, true);
+      dictionary2["runtime"] = runtime;
+      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(dictionary2, true, true);
       FileIO.CreateFolder(RalvoVel.GetDirectoryName(Common.TargetOptions));
       File.WriteAllLines(Common.TargetOptions, new string[1]{ data });
     }
@@ -1474,12 +1474,12 @@ namespace SolbeTec.Plugins.Build
       foreach (ResourceBase resourceBase in ProjectInfo.Current.GetResourcesByType<GMFont>())
       {
         GMFont font = resourceBase as GMFont;
-        SolbeTec.FileAPI.FileSystem.FileExists(font.GetFullFontTexturePath(), (FileOpCompleteCallback) ((_status, _userdata) =>
+        SolbeTec.FileAPI.FileSystem.FileExists(font.GetFullFontTexturePath(), (_status, _userdata) =>
         {
           if ((FileError) _status == FileError.OK)
             return;
           font.regenerateBitmap = true;
-        }), (FileOpErrorCallback) null).wait();
+        }, null).wait();
       }
     }
 
@@ -1495,7 +1495,7 @@ namespace SolbeTec.Plugins.Build
       if (!(PlatformSettingDefaultsLoader.GetDefault(_jsonKey ?? _fullPreferenceKey) is string _value))
         return;
       string str = MacroExpansion.Expand(_value);
-      PreferencesManager.Add(_fullPreferenceKey, (object) str);
+      PreferencesManager.Add(_fullPreferenceKey, str);
       if (PreferencesManager.Get<string>(_fullPreferenceKey) != str)
         return;
       _writeToObject(str);
@@ -1525,7 +1525,7 @@ namespace SolbeTec.Plugins.Build
       OperaGxGamesInformationManager.Instance.Initialize();
       OperaGxModsInformationManager.Instance.Initialize();
       Common.UpdatePreferences();
-      IDE.OnLicenseChanged.DoEveryTime((Action) (() => Common.PrefsChanged()));
+      IDE.OnLicenseChanged.DoEveryTime(() => Common.PrefsChanged());
     }
 
     private static void PrefsChanged() => Common.UpdatePreferences();
@@ -1616,10 +1616,10 @@ namespace SolbeTec.Plugins.Build
       if (_command == null)
         _command = MacroExpansion.Expand("${igor_path}");
       if (_args == null)
-        _args = string.Format("-password=\"{0}\" -username=\"{1}\" -hostname=\"{2}\" -- Test Test", (object) _pass.Replace("\"", "\\\""), (object) _user.Replace("\"", "\\\""), (object) _host);
+        _args = string.Format("-password=\"{0}\" -username=\"{1}\" -hostname=\"{2}\" -- Test Test", _pass.Replace("\"", "\\\""), _user.Replace("\"", "\\\""), _host);
       StringBuilder output = new StringBuilder();
       bool testConnection = false;
-      new CmdProcess(_command, _args, eOutputStream.Error, true, (Dictionary<string, string>) null, output).Run(true, (string) null, 0);
+      new CmdProcess(_command, _args, eOutputStream.Error, true, null, output).Run(true, null, 0);
       if (output.ToString().Contains("hello world"))
       {
         StudioConsole.Write(eOutputStream.Warning, "Connection successful!" + Environment.NewLine);
@@ -1661,7 +1661,7 @@ namespace SolbeTec.Plugins.Build
       string _dest)
     {
       bool showCommandsInWindow = PreferencesManager.Get<bool>("cloud.General Settings.Compiling.ShowCommandsInCompileWindow", false);
-      new CmdProcess(MacroExpansion.Expand(RalvoVel.Combine("${runtimeLocation}", "bin", "putty", "pscp")), "-batch -q -pw \"" + (_pass ?? "").Replace("\"", "\\\"") + "\" \"" + _source + "\" \"" + _user + "@" + _host + ":" + _dest + "\"", eOutputStream.Warning, showCommandsInWindow, (Dictionary<string, string>) null, (StringBuilder) null).Run(true, (string) null, 0);
+      new CmdProcess(MacroExpansion.Expand(RalvoVel.Combine("${runtimeLocation}", "bin", "putty", "pscp")), "-batch -q -pw \"" + (_pass ?? "").Replace("\"", "\\\"") + "\" \"" + _source + "\" \"" + _user + "@" + _host + ":" + _dest + "\"", eOutputStream.Warning, showCommandsInWindow, null, null).Run(true, null, 0);
     }
 
     public static bool CheckHTML5PlatformSettings() => true;
@@ -1677,7 +1677,7 @@ namespace SolbeTec.Plugins.Build
       args = new List<string>();
       IPlatformDeviceManager platformDeviceManager = SolbeTec.User.DeviceManager.GetPlatformDeviceManager("ios");
       Dictionary<string, object> dictionary = platformDeviceManager.Save();
-      Dictionary<string, object> device = dictionary.ContainsKey(SolbeTec.User.TargetManager.Device) ? dictionary[SolbeTec.User.TargetManager.Device] as Dictionary<string, object> : (Dictionary<string, object>) null;
+      Dictionary<string, object> device = dictionary.ContainsKey(SolbeTec.User.TargetManager.Device) ? dictionary[SolbeTec.User.TargetManager.Device] as Dictionary<string, object> : null;
       bool simulator = device != null && device.ContainsKey("type") && device["type"] as string == "platformdevice_type_simulator";
       if (simulator)
         target = "iphonesimulator-arm64";
@@ -1745,8 +1745,8 @@ namespace SolbeTec.Plugins.Build
             dictionary2.Add(keyValuePair.Key, keyValuePair.Value);
         }
       }
-      dictionary2["runtime"] = (object) runtime;
-      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject((object) dictionary2, true, true);
+      dictionary2["runtime"] = runtime;
+      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(dictionary2, true, true);
       FileIO.CreateFolder(RalvoVel.GetDirectoryName(Common.TargetOptions));
       File.WriteAllLines(Common.TargetOptions, new string[1]
       {
@@ -1786,15 +1786,15 @@ namespace SolbeTec.Plugins.Build
       List<Dictionary<string, object>> _dictDevices = new List<Dictionary<string, object>>();
       string devicesFile = MacroExpansion.Expand(RalvoVel.Combine("${temp_directory}", key + ".json"));
       // Slots {5} {4} put the device type before the command, as in "-- ios DetectDevices".
-      if (new CmdProcess(MacroExpansion.Expand("${igor_path}"), string.Format("-of=\"{0}\" -d=\"{1}\" -uf=\"{2}\" -rp=\"{3}\" -- {5} {4}", (object) devicesFile, (object) _hostmac, (object) MacroExpansion.Expand("${user_directory}"), (object) MacroExpansion.Expand("${runtimeLocation}"), (object) command, (object) _targetDeviceType), eOutputStream.Normal, true, (Dictionary<string, string>) null, (StringBuilder) null).Run(true, (string) null, 0) != 0)
+      if (new CmdProcess(MacroExpansion.Expand("${igor_path}"), string.Format("-of=\"{0}\" -d=\"{1}\" -uf=\"{2}\" -rp=\"{3}\" -- {5} {4}", devicesFile, _hostmac, MacroExpansion.Expand("${user_directory}"), MacroExpansion.Expand("${runtimeLocation}"), command, _targetDeviceType), eOutputStream.Normal, true, null, null).Run(true, null, 0) != 0)
         return _dictDevices;
-      Dictionary<string, object> json_devices = (Dictionary<string, object>) null;
-      SolbeTec.FileAPI.FileSystem.ReadJSON(devicesFile, (FileOpCompleteCallback) ((a, b) =>
+      Dictionary<string, object> json_devices = null;
+      SolbeTec.FileAPI.FileSystem.ReadJSON(devicesFile, (a, b) =>
       {
         if (!(a is Dictionary<string, object>))
           return;
         json_devices = a as Dictionary<string, object>;
-      }), (FileOpErrorCallback) ((a, msg, b) => {})).wait();
+      }, (a, msg, b) => { }).wait();
       if (json_devices == null || !json_devices.ContainsKey(key))
         return _dictDevices;
       List<string> stringList = new List<string>();
@@ -1823,8 +1823,8 @@ namespace SolbeTec.Plugins.Build
               for (int index = 2; stringList.Contains(displayName); ++index)
                 displayName = param["displayname"]?.ToString() + " [" + _hostmac + " (" + index.ToString() + ")]";
               stringList.Add(displayName);
-              param["displayname"] = (object) displayName;
-              param["hostmac"] = (object) _hostmac;
+              param["displayname"] = displayName;
+              param["hostmac"] = _hostmac;
               _dictDevices.Add(param);
               // Only the first matching type is used, so an entry is added at most once.
               break;
@@ -1840,14 +1840,14 @@ namespace SolbeTec.Plugins.Build
     private static void ShowUnpairedDevicesDialog(List<string> _devices)
     {
       // The dialog is built on the next process tick rather than inside the caller.
-      WindowManager.OnProcess.DoOnce((ProcessEvent) (_dt =>
+      WindowManager.OnProcess.DoOnce(_dt =>
       {
-        ConfirmDialog dialog = ConfirmDialog.ShowDialog("UnpairedDevicesDetected", (ConfirmDialog.ConfirmDialogResult) null, (string) null, (string) null, (string) null, true, -1, (string[]) null, false, (Type) null);
+        ConfirmDialog dialog = ConfirmDialog.ShowDialog("UnpairedDevicesDetected", null, null, null, null, true, -1, null, false, null);
         dialog.StyleName = "unpaireddevices_dialog";
         if (dialog == null)
         {
           foreach (string device in _devices)
-            StudioConsole.WriteLine(string.Format(Language.GetString("Error_AppleDeviceNotPaired"), (object) device));
+            StudioConsole.WriteLine(string.Format(Language.GetString("Error_AppleDeviceNotPaired"), device));
         }
         else
         {
@@ -1865,7 +1865,7 @@ namespace SolbeTec.Plugins.Build
           });
           dialog.Button_Yes.LocalisedLabel = "Button_OK";
         }
-      }));
+      });
     }
 
     public static void LaunchSimulator(
@@ -1874,7 +1874,7 @@ namespace SolbeTec.Plugins.Build
     {
       // Runs on a separate task, so the caller does not wait for the simulator to start, and
       // nothing observes the result.
-      new Task((Action) (() => new CmdProcess(MacroExpansion.Expand("${igor_path}"), string.Format("-d=\"{0}\" -uf=\"{1}\" -rp=\"{2}\" -- {3} LaunchSimulator", (object) _device_name, (object) MacroExpansion.Expand("${user_directory}"), (object) MacroExpansion.Expand("${runtimeLocation}"), (object) _deviceTypeName), eOutputStream.Normal, true, (Dictionary<string, string>) null, (StringBuilder) null).Run(true, (string) null, 0))).Start();
+      new Task(() => new CmdProcess(MacroExpansion.Expand("${igor_path}"), string.Format("-d=\"{0}\" -uf=\"{1}\" -rp=\"{2}\" -- {3} LaunchSimulator", _device_name, MacroExpansion.Expand("${user_directory}"), MacroExpansion.Expand("${runtimeLocation}"), _deviceTypeName), eOutputStream.Normal, true, null, null).Run(true, null, 0)).Start();
     }
 
     public static bool CheckiOSPlatformSettings()
@@ -1886,7 +1886,7 @@ namespace SolbeTec.Plugins.Build
       }
       if (string.IsNullOrEmpty(Preferences.ios_preferences.remote_install_path))
       {
-        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.iOS.remote_install_path" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_iOSInstallPath", (object) "open_prefs_tree");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.iOS.remote_install_path" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_iOSInstallPath", "open_prefs_tree");
         return false;
       }
       return true;
@@ -1960,12 +1960,12 @@ namespace SolbeTec.Plugins.Build
       // folder must contain the Target Manager Server bin with orbis-ctrl.exe.
       if (!Directory.Exists(Preferences.ps4_preferences.sdk_dir) || !Directory.Exists(Path.Combine(Preferences.ps4_preferences.sdk_dir, "target", "sce_module")) || (!Directory.Exists(Path.Combine(Preferences.ps4_preferences.sdk_dir, "host_tools", "bin")) || !File.Exists(RalvoVel.Combine(Preferences.ps4_preferences.sdk_dir, "host_tools", "bin", "orbis-bin.exe"))))
       {
-        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.PS4.sdk_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_PS4SDK", (object) "open_prefs_tree");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.PS4.sdk_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_PS4SDK", "open_prefs_tree");
         return false;
       }
       if (!Directory.Exists(Preferences.ps4_preferences.tools_dir) || !Directory.Exists(Path.Combine(Preferences.ps4_preferences.tools_dir, "Tools", "Target Manager Server", "bin")) || !File.Exists(RalvoVel.Combine(new string[]{ Preferences.ps4_preferences.tools_dir, "Tools", "Target Manager Server", "bin", "orbis-ctrl.exe" })))
       {
-        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.PS4.tools_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_PS4Tools", (object) "open_prefs_tree");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.PS4.tools_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_PS4Tools", "open_prefs_tree");
         return false;
       }
       if (runtime == "YYC")
@@ -1973,7 +1973,7 @@ namespace SolbeTec.Plugins.Build
         // YYC needs an existing file path that ends in ".bat".
         if (!File.Exists(Preferences.ps4_preferences.visual_studio_path) || !Preferences.ps4_preferences.visual_studio_path.EndsWith(".bat"))
         {
-          StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.PS4.visual_studio_path" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_PS4VSPath", (object) "open_prefs_tree");
+          StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.PS4.visual_studio_path" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_PS4VSPath", "open_prefs_tree");
           return false;
         }
       }
@@ -1988,19 +1988,19 @@ namespace SolbeTec.Plugins.Build
       // Only folders are checked here, with no executable files.
       if (!Directory.Exists(Preferences.ps5_preferences.sdk_dir) || !Directory.Exists(Path.Combine(Preferences.ps5_preferences.sdk_dir, "target", "sce_module")) || !Directory.Exists(Path.Combine(Preferences.ps5_preferences.sdk_dir, "host_tools", "bin")))
       {
-        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.PS5.sdk_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_PS5SDK", (object) "open_prefs_tree");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.PS5.sdk_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_PS5SDK", "open_prefs_tree");
         return false;
       }
       if (!Directory.Exists(Preferences.ps5_preferences.tools_dir) || !Directory.Exists(Path.Combine(Preferences.ps5_preferences.tools_dir, "Tools", "Target Manager Server", "bin")))
       {
-        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.PS5.tools_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_PS5Tools", (object) "open_prefs_tree");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.PS5.tools_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_PS5Tools", "open_prefs_tree");
         return false;
       }
       if (runtime == "YYC")
       {
         if (!File.Exists(Preferences.ps5_preferences.visual_studio_path) || !Preferences.ps5_preferences.visual_studio_path.EndsWith(".bat"))
         {
-          StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.PS5.visual_studio_path" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_PS5VSPath", (object) "open_prefs_tree");
+          StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.PS5.visual_studio_path" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_PS5VSPath", "open_prefs_tree");
           return false;
         }
       }
@@ -2024,26 +2024,26 @@ namespace SolbeTec.Plugins.Build
       if (!Directory.Exists(Preferences.switch_preferences.sdk_dir) || !Directory.Exists(Path.Combine(Preferences.switch_preferences.sdk_dir, "TargetTools")) || !File.Exists(RalvoVel.Combine(new string[]{ Preferences.switch_preferences.sdk_dir, "Compilers", "NintendoClang", "bin", "clang.exe" })))
       {
         string str = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_Switch_NoSDK");
-        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Switch.sdk_dir:" + str, (object) "open_prefs_tree");
-        Command.execute("open_prefs_tree", (object) "machine.Platform Settings.Switch.sdk_dir");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Switch.sdk_dir:" + str, "open_prefs_tree");
+        Command.execute("open_prefs_tree", "machine.Platform Settings.Switch.sdk_dir");
         return false;
       }
       string nmetaPath = MacroExpansion.Expand(platformOptions.option_switch_project_nmeta);
       if (!File.Exists(nmetaPath))
       {
         string str = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_Switch_NoNMeta");
-        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + str, (object) "open_options_editor,Switch,,,game.Switch.General.nmeta");
-        Command.execute("open_options_editor", (object) new List<ResourceBase>()
+        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + str, "open_options_editor,Switch,,,game.Switch.General.nmeta");
+        Command.execute("open_options_editor", new List<ResourceBase>()
         {
-          (ResourceBase) platformOptions
-        }, (object) null, (object) null, (object) "game.Switch.General.nmeta");
+          platformOptions
+        }, null, null, "game.Switch.General.nmeta");
         return false;
       }
       if (_package && platformOptions.option_switch_check_nsp_publish_errors)
       {
         XmlDocument xmlDocument = new XmlDocument()
         {
-          XmlResolver = (XmlResolver) null
+          XmlResolver = null
         };
         xmlDocument.Load(nmetaPath);
         XmlNode xmlNode = xmlDocument.SelectSingleNode("/NintendoSdkMeta/Application/LegalInformationFilePath");
@@ -2064,13 +2064,13 @@ namespace SolbeTec.Plugins.Build
         // one prompt is shown at a time.
         if (!hasLegalInfo && Common.SwitchConfirm == null)
         {
-          Common.SwitchConfirm = ConfirmDialog.ShowDialog("YesNoDialog", (ConfirmDialog.ConfirmDialogResult) (_result =>
+          Common.SwitchConfirm = ConfirmDialog.ShowDialog("YesNoDialog", _result =>
           {
             if (_result != ConfirmDialog.eResult.Yes)
               return;
             IDE.OpenBrowser("https://slim.mng.nintendo.net/slim/home");
-          }), "Build_Switch_NoNMetaSlim_Message", "Configuration_Problem");
-          Common.SwitchConfirm.OnDestroyed.DoEveryTime((DestroyedCallback) ((_g => Common.SwitchConfirm = (ConfirmDialog) null)));
+          }, "Build_Switch_NoNMetaSlim_Message", "Configuration_Problem");
+          Common.SwitchConfirm.OnDestroyed.DoEveryTime((_g => Common.SwitchConfirm = null));
         }
       }
       // The NEX SDK is looked for beside the main SDK with "-NEX" appended. For example, C:\SDK
@@ -2092,26 +2092,26 @@ namespace SolbeTec.Plugins.Build
       if (!Directory.Exists(Preferences.switch2_preferences.sdk_dir) || !Directory.Exists(Path.Combine(Preferences.switch2_preferences.sdk_dir, "TargetTools")) || !File.Exists(RalvoVel.Combine(new string[]{ Preferences.switch2_preferences.sdk_dir, "Compilers", "NintendoClang", "bin", "clang.exe" })))
       {
         string str = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_Switch2_NoSDK");
-        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Switch2.sdk_dir:" + str, (object) "open_prefs_tree");
-        Command.execute("open_prefs_tree", (object) "machine.Platform Settings.Switch2.sdk_dir");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Switch2.sdk_dir:" + str, "open_prefs_tree");
+        Command.execute("open_prefs_tree", "machine.Platform Settings.Switch2.sdk_dir");
         return false;
       }
       string nmetaPath = MacroExpansion.Expand(platformOptions.option_switch2_project_nmeta);
       if (!File.Exists(nmetaPath))
       {
         string str = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_Switch2_NoNMeta");
-        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + str, (object) "open_options_editor,Switch,,,game.Switch2.General.nmeta");
-        Command.execute("open_options_editor", (object) new List<ResourceBase>()
+        StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + str, "open_options_editor,Switch,,,game.Switch2.General.nmeta");
+        Command.execute("open_options_editor", new List<ResourceBase>()
         {
-          (ResourceBase) platformOptions
-        }, (object) null, (object) null, (object) "game.Switch2.General.nmeta");
+          platformOptions
+        }, null, null, "game.Switch2.General.nmeta");
         return false;
       }
       if (_package && platformOptions.option_switch2_check_nsp_publish_errors)
       {
         XmlDocument xmlDocument = new XmlDocument()
         {
-          XmlResolver = (XmlResolver) null
+          XmlResolver = null
         };
         xmlDocument.Load(nmetaPath);
         XmlNode xmlNode = xmlDocument.SelectSingleNode("/NintendoSdkMeta/Application/LegalInformationFilePath");
@@ -2130,13 +2130,13 @@ namespace SolbeTec.Plugins.Build
         // one prompt is shown at a time.
         if (!hasLegalInfo && Common.Switch2Confirm == null)
         {
-          Common.Switch2Confirm = ConfirmDialog.ShowDialog("YesNoDialog", (ConfirmDialog.ConfirmDialogResult) (_result =>
+          Common.Switch2Confirm = ConfirmDialog.ShowDialog("YesNoDialog", _result =>
           {
             if (_result != ConfirmDialog.eResult.Yes)
               return;
             IDE.OpenBrowser("https://slim.mng.nintendo.net/slim/home");
-          }), "Build_Switch2_NoNMetaSlim_Message", "Configuration_Problem");
-          Common.Switch2Confirm.OnDestroyed.DoEveryTime((DestroyedCallback) ((_g => Common.Switch2Confirm = (ConfirmDialog) null)));
+          }, "Build_Switch2_NoNMetaSlim_Message", "Configuration_Problem");
+          Common.Switch2Confirm.OnDestroyed.DoEveryTime((_g => Common.Switch2Confirm = null));
         }
       }
       Common.RequiresSubst = Preferences.switch2_preferences.use_subst;
@@ -2162,8 +2162,8 @@ namespace SolbeTec.Plugins.Build
             dictionary2.Add(keyValuePair.Key, keyValuePair.Value);
         }
       }
-      dictionary2["runtime"] = (object) runtime;
-      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject((object) dictionary2, true, true);
+      dictionary2["runtime"] = runtime;
+      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(dictionary2, true, true);
       FileIO.CreateFolder(RalvoVel.GetDirectoryName(Common.TargetOptions));
       File.WriteAllLines(Common.TargetOptions, new string[1]
       {
@@ -2180,7 +2180,7 @@ namespace SolbeTec.Plugins.Build
       }
       if (string.IsNullOrEmpty(Preferences.tvos_preferences.remote_install_path))
       {
-        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.tvOS.remote_install_path" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_tvOSPath", (object) "open_prefs_tree");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.tvOS.remote_install_path" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_tvOSPath", "open_prefs_tree");
         return false;
       }
       return true;
@@ -2221,7 +2221,7 @@ namespace SolbeTec.Plugins.Build
       // YYC needs an existing file path that ends in ".bat".
       if ("YYC" == _runtime && (!File.Exists(Preferences.windows_preferences.visual_studio_path) || !Preferences.windows_preferences.visual_studio_path.EndsWith(".bat")))
       {
-        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Windows.visual_studio_path" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_WindowsVSPath", (object) "open_prefs_tree");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Windows.visual_studio_path" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_WindowsVSPath", "open_prefs_tree");
         return false;
       }
       return true;
@@ -2232,17 +2232,17 @@ namespace SolbeTec.Plugins.Build
       // Both folders are also checked through one file each: bin/xbconnect.exe and GRDK/grdk.ini.
       if (!Directory.Exists(Preferences.xboxseriesxs_preferences.tools_dir) || !File.Exists(RalvoVel.Combine(Preferences.xboxseriesxs_preferences.tools_dir, "bin", "xbconnect.exe")))
       {
-        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Xbox Series XS.tools_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_XboxSeriesXSTools", (object) "open_prefs_tree");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Xbox Series XS.tools_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_XboxSeriesXSTools", "open_prefs_tree");
         return false;
       }
       if (!Directory.Exists(Preferences.xboxseriesxs_preferences.sdk_dir) || !File.Exists(RalvoVel.Combine(Preferences.xboxseriesxs_preferences.sdk_dir, "GRDK", "grdk.ini")))
       {
-        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Xbox Series XS.sdk_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_XboxSeriesXSSDK", (object) "open_prefs_tree");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Xbox Series XS.sdk_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_XboxSeriesXSSDK", "open_prefs_tree");
         return false;
       }
       if ("YYC" == runtime && (!File.Exists(Preferences.xboxseriesxs_preferences.visual_studio_path) || !Preferences.xboxseriesxs_preferences.visual_studio_path.EndsWith(".bat")))
       {
-        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Xbox Series XS.visual_studio_path" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_XboxSeriesXSVSPath", (object) "open_prefs_tree");
+        StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Xbox Series XS.visual_studio_path" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_XboxSeriesXSVSPath", "open_prefs_tree");
         return false;
       }
       Common.RequiresSubst = Preferences.xboxseriesxs_preferences.use_subst;

@@ -72,7 +72,7 @@ namespace SolbeTec.Plugins.Build
             // A desktop without chrome has no menu bar, so the build menu is left as it is.
             if (details.HasChrome())
             {
-                MenuBar mb = details.MasterMenuBar as MenuBar;
+                MenuBar mb = details.MasterMenuBar;
                 MenuBarEntry me2 = mb.RetrieveBarEntry("bar_build", true);
                 BuildMenu buildHackMenu = new BuildMenu();
                 mb.ReplaceEntry(me2, buildHackMenu);

@@ -107,7 +107,7 @@ namespace SolbeTec.Plugins.Build {
 		private void OnGameLimitExceeded( long actualSizeBytes, long allowedSizeBytes ) {
 			operaAuth.Output( "operagx_out_game_limitcannotupload_error" );
 			// Sizes are shown in megabytes, e.g. 157286400 bytes shows as 150.
-			this.operaAuth.Output( "operagx_out_game_limit_error_size_details", (float)actualSizeBytes / (float)bytesInMegabytes, (float)allowedSizeBytes / (float)bytesInMegabytes );
+			this.operaAuth.Output( "operagx_out_game_limit_error_size_details", actualSizeBytes / (float)bytesInMegabytes, allowedSizeBytes / (float)bytesInMegabytes );
 		}
 
 		private void OnUnsuccessfulLimitReceiving() {

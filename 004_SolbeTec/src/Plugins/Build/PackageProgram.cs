@@ -158,7 +158,7 @@ namespace SolbeTec.Plugins.Build
 							OperaGxDoPackage(_runtime, choice, _pf);
 						}, "OperaGXPackageType", "Dialog_Confirm", "machine.Platform Settings.operagx.default_package_choice");
 
-					GUIBase gadgetGUI4 = confirmDialog as GUIBase;
+					GUIBase gadgetGUI4 = confirmDialog;
 					if (confirmDialog != null)
 					{
 						// The dialog's "No" button carries the wallpaper choice and User1 the
@@ -2335,7 +2335,7 @@ namespace SolbeTec.Plugins.Build
 						}, null, null, "machine.Platform Settings.Windows.choice");
 
                     //increase the space for this dialog
-                    GUIBase gadgetGUI = confirmDialog as GUIBase;
+                    GUIBase gadgetGUI = confirmDialog;
                     // A wider dialog style makes room for the four buttons.
                     gadgetGUI.StyleName = "confirm_dialog_extra_large";
 				}

@@ -200,7 +200,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             for (int i = 0; i < pis.Length; ++i)
             {
                 var property = pis[i];
-                Core.Utils.Preferences.Prefs info = (Core.Utils.Preferences.Prefs)property.GetCustomAttribute<Core.Utils.Preferences.Prefs>();
+                Core.Utils.Preferences.Prefs info = property.GetCustomAttribute<Core.Utils.Preferences.Prefs>();
                 if ((info != null) && (info.full_name.Equals(specified)))
                 {
                     SolbeTec.Core.Utils.Preferences.PreferencesManager.SetValue(_pref.value, m_settings, property);

@@ -313,11 +313,11 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
             // Preference parameters are laid out as the platform name first, followed by every
             // allowed page size as text, for example "Windows", "1024x1024", "2048x2048".
-            m_platform = ((object[])_pref.Attributes.parameters)[0].ToString();
+            m_platform = _pref.Attributes.parameters[0].ToString();
 
             m_availableSizes = new List<string>();
 
-            foreach (object setting in ((object[])_pref.Attributes.parameters).Skip(1))
+            foreach (object setting in _pref.Attributes.parameters.Skip(1))
             {
                 string sizeStr = setting.ToString();
                 m_availableSizes.Add(sizeStr);

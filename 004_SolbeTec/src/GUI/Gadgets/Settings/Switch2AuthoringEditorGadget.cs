@@ -46,8 +46,8 @@ namespace SolbeTec.GUI.Gadgets.Settings
             mSwitch2OptionsId = _optionsResourceID;
             // Handlers are registered before AddLayout and LayoutCreated so onLayoutCreated runs
             // for the layout added below.
-            OnRender.DoEveryTime((RenderEvent)this.RenderContent);
-            OnLayoutCreated.DoEveryTime((EmptyCallback)this.onLayoutCreated);
+            OnRender.DoEveryTime(this.RenderContent);
+            OnLayoutCreated.DoEveryTime(this.onLayoutCreated);
 
             StyleName = "settings_switch_authoring_editor";
             // Non-Windows hosts get a layout without the open button, so onOpen can only be

@@ -55,8 +55,8 @@ namespace SolbeTec.GUI.Gadgets.Settings
         public virtual void Initialise(Preference _pref, GMOptionsBase _optionsResourceID)
         {
             m_pref = _pref;
-            OnRender.DoEveryTime((RenderEvent)this.RenderContent);
-            OnLayoutCreated.DoEveryTime((EmptyCallback)this.onLayoutCreated);
+            OnRender.DoEveryTime(this.RenderContent);
+            OnLayoutCreated.DoEveryTime(this.onLayoutCreated);
             if (global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Windows)
             {
                 StyleName = "settings_switch_patch_maker_invalid_platform";

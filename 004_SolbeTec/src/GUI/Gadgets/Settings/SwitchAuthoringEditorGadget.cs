@@ -43,8 +43,8 @@ namespace SolbeTec.GUI.Gadgets.Settings
         {
             m_pref = _pref;
             mSwitchOptionsId = _optionsResourceID;
-            OnRender.DoEveryTime((RenderEvent)this.RenderContent);
-            OnLayoutCreated.DoEveryTime((EmptyCallback)this.onLayoutCreated);
+            OnRender.DoEveryTime(this.RenderContent);
+            OnLayoutCreated.DoEveryTime(this.onLayoutCreated);
 
             StyleName = "settings_switch_authoring_editor";
             // Non-Windows hosts get a layout without the open button, so onOpen can only be

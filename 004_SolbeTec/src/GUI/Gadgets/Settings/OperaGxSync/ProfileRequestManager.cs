@@ -83,7 +83,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
             try
             {
                 var gxcUrl = MacroExpansion.Expand("${gxc_server}");
-                var profileInfo = (Dictionary<string, object>)JsonHelper.DeserializeObject(operaAuth.Get(gxcUrl, "gms/profile"));
+                var profileInfo = JsonHelper.DeserializeObject(operaAuth.Get(gxcUrl, "gms/profile"));
                 var data = JsonHelper.ReadField<Dictionary<string, object>>(profileInfo, "data");
                 return (data != null ? JsonHelper.ReadField<string>(data, "username") : null) ?? "";
             }
