@@ -475,7 +475,7 @@ namespace SolbeTec.Plugins.Build
       string path1 = "${temp_directory}";
       if (Common.Macros != null)
       {
-        string str = string.Empty;
+        string str;
         if (Common.Macros.TryGetValue(Common.TempDirectoryMacroKey, out str))
           path1 = str;
       }
@@ -488,7 +488,7 @@ namespace SolbeTec.Plugins.Build
       {
         if (Common.Macros != null)
         {
-          string str = string.Empty;
+          string str;
           if (Common.Macros.TryGetValue(Common.TempDirectoryMacroKey, out str))
             return str;
         }
@@ -508,7 +508,7 @@ namespace SolbeTec.Plugins.Build
       {
         if (Macros != null)
         {
-          string str = string.Empty;
+          string str;
           if (Macros.TryGetValue(RuntimeLocationMacroKey, out str))
             return str;
         }
@@ -658,7 +658,7 @@ namespace SolbeTec.Plugins.Build
     /// </summary>
     private static char MapPath(string _macroName)
     {
-      string path = string.Empty;
+      string path;
       char freeDriveLetter = Common.GetFreeDriveLetter();
       if (freeDriveLetter != char.MinValue)
       {

@@ -566,7 +566,7 @@ namespace SolbeTec.Plugins.Build
 
             foreach (Process proc in processes)
             {
-                string pname = string.Empty;
+                string pname;
                 try
                 {
                     // Reading the name of a process that has already exited throws, so that entry

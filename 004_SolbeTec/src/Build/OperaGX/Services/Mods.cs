@@ -75,7 +75,7 @@ namespace Build.OperaGX.Services
 			int pageSize = 1000;
 			int iPageNo = 0;
 
-			bool bQuery = true;
+			bool bQuery;
 
 			try
 			{

@@ -170,7 +170,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
         return;
       }
 
-      int index = 0;
+      int index;
 
       m_key0.Text = split[0];
       // A slot saved with no type selected has an empty index, which fails to parse, so the combo

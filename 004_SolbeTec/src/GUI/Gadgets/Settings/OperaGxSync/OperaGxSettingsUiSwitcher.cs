@@ -157,7 +157,6 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
 
             GameSelectionChanged.Throw();
 
-            string previousProjectId = m_gamesInformation.SelectedItemId;
             // Remembered so the tip logic uses the freshly typed id rather than the stored one.
             lastGuidText = newText;
             SetupUi();

@@ -92,7 +92,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
                     }
                 }
             }
-            catch (Exception exc)
+            catch (Exception)
             { }
 
             return new BuildVersion("0");

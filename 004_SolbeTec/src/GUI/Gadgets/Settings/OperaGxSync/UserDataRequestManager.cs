@@ -35,11 +35,10 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
             groups = operaGroupsManager.GXC_GetGroups();
 
             bool ok;
-            string userName;
             if(HandlesMods)
-                games = Mods.GXC_ListMods(operaAuthorization, out userName, out ok);
+                games = Mods.GXC_ListMods(operaAuthorization, out _, out ok);
             else
-                games = Games.GXC_ListGames(operaAuthorization, out userName, out ok);
+                games = Games.GXC_ListGames(operaAuthorization, out _, out ok);
 
             // An empty group list counts as failure even when the listing call succeeded.
             return groups.Count > 0 && ok;
