@@ -77,12 +77,12 @@ namespace SolbeTec.Plugins.Build
     {
       if (string.IsNullOrWhiteSpace(deviceKey))
         return null;
-      Dictionary<string, object> dictionary = SolbeTec.User.DeviceManager.GetPlatformDeviceManager("android").Save();
-      Dictionary<string, object> dictionary2 = dictionary.ContainsKey("User") ? dictionary["User"] as Dictionary<string, object> : null;
-      Dictionary<string, object> dictionary3 = dictionary.ContainsKey("Auto") ? dictionary["Auto"] as Dictionary<string, object> : null;
-      if (dictionary2 != null && dictionary2.ContainsKey(deviceKey))
-        return dictionary2[deviceKey] as Dictionary<string, object>;
-      return dictionary3 != null && dictionary3.ContainsKey(deviceKey) ? dictionary3[deviceKey] as Dictionary<string, object> : null;
+      Dictionary<string, object> devices = SolbeTec.User.DeviceManager.GetPlatformDeviceManager("android").Save();
+      Dictionary<string, object> userDevices = devices.ContainsKey("User") ? devices["User"] as Dictionary<string, object> : null;
+      Dictionary<string, object> autoDevices = devices.ContainsKey("Auto") ? devices["Auto"] as Dictionary<string, object> : null;
+      if (userDevices != null && userDevices.ContainsKey(deviceKey))
+        return userDevices[deviceKey] as Dictionary<string, object>;
+      return autoDevices != null && autoDevices.ContainsKey(deviceKey) ? autoDevices[deviceKey] as Dictionary<string, object> : null;
     }
 
     /// <summary>
@@ -163,9 +163,9 @@ namespace SolbeTec.Plugins.Build
     public static void WriteAndroidTargetOptions(string runtime)
     {
       // Without a matching device, the file still gets written, holding only "runtime".
-      Dictionary<string, object> target1 = LookupAndroidDevice(SolbeTec.User.TargetManager.Device) ?? new Dictionary<string, object>();
-      target1["runtime"] = runtime;
-      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(target1, true, true);
+      Dictionary<string, object> target = LookupAndroidDevice(SolbeTec.User.TargetManager.Device) ?? new Dictionary<string, object>();
+      target["runtime"] = runtime;
+      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(target, true, true);
       FileIO.CreateFolder(RalvoVel.GetDirectoryName(TargetOptions));
       File.WriteAllLines(TargetOptions, new string[1]{ data });
     }
@@ -472,14 +472,14 @@ namespace SolbeTec.Plugins.Build
     /// </summary>
     internal static string DestFolder(string runtime)
     {
-      string path1 = "${temp_directory}";
+      string tempDir = "${temp_directory}";
       if (Common.Macros != null)
       {
         string str;
         if (Common.Macros.TryGetValue(Common.TempDirectoryMacroKey, out str))
-          path1 = str;
+          tempDir = str;
       }
-      return MacroExpansion.Expand(RalvoVel.Combine(path1, Common.ProjectName.Replace(" ", "_") + "_" + Common.DestRandom.ToString("X") + "_" + runtime));
+      return MacroExpansion.Expand(RalvoVel.Combine(tempDir, Common.ProjectName.Replace(" ", "_") + "_" + Common.DestRandom.ToString("X") + "_" + runtime));
     }
 
     internal static string TempDirectory
@@ -987,13 +987,13 @@ namespace SolbeTec.Plugins.Build
     /// </summary>
     internal static bool IsGMRTDevPath(string path)
     {
-      string environmentVariable = Environment.GetEnvironmentVariable("YYC_WORKSPACE");
-      if (string.IsNullOrEmpty(environmentVariable))
+      string workspace = Environment.GetEnvironmentVariable("YYC_WORKSPACE");
+      if (string.IsNullOrEmpty(workspace))
         return false;
-      Log.WriteLine(eLog.Debug, "GMRT Dev workspace found: " + environmentVariable);
-      string fullPath1 = Path.GetFullPath(environmentVariable);
-      string fullPath2 = Path.GetFullPath(path);
-      return fullPath2.StartsWith(fullPath1 + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
+      Log.WriteLine(eLog.Debug, "GMRT Dev workspace found: " + workspace);
+      string workspaceFullPath = Path.GetFullPath(workspace);
+      string fullPath = Path.GetFullPath(path);
+      return fullPath.StartsWith(workspaceFullPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
     }
 
     internal static void RunGMRT(
@@ -1276,9 +1276,9 @@ namespace SolbeTec.Plugins.Build
         });
         return false;
       }
-      foreach (ResourceBase resourceBase1 in ProjectInfo.Current.GetResourcesByType<GMExtension>())
+      foreach (ResourceBase extension in ProjectInfo.Current.GetResourcesByType<GMExtension>())
       {
-        foreach (GMExtensionFile file in (resourceBase1 as GMExtension).files)
+        foreach (GMExtensionFile file in (extension as GMExtension).files)
         {
           foreach (GMExtensionFunction function in file.functions)
           {
@@ -1289,12 +1289,12 @@ namespace SolbeTec.Plugins.Build
               ResourceList<int> args = function.args;
               if (4 < args.Count)
               {
-                int val1 = args[0];
+                int firstArgType = args[0];
                 for (int index = 1; index < args.Count; ++index)
                 {
-                  if (args[index] != val1)
+                  if (args[index] != firstArgType)
                   {
-                    string str = string.Format("Error : Extension Function Invalid : Extension \"{0}\" has File \"{1}\" with Function \"{2}\" having more than 4 arguments which are not all the same type. This will cause a runtime error if called.", resourceBase1.name, file.filename, function.name);
+                    string str = string.Format("Error : Extension Function Invalid : Extension \"{0}\" has File \"{1}\" with Function \"{2}\" having more than 4 arguments which are not all the same type. This will cause a runtime error if called.", extension.name, file.filename, function.name);
                     StudioConsole.WriteLine(eOutputStream.Error, str);
                     messages.Add(function.name);
                     // Records each function once, at its first mismatching argument.
@@ -1453,14 +1453,14 @@ namespace SolbeTec.Plugins.Build
         platform = SolbeTec.User.TargetManager.Platform;
       if ("Test" == platform)
         platform = SolbeTec.User.TargetManager.TestPlatform_Actual;
-      Dictionary<string, object> dictionary1 = SolbeTec.User.DeviceManager.GetPlatformDeviceManager(platform).Save();
-      Dictionary<string, object> dictionary2;
-      if (dictionary1.ContainsKey(SolbeTec.User.TargetManager.Device))
-        dictionary2 = dictionary1[SolbeTec.User.TargetManager.Device] as Dictionary<string, object>;
+      Dictionary<string, object> devices = SolbeTec.User.DeviceManager.GetPlatformDeviceManager(platform).Save();
+      Dictionary<string, object> target;
+      if (devices.ContainsKey(SolbeTec.User.TargetManager.Device))
+        target = devices[SolbeTec.User.TargetManager.Device] as Dictionary<string, object>;
       else
-        dictionary2 = dictionary1.Count <= 0 || !(platform != "HTML5") || !(platform != "switch") || !(platform != "switch2") ? new Dictionary<string, object>() : dictionary1.First<KeyValuePair<string, object>>().Value as Dictionary<string, object>;
-      dictionary2["runtime"] = runtime;
-      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(dictionary2, true, true);
+        target = devices.Count <= 0 || !(platform != "HTML5") || !(platform != "switch") || !(platform != "switch2") ? new Dictionary<string, object>() : devices.First<KeyValuePair<string, object>>().Value as Dictionary<string, object>;
+      target["runtime"] = runtime;
+      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(target, true, true);
       FileIO.CreateFolder(RalvoVel.GetDirectoryName(Common.TargetOptions));
       File.WriteAllLines(Common.TargetOptions, new string[1]{ data });
     }
@@ -1728,13 +1728,13 @@ namespace SolbeTec.Plugins.Build
 
     public static void WriteiOSTargetOptions(string runtime)
     {
-      Dictionary<string, object> dictionary1 = SolbeTec.User.DeviceManager.GetPlatformDeviceManager("ios").Save();
+      Dictionary<string, object> devices = SolbeTec.User.DeviceManager.GetPlatformDeviceManager("ios").Save();
       // The device entry is copied, so the host details added below do not change the device
       // manager's stored data.
-      Dictionary<string, object> dictionary2 = dictionary1.ContainsKey(SolbeTec.User.TargetManager.Device) ? new Dictionary<string, object>(dictionary1[SolbeTec.User.TargetManager.Device] as Dictionary<string, object>) : new Dictionary<string, object>();
-      if (dictionary2.ContainsKey("hostmac"))
+      Dictionary<string, object> target = devices.ContainsKey(SolbeTec.User.TargetManager.Device) ? new Dictionary<string, object>(devices[SolbeTec.User.TargetManager.Device] as Dictionary<string, object>) : new Dictionary<string, object>();
+      if (target.ContainsKey("hostmac"))
       {
-        Dictionary<string, object> macDetails = (SolbeTec.User.DeviceManager.GetPlatformDeviceManager("Mac") as MacDeviceManager).GetMacDetails(dictionary2["hostmac"] as string);
+        Dictionary<string, object> macDetails = (SolbeTec.User.DeviceManager.GetPlatformDeviceManager("Mac") as MacDeviceManager).GetMacDetails(target["hostmac"] as string);
         if (macDetails == null && Platform.OSType == global::Core.CoreOS.OSType.Mac)
           macDetails = new Dictionary<string, object>();
         foreach (KeyValuePair<string, object> keyValuePair in macDetails)
@@ -1742,11 +1742,11 @@ namespace SolbeTec.Plugins.Build
           // The device keeps its own display name. Any other key already on the device entry makes
           // Add throw.
           if (keyValuePair.Key != "displayname")
-            dictionary2.Add(keyValuePair.Key, keyValuePair.Value);
+            target.Add(keyValuePair.Key, keyValuePair.Value);
         }
       }
-      dictionary2["runtime"] = runtime;
-      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(dictionary2, true, true);
+      target["runtime"] = runtime;
+      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(target, true, true);
       FileIO.CreateFolder(RalvoVel.GetDirectoryName(Common.TargetOptions));
       File.WriteAllLines(Common.TargetOptions, new string[1]
       {
@@ -2145,13 +2145,13 @@ namespace SolbeTec.Plugins.Build
 
     public static void WritetvOSTargetOptions(string runtime)
     {
-      Dictionary<string, object> dictionary1 = SolbeTec.User.DeviceManager.GetPlatformDeviceManager("tvos").Save();
+      Dictionary<string, object> devices = SolbeTec.User.DeviceManager.GetPlatformDeviceManager("tvos").Save();
       // The device entry is copied, so the host details added below do not change the device
       // manager's stored data.
-      Dictionary<string, object> dictionary2 = dictionary1.ContainsKey(SolbeTec.User.TargetManager.Device) ? new Dictionary<string, object>(dictionary1[SolbeTec.User.TargetManager.Device] as Dictionary<string, object>) : new Dictionary<string, object>();
-      if (dictionary2.ContainsKey("hostmac"))
+      Dictionary<string, object> target = devices.ContainsKey(SolbeTec.User.TargetManager.Device) ? new Dictionary<string, object>(devices[SolbeTec.User.TargetManager.Device] as Dictionary<string, object>) : new Dictionary<string, object>();
+      if (target.ContainsKey("hostmac"))
       {
-        Dictionary<string, object> macDetails = (SolbeTec.User.DeviceManager.GetPlatformDeviceManager("Mac") as MacDeviceManager).GetMacDetails(dictionary2["hostmac"] as string);
+        Dictionary<string, object> macDetails = (SolbeTec.User.DeviceManager.GetPlatformDeviceManager("Mac") as MacDeviceManager).GetMacDetails(target["hostmac"] as string);
         if (macDetails == null && Platform.OSType == global::Core.CoreOS.OSType.Mac)
           macDetails = new Dictionary<string, object>();
         foreach (KeyValuePair<string, object> keyValuePair in macDetails)
@@ -2159,11 +2159,11 @@ namespace SolbeTec.Plugins.Build
           // The device keeps its own display name. Any other key already on the device entry makes
           // Add throw.
           if (keyValuePair.Key != "displayname")
-            dictionary2.Add(keyValuePair.Key, keyValuePair.Value);
+            target.Add(keyValuePair.Key, keyValuePair.Value);
         }
       }
-      dictionary2["runtime"] = runtime;
-      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(dictionary2, true, true);
+      target["runtime"] = runtime;
+      string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(target, true, true);
       FileIO.CreateFolder(RalvoVel.GetDirectoryName(Common.TargetOptions));
       File.WriteAllLines(Common.TargetOptions, new string[1]
       {
@@ -2192,26 +2192,25 @@ namespace SolbeTec.Plugins.Build
     {
       if (ProjectInfo.Current == null)
         return false;
-      GMMainOptions options1 = ProjectInfo.Current.GetOptions<GMMainOptions>();
-      GMWindowsOptions options2 = ProjectInfo.Current.GetOptions<GMWindowsOptions>();
-      if (options1 == null || options2 == null)
+      GMMainOptions mainOptions = ProjectInfo.Current.GetOptions<GMMainOptions>();
+      GMWindowsOptions windowsOptions = ProjectInfo.Current.GetOptions<GMWindowsOptions>();
+      if (mainOptions == null || windowsOptions == null)
         return false;
-      GMWindowsOptions platformOption1 = options2;
       // Display name, executable name and an ICO icon are required only when packaging. A run only
       // checks the YYC tool path.
-      if (_package && string.IsNullOrWhiteSpace(platformOption1.option_windows_display_name))
+      if (_package && string.IsNullOrWhiteSpace(windowsOptions.option_windows_display_name))
       {
         StudioConsole.WriteLine(eOutputStream.Error, "open_options_editor,Main,,,game.Main Options.General.app_id" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_WindowsPackageName");
         return false;
       }
-      if (_package && string.IsNullOrWhiteSpace(platformOption1.option_windows_executable_name))
+      if (_package && string.IsNullOrWhiteSpace(windowsOptions.option_windows_executable_name))
       {
         StudioConsole.WriteLine(eOutputStream.Error, "open_options_editor,Main,,,game.Main Options.General.app_id" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_WindowsExeName");
         return false;
       }
       if (_package)
       {
-        TelvoTia telvoTia = !string.IsNullOrEmpty(platformOption1.option_windows_icon) ? TelvoTia.FromFilename(platformOption1.option_windows_icon) : (TelvoTia) null;
+        TelvoTia telvoTia = !string.IsNullOrEmpty(windowsOptions.option_windows_icon) ? TelvoTia.FromFilename(windowsOptions.option_windows_icon) : (TelvoTia) null;
         if (telvoTia == null || telvoTia.Format != ImageFormat.ICO)
         {
           StudioConsole.WriteLine(eOutputStream.Error, "open_options_editor,Windows,,,game.Windows.Images.game_icon" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_WindowsIcon");

@@ -158,7 +158,7 @@ namespace SolbeTec.Plugins.Build
 							OperaGxDoPackage(_runtime, choice, _pf);
 						}, "OperaGXPackageType", "Dialog_Confirm", "machine.Platform Settings.operagx.default_package_choice");
 
-					GUIBase gadgetGUI4 = confirmDialog;
+					GUIBase dialogGUI = confirmDialog;
 					if (confirmDialog != null)
 					{
 						// The dialog's "No" button carries the wallpaper choice and User1 the
@@ -178,21 +178,21 @@ namespace SolbeTec.Plugins.Build
 								button_No.Destroy();
 							}
 
-							gadgetGUI4.StyleName = "confirm_dialog_large";
+							dialogGUI.StyleName = "confirm_dialog_large";
 						}
 						else
 						{
-							gadgetGUI4.StyleName = "confirm_dialog_extra_large";
+							dialogGUI.StyleName = "confirm_dialog_extra_large";
 						}
 					}
 
 					// find buttons
-					Button button_Yes = gadgetGUI4.FindGadget<Button>("yes_button");
+					Button button_Yes = dialogGUI.FindGadget<Button>("yes_button");
 					// The buttons are searched again by gadget name, so an unavailable choice that
 					// is still in the layout cannot be clicked.
-					Button button_Game = gadgetGUI4.FindGadget<Button>("no_button");
-					Button button_Mod = gadgetGUI4.FindGadget<Button>("user1_button");
-					Button button_Zip = gadgetGUI4.FindGadget<Button>("user2_button");
+					Button button_Game = dialogGUI.FindGadget<Button>("no_button");
+					Button button_Mod = dialogGUI.FindGadget<Button>("user1_button");
+					Button button_Zip = dialogGUI.FindGadget<Button>("user2_button");
 
 					// deactivate the buttons of locked mod features
 					if (!is_wallpaper_feature_enabled && button_Game != null)
@@ -2335,9 +2335,9 @@ namespace SolbeTec.Plugins.Build
 						}, null, null, "machine.Platform Settings.Windows.choice");
 
                     //increase the space for this dialog
-                    GUIBase gadgetGUI = confirmDialog;
+                    GUIBase dialogGUI = confirmDialog;
                     // A wider dialog style makes room for the four buttons.
-                    gadgetGUI.StyleName = "confirm_dialog_extra_large";
+                    dialogGUI.StyleName = "confirm_dialog_extra_large";
 				}
 				else
 				{

@@ -680,17 +680,17 @@ namespace SolbeTec.Plugins.Build
                             // gives an empty string, Parse throws, and the catch logs and skips
                             // that line.
                             string pidString = new string(currentProcess.Trim().TakeWhile(char.IsDigit).ToArray());
-                            Process process1 = Process.GetProcessById(Int32.Parse(pidString));
+                            Process runningProcess = Process.GetProcessById(Int32.Parse(pidString));
 
-                            if (process1!=null && (!process1.HasExited))
+                            if (runningProcess!=null && (!runningProcess.HasExited))
                             {
-                                Log.WriteLine(eLog.Debug, "Checking processes named '" + process1.ProcessName + "'");
+                                Log.WriteLine(eLog.Debug, "Checking processes named '" + runningProcess.ProcessName + "'");
                                 // This exact name check filters out the substring hits from grep,
                                 // including grep itself.
-                                if (process1.ProcessName == shortProcessName)
+                                if (runningProcess.ProcessName == shortProcessName)
                                 {
-                                    Log.WriteLine(eLog.Debug, "Attempting to kill process named '" + process1.ProcessName + "'");
-                                    KillMacProcessTree(process1, pidString);
+                                    Log.WriteLine(eLog.Debug, "Attempting to kill process named '" + runningProcess.ProcessName + "'");
+                                    KillMacProcessTree(runningProcess, pidString);
                                 }
                             }
                         }
@@ -728,12 +728,12 @@ namespace SolbeTec.Plugins.Build
                     try
                     {
                         string pidString = new string(currentProcess.Trim().TakeWhile(char.IsDigit).ToArray());
-                        Process process1 = Process.GetProcessById(Int32.Parse(pidString));
-                        if (process1 != null && (!process1.HasExited))
+                        Process childProcess = Process.GetProcessById(Int32.Parse(pidString));
+                        if (childProcess != null && (!childProcess.HasExited))
                         {
                             // Descendants are killed depth-first, before their parent, so children
                             // are not reparented and missed.
-                            KillMacProcessTree(process1, pidString);
+                            KillMacProcessTree(childProcess, pidString);
                         }
                     }
                     catch (Exception e)
