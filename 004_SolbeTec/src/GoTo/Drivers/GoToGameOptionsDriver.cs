@@ -443,11 +443,11 @@ namespace SolbeTec.GoTo.Drivers
         {
             if (m_preferences != null)
             {
-                foreach (var obj in m_prefnames)
+                foreach (var prefNames in m_prefnames)
                 {
                     // Clearing sets the names to null so they are localised again on the next
                     // search; the preference lists and choice texts stay as they are.
-                    Array.Clear(obj.Value, 0, obj.Value.Length);
+                    Array.Clear(prefNames.Value, 0, prefNames.Value.Length);
                 }
             }
         }

@@ -177,9 +177,9 @@ namespace SolbeTec.Plugins.Build
     /// </summary>
     public static bool HasReservedKeyword(string _string)
     {
-      string[] strArray = _string.Split('.');
+      string[] segments = _string.Split('.');
       bool hasReserved = false;
-      foreach (string str in strArray)
+      foreach (string str in segments)
 	      hasReserved |= "abstract" == str || "assert" == str || "boolean" == str || "break" == str || "byte" == str || "case" == str || "catch" == str || "char" == str || "class" == str || "const" == str || "continue" == str || "default" == str || "do" == str || "double" == str || "else" == str || "enum" == str || "extends" == str || "final" == str || "finally" == str || "float" == str || "for" == str || "goto" == str || "if" == str || "implements" == str || "import" == str || "instanceof" == str || "int" == str || "interface" == str || "long" == str || "native" == str || "new" == str || "package" == str || "private" == str || "protected" == str || "public" == str || "return" == str || "short" == str || "static" == str || "strictfp" == str || "super" == str || "switch" == str || "synchronized" == str || "this" == str || "throw" == str || "throws" == str || "transient" == str || "try" == str || "void" == str || "volatile" == str || "while" == str || "false" == str || "null" == str || "true" == str;
       return hasReserved;
     }
@@ -351,11 +351,11 @@ namespace SolbeTec.Plugins.Build
       int largestVersion = 0;
       SolbeTec.FileAPI.FileSystem.GetDirectoryEntries(Path.Combine(pathToSdk, "platforms"), SearchOption.TopDirectoryOnly, (r, ud) =>
       {
-        foreach (string str in (string[]) r)
+        foreach (string folderName in (string[]) r)
         {
-          string[] strArray = str.Split('-');
+          string[] nameParts = folderName.Split('-');
           int result;
-          if (strArray.Length == 2 && int.TryParse(strArray[1], out result) && result > largestVersion)
+          if (nameParts.Length == 2 && int.TryParse(nameParts[1], out result) && result > largestVersion)
             largestVersion = result;
         }
       }, (r, msg, ud) => { }).wait();
@@ -1167,7 +1167,7 @@ namespace SolbeTec.Plugins.Build
         string prefabDir = MacroExpansion.Expand(RalvoVel.Combine("${CommonApplicationData}", "${program_dir_name}", "Prefabs"));
         string tempFolder = PreferencesManager.GetSetting<string>("machine.General Settings.Paths.IDE.TempFolder");
         string tool = ProjectTool.Locator.FindTool();
-        string[] strArray = new string[]
+        string[] arguments = new string[]
         {
           "\"" + MacroExpansion.Expand("${project_full_filename}") + "\"",
           "-o \"" + outputDir + "\"",
@@ -1190,7 +1190,7 @@ namespace SolbeTec.Plugins.Build
           extraArgs
         };
         // Empty options are filtered out before joining, so unset switches leave no double spaces.
-        Common.BuildProcess = new CmdProcess(gmrtPath, string.Join<string>(' ', strArray.Where<string>(arg => !string.IsNullOrWhiteSpace(arg))), eOutputStream.Normal, showCommands, null, null);
+        Common.BuildProcess = new CmdProcess(gmrtPath, string.Join<string>(' ', arguments.Where<string>(arg => !string.IsNullOrWhiteSpace(arg))), eOutputStream.Normal, showCommands, null, null);
         Common.BuildProcess.OnCompletion.DoEveryTime(_exitcode =>
         {
           // Unlike WriteToBuildFile, any exit code here returns the state to Nothing, and
@@ -1540,12 +1540,12 @@ namespace SolbeTec.Plugins.Build
       PreferencesManager.UpdateBegin();
       foreach (KeyValuePair<string, SolbeTec.Core.Utils.Preferences.Preference> keyValuePair in PreferencesManager.Find("machine.Platform Settings.*", PrefSearchOptions.UseRegex))
       {
-        string[] strArray = keyValuePair.Key.Split(".");
-        if (strArray.Length >= 3)
+        string[] keyParts = keyValuePair.Key.Split(".");
+        if (keyParts.Length >= 3)
         {
-          string str = strArray[2];
+          string platformName = keyParts[2];
           if (keyValuePair.Value.Attributes?.Visibile.HasValue ?? false)
-            keyValuePair.Value.Attributes.Visibile = Common.CheckUserCanUsePlatform(str);
+            keyValuePair.Value.Attributes.Visibile = Common.CheckUserCanUsePlatform(platformName);
           PreferencesManager.m_ChangedList.Add(keyValuePair.Key);
         }
       }
@@ -1711,7 +1711,7 @@ namespace SolbeTec.Plugins.Build
       string option_ios_team_id = Common.GetPlatformOptions<GMiOSOptions>()?.option_ios_team_id;
       if (string.IsNullOrWhiteSpace(option_ios_team_id))
         option_ios_team_id = platform_preferences.ios_default_team_id;
-      List<string> stringList = new List<string>()
+      List<string> signingArgs = new List<string>()
       {
         "--ios-team=\"" + option_ios_team_id + "\"",
         "--ios-signing-style=\"" + platform_preferences.ios_signing_style + "\"",
@@ -1720,10 +1720,10 @@ namespace SolbeTec.Plugins.Build
       };
       if (platform_preferences.ios_signing_style == "manual")
       {
-        stringList.Add("--ios-signing-certificate=\"" + platform_preferences.ios_signing_certificate + "\"");
-        stringList.Add("--ios-provisioning-profile=\"" + platform_preferences.ios_provisioning_profile + "\"");
+        signingArgs.Add("--ios-signing-certificate=\"" + platform_preferences.ios_signing_certificate + "\"");
+        signingArgs.Add("--ios-provisioning-profile=\"" + platform_preferences.ios_provisioning_profile + "\"");
       }
-      return stringList;
+      return signingArgs;
     }
 
     public static void WriteiOSTargetOptions(string runtime)
@@ -1797,7 +1797,7 @@ namespace SolbeTec.Plugins.Build
       }, (a, msg, b) => { }).wait();
       if (json_devices == null || !json_devices.ContainsKey(key))
         return _dictDevices;
-      List<string> stringList = new List<string>();
+      List<string> usedNames = new List<string>();
       List<string> pairedDevicesMissing = new List<string>();
       foreach (object arg in json_devices[key] as ArrayList)
       {
@@ -1820,9 +1820,9 @@ namespace SolbeTec.Plugins.Build
               string displayName = param["displayname"]?.ToString() + " [" + _hostmac + "]";
               // Repeated names get a counter. For example, the second "iPad [mac1]" becomes "iPad
               // [mac1 (2)]".
-              for (int index = 2; stringList.Contains(displayName); ++index)
+              for (int index = 2; usedNames.Contains(displayName); ++index)
                 displayName = param["displayname"]?.ToString() + " [" + _hostmac + " (" + index.ToString() + ")]";
-              stringList.Add(displayName);
+              usedNames.Add(displayName);
               param["displayname"] = displayName;
               param["hostmac"] = _hostmac;
               _dictDevices.Add(param);

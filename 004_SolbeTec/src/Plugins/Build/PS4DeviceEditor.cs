@@ -188,9 +188,9 @@ namespace SolbeTec.Plugins.Build
             PS4DeviceManager manager = DeviceManager.GetPlatformDeviceManager("ps4") as PS4DeviceManager;
             if (manager != null)
             {
-                foreach (object obj in manager.UserDeviceSettings.Values)
+                foreach (object device in manager.UserDeviceSettings.Values)
                 {
-                    AddExistingDevice(stack, obj);
+                    AddExistingDevice(stack, device);
                 }
             }
         }
