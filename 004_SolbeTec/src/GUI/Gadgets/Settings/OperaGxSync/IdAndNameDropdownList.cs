@@ -16,7 +16,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
     {
         private ComboBox m_comboBox;
         private IReadOnlyList<ISelectionItem> items;
-        private IIdAndNameInforamitonManager itemsInforamiton;
+        private IIdAndNameInforamitonManager itemsInformation;
         private string localizedDescription;
 
         private WeakEventStruct<InputValueChanged> m_backing_OnValueChanged = new WeakEventStruct<InputValueChanged>();
@@ -44,12 +44,12 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
 
         public object GetSettings()
         {
-            return itemsInforamiton.SelectedItemId;
+            return itemsInformation.SelectedItemId;
         }
 
         public void Initialise(Preference _pref, GMOptionsBase _optionsResourceID)
         {
-            this.itemsInforamiton = FindInformationManager(_pref);
+            this.itemsInformation = FindInformationManager(_pref);
             this.localizedDescription = _pref.Attributes.localised_description;
 
             this.StyleName = "androidoptions_tools_version";
@@ -88,7 +88,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
             // Maps the chosen text back to an item by DisplayedName. Two items with the same text
             // resolve to the first one. Text that matches no item throws. SelectedItem is updated
             // even while events are suppressed.
-            this.itemsInforamiton.SelectedItem = this.items.First(item => item.DisplayedName == _selection);
+            this.itemsInformation.SelectedItem = this.items.First(item => item.DisplayedName == _selection);
             if (eventIsEnabled && this.OnValueChanged.HasListeners)
             {
                 this.OnValueChanged.Throw(_selection);
@@ -97,12 +97,12 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
 
         private void InitializeComboBoxWithCurrentItem()
         {
-            SetItems(new[] { this.itemsInforamiton.CurrentItemInGameOptions });
+            SetItems(new[] { this.itemsInformation.CurrentItemInGameOptions });
         }
 
         public void UpdateItems()
         {
-            SetItems(this.itemsInforamiton.GetItems());
+            SetItems(this.itemsInformation.GetItems());
         }
 
         private void SetItems(IReadOnlyList<ISelectionItem> newItems)
@@ -149,7 +149,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
             UpdateItems();
             // Reloads the full list first. With nothing chosen in this session, it falls back to
             // the item stored in game options.
-            this.Select(this.itemsInforamiton.SelectedItem ?? this.itemsInforamiton.CurrentItemInGameOptions);
+            this.Select(this.itemsInformation.SelectedItem ?? this.itemsInformation.CurrentItemInGameOptions);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
     [SettingsGadget(ePrefType.sso_groupName)]
     class OperaGroupNameSaver : StackPanel, ISettingsGadget
     {
-        private IIdAndNameInforamitonManager groupsInforamiton;
+        private IIdAndNameInforamitonManager groupsInformation;
 
         private WeakEventStruct<InputValueChanged> m_backing_OnValueChanged = new WeakEventStruct<InputValueChanged>();
         private WeakEventStruct<InputValueChanged> m_backing_OnForceSave = new WeakEventStruct<InputValueChanged>();
@@ -23,7 +23,7 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
 
         public object GetSettings()
         {
-            return this.groupsInforamiton.SelectedItemName;
+            return this.groupsInformation.SelectedItemName;
         }
 
         public void Initialise(Preference _pref, GMOptionsBase _optionsResourceID)
@@ -34,11 +34,11 @@ namespace SolbeTec.GUI.Gadgets.Settings.OperaGxSync
             // including unknown ones, uses the mod manager.
             if (_pref.name.StartsWith("game.OperaGX.Game."))
             {
-                this.groupsInforamiton = OperaGxGameGroupsInformationManager.Instance;
+                this.groupsInformation = OperaGxGameGroupsInformationManager.Instance;
             }
             else
             {
-                this.groupsInforamiton = OperaGxModGroupsInformationManager.Instance;
+                this.groupsInformation = OperaGxModGroupsInformationManager.Instance;
             }
         }
 
