@@ -406,15 +406,15 @@ class Program
         //All the root nodes are the ones that are never referenced in other dependency lists
         foreach (var dep in deps)
         {
-            foreach (var dep2 in deps)
+            foreach (var otherDep in deps)
             {
                 // Equality compares only ScopedName, so a dependency listed at a different version
                 // still removes that package as a root, and an entry listing itself does not
                 // remove itself. Example: A→[B], B→[C], C→[] leaves only A; if A→[B] and B→[A],
                 // both are removed and the result is empty.
-                if (trees.ContainsKey(dep2.Key) && dep.Key != dep2.Key && dep.Value.Contains(dep2.Key))
+                if (trees.ContainsKey(otherDep.Key) && dep.Key != otherDep.Key && dep.Value.Contains(otherDep.Key))
                 {
-                    trees.Remove(dep2.Key);
+                    trees.Remove(otherDep.Key);
                 }
             }
         }

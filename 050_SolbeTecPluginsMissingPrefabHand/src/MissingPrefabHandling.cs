@@ -419,10 +419,10 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
       {
         // Progress is completed / (queued + completed). For example, 1 completed and 3 still
         // queued gives 0.25.
-        int num = completedMissingPrefabUpdateRequests.Count;
-        int requestedCount = queuedMissingPrefabUpdateRequests.Count + num;
+        int completedCount = completedMissingPrefabUpdateRequests.Count;
+        int requestedCount = queuedMissingPrefabUpdateRequests.Count + completedCount;
 
-        UpdateProgressBar((float)num / (float)requestedCount);
+        UpdateProgressBar((float)completedCount / (float)requestedCount);
       }
     }
 

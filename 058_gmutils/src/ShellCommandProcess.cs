@@ -58,20 +58,20 @@ class ShellCommandProcess : Process
 
     public void SetupProcessOutputCallbacks()
     {
-        OutputDataReceived += new DataReceivedEventHandler((sender, args1) =>
+        OutputDataReceived += new DataReceivedEventHandler((sender, e) =>
         {
             // Data is null once the stream closes, and blank lines are not logged either.
-            if (!string.IsNullOrEmpty(args1.Data))
+            if (!string.IsNullOrEmpty(e.Data))
             {
-                Log.WriteLine(args1.Data);
+                Log.WriteLine(e.Data);
             }
         });
 
-        ErrorDataReceived += new DataReceivedEventHandler((sender, args1) =>
+        ErrorDataReceived += new DataReceivedEventHandler((sender, e) =>
         {
-            if (!string.IsNullOrEmpty(args1.Data))
+            if (!string.IsNullOrEmpty(e.Data))
             {
-                Log.WriteLine(args1.Data);
+                Log.WriteLine(e.Data);
             }
         });
 
