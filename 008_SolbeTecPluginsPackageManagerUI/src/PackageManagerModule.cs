@@ -75,7 +75,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
         {
             StyleName = "pman_sources_window";
 
-            GUIBase root = (((LayoutManager.CreateLayout("PkgMan_SourcesDialog")[0]) as Window) as GUIBase).FindGadget("root_panel");
+            GUIBase root = ((LayoutManager.CreateLayout("PkgMan_SourcesDialog")[0]) as Window).FindGadget("root_panel");
             AddChildGadget(root, true);
             Width = GUIMeasurement.DpiPixels(800);
             Height = GUIMeasurement.DpiPixels(700);

@@ -532,9 +532,9 @@ namespace SolbeTec.Plugins.LocalPackage
                             // This runs inside the loop, once per selected non-folder. The HashSet
                             // keeps repeated marking harmless. Entries the user picked keep their
                             // true value and are never downgraded to faded.
-                            foreach (ResourceBase resource2 in extraResources.Except(_filterMap).ToList())
+                            foreach (ResourceBase extraResource in extraResources.Except(_filterMap).ToList())
                             {
-                                resourceFilterMap[resource2] = false;
+                                resourceFilterMap[extraResource] = false;
                             }
                         }
                     }
@@ -707,7 +707,7 @@ namespace SolbeTec.Plugins.LocalPackage
                     icon = ResourcesHelper.GetResourceIcon(child.resourceId);
                 }
                 TreeViewNode childNode = MakeNode(child.name, icon, _onDoubleClick);
-                childNode.Tag = child.resourceId == null ? (object) child.folderPath : child.resourceId;
+                childNode.Tag = child.resourceId == null ? child.folderPath : child.resourceId;
                 m_nodeMap[childNode.Tag] = childNode;
                 _tree.AddNode(childNode, _parentNode);
 
@@ -958,7 +958,7 @@ namespace SolbeTec.Plugins.LocalPackage
                 {
                     if (resource is GMIncludedFile incFile)
                     {
-                        incFiles.Add(incFile as GMIncludedFile);
+                        incFiles.Add(incFile);
                     }
                     else
                     {
@@ -1111,7 +1111,6 @@ namespace SolbeTec.Plugins.LocalPackage
                     }
                 }
 
-                GMProject mainProj = ProjectManager.Current;
                 // The importing flag stays set for the whole swap loop and is cleared only after
                 // it. If an exception is thrown in the loop, the flag stays true.
                 ProjectInfo.Importing = true;

@@ -100,8 +100,8 @@ namespace gmpm.PackageClients
                                                 System.Text.Encoding.UTF8,
                                                 "application/json");
 
-                var url2 = new Uri(new Uri(registryUrl), $"-/user/org.couchdb.user:{username}");
-                HttpResponseMessage response = await httpClient.PutAsync(url2, content);
+                var userUrl = new Uri(new Uri(registryUrl), $"-/user/org.couchdb.user:{username}");
+                HttpResponseMessage response = await httpClient.PutAsync(userUrl, content);
 
                 string responseBody = await response.Content.ReadAsStringAsync();
 
@@ -407,7 +407,7 @@ namespace gmpm.PackageClients
 
         internal override async Task<int> Install(string packageFile, string installPath, string registry, string username, string password, string gmToken = null, string deviceId = null, string email = null)
         {
-            int r = 0;
+            int r;
             
             if(!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password))
             {
@@ -747,7 +747,7 @@ namespace gmpm.PackageClients
 
         private int ReformatModules(string modulesRoot, string installPath)
         {
-            int r = 0;
+            int r;
 
             r = GetAllNodeModules(modulesRoot, installPath, out Dictionary<string, ModuleData> modules);
             if (r != 0)
@@ -895,13 +895,13 @@ namespace gmpm.PackageClients
             var uri = new Uri(registry);
             //name can include port(:)
             var name = uri.Host;
-            var name2 = uri.Authority;
+            var authority = uri.Authority;
 
             string authToken = string.Empty;
 
             //find the location of the user config file from npm's config
-            var (r2, json) = SysUtil.RunShellCommandGetOutput(Environment.CurrentDirectory, NPMPath + " config ls -l --json", false);
-            if (r2 == 0)
+            var (exitCode, json) = SysUtil.RunShellCommandGetOutput(Environment.CurrentDirectory, NPMPath + " config ls -l --json", false);
+            if (exitCode == 0)
             {
                 dynamic npmConfig = Newtonsoft.Json.JsonConvert.DeserializeObject(json);
                 if(npmConfig == null)
@@ -923,7 +923,7 @@ namespace gmpm.PackageClients
                             {
                                 var rName = matches[0].Groups[1].Value;
                                 var t = matches[0].Groups[2].Value;
-                                if ((rName == name || rName == name2))
+                                if ((rName == name || rName == authority))
                                 {
                                     authToken = t;
                                     return (success: true, authToken);
@@ -973,7 +973,7 @@ namespace gmpm.PackageClients
 
         internal override async Task<Dictionary<string,string>> GetAllAvailablePackages(string registryUrl, string registryPackagesUrlPath, string username, string password, string gmToken = null, string deviceId = null, string email = null)
         {
-            var (success, authToken) = await GetAuthToken(registryUrl, username, password);
+            var (_, authToken) = await GetAuthToken(registryUrl, username, password);
 
 			var packages = new Dictionary<string, string>();
             
@@ -1026,7 +1026,7 @@ namespace gmpm.PackageClients
 
         internal override async Task<string> GetPackageInfo(string registryUrl, string packageName, string version, string username, string password, string gmToken = null, string deviceId = null, string email = null)
         {
-			var (success, authToken) = await GetAuthToken(registryUrl, username, password);
+			var (_, authToken) = await GetAuthToken(registryUrl, username, password);
 
 			Uri baseUri = new Uri(registryUrl);
             //packageName is in @scope/package format here, which is annoying as hell for file urls
@@ -1044,7 +1044,7 @@ namespace gmpm.PackageClients
 
         internal override async Task<string> GetPackageVersionsInfo(string registryUrl, string packageName, string username, string password, string gmToken = null, string deviceId = null, string email = null)
         {
-            var (success, authToken) = await GetAuthToken(registryUrl, username, password);
+            var (_, authToken) = await GetAuthToken(registryUrl, username, password);
 
             var uri = new Uri(new Uri(registryUrl), packageName);
             HttpClient httpClient = new HttpClient();
@@ -1058,7 +1058,7 @@ namespace gmpm.PackageClients
 
         internal override async Task<List<string>> GetAllPackageVersions(string registryUrl, string packageName, string username, string password, string gmToken = null, string deviceId = null, string email = null)
         {
-            var (success, authToken) = await GetAuthToken(registryUrl, username, password);
+            var (_, authToken) = await GetAuthToken(registryUrl, username, password);
             
             List<string> versions = new List<string>();
 
