@@ -61,14 +61,14 @@ public class AutomaticPackageUpdater : IAutomaticPackageUpdater
 
             if (package != null)
             {
-                var installedPackge = PackageMan.GetInstalledPackage(source, package.PackageName);
-                if (IgnoreIfAlreadyInstalled && installedPackge != null)
+                var installedPackage = PackageMan.GetInstalledPackage(source, package.PackageName);
+                if (IgnoreIfAlreadyInstalled && installedPackage != null)
                 {
                     // Returns null at once when the package is installed from any source, even if
                     // another source already produced a request.
                     return null;
                 }
-                var request = await CreatePackageUpdateRequestFromFoundPackage(source, package, versionRange, installedPackge);
+                var request = await CreatePackageUpdateRequestFromFoundPackage(source, package, versionRange, installedPackage);
                 if (request != null)
                 {
                     foundRequests.Add(request);
@@ -90,13 +90,13 @@ public class AutomaticPackageUpdater : IAutomaticPackageUpdater
             return null;
         }
         
-        var installedPackge = PackageMan.GetInstalledPackage(source, package.PackageName);
-        if (IgnoreIfAlreadyInstalled && installedPackge != null)
+        var installedPackage = PackageMan.GetInstalledPackage(source, package.PackageName);
+        if (IgnoreIfAlreadyInstalled && installedPackage != null)
         {
             return null;
         }
         
-        var request = await CreatePackageUpdateRequestFromFoundPackage(source, package, versionRange, installedPackge);
+        var request = await CreatePackageUpdateRequestFromFoundPackage(source, package, versionRange, installedPackage);
         return request;
     }
 

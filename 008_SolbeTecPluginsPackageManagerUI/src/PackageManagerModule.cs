@@ -1094,14 +1094,14 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
             Log.WriteLine(eLog.Info, "PackageManagerUI: found cached packages for " + psource.Name);
             ShowLoadingSpinner(false);
 
-            var listITems = results.Packages.Select(latestPackage =>
+            var listItems = results.Packages.Select(latestPackage =>
             {
                 var installedPackage = GetInstalledPackage(psource, latestPackage);
                 return new PackageListItem(psource, latestPackage, installedPackage);
             })
             .Where(x => x.LatestPackage.IsVisible || psource.ForceAllPackagesVisible);
 
-            mPackagesListbox.SourceList = listITems.ToList();
+            mPackagesListbox.SourceList = listItems.ToList();
             return;
         }
 
