@@ -422,7 +422,7 @@ namespace SolbeTec.Plugins.MissingPrefabHandler
         int completedCount = completedMissingPrefabUpdateRequests.Count;
         int requestedCount = queuedMissingPrefabUpdateRequests.Count + completedCount;
 
-        UpdateProgressBar((float)completedCount / (float)requestedCount);
+        UpdateProgressBar((float)completedCount / requestedCount);
       }
     }
 

@@ -362,13 +362,13 @@ namespace SolbeTec.Plugins.GmpmBindings
                 return false;
             }
 
-            string nodePath = null;
+            string nodePath;
 
-            // OS type 0 uses the node.exe layout, while 1 and 2 share the bin/node layout. An
+            // Windows uses the node.exe layout, while Mac and Linux share the bin/node layout. An
             // unlisted type throws rather than returning false.
             switch (Platform.OSType)
             {
-                case 0:
+                case OSType.Windows:
                     {
                         nodePath = Path.Combine(_nodeRoot, "node", "node.exe");
                         break;
