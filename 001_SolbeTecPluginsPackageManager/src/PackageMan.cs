@@ -1008,7 +1008,7 @@ namespace SolbeTec.Plugins.PackageManager
             PackageUninstallRequest request,
             Func<string, string, bool, Task<int>> runUninstall)
         {
-            var _psource = request.Source;
+            var source = request.Source;
             var package = request.Package;
             var removeDependencies = request.RemoveDependencies;
 
@@ -1024,7 +1024,7 @@ namespace SolbeTec.Plugins.PackageManager
                 if (!package.IsUninstallable)
                     return new UninstallResult(request, false, null);
 
-                installDir = GetSourceInstallDir(InstallDir, _psource);
+                installDir = GetSourceInstallDir(InstallDir, source);
 
                 if (string.IsNullOrEmpty(package.GmPackageConfig?.Destination)) {
                     var failMessage = "Package is missing a gm.destination field";
@@ -1037,7 +1037,7 @@ namespace SolbeTec.Plugins.PackageManager
                 var beginResult = OnUninstallPackageBegin.ThrowInterrupt(ret => {
                     success = ret is bool && (bool)ret;//Uninstall abort
                     return ret is bool && success == false;
-                }, _psource, package);
+                }, source, package);
 
                 // A non-bool begin result counts as not begun, which ends with success false and
                 // no error message.
@@ -1076,7 +1076,7 @@ namespace SolbeTec.Plugins.PackageManager
                 // Listeners always receive OnUninstallPackage on the main thread, after layout,
                 // whichever thread finished the uninstall.
                 WindowManager.DoNowIfOnMainThreadOrDefer(new PostLayoutEvent(() => {
-                    OnUninstallPackage.Throw(_psource, package);
+                    OnUninstallPackage.Throw(source, package);
                 }));
             }
 

@@ -98,8 +98,8 @@ public class UserSpecifiedPackageUpdateProvider : IAutomaticPackageUpdateProvide
 	{
 		try
 		{
-			string jstr = JsonSerializer.Serialize(autoUpdates);
-			File.WriteAllText(path, jstr);
+			string json = JsonSerializer.Serialize(autoUpdates);
+			File.WriteAllText(path, json);
 		}
 		catch (Exception ex)
 		{

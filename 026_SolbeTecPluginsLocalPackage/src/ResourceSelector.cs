@@ -220,7 +220,7 @@ namespace SolbeTec.Plugins.LocalPackage
                 // Accept button.
                 okayButton.OnButtonClick.DoEveryTime(() =>
                 {
-                    bool bRes = m_resourcesSet.Count > 0;
+                    bool bHasSelection = m_resourcesSet.Count > 0;
                     if (m_newProjectCheckbox != null && m_newProjectCheckbox.Checked)
                     {
                         // Choosing a new project skips both the empty-selection message and the
@@ -235,7 +235,7 @@ namespace SolbeTec.Plugins.LocalPackage
                                                             }
                                                         } );
                     }
-                    else if (_noResourcesSelectedMsg != null && !bRes)
+                    else if (_noResourcesSelectedMsg != null && !bHasSelection)
                     {
                         ShowMessage(_noResourcesSelectedMsg);
                     }
