@@ -845,9 +845,9 @@ namespace gmpm.PackageClients
                     {
                         foreach (var pair in dependencies)
                         {
-                            var arr = pair.Key;
-                            if (arr.Length > 1)
-                                DeleteAllPackageFiles(installPath, arr[0], arr[1], deleteDependencies: true);
+                            var scopeAndName = pair.Key;
+                            if (scopeAndName.Length > 1)
+                                DeleteAllPackageFiles(installPath, scopeAndName[0], scopeAndName[1], deleteDependencies: true);
                         }
                     }
                 }
@@ -922,10 +922,10 @@ namespace gmpm.PackageClients
                             if ((matches[0].Groups.Count == 3))
                             {
                                 var rName = matches[0].Groups[1].Value;
-                                var t = matches[0].Groups[2].Value;
+                                var token = matches[0].Groups[2].Value;
                                 if ((rName == name || rName == authority))
                                 {
-                                    authToken = t;
+                                    authToken = token;
                                     return (success: true, authToken);
                                 }
                             }
@@ -1197,8 +1197,8 @@ namespace gmpm.PackageClients
                                     try
                                     {
                                         //semver, npm notation
-                                        var lv = Semver.SemVersion.Parse(localVersion);
-                                        if (lv.Satisfies(versionRange))
+                                        var installedVersion = Semver.SemVersion.Parse(localVersion);
+                                        if (installedVersion.Satisfies(versionRange))
                                         {
                                             PackageAndVersion pv = new PackageAndVersion
                                             {
