@@ -52,7 +52,6 @@ public class LibraryPluginLoader : IPluginLoader
   {
     var allAssemblies = new List<GmAssembly>();
     var allPlugins = new List<IPlugin>();
-    var allCommands = new List<PluginCommand>();
     var allModuleContainers = new List<PluginCommandContainer>();
 
     foreach (var gmAssembly in plugin.RequiredAssemblies)

@@ -160,8 +160,8 @@ public class ResourceEditorPluginLoader : IPluginLoader
     // If not exactly one ERROR
     if (allPlugins.Count != 1)
     {
-      var error1 = new IPluginNameMatchError(plugin, allPlugins);
-      CorePlugins.CorePlugins.ErrorQueue.Enqueue(error1);
+      var nameMatchError = new IPluginNameMatchError(plugin, allPlugins);
+      CorePlugins.CorePlugins.ErrorQueue.Enqueue(nameMatchError);
 
       return false;
     }

@@ -78,8 +78,8 @@ public class SystemPluginLoader : IPluginLoader
     // If not exactly one ERROR
     if (allPlugins.Count() != 1)
     {
-      var error1 = new IPluginNameMatchError(plugin, allPlugins);
-      CorePlugins.CorePlugins.ErrorQueue.Enqueue(error1);
+      var nameMatchError = new IPluginNameMatchError(plugin, allPlugins);
+      CorePlugins.CorePlugins.ErrorQueue.Enqueue(nameMatchError);
 
       return false;
     }
