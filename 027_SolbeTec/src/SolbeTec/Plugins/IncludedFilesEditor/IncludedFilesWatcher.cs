@@ -189,7 +189,7 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
                         }
                         break;
                 }
-                float progress = (float)TickEvents.Count / (float)total;
+                float progress = (float)TickEvents.Count / total;
                 IDE.UpdateProgressBar("IncludedFiles", 1.0f - progress);
                 if (TickEvents.Count == 0)
                 {
@@ -437,7 +437,7 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
         /// </summary>
         static private void onDataFileModified(string _path)
         {
-            GMIncludedFile file = null;
+            GMIncludedFile file;
             _path = FileIO.ResourceReferencePath(_path);
             if(mFileRefs.TryGetValue(_path, out file))
                 OnIncludedFileModified?.Invoke(file);
@@ -465,7 +465,7 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
                 }
             }
 
-            GMIncludedFile file = null;
+            GMIncludedFile file;
             if (mFileRefs.TryGetValue(_path, out file))
             {
                 file.RemoveResourceFromProject();
@@ -481,7 +481,7 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
         /// </summary>
         static private void onDataFileRenamed(string _from, string _to)
         {
-            GMIncludedFile file = null;
+            GMIncludedFile file;
             _from = FileIO.ResourceReferencePath(_from);
             _to = FileIO.ResourceReferencePath(_to);
             if(mFileRefs.TryGetValue(_from, out file))
@@ -581,7 +581,7 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
         // Given a path to a script, return the ID of the GMIncludedFile object attached.
         static public GMIncludedFile GetIncludedFileId(string _path)
         {
-            GMIncludedFile file = null;
+            GMIncludedFile file;
             _path = FileIO.ResourceReferencePath(_path);
             mFileRefs.TryGetValue(_path, out file);
             return file;
