@@ -40,7 +40,7 @@ namespace SolbeTec.Plugins.ErrorParsing
         _collisionObjectId = ResourcesHelper.RetrieveResourceByName(eventName) as GMObject;
         if (_collisionObjectId == null)
         {
-          _collisionObjectId = FindResourceInPrefab(eventName, out GMProject ownerPrefabProject, typeof(GMObject)) as GMObject;
+          _collisionObjectId = FindResourceInPrefab(eventName, out _, typeof(GMObject)) as GMObject;
         }
       }
       else
@@ -84,15 +84,14 @@ namespace SolbeTec.Plugins.ErrorParsing
       // get the line number
       string[] lineResult = infoResult[1].Split(')');
       string linenumber = lineResult[0];
-      int linenum = 0;
+      int linenum;
       // A non-numeric line becomes "0", so _line always holds an integer string; int.Parse in
       // ParseCompileError relies on this.
       int.TryParse(linenumber, out linenum);
       _line = linenum.ToString();
 
       // strip the runner name up
-      string subinfo;
-      itemname = GetResourceInfoFromRunnerName(trimmedinfo, out subinfo, out _type);
+      itemname = GetResourceInfoFromRunnerName(trimmedinfo, out _, out _type);
 
       return itemname;
     }
@@ -153,36 +152,36 @@ namespace SolbeTec.Plugins.ErrorParsing
 
         // if we've got here then we've got a regular error! yay!
         int endObjectName = itemname.LastIndexOf('_');
-        string str1 = itemname.Substring(0, endObjectName);
-        int endStr1 = str1.LastIndexOf('_');
+        string remainingName = itemname.Substring(0, endObjectName);
+        int endRemainingName = remainingName.LastIndexOf('_');
         // Walks back through the underscore-separated pieces until one is an event name. For
         // "objA_Create_0" the cut starts before "0", "Create" is found, and if "objA" exists the
         // item name becomes "objA". If no piece is an event name, only the last "_" piece is
         // dropped.
-        while (0 < endStr1)
+        while (0 < endRemainingName)
         {
-          _subinfo = str1.Substring(endStr1 + 1);
-          str1 = str1.Substring(0, endStr1);
+          _subinfo = remainingName.Substring(endRemainingName + 1);
+          remainingName = remainingName.Substring(0, endRemainingName);
           if (-1 != EventToString.GetEventNumFromString(_subinfo))
           {
-            GMProject? ownerProjectForLength = IdentifyPrefabProject(str1, out string trimmedName) ?? ProjectInfo.UserProject;
+            GMProject? ownerProjectForLength = IdentifyPrefabProject(remainingName, out string trimmedName) ?? ProjectInfo.UserProject;
             bool findObjByName = ownerProjectForLength?.FindResourceByName(trimmedName) != null;
 
             if (!findObjByName)
             {
-              endObjectName = 0 < endStr1 ? endStr1 + 1 : str1.Length;
+              endObjectName = 0 < endRemainingName ? endRemainingName + 1 : remainingName.Length;
             }
             else
             {
-              endObjectName = endStr1;
+              endObjectName = endRemainingName;
             }
 
             // Setting -1 ends the loop after the first event name found.
-            endStr1 = -1;
+            endRemainingName = -1;
           }
           else
           {
-            endStr1 = str1.LastIndexOf('_');
+            endRemainingName = remainingName.LastIndexOf('_');
           }
         }
         itemname = itemname.Substring(0, endObjectName);
@@ -190,19 +189,19 @@ namespace SolbeTec.Plugins.ErrorParsing
       else if (_info.StartsWith("gml_Room_"))
       {
         _type = "CompileError_RoomCode";
-        string[] result1 = _info.Split(new string[] { "gml_Room_" }, StringSplitOptions.RemoveEmptyEntries);
-        string str1 = result1[0];
+        string[] parts = _info.Split(new string[] { "gml_Room_" }, StringSplitOptions.RemoveEmptyEntries);
+        string roomCodeName = parts[0];
         // Assumes room code names end in "_Create"; those seven characters are cut off without
         // checking.
-        itemname = str1.Substring(0, str1.Length - "_Create".Length);
+        itemname = roomCodeName.Substring(0, roomCodeName.Length - "_Create".Length);
       }
       else if (_info.StartsWith("gml_RoomCC_"))
       {
         if (_info.EndsWith("_Create"))
         {
           _type = "CompileError_RoomInstance";
-          string[] result1 = _info.Split(new string[] { "gml_RoomCC_" }, StringSplitOptions.RemoveEmptyEntries);
-          _subinfo = result1[0];
+          string[] parts = _info.Split(new string[] { "gml_RoomCC_" }, StringSplitOptions.RemoveEmptyEntries);
+          _subinfo = parts[0];
           itemname = _subinfo.Substring(0, _subinfo.Length - "_Create".Length);
           // "gml_RoomCC_rm1_2_Create" gives _subinfo "rm1_2_Create" and item name "rm1". The
           // trailing instance number is dropped from the name.
@@ -211,8 +210,8 @@ namespace SolbeTec.Plugins.ErrorParsing
         else if (_info.EndsWith("_PreCreate"))
         {
           _type = "CompileError_RoomInstanceVariables";
-          string[] result1 = _info.Split(new string[] { "gml_RoomCC_" }, StringSplitOptions.RemoveEmptyEntries);
-          _subinfo = result1[0];
+          string[] parts = _info.Split(new string[] { "gml_RoomCC_" }, StringSplitOptions.RemoveEmptyEntries);
+          _subinfo = parts[0];
           itemname = _subinfo.Substring(0, _subinfo.Length - "_PreCreate".Length);
           itemname = itemname.Substring(0, itemname.LastIndexOf('_'));
         }
@@ -230,8 +229,8 @@ namespace SolbeTec.Plugins.ErrorParsing
       else if (_info.StartsWith("Timeline_"))
       {
         _type = "CompileError_Timeline";
-        string[] result1 = _info.Split(new string[] { "Timeline_" }, StringSplitOptions.RemoveEmptyEntries);
-        _subinfo = result1[0];
+        string[] parts = _info.Split(new string[] { "Timeline_" }, StringSplitOptions.RemoveEmptyEntries);
+        _subinfo = parts[0];
         // "Timeline_tl_3" gives _subinfo "tl_3" and item name "tl".
         itemname = _subinfo.Substring(0, _subinfo.LastIndexOf('_'));
       }
@@ -320,7 +319,7 @@ namespace SolbeTec.Plugins.ErrorParsing
 
       Result result = new Result();
 
-      string processedItemName = itemName;
+      string processedItemName;
 
       ResourceBase resource = ResourcesHelper.RetrieveResourceByName(itemName);
       if (resource != null)
@@ -353,7 +352,7 @@ namespace SolbeTec.Plugins.ErrorParsing
       result.DnDHash = contextDetail;
       result.script = scriptnamenoline;
       int linenum = int.Parse(linenumber);
-      int charnum = 0;
+      int charnum;
       string matched = "";
       
       if (scriptnamenoline.StartsWith("gml_Script") || scriptnamenoline.StartsWith("gml_GlobalScript"))
@@ -529,45 +528,45 @@ namespace SolbeTec.Plugins.ErrorParsing
     {
       if (_context.Contains("unknown function or script"))
       {
-        string[] result1 = _context.Split(new string[] { "unknown function or script " }, StringSplitOptions.None);
-        return result1[1];
+        string[] parts = _context.Split(new string[] { "unknown function or script " }, StringSplitOptions.None);
+        return parts[1];
       }
       else if (_context.Contains("wrong number of arguments for function"))
       {
-        string[] result1 = _context.Split(new string[] { "wrong number of arguments for function " }, StringSplitOptions.None);
-        return result1[1];
+        string[] parts = _context.Split(new string[] { "wrong number of arguments for function " }, StringSplitOptions.None);
+        return parts[1];
       }
       else if (_context.Contains("using uninitialised variable"))
       {
         // The name is the text between the first pair of single quotes.
-        string[] result1 = _context.Split(new string[] { "'" }, StringSplitOptions.None);
-        return result1[1];
+        string[] parts = _context.Split(new string[] { "'" }, StringSplitOptions.None);
+        return parts[1];
       }
       else if (_context.StartsWith("function \""))
       {
-        string[] result1 = _context.Split('"');
-        return result1[1];
+        string[] parts = _context.Split('"');
+        return parts[1];
       }
       else if (_context.StartsWith("unknown function \""))
       {
-        string[] result1 = _context.Split('"');
-        return result1[1];
+        string[] parts = _context.Split('"');
+        return parts[1];
       }
       else if (_context.StartsWith("variable "))
       {
-        string[] result1 = _context.Split(new string[] { "variable " }, StringSplitOptions.None);
+        string[] parts = _context.Split(new string[] { "variable " }, StringSplitOptions.None);
         // "variable foo is write-only" gives "foo".
-        return result1[1].Split(new string[] { " is write-only" }, StringSplitOptions.None)[0];
+        return parts[1].Split(new string[] { " is write-only" }, StringSplitOptions.None)[0];
       }
       else if (_context.StartsWith("Unable to find variable named "))
       {
-        string[] result1 = _context.Split(new string[] { "Unable to find variable named " }, StringSplitOptions.None);
-        return result1[1];
+        string[] parts = _context.Split(new string[] { "Unable to find variable named " }, StringSplitOptions.None);
+        return parts[1];
       }
       else if (_context.StartsWith("unknown pragma '"))
       {
-        string[] result1 = _context.Split('\'');
-        return result1[1];
+        string[] parts = _context.Split('\'');
+        return parts[1];
       }
       return "";
     }

@@ -722,7 +722,7 @@ namespace SolbeTec.Plugins.ErrorParsing
 
             if (_line != null)
             {
-                string localError = null;
+                string localError;
                 resultData = CommonErrorParsing.ParseCompileError(_line, out localError, out _);
                 // lineNum is zero-based, and -1 means no location was found. The caption shows
                 // lineNum + 1, so index 4 is shown as line 5.

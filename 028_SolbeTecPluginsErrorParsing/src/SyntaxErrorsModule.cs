@@ -311,15 +311,15 @@ namespace SolbeTec.Plugins.ErrorParsing
         [PluginFunction("syntaxerror_copy", "", "Copy all selected nodes", "command")]
         public void CopySelectedNodes()
         {
-            string str = "";
+            string copiedText = "";
             foreach (GUIBase node in m_errors.GadgetSelections)
             {
                 // Assumes each row holds its label two gadget levels down, as AddRow builds it in
                 // ProcessErrors. Captions are joined one per line with a trailing newline.
                 Label label = node.Gadgets[0].Gadgets[0] as Label;
-                str += label.Caption + "\n";
+                copiedText += label.Caption + "\n";
             }
-            SystemClipboard.SetText(str);
+            SystemClipboard.SetText(copiedText);
         }
 
         [PluginFunction("syntaxerror_selectall", "", "Select allnodes", "command")]
