@@ -109,17 +109,17 @@ namespace SolbeTec.Plugins.EnvironmentVariablesViewer
             // Rows are sorted by macro name with the default string comparison for keys.
             foreach (var  macro in expandedMacros.OrderBy((t) => {return t.Key;}))
             {
-                var text1 = new TextBox();
-                text1.Text = "${" + macro.Key + "}";
-                text1.StyleName = "runtime_location";
-                text1.ReadOnly = true;
+                var nameBox = new TextBox();
+                nameBox.Text = "${" + macro.Key + "}";
+                nameBox.StyleName = "runtime_location";
+                nameBox.ReadOnly = true;
               
-                var text2 = new TextBox();
-                text2.Text = macro.Value;
-                text2.StyleName = "runtime_location";
-                text2.ReadOnly = true;
+                var valueBox = new TextBox();
+                valueBox.Text = macro.Value;
+                valueBox.StyleName = "runtime_location";
+                valueBox.ReadOnly = true;
 
-                var columns = new GUIBase[] { text1, text2 };
+                var columns = new GUIBase[] { nameBox, valueBox };
                 // Star widths split the row 30/70, so the ${name} column gets three tenths of the
                 // width.
                 var columnLayouts = new GridLayout[] { new GridLayout(30, eGridLayoutMode.Star), new GridLayout(70, eGridLayoutMode.Star) };
