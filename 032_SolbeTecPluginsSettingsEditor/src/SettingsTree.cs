@@ -856,14 +856,14 @@ namespace SolbeTec.Plugins.SettingsEditor
                     List<KeyValuePair<string, Preference>> settings = new List<KeyValuePair<string, Preference>>();
                     if (OnGetSettings.HasListeners)
                     {
-                        settings = (List<KeyValuePair<string, Preference>>)(object)OnGetSettings.Throw(path);
+                        settings = (List<KeyValuePair<string, Preference>>)OnGetSettings.Throw(path);
                         // The exact path is tried first. It is used alone only when it yields
                         // exactly one preference that has children and a factory gadget type, so
                         // that one gadget can render the whole group; otherwise the wildcard query
                         // replaces it.
                         if (1 != settings.Count || !settings[0].Value.Attributes.hasChild || null == SettingsGadgetFactory.FindGadgetType(settings[0].Value))
                         {
-                            settings = (List<KeyValuePair<string, Preference>>)(object)OnGetSettings.Throw(wildcardPath);
+                            settings = (List<KeyValuePair<string, Preference>>)OnGetSettings.Throw(wildcardPath);
                         }
                     }
                     if (oneLevel)
@@ -1172,7 +1172,7 @@ namespace SolbeTec.Plugins.SettingsEditor
             List<KeyValuePair<string, Preference>> settings = new List<KeyValuePair<string, Preference>>();
             if (OnGetSettings.HasListeners)
             {
-                settings = (List<KeyValuePair<string, Preference>>)(object)OnGetSettings.Throw(wildcardPath);
+                settings = (List<KeyValuePair<string, Preference>>)OnGetSettings.Throw(wildcardPath);
             }
             if (oneLevel)
             {
@@ -1391,7 +1391,7 @@ namespace SolbeTec.Plugins.SettingsEditor
         /// </summary>
         public void AddNode(string _namespace)
         {
-            List<KeyValuePair<string, Preference>> settings = (List<KeyValuePair<string, Preference>>)(object)OnGetSettings.Throw(_namespace);
+            List<KeyValuePair<string, Preference>> settings = (List<KeyValuePair<string, Preference>>)OnGetSettings.Throw(_namespace);
             PopulateNavTree(settings);
         }
 
@@ -1492,7 +1492,7 @@ namespace SolbeTec.Plugins.SettingsEditor
             foreach (KeyValuePair<string, TreeViewNode> nodeLook in m_nodeLookup)
             {
                 string wildcardPath = nodeLook.Key + ".*";
-                List<KeyValuePair<string, Preference>> settings = (List<KeyValuePair<string, Preference>>)(object)OnGetSettings.Throw(wildcardPath);
+                List<KeyValuePair<string, Preference>> settings = (List<KeyValuePair<string, Preference>>)OnGetSettings.Throw(wildcardPath);
                 bool isEmpty = true;
                 foreach (KeyValuePair<string, Preference> setting in settings)
                 {
@@ -1552,8 +1552,8 @@ namespace SolbeTec.Plugins.SettingsEditor
         /// </summary>
         private static int CompareTreeNodesWeight(TreeViewNode x, TreeViewNode y)
         {
-            int weightX = int.MaxValue;
-            int weightY = int.MaxValue;
+            int weightX;
+            int weightY;
             ContentNodeTag tagX = x.Tag as ContentNodeTag;
             ContentNodeTag tagY = y.Tag as ContentNodeTag;
             if (tagX == null)
