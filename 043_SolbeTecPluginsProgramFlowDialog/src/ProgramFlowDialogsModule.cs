@@ -280,7 +280,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
                     IDE.CloseProjectImmediate();
 
                     // Start page might trigger a change project event
-                    // Which may need to trigger a close project [code from an issue with error reporting after convert project]
+                    // Which may need to trigger a close project (as error reporting after a project conversion can)
                     // (i.e. CheckSourceControlConflictsBeforeClose->ShowSourceControlConflictDialog ends up calling back into ProgramFlowDialogsModule.ProcessFlow
                     if (m_bNewProject)
                     {
@@ -928,7 +928,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
                 // output that can be opened, so we close here like we do in the OpenProject case (CheckSourceControlConflictsBeforeClose).
                 IDE.CloseProject(() => 
                                 {
-                                    Command.execute("import_yyz_archive", _importFrom, _destination, true, (Action) addGitDefaults);
+                                    Command.execute("import_yyz_archive", _importFrom, _destination, true, addGitDefaults);
                                 }, true);
             }
             else
