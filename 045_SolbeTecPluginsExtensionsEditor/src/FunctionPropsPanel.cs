@@ -68,7 +68,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 
             // The return type is 1-based and list items are 0-based: type 1 (string) shows item 0,
             // type 2 (double) shows item 1.
-            m_propReturnType.SetDisplayGadget( m_propReturnType.SelectionListBox.GetListItem( ( int ) ( m_controller.returnType - 1 ) ) );
+            m_propReturnType.SetDisplayGadget( m_propReturnType.SelectionListBox.GetListItem( m_controller.returnType - 1 ) );
 
             m_argsTable.SetHeadings( new string[] { "ExtensionEditor_Key", "ExtensionEditor_Value" } );
             for (int i = 0; i < m_controller.args.Count; i++)
@@ -232,7 +232,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 
                     break;
                 case nameof(GMExtensionFunction.returnType):
-                    m_propReturnType.SetDisplayGadget( m_propReturnType.SelectionListBox.GetListItem( ( int ) ( m_controller.returnType - 1 ) ) );
+                    m_propReturnType.SetDisplayGadget( m_propReturnType.SelectionListBox.GetListItem( m_controller.returnType - 1 ) );
                     break;
                 case nameof(GMExtensionFunction.argCount):
                     m_propVarArgsCheckbox.Checked = m_controller.argCount == -1;

@@ -430,7 +430,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
                     // Placeholder rows are created blank because the loop below fills in their
                     // values.
                     GMExtensionFrameworkEntry newEntry = new GMExtensionFrameworkEntry();
-                    newEntry.parent = m_parentController as GMExtension;
+                    newEntry.parent = m_parentController;
                     
                     AddFrameworkToTable( newEntry, systemFramework );
                 }
@@ -493,7 +493,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
                 GMExtensionFrameworkEntry kvp = kvps[index];
                 // A new entry is only stored when something actually differs, so redundant
                 // callbacks do not add undo steps.
-                if ( kvp.name != _label.Caption || kvp.weakReference != _checkbox.Checked || (int)kvp.embed != _listinput.GetSelectedItemIndex())
+                if ( kvp.name != _label.Caption || kvp.weakReference != _checkbox.Checked || kvp.embed != _listinput.GetSelectedItemIndex())
                 {
                     // A fresh entry replaces the old one instead of editing it, so the old object
                     // stays intact for undo.
