@@ -791,7 +791,7 @@ namespace SolbeTec.Plugins.Inspector
                 foreach (object obj in elements)
                 {
                     Type type = obj.GetType();
-                    List<object> multi = null;
+                    List<object> multi;
                     if (!multiSelectMap.TryGetValue(type, out multi))
                     {
                         multi = new List<object>();
@@ -888,7 +888,6 @@ namespace SolbeTec.Plugins.Inspector
                 if (bGenerateNewLayout)
                 {
                     GenerateLayout(elements, typeToShow, selectionType, bGridLayout);
-                    bGenerateNewLayout = false;
                 }
                 else //Inspect the existing layout.
                 {
@@ -2159,7 +2158,7 @@ namespace SolbeTec.Plugins.Inspector
                     GUILayout layout = m_inspectorPanel?.ChildGadgets?.FirstOrDefault()?.Layout;
                     if (layout != null)
                     {
-                        layout.ConvertScreenPositionToRelative(rect.x, rect.y, out float xrel, out float yrel);
+                        layout.ConvertScreenPositionToRelative(rect.x, rect.y, out float _, out float yrel);
                         float h = rect.h;
                         Scene.DrawQuad(
                             _contentArea.x,
