@@ -177,7 +177,7 @@ namespace SolbeTec.Plugins.BugReporter
                 int lastProgress = -1;
                 while (keepTracking)
                 {
-                    int progressPC = (int)Math.Round(100.0d * ((double)streamToTrack.Position / (double)streamToTrack.Length));
+                    int progressPC = (int)Math.Round(100.0d * ((double)streamToTrack.Position / streamToTrack.Length));
                     if (progressPC != lastProgress)
                     {
                         UploadProgressCB?.Invoke(progressPC);

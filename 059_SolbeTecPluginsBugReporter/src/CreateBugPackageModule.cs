@@ -558,7 +558,7 @@ namespace SolbeTec.Plugins.BugReporter
                         // Progress arrives as 0 to 100 while the bar expects 0 to 1, so a value of
                         // 57 becomes 0.57. The null check covers updates queued after the window's
                         // gadgets are gone.
-                        mProgressBar.ProgressValue = 0.01f * (float)_progressPC;
+                        mProgressBar.ProgressValue = 0.01f * _progressPC;
                     }
                 });
             };
@@ -1362,7 +1362,7 @@ namespace SolbeTec.Plugins.BugReporter
                     // Percent is rounded from bytes read over total length. For example, a
                     // position of 3,000,000 in a 12,000,000-byte file gives 25. A callback fires
                     // only when the rounded value changes.
-                    int percentSent = (int)Math.Round(100 * ((double)streamToTrack.Position / (double)streamToTrack.Length));
+                    int percentSent = (int)Math.Round(100 * ((double)streamToTrack.Position / streamToTrack.Length));
                     if (percentSent != lastPC)
                     {
                         UploadProgressCB?.Invoke(percentSent);

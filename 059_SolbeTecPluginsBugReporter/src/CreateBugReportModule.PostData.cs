@@ -164,7 +164,7 @@ namespace SolbeTec.Plugins.BugReporter
                 }
 
                 // platform specific - any console only textfield
-                var consoleMask = (long)ConsoleTargetsMask;
+                var consoleMask = ConsoleTargetsMask;
                 var consoleOnlyPlatforms = _platformsMask & consoleMask;
                 var otherPlatforms = _platformsMask & ~consoleMask;
                 if ((consoleOnlyPlatforms != 0) && (otherPlatforms == 0))

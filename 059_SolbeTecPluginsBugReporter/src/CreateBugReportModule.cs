@@ -496,9 +496,9 @@ namespace SolbeTec.Plugins.BugReporter
                 label.LocalisationCaption = sLabel;
                 label.Tag = sLabel;
                 mCategoryCombo.SelectionListBox.AddListItem(label);
-                float f, f2;
-                label.MeasureString(label.Caption, out f, out f2);
-                longestLength = Math.Max(longestLength, f);
+                float textWidth, textHeight;
+                label.MeasureString(label.Caption, out textWidth, out textHeight);
+                longestLength = Math.Max(longestLength, textWidth);
             }
 
             // pc combo seems to have 10 pixels padding to gui style width, and 36 pixels including scroll bar
@@ -548,7 +548,7 @@ namespace SolbeTec.Plugins.BugReporter
 
             mAttachPanel.OnOSDnd.DoEveryTime(OnOsDndDrag);
 
-            m_window = win as Window;
+            m_window = win;
             WindowInterface.SetFocus(m_window, true, false, false);
             mBtnSubmit.OnButtonClick.DoEveryTime(SubmitReportClick);
 
