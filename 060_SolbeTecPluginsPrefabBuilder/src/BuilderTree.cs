@@ -92,7 +92,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 		{
 			this.Module = _module;
 
-			CreateNodeGadget = ( TreeNode _node ) => { return (GUIBase)new NodeGadget( this ); };
+			CreateNodeGadget = ( TreeNode _node ) => { return new NodeGadget( this ); };
 			UpdateNodeGadget = ( GUIBase _g, TreeNode _node) => {((NodeGadget)_g).Update(_node);};
             GetNodeChildren  = ( TreeNode _node) => { return _node.Children; };
 
@@ -160,8 +160,8 @@ namespace SolbeTec.Plugins.PrefabBuilder
 						par = node;
 						accum += "/";
 					}
-					var node2 = new TreeNode { Resource = f };
-					par.AddChildNode(node2);
+					var fileNode = new TreeNode { Resource = f };
+					par.AddChildNode(fileNode);
 				}
 
 				// Only the included-files branch is sorted here. false orders before true, so

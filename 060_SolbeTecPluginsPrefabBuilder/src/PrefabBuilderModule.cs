@@ -350,9 +350,9 @@ namespace SolbeTec.Plugins.PrefabBuilder
 						m_packageVersionBoxes[i].Text = i < versionNums.Length ? versionNums[i] : "0";
 				}
 				var pkgDirectory = RalvoVel.GetDirectoryName(SolbeTec.Resources.ProjectInfo.Current.pathToYYP)!;
-				string iconPath1 = RalvoVel.Combine(pkgDirectory, meta.PackageIdAndVersion + ".png");
-				if (SolbeTec.Resources.FileIO.CheckFileExists(iconPath1))
-					SetIconFromFileImage(iconPath1);
+				string iconPath = RalvoVel.Combine(pkgDirectory, meta.PackageIdAndVersion + ".png");
+				if (SolbeTec.Resources.FileIO.CheckFileExists(iconPath))
+					SetIconFromFileImage(iconPath);
 
 				string licencePath = RalvoVel.Combine(pkgDirectory, kLICENCE_FILE);
 				if(SolbeTec.Resources.FileIO.CheckFileExists(licencePath))
@@ -1572,7 +1572,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 				}
 			}
 
-			string? outputJsonPath = null;
+			string? outputJsonPath;
 			try
 			{
 				// Write JSON
