@@ -144,7 +144,7 @@ namespace SolbeTec.Plugins.TilesetGeneration
         
         private void TileSetProcessed(GMTileSet _tileset, int _tileCount, int _width, int _height, uint[] _data)
         { 
-            (_tileset as ResourceBase).adapter<GMTileSetAdapter>().UpdateGeneratedTileMap(_width, _height, _data, _tileCount);
+            _tileset.adapter<GMTileSetAdapter>().UpdateGeneratedTileMap(_width, _height, _data, _tileCount);
             
             m_processingtilesets.Remove(_tileset);
             // A request that arrived while this tileset was busy is replayed now with recreate,

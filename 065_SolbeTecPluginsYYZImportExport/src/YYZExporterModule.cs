@@ -420,7 +420,7 @@ namespace SolbeTec.Plugins.YYZImportExport
                             {
                                 // The counter increases inside the posted callback, so the bar may
                                 // lag behind the copies actually done.
-                                IDE.WindowManager.UpdateProgressBar("Prefabs_Copying", (float)((float)(prefab++) / (float)prefabCount), true);
+                                IDE.WindowManager.UpdateProgressBar("Prefabs_Copying", (float)((float)(prefab++) / prefabCount), true);
                             });
                         }
                         else
