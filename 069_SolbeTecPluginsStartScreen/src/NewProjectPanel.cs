@@ -283,7 +283,7 @@ namespace SolbeTec.Plugins.StartScreen
             if (_newList ||
                 m_bOfflineDisplay)
             {
-                PopulateTemplates2(mSelectedTemplateType);
+                PopulateTemplates(mSelectedTemplateType);
             }
         }
 
@@ -547,7 +547,7 @@ namespace SolbeTec.Plugins.StartScreen
 
                         ShowFilterCombo(false);
                         m_templateTypePanel.RequestDisabled = true;
-                        PopulateTemplates2(eTemplateType.None);
+                        PopulateTemplates(eTemplateType.None);
                     }
                     else
                     {
@@ -575,7 +575,7 @@ namespace SolbeTec.Plugins.StartScreen
 
             if (_populateTemplates)
             {
-                PopulateTemplates2(_type);
+                PopulateTemplates(_type);
             }
         }
 
@@ -659,7 +659,7 @@ namespace SolbeTec.Plugins.StartScreen
             // callback that completes later is not shown until the next rebuild.
             m_bUserTemplatesReady = true;
             CreateTemplateButtons();
-            PopulateTemplates2(mSelectedTemplateType);
+            PopulateTemplates(mSelectedTemplateType);
         }
 
         /// <summary>
@@ -734,7 +734,7 @@ namespace SolbeTec.Plugins.StartScreen
                 return;
             }
 
-            // make sure drive letter is upper case (see CFDEV-32946)
+            // make sure drive letter is upper case
             if (global::Core.CoreOS.System.Platform.OSType == OSType.Windows)
             {
                 // The drive letter is forced to upper case so the same folder always compares
@@ -856,7 +856,7 @@ namespace SolbeTec.Plugins.StartScreen
             if (index >= 0)
             {
                 m_templateFilter = (eTemplateFilter)index;
-                PopulateTemplates2(mSelectedTemplateType);
+                PopulateTemplates(mSelectedTemplateType);
 
                 // save to preferences
                 PreferencesManager.UpdateBegin();
@@ -992,7 +992,7 @@ namespace SolbeTec.Plugins.StartScreen
 
                 if (_refresh)
                 {
-                    PopulateTemplates2(mSelectedTemplateType);
+                    PopulateTemplates(mSelectedTemplateType);
 
                     if (m_selectedTemplate != null)
                     {
@@ -1304,7 +1304,7 @@ namespace SolbeTec.Plugins.StartScreen
         /// detached here, never destroyed, so the same instances can be shown again when the kind
         /// or filter changes.
         /// </summary>
-        private void PopulateTemplates2(eTemplateType templateType)
+        private void PopulateTemplates(eTemplateType templateType)
         {
             if (RootPanel == null ||
                 m_templateStack == null ||
@@ -1661,7 +1661,7 @@ namespace SolbeTec.Plugins.StartScreen
                 if (m_userTemplates.Remove(userItem))
                 {
                     CreateTemplateButtons();
-                    PopulateTemplates2(mSelectedTemplateType);
+                    PopulateTemplates(mSelectedTemplateType);
                 }
 
                 return;

@@ -556,22 +556,22 @@ namespace SolbeTec.Plugins.StartScreen
 
             if (m_textures.Count > 0)
             {
-                bool used1 = false;
-                bool used2 = false;
+                bool fadeInUsed = false;
+                bool fadeOutUsed = false;
 
                 // Each frame, at most one slide receives the fade-in alpha and one the fade-out
                 // alpha. All others are dimmed to MIN_ALPHA.
                 Func<int, Colour> getNextcolour = (_i) =>
                 {
-                    if (!used1 && m_fadeIn == _i)
+                    if (!fadeInUsed && m_fadeIn == _i)
                     {
-                        used1 = true;
+                        fadeInUsed = true;
                         return new Colour(1f, 1f, 1f, Math.Max(MIN_ALPHA, m_alpha));
                     }
 
-                    if (!used2 && m_fadeOut == _i)
+                    if (!fadeOutUsed && m_fadeOut == _i)
                     {
-                        used2 = true;
+                        fadeOutUsed = true;
                         return new Colour(1f, 1f, 1f, Math.Max(MIN_ALPHA, 1 - m_alpha));
                     }
 
