@@ -329,7 +329,7 @@ namespace SolbeTec.Plugins.AIAssistant
 			
 			// Create a unique name
 			String name;
-			ResourceBase? existing = null;
+			ResourceBase? existing;
 			// The 8 hex characters of a random GUID give names like "chat_1a2b3c4d"; the loop
 			// retries only on a clash within the target project.
 			do
