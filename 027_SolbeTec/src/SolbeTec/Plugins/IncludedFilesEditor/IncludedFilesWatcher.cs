@@ -498,15 +498,15 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
                 // Check to see if a folder has been renamed, in which case we need to rename all contained files within
                 string folderFrom = _from.Substring(mProjectPath.Length + 1);
                 string folderTo = _to.Substring(mProjectPath.Length + 1);
-                var list = new List<GMIncludedFile>();
+                var filesInFolder = new List<GMIncludedFile>();
                 foreach(var val in mFileRefs.Values)
                 {
-                    if (val.filePath == folderFrom || val.filePath.StartsWith(folderFrom + "/")) //can't just do startswith or rename will break if we have similar paths: #1183
+                    if (val.filePath == folderFrom || val.filePath.StartsWith(folderFrom + "/")) //can't just do startswith or rename will break if we have similar paths
                     {
-                        list.Add(val);
+                        filesInFolder.Add(val);
                     }
                 }
-                foreach(var include in list)
+                foreach(var include in filesInFolder)
                 {
                     _from = FileIO.ResourceReferencePath(FileIO.PathCombine(mProjectPath, include.fullFilePath));
                     // For a folder rename of datafiles/img to datafiles/pics, an entry at
@@ -519,7 +519,7 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
                     mFileRefs[_to] = include;
                     onDataFileModified(_to); //assuming that it's also been modified (timestamp etc.)
                 }
-                if (!list.Any())
+                if (!filesInFolder.Any())
                 {
                     // It's possible for the source to not exist if a datafile is created with a different name and then renamed within an extremely short space of time (e.g. NotePad++).
                     // If this happens, just try to create the file again - if the source file is missing still it'll fail silently.
