@@ -617,7 +617,7 @@ namespace SolbeTec.Plugins.Inspector
             m_counter += IDE.DeltaTime.TotalSeconds;
             // Tick adds the elapsed time each frame; setting m_counter to kUpdateInterval
             // elsewhere makes the next tick refresh straight away.
-            if (m_counter < 1.0) return;
+            if (m_counter < kUpdateInterval) return;
             m_counter = 0.0f;
             InspectorManager.UpdateInspector();
 
@@ -891,9 +891,9 @@ namespace SolbeTec.Plugins.Inspector
                 }
                 else //Inspect the existing layout.
                 {
-                    var array = elements.ToArray();
-                    m_contentPanel.SetInspectableTargets(array, true);
-                    m_stickyPanel.SetInspectableTargets(array, true);
+                    var targets = elements.ToArray();
+                    m_contentPanel.SetInspectableTargets(targets, true);
+                    m_stickyPanel.SetInspectableTargets(targets, true);
                 }
             }
 
@@ -1073,9 +1073,9 @@ namespace SolbeTec.Plugins.Inspector
             // targets are attached afterwards.
             if (elements.Count > 1)
             {
-                var array = elements.ToArray();
-                m_contentPanel.SetInspectableTargets(array, true);
-                m_stickyPanel.SetInspectableTargets(array, true);
+                var targets = elements.ToArray();
+                m_contentPanel.SetInspectableTargets(targets, true);
+                m_stickyPanel.SetInspectableTargets(targets, true);
             }
         }
         
