@@ -1089,13 +1089,13 @@ namespace SolbeTec.Plugins.PrefabBuilder
 
             foreach (var kvp in pkgJson.gm?.ide_versions ?? new Dictionary<eBuildType, string>())
             {
-                string text = kvp.Value;
-                if(text.StartsWith(">="))
+                string minVersion = kvp.Value;
+                if(minVersion.StartsWith(">="))
                 {
-                    text = text.Substring(2, text.Length - 2);
+                    minVersion = minVersion.Substring(2, minVersion.Length - 2);
                 }
                 MinVersionGadget entry = AddVersionEntry(kvp.Key);
-                entry.Version = text;
+                entry.Version = minVersion;
             }
 
 			return true;
