@@ -1132,16 +1132,16 @@ namespace SolbeTec.Plugins.StartScreen
                 blankButton.LabelColour_Up = NewButtonUpColour;
                 blankButton.LabelColour_Down = NewButtonDownColour;
 
-                var list = m_templateButtons[(int)type];
+                var typeButtons = m_templateButtons[(int)type];
                 // The blank button is inserted at index 0, so it always leads the list whatever
                 // the sort order. Init relies on this to pick the blank game via
                 // m_templateButtons[0][0].
-                list.Insert(0, blankButton);
+                typeButtons.Insert(0, blankButton);
 
                 // Handlers are attached to every button here, including the ones just sorted in
                 // above. Hovering only previews details while no template is selected, so a chosen
                 // template's details stay put as the mouse moves.
-                foreach (var btn in list)
+                foreach (var btn in typeButtons)
                 {
                     btn.OnEnter.DoEveryTime((_, _, _) =>
                     {
@@ -1168,8 +1168,8 @@ namespace SolbeTec.Plugins.StartScreen
             m_projNamePanel.RequestDisabled = true;
             m_projButtonsContainer.RequestDisabled = true;
             m_templateNameLabel.Caption = item.DisplayName;
-            var text = FormatLinks(item.DescriptionUnicode);
-            m_templateDescLabel.Caption = text;
+            var description = FormatLinks(item.DescriptionUnicode);
+            m_templateDescLabel.Caption = description;
 
             if (item.BlankProject)
             {
