@@ -511,7 +511,7 @@ namespace SolbeTec.Plugins.BugReporter
                     mProgressBar.RequestDisabled = false;
                     mProgressBar.ProgressValue = 0;
 
-                    GetUploadLink((ServerResponse _response, string _error2) =>
+                    GetUploadLink((ServerResponse _response, string _uploadError) =>
                     {
                         if (mCTS.Token.IsCancellationRequested)
                         {
@@ -521,7 +521,7 @@ namespace SolbeTec.Plugins.BugReporter
                         mServerResponse = _response;
                         // A missing upload_url counts as failure. This includes a null response
                         // from an empty or unparsable body, and an HTTP error, in which case
-                        // _error2 carries the message.
+                        // _uploadError carries the message.
                         if (!string.IsNullOrEmpty(_response?.upload_url))
                         {
                             // Upload file to S3!
@@ -531,7 +531,7 @@ namespace SolbeTec.Plugins.BugReporter
                         {
                             // Retry is not offered here, because Retry only repeats the upload and
                             // needs an upload URL that was never obtained.
-                            ShowError("BugPackage_UploadFailed", _error2, false);
+                            ShowError("BugPackage_UploadFailed", _uploadError, false);
                         }
                     });
                 }

@@ -599,10 +599,10 @@ namespace SolbeTec.Plugins.TilesetGeneration
                             {
                                 for (int bx = 0; bx < tileBorderHorizontal; bx++)
                                 {
-                                    int borderwrite2 = by * width + bx;
+                                    int borderOffset = by * width + bx;
                                     for (int b = 0; b < 4; ++b)
                                     {
-                                        dataarray[tilebordertlo[b] + borderwrite2] = texelborder[b];
+                                        dataarray[tilebordertlo[b] + borderOffset] = texelborder[b];
                                     }
                                 }
                             }
@@ -614,9 +614,9 @@ namespace SolbeTec.Plugins.TilesetGeneration
                             {
                                 for (int bx = 0; bx < tileWidth; bx++)
                                 {
-                                    int borderwrite2 = by * width + bx;
-                                    dataarray[tilebordertlo[0] + tileBorderHorizontal + borderwrite2] = rawtexelData[bufferreadybase + offsetx + bx];
-                                    dataarray[tilebordertlo[2] + tileBorderHorizontal + borderwrite2] = rawtexelData[lastbufferreadybase + offsetx + bx];
+                                    int borderOffset = by * width + bx;
+                                    dataarray[tilebordertlo[0] + tileBorderHorizontal + borderOffset] = rawtexelData[bufferreadybase + offsetx + bx];
+                                    dataarray[tilebordertlo[2] + tileBorderHorizontal + borderOffset] = rawtexelData[lastbufferreadybase + offsetx + bx];
                                 }
                             }
 
@@ -626,9 +626,9 @@ namespace SolbeTec.Plugins.TilesetGeneration
                             {
                                 for (int bx = 0; bx < tileBorderHorizontal; bx++)
                                 {
-                                    int borderwrite2 = by * width + bx;
-                                    dataarray[tilebordertlo[0] + tileBorderVertical * width + borderwrite2] = rawtexelData[bufferreadybase + by * textureWidth + offsetx];
-                                    dataarray[tilebordertlo[1] + tileBorderVertical * width + borderwrite2] = rawtexelData[bufferreadybase + by * textureWidth + lastoffsetx];
+                                    int borderOffset = by * width + bx;
+                                    dataarray[tilebordertlo[0] + tileBorderVertical * width + borderOffset] = rawtexelData[bufferreadybase + by * textureWidth + offsetx];
+                                    dataarray[tilebordertlo[1] + tileBorderVertical * width + borderOffset] = rawtexelData[bufferreadybase + by * textureWidth + lastoffsetx];
                                 }
                             }
 
