@@ -434,7 +434,6 @@ namespace SolbeTec.GMDebug
 
         private TargetState MakeTargetState()
         {
-            StackEntry frame = SelectedFrame;
             ScriptLocation position = null;
             if (!TargetRunning && m_stopRead && m_update != null)
             {

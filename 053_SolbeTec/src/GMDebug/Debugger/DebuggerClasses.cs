@@ -261,7 +261,7 @@ namespace SolbeTec.GMDebug.Debugger
                 // copy old list
                 var oldList = new Dictionary<int, yyTexture>(m_textures);
                 m_textures.Clear();
-                yyTexture texture = null;
+                yyTexture texture;
 
                 int nTextureIds = buff.ReadS32();
                 int nSurfaceIds = buff.ReadS32();
@@ -300,11 +300,11 @@ namespace SolbeTec.GMDebug.Debugger
                 int textureSurfaceLength = buff.ReadS32();
                 if (textureSurfaceLength > 0)
                 {
-                    var surfId = buff.ReadS32();
+                    buff.ReadS32(); // surface id
                     int textureIdsLength = buff.ReadS32();
                     for (int i = 0; i < textureIdsLength; i++)
                     {
-                        var textureId = buff.ReadS32(); // texture id
+                        buff.ReadS32(); // texture id
                     }
                 }
             }
@@ -478,7 +478,7 @@ namespace SolbeTec.GMDebug.Debugger
 
         public Variable Find(string _name)
         {
-            Variable retVar = null;
+            Variable retVar;
             if (m_LookUp.TryGetValue(_name, out retVar))
             {
                 return retVar;

@@ -186,7 +186,7 @@ namespace SolbeTec.GMDebug.Debugger
       else
       {
         int realFPS = Buff.ReadS32();
-        fpsReal.Add((float)realFPS);
+        fpsReal.Add(realFPS);
       }
       int fpsTarget = Buff.ReadS32();
       uint _memory  = Buff.ReadU32();
@@ -612,7 +612,7 @@ namespace SolbeTec.GMDebug.Debugger
         else
         {
           Console.WriteLine("No Instance exists for id:{0}", _key);
-          m_debugger.InstanceMan.AddInstance(_key, (yyInstance)null);
+          m_debugger.InstanceMan.AddInstance(_key, null);
         }
       }
 
@@ -662,7 +662,7 @@ namespace SolbeTec.GMDebug.Debugger
         else
         {
           Console.WriteLine("No Instance exists for id:{0}", _key);
-          m_debugger.InstanceMan.AddInstance(_key, (yyInstance)null);
+          m_debugger.InstanceMan.AddInstance(_key, null);
         }
       }
       return _numInstances>0;
@@ -790,8 +790,8 @@ namespace SolbeTec.GMDebug.Debugger
         ulong _id = Buff.ReadPtr();
         // Capacity and vector length are read only to advance the stream. Only _count values are
         // stored.
-        int _capacity = Buff.ReadS32();
-        int _vecLength = Buff.ReadS32();
+        Buff.ReadS32(); // capacity
+        Buff.ReadS32(); // vector length
         int _count = Buff.ReadS32();
         List<RValue> _values = new List<RValue>(_count);
         for (int j = 0; j < _count; ++j)
@@ -1048,7 +1048,7 @@ namespace SolbeTec.GMDebug.Debugger
         int _nvals = (int) Buff.ReadU32 ();
         for (int i = 0; i < _nvals; ++i)
         {
-          Variable _var = new Variable((string)null);
+          Variable _var = new Variable(null);
           RValue _val = ReadRValueFromBuffer(Buff);
           _var.SetValue(_val);
           int _x = _startIndex + i;
@@ -1068,7 +1068,7 @@ namespace SolbeTec.GMDebug.Debugger
         uint _nvals = Buff.ReadU32();
         for(int i=0; i< _nvals; ++i)
         {
-          Variable _var = new Variable((string)null);
+          Variable _var = new Variable(null);
           RValue _val = ReadRValueFromBuffer(Buff);
           _var.SetValue(_val);
           int _x = _startIndex + i;
@@ -1091,11 +1091,11 @@ namespace SolbeTec.GMDebug.Debugger
         uint _nvals = Buff.ReadU32();
         for(int i=0; i<_nvals; ++i)
         {
-          Variable _key = new Variable((string)null);
+          Variable _key = new Variable(null);
           RValue _val = ReadRValueFromBuffer(Buff);
           _key.SetValue(_val);
 
-          Variable _value = new Variable((string)null);
+          Variable _value = new Variable(null);
           _val = ReadRValueFromBuffer(Buff);
           _value.SetValue(_val);
 
@@ -1117,7 +1117,7 @@ namespace SolbeTec.GMDebug.Debugger
         uint _nvals = Buff.ReadU32();
         for(int i=0; i<_nvals; ++i)
         {
-          Variable _var = new Variable((string)null);
+          Variable _var = new Variable(null);
           RValue _val = ReadRValueFromBuffer(Buff);
           _var.SetValue(_val);
           int _x = _startIndex + i;
@@ -1137,7 +1137,7 @@ namespace SolbeTec.GMDebug.Debugger
         uint _nvals = Buff.ReadU32();
         for(int i=0; i<_nvals; ++i)
         {
-          Variable _var = new Variable ((string)null);
+          Variable _var = new Variable (null);
           RValue _val = ReadRValueFromBuffer(Buff);
           _var.SetValue(_val);
 

@@ -341,7 +341,6 @@ public class WatchEntry : VarModel {
                     _watch.var.stringvalue = "<fetching>";
 
                     // insert variable retrieval into the one-pass byte code
-                    var watchName = _watch.FullName;
                     var displayName = _watch.DisplayName;
                     string evaluatedName = displayName; // name we're actually fetching
 
@@ -435,9 +434,8 @@ public class WatchEntry : VarModel {
         private bool CompileWatch(WatchEntry _watch, List<string> _locals)
         {
             var res = VMCompiler.CompileExpression(_watch.FullName, _watch.Expression, _locals);
-            string err;
             List<string> exprVars = new List<string>();
-            _watch.vm = ReadVMResult(res, out err, exprVars);
+            _watch.vm = ReadVMResult(res, out _, exprVars);
 
             if (_watch.vm != null)
             {
@@ -530,7 +528,7 @@ public class WatchEntry : VarModel {
             }
             var emptyWatch = m_watches[m_watches.Count - 1];
 
-            string editVarName = GetEditVarName(_model, _context, out eDSType dsType, out int dsIndex, out int dsPosX, out int dsPosY);
+            string editVarName = GetEditVarName(_model, _context, out _, out _, out _, out _);
 
             if (!string.IsNullOrEmpty(editVarName))
             {

@@ -429,7 +429,7 @@ class GameLayout
             // store the name
             string name = _pBuffer.ReadString();
             // Read only to step past the field that ends each entry.
-            uint mem = _pBuffer.ReadU32();
+            _pBuffer.ReadU32();
             
             if (script_index >= 0 && script_index < norravio.Scripts.Count)
             {
@@ -486,7 +486,7 @@ class GameLayout
                 script.OffsetAddress = script.BaseAddress;
                 script.Name = _pBuffer.ReadString();
                 // Read only to step past the field that ends each instance entry.
-                uint mem = _pBuffer.ReadU32();
+                _pBuffer.ReadU32();
                 script.Type = eScriptType.InstanceCreation;
                 room.CreationScripts.Add(script);
                 script.ResourceName = name;
@@ -591,7 +591,7 @@ class GameLayout
         }
 
         // debugger frame count
-        uint frameCount = _pBuffer.ReadU32();
+        _pBuffer.ReadU32();
 
         uint versionCode = _pBuffer.ReadU32();
         PlatformCode = (int)_pBuffer.ReadU32();

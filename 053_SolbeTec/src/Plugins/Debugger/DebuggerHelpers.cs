@@ -95,7 +95,7 @@ static class DebuggerHelpers
                     if (_subResource is GMEvent eve)
                         codeKey = $"{tln.name}_{eve.eventNum}";
                     break;
-                case GMRoomUI roomUI:
+                case GMRoomUI:
                     // With no instance the null name concatenates as empty, giving "GMRoomUI_".
                     codeKey = "GMRoomUI_" + (_subResource as GMRInstance)?.name;
                     break;

@@ -173,7 +173,7 @@ namespace SolbeTec.Plugins.Debugger
 					var entry = m_menuEntries[i];
 					// With no counts received yet, count is 0 and every data structure entry is
 					// disabled. Example: 3 lists means indices 0 to 2 are allowed.
-					var count = (uint)(StructureCounts?.GetStructureCount(mappedDSType) ?? 0);
+					var count = StructureCounts?.GetStructureCount(mappedDSType) ?? 0;
 					entry.CheckBox.SetChecked(viewType == v);
 					entry.Active = dsIndex < count;
 				}

@@ -52,7 +52,7 @@ namespace SolbeTec.GMDebug.Debugger.Types
                 Variable menuGroupVar = new Variable(string.Format("[{0}]", i));
                 menuGroupVar.stringvalue = null;
                 menuGroupVar.type = eVariableKind.GridNode;
-                menuGroupVar.value = (double)_gridIndex;
+                menuGroupVar.value = _gridIndex;
                 menuGroupVar.array2DRowIndex = (int)i;
                 ColPointers[i] = menuGroupVar;
             }
@@ -86,16 +86,16 @@ namespace SolbeTec.GMDebug.Debugger.Types
 
         public Variable[] GetGridVars(VarModel _varModel, ref bool _bNeedsUpdate)
         {
-            Variable var = (Variable)_varModel.var;
+            Variable var = _varModel.var;
 
             if (var.array2DRowIndex >= 0) // row
             {
-                if (Columns[(int)var.array2DRowIndex] != null)
+                if (Columns[var.array2DRowIndex] != null)
                 {
                     // A stale column is still returned, with _bNeedsUpdate set so the caller
                     // refetches it.
-                    _bNeedsUpdate = (Columns[(int)var.array2DRowIndex].TimeStamp != GMDebugger.UpdateTick);
-                    return Columns[(int)var.array2DRowIndex].ColVars;
+                    _bNeedsUpdate = (Columns[var.array2DRowIndex].TimeStamp != GMDebugger.UpdateTick);
+                    return Columns[var.array2DRowIndex].ColVars;
                 }
                 return null;
             }

@@ -58,9 +58,9 @@ namespace SolbeTec.GMDebug.Debugger.Types
                         Variable menuGroupVar = new Variable(string.Format("[{0}-{1}]", startIndex, endIndex));
                         menuGroupVar.stringvalue = null;
                         menuGroupVar.type = eVariableKind.DSGroupNode;
-                        menuGroupVar.value = (double)_dsIndex;
+                        menuGroupVar.value = _dsIndex;
                         menuGroupVar.arrayID = (uint)_type;
-                        menuGroupVar.array2DRowIndex = (int)j;
+                        menuGroupVar.array2DRowIndex = j;
                         GroupPointers[j] = menuGroupVar;
                     }
                 }
@@ -110,18 +110,18 @@ namespace SolbeTec.GMDebug.Debugger.Types
 
         public Variable[] GetStructVars(VarModel _varModel, ref bool bNeedsUpdate)
         {
-            Variable var = (Variable)_varModel.var;
+            Variable var = _varModel.var;
 
             if (var.type == eVariableKind.DSGroupNode)
             {
-                int groupIndex = (int)var.array2DRowIndex;
+                int groupIndex = var.array2DRowIndex;
                 if (Groups[groupIndex] != null)
                 {
                     // bNeedsUpdate is only set for groups; the flat and top-level lists never
                     // change it.
                     bNeedsUpdate = (Groups[groupIndex].TimeStamp != GMDebugger.UpdateTick);
 
-                    return (Variable[])Groups[groupIndex].GroupVars; // DSStructureVariable
+                    return Groups[groupIndex].GroupVars; // DSStructureVariable
                 }
                 return null;
             }
@@ -129,11 +129,11 @@ namespace SolbeTec.GMDebug.Debugger.Types
             {
                 if (GroupPointers != null)
                 {
-                    return (Variable[])GroupPointers; // DSStructureVariable casted
+                    return GroupPointers; // DSStructureVariable
                 }
                 else
                 {
-                    return (Variable[])Variables; // DSStructureVariable casted
+                    return Variables; // DSStructureVariable
                 }
             }
         }//GetStructVars

@@ -176,7 +176,7 @@ namespace SolbeTec.Plugins.Debugger.Gadgets
 
     public void Reset()
     {
-      SetBuffer((yyBuffer)null);
+      SetBuffer(null);
     }
 
     private void Callback_LayoutCreated()

@@ -204,7 +204,7 @@ internal class Debugger_ProfileView : GUIBase, IGadget, IDebugView
             // frames shows 2. Zero frames falls back to the raw total.
             if (m_showAverages && m_stats != null && m_stats.FrameCount > 0)
             {
-                return (float)node.CallCount / (float)m_stats.FrameCount;
+                return (float)node.CallCount / m_stats.FrameCount;
             }
             return (float)node.CallCount;
         };
@@ -213,7 +213,7 @@ internal class Debugger_ProfileView : GUIBase, IGadget, IDebugView
             ProfileNode node = (ProfileNode)_rowObject;
             if (m_showAverages && m_stats != null && m_stats.FrameCount > 0)
             {
-                return (float)node.TimeMilliseconds / (float)m_stats.FrameCount;
+                return (float)node.TimeMilliseconds / m_stats.FrameCount;
             }
             return node.TimeMilliseconds;
         };
