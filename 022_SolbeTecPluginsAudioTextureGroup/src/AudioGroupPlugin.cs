@@ -595,20 +595,20 @@ namespace SolbeTec.Plugins.AudioTextureGroups
 		/// </summary>
 		private void OnProjectChanged_AudioGroup(object _sender, string _property)
 		{
-			if (_sender is GMSound sound)
+			if (_sender is GMSound)
 			{
 				FlagForRefresh();
 
 				ResourceBase soundBase = _sender as ResourceBase;
 				foreach (var group in AudioGroups)
 				{
-					(group as ResourceBase).RemoveReference(soundBase);
+					group.RemoveReference(soundBase);
 				}
 
 				var gmSound = soundBase as GMSound;
 				if (gmSound != null)
 				{
-					(gmSound.audioGroupId as ResourceBase).AddReference(soundBase);
+					gmSound.audioGroupId.AddReference(soundBase);
 				}
 			}
 		}

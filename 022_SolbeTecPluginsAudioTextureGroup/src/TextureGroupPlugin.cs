@@ -453,7 +453,7 @@ public class TextureGroupPlugin : IProvideIDE, IDisposable, IShortcutContext, IA
         {
             if (_state)
             {
-                var openMenuEntry = m_resourceMenu.RetrieveEntry("menu_open") as MenuEntry;
+                var openMenuEntry = m_resourceMenu.RetrieveEntry("menu_open");
                 SubMenuEntry moveMenuEntry = m_resourceMenu.RetrieveEntry("menu_moveto") as SubMenuEntry;
                 if (openMenuEntry != null)
                 {
@@ -1176,7 +1176,7 @@ public class TextureGroupPlugin : IProvideIDE, IDisposable, IShortcutContext, IA
                 if (sprite.frames.Any())
                 {
                     var imageRef = sprite.frames[0].GetCompositeImage();
-                    m_previewTexture = (TextureRef)imageRef.GetTexture();
+                    m_previewTexture = imageRef.GetTexture();
                 }
                 else
                 {
@@ -1313,7 +1313,7 @@ public class TextureGroupPlugin : IProvideIDE, IDisposable, IShortcutContext, IA
 
     private void BuildContextMenu_MoveToSubMenu()
     {
-        MenuEntry openResourceMenuEntry = m_resourceMenu.RetrieveEntry("menu_open") as MenuEntry;
+        MenuEntry openResourceMenuEntry = m_resourceMenu.RetrieveEntry("menu_open");
         if (openResourceMenuEntry == null)
         {
             return;
@@ -1583,7 +1583,7 @@ public class TextureGroupPlugin : IProvideIDE, IDisposable, IShortcutContext, IA
             }
             else
             {
-                int i = 0;
+                int i;
                 for (i = 0; i < m_loadType.SelectionListBox.ItemCount; i++)
                 {
                     if (String.Compare((string)m_loadType.SelectionListBox.GetListItem(i).Tag, CurrentGroup.loadType) == 0)
@@ -1669,7 +1669,7 @@ public class TextureGroupPlugin : IProvideIDE, IDisposable, IShortcutContext, IA
         {
             m_bookmark = new TextureGroupBookmark
             {
-                _gadget = m_ide.WindowManager.ActiveGadget ?? (GUIBase)m_ide.WindowManager.ActiveWindow,
+                _gadget = m_ide.WindowManager.ActiveGadget ?? m_ide.WindowManager.ActiveWindow,
                 _owner = this
             };
         }

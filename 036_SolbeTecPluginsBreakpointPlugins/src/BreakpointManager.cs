@@ -575,7 +575,7 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 				style = eFontStyleFlags.BOLD;
 			}
 
-			_label.SetFont(Settings.TextSettings.name, (float)Settings.TextSettings.size, aa, style);
+			_label.SetFont(Settings.TextSettings.name, Settings.TextSettings.size, aa, style);
 			_label.ContentColour = Settings.TextSettings.colour;
 		}
 

@@ -318,7 +318,7 @@ namespace SolbeTec.Plugins.IconCache
 			}
 
 			// A sprite whose owning project has been removed is ignored.
-			if( ResourceState.Destroyed == ( (ResourceBase)_spr.project).State )
+			if( ResourceState.Destroyed == _spr.project.State )
 			{
 				return;
 			}
@@ -381,7 +381,7 @@ namespace SolbeTec.Plugins.IconCache
 						FileIO.DeleteFile( _newFile );
 						FileIO.MoveFile( _oldFile, _newFile );
 						ImageManager.Rename( _oldFile, _newFile );
-						(spr as ResourceBase).adapter<IDEResourceAdapter>().iconFile = _newFile;
+						spr.adapter<IDEResourceAdapter>().iconFile = _newFile;
 					}
 					catch( Exception e )
 					{
@@ -670,7 +670,7 @@ namespace SolbeTec.Plugins.IconCache
 					else
 					{
 						float w, h;
-						float aspect = (float)SourceImageRef.width / (float)SourceImageRef.height;
+						float aspect = (float)SourceImageRef.width / SourceImageRef.height;
 						if (aspect > 1)
 						{
 							w = kThumbnailSize;

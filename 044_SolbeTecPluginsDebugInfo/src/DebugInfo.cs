@@ -195,7 +195,7 @@ namespace SolbeTec.Plugins.DebugInfo
                 PluginManager.ResourceEditorManager.DeactivateModule(GetType(), this);
             });
 
-            m_debugFont = FontManager.GetFont(IDE.DefaultFont, (float)IDE.DefaultFontSize, IDE.DefaultFontStyle, IDE.DefaultFontStyleAA, IDE.DefaultFontStyleName, true);
+            m_debugFont = FontManager.GetFont(IDE.DefaultFont, IDE.DefaultFontSize, IDE.DefaultFontStyle, IDE.DefaultFontStyleAA, IDE.DefaultFontStyleName, true);
 
             m_showBoundsCheckbox = m_window.FindGadget<CheckBox>("show_bounds_checkbox", true);
             if (m_showBoundsCheckbox != null)

@@ -516,7 +516,7 @@ namespace SolbeTec.Plugins.Audio
         // locks it may have had on some temp files from conversion earlier
         private static void CleanTombstones()
         {
-            List<string> list = null;
+            List<string> list;
             try
             {
                 list = Directory.GetFiles(cacheDir, "*.deleted").ToList();

@@ -317,9 +317,9 @@ public class SoundInstance {
 				Log.WriteLine(eLog.Default, "Converted audio path: " + (convertedPath ?? "<null>"));
 				// RefAsset returns -1 on failure. A successful reference is released by UnrefAsset
 				// when the asset is swapped or its properties change.
-				bool result2 = YYAL.RefAsset(this.convertedPath) != -1;
+				bool referenced = YYAL.RefAsset(this.convertedPath) != -1;
 
-				if (!result2) {
+				if (!referenced) {
 					Log.WriteLine(eLog.Default, "Failed to add reference to converted audio asset");
 					internalState = InternalState.ConversionFailed;
 					OnConversionFailure.Throw();

@@ -420,7 +420,7 @@ class Game
             case "array_length": return (double)((_args.FirstOrDefault() as GmlArray)?.Items.Count ?? 0);
             case "instance_id_get":
                 int i = (int)Vm.Real(_args.FirstOrDefault());
-                return i >= 0 && i < Instances.Count ? (double)Instances[i].Id : -4.0;
+                return i >= 0 && i < Instances.Count ? Instances[i].Id : -4.0;
         }
         throw new GmlError($"unknown function {_name}");
     }
