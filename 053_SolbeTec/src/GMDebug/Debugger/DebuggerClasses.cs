@@ -256,7 +256,7 @@ namespace SolbeTec.GMDebug.Debugger
         /// </summary>
         public void ReadSurfaceIds(DataBuffer buff)
         {
-            if (GameLayout.VersionCode >= 14)
+            if (GameLayout.VersionCode >= GameLayout.VC_TEXIDS)
             {
                 // copy old list
                 var oldList = new Dictionary<int, yyTexture>(m_textures);

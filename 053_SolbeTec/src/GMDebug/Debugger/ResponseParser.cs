@@ -174,7 +174,7 @@ namespace SolbeTec.GMDebug.Debugger
       List<float> fpsReal = new List<float>();
       // From version 7, a count of float frame rates is sent, each clamped to at least 0. Older
       // targets send a single integer.
-      if (GameLayout.VersionCode >= 7)
+      if (GameLayout.VersionCode >= GameLayout.VC_FPS_BUFFER)
       {
         uint numFpsReals = Buff.ReadU32();
         for (uint i = 0; i < numFpsReals; ++i)
@@ -409,7 +409,7 @@ namespace SolbeTec.GMDebug.Debugger
           Self.SetValue(Update.Self_RVal);
           Other.SetValue(Update.Other_RVal);
         }
-        else if (GameLayout.VersionCode >= 13)
+        else if (GameLayout.VersionCode >= GameLayout.VC_SELF_STRUCT)
         {
           // 0xFFFFFFFF means the target sent an RValue instead of an instance ID. Only real IDs
           // get the Instance view.
@@ -535,7 +535,7 @@ namespace SolbeTec.GMDebug.Debugger
         otherVariable.value = _other;
         otherVariable.fixedViewType = VarModel.eViewType.Instance;
 
-        if (GameLayout.VersionCode >= 13)
+        if (GameLayout.VersionCode >= GameLayout.VC_SELF_STRUCT)
         {
           if (_self == 0xFFFFFFFF)
             selfVariable.SetValue(selfRValue);
@@ -753,8 +753,8 @@ namespace SolbeTec.GMDebug.Debugger
         int _bufferId = Buff.ReadS32();
         uint _dsIndex = Buff.ReadU32();
 
-        // 0xFFFFFFFF marks a buffer that no longer exists. No size fields or data follow it.
-        if (_dsIndex == 0xFFFFFFFF)
+        // NullStructure (0xFFFFFFFF) marks a buffer that no longer exists. No size fields or data follow it.
+        if (_dsIndex == NullStructure)
         {
           m_debugger.BufferMan.AddInvalidBuffer(_bufferId);
         }
@@ -875,7 +875,7 @@ namespace SolbeTec.GMDebug.Debugger
     public static uint ReadInstanceIDFromBuffer(DataBuffer _buffer, ref RValue _rval)
     {
       uint val = _buffer.ReadU32();
-      if (GameLayout.VersionCode >= 13)
+      if (GameLayout.VersionCode >= GameLayout.VC_SELF_STRUCT)
       {
         if (val == 0xFFFFFFFF)
           _rval = ReadRValueFromBuffer(_buffer);
@@ -940,13 +940,13 @@ namespace SolbeTec.GMDebug.Debugger
     {
       int NameIndex = (int)Buff.ReadU32();
 
-      if (GameLayout.VersionCode >= 15)
+      if (GameLayout.VersionCode >= GameLayout.VC_VAR_NAME_LOOKUP)
       {
         _name = null;
 
         // An index of -1 means the name follows inline as a string, but only from version 18. On
         // older layouts, -1 becomes 99999 and goes to the lookup.
-        if (NameIndex == -1 && GameLayout.VersionCode >= 18)
+        if (NameIndex == -1 && GameLayout.VersionCode >= GameLayout.VC_GLOBAL_VARSTRING)
         {
           _name = Buff.ReadString();
         }
@@ -990,7 +990,7 @@ namespace SolbeTec.GMDebug.Debugger
       int index = (int)Buff.ReadU32();
       if(index != -1)
         m_debugger.VariableNameLookup.TryGetValue(index, out _name);
-      else if (GameLayout.VersionCode >= 17)
+      else if (GameLayout.VersionCode >= GameLayout.VC_INST_VARSTRING)
         _name = Buff.ReadString();
 
       if (_name == null)
@@ -1007,11 +1007,11 @@ namespace SolbeTec.GMDebug.Debugger
     {
       int NameIndex = (int)Buff.ReadU32();
 
-      if (NameIndex == -1 && GameLayout.VersionCode >= 19)
+      if (NameIndex == -1 && GameLayout.VersionCode >= GameLayout.VC_LOCAL_VARSTRING)
       {
         _name = Buff.ReadString();
       }
-      else if (GameLayout.VersionCode >= 15)
+      else if (GameLayout.VersionCode >= GameLayout.VC_VAR_NAME_LOOKUP)
       {
         _name = null;
         m_debugger.VariableNameLookup.TryGetValue(NameIndex, out _name);

@@ -179,18 +179,18 @@ internal class yyInstance
 			// it is a float, and below 5 it is absent and never displayed.
 			float layer = 0;
 			RValue layer_rv = new RValue();
-			if (GameLayout.VersionCode >= 21u)
+			if (GameLayout.VersionCode >= GameLayout.VC_LAYER_BUILTIN_RVAL)
 			{
 				layer_rv = ResponseParser.ReadRValueFromBuffer(_Buff);
 			}
-			else if (GameLayout.VersionCode >= 5u)
+			else if (GameLayout.VersionCode >= GameLayout.VC_LAYER_BUILTIN)
 			{
 				layer = _Buff.ReadSingle();
 			}
 			
 			RValue sequence_instance = new RValue();
 			// sequence_instance is on the wire only from version 16.
-			if (GameLayout.VersionCode >= 16u)
+			if (GameLayout.VersionCode >= GameLayout.VC_SEQINST_BUILTIN)
 			{
 				sequence_instance = ResponseParser.ReadRValueFromBuffer(_Buff);
 			}
@@ -198,7 +198,7 @@ internal class yyInstance
 			bool on_ui_layer = false;
 			uint collision_space = 0;
 			// These two fields are on the wire only from version 22.
-			if (GameLayout.VersionCode >= 22u)
+			if (GameLayout.VersionCode >= GameLayout.VC_INST_BUILTIN2)
 			{
 				on_ui_layer = _Buff.ReadBool();
 				collision_space = _Buff.ReadU32();
@@ -242,11 +242,11 @@ internal class yyInstance
 			inst.AddBIVar("depth", depth);
 			// These version checks must match the ones used for reading, or a built-in is shown
 			// without its value or never shown.
-			if (GameLayout.VersionCode >= 21u)
+			if (GameLayout.VersionCode >= GameLayout.VC_LAYER_BUILTIN_RVAL)
 			{
 				inst.AddBIVar("layer", layer_rv);
 			}
-			else if (GameLayout.VersionCode >= 5u)
+			else if (GameLayout.VersionCode >= GameLayout.VC_LAYER_BUILTIN)
 			{
 				inst.AddBIVar("layer", layer);
 			}
@@ -296,12 +296,12 @@ internal class yyInstance
 			inst.AddBIVar("timeline_position", tl_position);
 			inst.AddBIVar("timeline_loop", tl_loop);
 			
-			if (GameLayout.VersionCode >= 16u)
+			if (GameLayout.VersionCode >= GameLayout.VC_SEQINST_BUILTIN)
 			{
 				inst.AddBIVar("sequence_instance", sequence_instance);
 			}
 			
-			if (GameLayout.VersionCode >= 22u)
+			if (GameLayout.VersionCode >= GameLayout.VC_INST_BUILTIN2)
 			{
 				inst.AddBIVar("on_ui_layer", on_ui_layer);
 				inst.AddBIVar("collision_space", collision_space);
