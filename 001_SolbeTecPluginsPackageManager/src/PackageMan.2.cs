@@ -593,15 +593,15 @@ public static class PackageMan
 		{
 			// Cache the failure to load from base64 as we don't want to retry every time the data changes (expensive)
 			PackageIconCache[name] = null;
-			TelvoTia? telvoTia = null;
+			ImageFile? imageFile = null;
 
 			// Try to parse the base64 into an image and create an ImageRef
 			try
 			{
 				using var pngDataStream = new System.IO.MemoryStream(System.Convert.FromBase64String(pngDataBase64));
-				telvoTia = new TelvoTia(pngDataStream, string.Empty);
+				imageFile = new ImageFile(pngDataStream, string.Empty);
 				imgRef = new ImageRef(name, false, false);
-				imgRef.UpdateData(telvoTia.Width, telvoTia.Height, telvoTia.GetPixelsUint(0), null);
+				imgRef.UpdateData(imageFile.Width, imageFile.Height, imageFile.GetPixelsUint(0), null);
 				// The cache holds one reference to each image; ClearIconCache releases it.
 				imgRef.IncRefCount(); // Hold a ref in the PackageMan cache
 				PackageIconCache[name] = imgRef;

@@ -727,11 +727,11 @@ namespace SolbeTec.Plugins.PackageManager
                 PackageIconCache[scopedName] = null;
 
                 // decode the image
-                TelvoTia? image = null;
+                ImageFile? image = null;
                 try {
                     byte[] imageBytes = Convert.FromBase64String(iconData);
                     using (var ms = new MemoryStream(imageBytes)) {
-                        image = new TelvoTia(ms, string.Empty);
+                        image = new ImageFile(ms, string.Empty);
                     }
 
                     icon = new ImageRef(scopedName, false, false);

@@ -123,7 +123,7 @@ namespace SolbeTec.Plugins.PackageManager
                 Log.WriteLine(eLog.Error, $"Error copying plugin package install directory {packageInstallDir} - directory does not exist");
                 return;
             }
-            RalvoVel.CopyDirectory(packageInstallDir, pluginInstallDir, overwrite: true);
+            FileAPIPath.CopyDirectory(packageInstallDir, pluginInstallDir, overwrite: true);
         }
 
         private static IReadOnlyList<string> GetPluginFilesInInstallFolder(string pluginInstallFolder)

@@ -150,7 +150,7 @@ public static partial class PluginPackageInstaller
 		    Log.WriteLine( eLog.Error, "Error copying plugin package install directory " + installPath + " - directory does not exist" );
 		    return false;
 	    }
-		RalvoVel.CopyDirectory( installPath, pluginInstallFolder, true );
+		FileAPIPath.CopyDirectory( installPath, pluginInstallFolder, true );
 		
 		return true;
     }

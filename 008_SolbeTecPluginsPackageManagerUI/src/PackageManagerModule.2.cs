@@ -61,7 +61,7 @@ namespace SolbeTec.Plugins.PackageManagerUI
 				mButtonAdd = root.FindGadget<Button>("button_add", true);
 				mButtonDelete = root.FindGadget<Button>("button_delete", true);
 				mTextName = root.FindGadget<TextBox>("name", true);
-				mTextName.InvalidChars = new string(RalvoVel.GetInvalidFileNameChars());
+				mTextName.InvalidChars = new string(FileAPIPath.GetInvalidFileNameChars());
 				mTextURL = root.FindGadget<TextBox>("url", true);
 				mTextURLSearchPath = root.FindGadget<TextBox>("urlSearchPath", true);
 				mTextScopes = root.FindGadget<TextBox>("scopes", true);
@@ -74,7 +74,7 @@ namespace SolbeTec.Plugins.PackageManagerUI
 					mTextPassword.ObscureText = !showPassword.Checked;
 				});
 				mTextInstallSubdir = root.FindGadget<TextBox>("install_subdir", true);
-				mTextInstallSubdir.InvalidChars = new string(RalvoVel.GetInvalidFileNameChars());
+				mTextInstallSubdir.InvalidChars = new string(FileAPIPath.GetInvalidFileNameChars());
 				mForceVisible = root.FindGadget<CheckBox>("force_visible", true);
 				mButtonApply = root.FindGadget<Button>("btn_apply", true);
 				mButtonCancel = root.FindGadget<Button>("btn_cancel", true);

@@ -88,7 +88,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
             mTextName = root.FindGadget<TextBox>("name");
             // The name may only contain characters valid in a file name. The install subdirectory
             // has the same restriction.
-            mTextName.InvalidChars = new string(RalvoVel.GetInvalidFileNameChars());
+            mTextName.InvalidChars = new string(FileAPIPath.GetInvalidFileNameChars());
             mTextURL = root.FindGadget<TextBox>("url");
             mTextURLSearchPath = root.FindGadget<TextBox>("urlSearchPath");
             mTextScopes = root.FindGadget<TextBox>("scopes");
@@ -102,7 +102,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
                 mTextPassword.ObscureText = !showPassword.Checked;
             });
             mTextInstallSubdir = root.FindGadget<TextBox>("install_subdir");
-            mTextInstallSubdir.InvalidChars = new string(RalvoVel.GetInvalidFileNameChars());
+            mTextInstallSubdir.InvalidChars = new string(FileAPIPath.GetInvalidFileNameChars());
             mForceVisible = root.FindGadget<CheckBox>("force_visible");
 
             mButtonApply = root.FindGadget<Button>("btn_apply");

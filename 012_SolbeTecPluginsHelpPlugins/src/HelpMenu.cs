@@ -206,7 +206,7 @@ namespace SolbeTec.Plugins.HelpPlugins
     public void OpenLogFileExplorer()
     {
       // Log.LogFile may hold macros, so it is expanded before its directory is taken.
-      WindowManager.OnProcess.DoOnce((a) => IDE.OpenBrowser(RalvoVel.GetDirectoryName(MacroExpansion.Expand(Log.LogFile)), alwaysFocus: true));
+      WindowManager.OnProcess.DoOnce((a) => IDE.OpenBrowser(FileAPIPath.GetDirectoryName(MacroExpansion.Expand(Log.LogFile)), alwaysFocus: true));
     }
 
     [PluginFunction("open_knowledgebase", "", "Open a browser with the knowledge base", "command")]

@@ -175,7 +175,7 @@ namespace SolbeTec
             // The shell's own general settings.
             PreferencesManager.Register("machine.General Settings.Help.Manual_Language", "English");
             PreferencesManager.Load(Path.Combine(UserFolder, "local_settings.json"));
-            PreferencesManager.Register("machine.General Settings.Paths.IDE.MyTemplateProjectsFolder", RalvoVel.Combine(MyProjectsFolder, "Templates"));
+            PreferencesManager.Register("machine.General Settings.Paths.IDE.MyTemplateProjectsFolder", FileAPIPath.Combine(MyProjectsFolder, "Templates"));
             MacroExpansion.SetMacro("my_template_projects_directory", MyTemplateProjectsFolder);
             Directory.CreateDirectory(MyTemplateProjectsFolder);
             RecentProjects.Load(UserFolder);
@@ -286,7 +286,7 @@ namespace SolbeTec
 
             IsProjectLoadingComplete = false;
             OnProjectLoadBegun.Throw(_projectPath);
-            DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(_projectPath);
+            DefaultMacros.ProjectDir = FileAPIPath.GetDirectoryName(_projectPath);
 
             string loadPath = _projectPath;
             LoadResult result = ProjectLoader.Load(ref loadPath, "VERS0");
@@ -496,7 +496,7 @@ namespace SolbeTec
         private static void SetProjectPathMacros(string _projectPath)
         {
             DefaultMacros.ProjectFullFilePath = _projectPath;
-            DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(_projectPath);
+            DefaultMacros.ProjectDir = FileAPIPath.GetDirectoryName(_projectPath);
             MacroExpansion.SetMacro("project_dir", DefaultMacros.ProjectDir);
             // The project's options files (icons, splash screens...) are kept under its options folder.
             MacroExpansion.SetMacro("options_dir", Path.Combine(DefaultMacros.ProjectDir, "options"));

@@ -219,7 +219,7 @@ namespace SolbeTec
             // Set before any check, so it keeps the caller's value even when the open is rejected.
             ProjectWasConverted = _bWasConverted;
             // If the project does not have a YYP extension, reject it
-            if (!RalvoVel.HasExtension(_projectFilePath) || RalvoVel.GetExtension(_projectFilePath).ToLower() != ".yyp")
+            if (!FileAPIPath.HasExtension(_projectFilePath) || FileAPIPath.GetExtension(_projectFilePath).ToLower() != ".yyp")
             {
                 Console.WriteLine("Project not a YYP: {0}", _projectFilePath);
                 return false;

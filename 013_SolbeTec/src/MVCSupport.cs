@@ -206,7 +206,7 @@ namespace SolbeTec
             // Only a path ending in ".yyp" is accepted, compared case-insensitively, so "Game.YYP"
             // passes but a path with no extension or another one is refused before any file is
             // touched.
-            if (!RalvoVel.HasExtension(_projectFilePath) || RalvoVel.GetExtension(_projectFilePath).ToLower() != ".yyp")
+            if (!FileAPIPath.HasExtension(_projectFilePath) || FileAPIPath.GetExtension(_projectFilePath).ToLower() != ".yyp")
             {
                 Console.WriteLine($@"Project not a YYP: {_projectFilePath}");
                 return false;

@@ -23,7 +23,7 @@ namespace SolbeTec.Plugins.BookmarkPlugins
 
 		static BookmarkComponent()
 		{
-			BookmarkTexture = TextureManager.Load(GUIStyle.ResolveGUIPath(RalvoVel.Combine("Window", "bookmark_icon_small.png")));
+			BookmarkTexture = TextureManager.Load(GUIStyle.ResolveGUIPath(FileAPIPath.Combine("Window", "bookmark_icon_small.png")));
 		}
 		
 		public BookmarkComponent(TextEditorPanel panel)

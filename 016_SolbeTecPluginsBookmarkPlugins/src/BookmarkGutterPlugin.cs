@@ -38,7 +38,7 @@ namespace SolbeTec.Plugins.BookmarkPlugins
 		{
 			if (m_iconTex == null)
 			{
-				m_iconTex = TextureManager.Load(GUIStyle.ResolveGUIPath(RalvoVel.Combine("Window", "bookmark_icon_small.png")));
+				m_iconTex = TextureManager.Load(GUIStyle.ResolveGUIPath(FileAPIPath.Combine("Window", "bookmark_icon_small.png")));
 				// The render request fires once when the texture finishes loading, so icons appear
 				// without waiting for a bookmark change.
 				m_iconTex.OnLoad.DoOnce(_sender => { m_bRequireRender = true; } );

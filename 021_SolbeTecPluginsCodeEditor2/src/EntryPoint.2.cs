@@ -215,7 +215,7 @@ namespace SolbeTec.Plugins.CodeEditor2
             } else {
                 // folder may not exist already for .data.json files
                 // (.yy files are version controlled and will already exist)
-                var success = FileIO.CreateFolder(RalvoVel.GetDirectoryName(filename));
+                var success = FileIO.CreateFolder(FileAPIPath.GetDirectoryName(filename));
                 if (!success) {
                     throw new Exception("Unspecified Error in CreateFolder");
                 }

@@ -92,12 +92,12 @@ public static class LanguageManager
 
         PackageManagerEvents.OnPackageManagerInitialised.DoEveryTime(static async (installDir) =>
         {
-            string languagesDir = RalvoVel.Combine(installDir, "Languages");
+            string languagesDir = FileAPIPath.Combine(installDir, "Languages");
             await InitialiseExternalLanguageClients(languagesDir);
         });
         PackageManagerEvents.OnPackageManagerInstallComplete.DoEveryTime(static async (installDir, packageScopeSubdir) =>
         {
-            string languagesDir = RalvoVel.Combine(installDir, packageScopeSubdir);
+            string languagesDir = FileAPIPath.Combine(installDir, packageScopeSubdir);
             await InitialiseExternalLanguageClients(languagesDir);
         });
 
@@ -116,7 +116,7 @@ public static class LanguageManager
         // Check this here because this module's EventFunction is a request to load language servers from the package tree being loaded *after* YYC
         if (!string.IsNullOrEmpty(PackageManagerEvents.InstallDir))
         {
-            string languagesDir = RalvoVel.Combine(PackageManagerEvents.InstallDir, "Languages");
+            string languagesDir = FileAPIPath.Combine(PackageManagerEvents.InstallDir, "Languages");
             await InitialiseExternalLanguageClients(languagesDir);
         }
     }
@@ -323,7 +323,7 @@ public static class LanguageManager
 
         // Assume that if it's unrooted or built from base macros, maybe they just didn't pass in "project_dir"
         if (!path.StartsWith("${project_dir}"))
-            path = RalvoVel.Combine("${project_dir}", path);
+            path = FileAPIPath.Combine("${project_dir}", path);
 
         path = MacroExpansion.Expand(path);
         path = FileSystem.PlatformSafePath(path);
@@ -336,7 +336,7 @@ public static class LanguageManager
         if (ProjectInfo.Current == null || string.IsNullOrEmpty(path))
             return null;
 
-        path = RalvoVel.GetFullPath(path);
+        path = FileAPIPath.GetFullPath(path);
         // This is the same normalisation as InvalidateAssetPathCache, so both produce the same
         // cache key.
         path = MacroExpansion.Collapse("project_dir", path, true);
@@ -377,8 +377,8 @@ public static class LanguageManager
                 Array.Copy(components, subAssetPathComponents, subAssetPathComponents.Length);
 
                 // Note: This could be source, could be a sub source, could be another sub source but resolved to source
-                string subAssetPath = RalvoVel.Combine(subAssetPathComponents);
-                string dndFunctioName = RalvoVel.GetFileNameWithoutExtension(components[5]);
+                string subAssetPath = FileAPIPath.Combine(subAssetPathComponents);
+                string dndFunctioName = FileAPIPath.GetFileNameWithoutExtension(components[5]);
 
                 subAsset = multiDocResource.DocumentLinks.FirstOrDefault(x => IsDocumentPathEqual(x.Path, subAssetPath))?.Resource;
                 subAsset = subAsset == null ? null : new GMDnDAction(subAsset, dndFunctioName);
@@ -396,7 +396,7 @@ public static class LanguageManager
         }
 
         // Fall back to the primary resource when the path points at its own .yy file
-        if (subAsset == null && primaryAssetResource != null && assetItem.EndsWith(".yy") && RalvoVel.GetFileNameWithoutExtension(assetItem) == assetName)
+        if (subAsset == null && primaryAssetResource != null && assetItem.EndsWith(".yy") && FileAPIPath.GetFileNameWithoutExtension(assetItem) == assetName)
             subAsset = primaryAssetResource;
 
         // Found a valid asset for this path - Cache the result
@@ -411,7 +411,7 @@ public static class LanguageManager
         if (ProjectInfo.Current == null || string.IsNullOrEmpty(path))
             return false;
 
-        path = RalvoVel.GetFullPath(path);
+        path = FileAPIPath.GetFullPath(path);
         path = MacroExpansion.Collapse("project_dir", path, true);
 
         return pathCache.Remove(path);

@@ -378,8 +378,8 @@ public sealed partial class LspClient
 		// of their code files can be found.
 		var containerName = asset switch
 		{
-			GMRoom room => RalvoVel.GetFileNameWithoutExtension(room.GetCreationCodePath()),
-			GMRInstance instance => RalvoVel.GetFileNameWithoutExtension(instance.GetCodePath()),
+			GMRoom room => FileAPIPath.GetFileNameWithoutExtension(room.GetCreationCodePath()),
+			GMRInstance instance => FileAPIPath.GetFileNameWithoutExtension(instance.GetCodePath()),
 			_ => asset.name
 		};
 		var name = asset switch
@@ -454,7 +454,7 @@ public sealed partial class LspClient
 
 		void ActualCreateDocument()
 		{
-			string fullPath = RalvoVel.Combine(res.GetDirectory(), res.GetPath());
+			string fullPath = FileAPIPath.Combine(res.GetDirectory(), res.GetPath());
 			fullPath = LanguageManager.ResolveFullPathFromProjectRelativePath(fullPath);
 			fullPath = ToRemotePath(fullPath);
 			CreateDocument(fullPath);
@@ -602,13 +602,13 @@ public sealed partial class LspClient
 		if (res is GMRoom room)
 		{
 			directoryPath = room.GetDirectory();
-			fileName = RalvoVel.GetFileNameWithoutExtension(room.GetCreationCodePath());
+			fileName = FileAPIPath.GetFileNameWithoutExtension(room.GetCreationCodePath());
 			containerName = room.name;
 		}
 		else if (res is GMRInstance instance)
 		{
 			directoryPath = instance.OwnerResource.GetDirectory();
-			fileName = RalvoVel.GetFileNameWithoutExtension(instance.GetCodePath());
+			fileName = FileAPIPath.GetFileNameWithoutExtension(instance.GetCodePath());
 			containerName = instance.OwnerResource.name;
 		}
 		else
@@ -622,7 +622,7 @@ public sealed partial class LspClient
 		if (!resourceNames.TryGetValue(res, out var cache) || (fileName == cache.Name && containerName == cache.ContainerName))
 			return;
 
-		string oldSourceFile = RalvoVel.Combine(directoryPath, fileName);
+		string oldSourceFile = FileAPIPath.Combine(directoryPath, fileName);
 		oldSourceFile = LanguageManager.ResolveFullPathFromProjectRelativePath(oldSourceFile);
 		oldSourceFile = FileIO.PlatformSafePath(oldSourceFile);
 		string newSourceFile = oldSourceFile;
@@ -678,7 +678,7 @@ public sealed partial class LspClient
 		if (resourceNames.ContainsKey(res))
 			resourceNames.Remove(res);
 
-		string fullPath = RalvoVel.Combine(res.GetDirectory(), res.GetPath());
+		string fullPath = FileAPIPath.Combine(res.GetDirectory(), res.GetPath());
 		fullPath = LanguageManager.ResolveFullPathFromProjectRelativePath(fullPath);
 		fullPath = ToRemotePath(fullPath);
 		DeleteDocument(fullPath);
@@ -1506,7 +1506,7 @@ public sealed partial class LspClient
 			return Path.GetRelativePath(path[1..(path.Length)], sourceFile);
 		}
 
-		return RalvoVel.GetFullPath(sourceFile);
+		return FileAPIPath.GetFullPath(sourceFile);
 	}
 
 	public string ToLocalPath(string sourceFile)
@@ -1533,7 +1533,7 @@ public sealed partial class LspClient
 
 		// ok now we need to expand these paths into native paths...
 
-		sourceFile = RalvoVel.GetFullPath(sourceFile);
+		sourceFile = FileAPIPath.GetFullPath(sourceFile);
 
 		// Paths under the project folder are returned in their ${project_dir} form.
 		sourceFile = MacroExpansion.Collapse("project_dir", sourceFile);

@@ -45,7 +45,7 @@ namespace SolbeTec.Plugins.CodeEditor2
 
             if (!string.IsNullOrEmpty(LspConfig.AssetsResourceTemplatesDir))
             {
-                var templatesDir = FileSystem.PlatformSafePath(RalvoVel.Combine(LspClient.ProviderRootDir, LspConfig.AssetsResourceTemplatesDir));
+                var templatesDir = FileSystem.PlatformSafePath(FileAPIPath.Combine(LspClient.ProviderRootDir, LspConfig.AssetsResourceTemplatesDir));
                 // Left null when no templates directory is configured, which turns off all
                 // per-resource file creation.
                 templateFilepaths = Directory.GetFiles(templatesDir);
@@ -55,7 +55,7 @@ namespace SolbeTec.Plugins.CodeEditor2
                 {
                     // The first template whose name contains "GMAsset" becomes the fallback for
                     // resource types with no template of their own.
-                    if (RalvoVel.GetFileNameWithoutExtension(filepath).Contains("GMAsset"))
+                    if (FileAPIPath.GetFileNameWithoutExtension(filepath).Contains("GMAsset"))
                     {
                         defaultAssetTemplateFilepath = filepath;
                         break;
@@ -98,7 +98,7 @@ namespace SolbeTec.Plugins.CodeEditor2
 
             // The old definition file is looked up under the old name in the new path's directory,
             // so it is found where the resource now lives.
-            RemoveLanguageServerFileForResource(res, RalvoVel.GetDirectoryName(newSourcePath), Path.GetFileNameWithoutExtension(oldSourcePath));
+            RemoveLanguageServerFileForResource(res, FileAPIPath.GetDirectoryName(newSourcePath), Path.GetFileNameWithoutExtension(oldSourcePath));
             // Removal runs first so the old name's file is gone before the new name's file is
             // written.
             AddLanguageServerFilesForResource(res);
@@ -157,13 +157,13 @@ namespace SolbeTec.Plugins.CodeEditor2
             // as the root.
             if (!File.GetAttributes(workspaceRoot).HasFlag(FileAttributes.Directory))
             {
-                workspaceRoot = RalvoVel.GetDirectoryName(workspaceRoot);
+                workspaceRoot = FileAPIPath.GetDirectoryName(workspaceRoot);
             }
 
             // The version file sits at the workspace root, one per provider name; with a Version
             // it holds that version's text, e.g. "1.2.0", which Version.Parse reads back on the
             // next run.
-            var lspConfigVersionFilepath = RalvoVel.Combine(workspaceRoot, $"{LspConfig.Name}.ver");
+            var lspConfigVersionFilepath = FileAPIPath.Combine(workspaceRoot, $"{LspConfig.Name}.ver");
             if (RequiresVersionUpdate(lspConfigVersionFilepath))
             {
                 AddProjectWorkspaceFiles(workspaceRoot);
@@ -219,7 +219,7 @@ namespace SolbeTec.Plugins.CodeEditor2
             var templateRoot = LspClient.ProviderRootDir;
             foreach (var file in LspConfig.CopyToProjectRoot)
             {
-                var sourceFilepath = FileSystem.PlatformSafePath(RalvoVel.Combine(templateRoot, file));
+                var sourceFilepath = FileSystem.PlatformSafePath(FileAPIPath.Combine(templateRoot, file));
                 // Listed files missing from the provider directory are skipped silently.
                 if (!File.Exists(sourceFilepath))
                 {
@@ -228,7 +228,7 @@ namespace SolbeTec.Plugins.CodeEditor2
 
                 // Only the file name is kept, so listed files in subfolders land flat in the root,
                 // and files with the same name overwrite each other.
-                var destFilepath = RalvoVel.Combine(workspaceRoot, RalvoVel.GetFileName(sourceFilepath));
+                var destFilepath = FileAPIPath.Combine(workspaceRoot, FileAPIPath.GetFileName(sourceFilepath));
                 File.Copy(sourceFilepath, destFilepath, overwrite: true);
             }
         }
@@ -266,7 +266,7 @@ namespace SolbeTec.Plugins.CodeEditor2
                 // Matching is by substring of the template's file name, so the first template
                 // whose name contains the resource type wins, and the order comes from
                 // Directory.GetFiles.
-                if (RalvoVel.GetFileNameWithoutExtension(templateFilepath).Contains(res.resourceType))
+                if (FileAPIPath.GetFileNameWithoutExtension(templateFilepath).Contains(res.resourceType))
                 {
                     CreateLanguageServerResourceFile(res, templateFilepath);
                     return;
@@ -297,7 +297,7 @@ namespace SolbeTec.Plugins.CodeEditor2
 
             // Write the language server definition file to the resource's folder
             var lspDefinitionFilename = LspConfig.AssetsResourceTemplateFilename.Replace("${name}", res.name);
-            var lspAssetFilepath = RalvoVel.Combine(resourceDir, lspDefinitionFilename);
+            var lspAssetFilepath = FileAPIPath.Combine(resourceDir, lspDefinitionFilename);
             // CreateDirectory does nothing if the folder already exists, and it ensures the write
             // below has a target folder.
             Directory.CreateDirectory(resourceDir);
@@ -323,7 +323,7 @@ namespace SolbeTec.Plugins.CodeEditor2
             ProjectManager.Current.Watcher.IgnoreResource(res);
 
             var lspDefinitionFilename = LspConfig.AssetsResourceTemplateFilename.Replace("${name}", resName);
-            var lspAssetFilepath = RalvoVel.Combine(sourceDir, lspDefinitionFilename);
+            var lspAssetFilepath = FileAPIPath.Combine(sourceDir, lspDefinitionFilename);
             if (File.Exists(lspAssetFilepath))
             {
                 File.Delete(lspAssetFilepath);

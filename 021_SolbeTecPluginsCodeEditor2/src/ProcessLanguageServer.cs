@@ -163,7 +163,7 @@ public sealed class ProcessLanguageServer : ILanguageProvider
     private static string GetCacheNodePath()
     {
         string userDirectory = MacroExpansion.Expand("${user_directory}");
-        string cachedNodeDirectory = RalvoVel.Combine(userDirectory, "node");
+        string cachedNodeDirectory = FileAPIPath.Combine(userDirectory, "node");
         switch (Platform.OSType)
         {
             case OSType.Windows:

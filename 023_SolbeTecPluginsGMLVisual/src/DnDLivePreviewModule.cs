@@ -218,8 +218,8 @@ public class DnDLivePreviewModule : IProvideIDE, IDisposable, IShortcutContext
         Document = _document.DocumentFile;
         // The preview file sits in a folder named after the source and keeps its extension. For
         // example, "scripts/a.gml" gives "scripts/a/preview.gml".
-        PreviewDocument = RalvoVel.Combine(Path.GetDirectoryName(Document), Path.GetFileNameWithoutExtension(Document),
-            "preview" + RalvoVel.GetExtension(Document));
+        PreviewDocument = FileAPIPath.Combine(Path.GetDirectoryName(Document), Path.GetFileNameWithoutExtension(Document),
+            "preview" + FileAPIPath.GetExtension(Document));
         OriginalDocumentRef = _document;
 
         if (OriginalDocumentRef == null)

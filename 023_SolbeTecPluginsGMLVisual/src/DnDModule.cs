@@ -716,7 +716,7 @@ namespace SolbeTec.Plugins.GMLVisual
                                           path = (string)_result;
                                           // The extension is stripped so that the chosen file name
                                           // becomes a directory for the images.
-                                          path = RalvoVel.Combine(RalvoVel.GetDirectoryName(path), RalvoVel.GetFileNameWithoutExtension(path));
+                                          path = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(path), FileAPIPath.GetFileNameWithoutExtension(path));
 
                                           if (FileSystem.DirectoryExists(path, null, null).wait() != FileError.OK)
                                           {
@@ -756,11 +756,11 @@ namespace SolbeTec.Plugins.GMLVisual
                                                                                                                       foreach (DnDNodeWindow win in windows)
                                                                                                                       {
                                                                                                                           TextureRef screenshot = win.GetTexture();
-                                                                                                                          TelvoTia image = new TelvoTia(screenshot.width, screenshot.height, screenshot.GetActualTexture().GetPixelsToArray());
+                                                                                                                          ImageFile image = new ImageFile(screenshot.width, screenshot.height, screenshot.GetActualTexture().GetPixelsToArray());
                                                                                                                           // Each image is saved as the lower-cased qualified
                                                                                                                           // name with a .png extension. The node is then
                                                                                                                           // removed from the chain again.
-                                                                                                                          FileSystem.WriteBinary(RalvoVel.Combine(path, win.Node.QualifiedName.ToLower() + ".png"), image.GetBinaryFile(ImageFormat.PNG), null, null).wait();
+                                                                                                                          FileSystem.WriteBinary(FileAPIPath.Combine(path, win.Node.QualifiedName.ToLower() + ".png"), image.GetBinaryFile(ImageFormat.PNG), null, null).wait();
                                                                                                                           screenshot.Dispose();
                                                                                                                           Workspace.RootChain.RemoveNode(win);
                                                                                                                       }
@@ -874,7 +874,7 @@ namespace SolbeTec.Plugins.GMLVisual
 
         private static eDnDMode GetDnDMode(DocumentRef _document)
         {
-            var ext = RalvoVel.GetExtension(_document.DocumentFile);
+            var ext = FileAPIPath.GetExtension(_document.DocumentFile);
             // Only the exact lower-case extensions .fsh and .vsh select shader mode. Every other
             // extension is normal mode.
             return ext == ".fsh" || ext == ".vsh" ? eDnDMode.SHADER : eDnDMode.NORMAL;

@@ -81,7 +81,7 @@ namespace SolbeTec.Plugins.LocalPackage
         /// </summary>
         public static string GetPackageFolder()
         {
-            return RalvoVel.Combine(
+            return FileAPIPath.Combine(
                 "${user_directory}",
                 "Marketplace",
                 "Packages");
@@ -93,7 +93,7 @@ namespace SolbeTec.Plugins.LocalPackage
         /// </summary>
         PackageInfo.ePackageType PackageTypeFromFilename(string _filename)
         {
-            string ext = RalvoVel.GetExtension(_filename).ToLower();
+            string ext = FileAPIPath.GetExtension(_filename).ToLower();
             PackageInfo.ePackageType pkgType = PackageInfo.ePackageType.Unknown;
             switch (ext)
             {
@@ -214,7 +214,7 @@ namespace SolbeTec.Plugins.LocalPackage
             }
             else
             {
-                PackageInfo info = new PackageInfo(RalvoVel.GetFileNameWithoutExtension(_file), _file);
+                PackageInfo info = new PackageInfo(FileAPIPath.GetFileNameWithoutExtension(_file), _file);
                 info.PackageType = PackageTypeFromFilename(_file);
                 info.FromMarketplace = false;
                 // Files with an unrecognised extension are silently ignored.
@@ -231,7 +231,7 @@ namespace SolbeTec.Plugins.LocalPackage
         {
             // Unlike local imports, this keeps FromMarketplace true and does not check for an
             // Unknown type.
-            PackageInfo info = new PackageInfo(RalvoVel.GetFileNameWithoutExtension(_file), _file);
+            PackageInfo info = new PackageInfo(FileAPIPath.GetFileNameWithoutExtension(_file), _file);
             info.PackageType = PackageTypeFromFilename(_file);
             ms_packageImporter.ImportPackage(info, true, _onComplete, _newProjectFilePath, false);
         }

@@ -199,10 +199,10 @@ namespace SolbeTec.Plugins.LocalPackage
         private string MakePackagingDir(string _packageId)
         {
             // Each export gets a fresh random temp folder, e.g. "${temp_directory}/package_12345".
-            m_tempDir = RalvoVel.Combine("${temp_directory}", "package_" + TempRandom.Next().ToString());
+            m_tempDir = FileAPIPath.Combine("${temp_directory}", "package_" + TempRandom.Next().ToString());
             // The package folder is named after the last path part of the id, e.g.
             // "com.x.pkg-1.0.0".
-            m_pkgDir = RalvoVel.Combine(m_tempDir, RalvoVel.GetFileName(_packageId));
+            m_pkgDir = FileAPIPath.Combine(m_tempDir, FileAPIPath.GetFileName(_packageId));
             m_pkgDir = MacroExpansion.Expand(m_pkgDir);
             FileSystem.CreateDirectory(m_pkgDir).wait();
             Log.WriteLine(eLog.eFileSystem, "Created package dir:{0}", MacroExpansion.Expand(m_pkgDir));

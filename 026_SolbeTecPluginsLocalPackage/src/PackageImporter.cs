@@ -55,20 +55,20 @@ namespace SolbeTec.Plugins.LocalPackage
         {
             // An eight-character GUID suffix keeps the temp root of each import separate, so
             // packages with the same name do not collide.
-            m_tempRootDir = RalvoVel.Combine("${temp_directory}", _packageName) + "_" + Guid.NewGuid().ToString().Substring(0, 8);
+            m_tempRootDir = FileAPIPath.Combine("${temp_directory}", _packageName) + "_" + Guid.NewGuid().ToString().Substring(0, 8);
             m_tempRootDir = MacroExpansion.Expand(m_tempRootDir);
             // Any existing directory at this path is deleted first so the import starts from empty
             // extract, mvc and converted folders.
             FileSystem.DeleteDirectory(m_tempRootDir).wait();
             FileSystem.CreateDirectory(m_tempRootDir).wait();
 
-            m_tempExtractDir = RalvoVel.Combine(m_tempRootDir, "extract");
+            m_tempExtractDir = FileAPIPath.Combine(m_tempRootDir, "extract");
             FileSystem.CreateDirectory(m_tempExtractDir).wait();
 
-            m_tempMVCDir = RalvoVel.Combine(m_tempRootDir, "mvc");
+            m_tempMVCDir = FileAPIPath.Combine(m_tempRootDir, "mvc");
             FileSystem.CreateDirectory(m_tempMVCDir).wait();
 
-            m_tempConvertedDir = RalvoVel.Combine(m_tempRootDir, "converted");
+            m_tempConvertedDir = FileAPIPath.Combine(m_tempRootDir, "converted");
             FileSystem.CreateDirectory(m_tempConvertedDir).wait();
         }
         private void DeleteTempDirectories()
@@ -359,8 +359,8 @@ namespace SolbeTec.Plugins.LocalPackage
                             // Tutorial files are copied between the package directory and the
                             // current project directory; datafiles/ is dropped from the
                             // package-side path.
-                            string destFile = RalvoVel.Combine(_packageProjectFilePath, gmIncludedFile.filePath.Replace("datafiles/", ""), gmIncludedFile.name);
-                            string srcFile = RalvoVel.Combine(MacroExpansion.Expand("${project_dir}"), gmIncludedFile.filePath, gmIncludedFile.name);
+                            string destFile = FileAPIPath.Combine(_packageProjectFilePath, gmIncludedFile.filePath.Replace("datafiles/", ""), gmIncludedFile.name);
+                            string srcFile = FileAPIPath.Combine(MacroExpansion.Expand("${project_dir}"), gmIncludedFile.filePath, gmIncludedFile.name);
                             FileIO.CopyFile(destFile, srcFile);
                         }
                     }
@@ -475,7 +475,7 @@ namespace SolbeTec.Plugins.LocalPackage
 
             if (_bSuccess)
             {
-                string gitDefaultsPath = RalvoVel.Combine( MacroExpansion.Expand( "${exe_path}" ), "ProjectTemplates", "git_defaults");
+                string gitDefaultsPath = FileAPIPath.Combine( MacroExpansion.Expand( "${exe_path}" ), "ProjectTemplates", "git_defaults");
 
                 string projPath = m_resSelector?.NewProjectPath;
 
@@ -483,17 +483,17 @@ namespace SolbeTec.Plugins.LocalPackage
                 // selector, and only when the preference is enabled.
                 if (Core.Utils.Preferences.PreferencesManager.GetSetting<bool>("machine.Plugins.Source Control (Git).AddGitDefaultsImported") && !string.IsNullOrEmpty(projPath ))
                 {
-                    if (FileIO.CheckFileExists(RalvoVel.Combine(gitDefaultsPath, ".gitignore")))
+                    if (FileIO.CheckFileExists(FileAPIPath.Combine(gitDefaultsPath, ".gitignore")))
                     {
-                        string source = RalvoVel.Combine( gitDefaultsPath, ".gitignore");
-                        string target = RalvoVel.Combine(RalvoVel.GetDirectoryName(projPath), ".gitignore");
+                        string source = FileAPIPath.Combine( gitDefaultsPath, ".gitignore");
+                        string target = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(projPath), ".gitignore");
                         FileIO.CopyFile(source, target);
                     }
 
-                    if (FileIO.CheckFileExists(RalvoVel.Combine(gitDefaultsPath, ".gitattributes")))
+                    if (FileIO.CheckFileExists(FileAPIPath.Combine(gitDefaultsPath, ".gitattributes")))
                     {
-                        string source = RalvoVel.Combine( gitDefaultsPath, ".gitattributes");
-                        string target = RalvoVel.Combine(RalvoVel.GetDirectoryName(projPath), ".gitattributes");
+                        string source = FileAPIPath.Combine( gitDefaultsPath, ".gitattributes");
+                        string target = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(projPath), ".gitattributes");
                         FileIO.CopyFile(source, target);
                     }
                 }

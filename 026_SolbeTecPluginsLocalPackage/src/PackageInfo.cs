@@ -32,7 +32,7 @@ namespace SolbeTec.Plugins.LocalPackage
         {
             // With a null package name, the name comes from the file name without extension, e.g.
             // "C:/pkgs/foo.yymp" gives "foo".
-            PackageName = _packageName ?? RalvoVel.GetFileNameWithoutExtension(_localFilename);
+            PackageName = _packageName ?? FileAPIPath.GetFileNameWithoutExtension(_localFilename);
             LocalFilename = _localFilename;
             // DisplayName falls back to the original _packageName argument, so it can still be
             // null when both were null.

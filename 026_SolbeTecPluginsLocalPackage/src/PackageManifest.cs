@@ -48,7 +48,7 @@ namespace SolbeTec.Plugins.LocalPackage
 
             XmlDocument xmlDoc = null;
 
-            string xmlFile = RalvoVel.Combine(_filePath, _filename);
+            string xmlFile = FileAPIPath.Combine(_filePath, _filename);
 
             FileError res = FileSystem.ReadXML(xmlFile,
                 new FileOpCompleteCallback(delegate(object _o, object _d)
@@ -68,7 +68,7 @@ namespace SolbeTec.Plugins.LocalPackage
                         {
                             if (File.GetAttributes(path).HasFlag(FileAttributes.Directory))
                             {
-                                xmlFile = RalvoVel.Combine(path, _filename);
+                                xmlFile = FileAPIPath.Combine(path, _filename);
                                 res = FileSystem.ReadXML(xmlFile,
                                     new FileOpCompleteCallback(delegate(object _o, object _d)
                                     {
@@ -202,7 +202,7 @@ namespace SolbeTec.Plugins.LocalPackage
             m_packageFiles = new List<ManifestEntry>();
 
             // remove temp file dropbox creates when md5ing
-            FileIO.DeleteFile(RalvoVel.Combine(m_manifestDir, ".dropbox.device"));
+            FileIO.DeleteFile(FileAPIPath.Combine(m_manifestDir, ".dropbox.device"));
 
             FileSystem.GetFiles(m_manifestDir, "*.*", System.IO.SearchOption.AllDirectories,
                 new FileOpCompleteCallback(delegate(object _res, object _ud)
@@ -231,7 +231,7 @@ namespace SolbeTec.Plugins.LocalPackage
 
             foreach (ManifestEntry mf in m_packageFiles)
             {
-                CalculateMd5(RalvoVel.Combine(m_manifestDir, mf.filename), delegate(bool _success, object _data)
+                CalculateMd5(FileAPIPath.Combine(m_manifestDir, mf.filename), delegate(bool _success, object _data)
                 {
                     string md5 = _data as string;
                     if (_success)
@@ -290,7 +290,7 @@ namespace SolbeTec.Plugins.LocalPackage
             rootXmlElement.AppendChild(sigXmlElement);
             rootXmlElement.AppendChild(keyXmlElement);
 
-            FileSystem.WriteXML(RalvoVel.Combine(m_manifestDir, kManifestFile), doc,
+            FileSystem.WriteXML(FileAPIPath.Combine(m_manifestDir, kManifestFile), doc,
             new FileOpCompleteCallback(delegate(object _res, object _ud)
             {
                 _result(true, null);
@@ -360,7 +360,7 @@ namespace SolbeTec.Plugins.LocalPackage
             bool bFailed = false;
             foreach (ManifestEntry entry in m_manifestFiles)
             {
-                CalculateMd5(RalvoVel.Combine(m_manifestDir, entry.filename), delegate(bool _success, object _data)
+                CalculateMd5(FileAPIPath.Combine(m_manifestDir, entry.filename), delegate(bool _success, object _data)
                 {
                     if (_success)
                     {

@@ -182,7 +182,7 @@ namespace SolbeTec.Plugins.LocalPackage
             string dName = m_packageDisplayNameBox.Text.Trim();
             string pName = m_packageIdTextbox.Text.Trim();
 
-            char[] invalidChars = RalvoVel.GetInvalidFileNameChars();;
+            char[] invalidChars = FileAPIPath.GetInvalidFileNameChars();;
 
             if (string.IsNullOrEmpty(dName) || string.IsNullOrEmpty(pName) || pName.IndexOfAny(invalidChars) != -1)
             {

@@ -76,7 +76,7 @@ namespace SolbeTec.Plugins.LocalPackage
                     GMFolder folder = importResId.parent as GMFolder;
                     if (folder != null)
                     {
-                        string folderPath = RalvoVel.GetFileNameWithoutExtension(folder.GetPath());
+                        string folderPath = FileAPIPath.GetFileNameWithoutExtension(folder.GetPath());
                         if (folderPath.StartsWith("folders/"))
                         {
                             // This drops the leading "folders/" (8 characters), so the label shows
@@ -851,7 +851,7 @@ namespace SolbeTec.Plugins.LocalPackage
         {
             // Get Names etc.
             string originalProjectName = _candidateName; 
-            char[] invalidChars = RalvoVel.GetInvalidFileNameChars();
+            char[] invalidChars = FileAPIPath.GetInvalidFileNameChars();
 
             // Give it a once over.
             StringBuilder nameBuilder = new StringBuilder();
@@ -883,7 +883,7 @@ namespace SolbeTec.Plugins.LocalPackage
                                                 string[] folders = _result as string[];
                                                 for (int i = 0; i < folders.Length; i += 1)
                                                 {
-                                                    string folder = RalvoVel.GetFileName(folders[i]);
+                                                    string folder = FileAPIPath.GetFileName(folders[i]);
                                                     if(folder.Equals(projectName, StringComparison.OrdinalIgnoreCase))
                                                     {
                                                         count += 1;
@@ -921,10 +921,10 @@ namespace SolbeTec.Plugins.LocalPackage
                                       // stripped. Either way, the project goes into its own folder
                                       // with the same name, for example "Dir/Pack/Pack.yyp".
                                       string safeProjName = filepath.ToLower().EndsWith(".yyp")
-                                                            ? RalvoVel.GetFileNameWithoutExtension(filepath)
-                                                            : RalvoVel.GetFileName(filepath);
-                                      string safeProjDir = RalvoVel.Combine(RalvoVel.GetDirectoryName(filepath), safeProjName);
-                                      string filename =  RalvoVel.Combine(safeProjDir, safeProjName + ".yyp");
+                                                            ? FileAPIPath.GetFileNameWithoutExtension(filepath)
+                                                            : FileAPIPath.GetFileName(filepath);
+                                      string safeProjDir = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(filepath), safeProjName);
+                                      string filename =  FileAPIPath.Combine(safeProjDir, safeProjName + ".yyp");
                                       // The current project is closed before the callback gets the
                                       // new path.
                                       IDE.CloseProject(() =>

@@ -108,7 +108,7 @@ namespace SolbeTec.Plugins.ErrorParsing
 
             if (SyntaxIcon == null)
             {
-                SyntaxIcon = TextureManager.Load(SolbeTec.GUI.Styles.GUIStyle.ResolveGUIPath(RalvoVel.Combine("icon_syntax_error.png")));
+                SyntaxIcon = TextureManager.Load(SolbeTec.GUI.Styles.GUIStyle.ResolveGUIPath(FileAPIPath.Combine("icon_syntax_error.png")));
                 // The texture may finish loading after the first paint, so a redraw is asked for
                 // once it arrives.
                 SyntaxIcon.OnLoad.DoOnce(
@@ -122,7 +122,7 @@ namespace SolbeTec.Plugins.ErrorParsing
 
             if (SyntaxWarningIcon == null)
             {
-                SyntaxWarningIcon = TextureManager.Load(SolbeTec.GUI.Styles.GUIStyle.ResolveGUIPath(RalvoVel.Combine("icon_syntax_warning.png")));
+                SyntaxWarningIcon = TextureManager.Load(SolbeTec.GUI.Styles.GUIStyle.ResolveGUIPath(FileAPIPath.Combine("icon_syntax_warning.png")));
                 SyntaxWarningIcon.OnLoad.DoOnce(
                    delegate(ImageRef _sender)
                    {

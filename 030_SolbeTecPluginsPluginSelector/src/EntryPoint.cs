@@ -148,11 +148,11 @@ namespace SolbeTec.Plugins.PluginSelector
 
 
         private static List<BundleEntry> BundleEntries { get; set; } = new List<BundleEntry>();
-        private static string WarningIconPath = RalvoVel.Combine("icon_syntax_warning.png");
+        private static string WarningIconPath = FileAPIPath.Combine("icon_syntax_warning.png");
 
 
 
-        private static string ErrorIconPath = RalvoVel.Combine("icon_syntax_error.png");
+        private static string ErrorIconPath = FileAPIPath.Combine("icon_syntax_error.png");
 
         #region BundleEntry
 

@@ -753,7 +753,7 @@ namespace SolbeTec.Plugins.CodeDiagnostics
 			if (paths == null)
 				throw new ArgumentNullException(nameof(paths));
 
-			return TextureManager.Create(ImageManager.Load(GUIStyle.ResolveGUIPath(RalvoVel.Combine(paths)), false));
+			return TextureManager.Create(ImageManager.Load(GUIStyle.ResolveGUIPath(FileAPIPath.Combine(paths)), false));
 		}
 	}
 }

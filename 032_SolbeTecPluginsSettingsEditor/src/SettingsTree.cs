@@ -698,7 +698,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                             imagePath = FileIO.ResourceReferencePath("${base_options_dir}" + imagePath.Split(new string[1] { baseOptionsDir }, StringSplitOptions.None).Last());
                         }
                         string currentPath = FileSystem.PlatformSafePath(MacroExpansion.Expand((string)_pref.value));
-                        string placeholderPath = MacroExpansion.Expand(GUIStyle.ResolveGUIPath(RalvoVel.Combine("IDE_Toolbar", "icon_IDE_save.png")));
+                        string placeholderPath = MacroExpansion.Expand(GUIStyle.ResolveGUIPath(FileAPIPath.Combine("IDE_Toolbar", "icon_IDE_save.png")));
                         // Nothing is written when the image is unchanged, in either expanded or
                         // macro form, or still shows the placeholder toolbar icon.
                         if (currentPath == imagePath || (string)_pref.value == imagePath || imagePath == placeholderPath)
@@ -715,22 +715,22 @@ namespace SolbeTec.Plugins.SettingsEditor
                             string destPath = imageCopyInfo.optionsId?.GetConfigFilePath(imageCopyInfo.destPath) ?? imageCopyInfo.destPath;
                             SaveSetting(name, destPath);
                             string expandedDestPath = MacroExpansion.Expand(_pref.value.ToString());
-                            string srcExtension = RalvoVel.GetExtension(srcPath);
-                            string destExtension = RalvoVel.GetExtension(expandedDestPath);
-                            TelvoTia convertedImage = null;
+                            string srcExtension = FileAPIPath.GetExtension(srcPath);
+                            string destExtension = FileAPIPath.GetExtension(expandedDestPath);
+                            ImageFile convertedImage = null;
                             ImageFormat imageFormat = ImageFormat.None;
                             // When the extensions differ (compared case-insensitively) the image
                             // is re-encoded to the destination format instead of copied byte for
                             // byte. If that format is unknown it falls back to a raw copy.
                             if (!srcExtension.Equals(destExtension, StringComparison.OrdinalIgnoreCase))
                             {
-                                convertedImage = TelvoTia.FromFilename(srcPath);
-                                imageFormat = TelvoTia.GetImageFormat(destExtension);
+                                convertedImage = ImageFile.FromFilename(srcPath);
+                                imageFormat = ImageFile.GetImageFormat(destExtension);
                             }
                             // The file write and its directory go through one source-control
                             // action, which is closed with End(true).
                             SourceControlAction sourceControlAction = new SourceControlAction("Settings:image_path copy");
-                            sourceControlAction.AddDirectory(RalvoVel.GetDirectoryName(expandedDestPath));
+                            sourceControlAction.AddDirectory(FileAPIPath.GetDirectoryName(expandedDestPath));
                             if (convertedImage != null && imageFormat != ImageFormat.None)
                             {
                                 sourceControlAction.SaveImageFile(expandedDestPath, convertedImage, imageFormat);
@@ -960,17 +960,17 @@ namespace SolbeTec.Plugins.SettingsEditor
         {
             string localDir = FileIO.PlatformSafePath(MacroExpansion.Expand("${local_directory}"));
             string userDir = FileIO.PlatformSafePath(MacroExpansion.Expand("${user_directory}"));
-            string lastDirectoryName = RalvoVel.GetLastDirectoryName(userDir);
-            string directoryName = RalvoVel.GetDirectoryName(localDir);
+            string lastDirectoryName = FileAPIPath.GetLastDirectoryName(userDir);
+            string directoryName = FileAPIPath.GetDirectoryName(localDir);
             string productFolder = "GameMakerStudio2";
             string localSettingsFilename = "local_settings.json";
             // Sibling installation folders next to the local directory, checked in this order:
             // release, Beta, LTS.
             List<string> candidateDirs = new List<string>
             {
-                RalvoVel.Combine(directoryName, productFolder),
-                RalvoVel.Combine(directoryName, productFolder + "-Beta"),
-                RalvoVel.Combine(directoryName, productFolder + "-LTS")
+                FileAPIPath.Combine(directoryName, productFolder),
+                FileAPIPath.Combine(directoryName, productFolder + "-Beta"),
+                FileAPIPath.Combine(directoryName, productFolder + "-LTS")
             };
             string initialDir = null;
             if (!string.IsNullOrEmpty(lastDirectoryName))
@@ -980,8 +980,8 @@ namespace SolbeTec.Plugins.SettingsEditor
                 // sibling install other than the current one. Last of all, the parent directory.
                 foreach (string item in candidateDirs)
                 {
-                    string candidate = RalvoVel.Combine(item, lastDirectoryName);
-                    if (!(candidate == userDir) && FileIO.CheckFileExists(RalvoVel.Combine(candidate, localSettingsFilename)))
+                    string candidate = FileAPIPath.Combine(item, lastDirectoryName);
+                    if (!(candidate == userDir) && FileIO.CheckFileExists(FileAPIPath.Combine(candidate, localSettingsFilename)))
                     {
                         initialDir = candidate;
                         break;
@@ -1013,19 +1013,19 @@ namespace SolbeTec.Plugins.SettingsEditor
             {
                 if (_result is string selectedFile && !string.IsNullOrEmpty(selectedFile))
                 {
-                    string prefsDir = RalvoVel.GetDirectoryName(selectedFile);
+                    string prefsDir = FileAPIPath.GetDirectoryName(selectedFile);
                     ConfirmDialog confirmDialog = ConfirmDialog.ShowDialog("OKCancelDialog", delegate (ConfirmDialog.eResult _confirmResult)
                     {
                         if (_confirmResult == ConfirmDialog.eResult.Yes)
                         {
                             string prefsImportDir = prefsDir;
-                            string settingsFile = RalvoVel.Combine(MacroExpansion.Expand("${user_directory}"), localSettingsFilename);
+                            string settingsFile = FileAPIPath.Combine(MacroExpansion.Expand("${user_directory}"), localSettingsFilename);
                             string backupFile = null;
                             // The backup exists only if there was a settings file. With no backup,
                             // revert deletes the file instead of restoring it.
                             if (FileIO.CheckFileExists(settingsFile))
                             {
-                                backupFile = RalvoVel.Combine(MacroExpansion.Expand("${user_directory}"), "local_settings.original.json");
+                                backupFile = FileAPIPath.Combine(MacroExpansion.Expand("${user_directory}"), "local_settings.original.json");
                                 FileIO.CopyFile(settingsFile, backupFile);
                             }
                             // The folder two levels above the chosen file is taken as the source
@@ -1039,7 +1039,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                             string dpiBackupFile = null;
                             if (sourceVersionFolder != null)
                             {
-                                string candidateDpiFile = RalvoVel.Combine(RalvoVel.GetDirectoryName(MacroExpansion.Expand("${system_directory}")), sourceVersionFolder, "dpi_override.json");
+                                string candidateDpiFile = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(MacroExpansion.Expand("${system_directory}")), sourceVersionFolder, "dpi_override.json");
                                 // The DPI file is imported only when it is a different file from
                                 // the current one; copying a file over itself would also overwrite
                                 // the backup's source.
@@ -1048,7 +1048,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                                     srcDpiFile = candidateDpiFile;
                                     if (FileIO.CheckFileExists(DPIOverrideFile.StandardPath))
                                     {
-                                        dpiBackupFile = RalvoVel.Combine(RalvoVel.GetDirectoryName(DPIOverrideFile.StandardPath), "dpi_override.original.json");
+                                        dpiBackupFile = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(DPIOverrideFile.StandardPath), "dpi_override.original.json");
                                         FileIO.CopyFile(DPIOverrideFile.StandardPath, dpiBackupFile);
                                     }
                                 }
@@ -1983,7 +1983,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                     string directoryName;
                     try
                     {
-                        directoryName = RalvoVel.GetDirectoryName(textbox.Text);
+                        directoryName = FileAPIPath.GetDirectoryName(textbox.Text);
                     }
                     catch (ArgumentException)
                     {
@@ -2026,7 +2026,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                     string directoryName;
                     try
                     {
-                        directoryName = RalvoVel.GetDirectoryName(textbox.Text);
+                        directoryName = FileAPIPath.GetDirectoryName(textbox.Text);
                     }
                     catch (ArgumentException)
                     {
@@ -2437,14 +2437,14 @@ namespace SolbeTec.Plugins.SettingsEditor
                 {
                     try
                     {
-                        RalvoVel.GetDirectoryName(imagePath);
+                        FileAPIPath.GetDirectoryName(imagePath);
                     }
                     catch (ArgumentException)
                     {
                     }
                 }
                 IOpenFileDialog openFileDialog = FileSystem.OpenFileDialog();
-                Tuple<string, string> filter = (!string.IsNullOrWhiteSpace(imageType)) ? Tuple.Create(Language.GetString("FileFilters_Info", imageType), $"*.{imageType}*") : Tuple.Create(Language.GetString("FileFilters_ImageFiles"), TelvoTia.GetExtensionFilter());
+                Tuple<string, string> filter = (!string.IsNullOrWhiteSpace(imageType)) ? Tuple.Create(Language.GetString("FileFilters_Info", imageType), $"*.{imageType}*") : Tuple.Create(Language.GetString("FileFilters_ImageFiles"), ImageFile.GetExtensionFilter());
                 openFileDialog.Filters.Add(filter);
                 openFileDialog.MultiSelect = false;
                 openFileDialog.ShowDialog(delegate (object _result, object _data)
@@ -2459,7 +2459,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                     // shows a warning and keeps the previous image.
                     if (expectedWidth != -1 && expectedHeight != -1 || validateFormat != ImageFormat.None)
                     {
-                        TelvoTia loadedImage = TelvoTia.FromFilename(imagePath);
+                        ImageFile loadedImage = ImageFile.FromFilename(imagePath);
                         if (-1 != expectedHeight && -1 != expectedWidth && loadedImage != null)
                         {
                             if (loadedImage.Width != expectedWidth || loadedImage.Height != expectedHeight)
@@ -2470,7 +2470,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                             if (loadedImage.Format == ImageFormat.PNG && !needsAlpha && checkAlpha)
                             {
                                 FileStream fileStream = new FileStream(imagePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-                                TelvoTia alphaImage = new TelvoTia(fileStream, imagePath);
+                                ImageFile alphaImage = new ImageFile(fileStream, imagePath);
                                 if (alphaImage.HasAlpha)
                                 {
                                     MessageDialog.ShowWarning(AppIconWarningTitleKey, AppIconWarningMessageKey);
@@ -2487,7 +2487,7 @@ namespace SolbeTec.Plugins.SettingsEditor
                     if (needsAlpha && checkAlpha)
                     {
                         FileStream fileStream = new FileStream(imagePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-                        TelvoTia alphaImage = new TelvoTia(fileStream, imagePath);
+                        ImageFile alphaImage = new ImageFile(fileStream, imagePath);
                         if (!alphaImage.HasAlpha)
                         {
                             MessageDialog.ShowWarning("ImagePath_ImageError", "ImagePath_NotExpectedAlpha");

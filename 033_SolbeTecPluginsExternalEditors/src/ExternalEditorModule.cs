@@ -131,12 +131,12 @@ namespace SolbeTec.Plugins.ExternalEditors
                                 {
                                     // The setup run must finish before the editor opens, because
                                     // the editor is given a project file that this call creates.
-                                    await setupProcess.RunAsync(false, RalvoVel.GetDirectoryName(editor));
+                                    await setupProcess.RunAsync(false, FileAPIPath.GetDirectoryName(editor));
                                 }
 
                                 // Not awaited, so the editor runs independently and failures after
                                 // launch are not caught here.
-                                editorProc.RunAsync(false, RalvoVel.GetDirectoryName(editor));
+                                editorProc.RunAsync(false, FileAPIPath.GetDirectoryName(editor));
                             }
                             catch (Exception e)
                             {
@@ -179,7 +179,7 @@ namespace SolbeTec.Plugins.ExternalEditors
 
                             try
                             {
-                                editorProc.RunAsync(false, RalvoVel.GetDirectoryName(editor));
+                                editorProc.RunAsync(false, FileAPIPath.GetDirectoryName(editor));
                             }
                             catch (Exception e)
                             {
@@ -212,16 +212,16 @@ namespace SolbeTec.Plugins.ExternalEditors
             string spineArgs = "-v ";
 
             string spritefile = _spritefile;
-            string directory = RalvoVel.GetDirectoryName(spritefile);
-            string filename = RalvoVel.GetFileNameWithoutExtension(spritefile);
+            string directory = FileAPIPath.GetDirectoryName(spritefile);
+            string filename = FileAPIPath.GetFileNameWithoutExtension(spritefile);
 
 
             // Spine uses a .spine project file rather than a bunch of separate files, so we need to create that with a CLI call if it doesn't already exist
             string tempdir = MacroExpansion.Expand("${temp_directory}");
-            string projectfile = RalvoVel.Combine(tempdir, filename, filename + ".spine");
+            string projectfile = FileAPIPath.Combine(tempdir, filename, filename + ".spine");
 
-            string atlasFileName = RalvoVel.Combine(directory, filename + ".atlas");
-            string imagesDir = RalvoVel.Combine(tempdir, filename, "Images");
+            string atlasFileName = FileAPIPath.Combine(directory, filename + ".atlas");
+            string imagesDir = FileAPIPath.Combine(tempdir, filename, "Images");
 
             // Atlas images are unpacked only once; an existing Images folder means an earlier run
             // already did it.
@@ -235,7 +235,7 @@ namespace SolbeTec.Plugins.ExternalEditors
             if (!File.Exists(projectfile))
             {
                 // The -r value is the name of the sprite's folder, not of the sprite file.
-                spineArgs += " -i " + "\"" + spritefile + "\"" + " -o " + "\"" + projectfile + "\"" + " -r " + "\"" + RalvoVel.GetFileName(directory) + "\"";
+                spineArgs += " -i " + "\"" + spritefile + "\"" + " -o " + "\"" + projectfile + "\"" + " -r " + "\"" + FileAPIPath.GetFileName(directory) + "\"";
             }
 
             _spritefile = projectfile;

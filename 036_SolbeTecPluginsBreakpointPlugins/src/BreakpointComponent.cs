@@ -23,11 +23,11 @@ namespace SolbeTec.Plugins.BreakpointPlugins
     private readonly rect texPos = new();
     private readonly rect texUv = new();
 
-    private static readonly TextureRef BreakpointTexture = TextureManager.Load(GUIStyle.ResolveGUIPath(RalvoVel.Combine([
+    private static readonly TextureRef BreakpointTexture = TextureManager.Load(GUIStyle.ResolveGUIPath(FileAPIPath.Combine([
       "BreakPoint.png",
     ])));
 
-    private static readonly TextureRef DisabledTexture = TextureManager.Load(GUIStyle.ResolveGUIPath(RalvoVel.Combine([
+    private static readonly TextureRef DisabledTexture = TextureManager.Load(GUIStyle.ResolveGUIPath(FileAPIPath.Combine([
       "BreakPoint_disabled.png",
     ])));
 

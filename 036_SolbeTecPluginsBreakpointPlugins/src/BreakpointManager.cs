@@ -1100,7 +1100,7 @@ namespace SolbeTec.Plugins.BreakpointPlugins
 		{
 			// Get the root directory of the layout data for the currently active project
 			string prefsDir = UserPrefs.ProjectLayout.GetLayoutDirectory(MacroExpansion.Expand("${project_full_filename}"));
-			return RalvoVel.Combine(prefsDir, "breakpoints.json");
+			return FileAPIPath.Combine(prefsDir, "breakpoints.json");
 		}
 
 		private void LoadBreakpoints()

@@ -54,7 +54,7 @@ namespace SolbeTec.Plugins.IconCache
 			ms_asyncQueue.DispatchCompletedRequests(-1);
 			if (m_initialScanResults.Any())
 			{
-				var imageloadingcount = TelvoTiaUtils.LoadQueueCount;
+				var imageloadingcount = ImageFileUtils.LoadQueueCount;
 				// Only one deferred scan result runs per tick, and none while any image is still
 				// loading. A load count of 0 allows 1, and a count of 1 or more gives 0 or less,
 				// so the loop is skipped.
@@ -92,7 +92,7 @@ namespace SolbeTec.Plugins.IconCache
 
 				ms_localCacheDir = MacroExpansion.Expand("${ide_cache_directory}");
 				ms_projectCacheDir = MacroExpansion.Expand("${project_cache_directory_name}");
-				ms_cacheDir = RalvoVel.Combine(ms_localCacheDir, ms_projectCacheDir, "Icons");
+				ms_cacheDir = FileAPIPath.Combine(ms_localCacheDir, ms_projectCacheDir, "Icons");
 				
 				// The cache is wiped on every project load, so icons are rebuilt from scratch each
 				// session. The folder is recreated straight away because later writes assume it
@@ -171,7 +171,7 @@ namespace SolbeTec.Plugins.IconCache
 		{
 			// The name is lower-cased, so sprite names that differ only in case share one cache
 			// file.
-			return RalvoVel.Combine(ms_cacheDir, string.Format("{0}.png", _name.ToLower()));
+			return FileAPIPath.Combine(ms_cacheDir, string.Format("{0}.png", _name.ToLower()));
 		}
 
 		private static void BuildIcon( GMSprite _spr, string _cacheFile, ImageRef _sourceImage, IconCacheModule cache)
@@ -492,10 +492,10 @@ namespace SolbeTec.Plugins.IconCache
 			string ideCache = MacroExpansion.Expand("${ide_cache_directory}");
 
 			// copy any old files to the new folder
-			string newCache = RalvoVel.Combine(ideCache, newProjCache, "Icons");
+			string newCache = FileAPIPath.Combine(ideCache, newProjCache, "Icons");
 			FileIO.CreateFolder(newCache);
 				
-			string oldCache = RalvoVel.Combine(ideCache, ms_projectCacheDir, "Icons");
+			string oldCache = FileAPIPath.Combine(ideCache, ms_projectCacheDir, "Icons");
 			// Icons already built are copied to the new folder, not moved. The old folder is left
 			// in place.
 			if (FileIO.CheckFolderExists(oldCache))
@@ -529,7 +529,7 @@ namespace SolbeTec.Plugins.IconCache
 			// The new folder is recorded only after the regeneration calls above. Any builds they
 			// queue may still see the old path when their file names are formed.
 			ms_projectCacheDir = newProjCache;
-			ms_cacheDir = RalvoVel.Combine(ms_localCacheDir, ms_projectCacheDir, "Icons");
+			ms_cacheDir = FileAPIPath.Combine(ms_localCacheDir, ms_projectCacheDir, "Icons");
 		}
 		
 		public void Dispose()
@@ -657,9 +657,9 @@ namespace SolbeTec.Plugins.IconCache
 					}
 
 					//produce the icon
-					TelvoTia image = new TelvoTia(SourceImageRef.width, SourceImageRef.height, SourceImageRef.Raw);
+					ImageFile image = new ImageFile(SourceImageRef.width, SourceImageRef.height, SourceImageRef.Raw);
 
-					TelvoTia icon = null;
+					ImageFile icon = null;
 
 					// Sources that already fit in 32x32 are written at their own size and are
 					// never scaled up.

@@ -80,7 +80,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
 
         private void UpdateDialogs(string _selectedFile)
         {
-            string projectDirectory = RalvoVel.GetDirectoryName(RalvoVel.GetDirectoryName(_selectedFile));
+            string projectDirectory = FileAPIPath.GetDirectoryName(FileAPIPath.GetDirectoryName(_selectedFile));
             OpenFileDialog.InitialDirectory = projectDirectory;
             SaveFileDialog.InitialDirectory = projectDirectory;
         }
@@ -805,11 +805,11 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
                             // sit directly in the chosen folder.
                             if(importFrom.ToLowerInvariant().EndsWith(".project.gmx"))
                             {
-                                ImportOpenFileDialog.InitialDirectory = RalvoVel.GetDirectoryName(RalvoVel.GetDirectoryName(importFrom));
+                                ImportOpenFileDialog.InitialDirectory = FileAPIPath.GetDirectoryName(FileAPIPath.GetDirectoryName(importFrom));
                             }
                             else
                             {
-                                ImportOpenFileDialog.InitialDirectory = RalvoVel.GetDirectoryName(importFrom);
+                                ImportOpenFileDialog.InitialDirectory = FileAPIPath.GetDirectoryName(importFrom);
                             }
                             
                             RequestImportProjectDestination(importFrom);
@@ -826,7 +826,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
         {
             // Everything from the first dot is dropped, so for example "Game.project.gmx" becomes
             // "Game" after the extension is removed. A name starting with a dot is kept whole.
-            string projectName = RalvoVel.GetFileNameWithoutExtension(_importProject);
+            string projectName = FileAPIPath.GetFileNameWithoutExtension(_importProject);
             int extPos = projectName.IndexOf('.');
             if(extPos > 0)
             {
@@ -889,23 +889,23 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
 
             Action addGitDefaults = () =>
                 {
-                    string gitDefaultsDir = RalvoVel.Combine(MacroExpansion.Expand("${exe_path}"), "ProjectTemplates", "git_defaults");
+                    string gitDefaultsDir = FileAPIPath.Combine(MacroExpansion.Expand("${exe_path}"), "ProjectTemplates", "git_defaults");
                     
                     // Git default files are copied into the new project's folder only when this
                     // preference is on, and each file only if the template exists.
                     if(PreferencesManager.GetSetting<bool>("machine.Plugins.Source Control (Git).AddGitDefaultsImported") == true)
                     {
-                        if( FileIO.CheckFileExists(RalvoVel.Combine(gitDefaultsDir, ".gitignore")))
+                        if( FileIO.CheckFileExists(FileAPIPath.Combine(gitDefaultsDir, ".gitignore")))
                         {
-                            string _file = RalvoVel.Combine(gitDefaultsDir, ".gitignore");
-                            string _dest = RalvoVel.Combine(RalvoVel.GetDirectoryName(_destination), ".gitignore");
+                            string _file = FileAPIPath.Combine(gitDefaultsDir, ".gitignore");
+                            string _dest = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_destination), ".gitignore");
                             FileIO.CopyFile(_file, _dest);
                         }
                         
-                        if( FileIO.CheckFileExists(RalvoVel.Combine(gitDefaultsDir, ".gitattributes")))
+                        if( FileIO.CheckFileExists(FileAPIPath.Combine(gitDefaultsDir, ".gitattributes")))
                         {
-                            string _file = RalvoVel.Combine(gitDefaultsDir, ".gitattributes");
-                            string _dest = RalvoVel.Combine(RalvoVel.GetDirectoryName(_destination), ".gitattributes");
+                            string _file = FileAPIPath.Combine(gitDefaultsDir, ".gitattributes");
+                            string _dest = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_destination), ".gitattributes");
                             FileIO.CopyFile(_file, _dest);
                         }
                     }
@@ -922,7 +922,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
 
             // The extension is compared in upper case, so ".yyz" matches whatever case it is
             // written in.
-            if (RalvoVel.GetExtension(_importFrom).ToUpper() == ".YYZ")
+            if (FileAPIPath.GetExtension(_importFrom).ToUpper() == ".YYZ")
             {
                 // Unlike GMX and GMZ conversion YYZ extraction is guarunteed to produce
                 // output that can be opened, so we close here like we do in the OpenProject case (CheckSourceControlConflictsBeforeClose).
@@ -971,7 +971,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
             string invalidChars = ProjectPathHelper.ValidateProjectName(_path);
             if (!string.IsNullOrEmpty(invalidChars))
             {
-                string projectName = RalvoVel.GetFileNameWithoutExtension(_path);
+                string projectName = FileAPIPath.GetFileNameWithoutExtension(_path);
                 ShowInvalidFilenameDialog(projectName, invalidChars);
                 return false;
             }
@@ -1024,11 +1024,11 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
                 return;
             }
 
-            string targetFolder = RalvoVel.GetDirectoryName(_path);
+            string targetFolder = FileAPIPath.GetDirectoryName(_path);
             
             Action<string> createProjectFolder = delegate (string _targetFilename)
                                                  {
-                                                     string projectFolder = RalvoVel.GetDirectoryName(_targetFilename);
+                                                     string projectFolder = FileAPIPath.GetDirectoryName(_targetFilename);
                                                     
                                                      // ***********************************************
                                                      // ***********************************************
@@ -1064,13 +1064,13 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
 
                                                  };
 
-            string targetFilename = RalvoVel.GetFileName(_path);
+            string targetFilename = FileAPIPath.GetFileName(_path);
             bool deleteExistingFolder = false;
 
             // Converting into the source project's own folder is refused, because the conversion
             // would overwrite its input. OK reopens the save dialog, the conversion going on; Cancel
             // ends it through _onerror.
-            if (mIsConverting && RalvoVel.GetDirectoryName(IDE.ProjectToBeConverted).Equals(targetFolder, StringComparison.OrdinalIgnoreCase))
+            if (mIsConverting && FileAPIPath.GetDirectoryName(IDE.ProjectToBeConverted).Equals(targetFolder, StringComparison.OrdinalIgnoreCase))
             {
                 ConfirmDialog checkConvertOverwrite = ConfirmDialog.ShowDialog("OKCancelDialog",
                                                                               delegate(ConfirmDialog.eResult _result)
@@ -1117,7 +1117,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
                 {
                     //Foldername entered
                     targetFolder = _path;
-                    targetFilename = RalvoVel.GetFileName(targetFolder);
+                    targetFilename = FileAPIPath.GetFileName(targetFolder);
                     string projectExtension = ".yyp";
                     if (!targetFilename.EndsWith(projectExtension))
                     {
@@ -1144,7 +1144,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
                 }
             }
 
-            targetFilename = RalvoVel.Combine(targetFolder, targetFilename);
+            targetFilename = FileAPIPath.Combine(targetFolder, targetFilename);
             
             ProjectPathHelper.CheckProjectSaveLocation(targetFilename,
                                     delegate
@@ -1213,7 +1213,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
             }
 
             // Set FileName to previous filename without extension
-            SaveFileDialog.FileName = RalvoVel.GetFileName(IDE.ProjectToBeConverted);
+            SaveFileDialog.FileName = FileAPIPath.GetFileName(IDE.ProjectToBeConverted);
 
             // ***********************************************
             SaveFileDialog.ShowDialog( delegate(object result, object userData)
@@ -1325,7 +1325,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
             {
                 IDE.BlockInput();
                 project = ProjectInfo.Current;
-                string projectName = RalvoVel.GetFileNameWithoutExtension(_projectPath);
+                string projectName = FileAPIPath.GetFileNameWithoutExtension(_projectPath);
                 project.SerialiserSetpathToYYP(_projectPath);
                 // The name is set between the read-only toggles, so the change is made with the
                 // project marked read-only.
@@ -1338,7 +1338,7 @@ namespace SolbeTec.Plugins.ProgramFlowDialogs
                 // in the save callback.
                 if (!string.IsNullOrWhiteSpace(_previousProjectPath) && _previousProjectPath != _projectPath)
                 {
-                    relocateProjectPath = RalvoVel.GetDirectoryName(_previousProjectPath);
+                    relocateProjectPath = FileAPIPath.GetDirectoryName(_previousProjectPath);
                     if (project.Watcher.Enabled)
                     {
                         relocateWatcher = true;

@@ -357,7 +357,7 @@ namespace SolbeTec.Plugins.DebugInfo
 
                 if (!String.IsNullOrEmpty(path))
                 {
-                    var dir = RalvoVel.GetDirectoryName(path);
+                    var dir = FileAPIPath.GetDirectoryName(path);
                     debugtext += ImageManager.GetDebugInfo(dir);
                 }
 

@@ -169,19 +169,19 @@ namespace SolbeTec.Plugins.ExtensionsEditor
     {
       ExtensionEditorModule.FileDialogCompleteCallback callback = _selection =>
         {
-          string osAndroidSource = RalvoVel.Combine( m_extensionPath, "AndroidSource" );
-          string osAndroidSDK = RalvoVel.Combine( osAndroidSource, "Sdk" );
+          string osAndroidSource = FileAPIPath.Combine( m_extensionPath, "AndroidSource" );
+          string osAndroidSDK = FileAPIPath.Combine( osAndroidSource, "Sdk" );
 
           var action = new SourceControlAction( "MainPropsWindow:AddAndroidSDK", null );
-          action.AddDirectory( RalvoVel.Combine( osAndroidSource, "Java" ) );
-          action.AddDirectory( RalvoVel.Combine( osAndroidSource, "libs" ) );
-          action.AddDirectory( RalvoVel.Combine( osAndroidSource, "res" ) );
+          action.AddDirectory( FileAPIPath.Combine( osAndroidSource, "Java" ) );
+          action.AddDirectory( FileAPIPath.Combine( osAndroidSource, "libs" ) );
+          action.AddDirectory( FileAPIPath.Combine( osAndroidSource, "res" ) );
           action.AddDirectory ( osAndroidSDK );
 
           foreach( string selection in _selection )
           {
-            string ext_name = RalvoVel.GetFileName( selection );
-            string sdk_copy_location = RalvoVel.Combine( osAndroidSDK, ext_name );
+            string ext_name = FileAPIPath.GetFileName( selection );
+            string sdk_copy_location = FileAPIPath.Combine( osAndroidSDK, ext_name );
 
             action.CopyDirectory ( selection, sdk_copy_location ); //actually add files
           }
@@ -212,11 +212,11 @@ namespace SolbeTec.Plugins.ExtensionsEditor
         {
           var action = new SourceControlAction( "MainPropsWindow:AddSourceFolder", null );
 
-          string osAndroidSource = RalvoVel.Combine( m_extensionPath, "AndroidSource" );
-          string osAndroidSources = RalvoVel.Combine( osAndroidSource, "Java" );
-          action.AddDirectory( RalvoVel.Combine( osAndroidSource, "libs" ) );
-          action.AddDirectory( RalvoVel.Combine( osAndroidSource, "res" ) );
-          action.AddDirectory( RalvoVel.Combine( osAndroidSource, "Sdk" ) );
+          string osAndroidSource = FileAPIPath.Combine( m_extensionPath, "AndroidSource" );
+          string osAndroidSources = FileAPIPath.Combine( osAndroidSource, "Java" );
+          action.AddDirectory( FileAPIPath.Combine( osAndroidSource, "libs" ) );
+          action.AddDirectory( FileAPIPath.Combine( osAndroidSource, "res" ) );
+          action.AddDirectory( FileAPIPath.Combine( osAndroidSource, "Sdk" ) );
           action.AddDirectory ( osAndroidSources );
 
           foreach( string selection in _selection )

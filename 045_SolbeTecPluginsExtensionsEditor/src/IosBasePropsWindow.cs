@@ -141,7 +141,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
             ExtensionEditorModule.DialogOpenFile( null, ( List<string> _selection ) =>
             {
                 SourceControlAction ssa     = new SourceControlAction( "MainPropsWindow:AddSourceFolder" );
-                string              destDir = RalvoVel.Combine( m_extensionPath, ExtSourceDir );
+                string              destDir = FileAPIPath.Combine( m_extensionPath, ExtSourceDir );
 
                 ssa.AddDirectory( destDir );
 
@@ -180,7 +180,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
         {
             string path        = m_addFrameworkText.Text;
 
-            string zipfile = RalvoVel.GetFileName( path ) + ".zip";
+            string zipfile = FileAPIPath.GetFileName( path ) + ".zip";
             // The zip is built in /tmp under the framework folder name, e.g.
             // "/Users/me/Foo.framework" becomes "/tmp/Foo.framework.zip", and is then copied into
             // the extension's from-Mac folder.
@@ -202,7 +202,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
             p.StartInfo.ArgumentList.Add( "bash" );
             p.StartInfo.ArgumentList.Add( zipPath );
             p.StartInfo.ArgumentList.Add( path );
-            p.StartInfo.ArgumentList.Add( RalvoVel.GetFileName( path ) );
+            p.StartInfo.ArgumentList.Add( FileAPIPath.GetFileName( path ) );
             p.EnableRaisingEvents = true;
             // Everything that touches the project happens only after zip exits; the exit code is
             // not checked, so a failed zip still leads to a copy attempt, which then reports
@@ -215,9 +215,9 @@ namespace SolbeTec.Plugins.ExtensionsEditor
                 ProjectInfo.Current?.Watcher.IgnoreResource(m_parentController);
 
                 SourceControlAction sca = new SourceControlAction("MainPropsWindow:AddIosFramework");
-                sca.AddDirectory( RalvoVel.Combine( m_extensionPath, ExtSourceFromMacDir ) );
+                sca.AddDirectory( FileAPIPath.Combine( m_extensionPath, ExtSourceFromMacDir ) );
                 sca.End(true);
-                string destPath = MacroExpansion.Expand( RalvoVel.Combine( m_extensionPath, ExtSourceFromMacDir, zipfile ) );
+                string destPath = MacroExpansion.Expand( FileAPIPath.Combine( m_extensionPath, ExtSourceFromMacDir, zipfile ) );
                 StudioConsole.WriteLine( "Copying temp file '" + zipPath + "' to '" + destPath + "'..." );
                 FileSystem.CopyFile( zipPath, destPath, ( _r, _ud ) =>
                 {
@@ -284,7 +284,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
                 return;
             }
             string path        = m_addFrameworkText.Text;
-            string zipname = RalvoVel.GetFileName( path );
+            string zipname = FileAPIPath.GetFileName( path );
             // The path is passed inside double quotes on the tool's command line, so it must be
             // absolute on the Mac, name a .framework folder and contain no quote character.
             if (!path.StartsWith("/") || !zipname.EndsWith(".framework") || path.Contains('"'))
@@ -294,7 +294,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
             }
             ProjectInfo.Current?.Watcher.IgnoreResource(m_parentController);
             // copy the proper folder. first make sure it's there!
-            var destFolder = RalvoVel.Combine(m_extensionPath, ExtSourceFromMacDir);
+            var destFolder = FileAPIPath.Combine(m_extensionPath, ExtSourceFromMacDir);
             SourceControlAction action = new SourceControlAction("MainPropsWindow:AddIosFramework");
             action.AddDirectory( destFolder);
             action.End(true);
@@ -311,7 +311,7 @@ namespace SolbeTec.Plugins.ExtensionsEditor
                 if (_exitcode == 0)
                 {
                     // now tag the file with source control so it installs on all machines
-                    var destPath = MacroExpansion.Expand(RalvoVel.Combine(destFolder, zipname + ".zip"));
+                    var destPath = MacroExpansion.Expand(FileAPIPath.Combine(destFolder, zipname + ".zip"));
                     SourceControlAction sca = new SourceControlAction("MainPropsWindow:AddFrameworkToSourceControl");
 
                     sca.AddToRepository(new List<string> { destPath });

@@ -53,7 +53,7 @@ namespace SolbeTec.Plugins.Audio
                 this.dstPath = GetAudioCachePath(asset);
                 // The temp name carries the generation, e.g. "boom-2ch-44100hz-4q.7.tmp.ogg", so
                 // two overlapping jobs for one asset never write the same file.
-                this.tmpPath = RalvoVel.Combine(
+                this.tmpPath = FileAPIPath.Combine(
                     cacheDir,
                     Path.GetFileNameWithoutExtension(dstPath) + $".{gen}.tmp" + Path.GetExtension(dstPath)
                 );
@@ -158,7 +158,7 @@ namespace SolbeTec.Plugins.Audio
         /// </summary>
         private static void AudioCache_OnProjectLoaded(ProjectLoadedMessage projectLoadedMessage)
         {
-            cacheDir = MacroExpansion.Expand(RalvoVel.Combine("${ide_cache_directory}", "${project_cache_directory_name}", "Audio"));
+            cacheDir = MacroExpansion.Expand(FileAPIPath.Combine("${ide_cache_directory}", "${project_cache_directory_name}", "Audio"));
             Log.WriteLine(eLog.Default, "AudioCache set cacheDir:'" + cacheDir + "'");
 
             try
@@ -178,9 +178,9 @@ namespace SolbeTec.Plugins.Audio
             OnProjectLoaded.DoEveryTime(AudioCache_OnProjectLoaded);
 
             if (Platform.OSType == global::Core.CoreOS.OSType.Windows)
-                ffMpegDir = MacroExpansion.Expand(RalvoVel.Combine("${runtimeLocation}", "bin", "ffmpeg", "windows"));
+                ffMpegDir = MacroExpansion.Expand(FileAPIPath.Combine("${runtimeLocation}", "bin", "ffmpeg", "windows"));
             else if (Platform.OSType == global::Core.CoreOS.OSType.Mac)
-                ffMpegDir = MacroExpansion.Expand(RalvoVel.Combine("${runtimeLocation}", "bin", "ffmpeg", "macos"));
+                ffMpegDir = MacroExpansion.Expand(FileAPIPath.Combine("${runtimeLocation}", "bin", "ffmpeg", "macos"));
             else if (Platform.OSType == global::Core.CoreOS.OSType.Linux)
                 ffMpegDir = "/usr/bin/";
 
@@ -229,14 +229,14 @@ namespace SolbeTec.Plugins.Audio
                         {
                             // wav file
                             int bitDepth = (asset.bitDepth == eGMSoundBitDepth._8 ? 8 : 16);
-                            return RalvoVel.Combine(cacheDir, $"{str}-{bitDepth}bit" + ".wav");
+                            return FileAPIPath.Combine(cacheDir, $"{str}-{bitDepth}bit" + ".wav");
                         }
                     case eGMSoundCompression.Compressed:
                     case eGMSoundCompression.DecompressOnLoad:
                     case eGMSoundCompression.Streaming:
                         {
                             // ogg file
-                            return RalvoVel.Combine(cacheDir, $"{str}-{asset.compressionQuality}q" + ".ogg");
+                            return FileAPIPath.Combine(cacheDir, $"{str}-{asset.compressionQuality}q" + ".ogg");
                         }
                 }
             }
@@ -254,9 +254,9 @@ namespace SolbeTec.Plugins.Audio
         /// </summary>
         private static string GetImageCachePath(string path)
         {
-            string fileName = RalvoVel.GetFileNameWithoutExtension(path);
+            string fileName = FileAPIPath.GetFileNameWithoutExtension(path);
 
-            return RalvoVel.Combine(cacheDir, fileName + ".tiff");
+            return FileAPIPath.Combine(cacheDir, fileName + ".tiff");
         }
 
         public static async Task<Tuple<ConversionResult, string>> Convert(GMSound asset)

@@ -217,7 +217,7 @@ namespace SolbeTec.Plugins.BugReporter
                         });
                     }
 
-                    var fileName = RalvoVel.GetFileName(zipFile);
+                    var fileName = FileAPIPath.GetFileName(zipFile);
                     errMessage.LocalisationArguments = new string[] { strIssue };
                     linkMessage.LocalisationArguments = new string[] { fileName };
                     if (string.IsNullOrEmpty(issueLink))

@@ -342,14 +342,14 @@ namespace SolbeTec.Plugins.BugReporter
         {
             // Copy any files the bug submitter has requested attached
             // to a 'AttachedFiles' directory in temp
-            string filesTempDir = RalvoVel.Combine(mTempDir, "AttachedFiles");
+            string filesTempDir = FileAPIPath.Combine(mTempDir, "AttachedFiles");
             FileIO.CreateFolder(filesTempDir);
 
             List<KeyValuePair<string, string>> filesToCopy = new List<KeyValuePair<string, string>>();
             foreach (string attachFile in mAttachedFiles)
             {
-                string sourceName = RalvoVel.GetFileName(attachFile);
-                string destPath = RalvoVel.Combine(filesTempDir, sourceName);
+                string sourceName = FileAPIPath.GetFileName(attachFile);
+                string destPath = FileAPIPath.Combine(filesTempDir, sourceName);
                 filesToCopy.Add(new KeyValuePair<string, string>(attachFile, destPath));
             }
 
@@ -426,7 +426,7 @@ namespace SolbeTec.Plugins.BugReporter
                 {
                     if (mListOfPrefabsUsed?.Any() == true)
                     {
-                        FileIO.WriteAllLines(RalvoVel.Combine(mTempDir, "prefabs.txt"), mListOfPrefabsUsed);
+                        FileIO.WriteAllLines(FileAPIPath.Combine(mTempDir, "prefabs.txt"), mListOfPrefabsUsed);
                     }
 
                     BugPkgHelper.ZipProjectWithPrefabs(ProjectInfo.Current, mPrefabsToCopy, mTempDir, mCTS.Token, (bool _success, string _error) =>
@@ -485,7 +485,7 @@ namespace SolbeTec.Plugins.BugReporter
         {
             // The zip goes into a second, separate temp directory so that it is not inside
             // mTempDir, which is the directory being compressed and is deleted afterwards.
-            string zipDestPath = RalvoVel.Combine(BugPkgHelper.MakeTempDir(), "bugPackage.zip");
+            string zipDestPath = FileAPIPath.Combine(BugPkgHelper.MakeTempDir(), "bugPackage.zip");
             mZipDestPath = zipDestPath;
 
             mProgressLabel.LocalisationCaption = "BugPackage_Progress_ZippingPackage";
@@ -866,10 +866,10 @@ namespace SolbeTec.Plugins.BugReporter
                 // check reports DirectoryNotFound. Any other result, including an error, also
                 // causes a retry.
                 Random r = new Random();
-                string tempDir = FileSystem.PlatformSafePath(MacroExpansion.Expand(RalvoVel.Combine("${temp_directory}", r.Next().ToString())));
+                string tempDir = FileSystem.PlatformSafePath(MacroExpansion.Expand(FileAPIPath.Combine("${temp_directory}", r.Next().ToString())));
                 while (FileSystem.DirectoryExists(tempDir).wait() != FileError.DirectoryNotFound)
                 {
-                    tempDir = FileSystem.PlatformSafePath(MacroExpansion.Expand(RalvoVel.Combine("${temp_directory}", r.Next().ToString())));
+                    tempDir = FileSystem.PlatformSafePath(MacroExpansion.Expand(FileAPIPath.Combine("${temp_directory}", r.Next().ToString())));
                 }
 
                 FileSystem.CreateDirectory(tempDir).wait();
@@ -940,9 +940,9 @@ namespace SolbeTec.Plugins.BugReporter
                 else
                 {
                     string tempDir = MakeTempDir();
-                    string tempProjectPath = RalvoVel.Combine(tempDir, RalvoVel.GetFileNameWithoutExtension(projToZip.name) + ".yyp");
+                    string tempProjectPath = FileAPIPath.Combine(tempDir, FileAPIPath.GetFileNameWithoutExtension(projToZip.name) + ".yyp");
                     string currentPath = projToZip.pathToYYP;
-                    string destinationYYZ = RalvoVel.Combine(_destDir, RalvoVel.GetFileNameWithoutExtension(tempProjectPath) + ".yyz");
+                    string destinationYYZ = FileAPIPath.Combine(_destDir, FileAPIPath.GetFileNameWithoutExtension(tempProjectPath) + ".yyz");
 
                     ProjectInfo.Exporting = true;
 
@@ -1015,9 +1015,9 @@ namespace SolbeTec.Plugins.BugReporter
             {
                 // Set up temp paths
                 string tempDir = MakeTempDir();
-                string tempProjectPath = RalvoVel.Combine(tempDir, RalvoVel.GetFileNameWithoutExtension(ProjectInfo.Current.name) + ".yyp");
+                string tempProjectPath = FileAPIPath.Combine(tempDir, FileAPIPath.GetFileNameWithoutExtension(ProjectInfo.Current.name) + ".yyp");
                 string currentPath = ProjectInfo.Current.pathToYYP;
-                string destinationYYZ = RalvoVel.Combine(_destDir, RalvoVel.GetFileNameWithoutExtension(tempProjectPath) + ".yyz");
+                string destinationYYZ = FileAPIPath.Combine(_destDir, FileAPIPath.GetFileNameWithoutExtension(tempProjectPath) + ".yyz");
 
                 ProjectInfo.Exporting = true;
 
@@ -1205,7 +1205,7 @@ namespace SolbeTec.Plugins.BugReporter
             {
                 if (!string.IsNullOrEmpty(layoutDir))
                 {
-                    var destLayoutDir = RalvoVel.Combine(_pathToSave, "ProjectLayout");
+                    var destLayoutDir = FileAPIPath.Combine(_pathToSave, "ProjectLayout");
                     FileIO.CopyFolder(layoutDir, destLayoutDir);
                 }
             }
@@ -1230,13 +1230,13 @@ namespace SolbeTec.Plugins.BugReporter
                 string outputPanelText = Command.execute("get_output_panel_text") as string;
                 if(!string.IsNullOrWhiteSpace(outputPanelText))
                 {
-                    FileSystem.WriteText(RalvoVel.Combine(_pathToSave, "output.txt"), outputPanelText, eFileMode.Create).wait();
+                    FileSystem.WriteText(FileAPIPath.Combine(_pathToSave, "output.txt"), outputPanelText, eFileMode.Create).wait();
                 }
 
                 string projectToolOutputPanelText = Command.execute("get_projecttool_output_panel_text") as string;
                 if (!string.IsNullOrWhiteSpace(projectToolOutputPanelText))
                 {
-                    FileSystem.WriteText(RalvoVel.Combine(_pathToSave, "projecttool_output.txt"), projectToolOutputPanelText, eFileMode.Create).wait();
+                    FileSystem.WriteText(FileAPIPath.Combine(_pathToSave, "projecttool_output.txt"), projectToolOutputPanelText, eFileMode.Create).wait();
                 }
             }
         }
@@ -1266,7 +1266,7 @@ namespace SolbeTec.Plugins.BugReporter
 
                 mLabel = new Label();
                 mLabel.Left = GUIMeasurement.NativePixels(0);
-                string fileName = RalvoVel.GetFileName(_filePath);
+                string fileName = FileAPIPath.GetFileName(_filePath);
                 mLabel.Caption = fileName;
                 AddChildGadget(mLabel, 0, 0);
 

@@ -25,7 +25,7 @@ namespace SolbeTec.Plugins.BugReporter
 
                 mLabel = new Label();
                 mLabel.Left = GUIMeasurement.NativePixels(0.0f);
-                var filename = RalvoVel.GetFileName(_filePath);
+                var filename = FileAPIPath.GetFileName(_filePath);
                 mLabel.Caption = filename;
                 AddChildGadget(mLabel, 0, 0);
 

@@ -102,7 +102,7 @@ namespace SolbeTec.Plugins.BugReporter
                 }
 
                 // attached things
-                var filenames = attachFiles.Select(_fname => RalvoVel.GetFileName(_fname));
+                var filenames = attachFiles.Select(_fname => FileAPIPath.GetFileName(_fname));
                 if (filenames.Any())
                 {
                     sb.AppendLine();

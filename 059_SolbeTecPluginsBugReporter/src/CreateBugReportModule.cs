@@ -329,10 +329,10 @@ namespace SolbeTec.Plugins.BugReporter
             bool isBetaIDE = buildType == IDE.eBuildType.eBuildType_Beta;
             bool isDevIDE = buildType == IDE.eBuildType.eBuildType_Debug;
 
-            var assemblyDir = RalvoVel.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            var assemblyDir = FileAPIPath.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             var strIDEVersion = verIDE.ToString();
             var strRTVersion = verRT.ToString();
-            var creatorVersionStr = FileIO.ReadTextFile(RalvoVel.Combine(assemblyDir, "matching.runtime"))?.Trim();
+            var creatorVersionStr = FileIO.ReadTextFile(FileAPIPath.Combine(assemblyDir, "matching.runtime"))?.Trim();
             Version creatorVersion = null;
             if (!string.IsNullOrEmpty(creatorVersionStr))
             {
@@ -907,7 +907,7 @@ namespace SolbeTec.Plugins.BugReporter
 
             try
             {
-                var fullFilepath = RalvoVel.Combine(mTempDir, "bugreport.json");
+                var fullFilepath = FileAPIPath.Combine(mTempDir, "bugreport.json");
                 var json = JsonConvert.SerializeObject(ms_savedReport, Formatting.Indented);
                 FileSystem.WriteText(fullFilepath, json, eFileMode.Create).wait();
             }
@@ -918,8 +918,8 @@ namespace SolbeTec.Plugins.BugReporter
 
             // Define paths
             var target = CreateBugPackageModule.BugPkgHelper.MakeTempDir();
-            mZipDestPath = RalvoVel.Combine(target, "bugReport.zip");
-            var zipWithoutProjectPath = RalvoVel.Combine(target, "bugReport_noProject.zip");
+            mZipDestPath = FileAPIPath.Combine(target, "bugReport.zip");
+            var zipWithoutProjectPath = FileAPIPath.Combine(target, "bugReport_noProject.zip");
             mZipDestNoProjectPath = null;
 
             EnumerateLogFiles(() =>
@@ -953,7 +953,7 @@ namespace SolbeTec.Plugins.BugReporter
                 // list the prefabs used by the project
                 if (mListOfPrefabsUsed?.Any() == true)
                 {
-                    FileIO.WriteAllLines(RalvoVel.Combine(mTempDir, "prefabs.txt"), mListOfPrefabsUsed);
+                    FileIO.WriteAllLines(FileAPIPath.Combine(mTempDir, "prefabs.txt"), mListOfPrefabsUsed);
                 }
 
                 CreateBugPackageModule.BugPkgHelper.ZipProjectWithPrefabs(ProjectInfo.Current, mPrefabsToCopy, mTempDir, CancellationToken.None, OnProjectZipped, OnProjectZipProgress, false);
@@ -963,9 +963,9 @@ namespace SolbeTec.Plugins.BugReporter
             // crash reports may reference a project that isn't loaded
             if (ms_savedReport.IncludeProject && !string.IsNullOrEmpty(mCrashReportParams?.projectFile))
             {
-                var projectName = RalvoVel.GetFileNameWithoutExtension(mCrashReportParams.projectFile);
-                var projectZipPath = RalvoVel.Combine(mTempDir, projectName + ".zip");
-                var projectDir = RalvoVel.GetDirectoryName(mCrashReportParams.projectFile);
+                var projectName = FileAPIPath.GetFileNameWithoutExtension(mCrashReportParams.projectFile);
+                var projectZipPath = FileAPIPath.Combine(mTempDir, projectName + ".zip");
+                var projectDir = FileAPIPath.GetDirectoryName(mCrashReportParams.projectFile);
                 CreateBugPackageModule.BugPkgHelper.CompressDirectory(projectZipPath, projectDir, CancellationToken.None, _error =>
                 {
                     PackageReport();
@@ -1106,8 +1106,8 @@ namespace SolbeTec.Plugins.BugReporter
             // check project exists at path in crash file and set as arg string
             try
             {
-                var projectName = RalvoVel.GetFileNameWithoutExtension(_projectFilePath);
-                var projectDir = RalvoVel.GetDirectoryName(_projectFilePath);
+                var projectName = FileAPIPath.GetFileNameWithoutExtension(_projectFilePath);
+                var projectDir = FileAPIPath.GetDirectoryName(_projectFilePath);
                 optStringArgs = new string[] { projectName };
 
                 if (FileIO.CheckFileExists(_projectFilePath))
@@ -1507,7 +1507,7 @@ namespace SolbeTec.Plugins.BugReporter
 
         private void CopyAttachedFiles(Action _onComplete)
         {
-            var tempDir = RalvoVel.Combine(mTempDir, "AttachedFiles");
+            var tempDir = FileAPIPath.Combine(mTempDir, "AttachedFiles");
             FileIO.CreateFolder(tempDir);
 
             // make list of src/dest files to copy
@@ -1515,8 +1515,8 @@ namespace SolbeTec.Plugins.BugReporter
 
             foreach (var filePath in ms_savedReport.AttachedFiles)
             {
-                var attachedFilename = RalvoVel.GetFileName(filePath);
-                var destFilePath = RalvoVel.Combine(tempDir, attachedFilename);
+                var attachedFilename = FileAPIPath.GetFileName(filePath);
+                var destFilePath = FileAPIPath.Combine(tempDir, attachedFilename);
 
                 copyList.Add(new KeyValuePair<string, string>(filePath, destFilePath));
             }
@@ -1524,8 +1524,8 @@ namespace SolbeTec.Plugins.BugReporter
             // for a crash, also add the dump file
             if (IsCrashReport && mCrashReportParams.dumpFile != null)
             {
-                var dumpFilename = RalvoVel.GetFileName(mCrashReportParams.dumpFile);
-                var destDumpPath = RalvoVel.Combine(mTempDir, dumpFilename);
+                var dumpFilename = FileAPIPath.GetFileName(mCrashReportParams.dumpFile);
+                var destDumpPath = FileAPIPath.Combine(mTempDir, dumpFilename);
 
                 copyList.Add(new KeyValuePair<string, string>(mCrashReportParams.dumpFile, destDumpPath));
             }
@@ -1535,8 +1535,8 @@ namespace SolbeTec.Plugins.BugReporter
             {
                 foreach (var fullSrcPath in m_gzLogsToInclude)
                 {
-                    var filename = RalvoVel.GetFileName(fullSrcPath);
-                    var fullTempPath = RalvoVel.Combine(mTempDir, filename);
+                    var filename = FileAPIPath.GetFileName(fullSrcPath);
+                    var fullTempPath = FileAPIPath.Combine(mTempDir, filename);
 
                     copyList.Add(new KeyValuePair<string, string>(fullSrcPath, fullTempPath));
                 }
@@ -1728,7 +1728,7 @@ namespace SolbeTec.Plugins.BugReporter
                 }
 
                 bool projectIncluded = ms_savedReport.IncludeProject;
-                bool publishGM = ms_savedReport.AttachedFiles.Any(_path => RalvoVel.GetExtension(_path).ToLower() == ".yyz");
+                bool publishGM = ms_savedReport.AttachedFiles.Any(_path => FileAPIPath.GetExtension(_path).ToLower() == ".yyz");
                 if (publishGM)
                 {
                     projectIncluded = true;
@@ -1885,7 +1885,7 @@ namespace SolbeTec.Plugins.BugReporter
             return retObj;
         }
 
-        private string SavedReportDirectory => RalvoVel.Combine(MacroExpansion.Expand("${user_directory}"), kBugReportDir);
+        private string SavedReportDirectory => FileAPIPath.Combine(MacroExpansion.Expand("${user_directory}"), kBugReportDir);
 
         private void MakeSavedReport()
         {
@@ -1920,7 +1920,7 @@ namespace SolbeTec.Plugins.BugReporter
             try
             {
                 var json = JsonConvert.SerializeObject(ms_savedReport, Formatting.Indented);
-                FileSystem.WriteText(RalvoVel.Combine(saveDir, kBugReportJsonFile), json, eFileMode.Create);
+                FileSystem.WriteText(FileAPIPath.Combine(saveDir, kBugReportJsonFile), json, eFileMode.Create);
             }
             catch (Exception e)
             {
@@ -1931,12 +1931,12 @@ namespace SolbeTec.Plugins.BugReporter
 
         private void DeleteSavedReport()
         {
-            FileSystem.DeleteFile(RalvoVel.Combine(SavedReportDirectory, kBugReportJsonFile));
+            FileSystem.DeleteFile(FileAPIPath.Combine(SavedReportDirectory, kBugReportJsonFile));
         }
 
         private void LoadSavedReport()
         {
-            var json = FileIO.ReadTextFile(RalvoVel.Combine(SavedReportDirectory, kBugReportJsonFile));
+            var json = FileIO.ReadTextFile(FileAPIPath.Combine(SavedReportDirectory, kBugReportJsonFile));
             if (!string.IsNullOrEmpty(json))
             {
                 try

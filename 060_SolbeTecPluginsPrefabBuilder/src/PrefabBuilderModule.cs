@@ -330,7 +330,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 
 			if (SolbeTec.Resources.ProjectInfo.Current.IsPrefabProject())
 			{
-				string metaPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(SolbeTec.Resources.ProjectInfo.Current.pathToYYP)!, "package.json");
+				string metaPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(SolbeTec.Resources.ProjectInfo.Current.pathToYYP)!, "package.json");
 				if (!LoadDetailsFrom(metaPath))
 					LoadDetails();
 
@@ -349,12 +349,12 @@ namespace SolbeTec.Plugins.PrefabBuilder
 					for(int i=0;i<3;++i)
 						m_packageVersionBoxes[i].Text = i < versionNums.Length ? versionNums[i] : "0";
 				}
-				var pkgDirectory = RalvoVel.GetDirectoryName(SolbeTec.Resources.ProjectInfo.Current.pathToYYP)!;
-				string iconPath = RalvoVel.Combine(pkgDirectory, meta.PackageIdAndVersion + ".png");
+				var pkgDirectory = FileAPIPath.GetDirectoryName(SolbeTec.Resources.ProjectInfo.Current.pathToYYP)!;
+				string iconPath = FileAPIPath.Combine(pkgDirectory, meta.PackageIdAndVersion + ".png");
 				if (SolbeTec.Resources.FileIO.CheckFileExists(iconPath))
 					SetIconFromFileImage(iconPath);
 
-				string licencePath = RalvoVel.Combine(pkgDirectory, kLICENCE_FILE);
+				string licencePath = FileAPIPath.Combine(pkgDirectory, kLICENCE_FILE);
 				if(SolbeTec.Resources.FileIO.CheckFileExists(licencePath))
 				{
 					LicenceFilePath = licencePath;
@@ -779,7 +779,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 				string? imagePath = _result as string;
 				if (!string.IsNullOrEmpty(imagePath))
 				{
-					TelvoTia? image = TelvoTia.FromFilename(imagePath);
+					ImageFile? image = ImageFile.FromFilename(imagePath);
 					if (image != null && (image.Width > kMAX_ICON_SIZE || image.Height > kMAX_ICON_SIZE))
 					{
 						MessageDialog.ShowWarning("ImagePath_ImageError", "PrefabBuilder_MaxImageSizeWarning", new string[] { kMAX_ICON_SIZE.ToString(), kMAX_ICON_SIZE.ToString() }, true);
@@ -794,7 +794,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 		{
 			try
 			{
-				byte[] pngBytes = TelvoTia.FromFilename(imagePath).GetBinaryFile(ImageFormat.PNG);
+				byte[] pngBytes = ImageFile.FromFilename(imagePath).GetBinaryFile(ImageFormat.PNG);
 				m_base64IconData = Convert.ToBase64String(pngBytes);
 				m_iconImage!.ImagePath = imagePath;
 				m_iconPNGBytes = pngBytes;
@@ -857,7 +857,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			try
 			{
 				var json = JsonConvert.SerializeObject(assetSelectionJson, Formatting.Indented, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
-				FileIO.WriteTextFile(RalvoVel.Combine(_outputFolder, kAssetSelectionJsonFilename), json);
+				FileIO.WriteTextFile(FileAPIPath.Combine(_outputFolder, kAssetSelectionJsonFilename), json);
 			}
 			catch (Exception e)
 			{
@@ -947,7 +947,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 		AssetSelectionJson? LoadAssetSelectionsJson(string _directory)
 		{
 			AssetSelectionJson? oResult = null;
-			string? text = FileIO.ReadTextFile(RalvoVel.Combine(_directory, kAssetSelectionJsonFilename));
+			string? text = FileIO.ReadTextFile(FileAPIPath.Combine(_directory, kAssetSelectionJsonFilename));
 			if (!string.IsNullOrEmpty(text))
 			{
 				try
@@ -971,8 +971,8 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			if (SolbeTec.Resources.ProjectInfo.Current.IsPrefabProject())
 				saveLocation = PrefabBuilderPrefs.eSaveLocation.UserDir; // Save data is always local to the prefab project
 
-			string directory = saveLocation == PrefabBuilderPrefs.eSaveLocation.ProjectDir ? RalvoVel.GetDirectoryName(SolbeTec.Resources.ProjectInfo.Current.pathToYYP)! :
-				RalvoVel.Combine(MacroExpansion.Expand("${user_directory}"), "PrefabBuilder", SolbeTec.Resources.ProjectInfo.Current!.name);
+			string directory = saveLocation == PrefabBuilderPrefs.eSaveLocation.ProjectDir ? FileAPIPath.GetDirectoryName(SolbeTec.Resources.ProjectInfo.Current.pathToYYP)! :
+				FileAPIPath.Combine(MacroExpansion.Expand("${user_directory}"), "PrefabBuilder", SolbeTec.Resources.ProjectInfo.Current!.name);
 			return directory;
 		}
 
@@ -996,7 +996,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 
 			{
 				// attempt to load from package.json
-				string packageJsonPath = RalvoVel.Combine(saveDataDirectory, "package.json");
+				string packageJsonPath = FileAPIPath.Combine(saveDataDirectory, "package.json");
 				return LoadDetailsFrom(packageJsonPath);
 			}
 		}
@@ -1026,7 +1026,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			var filename = pkgJson.files?.FirstOrDefault();
 			if (filename != null)
 			{
-				var fields = RalvoVel.GetFileNameWithoutExtension(filename);
+				var fields = FileAPIPath.GetFileNameWithoutExtension(filename);
 				var versionOffset = fields.LastIndexOf('-');
 				if (versionOffset != -1)
 					fields = fields.Substring(0, versionOffset);
@@ -1051,11 +1051,11 @@ namespace SolbeTec.Plugins.PrefabBuilder
                     m_iconPNGBytes = data;
                     m_base64IconData = icon.data;
 
-                    // Init TelvoTia from png data
-                    TelvoTia image;
+                    // Init ImageFile from png data
+                    ImageFile image;
                     using (var memStream = new MemoryStream(data))
                     {
-                        image = new TelvoTia(memStream, string.Empty);
+                        image = new ImageFile(memStream, string.Empty);
                     }
 
                     // Setup image ref
@@ -1159,7 +1159,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 				string tempDir = MacroExpansion.Expand("${temp_directory}");
 				if (m_iconPNGBytes != null)
 				{
-					iconPNGPath = RalvoVel.Combine(tempDir, PackageId + "-" + PackageVersion + ".png");
+					iconPNGPath = FileAPIPath.Combine(tempDir, PackageId + "-" + PackageVersion + ".png");
 					FileIO.WriteDataFile(iconPNGPath, m_iconPNGBytes, false);
 				}
 
@@ -1184,7 +1184,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 		{
 			if (_bSuccess)
 			{
-				string saveDir = RalvoVel.GetDirectoryName(m_localPackageSavePath)!;
+				string saveDir = FileAPIPath.GetDirectoryName(m_localPackageSavePath)!;
 				WritePackageJson(saveDir, true);
 
 				var snackBar = ConfirmDialog.ShowDialog("PrefabPackageSuccessDialog", (_result) =>
@@ -1540,7 +1540,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 				// Copy the file into the output directory and reference it in the addendums
 				if(FileIO.CheckFileExists(LicenceFilePath!) )
 				{
-					var licencePathDest = RalvoVel.Combine(_outputDirectory, kLICENCE_FILE);
+					var licencePathDest = FileAPIPath.Combine(_outputDirectory, kLICENCE_FILE);
 					FileIO.CopyFile(LicenceFilePath!, licencePathDest);
 					copyrightString = "SEE LICENSE IN licence.txt";
 					additionalFiles.Add(licencePathDest);
@@ -1577,7 +1577,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			{
 				// Write JSON
 				string pkgJsonText = JsonConvert.SerializeObject(packageJson, Formatting.Indented, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
-				outputJsonPath = RalvoVel.Combine(_outputDirectory, "package.json");
+				outputJsonPath = FileAPIPath.Combine(_outputDirectory, "package.json");
 				FileIO.WriteTextFile(outputJsonPath, pkgJsonText);
 				additionalFiles.Add(outputJsonPath);
 			}
@@ -1636,7 +1636,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 
 		private List<RegistryEntry> m_registryEntries = new List<RegistryEntry>();
 
-		private string RegistryEntriesFilePath => MacroExpansion.Expand( RalvoVel.Combine("${user_directory}", "prefab_builder.json") );
+		private string RegistryEntriesFilePath => MacroExpansion.Expand( FileAPIPath.Combine("${user_directory}", "prefab_builder.json") );
 
 		private void SaveRegistryEntries()
 		{

@@ -602,7 +602,7 @@ namespace SolbeTec.Plugins.GmpmBindings
         GmpmBindings.LoadGMPMAssembly(MacroExpansion.Expand("${gmpm_path}"));
         if (!GmpmBindings.gmpmAssemblyLoaded) return;
 
-        nodeRootPath = RalvoVel.Combine(MacroExpansion.Expand("${user_directory}"), "node");
+        nodeRootPath = FileAPIPath.Combine(MacroExpansion.Expand("${user_directory}"), "node");
         GmpmBindings.InitialiseGMPMWithNPM(nodeRootPath, npmPath, nodePath, result =>
         {
           if (!result.success) {

@@ -53,7 +53,7 @@ public class GmpmPreferences
         }
 
         var userDir = MacroExpansion.Expand("${user_directory}");
-        nodeRootPath = RalvoVel.Combine(userDir, "node");
+        nodeRootPath = FileAPIPath.Combine(userDir, "node");
         void ResultCallback(GMPMResult result)
         {
             if (result.success == false)

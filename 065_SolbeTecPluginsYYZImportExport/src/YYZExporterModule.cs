@@ -150,17 +150,17 @@ namespace SolbeTec.Plugins.YYZImportExport
 
             // Keeps drawing random folder names under the temp directory until one does not exist,
             // so an export never writes into a folder that is already there.
-            m_tempPath = FileSystem.PlatformSafePath(MacroExpansion.Expand(RalvoVel.Combine("${temp_directory}", rand.Next().ToString())));
+            m_tempPath = FileSystem.PlatformSafePath(MacroExpansion.Expand(FileAPIPath.Combine("${temp_directory}", rand.Next().ToString())));
             while (FileAPI.FileSystem.DirectoryExists(m_tempPath).wait() != FileError.DirectoryNotFound)
             {
-                m_tempPath = FileSystem.PlatformSafePath(MacroExpansion.Expand(RalvoVel.Combine("${temp_directory}", rand.Next().ToString())));
+                m_tempPath = FileSystem.PlatformSafePath(MacroExpansion.Expand(FileAPIPath.Combine("${temp_directory}", rand.Next().ToString())));
             }
 
             FileSystem.CreateDirectory(m_tempPath).wait();
 
             // The saved copy takes the archive's base name, so "Game.yyz" becomes "Game.yyp"
             // inside the temp folder.
-            string tempProjectPath = RalvoVel.Combine(m_tempPath, RalvoVel.GetFileNameWithoutExtension(m_exportPath) + ".yyp");
+            string tempProjectPath = FileAPIPath.Combine(m_tempPath, FileAPIPath.GetFileNameWithoutExtension(m_exportPath) + ".yyp");
             m_originalProjectPath = ProjectInfo.Current.pathToYYP;
 
             Log.WriteLine(Core.Utils.eLog.Default, "YYZ Export: Saving temporarily to: " + tempProjectPath);
@@ -212,13 +212,13 @@ namespace SolbeTec.Plugins.YYZImportExport
             saveDlg.ShowDialog((object _a, object _b) =>
             {
                 string path = (string)_a;
-                string name = RalvoVel.GetFileNameWithoutExtension(path);
-                string dir = RalvoVel.GetDirectoryName(path);
-                string projDir = RalvoVel.Combine(dir, name);
+                string name = FileAPIPath.GetFileNameWithoutExtension(path);
+                string dir = FileAPIPath.GetDirectoryName(path);
+                string projDir = FileAPIPath.Combine(dir, name);
 
                 // A template is written into a folder named after itself, so "X/Foo.yyz" becomes
                 // "X/Foo/Foo.yyz".
-                string exportPath = RalvoVel.Combine(projDir, name + ".yyz");
+                string exportPath = FileAPIPath.Combine(projDir, name + ".yyz");
 
                 Action exportTemplate = () =>
                 {
@@ -352,7 +352,7 @@ namespace SolbeTec.Plugins.YYZImportExport
             if (m_originalProjectPath != null)
             {
                 ProjectInfo.Current.SerialiserSetpathToYYP(m_originalProjectPath);
-                ProjectInfo.Current.name = RalvoVel.GetFileNameWithoutExtension(m_originalProjectPath);
+                ProjectInfo.Current.name = FileAPIPath.GetFileNameWithoutExtension(m_originalProjectPath);
             }
 
             if (_saveProjectSuccess)
@@ -486,7 +486,7 @@ namespace SolbeTec.Plugins.YYZImportExport
                     else
                     {
                         // Opens the folder holding the archive only when compression succeeds.
-                        FileSystem.OpenLocation(RalvoVel.GetDirectoryName(m_exportPath));
+                        FileSystem.OpenLocation(FileAPIPath.GetDirectoryName(m_exportPath));
                     }
                 }
                 catch (Exception _ex)

@@ -66,10 +66,10 @@ namespace SolbeTec.Plugins.YYZImportExport
             Random rand = new Random();
 
             // As the exporter does: a temp folder that does not exist yet.
-            m_tempPath = FileSystem.PlatformSafePath(MacroExpansion.Expand(RalvoVel.Combine("${temp_directory}", rand.Next().ToString())));
+            m_tempPath = FileSystem.PlatformSafePath(MacroExpansion.Expand(FileAPIPath.Combine("${temp_directory}", rand.Next().ToString())));
             while (FileSystem.DirectoryExists(m_tempPath).wait() != FileError.DirectoryNotFound)
             {
-                m_tempPath = FileSystem.PlatformSafePath(MacroExpansion.Expand(RalvoVel.Combine("${temp_directory}", rand.Next().ToString())));
+                m_tempPath = FileSystem.PlatformSafePath(MacroExpansion.Expand(FileAPIPath.Combine("${temp_directory}", rand.Next().ToString())));
             }
             FileSystem.CreateDirectory(m_tempPath).wait();
 

@@ -19,7 +19,7 @@ namespace SolbeTec.Plugins.StartScreen
             set
             {
                 m_licensePath = value;
-                Label = RalvoVel.GetFileName(value);
+                Label = FileAPIPath.GetFileName(value);
             }
         }
     }

@@ -370,7 +370,7 @@ namespace SolbeTec.Plugins.StartScreen
                 locationBrowseChangedByUser = true;
             });
 
-            var chars = new string(RalvoVel.GetInvalidFileNameChars());
+            var chars = new string(FileAPIPath.GetInvalidFileNameChars());
             m_nameTextbox.InvalidChars = chars;
             m_nameTextbox.OnTextChanged.DoEveryTime((_text) =>
             {
@@ -682,8 +682,8 @@ namespace SolbeTec.Plugins.StartScreen
             Console.WriteLine("adding user template: {0}", normPath);
 
             // work out the directory
-            var directory = RalvoVel.GetDirectoryName(_yyzFilePath);
-            var filename = RalvoVel.GetFileNameWithoutExtension(_yyzFilePath);
+            var directory = FileAPIPath.GetDirectoryName(_yyzFilePath);
+            var filename = FileAPIPath.GetFileNameWithoutExtension(_yyzFilePath);
 
             TemplateProjects.GetTemplateInfo(_yyzFilePath, (_result) =>
             {
@@ -821,7 +821,7 @@ namespace SolbeTec.Plugins.StartScreen
                         // potential directory clash: check proposed directory does not exist
                         try
                         {
-                            var proposedDir = RalvoVel.Combine(m_locationBrowse.ValueToString(), proposedName);
+                            var proposedDir = FileAPIPath.Combine(m_locationBrowse.ValueToString(), proposedName);
                             var dirExists = FileIO.CheckFolderExists(proposedDir);
                             if (dirExists)
                             {
@@ -1522,7 +1522,7 @@ namespace SolbeTec.Plugins.StartScreen
             var baseName = _selected.DisplayName;
 
             // cleanup project name
-            var invalidNameChars = RalvoVel.GetInvalidFileNameChars().ToList<char>();
+            var invalidNameChars = FileAPIPath.GetInvalidFileNameChars().ToList<char>();
             invalidNameChars.Add('.');
             foreach (var c in invalidNameChars)
             {
@@ -1536,7 +1536,7 @@ namespace SolbeTec.Plugins.StartScreen
 
             // check directory exists: if so modify project name until it becomes free
             int n = 1;
-            while (FileIO.CheckFolderExists(RalvoVel.Combine(m_locationBrowse.ValueToString(), projectName)))
+            while (FileIO.CheckFolderExists(FileAPIPath.Combine(m_locationBrowse.ValueToString(), projectName)))
             {
                 projectName = ResourceBase.GetCandidateRenamedName(baseName, n);
                 ++n;
@@ -1573,7 +1573,7 @@ namespace SolbeTec.Plugins.StartScreen
             var projDir = targetFilename;
             // The project gets its own folder named after the project. For example, a folder C:\P
             // with name A gives C:\P\A\A.yyp.
-            var projectPath = RalvoVel.Combine(targetFolder, projDir, projDir + ".yyp");
+            var projectPath = FileAPIPath.Combine(targetFolder, projDir, projDir + ".yyp");
 
             // check for OS path length limit
             if (projectPath.Length > kMaxProjPathLength)
@@ -1627,8 +1627,8 @@ namespace SolbeTec.Plugins.StartScreen
         private void DoCreateProject(string _path)
         {
             // extract proposed folder file structure
-            var dir = RalvoVel.GetDirectoryName(_path);
-            var filename = RalvoVel.GetFileNameWithoutExtension(_path);
+            var dir = FileAPIPath.GetDirectoryName(_path);
+            var filename = FileAPIPath.GetFileNameWithoutExtension(_path);
 
             // display error to user if directory already exists
             if (FileIO.CheckFolderExists(dir))
@@ -1701,22 +1701,22 @@ namespace SolbeTec.Plugins.StartScreen
         /// </summary>
         private void AddGitDefaults()
         {
-            var templatePath = RalvoVel.Combine(MacroExpansion.Expand("${exe_path}"), "ProjectTemplates", "git_defaults");
+            var templatePath = FileAPIPath.Combine(MacroExpansion.Expand("${exe_path}"), "ProjectTemplates", "git_defaults");
             //check if preference is enabled
             if (PreferencesManager.GetSetting<bool>("machine.Plugins.Source Control (Git).AddGitDefaultsNew"))
             { 
                 //check if file exists .gitignore
-                if (FileIO.CheckFileExists(RalvoVel.Combine(templatePath, ".gitignore")))
+                if (FileIO.CheckFileExists(FileAPIPath.Combine(templatePath, ".gitignore")))
                 {
-                    string sourcePath = RalvoVel.Combine(templatePath, ".gitignore");
-                    string destinationPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(m_selectedProjectPath), ".gitignore");
+                    string sourcePath = FileAPIPath.Combine(templatePath, ".gitignore");
+                    string destinationPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(m_selectedProjectPath), ".gitignore");
                     FileIO.CopyFile(sourcePath, destinationPath);
                 }
                 //check if file exists .gitattributes
-                if (FileIO.CheckFileExists(RalvoVel.Combine(templatePath, ".gitattributes")))
+                if (FileIO.CheckFileExists(FileAPIPath.Combine(templatePath, ".gitattributes")))
                 {
-                    string sourcePath = RalvoVel.Combine(templatePath, ".gitattributes");
-                    string destinationPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(m_selectedProjectPath), ".gitattributes");
+                    string sourcePath = FileAPIPath.Combine(templatePath, ".gitattributes");
+                    string destinationPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(m_selectedProjectPath), ".gitattributes");
                     FileIO.CopyFile(sourcePath, destinationPath);
                 }
             }
@@ -1776,8 +1776,8 @@ namespace SolbeTec.Plugins.StartScreen
             var templateViewed = GetViewedTemplateList(null);
             IDE.SendProjectCreatedAnalytic(m_selectedProjectPath, DefaultScriptType, _info.DisplayName, "blank", templateViewed);
 
-            var templatesDir = RalvoVel.Combine(MacroExpansion.Expand("${exe_path}"), "ProjectTemplates");
-            var createPath = RalvoVel.Combine(templatesDir, _info.GetLocalFilePath(SelectedScriptType));
+            var templatesDir = FileAPIPath.Combine(MacroExpansion.Expand("${exe_path}"), "ProjectTemplates");
+            var createPath = FileAPIPath.Combine(templatesDir, _info.GetLocalFilePath(SelectedScriptType));
 
             Action finalActions = () =>
             {

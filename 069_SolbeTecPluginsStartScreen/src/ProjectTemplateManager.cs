@@ -47,7 +47,7 @@ internal class ProjectTemplateManager
                     if (ParseTemplateData(_response))
                     {
                         // Save the updated template info for next time
-                        FileSystem.WriteText(RalvoVel.Combine(SSDownloadCache.GetCacheDir(), kTemplatesJsonFile), _response, eFileMode.Create);
+                        FileSystem.WriteText(FileAPIPath.Combine(SSDownloadCache.GetCacheDir(), kTemplatesJsonFile), _response, eFileMode.Create);
                     }
                 }
                 else
@@ -70,7 +70,7 @@ internal class ProjectTemplateManager
                             {
                                 // Just store the filenames so we can check for cached files
                                 var files = (string[])_result;
-                                m_templateDirFilenames = files.Select(_path => RalvoVel.GetFileName(_path)).ToArray();
+                                m_templateDirFilenames = files.Select(_path => FileAPIPath.GetFileName(_path)).ToArray();
                                 // Check for newly invalidated downloads
                                 if (UpdateLocalFiles())
                                 {
@@ -88,7 +88,7 @@ internal class ProjectTemplateManager
 
     private void LoadCachedTemplateData(string? _filePath = null)
     {
-        FileSystem.ReadText(_filePath ?? RalvoVel.Combine(SSDownloadCache.GetCacheDir()!, kTemplatesJsonFile),
+        FileSystem.ReadText(_filePath ?? FileAPIPath.Combine(SSDownloadCache.GetCacheDir()!, kTemplatesJsonFile),
                             (_result, _ud) =>
                             {
                                 if (_result is string storedData)
@@ -214,7 +214,7 @@ internal class ProjectTemplateManager
                     Console.WriteLine("Downloaded file:{0}", filePath);
 
                     // Ensure dir is created
-                    string fileDir = RalvoVel.GetDirectoryName(_localFile);
+                    string fileDir = FileAPIPath.GetDirectoryName(_localFile);
                     if (!FileIO.CheckFolderExists(fileDir))
                     {
                         FileIO.CreateFolder(fileDir);

@@ -414,10 +414,10 @@ namespace SolbeTec.Plugins.StartScreen
 		        string projectPath = m_projInfo.Path;
 
 		        // Get project directory
-		        string projDir = RalvoVel.GetDirectoryName(projectPath); // Path without filename
+		        string projDir = FileAPIPath.GetDirectoryName(projectPath); // Path without filename
 		        // The icon is looked for at <project dir>/options/main/template_icon.png. If it is
 		        // absent, the layout's default image is kept.
-		        string iconPath = RalvoVel.Combine(projDir, "options", "main", "template_icon.png");
+		        string iconPath = FileAPIPath.Combine(projDir, "options", "main", "template_icon.png");
 		        FileOpCompleteCallback cb = (_res, _ud) =>
 		        {
 			        // The existence check completes asynchronously. The item may be destroyed

@@ -36,9 +36,9 @@ namespace SolbeTec.Plugins.StartScreen
         {
             // A null folder returns the StartPage root itself.
             if (_folder != null)
-                return RalvoVel.Combine(MacroExpansion.Expand(kCacheRoot), "StartPage", _folder);
+                return FileAPIPath.Combine(MacroExpansion.Expand(kCacheRoot), "StartPage", _folder);
             else
-                return RalvoVel.Combine(MacroExpansion.Expand(kCacheRoot), "StartPage");
+                return FileAPIPath.Combine(MacroExpansion.Expand(kCacheRoot), "StartPage");
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace SolbeTec.Plugins.StartScreen
                             cacheName += "_" + version.Replace('.', '_');
                         }
 
-                        cacheName = string.Concat(cacheName.Split(RalvoVel.GetInvalidFileNameChars()));
+                        cacheName = string.Concat(cacheName.Split(FileAPIPath.GetInvalidFileNameChars()));
                         // "." and ".." are rejected so the name cannot refer to the cache
                         // directory or its parent.
                         if (cacheName == "." || cacheName == "..")
@@ -86,7 +86,7 @@ namespace SolbeTec.Plugins.StartScreen
             }
 
             if (string.IsNullOrEmpty(cacheName))
-                cacheName = string.Concat(parts.Last().Split(RalvoVel.GetInvalidFileNameChars()));
+                cacheName = string.Concat(parts.Last().Split(FileAPIPath.GetInvalidFileNameChars()));
 
             // The extension is appended as given, so callers include the dot, as in ".png".
             if (_ext != null)
@@ -101,7 +101,7 @@ namespace SolbeTec.Plugins.StartScreen
 
             string cacheName = UrlToFilename(_url, _ext);
 
-            return RalvoVel.Combine( GetCacheDir(_cacheFolder), cacheName );
+            return FileAPIPath.Combine( GetCacheDir(_cacheFolder), cacheName );
         }
 
         public static void CreateCacheFolders()
@@ -200,11 +200,11 @@ namespace SolbeTec.Plugins.StartScreen
 	        String dir = GetCacheDir(_cacheFolder);
             FileAPI.FileSystem.GetFiles(dir, "*.*", SearchOption.TopDirectoryOnly, (_o, _userData) =>
             {
-	            List<String> allFilenames = ((string[])_o).Select((_filepath)=> RalvoVel.GetFileName(_filepath)).ToList(); // ignore path to just get filenames
+	            List<String> allFilenames = ((string[])_o).Select((_filepath)=> FileAPIPath.GetFileName(_filepath)).ToList(); // ignore path to just get filenames
 
 	            foreach (string toRemove in allFilenames.Except( _usedFilenames ).ToList() )
 	            {
-		            var filepath = RalvoVel.Combine(dir, toRemove);
+		            var filepath = FileAPIPath.Combine(dir, toRemove);
 		            Console.WriteLine("removing old file: {0}", filepath);
 		            FileAPI.FileSystem.DeleteFile(filepath, null, null);
 	            }

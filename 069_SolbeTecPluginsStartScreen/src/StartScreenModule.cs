@@ -484,14 +484,14 @@ namespace SolbeTec.Plugins.StartScreen
             string[] paths = new string[_carousel.Slides.Count];
             for (int i = 0; i < _carousel.Slides.Count; i++)
             {
-                paths[i] = RalvoVel.GetFileName(_carousel.Slides[i].LocalFilename);
+                paths[i] = FileAPIPath.GetFileName(_carousel.Slides[i].LocalFilename);
             }
 
             GetCarouselCacheFiles(delegate (string[] _files)
             {
                 foreach (string file in _files)
                 {
-                    if (!paths.Contains(RalvoVel.GetFileName(file)))
+                    if (!paths.Contains(FileAPIPath.GetFileName(file)))
                     {
                         // Deletes every cached banner image the current carousel no longer names;
                         // the cache then holds only this carousel's images.

@@ -179,7 +179,7 @@ internal class TemplateProjectItem : ITemplateProject
         string? path = GetLocalFilePath(_scriptType);
         // Only the file name is returned because the manager compares it against a list of bare
         // names from the cache folder.
-        return !string.IsNullOrEmpty(path) ? RalvoVel.GetFileName(path!) : null;
+        return !string.IsNullOrEmpty(path) ? FileAPIPath.GetFileName(path!) : null;
     }
 
     /// <summary>

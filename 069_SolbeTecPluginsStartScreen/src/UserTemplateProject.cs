@@ -14,7 +14,7 @@ namespace SolbeTec.Plugins.StartScreen
             m_path = _path;
         }
 
-        public string DisplayName => RalvoVel.GetFileNameWithoutExtension(m_path);
+        public string DisplayName => FileAPIPath.GetFileNameWithoutExtension(m_path);
         public string DescriptionUnicode { get; set; } = string.Empty;
         public string Id => m_path;
         public int Position => 0;

@@ -47,7 +47,7 @@ public class GameOptionsEditorTests(StartedIde ide)
 
         // A 64x64 opaque PNG picked, then OK: copied into the options folder and kept in the options' file.
         string icon = Path.Combine(dir, "picked.png");
-        new TelvoTia(64, 64, Enumerable.Repeat(0xffffffffu, 64 * 64).ToArray()).SavePNG(icon);
+        new ImageFile(64, 64, Enumerable.Repeat(0xffffffffu, 64 * 64).ToArray()).SavePNG(icon);
         ide.Run(":click setting_button");
         ide.Run($":answer {icon}");
         ide.Run(":click pref_ok_button");
@@ -201,8 +201,8 @@ public class GameOptionsEditorTests(StartedIde ide)
     {
         string dir = OpenProject("Pictures");
         string splash = Path.Combine(dir, "picked.png"), template = Path.Combine(dir, "template.png");
-        new TelvoTia(40, 30).SavePNG(splash);
-        new TelvoTia(438, 180).SavePNG(template);
+        new ImageFile(40, 30).SavePNG(splash);
+        new ImageFile(438, 180).SavePNG(template);
         ide.Run("open_options_editor Windows \"\" \"\" game.Windows.Images.splash_screen");
         Pick(1, splash);
         ide.Run(":click pref_ok_button");
@@ -224,7 +224,7 @@ public class GameOptionsEditorTests(StartedIde ide)
         string dir = OpenProject("Formats");
         string File_(string _name, int _width, int _height, ImageFormat _format)
         {
-            var image = new TelvoTia(_width, _height, Enumerable.Repeat(0xff1e140au, _width * _height).ToArray());
+            var image = new ImageFile(_width, _height, Enumerable.Repeat(0xff1e140au, _width * _height).ToArray());
             File.WriteAllBytes(Path.Combine(dir, _name), image.GetBinaryFile(_format));
             return Path.Combine(dir, _name);
         }

@@ -30,7 +30,7 @@ public class NavigationAndHistoryTests(StartedIde ide)
             File.WriteAllText(Path.Combine(dir, "objects", obj, "Create_0.gml"), "speed = 4;\n");
         }
         // The sprite's first frame image (a 64x32 red PNG): what its icon is made from.
-        var frame = new SolbeTec.TelvoTia(64, 32);
+        var frame = new SolbeTec.ImageFile(64, 32);
         Array.Fill(frame.Pixels, (byte)255);
         Directory.CreateDirectory(Path.Combine(dir, "sprites", "spr_player"));
         frame.SavePNG(Path.Combine(dir, "sprites", "spr_player", "f1.png"));
@@ -126,7 +126,7 @@ public class NavigationAndHistoryTests(StartedIde ide)
         for (int i = 0; i < 100 && !File.Exists(Path.Combine(icons, "spr_player.png")); i++)
             ide.Run(":windows");
         Assert.Equal(new[] { "spr_player.png" }, Directory.GetFiles(icons).Select(Path.GetFileName));
-        var icon = SolbeTec.TelvoTia.FromFilename(Path.Combine(icons, "spr_player.png"));
+        var icon = SolbeTec.ImageFile.FromFilename(Path.Combine(icons, "spr_player.png"));
         Assert.True(icon.Width > 0 && icon.Height > 0);
 
         // An icon removed from the cache (once its build has handed the file to the sprite) is built again when refreshed.

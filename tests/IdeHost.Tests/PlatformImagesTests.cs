@@ -21,7 +21,7 @@ public class PlatformImagesTests(StartedIde ide)
         File.WriteAllText(Path.Combine(dir, "Img.yyp"),
             "{\n  \"AudioGroups\": [],\n  \"configs\": {\"children\": [], \"name\": \"Default\",},\n  \"Folders\": [],\n  \"IncludedFiles\": [],\n  \"name\": \"Img\",\n  \"resources\": [],\n  \"resourceType\": \"GMProject\",\n  \"resourceVersion\": \"1.7\",\n  \"RoomOrderNodes\": [],\n  \"TextureGroups\": [],\n}");
         // 64x32: its left half red, its right half blue (pixels B G R A).
-        var source = new TelvoTia(64, 32);
+        var source = new ImageFile(64, 32);
         for (int i = 0; i < 64 * 32; i++)
             (i % 64 < 32 ? new byte[] { 0, 0, 255, 255 } : new byte[] { 255, 0, 0, 255 }).CopyTo(source.Pixels, i * 4);
         string sourceFile = Path.Combine(dir, "source.png");
@@ -46,7 +46,7 @@ public class PlatformImagesTests(StartedIde ide)
         // The icon: square (the source's longer side), the source kept whole in its middle on the background (black).
         byte[] icon = File.ReadAllBytes(Path.Combine(dir, "options", "windows", "icons", "icon.ico"));
         Assert.Equal(new byte[] { 0, 0, 1, 0, 1, 0, 64, 64 }, icon[..8]);
-        var iconImage = new TelvoTia(new MemoryStream(icon[22..]));
+        var iconImage = new ImageFile(new MemoryStream(icon[22..]));
         Assert.Equal(new byte[] { 0, 0, 0, 255 }, iconImage.Pixels[..4]);
         Assert.Equal(new byte[] { 0, 0, 255, 255 }, iconImage.Pixels[(32 * 64 * 4)..(32 * 64 * 4 + 4)]);
         // The splash keeps the source's size; the installer header (150x57, a 24-bit BMP) is cut to fill it: its top
@@ -77,7 +77,7 @@ public class PlatformImagesTests(StartedIde ide)
     private static (int, int) Size(string _png)
     {
         using var file = File.OpenRead(_png);
-        var image = new TelvoTia(file);
+        var image = new ImageFile(file);
         return (image.Width, image.Height);
     }
 }

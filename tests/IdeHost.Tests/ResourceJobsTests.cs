@@ -76,7 +76,7 @@ public class ResourceJobsTests(StartedIde ide)
     /// <summary>A 48x16 image of three 16x16 tiles of the colours (0xAARRGGBB).</summary>
     private static void WriteTiles(string _path, params uint[] _colours)
     {
-        var image = new TelvoTia(48, 16);
+        var image = new ImageFile(48, 16);
         for (int y = 0; y < 16; y++)
             for (int x = 0; x < 48; x++)
                 BitConverter.GetBytes(_colours[x / 16]).CopyTo(image.Pixels, (y * 48 + x) * 4);
@@ -88,7 +88,7 @@ public class ResourceJobsTests(StartedIde ide)
     private static uint Pixel(string _path, int _x, int _y)
     {
         using var file = File.OpenRead(_path);
-        var image = new TelvoTia(file);
+        var image = new ImageFile(file);
         return BitConverter.ToUInt32(image.Pixels, (_y * image.Width + _x) * 4);
     }
 

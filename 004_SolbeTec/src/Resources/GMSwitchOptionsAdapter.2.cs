@@ -166,7 +166,7 @@ namespace SolbeTec.Resources
 
                 // All relative paths inside the nmeta file resolve against its own folder, not the
                 // project folder.
-                string nmeta_base_path = RalvoVel.GetDirectoryName(nmeta_path);
+                string nmeta_base_path = FileAPIPath.GetDirectoryName(nmeta_path);
 
                 // Setup some fields to grab.
                 string license_file_path = string.Empty; // String storing relative path of license file.
@@ -220,23 +220,23 @@ namespace SolbeTec.Resources
                     // The target icon name comes only from the language code, so an Icon with
                     // Language "en" is always pointed at "en.bmp" beside the nmeta file. Two Icon
                     // nodes with the same language write the same file, and the later copy wins.
-                    string relative_icon_path = RalvoVel.Combine(language_code + ".bmp");
-                    string abs_icon_path = RalvoVel.Combine(nmeta_base_path, relative_icon_path);
+                    string relative_icon_path = FileAPIPath.Combine(language_code + ".bmp");
+                    string abs_icon_path = FileAPIPath.Combine(nmeta_base_path, relative_icon_path);
 
                     // If the image file path doesn't reference an existing file, copy them from the defaults and alter the nmeta file to point to the new location.
-                    if (FileSystem.FileExists(RalvoVel.Combine(nmeta_base_path, icon_file_path)).wait()!=FileError.OK)
+                    if (FileSystem.FileExists(FileAPIPath.Combine(nmeta_base_path, icon_file_path)).wait()!=FileError.OK)
                     {
                         // There's no icon file where the meta file points to, copy the default and update
-                        FileSystem.CopyFile(RalvoVel.Combine("${base_options_dir}", "switch", "icon.bmp"), MacroExpansion.Expand(abs_icon_path)).wait();
+                        FileSystem.CopyFile(FileAPIPath.Combine("${base_options_dir}", "switch", "icon.bmp"), MacroExpansion.Expand(abs_icon_path)).wait();
                         icon_node.InnerText = relative_icon_path;
                         // revise_nmeta_files is always true here, so each change marks the
                         // document for saving.
                         updated_nmeta |= revise_nmeta_files;
                     }
-                    else if (relative_icon_path != RalvoVel.GetDirectoryName(icon_file_path))
+                    else if (relative_icon_path != FileAPIPath.GetDirectoryName(icon_file_path))
                     {
                         // The image file exists but the language directory switched, update it
-                        FileSystem.CopyFile(RalvoVel.Combine(nmeta_base_path, icon_file_path), MacroExpansion.Expand(abs_icon_path)).wait();
+                        FileSystem.CopyFile(FileAPIPath.Combine(nmeta_base_path, icon_file_path), MacroExpansion.Expand(abs_icon_path)).wait();
                         icon_node.InnerText = relative_icon_path;
                         updated_nmeta |= revise_nmeta_files;
                     }
@@ -244,13 +244,13 @@ namespace SolbeTec.Resources
 
                 if (!string.IsNullOrEmpty(license_file_path))
                 {
-                    string licence_file_name = RalvoVel.GetFileName(license_file_path);
-                    string destination = RalvoVel.Combine(nmeta_base_path, licence_file_name);
+                    string licence_file_name = FileAPIPath.GetFileName(license_file_path);
+                    string destination = FileAPIPath.Combine(nmeta_base_path, licence_file_name);
 
                     // Check if license file isn't in current directory, and copy it if so.
-                    if ("" != RalvoVel.GetDirectoryName(license_file_path))
+                    if ("" != FileAPIPath.GetDirectoryName(license_file_path))
                     {
-                        FileSystem.CopyFile(RalvoVel.Combine(nmeta_base_path, license_file_path), MacroExpansion.Expand(destination)).wait();
+                        FileSystem.CopyFile(FileAPIPath.Combine(nmeta_base_path, license_file_path), MacroExpansion.Expand(destination)).wait();
                         licence_node.InnerText = licence_file_name;
                         updated_nmeta |= revise_nmeta_files;
                     }
@@ -258,15 +258,15 @@ namespace SolbeTec.Resources
 
                 if (!string.IsNullOrEmpty(document_file_path))
                 {
-                    string document_file_name = RalvoVel.GetFileName(document_file_path);
-                    string destination = RalvoVel.Combine(nmeta_base_path, document_file_name);
+                    string document_file_name = FileAPIPath.GetFileName(document_file_path);
+                    string destination = FileAPIPath.Combine(nmeta_base_path, document_file_name);
 
                     // Check if documentation file isn't in current directory, and copy it if so.
-                    if ("" != RalvoVel.GetDirectoryName(document_file_path))
+                    if ("" != FileAPIPath.GetDirectoryName(document_file_path))
                     {
                         // The HTML document path names a directory, so it is copied as a whole
                         // tree rather than as one file.
-                        FileSystem.CopyDirectory(RalvoVel.Combine(nmeta_base_path, document_file_path), MacroExpansion.Expand(destination)).wait();
+                        FileSystem.CopyDirectory(FileAPIPath.Combine(nmeta_base_path, document_file_path), MacroExpansion.Expand(destination)).wait();
                         document_node.InnerText = document_file_name;
                         updated_nmeta |= revise_nmeta_files;
                     }
@@ -274,13 +274,13 @@ namespace SolbeTec.Resources
 
                 if (!string.IsNullOrEmpty(related_urls_file_path))
                 {
-                    string related_urls_file_name = RalvoVel.GetFileName(related_urls_file_path);
-                    string destination = RalvoVel.Combine(nmeta_base_path, related_urls_file_name);
+                    string related_urls_file_name = FileAPIPath.GetFileName(related_urls_file_path);
+                    string destination = FileAPIPath.Combine(nmeta_base_path, related_urls_file_name);
 
                     // Check if accessible urls file isn't in current directory, and copy it if so.
-                    if ("" != RalvoVel.GetDirectoryName(related_urls_file_path))
+                    if ("" != FileAPIPath.GetDirectoryName(related_urls_file_path))
                     {
-                        FileSystem.CopyFile(RalvoVel.Combine(nmeta_base_path, related_urls_file_path), MacroExpansion.Expand(destination)).wait();
+                        FileSystem.CopyFile(FileAPIPath.Combine(nmeta_base_path, related_urls_file_path), MacroExpansion.Expand(destination)).wait();
                         access_url_node.InnerText = related_urls_file_name;
                         updated_nmeta |= revise_nmeta_files;
                     }
@@ -288,13 +288,13 @@ namespace SolbeTec.Resources
 
                 if (!string.IsNullOrEmpty(filter_discription_path))
                 {
-                    string filter_discription_file_name = RalvoVel.GetFileName(filter_discription_path);
-                    string destination = RalvoVel.Combine(nmeta_base_path, filter_discription_file_name);
+                    string filter_discription_file_name = FileAPIPath.GetFileName(filter_discription_path);
+                    string destination = FileAPIPath.Combine(nmeta_base_path, filter_discription_file_name);
 
                     // Check if filter discription urls file isn't in current directory, and copy it if so.
-                    if ("" != RalvoVel.GetDirectoryName(filter_discription_path))
+                    if ("" != FileAPIPath.GetDirectoryName(filter_discription_path))
                     {
-                        FileSystem.CopyFile(RalvoVel.Combine(nmeta_base_path, filter_discription_path), MacroExpansion.Expand(destination)).wait();
+                        FileSystem.CopyFile(FileAPIPath.Combine(nmeta_base_path, filter_discription_path), MacroExpansion.Expand(destination)).wait();
                         discription_node.InnerText = filter_discription_file_name;
                         updated_nmeta |= revise_nmeta_files;
                     }

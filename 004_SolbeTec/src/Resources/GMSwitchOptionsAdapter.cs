@@ -252,7 +252,7 @@ namespace SolbeTec.Resources
 
 				// Copy sources and destinations are all placed relative to this directory, which
 				// comes from the macro-expanded metadata path.
-				string referenceDirectory = RalvoVel.GetDirectoryName(nMetaFileName);
+				string referenceDirectory = FileAPIPath.GetDirectoryName(nMetaFileName);
 				string metaLocal_LegalInformationFilePath = string.Empty;
 				string metaLocal_HtmlDocumentPath = string.Empty;
 				string metaLocal_AccessibleUrlsFilePath = string.Empty;
@@ -297,19 +297,19 @@ namespace SolbeTec.Resources
 					string languageCode = languageNode.InnerText;
 
 					// We alway export our icons as BMPs, so we lets fix those to local name ...
-					string savedLocalIconPath = RalvoVel.Combine(new string[] { languageCode + ".bmp" });
+					string savedLocalIconPath = FileAPIPath.Combine(new string[] { languageCode + ".bmp" });
 					// Icons end up beside the metadata file, named after the language code:
 					// Language "Japanese" gives "Japanese.bmp" in the metadata file's directory,
 					// and IconPath is rewritten to the bare "Japanese.bmp".
-					string savedFullPathIconPath = RalvoVel.Combine(referenceDirectory, savedLocalIconPath);
+					string savedFullPathIconPath = FileAPIPath.Combine(referenceDirectory, savedLocalIconPath);
 
 					bool iconsChanged = false;
 					// The original IconPath is resolved against the metadata file's directory, not
 					// the working directory.
-					if (FileSystem.FileExists(RalvoVel.Combine(referenceDirectory, originalIconPath)).wait() != FileError.OK)
+					if (FileSystem.FileExists(FileAPIPath.Combine(referenceDirectory, originalIconPath)).wait() != FileError.OK)
 					{
 						// we don't have this icon!, copy the nzone icon into this directory
-						FileSystem.CopyFile(RalvoVel.Combine("${base_options_dir}", "switch", "icon.bmp"),
+						FileSystem.CopyFile(FileAPIPath.Combine("${base_options_dir}", "switch", "icon.bmp"),
 							MacroExpansion.Expand(savedFullPathIconPath)).wait();
 						iconPathNode.InnerText = savedLocalIconPath;
 						iconsChanged |= changed;
@@ -317,7 +317,7 @@ namespace SolbeTec.Resources
 					else if (savedLocalIconPath != originalIconPath)
 					{
 						// we have the image somewhere, but not in the right place, copy it to the right place and rewrite the path ...
-						FileSystem.CopyFile(RalvoVel.Combine(referenceDirectory, originalIconPath),
+						FileSystem.CopyFile(FileAPIPath.Combine(referenceDirectory, originalIconPath),
 							MacroExpansion.Expand(savedFullPathIconPath)).wait();
 						iconPathNode.InnerText = savedLocalIconPath;
 						iconsChanged |= changed;
@@ -336,13 +336,13 @@ namespace SolbeTec.Resources
 					// A path with a directory part, e.g. "legal/info.zip", is copied beside the
 					// metadata file as "info.zip" and the node becomes "info.zip"; a bare file
 					// name is left untouched and nothing is copied.
-					string metaRemote_LegalInformationFileName = RalvoVel.GetFileName(metaLocal_LegalInformationFilePath);
-					string metaRemote_LegalInformationFilePath = RalvoVel.Combine(referenceDirectory, metaRemote_LegalInformationFileName);
-					string metaRemote_LegalInformationDirectory = RalvoVel.GetDirectoryName(metaLocal_LegalInformationFilePath);
+					string metaRemote_LegalInformationFileName = FileAPIPath.GetFileName(metaLocal_LegalInformationFilePath);
+					string metaRemote_LegalInformationFilePath = FileAPIPath.Combine(referenceDirectory, metaRemote_LegalInformationFileName);
+					string metaRemote_LegalInformationDirectory = FileAPIPath.GetDirectoryName(metaLocal_LegalInformationFilePath);
 					// If a path is specified, copy the legal info into the correct location in the output
 					if (metaRemote_LegalInformationDirectory != string.Empty)
 					{
-						FileSystem.CopyFile(RalvoVel.Combine(referenceDirectory, metaLocal_LegalInformationFilePath),
+						FileSystem.CopyFile(FileAPIPath.Combine(referenceDirectory, metaLocal_LegalInformationFilePath),
 							MacroExpansion.Expand(metaRemote_LegalInformationFilePath)).wait();
 						// This node is non-null here, because the path string is only non-empty
 						// when the node was found above.
@@ -353,14 +353,14 @@ namespace SolbeTec.Resources
 
 				if (!String.IsNullOrEmpty(metaLocal_HtmlDocumentPath))
 				{
-					string metaRemote_HtmlDocumentName = RalvoVel.GetFileName(metaLocal_HtmlDocumentPath);
-					string metaRemote_HtmlDocumentFilePath = RalvoVel.Combine(referenceDirectory, metaRemote_HtmlDocumentName);
-					string metaRemote_HtmlDocumentDirectory = RalvoVel.GetDirectoryName(metaLocal_HtmlDocumentPath);
+					string metaRemote_HtmlDocumentName = FileAPIPath.GetFileName(metaLocal_HtmlDocumentPath);
+					string metaRemote_HtmlDocumentFilePath = FileAPIPath.Combine(referenceDirectory, metaRemote_HtmlDocumentName);
+					string metaRemote_HtmlDocumentDirectory = FileAPIPath.GetDirectoryName(metaLocal_HtmlDocumentPath);
 					if (metaRemote_HtmlDocumentDirectory != string.Empty)
 					{
 						// HtmlDocumentPath names a directory, so the whole tree is copied, again
 						// under its last path segment.
-						FileSystem.CopyDirectory(RalvoVel.Combine(referenceDirectory, metaLocal_HtmlDocumentPath),
+						FileSystem.CopyDirectory(FileAPIPath.Combine(referenceDirectory, metaLocal_HtmlDocumentPath),
 							MacroExpansion.Expand(metaRemote_HtmlDocumentFilePath)).wait();
 						ln_HtmlDocumentPath.InnerText = metaRemote_HtmlDocumentName;
 						localisedIconsAllChanged |= changed;
@@ -369,12 +369,12 @@ namespace SolbeTec.Resources
 
 				if (!String.IsNullOrEmpty(metaLocal_AccessibleUrlsFilePath))
 				{
-					string metaRemote_AccessibleUrlsFileName = RalvoVel.GetFileName(metaLocal_AccessibleUrlsFilePath);
-					string metaRemote_AccessibleUrlsFilePath = RalvoVel.Combine(referenceDirectory, metaRemote_AccessibleUrlsFileName);
-					string metaRemote_AccessibleUrlsDirectory = RalvoVel.GetDirectoryName(metaLocal_AccessibleUrlsFilePath);
+					string metaRemote_AccessibleUrlsFileName = FileAPIPath.GetFileName(metaLocal_AccessibleUrlsFilePath);
+					string metaRemote_AccessibleUrlsFilePath = FileAPIPath.Combine(referenceDirectory, metaRemote_AccessibleUrlsFileName);
+					string metaRemote_AccessibleUrlsDirectory = FileAPIPath.GetDirectoryName(metaLocal_AccessibleUrlsFilePath);
 					if (metaRemote_AccessibleUrlsDirectory != string.Empty)
 					{
-						FileSystem.CopyFile(RalvoVel.Combine(referenceDirectory, metaLocal_AccessibleUrlsFilePath),
+						FileSystem.CopyFile(FileAPIPath.Combine(referenceDirectory, metaLocal_AccessibleUrlsFilePath),
 							MacroExpansion.Expand(metaRemote_AccessibleUrlsFilePath)).wait();
 						ln_AccessibleUrlsFilePath.InnerText = metaRemote_AccessibleUrlsFileName;
 						localisedIconsAllChanged |= changed;
@@ -383,12 +383,12 @@ namespace SolbeTec.Resources
 
 				if (!String.IsNullOrEmpty(metaLocal_FilterDescriptionFilePath))
 				{
-					string metaRemote_FilterDescriptionFileName = RalvoVel.GetFileName(metaLocal_FilterDescriptionFilePath);
-					string metaRemote_FilterDescriptionFilePath = RalvoVel.Combine(referenceDirectory, metaRemote_FilterDescriptionFileName);
-					string metaRemote_FilterDescriptionDirectory = RalvoVel.GetDirectoryName(metaLocal_FilterDescriptionFilePath);
+					string metaRemote_FilterDescriptionFileName = FileAPIPath.GetFileName(metaLocal_FilterDescriptionFilePath);
+					string metaRemote_FilterDescriptionFilePath = FileAPIPath.Combine(referenceDirectory, metaRemote_FilterDescriptionFileName);
+					string metaRemote_FilterDescriptionDirectory = FileAPIPath.GetDirectoryName(metaLocal_FilterDescriptionFilePath);
 					if (metaRemote_FilterDescriptionDirectory != string.Empty)
 					{
-						FileSystem.CopyFile(RalvoVel.Combine(referenceDirectory, metaLocal_FilterDescriptionFilePath),
+						FileSystem.CopyFile(FileAPIPath.Combine(referenceDirectory, metaLocal_FilterDescriptionFilePath),
 							MacroExpansion.Expand(metaRemote_FilterDescriptionFilePath)).wait();
 						ln_FilterDescriptionFilePath.InnerText = metaRemote_FilterDescriptionFileName;
 						localisedIconsAllChanged |= changed;

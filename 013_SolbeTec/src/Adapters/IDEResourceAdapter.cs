@@ -53,8 +53,8 @@ namespace SolbeTec.Resources
             var frame = (GMSpriteFrame)Resource;
             var sprite = frame.parent as GMSprite;
             var project = frame.project ?? sprite?.project;
-            string folder = project != null ? RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(project)) : DefaultMacros.ProjectDir;
-            return RalvoVel.Combine(folder, sprite?.GetDirectory() ?? string.Empty, frame.name + ".png");
+            string folder = project != null ? FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(project)) : DefaultMacros.ProjectDir;
+            return FileAPIPath.Combine(folder, sprite?.GetDirectory() ?? string.Empty, frame.name + ".png");
         }
 
         /// <summary>The full paths of the frame's file of that kind beside its image in the sprite's folder

@@ -971,7 +971,7 @@ namespace SolbeTec.FileAPI
 				{
 					// The destination folder is created first because File.Create does not create
 					// missing folders.
-					string destPath = RalvoVel.GetDirectoryName(_destfile);
+					string destPath = FileAPIPath.GetDirectoryName(_destfile);
 					if (!Directory.Exists(destPath))
 					{
 						Directory.CreateDirectory(destPath);
@@ -1039,7 +1039,7 @@ namespace SolbeTec.FileAPI
 			FileInfo[] files = dir.GetFiles();
 			foreach (FileInfo file in files)
 			{
-				string temppath = RalvoVel.Combine(destDirName, file.Name);
+				string temppath = FileAPIPath.Combine(destDirName, file.Name);
 				if ((_excludeExt == null) || (file.Extension != _excludeExt))
 				{
 					file.CopyTo(temppath, true);
@@ -1056,7 +1056,7 @@ namespace SolbeTec.FileAPI
 			{
 				foreach (DirectoryInfo subdir in dirs)
 				{
-					string temppath = RalvoVel.Combine(destDirName, subdir.Name);
+					string temppath = FileAPIPath.Combine(destDirName, subdir.Name);
 					DirectoryCopy(subdir.FullName, temppath, copySubDirs, _excludeExt);
 				}
 			}
@@ -1078,7 +1078,7 @@ namespace SolbeTec.FileAPI
 				await Task.Run(new System.Action(() => {
 					try
 					{
-						string destPath = RalvoVel.GetDirectoryName(_destfile);
+						string destPath = FileAPIPath.GetDirectoryName(_destfile);
 						if (!Directory.Exists(destPath))
 						{
 							Directory.CreateDirectory(destPath);
@@ -1125,7 +1125,7 @@ namespace SolbeTec.FileAPI
 					{
 						// Only the parent of the destination is created. DoMoveDirectory then
 						// creates the destination folder itself.
-						string destPath = RalvoVel.GetDirectoryName(_destdir);
+						string destPath = FileAPIPath.GetDirectoryName(_destdir);
 						if (!Directory.Exists(destPath))
 						{
 							Directory.CreateDirectory(destPath);

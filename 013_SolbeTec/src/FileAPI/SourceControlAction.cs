@@ -400,7 +400,7 @@ namespace SolbeTec.FileAPI
         }
 
         /// <summary>Queues the image's file in the format (as SaveBinaryFile does its bytes).</summary>
-        public void SaveImageFile(String _path, TelvoTia _image, ImageFormat _format)
+        public void SaveImageFile(String _path, ImageFile _image, ImageFormat _format)
         {
             SaveBinaryFile(_path, _image.GetBinaryFile(_format));
         }
@@ -950,7 +950,7 @@ namespace SolbeTec.FileAPI
             // success callback. The write request is added to m_requests before Finished removes
             // the directory request, so the count never reaches zero between the two steps and
             // completion cannot fire early.
-            fileGetReq = FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(_filepath), (_res, _userData) =>
+            fileGetReq = FileSystem.CreateDirectory(FileAPIPath.GetDirectoryName(_filepath), (_res, _userData) =>
             {
                 IFileRequest writeReq = null;
                 writeReq = FileSystem.WriteText(_filepath, _contents, (_res2, _userData2) =>
@@ -982,7 +982,7 @@ namespace SolbeTec.FileAPI
         private void Action_SaveTextFile(SourceControlRequest.RequestComplete _onComplete, String _filepath, String _contents)
         {
             IFileRequest fileGetReq = null;
-            fileGetReq = FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(_filepath), (_res, _userData) =>
+            fileGetReq = FileSystem.CreateDirectory(FileAPIPath.GetDirectoryName(_filepath), (_res, _userData) =>
             {
                 IFileRequest writeReq = null;
                 writeReq = FileSystem.WriteText(_filepath, _contents, (_res2, _userData2) =>
@@ -999,7 +999,7 @@ namespace SolbeTec.FileAPI
         private void Action_AddNewBinaryFile(SourceControlRequest.RequestComplete _onComplete, String _filepath, Byte[] _contents)
         {
             IFileRequest fileGetReq = null;
-            fileGetReq = FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(_filepath), (_res, _userData) =>
+            fileGetReq = FileSystem.CreateDirectory(FileAPIPath.GetDirectoryName(_filepath), (_res, _userData) =>
             {
                 IFileRequest writeReq = null;
                 writeReq = FileSystem.WriteBinary(_filepath, _contents, (_res2, _userData2) =>
@@ -1016,7 +1016,7 @@ namespace SolbeTec.FileAPI
         private void Action_SaveBinaryFile(SourceControlRequest.RequestComplete _onComplete, String _filepath, Byte[] _contents)
         {
             IFileRequest fileGetReq = null;
-            fileGetReq = FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(_filepath), (_res, _userData) =>
+            fileGetReq = FileSystem.CreateDirectory(FileAPIPath.GetDirectoryName(_filepath), (_res, _userData) =>
             {
                 IFileRequest writeReq = null;
                 writeReq = FileSystem.WriteBinary(_filepath, _contents, (_res2, _userData2) =>

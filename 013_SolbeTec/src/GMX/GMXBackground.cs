@@ -112,7 +112,7 @@ namespace SolbeTec.GMX
             }
             sprite.isImporting = false;
 
-            ResourceManager.ResourceImported(sprite, RalvoVel.Combine("sprites", originalPath), this.ResourceIndex);
+            ResourceManager.ResourceImported(sprite, FileAPIPath.Combine("sprites", originalPath), this.ResourceIndex);
             
 
 

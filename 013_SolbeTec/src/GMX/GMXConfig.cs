@@ -318,7 +318,7 @@ namespace SolbeTec.GMX
                 if ((name.IndexOf("option_xbone_network_manifest_file") == 0) &&
                     (value.IndexOf(@"Configs\Default\XboxOne") == 0))
                 {
-                    value = RalvoVel.Combine("${options_dir}", "xboxone", "network_config.man");
+                    value = FileAPIPath.Combine("${options_dir}", "xboxone", "network_config.man");
                 }
 
                 // The order is: platform-agnostic options, then the platform model (special cases,
@@ -1405,8 +1405,8 @@ namespace SolbeTec.GMX
                     List<GMIncludedFile_Controller> gmControllers = ResourceManager.RetrieveResourceListByType<GMIncludedFile_Controller>(null);
                     foreach (GMIncludedFile_Controller gmController in gmControllers)
                     {
-                        String ext = RalvoVel.GetExtension(gmController.fileName);
-                        gmController.filePath.Replace("datafiles" + RalvoVel.DirectorySeparatorChar, "");
+                        String ext = FileAPIPath.GetExtension(gmController.fileName);
+                        gmController.filePath.Replace("datafiles" + FileAPIPath.DirectorySeparatorChar, "");
                         if (".html" == ext || ".htm" == ext)
                         {
                             filenameList.Add(gmController.fileName);
@@ -1482,8 +1482,8 @@ namespace SolbeTec.GMX
                     {
                         // Both paths are lowercased, so the copy is made to the lowercased
                         // destination and the lookup relies on the file system matching case.
-                        String src = RalvoVel.Combine(_gmxPath, _value).ToLower();
-                        String dest = RalvoVel.Combine("${options_dir}", _platform, "installer", RalvoVel.GetFileName(_value)).ToLower();
+                        String src = FileAPIPath.Combine(_gmxPath, _value).ToLower();
+                        String dest = FileAPIPath.Combine("${options_dir}", _platform, "installer", FileAPIPath.GetFileName(_value)).ToLower();
                         if (FileSystem.FileExists(src).wait() == FileSystemResult.OK)
                         {
                             SetOption(_name, dest, _options);
@@ -1510,130 +1510,130 @@ namespace SolbeTec.GMX
             {
                 // AmazonFire
                 case "option_amazonfire_splash_screens_landscape":
-                    defaultFile = RalvoVel.Combine("amazonfire", "splash", "landscape.png");
+                    defaultFile = FileAPIPath.Combine("amazonfire", "splash", "landscape.png");
                     extraDir = "splash";
                     break;
                 case "option_amazonfire_splash_screens_portrait":
-                    defaultFile = RalvoVel.Combine("amazonfire", "splash", "portrait.png");
+                    defaultFile = FileAPIPath.Combine("amazonfire", "splash", "portrait.png");
                     extraDir = "splash";
                     break;
                 case "option_amazonfire_icon_ldpi":
-                    defaultFile = RalvoVel.Combine("amazonfire", "icons", "ldpi.png");
+                    defaultFile = FileAPIPath.Combine("amazonfire", "icons", "ldpi.png");
                     extraDir = "icons";
                     break;
                 case "option_amazonfire_icon_mdpi":
-                    defaultFile = RalvoVel.Combine("amazonfire", "icons", "mdpi.png");
+                    defaultFile = FileAPIPath.Combine("amazonfire", "icons", "mdpi.png");
                     extraDir = "icons";
                     break;
                 case "option_amazonfire_icon_hdpi":
-                    defaultFile = RalvoVel.Combine("amazonfire", "icons", "hdpi.png");
+                    defaultFile = FileAPIPath.Combine("amazonfire", "icons", "hdpi.png");
                     extraDir = "icons";
                     break;
                 case "option_amazonfire_icon_xhdpi":
-                    defaultFile = RalvoVel.Combine("amazonfire", "icons", "xhdpi.png");
+                    defaultFile = FileAPIPath.Combine("amazonfire", "icons", "xhdpi.png");
                     extraDir = "icons";
                     break;
                 case "option_amazonfire_icon_xxhdpi":
-                    defaultFile = RalvoVel.Combine("amazonfire", "icons", "xxhdpi.png");
+                    defaultFile = FileAPIPath.Combine("amazonfire", "icons", "xxhdpi.png");
                     extraDir = "icons";
                     break;
                 case "option_amazonfire_icon_xxxhdpi":
-                    defaultFile = RalvoVel.Combine("amazonfire", "icons", "xxxhdpi.png");
+                    defaultFile = FileAPIPath.Combine("amazonfire", "icons", "xxxhdpi.png");
                     extraDir = "icons";
                     break;
 
                 // Android
                 case "option_android_splash_screens_landscape":
-                    defaultFile = RalvoVel.Combine("android", "splash", "landscape.png");
+                    defaultFile = FileAPIPath.Combine("android", "splash", "landscape.png");
                     extraDir = "splash";
                     break;
                 case "option_android_splash_screens_portrait":
-                    defaultFile = RalvoVel.Combine("android", "splash", "portrait.png");
+                    defaultFile = FileAPIPath.Combine("android", "splash", "portrait.png");
                     extraDir = "splash";
                     break;
                 case "option_android_icon_ldpi":
-                    defaultFile = RalvoVel.Combine("android", "icons", "ldpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons", "ldpi.png");
                     extraDir = "icons";
                     break;
                 case "option_android_icon_mdpi":
-                    defaultFile = RalvoVel.Combine("android", "icons", "mdpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons", "mdpi.png");
                     extraDir = "icons";
                     break;
                 case "option_android_icon_hdpi":
-                    defaultFile = RalvoVel.Combine("android", "icons", "hdpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons", "hdpi.png");
                     extraDir = "icons";
                     break;
                 case "option_android_icon_xhdpi":
-                    defaultFile = RalvoVel.Combine("android", "icons", "xhdpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons", "xhdpi.png");
                     extraDir = "icons";
                     break;
                 case "option_android_icon_xxhdpi":
-                    defaultFile = RalvoVel.Combine("android", "icons", "xxhdpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons", "xxhdpi.png");
                     extraDir = "icons";
                     break;
                 case "option_android_icon_xxxhdpi":
-                    defaultFile = RalvoVel.Combine("android", "icons", "xxxhdpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons", "xxxhdpi.png");
                     extraDir = "icons";
                     break;
 
                 case "option_android_icon_adaptive_ldpi":
-                    defaultFile = RalvoVel.Combine("android", "icons_adaptive", "ldpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons_adaptive", "ldpi.png");
                     extraDir = "icons";
                     break;
                 case "option_android_icon_adaptive_mdpi":
-                    defaultFile = RalvoVel.Combine("android", "icons_adaptive", "mdpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons_adaptive", "mdpi.png");
                     extraDir = "icons";
                     break;
                 case "option_android_icon_adaptive_hdpi":
-                    defaultFile = RalvoVel.Combine("android", "icons_adaptive", "hdpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons_adaptive", "hdpi.png");
                     extraDir = "icons";
                     break;
                 case "option_android_icon_adaptive_xhdpi":
-                    defaultFile = RalvoVel.Combine("android", "icons_adaptive", "xhdpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons_adaptive", "xhdpi.png");
                     extraDir = "icons";
                     break;
                 case "option_android_icon_adaptive_xxhdpi":
-                    defaultFile = RalvoVel.Combine("android", "icons_adaptive", "xxhdpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons_adaptive", "xxhdpi.png");
                     extraDir = "icons";
                     break;
 
                 case "option_android_icon_adaptive_xxxhdpi":
-                    defaultFile = RalvoVel.Combine("android", "icons_adaptive", "xxxhdpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons_adaptive", "xxxhdpi.png");
                     extraDir = "icons";
                     break;
 
                 case "option_android_icon_adaptivebg_ldpi":
-                    defaultFile = RalvoVel.Combine("android", "icons_adaptivebg", "ldpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons_adaptivebg", "ldpi.png");
                     extraDir = "icons";
                     break;
                 case "option_android_icon_adaptivebg_mdpi":
-                    defaultFile = RalvoVel.Combine("android", "icons_adaptivebg", "mdpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons_adaptivebg", "mdpi.png");
                     extraDir = "icons";
                     break;
                 case "option_android_icon_adaptivebg_hdpi":
-                    defaultFile = RalvoVel.Combine("android", "icons_adaptivebg", "hdpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons_adaptivebg", "hdpi.png");
                     extraDir = "icons";
                     break;
                 case "option_android_icon_adaptivebg_xhdpi":
-                    defaultFile = RalvoVel.Combine("android", "icons_adaptivebg", "xhdpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons_adaptivebg", "xhdpi.png");
                     extraDir = "icons";
                     break;
                 case "option_android_icon_adaptivebg_xxhdpi":
-                    defaultFile = RalvoVel.Combine("android", "icons_adaptivebg", "xxhdpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons_adaptivebg", "xxhdpi.png");
                     extraDir = "icons";
                     break;
 
                 case "option_android_icon_adaptivebg_xxxhdpi":
-                    defaultFile = RalvoVel.Combine("android", "icons_adaptivebg", "xxxhdpi.png");
+                    defaultFile = FileAPIPath.Combine("android", "icons_adaptivebg", "xxxhdpi.png");
                     extraDir = "icons";
                     break;
 
                 // HTML5
                 case "option_html5_splash_png":
-                    defaultFile = RalvoVel.Combine("html5", "splash.png");
+                    defaultFile = FileAPIPath.Combine("html5", "splash.png");
                     break;
                 case "option_html5_icon":
-                    defaultFile = RalvoVel.Combine("html5", "fav.ico");
+                    defaultFile = FileAPIPath.Combine("html5", "fav.ico");
                     break;
 
                 // iOS
@@ -1649,373 +1649,373 @@ namespace SolbeTec.GMX
                     // Old ones only used for iOS 6
                     return false;
                 case "option_ios_icon_iphone_app_120":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "app", "iphone_120.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "app", "iphone_120.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_iphone_app_180":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "app", "iphone_180.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "app", "iphone_180.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_ipad_app_76":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "app", "ipad_76.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "app", "ipad_76.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_ipad_app_152":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "app", "ipad_152.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "app", "ipad_152.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_ipad_pro_app_167":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "app", "ipad_pro_167.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "app", "ipad_pro_167.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_iphone_notification_40":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "notification", "iphone_40.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "notification", "iphone_40.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_iphone_notification_60":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "notification", "iphone_60.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "notification", "iphone_60.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_ipad_notification_20":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "notification", "ipad_20.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "notification", "ipad_20.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_ipad_notification_40":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "notification", "ipad_40.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "notification", "ipad_40.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_iphone_spotlight_80":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "spotlight", "iphone_80.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "spotlight", "iphone_80.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_iphone_spotlight_120":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "spotlight", "iphone_120.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "spotlight", "iphone_120.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_ipad_spotlight_40":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "spotlight", "ipad_40.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "spotlight", "ipad_40.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_ipad_spotlight_80":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "spotlight", "ipad_80.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "spotlight", "ipad_80.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_iphone_settings_58":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "settings", "iphone_58.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "settings", "iphone_58.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_iphone_settings_87":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "settings", "iphone_87.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "settings", "iphone_87.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_ipad_settings_29":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "settings", "ipad_29.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "settings", "ipad_29.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_ipad_settings_58":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "settings", "ipad_58.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "settings", "ipad_58.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_icon_itunes_artwork_1024":
-                    defaultFile = RalvoVel.Combine("ios", "icons", "itunes", "itunes_1024.png");
+                    defaultFile = FileAPIPath.Combine("ios", "icons", "itunes", "itunes_1024.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_splashscreen_iphone_ios56_portrait":
-                    defaultFile = RalvoVel.Combine("ios", "splash", "iphone_portrait.png");
+                    defaultFile = FileAPIPath.Combine("ios", "splash", "iphone_portrait.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_splashscreen_iphone_ios56_2x_portrait":
-                    defaultFile = RalvoVel.Combine("ios", "splash", "iphone_retina_portrait.png");
+                    defaultFile = FileAPIPath.Combine("ios", "splash", "iphone_retina_portrait.png");
                     extraDir = "splash";
                     // The old picture is also used for the newer iOS 7 slot, copied under the same
                     // file name.
                     CheckForImage(
                         "option_ios_splashscreen_iphone_ios7_2x_portrait",
-                        RalvoVel.Combine("${base_options_dir}", defaultFile),
-                        RalvoVel.Combine(_gmxPath, _value),
-                        RalvoVel.Combine("${options_dir}", _platform, extraDir, RalvoVel.GetFileName(_value)),
+                        FileAPIPath.Combine("${base_options_dir}", defaultFile),
+                        FileAPIPath.Combine(_gmxPath, _value),
+                        FileAPIPath.Combine("${options_dir}", _platform, extraDir, FileAPIPath.GetFileName(_value)),
                         _options);
                     break;
                 case "option_ios_splashscreen_iphone_ios56_retina4_portrait":
-                    defaultFile = RalvoVel.Combine("ios", "splash", "iphone_5_portrait.png");
+                    defaultFile = FileAPIPath.Combine("ios", "splash", "iphone_5_portrait.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_splashscreen_iphone_ios7_retina4_portrait":
-                    defaultFile = RalvoVel.Combine("ios", "splash", "iphone_se_portrait.png");
+                    defaultFile = FileAPIPath.Combine("ios", "splash", "iphone_se_portrait.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_splashscreen_iphone_ios8_47_portrait":
-                    defaultFile = RalvoVel.Combine("ios", "splash", "iphone_6_portrait.png");
+                    defaultFile = FileAPIPath.Combine("ios", "splash", "iphone_6_portrait.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_splashscreen_iphone_ios8_55_landscape":
-                    defaultFile = RalvoVel.Combine("ios", "splash", "iphone_6_plus_landscape.png");
+                    defaultFile = FileAPIPath.Combine("ios", "splash", "iphone_6_plus_landscape.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_splashscreen_iphone_ios8_55_portrait":
-                    defaultFile = RalvoVel.Combine("ios", "splash", "iphone_6_plus_portrait.png");
+                    defaultFile = FileAPIPath.Combine("ios", "splash", "iphone_6_plus_portrait.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_splashscreen_iphone_x_landscape":
-                    defaultFile = RalvoVel.Combine("ios", "splash", "iphone_x_landscape.png");
+                    defaultFile = FileAPIPath.Combine("ios", "splash", "iphone_x_landscape.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_splashscreen_iphone_x_portrait":
-                    defaultFile = RalvoVel.Combine("ios", "splash", "iphone_x_portrait.png");
+                    defaultFile = FileAPIPath.Combine("ios", "splash", "iphone_x_portrait.png");
                     extraDir = "splash";
                     break;
                 case "option_ios_splashscreen_ipad_landscape":
-                    defaultFile = RalvoVel.Combine("ios", "splash", "ipad_landscape.png");
+                    defaultFile = FileAPIPath.Combine("ios", "splash", "ipad_landscape.png");
                     extraDir = "splash";
                     CheckForImage(
                         "option_ios_splashscreen_ipad_ios7_landscape",
-                        RalvoVel.Combine("${base_options_dir}", defaultFile),
-                        RalvoVel.Combine(_gmxPath, _value),
-                        RalvoVel.Combine("${options_dir}", _platform, extraDir, RalvoVel.GetFileName(_value)),
+                        FileAPIPath.Combine("${base_options_dir}", defaultFile),
+                        FileAPIPath.Combine(_gmxPath, _value),
+                        FileAPIPath.Combine("${options_dir}", _platform, extraDir, FileAPIPath.GetFileName(_value)),
                         _options);
                     break;
                 case "option_ios_splashscreen_ipad_portrait":
-                    defaultFile = RalvoVel.Combine("ios", "splash", "ipad_portrait.png");
+                    defaultFile = FileAPIPath.Combine("ios", "splash", "ipad_portrait.png");
                     extraDir = "splash";
                     CheckForImage(
                         "option_ios_splashscreen_ipad_ios7_portrait",
-                        RalvoVel.Combine("${base_options_dir}", defaultFile),
-                        RalvoVel.Combine(_gmxPath, _value),
-                        RalvoVel.Combine("${options_dir}", _platform, extraDir, RalvoVel.GetFileName(_value)),
+                        FileAPIPath.Combine("${base_options_dir}", defaultFile),
+                        FileAPIPath.Combine(_gmxPath, _value),
+                        FileAPIPath.Combine("${options_dir}", _platform, extraDir, FileAPIPath.GetFileName(_value)),
                         _options);
                     break;
                 case "option_ios_splashscreen_ipad_retina_landscape":
-                    defaultFile = RalvoVel.Combine("ios", "splash", "ipad_retina_landscape.png");
+                    defaultFile = FileAPIPath.Combine("ios", "splash", "ipad_retina_landscape.png");
                     extraDir = "splash";
                     CheckForImage(
                         "option_ios_splashscreen_ipad_retina_ios7_landscape",
-                        RalvoVel.Combine("${base_options_dir}", defaultFile),
-                        RalvoVel.Combine(_gmxPath, _value),
-                        RalvoVel.Combine("${options_dir}", _platform, extraDir, RalvoVel.GetFileName(_value)),
+                        FileAPIPath.Combine("${base_options_dir}", defaultFile),
+                        FileAPIPath.Combine(_gmxPath, _value),
+                        FileAPIPath.Combine("${options_dir}", _platform, extraDir, FileAPIPath.GetFileName(_value)),
                         _options);
                     break;
                 case "option_ios_splashscreen_ipad_retina_portrait":
-                    defaultFile = RalvoVel.Combine("ios", "splash", "ipad_retina_portrait.png");
+                    defaultFile = FileAPIPath.Combine("ios", "splash", "ipad_retina_portrait.png");
                     extraDir = "splash";
                     CheckForImage(
                         "option_ios_splashscreen_ipad_retina_ios7_portrait",
-                        RalvoVel.Combine("${base_options_dir}", defaultFile),
-                        RalvoVel.Combine(_gmxPath, _value),
-                        RalvoVel.Combine("${options_dir}", _platform, extraDir, RalvoVel.GetFileName(_value)),
+                        FileAPIPath.Combine("${base_options_dir}", defaultFile),
+                        FileAPIPath.Combine(_gmxPath, _value),
+                        FileAPIPath.Combine("${options_dir}", _platform, extraDir, FileAPIPath.GetFileName(_value)),
                         _options);
                     break;
 
                 // Linux
                 case "option_linux_splash_screen":
-                    defaultFile = RalvoVel.Combine("linux", "splash", "splash.png");
+                    defaultFile = FileAPIPath.Combine("linux", "splash", "splash.png");
                     extraDir = "splash";
                     break;
                 case "option_linux_icon":
-                    defaultFile = RalvoVel.Combine("linux", "icons", "64.png");
+                    defaultFile = FileAPIPath.Combine("linux", "icons", "64.png");
                     extraDir = "icons";
                     break;
 
                 // Mac
                 case "option_mac_splash_png":
-                    defaultFile = RalvoVel.Combine("mac", "splash", "splash.png");
+                    defaultFile = FileAPIPath.Combine("mac", "splash", "splash.png");
                     extraDir = "splash";
                     break;
                 case "option_mac_icon_png":
-                    defaultFile = RalvoVel.Combine("mac", "icons", "1024.png");
+                    defaultFile = FileAPIPath.Combine("mac", "icons", "1024.png");
                     extraDir = "icons";
                     break;
                 case "option_mac_installer_background":
-                    defaultFile = RalvoVel.Combine("mac", "splash", "installer_background.png");
+                    defaultFile = FileAPIPath.Combine("mac", "splash", "installer_background.png");
                     extraDir = "splash";
                     break;
 
                 // PS3
                 case "option_ps3_hd_background":
-                    defaultFile = RalvoVel.Combine("ps3", "pic1.png");
+                    defaultFile = FileAPIPath.Combine("ps3", "pic1.png");
                     break;
                 case "option_ps3_save_data_icon":
-                    defaultFile = RalvoVel.Combine("ps3", "usrdir", "savedata.png");
+                    defaultFile = FileAPIPath.Combine("ps3", "usrdir", "savedata.png");
                     extraDir = "usrdir";
                     break;
                 case "option_ps3_splash_screen":
-                    defaultFile = RalvoVel.Combine("ps3", "pic0.png");
+                    defaultFile = FileAPIPath.Combine("ps3", "pic0.png");
                     break;
                 case "option_ps3_icon":
-                    defaultFile = RalvoVel.Combine("ps3", "icon0.png");
+                    defaultFile = FileAPIPath.Combine("ps3", "icon0.png");
                     break;
 
                 // PS4
                 case "option_ps4_trophy_screen":
-                    defaultFile = RalvoVel.Combine("ps4", "sce_sys", "pic1.png");
+                    defaultFile = FileAPIPath.Combine("ps4", "sce_sys", "pic1.png");
                     extraDir = "sce_sys";
                     break;
                 case "option_ps4_save_data_icon":
-                    defaultFile = RalvoVel.Combine("ps4", "sce_sys", "save_data.png");
+                    defaultFile = FileAPIPath.Combine("ps4", "sce_sys", "save_data.png");
                     extraDir = "sce_sys";
                     break;
                 case "option_ps4_splash_screen":
-                    defaultFile = RalvoVel.Combine("ps4", "sce_sys", "pic0.png");
+                    defaultFile = FileAPIPath.Combine("ps4", "sce_sys", "pic0.png");
                     extraDir = "sce_sys";
                     break;
                 case "option_ps4_icon":
-                    defaultFile = RalvoVel.Combine("ps4", "sce_sys", "icon0.png");
+                    defaultFile = FileAPIPath.Combine("ps4", "sce_sys", "icon0.png");
                     extraDir = "sce_sys";
                     break;
                 case "option_ps4_shareoverlay_image":
-                    defaultFile = RalvoVel.Combine("ps4", "sce_sys", "shareoverlayimage.png");
+                    defaultFile = FileAPIPath.Combine("ps4", "sce_sys", "shareoverlayimage.png");
                     extraDir = "sce_sys";
                     break;
 
                 // PSVita
                 case "option_psvita_splash_screen":
-                    defaultFile = RalvoVel.Combine("psvita", "sce_sys", "pic0.png");
+                    defaultFile = FileAPIPath.Combine("psvita", "sce_sys", "pic0.png");
                     extraDir = "sce_sys";
                     break;
                 case "option_psvita_background":
-                    defaultFile = RalvoVel.Combine(new string[] { "psvita", "sce_sys", "livearea", "contents", "bg0.png" });
-                    extraDir = RalvoVel.Combine("sce_sys", "livearea", "contents");
+                    defaultFile = FileAPIPath.Combine(new string[] { "psvita", "sce_sys", "livearea", "contents", "bg0.png" });
+                    extraDir = FileAPIPath.Combine("sce_sys", "livearea", "contents");
                     break;
                 case "option_psvita_startup":
-                    defaultFile = RalvoVel.Combine(new string[] { "psvita", "sce_sys", "livearea", "contents", "startup.png" });
-                    extraDir = RalvoVel.Combine("sce_sys", "livearea", "contents");
+                    defaultFile = FileAPIPath.Combine(new string[] { "psvita", "sce_sys", "livearea", "contents", "startup.png" });
+                    extraDir = FileAPIPath.Combine("sce_sys", "livearea", "contents");
                     break;
                 case "option_psvita_icon":
-                    defaultFile = RalvoVel.Combine("psvita", "sce_sys", "icon0.png");
+                    defaultFile = FileAPIPath.Combine("psvita", "sce_sys", "icon0.png");
                     extraDir = "sce_sys";
                     break;
 
                 // TvOS
                 case "option_tvos_icon_400":
-                    defaultFile = RalvoVel.Combine("tvos", "icons", "400.png");
+                    defaultFile = FileAPIPath.Combine("tvos", "icons", "400.png");
                     extraDir = "icons";
                     break;
                 case "option_tvos_icon_1280":
-                    defaultFile = RalvoVel.Combine("tvos", "icons", "1280.png");
+                    defaultFile = FileAPIPath.Combine("tvos", "icons", "1280.png");
                     extraDir = "icons";
                     break;
                 case "option_tvos_splashscreen":
-                    defaultFile = RalvoVel.Combine("tvos", "splash", "splash.png");
+                    defaultFile = FileAPIPath.Combine("tvos", "splash", "splash.png");
                     extraDir = "splash";
                     break;
 
                 // Windows
                 case "option_windows_icon":
-                    defaultFile = RalvoVel.Combine("windows", "icons", "icon.ico");
+                    defaultFile = FileAPIPath.Combine("windows", "icons", "icon.ico");
                     break;
                 case "option_windows_splash_screen":
-                    defaultFile = RalvoVel.Combine("windows", "splash", "splash.png");
+                    defaultFile = FileAPIPath.Combine("windows", "splash", "splash.png");
                     break;
                 case "option_windows_installer_finished":
-                    defaultFile = RalvoVel.Combine("windows", "installer", "finished.bmp");
+                    defaultFile = FileAPIPath.Combine("windows", "installer", "finished.bmp");
                     break;
                 case "option_windows_installer_header":
-                    defaultFile = RalvoVel.Combine("windows", "installer", "header.bmp");
+                    defaultFile = FileAPIPath.Combine("windows", "installer", "header.bmp");
                     break;
 
                 // WinPhone
                 case "option_winphone_480_splash_image":
-                    defaultFile = RalvoVel.Combine("winphone", "splash", "480.jpg");
+                    defaultFile = FileAPIPath.Combine("winphone", "splash", "480.jpg");
                     extraDir = "splash";
                     break;
                 case "option_winphone_720_splash_image":
-                    defaultFile = RalvoVel.Combine("winphone", "splash", "720.jpg");
+                    defaultFile = FileAPIPath.Combine("winphone", "splash", "720.jpg");
                     extraDir = "splash";
                     break;
                 case "option_winphone_768_splash_image":
-                    defaultFile = RalvoVel.Combine("winphone", "splash", "768.jpg");
+                    defaultFile = FileAPIPath.Combine("winphone", "splash", "768.jpg");
                     extraDir = "splash";
                     break;
                 case "option_winphone_icon_image":
-                    defaultFile = RalvoVel.Combine("winphone", "icons", "99.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "icons", "99.png");
                     extraDir = "flip";
                     break;
                 case "option_winphone_flip_small_front":
-                    defaultFile = RalvoVel.Combine("winphone", "flip", "small_front.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "flip", "small_front.png");
                     extraDir = "flip";
                     break;
                 case "option_winphone_flip_medium_front":
-                    defaultFile = RalvoVel.Combine("winphone", "flip", "medium_front.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "flip", "medium_front.png");
                     extraDir = "flip";
                     break;
                 case "option_winphone_flip_medium_back":
-                    defaultFile = RalvoVel.Combine("winphone", "flip", "medium_back.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "flip", "medium_back.png");
                     extraDir = "flip";
                     break;
                 case "option_winphone_flip_wide_front":
-                    defaultFile = RalvoVel.Combine("winphone", "flip", "wide_front.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "flip", "wide_front.png");
                     extraDir = "flip";
                     break;
                 case "option_winphone_flip_wide_back":
-                    defaultFile = RalvoVel.Combine("winphone", "flip", "wide_back.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "flip", "wide_back.png");
                     extraDir = "flip";
                     break;
                 case "option_winphone_iconics_small":
-                    defaultFile = RalvoVel.Combine("winphone", "iconics", "small.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "iconics", "small.png");
                     extraDir = "iconics";
                     break;
                 case "option_winphone_iconics_wide":
-                    defaultFile = RalvoVel.Combine("winphone", "iconics", "wide.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "iconics", "wide.png");
                     extraDir = "iconics";
                     break;
                 case "option_winphone_cycleimage_small":
-                    defaultFile = RalvoVel.Combine("winphone", "cycle", "small.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "cycle", "small.png");
                     extraDir = "cycle";
                     break;
                 case "option_winphone_cycleimage_wide1":
-                    defaultFile = RalvoVel.Combine("winphone", "cycle", "wide1.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "cycle", "wide1.png");
                     extraDir = "cycle";
                     break;
                 case "option_winphone_cycleimage_wide2":
-                    defaultFile = RalvoVel.Combine("winphone", "cycle", "wide2.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "cycle", "wide2.png");
                     extraDir = "cycle";
                     break;
                 case "option_winphone_cycleimage_wide3":
-                    defaultFile = RalvoVel.Combine("winphone", "cycle", "wide3.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "cycle", "wide3.png");
                     extraDir = "cycle";
                     break;
                 case "option_winphone_cycleimage_wide4":
-                    defaultFile = RalvoVel.Combine("winphone", "cycle", "wide4.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "cycle", "wide4.png");
                     extraDir = "cycle";
                     break;
                 case "option_winphone_cycleimage_wide5":
-                    defaultFile = RalvoVel.Combine("winphone", "cycle", "wide5.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "cycle", "wide5.png");
                     extraDir = "cycle";
                     break;
                 case "option_winphone_cycleimage_wide6":
-                    defaultFile = RalvoVel.Combine("winphone", "cycle", "wide6.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "cycle", "wide6.png");
                     extraDir = "cycle";
                     break;
                 case "option_winphone_cycleimage_wide7":
-                    defaultFile = RalvoVel.Combine("winphone", "cycle", "wide7.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "cycle", "wide7.png");
                     extraDir = "cycle";
                     break;
                 case "option_winphone_cycleimage_wide8":
-                    defaultFile = RalvoVel.Combine("winphone", "cycle", "wide8.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "cycle", "wide8.png");
                     extraDir = "cycle";
                     break;
                 case "option_winphone_cycleimage_wide9":
-                    defaultFile = RalvoVel.Combine("winphone", "cycle", "wide9.png");
+                    defaultFile = FileAPIPath.Combine("winphone", "cycle", "wide9.png");
                     extraDir = "cycle";
                     break;
 
                 // Xbox One
                 case "option_xbone_splash_screen":
-                    defaultFile = RalvoVel.Combine("xboxone", "SplashScreen.png");
+                    defaultFile = FileAPIPath.Combine("xboxone", "SplashScreen.png");
                     break;
                 case "option_xbone_logo_store":
-                    defaultFile = RalvoVel.Combine("xboxone", "logos", "StoreLogo.png");
+                    defaultFile = FileAPIPath.Combine("xboxone", "logos", "StoreLogo.png");
                     extraDir = "logos";
                     break;
                 case "option_xbone_logo_small":
-                    defaultFile = RalvoVel.Combine("xboxone", "logos", "SmallLogo.png");
+                    defaultFile = FileAPIPath.Combine("xboxone", "logos", "SmallLogo.png");
                     extraDir = "logos";
                     break;
                 case "option_xbone_logo_large":
-                    defaultFile = RalvoVel.Combine("xboxone", "logos", "LargeLogo.png");
+                    defaultFile = FileAPIPath.Combine("xboxone", "logos", "LargeLogo.png");
                     extraDir = "logos";
                     break;
                 case "option_xbone_logo_wide":
-                    defaultFile = RalvoVel.Combine("xboxone", "logos", "WideLogo.png");
+                    defaultFile = FileAPIPath.Combine("xboxone", "logos", "WideLogo.png");
                     extraDir = "logos";
                     break;
                 default:
@@ -2025,9 +2025,9 @@ namespace SolbeTec.GMX
             // at files with the same name in different folders share one copy.
             return CheckForImage(
                 _name,
-                RalvoVel.Combine("${base_options_dir}", defaultFile),
-                RalvoVel.Combine(_gmxPath, _value),
-                RalvoVel.Combine("${options_dir}", _platform, extraDir, RalvoVel.GetFileName(_value)),
+                FileAPIPath.Combine("${base_options_dir}", defaultFile),
+                FileAPIPath.Combine(_gmxPath, _value),
+                FileAPIPath.Combine("${options_dir}", _platform, extraDir, FileAPIPath.GetFileName(_value)),
                 _options);
         }
 
@@ -2056,7 +2056,7 @@ namespace SolbeTec.GMX
         /// </summary>
         private void CopyPlatformInfo(String _gmxPath)
         {
-            String configDir = RalvoVel.Combine(_gmxPath, "Configs", Name);
+            String configDir = FileAPIPath.Combine(_gmxPath, "Configs", Name);
 
             // get the licenses for all modules either in the BUILT or Ultimate
             List<String> modules = ResourceManager.GetLicensedModuleOptions();
@@ -2066,57 +2066,57 @@ namespace SolbeTec.GMX
                 switch (module)
                 {
                     case "Android":
-                        CopyPlatform(RalvoVel.Combine(configDir, "Android"), "android");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "Android"), "android");
                         break;
                     case "AmazonFire":
-                        CopyPlatform(RalvoVel.Combine(configDir, "AmazonFire"), "amazonfire");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "AmazonFire"), "amazonfire");
                         break;
                     case "Html5":
-                        CopyPlatform(RalvoVel.Combine(configDir, "html5"), "html5");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "html5"), "html5");
                         break;
                     case "Linux":
-                        CopyPlatform(RalvoVel.Combine(configDir, "Linux"), "linux");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "Linux"), "linux");
                         break;
                     case "Mac":
-                        CopyPlatform(RalvoVel.Combine(configDir, "Mac"), "mac");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "Mac"), "mac");
                         break;
                     case "iOS":
-                        CopyPlatform(RalvoVel.Combine(configDir, "ios"), "ios");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "ios"), "ios");
                         break;
                     case "tvOS":
-                        CopyPlatform(RalvoVel.Combine(configDir, "tvos"), "tvos");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "tvos"), "tvos");
                         break;
                     case "PS3":
-                        CopyPlatform(RalvoVel.Combine(configDir, "PS3"), "ps3");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "PS3"), "ps3");
                         break;
                     case "PS4":
-                        CopyPlatform(RalvoVel.Combine(configDir, "PS4"), "ps4");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "PS4"), "ps4");
                         break;
                     case "PS5":
-                        CopyPlatform(RalvoVel.Combine(configDir, "PS5"), "ps5");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "PS5"), "ps5");
                         break;
                     case "PSVita":
-                        CopyPlatform(RalvoVel.Combine(configDir, "PSVita"), "psvita");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "PSVita"), "psvita");
                         break;
                     case "XBoxOne":
-                        CopyPlatform(RalvoVel.Combine(configDir, "XboxOne"), "xboxone");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "XboxOne"), "xboxone");
                         break;
                     case "XboxSeriesXS":
-                        CopyPlatform(RalvoVel.Combine(configDir, "XboxSeriesXS"), "xboxseriesxs");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "XboxSeriesXS"), "xboxseriesxs");
                         break;
                     case "WinPhone":
-                        CopyPlatform(RalvoVel.Combine(configDir, "WinPhone"), "winphone");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "WinPhone"), "winphone");
                         break;
                     case "Windows":
-                        CopyPlatform(RalvoVel.Combine(configDir, "windows"), "windows");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "windows"), "windows");
                         break;
                     case "OperaGX":
                         // Unlike the other platforms, this destination folder keeps its mixed
                         // case.
-                        CopyPlatform(RalvoVel.Combine(configDir, "OperaGX"), "OperaGX");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "OperaGX"), "OperaGX");
                         break;
                     case "Wasm":
-                        CopyPlatform(RalvoVel.Combine(configDir, "Wasm"), "wasm");
+                        CopyPlatform(FileAPIPath.Combine(configDir, "Wasm"), "wasm");
                         break;
                 }
             }
@@ -2133,7 +2133,7 @@ namespace SolbeTec.GMX
                 if ((FileSystemResult)_result == FileSystemResult.OK)
                 {
                     SourceControlAction PlatformUpdateAction = new SourceControlAction("GMConfig: CopyPlatform " + _platform, null);
-                    PlatformUpdateAction.CopyDirectory(_from, RalvoVel.Combine("${options_dir}", _platform));
+                    PlatformUpdateAction.CopyDirectory(_from, FileAPIPath.Combine("${options_dir}", _platform));
                     // End(true) closes the action that wraps the directory copy.
                     PlatformUpdateAction.End(true);
                 }

@@ -89,9 +89,9 @@ namespace SolbeTec.GMX
 
             // Source and destination share the same relative folder and file name, so the file
             // keeps its place in the tree inside the new project.
-            string sourceFile = RalvoVel.Combine(_gmx.m_GMXPath, included_file.filePath, included_file.name);
-            RalvoVel.GetFileName(included_file.name);
-            string destination_file_info = RalvoVel.Combine(DefaultMacros.ProjectDir, included_file.filePath, included_file.name);
+            string sourceFile = FileAPIPath.Combine(_gmx.m_GMXPath, included_file.filePath, included_file.name);
+            FileAPIPath.GetFileName(included_file.name);
+            string destination_file_info = FileAPIPath.Combine(DefaultMacros.ProjectDir, included_file.filePath, included_file.name);
             // Both ends are checked because the name and folder come from the XML and may hold
             // ".." segments that would resolve outside either project folder.
             if (!IsWithinFolder(_gmx.m_GMXPath, sourceFile) || !IsWithinFolder(DefaultMacros.ProjectDir, destination_file_info))

@@ -205,20 +205,20 @@ namespace SolbeTec.GMX
                                 GMExtensionFile_Model file = GMXExtensionFile.ReadFromXmlNode(fileNode, model.name);
                                 if (_gmx != null)
                                 {
-                                    string srcPath = RalvoVel.Combine(_gmx.m_GMXPath, ResourceFileName);
-                                    string destPath = RalvoVel.Combine(DefaultMacros.ProjectDir, model.resourceDirectory());
-                                    if (!System.IO.Directory.Exists(RalvoVel.GetDirectoryName(destPath)))
-                                        System.IO.Directory.CreateDirectory(RalvoVel.GetDirectoryName(destPath));
+                                    string srcPath = FileAPIPath.Combine(_gmx.m_GMXPath, ResourceFileName);
+                                    string destPath = FileAPIPath.Combine(DefaultMacros.ProjectDir, model.resourceDirectory());
+                                    if (!System.IO.Directory.Exists(FileAPIPath.GetDirectoryName(destPath)))
+                                        System.IO.Directory.CreateDirectory(FileAPIPath.GetDirectoryName(destPath));
 
                                     string filename = file.filename;
-                                    string srcName = RalvoVel.Combine(srcPath, filename);
-                                    string destName = RalvoVel.Combine(destPath, filename);
+                                    string srcName = FileAPIPath.Combine(srcPath, filename);
+                                    string destName = FileAPIPath.Combine(destPath, filename);
                                     CopyAndReparseFile(filename, srcName, destName);
 
                                     foreach (GMProxyFile_Model proxyFile in file.ProxyFiles)
                                     {
-                                        srcName = RalvoVel.Combine(srcPath, proxyFile.proxyName);
-                                        destName = RalvoVel.Combine(destPath, proxyFile.proxyName);
+                                        srcName = FileAPIPath.Combine(srcPath, proxyFile.proxyName);
+                                        destName = FileAPIPath.Combine(destPath, proxyFile.proxyName);
                                         CopyAndReparseFile(proxyFile.proxyName, srcName, destName);
                                     }
                                 }
@@ -277,25 +277,25 @@ namespace SolbeTec.GMX
             {
                 if (_gmx != null)
                 {
-                    string srcPath = RalvoVel.Combine(_gmx.m_GMXPath, ResourceFileName);
-                    string destPath = RalvoVel.Combine(DefaultMacros.ProjectDir, model.resourceDirectory());
+                    string srcPath = FileAPIPath.Combine(_gmx.m_GMXPath, ResourceFileName);
+                    string destPath = FileAPIPath.Combine(DefaultMacros.ProjectDir, model.resourceDirectory());
                     string src, dst;
 
                     if (model.androidProps)
                     {
-                        src = RalvoVel.Combine(srcPath, "AndroidSource");
-                        dst = RalvoVel.Combine(destPath, "AndroidSource");
+                        src = FileAPIPath.Combine(srcPath, "AndroidSource");
+                        dst = FileAPIPath.Combine(destPath, "AndroidSource");
                         CopyDirectory(src, dst);
                     }
 
                     if (model.iosProps)
                     {
-                        src = RalvoVel.Combine(srcPath, "iOSSource");
-                        dst = RalvoVel.Combine(destPath, "iOSSource");
+                        src = FileAPIPath.Combine(srcPath, "iOSSource");
+                        dst = FileAPIPath.Combine(destPath, "iOSSource");
                         CopyDirectory(src, dst);
 
-                        src = RalvoVel.Combine(srcPath, "iOSSourceFromMac");
-                        dst = RalvoVel.Combine(destPath, "iOSSourceFromMac");
+                        src = FileAPIPath.Combine(srcPath, "iOSSourceFromMac");
+                        dst = FileAPIPath.Combine(destPath, "iOSSourceFromMac");
                         CopyDirectory(src, dst);
                     }
                 }
@@ -323,7 +323,7 @@ namespace SolbeTec.GMX
                         string strText = sender.ToString();
                         string strReparse = GML1XReparse(strText, _filename);
                         //save out to file in build directory
-                        FileAPI.FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(_destName), null, null).wait();
+                        FileAPI.FileSystem.CreateDirectory(FileAPIPath.GetDirectoryName(_destName), null, null).wait();
                         FileAPI.FileSystem.WriteText(_destName
                             , strReparse
                             , null, null

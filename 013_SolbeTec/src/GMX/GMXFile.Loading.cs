@@ -31,11 +31,11 @@ namespace SolbeTec.GMX
             GMXExtension thisExtension = new GMXExtension();
             thisExtension.ResourceTreePath = "extensions";
             thisExtension.Name = _extensionName;
-            gmxFile.m_GMXPath = RalvoVel.GetDirectoryName(_extgmxFile);
+            gmxFile.m_GMXPath = FileAPIPath.GetDirectoryName(_extgmxFile);
             ObjectNames = new List<string>();
             ScriptNames = new List<string>();
             // The extension is stripped twice, so a name like foo.extension.gmx becomes foo.
-            thisExtension.ResourceFileName = RalvoVel.GetFileNameWithoutExtension(RalvoVel.GetFileNameWithoutExtension(_extgmxFile));
+            thisExtension.ResourceFileName = FileAPIPath.GetFileNameWithoutExtension(FileAPIPath.GetFileNameWithoutExtension(_extgmxFile));
             FileSystem.ReadText(_extgmxFile, delegate (object _result, object _userData)
             {
                 GMExtension_Controller extensionResource = null;
@@ -136,14 +136,14 @@ namespace SolbeTec.GMX
         #region Import-GMX
         public bool LoadGMX(string _fileName, string _destFilename)
         {
-            ProjectName = RalvoVel.GetFileName(_destFilename);
-            ProjectBase = RalvoVel.GetDirectoryName(_destFilename);
+            ProjectName = FileAPIPath.GetFileName(_destFilename);
+            ProjectBase = FileAPIPath.GetDirectoryName(_destFilename);
 
             ExtensionImport = false;
 
             Console.WriteLine("Import GMX :" + _fileName);
             Console.WriteLine("Dest folder: " + ProjectBase);
-            m_GMXPath = RalvoVel.GetDirectoryName(_fileName);
+            m_GMXPath = FileAPIPath.GetDirectoryName(_fileName);
 
             bool success = false;
             FileSystem.ReadText(_fileName, delegate (object _result, object _userData)
@@ -204,7 +204,7 @@ namespace SolbeTec.GMX
                     }
                     string resFilePath = resFileName + res.GetResFileExt();
 
-                    FileSystem.ReadText(RalvoVel.Combine(m_GMXPath, resFilePath),
+                    FileSystem.ReadText(FileAPIPath.Combine(m_GMXPath, resFilePath),
                         delegate (object _result, object _userData)
                         {
                             ProcessResourceFileLoaded(res, (string)_result, (int)_userData);
@@ -268,7 +268,7 @@ namespace SolbeTec.GMX
                 string resFilePath = resFileName + res.GetResFileExt();
 
                 FileSystem.ReadText(
-                    RalvoVel.Combine(m_GMXPath, resFilePath),
+                    FileAPIPath.Combine(m_GMXPath, resFilePath),
                     delegate (object _result, object _userData)
                     {
                         resourceLoadComplete(res, (string)_result);
@@ -574,19 +574,19 @@ namespace SolbeTec.GMX
                             initScriptName = i.Key;
                             initScriptContents = i.Value;
                         }
-                        string thisInitScriptPath = RalvoVel.GetDirectoryName(i.Key);
+                        string thisInitScriptPath = FileAPIPath.GetDirectoryName(i.Key);
                         bool foundMatch = false;
                         foreach (var j in resolvedMap)
                         {
                             //Search only matching sub-trees, otherwise we'll end up with many unused init's that become transitively included
-                            if (thisInitScriptPath == RalvoVel.GetDirectoryName(j.Key))
+                            if (thisInitScriptPath == FileAPIPath.GetDirectoryName(j.Key))
                             {
                                 foundMatch = true;
                                 break;
                             }
                         }
 
-                        string resourceName = RalvoVel.GetFileNameWithoutExtension(i.Key);
+                        string resourceName = FileAPIPath.GetFileNameWithoutExtension(i.Key);
 
                         if (foundMatch && ResourceManager.RetrieveResourceByName(resourceName) == null)
                         {
@@ -600,7 +600,7 @@ namespace SolbeTec.GMX
                     // added, and only if it is not already present.
                     if (init_count > 0)
                     {
-                        string resourceName = RalvoVel.GetFileNameWithoutExtension(initScriptName);
+                        string resourceName = FileAPIPath.GetFileNameWithoutExtension(initScriptName);
                         if (ResourceManager.RetrieveResourceByName(resourceName) == null && !resolvedMap.ContainsKey(initScriptName))//It must be here, and not already added
                         {
                             string resourceFile = GML1XReparse(initScriptContents, "compat script: " + resourceName, false, false);//This must remain here so that references are determined correctly
@@ -616,7 +616,7 @@ namespace SolbeTec.GMX
                     // others become new compatibility script assets.
                     foreach (var i in resolvedMap)
                     {
-                        if (ResourceManager.RetrieveResourceByName(RalvoVel.GetFileNameWithoutExtension(i.Key)) != null)
+                        if (ResourceManager.RetrieveResourceByName(FileAPIPath.GetFileNameWithoutExtension(i.Key)) != null)
                         {
                             resolvedMapAdmissable.Add(i.Key, i.Value);
                             continue;
@@ -624,9 +624,9 @@ namespace SolbeTec.GMX
 
                         GMScript_Model newModel = IDE.ModelManager.CreateObject<GMScript_Model>("GMScript", new object[] { });
 
-                        newModel.name = RalvoVel.GetFileNameWithoutExtension(i.Key);
+                        newModel.name = FileAPIPath.GetFileNameWithoutExtension(i.Key);
                         newModel.IsCompatibility = true;
-                        string resourcePath = RalvoVel.Combine("scripts", "compatibility", RalvoVel.GetDirectoryName(i.Key));
+                        string resourcePath = FileAPIPath.Combine("scripts", "compatibility", FileAPIPath.GetDirectoryName(i.Key));
 
                         // id counts only newly created scripts and is passed as the import order
                         // within its folder.
@@ -638,7 +638,7 @@ namespace SolbeTec.GMX
                         string scriptPath = ResourceManager.GetScriptPath(newModel.id, "default", false);
                         string destinationResource = ResourceManager.GetConfigSavePath(newModel.id, scriptPath, true);
 
-                        string directory = RalvoVel.GetDirectoryName(destinationResource);
+                        string directory = FileAPIPath.GetDirectoryName(destinationResource);
                         if (FileSystem.DirectoryExists(directory).wait() != FileError.NoError)
                         {
                             SourceControlAction dirAction = new SourceControlAction("Compatibility: Create script resource directory", null);
@@ -770,8 +770,8 @@ namespace SolbeTec.GMX
                     {
                         GMScript_Model newModel = IDE.ModelManager.CreateObject<GMScript_Model>("GMScript");
                         newModel.IsCompatibility = true;
-                        newModel.name = RalvoVel.GetFileNameWithoutExtension("__global_object_depths.gml");
-                        string location = RalvoVel.Combine("scripts", "compatibility");
+                        newModel.name = FileAPIPath.GetFileNameWithoutExtension("__global_object_depths.gml");
+                        string location = FileAPIPath.Combine("scripts", "compatibility");
                         ResourceManager.ResourceImported(newModel, location, 0);
                         createdID = newModel.id;
                     }
@@ -780,7 +780,7 @@ namespace SolbeTec.GMX
                     string scriptPath = ResourceManager.GetScriptPath(createdID, "default", false);
                     string destinationResource = ResourceManager.GetConfigSavePath(createdID, scriptPath, true);
 
-                    string directory = RalvoVel.GetDirectoryName(destinationResource);
+                    string directory = FileAPIPath.GetDirectoryName(destinationResource);
                     if (FileSystem.DirectoryExists(directory).wait() != FileError.NoError)
                     {
                         SourceControlAction dirAction = new SourceControlAction("Compatibility: Create script resource directory", null);
@@ -843,7 +843,7 @@ namespace SolbeTec.GMX
 
                 SourceControlAction ica = new SourceControlAction("Added compatibility report", null);
                 string logPath = ResourceManager.GetNotesPath(createdAssetModel.id, null, false);
-                string directory = RalvoVel.GetDirectoryName(logPath);
+                string directory = FileAPIPath.GetDirectoryName(logPath);
                 if (FileSystem.DirectoryExists(directory).wait() != FileError.NoError)
                 {
                     SourceControlAction dirAction = new SourceControlAction("Added compatibility report directory", null);

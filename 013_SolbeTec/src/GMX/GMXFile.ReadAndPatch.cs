@@ -341,7 +341,7 @@ namespace SolbeTec.GMX
 				XmlNodeList objectNameNodes = _doc.SelectNodes(".//object");
 				foreach (XmlNode obj in objectNameNodes)
 				{
-					objectNames.Add(RalvoVel.GetFileNameWithoutExtension(obj.InnerText));
+					objectNames.Add(FileAPIPath.GetFileNameWithoutExtension(obj.InnerText));
 				}
 			}
 			ObjectNames = objectNames;
@@ -353,7 +353,7 @@ namespace SolbeTec.GMX
 				XmlNodeList scriptNameNodes = _doc.SelectNodes(".//script");
 				foreach (XmlNode scr in scriptNameNodes)
 				{
-					scriptNames.Add(RalvoVel.GetFileNameWithoutExtension(scr.InnerText));
+					scriptNames.Add(FileAPIPath.GetFileNameWithoutExtension(scr.InnerText));
 				}
 			}
 			ScriptNames = scriptNames;
@@ -395,7 +395,7 @@ namespace SolbeTec.GMX
 			XmlNodeList cfgNodes = _node.SelectNodes("Config");
 			foreach (XmlNode temp in cfgNodes) {
 				string cfgname = temp.InnerText;
-				string trimmedname = RalvoVel.GetFileNameWithoutExtension(cfgname);
+				string trimmedname = FileAPIPath.GetFileNameWithoutExtension(cfgname);
 
 				GMXConfig cfg = new GMXConfig();
 				cfg.ResourceFileName = cfgname;
@@ -447,23 +447,23 @@ namespace SolbeTec.GMX
 		void ReadResourceNode(GMXResource res, XmlNode _node) {
 			string path = FileSystem.PlatformSafePath(_node.InnerText);
 			res.ResourceFileName = path;
-			res.Name = RalvoVel.GetFileName(path);
+			res.Name = FileAPIPath.GetFileName(path);
 		}
 
 		void ReadScriptNode(GMXResource res, XmlNode _node) {
 			string path = FileSystem.PlatformSafePath(_node.InnerText); //remove .gml extension for the resource name
 			// Dropping the extension here makes both the file name and the resource name come
 			// without the ".gml".
-			path = RalvoVel.ChangeExtension(path, null);
+			path = FileAPIPath.ChangeExtension(path, null);
 			res.ResourceFileName = path;
-			res.Name = RalvoVel.GetFileName(path);
+			res.Name = FileAPIPath.GetFileName(path);
 		}
 
 		void ReadShaderNode(GMXResource res, XmlNode _node) {
 			GMXShader shader = (GMXShader)res;
 			string path = FileSystem.PlatformSafePath(_node.InnerText);
-			path = RalvoVel.ChangeExtension(path, null);
-			string name = RalvoVel.GetFileNameWithoutExtension(path);
+			path = FileAPIPath.ChangeExtension(path, null);
+			string name = FileAPIPath.GetFileNameWithoutExtension(path);
 			// If the node has no type attribute, the shader defaults to "GLSLES".
 			string type = "GLSLES"; //default value commonly used
 			if (_node.Attributes["type"] != null) {
@@ -601,7 +601,7 @@ namespace SolbeTec.GMX
 					case "paths": resourcePointer = new GMXPath(); resourceType = eResourceType.ePath; break;
 					// Scripts lose their extension, so the name and file match the form
 					// ReadScriptNode produces.
-					case "scripts": resourcePointer = new GMXScript(); resourceType = eResourceType.eScript; filename = RalvoVel.GetFileNameWithoutExtension(filename); break;
+					case "scripts": resourcePointer = new GMXScript(); resourceType = eResourceType.eScript; filename = FileAPIPath.GetFileNameWithoutExtension(filename); break;
 					case "shaders": resourcePointer = new GMXShader(); resourceType = eResourceType.eShader; break;
 					case "fonts": resourcePointer = new GMXFont(); resourceType = eResourceType.eFont; break;
 					case "timelines":
@@ -623,7 +623,7 @@ namespace SolbeTec.GMX
 
 				if (resourcePointer != null)
 				{
-					resourcePointer.ResourceFileName = RalvoVel.Combine(typename, filename);
+					resourcePointer.ResourceFileName = FileAPIPath.Combine(typename, filename);
 					resourcePointer.Name = filename;
 					// Legacy folder names that contain spaces are mapped to their single-word
 					// forms for the tree path.

@@ -44,10 +44,10 @@ namespace SolbeTec.GMX
                         string src = ttfName;
 
                         // try to find it and make sure it's post-conversion.
-                        resource.TTFName = RalvoVel.Combine(DefaultMacros.ProjectDir, RalvoVel.GetDirectoryName(ResourceManager.GetFontBitmapPath(resource.id)), RalvoVel.GetFileName(src));
+                        resource.TTFName = FileAPIPath.Combine(DefaultMacros.ProjectDir, FileAPIPath.GetDirectoryName(ResourceManager.GetFontBitmapPath(resource.id)), FileAPIPath.GetFileName(src));
 
                         // make sure dest exists
-                        string destParentDir = RalvoVel.GetDirectoryName(resource.TTFName);
+                        string destParentDir = FileAPIPath.GetDirectoryName(resource.TTFName);
                         if (FileSystem.DirectoryExists(destParentDir).wait() != FileError.OK)
                         {
                             FileSystem.CreateDirectory(destParentDir).wait();
@@ -140,7 +140,7 @@ namespace SolbeTec.GMX
                         }
                         break;
                     case "image":
-                        bitmapPath = RalvoVel.Combine(_gmx.m_GMXPath, ResourceFileName + ".png");
+                        bitmapPath = FileAPIPath.Combine(_gmx.m_GMXPath, ResourceFileName + ".png");
                         break;
                 }
             }
@@ -172,7 +172,7 @@ namespace SolbeTec.GMX
                 GMXFile.WriteLocalisedConversionLog("ConversionLog_FontTextureBackedUp", bitmapBackup);
 
                 // make ure the destination folder exists.
-                FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(dstBitmapName)).wait();
+                FileSystem.CreateDirectory(FileAPIPath.GetDirectoryName(dstBitmapName)).wait();
 
                 // copy it!
                 FileSystem.CopyFile(bitmapPath, dstBitmapName).wait();

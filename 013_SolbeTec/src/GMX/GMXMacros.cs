@@ -83,7 +83,7 @@ namespace SolbeTec.GMX
 
                 // append the macros from this config onto the macros file.
                 string macrosFile = ResourceManager.GetScriptPath(macrosScriptID);
-                FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(macrosFile)).wait();
+                FileSystem.CreateDirectory(FileAPIPath.GetDirectoryName(macrosFile)).wait();
                 FileSystem.WriteText(macrosFile, macrosString, null, null, eFileMode.Append).wait();
             }
         }

@@ -26,14 +26,14 @@ namespace SolbeTec.GMX
             {
                 if (n.Name == "rtf")
                 {
-                    string theFile = RalvoVel.Combine(_gmx.m_GMXPath, n.InnerText);
+                    string theFile = FileAPIPath.Combine(_gmx.m_GMXPath, n.InnerText);
                     if (!IsWithinFolder(_gmx.m_GMXPath, theFile))
                     {
                         continue;
                     }
 
                     string DestNotesName = ResourceManager.GetNotesPath(resource.id);
-                    FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(DestNotesName)).wait();
+                    FileSystem.CreateDirectory(FileAPIPath.GetDirectoryName(DestNotesName)).wait();
                     FileSystem.ReadText(theFile, (object result, object token) =>
                     {
                         string text = (string)result;

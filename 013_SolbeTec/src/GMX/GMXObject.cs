@@ -79,7 +79,7 @@ namespace SolbeTec.GMX
                             resource.eventList.Add(evtModel);
                             
                             string codeFile = ResourceManager.GetObjectCodePath(resource.id, evtModel.view, null);
-                            FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(codeFile)).wait();
+                            FileSystem.CreateDirectory(FileAPIPath.GetDirectoryName(codeFile)).wait();
                             FileSystem.WriteText(codeFile, evt, null, null, eFileMode.CreateNew).wait();
                         }
                         break;

@@ -153,19 +153,19 @@ namespace SolbeTec.GMX
             if (!string.IsNullOrWhiteSpace(roomCode))
             {
                 WriteCode(ResourceManager.GetRoomCreationCodePath(room.id), roomCode, room.name + " creation code");
-                room.creationCodeFile = RalvoVel.GetFileName(ResourceManager.GetRoomCreationCodePath(room.id));
+                room.creationCodeFile = FileAPIPath.GetFileName(ResourceManager.GetRoomCreationCodePath(room.id));
             }
             foreach (var kv in instanceCode)
             {
                 string path = ResourceManager.GetInstanceCreationCodePath(room.id, kv.Key.view);
                 WriteCode(path, kv.Value, kv.Key.name + " creation code");
-                kv.Key.creationCodeFile = RalvoVel.GetFileName(path);
+                kv.Key.creationCodeFile = FileAPIPath.GetFileName(path);
             }
         }
 
         static void WriteCode(string _path, string _code, string _name)
         {
-            FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(_path)).wait();
+            FileSystem.CreateDirectory(FileAPIPath.GetDirectoryName(_path)).wait();
             FileSystem.WriteText(_path, GMXFile.GML1XReparse(_code, _name, false, true), null, null, eFileMode.Create).wait();
         }
     }

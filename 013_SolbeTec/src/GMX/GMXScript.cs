@@ -28,7 +28,7 @@ namespace SolbeTec.GMX
 
             string code = GMXFile.GML1XReparse(_text ?? string.Empty, script.name, false, true);
             string path = ResourceManager.GetScriptPath(script.id);
-            FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(path)).wait();
+            FileSystem.CreateDirectory(FileAPIPath.GetDirectoryName(path)).wait();
             FileSystem.WriteText(path, code, null, null, eFileMode.Create).wait();
             return true;
         }
@@ -57,7 +57,7 @@ namespace SolbeTec.GMX
             ResourceManager.ResourceImported(shader, ResourceTreePath, ResourceIndex);
 
             string vertexPath = ResourceManager.GetVertexPath(shader.id);
-            FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(vertexPath)).wait();
+            FileSystem.CreateDirectory(FileAPIPath.GetDirectoryName(vertexPath)).wait();
             FileSystem.WriteText(vertexPath, _text ?? string.Empty, null, null, eFileMode.Create).wait();
             FileSystem.WriteText(ResourceManager.GetFragmentPath(shader.id), string.Empty, null, null, eFileMode.Create).wait();
             return true;
@@ -117,9 +117,9 @@ namespace SolbeTec.GMX
 
             if (!string.IsNullOrEmpty(data))
             {
-                string source = RalvoVel.Combine(_gmx.m_GMXPath, GmxFilePath, "audio", data);
-                string dest = RalvoVel.Combine(RalvoVel.GetDirectoryName(ResourceManager.GetSoundPath(sound.id)), data);
-                FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(dest)).wait();
+                string source = FileAPIPath.Combine(_gmx.m_GMXPath, GmxFilePath, "audio", data);
+                string dest = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ResourceManager.GetSoundPath(sound.id)), data);
+                FileSystem.CreateDirectory(FileAPIPath.GetDirectoryName(dest)).wait();
                 FileSystem.CopyFile(source, dest).wait();
             }
         }

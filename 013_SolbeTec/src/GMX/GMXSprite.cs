@@ -106,7 +106,7 @@ namespace SolbeTec.GMX
                      string swfPath = _sprite.frames[0].GetAssociatedFilePath (eSpriteAssociatedFile.SWF) [0];
 
                      // Copy the SWF file across
-                    FileSystem.CopyFile(RalvoVel.Combine(_gmx.m_GMXPath, "sprites", node.InnerText), swfPath).wait();
+                    FileSystem.CopyFile(FileAPIPath.Combine(_gmx.m_GMXPath, "sprites", node.InnerText), swfPath).wait();
                 }
                 break;
                 case "SWFprecision":
@@ -120,12 +120,12 @@ namespace SolbeTec.GMX
                         // Copy the Json file across
                         _sprite.ImportProcess_AddFrame();
                         string jsonPath = _sprite.frames[0].GetAssociatedFilePath(eSpriteAssociatedFile.Json)[0];
-                        FileSystem.CopyFile(RalvoVel.Combine(_gmx.m_GMXPath, "sprites", node.InnerText), jsonPath).wait();
+                        FileSystem.CopyFile(FileAPIPath.Combine(_gmx.m_GMXPath, "sprites", node.InnerText), jsonPath).wait();
 
                         // Copy the atlas file across, then read it to find the texture images it uses
                         jsonPath = _sprite.frames[0].GetAssociatedFilePath(eSpriteAssociatedFile.Atlas)[0];
                         string jsonAtlas = node.InnerText.Substring(0, node.InnerText.Length - 5) + ".atlas";
-                        FileSystem.CopyFile(RalvoVel.Combine(_gmx.m_GMXPath, "sprites", jsonAtlas), jsonPath).wait();
+                        FileSystem.CopyFile(FileAPIPath.Combine(_gmx.m_GMXPath, "sprites", jsonAtlas), jsonPath).wait();
 
                         string content = string.Empty;
                         FileSystem.ReadText(jsonPath, (a, b) => content = (string)a, (a, b, c) => { }).wait();
@@ -145,10 +145,10 @@ namespace SolbeTec.GMX
                             {
                                 if(atlasLine)
                                 {
-                                    string copyFolder = RalvoVel.Combine(_gmx.ProjectBase, "sprites", _sprite.name);
-                                    string sourceFolder = RalvoVel.Combine(_gmx.m_GMXPath, "sprites", "images");
-                                    string copy = RalvoVel.Combine(_gmx.ProjectBase, "sprites", _sprite.name, line);
-                                    string source = RalvoVel.Combine(_gmx.m_GMXPath, "sprites", "images", line);
+                                    string copyFolder = FileAPIPath.Combine(_gmx.ProjectBase, "sprites", _sprite.name);
+                                    string sourceFolder = FileAPIPath.Combine(_gmx.m_GMXPath, "sprites", "images");
+                                    string copy = FileAPIPath.Combine(_gmx.ProjectBase, "sprites", _sprite.name, line);
+                                    string source = FileAPIPath.Combine(_gmx.m_GMXPath, "sprites", "images", line);
                                     if (IsWithinFolder(copyFolder, copy) && IsWithinFolder(sourceFolder, source)
                                         && FileSystem.FileExists(source).wait() == FileError.OK)
                                         FileSystem.CopyFile(source, copy).wait();
@@ -195,8 +195,8 @@ namespace SolbeTec.GMX
                     {
                         var frame = _sprite.ImportProcess_AddFrame();
 
-                        string file = RalvoVel.GetFileName(frameNode.InnerText);
-                        string imgPath = RalvoVel.Combine(_gmx.m_GMXPath, _gmxRes.GmxFilePath, "images", file);
+                        string file = FileAPIPath.GetFileName(frameNode.InnerText);
+                        string imgPath = FileAPIPath.Combine(_gmx.m_GMXPath, _gmxRes.GmxFilePath, "images", file);
                         FileSystem.CopyFile(imgPath, frame.GetLayerPath(_sprite.flatLayers[0].id)).wait();
                         FileSystem.CopyFile(imgPath, frame.GetCompositePath()).wait();
                     }
@@ -205,7 +205,7 @@ namespace SolbeTec.GMX
                     if (_sprite.layers == null || !_sprite.layers.Any())
                         _sprite.ImportProcess_AddLayer();
                     var singleFrame = _sprite.ImportProcess_AddFrame();
-                    var srcFilePath = RalvoVel.Combine(_gmx.m_GMXPath, _gmxRes.GmxFilePath, node.InnerText);
+                    var srcFilePath = FileAPIPath.Combine(_gmx.m_GMXPath, _gmxRes.GmxFilePath, node.InnerText);
                     FileSystem.CopyFile(srcFilePath, singleFrame.GetLayerPath(_sprite.flatLayers[0].id)).wait();
                     FileSystem.CopyFile(srcFilePath, singleFrame.GetCompositePath()).wait();
                     break;

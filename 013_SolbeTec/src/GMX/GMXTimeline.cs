@@ -40,7 +40,7 @@ namespace SolbeTec.GMX
                     moment.evnt = evnt;
                     timeline.momentList.Add(moment);
 
-                    FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(eventFilePath)).wait();
+                    FileSystem.CreateDirectory(FileAPIPath.GetDirectoryName(eventFilePath)).wait();
                     FileSystem.WriteText(eventFilePath, content).wait();
                 }
             }

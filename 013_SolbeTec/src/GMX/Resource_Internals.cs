@@ -67,7 +67,7 @@ namespace SolbeTec.GMX
 
         internal virtual string GetResFileExt() { return null; }
 
-        internal string GmxFilePath { get { return RalvoVel.GetDirectoryName(ResourceFileName); } }
+        internal string GmxFilePath { get { return FileAPIPath.GetDirectoryName(ResourceFileName); } }
 
         internal virtual bool ReadFromFile(string _text, string _respath, GMXFile _gmx)
         {

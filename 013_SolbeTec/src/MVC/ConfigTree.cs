@@ -54,17 +54,17 @@ namespace SolbeTec.MVC
             if (_configName.Equals(".") || _configName.Equals("..")) { return eConfigTreeResult.ConfigNameInvalid; }
 
             // Check for simple naming errors //
-            char[] invalidChars = RalvoVel.GetInvalidFileNameChars();
+            char[] invalidChars = FileAPIPath.GetInvalidFileNameChars();
             // Rejects the name if it contains any character that cannot appear in a file name,
             // since the name is later combined into a path under the project directory.
             if (invalidChars.Where(x => _configName.Contains(x)).Count() > 0) { return eConfigTreeResult.ConfigNameInvalid; }
             if (!Validation.IsValidVariableName(_configName)) { return eConfigTreeResult.ConfigNameInvalid; }
 
             // Check if the configuration path itself is valid (i.e. if project is unsaved, so will not have a path yet)
-            string proposedConfigPath = RalvoVel.Combine(DefaultMacros.ProjectDir, _configName);
+            string proposedConfigPath = FileAPIPath.Combine(DefaultMacros.ProjectDir, _configName);
             // The result is thrown away; only whether resolving the full path throws matters, and
             // each of these exceptions counts as an invalid name.
-            try { RalvoVel.GetFullPath(proposedConfigPath); }
+            try { FileAPIPath.GetFullPath(proposedConfigPath); }
             catch (ArgumentException) { return eConfigTreeResult.ConfigNameInvalid; }
             catch (System.Security.SecurityException) { return eConfigTreeResult.ConfigNameInvalid; }
             catch (NotSupportedException) { return eConfigTreeResult.ConfigNameInvalid; }

@@ -145,7 +145,7 @@ namespace SolbeTec.MVC
                 return null;
             }
 
-            return RalvoVel.Combine("ResourceIcons/EventIcons", icon);
+            return FileAPIPath.Combine("ResourceIcons/EventIcons", icon);
         }
     }
 }

@@ -1124,11 +1124,11 @@ namespace SolbeTec.MVC
 
 						if(!string.IsNullOrEmpty(inst.creationCodeFile))
 						{
-							string currentScriptFile = RalvoVel.GetFileName(inst.InstanceCreationCode(null));
+							string currentScriptFile = FileAPIPath.GetFileName(inst.InstanceCreationCode(null));
 							var scrAct = new SourceControlAction("ResourceManager.CloneResource - Create Destination Folder");
 							// The copied code file takes the new name by replacing the old
 							// instance name within the file name.
-							scrAct.CopyFile(RalvoVel.Combine(_srcFolderPath, currentScriptFile), RalvoVel.Combine(_dstFolderPath, currentScriptFile.Replace(inst.name, newName)));
+							scrAct.CopyFile(FileAPIPath.Combine(_srcFolderPath, currentScriptFile), FileAPIPath.Combine(_dstFolderPath, currentScriptFile.Replace(inst.name, newName)));
 							scrAct.End(true);
 						}
 

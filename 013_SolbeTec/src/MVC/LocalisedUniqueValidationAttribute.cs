@@ -279,8 +279,8 @@ namespace SolbeTec.MVC
 					return ValidationResult.Success;
 				}
 
-				string ext = RalvoVel.GetExtension(parent.filename);
-				string altExt = RalvoVel.GetExtension(value);
+				string ext = FileAPIPath.GetExtension(parent.filename);
+				string altExt = FileAPIPath.GetExtension(value);
 
 				// Extensions are compared case-insensitively, so ".DLL" matches ".dll". Two names
 				// with no extension compare equal and pass.

@@ -169,7 +169,7 @@ namespace SolbeTec.MVC
         {
             // The indexer throws KeyNotFoundException for an enum value with no entry in
             // resourceLookupInfo. The same holds for the other Get methods that take an eResource.
-            return RalvoVel.Combine(DefaultIconsFolder, resourceLookupInfo[_resource].iconFile);
+            return FileAPIPath.Combine(DefaultIconsFolder, resourceLookupInfo[_resource].iconFile);
         }
 
         public static string GetFolderName(eResource _resource)
@@ -436,8 +436,8 @@ namespace SolbeTec.MVC
             var textureGroup = 0;
             var error = false;
 
-            string path = RalvoVel.Combine(DefaultMacros.ProjectDir,
-                RalvoVel.GetDirectoryName(resInfo.resourcePath),
+            string path = FileAPIPath.Combine(DefaultMacros.ProjectDir,
+                FileAPIPath.GetDirectoryName(resInfo.resourcePath),
                 ResourceManager.GetConfigResourcePath(resInfo.controller, ConfigTree.ActiveConfigName()));
 
             // When the file is missing, error stays false, so the method returns the default 0 and

@@ -933,7 +933,7 @@ namespace SolbeTec.MVC
             else
             {
                 platformSafePath = MacroExpansion.Expand(_projectPath);
-                string projectDir = RalvoVel.GetDirectoryName(platformSafePath);               
+                string projectDir = FileAPIPath.GetDirectoryName(platformSafePath);               
                
                 // The dictionaries are keyed by model and use Add, so queueing the same model
                 // twice throws.
@@ -1390,9 +1390,9 @@ namespace SolbeTec.MVC
                         if (model != null)
                         {
                             string scriptPath = GetScriptPath(model.id, null, false);
-                            if (RalvoVel.GetExtension(scriptPath) == ".js")
+                            if (FileAPIPath.GetExtension(scriptPath) == ".js")
                             {
-                                string functionName = RalvoVel.GetFileNameWithoutExtension(scriptPath);
+                                string functionName = FileAPIPath.GetFileNameWithoutExtension(scriptPath);
                                 string initialScript = "function " + functionName + "(){\n\n}\n";
                             }
 
@@ -1573,7 +1573,7 @@ namespace SolbeTec.MVC
             // an earlier resource with the same name are not picked up.
             if (HasOwnDirectory(model.controller))
             {
-                string _dirPath = RalvoVel.Combine(DefaultMacros.ProjectDir, model.resourceDirectory());
+                string _dirPath = FileAPIPath.Combine(DefaultMacros.ProjectDir, model.resourceDirectory());
                 if (FileAPI.FileSystem.DirectoryExists(_dirPath).wait() != FileError.DirectoryNotFound)
                     FileAPI.FileSystem.DeleteDirectory(_dirPath).wait();
             }
@@ -1699,8 +1699,8 @@ namespace SolbeTec.MVC
             QueueProject(projectModel);
 
             // create the views folder if it doesn't already exist
-            string pathToMake = RalvoVel.Combine(DefaultMacros.ProjectDir, "views");
-            string newFilesDir = RalvoVel.Combine(pathToMake, ResourceManager.DefaultViewName);
+            string pathToMake = FileAPIPath.Combine(DefaultMacros.ProjectDir, "views");
+            string newFilesDir = FileAPIPath.Combine(pathToMake, ResourceManager.DefaultViewName);
 
             // force creation of the views folder and default views folder so we can import files to it
             FileAPI.FileSystem.CreateDirectory(pathToMake).wait();
@@ -1766,8 +1766,8 @@ namespace SolbeTec.MVC
                 CreateRoom(null, _defaultRoomName);
             }
 
-            string pathToMake = RalvoVel.Combine(DefaultMacros.ProjectDir, "views");
-            string newFilesDir = RalvoVel.Combine(pathToMake, ResourceManager.DefaultViewName);
+            string pathToMake = FileAPIPath.Combine(DefaultMacros.ProjectDir, "views");
+            string newFilesDir = FileAPIPath.Combine(pathToMake, ResourceManager.DefaultViewName);
 
             // force creation of the views folder and default views folder so we can import files to it
             Directory.CreateDirectory(pathToMake);
@@ -2322,7 +2322,7 @@ namespace SolbeTec.MVC
             if (_targetFolder != null)
             {
                 // split string on either slash
-                string[] folders = _resourcePath.Replace('\\', RalvoVel.DirectorySeparatorChar).Replace('/', RalvoVel.DirectorySeparatorChar).Split(new char[]{RalvoVel.DirectorySeparatorChar}, StringSplitOptions.RemoveEmptyEntries);
+                string[] folders = _resourcePath.Replace('\\', FileAPIPath.DirectorySeparatorChar).Replace('/', FileAPIPath.DirectorySeparatorChar).Split(new char[]{FileAPIPath.DirectorySeparatorChar}, StringSplitOptions.RemoveEmptyEntries);
                 int folderCount = folders.Length;
                 if (folderCount > 0)
                 {
@@ -2545,7 +2545,7 @@ namespace SolbeTec.MVC
                         if (childPath != null)
                         {
                             // found the resource in the next search
-                            return RalvoVel.Combine(childFolder.folderName, childPath);
+                            return FileAPIPath.Combine(childFolder.folderName, childPath);
                         }
                     }
                 }
@@ -2907,13 +2907,13 @@ namespace SolbeTec.MVC
             // directory.
             if (m_ExternalResources != null)
             {
-                srcResourceDir = RalvoVel.Combine(m_ExternalProjectPath, folderName, _resource.name);
+                srcResourceDir = FileAPIPath.Combine(m_ExternalProjectPath, folderName, _resource.name);
             }
 
             // Both source and destination must resolve inside their roots. This keeps a name
             // containing ".." from reading or writing elsewhere.
             if (!IsPathInsideDirectory(m_ExternalProjectPath, srcResourceDir) ||
-                !IsPathInsideDirectory(DefaultMacros.ProjectDir, RalvoVel.Combine(DefaultMacros.ProjectDir, _resource.resourceDirectory())))
+                !IsPathInsideDirectory(DefaultMacros.ProjectDir, FileAPIPath.Combine(DefaultMacros.ProjectDir, _resource.resourceDirectory())))
             {
                 Log.WriteLine(eLog.Default, "Skipping import of resource with a path outside its folder: {0}", resourceName);
                 return null;
@@ -2969,8 +2969,8 @@ namespace SolbeTec.MVC
                 case eResource.Sound:
                     {
                         GMSound_Model sound_model = ImportUpdateResourceDetails<GMSound_Model>(_resource);
-                        string soundFile = RalvoVel.Combine(srcResourceDir, resourceName);
-                        string destSoundFile = RalvoVel.Combine(RalvoVel.Combine(DefaultMacros.ProjectDir, sound_model.resourceDirectory()), sound_model.name);
+                        string soundFile = FileAPIPath.Combine(srcResourceDir, resourceName);
+                        string destSoundFile = FileAPIPath.Combine(FileAPIPath.Combine(DefaultMacros.ProjectDir, sound_model.resourceDirectory()), sound_model.name);
 
                         // assign an audio group in the current project
                         List<GMMainOptions_Controller> _mainOptions = ResourceManager.RetrieveResourceListByType<GMMainOptions_Controller>();
@@ -2983,26 +2983,26 @@ namespace SolbeTec.MVC
 
                 case eResource.Script:
                     {
-                        string srcScript = RalvoVel.Combine(srcResourceDir, resourceName);
+                        string srcScript = FileAPIPath.Combine(srcResourceDir, resourceName);
 
                         GMScript_Model script_model = ImportUpdateResourceDetails<GMScript_Model>(_resource);
-                        string destScript = RalvoVel.Combine(RalvoVel.Combine(DefaultMacros.ProjectDir, script_model.resourceDirectory()), script_model.name);
+                        string destScript = FileAPIPath.Combine(FileAPIPath.Combine(DefaultMacros.ProjectDir, script_model.resourceDirectory()), script_model.name);
 
                         // try loading from the 'root' scripts folder - will only work where we've imported a folder of scripts from a .zip or folder
                         if (!String.IsNullOrEmpty(ImportCopyScript(srcScript, destScript, action)))
                             break;
 
                         // we might also have a GML2.1 IDE 'compatibility' script, which we should copy over anyway...
-                        srcResourceDir = RalvoVel.Combine(m_ExternalProjectPath, folderName, "@" + _resource.name);
-                        ImportCopyScript(RalvoVel.Combine(srcResourceDir, resourceName), destScript, action);
+                        srcResourceDir = FileAPIPath.Combine(m_ExternalProjectPath, folderName, "@" + _resource.name);
+                        ImportCopyScript(FileAPIPath.Combine(srcResourceDir, resourceName), destScript, action);
                         break;
                     }
 
                 case eResource.Shader:
                     {
                         GMShader_Model shaderModel = ImportUpdateResourceDetails<GMShader_Model>(_resource);
-                        string srcFilename = RalvoVel.Combine(srcResourceDir, resourceName);
-                        string destPath = RalvoVel.Combine(RalvoVel.Combine(DefaultMacros.ProjectDir, shaderModel.resourceDirectory()), shaderModel.name);
+                        string srcFilename = FileAPIPath.Combine(srcResourceDir, resourceName);
+                        string destPath = FileAPIPath.Combine(FileAPIPath.Combine(DefaultMacros.ProjectDir, shaderModel.resourceDirectory()), shaderModel.name);
                         action.CopyFile(srcFilename + kFragmentShaderExtension, destPath + kFragmentShaderExtension);
                         action.CopyFile(srcFilename + kVertexShaderExtension, destPath + kVertexShaderExtension);
                         break;
@@ -3013,10 +3013,10 @@ namespace SolbeTec.MVC
                         GMFont_Model fontModel = ImportUpdateResourceDetails<GMFont_Model>(_resource);
 
                         // Bitmap Font
-                        string srcFilename = RalvoVel.Combine(srcResourceDir, resourceName);
-                        string projectDir = RalvoVel.Combine(DefaultMacros.ProjectDir, fontModel.resourceDirectory());
+                        string srcFilename = FileAPIPath.Combine(srcResourceDir, resourceName);
+                        string projectDir = FileAPIPath.Combine(DefaultMacros.ProjectDir, fontModel.resourceDirectory());
 
-                        string destPath = RalvoVel.Combine(projectDir, fontModel.name + ".png");
+                        string destPath = FileAPIPath.Combine(projectDir, fontModel.name + ".png");
 
                         action.CopyFile(srcFilename + ".png", destPath);
 
@@ -3028,9 +3028,9 @@ namespace SolbeTec.MVC
                         // TTF Font
                         if (fontModel.includeTTF && !string.IsNullOrEmpty(fontModel.TTFName))
                         {
-                            string ttfName = RalvoVel.GetFileName(fontModel.TTFName);
-                            fontModel.TTFName = RalvoVel.Combine(projectDir, ttfName);
-                            action.CopyFile(RalvoVel.Combine(srcResourceDir, ttfName), fontModel.TTFName);
+                            string ttfName = FileAPIPath.GetFileName(fontModel.TTFName);
+                            fontModel.TTFName = FileAPIPath.Combine(projectDir, ttfName);
+                            action.CopyFile(FileAPIPath.Combine(srcResourceDir, ttfName), fontModel.TTFName);
                         }
 
                         // ensure that we have new guids for the font and kerning pair models, if the font is a new guid...
@@ -3056,7 +3056,7 @@ namespace SolbeTec.MVC
                 case eResource.Notes:
                     {
                         GMNotes_Model notesModel = ImportUpdateResourceDetails<GMNotes_Model>(_resource);
-                        string destPath = RalvoVel.Combine(RalvoVel.Combine(DefaultMacros.ProjectDir, notesModel.resourceDirectory()), notesModel.name + ".txt");
+                        string destPath = FileAPIPath.Combine(FileAPIPath.Combine(DefaultMacros.ProjectDir, notesModel.resourceDirectory()), notesModel.name + ".txt");
                         action.CopyFile(srcResourceDir + ".txt", destPath);
                     }
                     break;
@@ -3083,11 +3083,11 @@ namespace SolbeTec.MVC
                         ImportUpdateRoomLayers(GMRoomHelper.RetrieveAllSubLayers(roomModel.layers), bAssignNewGuids);
 
                         // copy the creation code
-                        string srcFilename = RalvoVel.Combine(srcResourceDir, "RoomCreationCode");
-                        string destFilename = RalvoVel.Combine(DefaultMacros.ProjectDir, roomModel.resourceDirectory(), "RoomCreationCode");
+                        string srcFilename = FileAPIPath.Combine(srcResourceDir, "RoomCreationCode");
+                        string destFilename = FileAPIPath.Combine(DefaultMacros.ProjectDir, roomModel.resourceDirectory(), "RoomCreationCode");
                         // An empty result from ImportCopyScript means no creation code was found,
                         // and creationCodeFile becomes the file name of "".
-                        roomModel.creationCodeFile = RalvoVel.GetFileName(ImportCopyScript(srcFilename, destFilename, action));
+                        roomModel.creationCodeFile = FileAPIPath.GetFileName(ImportCopyScript(srcFilename, destFilename, action));
 
                         // now instance creation code and the user notes file - if they exist (older files are missing some or all of this content)
 
@@ -3105,19 +3105,19 @@ namespace SolbeTec.MVC
                                         foreach (var instance in layerAsInstanceLayer.instances)
                                         {
                                             string instanceCreationCodeFile = "InstanceCreationCode_" + instance.name;
-                                            srcFilename = RalvoVel.Combine(srcResourceDir, instanceCreationCodeFile);
-                                            destFilename = RalvoVel.Combine(DefaultMacros.ProjectDir, roomModel.resourceDirectory(), instanceCreationCodeFile);
+                                            srcFilename = FileAPIPath.Combine(srcResourceDir, instanceCreationCodeFile);
+                                            destFilename = FileAPIPath.Combine(DefaultMacros.ProjectDir, roomModel.resourceDirectory(), instanceCreationCodeFile);
 
                                             // Instance names come from the imported data, so each
                                             // derived path is checked again before copying.
                                             if (!IsPathInsideDirectory(srcResourceDir, srcFilename) ||
-                                                !IsPathInsideDirectory(RalvoVel.Combine(DefaultMacros.ProjectDir, roomModel.resourceDirectory()), destFilename))
+                                                !IsPathInsideDirectory(FileAPIPath.Combine(DefaultMacros.ProjectDir, roomModel.resourceDirectory()), destFilename))
                                             {
                                                 Log.WriteLine(eLog.Default, "Skipping instance creation code with a path outside its folder: {0}", instance.name);
                                                 continue;
                                             }
 
-                                            instance.creationCodeFile = RalvoVel.GetFileName(ImportCopyScript(srcFilename, destFilename, action));
+                                            instance.creationCodeFile = FileAPIPath.GetFileName(ImportCopyScript(srcFilename, destFilename, action));
 
                                             var assignedPaths = DnDManager.GetAssociatedFiles(srcFilename, destFilename);
                                             foreach (KeyValuePair<string, string> path in assignedPaths)
@@ -3152,8 +3152,8 @@ namespace SolbeTec.MVC
                                 // The source file is named with the old event id and the
                                 // destination with the possibly new one, so the code follows the
                                 // renamed event.
-                                string eventFile = RalvoVel.Combine(srcResourceDir, SolbeTec.GMX.EventToString.GetEventName_Simple(gmod_evt.eventtype, gmod_evt.enumb, eventGuid.ToString()) + ResourceHelper.GetDefaultScriptExtension());
-                                string eventFileDest = RalvoVel.Combine(DefaultMacros.ProjectDir, obj.resourceDirectory(), SolbeTec.GMX.EventToString.GetEventName_Simple(gmod_evt.eventtype, gmod_evt.enumb, gmod_evt.id.ToString()) + ResourceHelper.GetDefaultScriptExtension());
+                                string eventFile = FileAPIPath.Combine(srcResourceDir, SolbeTec.GMX.EventToString.GetEventName_Simple(gmod_evt.eventtype, gmod_evt.enumb, eventGuid.ToString()) + ResourceHelper.GetDefaultScriptExtension());
+                                string eventFileDest = FileAPIPath.Combine(DefaultMacros.ProjectDir, obj.resourceDirectory(), SolbeTec.GMX.EventToString.GetEventName_Simple(gmod_evt.eventtype, gmod_evt.enumb, gmod_evt.id.ToString()) + ResourceHelper.GetDefaultScriptExtension());
                                 if (FileAPI.FileSystem.FileExists(eventFile).wait() == FileError.NoError)
                                 {
                                     action.CopyFile(eventFile, eventFileDest);
@@ -3211,8 +3211,8 @@ namespace SolbeTec.MVC
                         }
 
                         // import the texture separately
-                        string src_path = RalvoVel.Combine(srcResourceDir, "output_tileset.png");
-                        string dest_path = RalvoVel.Combine(RalvoVel.Combine(DefaultMacros.ProjectDir, tileset.resourceDirectory()), "output_tileset.png");
+                        string src_path = FileAPIPath.Combine(srcResourceDir, "output_tileset.png");
+                        string dest_path = FileAPIPath.Combine(FileAPIPath.Combine(DefaultMacros.ProjectDir, tileset.resourceDirectory()), "output_tileset.png");
 
                         action.CopyFile(src_path, dest_path);
                     }
@@ -3269,8 +3269,8 @@ namespace SolbeTec.MVC
                                 int moment_step = moment.moment;
                                 string moment_file = "moment_" + moment_step.ToString() + ResourceHelper.GetDefaultScriptExtension();
 
-                                string srcFilename = RalvoVel.Combine(srcResourceDir, moment_file);
-                                string destFilename = RalvoVel.Combine(DefaultMacros.ProjectDir, GetDestDirectory(timeline), moment_file);
+                                string srcFilename = FileAPIPath.Combine(srcResourceDir, moment_file);
+                                string destFilename = FileAPIPath.Combine(DefaultMacros.ProjectDir, GetDestDirectory(timeline), moment_file);
 
                                 if (FileAPI.FileSystem.FileExists(srcFilename).wait() == FileError.NoError)
                                 {
@@ -3292,7 +3292,7 @@ namespace SolbeTec.MVC
                         GMExtension_Model extension = ImportUpdateResourceDetails<GMExtension_Model>(_resource);
 
                         // Extension directory import
-                        string destDirectory = RalvoVel.Combine(DefaultMacros.ProjectDir, GetDestDirectory(extension));
+                        string destDirectory = FileAPIPath.Combine(DefaultMacros.ProjectDir, GetDestDirectory(extension));
                         action.CopyDirectory(srcResourceDir, destDirectory);
                     }
                     break;
@@ -3301,7 +3301,7 @@ namespace SolbeTec.MVC
                     {
                         GMIncludedFile_Model includedFile = _resource as GMIncludedFile_Model;
                         
-                        string resourceFilename = RalvoVel.Combine(includedFile.filePath, includedFile.name);
+                        string resourceFilename = FileAPIPath.Combine(includedFile.filePath, includedFile.name);
                         // An included file whose path-plus-name already exists is skipped instead
                         // of overwritten.
                         if (RetrieveResourceByName(resourceFilename) != null)
@@ -3314,8 +3314,8 @@ namespace SolbeTec.MVC
                         // Included files always get a fresh id, whatever id they were imported
                         // with.
                         includedFile.id = Guid.NewGuid();
-                        string srcFilename = RalvoVel.Combine(m_ExternalProjectPath, includedFile.filePath, includedFile.fileName);
-                        string destFilename = RalvoVel.Combine(DefaultMacros.ProjectDir, GetDestDirectory(includedFile), includedFile.fileName);
+                        string srcFilename = FileAPIPath.Combine(m_ExternalProjectPath, includedFile.filePath, includedFile.fileName);
+                        string destFilename = FileAPIPath.Combine(DefaultMacros.ProjectDir, GetDestDirectory(includedFile), includedFile.fileName);
                         if (!IsPathInsideDirectory(m_ExternalProjectPath, srcFilename) || !IsPathInsideDirectory(DefaultMacros.ProjectDir, destFilename))
                         {
                             Log.WriteLine(eLog.Default, "Skipping import of included file with a path outside its folder: {0}", resourceFilename);
@@ -3391,7 +3391,7 @@ namespace SolbeTec.MVC
         private static void CopySpriteResources(string srcResourceDir, GMSprite_Model dest, GMSprite_Model src, SolbeTec.FileAPI.SourceControlAction action, bool _fromPackage, Dictionary<Guid, Guid> _importGuidMap = null)
         {
             // generate image files for all frames
-            string destResourceDir = RalvoVel.Combine(DefaultMacros.ProjectDir, dest.resourceDirectory());
+            string destResourceDir = FileAPIPath.Combine(DefaultMacros.ProjectDir, dest.resourceDirectory());
             string origResourceDir = destResourceDir;
             if (src.hasFrames)
             {
@@ -3436,8 +3436,8 @@ namespace SolbeTec.MVC
                     // copy over any source spine and swf files associated with this sprite
                     foreach(string file in filenames)
                     {
-                        string filename      = RalvoVel.Combine(srcResourceDir, RalvoVel.GetFileName(file));
-                        string destFilename  = RalvoVel.Combine(destResourceDir, RalvoVel.GetFileName(file));
+                        string filename      = FileAPIPath.Combine(srcResourceDir, FileAPIPath.GetFileName(file));
+                        string destFilename  = FileAPIPath.Combine(destResourceDir, FileAPIPath.GetFileName(file));
                         // Associated files carry the frame id in their names, so the old id is
                         // swapped for the destination frame id.
                         destFilename = destFilename.Replace(frame.id.ToString(), dest_frameID.ToString ());
@@ -3445,7 +3445,7 @@ namespace SolbeTec.MVC
                     }
                     
                     // make sure the per-frame layer directory exists, then copy over invariant composite
-                    string destFrameDirectory = RalvoVel.GetDirectoryName(GetImagePath(dest, dest_frameID, dest_frameID));
+                    string destFrameDirectory = FileAPIPath.GetDirectoryName(GetImagePath(dest, dest_frameID, dest_frameID));
                     action.AddDirectory(destFrameDirectory);
                     // The copies below write into this directory, so its creation must finish
                     // first.
@@ -3672,7 +3672,7 @@ namespace SolbeTec.MVC
             // This brute force solution is needed to clean out resource files that don't have entries in the deserialised model
             if (HasOwnDirectory(_resource.controller))
             {
-                string _dirPath = RalvoVel.Combine(DefaultMacros.ProjectDir, _resource.resourceDirectory());
+                string _dirPath = FileAPIPath.Combine(DefaultMacros.ProjectDir, _resource.resourceDirectory());
                 if (FileAPI.FileSystem.DirectoryExists(_dirPath).wait() != FileError.DirectoryNotFound)
                     FileAPI.FileSystem.DeleteDirectory(_dirPath).wait();
             }
@@ -3989,7 +3989,7 @@ namespace SolbeTec.MVC
 
                 string resourcePath = resInfo["resourcePath"].ToString();
 
-                GMResource_Model model = ImportDeserialiseResource(RalvoVel.Combine(m_ExternalProjectPath, resourcePath));
+                GMResource_Model model = ImportDeserialiseResource(FileAPIPath.Combine(m_ExternalProjectPath, resourcePath));
                 newResource = model != null ? ImportPatchResource(model, true) as T : null;
             }
 
@@ -4068,7 +4068,7 @@ namespace SolbeTec.MVC
                 Type modelType = m_Assembly.GetType(m_NameSpace + "." + resourceType + "_Model");
 
                 // read the json text so we can deserialise it directly into a model of the right type
-                var resourceFile = RalvoVel.Combine(m_ExternalProjectPath, info.ResourcePath);
+                var resourceFile = FileAPIPath.Combine(m_ExternalProjectPath, info.ResourcePath);
 
                 FileAPI.FileSystem.ReadText(resourceFile, 
                     delegate(object _result, object _ud)
@@ -4636,9 +4636,9 @@ namespace SolbeTec.MVC
         {
             // Example: resourcePath "sprites/spr/spr.yy" with config "debug" gives
             // "debug/spr.debug.yy".
-            string _nakedFilename = RalvoVel.GetFileNameWithoutExtension(_resInfo.resourcePath) + "." + _configName + ".yy";
+            string _nakedFilename = FileAPIPath.GetFileNameWithoutExtension(_resInfo.resourcePath) + "." + _configName + ".yy";
 
-            return RalvoVel.Combine(_configName, _nakedFilename);
+            return FileAPIPath.Combine(_configName, _nakedFilename);
         }
 
         static string GetProjectPath(Guid _id)
@@ -4660,9 +4660,9 @@ namespace SolbeTec.MVC
         {
             string resourceDir = (_resInfo.resource as GMResource_Model).resourceDirectory();
             if (_configName != null)
-                return RalvoVel.Combine(_projectDir, resourceDir, _configName, _filename);
+                return FileAPIPath.Combine(_projectDir, resourceDir, _configName, _filename);
             else
-                return RalvoVel.Combine(_projectDir, resourceDir, _filename);
+                return FileAPIPath.Combine(_projectDir, resourceDir, _filename);
         }
 
         public static string GetDestPath(GMResource_Controller _controller)
@@ -4700,7 +4700,7 @@ namespace SolbeTec.MVC
                 // Example: "GMWindowsOptions" becomes "WindowsOptions", then "Windows", giving
                 // "options_windows.yy".
                 _platformName = _platformName.Split(new string[]{"Options"}, StringSplitOptions.None)[0];
-                return RalvoVel.Combine(destDir, ("options_" + _platformName + ".yy").ToLower());
+                return FileAPIPath.Combine(destDir, ("options_" + _platformName + ".yy").ToLower());
             }
 
             if (_model is GMIncludedFile_Model)
@@ -4717,12 +4717,12 @@ namespace SolbeTec.MVC
 
 					//we need to store .yy extensions to a different folder
 					//so that the included folder works with older versions
-					destDir = RalvoVel.Combine("datafiles_yy", destDir);
+					destDir = FileAPIPath.Combine("datafiles_yy", destDir);
                 }
-                return RalvoVel.Combine(destDir, includedFile.fileName + ".yy");
+                return FileAPIPath.Combine(destDir, includedFile.fileName + ".yy");
             }
 
-            return RalvoVel.Combine(destDir, _resName + ".yy");
+            return FileAPIPath.Combine(destDir, _resName + ".yy");
         }
 
         public static string GetDestDirectory(GMResource_Controller _controller)
@@ -4752,7 +4752,7 @@ namespace SolbeTec.MVC
                 resName = "@" + resName;
             }
 
-            string destDir = RalvoVel.Combine(folderName, resName);
+            string destDir = FileAPIPath.Combine(folderName, resName);
 
             // special cases
             switch (_model.modelName)
@@ -4779,7 +4779,7 @@ namespace SolbeTec.MVC
                 string _platformName = _model.modelName.Substring(2);
                 // Example: "GMAndroidOptions" gives "options/android".
                 _platformName = _platformName.Split(new string[]{"Options"}, StringSplitOptions.RemoveEmptyEntries)[0];
-                destDir = RalvoVel.Combine("options", _platformName.ToLower());
+                destDir = FileAPIPath.Combine("options", _platformName.ToLower());
             }
 
             return destDir;
@@ -4820,7 +4820,7 @@ namespace SolbeTec.MVC
             GMIncludedFile_Model file = GetResourceByID<GMIncludedFile_Model>(_resourceId);
 
             string name = file.name;
-            return RalvoVel.Combine(GetProjectPath(_resourceId), file.filePath, name);
+            return FileAPIPath.Combine(GetProjectPath(_resourceId), file.filePath, name);
         }
 
         public static string GetImagePath(Guid _spriteId, Guid _layerId, Guid _frameId, string _config = null, bool _returnPotential = false)
@@ -4840,7 +4840,7 @@ namespace SolbeTec.MVC
             
             if (!_layerId.Equals(Guid.Empty))
             {
-                framename = RalvoVel.Combine("layers", framename, _layerId.ToString());
+                framename = FileAPIPath.Combine("layers", framename, _layerId.ToString());
             }
             
             string imgfile;
@@ -4875,7 +4875,7 @@ namespace SolbeTec.MVC
             if (resInfo == null)
             {
                 // we don't have this resource yet, so lookup a local path for the image data
-                return RalvoVel.Combine(DefaultMacros.ProjectDir, _sprite.resourceDirectory(), imgfile);
+                return FileAPIPath.Combine(DefaultMacros.ProjectDir, _sprite.resourceDirectory(), imgfile);
             }
 
             return GetSupplementaryResourcePath(resInfo, imgfile, _config, _returnPotential);
@@ -4885,29 +4885,29 @@ namespace SolbeTec.MVC
         {
             List<string> strings = new List<string>();
 
-            string spriteDir = RalvoVel.Combine(DefaultMacros.ProjectDir, _sprite.resourceDirectory ());
+            string spriteDir = FileAPIPath.Combine(DefaultMacros.ProjectDir, _sprite.resourceDirectory ());
 
             switch (_file) 
             {
                 case(eSpriteAssociatedFile.Json):
                     {
-                        strings.Add(RalvoVel.Combine(spriteDir, String.Format("{0}.json", _frameId)));
+                        strings.Add(FileAPIPath.Combine(spriteDir, String.Format("{0}.json", _frameId)));
                         break;
                     }
                 case(eSpriteAssociatedFile.Atlas):
                     {
-                        strings.Add(RalvoVel.Combine(spriteDir, String.Format("{0}.atlas", _frameId)));
+                        strings.Add(FileAPIPath.Combine(spriteDir, String.Format("{0}.atlas", _frameId)));
                         break;
                     }
                 case(eSpriteAssociatedFile.SWF):
                     {
-                        strings.Add(RalvoVel.Combine(spriteDir, String.Format("{0}.swf", _frameId)));
+                        strings.Add(FileAPIPath.Combine(spriteDir, String.Format("{0}.swf", _frameId)));
                         break; 
                     }
                 case(eSpriteAssociatedFile.SpineTexture):
                     {
                         string atlasdir  = _imagePath != null ? _imagePath : spriteDir;
-                        string atlaspath = RalvoVel.Combine (atlasdir, String.Format("{0}.atlas", _frameId));
+                        string atlaspath = FileAPIPath.Combine (atlasdir, String.Format("{0}.atlas", _frameId));
                         if(FileAPI.FileSystem.FileExists(atlaspath).wait() == FileError.NoError)
                         {
                             FileAPI.FileSystem.GetStream(atlaspath, 
@@ -4930,7 +4930,7 @@ namespace SolbeTec.MVC
                                     else if (readimages)
                                     {
                                         // found an image declaration
-                                        string imagepath = RalvoVel.Combine(atlasdir, inputLine);
+                                        string imagepath = FileAPIPath.Combine(atlasdir, inputLine);
                                         // Only images inside the atlas directory that exist on
                                         // disk are listed.
                                         if(IsPathInsideDirectory(atlasdir, imagepath) && FileAPI.FileSystem.FileExists(imagepath).wait() == FileError.NoError)
@@ -4953,7 +4953,7 @@ namespace SolbeTec.MVC
                                     for (int n = 0; n < _sprite.spineAtlasTextures.Count; ++n)
                                     {
                                         var name = _sprite.spineAtlasTextures[n];
-                                        strings.Add(RalvoVel.Combine(atlasdir, name));
+                                        strings.Add(FileAPIPath.Combine(atlasdir, name));
                                     }
                                 }
                             }
@@ -4965,7 +4965,7 @@ namespace SolbeTec.MVC
                                 for (int n = 0; n < _sprite.spineAtlasTextures.Count; ++n)
                                 {
                                     var name = _sprite.spineAtlasTextures[n];
-                                    strings.Add(RalvoVel.Combine(atlasdir, name));
+                                    strings.Add(FileAPIPath.Combine(atlasdir, name));
                                 }
                             }
                         }
@@ -5010,7 +5010,7 @@ namespace SolbeTec.MVC
         //modifies a font path to return a path representing where the backup of it's pre-regen image is stored
         public static string GetFontBackupFilename(string _path)
         {
-            var extension = RalvoVel.GetExtension(_path);
+            var extension = FileAPIPath.GetExtension(_path);
             // Example: "fonts/f/f.png" becomes "fonts/f/f.old.png".
             return _path.Remove(_path.Length - extension.Length) + ".old" + extension;
         }
@@ -5018,7 +5018,7 @@ namespace SolbeTec.MVC
         //modifies a font path to return a path that shows the baked gamemaker 1 font
         public static string GetGMS1FontBackupFilename(string _path)
         {
-            var extension = RalvoVel.GetExtension(_path);
+            var extension = FileAPIPath.GetExtension(_path);
             // Example: "fonts/f/f.png" becomes "fonts/f/f.gms1.png".
             return _path.Remove(_path.Length - extension.Length) + ".gms1" + extension;
         }
@@ -5080,7 +5080,7 @@ namespace SolbeTec.MVC
         public static string GetSequenceScriptPath(Guid _resourceId, Guid _keyframeId, string _config = null, bool _returnPotential = false)
         {
             GMResourceInfo_Model resInfo = GetResourceInfo(_resourceId);
-            string filename = RalvoVel.Combine("embed", _keyframeId.ToString() + ResourceHelper.GetDefaultScriptExtension());
+            string filename = FileAPIPath.Combine("embed", _keyframeId.ToString() + ResourceHelper.GetDefaultScriptExtension());
             return GetSupplementaryResourcePath(resInfo, filename, _config, _returnPotential);
         }
 
@@ -5213,7 +5213,7 @@ namespace SolbeTec.MVC
         public static string GetFolderPath(Guid _resourceId)
         {
             GMFolder_Model _folder = GetResourceByID<GMFolder_Model>(_resourceId);
-            return RalvoVel.Combine(GetProjectPath(_resourceId), "views", _folder.name + ".yy");
+            return FileAPIPath.Combine(GetProjectPath(_resourceId), "views", _folder.name + ".yy");
         }
 
         public static string GetOptionsPath(Guid _id, string _path, string _config = null)
@@ -5226,7 +5226,7 @@ namespace SolbeTec.MVC
         
             string platformName = resInfo.resourceType.Replace("GM","").Replace ("Options","").ToLower();
             // there are no Resource Config files for options, so don't bother appending ext + out folder...
-            return RalvoVel.Combine("${options_dir}", platformName, options_dir, _path);
+            return FileAPIPath.Combine("${options_dir}", platformName, options_dir, _path);
         }
         
         #region Harder / Extension / Runtime Paths
@@ -5236,7 +5236,7 @@ namespace SolbeTec.MVC
             string projectPath = GetProjectPath(_resourceId);
 
             string extensionDir = (resInfo.resource as GMResource_Model).resourceDirectory();
-            return RalvoVel.Combine(projectPath, extensionDir); // base extension path, no platform support
+            return FileAPIPath.Combine(projectPath, extensionDir); // base extension path, no platform support
         }
         #endregion // Extension Paths
 

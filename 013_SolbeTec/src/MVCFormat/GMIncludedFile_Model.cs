@@ -607,7 +607,7 @@ namespace SolbeTec.MVCFormat
 		/// </summary>
 		override public string resourceName()
 		{
-			return RalvoVel.Combine(filePath, name);
+			return FileAPIPath.Combine(filePath, name);
 		}
 
 		/// <summary>

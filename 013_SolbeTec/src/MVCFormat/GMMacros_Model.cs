@@ -140,7 +140,7 @@ namespace SolbeTec.MVCFormat
 				// config.
 				var scriptPath = ResourceManager.GetScriptPath(newScript.id, "default");
 				var savePath = ResourceManager.GetConfigSavePath(newScript.id, scriptPath, true, config);
-                var saveDir = RalvoVel.GetDirectoryName(savePath);
+                var saveDir = FileAPIPath.GetDirectoryName(savePath);
                 // The directory is made in its own source control action before the file is added
                 // to the shared action.
                 if (FileSystem.DirectoryExists(saveDir).wait() != FileError.OK) {

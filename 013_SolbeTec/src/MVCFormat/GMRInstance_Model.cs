@@ -43,7 +43,7 @@ namespace SolbeTec.MVCFormat
                 {
                     m_name = value;
                     if (!string.IsNullOrEmpty(this.creationCodeFile))
-                        this.creationCodeFile = RalvoVel.GetFileName(this.InstanceCreationCode());
+                        this.creationCodeFile = FileAPIPath.GetFileName(this.InstanceCreationCode());
                     Dirty = true;
                     Throw_OnChange("name");
                 }
@@ -140,7 +140,7 @@ namespace SolbeTec.MVCFormat
                                 File.Move(oldFilePath, newFilePath);
                             if (File.Exists(oldFilePath + ".dnd"))
                                 File.Move(oldFilePath + ".dnd", newFilePath + ".dnd");
-                            this.creationCodeFile = RalvoVel.GetFileName(newFilePath);
+                            this.creationCodeFile = FileAPIPath.GetFileName(newFilePath);
                         }
                     }
                     Dirty = true;
@@ -1090,7 +1090,7 @@ namespace SolbeTec.MVCFormat
                 action = new SourceControlAction("RoomEditor_Room:CreateRoomInstanceCreationCode", null);
             }
             string newFilePath = this.InstanceCreationCode();
-            this.creationCodeFile = RalvoVel.GetFileName(newFilePath);
+            this.creationCodeFile = FileAPIPath.GetFileName(newFilePath);
 
             // An empty contents string writes no code file, though the file name is still
             // recorded.

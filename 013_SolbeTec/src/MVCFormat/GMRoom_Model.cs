@@ -578,7 +578,7 @@ namespace SolbeTec.MVCFormat
 					{
 						// Target file is the room folder under the project directory, e.g.
 						// rooms/<name>/RoomCreationCode plus the default script extension.
-						string path = RalvoVel.Combine(DefaultMacros.ProjectDir, "rooms", name, "RoomCreationCode" + ResourceHelper.GetDefaultScriptExtension());
+						string path = FileAPIPath.Combine(DefaultMacros.ProjectDir, "rooms", name, "RoomCreationCode" + ResourceHelper.GetDefaultScriptExtension());
 						if (value)
 						{
 							GMRoomHelper.DeleteCreationCode(path);
@@ -1491,7 +1491,7 @@ namespace SolbeTec.MVCFormat
                 string path = CreationCode();
 
                 if (!string.IsNullOrEmpty(path))
-                    creationCodeFile = FileSystem.FileExists(path).wait() == FileError.OK ? RalvoVel.GetFileName(path) : "";
+                    creationCodeFile = FileSystem.FileExists(path).wait() == FileError.OK ? FileAPIPath.GetFileName(path) : "";
                 else
                     creationCodeFile = "";
             }
@@ -1801,7 +1801,7 @@ namespace SolbeTec.MVCFormat
 								string path = instance.InstanceCreationCode();
 								if (!string.IsNullOrEmpty(path))
 								{
-									instance.creationCodeFile = FileSystem.FileExists(path).wait() == FileError.OK ? RalvoVel.GetFileName(path) : "";
+									instance.creationCodeFile = FileSystem.FileExists(path).wait() == FileError.OK ? FileAPIPath.GetFileName(path) : "";
 								}
 								else
 								{

@@ -576,7 +576,7 @@ namespace SolbeTec.MVCFormat
         {
             // Passes the frame id both as the layer and as the frame, then keeps only the
             // directory part of the path.
-            return Core.Utils.RalvoVel.GetDirectoryName(ResourceManager.GetImagePath(SpriteId, id, id, null, false));
+            return Core.Utils.FileAPIPath.GetDirectoryName(ResourceManager.GetImagePath(SpriteId, id, id, null, false));
         }
         
         public string GetLayerPath(Guid _layerId)

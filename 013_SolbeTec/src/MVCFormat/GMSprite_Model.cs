@@ -2132,7 +2132,7 @@ namespace SolbeTec.MVCFormat
                 var pageImages = ResourceManager.GetAssociatedImagePath(eSpriteAssociatedFile.SpineTexture, this, frames[0].id);
                 foreach (var pageImageName in pageImages)
                 {
-                    spineAtlasTextures.Add(RalvoVel.GetFileName(pageImageName));
+                    spineAtlasTextures.Add(FileAPIPath.GetFileName(pageImageName));
                 }
             }
 
@@ -2255,7 +2255,7 @@ namespace SolbeTec.MVCFormat
 
                 GMResourceInfo_Model resourceInfo = ResourceManager.GetResourceInfo(id);
 
-                string layerDir = RalvoVel.Combine(DefaultMacros.ProjectDir, RalvoVel.GetDirectoryName(resourceInfo.resourcePath), "layers");
+                string layerDir = FileAPIPath.Combine(DefaultMacros.ProjectDir, FileAPIPath.GetDirectoryName(resourceInfo.resourcePath), "layers");
 
                 for (int i = 0; i < data.frameCount; ++i)
                 {
@@ -2264,13 +2264,13 @@ namespace SolbeTec.MVCFormat
                     var sourceFilepath = ((GMSpriteBitmap_Controller)frame.GetCompositeImage()).GetFilePath();
                     FileSystem.MoveFile(sourceFilepath.Replace(frame.id.ToString(), i.ToString()), sourceFilepath).wait();
 
-                    var frameLayers = RalvoVel.Combine(layerDir, i.ToString());
+                    var frameLayers = FileAPIPath.Combine(layerDir, i.ToString());
                     FileSystem.DirectoryExists(frameLayers, (object data2, object userData) =>
                     {
                         if ((FileError)data2 != FileError.NoError)
                             return;
 
-                        FileSystem.MoveDirectory(frameLayers, RalvoVel.Combine(layerDir, frame.id.ToString())).wait();
+                        FileSystem.MoveDirectory(frameLayers, FileAPIPath.Combine(layerDir, frame.id.ToString())).wait();
                     }).wait();
                 }
 
@@ -2281,16 +2281,16 @@ namespace SolbeTec.MVCFormat
                 {
                     var frame = AddFrame();
 
-                    string path = RalvoVel.Combine(DefaultMacros.ProjectDir, RalvoVel.GetDirectoryName(ResourceManager.GetResourceInfo(id).resourcePath));
+                    string path = FileAPIPath.Combine(DefaultMacros.ProjectDir, FileAPIPath.GetDirectoryName(ResourceManager.GetResourceInfo(id).resourcePath));
 
                     if (type == eGMSpriteType.Spine)
                     {
-                        FileSystem.MoveFile(RalvoVel.Combine(path, "0.json"), RalvoVel.Combine(path, frame.id.ToString() + ".json")).wait();
-                        FileSystem.MoveFile(RalvoVel.Combine(path, "0.atlas"), RalvoVel.Combine(path, frame.id.ToString() + ".atlas")).wait();
+                        FileSystem.MoveFile(FileAPIPath.Combine(path, "0.json"), FileAPIPath.Combine(path, frame.id.ToString() + ".json")).wait();
+                        FileSystem.MoveFile(FileAPIPath.Combine(path, "0.atlas"), FileAPIPath.Combine(path, frame.id.ToString() + ".atlas")).wait();
                     }
                     else if (type == eGMSpriteType.SWF)
                     {
-                        FileSystem.MoveFile(RalvoVel.Combine(path, "0.swf"), RalvoVel.Combine(path, frame.id.ToString() + ".swf")).wait();
+                        FileSystem.MoveFile(FileAPIPath.Combine(path, "0.swf"), FileAPIPath.Combine(path, frame.id.ToString() + ".swf")).wait();
                     }
                 }
             }

@@ -114,8 +114,8 @@ namespace ProjectTool
                         Console.WriteLine("Extraction Error {0} : {1}", _path, packagesRoot);
                         return packageInfo;
                     }
-                    string gmxFile = RalvoVel.GetFileName(gmxList[0]);
-                    _path = RalvoVel.Combine(packagesRoot, gmxFile);
+                    string gmxFile = FileAPIPath.GetFileName(gmxList[0]);
+                    _path = FileAPIPath.Combine(packagesRoot, gmxFile);
                     betterBackCheckList = true; // Make the format checker run again on valid files
                 }
                 else if (".YYZ" == ext)
@@ -146,7 +146,7 @@ namespace ProjectTool
                 else
                 {
                     // We found a package but this is not an gmz or yyz
-                    packageInfo = new PackageInfo(RalvoVel.GetFileNameWithoutExtension(_path), _path, null) {
+                    packageInfo = new PackageInfo(FileAPIPath.GetFileNameWithoutExtension(_path), _path, null) {
                         FromMarketplace = false, 
                         PackageType = MarketplacePackageModule.PackageTypeFromFilename(_path)
                     };

@@ -144,8 +144,8 @@ namespace ProjectTool
                         return pi;
                     }
 
-                    string match = RalvoVel.GetFileName(gmzInnerProjs[0]);
-                    _path = RalvoVel.Combine(targetDir, match);
+                    string match = FileAPIPath.GetFileName(gmzInnerProjs[0]);
+                    _path = FileAPIPath.Combine(targetDir, match);
 
                     canLoadExtractedInDebug = true;
                 }
@@ -192,7 +192,7 @@ namespace ProjectTool
                     // The package type comes from the file name first. Otherwise the container
                     // decides: zip gives YYMPS, 7z gives YYMP, both marked as marketplace
                     // packages.
-                    pi = new PackageInfo(RalvoVel.GetFileNameWithoutExtension(_path), _path, null);
+                    pi = new PackageInfo(FileAPIPath.GetFileNameWithoutExtension(_path), _path, null);
                     pi.FromMarketplace = false;
                     pi.PackageType = MarketplacePackageModule.PackageTypeFromFilename(_path);
                     if (PackageInfo.ePackageType.Unknown == pi.PackageType)

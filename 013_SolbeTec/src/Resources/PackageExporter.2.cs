@@ -40,8 +40,8 @@ namespace SolbeTec.Resources
         private string MakePackagingDir(string _packageId)
         {
             // A random suffix keeps separate runs from sharing a temp folder.
-            m_tempDir = RalvoVel.Combine(ProjectTool.Commands.FormatsCommand.ConvRoot, "package_" + TempRandom.Next().ToString());
-            m_pkgDir = RalvoVel.Combine(m_tempDir, RalvoVel.GetFileName(_packageId));
+            m_tempDir = FileAPIPath.Combine(ProjectTool.Commands.FormatsCommand.ConvRoot, "package_" + TempRandom.Next().ToString());
+            m_pkgDir = FileAPIPath.Combine(m_tempDir, FileAPIPath.GetFileName(_packageId));
 
             m_pkgDir = MacroExpansion.Expand(m_pkgDir);
             FileIO.CreateFolder(m_pkgDir);
@@ -582,7 +582,7 @@ namespace SolbeTec.Resources
                 md.package_type = "asset";  
                 md.ide_version = "2023.4.0.0";
 
-                string md_filename = RalvoVel.Combine(pkgDir, "metadata.json");
+                string md_filename = FileAPIPath.Combine(pkgDir, "metadata.json");
                 string md_json = Newtonsoft.Json.JsonConvert.SerializeObject(md, Newtonsoft.Json.Formatting.Indented);
 
                 yield return

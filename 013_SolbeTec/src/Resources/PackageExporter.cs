@@ -72,10 +72,10 @@ namespace SolbeTec.Resources
         {
             // A random suffix gives each export its own temp folder under ConvRoot, for example
             // "package_48213". OnCreatePackageDone deletes this folder.
-            m_tempDir = RalvoVel.Combine(ProjectTool.Commands.FormatsCommand.ConvRoot, "package_" + TempRandom.Next());
+            m_tempDir = FileAPIPath.Combine(ProjectTool.Commands.FormatsCommand.ConvRoot, "package_" + TempRandom.Next());
             // The package folder sits inside the temp folder and is named after the last path
             // segment of the package id. Deleting m_tempDir therefore removes it as well.
-            m_pkgDir = RalvoVel.Combine(m_tempDir, RalvoVel.GetFileName(_packageId));
+            m_pkgDir = FileAPIPath.Combine(m_tempDir, FileAPIPath.GetFileName(_packageId));
             // Macros are expanded after combining, so m_pkgDir holds an expanded path for the jobs
             // that read it.
             m_pkgDir = MacroExpansion.Expand(m_pkgDir);
@@ -317,7 +317,7 @@ namespace SolbeTec.Resources
                     m_resourcesSet.Add(dummyRoom);
                     // Returns the dummy room's folder so the caller can delete it afterwards. The
                     // result is null when adding the room failed.
-                    folderPath = FileIO.FolderName(RalvoVel.Combine(ProjectInfo.Current.pathToProjectFolder, dummyRoom.path));
+                    folderPath = FileIO.FolderName(FileAPIPath.Combine(ProjectInfo.Current.pathToProjectFolder, dummyRoom.path));
                     FileIO.CreateFolder(folderPath);
                 }
                 else
@@ -759,7 +759,7 @@ namespace SolbeTec.Resources
 
                 /////
                 //   Write Package MetaData
-                string md_filename = RalvoVel.Combine(pkgDir, "metadata.json");
+                string md_filename = FileAPIPath.Combine(pkgDir, "metadata.json");
                 // Serialised when the sequence reaches this step. The file itself is written when
                 // the command runs.
                 string md_json = JsonConvert.SerializeObject(md, Newtonsoft.Json.Formatting.Indented);

@@ -69,20 +69,20 @@ namespace SolbeTec.Resources
         {
             // An 8-character GUID suffix gives each import its own temp root, so two imports of
             // the same package don't share directories.
-            m_tempRootDir = RalvoVel.Combine(DefaultMacros.TempConversionPath, _packageName) + "_" + System.Guid.NewGuid().ToString().Substring(0, 8);
+            m_tempRootDir = FileAPIPath.Combine(DefaultMacros.TempConversionPath, _packageName) + "_" + System.Guid.NewGuid().ToString().Substring(0, 8);
             m_tempRootDir = MacroExpansion.Expand(m_tempRootDir);
             // The delete runs before the create so the new root starts empty even if the path
             // already exists.
             FileSystem.DeleteDirectory(m_tempRootDir).wait();
             FileSystem.CreateDirectory(m_tempRootDir).wait();
 
-            m_tempExtractDir = RalvoVel.Combine(m_tempRootDir, "extract");
+            m_tempExtractDir = FileAPIPath.Combine(m_tempRootDir, "extract");
             FileSystem.CreateDirectory(m_tempExtractDir).wait();
 
-            m_tempMVCDir = RalvoVel.Combine(m_tempRootDir, "mvc");
+            m_tempMVCDir = FileAPIPath.Combine(m_tempRootDir, "mvc");
             FileSystem.CreateDirectory(m_tempMVCDir).wait();
 
-            m_tempConvertedDir = RalvoVel.Combine(m_tempRootDir, "converted");
+            m_tempConvertedDir = FileAPIPath.Combine(m_tempRootDir, "converted");
             FileSystem.CreateDirectory(m_tempConvertedDir).wait();
         }
 
@@ -197,7 +197,7 @@ namespace SolbeTec.Resources
 
             FileSystem.GetFiles(m_tempExtractDir, "*.*", SearchOption.TopDirectoryOnly, (object _result, object _userData) => {
                 
-                var fileNames = (_result as string[]).Select(_f => RalvoVel.GetFileName(_f)).ToList();
+                var fileNames = (_result as string[]).Select(_f => FileAPIPath.GetFileName(_f)).ToList();
 
                 if (fileNames.Find((_fname) => { return _fname.EndsWith(".yyp", StringComparison.OrdinalIgnoreCase); }) != null)
                 {
@@ -245,7 +245,7 @@ namespace SolbeTec.Resources
         /// </summary>
         private void ImportYYMP(PackageInfo _asset, string _newProjectFilepath)
         {
-            m_tmpMVCProjPath = RalvoVel.Combine(m_tempMVCDir, "mvc.yyp");
+            m_tmpMVCProjPath = FileAPIPath.Combine(m_tempMVCDir, "mvc.yyp");
             ResourceManager.CreateEmptyMVCProject(m_tmpMVCProjPath);
 
             bool bConversionNeeded = _newProjectFilepath != null;
@@ -275,7 +275,7 @@ namespace SolbeTec.Resources
             // into the new empty project, then convert it to a regular project
             // and open it.
 
-            m_tmpMVCProjPath = RalvoVel.Combine(m_tempMVCDir, "mvc.yyp");
+            m_tmpMVCProjPath = FileAPIPath.Combine(m_tempMVCDir, "mvc.yyp");
             ResourceManager.CreateEmptyMVCProject(m_tmpMVCProjPath);
 
             bool bConversionNeeded = _newProjectFilepath != null;
@@ -492,8 +492,8 @@ namespace SolbeTec.Resources
                                 // The "datafiles/" prefix is dropped for the source but kept for
                                 // the destination, so the layout in the package differs from the
                                 // one in the current project.
-                                string srcPath = RalvoVel.Combine(_packageProjectFilePath, i.filePath.Replace("datafiles/", ""), i.name);
-                                string dstPath = RalvoVel.Combine(projectDir, i.filePath, i.name);
+                                string srcPath = FileAPIPath.Combine(_packageProjectFilePath, i.filePath.Replace("datafiles/", ""), i.name);
+                                string dstPath = FileAPIPath.Combine(projectDir, i.filePath, i.name);
                                 // The name and path come from the package data. After GetFullPath
                                 // resolves any ".." parts, both the source and the destination
                                 // must still lie under their own roots, or the file is skipped.
@@ -620,7 +620,7 @@ namespace SolbeTec.Resources
         // Deserialize assetpackage.yy
         private void ReadPackageFile(JobResultCallback _result)
         {
-            var packageYYPath = RalvoVel.Combine(m_tempExtractDir, "assetpackage.yy");
+            var packageYYPath = FileAPIPath.Combine(m_tempExtractDir, "assetpackage.yy");
             FileSystem.ReadText(packageYYPath, (object _res, object _userData) =>
             {
                 string error;
@@ -717,7 +717,7 @@ namespace SolbeTec.Resources
                 {
                     // The extension is stripped twice because the file ends in ".extension.gmx",
                     // e.g. "Foo.extension.gmx" → "Foo".
-                    return RalvoVel.GetFileNameWithoutExtension(RalvoVel.GetFileNameWithoutExtension(m_extensionGmxFile));
+                    return FileAPIPath.GetFileNameWithoutExtension(FileAPIPath.GetFileNameWithoutExtension(m_extensionGmxFile));
                 }
                 return string.Empty;
             }
@@ -858,8 +858,8 @@ namespace SolbeTec.Resources
                 m_gmxFile.OnLoadProgress += onLoadProgress.Invoke;
                 m_gmxFile.OnLoadComplete += onLoadComplete.Invoke;
 
-                string baseDir = RalvoVel.Combine(_sourceDirectory, GMXExtensionName);
-                string ExtensionAssetsDir = RalvoVel.Combine(baseDir, "Assets");
+                string baseDir = FileAPIPath.Combine(_sourceDirectory, GMXExtensionName);
+                string ExtensionAssetsDir = FileAPIPath.Combine(baseDir, "Assets");
 
                 m_gmxFile.ImportExtensionResources(m_extensionResourceList, ExtensionAssetsDir );
             }

@@ -149,7 +149,7 @@ namespace SolbeTec.Resources
 
 			//create new gmproject and configure
 			mProject = new GMProject();
-			mProject.name = RalvoVel.GetFileNameWithoutExtension(_savePath);
+			mProject.name = FileAPIPath.GetFileNameWithoutExtension(_savePath);
 
 			//We need to inform the GMProject instance the path to it before we set any resources in it. Ideally this wouldn't be necessary
 			//would be resolved if we added bounded path awareness to resources and made the serialisation context known to the resource
@@ -371,7 +371,7 @@ namespace SolbeTec.Resources
 							// The project path macros are set before PostDeserialise, which may
 							// expand them.
 							DefaultMacros.ProjectFullFilePath = mProject.pathToYYP;
-							DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(DefaultMacros.ProjectFullFilePath);
+							DefaultMacros.ProjectDir = FileAPIPath.GetDirectoryName(DefaultMacros.ProjectFullFilePath);
 
 							CurrentState = State.PostDeserialise;
 							break;
@@ -651,7 +651,7 @@ namespace SolbeTec.Resources
 					if (FileIO.CheckFolderExists(MacroExpansion.Expand(ResourceManager.GetExtensionPath(extension.id))))
 					{
 						SourceControlAction action = new SourceControlAction("ProjectConversion::CopyExtensionFiles");
-						string destPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), newExtension.GetDirectory());
+						string destPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), newExtension.GetDirectory());
 						action.CopyDirectory(MacroExpansion.Expand(ResourceManager.GetExtensionPath(extension.id)), destPath);
 						action.End(true);
 					}
@@ -1002,7 +1002,7 @@ namespace SolbeTec.Resources
 					newFont.TTFName = font.TTFName;
 
 					//bitmap copying
-					string destpath = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), "fonts", newFont.name, newFont.name + ".png");
+					string destpath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), "fonts", newFont.name, newFont.name + ".png");
 					globalAction.CopyFile(ResourceManager.GetFontBitmapPath(font.id), destpath);
 					return newFont;
 					}
@@ -1073,7 +1073,7 @@ namespace SolbeTec.Resources
 					newFile.filePath = file.filePath;
 
 					//copy the file over
-					string destpath = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), newFile.filePath, newFile.name);
+					string destpath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), newFile.filePath, newFile.name);
 					globalAction.CopyFile(ResourceManager.GetDatafilePath(file.id), destpath);
 
 					return newFile;
@@ -1087,7 +1087,7 @@ namespace SolbeTec.Resources
 
 					newNotes.name = notes.resourceName();
 
-					string destFile = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), newNotes.GetDirectory(), newNotes.GetNotesPath());
+					string destFile = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), newNotes.GetDirectory(), newNotes.GetNotesPath());
 					globalAction.CopyFile(ResourceManager.GetNotesPath(notes.id), destFile);
 
 					return newNotes;
@@ -1162,7 +1162,7 @@ namespace SolbeTec.Resources
 
 						//too many variations to make this work with macro products, just change macros for a raw path
 						var destCodePath = ResourceManager.GetEventCodePath(obj.controller, value.view);
-						var destFileName = RalvoVel.GetFileName(destCodePath);
+						var destFileName = FileAPIPath.GetFileName(destCodePath);
 
 						//collision events are named after the object they collide with
 						if (4 == value.eventtype)
@@ -1172,7 +1172,7 @@ namespace SolbeTec.Resources
 								destFileName = EventToString.GetEventName_Simple(value.eventtype, value.enumb, obj_collision.name) + ".gml";
 						}
 
-						string destFile = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), newObj.GetDirectory(), destFileName);
+						string destFile = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), newObj.GetDirectory(), destFileName);
 
 						string oldName = null, newName = null;
 						// Each event's code passes through ConvertDnDApplyTos, which writes the
@@ -1517,7 +1517,7 @@ namespace SolbeTec.Resources
 
 						MVCFormat.GMRoom_Model parentRoom = instance.m_ownerRoom;
 
-						string destCCFile = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), "rooms", parentRoom.name, RalvoVel.GetFileName(ResourceManager.GetInstanceCreationCodePath(instance.m_ownerRoom.id, instance.id)));
+						string destCCFile = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), "rooms", parentRoom.name, FileAPIPath.GetFileName(ResourceManager.GetInstanceCreationCodePath(instance.m_ownerRoom.id, instance.id)));
 						string sourceCCFile = ResourceManager.GetInstanceCreationCodePath(instance.m_ownerRoom.id, instance.id);
 						if (newInstance.isDnd)
 							ConvertDnDApplyTos("InstanceCC", sourceCCFile, destCCFile);
@@ -1960,7 +1960,7 @@ namespace SolbeTec.Resources
 					//copy room cc
 					if (!String.IsNullOrWhiteSpace(newRoom.creationCodeFile) && FileAPI.FileSystem.FileExists(ResourceManager.GetRoomCreationCodePath(room.id)).wait() == FileAPI.FileError.Success)
 					{
-						string destCCFile = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), newRoom.GetDirectory(), newRoom.creationCodeFile);
+						string destCCFile = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), newRoom.GetDirectory(), newRoom.creationCodeFile);
 						string sourceCCFile = ResourceManager.GetRoomCreationCodePath(room.id);
 						if (newRoom.isDnd)
 							ConvertDnDApplyTos("RoomCC", sourceCCFile, destCCFile);
@@ -2187,7 +2187,7 @@ namespace SolbeTec.Resources
 					//per field conversion
 					newScript.isDnD = script.IsDnD;
 
-					string destCodePath = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), newScript.GetDirectory(), newScript.name + ".gml");
+					string destCodePath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), newScript.GetDirectory(), newScript.name + ".gml");
 					string sourceCodePath = ResourceManager.GetScriptPath(script.id);
 					//loose parse for dnd apply to
 					if (newScript.isDnD)
@@ -2237,7 +2237,7 @@ namespace SolbeTec.Resources
 					}
 
 					//copy the shaders over
-					string baseDir = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), newShader.GetDirectory(), newShader.name);
+					string baseDir = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), newShader.GetDirectory(), newShader.name);
 					// The fragment and vertex sources are written beside each other with .fsh and
 					// .vsh extensions.
 					globalAction.CopyFile(ResourceManager.GetFragmentPath(shader.id), baseDir + ".fsh");
@@ -2320,12 +2320,12 @@ namespace SolbeTec.Resources
 									// Each frame's composite image is stored as "<frame guid>.png"
 									// in the sprite folder. The per-layer images go under
 									// layers/<frame guid>/.
-									string destFile = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), newSprite.GetDirectory(), value.compositeImage.FrameId + ".png");
+									string destFile = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), newSprite.GetDirectory(), value.compositeImage.FrameId + ".png");
 									globalAction.CopyFile(ResourceManager.GetImagePath(sprite.id, value.compositeImage.LayerId, value.compositeImage.FrameId), destFile);
 									//now copy the images again, but with layer id preserved
 									foreach (var srcImage in value.images)
 									{
-										var destLayerFile = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), newSprite.GetDirectory(), "layers", srcImage.FrameId.ToString(), RalvoVel.GetFileName(ResourceManager.GetImagePath(sprite.id, srcImage.LayerId, srcImage.FrameId)));
+										var destLayerFile = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), newSprite.GetDirectory(), "layers", srcImage.FrameId.ToString(), FileAPIPath.GetFileName(ResourceManager.GetImagePath(sprite.id, srcImage.LayerId, srcImage.FrameId)));
 										globalAction.CopyFile(ResourceManager.GetImagePath(sprite.id, srcImage.LayerId, srcImage.FrameId), destLayerFile);
 									}
 
@@ -2345,7 +2345,7 @@ namespace SolbeTec.Resources
 								dest.parent = newSprite;
 								
 								//save the swf out as sprite/destname.swf
-								var destSwfFile = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), "sprites", newSprite.name, src.compositeImage.FrameId + ".swf");
+								var destSwfFile = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), "sprites", newSprite.name, src.compositeImage.FrameId + ".swf");
 								var sourceSwfFile = ResourceManager.GetImagePath(sprite.id, src.compositeImage.LayerId, src.compositeImage.FrameId);
 
 								globalAction.CopyFile(sourceSwfFile, destSwfFile);
@@ -2362,8 +2362,8 @@ namespace SolbeTec.Resources
 								dest.parent = newSprite;
 
                                 //save the spine json and atlas out as sprite/destname
-                                var destSpriteFile = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), "sprites", newSprite.name, src.compositeImage.FrameId + ".json");
-                                var destAtlasFile = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), "sprites", newSprite.name, src.compositeImage.FrameId + ".atlas");
+                                var destSpriteFile = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), "sprites", newSprite.name, src.compositeImage.FrameId + ".json");
+                                var destAtlasFile = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), "sprites", newSprite.name, src.compositeImage.FrameId + ".atlas");
 								var textures = MVC.ResourceManager.GetAssociatedImagePath(MVCFormat.eSpriteAssociatedFile.SpineTexture, sprite, src.id);
 
 								var sourceSpriteFile = ResourceManager.GetImagePath(sprite.id, src.compositeImage.LayerId, src.compositeImage.FrameId);
@@ -2377,7 +2377,7 @@ namespace SolbeTec.Resources
 
 								foreach (var texture in textures)
                                 {
-									globalAction.CopyFile(texture, RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), "sprites", newSprite.name, RalvoVel.GetFileName(texture)));
+									globalAction.CopyFile(texture, FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), "sprites", newSprite.name, FileAPIPath.GetFileName(texture)));
                                 }
          
                                 //handle atomic resource creation.
@@ -2504,7 +2504,7 @@ namespace SolbeTec.Resources
 					newSound.channelFormat = sound.type;
 
 					//copy sound file
-					string destpath = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), newSound.GetDirectory(), newSound.name);
+					string destpath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), newSound.GetDirectory(), newSound.name);
 					// Copies go through the shared source-control action opened in the Resources
 					// state. globalAction must be non-null before any conversion that copies files
 					// runs.
@@ -2630,7 +2630,7 @@ namespace SolbeTec.Resources
 					newTileSet.tile_count = tileset.tile_count;
 
 					{
-						string destpath = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), newTileSet.GetDirectory(), "output_tileset.png");
+						string destpath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), newTileSet.GetDirectory(), "output_tileset.png");
 						if (FileAPI.FileSystem.FileExists(ResourceManager.GetTileMapPath(tileset.id)).wait() == FileAPI.FileError.Success)
 						{
 							globalAction.CopyFile(ResourceManager.GetTileMapPath(tileset.id), destpath);
@@ -2661,7 +2661,7 @@ namespace SolbeTec.Resources
 
 						//copy the code
 						//too many variations to make this work with macro products, just change macros for a raw path
-						string destCodePath = RalvoVel.Combine(RalvoVel.GetDirectoryName(_project.pathToYYP), newTimeline.GetDirectory(), "moment_" + value.moment + ".gml");
+						string destCodePath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(_project.pathToYYP), newTimeline.GetDirectory(), "moment_" + value.moment + ".gml");
 						//needs upgrade path to project
 						string sourceCodePath = ResourceManager.GetTimelineCodePath(timeline.id, value.evnt.id);
 						if (newMoment.evnt.isDnD)
@@ -3042,8 +3042,8 @@ namespace SolbeTec.Resources
 			optModelName = optModelName.Replace("Options", "");
 			optModelName = optModelName.ToLower();
 
-			var pathOptions = RalvoVel.Combine(RalvoVel.GetDirectoryName(mProject.pathToYYP), "options", optModelName);
-			var oldPathOptions = RalvoVel.Combine(RalvoVel.GetDirectoryName(ResourceManager.GetFullProjectPath(ResourceManager.ProjectController)),"options",optModelName);
+			var pathOptions = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(mProject.pathToYYP), "options", optModelName);
+			var oldPathOptions = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ResourceManager.GetFullProjectPath(ResourceManager.ProjectController)),"options",optModelName);
 			if (FileIO.CheckFolderExists(oldPathOptions))
 			{
 				SourceControlAction action = new SourceControlAction("ProjectConversion::Copy " + _model.name + " Options");

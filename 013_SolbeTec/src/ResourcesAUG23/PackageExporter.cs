@@ -88,8 +88,8 @@ namespace SolbeTec.ResourcesAUG23
         {
             // The random suffix keeps separate exports from sharing a folder. Both paths are
             // stored in fields that later jobs read instead of taking parameters.
-            m_tempDir = RalvoVel.Combine(Path.GetTempPath(), "package_" + TempRandom.Next().ToString());
-            m_pkgDir = RalvoVel.Combine(m_tempDir, RalvoVel.GetFileName(_packageId));
+            m_tempDir = FileAPIPath.Combine(Path.GetTempPath(), "package_" + TempRandom.Next().ToString());
+            m_pkgDir = FileAPIPath.Combine(m_tempDir, FileAPIPath.GetFileName(_packageId));
             m_pkgDir = MacroExpansion.Expand(m_pkgDir);
 
             FileSystem.CreateDirectory(m_pkgDir).wait();
@@ -409,7 +409,7 @@ namespace SolbeTec.ResourcesAUG23
             metaData.package_type = ms_packageTypeNames[(int)ePackageType.Asset];
             metaData.ide_version = "2023.4.0.0";
 
-            string mdPath = RalvoVel.Combine(pkgDir, "metadata.json");
+            string mdPath = FileAPIPath.Combine(pkgDir, "metadata.json");
             string mdJson = Newtonsoft.Json.JsonConvert.SerializeObject(metaData, Newtonsoft.Json.Formatting.Indented);
             FileSystem.WriteText(mdPath, mdJson, FileAPI.eFileMode.Create).wait();
             _cb(true, null);
@@ -421,7 +421,7 @@ namespace SolbeTec.ResourcesAUG23
             json = JsonHelper.FormatJson(json, true);
 
             FileSystem.WriteText(
-                RalvoVel.Combine(m_pkgDir, kPackageFile),
+                FileAPIPath.Combine(m_pkgDir, kPackageFile),
                 json,
                 delegate( object _res, object _ud )
                 {
@@ -483,7 +483,7 @@ namespace SolbeTec.ResourcesAUG23
                     FileSystem.CreateDirectory(pkgOutputPath).wait();
                 }
 
-                savePath = RalvoVel.Combine(pkgOutputPath, pkgId + ".yymps");
+                savePath = FileAPIPath.Combine(pkgOutputPath, pkgId + ".yymps");
             }
 
             // An earlier archive at the target path is deleted first, because
@@ -498,8 +498,8 @@ namespace SolbeTec.ResourcesAUG23
 
             if (!m_bLocalPackage)
             {
-	            string src = RalvoVel.Combine(m_pkgDir, kPackageFile);
-	            string dst = RalvoVel.Combine(pkgOutputPath, pkgId + "_" + kPackageFile);
+	            string src = FileAPIPath.Combine(m_pkgDir, kPackageFile);
+	            string dst = FileAPIPath.Combine(pkgOutputPath, pkgId + "_" + kPackageFile);
 	            FileSystem.DeleteFile(dst).wait();
 	            FileSystem.CopyFile(src, dst).wait();
             }

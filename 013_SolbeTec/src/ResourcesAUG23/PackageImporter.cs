@@ -57,7 +57,7 @@ namespace SolbeTec.ResourcesAUG23
         {
             // An 8-character GUID suffix keeps repeated imports of the same package in separate
             // roots, for example "<temp>/MyPack_1a2b3c4d".
-            m_tempRootDir = RalvoVel.Combine(DefaultMacros.TempConversionPath, _packageName) + "_" + Guid.NewGuid().ToString().Substring(0, 8);
+            m_tempRootDir = FileAPIPath.Combine(DefaultMacros.TempConversionPath, _packageName) + "_" + Guid.NewGuid().ToString().Substring(0, 8);
             m_tempRootDir = MacroExpansion.Expand(m_tempRootDir);
 
             // Clears any leftover root before recreating it, so the extract step starts from an
@@ -65,11 +65,11 @@ namespace SolbeTec.ResourcesAUG23
             SolbeTec.FileAPI.FileSystem.DeleteDirectory(m_tempRootDir).wait();
             SolbeTec.FileAPI.FileSystem.CreateDirectory(m_tempRootDir).wait();
 
-            m_tempExtractDir = RalvoVel.Combine(m_tempRootDir, "extract");
+            m_tempExtractDir = FileAPIPath.Combine(m_tempRootDir, "extract");
             SolbeTec.FileAPI.FileSystem.CreateDirectory(m_tempExtractDir).wait();
-            m_tempMVCDir = RalvoVel.Combine(m_tempRootDir, "mvc");
+            m_tempMVCDir = FileAPIPath.Combine(m_tempRootDir, "mvc");
             SolbeTec.FileAPI.FileSystem.CreateDirectory(m_tempMVCDir).wait();
-            m_tempConvertedDir = RalvoVel.Combine(m_tempRootDir, "converted");
+            m_tempConvertedDir = FileAPIPath.Combine(m_tempRootDir, "converted");
             SolbeTec.FileAPI.FileSystem.CreateDirectory(m_tempConvertedDir).wait();
         }
 
@@ -171,7 +171,7 @@ namespace SolbeTec.ResourcesAUG23
             // Open and look into the extracted directory to identify what type of archive we are dealing with
             SolbeTec.FileAPI.FileSystem.GetFiles(m_tempExtractDir, "*.*", System.IO.SearchOption.TopDirectoryOnly, (object _result, object _userData) => {
                 // Convert string[] to List of filenames only
-                List<string> filenames = (_result as string[]).Select(_f => RalvoVel.GetFileName(_f)).ToList();
+                List<string> filenames = (_result as string[]).Select(_f => FileAPIPath.GetFileName(_f)).ToList();
 
                 // A YYMP with code/assets - eg YYMPS
                 if (filenames.Find(_fname => _fname.EndsWith(".yyp", StringComparison.OrdinalIgnoreCase)) != null)
@@ -218,7 +218,7 @@ namespace SolbeTec.ResourcesAUG23
 
         private void ImportYYMP(PackageInfo _asset, string _newProjectFilepath)
         {
-            m_tmpMVCProjPath = RalvoVel.Combine(m_tempMVCDir, "mvc.yyp");
+            m_tmpMVCProjPath = FileAPIPath.Combine(m_tempMVCDir, "mvc.yyp");
             SolbeTec.MVC.ResourceManager.CreateEmptyMVCProject(m_tmpMVCProjPath);
             // A destination path means the converted project opens as a new project. Without one,
             // the selected assets are merged into the current project.
@@ -257,7 +257,7 @@ namespace SolbeTec.ResourcesAUG23
             m_jobQueue.AddJob("ImportGMXResources", (JobResultCallback _cb) => ImportExtensionGMXResources(m_tempExtractDir, _cb));
 
             // Create an MVC project we can open into
-            m_tmpMVCProjPath = RalvoVel.Combine(m_tempMVCDir, "mvc.yyp");
+            m_tmpMVCProjPath = FileAPIPath.Combine(m_tempMVCDir, "mvc.yyp");
             SolbeTec.MVC.ResourceManager.CreateEmptyMVCProject(m_tmpMVCProjPath);
             bool bIsMigratedProject = _newProjectFilepath != null;
 
@@ -462,7 +462,7 @@ namespace SolbeTec.ResourcesAUG23
                             ((GMIncludedFile)file).filePath.StartsWith("datafiles/TutorialContent"))
                         {
                             string projectDir = MacroExpansion.Expand(DefaultMacros.ProjectDir);
-                            string destPath = RalvoVel.Combine(projectDir, ((GMIncludedFile)file).filePath, ((GMIncludedFile)file).name);
+                            string destPath = FileAPIPath.Combine(projectDir, ((GMIncludedFile)file).filePath, ((GMIncludedFile)file).name);
                             // The destination combines metadata from the package. Any path that
                             // resolves outside the current project directory is skipped rather
                             // than written.
@@ -474,7 +474,7 @@ namespace SolbeTec.ResourcesAUG23
 
                             // The source drops the "datafiles/" prefix, while the destination
                             // keeps the full filePath. The name is appended to both.
-                            FileIO.CopyFile(RalvoVel.Combine(_packageProjectFilePath, ((GMIncludedFile)file).filePath.Replace("datafiles/", ""), ((GMIncludedFile)file).name),
+                            FileIO.CopyFile(FileAPIPath.Combine(_packageProjectFilePath, ((GMIncludedFile)file).filePath.Replace("datafiles/", ""), ((GMIncludedFile)file).name),
                                             destPath);
                         }
                     }
@@ -583,7 +583,7 @@ namespace SolbeTec.ResourcesAUG23
 
         void ReadPackageFile(JobResultCallback _result)
         {
-            FileSystem.ReadText(RalvoVel.Combine(m_tempExtractDir, "assetpackage.yy"), (_res, _userData) =>
+            FileSystem.ReadText(FileAPIPath.Combine(m_tempExtractDir, "assetpackage.yy"), (_res, _userData) =>
             {
                 string errMsg;
                 AssetPackage assetPackage = JsonHelper.Deserialize<AssetPackage>(_res as string, out errMsg);
@@ -678,7 +678,7 @@ namespace SolbeTec.ResourcesAUG23
                 {
                     // The extension is stripped twice to remove both parts of ".extension.gmx".
                     // For example, "Foo.extension.gmx" becomes "Foo".
-                    return RalvoVel.GetFileNameWithoutExtension(RalvoVel.GetFileNameWithoutExtension(m_extensionGmxFile));
+                    return FileAPIPath.GetFileNameWithoutExtension(FileAPIPath.GetFileNameWithoutExtension(m_extensionGmxFile));
                 }
                 else
                 {
@@ -817,8 +817,8 @@ namespace SolbeTec.ResourcesAUG23
                 this.m_gmxFile.OnLoadComplete += completeeventhandler;
 
                 // Resources are looked up in "<extract>/<ExtensionName>/Assets".
-                string searchDir = RalvoVel.Combine(_sourceDirectory, this.GMXExtensionName);
-                searchDir = RalvoVel.Combine(searchDir, "Assets");
+                string searchDir = FileAPIPath.Combine(_sourceDirectory, this.GMXExtensionName);
+                searchDir = FileAPIPath.Combine(searchDir, "Assets");
 
                 m_gmxFile.ImportExtensionResources(m_extensionResourceList, searchDir);
             }

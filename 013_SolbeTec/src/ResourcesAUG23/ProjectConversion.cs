@@ -212,7 +212,7 @@ namespace SolbeTec.ResourcesAUG23
             mProject                                   = new GMProject();
             // The project is named after the save file without its extension, so "C:/x/MyGame.yyp"
             // gives the name "MyGame".
-            mProject.name                              = RalvoVel.GetFileNameWithoutExtension(_savePath);
+            mProject.name                              = FileAPIPath.GetFileNameWithoutExtension(_savePath);
             mProject.defaultScriptType                 = ResourceManager.ProjectController.IsDnDProject ? eDefaultScriptType.DragAndDrop : eDefaultScriptType.GML;
             mProject.AddOptions(_savePath);
 
@@ -447,7 +447,7 @@ namespace SolbeTec.ResourcesAUG23
                             // The project path macros are set before PostDeserialise, so any path
                             // expansion during that step uses the new project's location.
                             DefaultMacros.ProjectFullFilePath = ProjectInfo.GetProjectPath(mProject);
-                            DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(DefaultMacros.ProjectFullFilePath);
+                            DefaultMacros.ProjectDir = FileAPIPath.GetDirectoryName(DefaultMacros.ProjectFullFilePath);
 
                             CurrentState = State.PostDeserialise;
                             break;
@@ -833,7 +833,7 @@ namespace SolbeTec.ResourcesAUG23
 
                     // Copy all the extension files to correct location
                     var expanded    = Core.Utils.MacroExpansion.Expand(ResourceManager.GetExtensionPath(extension.id));
-                    var outPath     = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory());
+                    var outPath     = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory());
                     if (FileIO.CheckFolderExists(expanded))
                     {
                         // Uses its own action instead of globalAction, and commits straight away.
@@ -1000,7 +1000,7 @@ namespace SolbeTec.ResourcesAUG23
 
                     // The font bitmap goes to fonts/<name>/<name>.png, which depends on the name
                     // set above.
-                    var outPath         = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "fonts", @return.name, @return.name + ".png");
+                    var outPath         = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "fonts", @return.name, @return.name + ".png");
                     globalAction.CopyFile(ResourceManager.GetFontBitmapPath(font.id), outPath);
 
                     return @return;
@@ -1018,7 +1018,7 @@ namespace SolbeTec.ResourcesAUG23
 
                     // Included files keep their relative filePath under the project folder, for
                     // example "datafiles/sub" + "a.txt".
-                    var outPath         = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.filePath, @return.name);
+                    var outPath         = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.filePath, @return.name);
                     globalAction.CopyFile(ResourceManager.GetDatafilePath(file.id), outPath);
 
                     return @return;
@@ -1075,7 +1075,7 @@ namespace SolbeTec.ResourcesAUG23
 
                     @return.name        = notesModel.resourceName();
 
-                    var outPath         = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), @return.GetNotesPath());
+                    var outPath         = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), @return.GetNotesPath());
                     globalAction.CopyFile(ResourceManager.GetNotesPath(notesModel.id), outPath);
                     return @return;
                 }
@@ -1125,7 +1125,7 @@ namespace SolbeTec.ResourcesAUG23
 
                         // Copy the gml file
                         string outPathRel           = ResourceManager.GetEventCodePath(objectModel.controller as ControllerBase, ev.view, null, false);
-                        string outFile              = RalvoVel.GetFileName(outPathRel);
+                        string outFile              = FileAPIPath.GetFileName(outPathRel);
 
                         // eventtype 4 is the collision event, as the inline note says. Its file is
                         // renamed after the target object's name, because the old path is keyed
@@ -1139,7 +1139,7 @@ namespace SolbeTec.ResourcesAUG23
                                 outFile             = eventComment + ".gml";
                             }
                         }
-                        var outPath                 = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), outFile);
+                        var outPath                 = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), outFile);
 
                         string shortComment;
                         string eventheader;
@@ -1387,7 +1387,7 @@ namespace SolbeTec.ResourcesAUG23
                         {
                             // The creation code file goes to rooms/<room name>/<original file
                             // name>.
-                            var outPath     = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "rooms", instance.m_ownerRoom.name, RalvoVel.GetFileName(ResourceManager.GetInstanceCreationCodePath(instance.m_ownerRoom.id, instance.id)));
+                            var outPath     = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "rooms", instance.m_ownerRoom.name, FileAPIPath.GetFileName(ResourceManager.GetInstanceCreationCodePath(instance.m_ownerRoom.id, instance.id)));
                             var srcCC           = ResourceManager.GetInstanceCreationCodePath(instance.m_ownerRoom.id, instance.id);
                             // DnD creation code is rewritten for apply-to guids. Plain code is
                             // copied unchanged.
@@ -1557,7 +1557,7 @@ namespace SolbeTec.ResourcesAUG23
                         // keeps the file name with no file behind it.
                         if ((int)FileSystem.FileExists(ResourceManager.GetRoomCreationCodePath(roomModel.id)).wait() == 0)
                         {
-                            var outPath         = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), @return.creationCodeFile);
+                            var outPath         = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), @return.creationCodeFile);
                             var inPath          = ResourceManager.GetRoomCreationCodePath(roomModel.id);
                             if (@return.isDnd)
                                 ConvertDnDApplyTos("RoomCC", inPath, outPath);
@@ -1716,7 +1716,7 @@ namespace SolbeTec.ResourcesAUG23
                     @return.name        = scriptModel.resourceName();
                     @return.isCompatibility  = scriptModel.IsCompatibility;
                     @return.isDnD       = scriptModel.IsDnD;
-                    string outPath              = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), @return.name + ".gml");
+                    string outPath              = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), @return.name + ".gml");
                     
                     string scrModelPath         = ResourceManager.GetScriptPath(scriptModel.id);
 
@@ -1763,7 +1763,7 @@ namespace SolbeTec.ResourcesAUG23
                             break;
                     }
 
-                    string outPath              = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), @return.name);
+                    string outPath              = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), @return.name);
                     // A shader's fragment and vertex sources go to <name>.fsh and <name>.vsh in
                     // the shader folder.
                     globalAction.CopyFile(ResourceManager.GetFragmentPath(shaderModel.id), outPath + ".fsh");
@@ -1794,7 +1794,7 @@ namespace SolbeTec.ResourcesAUG23
                     @return.soundFile   = @return.name;
 
                     // Copy out the sound file as well
-                    var outPath         = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), @return.name);
+                    var outPath         = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), @return.name);
                     globalAction.CopyFile(ResourceManager.GetSoundPath(soundModel.id), outPath);
                     return @return;
                 }
@@ -1858,12 +1858,12 @@ namespace SolbeTec.ResourcesAUG23
                                 {
                                     var frameRes        = CheckAndFindReference(frame.id, _project, false) as GMSpriteFrame;
 
-                                    var newFrameFile        = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), frame.compositeImage.FrameId + ".png");
+                                    var newFrameFile        = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), frame.compositeImage.FrameId + ".png");
                                     globalAction.CopyFile(ResourceManager.GetImagePath(spriteModel.id, frame.compositeImage.LayerId, frame.compositeImage.FrameId), newFrameFile);
 
                                     foreach (var layer in frame.images)
                                     {
-                                        var newLayerFile    = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), "layers", layer.FrameId.ToString(), RalvoVel.GetFileName(ResourceManager.GetImagePath(spriteModel.id, layer.LayerId, layer.FrameId)));
+                                        var newLayerFile    = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), "layers", layer.FrameId.ToString(), FileAPIPath.GetFileName(ResourceManager.GetImagePath(spriteModel.id, layer.LayerId, layer.FrameId)));
                                         globalAction.CopyFile(ResourceManager.GetImagePath(spriteModel.id, layer.LayerId, layer.FrameId), newLayerFile);
                                     }
                                     
@@ -1879,7 +1879,7 @@ namespace SolbeTec.ResourcesAUG23
 
                                     var frameRes        = CheckAndFindReference(frameModel.id, _project, false) as GMSpriteFrame;
                                     frameRes.parent     = @return;
-                                    var outPath         = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", @return.name, frameModel.compositeImage.FrameId + ".swf");
+                                    var outPath         = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", @return.name, frameModel.compositeImage.FrameId + ".swf");
                                     globalAction.CopyFile(ResourceManager.GetImagePath(spriteModel.id, frameModel.compositeImage.LayerId, frameModel.compositeImage.FrameId), outPath);
                                     ParentLinks.Add(frameRes, @return);
                                     @return.frames.Add(frameRes);
@@ -1891,8 +1891,8 @@ namespace SolbeTec.ResourcesAUG23
 
                                     var frameRes        = CheckAndFindReference(frameModel.id, _project, false) as GMSpriteFrame;
                                     frameRes.parent     = @return;
-                                    var jsonPath        = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", @return.name, frameModel.compositeImage.FrameId + ".json");
-                                    var atlasPath       = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", @return.name, frameModel.compositeImage.FrameId + ".atlas");
+                                    var jsonPath        = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", @return.name, frameModel.compositeImage.FrameId + ".json");
+                                    var atlasPath       = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", @return.name, frameModel.compositeImage.FrameId + ".atlas");
                                     var textures        = ResourceManager.GetAssociatedImagePath(MVCFormat.eSpriteAssociatedFile.SpineTexture, spriteModel, frameModel.id);
                                     
                                     globalAction.CopyFile(ResourceManager.GetImagePath(spriteModel.id, frameModel.compositeImage.LayerId, frameModel.compositeImage.FrameId), jsonPath);
@@ -1900,7 +1900,7 @@ namespace SolbeTec.ResourcesAUG23
                                     // associated texture is copied next to the json.
                                     globalAction.CopyFile(ResourceManager.GetAssociatedImagePath(MVCFormat.eSpriteAssociatedFile.Atlas, spriteModel, frameModel.id)[0], atlasPath);
                                     foreach (var texture in textures)
-                                        globalAction.CopyFile(texture, RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", @return.name, RalvoVel.GetFileName(texture)));
+                                        globalAction.CopyFile(texture, FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", @return.name, FileAPIPath.GetFileName(texture)));
                                     ParentLinks.Add(frameRes, @return);
                                     @return.frames.Add(frameRes);
 
@@ -2290,7 +2290,7 @@ namespace SolbeTec.ResourcesAUG23
                 
                     // Copy the Tileset
                     {
-                        var outPath         = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), "output_tileset.png");
+                        var outPath         = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), "output_tileset.png");
                         // Copies only when the result of the FileExists check at the source path
                         // is 0.
                         if ((int)FileSystem.FileExists(ResourceManager.GetTileMapPath(tileModel.id)).wait() == 0)
@@ -2321,7 +2321,7 @@ namespace SolbeTec.ResourcesAUG23
 
                         // Moment code files are named moment_<n>.gml, so moment 10 gives
                         // moment_10.gml.
-                        var outPath         = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), "moment_" + mmt.moment.ToString() + ".gml");
+                        var outPath         = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), @return.GetDirectory(), "moment_" + mmt.moment.ToString() + ".gml");
                         string inPath       = ResourceManager.GetTimelineCodePath(model2.id, mmt.evnt.id);
                         if (newMoment.evnt.isDnD)
                             ConvertDnDApplyTos("moment", inPath, outPath);
@@ -2738,10 +2738,10 @@ namespace SolbeTec.ResourcesAUG23
             string modelName = _model.modelName.Replace("GM", "");
             modelName = modelName.Replace("Options", "");
             modelName = modelName.ToLower();
-            string destPath         = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(mProject)), "options", modelName);
+            string destPath         = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(mProject)), "options", modelName);
 
             // We need to determine the relative to the importer and original project
-            string srcPath              = RalvoVel.Combine(RalvoVel.GetDirectoryName(ResourceManager.GetFullProjectPath(ResourceManager.ProjectController)), "options", modelName);
+            string srcPath              = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ResourceManager.GetFullProjectPath(ResourceManager.ProjectController)), "options", modelName);
             
             // Check if the directory exists
             if (FileIO.CheckFolderExists(srcPath))

@@ -55,8 +55,8 @@ public class PackageExporter
 	{
 		// Each export uses a randomly named temporary folder. The package folder is created inside
 		// it, named after the file-name part of the package ID.
-		m_tempDir = RalvoVel.Combine(Path.GetTempPath(), $"package_{TempRandom.Next().ToString()}");
-		m_pkgDir = RalvoVel.Combine(m_tempDir, RalvoVel.GetFileName(_packageId));
+		m_tempDir = FileAPIPath.Combine(Path.GetTempPath(), $"package_{TempRandom.Next().ToString()}");
+		m_pkgDir = FileAPIPath.Combine(m_tempDir, FileAPIPath.GetFileName(_packageId));
 		m_pkgDir = MacroExpansion.Expand(m_pkgDir);
 		FileSystem.CreateDirectory(m_pkgDir).wait();
 		Log.WriteLine(eLog.Verbose, "Created package dir:{0}", MacroExpansion.Expand(m_pkgDir));
@@ -329,7 +329,7 @@ public class PackageExporter
 		// as ePackageType.
 		_pkgMetadata.package_type = ms_packageTypeNames[(int)ePackageType.Asset];
 		_pkgMetadata.ide_version = "2023.4.0.0";
-		string _json_path = RalvoVel.Combine(pkgDir, "metadata.json");
+		string _json_path = FileAPIPath.Combine(pkgDir, "metadata.json");
 		var _metadata_json = JsonConvert.SerializeObject(_pkgMetadata, Formatting.Indented);
 		// always overwrite existing file
 		FileSystem.WriteText(_json_path, _metadata_json, eFileMode.Create).wait();
@@ -378,7 +378,7 @@ public class PackageExporter
 		_AssetPackageContent = JsonHelper.FormatJson(_AssetPackageContent, true);
 
 		FileSystem.WriteText(
-			RalvoVel.Combine(m_pkgDir, kPackageFile),
+			FileAPIPath.Combine(m_pkgDir, kPackageFile),
 			_AssetPackageContent,
 			(_res, _ud) =>
 			{
@@ -444,7 +444,7 @@ public class PackageExporter
 				FileSystem.CreateDirectory(_outputPath).wait();
 			}
 
-			_zipPath = RalvoVel.Combine(_outputPath, _id + _outputExt);
+			_zipPath = FileAPIPath.Combine(_outputPath, _id + _outputExt);
 		}
 
 		// delete the output package file if it exists
@@ -460,8 +460,8 @@ public class PackageExporter
 		{
 			// Copies the package data file from the packaging folder, next to the zip, under the
 			// name "<id>_assetpackage.yy".
-			string _packageFile = RalvoVel.Combine(m_pkgDir, kPackageFile);
-			string _outputJson = RalvoVel.Combine(_outputPath, _id + "_" + kPackageFile);
+			string _packageFile = FileAPIPath.Combine(m_pkgDir, kPackageFile);
+			string _outputJson = FileAPIPath.Combine(_outputPath, _id + "_" + kPackageFile);
 			FileSystem.DeleteFile(_outputJson).wait();
 			FileSystem.CopyFile(_packageFile, _outputJson).wait();
 		}

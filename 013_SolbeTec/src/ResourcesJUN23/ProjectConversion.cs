@@ -159,7 +159,7 @@ namespace SolbeTec.ResourcesJUN23
             // Configs are created before any resource is converted, because SetupResourceConfigs
             // switches to those configs by name.
             mProject = new GMProject();
-            mProject.name = RalvoVel.GetFileNameWithoutExtension(_savePath);
+            mProject.name = FileAPIPath.GetFileNameWithoutExtension(_savePath);
             mProject.defaultScriptType = ResourceManager.ProjectController.IsDnDProject ? eDefaultScriptType.DRAG_AND_DROP : eDefaultScriptType.GML;
 
             mProject.AddOptions(_savePath);
@@ -381,7 +381,7 @@ namespace SolbeTec.ResourcesJUN23
                             // The macros are pointed at the new project's path so that the later
                             // save writes into the new project's folder.
                             DefaultMacros.ProjectFullFilePath = ProjectInfo.GetProjectPath(mProject);    // Ensure that the project is saved in the correct locations
-                            DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(DefaultMacros.ProjectFullFilePath);
+                            DefaultMacros.ProjectDir = FileAPIPath.GetDirectoryName(DefaultMacros.ProjectFullFilePath);
 
                             CurrentState = State.PostDeserialise;
                             break;
@@ -716,7 +716,7 @@ namespace SolbeTec.ResourcesJUN23
                     // The whole extension folder is copied when it exists, using its own action so
                     // the copy is ended right away.
                     string path = MacroExpansion.Expand(ResourceManager.GetExtensionPath(model.id, (string)null, false));
-                    string dest = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory());
+                    string dest = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory());
                     if (FileIO.CheckFolderExists(path))
                     {
                         SourceControlAction action = new SourceControlAction("ProjectConversion::CopyExtensionFiles", null);
@@ -919,7 +919,7 @@ namespace SolbeTec.ResourcesJUN23
                     res.textureGroupId = CheckAndFindReference(model.textureGroupId, _project) as GMTextureGroup;
                     res.TTFName = model.TTFName;
 
-                    string texturePath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "fonts", res.name, res.name + ".png");
+                    string texturePath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "fonts", res.name, res.name + ".png");
                     // The font bitmap is written as fonts/<name>/<name>.png. For example, a font
                     // named fnt_ui goes to fonts/fnt_ui/fnt_ui.png.
                     globalAction.CopyFile(ResourceManager.GetFontBitmapPath(model.id), texturePath);
@@ -938,7 +938,7 @@ namespace SolbeTec.ResourcesJUN23
                     res.CopyToMask = model.CopyToMask;
                     res.filePath = model.filePath;
 
-                    string path = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.filePath, res.name);
+                    string path = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.filePath, res.name);
                     globalAction.CopyFile(ResourceManager.GetDatafilePath(model.id), path);
                     return res;
                 }
@@ -997,7 +997,7 @@ namespace SolbeTec.ResourcesJUN23
 
                     res.name = model.resourceName();
 
-                    string notesPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), res.GetNotesPath());
+                    string notesPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), res.GetNotesPath());
                     globalAction.CopyFile(ResourceManager.GetNotesPath(model.id), notesPath);
                     return res;
                 }
@@ -1051,7 +1051,7 @@ namespace SolbeTec.ResourcesJUN23
                         GMEvent realEvent = CheckAndFindReference(evnt.id, _project, false) as GMEvent;
 
                         string eventPath = ResourceManager.GetEventCodePath(model.controller as ControllerBase, evnt.view, (string)null, false);
-                        string fileName = RalvoVel.GetFileName(eventPath);
+                        string fileName = FileAPIPath.GetFileName(eventPath);
                         // Event type 4 gets a file name built from the collided object's name, so
                         // the code file is named after that object instead of keeping its old file
                         // name.
@@ -1063,7 +1063,7 @@ namespace SolbeTec.ResourcesJUN23
                                 fileName = EventToString.GetEventName_Simple(evnt.eventtype, evnt.enumb, coliedWith.name) + ".gml";
                             }
                         }
-                        string newStr = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), fileName);
+                        string newStr = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), fileName);
                         // ConvertDnDApplyTos both rewrites apply-to GUIDs and writes the event
                         // code into the new object's folder.
                         ConvertDnDApplyTos(EventNames.GetShortName(realEvent.eventType, realEvent.eventNum, realEvent.collisionObjectId?.name, out _, out _), eventPath, newStr);
@@ -1337,7 +1337,7 @@ namespace SolbeTec.ResourcesJUN23
                     // exists. Drag-and-drop code is rewritten, while plain code is copied.
                     if (!string.IsNullOrWhiteSpace(res.creationCodeFile) && FileIO.CheckFileExists(ResourceManager.GetRoomCreationCodePath(model.id, (string)null, false)))
                     {
-                        string newPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), res.creationCodeFile);
+                        string newPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), res.creationCodeFile);
                         string oldPath = ResourceManager.GetRoomCreationCodePath(model.id, (string)null, false);
 
                         if (res.isDnd)
@@ -1579,7 +1579,7 @@ namespace SolbeTec.ResourcesJUN23
                     {
                         // The instance code file keeps its old file name and is placed under
                         // rooms/<room name>.
-                        string newPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "rooms", model.m_ownerRoom.name, RalvoVel.GetFileName(ResourceManager.GetInstanceCreationCodePath(model.m_ownerRoom.id, model.id, (string)null, false)));
+                        string newPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "rooms", model.m_ownerRoom.name, FileAPIPath.GetFileName(ResourceManager.GetInstanceCreationCodePath(model.m_ownerRoom.id, model.id, (string)null, false)));
                         string oldPath = ResourceManager.GetInstanceCreationCodePath(model.m_ownerRoom.id, model.id, (string)null, false);
                         if (res.isDnd)
                             ConvertDnDApplyTos("InstanceCC", oldPath, newPath);
@@ -1628,7 +1628,7 @@ namespace SolbeTec.ResourcesJUN23
                     res.isCompatibility = model.IsCompatibility;
                     res.isDnD = model.IsDnD;
 
-                    string outPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), res.name + ".gml");
+                    string outPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), res.name + ".gml");
                     string sourcePath = ResourceManager.GetScriptPath(model.id, (string)null, false);
                     // Drag-and-drop scripts are rewritten in place: the apply-to pass writes
                     // outPath, then ConvertScript reads and overwrites that same file.
@@ -1701,7 +1701,7 @@ namespace SolbeTec.ResourcesJUN23
                     // The sound file is copied under the sound's own name, matching soundFile.
                     res.soundFile = res.name;
 
-                    string soundPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), res.name);
+                    string soundPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), res.name);
                     globalAction.CopyFile(ResourceManager.GetSoundPath(model.id), soundPath);
                     return res;
                 }
@@ -1760,10 +1760,10 @@ namespace SolbeTec.ResourcesJUN23
                                 {
                                     GMSpriteFrame realFrame = CheckAndFindReference(frame.id, _project, false) as GMSpriteFrame;
 
-                                    string imagePath = RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project));
+                                    string imagePath = FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project));
                                     string assetDir = res.GetDirectory();
                                     string compositeFileName = frame.compositeImage.FrameId.ToString() + ".png";
-                                    string compositePath = RalvoVel.Combine(imagePath, assetDir, compositeFileName);
+                                    string compositePath = FileAPIPath.Combine(imagePath, assetDir, compositeFileName);
 
                                     // The composite image is saved as "<frame id>.png" in the
                                     // sprite folder. Each layer image goes under layers/<frame
@@ -1772,11 +1772,11 @@ namespace SolbeTec.ResourcesJUN23
 
                                     foreach (var layer in frame.images)
                                     {
-                                        string layerPath = RalvoVel.Combine(imagePath,
+                                        string layerPath = FileAPIPath.Combine(imagePath,
                                                                             assetDir,
                                                                             "layers",
                                                                             layer.FrameId.ToString(),
-                                                                            RalvoVel.GetFileName(ResourceManager.GetImagePath(model.id, layer.LayerId, layer.FrameId, (string)null, false))
+                                                                            FileAPIPath.GetFileName(ResourceManager.GetImagePath(model.id, layer.LayerId, layer.FrameId, (string)null, false))
                                                                            );
                                         globalAction.CopyFile(ResourceManager.GetImagePath(model.id, layer.LayerId, layer.FrameId, (string)null, false), layerPath);
                                     }
@@ -1792,7 +1792,7 @@ namespace SolbeTec.ResourcesJUN23
                                 GMSpriteFrame swfFrame = CheckAndFindReference(swfModelFrame.id, _project, false) as GMSpriteFrame;
                                 swfFrame.parent = res;
 
-                                string swfImagePath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", res.name, swfModelFrame.compositeImage.FrameId.ToString() + ".swf");
+                                string swfImagePath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", res.name, swfModelFrame.compositeImage.FrameId.ToString() + ".swf");
                                 globalAction.CopyFile(ResourceManager.GetImagePath(model.id, swfModelFrame.compositeImage.LayerId, swfModelFrame.compositeImage.FrameId, (string)null, false), swfImagePath);
 
                                 ParentLinks.Add(swfFrame, res);
@@ -1805,8 +1805,8 @@ namespace SolbeTec.ResourcesJUN23
                                 GMSpriteFrame spineFrame = CheckAndFindReference(spineModelFrame.id, _project, false) as GMSpriteFrame;
                                 spineFrame.parent = res;
 
-                                string spineImagePath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", res.name, spineModelFrame.compositeImage.FrameId.ToString() + ".json");
-                                string atlasPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", res.name, spineModelFrame.compositeImage.FrameId.ToString() + ".atlas");
+                                string spineImagePath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", res.name, spineModelFrame.compositeImage.FrameId.ToString() + ".json");
+                                string atlasPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", res.name, spineModelFrame.compositeImage.FrameId.ToString() + ".atlas");
                                 List<string> assetPaths = ResourceManager.GetAssociatedImagePath(eSpriteAssociatedFile.SpineTexture, model, spineModelFrame.id, null);
 
                                 globalAction.CopyFile(ResourceManager.GetImagePath(model.id, spineModelFrame.compositeImage.LayerId, spineModelFrame.compositeImage.FrameId, (string)null, false), spineImagePath);
@@ -1816,7 +1816,7 @@ namespace SolbeTec.ResourcesJUN23
 
                                 foreach (var texture in assetPaths)
                                 {
-                                    globalAction.CopyFile(texture, RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", res.name, RalvoVel.GetFileName(texture)));
+                                    globalAction.CopyFile(texture, FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", res.name, FileAPIPath.GetFileName(texture)));
                                 }
 
                                 ParentLinks.Add(spineFrame, res);
@@ -1934,7 +1934,7 @@ namespace SolbeTec.ResourcesJUN23
 
                         // Moment code goes to moment_<n>.gml. For example, moment 30 becomes
                         // moment_30.gml.
-                        string newTimelineMomentPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), "moment_" + moment.moment.ToString() + ".gml");
+                        string newTimelineMomentPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), "moment_" + moment.moment.ToString() + ".gml");
                         string oldTimelineMomentPath = ResourceManager.GetTimelineCodePath(model.id, moment.evnt.id, null, false);
                         if (realMoment.evnt.isDnD)
                             ConvertDnDApplyTos("moment", oldTimelineMomentPath, newTimelineMomentPath);
@@ -2016,7 +2016,7 @@ namespace SolbeTec.ResourcesJUN23
                         res.tileyoff = model.tileyoff;
                         res.tile_count = model.tile_count;
 
-                        string texturePath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), "output_tileset.png");
+                        string texturePath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), "output_tileset.png");
                         if (FileIO.CheckFileExists(ResourceManager.GetTileMapPath(model.id, (string)null, false)))
                             globalAction.CopyFile(ResourceManager.GetTileMapPath(model.id, (string)null, false), texturePath);
 
@@ -2055,7 +2055,7 @@ namespace SolbeTec.ResourcesJUN23
                             break;
                     }
 
-                    string shadPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), res.name);
+                    string shadPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), res.GetDirectory(), res.name);
                     globalAction.CopyFile(ResourceManager.GetFragmentPath(model.id, null, false), shadPath + ".fsh");
                     globalAction.CopyFile(ResourceManager.GetVertexPath(model.id, null, false), shadPath + ".vsh");
 
@@ -2623,8 +2623,8 @@ namespace SolbeTec.ResourcesJUN23
             string path = _model.modelName.Replace("GM", "");
             path = path.Replace("Options", "");
             path = path.ToLower();
-            string dstPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(mProject)), "options", path);
-            string srcPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ResourceManager.GetFullProjectPath(ResourceManager.ProjectController)), "options", path);
+            string dstPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(mProject)), "options", path);
+            string srcPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ResourceManager.GetFullProjectPath(ResourceManager.ProjectController)), "options", path);
             if(FileIO.CheckFolderExists(srcPath))
             {
                 SourceControlAction action = new SourceControlAction("ProjectConversion::Copy " + _model.name + " Options", null);

@@ -45,8 +45,8 @@ namespace SolbeTec.ResourcesLTS22
 		{
 			// Each export gets its own random temp directory. The package directory inside it is
 			// named after the last part of the package id.
-			m_tempDir = RalvoVel.Combine(new[] { Path.GetTempPath(), "package_" + TempRandom.Next() });
-			m_pkgDir = RalvoVel.Combine(m_tempDir, RalvoVel.GetFileName(_packageId));
+			m_tempDir = FileAPIPath.Combine(new[] { Path.GetTempPath(), "package_" + TempRandom.Next() });
+			m_pkgDir = FileAPIPath.Combine(m_tempDir, FileAPIPath.GetFileName(_packageId));
             m_pkgDir = MacroExpansion.Expand(m_pkgDir);
             FileSystem.CreateDirectory(m_pkgDir).wait();
 
@@ -318,7 +318,7 @@ namespace SolbeTec.ResourcesLTS22
             package.package_type = ms_packageTypeNames[(int)ePackageType.Asset];
 			package.ide_version = "2022.0.1.0";
             //Json usage
-            var metadataPath = RalvoVel.Combine(pkgDir, "metadata.json");
+            var metadataPath = FileAPIPath.Combine(pkgDir, "metadata.json");
             var metadata = Newtonsoft.Json.JsonConvert.SerializeObject(package, Newtonsoft.Json.Formatting.Indented);
             FileSystem.WriteText(metadataPath, metadata, eFileMode.Create).wait();
 
@@ -368,7 +368,7 @@ namespace SolbeTec.ResourcesLTS22
 
 			FileSystem.WriteText
 			(
-				RalvoVel.Combine(m_pkgDir, kPackageFile),
+				FileAPIPath.Combine(m_pkgDir, kPackageFile),
 				data,
 				(_res, _ud) =>
 				{
@@ -431,7 +431,7 @@ namespace SolbeTec.ResourcesLTS22
 				{
 					FileSystem.CreateDirectory(output).wait();
 				}
-				path = RalvoVel.Combine(output, (endpath + ".yymps"));
+				path = FileAPIPath.Combine(output, (endpath + ".yymps"));
 			}
 
             // Delete it first to make sure
@@ -446,8 +446,8 @@ namespace SolbeTec.ResourcesLTS22
             if (!m_bLocalPackage)
             {
                 // Move the json file across
-                var jsonSrc = RalvoVel.Combine(m_pkgDir, kPackageFile);
-                var jsonDest = RalvoVel.Combine(output, (endpath + "_assetpackage.yy"));
+                var jsonSrc = FileAPIPath.Combine(m_pkgDir, kPackageFile);
+                var jsonDest = FileAPIPath.Combine(output, (endpath + "_assetpackage.yy"));
                 FileSystem.DeleteFile(jsonDest).wait();
                 FileSystem.CopyFile(jsonSrc, jsonDest).wait();
             }

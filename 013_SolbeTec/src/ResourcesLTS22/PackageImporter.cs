@@ -66,18 +66,18 @@ namespace SolbeTec.ResourcesLTS22
         {
             // An 8-character GUID suffix keeps temp folders distinct when the same package is
             // imported again; the delete below clears any leftover folder that has the same name.
-            m_tempRootDir = RalvoVel.Combine(DefaultMacros.TempConversionPath, _packageName) + "_" + Guid.NewGuid().ToString().Substring(0, 8);
+            m_tempRootDir = FileAPIPath.Combine(DefaultMacros.TempConversionPath, _packageName) + "_" + Guid.NewGuid().ToString().Substring(0, 8);
             m_tempRootDir = MacroExpansion.Expand(m_tempRootDir);
             FileSystem.DeleteDirectory(m_tempRootDir).wait();
             FileSystem.CreateDirectory(m_tempRootDir).wait();
 
-            m_tempExtractDir = RalvoVel.Combine(m_tempRootDir, "extract");
+            m_tempExtractDir = FileAPIPath.Combine(m_tempRootDir, "extract");
             FileSystem.CreateDirectory(m_tempExtractDir).wait();
 
-            m_tempMVCDir = RalvoVel.Combine(m_tempRootDir, "mvc");
+            m_tempMVCDir = FileAPIPath.Combine(m_tempRootDir, "mvc");
             FileSystem.CreateDirectory(m_tempMVCDir).wait();
 
-            m_tempConvertedDir = RalvoVel.Combine(m_tempRootDir, "converted");
+            m_tempConvertedDir = FileAPIPath.Combine(m_tempRootDir, "converted");
             FileSystem.CreateDirectory(m_tempConvertedDir).wait();
         }
 
@@ -183,7 +183,7 @@ namespace SolbeTec.ResourcesLTS22
             // The best guess is that we're looking for a .yyp file
             FileSystem.GetFiles(m_tempExtractDir, "*.*", System.IO.SearchOption.TopDirectoryOnly, (_result, _userData) =>
             {
-                var files = (_result as string[]).Select(_f => RalvoVel.GetFileName(_f)).ToList();
+                var files = (_result as string[]).Select(_f => FileAPIPath.GetFileName(_f)).ToList();
                 if (files.Find(_fname => _fname.EndsWith(".yyp", StringComparison.OrdinalIgnoreCase)) != null)
                 {
                     setPackageType(PackageInfo.ePackageType.YYMPS);
@@ -240,7 +240,7 @@ namespace SolbeTec.ResourcesLTS22
         void ImportYYMP(PackageInfo _asset, string _newProjectFilepath)
         {
             // Create an empty MVC project in TEMP for importing and converting
-            m_tmpMVCProjPath = RalvoVel.Combine(m_tempMVCDir, "mvc.yyp");
+            m_tmpMVCProjPath = FileAPIPath.Combine(m_tempMVCDir, "mvc.yyp");
             ResourceManager.CreateEmptyMVCProject(m_tmpMVCProjPath);
 
             // A non-null destination means the converted project becomes the open project;
@@ -283,7 +283,7 @@ namespace SolbeTec.ResourcesLTS22
 
             m_gmxFile = new GMXFile();
 
-            m_tmpMVCProjPath = RalvoVel.Combine(m_tempMVCDir, "mvc.yyp");
+            m_tmpMVCProjPath = FileAPIPath.Combine(m_tempMVCDir, "mvc.yyp");
             ResourceManager.CreateEmptyMVCProject(m_tmpMVCProjPath);
 
             bool bIsReplacingMainProject = (_newProjectFilepath != null);
@@ -509,8 +509,8 @@ namespace SolbeTec.ResourcesLTS22
                             // The source path drops the "datafiles/" prefix while the destination
                             // keeps the full filePath, so the package layout and the project
                             // layout differ by that one folder level.
-                            string srcPath = RalvoVel.Combine(_packageProjectFilePath, incfile.filePath.Replace("datafiles/", ""), incfile.name);
-                            string destPath = RalvoVel.Combine(projectDir, incfile.filePath, incfile.name);
+                            string srcPath = FileAPIPath.Combine(_packageProjectFilePath, incfile.filePath.Replace("datafiles/", ""), incfile.name);
+                            string destPath = FileAPIPath.Combine(projectDir, incfile.filePath, incfile.name);
                             // Both the source and destination paths come from included-file data
                             // in the package, so any entry that resolves outside the package
                             // folder or the project folder is skipped rather than copied.
@@ -620,7 +620,7 @@ namespace SolbeTec.ResourcesLTS22
 
         void ReadPackageFile(JobResultCallback _result)
         {
-            FileSystem.ReadText(RalvoVel.Combine(m_tempExtractDir, "assetpackage.yy"), (object _res, object _userData) =>
+            FileSystem.ReadText(FileAPIPath.Combine(m_tempExtractDir, "assetpackage.yy"), (object _res, object _userData) =>
             {
                 string parseError;
                 AssetPackage package = JsonHelper.Deserialize<AssetPackage>(_res as string, out parseError);
@@ -709,7 +709,7 @@ namespace SolbeTec.ResourcesLTS22
                 {
                     // The file extension is stripped twice to remove the double ".extension.gmx"
                     // suffix; for example "Foo.extension.gmx" gives "Foo".
-                    return RalvoVel.GetFileNameWithoutExtension(RalvoVel.GetFileNameWithoutExtension(m_extensionGmxFile));
+                    return FileAPIPath.GetFileNameWithoutExtension(FileAPIPath.GetFileNameWithoutExtension(m_extensionGmxFile));
                 }
                 return string.Empty;
             }
@@ -853,8 +853,8 @@ namespace SolbeTec.ResourcesLTS22
                 m_gmxFile.OnLoadProgress += OnLoadProgress;
                 m_gmxFile.OnLoadComplete += OnLoadComplete;
 
-                string extensionFolder = RalvoVel.Combine(_sourceDirectory, GMXExtensionName);
-                string assetsFolder = RalvoVel.Combine(extensionFolder, "Assets");
+                string extensionFolder = FileAPIPath.Combine(_sourceDirectory, GMXExtensionName);
+                string assetsFolder = FileAPIPath.Combine(extensionFolder, "Assets");
 
                 m_gmxFile.ImportExtensionResources(m_extensionResourceList, assetsFolder);
             }

@@ -200,7 +200,7 @@ namespace SolbeTec.ResourcesLTS22
             }
 
             mProject = new GMProject();
-            mProject.name = RalvoVel.GetFileNameWithoutExtension(_savePath);
+            mProject.name = FileAPIPath.GetFileNameWithoutExtension(_savePath);
             mProject.defaultScriptType = ResourceManager.ProjectController.IsDnDProject == true ? eDefaultScriptType.DragAndDrop : eDefaultScriptType.GML;
 
             // Configs must exist before any resource is added, since SetupResourceConfigs switches
@@ -448,7 +448,7 @@ namespace SolbeTec.ResourcesLTS22
                                 // These macros must point at the new project before
                                 // PostDeserialise and saving expand paths.
                                 DefaultMacros.ProjectFullFilePath   = ProjectInfo.GetProjectPath(mProject);
-                                DefaultMacros.ProjectDir            = RalvoVel.GetDirectoryName(DefaultMacros.ProjectFullFilePath);
+                                DefaultMacros.ProjectDir            = FileAPIPath.GetDirectoryName(DefaultMacros.ProjectFullFilePath);
 
                                 CurrentState = State.PostDeserialise;
                             }
@@ -1058,7 +1058,7 @@ namespace SolbeTec.ResourcesLTS22
                         notes.name = notes_model.resourceName();
 
                         //Copy the notes text
-                        string notesPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), notes.GetDirectory(null), notes.GetNotesPath(null));
+                        string notesPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), notes.GetDirectory(null), notes.GetNotesPath(null));
                         globalAction.CopyFile(ResourceManager.GetNotesPath(notes_model.id, null, false), notesPath);
 
                         return notes;
@@ -1096,7 +1096,7 @@ namespace SolbeTec.ResourcesLTS22
 
                         //Copy the underlying extension folder too
                         string extConvertPath = MacroExpansion.Expand(ResourceManager.GetExtensionPath(ext_model.id));
-                        string extNewPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), ext.GetDirectory());
+                        string extNewPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), ext.GetDirectory());
 
                         // The extension folder is copied only when it exists, using its own
                         // source-control action instead of globalAction.
@@ -1369,7 +1369,7 @@ namespace SolbeTec.ResourcesLTS22
 
                         string texConvertPath = ResourceManager.GetFontBitmapPath(modelFont.id, null, false);
                         // The font texture page goes to fonts/<name>/<name>.png.
-                        string texNewPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "fonts", font.name, font.name + ".png");
+                        string texNewPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "fonts", font.name, font.name + ".png");
 
                         globalAction.CopyFile(texConvertPath, texNewPath);
 
@@ -1387,7 +1387,7 @@ namespace SolbeTec.ResourcesLTS22
                         includedFile.filePath = modelIncludedFile.filePath;
                         
                         //Copy the included file
-                        string incConvertPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), includedFile.filePath, includedFile.name);
+                        string incConvertPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), includedFile.filePath, includedFile.name);
                         // The included file is copied from the old data file location into
                         // filePath/name under the new project directory.
                         string incNewPath = ResourceManager.GetDatafilePath(modelIncludedFile.id, null);
@@ -1674,7 +1674,7 @@ namespace SolbeTec.ResourcesLTS22
                         //Special check for inherited creation code (Console error when not inheriting CC but the path is empty or isn't valid anymore)
                         if (!modelRInstance.inheritCode && !string.IsNullOrEmpty(modelRInstance.creationCodeFile) && FileSystem.FileExists(ResourceManager.GetInstanceCreationCodePath(modelRInstance.m_ownerRoom.id, modelRInstance.id), null, null).wait() == FileError.OK /* has been set as string.Empty for [no file] */)
                         {
-                            string srcCCPath  = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "rooms", modelRInstance.m_ownerRoom.name, RalvoVel.GetFileName(ResourceManager.GetInstanceCreationCodePath(modelRInstance.m_ownerRoom.id, modelRInstance.id)));
+                            string srcCCPath  = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "rooms", modelRInstance.m_ownerRoom.name, FileAPIPath.GetFileName(ResourceManager.GetInstanceCreationCodePath(modelRInstance.m_ownerRoom.id, modelRInstance.id)));
                             string destCCPath = ResourceManager.GetInstanceCreationCodePath(modelRInstance.m_ownerRoom.id, modelRInstance.id);
 
                             if (rinstance.isDnd == true)
@@ -1805,7 +1805,7 @@ namespace SolbeTec.ResourcesLTS22
 
                         if (!string.IsNullOrWhiteSpace(room.creationCodeFile) && FileSystem.FileExists(ResourceManager.GetRoomCreationCodePath(modelRoom.id), null, null).wait() == FileError.OK /* has been set as string.Empty for [no file] */)
                         {
-                            string destPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), room.GetDirectory(null), room.creationCodeFile);
+                            string destPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), room.GetDirectory(null), room.creationCodeFile);
                             string srcPath = ResourceManager.GetRoomCreationCodePath(modelRoom.id);
 
                             if (room.isDnd)
@@ -1898,7 +1898,7 @@ namespace SolbeTec.ResourcesLTS22
 
                         //Copy the underlying gml file
 
-                        string destFile = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), script.GetDirectory(null), script.name + ".gml");
+                        string destFile = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), script.GetDirectory(null), script.name + ".gml");
                         string srcFile = ResourceManager.GetScriptPath(script_model.id);
 
                         if (script.isDnD == true)
@@ -1988,7 +1988,7 @@ namespace SolbeTec.ResourcesLTS22
 
                         //Copy the underlying glsl file(s)
 
-                        string shaderFile = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), shader.GetDirectory(null), shader.name);
+                        string shaderFile = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), shader.GetDirectory(null), shader.name);
                         globalAction.CopyFile( ResourceManager.GetFragmentPath(shader_model.id) , shaderFile + ".fsh");
                         globalAction.CopyFile( ResourceManager.GetVertexPath(shader_model.id)   , shaderFile + ".vsh");
 
@@ -2055,14 +2055,14 @@ namespace SolbeTec.ResourcesLTS22
                                         var spriteFrame = CheckAndFindReference(modelFrame.id, _project, false) as GMSpriteFrame;
 
                                         //Copy the png
-                                        string destPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), sprite.GetDirectory(null), modelFrame.compositeImage.FrameId.ToString() + ".png");
+                                        string destPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), sprite.GetDirectory(null), modelFrame.compositeImage.FrameId.ToString() + ".png");
                                         string srcPath = ResourceManager.GetImagePath(spriteModel.id, modelFrame.compositeImage.LayerId, modelFrame.compositeImage.FrameId);
                                         globalAction.CopyFile(srcPath, destPath);
 
                                         //Copy all layers too
                                         foreach (var img in modelFrame.images)
                                         {
-                                            destPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), sprite.GetDirectory(null), "layers", img.FrameId.ToString(), RalvoVel.GetFileName(ResourceManager.GetImagePath(spriteModel.id, img.LayerId, img.FrameId)));
+                                            destPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), sprite.GetDirectory(null), "layers", img.FrameId.ToString(), FileAPIPath.GetFileName(ResourceManager.GetImagePath(spriteModel.id, img.LayerId, img.FrameId)));
                                             srcPath = ResourceManager.GetImagePath(spriteModel.id, img.LayerId, img.FrameId);
                                             globalAction.CopyFile(srcPath, destPath);
                                         }
@@ -2083,7 +2083,7 @@ namespace SolbeTec.ResourcesLTS22
                                     spriteFrame.parent = sprite;
 
                                     //Copy the swf
-                                    string destPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", sprite.name, modelFrame.compositeImage.FrameId.ToString() + ".swf");
+                                    string destPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", sprite.name, modelFrame.compositeImage.FrameId.ToString() + ".swf");
                                     string srcPath = ResourceManager.GetImagePath(spriteModel.id, modelFrame.compositeImage.LayerId, modelFrame.compositeImage.FrameId);
                                     globalAction.CopyFile(srcPath, destPath);
 
@@ -2102,12 +2102,12 @@ namespace SolbeTec.ResourcesLTS22
                                     spriteFrame.parent = sprite;
 
                                     //Copy the json
-                                    string destPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", sprite.name, modelFrame.compositeImage.FrameId.ToString() + ".json");
+                                    string destPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", sprite.name, modelFrame.compositeImage.FrameId.ToString() + ".json");
                                     string srcPath = ResourceManager.GetImagePath(spriteModel.id, modelFrame.compositeImage.LayerId, modelFrame.compositeImage.FrameId);
                                     globalAction.CopyFile(srcPath, destPath);
 
                                     //...and the atlas
-                                    string atlasDestPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", sprite.name, modelFrame.compositeImage.FrameId.ToString() + ".atlas");
+                                    string atlasDestPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", sprite.name, modelFrame.compositeImage.FrameId.ToString() + ".atlas");
 
                                     //...the sheets
                                     List<string> sheets = ResourceManager.GetAssociatedImagePath(MVCFormat.eSpriteAssociatedFile.SpineTexture, spriteModel, modelFrame.id);
@@ -2119,7 +2119,7 @@ namespace SolbeTec.ResourcesLTS22
 
                                     foreach (var sheet in sheets)
                                     {
-                                        globalAction.CopyFile(sheet, RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", sprite.name, RalvoVel.GetFileName(sheet)));
+                                        globalAction.CopyFile(sheet, FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", sprite.name, FileAPIPath.GetFileName(sheet)));
                                     }
 
                                     ParentLinks.Add(spriteFrame, sprite);
@@ -2215,7 +2215,7 @@ namespace SolbeTec.ResourcesLTS22
                         // to that name in the sound's folder.
                         sound.soundFile = sound.name;
 
-                        string destPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), sound.GetDirectory(null), sound.name);
+                        string destPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), sound.GetDirectory(null), sound.name);
                         globalAction.CopyFile(ResourceManager.GetSoundPath(modelSound.id), destPath);
 
                         return sound;
@@ -2279,7 +2279,7 @@ namespace SolbeTec.ResourcesLTS22
 
                         //Copy over the tileset image, has been seen some project contain no associated tilesets texture, so ensure it exists first
 
-                        string destPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), ts.GetDirectory(), "output_tileset.png");
+                        string destPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), ts.GetDirectory(), "output_tileset.png");
                         string srcPath = ResourceManager.GetTileMapPath(tsModel.id);
 
                         // Some projects have no tileset image, so the copy is skipped when the
@@ -2311,7 +2311,7 @@ namespace SolbeTec.ResourcesLTS22
                             moment.evnt.parent = null;
 
                             //Copy over the script too
-                            string destCodePath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), timeline.GetDirectory(null), "moment_" + moment_model.moment + ".gml");
+                            string destCodePath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), timeline.GetDirectory(null), "moment_" + moment_model.moment + ".gml");
                             string srcCodePath = ResourceManager.GetTimelineCodePath(modelTimeline.id, moment_model.evnt.id, null);
 
                             if (moment.evnt.isDnD)
@@ -2384,7 +2384,7 @@ namespace SolbeTec.ResourcesLTS22
                             //Copy the underlying event code file
 
                             string srcName = ResourceManager.GetEventCodePath(modelObj.controller, mE.view, null);
-                            string srcFile = RalvoVel.GetFileName(srcName);
+                            string srcFile = FileAPIPath.GetFileName(srcName);
 
                             //collision events are named after the collision object
                             if ((int)eEventType.EvCollision == mE.eventtype)
@@ -2398,7 +2398,7 @@ namespace SolbeTec.ResourcesLTS22
 
                             }
 
-                            string destName = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), obj.GetDirectory(), srcFile);
+                            string destName = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), obj.GetDirectory(), srcFile);
 
                             string dummyName;
                             string dummySubgroup;
@@ -2866,8 +2866,8 @@ namespace SolbeTec.ResourcesLTS22
             name = name.Replace("Options", "");
             name = name.ToLower();
 
-            string srcPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(mProject)), "options", name);
-            string destPath = RalvoVel.Combine(RalvoVel.GetDirectoryName(ResourceManager.GetFullProjectPath(ResourceManager.ProjectController)), "options", name);
+            string srcPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(mProject)), "options", name);
+            string destPath = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ResourceManager.GetFullProjectPath(ResourceManager.ProjectController)), "options", name);
 
             // Nothing is copied when the old project has no folder for this options type.
             if (FileIO.CheckFolderExists(destPath))

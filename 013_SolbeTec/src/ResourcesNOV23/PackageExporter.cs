@@ -66,10 +66,10 @@ namespace SolbeTec.ResourcesNOV23
 		{
 			// Create a temporary file that we'll copy the package to before zipping
 			// all of it together.
-			m_tempDir = RalvoVel.Combine(Path.GetTempPath(), "package_" + TempRandom.Next());
+			m_tempDir = FileAPIPath.Combine(Path.GetTempPath(), "package_" + TempRandom.Next());
 			// The package folder is nested inside a randomly named temp folder.
 			// OnCreatePackageDone deletes m_tempDir as a whole, including this folder.
-			m_pkgDir = RalvoVel.Combine(m_tempDir, RalvoVel.GetFileName(_packageId));
+			m_pkgDir = FileAPIPath.Combine(m_tempDir, FileAPIPath.GetFileName(_packageId));
 			m_pkgDir = MacroExpansion.Expand(m_pkgDir);
 
 			// create the actual directory for the temporary folder
@@ -324,7 +324,7 @@ namespace SolbeTec.ResourcesNOV23
 			// Only one package type name exists, and it lines up with ePackageType.Asset.
 			meta.package_type = ms_packageTypeNames[0];
 			meta.ide_version = "2023.4.0.0";
-            string metaDest = RalvoVel.Combine(pkgDir, "metadata.json");
+            string metaDest = FileAPIPath.Combine(pkgDir, "metadata.json");
 			string json  = Newtonsoft.Json.JsonConvert.SerializeObject(meta, Newtonsoft.Json.Formatting.Indented);
 			FileSystem.WriteText(metaDest, json, eFileMode.Create).wait();
             _cb(true, null);
@@ -369,7 +369,7 @@ namespace SolbeTec.ResourcesNOV23
 		private void WritePackageFile(AssetPackage _pak, JobResultCallback _result)
 		{
 			// Save the package in the root directory
-			string dest = RalvoVel.Combine(m_pkgDir, kPackageFile);
+			string dest = FileAPIPath.Combine(m_pkgDir, kPackageFile);
 			var json = JsonHelper.Serialize(_pak);
 			json = JsonHelper.FormatJson(json, true);
 			FileSystem.WriteText(dest, json, (_res, _ud) =>
@@ -443,7 +443,7 @@ namespace SolbeTec.ResourcesNOV23
 				{
 					FileSystem.CreateDirectory(outputPath).wait();
 				}
-				dest = RalvoVel.Combine(outputPath, pkgName + ".yymps");
+				dest = FileAPIPath.Combine(outputPath, pkgName + ".yymps");
 			}
 			// Any existing file at the destination is deleted first, because
 			// ZipFile.CreateFromDirectory throws if the destination file already exists.
@@ -466,8 +466,8 @@ namespace SolbeTec.ResourcesNOV23
 			{
 				// copy the original assetpackage.yy outside of the .yymps file
 				// Save the package in the root directory
-				string kPackageFilePath = RalvoVel.Combine(m_pkgDir, kPackageFile);
-				var r = RalvoVel.Combine(outputPath, pkgName + "_"+kPackageFile);
+				string kPackageFilePath = FileAPIPath.Combine(m_pkgDir, kPackageFile);
+				var r = FileAPIPath.Combine(outputPath, pkgName + "_"+kPackageFile);
 				FileSystem.DeleteFile(r).wait();
 				FileSystem.CopyFile(kPackageFilePath, r).wait();
 			}

@@ -44,19 +44,19 @@ namespace SolbeTec.ResourcesNOV23
         private void CreateTempDirectories(string _packageName)
         {
             // Create temp directories.
-            m_tempRootDir = RalvoVel.Combine(DefaultMacros.TempConversionPath, _packageName) + "_" + Guid.NewGuid().ToString().Substring(0, 8);
+            m_tempRootDir = FileAPIPath.Combine(DefaultMacros.TempConversionPath, _packageName) + "_" + Guid.NewGuid().ToString().Substring(0, 8);
             m_tempRootDir = MacroExpansion.Expand(m_tempRootDir);
             // Removes any leftover folder at the same path before it is created again.
             FileSystem.DeleteDirectory(m_tempRootDir, null, null, FileOperation.Options.None).wait();
             FileSystem.CreateDirectory(m_tempRootDir, null, null).wait();
 
-            m_tempExtractDir = RalvoVel.Combine(m_tempRootDir, "extract");
+            m_tempExtractDir = FileAPIPath.Combine(m_tempRootDir, "extract");
             FileSystem.CreateDirectory(m_tempExtractDir, null, null).wait();
 
-            m_tempMVCDir = RalvoVel.Combine(m_tempRootDir, "mvc");
+            m_tempMVCDir = FileAPIPath.Combine(m_tempRootDir, "mvc");
             FileSystem.CreateDirectory(m_tempMVCDir, null, null).wait();
 
-            m_tempConvertedDir = RalvoVel.Combine(m_tempRootDir, "converted");
+            m_tempConvertedDir = FileAPIPath.Combine(m_tempRootDir, "converted");
             FileSystem.CreateDirectory(m_tempConvertedDir, null, null).wait();
         }
         ////////////////////////////////////////////////////////////////////////////////////////////
@@ -168,7 +168,7 @@ namespace SolbeTec.ResourcesNOV23
             FileSystem.GetFiles(m_tempExtractDir, "*.*", SearchOption.TopDirectoryOnly,
             (_result, _userData) => {
 
-                var filenames = ((string[])_result).ToList().Select(_f => { return RalvoVel.GetFileName(_f); });
+                var filenames = ((string[])_result).ToList().Select(_f => { return FileAPIPath.GetFileName(_f); });
 
                 // Detection order matters: a .yyp at the top level wins over assetpackage.yy,
                 // which wins over an .extension.gmx. Only the top level of the extracted folder is
@@ -233,7 +233,7 @@ namespace SolbeTec.ResourcesNOV23
         {
             // YYMP and GMEZ packages are first imported into an empty MVC project, then converted
             // to the current format.
-            m_tmpMVCProjPath = RalvoVel.Combine(m_tempMVCDir, "mvc.yyp");
+            m_tmpMVCProjPath = FileAPIPath.Combine(m_tempMVCDir, "mvc.yyp");
             ResourceManager.CreateEmptyMVCProject(m_tmpMVCProjPath);
 
             bool bNewProject = _newProjectFilepath != null;
@@ -262,7 +262,7 @@ namespace SolbeTec.ResourcesNOV23
         {
             m_gmxFile = new GMXFile();
 
-            m_tmpMVCProjPath = RalvoVel.Combine(m_tempMVCDir, "mvc.yyp");
+            m_tmpMVCProjPath = FileAPIPath.Combine(m_tempMVCDir, "mvc.yyp");
             ResourceManager.CreateEmptyMVCProject(m_tmpMVCProjPath);
 
             bool bNewProject = _newProjectFilepath != null;
@@ -475,8 +475,8 @@ namespace SolbeTec.ResourcesNOV23
                             string projectDir = MacroExpansion.Expand(DefaultMacros.ProjectDir);
                             // The "datafiles/" prefix is dropped for the source path, but kept for
                             // the destination, which sits under the project's datafiles folder.
-                            string srcPath = RalvoVel.Combine(_packageProjectFilePath, inclFile.filePath.Replace("datafiles/",""), inclFile.name);
-                            string destPath = RalvoVel.Combine(projectDir, inclFile.filePath, inclFile.name);
+                            string srcPath = FileAPIPath.Combine(_packageProjectFilePath, inclFile.filePath.Replace("datafiles/",""), inclFile.name);
+                            string destPath = FileAPIPath.Combine(projectDir, inclFile.filePath, inclFile.name);
                             // Both the source and destination paths come from included-file data
                             // in the package, so any path that resolves outside the package folder
                             // or the project folder is skipped rather than copied.
@@ -601,7 +601,7 @@ namespace SolbeTec.ResourcesNOV23
         void ReadPackageFile(JobResultCallback _result)
         {
             // Read the asset package file.
-            FileSystem.ReadText(RalvoVel.Combine(m_tempExtractDir, "assetpackage.yy"),
+            FileSystem.ReadText(FileAPIPath.Combine(m_tempExtractDir, "assetpackage.yy"),
                     (_res, _userData) => {
                         string errorString;
                         AssetPackage assetPackage = JsonHelper.Deserialize<AssetPackage>(_res as string, out errorString);
@@ -694,7 +694,7 @@ namespace SolbeTec.ResourcesNOV23
                 {
                     // The name is stripped twice to remove both ".gmx" and ".extension", so
                     // "MyExt.extension.gmx" gives "MyExt".
-                    return RalvoVel.GetFileNameWithoutExtension(RalvoVel.GetFileNameWithoutExtension(m_extensionGmxFile));
+                    return FileAPIPath.GetFileNameWithoutExtension(FileAPIPath.GetFileNameWithoutExtension(m_extensionGmxFile));
                 }
                 return string.Empty;
             }
@@ -839,7 +839,7 @@ namespace SolbeTec.ResourcesNOV23
                 m_gmxFile.OnLoadComplete += CompleteHandler;
 
                 // Resources are read from "<extension name>/Assets" under the extracted folder.
-                string gmxExtensionPath = RalvoVel.Combine(RalvoVel.Combine(_sourceDirectory, GMXExtensionName), "Assets");
+                string gmxExtensionPath = FileAPIPath.Combine(FileAPIPath.Combine(_sourceDirectory, GMXExtensionName), "Assets");
                 m_gmxFile.ImportExtensionResources(m_extensionResourceList, gmxExtensionPath);
             }
             else

@@ -168,7 +168,7 @@ namespace SolbeTec.ResourcesNOV23
 			// The project name comes from the save file name. For example, "C:/games/Foo.yyp"
 			// becomes "Foo".
 			mProject = new GMProject();
-			mProject.name = RalvoVel.GetFileNameWithoutExtension(_savePath);
+			mProject.name = FileAPIPath.GetFileNameWithoutExtension(_savePath);
 			mProject.defaultScriptType = MVC.ResourceManager.ProjectController.IsDnDProject ? eDefaultScriptType.DnD : eDefaultScriptType.GML;
 
 			mProject.AddOptions(_savePath);
@@ -378,7 +378,7 @@ namespace SolbeTec.ResourcesNOV23
 								// Macro paths are pointed at the new project before
 								// PostDeserialise, which may expand them.
 								DefaultMacros.ProjectFullFilePath = ProjectInfo.GetProjectPath(mProject);
-								DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(DefaultMacros.ProjectFullFilePath);
+								DefaultMacros.ProjectDir = FileAPIPath.GetDirectoryName(DefaultMacros.ProjectFullFilePath);
 
 								CurrentState = State.PostDeserialise;
 								#endregion
@@ -608,7 +608,7 @@ namespace SolbeTec.ResourcesNOV23
 					// source control action that ends straight away. This is separate from the
 					// shared globalAction.
 					string lSrc = MacroExpansion.Expand(MVC.ResourceManager.GetExtensionPath(lExtension.id));
-					string lDest = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), lExtensionRes.GetDirectory());
+					string lDest = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), lExtensionRes.GetDirectory());
 
 					// ↓ Copy extension folder and files
 					if (FileIO.CheckFolderExists(lSrc))
@@ -748,7 +748,7 @@ namespace SolbeTec.ResourcesNOV23
 							
 							string lOldPath = MVC.ResourceManager.GetEventCodePath(lObject.controller, lModelRes.view);
 
-							string lOldName = RalvoVel.GetFileName(lOldPath);
+							string lOldName = FileAPIPath.GetFileName(lOldPath);
 							// For collision events the code file name is rebuilt from the other
 							// object's name. If that object no longer exists, the old file name is
 							// kept.
@@ -762,8 +762,8 @@ namespace SolbeTec.ResourcesNOV23
 									lOldName = EventToString.GetEventName_Simple(lModelRes.eventtype, lModelRes.enumb, lModel.name) + ".gml";
 								}
 							}
-							string lDest = RalvoVel.Combine(
-								RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), 
+							string lDest = FileAPIPath.Combine(
+								FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), 
 								lObjectRes.GetDirectory(), 
 								lOldName
 								);
@@ -969,8 +969,8 @@ namespace SolbeTec.ResourcesNOV23
 						// If there is a creation code, we need to copy it over
 						if (!string.IsNullOrWhiteSpace(roomRes.creationCodeFile) && FileSystem.FileExists(MVC.ResourceManager.GetRoomCreationCodePath(room.id)).wait() == PathExistsEnum.File)
 						{
-							string lDest = RalvoVel.Combine(
-								RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), 
+							string lDest = FileAPIPath.Combine(
+								FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), 
 								roomRes.GetDirectory(), 
 								roomRes.creationCodeFile
 							);
@@ -1188,11 +1188,11 @@ namespace SolbeTec.ResourcesNOV23
 							FileSystem.FileExists(MVC.ResourceManager.GetInstanceCreationCodePath(lModelRes.m_ownerRoom.id, lModelRes.id)).wait() == PathExistsEnum.File)
 						{
 							// ↑ This is dubious... might have to give away instance cc on different folder
-							string lDest = RalvoVel.Combine(
-								RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), 
+							string lDest = FileAPIPath.Combine(
+								FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), 
 								"rooms", 
 								lModelRes.m_ownerRoom.name,
-								RalvoVel.GetFileName(MVC.ResourceManager.GetInstanceCreationCodePath(lModelRes.m_ownerRoom.id, lModelRes.id)));
+								FileAPIPath.GetFileName(MVC.ResourceManager.GetInstanceCreationCodePath(lModelRes.m_ownerRoom.id, lModelRes.id)));
 							string lSrc = MVC.ResourceManager.GetInstanceCreationCodePath(lModelRes.m_ownerRoom.id, lModelRes.id);
 
 							if (lResource.isDnd)
@@ -1390,7 +1390,7 @@ namespace SolbeTec.ResourcesNOV23
 						lResource.isCompatibility = lModelRes.IsCompatibility;
 						lResource.isDnD = lModelRes.IsDnD;
 
-						string lDest = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), lResource.GetDirectory(), lResource.name + ".gml");
+						string lDest = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), lResource.GetDirectory(), lResource.name + ".gml");
 						string lSrc = MVC.ResourceManager.GetScriptPath(lModelRes.id);
 						
 						// DnD scripts are first rewritten into the destination file and then
@@ -1427,7 +1427,7 @@ namespace SolbeTec.ResourcesNOV23
 							default: lResource.type = SolbeTec.eShaderType.GLSLES; break; // ← Set default
 						}
 						
-						string lDest = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), lResource.GetDirectory(), lResource.name);
+						string lDest = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), lResource.GetDirectory(), lResource.name);
 						globalAction.CopyFile(MVC.ResourceManager.GetFragmentPath(lModelRes.id), lDest + ".fsh");
 						globalAction.CopyFile(MVC.ResourceManager.GetVertexPath(lModelRes.id), lDest + ".vsh");
 						
@@ -1503,7 +1503,7 @@ namespace SolbeTec.ResourcesNOV23
 											GMSpriteFrame lRes = CheckAndFindReference(lFrameRes.id, _project, false) as GMSpriteFrame;
 											
 											// ↑ This is the auto-generated composite images
-											string lDest = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), lResource.GetDirectory(), lFrameRes.compositeImage.FrameId + ".png");
+											string lDest = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), lResource.GetDirectory(), lFrameRes.compositeImage.FrameId + ".png");
 											
 											globalAction.CopyFile(
 												MVC.ResourceManager.GetImagePath(lModelRes.id, lFrameRes.compositeImage.LayerId, lFrameRes.compositeImage.FrameId), 
@@ -1512,10 +1512,10 @@ namespace SolbeTec.ResourcesNOV23
 											
 											foreach (GMSpriteImage_Model lImgRes in lFrameRes.images)
 											{
-												lDest = RalvoVel.Combine(
-												RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), 
+												lDest = FileAPIPath.Combine(
+												FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), 
 												lResource.GetDirectory(), "layers", lImgRes.FrameId.ToString(),
-												RalvoVel.GetFileName(MVC.ResourceManager.GetImagePath(lModelRes.id, lImgRes.LayerId, lImgRes.FrameId))
+												FileAPIPath.GetFileName(MVC.ResourceManager.GetImagePath(lModelRes.id, lImgRes.LayerId, lImgRes.FrameId))
 												);
 												globalAction.CopyFile(
 													MVC.ResourceManager.GetImagePath(lModelRes.id, lImgRes.LayerId, lImgRes.FrameId),
@@ -1537,7 +1537,7 @@ namespace SolbeTec.ResourcesNOV23
 										lRes.parent = lResource;
 										
 										// ↑ Need to copy the SWF file itself
-										string lDest = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", lResource.name, lFrameRes.compositeImage.FrameId + ".swf");
+										string lDest = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", lResource.name, lFrameRes.compositeImage.FrameId + ".swf");
 										globalAction.CopyFile( MVC.ResourceManager.GetImagePath(lModelRes.id, lFrameRes.compositeImage.LayerId, lFrameRes.compositeImage.FrameId), lDest);
 
 										ParentLinks.Add(lRes, lResource);
@@ -1553,10 +1553,10 @@ namespace SolbeTec.ResourcesNOV23
 
 										// ↑ Gather all associated files first
 										// ↓ Spine JSON
-										string lJson = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", lResource.name, lFrameRes.compositeImage.FrameId + ".json");
+										string lJson = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", lResource.name, lFrameRes.compositeImage.FrameId + ".json");
 
 										// ↓ Spine Atlas
-										string lAtlas = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", lResource.name, lFrameRes.compositeImage.FrameId + ".atlas");
+										string lAtlas = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", lResource.name, lFrameRes.compositeImage.FrameId + ".atlas");
 
 										// ↓ Spine Textures
 										List<string> lTextures = MVC.ResourceManager.GetAssociatedImagePath(eSpriteAssociatedFile.SpineTexture, lModelRes, lFrameRes.id);
@@ -1570,7 +1570,7 @@ namespace SolbeTec.ResourcesNOV23
 										foreach (string lTexture in lTextures)
 										{
 											// ↓ Copy texture file
-											globalAction.CopyFile(lTexture, RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", lResource.name, RalvoVel.GetFileName(lTexture)));
+											globalAction.CopyFile(lTexture, FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", lResource.name, FileAPIPath.GetFileName(lTexture)));
 										}
 
 										ParentLinks.Add(lRes, lResource);
@@ -1990,7 +1990,7 @@ namespace SolbeTec.ResourcesNOV23
 						soundRes.soundFile = soundRes.name;
 
 						{
-							string lSoundFile = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), soundRes.GetDirectory(), soundRes.name);
+							string lSoundFile = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), soundRes.GetDirectory(), soundRes.name);
 							
 							globalAction.CopyFile(MVC.ResourceManager.GetSoundPath(sound.id), lSoundFile);
 						}
@@ -2182,7 +2182,7 @@ namespace SolbeTec.ResourcesNOV23
 						lResource.TTFName = lModelRes.TTFName;
 
 						// The font bitmap is copied to fonts/<name>/<name>.png.
-						string lDest = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "fonts", lResource.name, lResource.name + ".png");
+						string lDest = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "fonts", lResource.name, lResource.name + ".png");
 						globalAction.CopyFile(MVC.ResourceManager.GetFontBitmapPath(lModelRes.id), lDest);
 						
 						return lResource;
@@ -2278,7 +2278,7 @@ namespace SolbeTec.ResourcesNOV23
 
 						// ↓ Tilemap bitmap export
 						{
-							string lDest = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), tileSetRes.GetDirectory(), "output_tileset.png");
+							string lDest = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), tileSetRes.GetDirectory(), "output_tileset.png");
 
 							string lSrc = MVC.ResourceManager.GetTileMapPath(tileSet.id);
 
@@ -2325,7 +2325,7 @@ namespace SolbeTec.ResourcesNOV23
 						
 						// The file goes to <project>/<filePath>/<fileName>, keeping the old
 						// datafile sub-path.
-						string lDest = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), lResource.filePath, lResource.name);
+						string lDest = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), lResource.filePath, lResource.name);
 						
 						globalAction.CopyFile(MVC.ResourceManager.GetDatafilePath(lModelRes.id), lDest);
 
@@ -2340,7 +2340,7 @@ namespace SolbeTec.ResourcesNOV23
 
 						lResource.name = lModelRes.resourceName();
 						
-						string lDest = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), lResource.GetDirectory(), lResource.GetNotesPath());
+						string lDest = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), lResource.GetDirectory(), lResource.GetNotesPath());
 						
 						globalAction.CopyFile(MVC.ResourceManager.GetNotesPath(lModelRes.id), lDest);
 
@@ -2368,7 +2368,7 @@ namespace SolbeTec.ResourcesNOV23
 
 							// Moment code is written as moment_<n>.gml. For example, moment 30
 							// becomes moment_30.gml.
-							string lDest = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), lResource.GetDirectory(), "moment_" + lMomentRes.moment + ".gml");
+							string lDest = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), lResource.GetDirectory(), "moment_" + lMomentRes.moment + ".gml");
 							string lSrc = MVC.ResourceManager.GetTimelineCodePath(lModelRes.id, lMomentRes.evnt.id);
 
 							if (lRes.evnt.isDnD)
@@ -2797,9 +2797,9 @@ namespace SolbeTec.ResourcesNOV23
 			lOptionsTypeName = lOptionsTypeName.Replace("Options", "");
 			lOptionsTypeName = lOptionsTypeName.ToLower();
 
-			string lDest = RalvoVel.Combine(RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(mProject)), "options", lOptionsTypeName);
-			string lSrc = RalvoVel.Combine(
-				RalvoVel.GetDirectoryName(MVC.ResourceManager.GetFullProjectPath(MVC.ResourceManager.ProjectController)), 
+			string lDest = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(mProject)), "options", lOptionsTypeName);
+			string lSrc = FileAPIPath.Combine(
+				FileAPIPath.GetDirectoryName(MVC.ResourceManager.GetFullProjectPath(MVC.ResourceManager.ProjectController)), 
 				"options",
 				lOptionsTypeName
 				);

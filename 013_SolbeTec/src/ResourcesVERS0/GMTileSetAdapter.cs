@@ -46,7 +46,7 @@ namespace SolbeTec.Resources
             if (_data == null || _width <= 0 || _height <= 0)
                 return;
 
-            var image = new TelvoTia(_width, _height);
+            var image = new ImageFile(_width, _height);
             Buffer.BlockCopy(_data, 0, image.Pixels, 0, _width * _height * 4);
             string path = GeneratedTileMap();
             FileIO.CreateFolder(FileIO.FolderName(path));

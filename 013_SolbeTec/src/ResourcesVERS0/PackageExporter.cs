@@ -56,8 +56,8 @@ public partial class PackageExporter
     {
         // A random name keeps concurrent exports from sharing a directory. This call replaces
         // m_tempDir and m_pkgDir.
-        m_tempDir = RalvoVel.Combine(Path.GetTempPath(), "package_" + TempRandom.Next());
-        m_pkgDir = RalvoVel.Combine(m_tempDir, RalvoVel.GetFileName(_packageId));
+        m_tempDir = FileAPIPath.Combine(Path.GetTempPath(), "package_" + TempRandom.Next());
+        m_pkgDir = FileAPIPath.Combine(m_tempDir, FileAPIPath.GetFileName(_packageId));
         m_pkgDir = MacroExpansion.Expand(m_pkgDir);
         FileSystem.CreateDirectory(m_pkgDir).wait();
         Log.WriteLine(eLog.Verbose, "Created package dir:{0}", MacroExpansion.Expand(m_pkgDir));
@@ -228,7 +228,7 @@ public partial class PackageExporter
         {
             jobQueue.AddJob("WritePrefabMetadata", cb =>
             {
-                FileSystem.WriteText(RalvoVel.Combine(pkgDir, "prefab.json"), JsonConvert.SerializeObject(exportProject.mPrefabMetadata, Newtonsoft.Json.Formatting.Indented), eFileMode.Create).wait();
+                FileSystem.WriteText(FileAPIPath.Combine(pkgDir, "prefab.json"), JsonConvert.SerializeObject(exportProject.mPrefabMetadata, Newtonsoft.Json.Formatting.Indented), eFileMode.Create).wait();
                 cb(true, null);
             });
         }
@@ -390,7 +390,7 @@ public partial class PackageExporter
         pdata.ide_version = "2023.4.0.0";
 
         {
-            string pkgMetaFile = RalvoVel.Combine(pkgDir, PackageMetaData.Filename);
+            string pkgMetaFile = FileAPIPath.Combine(pkgDir, PackageMetaData.Filename);
             string pkgMetaContent = JsonConvert.SerializeObject(pdata, Newtonsoft.Json.Formatting.Indented);
             FileSystem.WriteText(pkgMetaFile, pkgMetaContent, eFileMode.Create).wait();
         }
@@ -483,7 +483,7 @@ public partial class PackageExporter
                 FileSystem.CreateDirectory(exportDirLocation).wait();
             }
 
-            packageSavePath = RalvoVel.Combine(exportDirLocation,
+            packageSavePath = FileAPIPath.Combine(exportDirLocation,
                 fileName + ".yymps");
         }
 
@@ -497,8 +497,8 @@ public partial class PackageExporter
         if (!m_bLocalPackage)
         {
             //And copy the .yy to a match file in the output folder
-            string projSrc = RalvoVel.Combine(m_pkgDir, kPackageFile);
-            string projDst = RalvoVel.Combine(exportDirLocation, fileName + "_assetpackage.yy");
+            string projSrc = FileAPIPath.Combine(m_pkgDir, kPackageFile);
+            string projDst = FileAPIPath.Combine(exportDirLocation, fileName + "_assetpackage.yy");
             FileSystem.DeleteFile(projDst, null, null, 0, null).wait();
             FileSystem.CopyFile(projSrc, projDst).wait();
         }

@@ -54,15 +54,15 @@ namespace SolbeTec.Resources
 
         private void CreateTempDirectories(string _packageName)
         {
-            m_tempRootDir = RalvoVel.Combine(DefaultMacros.TempConversionPath, _packageName) + "_" + (System.Guid.NewGuid().ToString().Substring(0, 8));
+            m_tempRootDir = FileAPIPath.Combine(DefaultMacros.TempConversionPath, _packageName) + "_" + (System.Guid.NewGuid().ToString().Substring(0, 8));
             m_tempRootDir = MacroExpansion.Expand(m_tempRootDir);
             FileSystem.DeleteDirectory(m_tempRootDir).wait();
             FileSystem.CreateDirectory(m_tempRootDir).wait();
-            m_tempExtractDir = RalvoVel.Combine(m_tempRootDir, "extract");
+            m_tempExtractDir = FileAPIPath.Combine(m_tempRootDir, "extract");
             FileSystem.CreateDirectory(m_tempExtractDir).wait();
-            m_tempMVCDir = RalvoVel.Combine(m_tempRootDir, "mvc");
+            m_tempMVCDir = FileAPIPath.Combine(m_tempRootDir, "mvc");
             FileSystem.CreateDirectory(m_tempMVCDir).wait();
-            m_tempConvertedDir = RalvoVel.Combine(m_tempRootDir, "converted");
+            m_tempConvertedDir = FileAPIPath.Combine(m_tempRootDir, "converted");
             FileSystem.CreateDirectory(m_tempConvertedDir).wait();
         }
 
@@ -145,7 +145,7 @@ namespace SolbeTec.Resources
 
             FileSystem.GetFiles(m_tempExtractDir, "*.*", System.IO.SearchOption.TopDirectoryOnly, (object _result, object _userData) =>
             {
-                List<string> fileNames = (_result as string[]).Select((_f) => { return RalvoVel.GetFileName(_f); }).ToList();
+                List<string> fileNames = (_result as string[]).Select((_f) => { return FileAPIPath.GetFileName(_f); }).ToList();
 
                 // check for .yyp file
                 if (null != fileNames.Find(_fname => _fname.EndsWith(".yyp", StringComparison.OrdinalIgnoreCase)))
@@ -204,7 +204,7 @@ namespace SolbeTec.Resources
         /// </summary>
         private void ImportYYMP( PackageInfo _asset, string _newProjectFilepath)
         {
-            m_tmpMVCProjPath = RalvoVel.Combine(m_tempMVCDir, "mvc.yyp");
+            m_tmpMVCProjPath = FileAPIPath.Combine(m_tempMVCDir, "mvc.yyp");
             MVC.ResourceManager.CreateEmptyMVCProject(m_tmpMVCProjPath);
             bool bConvertMVC = (null != _newProjectFilepath);
 
@@ -229,7 +229,7 @@ namespace SolbeTec.Resources
         {
             m_gmxFile = new GMX.GMXFile();
 
-            m_tmpMVCProjPath = RalvoVel.Combine(m_tempMVCDir, "mvc.yyp");
+            m_tmpMVCProjPath = FileAPIPath.Combine(m_tempMVCDir, "mvc.yyp");
             MVC.ResourceManager.CreateEmptyMVCProject(m_tmpMVCProjPath);
             bool bConvertMVC = (null != _newProjectFilepath);
 
@@ -427,8 +427,8 @@ namespace SolbeTec.Resources
                         if ( incfile.filePath.StartsWith("datafiles/Tutoria.Resources")  || incfile.filePath.StartsWith("datafiles/TutorialContent"))
                         {
                             string projectDir = SolbeTec.Core.Utils.MacroExpansion.Expand(DefaultMacros.ProjectDir);
-                            string srcPath = RalvoVel.Combine(_packageProjectFilePath, incfile.filePath.Replace("datafiles/", ""), incfile.name);
-                            string destPath = RalvoVel.Combine(projectDir, incfile.filePath, incfile.name);
+                            string srcPath = FileAPIPath.Combine(_packageProjectFilePath, incfile.filePath.Replace("datafiles/", ""), incfile.name);
+                            string destPath = FileAPIPath.Combine(projectDir, incfile.filePath, incfile.name);
                             // Entry paths come from the package, so a path that climbs out through
                             // ".." must not read outside the package or write outside the current
                             // project.
@@ -538,7 +538,7 @@ namespace SolbeTec.Resources
 
         void ReadPackageFile(JobResultCallback _result)
         {
-            string path = SolbeTec.Core.Utils.RalvoVel.Combine(m_tempExtractDir, "assetpackage.yy");
+            string path = SolbeTec.Core.Utils.FileAPIPath.Combine(m_tempExtractDir, "assetpackage.yy");
             FileSystem.ReadText(path, (object _res, object _userData) =>
             {
                 string errorMessage;
@@ -632,7 +632,7 @@ namespace SolbeTec.Resources
                 {
                     // The extension is removed twice to strip both parts of the double extension.
                     // For example, "Foo.extension.gmx" becomes "Foo".
-                    ret = RalvoVel.GetFileNameWithoutExtension(RalvoVel.GetFileNameWithoutExtension(m_extensionGmxFile));
+                    ret = FileAPIPath.GetFileNameWithoutExtension(FileAPIPath.GetFileNameWithoutExtension(m_extensionGmxFile));
                 }
                 return ret;
             }
@@ -765,7 +765,7 @@ namespace SolbeTec.Resources
                 m_gmxFile.OnLoadComplete += loadCompleteFunc;
 
                 // Resource files are expected under "<extract>/<extension name>/Assets".
-                string assetDirectory = RalvoVel.Combine(RalvoVel.Combine(_sourceDirectory, GMXExtensionName), "Assets");
+                string assetDirectory = FileAPIPath.Combine(FileAPIPath.Combine(_sourceDirectory, GMXExtensionName), "Assets");
                 m_gmxFile.ImportExtensionResources(m_extensionResourceList, assetDirectory);
             }
             else

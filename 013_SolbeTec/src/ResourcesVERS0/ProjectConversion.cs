@@ -169,7 +169,7 @@ namespace SolbeTec.Resources
                 OrderedResources = MVC.ResourceManager.ProjectController.resources.Keys.ToList();
 
             mProject = new GMProject();
-            mProject.name = Utils.RalvoVel.GetFileNameWithoutExtension(_savePath);
+            mProject.name = Utils.FileAPIPath.GetFileNameWithoutExtension(_savePath);
             mProject.defaultScriptType = MVC.ResourceManager.ProjectController.IsDnDProject ? eDefaultScriptType.GMLVisual : eDefaultScriptType.GML;
 
             mProject.AddOptions(_savePath);
@@ -364,7 +364,7 @@ namespace SolbeTec.Resources
                             });
 
                             DefaultMacros.ProjectFullFilePath = ProjectInfo.GetProjectPath(mProject);
-                            DefaultMacros.ProjectDir = Utils.RalvoVel.GetDirectoryName(DefaultMacros.ProjectFullFilePath);
+                            DefaultMacros.ProjectDir = Utils.FileAPIPath.GetDirectoryName(DefaultMacros.ProjectFullFilePath);
                             CurrentState = State.PostDeserialise;
                             break;
 
@@ -536,8 +536,8 @@ namespace SolbeTec.Resources
                     // of the new project.
                     sound.soundFile = sound.name;
 
-                    string soundpath = Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project));
-                    soundpath = Utils.RalvoVel.Combine(soundpath, sound.GetDirectory(), sound.name);
+                    string soundpath = Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project));
+                    soundpath = Utils.FileAPIPath.Combine(soundpath, sound.GetDirectory(), sound.name);
                     globalAction.CopyFile(MVC.ResourceManager.GetSoundPath(snd.id), soundpath);
 
                     return sound;
@@ -553,7 +553,7 @@ namespace SolbeTec.Resources
                     script.isCompatibility = scr.IsCompatibility;
                     script.isDnD = scr.IsDnD;
 
-                    string saveLocation = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), script.GetDirectory(), script.name + ".gml");
+                    string saveLocation = Utils.FileAPIPath.Combine(Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), script.GetDirectory(), script.name + ".gml");
                     string srcLocation = MVC.ResourceManager.GetScriptPath(scr.id);
                     // A DnD script is written to its destination with apply-to GUIDs replaced by
                     // names first. That output is then read back as the source for the function
@@ -598,7 +598,7 @@ namespace SolbeTec.Resources
                             break;
                     };
 
-                    string saveLocation = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), shader.GetDirectory(), shader.name);
+                    string saveLocation = Utils.FileAPIPath.Combine(Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), shader.GetDirectory(), shader.name);
                     globalAction.CopyFile(MVC.ResourceManager.GetFragmentPath(shd.id), saveLocation + ".fsh" );
                     globalAction.CopyFile(MVC.ResourceManager.GetVertexPath(shd.id), saveLocation + ".vsh" );
 
@@ -667,16 +667,16 @@ namespace SolbeTec.Resources
                                 {
                                     GMSpriteFrame res = CheckAndFindReference(frame.id, _project, false) as GMSpriteFrame;
 
-                                    string baseSavePath = Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project));
+                                    string baseSavePath = Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project));
                                     // The composite image is saved as "<frameId>.png" in the
                                     // sprite directory. Each layer image goes under
                                     // "layers/<frameId>/" and keeps its original file name.
-                                    string imageSavePath = Utils.RalvoVel.Combine(baseSavePath, sprite.GetDirectory(), frame.compositeImage.FrameId + ".png");
+                                    string imageSavePath = Utils.FileAPIPath.Combine(baseSavePath, sprite.GetDirectory(), frame.compositeImage.FrameId + ".png");
                                     globalAction.CopyFile(MVC.ResourceManager.GetImagePath(spr.id, frame.compositeImage.LayerId, frame.compositeImage.FrameId), imageSavePath);
 
                                     foreach (MVCFormat.GMSpriteImage_Model img in frame.images)
                                     {
-                                        string adjustedSavePath = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), sprite.GetDirectory(), "layers", img.FrameId.ToString(), Utils.RalvoVel.GetFileName(MVC.ResourceManager.GetImagePath(spr.id, img.LayerId, img.FrameId)));
+                                        string adjustedSavePath = Utils.FileAPIPath.Combine(Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), sprite.GetDirectory(), "layers", img.FrameId.ToString(), Utils.FileAPIPath.GetFileName(MVC.ResourceManager.GetImagePath(spr.id, img.LayerId, img.FrameId)));
                                         globalAction.CopyFile(MVC.ResourceManager.GetImagePath(spr.id, img.LayerId, img.FrameId), adjustedSavePath);
                                     }
 
@@ -692,8 +692,8 @@ namespace SolbeTec.Resources
                                 GMSpriteFrame spineObject = CheckAndFindReference(frame.id, _project, false) as GMSpriteFrame;
                                 spineObject.parent = sprite;
 
-                                string baseSavePath = Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project));
-                                string spinePath = Utils.RalvoVel.Combine(baseSavePath, "sprites", sprite.name, frame.compositeImage.FrameId + ".swf");
+                                string baseSavePath = Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project));
+                                string spinePath = Utils.FileAPIPath.Combine(baseSavePath, "sprites", sprite.name, frame.compositeImage.FrameId + ".swf");
                                 globalAction.CopyFile(MVC.ResourceManager.GetImagePath(spr.id, frame.compositeImage.LayerId, frame.compositeImage.FrameId), spinePath);
             
                                 ParentLinks.Add(spineObject, sprite);
@@ -705,9 +705,9 @@ namespace SolbeTec.Resources
                                 GMSpriteFrame spineObject = CheckAndFindReference(frame.id, _project, false) as GMSpriteFrame;
                                 spineObject.parent = sprite;
 
-                                string baseSavePath = Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project));
-                                string spinePath = Utils.RalvoVel.Combine(baseSavePath, "sprites", sprite.name, frame.compositeImage.FrameId + ".json");
-                                string atlasPath = Utils.RalvoVel.Combine(baseSavePath, "sprites", sprite.name, frame.compositeImage.FrameId + ".atlas");
+                                string baseSavePath = Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project));
+                                string spinePath = Utils.FileAPIPath.Combine(baseSavePath, "sprites", sprite.name, frame.compositeImage.FrameId + ".json");
+                                string atlasPath = Utils.FileAPIPath.Combine(baseSavePath, "sprites", sprite.name, frame.compositeImage.FrameId + ".atlas");
 
                                 List<string> spinefiles = MVC.ResourceManager.GetAssociatedImagePath(MVCFormat.eSpriteAssociatedFile.SpineTexture, spr, frame.id);
                                     
@@ -716,7 +716,7 @@ namespace SolbeTec.Resources
                                 // texture file keeps its own name inside the sprite folder.
                                 globalAction.CopyFile(MVC.ResourceManager.GetAssociatedImagePath(MVCFormat.eSpriteAssociatedFile.Atlas, spr, frame.id)[0], atlasPath);
                                 foreach (string spinefile in spinefiles)
-                                    globalAction.CopyFile(spinefile, Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", sprite.name, Utils.RalvoVel.GetFileName(spinefile)));
+                                    globalAction.CopyFile(spinefile, Utils.FileAPIPath.Combine(Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "sprites", sprite.name, Utils.FileAPIPath.GetFileName(spinefile)));
                                 ParentLinks.Add(spineObject, sprite);
                                 sprite.frames.Add(spineObject);
                             }break;
@@ -869,7 +869,7 @@ namespace SolbeTec.Resources
                     tileSet.tileyoff = tile.tileyoff;
                     tileSet.tile_count = tile.tile_count;
 
-                    string saveLocation = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), tileSet.GetDirectory(), "output_tileset.png");
+                    string saveLocation = Utils.FileAPIPath.Combine(Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), tileSet.GetDirectory(), "output_tileset.png");
                     // The tileset image is copied only when the source file exists.
                     if (FileError.OK == FileSystem.FileExists(MVC.ResourceManager.GetTileMapPath(tile.id)).wait())
                         globalAction.CopyFile(MVC.ResourceManager.GetTileMapPath(tile.id), saveLocation);
@@ -989,7 +989,7 @@ namespace SolbeTec.Resources
                     // Extension and File association has been fixed up, we now need to copy the extension folder to the project.
                     string source = Utils.MacroExpansion.Expand(MVC.ResourceManager.GetExtensionPath(extension.id));
 
-                    string dest = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), newExtension.GetDirectory());
+                    string dest = Utils.FileAPIPath.Combine(Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), newExtension.GetDirectory());
                     if (FileIO.CheckFolderExists(source))
                     {
                         SourceControlAction action = new SourceControlAction("ProjectConversion::CopyExtensionFiles", null);
@@ -1236,7 +1236,7 @@ namespace SolbeTec.Resources
                     font.TTFName = fnt.TTFName;
 
                     // Do the actual copy of the bitmap now that we have the final font name.
-                    string saveLocation = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "fonts", font.name, font.name + ".png");
+                    string saveLocation = Utils.FileAPIPath.Combine(Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "fonts", font.name, font.name + ".png");
                     globalAction.CopyFile(MVC.ResourceManager.GetFontBitmapPath(fnt.id), saveLocation);
 
                     return font;
@@ -1252,7 +1252,7 @@ namespace SolbeTec.Resources
                     included.CopyToMask = file.CopyToMask;
                     included.filePath = file.filePath;
 
-                    string savepath = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), included.filePath, included.name);
+                    string savepath = Utils.FileAPIPath.Combine(Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), included.filePath, included.name);
                     globalAction.CopyFile(MVC.ResourceManager.GetDatafilePath(file.id), savepath);
 
                     return included;
@@ -1266,7 +1266,7 @@ namespace SolbeTec.Resources
 
                     gmnotes.name = notes.resourceName();
 
-                    string savepath = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), gmnotes.GetDirectory(), gmnotes.GetNotesPath());
+                    string savepath = Utils.FileAPIPath.Combine(Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), gmnotes.GetDirectory(), gmnotes.GetNotesPath());
                     globalAction.CopyFile(MVC.ResourceManager.GetNotesPath(notes.id), savepath);
                     return gmnotes;
                 }
@@ -1549,7 +1549,7 @@ namespace SolbeTec.Resources
                         {
                             if (FileError.OK == FileSystem.FileExists(MVC.ResourceManager.GetRoomCreationCodePath(rm.id)).wait())
                             {
-                                string savePath = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), room.GetDirectory(), room.creationCodeFile);
+                                string savePath = Utils.FileAPIPath.Combine(Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), room.GetDirectory(), room.creationCodeFile);
                                 string ccPath = MVC.ResourceManager.GetRoomCreationCodePath(rm.id);
                                 if (room.isDnd)
                                     ConvertDnDApplyTos("RoomCC", ccPath, savePath);
@@ -1636,7 +1636,7 @@ namespace SolbeTec.Resources
                             GMEvent linked = CheckAndFindReference(evnt.id, _project, false) as GMEvent;
 
                             string oldFilePath = MVC.ResourceManager.GetEventCodePath(obj.controller, evnt.view);
-                            string eventName = Utils.RalvoVel.GetFileName(oldFilePath);
+                            string eventName = Utils.FileAPIPath.GetFileName(oldFilePath);
 
                             // CollisionEvents are the name of the object, and not the name of the file as per settings
                             if (4 == evnt.eventtype)
@@ -1645,7 +1645,7 @@ namespace SolbeTec.Resources
                                 if (collisionObj != null)
                                     eventName = EventToString.GetEventName_Simple(evnt.eventtype, evnt.enumb, collisionObj.name) + ".gml";
                             }
-                            string saveLocation = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), object2.GetDirectory(), eventName);
+                            string saveLocation = Utils.FileAPIPath.Combine(Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), object2.GetDirectory(), eventName);
                             string srcLocation = oldFilePath;
                             // Every event file goes through apply-to replacement, DnD or not. The
                             // short name is used as the parse function name.
@@ -1877,7 +1877,7 @@ namespace SolbeTec.Resources
                         {
                             if (FileError.OK == FileSystem.FileExists(MVC.ResourceManager.GetInstanceCreationCodePath(instance.m_ownerRoom.id, instance.id)).wait()) // If exists, save off
                             {
-                                string savePath = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "rooms", instance.m_ownerRoom.name ,Utils.RalvoVel.GetFileName(MVC.ResourceManager.GetInstanceCreationCodePath(instance.m_ownerRoom.id, instance.id)));
+                                string savePath = Utils.FileAPIPath.Combine(Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), "rooms", instance.m_ownerRoom.name ,Utils.FileAPIPath.GetFileName(MVC.ResourceManager.GetInstanceCreationCodePath(instance.m_ownerRoom.id, instance.id)));
                                 string cciPath = MVC.ResourceManager.GetInstanceCreationCodePath(instance.m_ownerRoom.id, instance.id);
                                 if (result.isDnd)
                                     ConvertDnDApplyTos("InstanceCC", cciPath, savePath);
@@ -2018,7 +2018,7 @@ namespace SolbeTec.Resources
 
                         // Each moment's code file is named after its moment number. For example,
                         // moment 30 becomes moment_30.gml.
-                        string saveLocation = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), timeline.GetDirectory(), "moment_" + moment.moment.ToString() + ".gml");
+                        string saveLocation = Utils.FileAPIPath.Combine(Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(_project)), timeline.GetDirectory(), "moment_" + moment.moment.ToString() + ".gml");
                         string srcLocation = MVC.ResourceManager.GetTimelineCodePath(time.id, moment.evnt.id);
                         if (newMoment.evnt.isDnD)
                             ConvertDnDApplyTos("moment", srcLocation, saveLocation);
@@ -2538,10 +2538,10 @@ namespace SolbeTec.Resources
         optionsName = optionsName.Replace("Options", "");
         optionsName = optionsName.ToLower();
 
-        string adjustedFolderPath = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(ProjectInfo.GetProjectPath(mProject)), "options", optionsName);
+        string adjustedFolderPath = Utils.FileAPIPath.Combine(Utils.FileAPIPath.GetDirectoryName(ProjectInfo.GetProjectPath(mProject)), "options", optionsName);
 
         // Ensure that the user configurable options are also copied over here, WE OVERWRITE!
-        string internalFolder = Utils.RalvoVel.Combine(Utils.RalvoVel.GetDirectoryName(MVC.ResourceManager.GetFullProjectPath(MVC.ResourceManager.ProjectController)), "options", optionsName);
+        string internalFolder = Utils.FileAPIPath.Combine(Utils.FileAPIPath.GetDirectoryName(MVC.ResourceManager.GetFullProjectPath(MVC.ResourceManager.ProjectController)), "options", optionsName);
         if (FileIO.CheckFolderExists(internalFolder))
         {
             SourceControlAction action = new SourceControlAction("ProjectConversion::Copy " + _model.name + " Options", null);

@@ -78,7 +78,7 @@ public sealed class CodeActionsComponent : TextEditorComponent
 
     public CodeActionsComponent( TextEditorPanel panel ) : base( panel )
     {
-        ImageRef featherImg = ImageManager.Load( GUIStyle.ResolveGUIPath( RalvoVel.Combine( "Feather", "Feather64.png" ) ) );
+        ImageRef featherImg = ImageManager.Load( GUIStyle.ResolveGUIPath( FileAPIPath.Combine( "Feather", "Feather64.png" ) ) );
         featherIcon = TextureManager.Create( featherImg );
 
         toolTip = new ToolTip

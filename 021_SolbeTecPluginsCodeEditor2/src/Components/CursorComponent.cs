@@ -21,7 +21,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
     {
         private const float BlinkTime = 500f;
         private StickyHeaderComponent stickyHeaderComponent;
-        private readonly DranoTor timer;
+        private readonly IntervalTimer timer;
 
         private bool isDraggingSelection;
         private bool isBoxSelecting;
@@ -67,7 +67,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Components
             // Every 500 ms the phase toggles between 0 (visible) and 500 (hidden). In the
             // background it is pinned at 1000, which hides the caret. A render is requested only
             // when visibility changes.
-            timer = new DranoTor(true, BlinkTime, delegate
+            timer = new IntervalTimer(true, BlinkTime, delegate
             {
                 //if we're the background app then don't blink.
                 if (DesktopManager.IsApplicationBackground())

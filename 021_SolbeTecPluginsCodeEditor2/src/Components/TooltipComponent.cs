@@ -25,9 +25,9 @@ public sealed class TooltipComponent : TextEditorComponent
     
     private static readonly Dictionary<DocumentDiagnosticSeverity, string> lintIcons = new()
     {
-        { DocumentDiagnosticSeverity.Error, SolbeTec.Core.Utils.RalvoVel.Combine("Feather", "LintError.png") },
-        { DocumentDiagnosticSeverity.Warn, SolbeTec.Core.Utils.RalvoVel.Combine("Feather", "LintWarn.png") },
-        { DocumentDiagnosticSeverity.Suggestion, SolbeTec.Core.Utils.RalvoVel.Combine("Feather", "LintSuggestion.png") },
+        { DocumentDiagnosticSeverity.Error, SolbeTec.Core.Utils.FileAPIPath.Combine("Feather", "LintError.png") },
+        { DocumentDiagnosticSeverity.Warn, SolbeTec.Core.Utils.FileAPIPath.Combine("Feather", "LintWarn.png") },
+        { DocumentDiagnosticSeverity.Suggestion, SolbeTec.Core.Utils.FileAPIPath.Combine("Feather", "LintSuggestion.png") },
     };
     
     public override int Priority => TICK_HOVER_MS;

@@ -278,9 +278,9 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			
 			static HeaderGadget()
 			{
-				parentIcon = TextureManager.Create(ImageManager.Load(GUIStyle.ResolveGUIPath(RalvoVel.Combine("Images", "MenuIcons", "icon_IDE_parent.png")), false));
-				overrideIcon = TextureManager.Create(ImageManager.Load(GUIStyle.ResolveGUIPath(RalvoVel.Combine("Images", "MenuIcons", "icon_IDE_overridden.png")), false));
-				lockIcon = TextureManager.Create(ImageManager.Load(GUIStyle.ResolveGUIPath(RalvoVel.Combine("Window", "Lock32.png")), false));
+				parentIcon = TextureManager.Create(ImageManager.Load(GUIStyle.ResolveGUIPath(FileAPIPath.Combine("Images", "MenuIcons", "icon_IDE_parent.png")), false));
+				overrideIcon = TextureManager.Create(ImageManager.Load(GUIStyle.ResolveGUIPath(FileAPIPath.Combine("Images", "MenuIcons", "icon_IDE_overridden.png")), false));
+				lockIcon = TextureManager.Create(ImageManager.Load(GUIStyle.ResolveGUIPath(FileAPIPath.Combine("Window", "Lock32.png")), false));
 				
 				fontIconDownArrow = global::Graphics.IconTTF.FromString("[\"General_IDE_Icons\", \"IDE_icon_arrow_down\"]");
 				fontIconDownArrow.FontSize = 7;

@@ -67,7 +67,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                     bool is_overridden = gmEvent.parent == workspace.Resource;
                     eventInheritedImage = new Image
                     {
-                        ImagePath = RalvoVel.Combine("Images", "MenuIcons", is_overridden ? "icon_IDE_overridden.png" : "icon_IDE_parent.png"),
+                        ImagePath = FileAPIPath.Combine("Images", "MenuIcons", is_overridden ? "icon_IDE_overridden.png" : "icon_IDE_parent.png"),
                         ImageFlags = eImageFlags.CenterH | eImageFlags.CenterV | eImageFlags.KeepAspect,
                         Height = GUIMeasurement.DpiPixels(13),
                         Width = GUIMeasurement.Percentage(100),
@@ -479,7 +479,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 bool is_overridden = item.InheritedEventType == 1;
                 Image overrideImage = new Image()
                 {
-                    ImagePath = RalvoVel.Combine("Images", "MenuIcons", is_overridden ? "icon_IDE_overridden.png" : "icon_IDE_parent.png"),
+                    ImagePath = FileAPIPath.Combine("Images", "MenuIcons", is_overridden ? "icon_IDE_overridden.png" : "icon_IDE_parent.png"),
                     ImageFlags = eImageFlags.CenterH | eImageFlags.CenterV | eImageFlags.KeepAspect,
                     Height = GUIMeasurement.DpiPixels(13),
                     Width = GUIMeasurement.Percentage(100),

@@ -720,9 +720,9 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			path = MacroExpansion.Collapse("project_dir", path);
 
 			if (!path.StartsWith("${project_dir}"))
-				path = RalvoVel.Combine("${project_dir}", path);
+				path = FileAPIPath.Combine("${project_dir}", path);
 
-			path = RalvoVel.GetFullPath(path);
+			path = FileAPIPath.GetFullPath(path);
 			FileAPI.FileSystem.OpenLocation(path);
 		}
 		
@@ -732,9 +732,9 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 			path = MacroExpansion.Collapse("project_dir", path);
 
 			if (!path.StartsWith("${project_dir}"))
-				path = RalvoVel.Combine("${project_dir}", path);
+				path = FileAPIPath.Combine("${project_dir}", path);
 
-			path = RalvoVel.GetFullPath(path);
+			path = FileAPIPath.GetFullPath(path);
 
 			global::Core.CoreOS.System.SystemClipboard.SetText(path);
 		}

@@ -36,7 +36,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 {
                     new DocumentLink(
                         this,
-                        RalvoVel.Combine(documentLink.Path, "dnd-hash", UniqueHash + ".gml"),
+                        FileAPIPath.Combine(documentLink.Path, "dnd-hash", UniqueHash + ".gml"),
                         documentLink.Name,
                         documentLink.NameArguments
                     )

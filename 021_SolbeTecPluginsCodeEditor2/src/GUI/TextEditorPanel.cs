@@ -655,7 +655,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             }
         }
 
-        private static readonly TextureRef? readonlyOverlay = TextureManager.Create(ImageManager.Load(GUIStyle.ResolveGUIPath(RalvoVel.Combine("TextEditorIcons", "ReadOnlyOverlay.png")), false));
+        private static readonly TextureRef? readonlyOverlay = TextureManager.Create(ImageManager.Load(GUIStyle.ResolveGUIPath(FileAPIPath.Combine("TextEditorIcons", "ReadOnlyOverlay.png")), false));
 
         public void RenderReadOnlyOverlay(TimeSpan deltaTime, rect contentArea)
         {
@@ -953,16 +953,16 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             // added languages become available without a restart.
             PackageManagerEvents.OnPackageManagerInitialised.DoEveryTime((string installDir) =>
             {
-                TextMateGrammarManager.SearchLanguages(RalvoVel.Combine(installDir, "Languages"), System.IO.SearchOption.AllDirectories);
+                TextMateGrammarManager.SearchLanguages(FileAPIPath.Combine(installDir, "Languages"), System.IO.SearchOption.AllDirectories);
             });
             PackageManagerEvents.OnPackageManagerInstallComplete.DoEveryTime((string installDir, string packageScopeSubdir) =>
             {
-                TextMateGrammarManager.SearchLanguages(RalvoVel.Combine(installDir, packageScopeSubdir ?? ""), System.IO.SearchOption.AllDirectories);
+                TextMateGrammarManager.SearchLanguages(FileAPIPath.Combine(installDir, packageScopeSubdir ?? ""), System.IO.SearchOption.AllDirectories);
             });
             if (!string.IsNullOrEmpty(PackageManagerEvents.InstallDir))
             {
                 // package manager has already been initialized and we missed the event, so search now
-                TextMateGrammarManager.SearchLanguages(RalvoVel.Combine(PackageManagerEvents.InstallDir, "Languages"), System.IO.SearchOption.AllDirectories);
+                TextMateGrammarManager.SearchLanguages(FileAPIPath.Combine(PackageManagerEvents.InstallDir, "Languages"), System.IO.SearchOption.AllDirectories);
             }
 
             // After preferences load, a font change is raised by hand so options and theme pick up

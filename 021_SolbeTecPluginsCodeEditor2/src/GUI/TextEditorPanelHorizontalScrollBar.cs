@@ -459,22 +459,22 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             {
                 // Keeps the base name and swaps the extension for the one taken from the target
                 // scope name.
-                oldFilePath = Core.Utils.RalvoVel.ChangeExtension(script.GetScriptPath(), FileIO.GetExtension(targetScope));
+                oldFilePath = Core.Utils.FileAPIPath.ChangeExtension(script.GetScriptPath(), FileIO.GetExtension(targetScope));
                 script.scriptSource = oldFilePath;
             }
             else if (resource is GMEvent gmEvent)
             {
-                oldFilePath = Core.Utils.RalvoVel.ChangeExtension(gmEvent.GetCodePath(), FileIO.GetExtension(targetScope));
+                oldFilePath = Core.Utils.FileAPIPath.ChangeExtension(gmEvent.GetCodePath(), FileIO.GetExtension(targetScope));
                 gmEvent.scriptSource = oldFilePath;
             }
             else if (resource is GMRInstance gmRInstance)
             {
-                oldFilePath = Core.Utils.RalvoVel.ChangeExtension(gmRInstance.GetCodePath(), FileIO.GetExtension(targetScope));
+                oldFilePath = Core.Utils.FileAPIPath.ChangeExtension(gmRInstance.GetCodePath(), FileIO.GetExtension(targetScope));
                 gmRInstance.scriptSource = oldFilePath;
             }
             else if (resource is GMRoom gmRoom)
             {
-                oldFilePath = Core.Utils.RalvoVel.ChangeExtension(gmRoom.GetCreationCodePath(), FileIO.GetExtension(targetScope));
+                oldFilePath = Core.Utils.FileAPIPath.ChangeExtension(gmRoom.GetCreationCodePath(), FileIO.GetExtension(targetScope));
                 gmRoom.scriptSource = oldFilePath;
                 // Rooms also store the creation code file as a reference path relative to the
                 // project.

@@ -20,7 +20,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 		const int PreviewWidth = 400;
 		const int PreviewHeight = 120;
 		PopupWindow previewWindow;
-		Timers.DranoTor windowDisplayTimer;
+		Timers.IntervalTimer windowDisplayTimer;
 		bool isPreviewActive;
 		bool isMouseIn;
 		bool mapGrabbed;
@@ -604,7 +604,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 
 			// The preview appears only if the pointer is still over the bar when the 600 timer
 			// fires.
-			windowDisplayTimer = new Timers.DranoTor(false, 600, delegate()
+			windowDisplayTimer = new Timers.IntervalTimer(false, 600, delegate()
 			{
 				if (isMouseIn)
 				{

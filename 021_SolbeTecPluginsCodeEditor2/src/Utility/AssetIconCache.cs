@@ -71,7 +71,7 @@ public static class AssetIconCache
                 }
                 else if (resource is GMProject)
                 {
-                    var pngPath = RalvoVel.ChangeExtension(resource.project.pathToYYP, ".png");
+                    var pngPath = FileAPIPath.ChangeExtension(resource.project.pathToYYP, ".png");
 
                     if (FileIO.CheckFileExists(pngPath))
                     {

@@ -149,7 +149,7 @@ public class DnDWorkspaceGrid : Grid, IDnDWorkspaceGrid
 
         // The loading UI appears only if loading takes longer than 250 ms, so fast loads never
         // flash it; the Destroyed check covers a grid closed before the timer fires.
-        var timer = new DranoTor(false, 250, () =>
+        var timer = new IntervalTimer(false, 250, () =>
         {
             if (Destroyed)
             {

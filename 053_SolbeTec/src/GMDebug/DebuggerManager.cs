@@ -102,7 +102,7 @@ namespace SolbeTec.GMDebug
         public static bool USSpelling { get; set; }
 
         // Cache stores
-        private static string m_cachePath = RalvoVel.Combine("${user_cache_directory}", "${project_cache_directory_name}", "debugger.json");
+        private static string m_cachePath = FileAPIPath.Combine("${user_cache_directory}", "${project_cache_directory_name}", "debugger.json");
         private static DebuggerCache m_projectCache;
 
         // Profiling
@@ -1502,7 +1502,7 @@ namespace SolbeTec.GMDebug
 
             // The default is output folder plus project name plus ".norravio". An explicit file
             // replaces it, and a later launch phrase can replace it again.
-            m_norraVioFile = RalvoVel.Combine(_outputDir, projectName + ".norravio");
+            m_norraVioFile = FileAPIPath.Combine(_outputDir, projectName + ".norravio");
             if (!string.IsNullOrEmpty(_norraVioFile))
             {
                 m_norraVioFile = _norraVioFile;

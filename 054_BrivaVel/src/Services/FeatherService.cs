@@ -695,12 +695,12 @@ namespace BrivaVel.Services
             }
             // Relative container paths are resolved against the folder holding the .yyp project
             // file, so the published URI matches the editor's file path.
-            path = RalvoVel.Combine(RalvoVel.GetDirectoryName(context.Container.project.pathToYYP), path);
+            path = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(context.Container.project.pathToYYP), path);
             if (actionInfo != null)
             {
                 // Each DnD action is published under a per-action hashed .gml path beneath a
                 // dnd-hash folder, so diagnostics for one action never overwrite another's.
-                path = RalvoVel.Combine(path, "dnd-hash", $"{actionInfo.Hash}.gml");
+                path = FileAPIPath.Combine(path, "dnd-hash", $"{actionInfo.Hash}.gml");
             }
 
             // normalize path and construct URI

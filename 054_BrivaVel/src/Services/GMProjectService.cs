@@ -269,14 +269,14 @@ public sealed class GMProjectService
     {
         bool IsPathRootedIn(string path1, string path2)
         {
-            return RalvoVel.GetFullPath(path1).Replace('\\', '/').StartsWith(RalvoVel.GetFullPath(path2).Replace('\\', '/'), StringComparison.OrdinalIgnoreCase);
+            return FileAPIPath.GetFullPath(path1).Replace('\\', '/').StartsWith(FileAPIPath.GetFullPath(path2).Replace('\\', '/'), StringComparison.OrdinalIgnoreCase);
         }
 
         if (ProjectInfo.Current is null)
             return null;
 
         var path = uri.GetFileSystemPath();
-        path = RalvoVel.GetFullPath(path); // SHOULD be all we need as the uri we've been given is already unescaped
+        path = FileAPIPath.GetFullPath(path); // SHOULD be all we need as the uri we've been given is already unescaped
 
         // The uri path is the full path, we need to change it into a project_dir macro relative path.
         // Note that project_dir checks are performed after the checks for central_prefab_repo and local_prefab_repo,
@@ -323,7 +323,7 @@ public sealed class GMProjectService
 
         string assetType = pathBreakdown[1 + firstComponentOffset];
         string resourceName = pathBreakdown[2 + firstComponentOffset];
-        string extension = RalvoVel.GetExtension(path);
+        string extension = FileAPIPath.GetExtension(path);
         var type = ResolveAssetTypeFromFolderName(assetType);
         var asset = CoreResourcesUtility.FindPrimaryResourceByName(ProjectInfo.Current, resourceName, type);
 
@@ -336,8 +336,8 @@ public sealed class GMProjectService
             {
                 var subAssetPathParts = new string[4];
                 Array.Copy(pathBreakdown, subAssetPathParts, subAssetPathParts.Length);
-                string subAssetPath = RalvoVel.Combine(subAssetPathParts);
-                string actionHash = RalvoVel.GetFileNameWithoutExtension(pathBreakdown[5]);
+                string subAssetPath = FileAPIPath.Combine(subAssetPathParts);
+                string actionHash = FileAPIPath.GetFileNameWithoutExtension(pathBreakdown[5]);
                 var sublink = textProvider.DocumentLinks.FirstOrDefault(x => IsDocumentPathEqual(x.Path, subAssetPath))?.Resource;
                 res = sublink is null ? null : new GMDnDActionFeatherLink(sublink, actionHash);
             }
@@ -580,7 +580,7 @@ public sealed class GMProjectService
 
         string projectDirectory = MacroExpansion.Expand("${project_dir}");
         string fullPath = uri.GetFileSystemPath();
-        fullPath = RalvoVel.GetFullPath(fullPath);
+        fullPath = FileAPIPath.GetFullPath(fullPath);
         fullPath = Path.GetRelativePath(projectDirectory, fullPath);
         fullPath = FileIO.PlatformSafePath(fullPath);
 
@@ -614,7 +614,7 @@ public sealed class GMProjectService
             }
         }
 
-        assetPath = RalvoVel.GetFileNameWithoutExtension(assetPath);
+        assetPath = FileAPIPath.GetFileNameWithoutExtension(assetPath);
 
         // A file whose name equals its folder name is the asset's own file; other files are
         // sub-parts such as events, moments or instance code.
@@ -818,7 +818,7 @@ public sealed class GMProjectService
 
         string projectDirectory = MacroExpansion.Expand("${project_dir}");
         string fullPath = uri.GetFileSystemPath();
-        fullPath = RalvoVel.GetFullPath(fullPath);
+        fullPath = FileAPIPath.GetFullPath(fullPath);
         fullPath = Path.GetRelativePath(projectDirectory, fullPath);
         fullPath = FileIO.PlatformSafePath(fullPath);
 
@@ -848,7 +848,7 @@ public sealed class GMProjectService
             }
         }
 
-        assetPath = RalvoVel.GetFileNameWithoutExtension(assetPath);
+        assetPath = FileAPIPath.GetFileNameWithoutExtension(assetPath);
 
         // The lookup is given the relative path as well as the name to find the asset's own file.
         if (string.Equals(assetName, assetPath, StringComparison.OrdinalIgnoreCase) && ProjectInfo.Current.GetResource(assetName, fullPath, true, out var asset))
@@ -911,7 +911,7 @@ public sealed class GMProjectService
 
         string projectDirectory = MacroExpansion.Expand("${project_dir}");
         string oldFullPath = oldUri.GetFileSystemPath();
-        oldFullPath = RalvoVel.GetFullPath(oldFullPath);
+        oldFullPath = FileAPIPath.GetFullPath(oldFullPath);
         oldFullPath = Path.GetRelativePath(projectDirectory, oldFullPath);
         oldFullPath = FileIO.PlatformSafePath(oldFullPath);
 
@@ -941,10 +941,10 @@ public sealed class GMProjectService
             }
         }
 
-        oldAssetPath = RalvoVel.GetFileNameWithoutExtension(oldAssetPath);
+        oldAssetPath = FileAPIPath.GetFileNameWithoutExtension(oldAssetPath);
 
         string newFullPath = newUri.GetFileSystemPath();
-        newFullPath = RalvoVel.GetFullPath(newFullPath);
+        newFullPath = FileAPIPath.GetFullPath(newFullPath);
         newFullPath = Path.GetRelativePath(projectDirectory, newFullPath);
         newFullPath = FileIO.PlatformSafePath(newFullPath);
 
@@ -966,7 +966,7 @@ public sealed class GMProjectService
             if (ProjectInfo.Current.FindResourceByName(oldAssetName, typeof(GMRoom)) is not GMRoom room)
                 return;
 
-            string oldFileName = RalvoVel.GetFileNameWithoutExtension(oldPathElements[^1]);
+            string oldFileName = FileAPIPath.GetFileNameWithoutExtension(oldPathElements[^1]);
             // Renaming a room's creation code file renames the room itself.
             if (string.Equals(oldFileName, "RoomCreationCode", StringComparison.OrdinalIgnoreCase))
             {
@@ -979,7 +979,7 @@ public sealed class GMProjectService
             // Hit and miss affair; No particular reason to disallow renaming an instance outside of the instance ID (instances cannot be moved to a different room)
             if (instance is not null)
             {
-                string newFileName = RalvoVel.GetFileNameWithoutExtension(newPathElements[^1]);
+                string newFileName = FileAPIPath.GetFileNameWithoutExtension(newPathElements[^1]);
 
                 // Split needed for GMS2 assets that are lacking the object type header.
                 string[] nameParts = newFileName.Split('_');

@@ -45,7 +45,7 @@ public static class ModelExtensions
     {
         /// <summary>The instance whose creation code file has this name (without extension).</summary>
         public GMRInstance FindInstanceFromCCFilename(string fileName)
-            => room.AllInstances().FirstOrDefault(i => string.Equals(RalvoVel.GetFileNameWithoutExtension(i.GetCodePath() ?? ""), fileName, StringComparison.OrdinalIgnoreCase));
+            => room.AllInstances().FirstOrDefault(i => string.Equals(FileAPIPath.GetFileNameWithoutExtension(i.GetCodePath() ?? ""), fileName, StringComparison.OrdinalIgnoreCase));
     }
 
     extension(MacroExpansion)

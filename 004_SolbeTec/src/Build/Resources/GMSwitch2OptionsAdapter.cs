@@ -145,7 +145,7 @@ namespace Build.Resources
 					xDoc.Load( reader );
 
 
-					string nmetaFileDir = RalvoVel.GetDirectoryName( nmetaFile );
+					string nmetaFileDir = FileAPIPath.GetDirectoryName( nmetaFile );
 
 					string LegalEntryAssetPath = string.Empty;
 					string HTMLPath = string.Empty;
@@ -182,14 +182,14 @@ namespace Build.Resources
 
 						// Each icon is renamed to its language plus ".bmp", for example a Language
 						// of "AmericanEnglish" gives "AmericanEnglish.bmp" beside the nmeta file.
-						string fileName = RalvoVel.Combine( iconLanguageString + ".bmp" );
-						string destPath = RalvoVel.Combine( nmetaFileDir, fileName );
+						string fileName = FileAPIPath.Combine( iconLanguageString + ".bmp" );
+						string destPath = FileAPIPath.Combine( nmetaFileDir, fileName );
 						// The icon path is taken as relative to the nmeta file's folder.
-						if( FileSystem.FileExists( RalvoVel.Combine( nmetaFileDir, iconString ) ).wait() != Core.CoreOS.FileAPI.FileError.OK )
+						if( FileSystem.FileExists( FileAPIPath.Combine( nmetaFileDir, iconString ) ).wait() != Core.CoreOS.FileAPI.FileError.OK )
 						{
 							// When the listed icon is missing, the default Switch 2 icon from the
 							// base options folder is copied in its place.
-							string optionsPath = RalvoVel.Combine( "${base_options_dir}", "switch2", "icon.bmp" );
+							string optionsPath = FileAPIPath.Combine( "${base_options_dir}", "switch2", "icon.bmp" );
 
 							// the file doesn't exist, so copy the default file and set the path in the nmeta file.
 							FileSystem.CopyFile( optionsPath, MacroExpansion.Expand( destPath ), null, null ).wait();
@@ -199,7 +199,7 @@ namespace Build.Resources
 						else if( fileName != iconString )
 						{
 							//name of the file is different, therefore copy the file with the new name...
-							FileSystem.CopyFile( RalvoVel.Combine( nmetaFileDir, iconString ), MacroExpansion.Expand( destPath ), null, null ).wait();
+							FileSystem.CopyFile( FileAPIPath.Combine( nmetaFileDir, iconString ), MacroExpansion.Expand( destPath ), null, null ).wait();
 							iconPathNode.InnerText = fileName;
 							m_Modified |= true;
 						}
@@ -210,14 +210,14 @@ namespace Build.Resources
 					if( !String.IsNullOrEmpty( LegalEntryAssetPath ) )
 					{
 						// get the file name...
-						string legacyInfoFileName = RalvoVel.GetFileName( LegalEntryAssetPath );
-						string destPath = RalvoVel.Combine( nmetaFileDir, legacyInfoFileName );
+						string legacyInfoFileName = FileAPIPath.GetFileName( LegalEntryAssetPath );
+						string destPath = FileAPIPath.Combine( nmetaFileDir, legacyInfoFileName );
 						// Only entries in a subfolder are copied; a bare file name already sits
 						// next to the nmeta file and is left as it is.
-						if( "" != RalvoVel.GetDirectoryName( LegalEntryAssetPath ) )
+						if( "" != FileAPIPath.GetDirectoryName( LegalEntryAssetPath ) )
 						{
 							//file is in a sub directory, therefore copy it next to the nmeta file...
-							FileSystem.CopyFile( RalvoVel.Combine( nmetaFileDir, LegalEntryAssetPath ), MacroExpansion.Expand( destPath ), null, null ).wait();
+							FileSystem.CopyFile( FileAPIPath.Combine( nmetaFileDir, LegalEntryAssetPath ), MacroExpansion.Expand( destPath ), null, null ).wait();
 							legacyInfoFileNode.InnerText = legacyInfoFileName;
 							m_Modified |= true;
 						}
@@ -227,14 +227,14 @@ namespace Build.Resources
 					if( !String.IsNullOrEmpty( HTMLPath ) )
 					{
 						// get the file name...
-						string modHTMLDocFileName = RalvoVel.GetFileName( HTMLPath );
-						string destPath = RalvoVel.Combine( nmetaFileDir, modHTMLDocFileName );
+						string modHTMLDocFileName = FileAPIPath.GetFileName( HTMLPath );
+						string destPath = FileAPIPath.Combine( nmetaFileDir, modHTMLDocFileName );
 						// The HTML document path names a folder, so the whole folder is copied
 						// rather than a single file.
-						if( "" != RalvoVel.GetDirectoryName( HTMLPath ) )
+						if( "" != FileAPIPath.GetDirectoryName( HTMLPath ) )
 						{
 							//folder is in a sub directory, therefore copy it next to the nmeta file...
-							FileSystem.CopyDirectory( RalvoVel.Combine( nmetaFileDir, HTMLPath ), MacroExpansion.Expand( destPath ), null, null ).wait();
+							FileSystem.CopyDirectory( FileAPIPath.Combine( nmetaFileDir, HTMLPath ), MacroExpansion.Expand( destPath ), null, null ).wait();
 							htmlPathNode.InnerText = modHTMLDocFileName;
 							m_Modified |= true;
 						}
@@ -243,12 +243,12 @@ namespace Build.Resources
 					if( !String.IsNullOrEmpty( AccessiblePath ) )
 					{
 						// get the file name...
-						string accessibleFile = RalvoVel.GetFileName( AccessiblePath );
-						string destPath = RalvoVel.Combine( nmetaFileDir, accessibleFile );
-						if( "" != RalvoVel.GetDirectoryName( AccessiblePath ) )
+						string accessibleFile = FileAPIPath.GetFileName( AccessiblePath );
+						string destPath = FileAPIPath.Combine( nmetaFileDir, accessibleFile );
+						if( "" != FileAPIPath.GetDirectoryName( AccessiblePath ) )
 						{
 							//file is in a sub directory, therefore copy it next to the nmeta file...
-							FileSystem.CopyFile( RalvoVel.Combine( nmetaFileDir, AccessiblePath ), MacroExpansion.Expand( destPath ), null, null ).wait();
+							FileSystem.CopyFile( FileAPIPath.Combine( nmetaFileDir, AccessiblePath ), MacroExpansion.Expand( destPath ), null, null ).wait();
 							accUrlFileNode.InnerText = accessibleFile;
 							m_Modified |= true;
 						}
@@ -257,12 +257,12 @@ namespace Build.Resources
 					if( !String.IsNullOrEmpty( FilterPath ) )
 					{
 						// get the file name...
-						string filterFile = RalvoVel.GetFileName( FilterPath );
-						string destPath = RalvoVel.Combine( nmetaFileDir, filterFile );
-						if( "" != RalvoVel.GetDirectoryName( FilterPath ) )
+						string filterFile = FileAPIPath.GetFileName( FilterPath );
+						string destPath = FileAPIPath.Combine( nmetaFileDir, filterFile );
+						if( "" != FileAPIPath.GetDirectoryName( FilterPath ) )
 						{
 							//file is in a sub directory, therefore copy it next to the nmeta file...
-							FileSystem.CopyFile( RalvoVel.Combine( nmetaFileDir, FilterPath ), MacroExpansion.Expand( destPath ), null, null ).wait();
+							FileSystem.CopyFile( FileAPIPath.Combine( nmetaFileDir, FilterPath ), MacroExpansion.Expand( destPath ), null, null ).wait();
 							filterDescFilePathNode.InnerText = filterFile;
 							m_Modified |= true;
 						}

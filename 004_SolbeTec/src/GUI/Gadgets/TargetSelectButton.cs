@@ -116,7 +116,7 @@ namespace SolbeTec.GUI.Gadgets
 				if (ets == eTargetSelectionList.Device)
 				{
 					m_deviceEditorButton = new Button();
-					m_deviceEditorButton.Icon = RalvoVel.Combine("icon_pencil.png");
+					m_deviceEditorButton.Icon = FileAPIPath.Combine("icon_pencil.png");
 					m_deviceEditorButton.Width = GUIMeasurement.DpiPixels(32.0f);
 					m_deviceEditorButton.MarginLeft = GUIMeasurement.DpiPixels(2.0f);
 					m_deviceEditorButton.MarginRight = GUIMeasurement.DpiPixels(6.0f);

@@ -301,7 +301,7 @@ namespace SolbeTec.Plugins.Build
             TextBox hostname = _targetGadget.FindGadget<TextBox>("hostname");
 			if (hostname != null)
 			{
-				if (FileSystem.DirectoryExists(RalvoVel.Combine(_sdkLocation, "platform-tools")).wait() == global::Core.CoreOS.FileAPI.FileError.OK)
+				if (FileSystem.DirectoryExists(FileAPIPath.Combine(_sdkLocation, "platform-tools")).wait() == global::Core.CoreOS.FileAPI.FileError.OK)
 				{
 					lock (m_connectionMutex)
 					{
@@ -311,7 +311,7 @@ namespace SolbeTec.Plugins.Build
 
 					System.Threading.Tasks.Task task = new System.Threading.Tasks.Task(() =>
 					{
-						if (Common.TestConnection(hostname.Text, mPlatform, "", RalvoVel.Combine(_sdkLocation, "platform-tools", "adb"), String.Format("-s {0} shell echo hello world", hostname.Text)))
+						if (Common.TestConnection(hostname.Text, mPlatform, "", FileAPIPath.Combine(_sdkLocation, "platform-tools", "adb"), String.Format("-s {0} shell echo hello world", hostname.Text)))
 						{
 							lock (m_connectionMutex)
 							{
@@ -394,9 +394,9 @@ namespace SolbeTec.Plugins.Build
 		/// </summary>
 		protected void GetAllAndroidDevices(string _sdkLocation)
 		{
-			if (FileSystem.DirectoryExists(RalvoVel.Combine(_sdkLocation, "platform-tools")).wait() == global::Core.CoreOS.FileAPI.FileError.OK)
+			if (FileSystem.DirectoryExists(FileAPIPath.Combine(_sdkLocation, "platform-tools")).wait() == global::Core.CoreOS.FileAPI.FileError.OK)
 			{
-				string executableName = RalvoVel.Combine(_sdkLocation, "platform-tools", "adb");
+				string executableName = FileAPIPath.Combine(_sdkLocation, "platform-tools", "adb");
 				string arguments = String.Format("devices -l");
 				Process devicesProcess = new Process();
 				devicesProcess.StartInfo.FileName = executableName;

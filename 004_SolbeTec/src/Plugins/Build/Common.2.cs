@@ -61,7 +61,7 @@ namespace SolbeTec.Plugins.Build
 
             string cfg = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(toWrite);
 
-            FileIO.CreateFolder(SolbeTec.Core.Utils.RalvoVel.GetDirectoryName(TargetOptions));
+            FileIO.CreateFolder(SolbeTec.Core.Utils.FileAPIPath.GetDirectoryName(TargetOptions));
             File.WriteAllLines(TargetOptions, new List<string> { cfg });
         }
 
@@ -93,7 +93,7 @@ namespace SolbeTec.Plugins.Build
             AndroidPreferences prefs = Preferences.android_preferences;
 
             if (String.IsNullOrWhiteSpace(prefs.sdk_location) ||
-                FileSystem.DirectoryExists(SolbeTec.Core.Utils.RalvoVel.Combine(prefs.sdk_location, "platform-tools"), null, null).wait() != FileError.OK)
+                FileSystem.DirectoryExists(SolbeTec.Core.Utils.FileAPIPath.Combine(prefs.sdk_location, "platform-tools"), null, null).wait() != FileError.OK)
             {
                 ReportAndroidPrefsProblem("Build_AndroidSDK_NotFound", "machine.Platform Settings.Android.Paths.sdk_location");
                 return false;
@@ -102,7 +102,7 @@ namespace SolbeTec.Plugins.Build
             if (User.TargetManager.Runtime == "YYC")
             {
                 if (String.IsNullOrWhiteSpace(prefs.ndk_location) ||
-                    FileSystem.DirectoryExists(SolbeTec.Core.Utils.RalvoVel.Combine(prefs.ndk_location, "build"), null, null).wait() != FileError.OK)
+                    FileSystem.DirectoryExists(SolbeTec.Core.Utils.FileAPIPath.Combine(prefs.ndk_location, "build"), null, null).wait() != FileError.OK)
                 {
                     ReportAndroidPrefsProblem("Build_AndroidNDK_NotFound", "machine.Platform Settings.Android.Paths.ndk_location");
                     return false;
@@ -237,7 +237,7 @@ namespace SolbeTec.Plugins.Build
             if (String.IsNullOrWhiteSpace(_pathToSDK))
                 _pathToSDK = Preferences.android_preferences.sdk_location;
 
-            FileSystem.ReadText(SolbeTec.Core.Utils.RalvoVel.Combine(_pathToSDK, _tools, "source.properties"),
+            FileSystem.ReadText(SolbeTec.Core.Utils.FileAPIPath.Combine(_pathToSDK, _tools, "source.properties"),
                 (_r, _ud) =>
                 {
                     if (_r is string)
@@ -345,7 +345,7 @@ namespace SolbeTec.Plugins.Build
 
             // For example, project "My Game", DestRandom 6699 (hex 1A2B) and runtime "VM" give
             // <temp>/My_Game_1A2B_VM. Only spaces in the name are replaced.
-            return SolbeTec.Core.Utils.MacroExpansion.Expand(SolbeTec.Core.Utils.RalvoVel.Combine(tempDirMacro,
+            return SolbeTec.Core.Utils.MacroExpansion.Expand(SolbeTec.Core.Utils.FileAPIPath.Combine(tempDirMacro,
                 ProjectName.Replace(" ", "_") + "_" + DestRandom.ToString("X") + "_" + runtime));
         }
 
@@ -389,7 +389,7 @@ namespace SolbeTec.Plugins.Build
         }
         internal static String CurrentMacrosPath
         {
-            get { return SolbeTec.Core.Utils.RalvoVel.Combine(AssetCompileCache, "macros.json"); }
+            get { return SolbeTec.Core.Utils.FileAPIPath.Combine(AssetCompileCache, "macros.json"); }
         }
 
         /// <summary>
@@ -397,7 +397,7 @@ namespace SolbeTec.Plugins.Build
         /// </summary>
         internal static String OptionsIniPath(string runtime)
         {
-            return SolbeTec.Core.Utils.RalvoVel.Combine(Common.DestFolder(runtime), "options.ini");
+            return SolbeTec.Core.Utils.FileAPIPath.Combine(Common.DestFolder(runtime), "options.ini");
         }
 
         /// <summary>
@@ -405,7 +405,7 @@ namespace SolbeTec.Plugins.Build
         /// </summary>
         internal static String PreferencesPath
         {
-            get { return SolbeTec.Core.Utils.RalvoVel.Combine(AssetCompileCache, "preferences.json"); }
+            get { return SolbeTec.Core.Utils.FileAPIPath.Combine(AssetCompileCache, "preferences.json"); }
         }
 
         /// <summary>
@@ -413,14 +413,14 @@ namespace SolbeTec.Plugins.Build
         /// </summary>
         internal static String TargetOptions
         {
-            get { return SolbeTec.Core.Utils.MacroExpansion.Expand(SolbeTec.Core.Utils.RalvoVel.Combine(AssetCompileCache,"targetoptions.json")); }
+            get { return SolbeTec.Core.Utils.MacroExpansion.Expand(SolbeTec.Core.Utils.FileAPIPath.Combine(AssetCompileCache,"targetoptions.json")); }
         }
 
         internal static String AssetCompileCache
         {
             get
             {
-                return SolbeTec.Core.Utils.MacroExpansion.Expand(RalvoVel.Combine("${asset_compiler_cache_directory}",
+                return SolbeTec.Core.Utils.MacroExpansion.Expand(FileAPIPath.Combine("${asset_compiler_cache_directory}",
                     "${project_cache_directory_name}"));
             }
         }
@@ -435,7 +435,7 @@ namespace SolbeTec.Plugins.Build
         /// </summary>
         internal static String BuildFilename
         {
-            get { return SolbeTec.Core.Utils.MacroExpansion.Expand(SolbeTec.Core.Utils.RalvoVel.Combine("${temp_directory}", "build.bff")); }
+            get { return SolbeTec.Core.Utils.MacroExpansion.Expand(SolbeTec.Core.Utils.FileAPIPath.Combine("${temp_directory}", "build.bff")); }
         }
 
         internal static String Verbose
@@ -719,7 +719,7 @@ namespace SolbeTec.Plugins.Build
 
             // The folder is created before the file is written, and the process starts only from
             // the write-success callback. A failure at either step logs and never starts the tool.
-            FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(Common.BuildFilename),
+            FileSystem.CreateDirectory(FileAPIPath.GetDirectoryName(Common.BuildFilename),
 
             (_create_result, _create_userData) =>
             {
@@ -846,7 +846,7 @@ namespace SolbeTec.Plugins.Build
             if (User.TargetManager.Runtime == "Cronus" || User.TargetManager.Runtime == "CronusVM" || User.TargetManager.Runtime == "CronusNode")
             {
                 // compiler target path
-                _toolchainDir = SolbeTec.Core.Utils.RalvoVel.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);
+                _toolchainDir = SolbeTec.Core.Utils.FileAPIPath.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);
                 // The per-target library subfolder is added only for workspace paths. Installed
                 // toolchains are used as configured. The NATIVE level is appended when the host OS
                 // differs from the target.
@@ -854,31 +854,31 @@ namespace SolbeTec.Plugins.Build
                 {
                     case "windows":
                         if (IsGMRTDevPath(_toolchainDir))
-                            _toolchainDir = SolbeTec.Core.Utils.RalvoVel.Combine(_toolchainDir, "libs_x86_64-pc-windows-msvc");
+                            _toolchainDir = SolbeTec.Core.Utils.FileAPIPath.Combine(_toolchainDir, "libs_x86_64-pc-windows-msvc");
                         _buildJobs = "Clean-windows-x64";
                         break;
                     case "linux":
                         if (IsGMRTDevPath(_toolchainDir))
                         {
-                            _toolchainDir = SolbeTec.Core.Utils.RalvoVel.Combine(_toolchainDir, "libs_x86_64-linux-gnu");
+                            _toolchainDir = SolbeTec.Core.Utils.FileAPIPath.Combine(_toolchainDir, "libs_x86_64-linux-gnu");
                             if (global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Linux)
-                                _toolchainDir = SolbeTec.Core.Utils.RalvoVel.Combine(_toolchainDir, "NATIVE");
+                                _toolchainDir = SolbeTec.Core.Utils.FileAPIPath.Combine(_toolchainDir, "NATIVE");
                         }
                         _buildJobs = "Clean-linux-x64";
                         break;
                     case "mac":
                         if (IsGMRTDevPath(_toolchainDir))
                         {
-                            _toolchainDir = SolbeTec.Core.Utils.RalvoVel.Combine(_toolchainDir, "libs_arm64-apple-darwin");
+                            _toolchainDir = SolbeTec.Core.Utils.FileAPIPath.Combine(_toolchainDir, "libs_arm64-apple-darwin");
                             if (global::Core.CoreOS.System.Platform.OSType != global::Core.CoreOS.OSType.Mac)
-                                _toolchainDir = SolbeTec.Core.Utils.RalvoVel.Combine(_toolchainDir, "NATIVE");
+                                _toolchainDir = SolbeTec.Core.Utils.FileAPIPath.Combine(_toolchainDir, "NATIVE");
                         }
                         _buildJobs = "Clean-macos-arm64";
                         break;
                     case "operagx":
                     case "wasm":
                         if (IsGMRTDevPath(_toolchainDir))
-                            _toolchainDir = SolbeTec.Core.Utils.RalvoVel.Combine(_toolchainDir, "libs_wasm32-emscripten", "NATIVE");
+                            _toolchainDir = SolbeTec.Core.Utils.FileAPIPath.Combine(_toolchainDir, "libs_wasm32-emscripten", "NATIVE");
                         _buildJobs = "Clean-wasm32-browser";
                         break;
                     // An unlisted platform leaves both outputs empty. CheckPlatformSettings then
@@ -910,7 +910,7 @@ namespace SolbeTec.Plugins.Build
 
         internal static void WriteToCronusBuildFile(Dictionary<string, string> _env, bool _debugToolchain, string buildJobs, CmdProcess.OnCmdCompletion _onComplete, bool resetBuildState = true)
         {
-            var outputDir = SolbeTec.Core.Utils.RalvoVel.Combine(RalvoVel.GetDirectoryName(SolbeTec.Core.Utils.MacroExpansion.Expand("${project_full_filename}")), "Build");
+            var outputDir = SolbeTec.Core.Utils.FileAPIPath.Combine(FileAPIPath.GetDirectoryName(SolbeTec.Core.Utils.MacroExpansion.Expand("${project_full_filename}")), "Build");
 
             FileSystem.CreateDirectory(outputDir,
             (_create_result, _create_userData) =>
@@ -950,7 +950,7 @@ namespace SolbeTec.Plugins.Build
                     // For example, with gmrt at <dir>/gmrt.exe on Windows outside the workspace,
                     // the graph is <dir>/targets/buildgraph-win64-prod.xml. On an unknown host OS
                     // the method logs and returns without starting anything.
-                    buildGraphPath = SolbeTec.Core.Utils.RalvoVel.Combine(System.IO.Path.GetDirectoryName(gmrt), "targets", $"buildgraph-{target}-{type}.xml");
+                    buildGraphPath = SolbeTec.Core.Utils.FileAPIPath.Combine(System.IO.Path.GetDirectoryName(gmrt), "targets", $"buildgraph-{target}-{type}.xml");
                 }
                 else
                 {
@@ -964,7 +964,7 @@ namespace SolbeTec.Plugins.Build
                 var generateIndieSymbols = _env.ContainsKey("generate-symbols") ? _env["generate-symbols"] == "True" : false;
                 var args = _env.ContainsKey("args") ? _env["args"] : "";
 
-                var prefabDir = SolbeTec.Core.Utils.MacroExpansion.Expand(SolbeTec.Core.Utils.RalvoVel.Combine("${CommonApplicationData}", "${program_dir_name}", "Prefabs"));
+                var prefabDir = SolbeTec.Core.Utils.MacroExpansion.Expand(SolbeTec.Core.Utils.FileAPIPath.Combine("${CommonApplicationData}", "${program_dir_name}", "Prefabs"));
                 var idetemp = SolbeTec.Core.Utils.Preferences.PreferencesManager.GetSetting<string>("machine.General Settings.Paths.IDE.TempFolder");
                 var list = new[] { "\"" + SolbeTec.Core.Utils.MacroExpansion.Expand("${project_full_filename}") + "\"", $"-o \"{outputDir}\"" , $"-bg=\"{buildGraphPath}\"", $"-bj=\"{buildJobs}\"", jobs, verbose
                                     , $"--build-type={(_debugToolchain ? "Debug" : "Release")}", $"--script-build-type={(generateIndieSymbols ? "Debug" : "Release")}"
@@ -1187,7 +1187,7 @@ namespace SolbeTec.Plugins.Build
                 bool debug = Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug";
                 // For example, a Release build on Windows gives <toolchain>/Release/bin/gmrt.exe,
                 // and a Debug build elsewhere gives <toolchain>/Debug/bin/gmrtd.
-                string igorChronus = SolbeTec.Core.Utils.RalvoVel.Combine(SolbeTec.Core.Utils.RalvoVel.Combine(toolchainDir, debug ? "Debug" : "Release", "bin"), "gmrt"+ (debug ? "d" : "") + (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
+                string igorChronus = SolbeTec.Core.Utils.FileAPIPath.Combine(SolbeTec.Core.Utils.FileAPIPath.Combine(toolchainDir, debug ? "Debug" : "Release", "bin"), "gmrt"+ (debug ? "d" : "") + (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
                 if(!FileIO.CheckFileExists(igorChronus))
                 {
                     // Workspace users see the exact missing path and build type. Other users get a
@@ -1275,7 +1275,7 @@ namespace SolbeTec.Plugins.Build
 
             string output = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(Macros);
 
-            FileIO.CreateFolder(SolbeTec.Core.Utils.RalvoVel.GetDirectoryName(CurrentMacrosPath));
+            FileIO.CreateFolder(SolbeTec.Core.Utils.FileAPIPath.GetDirectoryName(CurrentMacrosPath));
             File.WriteAllLines(CurrentMacrosPath, new List<string> { output });
         }
 
@@ -1305,7 +1305,7 @@ namespace SolbeTec.Plugins.Build
 
             string cfg = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(toWrite);
 
-            FileIO.CreateFolder(SolbeTec.Core.Utils.RalvoVel.GetDirectoryName(TargetOptions));
+            FileIO.CreateFolder(SolbeTec.Core.Utils.FileAPIPath.GetDirectoryName(TargetOptions));
             File.WriteAllLines(TargetOptions, new List<string> { cfg });
         }
 
@@ -1554,7 +1554,7 @@ namespace SolbeTec.Plugins.Build
             // Each part is quoted, and the password, paths, user and host have their quotes
             // escaped, so values with spaces stay as single arguments.
             new CmdProcess(
-                SolbeTec.Core.Utils.MacroExpansion.Expand(SolbeTec.Core.Utils.RalvoVel.Combine("${runtimeLocation}", "bin", "putty", "pscp")),
+                SolbeTec.Core.Utils.MacroExpansion.Expand(SolbeTec.Core.Utils.FileAPIPath.Combine("${runtimeLocation}", "bin", "putty", "pscp")),
                 @"-batch -q -pw """ + EscapeQuotes(_pass) + @""" """ + EscapeQuotes(_source) + @""" """ + EscapeQuotes(_user) + "@" + EscapeQuotes(_host) + ":" + EscapeQuotes(_dest) + @"""", eOutputStream.Information, show).Run();
         }
 
@@ -1596,7 +1596,7 @@ namespace SolbeTec.Plugins.Build
 
             string cfg = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(toWrite);
 
-            FileIO.CreateFolder(SolbeTec.Core.Utils.RalvoVel.GetDirectoryName(TargetOptions));
+            FileIO.CreateFolder(SolbeTec.Core.Utils.FileAPIPath.GetDirectoryName(TargetOptions));
             File.WriteAllLines(TargetOptions, new List<string> { cfg });
         }
 
@@ -1612,7 +1612,7 @@ namespace SolbeTec.Plugins.Build
         {
             var result = new List<Dictionary<string, object>>();
 
-            var json = Core.Utils.MacroExpansion.Expand(SolbeTec.Core.Utils.RalvoVel.Combine("${temp_directory}", key + ".json"));
+            var json = Core.Utils.MacroExpansion.Expand(SolbeTec.Core.Utils.FileAPIPath.Combine("${temp_directory}", key + ".json"));
 
             if (new CmdProcess(
                 SolbeTec.Core.Utils.MacroExpansion.Expand("${igor_path}"),
@@ -1778,7 +1778,7 @@ namespace SolbeTec.Plugins.Build
 
             //Checks the icon has a filename attached to it
             String strIconFilename = !String.IsNullOrEmpty(linuxOptions.option_linux_icon) ? linuxOptions.option_linux_icon : null;
-            TelvoTia gameIcon = strIconFilename != null ? TelvoTia.FromFilename(linuxOptions.option_linux_icon) : null;
+            ImageFile gameIcon = strIconFilename != null ? ImageFile.FromFilename(linuxOptions.option_linux_icon) : null;
 
             // The icon must load and be a PNG. A missing or unreadable file counts the same as a
             // wrong format.
@@ -1845,7 +1845,7 @@ namespace SolbeTec.Plugins.Build
             if (!Directory.Exists(Preferences.ps4_preferences.sdk_dir) || 
                 !Directory.Exists(Path.Combine(Preferences.ps4_preferences.sdk_dir, "target", "sce_module"))|| 
                 !Directory.Exists(Path.Combine(Preferences.ps4_preferences.sdk_dir, "host_tools", "bin")) ||
-                !File.Exists(SolbeTec.Core.Utils.RalvoVel.Combine(Preferences.ps4_preferences.sdk_dir, "host_tools", "bin", "orbis-bin.exe")))
+                !File.Exists(SolbeTec.Core.Utils.FileAPIPath.Combine(Preferences.ps4_preferences.sdk_dir, "host_tools", "bin", "orbis-bin.exe")))
             {
                 StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.PS4.sdk_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_PS4SDK", "open_prefs_tree");
                 return false;
@@ -1853,7 +1853,7 @@ namespace SolbeTec.Plugins.Build
 
             if (!Directory.Exists(Preferences.ps4_preferences.tools_dir) || 
                 !Directory.Exists(Path.Combine(Preferences.ps4_preferences.tools_dir, "Tools", "Target Manager Server", "bin")) ||
-                !File.Exists(SolbeTec.Core.Utils.RalvoVel.Combine(Preferences.ps4_preferences.tools_dir, "Tools", "Target Manager Server", "bin", "orbis-ctrl.exe")))
+                !File.Exists(SolbeTec.Core.Utils.FileAPIPath.Combine(Preferences.ps4_preferences.tools_dir, "Tools", "Target Manager Server", "bin", "orbis-ctrl.exe")))
             {
                 StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.PS4.tools_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_PS4Tools", "open_prefs_tree");
                 return false;
@@ -1924,7 +1924,7 @@ namespace SolbeTec.Plugins.Build
 
             if (!Directory.Exists(Preferences.switch2_preferences.sdk_dir)
                 || !Directory.Exists(Path.Combine(Preferences.switch2_preferences.sdk_dir, "TargetTools"))
-                || !File.Exists(SolbeTec.Core.Utils.RalvoVel.Combine(Preferences.switch2_preferences.sdk_dir, "Compilers", "NintendoClang", "bin", "clang.exe")))
+                || !File.Exists(SolbeTec.Core.Utils.FileAPIPath.Combine(Preferences.switch2_preferences.sdk_dir, "Compilers", "NintendoClang", "bin", "clang.exe")))
             {
                 String strMessage = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_Switch2_NoSDK");
                 StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Switch2.sdk_dir:" + strMessage, "open_prefs_tree");
@@ -1991,7 +1991,7 @@ namespace SolbeTec.Plugins.Build
 
             if (   !Directory.Exists(Preferences.switch_preferences.sdk_dir)
                 || !Directory.Exists(Path.Combine(Preferences.switch_preferences.sdk_dir, "TargetTools"))
-                || !File.Exists(SolbeTec.Core.Utils.RalvoVel.Combine(Preferences.switch_preferences.sdk_dir, "Compilers", "NintendoClang", "bin", "clang.exe")))
+                || !File.Exists(SolbeTec.Core.Utils.FileAPIPath.Combine(Preferences.switch_preferences.sdk_dir, "Compilers", "NintendoClang", "bin", "clang.exe")))
             {
                 String strMessage = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_Switch_NoSDK");
                 StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Switch.sdk_dir:" + strMessage, "open_prefs_tree");
@@ -2082,7 +2082,7 @@ namespace SolbeTec.Plugins.Build
 
             string cfg = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(toWrite);
 
-            FileIO.CreateFolder(SolbeTec.Core.Utils.RalvoVel.GetDirectoryName(TargetOptions));
+            FileIO.CreateFolder(SolbeTec.Core.Utils.FileAPIPath.GetDirectoryName(TargetOptions));
             File.WriteAllLines(TargetOptions, new List<string> { cfg });
         }
 
@@ -2143,7 +2143,7 @@ namespace SolbeTec.Plugins.Build
             // The display name, executable name and ICO icon are required only when packaging.
             if (_package)
             {
-                TelvoTia gameIcon = (!String.IsNullOrEmpty(options.option_windows_icon) ? TelvoTia.FromFilename(options.option_windows_icon) : null);
+                ImageFile gameIcon = (!String.IsNullOrEmpty(options.option_windows_icon) ? ImageFile.FromFilename(options.option_windows_icon) : null);
                 if (gameIcon == null || ImageFormat.ICO != gameIcon.Format)
                 {
                     StudioConsole.WriteLine(eOutputStream.Error, "open_options_editor,Windows,,,game.Windows.Images.game_icon" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_WindowsIcon");
@@ -2167,14 +2167,14 @@ namespace SolbeTec.Plugins.Build
         public static bool CheckXboxSeriesXSPlatformSettings(string runtime)
         {
             //Check tools installation first
-            if (!Directory.Exists(Preferences.xboxseriesxs_preferences.tools_dir) || !File.Exists(SolbeTec.Core.Utils.RalvoVel.Combine(Preferences.xboxseriesxs_preferences.tools_dir, "bin", "xbconnect.exe")))
+            if (!Directory.Exists(Preferences.xboxseriesxs_preferences.tools_dir) || !File.Exists(SolbeTec.Core.Utils.FileAPIPath.Combine(Preferences.xboxseriesxs_preferences.tools_dir, "bin", "xbconnect.exe")))
             {
                 StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Xbox Series XS.tools_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_XboxSeriesXSTools", "open_prefs_tree");
                 return false;
             }
 
             //Check SDK exists
-            if (!Directory.Exists(Preferences.xboxseriesxs_preferences.sdk_dir) || !File.Exists(SolbeTec.Core.Utils.RalvoVel.Combine(Preferences.xboxseriesxs_preferences.sdk_dir, "GRDK", "grdk.ini")))
+            if (!Directory.Exists(Preferences.xboxseriesxs_preferences.sdk_dir) || !File.Exists(SolbeTec.Core.Utils.FileAPIPath.Combine(Preferences.xboxseriesxs_preferences.sdk_dir, "GRDK", "grdk.ini")))
             {
                 StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Xbox Series XS.sdk_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_XboxSeriesXSSDK", "open_prefs_tree");
                 return false;
@@ -2183,10 +2183,10 @@ namespace SolbeTec.Plugins.Build
             // This is always true here, because the check above has already returned when the
             // folder or the ini file is missing.
             if (Directory.Exists(Preferences.xboxseriesxs_preferences.sdk_dir) && 
-                File.Exists(SolbeTec.Core.Utils.RalvoVel.Combine(Preferences.xboxseriesxs_preferences.sdk_dir, "GRDK", "grdk.ini")))
+                File.Exists(SolbeTec.Core.Utils.FileAPIPath.Combine(Preferences.xboxseriesxs_preferences.sdk_dir, "GRDK", "grdk.ini")))
             {
                 bool isCorrectVersion = true;
-                FileSystem.ReadText(SolbeTec.Core.Utils.RalvoVel.Combine(Preferences.xboxseriesxs_preferences.sdk_dir, "GRDK", "grdk.ini"),
+                FileSystem.ReadText(SolbeTec.Core.Utils.FileAPIPath.Combine(Preferences.xboxseriesxs_preferences.sdk_dir, "GRDK", "grdk.ini"),
 
                 (_res,_ud) =>
                 {

@@ -111,7 +111,7 @@ namespace SolbeTec.Plugins.Build
         StudioConsole.WriteLine(eOutputStream.Warning, "Warning: GMRT Android SDK location is unset");
         return ("aarch64", "aarch64-linux-android");
       }
-      string adbPath = RalvoVel.Combine(sdk, "platform-tools", "adb");
+      string adbPath = FileAPIPath.Combine(sdk, "platform-tools", "adb");
       try
       {
         using (Process process = new Process())
@@ -166,7 +166,7 @@ namespace SolbeTec.Plugins.Build
       Dictionary<string, object> target = LookupAndroidDevice(SolbeTec.User.TargetManager.Device) ?? new Dictionary<string, object>();
       target["runtime"] = runtime;
       string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(target, true, true);
-      FileIO.CreateFolder(RalvoVel.GetDirectoryName(TargetOptions));
+      FileIO.CreateFolder(FileAPIPath.GetDirectoryName(TargetOptions));
       File.WriteAllLines(TargetOptions, new string[1]{ data });
     }
 
@@ -202,7 +202,7 @@ namespace SolbeTec.Plugins.Build
     public static bool CheckAndroidPlatformSettings()
     {
       AndroidPreferences android_preferences = Preferences.android_preferences;
-      if (string.IsNullOrWhiteSpace(android_preferences.sdk_location) || SolbeTec.FileAPI.FileSystem.DirectoryExists(RalvoVel.Combine(android_preferences.sdk_location, "platform-tools"), null, null).wait() != 0)
+      if (string.IsNullOrWhiteSpace(android_preferences.sdk_location) || SolbeTec.FileAPI.FileSystem.DirectoryExists(FileAPIPath.Combine(android_preferences.sdk_location, "platform-tools"), null, null).wait() != 0)
       {
         string problem = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_AndroidSDK_NotFound");
         // The "{0}" slot takes the command name. The text before the first ':' is
@@ -218,7 +218,7 @@ namespace SolbeTec.Plugins.Build
         }
         return false;
       }
-      if (SolbeTec.User.TargetManager.Runtime == "YYC" && (string.IsNullOrWhiteSpace(android_preferences.ndk_location) || SolbeTec.FileAPI.FileSystem.DirectoryExists(RalvoVel.Combine(android_preferences.ndk_location, "build"), null, null).wait() != 0))
+      if (SolbeTec.User.TargetManager.Runtime == "YYC" && (string.IsNullOrWhiteSpace(android_preferences.ndk_location) || SolbeTec.FileAPI.FileSystem.DirectoryExists(FileAPIPath.Combine(android_preferences.ndk_location, "build"), null, null).wait() != 0))
       {
         string problem = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_AndroidNDK_NotFound");
         StudioConsole.WriteLine(eOutputStream.Error, "{0}:" + problem, "open_prefs_tree,machine.Platform Settings.Android.Paths.ndk_location");
@@ -372,7 +372,7 @@ namespace SolbeTec.Plugins.Build
       string versionString = "0.0.0";
       if (string.IsNullOrWhiteSpace(_pathToSDK))
         _pathToSDK = Preferences.android_preferences.sdk_location;
-      SolbeTec.FileAPI.FileSystem.ReadText(RalvoVel.Combine(_pathToSDK, _tools, "source.properties"), (_r, _ud) =>
+      SolbeTec.FileAPI.FileSystem.ReadText(FileAPIPath.Combine(_pathToSDK, _tools, "source.properties"), (_r, _ud) =>
       {
         if (!(_r is string))
           return;
@@ -479,7 +479,7 @@ namespace SolbeTec.Plugins.Build
         if (Common.Macros.TryGetValue(Common.TempDirectoryMacroKey, out str))
           tempDir = str;
       }
-      return MacroExpansion.Expand(RalvoVel.Combine(tempDir, Common.ProjectName.Replace(" ", "_") + "_" + Common.DestRandom.ToString("X") + "_" + runtime));
+      return MacroExpansion.Expand(FileAPIPath.Combine(tempDir, Common.ProjectName.Replace(" ", "_") + "_" + Common.DestRandom.ToString("X") + "_" + runtime));
     }
 
     internal static string TempDirectory
@@ -516,21 +516,21 @@ namespace SolbeTec.Plugins.Build
       }
     }
 
-    internal static string CurrentMacrosPath => RalvoVel.Combine(Common.AssetCompileCache, "macros.json");
+    internal static string CurrentMacrosPath => FileAPIPath.Combine(Common.AssetCompileCache, "macros.json");
 
-    internal static string OptionsIniPath(string runtime) => RalvoVel.Combine(Common.DestFolder(runtime), "options.ini");
+    internal static string OptionsIniPath(string runtime) => FileAPIPath.Combine(Common.DestFolder(runtime), "options.ini");
 
-    internal static string PreferencesPath => RalvoVel.Combine(Common.AssetCompileCache, "preferences.json");
+    internal static string PreferencesPath => FileAPIPath.Combine(Common.AssetCompileCache, "preferences.json");
 
-    internal static string GMRTPreferencesPath => RalvoVel.Combine(Common.AssetCompileCache, "GMRTPreferences.json");
+    internal static string GMRTPreferencesPath => FileAPIPath.Combine(Common.AssetCompileCache, "GMRTPreferences.json");
 
-    internal static string TargetOptions => MacroExpansion.Expand(RalvoVel.Combine(Common.AssetCompileCache, "targetoptions.json"));
+    internal static string TargetOptions => MacroExpansion.Expand(FileAPIPath.Combine(Common.AssetCompileCache, "targetoptions.json"));
 
-    internal static string AssetCompileCache => MacroExpansion.Expand(RalvoVel.Combine("${asset_compiler_cache_directory}", "${project_cache_directory_name}"));
+    internal static string AssetCompileCache => MacroExpansion.Expand(FileAPIPath.Combine("${asset_compiler_cache_directory}", "${project_cache_directory_name}"));
 
     internal static string UserDirectory => MacroExpansion.Expand("${user_directory}");
 
-    internal static string BuildFilename => MacroExpansion.Expand(RalvoVel.Combine("${temp_directory}", "build.bff"));
+    internal static string BuildFilename => MacroExpansion.Expand(FileAPIPath.Combine("${temp_directory}", "build.bff"));
 
     /// <summary>
     /// Gives the string "True" or "False".
@@ -834,7 +834,7 @@ namespace SolbeTec.Plugins.Build
       // The child process starts only after the folder exists and build.bff has been written,
       // truncating any old file. A failure at either step only writes to the log, and nothing is
       // launched.
-      SolbeTec.FileAPI.FileSystem.CreateDirectory(RalvoVel.GetDirectoryName(Common.BuildFilename), (_1, _2) => SolbeTec.FileAPI.FileSystem.WriteText(Common.BuildFilename, output, (_result, _userData) =>
+      SolbeTec.FileAPI.FileSystem.CreateDirectory(FileAPIPath.GetDirectoryName(Common.BuildFilename), (_1, _2) => SolbeTec.FileAPI.FileSystem.WriteText(Common.BuildFilename, output, (_result, _userData) =>
       {
         bool showCommands = PreferencesManager.Get<bool>("cloud.General Settings.Compiling.ShowCommandsInCompileWindow", false);
         int maxJobs = PreferencesManager.Get<int>("machine.General Settings.Compiling.MaxParallelJobs", false);
@@ -915,38 +915,38 @@ namespace SolbeTec.Plugins.Build
         case "CronusVM":
         case "CronusNode":
         case "Cronus":
-          _toolchainDir = RalvoVel.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);
+          _toolchainDir = FileAPIPath.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);
           string platform = SolbeTec.User.TargetManager.Platform.ToLower();
           string iosTarget;
           switch (platform)
           {
             case "windows":
               if (Common.IsGMRTDevPath(_toolchainDir))
-                _toolchainDir = RalvoVel.Combine(_toolchainDir, "libs_" + "x86_64-pc-windows-msvc");
+                _toolchainDir = FileAPIPath.Combine(_toolchainDir, "libs_" + "x86_64-pc-windows-msvc");
               _buildJobs = "Clean-windows-x64";
               return;
             case "linux":
               if (Common.IsGMRTDevPath(_toolchainDir))
               {
-                _toolchainDir = RalvoVel.Combine(_toolchainDir, "libs_" + "x86_64-linux-gnu");
+                _toolchainDir = FileAPIPath.Combine(_toolchainDir, "libs_" + "x86_64-linux-gnu");
                 if (Platform.OSType != global::Core.CoreOS.OSType.Linux)
-                  _toolchainDir = RalvoVel.Combine(_toolchainDir, "NATIVE");
+                  _toolchainDir = FileAPIPath.Combine(_toolchainDir, "NATIVE");
               }
               _buildJobs = "Clean-linux-x64";
               return;
             case "mac":
               if (Common.IsGMRTDevPath(_toolchainDir))
               {
-                _toolchainDir = RalvoVel.Combine(_toolchainDir, "libs_" + "arm64-apple-darwin");
+                _toolchainDir = FileAPIPath.Combine(_toolchainDir, "libs_" + "arm64-apple-darwin");
                 if (Platform.OSType != global::Core.CoreOS.OSType.Mac)
-                  _toolchainDir = RalvoVel.Combine(_toolchainDir, "NATIVE");
+                  _toolchainDir = FileAPIPath.Combine(_toolchainDir, "NATIVE");
               }
               _buildJobs = "Clean-macos-arm64";
               return;
             case "operagx":
             case "wasm":
               if (Common.IsGMRTDevPath(_toolchainDir))
-                _toolchainDir = RalvoVel.Combine(_toolchainDir, "libs_wasm32-emscripten", "NATIVE");
+                _toolchainDir = FileAPIPath.Combine(_toolchainDir, "libs_wasm32-emscripten", "NATIVE");
               _buildJobs = "Clean-wasm32-browser";
               return;
             case "ios":
@@ -958,7 +958,7 @@ namespace SolbeTec.Plugins.Build
                 return;
               }
               if (Common.IsGMRTDevPath(_toolchainDir))
-                _toolchainDir = RalvoVel.Combine(_toolchainDir, "libs_" + iosTarget, "NATIVE");
+                _toolchainDir = FileAPIPath.Combine(_toolchainDir, "libs_" + iosTarget, "NATIVE");
               _buildJobs = "Clean-" + iosTarget;
               return;
             case "android":
@@ -967,7 +967,7 @@ namespace SolbeTec.Plugins.Build
                 // Here alone, resolving a dev-workspace path runs adb against the selected device,
                 // and the caller blocks until it exits.
                 string androidTriple = Common.DetectAndroidTargetArch().androidTriple;
-                _toolchainDir = RalvoVel.Combine(_toolchainDir, "libs_" + androidTriple, "NATIVE");
+                _toolchainDir = FileAPIPath.Combine(_toolchainDir, "libs_" + androidTriple, "NATIVE");
               }
               _buildJobs = "Clean-native-android";
               return;
@@ -1015,22 +1015,22 @@ namespace SolbeTec.Plugins.Build
         tripleOSType = 2;
       bool isDesktopTriple = tripleOSType != -1;
       bool isDebug = Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug";
-      string path = RalvoVel.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);
+      string path = FileAPIPath.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);
       if (Common.IsGMRTDevPath(path))
       {
-        path = RalvoVel.Combine(path, "libs_" + targetTriple);
+        path = FileAPIPath.Combine(path, "libs_" + targetTriple);
         // In a dev workspace, the per-triple libs folder gets a NATIVE subfolder unless the triple
         // is the host's own desktop triple. For example, a Windows host building x86_64-linux-gnu
         // uses libs_x86_64-linux-gnu/NATIVE.
         if (!isDesktopTriple || Platform.OSType != (global::Core.CoreOS.OSType) tripleOSType)
-          path = RalvoVel.Combine(path, "NATIVE");
+          path = FileAPIPath.Combine(path, "NATIVE");
       }
       // Toolchain layout: <toolchain>[/libs_<triple>[/NATIVE]]/<Debug|Release>/bin/gmrt[d][.exe].
       // CheckPlatformSettings builds the same path to test that the executable exists, so the two
       // must stay in step. A Debug build on Windows gives .../Debug/bin/gmrtd.exe.
-      string binDir = RalvoVel.Combine(path, isDebug ? "Debug" : "Release", "bin");
-      string gmrtPath = RalvoVel.Combine(binDir, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
-      string cacheDir = RalvoVel.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
+      string binDir = FileAPIPath.Combine(path, isDebug ? "Debug" : "Release", "bin");
+      string gmrtPath = FileAPIPath.Combine(binDir, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
+      string cacheDir = FileAPIPath.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
       Dictionary<string, string> env = new Dictionary<string, string>()
       {
         {
@@ -1121,7 +1121,7 @@ namespace SolbeTec.Plugins.Build
       CmdProcess.OnCmdCompletion _onComplete,
       bool resetBuildState = true)
     {
-      string outputDir = RalvoVel.Combine(RalvoVel.GetDirectoryName(MacroExpansion.Expand("${project_full_filename}")), "Build");
+      string outputDir = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(MacroExpansion.Expand("${project_full_filename}")), "Build");
       SolbeTec.FileAPI.FileSystem.CreateDirectory(outputDir, (_create_result, _create_userData) =>
       {
         string gmrtPath = _env["gmrt"];
@@ -1155,7 +1155,7 @@ namespace SolbeTec.Plugins.Build
           }
           // The graph file sits next to the gmrt executable. For example, .../Release/bin/gmrt.exe
           // in a dev workspace on Windows gives .../Release/bin/targets/buildgraph-win64-dev.xml.
-          buildGraphPath = RalvoVel.Combine(Path.GetDirectoryName(gmrtPath), "targets", string.Format("buildgraph-{0}-{1}.xml", graphHost, graphKind));
+          buildGraphPath = FileAPIPath.Combine(Path.GetDirectoryName(gmrtPath), "targets", string.Format("buildgraph-{0}-{1}.xml", graphHost, graphKind));
         }
         else
           buildGraphPath = cronusBuildgraphPath;
@@ -1164,7 +1164,7 @@ namespace SolbeTec.Plugins.Build
         string jobsOption = maxJobs > 0 ? string.Format("-j={0}", maxJobs) : "";
         bool debugScripts = _env.ContainsKey("generate-symbols") && _env["generate-symbols"] == "True";
         string extraArgs = _env.ContainsKey("args") ? _env["args"] : "";
-        string prefabDir = MacroExpansion.Expand(RalvoVel.Combine("${CommonApplicationData}", "${program_dir_name}", "Prefabs"));
+        string prefabDir = MacroExpansion.Expand(FileAPIPath.Combine("${CommonApplicationData}", "${program_dir_name}", "Prefabs"));
         string tempFolder = PreferencesManager.GetSetting<string>("machine.General Settings.Paths.IDE.TempFolder");
         string tool = ProjectTool.Locator.FindTool();
         string[] arguments = new string[]
@@ -1351,7 +1351,7 @@ namespace SolbeTec.Plugins.Build
       if (SolbeTec.User.TargetManager.Runtime.StartsWith("Cronus") && !string.IsNullOrEmpty(_toolchainDir))
       {
         bool isDebug = Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug";
-        string gmrtPath = RalvoVel.Combine(RalvoVel.Combine(_toolchainDir, isDebug ? "Debug" : "Release", "bin"), "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
+        string gmrtPath = FileAPIPath.Combine(FileAPIPath.Combine(_toolchainDir, isDebug ? "Debug" : "Release", "bin"), "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
         if (!FileIO.CheckFileExists(gmrtPath))
         {
           // Dev workspaces get a message naming the build type and the missing path. Installed
@@ -1372,7 +1372,7 @@ namespace SolbeTec.Plugins.Build
         if (!string.IsNullOrEmpty(_toolchainDir))
         {
           bool isDebug = Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug";
-          if (!FileIO.CheckFileExists(RalvoVel.Combine(RalvoVel.Combine(_toolchainDir, isDebug ? "Debug" : "Release", "bin"), "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""))))
+          if (!FileIO.CheckFileExists(FileAPIPath.Combine(FileAPIPath.Combine(_toolchainDir, isDebug ? "Debug" : "Release", "bin"), "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""))))
           {
             Common.ShowWarningDialog("Runtime_Error", "GMRTNotInstalled");
             return false;
@@ -1435,7 +1435,7 @@ namespace SolbeTec.Plugins.Build
       if (Common.Macros == null)
         Common.AssignMacros();
       string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(Common.Macros, true, true);
-      FileIO.CreateFolder(RalvoVel.GetDirectoryName(Common.CurrentMacrosPath));
+      FileIO.CreateFolder(FileAPIPath.GetDirectoryName(Common.CurrentMacrosPath));
       File.WriteAllLines(Common.CurrentMacrosPath, new string[1]
       {
         data
@@ -1461,7 +1461,7 @@ namespace SolbeTec.Plugins.Build
         target = devices.Count <= 0 || !(platform != "HTML5") || !(platform != "switch") || !(platform != "switch2") ? new Dictionary<string, object>() : devices.First<KeyValuePair<string, object>>().Value as Dictionary<string, object>;
       target["runtime"] = runtime;
       string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(target, true, true);
-      FileIO.CreateFolder(RalvoVel.GetDirectoryName(Common.TargetOptions));
+      FileIO.CreateFolder(FileAPIPath.GetDirectoryName(Common.TargetOptions));
       File.WriteAllLines(Common.TargetOptions, new string[1]{ data });
     }
 
@@ -1661,7 +1661,7 @@ namespace SolbeTec.Plugins.Build
       string _dest)
     {
       bool showCommandsInWindow = PreferencesManager.Get<bool>("cloud.General Settings.Compiling.ShowCommandsInCompileWindow", false);
-      new CmdProcess(MacroExpansion.Expand(RalvoVel.Combine("${runtimeLocation}", "bin", "putty", "pscp")), "-batch -q -pw \"" + (_pass ?? "").Replace("\"", "\\\"") + "\" \"" + _source + "\" \"" + _user + "@" + _host + ":" + _dest + "\"", eOutputStream.Warning, showCommandsInWindow, null, null).Run(true, null, 0);
+      new CmdProcess(MacroExpansion.Expand(FileAPIPath.Combine("${runtimeLocation}", "bin", "putty", "pscp")), "-batch -q -pw \"" + (_pass ?? "").Replace("\"", "\\\"") + "\" \"" + _source + "\" \"" + _user + "@" + _host + ":" + _dest + "\"", eOutputStream.Warning, showCommandsInWindow, null, null).Run(true, null, 0);
     }
 
     public static bool CheckHTML5PlatformSettings() => true;
@@ -1747,7 +1747,7 @@ namespace SolbeTec.Plugins.Build
       }
       target["runtime"] = runtime;
       string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(target, true, true);
-      FileIO.CreateFolder(RalvoVel.GetDirectoryName(Common.TargetOptions));
+      FileIO.CreateFolder(FileAPIPath.GetDirectoryName(Common.TargetOptions));
       File.WriteAllLines(Common.TargetOptions, new string[1]
       {
         data
@@ -1784,7 +1784,7 @@ namespace SolbeTec.Plugins.Build
       string _targetDeviceType = "ios")
     {
       List<Dictionary<string, object>> _dictDevices = new List<Dictionary<string, object>>();
-      string devicesFile = MacroExpansion.Expand(RalvoVel.Combine("${temp_directory}", key + ".json"));
+      string devicesFile = MacroExpansion.Expand(FileAPIPath.Combine("${temp_directory}", key + ".json"));
       // Slots {5} {4} put the device type before the command, as in "-- ios DetectDevices".
       if (new CmdProcess(MacroExpansion.Expand("${igor_path}"), string.Format("-of=\"{0}\" -d=\"{1}\" -uf=\"{2}\" -rp=\"{3}\" -- {5} {4}", devicesFile, _hostmac, MacroExpansion.Expand("${user_directory}"), MacroExpansion.Expand("${runtimeLocation}"), command, _targetDeviceType), eOutputStream.Normal, true, null, null).Run(true, null, 0) != 0)
         return _dictDevices;
@@ -1908,8 +1908,8 @@ namespace SolbeTec.Plugins.Build
       }
       Common.GetMainOptions();
       GMLinuxOptions platformOptions = Common.GetPlatformOptions<GMLinuxOptions>();
-      TelvoTia telvoTia = !string.IsNullOrEmpty(platformOptions.option_linux_icon) ? TelvoTia.FromFilename(platformOptions.option_linux_icon) : (TelvoTia) null;
-      if (telvoTia == null || telvoTia.Format != ImageFormat.PNG)
+      ImageFile imageFile = !string.IsNullOrEmpty(platformOptions.option_linux_icon) ? ImageFile.FromFilename(platformOptions.option_linux_icon) : null;
+      if (imageFile == null || imageFile.Format != ImageFormat.PNG)
       {
         StudioConsole.WriteLine(eOutputStream.Error, "open_options_editor,Linux,,,game.Linux.Images.game_icon" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_LinuxIcon");
         return false;
@@ -1958,12 +1958,12 @@ namespace SolbeTec.Plugins.Build
     {
       // The SDK folder must contain target/sce_module and host_tools/bin/orbis-bin.exe. The tools
       // folder must contain the Target Manager Server bin with orbis-ctrl.exe.
-      if (!Directory.Exists(Preferences.ps4_preferences.sdk_dir) || !Directory.Exists(Path.Combine(Preferences.ps4_preferences.sdk_dir, "target", "sce_module")) || (!Directory.Exists(Path.Combine(Preferences.ps4_preferences.sdk_dir, "host_tools", "bin")) || !File.Exists(RalvoVel.Combine(Preferences.ps4_preferences.sdk_dir, "host_tools", "bin", "orbis-bin.exe"))))
+      if (!Directory.Exists(Preferences.ps4_preferences.sdk_dir) || !Directory.Exists(Path.Combine(Preferences.ps4_preferences.sdk_dir, "target", "sce_module")) || (!Directory.Exists(Path.Combine(Preferences.ps4_preferences.sdk_dir, "host_tools", "bin")) || !File.Exists(FileAPIPath.Combine(Preferences.ps4_preferences.sdk_dir, "host_tools", "bin", "orbis-bin.exe"))))
       {
         StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.PS4.sdk_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_PS4SDK", "open_prefs_tree");
         return false;
       }
-      if (!Directory.Exists(Preferences.ps4_preferences.tools_dir) || !Directory.Exists(Path.Combine(Preferences.ps4_preferences.tools_dir, "Tools", "Target Manager Server", "bin")) || !File.Exists(RalvoVel.Combine(new string[]{ Preferences.ps4_preferences.tools_dir, "Tools", "Target Manager Server", "bin", "orbis-ctrl.exe" })))
+      if (!Directory.Exists(Preferences.ps4_preferences.tools_dir) || !Directory.Exists(Path.Combine(Preferences.ps4_preferences.tools_dir, "Tools", "Target Manager Server", "bin")) || !File.Exists(FileAPIPath.Combine(new string[]{ Preferences.ps4_preferences.tools_dir, "Tools", "Target Manager Server", "bin", "orbis-ctrl.exe" })))
       {
         StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.PS4.tools_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_PS4Tools", "open_prefs_tree");
         return false;
@@ -2021,7 +2021,7 @@ namespace SolbeTec.Plugins.Build
       GMSwitchOptions platformOptions = Common.GetPlatformOptions<GMSwitchOptions>();
       // The nmeta files are revised before the path below is read and checked.
       platformOptions.adapter<GMSwitchOptionsAdapter>().ReviseNMetaFiles();
-      if (!Directory.Exists(Preferences.switch_preferences.sdk_dir) || !Directory.Exists(Path.Combine(Preferences.switch_preferences.sdk_dir, "TargetTools")) || !File.Exists(RalvoVel.Combine(new string[]{ Preferences.switch_preferences.sdk_dir, "Compilers", "NintendoClang", "bin", "clang.exe" })))
+      if (!Directory.Exists(Preferences.switch_preferences.sdk_dir) || !Directory.Exists(Path.Combine(Preferences.switch_preferences.sdk_dir, "TargetTools")) || !File.Exists(FileAPIPath.Combine(new string[]{ Preferences.switch_preferences.sdk_dir, "Compilers", "NintendoClang", "bin", "clang.exe" })))
       {
         string str = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_Switch_NoSDK");
         StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Switch.sdk_dir:" + str, "open_prefs_tree");
@@ -2089,7 +2089,7 @@ namespace SolbeTec.Plugins.Build
     {
       GMSwitch2Options platformOptions = Common.GetPlatformOptions<GMSwitch2Options>();
       platformOptions.adapter<GMSwitch2OptionsAdapter>().ReviseNMetaFiles();
-      if (!Directory.Exists(Preferences.switch2_preferences.sdk_dir) || !Directory.Exists(Path.Combine(Preferences.switch2_preferences.sdk_dir, "TargetTools")) || !File.Exists(RalvoVel.Combine(new string[]{ Preferences.switch2_preferences.sdk_dir, "Compilers", "NintendoClang", "bin", "clang.exe" })))
+      if (!Directory.Exists(Preferences.switch2_preferences.sdk_dir) || !Directory.Exists(Path.Combine(Preferences.switch2_preferences.sdk_dir, "TargetTools")) || !File.Exists(FileAPIPath.Combine(new string[]{ Preferences.switch2_preferences.sdk_dir, "Compilers", "NintendoClang", "bin", "clang.exe" })))
       {
         string str = Language.GetString("Configuration_Problem") + " : " + Language.GetString("Build_Switch2_NoSDK");
         StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Switch2.sdk_dir:" + str, "open_prefs_tree");
@@ -2164,7 +2164,7 @@ namespace SolbeTec.Plugins.Build
       }
       target["runtime"] = runtime;
       string data = SolbeTec.Core.Utils.FileAPI.JsonHelper.SerializeObject(target, true, true);
-      FileIO.CreateFolder(RalvoVel.GetDirectoryName(Common.TargetOptions));
+      FileIO.CreateFolder(FileAPIPath.GetDirectoryName(Common.TargetOptions));
       File.WriteAllLines(Common.TargetOptions, new string[1]
       {
         data
@@ -2210,8 +2210,8 @@ namespace SolbeTec.Plugins.Build
       }
       if (_package)
       {
-        TelvoTia telvoTia = !string.IsNullOrEmpty(windowsOptions.option_windows_icon) ? TelvoTia.FromFilename(windowsOptions.option_windows_icon) : (TelvoTia) null;
-        if (telvoTia == null || telvoTia.Format != ImageFormat.ICO)
+        ImageFile imageFile = !string.IsNullOrEmpty(windowsOptions.option_windows_icon) ? ImageFile.FromFilename(windowsOptions.option_windows_icon) : null;
+        if (imageFile == null || imageFile.Format != ImageFormat.ICO)
         {
           StudioConsole.WriteLine(eOutputStream.Error, "open_options_editor,Windows,,,game.Windows.Images.game_icon" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_WindowsIcon");
           return false;
@@ -2229,12 +2229,12 @@ namespace SolbeTec.Plugins.Build
     public static bool CheckXboxSeriesXSPlatformSettings(string runtime)
     {
       // Both folders are also checked through one file each: bin/xbconnect.exe and GRDK/grdk.ini.
-      if (!Directory.Exists(Preferences.xboxseriesxs_preferences.tools_dir) || !File.Exists(RalvoVel.Combine(Preferences.xboxseriesxs_preferences.tools_dir, "bin", "xbconnect.exe")))
+      if (!Directory.Exists(Preferences.xboxseriesxs_preferences.tools_dir) || !File.Exists(FileAPIPath.Combine(Preferences.xboxseriesxs_preferences.tools_dir, "bin", "xbconnect.exe")))
       {
         StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Xbox Series XS.tools_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_XboxSeriesXSTools", "open_prefs_tree");
         return false;
       }
-      if (!Directory.Exists(Preferences.xboxseriesxs_preferences.sdk_dir) || !File.Exists(RalvoVel.Combine(Preferences.xboxseriesxs_preferences.sdk_dir, "GRDK", "grdk.ini")))
+      if (!Directory.Exists(Preferences.xboxseriesxs_preferences.sdk_dir) || !File.Exists(FileAPIPath.Combine(Preferences.xboxseriesxs_preferences.sdk_dir, "GRDK", "grdk.ini")))
       {
         StudioConsole.WriteLine(eOutputStream.Error, "{0},machine.Platform Settings.Xbox Series XS.sdk_dir" + CompileErrorsModule.ConfigurationProblem + "$ConfigurationProblem_XboxSeriesXSSDK", "open_prefs_tree");
         return false;

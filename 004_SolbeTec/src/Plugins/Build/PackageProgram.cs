@@ -25,7 +25,6 @@ using SolbeTec.Utils;
 using static SolbeTec.ConfirmDialog;
 using static SolbeTec.User.TargetManager;
 using Path = System.IO.Path;
-using FileAPIPath = SolbeTec.Core.Utils.RalvoVel;
 using CoreApp = global::Core.CoreOS.System.Platform;
 
 namespace SolbeTec.Plugins.Build

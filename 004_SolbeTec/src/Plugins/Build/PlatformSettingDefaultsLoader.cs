@@ -50,7 +50,7 @@ namespace SolbeTec.Plugins.Build
                 return;
             }
 
-            string jsonPath = RalvoVel.Combine(installFolder, "bin", "platform_setting_defaults.json");
+            string jsonPath = FileAPIPath.Combine(installFolder, "bin", "platform_setting_defaults.json");
             // A missing file returns without latching, so every later GetDefault call checks the
             // disk again until the file appears.
             if (!File.Exists(jsonPath))

@@ -139,7 +139,7 @@ namespace SolbeTec.Plugins.Build
 		public static void WriteAndroidPreferences()
 		{
 			var json = JsonHelper.Serialize(android_preferences);
-			FileIO.CreateFolder( RalvoVel.GetDirectoryName( Common.PreferencesPath ) );
+			FileIO.CreateFolder( FileAPIPath.GetDirectoryName( Common.PreferencesPath ) );
 			// Every platform writer except Cronus and Steam targets the same
 			// Common.PreferencesPath, so each call replaces the whole file and it holds only the
 			// last platform written. WriteAllLines with one element writes the JSON followed by a
@@ -223,7 +223,7 @@ namespace SolbeTec.Plugins.Build
 		public static void WriteCronusPreferences()
 		{
 			var json = JsonHelper.Serialize(cronus_platform_preferences);
-			FileIO.CreateFolder( RalvoVel.GetDirectoryName( Common.PreferencesPath ) );
+			FileIO.CreateFolder( FileAPIPath.GetDirectoryName( Common.PreferencesPath ) );
 			System.IO.File.WriteAllLines( Common.GMRTPreferencesPath, [json] );
 		}
 		
@@ -326,7 +326,7 @@ namespace SolbeTec.Plugins.Build
 		{
 			var json = JsonHelper.Serialize(ios_preferences);
 			
-			FileIO.CreateFolder( RalvoVel.GetDirectoryName( Common.PreferencesPath ) );
+			FileIO.CreateFolder( FileAPIPath.GetDirectoryName( Common.PreferencesPath ) );
 			System.IO.File.WriteAllLines( Common.PreferencesPath, new string[]{ json } );
 		}
 		#endregion
@@ -355,7 +355,7 @@ namespace SolbeTec.Plugins.Build
 			if (linux_preferences != null)
 				json = JsonHelper.Serialize(linux_preferences);
 			
-			FileIO.CreateFolder( RalvoVel.GetDirectoryName( Common.PreferencesPath ) );
+			FileIO.CreateFolder( FileAPIPath.GetDirectoryName( Common.PreferencesPath ) );
 			System.IO.File.WriteAllLines( Common.PreferencesPath, new string[]{ json } );
 		}
 		#endregion
@@ -381,7 +381,7 @@ namespace SolbeTec.Plugins.Build
 		{
 			var json = JsonHelper.Serialize(mac_preferences);
 			
-			FileIO.CreateFolder( RalvoVel.GetDirectoryName( Common.PreferencesPath ) );
+			FileIO.CreateFolder( FileAPIPath.GetDirectoryName( Common.PreferencesPath ) );
 			System.IO.File.WriteAllLines( Common.PreferencesPath, new string[]{ json } );
 		}
 		#endregion
@@ -411,7 +411,7 @@ namespace SolbeTec.Plugins.Build
 			if (operagx_preferences != null)
 				json = JsonHelper.Serialize(operagx_preferences);
 			
-			FileIO.CreateFolder( RalvoVel.GetDirectoryName( Common.PreferencesPath ) );
+			FileIO.CreateFolder( FileAPIPath.GetDirectoryName( Common.PreferencesPath ) );
 			System.IO.File.WriteAllLines( Common.PreferencesPath, new string[]{ json } );
 		}
 		#endregion
@@ -420,7 +420,7 @@ namespace SolbeTec.Plugins.Build
 		/// <summary>
 		/// Steam writes to the asset compile cache, not to Common.PreferencesPath.
 		/// </summary>
-		internal static string SteamOptionsPath{get { return RalvoVel.Combine( Common.AssetCompileCache, "steam_options.yy" ); }}
+		internal static string SteamOptionsPath{get { return FileAPIPath.Combine( Common.AssetCompileCache, "steam_options.yy" ); }}
 
 		public static void InitSteamPreferences()
 		{
@@ -442,7 +442,7 @@ namespace SolbeTec.Plugins.Build
 		{
 			var json = JsonHelper.Serialize(steam_preferences);
 			
-			FileIO.CreateFolder( RalvoVel.GetDirectoryName( SteamOptionsPath ) );
+			FileIO.CreateFolder( FileAPIPath.GetDirectoryName( SteamOptionsPath ) );
 			System.IO.File.WriteAllLines( SteamOptionsPath, new string[]{ json } );
 		}
 		#endregion
@@ -508,7 +508,7 @@ namespace SolbeTec.Plugins.Build
 		{
 			string json = JsonHelper.Serialize(ps4_preferences);
 			
-			FileIO.CreateFolder( RalvoVel.GetDirectoryName( Common.PreferencesPath ) );
+			FileIO.CreateFolder( FileAPIPath.GetDirectoryName( Common.PreferencesPath ) );
 			System.IO.File.WriteAllLines( Common.PreferencesPath, new string[]{ json } );
 		}
 		#endregion
@@ -542,7 +542,7 @@ namespace SolbeTec.Plugins.Build
 		{
 			string json = JsonHelper.Serialize(ps5_preferences);
 			
-			FileIO.CreateFolder( RalvoVel.GetDirectoryName( Common.PreferencesPath ) );
+			FileIO.CreateFolder( FileAPIPath.GetDirectoryName( Common.PreferencesPath ) );
 			System.IO.File.WriteAllLines( Common.PreferencesPath, new string[]{ json } );
 		}
 		#endregion
@@ -570,7 +570,7 @@ namespace SolbeTec.Plugins.Build
 			if (reddit_preferences != null)
 				json = JsonHelper.Serialize(reddit_preferences);
 			
-			FileIO.CreateFolder( RalvoVel.GetDirectoryName( Common.PreferencesPath ) );
+			FileIO.CreateFolder( FileAPIPath.GetDirectoryName( Common.PreferencesPath ) );
 			System.IO.File.WriteAllLines( Common.PreferencesPath, new string[]{ json } );
 		}
 		#endregion
@@ -602,7 +602,7 @@ namespace SolbeTec.Plugins.Build
 		{
 			string json = JsonHelper.Serialize(switch_preferences);
 			
-			FileIO.CreateFolder( RalvoVel.GetDirectoryName( Common.PreferencesPath ) );
+			FileIO.CreateFolder( FileAPIPath.GetDirectoryName( Common.PreferencesPath ) );
 			System.IO.File.WriteAllLines( Common.PreferencesPath, new string[]{ json } );
 		}
 		#endregion
@@ -635,7 +635,7 @@ namespace SolbeTec.Plugins.Build
 		{
 			string json = JsonHelper.Serialize(switch2_preferences);
 			
-			FileIO.CreateFolder( RalvoVel.GetDirectoryName( Common.PreferencesPath ) );
+			FileIO.CreateFolder( FileAPIPath.GetDirectoryName( Common.PreferencesPath ) );
 			System.IO.File.WriteAllLines( Common.PreferencesPath, new string[]{ json } );
 		}
 		#endregion
@@ -661,7 +661,7 @@ namespace SolbeTec.Plugins.Build
 		{
 			var json = JsonHelper.Serialize(tvos_preferences);
 			
-			FileIO.CreateFolder( RalvoVel.GetDirectoryName( Common.PreferencesPath ) );
+			FileIO.CreateFolder( FileAPIPath.GetDirectoryName( Common.PreferencesPath ) );
 			System.IO.File.WriteAllLines( Common.PreferencesPath, new string[]{ json } );
 		}
 		#endregion
@@ -689,7 +689,7 @@ namespace SolbeTec.Plugins.Build
 		{
 			var json = JsonHelper.Serialize(wasm_preferences);
 			
-			FileIO.CreateFolder( RalvoVel.GetDirectoryName( Common.PreferencesPath ) );
+			FileIO.CreateFolder( FileAPIPath.GetDirectoryName( Common.PreferencesPath ) );
 			System.IO.File.WriteAllLines( Common.PreferencesPath, new string[]{ json } );
 		}
 		#endregion
@@ -720,7 +720,7 @@ namespace SolbeTec.Plugins.Build
 		{
 			var json = JsonHelper.Serialize(windows_preferences);
 			
-			FileIO.CreateFolder( RalvoVel.GetDirectoryName( Common.PreferencesPath ) );
+			FileIO.CreateFolder( FileAPIPath.GetDirectoryName( Common.PreferencesPath ) );
 			System.IO.File.WriteAllLines( Common.PreferencesPath, new string[]{ json } );
 		}
 		#endregion
@@ -754,7 +754,7 @@ namespace SolbeTec.Plugins.Build
 		{
 			var json = JsonHelper.Serialize(xboxseriesxs_preferences);
 			
-			FileIO.CreateFolder( RalvoVel.GetDirectoryName( Common.PreferencesPath ) );
+			FileIO.CreateFolder( FileAPIPath.GetDirectoryName( Common.PreferencesPath ) );
 			System.IO.File.WriteAllLines( Common.PreferencesPath, new string[]{ json } );
 		}
 		#endregion

@@ -99,7 +99,7 @@ namespace SolbeTec.Plugins.Build
 
         Dictionary<string, string> e = Common.CreateDefaultEnvironment(runtime);
         e["verbose"] = Common.Verbose;
-        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".droid"));
+        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".droid"));
         e["debug"] = m_debug.ToString();
         e["rerun"] = m_rerun.ToString();
         e["useShaders"] = ProjectInfo.Current.GetResourcesByType<GMShader>().Any() ? "TRUE" : "FALSE";
@@ -153,7 +153,7 @@ namespace SolbeTec.Plugins.Build
 
         Dictionary<string, string> e = Common.CreateDefaultEnvironment(runtime);
         e["verbose"] = Common.Verbose;
-        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
         e["debug"] = m_debug.ToString();
         e["rerun"] = m_rerun.ToString();
 
@@ -184,7 +184,7 @@ namespace SolbeTec.Plugins.Build
 
         Dictionary<string, string> e = Common.CreateDefaultEnvironment(runtime);
         e["verbose"] = Common.Verbose;
-        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
         e["targetFile"] = Common.ToLiteral(" ");
         e["debug"] = m_debug.ToString();
         e["rerun"] = m_rerun.ToString();
@@ -226,24 +226,24 @@ namespace SolbeTec.Plugins.Build
         {
           bool isDebug = (Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug");
 
-          string toolchain_path = RalvoVel.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);;
+          string toolchain_path = FileAPIPath.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);;
           // Development toolchain layouts keep libraries in a target-triple folder, plus a NATIVE
           // subfolder when the host is not the target OS.
           if(Common.IsGMRTDevPath(toolchain_path))
           {
-            toolchain_path = RalvoVel.Combine(toolchain_path, "libs_x86_64-linux-gnu");
+            toolchain_path = FileAPIPath.Combine(toolchain_path, "libs_x86_64-linux-gnu");
 
             if(Platform.OSType != global::Core.CoreOS.OSType.Linux)
             {
-              toolchain_path = RalvoVel.Combine(toolchain_path, "NATIVE");
+              toolchain_path = FileAPIPath.Combine(toolchain_path, "NATIVE");
             }
           }
         
-          string cronus_build_folder_path = RalvoVel.Combine(toolchain_path, isDebug ? "Debug" : "Release", "bin");
+          string cronus_build_folder_path = FileAPIPath.Combine(toolchain_path, isDebug ? "Debug" : "Release", "bin");
           // Debug builds use the "d"-suffixed executable; ".exe" is added only on a Windows host.
           // Example: Debug on Windows gives "gmrtd.exe".
-          string cronus_executable_path   = RalvoVel.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
-          string cronus_cache_path = RalvoVel.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
+          string cronus_executable_path   = FileAPIPath.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
+          string cronus_cache_path = FileAPIPath.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
 
           List<string> args_list = new List<string>();
 
@@ -290,7 +290,7 @@ namespace SolbeTec.Plugins.Build
         {
           Dictionary<string, string> e = Common.CreateDefaultEnvironment(runtime);
           e["verbose"] = Common.Verbose;
-          e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+          e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
           e["debug"] = m_debug.ToString();
           e["rerun"] = m_rerun.ToString();
 
@@ -361,20 +361,20 @@ namespace SolbeTec.Plugins.Build
         {
           bool isDebug = (Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug");
 
-          string toolchain_path = RalvoVel.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);;
+          string toolchain_path = FileAPIPath.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);;
           if(Common.IsGMRTDevPath(toolchain_path))
           {
-            toolchain_path = RalvoVel.Combine(toolchain_path, "libs_arm64-apple-darwin");
+            toolchain_path = FileAPIPath.Combine(toolchain_path, "libs_arm64-apple-darwin");
 
             if(Platform.OSType != global::Core.CoreOS.OSType.Mac)
             {
-              toolchain_path = RalvoVel.Combine(toolchain_path, "NATIVE");
+              toolchain_path = FileAPIPath.Combine(toolchain_path, "NATIVE");
             }
           }
         
-          string cronus_build_folder_path = RalvoVel.Combine(toolchain_path, isDebug ? "Debug" : "Release", "bin");
-          string cronus_executable_path   = RalvoVel.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
-          string cronus_cache_path = RalvoVel.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
+          string cronus_build_folder_path = FileAPIPath.Combine(toolchain_path, isDebug ? "Debug" : "Release", "bin");
+          string cronus_executable_path   = FileAPIPath.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
+          string cronus_cache_path = FileAPIPath.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
 
           List<string> args_list = new List<string>();
 
@@ -413,7 +413,7 @@ namespace SolbeTec.Plugins.Build
         {
           Dictionary<string, string> e = Common.CreateDefaultEnvironment(runtime);
           e["targetFile"] = Common.ToLiteral(" ");
-          e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+          e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
           e["verbose"] = Common.Verbose;
           e["debug"] = m_debug.ToString();
           e["rerun"] = m_rerun.ToString();
@@ -481,16 +481,16 @@ namespace SolbeTec.Plugins.Build
         {
           bool isDebug = (Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug");
 
-          string toolchain_path = RalvoVel.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);;
+          string toolchain_path = FileAPIPath.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);;
           if(Common.IsGMRTDevPath(toolchain_path))
           {
-            toolchain_path = RalvoVel.Combine(toolchain_path, "libs_wasm32-emscripten", "NATIVE");
+            toolchain_path = FileAPIPath.Combine(toolchain_path, "libs_wasm32-emscripten", "NATIVE");
           }
         
-          string cronus_build_folder_path = RalvoVel.Combine(toolchain_path, isDebug ? "Debug" : "Release", "bin");
-          string cronus_binaryen_path     = RalvoVel.Combine(toolchain_path, "third_party");
-          string cronus_executable_path   = RalvoVel.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
-          string cronus_cache_path = RalvoVel.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
+          string cronus_build_folder_path = FileAPIPath.Combine(toolchain_path, isDebug ? "Debug" : "Release", "bin");
+          string cronus_binaryen_path     = FileAPIPath.Combine(toolchain_path, "third_party");
+          string cronus_executable_path   = FileAPIPath.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
+          string cronus_cache_path = FileAPIPath.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
 
           List<string> args_list = new List<string>();
           args_list.Add("--emsdk=\"" + Preferences.cronus_platform_preferences.emsdk_dir + "\"");
@@ -504,7 +504,7 @@ namespace SolbeTec.Plugins.Build
 
           if (pack)
           {
-            string cronus_user_path = RalvoVel.Combine(MacroExpansion.Expand("${user_directory}"), "node");
+            string cronus_user_path = FileAPIPath.Combine(MacroExpansion.Expand("${user_directory}"), "node");
 
             string node_path = "";
 
@@ -550,7 +550,7 @@ namespace SolbeTec.Plugins.Build
         {
           Dictionary<string, string> e = Common.CreateDefaultEnvironment(runtime);
           e["verbose"] = Common.Verbose;
-          e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+          e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
           e["debug"] = m_debug.ToString();
           e["rerun"] = m_rerun.ToString();
 
@@ -579,7 +579,7 @@ namespace SolbeTec.Plugins.Build
 
         Dictionary<string, string> e = Common.CreateDefaultEnvironment(runtime);
         e["verbose"] = Common.Verbose;
-        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
         e["debug"] = m_debug.ToString();
         e["rerun"] = m_rerun.ToString();
 
@@ -607,7 +607,7 @@ namespace SolbeTec.Plugins.Build
 
         Dictionary<string, string> e = Common.CreateDefaultEnvironment(runtime);
         e["verbose"] = Common.Verbose;
-        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
         e["debug"] = m_debug.ToString();
         e["rerun"] = m_rerun.ToString();
 
@@ -637,16 +637,16 @@ namespace SolbeTec.Plugins.Build
         {
           bool isDebug = (Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug");
 
-          string toolchain_path = RalvoVel.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);;
+          string toolchain_path = FileAPIPath.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);;
           if(Common.IsGMRTDevPath(toolchain_path))
           {
-            toolchain_path = RalvoVel.Combine(toolchain_path, "libs_wasm32-emscripten", "NATIVE");
+            toolchain_path = FileAPIPath.Combine(toolchain_path, "libs_wasm32-emscripten", "NATIVE");
           }
         
-          string cronus_build_folder_path = RalvoVel.Combine(toolchain_path, isDebug ? "Debug" : "Release", "bin");
-          string cronus_binaryen_path     = RalvoVel.Combine(toolchain_path, "third_party");
-          string cronus_executable_path   = RalvoVel.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
-          string cronus_cache_path = RalvoVel.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
+          string cronus_build_folder_path = FileAPIPath.Combine(toolchain_path, isDebug ? "Debug" : "Release", "bin");
+          string cronus_binaryen_path     = FileAPIPath.Combine(toolchain_path, "third_party");
+          string cronus_executable_path   = FileAPIPath.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + (Platform.OSType == global::Core.CoreOS.OSType.Windows ? ".exe" : ""));
+          string cronus_cache_path = FileAPIPath.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
 
           List<string> args_list = new List<string>();
           args_list.Add("--emsdk=\"" + Preferences.cronus_platform_preferences.emsdk_dir + "\"");
@@ -657,7 +657,7 @@ namespace SolbeTec.Plugins.Build
 
           if (pack)
           {
-            string cronus_user_path = RalvoVel.Combine(MacroExpansion.Expand("${user_directory}"), "node");
+            string cronus_user_path = FileAPIPath.Combine(MacroExpansion.Expand("${user_directory}"), "node");
 
             string node_path = "";
 
@@ -703,7 +703,7 @@ namespace SolbeTec.Plugins.Build
         {
           Dictionary<string, string> e = Common.CreateDefaultEnvironment(runtime);
           e["verbose"] = Common.Verbose;
-          e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+          e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
           e["debug"] = m_debug.ToString();
           e["rerun"] = m_rerun.ToString();
           // The Reddit options are expanded through macros, so project id and path may contain
@@ -1156,7 +1156,7 @@ namespace SolbeTec.Plugins.Build
 
         Dictionary<string, string> e = Common.CreateDefaultEnvironment(runtime);
         e["verbose"] = Common.Verbose;
-        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
         e["debug"] = m_debug.ToString();
         e["rerun"] = m_rerun.ToString();
 
@@ -1185,7 +1185,7 @@ namespace SolbeTec.Plugins.Build
 
         Dictionary<string, string> e = Common.CreateDefaultEnvironment(runtime);
         e["verbose"] = Common.Verbose;
-        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
         e["debug"] = m_debug.ToString();
         e["rerun"] = m_rerun.ToString();
 
@@ -1214,7 +1214,7 @@ namespace SolbeTec.Plugins.Build
         Preferences.WritetvOSPreferences();
 
         Dictionary<string, string> e = Common.CreateDefaultEnvironment(runtime);
-        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
         e["targetFile"] = Common.ToLiteral(" ");
         e["debug"] = m_debug.ToString();
         e["rerun"] = m_rerun.ToString();
@@ -1298,7 +1298,7 @@ namespace SolbeTec.Plugins.Build
 
         Dictionary<string, string> e = Common.CreateDefaultEnvironment(runtime);
         e["verbose"] = Common.Verbose;
-        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
         e["debug"] = debug.ToString();
 
         Common.WriteToBuildFile(e, "WASM Run", RunComplete, true);
@@ -1352,22 +1352,22 @@ namespace SolbeTec.Plugins.Build
         {
           bool isDebug = (Preferences.cronus_platform_preferences.cronus_compiler_buildtype == "Debug");
 
-          string toolchain_path = RalvoVel.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);;
+          string toolchain_path = FileAPIPath.GetFullPath(Preferences.cronus_platform_preferences.cronus_toolchain_path);;
           if(Common.IsGMRTDevPath(toolchain_path))
           {
-            toolchain_path = RalvoVel.Combine(toolchain_path, "libs_x86_64-pc-windows-msvc");
+            toolchain_path = FileAPIPath.Combine(toolchain_path, "libs_x86_64-pc-windows-msvc");
 
             if(Platform.OSType != global::Core.CoreOS.OSType.Windows)
             {
-              toolchain_path = RalvoVel.Combine(toolchain_path, "NATIVE");
+              toolchain_path = FileAPIPath.Combine(toolchain_path, "NATIVE");
             }
           }
           
-          string cronus_build_folder_path = RalvoVel.Combine(toolchain_path, isDebug ? "Debug" : "Release", "bin");
-          string cronus_binaryen_path     = RalvoVel.Combine(toolchain_path, "third_party");
+          string cronus_build_folder_path = FileAPIPath.Combine(toolchain_path, isDebug ? "Debug" : "Release", "bin");
+          string cronus_binaryen_path     = FileAPIPath.Combine(toolchain_path, "third_party");
           // Windows toolchain executables always carry ".exe" here, whatever the host OS.
-          string cronus_executable_path   = RalvoVel.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + ".exe");
-          string cronus_cache_path = RalvoVel.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
+          string cronus_executable_path   = FileAPIPath.Combine(cronus_build_folder_path, "gmrt" + (isDebug ? "d" : "") + ".exe");
+          string cronus_cache_path = FileAPIPath.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GameMaker", "Cache");
 
           List<string> args_list = new List<string>();
 
@@ -1432,7 +1432,7 @@ namespace SolbeTec.Plugins.Build
         {
           Dictionary<string, string> e = Common.CreateDefaultEnvironment(runtime);
           e["verbose"] = Common.Verbose;
-          e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+          e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
           e["debug"] = m_debug.ToString();
           e["rerun"] = m_rerun.ToString();
           e["SteamIDE"] = IDE.SteamInitialised.ToString();
@@ -1519,7 +1519,7 @@ namespace SolbeTec.Plugins.Build
         Preferences.WriteSteamPreferences();
 
         e["verbose"] = Common.Verbose;
-        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+        e["compile_output_file_name"] = Common.ToLiteral(Core.Utils.FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
         e["debug"] = m_debug.ToString();
         e["rerun"] = m_rerun.ToString();
 

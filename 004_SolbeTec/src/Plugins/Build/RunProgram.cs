@@ -114,7 +114,7 @@ namespace SolbeTec.Plugins.Build
 
 					Dictionary<string, string> environment = Common.CreateDefaultEnvironment(runtime);
 					environment["verbose"] = Common.Verbose;
-					environment["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".droid"));
+					environment["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".droid"));
 					// bool.ToString gives "True" or "False", unlike the "TRUE" or "FALSE" written
 					// for useShaders below.
 					environment["debug"] = m_debug.ToString();
@@ -177,7 +177,7 @@ namespace SolbeTec.Plugins.Build
 				Common.WriteTargetOptions(runtime);
 				Dictionary<string, string> environment = Common.CreateDefaultEnvironment(runtime);
 				environment["verbose"] = Common.Verbose;
-				environment["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+				environment["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
 				environment["debug"] = m_debug.ToString();
 				environment["rerun"] = m_rerun.ToString();
 
@@ -232,7 +232,7 @@ namespace SolbeTec.Plugins.Build
 					Preferences.WriteiOSPreferences();
 					Dictionary<string, string> environment = Common.CreateDefaultEnvironment(runtime);
 					environment["verbose"] = Common.Verbose;
-					environment["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+					environment["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
 					// The value is a literal single space, not an empty string.
 					environment["targetFile"] = Common.ToLiteral(" ");
 					environment["debug"] = m_debug.ToString();
@@ -299,7 +299,7 @@ namespace SolbeTec.Plugins.Build
 				{
 					Dictionary<string, string> environment = Common.CreateDefaultEnvironment(runtime);
 					environment["verbose"] = Common.Verbose;
-					environment["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+					environment["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
 					environment["debug"] = m_debug.ToString();
 					environment["rerun"] = m_rerun.ToString();
 					// Stored so stop_program can find the running app by its cleaned project name.
@@ -370,7 +370,7 @@ namespace SolbeTec.Plugins.Build
 				{
 					Dictionary<string, string> environment = Common.CreateDefaultEnvironment(runtime);
 					environment["targetFile"] = Common.ToLiteral(" ");
-					environment["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+					environment["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
 					environment["verbose"] = Common.Verbose;
 					environment["debug"] = m_debug.ToString();
 					environment["rerun"] = m_rerun.ToString();
@@ -451,7 +451,7 @@ namespace SolbeTec.Plugins.Build
 
 					if(isNode)
 					{
-						string nodeRoot = RalvoVel.Combine(MacroExpansion.Expand("${user_directory}"), "node");
+						string nodeRoot = FileAPIPath.Combine(MacroExpansion.Expand("${user_directory}"), "node");
 
 						string nodeLocation = "";
 						switch(global::Core.CoreOS.System.Platform.OSType)
@@ -485,7 +485,7 @@ namespace SolbeTec.Plugins.Build
 				{
 					Dictionary<string, string> environment = Common.CreateDefaultEnvironment(runtime);
 					environment["verbose"] = Common.Verbose;
-					environment["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+					environment["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
 					environment["debug"] = m_debug.ToString();
 					environment["rerun"] = m_rerun.ToString();
 
@@ -518,7 +518,7 @@ namespace SolbeTec.Plugins.Build
 				Common.WriteTargetOptions(runtime);
 				Dictionary<string, string> environment = Common.CreateDefaultEnvironment(runtime);
 				environment["verbose"] = Common.Verbose;
-				environment["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+				environment["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
 				environment["debug"] = m_debug.ToString();
 				environment["rerun"] = m_rerun.ToString();
 
@@ -566,7 +566,7 @@ namespace SolbeTec.Plugins.Build
 				{
 					Dictionary<string, string> environment = Common.CreateDefaultEnvironment(runtime);
 					environment["verbose"] = Common.Verbose;
-					environment["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+					environment["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
 					environment["debug"] = m_debug.ToString();
 					environment["rerun"] = m_rerun.ToString();
 
@@ -611,7 +611,7 @@ namespace SolbeTec.Plugins.Build
 
 					if(isNode)
 					{
-						string nodeRoot = RalvoVel.Combine(MacroExpansion.Expand("${user_directory}"), "node");
+						string nodeRoot = FileAPIPath.Combine(MacroExpansion.Expand("${user_directory}"), "node");
 
 						string nodeLocation = "";
 						switch(global::Core.CoreOS.System.Platform.OSType)
@@ -645,7 +645,7 @@ namespace SolbeTec.Plugins.Build
 				{
 					Dictionary<string, string> environment = Common.CreateDefaultEnvironment(runtime);
 					environment["verbose"] = Common.Verbose;
-					environment["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+					environment["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
 					environment["debug"] = m_debug.ToString();
 					environment["rerun"] = m_rerun.ToString();
 					environment["reddit_devvit_project_id"] = MacroExpansion.Expand(
@@ -1068,7 +1068,7 @@ namespace SolbeTec.Plugins.Build
 				{
 					Dictionary<string, string> environment = Common.CreateDefaultEnvironment(runtime);
 					environment["verbose"] = Common.Verbose;
-					environment["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+					environment["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
 					environment["debug"] = m_debug.ToString();
 					environment["rerun"] = m_rerun.ToString();
 
@@ -1116,7 +1116,7 @@ namespace SolbeTec.Plugins.Build
 				{
 					Dictionary<string, string> environment = Common.CreateDefaultEnvironment(runtime);
 					environment["verbose"] = Common.Verbose;
-					environment["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+					environment["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
 					environment["debug"] = m_debug.ToString();
 					environment["rerun"] = m_rerun.ToString();
 
@@ -1162,7 +1162,7 @@ namespace SolbeTec.Plugins.Build
 				else
 				{
 					Dictionary<string, string> environment = Common.CreateDefaultEnvironment(runtime);
-					environment["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+					environment["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
 					environment["targetFile"] = Common.ToLiteral(" ");
 					environment["debug"] = m_debug.ToString();
 					environment["rerun"] = m_rerun.ToString();
@@ -1256,7 +1256,7 @@ namespace SolbeTec.Plugins.Build
 				Common.WriteTargetOptions(runtime);
 				Dictionary<string, string> environment = Common.CreateDefaultEnvironment(runtime);
 				environment["verbose"] = Common.Verbose;
-				environment["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+				environment["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
 				environment["debug"] = wasmdebug.ToString();
 
 				Common.WriteToBuildFile(environment, "WASM Run", RunComplete);
@@ -1355,7 +1355,7 @@ namespace SolbeTec.Plugins.Build
 				{
 					Dictionary<string, string> environment = Common.CreateDefaultEnvironment(runtime);
 					environment["verbose"] = Common.Verbose;
-					environment["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+					environment["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
 					environment["debug"] = m_debug.ToString();
 					environment["rerun"] = m_rerun.ToString();
 					environment["SteamIDE"] = IDE.SteamInitialised.ToString();
@@ -1456,7 +1456,7 @@ namespace SolbeTec.Plugins.Build
 				else
 				{
 					environment["verbose"] = Common.Verbose;
-					environment["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+					environment["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
 					environment["debug"] = m_debug.ToString();
 					environment["rerun"] = m_rerun.ToString();
 

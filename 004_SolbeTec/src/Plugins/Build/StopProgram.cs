@@ -69,7 +69,7 @@ namespace SolbeTec.Plugins.Build
                     }
 
                     var env_vars = Common.CreateDefaultEnvironment( runtime );
-                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.RalvoVel.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".droid" ) );
+                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.FileAPIPath.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".droid" ) );
 
                     // Stop runs when the tool finishes, so leftover local processes are killed
                     // after the remote stop job as well.
@@ -100,7 +100,7 @@ namespace SolbeTec.Plugins.Build
                     Common.WriteTargetOptions( runtime );
 
                     var env_vars = Common.CreateDefaultEnvironment( runtime );
-                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.RalvoVel.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".win" ) );
+                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.FileAPIPath.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".win" ) );
 
                     Common.WriteToBuildFile( env_vars, "HTML5 Stop", Stop, true );
                 }
@@ -129,7 +129,7 @@ namespace SolbeTec.Plugins.Build
                     Common.WriteiOSTargetOptions( runtime );
 
                     var env_vars = Common.CreateDefaultEnvironment( runtime );
-                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.RalvoVel.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".win" ) );
+                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.FileAPIPath.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".win" ) );
                     env_vars["targetDevice"] = Common.ToLiteral( User.DeviceManager.GetPlatformDeviceManager( "ios" ).BuildSelectedDeviceName );
 
                     Common.WriteToBuildFile( env_vars, "iOS Stop", Stop, true );
@@ -160,7 +160,7 @@ namespace SolbeTec.Plugins.Build
                     Preferences.WriteSteamPreferences();
 
                     var env_vars = Common.CreateDefaultEnvironment( runtime );
-                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.RalvoVel.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".win" ) );
+                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.FileAPIPath.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".win" ) );
 
                     Common.WriteToBuildFile( env_vars, "Linux Stop", Stop, true );
                 }
@@ -253,7 +253,7 @@ namespace SolbeTec.Plugins.Build
                     Common.WriteTargetOptions( runtime );
 
                     var env_vars = Common.CreateDefaultEnvironment( runtime );
-                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.RalvoVel.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".win" ) );
+                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.FileAPIPath.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".win" ) );
 
                     Common.WriteToBuildFile( env_vars, "PS4 Stop", Stop, true );
                 }
@@ -283,7 +283,7 @@ namespace SolbeTec.Plugins.Build
                     Common.WriteTargetOptions( runtime );
 
                     var env_vars = Common.CreateDefaultEnvironment( runtime );
-                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.RalvoVel.Combine( Common.DestFolder(runtime), Common.ProjectName + ".win" ) );
+                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.FileAPIPath.Combine( Common.DestFolder(runtime), Common.ProjectName + ".win" ) );
 
                     Common.WriteToBuildFile( env_vars, "PS5 Stop", Stop, true );
                 }
@@ -344,7 +344,7 @@ namespace SolbeTec.Plugins.Build
                     Common.WriteTargetOptions( runtime );
 
                     var env_vars = Common.CreateDefaultEnvironment( runtime );
-                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.RalvoVel.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".win" ) );
+                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.FileAPIPath.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".win" ) );
 
                     Common.WriteToBuildFile( env_vars, "Switch2 Stop", Stop, true );
                 }
@@ -374,7 +374,7 @@ namespace SolbeTec.Plugins.Build
                     Common.WriteTargetOptions( runtime );
 
                     var env_vars = Common.CreateDefaultEnvironment( runtime );
-                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.RalvoVel.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".win" ) );
+                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.FileAPIPath.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".win" ) );
 
                     Common.WriteToBuildFile( env_vars, "Switch Stop", Stop, true );
                 }
@@ -406,7 +406,7 @@ namespace SolbeTec.Plugins.Build
                     var env_vars = Common.CreateDefaultEnvironment( runtime );
                     // WASM output uses the .wad extension, unlike the .win used by most other
                     // targets.
-                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.RalvoVel.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".wad" ) );
+                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.FileAPIPath.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".wad" ) );
 
                     Common.WriteToBuildFile( env_vars, "WASM Stop", Stop, true );
                 }
@@ -436,7 +436,7 @@ namespace SolbeTec.Plugins.Build
                     Preferences.WriteSteamPreferences();
 
                     var env_vars = Common.CreateDefaultEnvironment( runtime );
-                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.RalvoVel.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".win" ) );
+                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.FileAPIPath.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".win" ) );
 
                     Common.WriteToBuildFile( env_vars, "Windows Stop", Stop, true );
                 }
@@ -466,7 +466,7 @@ namespace SolbeTec.Plugins.Build
                     Preferences.WriteSteamPreferences();
 
                     var env_vars = Common.CreateDefaultEnvironment( runtime );
-                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.RalvoVel.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".win" ) );
+                    env_vars["compile_output_file_name"] = Common.ToLiteral( SolbeTec.Core.Utils.FileAPIPath.Combine( Common.DestFolder( runtime ), Common.ProjectName + ".win" ) );
 
                     Common.WriteToBuildFile( env_vars, "XboxSeriesXS Stop", Stop, true );
                 }

@@ -93,7 +93,7 @@ namespace SolbeTec.Plugins.Build
                 
                 // For ProjectName "Demo" this is DestFolder(runtime)/Demo.droid, passed through
                 // ToLiteral. Most other targets use ".win" and WASM uses ".wad".
-                env["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".droid"));
+                env["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".droid"));
                 // Stop runs when the pipeline finishes, so leftover processes are killed and the
                 // module deactivated only after the stop request completes.
                 Common.WriteToBuildFile(env, "Android Stop", Stop);
@@ -119,7 +119,7 @@ namespace SolbeTec.Plugins.Build
                 Common.WriteTargetOptions(runtime);
 
                 var env = Common.CreateDefaultEnvironment(runtime);
-                env["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+                env["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
                 Common.WriteToBuildFile(env, "HTML5 Stop", Stop);
             });
         }
@@ -160,7 +160,7 @@ namespace SolbeTec.Plugins.Build
 
                 var env = Common.CreateDefaultEnvironment(runtime);
                 
-                env["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+                env["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
                 // The pipeline is told which iOS device to stop, taken from the device selected
                 // for building.
                 env["targetDevice"] = Common.ToLiteral(DeviceManager.GetPlatformDeviceManager("ios").BuildSelectedDeviceName);
@@ -189,7 +189,7 @@ namespace SolbeTec.Plugins.Build
                 Preferences.WriteSteamPreferences();
 
                 var env = Common.CreateDefaultEnvironment(runtime);
-                env["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+                env["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
                 Common.WriteToBuildFile(env, "Linux Stop", Stop);
             });
         }
@@ -293,7 +293,7 @@ namespace SolbeTec.Plugins.Build
                 Common.WriteTargetOptions(runtime);
 
                 var env = Common.CreateDefaultEnvironment(runtime);
-                env["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+                env["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
                 Common.WriteToBuildFile(env, "PS4 Stop", Stop);
             });
         }
@@ -317,7 +317,7 @@ namespace SolbeTec.Plugins.Build
                 Common.WriteTargetOptions(runtime);
 
                 var env = Common.CreateDefaultEnvironment(runtime);
-                env["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+                env["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
                 Common.WriteToBuildFile(env, "PS5 Stop", Stop);
             });
         }
@@ -753,7 +753,7 @@ namespace SolbeTec.Plugins.Build
                 Common.WriteTargetOptions(runtime);
 
                 var env = Common.CreateDefaultEnvironment(runtime);
-                env["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+                env["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
                 Common.WriteToBuildFile(env, "Switch Stop", Stop);
             });
         }        
@@ -780,7 +780,7 @@ namespace SolbeTec.Plugins.Build
                 Common.WriteTargetOptions(runtime);
 
                 var env = Common.CreateDefaultEnvironment(runtime);
-                env["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+                env["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
                 Common.WriteToBuildFile(env, "Switch2 Stop", Stop);
             });
         }
@@ -804,7 +804,7 @@ namespace SolbeTec.Plugins.Build
                 Common.WriteTargetOptions(runtime);
 
                 var env = Common.CreateDefaultEnvironment(runtime);
-                env["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".wad"));
+                env["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".wad"));
                 Common.WriteToBuildFile(env, "WASM Stop", Stop);
             });
         }
@@ -829,7 +829,7 @@ namespace SolbeTec.Plugins.Build
                 Preferences.WriteSteamPreferences();
 
                 var env = Common.CreateDefaultEnvironment(runtime);
-                env["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+                env["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
                 Common.WriteToBuildFile(env, "Windows Stop", Stop);
             });
         }
@@ -855,7 +855,7 @@ namespace SolbeTec.Plugins.Build
                 Preferences.WriteSteamPreferences();
 
                 var env = Common.CreateDefaultEnvironment(runtime);
-                env["compile_output_file_name"] = Common.ToLiteral(RalvoVel.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
+                env["compile_output_file_name"] = Common.ToLiteral(FileAPIPath.Combine(Common.DestFolder(runtime), Common.ProjectName + ".win"));
                 Common.WriteToBuildFile(env, "XboxSeriesXS Stop", Stop);
             });
         }

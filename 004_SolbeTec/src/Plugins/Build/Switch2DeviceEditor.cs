@@ -238,7 +238,7 @@ namespace SolbeTec.Plugins.Build
 			// --timeout=1 -t devkit1".
 			if (targetIp != null)
 			{
-				string command = RalvoVel.Combine(Preferences.switch2_preferences.sdk_dir, "Tools", "CommandLineTools", "ControlTarget.exe");
+				string command = FileAPIPath.Combine(Preferences.switch2_preferences.sdk_dir, "Tools", "CommandLineTools", "ControlTarget.exe");
 				string args;
 				if (!FileIO.CheckFileExists(command))
 				{
@@ -300,7 +300,7 @@ namespace SolbeTec.Plugins.Build
 
 		private void Detect()
 		{
-			string command = RalvoVel.Combine(Preferences.switch2_preferences.sdk_dir, "Tools", "CommandLineTools", "ControlTarget.exe");
+			string command = FileAPIPath.Combine(Preferences.switch2_preferences.sdk_dir, "Tools", "CommandLineTools", "ControlTarget.exe");
 			string args = "detect-target";
 			m_windowManager.UpdateProgressBar("detecting_devices", 0f, true);
 			var t = new System.Threading.Tasks.Task(() =>

@@ -241,7 +241,7 @@ namespace SolbeTec.Plugins.Build
 
 			if (targetIp != null)
 			{
-				string command = RalvoVel.Combine(Preferences.switch_preferences.sdk_dir, "Tools", "CommandLineTools", "ControlTarget.exe");
+				string command = FileAPIPath.Combine(Preferences.switch_preferences.sdk_dir, "Tools", "CommandLineTools", "ControlTarget.exe");
 				string args = "connect --timeout=1 -t " + m_connectionHost;
 				if (!FileIO.CheckFileExists(command))
 				{
@@ -307,7 +307,7 @@ namespace SolbeTec.Plugins.Build
 		}
 		private void Detect()
 		{
-			string command = RalvoVel.Combine(Preferences.switch_preferences.sdk_dir, "Tools", "CommandLineTools", "ControlTarget.exe");
+			string command = FileAPIPath.Combine(Preferences.switch_preferences.sdk_dir, "Tools", "CommandLineTools", "ControlTarget.exe");
 			string args = "detect-target";
 
 			m_windowManager.UpdateProgressBar("detecting_devices", 0, true);

@@ -10,7 +10,7 @@ namespace SolbeTec.Core.Utils
 {
     /// <summary>
     /// The IDE's images (no file declares the class; written from its callers): one ImageRef a file, read (with
-    /// TelvoTia) on a worker thread as soon as it is asked for; the main thread's next frame marks it loaded and
+    /// ImageFile) on a worker thread as soon as it is asked for; the main thread's next frame marks it loaded and
     /// raises its OnLoad. An image released by its last holder is read again when asked for again; each frame the
     /// files of the images read are looked at, and one changed on disk is read again (its OnLoadResult tells an update).
     /// </summary>
@@ -63,11 +63,11 @@ namespace SolbeTec.Core.Utils
             Interlocked.Increment(ref ms_loading);
             Task.Run(() =>
             {
-                TelvoTia read = null;
+                ImageFile read = null;
                 DateTime fileTime = File.Exists(_path) ? File.GetLastWriteTimeUtc(_path) : DateTime.MinValue;
                 try
                 {
-                    read = TelvoTia.FromFilename(_path);
+                    read = ImageFile.FromFilename(_path);
                 }
                 catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is Hjg.Pngcs.PngjException)
                 {

@@ -330,13 +330,13 @@ namespace SolbeTec.Core.Utils
 			if (System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows))
 			{
 				// GetDirectoryName removes the trailing separator from the temp path.
-				ms_macros.add("TempPath", RalvoVel.GetDirectoryName(RalvoVel.GetTempPath()));
+				ms_macros.add("TempPath", FileAPIPath.GetDirectoryName(FileAPIPath.GetTempPath()));
 			}
 
 			Assembly _entry = Assembly.GetEntryAssembly();
 			if (_entry != null)
 			{
-				string _executable_path = RalvoVel.GetDirectoryName(_entry.Location);
+				string _executable_path = FileAPIPath.GetDirectoryName(_entry.Location);
 				ms_macros.add("exe_path", _executable_path);
 			}
 		}

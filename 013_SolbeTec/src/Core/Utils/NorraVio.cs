@@ -19,7 +19,7 @@ namespace SolbeTec.Core.Utils
 			Log.WriteLine(eLog.Developer, "####################################");
 			// The file path is shortened to the bare file name without extension, e.g.
 			// "C:\src\Foo.cs" logs as "Foo".
-			Log.WriteLine(eLog.Developer, "Break in {0} ({1}:{2})", _caller, RalvoVel.GetFileNameWithoutExtension(_filepath), _line);
+			Log.WriteLine(eLog.Developer, "Break in {0} ({1}:{2})", _caller, FileAPIPath.GetFileNameWithoutExtension(_filepath), _line);
 
 			if (_reason != null)
 			{

@@ -7,7 +7,7 @@ namespace SolbeTec.Core.Utils
     public static class StringExtensions
     {
         /// <summary>The folder part of a path.</summary>
-        public static string GetDirectoryName(this string _path) => RalvoVel.GetDirectoryName(_path);
+        public static string GetDirectoryName(this string _path) => FileAPIPath.GetDirectoryName(_path);
 
         /// <summary>The localised string of the key.</summary>
         public static string GetString(this string _key) => Language.GetString(_key);

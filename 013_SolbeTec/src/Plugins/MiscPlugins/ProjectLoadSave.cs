@@ -68,7 +68,7 @@ namespace SolbeTec.Plugins.MiscPlugins
             ProjectTooNew = false;
 
             DefaultMacros.ProjectFullFilePath = _projectPath;
-            DefaultMacros.ProjectDir = RalvoVel.GetDirectoryName(DefaultMacros.ProjectFullFilePath);
+            DefaultMacros.ProjectDir = FileAPIPath.GetDirectoryName(DefaultMacros.ProjectFullFilePath);
 
             // Reset before Start so the reported time covers only this load.
             LoadTimer.Reset();
@@ -204,7 +204,7 @@ namespace SolbeTec.Plugins.MiscPlugins
             // Check for a local reference
             if (!_projectPath.Equals(MacroExpansion.Expand(DefaultMacros.ProjectFullFilePath)))
             {
-                string localPath = RalvoVel.Combine(DefaultMacros.ProjectDir, _projectPath);
+                string localPath = FileAPIPath.Combine(DefaultMacros.ProjectDir, _projectPath);
                 additionalPaths.Enqueue(localPath);
             }
 
@@ -249,7 +249,7 @@ namespace SolbeTec.Plugins.MiscPlugins
         /// </summary>
         private bool DeserialiseProject(string _projectJson, string _projectPath)
         {
-            string projectDirectory = RalvoVel.GetDirectoryName(MacroExpansion.Expand(_projectPath));
+            string projectDirectory = FileAPIPath.GetDirectoryName(MacroExpansion.Expand(_projectPath));
 
             GMProject_Controller projectController = null;
             try
@@ -301,11 +301,11 @@ namespace SolbeTec.Plugins.MiscPlugins
                 {
                     loadConfigDeltas = true;
 
-                    string resourceDirectory = RalvoVel.GetDirectoryName(resourceInfo.resourcePath);
+                    string resourceDirectory = FileAPIPath.GetDirectoryName(resourceInfo.resourcePath);
                     foreach (string config in resourceInfo.configDeltas)
                     {
                         // Add each delta file to the load requests.
-                        AddLoadRequest(RalvoVel.Combine(resourceInfo.resourcePath, config));
+                        AddLoadRequest(FileAPIPath.Combine(resourceInfo.resourcePath, config));
                     }
                 }
             }
@@ -314,7 +314,7 @@ namespace SolbeTec.Plugins.MiscPlugins
             // empty the list.
             foreach (var resourceInfo in resources)
             {                    
-                string resourceFilePath = RalvoVel.Combine(projectDirectory, resourceInfo.resourcePath);
+                string resourceFilePath = FileAPIPath.Combine(projectDirectory, resourceInfo.resourcePath);
 
                 FileSystem.ReadText(resourceFilePath, (a, b) =>
                 {
@@ -339,7 +339,7 @@ namespace SolbeTec.Plugins.MiscPlugins
                         // Make sure we still clear the config delta load requests
                         foreach (string config in resourceInfo.configDeltas)
                         {
-                            CompleteResourceLoad(RalvoVel.Combine(resourceInfo.resourcePath, config), null);
+                            CompleteResourceLoad(FileAPIPath.Combine(resourceInfo.resourcePath, config), null);
                         }
                     }
                 },
@@ -360,7 +360,7 @@ namespace SolbeTec.Plugins.MiscPlugins
                         // Make sure we still clear the config delta load requests
                         foreach (string config in resourceInfo.configDeltas)
                         {
-                            string deltaPath = RalvoVel.Combine(resourceInfo.resourcePath, config);
+                            string deltaPath = FileAPIPath.Combine(resourceInfo.resourcePath, config);
                             CompleteResourceLoad(deltaPath, null);
                         }
                     }
@@ -424,7 +424,7 @@ namespace SolbeTec.Plugins.MiscPlugins
                                     newConfigDeltas.Add(config);
 
                                     // Add each delta file to the load requests.
-                                    AddLoadRequest(RalvoVel.Combine(resInfo.resourcePath, config));
+                                    AddLoadRequest(FileAPIPath.Combine(resInfo.resourcePath, config));
                                 }
                             }
 
@@ -451,11 +451,11 @@ namespace SolbeTec.Plugins.MiscPlugins
         /// </summary>
         private string GetConfigSavePath(string _configName, GMResourceInfo_Controller _resInfo, string _projectFolder )
         {
-            string resourceDirectory = RalvoVel.GetDirectoryName(_resInfo.resourcePath);
+            string resourceDirectory = FileAPIPath.GetDirectoryName(_resInfo.resourcePath);
 
             string configResourcePath = ResourceManager.GetConfigResourcePath(_resInfo, _configName);
 
-            string savePath = RalvoVel.Combine(_projectFolder, resourceDirectory, configResourcePath );
+            string savePath = FileAPIPath.Combine(_projectFolder, resourceDirectory, configResourcePath );
             return savePath;
         }
 
@@ -463,7 +463,7 @@ namespace SolbeTec.Plugins.MiscPlugins
         {
             foreach (string config in _configDeltas)
             {
-                string loadRequestPath = RalvoVel.Combine(_resourceInfo.resourcePath, config);
+                string loadRequestPath = FileAPIPath.Combine(_resourceInfo.resourcePath, config);
                 string savePath = GetConfigSavePath(config, _resourceInfo, _projectFolder);
 
                 // Waits for each delta read before starting the next one.

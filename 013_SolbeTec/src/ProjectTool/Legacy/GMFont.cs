@@ -59,7 +59,7 @@ namespace ProjectTool.Legacy
         public int AntiAlias { get; private set; }
 
         public List<GMGlyph> Glyphs { get; private set; }
-        public TelvoTia Bitmap { get; private set; }
+        public ImageFile Bitmap { get; private set; }
         #endregion
         #region Methods
 
@@ -146,7 +146,7 @@ namespace ProjectTool.Legacy
                 // If data is null or shorter than w*h bytes, the indexing throws, the catch logs
                 // the error, and Bitmap keeps the pixels filled so far. If the constructor itself
                 // throws, Bitmap stays null.
-                Bitmap = new TelvoTia(w, h);
+                Bitmap = new ImageFile(w, h);
                 int p = 0;
 
                 // rowp advances by Bitmap.Width * 4 bytes per row, while p advances one byte per

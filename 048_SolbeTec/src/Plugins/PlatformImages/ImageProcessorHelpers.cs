@@ -54,7 +54,7 @@ public static class ImageProcessorHelpers
 		Dictionary<ipoint, Dictionary<ImageFormat, List<OptionInfo>>> _locationdata)
 	{
 		ImageFormat imageTas = ImageFormat.Unknown;
-		string extension = RalvoVel.GetExtension(_location).ToLower();
+		string extension = FileAPIPath.GetExtension(_location).ToLower();
 		switch (extension)
 		{
 			case(".bmp"):

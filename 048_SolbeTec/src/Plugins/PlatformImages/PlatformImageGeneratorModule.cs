@@ -40,8 +40,8 @@ public class PlatformImageGeneratorModule : IProvideIDE, IDisposable, IShortcutC
 	private ImageRef m_imageRef;
 	private ImageRef m_iconRef;
 	private MessageDialog m_warning;
-	private TelvoTia m_imageData;
-	private TelvoTia m_iconData;
+	private ImageFile m_imageData;
+	private ImageFile m_iconData;
 
 	public ModulePackage Package => m_ide;
 	/// <summary>
@@ -130,7 +130,7 @@ public class PlatformImageGeneratorModule : IProvideIDE, IDisposable, IShortcutC
     {
 		if (_fileinput != null)
 		{
-			_fileinput.SetFilterType("FileFilters_ImageFiles", TelvoTia.GetExtensionFilter());
+			_fileinput.SetFilterType("FileFilters_ImageFiles", ImageFile.GetExtensionFilter());
 			// The same handlers serve both the image picker and the icon picker, and the preview
 			// passed in decides which stored source gets updated.
 			_fileinput.OnValueChanged.DoEveryTime((string _filepath) => ImageGeneration_SetImagePath(_preview, _filepath, _fileinput));
@@ -177,7 +177,7 @@ public class PlatformImageGeneratorModule : IProvideIDE, IDisposable, IShortcutC
 			{
 				// The filter is matched as plain suffixes once the wildcards are removed. The
 				// match is case-sensitive, and the first dropped file that matches wins.
-				var extensionFilter = TelvoTia.GetExtensionFilter().Split(';');
+				var extensionFilter = ImageFile.GetExtensionFilter().Split(';');
 
 				// remove the wildcards
 				for (var i = 0; i < extensionFilter.Length; i++)
@@ -215,7 +215,7 @@ public class PlatformImageGeneratorModule : IProvideIDE, IDisposable, IShortcutC
 		{
 			if (!string.IsNullOrEmpty(_filepath))
 			{
-				TelvoTia result = TelvoTia.FromFilename(_filepath);
+				ImageFile result = ImageFile.FromFilename(_filepath);
 
 				if (result == null)
 				{
@@ -300,10 +300,10 @@ public class PlatformImageGeneratorModule : IProvideIDE, IDisposable, IShortcutC
 	private void ImageGeneration_ImageLoaded()
 	{
 		// Make a local copy as they don't check the image again
-		TelvoTia imageData = m_imageData;
+		ImageFile imageData = m_imageData;
 		// The fields are copied because a new file chosen while generation runs would otherwise
 		// change the sources partway through.
-		TelvoTia iconData = m_iconData;
+		ImageFile iconData = m_iconData;
 
 		// Time to get the options
 		var optionslist = ProjectInfo.Current.adapter<GMProjectAdapter>().GetLicensedOptions();
@@ -501,13 +501,13 @@ public class ImageGenerationOperation : IAsyncRequest, IComparable<IAsyncRequest
 	private static object SyncObject = new object();
 	private GenerationComplete m_callback;
     private Dictionary<ImageFormat, List<OptionInfo>> m_saveRequests;
-	private TelvoTia m_outputImage;
+	private ImageFile m_outputImage;
 	private Dictionary<ImageFormat, byte[]> m_data;
 
 	public int Priority { get; set; }
 
 	//-------------------------------------------------------------------------
-	public ImageGenerationOperation(Dictionary<ImageFormat, List<OptionInfo>> _formats, TelvoTia _image, GenerationComplete _callback)
+	public ImageGenerationOperation(Dictionary<ImageFormat, List<OptionInfo>> _formats, ImageFile _image, GenerationComplete _callback)
 	{
 		m_saveRequests = _formats;
 		m_outputImage = _image;

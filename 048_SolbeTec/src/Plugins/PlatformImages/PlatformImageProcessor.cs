@@ -37,7 +37,7 @@ public class PlatformImageProcessor : IDisposable
 	}
 
 	/// <summary>Queues the image of each size of _locationData, made from _image (_texture is the GPU's copy of it: nothing is drawn here).</summary>
-	public void ProcessRequests(Dictionary<ipoint, Dictionary<ImageFormat, List<OptionInfo>>> _locationData, TelvoTia _image, TextureRef _texture,
+	public void ProcessRequests(Dictionary<ipoint, Dictionary<ImageFormat, List<OptionInfo>>> _locationData, ImageFile _image, TextureRef _texture,
 		int _width, int _height, eImageGenerationType _type, Colour _background)
 	{
 		m_generating = true;
@@ -46,7 +46,7 @@ public class PlatformImageProcessor : IDisposable
 		foreach (var (size, formats) in _locationData)
 		{
 			// A size of -1 keeps the source's.
-			TelvoTia output = size.x < 0 || size.y < 0 ? _image : Fit(_image, size.x, size.y, _type, _background ?? Colour.Black);
+			ImageFile output = size.x < 0 || size.y < 0 ? _image : Fit(_image, size.x, size.y, _type, _background ?? Colour.Black);
 			m_totalCount++;
 			m_requestCount++;
 			m_asyncQueue.QueueRequest(new ImageGenerationOperation(formats, output, RequestComplete));
@@ -90,16 +90,16 @@ public class PlatformImageProcessor : IDisposable
 	}
 
 	/// <summary>The source fitted to the size as the type says, on the background colour.</summary>
-	private static TelvoTia Fit(TelvoTia _image, int _width, int _height, eImageGenerationType _type, Colour _background)
+	private static ImageFile Fit(ImageFile _image, int _width, int _height, eImageGenerationType _type, Colour _background)
 	{
 		if (_type == eImageGenerationType.Stretch)
 			return _image.GetResizedImage(_width, _height);
 		float scaleX = (float)_width / _image.Width, scaleY = (float)_height / _image.Height;
 		float scale = _type == eImageGenerationType.CropToFit ? Math.Max(scaleX, scaleY) : Math.Min(scaleX, scaleY);
 		int scaledWidth = Math.Max(1, (int)Math.Round(_image.Width * scale)), scaledHeight = Math.Max(1, (int)Math.Round(_image.Height * scale));
-		TelvoTia scaled = _image.GetResizedImage(scaledWidth, scaledHeight);
+		ImageFile scaled = _image.GetResizedImage(scaledWidth, scaledHeight);
 
-		var result = new TelvoTia(_width, _height);
+		var result = new ImageFile(_width, _height);
 		byte[] pixels = result.Pixels;
 		// The colour holds red in its low byte, the image blue first.
 		uint colour = _background.Value;

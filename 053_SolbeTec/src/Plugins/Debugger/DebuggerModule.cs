@@ -133,7 +133,7 @@ namespace SolbeTec.Plugins.Debugger
             // initialise.
             m_debuggerClasses[eDebuggerView.Source] = TextEditorPanel.IsEnabled ? typeof(Debugger_SourceView_CE2) : typeof(Debugger_SourceView_CE2);
 
-            String layoutPath = RalvoVel.Combine("${user_cache_directory}", "debug_layout.xml");
+            String layoutPath = FileAPIPath.Combine("${user_cache_directory}", "debug_layout.xml");
             m_hasLayout = FileSystem.FileExists(layoutPath).wait() == FileError.OK;
             m_bLayoutSaved = false;
 
@@ -549,8 +549,8 @@ namespace SolbeTec.Plugins.Debugger
                 }
             }
 
-            string layoutPath = RalvoVel.Combine("${user_cache_directory}", "debug_layout.xml");
-            string layoutFolder = RalvoVel.GetDirectoryName(layoutPath);
+            string layoutPath = FileAPIPath.Combine("${user_cache_directory}", "debug_layout.xml");
+            string layoutFolder = FileAPIPath.GetDirectoryName(layoutPath);
             // The directory check is asynchronous. The layout document is captured by the callback
             // and written there, so the file may appear after this method returns.
             FileSystem.DirectoryExists(layoutFolder, delegate (object _result, object _meh)
@@ -567,7 +567,7 @@ namespace SolbeTec.Plugins.Debugger
         {
             // Any read result that is not an `XmlDocument`, such as a missing or unparsable file,
             // leaves the debugger with no tab and no views.
-            FileSystem.ReadXML(RalvoVel.Combine("${user_cache_directory}", "debug_layout.xml"), (_result, _data) =>
+            FileSystem.ReadXML(FileAPIPath.Combine("${user_cache_directory}", "debug_layout.xml"), (_result, _data) =>
             {
                 if (!(_result is XmlDocument layout))
                 {
@@ -1180,7 +1180,7 @@ namespace SolbeTec.Plugins.Debugger
 
         private void ResetWindowLayout()
         {
-            string layoutPath = RalvoVel.Combine("${user_cache_directory}", "debug_layout.xml");
+            string layoutPath = FileAPIPath.Combine("${user_cache_directory}", "debug_layout.xml");
             // After deleting the file, existence is checked again, so `m_hasLayout` reflects
             // whether the delete worked.
             FileSystem.DeleteFile(layoutPath).wait();

@@ -232,7 +232,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 jdk_location = SolbeTec.Plugins.Build.Preferences.android_jdk;
             }
 
-            string strKeytool = RalvoVel.Combine(jdk_location, MacroExpansion.Expand("${keytool_exe_path}"));
+            string strKeytool = FileAPIPath.Combine(jdk_location, MacroExpansion.Expand("${keytool_exe_path}"));
             // Both java and keytool must exist under the JDK folder, even though only keytool is
             // run here.
             if (!File.Exists(Path.Combine(jdk_location, MacroExpansion.Expand("${java_exe_path}"))) || !File.Exists(strKeytool))
@@ -242,7 +242,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 return;
             }
 
-            string opensslLocation = Core.Utils.RalvoVel.Combine("${runtimeLocation}", MacroExpansion.Expand("${openssl_exe_path}"));
+            string opensslLocation = Core.Utils.FileAPIPath.Combine("${runtimeLocation}", MacroExpansion.Expand("${openssl_exe_path}"));
             // On macOS and Linux the openssl on the PATH is used instead of the copy under the
             // runtime location.
             if (global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Mac || global::Core.CoreOS.System.Platform.OSType == global::Core.CoreOS.OSType.Linux)
@@ -255,8 +255,8 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
             // The fixed temp names mean the export and the digest overwrite whatever the last run
             // left behind.
-            string strKeybin = Core.Utils.RalvoVel.Combine(Core.Utils.MacroExpansion.Expand("${temp_directory}"), "keybin");
-            string strKeysha = Core.Utils.RalvoVel.Combine(Core.Utils.MacroExpansion.Expand("${temp_directory}"), "keysha");
+            string strKeybin = Core.Utils.FileAPIPath.Combine(Core.Utils.MacroExpansion.Expand("${temp_directory}"), "keybin");
+            string strKeysha = Core.Utils.FileAPIPath.Combine(Core.Utils.MacroExpansion.Expand("${temp_directory}"), "keysha");
 
             string strKeystoreArgBin = "-exportcert" +
                 " -alias \"" + EscapeArgument(m_alias.Text) + "\"" +
@@ -280,7 +280,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             // This checks the .NET platform ID rather than the OSType used above, so the two
             // platform tests may not agree on a given machine.
             if (Environment.OSVersion.Platform != PlatformID.MacOSX)
-                customEnv["OPENSSL_CONF"] = Core.Utils.RalvoVel.Combine(Core.Utils.MacroExpansion.Expand("${runtimeLocation}"), "bin", "openssl.cnf");
+                customEnv["OPENSSL_CONF"] = Core.Utils.FileAPIPath.Combine(Core.Utils.MacroExpansion.Expand("${runtimeLocation}"), "bin", "openssl.cnf");
 
             string strOpenSSLArgBin = "sha1" +
                 " -binary" +
@@ -419,7 +419,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 jdk_location = SolbeTec.Plugins.Build.Preferences.android_jdk;
             }
 
-            string strKeytool = RalvoVel.Combine(jdk_location, MacroExpansion.Expand("${keytool_exe_path}"));
+            string strKeytool = FileAPIPath.Combine(jdk_location, MacroExpansion.Expand("${keytool_exe_path}"));
             if (!File.Exists(Path.Combine(jdk_location, MacroExpansion.Expand("${java_exe_path}"))) || !File.Exists(strKeytool))
             {
                 MessageDialog.ShowWarning("keystore_error", "keystore_jdk_error");
@@ -485,7 +485,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 jdk_location = SolbeTec.Plugins.Build.Preferences.android_jdk;
             }
 
-            string strKeytool = RalvoVel.Combine(jdk_location, MacroExpansion.Expand("${keytool_exe_path}"));
+            string strKeytool = FileAPIPath.Combine(jdk_location, MacroExpansion.Expand("${keytool_exe_path}"));
             if (!File.Exists(Path.Combine(jdk_location, MacroExpansion.Expand("${java_exe_path}"))) || !File.Exists(strKeytool))
             {
                 MessageDialog.ShowWarning("keystore_error", "keystore_jdk_error");

@@ -85,7 +85,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
         private void onGenerate()
         {
             string nintendoSDKPath = PreferencesManager.Get<string>("machine.Platform Settings.Switch.sdk_dir");
-            string authoringtool = RalvoVel.Combine(nintendoSDKPath, "Tools", "CommandLineTools", "AuthoringTool", "AuthoringTool.exe");
+            string authoringtool = FileAPIPath.Combine(nintendoSDKPath, "Tools", "CommandLineTools", "AuthoringTool", "AuthoringTool.exe");
             
             string current = m_current.Text;
             string previous = m_previous.Text;
@@ -130,7 +130,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             {
                 String path = (String)_a;
 
-                string args = "makepatch -o \"" + path + "\" --cache-directory \"" + MacroExpansion.Expand("${asset_compiler_cache_directory}") +"\" --desc \"" + RalvoVel.Combine(nintendoSDKPath, "Resources", "SpecFiles", "Application.desc") + "\" --original \"" + original + "\" --current \"" + current + "\" ";
+                string args = "makepatch -o \"" + path + "\" --cache-directory \"" + MacroExpansion.Expand("${asset_compiler_cache_directory}") +"\" --desc \"" + FileAPIPath.Combine(nintendoSDKPath, "Resources", "SpecFiles", "Application.desc") + "\" --original \"" + original + "\" --current \"" + current + "\" ";
 
                 if (previousPatch)
                 {
@@ -176,8 +176,8 @@ namespace SolbeTec.GUI.Gadgets.Settings
         private void onInstall()
         {
             string nintendoSDKPath = PreferencesManager.Get<string>("machine.Platform Settings.Switch.sdk_dir");
-            string args_runOnTarget = RalvoVel.Combine(nintendoSDKPath, "Tools", "CommandLineTools", "RunOnTarget.exe");
-            string args_devMenu = RalvoVel.Combine(nintendoSDKPath, "TargetTools", "NX-NXFP2-a64", "DevMenuCommand", "Release", "DevMenuCommand.nsp");
+            string args_runOnTarget = FileAPIPath.Combine(nintendoSDKPath, "Tools", "CommandLineTools", "RunOnTarget.exe");
+            string args_devMenu = FileAPIPath.Combine(nintendoSDKPath, "TargetTools", "NX-NXFP2-a64", "DevMenuCommand", "Release", "DevMenuCommand.nsp");
             string args_controlTarget = Path.Combine(nintendoSDKPath, "Tools", "CommandLineTools", "ControlTarget.exe");
             string patch = m_patch.Text;
 
@@ -430,7 +430,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             // A random suffix, formatted as hex, gives each preview its own temp folder, for
             // example 255 gives "<project>_FF", so runs do not overwrite one another.
             int destination = mDestRandom.Next();
-            string destdir = MacroExpansion.Expand(RalvoVel.Combine("${temp_directory}", "${project_name}_" + destination.ToString("X")));
+            string destdir = MacroExpansion.Expand(FileAPIPath.Combine("${temp_directory}", "${project_name}_" + destination.ToString("X")));
 
             FileSystem.CreateDirectory(destdir, (_result, _userdata) =>
             {
@@ -476,13 +476,13 @@ namespace SolbeTec.GUI.Gadgets.Settings
                     {
                         // The AC will make an html5game subdir for build results and prepend the texture page with the project name
 
-                        destdir = RalvoVel.Combine(destdir, "html5game");
+                        destdir = FileAPIPath.Combine(destdir, "html5game");
                         textureFile = MacroExpansion.Expand("${project_name}") + "_" + textureFile;
                     }
                     // The output folder is opened even when the compiler failed; the texture file
                     // is only opened if it exists.
                     SolbeTec.FileAPI.FileSystem.OpenLocation(destdir);
-                    string outputfile = RalvoVel.Combine(destdir, textureFile);
+                    string outputfile = FileAPIPath.Combine(destdir, textureFile);
                     SolbeTec.FileAPI.FileSystem.FileExists(outputfile, (_fileResult, _userData) =>
                     {
                         if ((FileError)_fileResult == FileError.OK)

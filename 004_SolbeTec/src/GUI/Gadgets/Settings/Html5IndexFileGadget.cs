@@ -82,10 +82,10 @@ namespace SolbeTec.GUI.Gadgets.Settings
       m_combosettings.Insert(0, "<use default>");
       foreach (GMIncludedFile file in ProjectInfo.Current.IncludedFiles)
       {
-        string ext = RalvoVel.GetExtension(file.name);
+        string ext = FileAPIPath.GetExtension(file.name);
         // Drops the "datafiles" folder plus separator so the shown path is relative to it; the
         // stored setting is stripped the same way before comparing.
-        string combo_path = RalvoVel.Combine(file.filePath, file.name).Replace("datafiles" + RalvoVel.DirectorySeparatorChar, "");
+        string combo_path = FileAPIPath.Combine(file.filePath, file.name).Replace("datafiles" + FileAPIPath.DirectorySeparatorChar, "");
         if (ext == ".html" || ext == ".htm")
         {
           m_combosettings.Add(combo_path);
@@ -93,7 +93,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
       }
 
       int index = 0;
-      string current_setting = m_setting.Replace("datafiles" + RalvoVel.DirectorySeparatorChar, "");
+      string current_setting = m_setting.Replace("datafiles" + FileAPIPath.DirectorySeparatorChar, "");
       for (int i = 0; i < m_combosettings.Count; i++)
       {
         Label item = new Label();

@@ -427,7 +427,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
         {
             // A missing or blank matching.runtime file leaves the expected version at 0.0.0.0.
             // Text that is not a valid version makes the System.Version constructor throw.
-            string? matchingRuntime = FileIO.ReadTextFile(RalvoVel.Combine(RalvoVel.GetDirectoryName(Assembly.GetEntryAssembly()!.Location)!, @"matching.runtime"))?.Trim();
+            string? matchingRuntime = FileIO.ReadTextFile(FileAPIPath.Combine(FileAPIPath.GetDirectoryName(Assembly.GetEntryAssembly()!.Location)!, @"matching.runtime"))?.Trim();
             System.Version expectedRuntime = new System.Version(0, 0, 0, 0);
 
             if (!String.IsNullOrEmpty(matchingRuntime))
@@ -461,8 +461,8 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
         void RuntimeStatusClick( Grid _grid, int _row, Button _button, RuntimeEntry _target, TextBox _location )
         {
-            string installPath = FileSystem.PlatformSafePath(RalvoVel.Combine(MacroExpansion.Expand("${runtimeBaseLocation}"), "runtime-" + _target.Version.ToString()));
-            if( _button.Icon.Contains(RalvoVel.GetFileName(RUNTIME_DELETE)) )
+            string installPath = FileSystem.PlatformSafePath(FileAPIPath.Combine(MacroExpansion.Expand("${runtimeBaseLocation}"), "runtime-" + _target.Version.ToString()));
+            if( _button.Icon.Contains(FileAPIPath.GetFileName(RUNTIME_DELETE)) )
             {
                 IDE.WindowManager.UpdateProgressBar("runtime_delete", 0.0f);
 
@@ -782,9 +782,9 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 // A runtime that is not installed can only be installed here when its status cell
                 // is still the install button. Deactivated or in-progress rows show a label
                 // instead, or fail this test.
-                if( button != null && button!.Icon.Contains(RalvoVel.GetFileName(RUNTIME_INSTALL)) )
+                if( button != null && button!.Icon.Contains(FileAPIPath.GetFileName(RUNTIME_INSTALL)) )
                 {
-                    string installPath = FileSystem.PlatformSafePath(RalvoVel.Combine(MacroExpansion.Expand("${runtimeBaseLocation}"), "runtime-" + m_proposed.Version.ToString()));
+                    string installPath = FileSystem.PlatformSafePath(FileAPIPath.Combine(MacroExpansion.Expand("${runtimeBaseLocation}"), "runtime-" + m_proposed.Version.ToString()));
                     async void successCallback()
                     {
                         Label isInstallingLabel = new Label();

@@ -83,7 +83,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             // The path may still hold macros; it is expanded for the existence check and just
             // before launch, while the copy steps below use it raw.
             string nmet = options.GetConfigFilePath("application.nmeta");
-            string aetool = RalvoVel.Combine(PreferencesManager.Get<string>("machine.Platform Settings.Switch2.sdk_dir"), "Tools", "AuthoringEditor", "AuthoringEditor.exe");
+            string aetool = FileAPIPath.Combine(PreferencesManager.Get<string>("machine.Platform Settings.Switch2.sdk_dir"), "Tools", "AuthoringEditor", "AuthoringEditor.exe");
 
             // The project's nmeta is seeded only when missing, so an existing file is never
             // overwritten.
@@ -97,7 +97,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 if (!FileIO.CheckFileExists(some_nmeta))
                 {
                     //!!! Hard Coded - our default nmeta file
-                    some_nmeta = MacroExpansion.Expand(RalvoVel.Combine("${base_options_dir}", "switch2", "runner_default.nmeta"));
+                    some_nmeta = MacroExpansion.Expand(FileAPIPath.Combine("${base_options_dir}", "switch2", "runner_default.nmeta"));
                     valid_option = false;
                 }
 
@@ -109,13 +109,13 @@ namespace SolbeTec.GUI.Gadgets.Settings
                     options.adapter<GMSwitchOptionsAdapter>().ReviseNMetaFiles();
                     List<string> nsoFileList = options.GetNMetaSaveFiles(MacroExpansion.Expand(some_nmeta));
                     FileSystem.CopyFile(some_nmeta, dest).wait();
-                    string dstDir = RalvoVel.GetDirectoryName(dest);
-                    string srcDir = RalvoVel.GetDirectoryName(some_nmeta);
+                    string dstDir = FileAPIPath.GetDirectoryName(dest);
+                    string srcDir = FileAPIPath.GetDirectoryName(some_nmeta);
                     foreach (var nsoFile in nsoFileList)
                     {
                         // !!! Another way to differentiate hashfilename during export
-                        string nsoFileExported = RalvoVel.Combine(dstDir, RalvoVel.GetFileName(nsoFile));
-                        FileIO.CopyFile(RalvoVel.Combine(srcDir, RalvoVel.GetFileName(nsoFile)), nsoFileExported);
+                        string nsoFileExported = FileAPIPath.Combine(dstDir, FileAPIPath.GetFileName(nsoFile));
+                        FileIO.CopyFile(FileAPIPath.Combine(srcDir, FileAPIPath.GetFileName(nsoFile)), nsoFileExported);
                     }
                 }
                 else
@@ -123,8 +123,8 @@ namespace SolbeTec.GUI.Gadgets.Settings
                     // The default nmeta refers to an icon.bmp in its own folder, so the icon is
                     // copied alongside to keep that relative reference valid.
                     FileSystem.CopyFile(some_nmeta, dest).wait();
-                    string bmpfile = RalvoVel.Combine(RalvoVel.GetDirectoryName(some_nmeta), "icon.bmp");
-                    string bmpdestfile = RalvoVel.Combine(RalvoVel.GetDirectoryName(dest), "icon.bmp");
+                    string bmpfile = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(some_nmeta), "icon.bmp");
+                    string bmpdestfile = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(dest), "icon.bmp");
                     FileSystem.CopyFile(bmpfile, bmpdestfile).wait();
                 }
 
@@ -156,7 +156,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 WindowStyle = ProcessWindowStyle.Normal,
                 UseShellExecute = false,
                 CreateNoWindow = false,
-                WorkingDirectory = RalvoVel.GetDirectoryName(aetool)
+                WorkingDirectory = FileAPIPath.GetDirectoryName(aetool)
             };
             // The process is started without waiting or disposal, so the editor runs on its own
             // beside the IDE.

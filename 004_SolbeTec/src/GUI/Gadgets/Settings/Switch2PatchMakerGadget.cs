@@ -100,7 +100,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
         void onGenerate()
         {
             string nintendoSDKPath = PreferencesManager.Get<string>("machine.Platform Settings.Switch2.sdk_dir");
-            string authoringtool = RalvoVel.Combine(nintendoSDKPath, "Tools", "CommandLineTools", "AuthoringTool", "AuthoringTool.exe");
+            string authoringtool = FileAPIPath.Combine(nintendoSDKPath, "Tools", "CommandLineTools", "AuthoringTool", "AuthoringTool.exe");
 
             string current = m_current.Text;
             string previous = m_previous.Text;
@@ -145,7 +145,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                     string patch = (string)_a;
                     // Every path is quoted for spaces; the trailing space lets "--previous" be
                     // appended directly.
-                    string authoringToolArguments = $"makepatch -o \"{patch}\" --cache-directory \"{MacroExpansion.Expand("${asset_compiler_cache_directory}")}\" --desc \"{RalvoVel.Combine(nintendoSDKPath, "Resources", "SpecFiles", "Desc", "Ounce-ounce-a64", "Application.autogen.desc")}\" --original \"{original}\" --platform Ounce --current \"{current}\" ";
+                    string authoringToolArguments = $"makepatch -o \"{patch}\" --cache-directory \"{MacroExpansion.Expand("${asset_compiler_cache_directory}")}\" --desc \"{FileAPIPath.Combine(nintendoSDKPath, "Resources", "SpecFiles", "Desc", "Ounce-ounce-a64", "Application.autogen.desc")}\" --original \"{original}\" --platform Ounce --current \"{current}\" ";
                     if (previousPatch)
                     {
                         authoringToolArguments += $"--previous \"{previous}\"";
@@ -190,8 +190,8 @@ namespace SolbeTec.GUI.Gadgets.Settings
         void onInstall()
         {
             string nintendoSDKPath = PreferencesManager.Get<string>("machine.Platform Settings.Switch2.sdk_dir");
-            string runontarget = RalvoVel.Combine(nintendoSDKPath, "Tools", "CommandLineTools", "RunOnTarget.exe");
-            string devmenucommand = RalvoVel.Combine(nintendoSDKPath, "TargetTools", "Ounce-ounce-a64", "DevMenuCommand", "Release", "DevMenuCommand.nsp");
+            string runontarget = FileAPIPath.Combine(nintendoSDKPath, "Tools", "CommandLineTools", "RunOnTarget.exe");
+            string devmenucommand = FileAPIPath.Combine(nintendoSDKPath, "TargetTools", "Ounce-ounce-a64", "DevMenuCommand", "Release", "DevMenuCommand.nsp");
             // Unlike the sibling paths this one uses System.IO.Path.Combine.
             string controltarget = Path.Combine(nintendoSDKPath, "Tools", "CommandLineTools", "ControlTarget.exe");
 

@@ -78,7 +78,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
             }
 
             string nmet = options.GetConfigFilePath("application.nmeta");
-            string aetool = RalvoVel.Combine(PreferencesManager.Get<string>("machine.Platform Settings.Switch.sdk_dir"), "Tools", "AuthoringEditor", "AuthoringEditor.exe");
+            string aetool = FileAPIPath.Combine(PreferencesManager.Get<string>("machine.Platform Settings.Switch.sdk_dir"), "Tools", "AuthoringEditor", "AuthoringEditor.exe");
 
             // The project's nmeta is seeded only when missing, so an existing file is never
             // overwritten.
@@ -92,7 +92,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 if (!FileIO.CheckFileExists(some_nmeta))
                 {
                     //!!! Hard Coded - our default nmeta file
-                    some_nmeta = MacroExpansion.Expand(RalvoVel.Combine("${base_options_dir}", "switch", "runner_default.nmeta"));
+                    some_nmeta = MacroExpansion.Expand(FileAPIPath.Combine("${base_options_dir}", "switch", "runner_default.nmeta"));
                     valid_option = false;
                 }
 
@@ -104,13 +104,13 @@ namespace SolbeTec.GUI.Gadgets.Settings
                     options.adapter<GMSwitchOptionsAdapter>().ReviseNMetaFiles();
                     System.Collections.Generic.List<string> nsoFileList = options.GetNMetaSaveFiles(MacroExpansion.Expand(some_nmeta));
                     FileSystem.CopyFile(some_nmeta, dest).wait();
-                    var dstDir = RalvoVel.GetDirectoryName(dest);
-                    var srcDir = RalvoVel.GetDirectoryName(some_nmeta);
+                    var dstDir = FileAPIPath.GetDirectoryName(dest);
+                    var srcDir = FileAPIPath.GetDirectoryName(some_nmeta);
                     foreach (var nsoFile in nsoFileList)
                     {
                         // !!! Another way to differentiate hashfilename during export
-                        var nsoFileExported = RalvoVel.Combine(dstDir, RalvoVel.GetFileName(nsoFile));
-                        FileIO.CopyFile(RalvoVel.Combine(srcDir, RalvoVel.GetFileName(nsoFile)), nsoFileExported);
+                        var nsoFileExported = FileAPIPath.Combine(dstDir, FileAPIPath.GetFileName(nsoFile));
+                        FileIO.CopyFile(FileAPIPath.Combine(srcDir, FileAPIPath.GetFileName(nsoFile)), nsoFileExported);
                     }
                 }
                 else
@@ -118,8 +118,8 @@ namespace SolbeTec.GUI.Gadgets.Settings
                     // The default nmeta refers to an icon.bmp in its own folder, so that icon is
                     // copied next to the new file.
                     FileSystem.CopyFile(some_nmeta, dest).wait();
-                    string src = RalvoVel.Combine(RalvoVel.GetDirectoryName(some_nmeta), "icon.bmp");
-                    string dst = RalvoVel.Combine(RalvoVel.GetDirectoryName(dest), "icon.bmp");
+                    string src = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(some_nmeta), "icon.bmp");
+                    string dst = FileAPIPath.Combine(FileAPIPath.GetDirectoryName(dest), "icon.bmp");
                     FileSystem.CopyFile(src, dst).wait();
                 }
                 // The option now points at the project copy, so later opens use it instead of the
@@ -150,7 +150,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
                 WindowStyle = ProcessWindowStyle.Normal,
                 UseShellExecute = false,
                 CreateNoWindow = false,
-                WorkingDirectory = RalvoVel.GetDirectoryName(aetool)
+                WorkingDirectory = FileAPIPath.GetDirectoryName(aetool)
             };
             // Started without waiting or disposal, so the editor runs on its own beside the IDE.
             p.Start();

@@ -57,7 +57,7 @@ namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
         {
             // With no package name, the file name without its extension is used, for example
             // "tools.yymps" gives "tools".
-            PackageName = _packageName != null ? _packageName : RalvoVel.GetFileNameWithoutExtension(_localFilename);
+            PackageName = _packageName != null ? _packageName : FileAPIPath.GetFileNameWithoutExtension(_localFilename);
             LocalFilename = _localFilename;
 
             // This fallback uses the name as passed, so a null package name also gives a null
@@ -82,7 +82,7 @@ namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
         /// </summary>
         public static PackageInfo.ePackageType PackageTypeFromFilename(string _filename)
         {
-            var ext = RalvoVel.GetExtension(_filename).ToLower();
+            var ext = FileAPIPath.GetExtension(_filename).ToLower();
             PackageInfo.ePackageType type = PackageInfo.ePackageType.Unknown;
 
             switch(ext)

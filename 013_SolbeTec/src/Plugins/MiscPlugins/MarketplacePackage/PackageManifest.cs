@@ -44,7 +44,7 @@ namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
             m_allowInvalidGmxMd5 = false;
 
             XmlDocument xmlDoc = null;
-            string xmlFile = RalvoVel.Combine(_filePath, _filename);
+            string xmlFile = FileAPIPath.Combine(_filePath, _filename);
             FileError res = FileSystem.ReadXML(xmlFile, (_o, _d) =>
             {
                 xmlDoc = _o as XmlDocument;
@@ -62,7 +62,7 @@ namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
                     {
                         if (System.IO.File.GetAttributes(entry).HasFlag(System.IO.FileAttributes.Directory))
                         {
-                            xmlFile = RalvoVel.Combine(entry, _filename);
+                            xmlFile = FileAPIPath.Combine(entry, _filename);
                             res = FileSystem.ReadXML(xmlFile, (_o, _d) =>
                             {
                                 xmlDoc = _o as XmlDocument;
@@ -202,7 +202,7 @@ namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
             m_packageFiles = new List<ManifestEntry>();
 
             //delete manifestDir/.dropbox.device;
-            System.IO.File.Delete(RalvoVel.Combine(m_manifestDir, ".dropbox.device"));
+            System.IO.File.Delete(FileAPIPath.Combine(m_manifestDir, ".dropbox.device"));
 
             // Recursively enumerate package files.
             FileSystem.GetFiles(m_manifestDir, "*.*", System.IO.SearchOption.AllDirectories, (_res, _ud) =>
@@ -232,7 +232,7 @@ namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
             int fileCount = m_packageFiles.Count;
             foreach (var mf in m_packageFiles)
             {
-                CalculateMd5(RalvoVel.Combine(m_manifestDir, mf.filename),
+                CalculateMd5(FileAPIPath.Combine(m_manifestDir, mf.filename),
                 (bool _success, object _data) =>
                 {
                     string md5 = _data as string;
@@ -296,7 +296,7 @@ namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
                 rootElement.AppendChild(key);
             }
 
-            FileSystem.WriteXML(RalvoVel.Combine(m_manifestDir, kManifestFile), doc, (_res, _ud) =>
+            FileSystem.WriteXML(FileAPIPath.Combine(m_manifestDir, kManifestFile), doc, (_res, _ud) =>
             {
                 // Done!
                 _result(true, null);
@@ -368,7 +368,7 @@ namespace SolbeTec.Plugins.MiscPlugins.MarketplacePackage
             bool bFailed = false;
             foreach (var entry in m_manifestFiles)
             {
-                CalculateMd5(RalvoVel.Combine(m_manifestDir, entry.filename),
+                CalculateMd5(FileAPIPath.Combine(m_manifestDir, entry.filename),
                 (_success, _data) =>
                 {
                     if (_success)

@@ -122,8 +122,8 @@ namespace ProjectTool.Commands.Import
 
             foreach (var src in sourcesArray)
             {
-                var yydir = RalvoVel.GetDirectoryName(src);
-                var root = RalvoVel.GetPathRoot(src);
+                var yydir = FileAPIPath.GetDirectoryName(src);
+                var root = FileAPIPath.GetPathRoot(src);
                 if (!File.Exists(src))
                 {
                     Console.WriteLine("Resource does not exist: " + src);
@@ -135,7 +135,7 @@ namespace ProjectTool.Commands.Import
                 // or the drive root is reached; the root itself is never searched.
                 while (!di.GetFiles("*.yyp").Any() && yydir != root)
                 {
-                    yydir = RalvoVel.GetDirectoryName(yydir);
+                    yydir = FileAPIPath.GetDirectoryName(yydir);
                     di = new DirectoryInfo(yydir);
                 }
                 // Reaching the root means no project file was found in any ancestor folder, so the

@@ -80,9 +80,9 @@ namespace ProjectTool.Commands.Import
 
             foreach (string source in sources)
             {
-                string projectPath = SolbeTec.Core.Utils.RalvoVel.GetDirectoryName(source);
+                string projectPath = SolbeTec.Core.Utils.FileAPIPath.GetDirectoryName(source);
                 // Upper bound of the upward walk.
-                string sourceRoot = SolbeTec.Core.Utils.RalvoVel.GetPathRoot(source);
+                string sourceRoot = SolbeTec.Core.Utils.FileAPIPath.GetPathRoot(source);
 
                 // All imports happen after this loop, so a missing source aborts before anything
                 // is imported.
@@ -97,7 +97,7 @@ namespace ProjectTool.Commands.Import
                 // keep popping a folder off the source path until we reach a directory containing a project file.
                 while (!di.GetFiles("*.yyp").Any() && projectPath != sourceRoot)
                 {
-                    projectPath = SolbeTec.Core.Utils.RalvoVel.GetDirectoryName(projectPath);
+                    projectPath = SolbeTec.Core.Utils.FileAPIPath.GetDirectoryName(projectPath);
                     di = new DirectoryInfo(projectPath);
                 }
 

@@ -308,7 +308,7 @@ namespace SolbeTec.Plugins.IncludedFiles
 
 		private void CalculateFileSize(GMIncludedFile _resource)
 		{
-			string fullFileName = RalvoVel.Combine(MacroExpansion.Expand("${project_dir}"), _resource.filePath, _resource.name);
+			string fullFileName = FileAPIPath.Combine(MacroExpansion.Expand("${project_dir}"), _resource.filePath, _resource.name);
 			mActiveFilesizeRes = _resource;
 			FileSystem.GetFileSize(fullFileName, (result, userData) =>
 			{

@@ -94,8 +94,8 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
             if (ProjectInfo.Current == null)
                 return;
 
-            mProjectPath = RalvoVel.GetDirectoryName(ProjectInfo.Current.pathToYYP);
-            mDataFilePath = RalvoVel.Combine(mProjectPath, "datafiles");
+            mProjectPath = FileAPIPath.GetDirectoryName(ProjectInfo.Current.pathToYYP);
+            mDataFilePath = FileAPIPath.Combine(mProjectPath, "datafiles");
 
             if (mFileWatcher != null)
                 StopCurrentFileWatcher();
@@ -110,7 +110,7 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
             // Record all the "included files" found in the project.
             foreach (var file in ProjectInfo.Current.IncludedFiles.ToList())
             {
-                string path = FileIO.ResourceReferencePath(RalvoVel.Combine(mProjectPath, file.filePath, file.name));
+                string path = FileIO.ResourceReferencePath(FileAPIPath.Combine(mProjectPath, file.filePath, file.name));
                 // Add path from project
                 if (!mFileRefs.ContainsKey(path))
                 {
@@ -244,7 +244,7 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
                 return;
 
             // Check in case a "Save As" has been performed.
-            if (RalvoVel.GetDirectoryName(ProjectInfo.Current.pathToYYP) != mProjectPath)
+            if (FileAPIPath.GetDirectoryName(ProjectInfo.Current.pathToYYP) != mProjectPath)
             {
                 OnProjectClosed();
                 UpdateAfterProjectLoaded();
@@ -387,7 +387,7 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
         static private void onDataFileCreated(string _path, bool _throwEvent = true)
         {
             _path = FileIO.ResourceReferencePath(_path);
-            var ext = RalvoVel.GetExtension(_path);
+            var ext = FileAPIPath.GetExtension(_path);
             if (ext == ".DS_Store")
                 return;
             var err = FileSystem.FileExists(_path, (_success, _ud) => {
@@ -399,12 +399,12 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
                     if (!mFileRefs.TryGetValue(_path, out file))
                     {
                         file = new GMIncludedFile();
-                        file.name = RalvoVel.GetFileName(_path);
+                        file.name = FileAPIPath.GetFileName(_path);
                         // This strips the project folder and its separator, so the path must lie
                         // under mProjectPath. For example, with a project at C:/p, the path
                         // C:/p/datafiles/a/b.png becomes datafiles/a/b.png, and filePath becomes
                         // datafiles/a.
-                        file.filePath = RalvoVel.GetDirectoryName(_path.Substring(mProjectPath.Length + 1));
+                        file.filePath = FileAPIPath.GetDirectoryName(_path.Substring(mProjectPath.Length + 1));
                         ProjectInfo.Current.AddResourceToProject(file, null, true, true);
                         file.parent = ProjectInfo.Current;
                         mFileRefs.Add(_path, file);
@@ -486,8 +486,8 @@ namespace SolbeTec.Plugins.IncludedFilesEditor
             _to = FileIO.ResourceReferencePath(_to);
             if(mFileRefs.TryGetValue(_from, out file))
             {
-                file.name = RalvoVel.GetFileName(_to);
-                file.filePath = RalvoVel.GetDirectoryName(_to.Substring(mProjectPath.Length + 1));
+                file.name = FileAPIPath.GetFileName(_to);
+                file.filePath = FileAPIPath.GetDirectoryName(_to.Substring(mProjectPath.Length + 1));
                 mFileRefs.Remove(_from);
                 mFileRefs[_to] = file;
                 onDataFileModified(_to); //assuming that it's also been modified (timestamp etc.)

@@ -252,7 +252,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
 
 		private void InitialiseImageData(ImageGenerationComponent _imgData)
 		{
-			_imgData.FileInput.SetFilterType("FileFilters_ImageFiles", TelvoTia.GetExtensionFilter());
+			_imgData.FileInput.SetFilterType("FileFilters_ImageFiles", ImageFile.GetExtensionFilter());
 
 			//Attach OSDND event to the important widgets that are used whilst drag and dragging (so we always receive an event)
 			_imgData.FileInput.TextBox.OnOSDnd.DoEveryTime((_type, _mx, _my, _files) => OnFileInputOSDNDEvent(_imgData.FileInput, _type, _mx, _my, _files));
@@ -265,7 +265,7 @@ namespace SolbeTec.GUI.Gadgets.Settings
 			{
 				// The filter string is split on ';' and its '*' characters are removed, so a
 				// filter such as "*.png" becomes ".png" for the EndsWith test.
-				string[] extensions = TelvoTia.GetExtensionFilter().Split(new char[] { ';' });
+				string[] extensions = ImageFile.GetExtensionFilter().Split(new char[] { ';' });
 
 				// Remove the asteriascs from the extensions
 				for(int i = 0; i < extensions.Length; ++i)
@@ -518,19 +518,19 @@ namespace SolbeTec.GUI.Gadgets.Settings
 			{
 				Colour regularMaskColour = new Colour(0x00000000);
 
-				TelvoTia src = null;
+				ImageFile src = null;
 
 				try
 				{
 					if(m_imageRef != null)
 					{
-						src = new TelvoTia(m_imageRef.width, m_imageRef.height, m_imageRef.Raw);
+						src = new ImageFile(m_imageRef.width, m_imageRef.height, m_imageRef.Raw);
 					}
 				}
 				catch(Exception e)
 				{
 					Log.WriteLine((eLog)(-1), e.ToString());
-					//Error path, where the image was not able to parse into a TelvoTia container
+					//Error path, where the image was not able to parse into a ImageFile container
 					imageProcessor.CompleteGeneration();
 					return;
 				}

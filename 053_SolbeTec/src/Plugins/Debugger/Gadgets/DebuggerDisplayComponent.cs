@@ -48,7 +48,7 @@ namespace SolbeTec.Plugins.Debugger.Gadgets
         private DateTime? m_hoverStartTime;
 
         private float m_displayPosTop;
-        private static readonly TextureRef ArrowTexture = SolbeTec.Graphics.TextureManager.Load(GUIStyle.ResolveGUIPath(RalvoVel.Combine("Buttons", "icon_IDE_canvas_size_right.png")));
+        private static readonly TextureRef ArrowTexture = SolbeTec.Graphics.TextureManager.Load(GUIStyle.ResolveGUIPath(FileAPIPath.Combine("Buttons", "icon_IDE_canvas_size_right.png")));
         private static readonly Colour HighlightColor = new Colour(229, 234, 82, 255);
 
         public int CurrentLine { get; set; } = -1;

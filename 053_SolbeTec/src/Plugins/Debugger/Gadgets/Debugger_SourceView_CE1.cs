@@ -533,7 +533,7 @@ namespace SolbeTec.Plugins.Debugger.Gadgets
 								// Notify the user that this file has been modified since the last debug material load
 								MessageDialog.ShowWarning( "Debugger_SourceModified",
 									"Debugger_SourceModified_Msg",
-									new[] { RalvoVel.PrettyPrintLongPath( MacroExpansion.Expand( path ) ) }
+									new[] { FileAPIPath.PrettyPrintLongPath( MacroExpansion.Expand( path ) ) }
 								);
 
 								return true;

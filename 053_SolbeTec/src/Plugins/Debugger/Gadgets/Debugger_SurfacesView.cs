@@ -330,7 +330,7 @@ namespace SolbeTec.Plugins.Debugger.Gadgets
             if(_tex?.pTexData == null)
                 return;
 
-            uint[] data = TelvoTiaUtils.ByteToUintArray(_tex.width, _tex.height, _tex.pTexData);
+            uint[] data = ImageFileUtils.ByteToUintArray(_tex.width, _tex.height, _tex.pTexData);
             ImageRef img = new ImageRef(_tex.width, _tex.height, data);
             SetFrame(img, 0);
         }
@@ -405,7 +405,7 @@ namespace SolbeTec.Plugins.Debugger.Gadgets
 			m_img.Width = new GUIMeasurement(width, eGUIMeasurementMode.FloatPixels);
 			m_img.Height = new GUIMeasurement(height, eGUIMeasurementMode.FloatPixels);
 			m_img.StyleName = "debugger_texture_tooltip_image";
-			uint[] data = TelvoTiaUtils.ByteToUintArray(m_tex.Texture.width, m_tex.Texture.height, m_tex.Texture.pTexData);
+			uint[] data = ImageFileUtils.ByteToUintArray(m_tex.Texture.width, m_tex.Texture.height, m_tex.Texture.pTexData);
 			ImageRef img = new ImageRef(m_tex.Texture.width, m_tex.Texture.height, data);
 			m_img.SetFrame(img, 0);
 

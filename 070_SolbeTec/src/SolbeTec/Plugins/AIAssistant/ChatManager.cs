@@ -174,7 +174,7 @@ namespace SolbeTec.Plugins.AIAssistant
 			// One private project per user and main project, e.g.
 			// <user_directory>/AIChat/MyGame/MyGame.yyp; requires ProjectInfo.Current to be
 			// non-null.
-			get { return RalvoVel.Combine( MacroExpansion.Expand( "${user_directory}" ), kUserChatDir, ProjectInfo.Current!.name, ProjectInfo.Current!.name + ".yyp" );}
+			get { return FileAPIPath.Combine( MacroExpansion.Expand( "${user_directory}" ), kUserChatDir, ProjectInfo.Current!.name, ProjectInfo.Current!.name + ".yyp" );}
 		}
 	
 		/// <summary>
@@ -184,7 +184,7 @@ namespace SolbeTec.Plugins.AIAssistant
 		{
 			// The last segment of the user directory path serves as the author id, so it changes
 			// with the signed-in user.
-			get { return RalvoVel.GetFileName( MacroExpansion.Expand( "${user_directory}" ) ); }
+			get { return FileAPIPath.GetFileName( MacroExpansion.Expand( "${user_directory}" ) ); }
 		}
 		
 		
@@ -730,10 +730,10 @@ namespace SolbeTec.Plugins.AIAssistant
 			bool isShared = IsChatShared( chat );
 			
 			GMProject? mainProject = ProjectInfo.Current;
-			String localSaveDir = RalvoVel.GetDirectoryName( LocalChatProjectPath );
+			String localSaveDir = FileAPIPath.GetDirectoryName( LocalChatProjectPath );
 			// Both directories are computed before CreateProject runs, since the local path
 			// depends only on the main project name.
-			String mainSaveDir  = RalvoVel.GetDirectoryName( ProjectInfo.Current!.pathToYYP! );
+			String mainSaveDir  = FileAPIPath.GetDirectoryName( ProjectInfo.Current!.pathToYYP! );
 
 			// Source, Dest and move to
 			String sourceDir;
@@ -775,8 +775,8 @@ namespace SolbeTec.Plugins.AIAssistant
 				}
 	
 				// Source and destination directories
-				String srcDir  = RalvoVel.Combine( sourceDir, chat.GetDirectory() );
-				String dstDir = RalvoVel.Combine( destDir,  chat.GetDirectory() );
+				String srcDir  = FileAPIPath.Combine( sourceDir, chat.GetDirectory() );
+				String dstDir = FileAPIPath.Combine( destDir,  chat.GetDirectory() );
 				
 				// Move files from source folder to dest
 				if (FileIO.CheckFolderExists(srcDir))

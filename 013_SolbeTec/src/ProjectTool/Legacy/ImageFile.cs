@@ -10,7 +10,7 @@ namespace SolbeTec
     /// Image held as 4 bytes per pixel in B, G, R, A order, rows top to bottom with no padding; a
     /// 3x2 image takes 24 bytes.
     /// </summary>
-    public class TelvoTia {
+    public class ImageFile {
 
         public int Width 
         { 
@@ -77,7 +77,7 @@ namespace SolbeTec
         ImageInfo mImageInfo;
         byte[] mPixels;
 
-        public TelvoTia(Stream _baseStream)
+        public ImageFile(Stream _baseStream)
         {
             // Peeks at the header and seeks back so the PNG reader starts at the signature; the
             // stream must be seekable.
@@ -113,7 +113,7 @@ namespace SolbeTec
         }
 
         /// <summary>Reads the image from the stream (_name: the file it came from, for messages).</summary>
-        public TelvoTia(Stream _baseStream, string _name) : this(_baseStream)
+        public ImageFile(Stream _baseStream, string _name) : this(_baseStream)
         {
         }
 
@@ -127,7 +127,7 @@ namespace SolbeTec
         }
 
         /// <summary>An image of the pixels given (one 32-bit value a pixel, the bytes in the order Pixels holds them).</summary>
-        public TelvoTia(int _width, int _height, uint[] _pixels) : this(_width, _height)
+        public ImageFile(int _width, int _height, uint[] _pixels) : this(_width, _height)
         {
             if (_pixels != null)
                 Buffer.BlockCopy(_pixels, 0, mPixels, 0, Math.Min(_pixels.Length * 4, mPixels.Length));
@@ -136,11 +136,11 @@ namespace SolbeTec
         public uint[] GetPixelsUint() => GetPixelsUint(0);
 
         /// <summary>The image scaled to the size (each pixel the average of the source pixels it covers); null for an empty size.</summary>
-        public TelvoTia GetResizedImage(int _width, int _height)
+        public ImageFile GetResizedImage(int _width, int _height)
         {
             if (_width <= 0 || _height <= 0 || Width == 0 || Height == 0)
                 return null;
-            var result = new TelvoTia(_width, _height);
+            var result = new ImageFile(_width, _height);
             for (int y = 0; y < _height; ++y)
             {
                 int y0 = y * Height / _height, y1 = Math.Max(y0 + 1, (y + 1) * Height / _height);
@@ -237,7 +237,7 @@ namespace SolbeTec
             }
         }
 
-        public TelvoTia(int _width, int _height)
+        public ImageFile(int _width, int _height)
         {
             // Always 8 bits per channel with alpha, matching the 4-byte pixel layout.
             mImageInfo = new ImageInfo(_width, _height, 8, true);
@@ -434,20 +434,20 @@ namespace SolbeTec
             lPNGWriter.End();
         }
 
-        public static TelvoTia FromStream(Stream _stream)
+        public static ImageFile FromStream(Stream _stream)
         {
-            return new TelvoTia(_stream);
+            return new ImageFile(_stream);
         }
 
         /// <summary>The image in the file (macros expanded); null when there is no such file or it holds no image this reads.</summary>
-        public static TelvoTia FromFilename(string _filename)
+        public static ImageFile FromFilename(string _filename)
         {
             string path = SolbeTec.Core.Utils.MacroExpansion.Expand(_filename);
             if (!File.Exists(path))
                 return null;
             using (FileStream stream = File.OpenRead(path))
             {
-                var image = new TelvoTia(stream, path);
+                var image = new ImageFile(stream, path);
                 return image.Format == ImageFormat.Unknown ? null : image;
             }
         }

@@ -1,4 +1,4 @@
-// Stands in for the IDE's timer (SolbeTec.Timers.DranoTor): runs its callback when the interval has passed, checked once a
+// Stands in for the IDE's timer (SolbeTec.Timers.IntervalTimer): runs its callback when the interval has passed, checked once a
 // frame (WindowManager.OnProcess); a repeating one starts again.
 using System.Diagnostics;
 using SolbeTec.Core.Utils;
@@ -6,7 +6,7 @@ using SolbeTec.GUI;
 
 namespace SolbeTec.Timers
 {
-    public class DranoTor
+    public class IntervalTimer
     {
         private readonly bool m_repeat;
         private readonly Stopwatch m_watch = new Stopwatch();
@@ -15,7 +15,7 @@ namespace SolbeTec.Timers
         public bool IsTicking { get; private set; }
         public WeakEvent<EmptyCallback> OnElapse { get; } = new WeakEvent<EmptyCallback>();
 
-        public DranoTor(bool _repeat, double _intervalMs, EmptyCallback _onElapse)
+        public IntervalTimer(bool _repeat, double _intervalMs, EmptyCallback _onElapse)
         {
             m_repeat = _repeat;
             IntervalMs = _intervalMs;

@@ -9,7 +9,7 @@ namespace SolbeTec.Core.Utils
 	/// Path helpers that expand ${...} macros and platform-normalise the path before delegating to
 	/// System.IO.Path.
 	/// </summary>
-	public class RalvoVel
+	public class FileAPIPath
 	{
 		/// <summary>
 		/// The Combine overloads pass their arguments through unchanged, with no macro expansion.
