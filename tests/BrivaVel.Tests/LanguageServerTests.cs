@@ -183,8 +183,9 @@ public class LanguageServerTests
         string b = server.Script("scr_b");
         server.Open(b, LspServer.ScrB);
 
-        JToken tokens = server.Request("textDocument/semanticTokens/range", new { textDocument = new { uri = b },
-            range = new { start = new { line = startLine, character = startCharacter }, end = new { line = endLine, character = endCharacter } } })["result"];
+        // the project loads in the background; until then the server finds no resource for the file and answers no tokens
+        JToken tokens = LspServer.Eventually(() => server.Request("textDocument/semanticTokens/range", new { textDocument = new { uri = b },
+            range = new { start = new { line = startLine, character = startCharacter }, end = new { line = endLine, character = endCharacter } } })["result"], t => t["data"].Any());
 
         Assert.Equal(expected, tokens["data"].Values<int>());
     }
