@@ -158,4 +158,18 @@ public class OlderProjectTests : IDisposable
         Assert.True(value.Wait(10_000), "the evaluation did not finish");
         Assert.Equal(new Colour("#ff0000ff"), value.Result);
     }
+
+    [Fact]
+    public void PathLayer_ANewPath_IsTheOneItsIdNames()
+    {
+        var oldPath = new GMPath_Model(Guid.NewGuid(), null);
+        var newPath = new GMPath_Model(Guid.NewGuid(), null);
+        var layer = new GMRPathLayer_Model(null).controller;
+        layer.pathId = oldPath.id;      // as loaded
+
+        layer.Path = newPath.controller;
+
+        // The id is what the room keeps and what Finalise and the conversion look the path up by.
+        Assert.Equal(newPath.id, layer.pathId);
+    }
 }

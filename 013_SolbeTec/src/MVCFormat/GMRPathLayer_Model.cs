@@ -107,6 +107,7 @@ namespace SolbeTec.MVCFormat
 					}
 
 					m_Path = value;
+					m_pathId = value?.id ?? Guid.Empty;
 
 					Dirty = true;
 					Throw_OnChange("Path");
