@@ -327,7 +327,11 @@ namespace SolbeTec.MVCFormat
                         inheritRoomSettings = false;
                     }
                     
+                    m_parentSettings?.OnChange.Remove( parentSettingsChanged );
+                    m_parentSettings?.OnDelete.Remove( parentSettingsDeleted );
                     m_parentSettings = value;
+                    m_parentSettings?.OnChange.DoEveryTime( parentSettingsChanged );
+                    m_parentSettings?.OnDelete.DoEveryTime( parentSettingsDeleted );
                     Dirty = true;
                     Throw_OnChange( "parentSettings" );
                     
