@@ -74,9 +74,13 @@ namespace SolbeTec.MVCFormat
 						CopyParent();
 						inheritViewSettings = false;
 					}
+					m_parentSettings?.OnChange.Remove(parentSettingsChanged);
+					m_parentSettings?.OnDelete.Remove(parentSettingsDeleted);
 					// Must be assigned before the CopyParent below, which reads parentSettings to
 					// fetch the new parent's values.
 					m_parentSettings = value;
+					m_parentSettings?.OnChange.DoEveryTime(parentSettingsChanged);
+					m_parentSettings?.OnDelete.DoEveryTime(parentSettingsDeleted);
 					Dirty = true;
 					Throw_OnChange("parentSettings");
 
