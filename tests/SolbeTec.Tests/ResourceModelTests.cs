@@ -292,6 +292,25 @@ public class ResourceModelTests : IDisposable
     }
 
     [Fact]
+    public void TrackMovedToAnotherSequence_LeavesTheSequenceItWasIn()
+    {
+        CreateAndSaveProject();
+        GMProject loaded = Load();
+        var from = new GMSequence { name = "seq_from" };
+        var to = new GMSequence { name = "seq_to" };
+        Assert.True(loaded.AddResource(from) && loaded.AddResourceToStorage(from));
+        Assert.True(loaded.AddResource(to) && loaded.AddResourceToStorage(to));
+        var track = new GMRealTrack { name = "x" };
+        Assert.True(from.AddResource(track));
+
+        ProjectManager.MoveResource(track, to);
+
+        Assert.Same(to, track.parent);
+        Assert.Equal(new GMBaseTrack[] { track }, to.tracks);
+        Assert.Empty(from.tracks);
+    }
+
+    [Fact]
     public void LockedModifier_InDowngradeMode_WritesNoTypeTag()
     {
         JSONSerialiseInfo.Downgrade = true;

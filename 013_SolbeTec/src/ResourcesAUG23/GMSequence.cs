@@ -239,6 +239,12 @@ namespace SolbeTec.ResourcesAUG23
       if( tracks.Contains( track ) )
         return false;
 
+      // Take it out of the sequence or track it was in, without deleting it.
+      if( track.parent is GMSequence oldSequence )
+        oldSequence.RemoveResource( track, false );
+      else
+        ( track.parent as IResourceContainer )?.RemoveResource( track );
+
       // Add to new parent.
       track.parent = this;
       tracks.Add( track );

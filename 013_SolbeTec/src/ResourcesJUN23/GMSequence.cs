@@ -433,6 +433,10 @@ namespace SolbeTec.ResourcesJUN23
             // is already linked.
             if (tracks.Contains(track)) return false;
 
+            // A track moved here is taken out of the sequence or track it was in, without being
+            // deleted.
+            if (track.parent is GMSequence oldSequence) oldSequence.RemoveResource(track, false);
+            else (track.parent as IResourceContainer)?.RemoveResource(track);
             track.parent = this;
             tracks.Add(track);
             Throw_Change("tracks");

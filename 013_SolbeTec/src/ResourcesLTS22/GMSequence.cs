@@ -350,6 +350,13 @@ namespace SolbeTec.ResourcesLTS22
             if (tracks.Contains(group))		//Already contain them
                 return false;
 
+            // A track moved here is taken out of the sequence or track it was in, without being
+            // deleted.
+            if (group.parent is GMSequence oldSequence)
+                oldSequence.RemoveResource(group, false);
+            else
+                (group.parent as IResourceContainer)?.RemoveResource(group);
+
             // The parent is set before the add so listeners reacting to the list change see a
             // consistent link.
             group.parent = this;

@@ -367,6 +367,14 @@ namespace SolbeTec.ResourcesNOV23 {
                 return false;
             }
 
+            // A track moved here is taken out of the sequence or track it was in, without being
+            // deleted.
+            if (track.parent is GMSequence oldSequence) {
+                oldSequence.RemoveResource(track, false);
+            } else {
+                (track.parent as IResourceContainer)?.RemoveResource(track);
+            }
+
             track.parent = this;
             tracks.Add(track);
             Throw_Change("tracks");

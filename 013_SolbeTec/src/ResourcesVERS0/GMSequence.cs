@@ -539,8 +539,10 @@ namespace SolbeTec.Resources
         }
 
         /// <summary>
-        /// Rejects itself, anything already parented here, non-tracks and duplicates. Parent is set
-        /// before adding, so the track is never listed here without pointing back to this sequence.
+        /// Rejects itself, anything already parented here, non-tracks and duplicates. A track moved
+        /// here is taken out of the sequence or track it was in, without being deleted. Parent is
+        /// set before adding, so the track is never listed here without pointing back to this
+        /// sequence.
         /// </summary>
         public bool
         AddResource
@@ -552,6 +554,10 @@ namespace SolbeTec.Resources
                 tracks.Contains(track))
                 return false;
 
+            if (track.parent is GMSequence oldSequence)
+                oldSequence.RemoveResource(track, false);
+            else
+                (track.parent as IResourceContainer)?.RemoveResource(track);
             track.parent = this;
             tracks.Add(track);
             Throw_Change("tracks");
