@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using SolbeTec.Resources;
@@ -308,6 +309,24 @@ public class ResourceModelTests : IDisposable
         Assert.Same(to, track.parent);
         Assert.Equal(new GMBaseTrack[] { track }, to.tracks);
         Assert.Empty(from.tracks);
+    }
+
+    [Fact]
+    public void LayerInALoadedLayerFolder_IsRemovedFromThatFolder()
+    {
+        CreateAndSaveProject();
+        GMProject loaded = Load();
+        var folder = new GMImageFolderLayer { displayName = "Folder" };
+        folder.layers.Add(new GMImageLayer { displayName = "Inner" });
+        Find<GMSprite>(loaded, "spr_player").layers = new ResourceList<GMImageLayer> { folder };
+        Save(loaded);
+        ProjectInfo.CloseProject(loaded);
+
+        var loadedFolder = (GMImageFolderLayer)Find<GMSprite>(Load(), "spr_player").layers.Single();
+        GMImageLayer inner = loadedFolder.layers.Single();
+        inner.RemoveResourceFromProject();
+
+        Assert.Empty(loadedFolder.layers);
     }
 
     [Fact]

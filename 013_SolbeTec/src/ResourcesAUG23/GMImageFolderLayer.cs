@@ -46,12 +46,11 @@ namespace SolbeTec.ResourcesAUG23
             {
                 base.PostDeserialise(_project);
 
-                // Children get this folder's parent, not the folder itself. Recursion through
-                // nested folders does the same, so every layer in the tree ends up with the same
-                // parent.
+                // Children get this folder as their parent. Recursion through nested folders does
+                // the same, so every layer's parent is the folder that holds it.
                 foreach (var l in layers)
                 {
-                    l.parent = parent;
+                    l.parent = this;
                     l.PostDeserialise(_project);
                 }
 

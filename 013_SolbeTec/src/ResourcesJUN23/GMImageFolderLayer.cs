@@ -28,8 +28,8 @@ namespace SolbeTec.ResourcesJUN23
 		}
 
 		/// <summary>
-		/// Children get this folder's parent, not the folder itself, before their own fix-up; bad
-		/// references are removed after all children load.
+		/// Children get this folder as their parent before their own fix-up; bad references are
+		/// removed after all children load.
 		/// </summary>
 		public override void PostDeserialise(GMProject _project)
 		{
@@ -37,7 +37,7 @@ namespace SolbeTec.ResourcesJUN23
 
 			foreach (GMImageLayer layer in layers)
 			{
-				layer.parent = parent;
+				layer.parent = this;
 				layer.PostDeserialise(_project);
 			}
 

@@ -710,15 +710,15 @@ namespace SolbeTec.ResourcesLTS22
         #region IResourceInterface
 
         /// <summary>
-        /// Each child layer is given this folder's parent, not the folder itself. All layers in a
-        /// nested tree therefore point at the same top-level owner.
+        /// Each child layer is given this folder as its parent, so every layer in a nested tree
+        /// points at the folder that holds it.
         /// </summary>
         public override void PostDeserialise(GMProject _project)
         {
             base.PostDeserialise(_project);
             foreach (var l in layers)
             {
-                l.parent = parent;
+                l.parent = this;
                 l.PostDeserialise(_project);
             }
 

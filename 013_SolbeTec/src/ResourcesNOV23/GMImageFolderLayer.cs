@@ -26,14 +26,14 @@ namespace SolbeTec.ResourcesNOV23
 			return string.Empty;
 		}
 		/// <summary>
-		/// Children take this folder's parent, not the folder itself, before their own fix-up runs.
+		/// Children take this folder as their parent before their own fix-up runs.
 		/// </summary>
 		public override void PostDeserialise(GMProject _project)
 		{
 			base.PostDeserialise(_project);
 			foreach(var layer in layers)
             {
-				layer.parent = this.parent;
+				layer.parent = this;
 				layer.PostDeserialise(_project);
             }
 			RemoveBadReferences();

@@ -31,9 +31,8 @@ namespace SolbeTec.Resources
         }
 
         /// <summary>
-        /// Each child is given this folder's parent, not the folder itself, before its own
-        /// post-deserialise runs. Bad references are removed only after every child has been
-        /// processed.
+        /// Each child is given this folder as its parent before its own post-deserialise runs.
+        /// Bad references are removed only after every child has been processed.
         /// </summary>
         public override void PostDeserialise( GMProject _project )
         {
@@ -41,7 +40,7 @@ namespace SolbeTec.Resources
 
             foreach( GMImageLayer lay in layers )
             {
-                lay.parent = parent;
+                lay.parent = this;
                 lay.PostDeserialise( _project );
             }
 
