@@ -39,6 +39,25 @@ public class RuleTests : TempDirTest
     }
 
     [Fact]
+    public void SavingAnOpenProjectAsVersionedUpgradesTheSavedCopy_AFailedConversionFailsTheSave()
+    {
+        string yyp = Tool.NewProject(P("v"));
+        Assert.Equal(0, Tool.Run("PROJECT", "SAVE", "SOURCE=" + yyp, "DESTINATION=" + P("aug", "Demo.yyp"), "FORMAT=AUG23").code);
+        Assert.Equal(0, Tool.Run("SHOWVERSIONEDTYPES", "DESTINATION=" + P("types.json")).code);
+        string open = $"PROJECT OPEN SOURCE={P("aug", "Demo.yyp")} FORMAT=AUG23\n";
+        File.WriteAllText(P("save.txt"), open + $"PROJECT SAVE DESTINATION={P("out", "Demo.yyp")} FORMAT=VERSIONED\n");
+        var (code, output) = Tool.Run("SCRIPT", "PATH=" + P("save.txt"));
+        Assert.True(code == 0, output);
+        Assert.Contains("Source: " + P("out", "Demo.yyp"), output);
+
+        // A resource types list without a prefabs folder stops the conversion to VERSIONED.
+        File.WriteAllText(P("save.txt"), open + $"PROJECT SAVE DESTINATION={P("bad", "Demo.yyp")} FORMAT=VERSIONED RESOURCETYPESPATH={P("types.json")}\n");
+        (code, output) = Tool.Run("SCRIPT", "PATH=" + P("save.txt"));
+        Assert.Equal(1, code);
+        Assert.Contains("RESOURCETYPESPATH and PREFABSFOLDER arguments must both be present", output);
+    }
+
+    [Fact]
     public void ProjectNewInAnOlderFormatWritesWhatASaveInItWrites()
     {
         var (code, output) = Tool.Run("PROJECT", "NEW", "NAME=Demo", "DESTINATION=" + P("new", "Demo.yyp"), "FORMAT=AUG23");

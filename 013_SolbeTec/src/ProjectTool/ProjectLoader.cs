@@ -573,8 +573,8 @@ namespace ProjectTool
             // If the formats differ then we need to convert to the new format and save
             if (success && !String.IsNullOrWhiteSpace(_format) && _format != Project.Format().FormatName())
             {
-                // Keeps the caller's path, possibly empty, for the final save, since Load rewrites
-                // _path to its last intermediate copy.
+                // Keeps the caller's path, possibly empty, for the final save and the VERSIONED
+                // upgrade below, since Load rewrites _path to its last intermediate copy.
                 string bakPath = _path;
 
                 if (string.IsNullOrWhiteSpace(_path))
@@ -595,11 +595,11 @@ namespace ProjectTool
                 {
                     success = Project.Format().Save(Project, bakPath);
                 }
+                _path = bakPath;
             }
 
-            // Runs on _path as left by Load, and its result replaces success even when the earlier
-            // save failed.
-            if(_format == "VERSIONED")
+            // Upgrades the saved copy in place, once every save above has succeeded.
+            if(success && _format == "VERSIONED")
             {
                 try
                 {
