@@ -305,6 +305,8 @@ namespace SolbeTec.Plugins.Build
 
             Process process = new Process();
             process.StartInfo.FileName = MacroExpansion.Expand("${runtimeLocation}/bin/putty/plink.exe");
+            // -batch makes plink refuse a host whose key is not cached or has changed, instead of asking.
+            process.StartInfo.ArgumentList.Add("-batch");
             process.StartInfo.ArgumentList.Add("-pw");
             // A null password becomes an empty argument so the argument list keeps its order.
             process.StartInfo.ArgumentList.Add(_pass ?? "");
@@ -319,10 +321,6 @@ namespace SolbeTec.Plugins.Build
             process.StartInfo.CreateNoWindow = true;
 
             process.Start();
-            // Answers "y" to the first-connection host key prompt so an unknown host does not
-            // block the check; stdin has to be redirected for this to be possible.
-            process.StandardInput.WriteLine("y");
-            process.StandardInput.Flush();
             process.StandardInput.Close();
 
             using (StreamReader reader = process.StandardOutput)

@@ -293,6 +293,8 @@ namespace SolbeTec.Plugins.Build
             // the output.
             Process process = new Process();
             process.StartInfo.FileName = MacroExpansion.Expand("${runtimeLocation}/bin/putty/plink.exe");
+            // -batch makes plink refuse a host whose key is not cached or has changed, instead of asking.
+            process.StartInfo.ArgumentList.Add("-batch");
             process.StartInfo.ArgumentList.Add("-pw");
             process.StartInfo.ArgumentList.Add(_pass ?? string.Empty);
             process.StartInfo.ArgumentList.Add($"{_user}@{_host}");
@@ -306,9 +308,6 @@ namespace SolbeTec.Plugins.Build
             process.StartInfo.CreateNoWindow = true;
             process.Start();
 
-            // cache fingerprint
-            process.StandardInput.WriteLine("y");
-            process.StandardInput.Flush();
             process.StandardInput.Close();
 
             using (StreamReader myOutput = process.StandardOutput)
@@ -341,7 +340,7 @@ namespace SolbeTec.Plugins.Build
         {
             bool showCommands = PreferencesManager.Get<bool>("cloud.General Settings.Compiling.ShowCommandsInCompileWindow", false);
             // putty -cleanup removes PuTTY's stored data, cached host keys included, so the next
-            // connection test prompts for the key again.
+            // connection test refuses the host until its key is stored again.
             CmdProcess updateSshHosts = new CmdProcess("${runtimeLocation}/bin/putty/putty.exe", "-cleanup", eOutputStream.Information, showCommands);
             updateSshHosts.RunAsync(true);
         }
