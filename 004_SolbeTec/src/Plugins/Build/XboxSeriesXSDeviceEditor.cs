@@ -313,6 +313,8 @@ namespace SolbeTec.Plugins.Build
       // The arguments run "echo hello world" on the remote shell. Seeing "hello world" in stdout
       // means that login and command execution both worked.
       process.StartInfo.FileName = MacroExpansion.Expand(@"${runtimeLocation}/bin/putty/plink.exe");
+      // -batch makes plink refuse a host whose key is not cached or has changed, instead of asking.
+      process.StartInfo.ArgumentList.Add("-batch");
       process.StartInfo.ArgumentList.Add("-pw");
       // The password is passed on the command line as the -pw argument.
       process.StartInfo.ArgumentList.Add(_pass ?? "");
@@ -327,10 +329,6 @@ namespace SolbeTec.Plugins.Build
       process.StartInfo.CreateNoWindow = true;
       process.Start();
 
-      //This should handle the thumbprint prompt here but sometimes it doesn't
-      //(if the thumbprint entry is out of date maybe?).
-      process.StandardInput.WriteLine("y");
-      process.StandardInput.Flush();
       process.StandardInput.Close();
 
       using (StreamReader reader = process.StandardOutput)
@@ -361,7 +359,7 @@ namespace SolbeTec.Plugins.Build
     private void ClearKeys()
     {
       // putty -cleanup removes PuTTY's stored host keys and settings, so the next connection
-      // prompts about the host key again.
+      // test refuses the host until its key is stored again.
       new CmdProcess(@"${runtimeLocation}/bin/putty/putty.exe", "-cleanup", eOutputStream.Information, true, null, null).RunAsync();
     }
 
