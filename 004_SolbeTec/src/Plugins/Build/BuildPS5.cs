@@ -334,6 +334,8 @@ public class PS5DeviceEditor : IProvideIDE, IDisposable, IShortcutContext
         Process process = new Process();
 
         process.StartInfo.FileName = MacroExpansion.Expand("${runtimeLocation}/bin/putty/plink.exe");
+        // -batch makes plink refuse a host whose key is not cached or has changed, instead of asking.
+        process.StartInfo.ArgumentList.Add("-batch");
         process.StartInfo.ArgumentList.Add("-pw");
         process.StartInfo.ArgumentList.Add(_pass ?? string.Empty);
         // The check runs a remote "echo hello world" and counts as passed only if that text comes
@@ -350,10 +352,6 @@ public class PS5DeviceEditor : IProvideIDE, IDisposable, IShortcutContext
 
         process.Start();
 
-        // Sends "y" in case plink asks to accept an unknown host key; the host key is then cached,
-        // which ClearKeys can undo.
-        process.StandardInput.WriteLine("y");
-        process.StandardInput.Flush();
         process.StandardInput.Close();
 
         // ReadToEnd blocks until plink closes its output, so an unreachable host stalls the caller

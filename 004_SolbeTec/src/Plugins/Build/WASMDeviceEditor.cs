@@ -318,8 +318,9 @@ namespace SolbeTec.Plugins.Build
 			ProcessStartInfo startInfo = new ProcessStartInfo();
 			startInfo.FileName = MacroExpansion.Expand("${runtimeLocation}/bin/putty/plink.exe");
 			// The password and user@host are each passed through QuoteArgument so spaces or quotes
-			// in them stay one argument; plink runs the remote command "echo hello world".
-			startInfo.Arguments = String.Format("-pw {0} {1} echo hello world", QuoteArgument(_pass), QuoteArgument(_user + "@" + _host));
+			// in them stay one argument; plink runs the remote command "echo hello world". -batch makes
+			// plink refuse a host whose key is not cached or has changed, instead of asking.
+			startInfo.Arguments = String.Format("-batch -pw {0} {1} echo hello world", QuoteArgument(_pass), QuoteArgument(_user + "@" + _host));
 			startInfo.RedirectStandardOutput = true;
 			startInfo.RedirectStandardInput = true;
 			startInfo.WindowStyle = ProcessWindowStyle.Normal;
@@ -329,10 +330,6 @@ namespace SolbeTec.Plugins.Build
 			Process process = new Process();
 			process.StartInfo = startInfo;
 			process.Start();
-			// Answers "y" up front so a first-time host-key prompt from plink is accepted instead
-			// of blocking the login test.
-			process.StandardInput.WriteLine("y");
-			process.StandardInput.Flush();
 			process.StandardInput.Close();
 			
 			// ReadToEnd blocks until plink closes its output, so the editor waits for the whole
