@@ -152,7 +152,7 @@ namespace SolbeTec.Plugins.Build
 
         //Linux
         [Prefs(CronusLinuxPrefix+ "steamrt_sdk_dir", 10, "Linux Steamrt Location", "Preferences_linux_steamrt_sdk_dir",
-            "gmrt-macos", ePrefType.text_string, new object[]
+            "gmrt-linux", ePrefType.text_string, new object[]
         {  "selectFolder", "resetOnClear" })]
         public string steamrt_sdk_dir
         {
