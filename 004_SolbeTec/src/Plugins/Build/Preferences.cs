@@ -612,9 +612,9 @@ namespace SolbeTec.Plugins.Build
 		{
 			DeviceManager.RegisterDeviceManager( "switch2", new Switch2DeviceManager() );
 			PreferencesManager.Register( typeof(Switch2Preferences) );
+			switch2_preferences = PreferencesManager.Get<Switch2Preferences>();
 			PlatformSettingDefaultsLoader.OnDefaultsLoaded += ApplySwitch2RuntimeDefaults;
 			ApplySwitch2RuntimeDefaults();
-			switch2_preferences = PreferencesManager.Get<Switch2Preferences>();
 			PreferencesManager.OnChange.DoEveryTime((List<string> _settings) =>
 			{
 				if (_settings.Any((string _s) => _s.StartsWith("machine.Platform Settings.Switch2.")))
@@ -730,10 +730,10 @@ namespace SolbeTec.Plugins.Build
 		{
 			DeviceManager.RegisterDeviceManager( "xboxseriesxs", new XboxSeriesXSDeviceManager() );
 			PreferencesManager.Register( typeof(XboxSeriesXSPreferences) );
+			xboxseriesxs_preferences = PreferencesManager.Get<XboxSeriesXSPreferences>();
 			PlatformSettingDefaultsLoader.OnDefaultsLoaded += ApplyXboxSeriesXSRuntimeDefaults;
 			ApplyXboxSeriesXSRuntimeDefaults();
 
-			xboxseriesxs_preferences = PreferencesManager.Get<XboxSeriesXSPreferences>();
 			PreferencesManager.OnChange.DoEveryTime((List<string> _settings) =>
 			{
 				if (_settings.Any((string _s) => _s.StartsWith("machine.Platform Settings.Xbox Series XS.")))
