@@ -6,9 +6,11 @@ namespace gmutils;
 class ShellCommandProcess : Process
 {
     /// <summary>
-    /// Starting is left to the caller, so redirection can still be changed.
+    /// Starting is left to the caller, so redirection can still be changed. Each of shellArgs follows the command
+    /// line as one whole argument: bash is given them as its own arguments ("$@"), so it reads none of their text as
+    /// commands; cmd.exe takes no such arguments, so there they are joined onto the command line.
     /// </summary>
-    public ShellCommandProcess(string path, string args)
+    public ShellCommandProcess(string path, string args, params string[] shellArgs)
     {
         StartInfo = new ProcessStartInfo
         {
@@ -16,11 +18,14 @@ class ShellCommandProcess : Process
             FileName = RuntimeInformation.IsOSPlatform(OSPlatform.Windows)
                 ? "cmd.exe" : "/usr/bin/env",
             Arguments = RuntimeInformation.IsOSPlatform(OSPlatform.Windows)
-                ? $"/C \"{args}\"" : $"bash -c \"{args}\"",
+                ? $"/C \"{string.Join(" ", [args, .. shellArgs])}\"" : shellArgs.Length == 0 ? $"bash -c \"{args}\"" : "",
             WindowStyle = ProcessWindowStyle.Hidden,
             CreateNoWindow = true,
             UseShellExecute = false
         };
+        if (shellArgs.Length > 0 && !RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            foreach (string arg in new[] { "bash", "-c", args + " \"$@\"", "bash" }.Concat(shellArgs))
+                StartInfo.ArgumentList.Add(arg);
     }
 
     public static ShellCommandProcess CreateAndStart(string path, string args, bool verbose)
@@ -46,9 +51,9 @@ class ShellCommandProcess : Process
         return proc;
     }
 
-    public static ShellCommandProcess CreateAndStartGetOutput(string path, string args, bool verbose)
+    public static ShellCommandProcess CreateAndStartGetOutput(string path, string args, bool verbose, params string[] shellArgs)
     {
-        var proc = new ShellCommandProcess(path, args);
+        var proc = new ShellCommandProcess(path, args, shellArgs);
         // Only standard output is redirected. The caller must read it, and error lines are not
         // captured.
         proc.StartInfo.RedirectStandardOutput = true;

@@ -19,11 +19,12 @@ public static class SysUtil
     }
 
     /// <summary>
-    /// Runs a command line in the shell from dir and gives its exit code and standard output.
+    /// Runs a command line in the shell from dir and gives its exit code and standard output. Each of args follows
+    /// the command line as one whole argument, none of whose text bash reads as commands (see ShellCommandProcess).
     /// </summary>
-    public static (int, string) RunShellCommandGetOutput(string dir, string cmd, bool verbose)
+    public static (int, string) RunShellCommandGetOutput(string dir, string cmd, bool verbose, params string[] args)
     {
-        using var proc = ShellCommandProcess.CreateAndStartGetOutput(dir, cmd, verbose);
+        using var proc = ShellCommandProcess.CreateAndStartGetOutput(dir, cmd, verbose, args);
         string output = proc.StandardOutput.ReadToEnd();
         proc.WaitForExit();
         return (proc.ExitCode, output);

@@ -658,8 +658,8 @@ namespace gmpm.PackageClients
                 return (1, string.Empty);
             }
 
-            // store the auth token in the npm configuration
-            return gmutils.SysUtil.RunShellCommandGetOutput(Environment.CurrentDirectory, $"{NPMPath} set //{host}/:_authToken {authToken}");
+            // store the auth token in the npm configuration (key and token passed as arguments, not as command text)
+            return gmutils.SysUtil.RunShellCommandGetOutput(Environment.CurrentDirectory, $"{NPMPath} set", false, $"//{host}/:_authToken", authToken);
         }
 
         private bool NPMGetAuthToken(string registry, out string authToken)

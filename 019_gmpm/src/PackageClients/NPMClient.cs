@@ -401,8 +401,9 @@ namespace gmpm.PackageClients
                 return (1, string.Empty);
             }
 
+            // The key and the server's token are passed as arguments, not as command text.
             return SysUtil.RunShellCommandGetOutput(Environment.CurrentDirectory,
-                $"{NPMPath} set //{host}/:_authToken {authToken}", false);
+                $"{NPMPath} set", false, $"//{host}/:_authToken", authToken);
         }
 
         internal override async Task<int> Install(string packageFile, string installPath, string registry, string username, string password, string gmToken = null, string deviceId = null, string email = null)
