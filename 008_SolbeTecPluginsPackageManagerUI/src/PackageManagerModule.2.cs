@@ -1361,7 +1361,7 @@ namespace SolbeTec.Plugins.PackageManagerUI
 			{
 				// The installed-version row is sized to its content only when something is
 				// installed, otherwise it collapses to 0 pixels.
-				rows[0] = new GridLayout(0, eGridLayoutMode.PixelSize);
+				rows[0] = new GridLayout(0, eGridLayoutMode.ContentSize);
 				
 				bool isBundledPackage = PackageMan.BundledPackages.Any(bundled => bundled.Path == item.InstalledPackage.Path);
 				string str = $"{item.InstalledPackage.Version}";
@@ -1375,7 +1375,7 @@ namespace SolbeTec.Plugins.PackageManagerUI
 			}
 			else
 			{
-				rows[0] = new GridLayout(0, eGridLayoutMode.ContentSize);
+				rows[0] = new GridLayout(0, eGridLayoutMode.PixelSize);
 				mPkgUpdateBtn.LocalisedLabel = "PackageMan_Install";
 			}
 
