@@ -1763,7 +1763,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 			{
 				urlTextbox.Text = _entry.Url;
 				usernameTextbox.Text = _entry.Username;
-				string passString = EncryptionUtil.Decrypt(_entry.Password!, eEncryptionApproach.DoNothing, CurrentUser.EncryptionSalt);
+				string passString = EncryptionUtil.Decrypt(_entry.Password!, eEncryptionApproach.eCurrentUser, CurrentUser.EncryptionSalt);
 				passwordTextbox.Text = passString;
 			}
 
@@ -1800,7 +1800,7 @@ namespace SolbeTec.Plugins.PrefabBuilder
 
 				_entry.Url = urlTextbox.Text;
 				_entry.Username = usernameTextbox.Text;
-				_entry.Password = EncryptionUtil.Encrypt(passwordTextbox.ValueToString(), eEncryptionApproach.DoNothing, CurrentUser.EncryptionSalt);
+				_entry.Password = EncryptionUtil.Encrypt(passwordTextbox.ValueToString(), eEncryptionApproach.eCurrentUser, CurrentUser.EncryptionSalt);
 
 				window.Close(eWindowCloseReason.OK);
 

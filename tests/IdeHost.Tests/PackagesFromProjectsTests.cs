@@ -190,6 +190,26 @@ public class PackagesFromProjectsTests(StartedIde ide) : IDisposable
     }
 
     [Fact]
+    public void ARegistryPasswordIsSavedEncryptedAndShownBackWhenEdited()
+    {
+        CorePlugins.CorePlugins.UpdateFeatureFlags(["prefab-builder"], [], false);
+        try
+        {
+            Run($":open {Game("Distribute", "scr_hello")}", "open_prefab_builder", ":click btn_distribute", ":click btn_add_registry",
+                ":type url_textbox http://127.0.0.1:4873/", ":type username_textbox me", ":type password_textbox secret1", ":click btn_apply");
+            Assert.DoesNotContain("secret1", File.ReadAllText(Path.Combine(ide.UserFolder, "prefab_builder.json")));
+
+            Run(":click btn_edit", ":tick show_password");
+            Assert.Contains("TextBox password_textbox: secret1", Run(":windows"));
+        }
+        finally
+        {
+            CorePlugins.CorePlugins.UpdateFeatureFlags([], [], false);
+            Run(":close PB_RegistryEdit_Window", ":close PB_DistributeWindow", ":close PrefabBuilder_Title");
+        }
+    }
+
+    [Fact]
     public void APackageJsonWithoutAGmSectionFillsTheBuilder()
     {
         string game = Game("Plain", "scr_hello");
