@@ -1446,6 +1446,7 @@ namespace SolbeTec.Plugins.PackageManagerUI
 				}
 				else
 				{
+					label.Tag = item.LatestPackage.Version;
 					mPkgVersionCombo.SelectionListBox.AddListItem(label, 0);
 				}
 			}

@@ -1614,6 +1614,7 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
             }
             else
             {
+                itemLabel.Tag = item.LatestPackage.Version;
                 mPkgVersionCombo.SelectionListBox.AddListItem(itemLabel, 0);
             }
         }

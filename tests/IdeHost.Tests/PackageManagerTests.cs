@@ -169,6 +169,25 @@ public class PackageManagerTests(PackageRegistry registry)
     }
 
     [Fact]
+    public void ChoosingTheSourcesLatestVersionMissingFromItsVersionsQueuesItsInstall()
+    {
+        registry.Publish("stale", """{ "name": "@acme/stale", "version": "1.0.0", "gm": { "destination": "acme/stale" } }""");
+        registry.Publish("stale", """{ "name": "@acme/stale", "version": "1.1.0", "gm": { "destination": "acme/stale" } }""");
+        using var ide = registry.StartIde(registry.NewUser());
+        OpenPackageManager(ide, "stale");
+        // The source's list (read) names 1.1.0 as the latest; the versions fetched once it is picked no longer hold it.
+        registry.Unpublish("stale", "1.1.0");
+        ide.Run(":pick packages_list_box stale");
+        ide.Run(":wait 3");
+        Assert.Contains("ComboBox package_version_combo: 1.1.0", ide.Run(":windows"));
+
+        // The install of the shown version is queued: it ends (the version is gone) and the button is usable again.
+        ide.Run(":click btn_addupdate");
+        ide.WaitFor(":windows", s => Regex.IsMatch(s, @"Button btn_addupdate( \(focused\))?: PackageMan_Install\r?$", RegexOptions.Multiline), 60);
+        ide.Quit();
+    }
+
+    [Fact]
     public void ManagePluginsIsForInternalDevelopersOnly()
     {
         using var ide = registry.StartIde(registry.NewUser());

@@ -123,6 +123,17 @@ public sealed class PackageRegistry : IDisposable
             throw new InvalidOperationException("Publishing " + folder + " failed: " + output);
     }
 
+    /// <summary>Takes the version of the package published from the folder off the registry with gmpm, as its author.</summary>
+    public void Unpublish(string folder, string version)
+    {
+        var dir = Path.Combine(Dir, "packages", folder);
+        var output = new StringBuilder();
+        var gmpm = Start("dotnet", dir, output, Path.Combine(HostDir, "gmpm.dll"), "-up", Path.Combine(dir, "package.json"), "--reg=" + Url, "--uv=" + version, "-f");
+        gmpm.WaitForExit();
+        if (gmpm.ExitCode != 0)
+            throw new InvalidOperationException("Unpublishing " + folder + " failed: " + output);
+    }
+
     /// <summary>A new user of the IDE (a home folder) whose preferences point the package manager at the registry config.</summary>
     public string NewUser()
     {
