@@ -337,4 +337,14 @@ public class ResourceModelTests : IDisposable
         finally { JSONSerialiseInfo.Downgrade = false; }
         Assert.Contains("TypeTag", new LockedModifier().Serialise());
     }
+
+    [Fact]
+    public void TileWithAColourIndex_KeepsItsTileIndex()
+    {
+        var map = new TileMap(1, 1);
+        map.SetTileIndex(0, 0, 5);
+        map.SetColourIndex(0, 0, 1);
+
+        Assert.Equal((5u, 1u), (map.GetTileIndex(0, 0), map.GetColourIndex(0, 0)));
+    }
 }

@@ -27,15 +27,14 @@ namespace SolbeTec.MVC
 
         /// <summary>
         /// The current layout puts the four flags in the top bits (28 to 31), colour slot in bits
-        /// 18 to 26 and tile number in bits 0 to 18, so the tile number and colour slot share bit
-        /// 18.
+        /// 19 to 27 and tile number in bits 0 to 18.
         /// </summary>
         public const int TileBit_Inherit    = 31;
         public const int TileBit_Flip       = 29;
         public const int TileBit_Mirror     = 28;
         public const int TileBit_Rotate90    = 30;
         public const int TileBit_TileIndex    = 0;
-        public const int TileBit_ColourIndex= 18; 
+        public const int TileBit_ColourIndex= 19; 
 
         public const int OLD_TileBitRange_TileIndex     = 16;
         public const int OLD_TileBitRange_ColourIndex   = 9;
@@ -64,12 +63,11 @@ namespace SolbeTec.MVC
         public const uint TileBitMask_Mirror        = 1u << TileBit_Mirror;
         public const uint TileBitMask_Rotate90      = 1u << TileBit_Rotate90;
         /// <summary>
-        /// (1&lt;&lt;19)-1 = 0x7FFFF, giving bits 0 to 18. Its top bit overlaps the lowest colour
-        /// slot bit.
+        /// (1&lt;&lt;19)-1 = 0x7FFFF, giving bits 0 to 18.
         /// </summary>
         public const uint TileBitMask_TileIndex     = ((uint)((1<<TileBitRange_TileIndex)-1))<<TileBit_TileIndex;
         /// <summary>
-        /// 511&lt;&lt;18 = 0x07FC0000, bits 18 to 26, leaving bit 27 unused.
+        /// 511&lt;&lt;19 = 0x0FF80000, bits 19 to 27.
         /// </summary>
         public const uint TileBitMask_ColourIndex   = ((uint)((1<<TileBitRange_ColourIndex)-1))<<TileBit_ColourIndex; 
         public const uint TileBitMask_All           = 0xffffffff;
@@ -325,16 +323,14 @@ namespace SolbeTec.MVC
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void SetTileIndex(int _x, int _y, uint _value)
         {
-            // Because of the clamp, values above 524287 are stored as 524287, not wrapped. This
-            // write also clears bit 18, which holds the lowest colour slot bit.
+            // Because of the clamp, values above 524287 are stored as 524287, not wrapped.
             SetMaskValue(_x, _y, TileBitMask_TileIndex, TileBit_TileIndex, TileMaxValue_TileIndex, _value);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void SetColourIndex(int _x, int _y, uint _value)
         {
-            // Values above 511 are stored as 511. Writing the colour slot also replaces bit 18,
-            // the top bit of the tile number.
+            // Values above 511 are stored as 511.
             SetMaskValue(_x, _y, TileBitMask_ColourIndex, TileBit_ColourIndex, TileMaxValue_ColourIndex, _value);
         }
 
@@ -369,8 +365,6 @@ namespace SolbeTec.MVC
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public uint GetTileIndex(int _x, int _y) {
-            // A tile number read here includes bit 18, the lowest colour slot bit. A cell with
-            // colour slot 1 and tile 0 therefore reads as tile 262144.
             return GetMaskValue(m_tiles[_x, _y], TileBitMask_TileIndex, TileBit_TileIndex);
         }
 
@@ -591,9 +585,8 @@ namespace SolbeTec.MVC
                         index |= (value & (1u << OLD_TileBit_Rotate90))  >> 3 << TileBit_Rotate90 & TileBitMask_Rotate90;
                         // The 16-bit old tile number moves from bit 4 down to bit 0.
                         index |= ((value & OLD_TileBitMask_TileIndex)    >> 4) & TileMaxValue_TileIndex;
-                        // The colour slot has the same start bit, 18, in both layouts, so it is
-                        // masked with the current layout's mask.
-                        index |= ((value & TileBitMask_ColourIndex)      >> 18) << TileBit_ColourIndex & TileBitMask_ColourIndex;
+                        // The old colour slot starts at bit 18 and moves up to its current bit.
+                        index |= ((value & OLD_TileBitMask_ColourIndex)  >> 18) << TileBit_ColourIndex & TileBitMask_ColourIndex;
 
                         m_tiles[x, y] = index;
                     }

@@ -535,7 +535,7 @@ namespace SolbeTec.ResourcesAUG23
             m_used[_x, _y] = true;
 
             // Just set the bits for the state we're overwriting
-            Mask |= 0b_00000111_11111100_00000000_00000000U;
+            Mask |= 0b_00001111_11111000_00000000_00000000U;
         }
 
         public void InheritTile(int _x, int _y, bool _set)

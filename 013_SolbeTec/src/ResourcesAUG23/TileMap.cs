@@ -22,7 +22,7 @@ using Encoding = System.Text.Encoding;
 namespace SolbeTec.ResourcesAUG23
 {
   /// <summary>
-  /// Grid of packed 32-bit tile values. Bits 0-18 hold the tile index, bits 18-26 the colour index,
+  /// Grid of packed 32-bit tile values. Bits 0-18 hold the tile index, bits 19-27 the colour index,
   /// bit 28 mirror, bit 29 flip, bit 30 rotate 90 and bit 31 inherit.
   /// </summary>
   [DataContract]
@@ -34,7 +34,7 @@ namespace SolbeTec.ResourcesAUG23
     public const int TileBit_Mirror = 28;
     public const int TileBit_Rotate90 = 30;
     public const int TileBit_TileIndex = 0;
-    public const int TileBit_ColourIndex = 18;
+    public const int TileBit_ColourIndex = 19;
     public const int TileBitRange_TileIndex = 19;
     public const int TileBitRange_ColourIndex = 9;
     /// <summary>
@@ -49,10 +49,9 @@ namespace SolbeTec.ResourcesAUG23
     public const uint TileBitMask_Rotate90 = 1073741824;
     public const uint TileBitMask_TileIndex = 524287;
     /// <summary>
-    /// 133955584 is 511 &lt;&lt; 18, so it covers bits 18 to 26. That includes bit 18, which is
-    /// also the top bit of the tile-index mask, so the two fields overlap on that bit.
+    /// 267911168 is 511 &lt;&lt; 19, so it covers bits 19 to 27, just above the tile-index mask.
     /// </summary>
-    public const uint TileBitMask_ColourIndex = 133955584;
+    public const uint TileBitMask_ColourIndex = 267911168;
     public const uint TileBitMask_All = 4294967295;
     /// <summary>
     /// 0 means a flat row-major array in TileSerialiseData, 1 means run-length data in
@@ -276,7 +275,7 @@ namespace SolbeTec.ResourcesAUG23
     public void SetTileIndex(int _x, int _y, uint _value) => this.SetMaskValue(_x, _y, 524287U, 0, 524287U, _value);
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public void SetColourIndex(int _x, int _y, uint _value) => this.SetMaskValue(_x, _y, 133955584U, 18, 511U, _value);
+    public void SetColourIndex(int _x, int _y, uint _value) => this.SetMaskValue(_x, _y, 267911168U, 19, 511U, _value);
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void InheritTile(int _x, int _y, bool _set) => this.SetBits(_x, _y, 2147483648U, _set);
@@ -294,7 +293,7 @@ namespace SolbeTec.ResourcesAUG23
     public uint GetTileIndex(int _x, int _y) => TileMap.GetMaskValue(this.m_tiles[_x, _y], 524287U, 0);
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public uint GetColourIndex(int _x, int _y) => TileMap.GetMaskValue(this.m_tiles[_x, _y], 133955584U, 18);
+    public uint GetColourIndex(int _x, int _y) => TileMap.GetMaskValue(this.m_tiles[_x, _y], 267911168U, 19);
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public bool IsTileInherited(int _x, int _y) => TileMap.CheckBits(this.m_tiles[_x, _y], 2147483648U);
@@ -312,7 +311,7 @@ namespace SolbeTec.ResourcesAUG23
     public static uint GetTileIndex(uint _value) => TileMap.GetMaskValue(_value, 524287U, 0);
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static uint GetColourIndex(uint _value) => TileMap.GetMaskValue(_value, 133955584U, 18);
+    public static uint GetColourIndex(uint _value) => TileMap.GetMaskValue(_value, 267911168U, 19);
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static bool IsTileInherited(uint _value) => TileMap.CheckBits(_value, 2147483648U);

@@ -552,7 +552,7 @@ namespace SolbeTec.ResourcesJUN23
             ExpandMap(ref _x, ref _y);
             m_tilemap.SetColourIndex(_x, _y, _value);
             m_used[_x, _y] = true;
-            Mask |= 133955584u;
+            Mask |= 267911168u;
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace SolbeTec.ResourcesJUN23
     /// A 2-dimensional Tile Map class used for storing and updating Tile and Autotile Tile Planes in Room and Tileset Resources.
     /// Internally uses a two-dimensional array of unsigned integers, with the following bitflag format:
     /// Bit0-Bit18: Decomposes to: 19-bits for the TILE_index of the tile in the tileset to show (max value 524287)
-    /// Bit18-Bit26: Decomposes to: 9-bits for the Colour_index of the tile in the tileset to show (max value 511)
+    /// Bit19-Bit27: Decomposes to: 9-bits for the Colour_index of the tile in the tileset to show (max value 511)
     /// Bit28:      True if this tile is mirrored, False if this tile is not mirrored or not filled
     /// Bit29:      True if this tile is flipped, False if this tile is not flipped or not filled
     /// Bit30:      True if this tile is rotated, False if this tile is not rotated or not filled
@@ -28,7 +28,7 @@ namespace SolbeTec.ResourcesJUN23
         // These are bit shifts (used with "value << bit")
         public const int TileBit_Inherit     = 31; // bit 31
         /// <summary>
-        /// Flag bits 28 to 31 sit above the colour field, which ends at bit 26, so setting a flag
+        /// Flag bits 28 to 31 sit above the colour field, which ends at bit 27, so setting a flag
         /// never disturbs the tile or colour index.
         /// </summary>
         public const int TileBit_Flip        = 29; // bit 29
@@ -36,16 +36,16 @@ namespace SolbeTec.ResourcesJUN23
         public const int TileBit_Rotate90    = 30; // bit 30
         public const int TileBit_TileIndex   = 00; // bit 00
         /// <summary>
-        /// The colour field starts at bit 18, right after the 19-bit tile field that fills bits 0
-        /// to 18 exclusive, so the two fields never overlap.
+        /// The colour field starts at bit 19, right after the 19-bit tile field that fills bits 0
+        /// to 18, so the two fields never overlap.
         /// </summary>
-        public const int TileBit_ColourIndex = 18; // bit 18
+        public const int TileBit_ColourIndex = 19; // bit 19
 
         // These are bit ranges ("value[end-1:start]")
         public const int TileBitRange_TileIndex   = 19;
         /// <summary>
-        /// Nine bits hold colour values 0 to 511, so with the shift of 18 the field covers bits 18
-        /// to 26 and bit 27 stays unused.
+        /// Nine bits hold colour values 0 to 511, so with the shift of 19 the field covers bits 19
+        /// to 27.
         /// </summary>
         public const int TileBitRange_ColourIndex = 09;
 
@@ -64,7 +64,7 @@ namespace SolbeTec.ResourcesJUN23
         /// </summary>
         public const uint TileBitMask_TileIndex   = TileMaxValue_TileIndex;
         /// <summary>
-        /// Example: 0x1ff &lt;&lt; 18 gives 0x07FC0000, which covers bits 18 to 26.
+        /// Example: 0x1ff &lt;&lt; 19 gives 0x0FF80000, which covers bits 19 to 27.
         /// </summary>
         public const uint TileBitMask_ColourIndex = TileMaxValue_ColourIndex << TileBit_ColourIndex;
         public const uint TileBitMask_All = 0xFFFFFFFF;

@@ -11,7 +11,7 @@ namespace SolbeTec.ResourcesLTS22
 {
   /// <summary>
   /// Each cell is one uint. The tile index sits in the low bits and the colour index starts at bit
-  /// 18. The top four bits are the Mirror (28), Flip (29), Rotate90 (30) and Inherit (31) flags.
+  /// 19. The top four bits are the Mirror (28), Flip (29), Rotate90 (30) and Inherit (31) flags.
   /// </summary>
   [DataContract]
   public class TileMap : IChangeable
@@ -21,7 +21,7 @@ namespace SolbeTec.ResourcesLTS22
     public const int TileBit_Mirror = 28;
     public const int TileBit_Rotate90 = 30;
     public const int TileBit_TileIndex = 0;
-    public const int TileBit_ColourIndex = 18;
+    public const int TileBit_ColourIndex = 19;
 
     /// <summary>
     /// With 19 bits the largest tile index is (1 &lt;&lt; 19) - 1 = 524287.
@@ -45,10 +45,10 @@ namespace SolbeTec.ResourcesLTS22
     public const uint TileBitMask_Rotate90 = 0x40000000;
     public const uint TileBitMask_TileIndex = TileMaxValue_TileIndex; // 0x0007ffff
     /// <summary>
-    /// 511 shifted left by 18 gives 0x07fc0000, which covers bits 18 to 26 and stays below the flag
+    /// 511 shifted left by 19 gives 0x0ff80000, which covers bits 19 to 27 and stays below the flag
     /// bits.
     /// </summary>
-    public const uint TileBitMask_ColourIndex = TileMaxValue_ColourIndex << TileBit_ColourIndex; // 0x07fc0000
+    public const uint TileBitMask_ColourIndex = TileMaxValue_ColourIndex << TileBit_ColourIndex; // 0x0ff80000
     public const uint TileBitMask_All = 0xffffffff;
 
     // Data Serialise
@@ -476,8 +476,8 @@ namespace SolbeTec.ResourcesLTS22
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static uint GetMaskValue(uint _value, uint _bits, int _shift)
     {
-      // Masks first and then shifts. For example, a value of 0x00140005 gives tile index 5 and
-      // colour index 0x00140000 >> 18 = 5.
+      // Masks first and then shifts. For example, a value of 0x00280005 gives tile index 5 and
+      // colour index 0x00280000 >> 19 = 5.
       return (_value & _bits) >> _shift;
     }
 
@@ -517,7 +517,7 @@ namespace SolbeTec.ResourcesLTS22
       if (CanEdit(_x, _y))
       {
         // The value is clamped before the shift, so it cannot reach bits outside the field. For
-        // example, a colour of 600 becomes 511 and then 511 << 18.
+        // example, a colour of 600 becomes 511 and then 511 << 19.
         _value = Math.Min(_max, _value) << _shift;
         // Only the field's own bits are cleared, so the flags and the other field are kept.
         m_tiles[_x, _y] = (m_tiles[_x, _y] & ~_bits) | _value;

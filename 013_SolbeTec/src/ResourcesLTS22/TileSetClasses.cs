@@ -777,7 +777,7 @@ namespace SolbeTec.ResourcesLTS22
             ExpandMap(ref _x, ref _y);
             m_tilemap.SetColourIndex(_x, _y, _value);
             m_used[_x, _y] = true;
-            Mask |= 0x07FC0000u;
+            Mask |= 0x0FF80000u;
         }
 
         public void InheritTile(int _x, int _y, bool _set)

@@ -20,7 +20,7 @@ public class TileMap : IChangeable
   public const int TileBit_Mirror = 28;
   public const int TileBit_Rotate90 = 30;
   public const int TileBit_TileIndex = 0;
-  public const int TileBit_ColourIndex = 18;
+  public const int TileBit_ColourIndex = 19;
 
   /// <summary>
   /// The tile index gets 19 bits (max 524287) and the colour index gets 9 bits (max 511). Values

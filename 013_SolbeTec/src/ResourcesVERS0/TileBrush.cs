@@ -457,8 +457,6 @@ namespace SolbeTec.Resources
             ExpandMap( ref _x, ref _y );
             m_tilemap.SetTileIndex(_x, _y, _value);
             m_used[_x, _y] = true;
-            // These mask constants overlap: 0x7FFFF and 0x7FC0000 share bits 18 to 18, so setting
-            // either one turns on that shared bit.
             Mask |= 0x7FFFF;
         } 
         
@@ -467,7 +465,7 @@ namespace SolbeTec.Resources
             ExpandMap( ref _x, ref _y );
             m_tilemap.SetColourIndex(_x, _y, _value);
             m_used[_x, _y] = true;
-            Mask |= 0x7FC0000;
+            Mask |= 0xFF80000;
         } 
         
         public void InheritTile(int _x, int _y, bool _set)

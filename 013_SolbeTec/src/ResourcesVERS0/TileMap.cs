@@ -20,7 +20,7 @@ namespace SolbeTec.Resources
 		// bit 30 : rotate 90 (clockwise)
 		// bit 29 : flip
 		// bit 28 : mirror
-		// bits 26-18 : tile's Colour palette index
+		// bits 27-19 : tile's Colour palette index
 		// bits 18-0 : actual tile index
 
 		public const int	TileBit_Inherit                     = 31;
@@ -32,11 +32,11 @@ namespace SolbeTec.Resources
 		public const int	TileBit_Mirror                      = 28;
 		public const int	TileBit_Rotate90                    = 30;
 		public const int	TileBit_TileIndex                   = 0;
-		public const int	TileBit_ColourIndex                 = 18;
+		public const int	TileBit_ColourIndex                 = 19;
 
 		/// <summary>
-		/// The tile index uses bits 0-18 and the colour index bits 18-26, so the two fields share
-		/// bit 18; writing a colour index of 1 also sets the low bit of the tile index.
+		/// The tile index uses bits 0-18 and the colour index bits 19-27, so the two fields do not
+		/// overlap.
 		/// </summary>
 		public const int	TileBitRange_TileIndex              = 19;
 		public const int	TileBitRange_ColourIndex            = 9;
@@ -52,7 +52,7 @@ namespace SolbeTec.Resources
         public const uint TileBitMask_Mirror					= (1u << TileBit_Mirror);
 		public const uint TileBitMask_Rotate90					= (1u << TileBit_Rotate90);
 		/// <summary>
-		/// Shifted masks: tile index 0x0007FFFF, colour index 0x07FC0000, which overlap at bit 18.
+		/// Shifted masks: tile index 0x0007FFFF, colour index 0x0FF80000.
 		/// </summary>
 		public const uint TileBitMask_TileIndex					= TileMaxValue_TileIndex << TileBit_TileIndex;
         public const uint TileBitMask_ColourIndex               = TileMaxValue_ColourIndex << TileBit_ColourIndex;
