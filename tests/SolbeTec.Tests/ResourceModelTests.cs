@@ -339,6 +339,16 @@ public class ResourceModelTests : IDisposable
     }
 
     [Fact]
+    public void KeyframeStore_ReadBackFromItsText_KeepsItsKeyframes()
+    {
+        var store = new KeyframeStore<BoolKeyframe>();
+        store.Keyframes.Add(new Keyframe<BoolKeyframe> { Key = 3 });
+
+        var copy = Assert.IsType<KeyframeStore<BoolKeyframe>>(store.Deserialise(store.Serialise()));
+        Assert.Equal(3, copy.Keyframes.Single().Key);
+    }
+
+    [Fact]
     public void TileWithAColourIndex_KeepsItsTileIndex()
     {
         var map = new TileMap(1, 1);
