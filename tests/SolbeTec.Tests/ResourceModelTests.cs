@@ -293,6 +293,26 @@ public class ResourceModelTests : IDisposable
     }
 
     [Fact]
+    public void ChatContentWriteReportedFailed_IsWrittenOnTheNextSave()
+    {
+        CreateAndSaveProject();
+        GMProject loaded = Load();
+        var chat = GMAIChat.CreateNew("chat_help", "Help", "me", DateTime.Now);
+        Assert.True(loaded.AddResource(chat) && loaded.AddResourceToStorage(chat));
+        chat.AddChatEntry("How?", "Like this.", "me", DateTime.Now, "helper", false);
+        string contentFile = Path.Combine(m_dir, "aichat/chat_help/me.yy");
+        var write = FileIO.onWriteTextFile;
+        // The file writer reports a failed write (disk full, file locked) by returning false.
+        FileIO.onWriteTextFile = (_path, _data) => !_path.EndsWith("me.yy") && write(_path, _data);
+        Save(loaded);
+        FileIO.onWriteTextFile = write;
+
+        Save(loaded);
+
+        Assert.Contains("Like this.", File.ReadAllText(contentFile));
+    }
+
+    [Fact]
     public void TrackMovedToAnotherSequence_LeavesTheSequenceItWasIn()
     {
         CreateAndSaveProject();

@@ -244,11 +244,10 @@ namespace SolbeTec.ResourcesAUG23
                         sw.Dispose();
 
                         FileIO.CreateFolder(FileIO.FolderName(saveFilename));
-                        FileIO.WriteTextFile(saveFilename, JSON);
-
                         // Cleared only once the file is written, so a failed file is retried on
                         // the next save.
-                        chatContent.isDirty = false;
+                        if (FileIO.WriteTextFile(saveFilename, JSON))
+                            chatContent.isDirty = false;
                     }
                     catch (Exception ex)
                     {

@@ -249,7 +249,8 @@ namespace SolbeTec.ResourcesJUN23
 						w.Dispose();
 
 						FileIO.CreateFolder( FileIO.FolderName( path ) );
-						FileIO.WriteTextFile( path, data );
+						if ( !FileIO.WriteTextFile( path, data ) )
+							continue;
 					} catch ( Exception e ) {
 						MessageIO.ShowDebugInfo( "Exception saving resource: " + data + e.Message );
 						continue;

@@ -240,8 +240,8 @@ namespace SolbeTec.ResourcesNOV23
                         Buffer.Close();
                         Buffer.Dispose();
                         FileIO.CreateFolder( FileIO.FolderName( path ) );
-                        FileIO.WriteTextFile( path, Content );
-                        content.isDirty = false;
+                        if( FileIO.WriteTextFile( path, Content ) )
+                            content.isDirty = false;
                     }
                     catch( Exception e )
                     {

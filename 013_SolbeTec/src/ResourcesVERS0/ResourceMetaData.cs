@@ -660,7 +660,8 @@ namespace SolbeTec.Resources
                         strWriter.Close();
                         strWriter.Dispose();
                         FileIO.CreateFolder(FileIO.FolderName(filePath));
-                        FileIO.WriteTextFile(filePath, str);                        
+                        if (!FileIO.WriteTextFile(filePath, str))
+                            continue;
                     }
                     catch (Exception ex)
                     {
