@@ -1,17 +1,18 @@
 namespace SolbeTec.Inspector
 {
     /// <summary>
-    /// Sets Ignore to true just as InspectableIgnoreAttribute does.
+    /// Clears Ignore on every construction path (the opposite of InspectableIgnoreAttribute), so the
+    /// member is shown in the inspector.
     /// </summary>
     public class InspectableShowAttribute : InspectableAttribute
     {
         public InspectableShowAttribute()
         {
-            Ignore = true;
+            Ignore = false;
         }
         public InspectableShowAttribute(InspectableAttribute _attrib) : base(_attrib)
         {
-            Ignore = true;
+            Ignore = false;
         }
         public override InspectableAttribute Copy()
         {

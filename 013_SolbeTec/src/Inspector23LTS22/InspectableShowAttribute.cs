@@ -7,20 +7,20 @@ namespace SolbeTec.Inspector23LTS22
     public class InspectableShowAttribute : InspectableAttribute
     {
         /// <summary>
-        /// Despite its summary, every constructor here sets Ignore to true, the same as
-        /// InspectableIgnoreAttribute.
+        /// Every constructor here clears Ignore, the opposite of InspectableIgnoreAttribute, so the
+        /// member is shown.
         /// </summary>
         public InspectableShowAttribute() : base()
         {
-            Ignore = true;
+            Ignore = false;
         }
 
         /// <summary>
-        /// Ignore is forced true even if the source attribute had it false.
+        /// Ignore is forced false even if the source attribute had it true.
         /// </summary>
         public InspectableShowAttribute(InspectableAttribute _attrib) : base(_attrib)
         {
-            Ignore = true;
+            Ignore = false;
         }
 
         public override InspectableAttribute Copy()
