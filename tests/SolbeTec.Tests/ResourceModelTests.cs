@@ -253,15 +253,17 @@ public class ResourceModelTests : IDisposable
         Assert.Equal("2.1.0.0", (string)JObject.Parse(File.ReadAllText(file))["option_ps5_version"]);
     }
 
-    [Fact]
-    public void FailedSave_KeepsTheProjectDirty()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)] // the file writer's own failure: it reports false and throws nothing
+    public void FailedSave_KeepsTheProjectDirty(bool writerThrows)
     {
         CreateAndSaveProject();
         GMProject loaded = Load();
         Find<GMObject>(loaded, "obj_player").solid = false;
         loaded.SetDirtyOnEverything();
         var write = FileIO.onWriteTextFile;
-        FileIO.onWriteTextFile = (_path, _data) => _path.EndsWith("obj_player.yy") ? throw new IOException("disk full") : write(_path, _data);
+        FileIO.onWriteTextFile = (_path, _data) => _path.EndsWith("obj_player.yy") ? (writerThrows ? throw new IOException("disk full") : false) : write(_path, _data);
 
         bool? ok = null;
         loaded.FullSave(_ => ok ??= true, (_, _) => { }, _ => ok ??= false);

@@ -3126,7 +3126,7 @@ namespace SolbeTec.ResourcesAUG23
                                         sw.Close();
 										sw.Dispose();
                                         FileIO.CreateFolder(FileIO.FolderName(resPath));
-										FileIO.WriteTextFile(resPath, json);
+										if (!FileIO.WriteTextFile(resPath, json)) throw new IOException("Could not write " + resPath);
 
 										resource.Save(
 											(_resource) =>

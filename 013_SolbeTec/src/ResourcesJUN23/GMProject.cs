@@ -2744,7 +2744,7 @@ namespace SolbeTec.ResourcesJUN23
 										writer.Close();
 										writer.Dispose();
 										FileIO.CreateFolder(FileIO.FolderName(resPath));
-										FileIO.WriteTextFile(resPath, serialised);
+										if (!FileIO.WriteTextFile(resPath, serialised)) throw new IOException("Could not write " + resPath);
 
 										resource.Save(_resource =>
 										{
@@ -2982,7 +2982,7 @@ namespace SolbeTec.ResourcesJUN23
 				FileIO.CreateFolder(pathDir);
 			}
 
-			FileIO.WriteTextFile(savePath, serialised);
+			if (!FileIO.WriteTextFile(savePath, serialised)) throw new IOException("Could not write " + savePath);
 		}
 
 		private void SaveProjectFile(string projectDir)

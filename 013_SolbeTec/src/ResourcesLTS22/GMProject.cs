@@ -2241,7 +2241,7 @@ namespace SolbeTec.ResourcesLTS22
                                 }
                                 resJson = sw.ToString();
                                 FileIO.CreateFolder(projectDir);
-                                FileIO.WriteTextFile(FileIO.PathCombine(new string[] { projectDir, path }), resJson);
+                                if (!FileIO.WriteTextFile(FileIO.PathCombine(new string[] { projectDir, path }), resJson)) throw new IOException("Could not write " + path);
                             }
 
                             // A save-from directory triggers copying of all referenced data files.
@@ -2331,7 +2331,7 @@ namespace SolbeTec.ResourcesLTS22
                                             sw.Close();
                                             sw.Dispose();
                                             FileIO.CreateFolder(FileIO.FolderName(resPath));
-                                            FileIO.WriteTextFile(resPath, resJson);
+                                            if (!FileIO.WriteTextFile(resPath, resJson)) throw new IOException("Could not write " + resPath);
                                             resource.Save(delegate (ResourceBase _resource)
                                                           {
                                                               lock (filesComplete)

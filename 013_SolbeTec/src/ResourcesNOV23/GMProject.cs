@@ -2580,7 +2580,7 @@ namespace SolbeTec.ResourcesNOV23
                                             sw.Dispose();
 
                                             FileIO.CreateFolder(FileIO.FolderName(resPath));
-                                            FileIO.WriteTextFile(resPath, outString);
+                                            if (!FileIO.WriteTextFile(resPath, outString)) throw new IOException("Could not write " + resPath);
 
                                             resource.Save(_result =>
                                             {
@@ -2788,7 +2788,7 @@ namespace SolbeTec.ResourcesNOV23
                 FileIO.CreateFolder(folder);
             }
 
-            FileIO.WriteTextFile(savePath, outString);
+            if (!FileIO.WriteTextFile(savePath, outString)) throw new IOException("Could not write " + savePath);
         }
 
         public void FullSave(ResourceBase.OnLoadSaveSuccess _onSuccess, ResourceBase.OnLoadSaveUpdate _onUpdate, ResourceBase.OnLoadSaveFailed _onFailed)

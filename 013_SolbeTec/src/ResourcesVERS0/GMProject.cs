@@ -2419,7 +2419,7 @@ namespace SolbeTec.Resources
                                         sw.Dispose();
 
                                         FileIO.CreateFolder(FileIO.FolderName(resPath));
-                                        FileIO.WriteTextFile(resPath, json);
+                                        if (!FileIO.WriteTextFile(resPath, json)) throw new IOException("Could not write " + resPath);
 
                                         resource.Save((_resource) => {
                                             lock (filesComplete)
@@ -2621,7 +2621,7 @@ namespace SolbeTec.Resources
             {
                 FileIO.CreateFolder(folderName);
             }
-            FileIO.WriteTextFile(savePath, json);
+            if (!FileIO.WriteTextFile(savePath, json)) throw new IOException("Could not write " + savePath);
         }
 
         public void FullSave(OnLoadSaveSuccess _onSuccess, OnLoadSaveUpdate _onUpdate, OnLoadSaveFailed _onFailed)
