@@ -64,6 +64,16 @@ public class GmpmTests(RegistryFixture registry) : IClassFixture<RegistryFixture
     }
 
     [Fact]
+    public async Task InstallWithCredentialsTheRegistryRejectsFails()
+    {
+        string project = Write("proj/package.json", """{ "name": "proj", "version": "1.0.0" }""");
+        string reg = "--reg=" + registry.Url, output = "--of=" + Path.Combine(dir, "out");
+        Assert.Equal(0, await Main("-i", project, reg, "--username=rejected", "--password=right1", output));
+        Assert.NotEqual(0, await Main("-i", project, reg, "--username=rejected", "--password=wrong1", output));
+        Program.UserName = Program.Password = "";
+    }
+
+    [Fact]
     public void WithoutInputFileHelpIsPrintedAndExitCodeIsZero()
     {
         var psi = new ProcessStartInfo("dotnet", [Path.Combine(AppContext.BaseDirectory, "gmpm.dll")]) { RedirectStandardOutput = true };

@@ -288,6 +288,7 @@ namespace gmpm.PackageClients
         internal override bool RegistryLogin(string registryUrl, string username, string password)
         {
             var target = new Uri(new Uri(registryUrl), "-/user/org.couchdb.user:" + username);
+            bool loggedIn = false;
 
             using (var client = new HttpClient())
             {
@@ -314,7 +315,7 @@ namespace gmpm.PackageClients
                         var authToken = match.Value;
                         Console.WriteLine("Login Request succeeded");
                         // save the token in the npm configuration
-                        NPMSetAuth(registryUrl, authToken);
+                        loggedIn = NPMSetAuth(registryUrl, authToken).Item1 == 0;
                     }
                     else
                     {
@@ -327,8 +328,8 @@ namespace gmpm.PackageClients
                 }
             }
 
-            // we don't fail if package login fails. Maybe the registry doesn't support username/password?
-            return true;
+            // a rejected login, a missing token or a token npm did not store is a failed login
+            return loggedIn;
         }
 
         internal override Dictionary<string, object> GetAllAvailablePackages(string registryUrl, string username, string password)

@@ -84,6 +84,7 @@ namespace gmpm.PackageClients
                 
         private async Task<bool> VerdaccioRegistryLogin(string registryUrl, string username, string password)
         {
+            bool loggedIn = false;
             using (HttpClient httpClient = new HttpClient())
             {
                 var authBytes = System.Text.Encoding.UTF8.GetBytes($"{username}:{password}");
@@ -116,7 +117,7 @@ namespace gmpm.PackageClients
                         Console.WriteLine($"Login Request succeeded.");
 
                         // Store the token in the npm user config for this registry
-                        NPMSetAuth(registryUrl, npmAuthToken);
+                        loggedIn = NPMSetAuth(registryUrl, npmAuthToken).code == 0;
                     }
                     else
                     {
@@ -128,7 +129,7 @@ namespace gmpm.PackageClients
                     Console.WriteLine($"Login Request failed: {response.StatusCode}: {responseBody}");
                 }
             }
-            return true;
+            return loggedIn;
         }
 
         private static void AddGMHeaders(HttpClient client, string gmToken, string deviceId, string email)
