@@ -76,6 +76,25 @@ public class ShapeFromSvgTests(StartedIde ide)
         Assert.Equal(6000f, group.shapes.Where(s => s.fillStyle1 == 1).Sum(Area), 1);
     }
 
+    [Fact]
+    public void AListOfOneConcaveOutlineIsSplitIntoConvexPieces()
+    {
+        // The plugin's SVG code is reached by name from its own load context. An L: the corner at
+        // (10,10) turns inward.
+        dynamic adapter = new GMShape().adapter<ResourceAdapter>()!;
+        Type svgFile = ((object)adapter).GetType().Assembly.GetType("SolbeTec.Resources.SVGFile")!;
+        dynamic outline = Activator.CreateInstance(svgFile.GetNestedType("SubPath")!)!;
+        foreach (var (x, y) in new[] { (0, 0), (20, 0), (20, 10), (10, 10), (10, 20), (0, 20), (0, 0) })
+            outline.points.Add(new SolbeTec.Core.Utils.Vector2(x, y));
+        outline.CalcProperties();
+        var outlines = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(((object)outline).GetType()))!;
+        outlines.Add(outline);
+
+        svgFile.GetMethod("SplitSubPathsIntoConvexShapes")!.Invoke(null, [outlines]);
+
+        Assert.Equal(2, outlines.Count);
+    }
+
     private static GMShape FromSvg(string _text, bool _clipHidden)
     {
         var svg = Path.Combine(Directory.CreateTempSubdirectory("shape").FullName, "shape.svg");

@@ -714,12 +714,12 @@ namespace SolbeTec.Resources
         }
 
         /// <summary>
-        /// Replaces each subpath in the list with its convex pieces. Lists with zero or one entry
-        /// are returned unchanged.
+        /// Replaces each subpath in the list with its convex pieces. An empty list is returned
+        /// unchanged.
         /// </summary>
         public static void SplitSubPathsIntoConvexShapes(List<SubPath> _subpaths)
         {
-            if (_subpaths.Count <= 1)
+            if (_subpaths.Count == 0)
             {
                 return;
             }
