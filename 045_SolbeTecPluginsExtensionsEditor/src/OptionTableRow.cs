@@ -261,11 +261,14 @@ namespace SolbeTec.Plugins.ExtensionsEditor
 
 			// setup the extra's gadgets
 			m_extrasWindow.BindModelObject(Option);
-			// m_extrasHelper is kept from earlier openings, so a list helper can be set up again
-			// on a non-list window.
+			// Only a list window gets a helper; one left from an earlier list window is dropped.
 			if (m_optionsType == eExtensionOptionType.List)
 			{
 				m_extrasHelper = new ListExtras();
+			}
+			else
+			{
+				m_extrasHelper = null;
 			}
 			if(m_extrasHelper != null)
 				m_extrasHelper.Setup(WinInterface, m_extrasWindow, Option);

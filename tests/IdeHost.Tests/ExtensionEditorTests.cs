@@ -93,6 +93,22 @@ public class ExtensionEditorTests(StartedIde ide)
         Assert.Contains("CheckBox input: [x]", windows);
     }
 
+    /// <summary>An option's list extras opened and closed, its type changed to Boolean: its extras open (no list helper on them).</summary>
+    [Fact]
+    public void AnOptionsExtrasOpenAfterItsTypeChangesFromList()
+    {
+        OpenProjectWithExtension();
+        ide.Run("open_extension_editor @Ext1");
+        ide.Run(":click extEditorOptions");
+        ide.Run(":click button_add");
+        ide.Run(":select combo_type List");
+        ide.Run(":click btn_extras");
+        ide.Run(":close ExtensionEditor_Option_Extras_List");
+        ide.Run(":select combo_type Boolean");
+        Assert.DoesNotContain("failed", ide.Run(":click btn_extras"));
+        Assert.Contains("Window ExtensionEditor_Option_Extras (focused)", ide.Run(":windows"));
+    }
+
     [Fact]
     public void OptionNamesStayUnique()
     {
