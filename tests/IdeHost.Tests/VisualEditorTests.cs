@@ -57,6 +57,14 @@ public class VisualEditorTests
         Assert.Equal("score = 100; return 0;", Code(Preview(output)));
     }
 
+    /// <summary>A block's line in the story list right-clicked opens the block's menu.</summary>
+    [Fact]
+    public void AStoryEntryRightClickedOpensItsBlocksMenu()
+    {
+        var output = RunWithBlocks(NewProject(), ":rclick DnDStoryEntry", ":click GMLVisualEditor_CMenu_Preview", ":wait 1", ":windows");
+        Assert.Equal("hp = 100; return 0;", Code(Preview(output)));
+    }
+
     [Fact]
     public void BlocksMovedAndDeletedAreSoInThePreview()
     {

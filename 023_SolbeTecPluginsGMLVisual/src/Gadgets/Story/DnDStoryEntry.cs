@@ -194,10 +194,10 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets.Story
 
         private void EntryMouseUp(Core.Utils.eMouseButtons _buttons)
         {
-            // The menu branch needs this entry to have received the matching mouse down, read from
-            // SysFlags, and the button mask to lack MBRight. Every other release goes to the
-            // workspace as a normal node mouse up.
-            if ( ( ( int ) SysFlags & ( int ) eSysFlags.GotMouseDown ) == ( int ) eSysFlags.GotMouseDown && ( _buttons & Core.Utils.eMouseButtons.Right ) == 0 )
+            // The menu branch needs the release of a context menu gesture (a right click), as the
+            // title bar's, read from SysFlags, and the button mask to lack MBRight. Every other
+            // release goes to the workspace as a normal node mouse up.
+            if ( ( ( int ) SysFlags & ( int ) eSysFlags.CANVAS_CONTEXT_MENU ) == ( int ) eSysFlags.CANVAS_CONTEXT_MENU && ( _buttons & Core.Utils.eMouseButtons.Right ) == 0 )
             {
                 NodeWindow.IsSelected = true;
                 // Any menu still open from an earlier release is destroyed first, so only one
