@@ -54,8 +54,8 @@ namespace SolbeTec.Plugins.SettingsEditor
 					float resetY = MathHelper.Clamp(dragRect.y, 0, maxY - winSizeY);
 					if (resetX != dragRect.x || resetY != dragRect.y)
 					{
-						dragGadget.Left = new GUIMeasurement(resetX, eGUIMeasurementMode.Percentage);
-						dragGadget.Top = new GUIMeasurement(resetY, eGUIMeasurementMode.Percentage);
+						dragGadget.Left = new GUIMeasurement(resetX, eGUIMeasurementMode.Pixels);
+						dragGadget.Top = new GUIMeasurement(resetY, eGUIMeasurementMode.Pixels);
 						dragGadget.DirtyLayout();
 					}
 				}
