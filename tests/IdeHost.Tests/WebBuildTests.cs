@@ -90,8 +90,8 @@ public class WebBuildTests(StartedIde ide)
             Assert.Equal(HttpStatusCode.Redirect, answer.StatusCode);
             string back = answer.Headers.Location!.ToString();
             Assert.Contains("error=login_required", back);
-            // The IDE's listener takes the error and writes the browser no page.
-            Assert.ThrowsAny<Exception>(() => browser.GetAsync(back).GetAwaiter().GetResult());
+            // The IDE's listener takes the error and writes the browser no page: an empty one, as it stops listening.
+            Assert.Equal("", browser.GetStringAsync(back).Result);
 
             seen += ide.Run(":wait 1");
             string output = ide.Run(":windows");
@@ -104,6 +104,13 @@ public class WebBuildTests(StartedIde ide)
         {
             PickPlatform("Linux");
         }
+    }
+
+    [Fact]
+    public void ASecondSignInAfterOneThePortalAnsweredListensForItsRedirectAgain()
+    {
+        AnOperaGXUploadIsTriedAsTheUserNotSignedInAndStopsAtThePortalsSignIn();
+        AnOperaGXUploadIsTriedAsTheUserNotSignedInAndStopsAtThePortalsSignIn();
     }
 
     [Fact]

@@ -578,6 +578,8 @@ namespace SolbeTec.Plugins.Build
                 // waits for it to finish setting the code.
                 handle.WaitOne();
                 Log.WriteLine(eLog.Default, "End GetToken WaitOne");
+                listener.Stop();
+                listener.Close();
                 if (!string.IsNullOrEmpty(code))
                 {
                     OAUTH2_Authorisation(tokenHost, redirect, clientID, clientSecret, scope, code, outputHandler);
