@@ -661,9 +661,6 @@ namespace SolbeTec.Plugins.PackageManagerUI
 				return;
 			}
 
-			// Update UI
-			ShowUpdatingPackageUI();
-
 			PackageListItem item = mCurrentPackageItem;
 			PackageSource source = mCurrentSource;
 			
@@ -672,6 +669,9 @@ namespace SolbeTec.Plugins.PackageManagerUI
 				return;
 			}
 			
+			// Update UI
+			ShowUpdatingPackageUI();
+
 			// Update the package in the background
 			PackageMan.QueuePackageUpdate(new PackageUpdateRequest(source, item.LatestPackage.PackageName, selectedVersion));
 		}

@@ -643,6 +643,8 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
                                 var selSource = mCurrentSource;
                                 if (selectedVersion == null || selpackage == null)
                                 {
+                                    ShowUpdatingSpinner(false);
+                                    StopUpdatingPackageUI(mCurrentPackageItem);
                                     return;
                                 }
                                 PackageMan.QueuePackageUpdate(new PackageUpdateRequest(selSource,
@@ -680,11 +682,6 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
             return;
         }
 
-        ShowUpdatingPackageUI();
-
-        //Show console for updating
-        Command.execute("open_output_panel");
-
         var selpackage = mCurrentPackageItem;
         var selSource = mCurrentSource;
 
@@ -692,6 +689,11 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
         {
             return;
         }
+
+        ShowUpdatingPackageUI();
+
+        //Show console for updating
+        Command.execute("open_output_panel");
 
         PackageMan.QueuePackageUpdate(
             new PackageUpdateRequest(selSource, selpackage.LatestPackage.PackageName, selectedVersion));
