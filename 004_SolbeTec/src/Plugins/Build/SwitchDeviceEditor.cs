@@ -126,8 +126,7 @@ namespace SolbeTec.Plugins.Build
 							else
 							{
 								// A duplicate display name aborts the save before
-								// DeviceManager.Save runs, but the settings already hold the rows
-								// added so far.
+								// DeviceManager.Save runs, leaving the stored settings untouched.
 								MessageDialog.ShowError("DeviceManager_Name_Already_Taken");
 								return false;
 							}
