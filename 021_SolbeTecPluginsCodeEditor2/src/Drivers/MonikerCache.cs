@@ -74,7 +74,10 @@ public static class MonikerCache
     private static void Project_OnResourceRemoved( ResourceBase res )
     {
         // Drops the entry so a removed resource no longer resolves to a stale identifier.
-        cache.Remove( res );
+        lock ( cache )
+        {
+            cache.Remove( res );
+        }
     }
 
 
@@ -85,7 +88,10 @@ public static class MonikerCache
     {
         // Clearing here and resetting the flag lets the next Initialize rebuild the cache for the
         // next project.
-        cache.Clear();
+        lock ( cache )
+        {
+            cache.Clear();
+        }
         isInitialized = false;
     }
 
@@ -98,7 +104,10 @@ public static class MonikerCache
     /// <returns>True if we were able to get an identifier.</returns>
     public static bool TryGetValue( ResourceBase key, out string value )
     {
-        return cache.TryGetValue( key, out value );
+        lock ( cache )
+        {
+            return cache.TryGetValue( key, out value );
+        }
     }
 
 
@@ -131,7 +140,10 @@ public static class MonikerCache
                 // Paths that do not resolve to a project asset are skipped rather than cached.
                 if ( res != null )
                 {
-                    cache[res] = result;
+                    lock ( cache )
+                    {
+                        cache[res] = result;
+                    }
                 }
             }
 
@@ -193,7 +205,10 @@ public static class MonikerCache
             string result = symbol?.Identifier;
             // A null identifier is stored as well, so TryGetValue can succeed and still return
             // null.
-            cache[doc.Link.Resource] = result;
+            lock ( cache )
+            {
+                cache[doc.Link.Resource] = result;
+            }
 
             WindowManager.OnPostLayout.DoOnce(
                 delegate
