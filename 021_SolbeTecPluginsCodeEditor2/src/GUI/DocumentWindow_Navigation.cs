@@ -178,11 +178,13 @@ public sealed class DocumentWindow_Navigation : Grid, ISnappableWidget
     private void Navigation_OnSnappableOrientationChanged(eSnappableWidgetOrientation orientation)
     {
         // The bar cannot float, so a floating request is turned into Pluggable. This assignment
-        // raises the orientation event again from inside this handler.
+        // raises the orientation event again from inside this handler, and that call stores and
+        // builds the Pluggable layout, so this one stops there.
         if (SnappableOrientation == eSnappableWidgetOrientation.Floating)
         {
             // Better to go to pluggable than a floating window
             SnappableOrientation = eSnappableWidgetOrientation.Pluggable;
+            return;
         }
 
         // The preference and the widget use different enum types, so they are compared as ints.
