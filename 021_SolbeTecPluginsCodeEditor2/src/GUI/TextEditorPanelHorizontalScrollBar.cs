@@ -400,9 +400,9 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 Command.execute("open_object_editor", new List<ResourceBase>() { targetParent, documentLink.Resource });
             }
 
-            // Called with no value, this returns the DnD flag of the linked event or script.
-            // Called with a value, it sets that flag and returns false. Any other resource type
-            // throws NotSupportedException.
+            // Called with no value, this returns the DnD flag of the linked event, script, room or
+            // room instance. Called with a value, it sets that flag and returns false. Any other
+            // resource type throws NotSupportedException.
             bool? IsDnd(bool? value = null)
             {
                 switch (documentLink.Resource)
@@ -419,6 +419,20 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                             return v_script.isDnD;
                         else
                             v_script.isDnD = value.Value;
+                        break;
+
+                    case GMRoom v_room:
+                        if (value is null)
+                            return v_room.isDnd;
+                        else
+                            v_room.isDnd = value.Value;
+                        break;
+
+                    case GMRInstance v_instance:
+                        if (value is null)
+                            return v_instance.isDnd;
+                        else
+                            v_instance.isDnd = value.Value;
                         break;
 
                     default:
