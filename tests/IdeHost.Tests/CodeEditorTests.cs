@@ -286,6 +286,21 @@ public class CodeEditorTests(StartedIde ide)
     }
 
     [Fact]
+    public void CommentingALineKeepsTheCaretBeforeTheSameCharacter()
+    {
+        Open();
+        ide.Run(":edit scr_use");
+        ide.Run(":click text_editor_panel2");
+        ide.Run(":key Right");
+        ide.Run(":key Right");
+        // The caret moves on by the two characters put before it, across the words' colour spans.
+        ide.Run(":key Ctrl+K");
+        ide.Run(":type . X");
+        Assert.Contains("(focused): //vaXr total = scr_add(1, 2);", EditorLine(ide.Run(":windows"), focused: true));
+        CloseAll();
+    }
+
+    [Fact]
     public void JoinLinesOfALineSelectedToTheNextLinesStartKeepsTheNextLine()
     {
         Open();

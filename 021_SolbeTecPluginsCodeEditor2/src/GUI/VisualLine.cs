@@ -276,6 +276,12 @@ public sealed class VisualLine
 					for (int k = j; k >= 0; --k)
 					{
 						src = spans[k].Glyphs;
+						// An earlier span starts its glyph count and its clusters afresh.
+						if (k != j)
+						{
+							columnLen -= src.Count;
+							targetCluster = -1;
+						}
 						int start = k == j ? i - 1 : src.Count - 1;
 						for (int l = start; l >= 0 && delta < 0; --l)
 						{
@@ -289,9 +295,6 @@ public sealed class VisualLine
 								targetCluster = cluster2;
 							}
 						}
-						
-						if (k != j)
-							columnLen -= src.Count;
 					}
 					
 					return columnLen + delta;
@@ -302,6 +305,9 @@ public sealed class VisualLine
 					for (int k = j; k < spans.Count; ++k)
 					{
 						src = spans[k].Glyphs;
+						// A later span's clusters start afresh.
+						if (k != j)
+							targetCluster = -1;
 						int start = k == j ? i + 1 : 0;
 						for (int l = start; l < src.Count && delta > 0; ++l)
 						{
