@@ -200,8 +200,8 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
 
                 // also do the same for our text documents
                 var documents = Editors.OfType<TextEditorPanel>().Select(_tep => _tep.Document);
-                // Each modified text buffer is written straight to its source file. A write error
-                // is only logged, and the buffer is still marked unmodified afterwards.
+                // Each modified text buffer is written straight to its source file and then marked
+                // unmodified. A write error is logged and leaves the buffer modified.
                 foreach (var doc in documents)
                 {
                     if (doc is not null && doc.Lines.Modified)
@@ -210,12 +210,12 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                         try
                         {
                             File.WriteAllText(doc.SourceFile, content);
+                            doc.Lines.MarkCurrentStateAsOriginal();
                         }
                         catch (Exception ex)
                         {
                             Log.WriteLine(eLog.Error, "Error saving included file:'{0}' : {1}", doc.SourceFile, ex.Message);
                         }
-                        doc.Lines.MarkCurrentStateAsOriginal();
                     }
                 }
             }
