@@ -89,9 +89,10 @@ namespace SolbeTec.GUI
 
         public GUIBase()
         {
+            m_layout = new GadgetLayout(this);
         }
 
-        public GUIBase(string _name)
+        public GUIBase(string _name) : this()
         {
             LayoutID = new LayoutID(_name);
         }
@@ -169,7 +170,7 @@ namespace SolbeTec.GUI
         public rect RelativeContentRect => AbsoluteContentRect;
         public rect RelativeClipRect => AbsoluteContentRect;
         public rect ClientRenderRect => AbsoluteContentRect;
-        public GadgetLayout Layout => m_layout ??= new GadgetLayout(this);
+        public GadgetLayout Layout => m_layout;
         protected GadgetLayout m_layout;
 
         /// <summary>What owns the gadget (a module, a workspace).</summary>
