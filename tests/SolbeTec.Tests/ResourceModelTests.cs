@@ -274,8 +274,10 @@ public class ResourceModelTests : IDisposable
         Assert.True(loaded.isDirty);
     }
 
-    [Fact]
-    public void FailedChatContentWrite_IsWrittenOnTheNextSave()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)] // the file writer's own failure: it reports false and throws nothing
+    public void FailedChatContentWrite_IsWrittenOnTheNextSave(bool writerThrows)
     {
         CreateAndSaveProject();
         GMProject loaded = Load();
@@ -284,30 +286,10 @@ public class ResourceModelTests : IDisposable
         chat.AddChatEntry("How?", "Like this.", "me", DateTime.Now, "helper", false);
         string contentFile = Path.Combine(m_dir, "aichat/chat_help/me.yy");
         var write = FileIO.onWriteTextFile;
-        FileIO.onWriteTextFile = (_path, _data) => _path.EndsWith("me.yy") ? throw new IOException("disk full") : write(_path, _data);
+        FileIO.onWriteTextFile = (_path, _data) => _path.EndsWith("me.yy") ? (writerThrows ? throw new IOException("disk full") : false) : write(_path, _data);
         Save(loaded);
         FileIO.onWriteTextFile = write;
         Assert.False(File.Exists(contentFile));
-
-        Save(loaded);
-
-        Assert.Contains("Like this.", File.ReadAllText(contentFile));
-    }
-
-    [Fact]
-    public void ChatContentWriteReportedFailed_IsWrittenOnTheNextSave()
-    {
-        CreateAndSaveProject();
-        GMProject loaded = Load();
-        var chat = GMAIChat.CreateNew("chat_help", "Help", "me", DateTime.Now);
-        Assert.True(loaded.AddResource(chat) && loaded.AddResourceToStorage(chat));
-        chat.AddChatEntry("How?", "Like this.", "me", DateTime.Now, "helper", false);
-        string contentFile = Path.Combine(m_dir, "aichat/chat_help/me.yy");
-        var write = FileIO.onWriteTextFile;
-        // The file writer reports a failed write (disk full, file locked) by returning false.
-        FileIO.onWriteTextFile = (_path, _data) => !_path.EndsWith("me.yy") && write(_path, _data);
-        Save(loaded);
-        FileIO.onWriteTextFile = write;
 
         Save(loaded);
 
