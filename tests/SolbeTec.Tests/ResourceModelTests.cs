@@ -211,6 +211,24 @@ public class ResourceModelTests : IDisposable
     }
 
     [Fact]
+    public void ExtensionOptionValueOfTheRootConfig_IsReadUnderAChildConfigWhoseEntryLacksIt()
+    {
+        CreateAndSaveProject();
+        GMProject loaded = Load();
+        var ext = new GMExtension { name = "ext_demo" };
+        Assert.True(loaded.AddResource(ext) && loaded.AddResourceToStorage(ext));
+        var option = ext.CreateOption();
+        Assert.True(loaded.CreateConfig("Release", "Default") && loaded.CreateConfig("Beta", "Release"));
+
+        Assert.True(loaded.SetConfig("Default"));
+        option.value = "root";
+        option.ExternalConfigValues["Beta"] = new();
+        Assert.True(loaded.SetConfig("Beta"));
+
+        Assert.Equal("root", option.value);
+    }
+
+    [Fact]
     public void ASaveBegunByTheLoadsSuccessCallback_Runs()
     {
         CreateAndSaveProject();

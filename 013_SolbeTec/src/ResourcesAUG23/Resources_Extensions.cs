@@ -783,6 +783,9 @@ namespace SolbeTec.ResourcesAUG23
                 // Otherwise find inherited value for the current config till we reach 'default'
                 while (configToProcess != project.configs.name)
                 {
+                    // Go to parent config for its value, up to and including 'default'
+                    configToProcess = project.GetConfigParent(configToProcess);
+
                     // Get the value for current config
                     if (ExternalConfigValues.TryGetValue(configToProcess, out values) && values.TryGetValue(_property, out projectValue))
                     {
@@ -803,9 +806,6 @@ namespace SolbeTec.ResourcesAUG23
                         // else json unmarshal value
                         return Newtonsoft.Json.Linq.JToken.Parse("{\"" + _property + "\" : \"" + projectValue + "\"}").Value<T>(_property);
                     }
-
-                    // Else go to parent config for its value till we reach 'default'
-                    configToProcess = project.GetConfigParent(configToProcess);
                 }
             }
 

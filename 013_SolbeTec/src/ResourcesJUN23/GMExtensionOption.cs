@@ -262,8 +262,9 @@ public class GMExtensionOption : ResourceBase
 
             // If the nearest config with entries lacks this property, ancestors further up are
             // searched for it.
-            for (; _config != project.configs.name; _config = project.GetConfigParent(_config))
+            for (; _config != project.configs.name;)
             {
+                _config = project.GetConfigParent(_config);
                 if (ExternalConfigValues.TryGetValue(_config, out var _dict2) && _dict2.TryGetValue(_property, out var _str2))
                 {
                     if (typeof(T).IsAssignableTo(typeof(ResourceBase)))

@@ -293,6 +293,7 @@ namespace SolbeTec.ResourcesLTS22
         // otherwise walk up the config tree
         while (config != project.configs.name)
         {
+          config = project.GetConfigParent(config);
           if (ExternalConfigValues.TryGetValue(config, out optionValues) && optionValues.TryGetValue(_property, out value))
           {
             if (typeof(T).IsAssignableTo(typeof(ResourceBase)))
@@ -309,8 +310,6 @@ namespace SolbeTec.ResourcesLTS22
             }
             return JToken.Parse("{\"" + _property + "\" : \"" + value + "\"}").Value<T>(_property);
           }
-
-          config = project.GetConfigParent(config);
         }
       }
       // No override anywhere in the chain, or the option is not active: the plain field value is

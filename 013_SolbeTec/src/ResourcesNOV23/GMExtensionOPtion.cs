@@ -301,6 +301,7 @@ public class GMExtensionOption : ResourceBase
             // search keeps climbing toward the root.
             while (curConfig != project.configs.name)
             {
+                curConfig = project.GetConfigParent(curConfig);
                 if (ExternalConfigValues.TryGetValue(curConfig, out dict) && dict.TryGetValue(_property!, out string? val))
                 {
                     if (typeof(T).IsAssignableTo(typeof(ResourceBase)))
@@ -326,8 +327,6 @@ public class GMExtensionOption : ResourceBase
                         return JToken.Parse("{\"" + _property + "\" : \"" + val + "\"}").Value<T>(_property!);
                     }
                 }
-
-                curConfig = project.GetConfigParent(curConfig);
             }
         }
         return _value;

@@ -319,6 +319,7 @@ namespace SolbeTec.Resources
 
 					while (configOfCurrentInstance != project.configs.name)
 					{
+						configOfCurrentInstance = project.GetConfigParent(configOfCurrentInstance);
 						if (ExternalConfigValues.TryGetValue(configOfCurrentInstance, out valueDict) && valueDict.TryGetValue(_property, out data))
 						{
 							if (typeof(T).IsAssignableTo(typeof(ResourceBase)))
@@ -346,7 +347,6 @@ namespace SolbeTec.Resources
 							var r = JToken.Parse("{\"" + _property + "\" : \"" + data + "\"}");
 							return r.Value<T>(_property);
 						}
-						configOfCurrentInstance = project.GetConfigParent(configOfCurrentInstance);
 					}
 				}
 			}
