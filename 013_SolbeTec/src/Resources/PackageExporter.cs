@@ -261,9 +261,11 @@ namespace SolbeTec.Resources
 
             CreateAssetPackage(exportProject, ProjectInfo.Current, _details);
 
-            // Clean up
+            // Clean up: the dummy room (the only room in the set when it was made) leaves the
+            // project as well as its folder
             if (!string.IsNullOrEmpty(tempFolderPath))
             {
+                ProjectManager.RemoveResourceFromProject(m_resourcesSet.OfType<GMRoom>().First());
                 FileIO.DeleteFolder(tempFolderPath);
             }
             return;
