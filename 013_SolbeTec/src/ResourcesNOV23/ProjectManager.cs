@@ -166,6 +166,7 @@ namespace SolbeTec.ResourcesNOV23
                     return;
                 }
 
+                Log.WriteLine(eLog.Default, "Error: project file rename failed: {0}", new object[] { moveTo });
                 _onComplete?.Invoke(null);
             }
             else

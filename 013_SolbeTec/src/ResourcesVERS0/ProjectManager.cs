@@ -165,6 +165,7 @@ namespace SolbeTec.Resources
 
 			if (FileIO.MoveFile( yypFromPath, yypToPath) == false)
 			{
+				Log.WriteLine(eLog.Default, "Error: project file rename failed: {0}", yypToPath);
 
                 _onComplete?.Invoke(null);
 
