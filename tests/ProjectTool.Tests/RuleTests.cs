@@ -186,6 +186,14 @@ public class RuleTests : TempDirTest
         Assert.True(code == 0, output);
         (code, output) = Tool.Run("SIGNING", "VALIDATE", "SOURCE=" + P("pkg.yymps"));
         Assert.True(code == 0, output);
+        // A package named by its file name alone, from its own folder, is replaced there too.
+        string cwd = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = Dir;
+        try { (code, output) = Tool.Run("SIGNING", "PACKAGE", "SOURCE=pkg.yymps", "CERTIFICATEPATH=" + cert, "CERTIFICATEPASSWORD=pw"); }
+        finally { Environment.CurrentDirectory = cwd; }
+        Assert.True(code == 0, output);
+        (code, output) = Tool.Run("SIGNING", "VALIDATE", "SOURCE=" + P("pkg.yymps"));
+        Assert.True(code == 0, output);
 
         string yyp = Tool.NewProject(P("game"));
         (code, output) = Tool.RunWithInput($"PROJECT OPEN SOURCE={yyp}\nSIGNING PACKAGE CERTIFICATEPATH={cert} CERTIFICATEPASSWORD=pw\nEXIT\n", "CLI");

@@ -44,7 +44,7 @@ class SignPackageCommand : ICommand
 	public bool Execute()
 	{
 		string text = mArgs["SOURCE"].Value;
-		string text2 = mArgs["DESTINATION"].Value;
+		string text2 = string.IsNullOrWhiteSpace(mArgs["DESTINATION"].Value) ? text : mArgs["DESTINATION"].Value;
 		string text3 = mArgs["CERTIFICATEPATH"].Value;
 		string text4 = mArgs["CERTIFICATEPASSWORD"].Value;
 		bool flag = GMTool.GMTool.IsOneShot && "TRUE" == GMTool.GMTool.GlobalArguments[GlobalArgs.CLEANUP].Value.ToUpper();
@@ -83,7 +83,7 @@ class SignPackageCommand : ICommand
 			flag2 = ProjectTool.Commands.Signing.SigningCommands.Manifest.CreateManifest(text, text3, text4);
 			if (flag2 && ProjectLoader.Project == null)
 			{
-				Directory.CreateDirectory(Path.GetDirectoryName(text2));
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(text2)));
 				if (File.Exists(text2))
 				{
 					File.Delete(text2);

@@ -76,7 +76,7 @@ namespace ProjectTool.Commands.Signing
 
             if (bSuccess && ProjectLoader.Project == null) //zip file....
             {
-               Directory.CreateDirectory(Path.GetDirectoryName(dst));
+               Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(dst)));
 
                if (File.Exists(dst))
                {
