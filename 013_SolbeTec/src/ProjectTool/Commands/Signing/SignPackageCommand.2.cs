@@ -69,9 +69,10 @@ class SignPackageCommand : ICommand
 			}
 			text = text5;
 		}
-		else
+		else if (ProjectLoader.Project != null)
 		{
-			text = Path.GetDirectoryName(text);
+			text = Path.GetDirectoryName(string.IsNullOrWhiteSpace(text) ? ProjectLoader.Project.GetPath() : text);
+			flag2 = true;
 		}
 		if (flag2 && !string.IsNullOrWhiteSpace(text))
 		{
