@@ -172,4 +172,18 @@ public class OlderProjectTests : IDisposable
         // The id is what the room keeps and what Finalise and the conversion look the path up by.
         Assert.Equal(newPath.id, layer.pathId);
     }
+
+    [Fact]
+    public void SpriteGraphic_ANewSprite_IsTheOneItsIdNames()
+    {
+        var oldSprite = new GMSprite_Model(Guid.NewGuid(), null);
+        var newSprite = new GMSprite_Model(Guid.NewGuid(), null);
+        var graphic = new GMRSpriteGraphic_Model(null).controller;
+        graphic.spriteId = oldSprite.id;      // as loaded
+
+        graphic.sprView = newSprite.view;
+
+        // The id is what the room saves and what Finalise looks the sprite up by.
+        Assert.Equal(newSprite.id, graphic.spriteId);
+    }
 }

@@ -109,7 +109,9 @@ namespace SolbeTec.MVCFormat
 					inheritItemSettings = false;
 				
 				m_sprView = value;
-				// Unlike the other setters this writes the field directly, so the change is not
+				// spriteId is kept in step with the view; a null view stores Guid.Empty.
+				m_spriteId = value?.id ?? Guid.Empty;
+				// Unlike the other setters this writes the fields directly, so the change is not
 				// stored through SetConfigProperty.
 				Dirty = true;
 				Throw_OnChange(nameof(sprView));
