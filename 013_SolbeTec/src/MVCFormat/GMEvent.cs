@@ -185,7 +185,11 @@ namespace SolbeTec.MVCFormat
                 // Guard against setting whilst Model is locked
                 if ((!m_locked) && (!m_deleted) && (!ComparePropertyValue(value, collisionObjectView)))
                 {
+                    m_collisionObjectView?.OnChange.Remove(collisionObjectViewChanged);
+                    m_collisionObjectView?.OnDelete.Remove(collisionObjectViewDeleted);
                     m_collisionObjectView = value;
+                    m_collisionObjectView?.OnChange.DoEveryTime(collisionObjectViewChanged);
+                    m_collisionObjectView?.OnDelete.DoEveryTime(collisionObjectViewDeleted);
 
                     // Set id internal string
                     m_collisionObjectId = value != null ? value.id : Guid.Empty;
