@@ -1657,12 +1657,14 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
             PackageMan.OnPackageVersionsUpdated.Remove(OnAvailablePackageVersionsUpdated);
 
             PackageMan.OnPackageBeginUpdate.Remove(OnPackageBeginUpdating);
+            PackageMan.OnPackageCompleteUpdate.Remove(OnPackageUpdated);
 
             PackageMan.OnUninstallPackage.Remove(OnPackageUninstalled);
             PackageMan.OnUninstallPackage.Remove(OnPluginHeaderPackageUninstalled);
             PackageMan.OnUninstallQueued.Remove(OnUninstallQueued);
             PackageMan.OnUninstallComplete.Remove(OnUninstallComplete);
             PackageMan.OnUninstallOperationsComplete.Remove(OnUninstallOperationsComplete);
+            PreferencesManager.OnChange.Remove(OnPrefsChange);
             PackageMan.ClearIconCache();
 
             // destroy the gadgets

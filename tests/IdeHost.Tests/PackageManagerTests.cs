@@ -46,6 +46,9 @@ public class PackageManagerTests(PackageRegistry registry)
         ide.Run(":click button_add");
         Assert.Contains("TextBox password: ", ide.Run(":windows"));
         ide.Run(":close");
+        // Closed and opened again: only the open window answers the install (one success message).
+        ide.Run(":close PackageManagerWindowV2");
+        OpenPackageManager(ide, "tools");
         ide.Run(":pick packages_list_box tools");
         Assert.Contains("Button btn_addupdate: PackageMan_Install", ide.Run(":windows"));
 
@@ -53,7 +56,7 @@ public class PackageManagerTests(PackageRegistry registry)
         // Nothing typed while npm installs: the IDE keeps reading its input (npm shares it).
         Thread.Sleep(1000);
         var shown = ide.WaitFor(":windows", s => s.Contains("MessageDialog"));
-        Assert.Contains("Label message: GMPM_Success", shown);
+        Assert.Single(Regex.Matches(shown, "Label message: GMPM_Success"));
         Assert.Equal("tools", File.ReadAllText(Path.Combine(Packages(home), "acme", "tools", "tools.gml")));
         Assert.Equal("lib", File.ReadAllText(Path.Combine(Packages(home), "acme", "lib", "lib.gml")));
         ide.Run(":answer ok");
