@@ -1610,14 +1610,13 @@ namespace SolbeTec.Plugins.PackageManagerUI
 			{
 				m_disposed = true;
 				
-				// OnPackageCompleteUpdate and PreferencesManager.OnChange are not removed here, so
-				// those handlers stay subscribed after disposal. SelectSource checks m_disposed
-				// for this reason.
 				PackageMan.OnPackageSourcesUpdated.Remove(OnPackageSourcesUpdated);
 				PackageMan.OnPackagesUpdated.Remove(OnAvailablePackagesUpdated);
 				PackageMan.OnPackageVersionsUpdated.Remove(OnAvailablePackageVersionsUpdated);
 				PackageMan.OnPackageBeginUpdate.Remove(OnPackageBeginUpdating);
+				PackageMan.OnPackageCompleteUpdate.Remove(OnPackageUpdated);
 				PackageMan.OnUninstallPackage.Remove(OnPackageUninstalled);
+				PreferencesManager.OnChange.Remove(OnPrefsChange);
 				
 				PackageMan.ClearIconCache();
 				
