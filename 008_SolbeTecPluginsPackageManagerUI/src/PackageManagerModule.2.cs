@@ -324,6 +324,7 @@ namespace SolbeTec.Plugins.PackageManagerUI
 
 		private PackageSource mCurrentSource;
 		private PackageListItem mCurrentPackageItem;
+		private PackageMan.UninstallEvent mPluginUninstallHandler;
 
 		private Window mSourcesDialog;
 
@@ -1236,15 +1237,17 @@ namespace SolbeTec.Plugins.PackageManagerUI
 				mPluginStatus.RequestDisabled = true;
 			}
 			
-			// A new subscription is added on every plugin header refresh and is never removed.
-			// Every earlier listener stays attached and compares against its own item.
-			PackageMan.OnUninstallPackage.DoEveryTime((source, package) =>
+			// The previous plugin header's listener is removed before this one is added, so only
+			// the item now shown is compared.
+			PackageMan.OnUninstallPackage.Remove(mPluginUninstallHandler);
+			mPluginUninstallHandler = (source, package) =>
 			{
 				if (package == listItem.InstalledPackage)
 				{
 					OnBundleUninstalled();
 				}
-			});
+			};
+			PackageMan.OnUninstallPackage.DoEveryTime(mPluginUninstallHandler);
 		}
 		
 		private void OnBundleEnabled()
@@ -1616,6 +1619,7 @@ namespace SolbeTec.Plugins.PackageManagerUI
 				PackageMan.OnPackageBeginUpdate.Remove(OnPackageBeginUpdating);
 				PackageMan.OnPackageCompleteUpdate.Remove(OnPackageUpdated);
 				PackageMan.OnUninstallPackage.Remove(OnPackageUninstalled);
+				PackageMan.OnUninstallPackage.Remove(mPluginUninstallHandler);
 				PreferencesManager.OnChange.Remove(OnPrefsChange);
 				
 				PackageMan.ClearIconCache();
