@@ -90,6 +90,23 @@ public class CodeEditorTests(StartedIde ide)
         Assert.Equal("x = 1;var total = scr_add(1, 2);\nshow_debug_message(total);\n", File.ReadAllText(Path.Combine(Path.GetDirectoryName(path)!, "scripts", "scr_use", "scr_use.gml")));
     }
 
+    /// <summary>Code appended to a script (as the code publishing does) is written, and the script's file is watched again after.</summary>
+    [Fact]
+    public void CodeAppendedToAScriptIsWrittenAndTheScriptIsWatchedAgain()
+    {
+        var path = Open();
+        var script = (GMScript)ProjectManager.Current!.FindResourceByName("scr_use");
+        // The files the language server is given at the opening are written with the script ignored for a while.
+        Thread.Sleep(ProjectManager.Current.Watcher.IgnoreToleranceMs + 1000);
+        Assert.True(CodePublisher2.Driver.AppendToExistingScript(script, "y = 2;"));
+        Assert.EndsWith("show_debug_message(total);\n" + Environment.NewLine + Environment.NewLine + "y = 2;",
+            File.ReadAllText(Path.Combine(Path.GetDirectoryName(path)!, "scripts", "scr_use", "scr_use.gml")));
+        // Once the watcher's tolerance has passed, later changes to the file from outside are noticed.
+        Thread.Sleep(ProjectManager.Current.Watcher.IgnoreToleranceMs + 1000);
+        Assert.DoesNotContain(script, ProjectManager.Current.Watcher.GetIgnoredResources());
+        CloseAll();
+    }
+
     [Fact]
     public void AnObjectEventOpensInTheEditor()
     {

@@ -94,7 +94,7 @@ namespace SolbeTec.Plugins.CodeEditor2.Drivers
 			SourceControlAction action = new SourceControlAction("SourceControlAction:SaveModel", null);
 			action.SaveTextFile(path, newScript);
 			action.End(true);
-			project.Watcher.IgnoreResource(asset);
+			project.Watcher.UnignoreResource(asset);
 
 			// Reopen resource anew.
 			ResourcesHelper.OpenResourceEditor(asset);
