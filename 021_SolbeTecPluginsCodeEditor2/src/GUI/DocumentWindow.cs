@@ -423,6 +423,9 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 if (link.IsDocumentVisualized)
                 {
                     panel = prevPanel ?? CreateVisualEditorPanelFor(link);
+                    // No visual editor was added for the link: it gets no panel in this refresh.
+                    if (panel == null)
+                        continue;
                 }
                 else
                 {
