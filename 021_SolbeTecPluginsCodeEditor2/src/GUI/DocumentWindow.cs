@@ -764,8 +764,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             }
 
             var panel = new TextEditorPanel(this, document);
-            // This is only applied while the window has focus.
-            if (HasFocus && Resource is GMObject parentObject && documentLink.Resource is GMEvent eventRes)
+            if (Resource is GMObject parentObject && documentLink.Resource is GMEvent eventRes)
             {
                 //By default, the visual event editor shows all script/tm panels
                 //However, what if there's a code snippet referencing someone else event that's not one of the tm panels?
