@@ -320,11 +320,15 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             document.SetGrammar(newGrammar);
 
             // Switching between GML and GML Visual changes the event or script's DnD type instead
-            // of renaming its file.
+            // of renaming its file. If the user cancels that, the previous grammar is put back.
             if (oldGrammarScope == "source.gml" && scopeName == "source.gmlvisual"
                 || oldGrammarScope == "source.gmlvisual" && scopeName == "source.gml")
             {
-                ConvertEventDndType(window.Resource, document.Link);
+                ConvertEventDndType(window.Resource, document.Link, () =>
+                {
+                    document.SetGrammar(TextMateGrammarManager.GetFirstViaScopeName(oldGrammarScope) ?? TextMateGrammarManager.Empty);
+                    DocumentWindow_OnActivePanelChanged(window.ActivePanel, null);
+                });
             }
             else if (oldGrammarScope != scopeName
                 && IsValidConversionScopeForResource(document.Link.Resource, oldGrammarScope)
@@ -368,7 +372,7 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
             DocumentWindow_OnActivePanelChanged(window.ActivePanel, null);
         }
 
-        private void ConvertEventDndType(ResourceBase targetParent, DocumentLink documentLink)
+        private void ConvertEventDndType(ResourceBase targetParent, DocumentLink documentLink, Action onCancel)
         {
             bool? dndValueTrackerPerTime = IsDnd();
             // A null result counts as not DnD. Going from DnD to code needs the user's
@@ -378,7 +382,10 @@ namespace SolbeTec.Plugins.CodeEditor2.GUI
                 ConfirmDialog.ShowDialog("OKCancelDialog", _result =>
                 {
                     if (_result != ConfirmDialog.eResult.OK)
+                    {
+                        onCancel();
                         return;
+                    }
 
                     targetParent.Save();
                     // The flag is cleared before ConvertDocument starts.
