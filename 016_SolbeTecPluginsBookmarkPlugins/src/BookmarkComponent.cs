@@ -64,8 +64,9 @@ namespace SolbeTec.Plugins.BookmarkPlugins
 			for (var i = 0; i < list.Count; i++)
 			{
 				var bookmark = list[i];
-				// Line is used as a zero-based row from the top of the content area.
-				this.texPos.y = contentArea.y + bookmark.Line * this.Panel.LineHeight;
+				// The document line is mapped to its virtual line so the icon follows scrolling and
+				// folded regions.
+				this.texPos.y = contentArea.y + page.ToVirtualLine(bookmark.Line) * this.Panel.LineHeight;
 				Scene.DrawTexturedQuadRegion(BookmarkTexture, this.texPos, this.texUv);
 
 				// Number sits 3px right of and 1px above the icon's top-left corner, truncated to
