@@ -298,7 +298,9 @@ namespace SolbeTec.Plugins.IconCache
 		{
 			// One requested image is held at a time. The next is dequeued only once the current
 			// one has finished loading, and the reference on the previous one is released first.
-			if (currentLoadingImage != null && currentLoadingImage.LoadingProcessSuccessful == false)
+			// One that did not load while no image is still being read has failed, so the queue
+			// moves past it.
+			if (currentLoadingImage != null && currentLoadingImage.LoadingProcessSuccessful == false && ImageFileUtils.LoadQueueCount > 0)
 			{
 				return;
 			}

@@ -144,6 +144,32 @@ public class NavigationAndHistoryTests(StartedIde ide)
     }
 
     [Fact]
+    public void AnIconWhoseFrameImageCannotBeReadDoesNotHoldUpTheIconsRequestedAfterIt()
+    {
+        // A second sprite whose frame image is missing: its source image fails to load.
+        string yyp = NewProject(), sprites = Path.Combine(Path.GetDirectoryName(yyp)!, "sprites");
+        Directory.CreateDirectory(Path.Combine(sprites, "spr_broken"));
+        File.WriteAllText(Path.Combine(sprites, "spr_broken", "spr_broken.yy"), File.ReadAllText(Path.Combine(sprites, "spr_player", "spr_player.yy")).Replace("spr_player", "spr_broken"));
+        File.WriteAllText(yyp, File.ReadAllText(yyp).Replace("\"resources\": [\n", "\"resources\": [\n    {\"id\":{\"name\":\"spr_broken\",\"path\":\"sprites/spr_broken/spr_broken.yy\",},},\n"));
+        Open(yyp);
+        var sprite = (string name) => ProjectManager.Current.GetResourcesByType<GMSprite>().Cast<GMSprite>().Single(s => s.name == name);
+        // Both sprites' scans have run: the icon cache answers their icon requests.
+        for (int i = 0; i < 100 && !new[] { "spr_broken", "spr_player" }.All(n => sprite(n).adapter<IDEResourceAdapter>().OnIconRequested.HasListeners); i++)
+            ide.Run(":windows");
+        var broken = SolbeTec.Core.Utils.ImageManager.Load(sprite("spr_broken").frames[0].adapter<GMSpriteFrameAdapter>().GetCompositePath());
+
+        // The resource tree asks for the broken sprite's icon, then the player's: the broken one's image is taken first,
+        // and once it has failed to load it is let go for the player's.
+        sprite("spr_broken").adapter<IDEResourceAdapter>().OnIconRequested.Throw();
+        sprite("spr_player").adapter<IDEResourceAdapter>().OnIconRequested.Throw();
+        ide.Run(":windows");
+        Assert.Equal(1, broken.RefCount);
+        for (int i = 0; i < 20 && broken.RefCount > 0; i++)
+            ide.Run(":wait 0.1");
+        Assert.Equal(0, broken.RefCount);
+    }
+
+    [Fact]
     public void AfterSaveAsTheIconsAreInTheCopysCacheFolder()
     {
         Open(NewProject());
