@@ -95,6 +95,34 @@ public class ShapeFromSvgTests(StartedIde ide)
         Assert.Equal(2, outlines.Count);
     }
 
+    [Fact]
+    public void OutlinesWhoseStartsAreFusedStayClosed()
+    {
+        // Three squares meeting near (10,10) and (0,0). The first's start moves onto the second's
+        // (farther from the middle), the third's start onto the first's corner at (0,0).
+        dynamic adapter = new GMShape().adapter<ResourceAdapter>()!;
+        Type svgFile = ((object)adapter).GetType().Assembly.GetType("SolbeTec.Resources.SVGFile")!;
+        Type subPath = svgFile.GetNestedType("SubPath")!;
+        var outlines = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(subPath))!;
+        foreach (var corners in new[] { new[] { (10f, 10f), (0f, 10f), (0f, 0f), (10f, 0f) },
+            new[] { (10.005f, 10.005f), (20f, 10.005f), (20f, 20f), (10.005f, 20f) }, new[] { (0.005f, 0.005f), (0.005f, -10f), (-10f, -10f), (-10f, 0.005f) } })
+        {
+            dynamic outline = Activator.CreateInstance(subPath)!;
+            foreach (var (x, y) in corners.Append(corners[0]))
+                outline.points.Add(new SolbeTec.Core.Utils.Vector2(x, y));
+            outline.closed = true;
+            outline.CalcProperties();
+            outlines.Add(outline);
+        }
+
+        Assert.True((bool)svgFile.GetMethod("FuseSimilarPoints")!.Invoke(null, [outlines])!);
+
+        foreach (dynamic outline in outlines)
+            Assert.Equal(outline.points[0], outline.points[outline.points.Count - 1]);
+        Assert.Equal(new SolbeTec.Core.Utils.Vector2(10.005f, 10.005f), ((dynamic)outlines[0]!).points[0]);
+        Assert.Equal(new SolbeTec.Core.Utils.Vector2(0f, 0f), ((dynamic)outlines[2]!).points[0]);
+    }
+
     private static GMShape FromSvg(string _text, bool _clipHidden)
     {
         var svg = Path.Combine(Directory.CreateTempSubdirectory("shape").FullName, "shape.svg");

@@ -873,6 +873,11 @@ namespace SolbeTec.Resources
                         point.X = changeX;
                         point.Y = changeY;
                         subpath.points[j] = point;
+                        // The repeated closing point follows the first, so the subpath stays closed.
+                        if (j == 0)
+                        {
+                            subpath.points[subpath.points.Count - 1] = point;
+                        }
 
                         for (int f = 0; f < fuseList.Count; ++f)
                         {
@@ -880,6 +885,10 @@ namespace SolbeTec.Resources
                             fusePoint.X = changeX;
                             fusePoint.Y = changeY;
                             subpaths[fuseList[f]].points[fuseIdList[f]] = fusePoint;
+                            if (fuseIdList[f] == 0)
+                            {
+                                subpaths[fuseList[f]].points[subpaths[fuseList[f]].points.Count - 1] = fusePoint;
+                            }
                         }
 
                         changedAnything = true;
