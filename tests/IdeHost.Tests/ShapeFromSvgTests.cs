@@ -123,6 +123,19 @@ public class ShapeFromSvgTests(StartedIde ide)
         Assert.Equal(new SolbeTec.Core.Utils.Vector2(0f, 0f), ((dynamic)outlines[2]!).points[0]);
     }
 
+    [Fact]
+    public void ALinearGradientWhoseEndsMeetFillsWithItsLastStopsColour()
+    {
+        var shape = FromSvg("""
+            <svg xmlns="http://www.w3.org/2000/svg" width="100" height="100">
+              <linearGradient id="g" x1="0.5" y1="0" x2="0.5" y2="0"><stop offset="0" stop-color="#ff0000"/><stop offset="1" stop-color="#0000ff"/></linearGradient>
+              <rect width="100" height="100" fill="url(#g)"/>
+            </svg>
+            """, false);
+
+        Assert.Equal(0x0000ffffu, ((SolidFillStyleData)Assert.Single(Assert.Single(shape.styleGroups).fillStyles)).rgba);
+    }
+
     private static GMShape FromSvg(string _text, bool _clipHidden)
     {
         var svg = Path.Combine(Directory.CreateTempSubdirectory("shape").FullName, "shape.svg");

@@ -379,12 +379,18 @@ public partial class SVGFile
 					float lengthSquared = direction.LengthSquared;
 					float length = 0f;
 					float invLength = 0f;
-					// When both end points are equal, the length and inverse length both stay 0
-					// instead of dividing by zero.
+					// When both end points are equal the gradient has no direction, and the shape
+					// is filled solid in the colour of its last stop instead.
 					if (lengthSquared > 0f)
 					{
 						length = (float)Math.Sqrt(lengthSquared);
 						invLength = 1f / length;
+					}
+					else
+					{
+						_styleGroup.fillStyles[_fillStyleIndex] = new SolidFillStyleData { rgba = gradientFillStyleData.GradientStops[gradientFillStyleData.GradientStops.Count - 1].rgba };
+						AddSubPathsToStyleGroup(_styleGroup, _subPaths, _fillStyleIndex, _pathViewTransform, _ctx, untrans_minX, untrans_minY, untrans_maxX, untrans_maxY, _precision);
+						return;
 					}
 					Vector2 unitDirection = new Vector2(direction.X * invLength, direction.Y * invLength);
 					// The rows hold the unit direction and its perpendicular, so gradient space x
