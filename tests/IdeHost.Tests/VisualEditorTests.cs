@@ -57,11 +57,13 @@ public class VisualEditorTests
         Assert.Equal("score = 100; return 0;", Code(Preview(output)));
     }
 
-    /// <summary>A block's line in the story list right-clicked opens the block's menu.</summary>
-    [Fact]
-    public void AStoryEntryRightClickedOpensItsBlocksMenu()
+    /// <summary>A block's line in the story list, or the workspace around the blocks, right-clicked opens the blocks' menu.</summary>
+    [Theory]
+    [InlineData("DnDStoryEntry")]
+    [InlineData("DnDWorkspace")]
+    public void AStoryEntryOrTheWorkspaceRightClickedOpensTheBlocksMenu(string _gadget)
     {
-        var output = RunWithBlocks(NewProject(), ":rclick DnDStoryEntry", ":click GMLVisualEditor_CMenu_Preview", ":wait 1", ":windows");
+        var output = RunWithBlocks(NewProject(), $":rclick {_gadget}", ":click GMLVisualEditor_CMenu_Preview", ":wait 1", ":windows");
         Assert.Equal("hp = 100; return 0;", Code(Preview(output)));
     }
 

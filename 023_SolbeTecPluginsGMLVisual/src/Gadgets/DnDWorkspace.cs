@@ -1475,8 +1475,10 @@ int extraOffset = 0;
 
         private void Workspace_OnMouseUp(float _mousex, float _mousey, eMouseButtons _buttons)
         {
-            // This branch returns before the reorder and selection-rectangle cleanup below.
-            if (SysFlags.HasFlag(eSysFlags.MEASUREMENTS_DIRTY) && !_buttons.HasFlag(eMouseButtons.Right))
+            // The release of a context menu gesture (a right click), as the title bar's, opens the
+            // menu and returns; any other release goes on to the reorder and selection-rectangle
+            // cleanup below.
+            if (SysFlags.HasFlag(eSysFlags.CANVAS_CONTEXT_MENU) && !_buttons.HasFlag(eMouseButtons.Right))
             {
                 if (ContextMenu != null)
                 {
@@ -1509,7 +1511,7 @@ int extraOffset = 0;
                 RequireRender = true;
             }
 
-            if (SysFlags.HasFlag(eSysFlags.MEASUREMENTS_DIRTY) && !_buttons.HasFlag(eMouseButtons.Right))
+            if (SysFlags.HasFlag(eSysFlags.CANVAS_CONTEXT_MENU) && !_buttons.HasFlag(eMouseButtons.Right))
             {
                 ContextMenu.ActivateMenuAtDesktopPos(
                     WindowManager.MouseX, WindowManager.MouseY, this);
