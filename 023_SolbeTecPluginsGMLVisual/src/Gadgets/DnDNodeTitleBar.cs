@@ -23,6 +23,7 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 		readonly Image				m_applyToIcon;
 
 		float						m_nodeMinHeight;
+		bool						m_collapsed					= false;
 		DnDNodeWindow				m_nodeWindow;
 		bool						m_selectedThisFrame			= false;
 		bool						m_canDrag					= false;
@@ -520,10 +521,12 @@ namespace SolbeTec.Plugins.GMLVisual.Gadgets
 		/// </summary>
 		public void SetCollapsed(bool _collapsed)
 		{
-			// Returns early when nothing changes, which also stops the property-changed handler
-			// from recursing when IsCollapsed is set below.
-			if (m_nodeWindow.IsCollapsed == _collapsed)
+			// Returns early when the state shown here does not change, which also stops the
+			// property-changed handler from recursing when IsCollapsed is set below. It is kept
+			// apart from the window's, so IsCollapsed set elsewhere still reaches the visuals.
+			if (m_collapsed == _collapsed)
 				return;
+			m_collapsed = _collapsed;
 
 			var oldheight	= m_nodeWindow.Height.value;
 			if (m_nodeWindow.Node.HasLayout)
