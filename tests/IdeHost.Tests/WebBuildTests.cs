@@ -10,7 +10,8 @@ namespace IdeHost.Tests;
 /// <summary>
 /// The build plugin (004) on the web platforms, driven as a user would through the started IDE: a run for OperaGX is
 /// served by the local web server at the port of the platform's webserver preference, and stop ends it; an OperaGX
-/// game package is tried as the user not signed in and stops at the portal's sign-in; an HTML5 package as loose files.
+/// game package is tried as the user not signed in and stops at the portal's sign-in; the sign-in shared with the editor's
+/// account, with no account in the editor, is not signed in; an HTML5 package as loose files.
 /// </summary>
 [Collection("started IDE")]
 public class WebBuildTests(StartedIde ide)
@@ -111,6 +112,31 @@ public class WebBuildTests(StartedIde ide)
     {
         AnOperaGXUploadIsTriedAsTheUserNotSignedInAndStopsAtThePortalsSignIn();
         AnOperaGXUploadIsTriedAsTheUserNotSignedInAndStopsAtThePortalsSignIn();
+    }
+
+    [Fact]
+    public void TheOperaGXSignInSharedWithTheEditorsAccountIsNotSignedInWithNoAccountInTheEditor()
+    {
+        // The sign-in that shares the editor's account (the default server and scopes), at the portal's stand-in,
+        // reporting to the OperaGX game options' sync.
+        MacroExpansion.SetMacro("oauth_opera_server", ide.Ide.WebServices + "/gxc/oauth/");
+        MacroExpansion.SetMacro("gxc_scopes", "openid");
+        var build = AppDomain.CurrentDomain.GetAssemblies().First(a => a.GetType("SolbeTec.Plugins.Build.OperaAuthorization") != null);
+        object module = build.GetType("SolbeTec.GUI.Gadgets.Settings.OperaGxSync.OperaGxSettingsMediator")!.GetProperty("Game")!.GetValue(null)!;
+        object handler = Activator.CreateInstance(build.GetType("SolbeTec.Plugins.Build.OperaGxErrorMessageHandler")!, module, (Func<string, string>)(_s => _s))!;
+        Type authorization = build.GetType("SolbeTec.Plugins.Build.OperaAuthorization")!;
+        object auth = Activator.CreateInstance(authorization, module, handler, "${oauth_opera_server}", "${gxc_scopes}")!;
+        // No account in the editor at all (none known yet).
+        var user = SolbeTec.IDE.CurrentUser;
+        SolbeTec.IDE.CurrentUser = null;
+        try
+        {
+            Assert.False((bool)authorization.GetMethod("UserIsLogged")!.Invoke(auth, null)!);
+        }
+        finally
+        {
+            SolbeTec.IDE.CurrentUser = user;
+        }
     }
 
     [Fact]

@@ -414,7 +414,7 @@ namespace SolbeTec.Plugins.Build
 
             public bool UserIsLogged()
             {
-                bool UserCredentials = !string.IsNullOrEmpty(IDE.CurrentUser.SSOAccessToken) && !string.IsNullOrEmpty(IDE.CurrentUser.SSORefreshToken);
+                bool UserCredentials = IDE.CurrentUser != null && !string.IsNullOrEmpty(IDE.CurrentUser.SSOAccessToken) && !string.IsNullOrEmpty(IDE.CurrentUser.SSORefreshToken);
                 bool AuthCredentials = !string.IsNullOrEmpty(OAUTH2_access_token) && !string.IsNullOrEmpty(OAUTH2_refresh_token);
 
                 // Account credentials count only when this instance shares them. Otherwise, only
