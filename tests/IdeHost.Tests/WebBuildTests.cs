@@ -11,7 +11,7 @@ namespace IdeHost.Tests;
 /// The build plugin (004) on the web platforms, driven as a user would through the started IDE: a run for OperaGX is
 /// served by the local web server at the port of the platform's webserver preference, and stop ends it; an OperaGX
 /// game package is tried as the user not signed in and stops at the portal's sign-in; the sign-in shared with the editor's
-/// account, with no account in the editor, is not signed in; an HTML5 package as loose files.
+/// account, with no account in the editor, is not signed in and posts nothing; an HTML5 package as loose files.
 /// </summary>
 [Collection("started IDE")]
 public class WebBuildTests(StartedIde ide)
@@ -115,7 +115,7 @@ public class WebBuildTests(StartedIde ide)
     }
 
     [Fact]
-    public void TheOperaGXSignInSharedWithTheEditorsAccountIsNotSignedInWithNoAccountInTheEditor()
+    public void TheOperaGXSignInSharedWithTheEditorsAccountIsNeitherSignedInNorPostsWithNoAccountInTheEditor()
     {
         // The sign-in that shares the editor's account (the default server and scopes), at the portal's stand-in,
         // reporting to the OperaGX game options' sync.
@@ -132,6 +132,18 @@ public class WebBuildTests(StartedIde ide)
         try
         {
             Assert.False((bool)authorization.GetMethod("UserIsLogged")!.Invoke(auth, null)!);
+            // No token yet: the portal refuses the refresh and the browser's sign-in comes back with nobody signed in,
+            // so nothing is posted.
+            object?[] args = { ide.Ide.WebServices + "/gxc/", "gms/v2/games", "{}", null, "GXC Create Game", null };
+            var post = Task.Run(() => (bool)authorization.GetMethod("Post")!.Invoke(auth, args)!);
+            string url = "";
+            for (int i = 0; i < 50 && url == "" && !post.IsCompleted; i++)
+                url = Regex.Match(ide.Run(":wait 0.2"), @"Open in browser: (\S*/gxc/oauth/authorize/\S*&scope=openid)").Groups[1].Value;
+            Assert.StartsWith(ide.Ide.WebServices + "/gxc/oauth/authorize/?response_type=code", url);
+            using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = TimeSpan.FromSeconds(3) };
+            browser.GetStringAsync(browser.GetAsync(url).Result.Headers.Location).Wait();
+            Assert.False(post.Result);
+            Assert.Equal("", args[5]);
         }
         finally
         {

@@ -311,9 +311,9 @@ namespace SolbeTec.Plugins.Build
                     // remedy.
                     if (!OAUTH2_RefreshToken(MacroExpansion.Expand(mTokenHost), clientID, clientSecret, outputHandler))
                     {
-                        // With UseLoginTokens true, IDE.CurrentUser is read without a null check,
-                        // so a signed-out editor throws here.
-                        if (!UseLoginTokens || string.IsNullOrEmpty(IDE.CurrentUser.SSOAccessToken))
+                        // With UseLoginTokens true, an editor with no account counts as one with no
+                        // access token, so the browser flow is used.
+                        if (!UseLoginTokens || IDE.CurrentUser == null || string.IsNullOrEmpty(IDE.CurrentUser.SSOAccessToken))
                         {
                             OAUTH2_GetToken(MacroExpansion.Expand(mAuthHost), MacroExpansion.Expand(mTokenHost), MacroExpansion.Expand(kRedirect), responseType, clientID, clientSecret,
                                 MacroExpansion.Expand(mScopes), m_stateNonce, outputHandler);
@@ -638,7 +638,7 @@ namespace SolbeTec.Plugins.Build
             private bool OAUTH2_RefreshToken(string tokenHost, string clientID, string clientSecret, IOperaAuthorizedModule outputHandler)
             {
                 bool success = false;
-                if (!UseLoginTokens || string.IsNullOrEmpty(IDE.CurrentUser.SSOAccessToken))
+                if (!UseLoginTokens || IDE.CurrentUser == null || string.IsNullOrEmpty(IDE.CurrentUser.SSOAccessToken))
                 {
                     return OAUTH2_Old_RefreshToken(tokenHost, clientID, clientSecret, outputHandler);
                 }
