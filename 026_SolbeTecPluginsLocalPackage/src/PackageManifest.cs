@@ -227,6 +227,8 @@ namespace SolbeTec.Plugins.LocalPackage
 
         void Md5PackageFiles(JobResultCallback _result)
         {
+            // An earlier manifest in the folder is replaced by the one written next, so it is not listed.
+            m_packageFiles.RemoveAll(_f => _f.filename == kManifestFile);
             int fileCount = m_packageFiles.Count;
 
             foreach (ManifestEntry mf in m_packageFiles)

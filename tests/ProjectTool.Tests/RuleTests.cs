@@ -1,5 +1,8 @@
 using System.IO.Compression;
+using Core.CoreOS.FileAPI;
 using ProjectTool.Commands.Signing;
+using SolbeTec.FileAPI;
+using SolbeTec.Plugins.MiscPlugins.MarketplacePackage;
 
 namespace ProjectTool.Tests;
 
@@ -172,6 +175,25 @@ public class RuleTests : TempDirTest
         Tool.AddScript(P("pkg"), "Pkg", "scr_a");
         Assert.True(SigningCommands.Manifest.CreateManifest(P("pkg") + Path.DirectorySeparatorChar, P("cert.pem"), "pw"));
         Assert.Contains(">scripts", File.ReadAllText(P("pkg", SigningCommands.Manifest.ManifestFile)));
+        Assert.True(SigningCommands.Manifest.VerifyManifest(P("pkg")));
+    }
+
+    [Fact]
+    public void AnExportersManifestMadeAgainInTheSameFolderStillValidates()
+    {
+        Assert.Equal(0, Tool.Run("SIGNING", "CREATE", "CERTIFICATEPATH=" + P("cert.pem"), "CERTIFICATEPASSWORD=pw").code);
+        Tool.AddScript(P("pkg"), "Pkg", "scr_a");
+        FileSystem.Initialise(new FileSystem_Local(new AsyncQueue(2)));
+        try
+        {
+            var manifest = new PackageManifest();
+            bool made = false;
+            manifest.CreateManifest(P("pkg"), P("cert.pem"), "pw", (_ok, _) => made = _ok, null);
+            Assert.True(made);
+            manifest.CreateManifest(P("pkg"), P("cert.pem"), "pw", (_ok, _) => made = _ok, null);
+            Assert.True(made);
+        }
+        finally { FileSystem.Quit(); }
         Assert.True(SigningCommands.Manifest.VerifyManifest(P("pkg")));
     }
 
