@@ -46,6 +46,20 @@ public class FileSystemTests : IDisposable
         Assert.Equal("hello", text);
     }
 
+    [Theory]
+    [InlineData("\\u00e9")]
+    [InlineData("\\xe9")]
+    [InlineData("\\351")]
+    public void APathWhoseMacroGivesAnEscapedCharacter_ReadsTheFileThere(string _escape)
+    {
+        Assert.Equal(FileError.OK, FileSystem.WriteText(Path.Combine(m_dir, "caf\u00e9.txt"), "hello", null, null).wait());
+        MacroExpansion.Initialise();
+
+        object text = null;
+        Assert.Equal(FileError.OK, FileSystem.ReadText(m_dir + "/${ifeq(a,a,\"caf" + _escape + ".txt\")}", (_r, _) => text = _r, null).wait());
+        Assert.Equal("hello", text);
+    }
+
     [Fact]
     public void AMoveOfAMissingFile_CheckedFirst_StillEndsTheAction()
     {

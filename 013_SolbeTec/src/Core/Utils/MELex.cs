@@ -180,7 +180,7 @@ namespace SolbeTec.Core.Utils
 											}
 											this._getNextCh();
 										}
-										stringBuilder.Append(codePoint);
+										stringBuilder.Append((char)codePoint);
 										break;
 									}
 								case 'v':
@@ -203,7 +203,7 @@ namespace SolbeTec.Core.Utils
 											this._getNextCh();
 											hexDigits[i] = this.m_currCh;
 										}
-										stringBuilder.Append(Convert.ToInt32(new string(hexDigits).TrimEnd('\0'), 16));
+										stringBuilder.Append((char)Convert.ToInt32(new string(hexDigits).TrimEnd('\0'), 16));
 									}
 									break;
 								case 'a':
@@ -220,8 +220,8 @@ namespace SolbeTec.Core.Utils
 									{
 										char[] octalDigits = new char[4];
 										octalDigits[0] = this.m_currCh;
-										// Up to three octal digits are read, again appended as a
-										// decimal number, e.g. \101 appends "65".
+										// Up to three octal digits are read and appended as the
+										// character they give, e.g. \101 appends "A".
 										for (int j = 1; j < 3; j++)
 										{
 											if (!this.isOctal(this.m_nextCh))
@@ -231,7 +231,7 @@ namespace SolbeTec.Core.Utils
 											this._getNextCh();
 											octalDigits[j] = this.m_currCh;
 										}
-										stringBuilder.Append(Convert.ToInt32(new string(octalDigits).TrimEnd('\0'), 8));
+										stringBuilder.Append((char)Convert.ToInt32(new string(octalDigits).TrimEnd('\0'), 8));
 									}
 									else
 									{
