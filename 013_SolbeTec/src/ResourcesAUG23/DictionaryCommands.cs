@@ -750,8 +750,8 @@ namespace SolbeTec.ResourcesAUG23
         }
 
         /// <summary>
-        /// Datum is kept as the reference that is passed in. If it is the same list object that is
-        /// later cleared, Undo has nothing left to restore, so the caller should pass a separate
+        /// Datum is kept as the reference that is passed in. If the caller then clears that same
+        /// list object, Undo has nothing left to restore, so the caller should pass a separate
         /// collection holding the prior contents.
         /// </summary>
         public ListClearUndoCommand(IList<T> _datum, IChangeable _instance)
@@ -787,7 +787,12 @@ namespace SolbeTec.ResourcesAUG23
             var anchor = Locator.GetProperty();
             if (anchor != null)
             {
-                (anchor.Item2.GetValue(anchor.Item1) as IList<T>)?.Clear();
+                var list = anchor.Item2.GetValue(anchor.Item1) as IList<T>;
+                if (list != null && ReferenceEquals(list, Datum))
+                {
+                    Datum = (IList<T>)Activator.CreateInstance(Datum.GetType(), Datum);
+                }
+                list?.Clear();
                 (anchor.Item1 as IChangeable)?.Throw_Change(Locator.GetPropertyName(), null, true);
             }
             instance.PostRedo();

@@ -538,8 +538,8 @@ namespace SolbeTec.ResourcesJUN23
         }
 
         /// <summary>
-        /// Datum is kept by reference, so clearing that same list in Redo also empties what Undo
-        /// would restore.
+        /// Datum is kept by reference; when Redo finds that same list on the property, it copies
+        /// Datum before clearing, so Undo still has the items to restore.
         /// </summary>
         public ListClearUndoCommand(IList<T> _datum, IChangeable _instance)
         {
@@ -575,6 +575,10 @@ namespace SolbeTec.ResourcesJUN23
             if (property != null)
             {
                 IList<T> count = property.Item2.GetValue(property.Item1) as IList<T>;
+                if (count != null && ReferenceEquals(count, Datum))
+                {
+                    Datum = (IList<T>)Activator.CreateInstance(Datum.GetType(), Datum);
+                }
                 // Clears in place, with no setter call; Throw_Change below reports the change.
                 count?.Clear();
 

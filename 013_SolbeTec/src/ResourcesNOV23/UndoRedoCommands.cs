@@ -227,8 +227,8 @@ namespace SolbeTec.ResourcesNOV23
 
 			if (null != prop)
 			{
-				// Undo replaces the whole dictionary with the one stored at construction, so that
-				// saved instance becomes the live value of the property.
+				// Undo replaces the whole dictionary with the saved one, so that saved instance
+				// becomes the live value of the property (Redo copies it before clearing it).
 				prop.Item2.SetValue(prop.Item1, Datum);
 			}
 			instance.PostUndo();
@@ -246,6 +246,10 @@ namespace SolbeTec.ResourcesNOV23
 				IDictionary<T, U> data = prop.Item2.GetValue(prop.Item1) as IDictionary<T, U>;
 				if (null != data)
 				{
+					if (ReferenceEquals(data, Datum))
+					{
+						Datum = (IDictionary<T, U>)Activator.CreateInstance(Datum.GetType(), Datum);
+					}
 					data.Clear();
 				}
 				prop.Item2.SetValue(prop.Item1, data);
@@ -835,6 +839,10 @@ namespace SolbeTec.ResourcesNOV23
 				
 				if (null != data)
 				{
+					if (ReferenceEquals(data, Datum))
+					{
+						Datum = (IList<T>)Activator.CreateInstance(Datum.GetType(), Datum);
+					}
 					data.Clear();
 				}
 

@@ -743,7 +743,11 @@ namespace SolbeTec.Resources
             if (prop != null)
             {
                 if (prop.Item2.GetValue(prop.Item1) is IList<T> list)
+                {
+                    if (ReferenceEquals(list, Datum))
+                        Datum = (IList<T>)Activator.CreateInstance(Datum.GetType(), Datum);
                     list.Clear();
+                }
                 if (prop.Item1 is IChangeable ch)
                     ch.Throw_Change(Locator.GetPropertyName());
             }
