@@ -243,7 +243,7 @@ namespace SolbeTec.ResourcesAUG23
                 {
                     if (ReferenceEquals(dictionary, Datum))
                     {
-                        Datum = new Dictionary<T,U>(Datum);
+                        Datum = (IDictionary<T,U>)Activator.CreateInstance(Datum.GetType(), Datum);
                     }
                     dictionary.Clear();
                 }

@@ -274,7 +274,7 @@ namespace SolbeTec.ResourcesJUN23
                 {
                     if (ReferenceEquals(count, Datum))
                     {
-                        Datum = new Dictionary<T, U>(Datum);
+                        Datum = (IDictionary<T, U>)Activator.CreateInstance(Datum.GetType(), Datum);
                     }
                     // Clears the live dictionary in place; when it is the same instance as Datum,
                     // Datum is copied first so the saved contents remain.

@@ -213,7 +213,7 @@ namespace SolbeTec.Resources
             { 
                 var dict = prop.Item2.GetValue(prop.Item1) as IDictionary<T, U>; ;
                 if (ReferenceEquals(dict, Datum))
-                    Datum = new Dictionary<T, U>(Datum);
+                    Datum = (IDictionary<T, U>)Activator.CreateInstance(Datum.GetType(), Datum);
                 if (dict != null)
                     dict.Clear();
                 // This is written back for the same value-type reason as in
