@@ -269,4 +269,15 @@ public class JobTests : TempDirTest
         Assert.Contains("Missing Argument: DESTINATION", output);
     }
 
+    [Fact]
+    public void ExportWhoseProjectFileCannotBeWritten_WritesNoPackage()
+    {
+        string yyp = Tool.NewProject(P("v"));
+        // A prefab library's project file is named ID-VERSION.yyp: with this version, past the file name limit.
+        string output = Tool.Run("EXPORT", "SOURCE=" + yyp, "DESTINATION=" + P("out", "Demo.yymps"), "PACKAGETYPE=Prefab",
+            "PACKAGEID=com.test.demo", "PACKAGENAME=Demo", "PACKAGEVERSION=1.0." + new string('0', 250)).output;
+        Assert.Contains("FAILED creating package", output);
+        Assert.False(File.Exists(P("out", "Demo.yymps")), output);
+    }
+
 }

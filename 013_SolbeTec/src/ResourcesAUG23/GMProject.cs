@@ -53,15 +53,17 @@ namespace SolbeTec.ResourcesAUG23
         bool mIsEcma;
 		public readonly ProjectFileWatcher Watcher = new ProjectFileWatcher();
 
-        private void SaveProjectFile(string projectDir)
+        private bool SaveProjectFile(string projectDir)
         {
             try
             {
                 SaveProjectFileWithoutExceptionHandling(projectDir);
+                return true;
             }
             catch (Exception LocalException)
             {
                 MessageIO.ShowDebugInfo("SaveProjectFile Exception:" + LocalException.Message);
+                return false;
             }
         }
 
@@ -157,7 +159,7 @@ namespace SolbeTec.ResourcesAUG23
             }
         }
 
-		public void SaveAs(string _destPath, GMProject _sourceProj = null)
+		public bool SaveAs(string _destPath, GMProject _sourceProj = null)
 		{						
             // When a source project is given, files are copied from its folder but the project
             // file written is this one.
@@ -186,7 +188,7 @@ namespace SolbeTec.ResourcesAUG23
 
             // The project file is written last, after all resource folders exist at the
             // destination.
-            SaveProjectFile(_destPath);
+            return SaveProjectFile(_destPath);
 		}
 
         public List<ResourceBase> ImportResources(List<ResourceBase> _resList, GMProject _sourceProject, IResourceContainer _target = null,
@@ -3384,7 +3386,7 @@ namespace SolbeTec.ResourcesAUG23
 			}
 			json = textWriter.ToString();
 			FileIO.CreateFolder(FileIO.FolderName(savePath));
-			FileIO.WriteTextFile(savePath, json);
+			if (!FileIO.WriteTextFile(savePath, json)) throw new IOException("Could not write " + savePath);
 			
 		}
 

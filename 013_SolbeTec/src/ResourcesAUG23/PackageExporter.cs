@@ -396,7 +396,11 @@ namespace SolbeTec.ResourcesAUG23
         {
             // The project must be saved before metadata.json is written, so that file sits
             // alongside the saved project files.
-            exportProject.SaveAs(pkgDir, srcProject);
+            if (!exportProject.SaveAs(pkgDir, srcProject))
+            {
+                _cb(false, null);
+                return;
+            }
 
             // now write additional files
             PackageMetaData metaData = new PackageMetaData();

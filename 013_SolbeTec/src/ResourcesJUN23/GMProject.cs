@@ -2985,15 +2985,17 @@ namespace SolbeTec.ResourcesJUN23
 			if (!FileIO.WriteTextFile(savePath, serialised)) throw new IOException("Could not write " + savePath);
 		}
 
-		private void SaveProjectFile(string projectDir)
+		private bool SaveProjectFile(string projectDir)
 		{
 			try
 			{
 				SaveProjectFileWithoutExceptionHandling(projectDir);
+				return true;
 			}
 			catch (Exception e)
 			{
 				MessageIO.ShowDebugInfo("SaveProjectFile Exception:" + e.Message);
+				return false;
 			}
 		}
 
@@ -3105,7 +3107,7 @@ namespace SolbeTec.ResourcesJUN23
 		/// <summary>
 		/// Copies all resource files to the destination and writes the project file there
 		/// </summary>
-		public void SaveAs(string _destPath, GMProject _sourceProj = null)
+		public bool SaveAs(string _destPath, GMProject _sourceProj = null)
 		{
 			string srcDir = FileIO.FolderName(ProjectInfo.GetProjectPath(_sourceProj ?? this));
 			string destDir = FileIO.PlatformSafePath(_destPath);
@@ -3132,7 +3134,7 @@ namespace SolbeTec.ResourcesJUN23
 
 			// The project file goes to the destination directory after all resource folders have
 			// been copied there.
-			SaveProjectFile(_destPath);
+			return SaveProjectFile(_destPath);
 		}
 
 		/// <summary>

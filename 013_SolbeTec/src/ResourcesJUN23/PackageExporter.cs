@@ -318,7 +318,11 @@ public class PackageExporter
 	{
 		// copy project structure from source project
 		// Save assetproject and editing resources (external resources will be copied, but with flattened structure)
-		exportProject.SaveAs(pkgDir, srcProject);
+		if (!exportProject.SaveAs(pkgDir, srcProject))
+		{
+			_cb(false, null);
+			return;
+		}
 
 		// Save Package meta project
 		PackageMetaData _pkgMetadata = new PackageMetaData();

@@ -2751,7 +2751,7 @@ namespace SolbeTec.ResourcesLTS22
         }
 
         // Filter and save our project file only
-        private void SaveProjectFile(string _destPath)
+        private bool SaveProjectFile(string _destPath)
         {
             try
             {
@@ -2775,11 +2775,13 @@ namespace SolbeTec.ResourcesLTS22
                     serialiser.Serialize(resWriter, this);
                 }
                 resJson = sw.ToString();
-                FileIO.WriteTextFile(FileIO.PathCombine(new string[] { _destPath, path }), resJson);
+                if (!FileIO.WriteTextFile(FileIO.PathCombine(new string[] { _destPath, path }), resJson)) throw new IOException("Could not write " + path);
+                return true;
             }
             catch (Exception ex)
             {
                 MessageIO.ShowDebugInfo("SaveProjectFile Exception:" + ex.Message);
+                return false;
             }
         }
 
@@ -2831,7 +2833,7 @@ namespace SolbeTec.ResourcesLTS22
             return success;
         }
 
-        public void SaveAs(string _destPath, GMProject _sourceProj = null)
+        public bool SaveAs(string _destPath, GMProject _sourceProj = null)
         {
             // Copy resources to _destPath
             string projectDir = FileIO.FolderName(ProjectInfo.GetProjectPath(_sourceProj ?? this));
@@ -2849,7 +2851,7 @@ namespace SolbeTec.ResourcesLTS22
             {
                 CopyResourceFiles(file, projectDir, saveDirectory);
             }
-            SaveProjectFile(_destPath);
+            return SaveProjectFile(_destPath);
         }
         #endregion
 

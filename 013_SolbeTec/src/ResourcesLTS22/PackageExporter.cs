@@ -308,7 +308,11 @@ namespace SolbeTec.ResourcesLTS22
 
         private void CopyProjectFiles(GMProject exportProject, GMProject srcProject, string pkgDir, JobResultCallback _cb)
         {
-			exportProject.SaveAs(pkgDir, srcProject);
+			if (!exportProject.SaveAs(pkgDir, srcProject))
+			{
+				_cb(false, null);
+				return;
+			}
 
             // Create the metadata.json file
             var package = new PackageMetaData();

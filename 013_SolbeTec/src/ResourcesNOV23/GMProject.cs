@@ -3077,15 +3077,17 @@ namespace SolbeTec.ResourcesNOV23
             }
         }
 
-        private void SaveProjectFile(string projectDir)
+        private bool SaveProjectFile(string projectDir)
         {
             try
             {
                 SaveProjectFileWithoutExceptionHandling(projectDir);
+                return true;
             }
             catch (Exception e)
             {
                 MessageIO.ShowDebugInfo("SaveProjectFile Exception:" + e.Message);
+                return false;
             }
         }
         private void SaveProjectFileWithoutExceptionHandling(string projectDir)
@@ -3195,7 +3197,7 @@ namespace SolbeTec.ResourcesNOV23
         /// <summary>
         /// Only resource files are copied; the project file is then written into _destPath.
         /// </summary>
-        public void SaveAs(string _destPath, GMProject _sourceProj = null)
+        public bool SaveAs(string _destPath, GMProject _sourceProj = null)
         {
             string src = FileIO.FolderName(ProjectInfo.GetProjectPath(_sourceProj ?? this));
             string dst = FileIO.PlatformSafePath(_destPath);
@@ -3217,7 +3219,7 @@ namespace SolbeTec.ResourcesNOV23
                 CopyResourceFiles(em, src, dst);
             }
 
-            SaveProjectFile(_destPath);
+            return SaveProjectFile(_destPath);
         }
 
         /// <summary>

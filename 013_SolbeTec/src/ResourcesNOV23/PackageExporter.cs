@@ -316,7 +316,11 @@ namespace SolbeTec.ResourcesNOV23
         /// <param name="_cb">Callback when the project has been copied.</param>
         private void CopyProjectFiles(GMProject exportProject, GMProject srcProject, string pkgDir, JobResultCallback _cb)
 		{
-	        exportProject.SaveAs(pkgDir, srcProject);
+	        if (!exportProject.SaveAs(pkgDir, srcProject))
+	        {
+	            _cb(false, null);
+	            return;
+	        }
 			PackageMetaData meta = new PackageMetaData();
 			meta.package_id = DefaultMacros.PackageID;
 			meta.version = DefaultMacros.PackageVersion;

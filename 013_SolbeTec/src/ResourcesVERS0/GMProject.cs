@@ -2874,15 +2874,17 @@ namespace SolbeTec.Resources
         #endregion
 
         #region Save and Load functions
-        private void SaveProjectFile(string projectDir)
+        private bool SaveProjectFile(string projectDir)
         {
             try
             {
                 SaveProjectFileWithoutExceptionHandling(projectDir);
+                return true;
             }
             catch (Exception e)
             {
                 MessageIO.ShowDebugInfo("SaveProjectFile Exception:" + e.Message);
+                return false;
             }
         }
 
@@ -2977,7 +2979,7 @@ namespace SolbeTec.Resources
             return success;
         }
 
-        public void SaveAs(string _destPath, GMProject _sourceProj = null)
+        public bool SaveAs(string _destPath, GMProject _sourceProj = null)
         {
             string projDir = FileIO.FolderName(ProjectInfo.GetProjectPath(_sourceProj ?? this));
             string pathDir = FileIO.PlatformSafePath(_destPath);
@@ -3007,7 +3009,7 @@ namespace SolbeTec.Resources
             }
 
             // Save project file.
-            SaveProjectFile(_destPath);
+            return SaveProjectFile(_destPath);
         }
 
         public class CopyInfo

@@ -378,7 +378,11 @@ public partial class PackageExporter
     )
     {
         // Save the project in the assets folder:
-        exportProject.SaveAs(pkgDir, srcProject);
+        if (!exportProject.SaveAs(pkgDir, srcProject))
+        {
+            _cb.Invoke(false, null);
+            return;
+        }
 
         PackageMetaData pdata = new PackageMetaData();
         pdata.package_id = DefaultMacros.PackageID;
