@@ -810,9 +810,9 @@ namespace SolbeTec.Plugins.PackageManagerUI
 
 			if (!result.Success)
 			{
-				// An install refused as not valid for this IDE version offers to search older
-				// versions instead of just reporting a failure.
-				if (result.InstallResult.FailReason == PackageInstallFailReason.VersionInvalidForIDE)
+				// An install of the selected package refused as not valid for this IDE version offers
+				// to search older versions instead of just reporting a failure.
+				if (result.InstallResult.FailReason == PackageInstallFailReason.VersionInvalidForIDE && mCurrentPackageItem != null && result.Request.Name == mCurrentPackageItem.LatestPackage.PackageName)
 				{
 					OnPackageNotValidWithIde(result.Source, mCurrentPackageItem);
 					

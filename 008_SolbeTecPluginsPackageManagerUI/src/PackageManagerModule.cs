@@ -869,9 +869,9 @@ public class PackageManagerModule : IProvideIDE, IDisposable, IShortcutContext
 
         if(!result.Success)
         {
-            // An IDE-version mismatch gets a dedicated prompt offering to search for a compatible
-            // version. Other failures go to the generic failure handler.
-            if (result.InstallResult.FailReason == PackageInstallFailReason.PackageNotValidWithIDE)
+            // An IDE-version mismatch of the selected package gets a dedicated prompt offering to search
+            // for a compatible version. Other failures go to the generic failure handler.
+            if (result.InstallResult.FailReason == PackageInstallFailReason.PackageNotValidWithIDE && mCurrentPackageItem != null && result.Request.Name == mCurrentPackageItem.LatestPackage.PackageName)
             {
                 // Validation of ValidFor IDE version failed. Give the user a chance to select a different version.
                 OnPackageNotValidWithIde(result.Source, mCurrentPackageItem);

@@ -172,6 +172,34 @@ public class PackageManagerTests(PackageRegistry registry)
     }
 
     [Fact]
+    public void AQuickUpdateRefusedForTheIdesVersionIsReportedWhileThePackageManagerHasNoPackageSelected()
+    {
+        var home = registry.NewUser();
+        registry.Publish("aged", """{ "name": "@acme/aged", "version": "1.0.0", "gm": { "destination": "acme/aged", "notifyOfUpdates": true } }""");
+        using (var ide = registry.StartIde(home))
+        {
+            OpenPackageManager(ide, "aged");
+            ide.Run(":pick packages_list_box aged");
+            ide.Run(":click btn_addupdate");
+            ide.WaitFor(":windows", s => s.Contains("Label message: GMPM_Success"));
+            ide.Quit();
+        }
+        registry.Publish("aged", """{ "name": "@acme/aged", "version": "1.1.0", "gm": { "destination": "acme/aged", "notifyOfUpdates": true,""" +
+            """ "ide_versions": { "eBuildType_Public": "<0.0.1", "eBuildType_LTS": "<0.0.1", "eBuildType_Beta": "<0.0.1" } } }""");
+
+        using (var ide = registry.StartIde(home))
+        {
+            ide.WaitFor(":windows", s => s.Contains("Label message: Notification_PackageUpdateAvailable"));
+            ide.Run(":click open");
+            OpenPackageManager(ide, "aged");
+            ide.Run(":click btn_update");
+            var shown = ide.WaitFor(":windows", s => s.Contains("Label label_result: PackageMan_UpdateFailed"));
+            Assert.Contains("GMPM_Package_Not_Valid_With_IDE_Body", shown);
+            ide.Quit();
+        }
+    }
+
+    [Fact]
     public void ChoosingTheSourcesLatestVersionMissingFromItsVersionsQueuesItsInstall()
     {
         registry.Publish("stale", """{ "name": "@acme/stale", "version": "1.0.0", "gm": { "destination": "acme/stale" } }""");
