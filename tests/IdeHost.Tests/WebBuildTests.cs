@@ -11,7 +11,8 @@ namespace IdeHost.Tests;
 /// The build plugin (004) on the web platforms, driven as a user would through the started IDE: a run for OperaGX is
 /// served by the local web server at the port of the platform's webserver preference, and stop ends it; an OperaGX
 /// game package is tried as the user not signed in and stops at the portal's sign-in; the sign-in shared with the editor's
-/// account, with no account in the editor, is not signed in and posts nothing; an HTML5 package as loose files.
+/// account, with no account in the editor, is not signed in and posts nothing, and a post the portal refuses with a
+/// page that is not JSON fails; an HTML5 package as loose files.
 /// </summary>
 [Collection("started IDE")]
 public class WebBuildTests(StartedIde ide)
@@ -144,6 +145,46 @@ public class WebBuildTests(StartedIde ide)
             browser.GetStringAsync(browser.GetAsync(url).Result.Headers.Location).Wait();
             Assert.False(post.Result);
             Assert.Equal("", args[5]);
+        }
+        finally
+        {
+            SolbeTec.IDE.CurrentUser = user;
+        }
+    }
+
+    /// <summary>An account in the editor holding the sign-on's tokens, the access token good for an hour.</summary>
+    private class SignedInAccount : IdeHost.SignInService, SolbeTec.User.IUserAccount
+    {
+        public new string SSOAccessToken => "h." + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes($"{{\"exp\":{DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds()}}}")).TrimEnd('=') + ".s";
+        public new string SSORefreshToken => "refresh";
+    }
+
+    /// <summary>The sign-in shared with the editor's account (its own scope here), having taken the account's tokens.</summary>
+    private (Type, object) SignInWithTheEditorsAccount()
+    {
+        MacroExpansion.SetMacro("oauth_opera_server", ide.Ide.WebServices + "/gxc/oauth/");
+        MacroExpansion.SetMacro("gxc_scopes", "profile");
+        var build = AppDomain.CurrentDomain.GetAssemblies().First(a => a.GetType("SolbeTec.Plugins.Build.OperaAuthorization") != null);
+        object module = build.GetType("SolbeTec.GUI.Gadgets.Settings.OperaGxSync.OperaGxSettingsMediator")!.GetProperty("Game")!.GetValue(null)!;
+        object handler = Activator.CreateInstance(build.GetType("SolbeTec.Plugins.Build.OperaGxErrorMessageHandler")!, module, (Func<string, string>)(_s => _s))!;
+        Type authorization = build.GetType("SolbeTec.Plugins.Build.OperaAuthorization")!;
+        object auth = Activator.CreateInstance(authorization, module, handler, "${oauth_opera_server}", "${gxc_scopes}")!;
+        authorization.GetMethod("TryTakeTokensFromIDECurrentUser")!.Invoke(auth, null);
+        return (authorization, auth);
+    }
+
+    [Fact]
+    public void AnOperaGXPostThePortalRefusesWithAPageThatIsNotJsonFails()
+    {
+        var user = SolbeTec.IDE.CurrentUser;
+        SolbeTec.IDE.CurrentUser = new SignedInAccount();
+        try
+        {
+            var (authorization, auth) = SignInWithTheEditorsAccount();
+            // The portal's stand-in has no games service: it refuses the post with a plain text page.
+            object?[] args = { ide.Ide.WebServices + "/gxc/", "gms/v2/games", "{}", null, "GXC Create Game", null };
+            Assert.False((bool)authorization.GetMethod("Post")!.Invoke(auth, args)!);
+            Assert.Equal("/gxc/gms/v2/games not found", args[5]);
         }
         finally
         {

@@ -252,10 +252,16 @@ namespace SolbeTec.Plugins.Build
                         using (var reader = new StreamReader(responseStream))
                         {
                             serverResponse = reader.ReadToEnd();
-                            // The error body is expected to be a JSON object. Any other body makes
-                            // this throw from inside the catch block, and the exception propagates
-                            // to the caller.
-                            Dictionary<string, object> responseData = JsonHelper.DeserializeObject(serverResponse);
+                            // The error body is expected to be a JSON object. Any other body, such as
+                            // a gateway's HTML page, is shown as an unknown server error.
+                            Dictionary<string, object> responseData = new Dictionary<string, object>();
+                            try
+                            {
+                                responseData = JsonHelper.DeserializeObject(serverResponse);
+                            }
+                            catch (Newtonsoft.Json.JsonReaderException)
+                            {
+                            }
                             errorHandler.ShowErrorMessageFromResponseData(responseData);
                             
                             return false;
