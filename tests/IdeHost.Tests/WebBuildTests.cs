@@ -11,8 +11,9 @@ namespace IdeHost.Tests;
 /// The build plugin (004) on the web platforms, driven as a user would through the started IDE: a run for OperaGX is
 /// served by the local web server at the port of the platform's webserver preference, and stop ends it; an OperaGX
 /// game package is tried as the user not signed in and stops at the portal's sign-in; the sign-in shared with the editor's
-/// account, with no account in the editor, is not signed in and posts nothing, and a post the portal refuses with a
-/// page that is not JSON fails; an HTML5 package as loose files.
+/// account, with no account in the editor, is not signed in and posts nothing, a post the portal refuses with a page
+/// that is not JSON fails, and one after the editor switches to an account with no token goes to the browser's
+/// sign-in; an HTML5 package as loose files.
 /// </summary>
 [Collection("started IDE")]
 public class WebBuildTests(StartedIde ide)
@@ -190,6 +191,28 @@ public class WebBuildTests(StartedIde ide)
         {
             SolbeTec.IDE.CurrentUser = user;
         }
+    }
+
+    [Fact]
+    public void AnOperaGXPostAfterTheEditorSwitchesToAnAccountWithNoTokenGoesToTheBrowsersSignIn()
+    {
+        var user = SolbeTec.IDE.CurrentUser;
+        SolbeTec.IDE.CurrentUser = new SignedInAccount();
+        var (authorization, auth) = SignInWithTheEditorsAccount();
+        // The editor switches to the account with no token while the first one's token is still good.
+        SolbeTec.IDE.CurrentUser = user;
+        SolbeTec.IDE.OnUserChanged.Throw();
+        // The portal refuses the refresh and the browser's sign-in comes back with nobody signed in, so nothing is posted.
+        object?[] args = { ide.Ide.WebServices + "/gxc/", "gms/v2/games", "{}", null, "GXC Create Game", null };
+        var post = Task.Run(() => (bool)authorization.GetMethod("Post")!.Invoke(auth, args)!);
+        string url = "";
+        for (int i = 0; i < 50 && url == "" && !post.IsCompleted; i++)
+            url = Regex.Match(ide.Run(":wait 0.2"), @"Open in browser: (\S*/gxc/oauth/authorize/\S*&scope=profile)").Groups[1].Value;
+        Assert.StartsWith(ide.Ide.WebServices + "/gxc/oauth/authorize/?response_type=code", url);
+        using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = TimeSpan.FromSeconds(3) };
+        browser.GetStringAsync(browser.GetAsync(url).Result.Headers.Location).Wait();
+        Assert.False(post.Result);
+        Assert.Equal("", args[5]);
     }
 
     [Fact]

@@ -111,10 +111,11 @@ namespace SolbeTec.Plugins.Build
             private void OnUserChanged()
             {
                 // Clearing both tokens first raises TokensChanged even when the new user has no
-                // tokens to take over. The expiry is left as it was, so a later Post still decides
-                // by the previous user's expiry.
+                // tokens to take over. The expiry is cleared with them, so a later Post renews
+                // first unless the new user's tokens are taken over.
                 OAUTH2_access_token = null;
                 OAUTH2_refresh_token = null;
+                m_expiry = DateTime.MinValue;
                 TryTakeTokensFromIDECurrentUser();
             }
 
