@@ -116,43 +116,6 @@ public class WebBuildTests(StartedIde ide)
         AnOperaGXUploadIsTriedAsTheUserNotSignedInAndStopsAtThePortalsSignIn();
     }
 
-    [Fact]
-    public void TheOperaGXSignInSharedWithTheEditorsAccountIsNeitherSignedInNorPostsWithNoAccountInTheEditor()
-    {
-        // The sign-in that shares the editor's account (the default server and scopes), at the portal's stand-in,
-        // reporting to the OperaGX game options' sync.
-        MacroExpansion.SetMacro("oauth_opera_server", ide.Ide.WebServices + "/gxc/oauth/");
-        MacroExpansion.SetMacro("gxc_scopes", "openid");
-        var build = AppDomain.CurrentDomain.GetAssemblies().First(a => a.GetType("SolbeTec.Plugins.Build.OperaAuthorization") != null);
-        object module = build.GetType("SolbeTec.GUI.Gadgets.Settings.OperaGxSync.OperaGxSettingsMediator")!.GetProperty("Game")!.GetValue(null)!;
-        object handler = Activator.CreateInstance(build.GetType("SolbeTec.Plugins.Build.OperaGxErrorMessageHandler")!, module, (Func<string, string>)(_s => _s))!;
-        Type authorization = build.GetType("SolbeTec.Plugins.Build.OperaAuthorization")!;
-        object auth = Activator.CreateInstance(authorization, module, handler, "${oauth_opera_server}", "${gxc_scopes}")!;
-        // No account in the editor at all (none known yet).
-        var user = SolbeTec.IDE.CurrentUser;
-        SolbeTec.IDE.CurrentUser = null;
-        try
-        {
-            Assert.False((bool)authorization.GetMethod("UserIsLogged")!.Invoke(auth, null)!);
-            // No token yet: the portal refuses the refresh and the browser's sign-in comes back with nobody signed in,
-            // so nothing is posted.
-            object?[] args = { ide.Ide.WebServices + "/gxc/", "gms/v2/games", "{}", null, "GXC Create Game", null };
-            var post = Task.Run(() => (bool)authorization.GetMethod("Post")!.Invoke(auth, args)!);
-            string url = "";
-            for (int i = 0; i < 50 && url == "" && !post.IsCompleted; i++)
-                url = Regex.Match(ide.Run(":wait 0.2"), @"Open in browser: (\S*/gxc/oauth/authorize/\S*&scope=openid)").Groups[1].Value;
-            Assert.StartsWith(ide.Ide.WebServices + "/gxc/oauth/authorize/?response_type=code", url);
-            using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = TimeSpan.FromSeconds(3) };
-            browser.GetStringAsync(browser.GetAsync(url).Result.Headers.Location).Wait();
-            Assert.False(post.Result);
-            Assert.Equal("", args[5]);
-        }
-        finally
-        {
-            SolbeTec.IDE.CurrentUser = user;
-        }
-    }
-
     /// <summary>An account in the editor holding the sign-on's tokens, the access token good for an hour.</summary>
     private class SignedInAccount : IdeHost.SignInService, SolbeTec.User.IUserAccount
     {
@@ -160,11 +123,12 @@ public class WebBuildTests(StartedIde ide)
         public new string SSORefreshToken => "refresh";
     }
 
-    /// <summary>The sign-in shared with the editor's account (its own scope here), having taken the account's tokens.</summary>
-    private (Type, object) SignInWithTheEditorsAccount()
+    /// <summary>The sign-in that shares the editor's account (the default server, these scopes), at the portal's stand-in,
+    /// reporting to the OperaGX game options' sync, having taken the account's tokens as the program does.</summary>
+    private (Type, object) SignInWithTheEditorsAccount(string _scopes)
     {
         MacroExpansion.SetMacro("oauth_opera_server", ide.Ide.WebServices + "/gxc/oauth/");
-        MacroExpansion.SetMacro("gxc_scopes", "profile");
+        MacroExpansion.SetMacro("gxc_scopes", _scopes);
         var build = AppDomain.CurrentDomain.GetAssemblies().First(a => a.GetType("SolbeTec.Plugins.Build.OperaAuthorization") != null);
         object module = build.GetType("SolbeTec.GUI.Gadgets.Settings.OperaGxSync.OperaGxSettingsMediator")!.GetProperty("Game")!.GetValue(null)!;
         object handler = Activator.CreateInstance(build.GetType("SolbeTec.Plugins.Build.OperaGxErrorMessageHandler")!, module, (Func<string, string>)(_s => _s))!;
@@ -174,6 +138,40 @@ public class WebBuildTests(StartedIde ide)
         return (authorization, auth);
     }
 
+    /// <summary>A post with no token: the portal refuses the refresh and the browser's sign-in (asking for these scopes)
+    /// comes back with nobody signed in, so nothing is posted.</summary>
+    private void PostGoesToTheBrowsersSignInAndFails(Type _authorization, object _auth, string _scopes)
+    {
+        object?[] args = { ide.Ide.WebServices + "/gxc/", "gms/v2/games", "{}", null, "GXC Create Game", null };
+        var post = Task.Run(() => (bool)_authorization.GetMethod("Post")!.Invoke(_auth, args)!);
+        string url = "";
+        for (int i = 0; i < 50 && url == "" && !post.IsCompleted; i++)
+            url = Regex.Match(ide.Run(":wait 0.2"), @"Open in browser: (\S*/gxc/oauth/authorize/\S*&scope=" + _scopes + ")").Groups[1].Value;
+        Assert.StartsWith(ide.Ide.WebServices + "/gxc/oauth/authorize/?response_type=code", url);
+        using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = TimeSpan.FromSeconds(3) };
+        browser.GetStringAsync(browser.GetAsync(url).Result.Headers.Location).Wait();
+        Assert.False(post.Result);
+        Assert.Equal("", args[5]);
+    }
+
+    [Fact]
+    public void TheOperaGXSignInSharedWithTheEditorsAccountIsNeitherSignedInNorPostsWithNoAccountInTheEditor()
+    {
+        var (authorization, auth) = SignInWithTheEditorsAccount("openid");
+        // No account in the editor at all (none known yet).
+        var user = SolbeTec.IDE.CurrentUser;
+        SolbeTec.IDE.CurrentUser = null;
+        try
+        {
+            Assert.False((bool)authorization.GetMethod("UserIsLogged")!.Invoke(auth, null)!);
+            PostGoesToTheBrowsersSignInAndFails(authorization, auth, "openid");
+        }
+        finally
+        {
+            SolbeTec.IDE.CurrentUser = user;
+        }
+    }
+
     [Fact]
     public void AnOperaGXPostThePortalRefusesWithAPageThatIsNotJsonFails()
     {
@@ -181,7 +179,7 @@ public class WebBuildTests(StartedIde ide)
         SolbeTec.IDE.CurrentUser = new SignedInAccount();
         try
         {
-            var (authorization, auth) = SignInWithTheEditorsAccount();
+            var (authorization, auth) = SignInWithTheEditorsAccount("profile");
             // The portal's stand-in has no games service: it refuses the post with a plain text page.
             object?[] args = { ide.Ide.WebServices + "/gxc/", "gms/v2/games", "{}", null, "GXC Create Game", null };
             Assert.False((bool)authorization.GetMethod("Post")!.Invoke(auth, args)!);
@@ -198,21 +196,11 @@ public class WebBuildTests(StartedIde ide)
     {
         var user = SolbeTec.IDE.CurrentUser;
         SolbeTec.IDE.CurrentUser = new SignedInAccount();
-        var (authorization, auth) = SignInWithTheEditorsAccount();
+        var (authorization, auth) = SignInWithTheEditorsAccount("profile");
         // The editor switches to the account with no token while the first one's token is still good.
         SolbeTec.IDE.CurrentUser = user;
         SolbeTec.IDE.OnUserChanged.Throw();
-        // The portal refuses the refresh and the browser's sign-in comes back with nobody signed in, so nothing is posted.
-        object?[] args = { ide.Ide.WebServices + "/gxc/", "gms/v2/games", "{}", null, "GXC Create Game", null };
-        var post = Task.Run(() => (bool)authorization.GetMethod("Post")!.Invoke(auth, args)!);
-        string url = "";
-        for (int i = 0; i < 50 && url == "" && !post.IsCompleted; i++)
-            url = Regex.Match(ide.Run(":wait 0.2"), @"Open in browser: (\S*/gxc/oauth/authorize/\S*&scope=profile)").Groups[1].Value;
-        Assert.StartsWith(ide.Ide.WebServices + "/gxc/oauth/authorize/?response_type=code", url);
-        using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = TimeSpan.FromSeconds(3) };
-        browser.GetStringAsync(browser.GetAsync(url).Result.Headers.Location).Wait();
-        Assert.False(post.Result);
-        Assert.Equal("", args[5]);
+        PostGoesToTheBrowsersSignInAndFails(authorization, auth, "profile");
     }
 
     [Fact]
